@@ -1,0 +1,10 @@
+namespace SylaNex.DSCore.FormatConversion
+{
+	public enum NoteAssignmentMode
+    {
+        OncePerProject,
+        EachToothIndividually,
+        ProjectGroup,
+        TreatmentInfoGroup
+    }
+}

@@ -1,0 +1,12 @@
+namespace DentalProcessorControls
+{
+    /// <summary>
+    /// Declares no members of its own beyond ImageOverlayViewModelBase.
+    /// </summary>
+    public class FaceGuideOverlayViewModel : ImageOverlayViewModelBase
+    {
+        public FaceGuideOverlayViewModel()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace DentalProcessorControls.GothicArchTracer.Services
+{
+    using DentalData;
+    using DentalProcessorControls.GothicArchTracer.Models;
+
+    public interface IGothicArchTracerModelLoadingService
+    {
+        GothicArchTracerModel LoadModel(IJaw jaw);
+    }
+}

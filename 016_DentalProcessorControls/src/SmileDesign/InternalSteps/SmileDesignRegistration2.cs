@@ -1,0 +1,9 @@
+namespace DentalProcessorControls.SmileDesign.InternalSteps
+{
+    public class SmileDesignRegistration2
+    {
+        private void LipCurve_IsClosedChanged(bool isClosed)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace DentalProcessorControls.SmileDesign.Messaging
+{
+    /// <summary>
+    /// Carries no data; its type alone requests the next step.
+    /// </summary>
+    public class NextStepMessage
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace DentalData
+{
+
+    /// <summary>
+    /// Adds no members; all behaviour comes from ApplicationSettingsProviderCAD.
+    /// </summary>
+    public class ApplicationSettingsProviderImplantPlanning_ApplicationSettingsProviderCAD
+        : ApplicationSettingsProviderCAD
+    {            
+        public ApplicationSettingsProviderImplantPlanning_ApplicationSettingsProviderCAD()   
+        { }
+    }
+}
