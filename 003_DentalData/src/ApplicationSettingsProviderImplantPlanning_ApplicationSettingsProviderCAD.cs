@@ -7,7 +7,7 @@ namespace DentalData
     /// ApplicationSettingsProviderCAD.
     /// </summary>
     [XmlRoot("ApplicationSettingsProviderImplantPlanning")]
-    public class ApplicationSettingsProviderImplantPlanning_ApplicationSettingsProviderCAD
+    public partial class ApplicationSettingsProviderImplantPlanning_ApplicationSettingsProviderCAD
         : ApplicationSettingsProviderCAD
     {
     }

@@ -4,7 +4,7 @@ namespace DentalData
     /// <summary>
     /// Adds no members; all behaviour comes from ApplicationSettingsProviderCAD.
     /// </summary>
-    public class ApplicationSettingsProviderImplantPlanning_ApplicationSettingsProviderCAD
+    public partial class ApplicationSettingsProviderImplantPlanning_ApplicationSettingsProviderCAD
         : ApplicationSettingsProviderCAD
     {            
         public ApplicationSettingsProviderImplantPlanning_ApplicationSettingsProviderCAD()   
