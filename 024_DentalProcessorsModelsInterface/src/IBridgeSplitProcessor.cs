@@ -1,5 +1,4 @@
 using DentalProcessors.Models.Interface.BridgeSplit.Models;
-using DentalConfig.EventConfig.Models.Processor;
 
 namespace DentalProcessors.Models.Interface
 {

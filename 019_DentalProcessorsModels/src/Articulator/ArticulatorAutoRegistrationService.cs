@@ -32,6 +32,9 @@ internal class ArticulatorAutoRegistrationService : IArticulatorAutoRegistration
         modelBuilderNativeService = _modelBuilderNativeService;
     }
 
+    public bool AutoRegistrationPossible(IJaw jaw)
+        => jaw.AllPartsOfType(configService.PartTypesToConsiderForAlignment).Any(tp => tp.Teeth.Count == 1 && tp.IsUpper.HasValue);
+
     public RegistrationResult? EstimateTransformationToArticulatorCoordinateSystem(IJaw jaw, Matrix4 transformationToArticulatorPlane, bool useMetaDataMatrixInsteadOfMatrixToWorld)
     {
         CPlane? regressionPlane = this.EstimatePlaneBetweenJaws(jaw);

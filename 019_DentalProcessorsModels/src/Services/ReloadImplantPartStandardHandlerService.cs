@@ -4,7 +4,6 @@ using DentalConfig.Services.UI;
 using DentalData;
 using DentalProcessors.Models.Interface.AbutmentMarkerMatching.Models;
 using DentalProcessors.Models.Interface.AbutmentMarkerMatching.Services;
-using DentalProcessors.Models.Interface.AbutmentMarkerMatching.WizardSteps;
 using DentalProcessors.Models.Interface.Services;
 using System.Runtime.CompilerServices;
 

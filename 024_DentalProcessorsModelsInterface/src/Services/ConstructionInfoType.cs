@@ -14,7 +14,7 @@ public enum ConstructionInfoType
     /// Construction information for a crown, bridge, implant abutment, or any other
     /// standard dental restoration.
     /// </summary>
-    ConstructionInfo = 0,
+    Construction = 0,
 
     /// <summary>
     /// Construction information for a model part.

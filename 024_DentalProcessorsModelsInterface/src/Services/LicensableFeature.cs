@@ -188,5 +188,11 @@ public enum LicensableFeature
     /// <summary>
     /// License module for ThimbleCrown.
     /// </summary>
-    ThimbleCrown = 45
+    ThimbleCrown = 45,
+    DenMotion = 46,
+    ImplantMatching_AbutmentMarkerProcessor = 47,
+    ModuleCADImplantClinic = 48,
+    ModuleCADImplantDevelopment = 49,
+    Ortho = 50,
+    SmileVidFeature = 51
 }

@@ -44,7 +44,7 @@ public class ImplantConfigFiltersFactoryService(IAbutmentMarkerMatchingConfigSer
     public FullTextFilterModel CreateFullTextFilter()
     {
         FullTextFilterModel filter = new();
-        filter.FilterPredicate = config => MatchesFullTextSearch(config, filter.SearchString);
+        filter.FilterPredicate = config => MatchesFullTextSearch(config, filter.AppliedSearchString);
         return filter;
     }
 

@@ -71,7 +71,7 @@ internal class BridgeSplitAxisService: IBridgeSplitAxisService
     /// Returns null if either tooth has no center. The position is the midpoint; the axis is null
     /// when either mesial axis is unusable.
     /// </summary>
-    public (Vec3 position, Vec3? axis)? CenterLocationAndAxisBetweenTeeth(Tooth tooth1, Tooth tooth2)
+    public (Vec3 center, Vec3? axis)? CenterLocationAndAxisBetweenTeeth(Tooth tooth1, Tooth tooth2)
     {
         if (tooth1.Center is not {} p1 || tooth2.Center is not {} p2)
         {
@@ -94,7 +94,7 @@ internal class BridgeSplitAxisService: IBridgeSplitAxisService
         return (cS, ab);
     }
 
-    public (Vec3 position, Vec3? axis)? CenterLocationAndAxisAtTooth(Tooth tooth)
+    public (Vec3 center, Vec3? axis)? CenterLocationAndAxisAtTooth(Tooth tooth)
     {
         if (tooth?.Center is not { } pI)
         {
@@ -113,7 +113,7 @@ internal class BridgeSplitAxisService: IBridgeSplitAxisService
     /// Uses the first tooth that has both a center and a usable axis. Otherwise it falls back to
     /// the first center found with a null axis, and gives null if no tooth has a center.
     /// </summary>
-    public (Vec3 position, Vec3? axis)? CenterLocationAndAxisAtAnyTooth(IEnumerable<Tooth> teeth)
+    public (Vec3 center, Vec3? axis)? CenterLocationAndAxisAtAnyTooth(IEnumerable<Tooth> teeth)
     {
         Vec3? lastP = null;
 
@@ -142,7 +142,7 @@ internal class BridgeSplitAxisService: IBridgeSplitAxisService
         return null;
     }
 
-    public (Vec3 position, Vec3? axis)? CenterLocationAndAxisOfPart(ToothPart part)
+    public (Vec3 center, Vec3? axis)? CenterLocationAndAxisOfPart(ToothPart part)
     {
         var c = part.Location;
         if (c.isNaN_Or_Infinity)

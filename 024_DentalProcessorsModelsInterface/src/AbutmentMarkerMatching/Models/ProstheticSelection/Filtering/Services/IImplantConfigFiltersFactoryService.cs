@@ -23,14 +23,14 @@ namespace DentalProcessors.Models.Interface.AbutmentMarkerMatching.Models.Prosth
     }
 
     /// <summary>
-    /// Implicit values follow declaration order: TiBase 0, DirectToImplant 1, StockAbutment 2,
-    /// PremilledBlank 3. Reordering changes these numbers.
+    /// Implicit values follow declaration order: AbutmentBlank 0, DirectToImplantBlank 1,
+    /// PrefabricatedAbutment 2, DirectToImplantBlankWithPremilledConnection 3. Reordering changes these numbers.
     /// </summary>
     public enum ProstheticComponentModelType
     {
-        TiBase,
-        DirectToImplant,
-        StockAbutment,
-        PremilledBlank
+        AbutmentBlank,
+        DirectToImplantBlank,
+        PrefabricatedAbutment,
+        DirectToImplantBlankWithPremilledConnection
     }
 }

@@ -1,0 +1,11 @@
+namespace DentalProcessors.Models.Interface.AbutmentMarkerMatching.Services;
+
+/// <summary>
+/// Part numbers of the library parts of implant configs, read once and cached.
+/// </summary>
+public interface IPartInfoService
+{
+    void RefreshCache(IEnumerable<ImplantConfig> configs, ToothPartTypeCollection partTypes);
+
+    IEnumerable<string> GetAllCachedPartNumbersFor(ImplantConfig config, ToothPartTypeCollection partTypes);
+}

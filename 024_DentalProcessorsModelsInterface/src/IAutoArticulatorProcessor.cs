@@ -1,0 +1,8 @@
+namespace DentalProcessors.Models.Interface;
+
+/// <summary>
+/// The articulator processor run in auto-articulator mode.
+/// </summary>
+public interface IAutoArticulatorProcessor : IArticulatorProcessor
+{
+}

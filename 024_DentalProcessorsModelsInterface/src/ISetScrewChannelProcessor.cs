@@ -1,0 +1,5 @@
+namespace DentalProcessors.Models.Interface;
+
+public interface ISetScrewChannelProcessor : IIProcessor
+{
+}

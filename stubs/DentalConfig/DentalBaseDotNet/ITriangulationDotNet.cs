@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalBaseDotNet.ITriangulationDotNet.
+namespace DentalBaseDotNet;
+
+public interface ITriangulationDotNet
+{
+}

@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalBaseDotNet.IUndoRedoControlInformationDotNet.
+namespace DentalBaseDotNet;
+
+public interface IUndoRedoControlInformationDotNet
+{
+}

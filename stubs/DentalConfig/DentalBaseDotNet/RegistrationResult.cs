@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalBaseDotNet.RegistrationResult.
+namespace DentalBaseDotNet;
+
+public class RegistrationResult
+{
+}

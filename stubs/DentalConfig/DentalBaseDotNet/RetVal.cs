@@ -1,0 +1,9 @@
+// Stand-in for the CAD host's DentalBaseDotNet.RetVal.
+namespace DentalBaseDotNet;
+
+public enum RetVal
+{
+    NOT_INITIALIZED,
+    OK,
+    UNKNOWN_ERROR,
+}

@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalBaseDotNet.ToothBow.
+namespace DentalBaseDotNet;
+
+public class ToothBow
+{
+}

@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalBaseDotNet.Viewer.
+namespace DentalBaseDotNet;
+
+public class Viewer
+{
+}

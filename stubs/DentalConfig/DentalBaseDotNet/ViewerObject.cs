@@ -1,0 +1,58 @@
+// Stand-in for the CAD host's DentalBaseDotNet.ViewerObject: a mesh object of a viewer with its key/value mesh meta data.
+// No geometry kernel: the mesh itself is not modelled, only its placement, display flags and meta data.
+namespace DentalBaseDotNet;
+
+public class ViewerObject : IDisposable
+{
+    private readonly Dictionary<string, object> meshData = new();
+
+    public ViewerObject() { }
+    public ViewerObject(object viewerOrScene) => Viewer = viewerOrScene as Viewer;
+
+    public Viewer Viewer { get; set; }
+    public ViewerObject ChildObjectParent { get; set; }
+    public Matrix4 MatrixToWorld { get; set; } = Matrix4.Identity;
+    public Matrix4 MatrixFromWorld { get => MatrixToWorld.Inverse(); set => MatrixToWorld = value.Inverse(); }
+    public double Opacity { get; set; } = 1;
+    public bool Visible { get; set; } = true;
+    public bool IsAddedToViewer { get; set; }
+    public bool IsDisposedViewerObject { get; private set; }
+    public bool SerializationDisabled { get; set; }
+    public int TriangleCount { get; set; }
+    public int VertexCount { get; set; }
+
+    public IEnumerable<string> GetMeshDataKeys() => meshData.Keys.ToList();
+    public void ClearMeshData(string key) => meshData.Remove(key);
+    public Dictionary<string, string> GetMeshDataAsStrings() => meshData.ToDictionary(p => p.Key, p => p.Value?.ToString());
+
+    private T? Get<T>(string key) where T : struct => meshData.TryGetValue(key, out var v) && v is T t ? t : null;
+
+    public int? GetMeshData_Int(string key) => Get<int>(key);
+    public void SetMeshData_Int(string key, int value) => meshData[key] = value;
+    public double? GetMeshData_Double(string key) => Get<double>(key);
+    public void SetMeshData_Double(string key, double value) => meshData[key] = value;
+    public string GetMeshData_String(string key) => meshData.TryGetValue(key, out var v) ? v as string : null;
+    public void SetMeshData_String(string key, string value) => meshData[key] = value;
+    public Matrix4? GetMeshData_Matrix4(string key) => Get<Matrix4>(key);
+    public void SetMeshData_Matrix4(string key, Matrix4 value) => meshData[key] = value;
+
+    /// <summary>With global true the stored point is given in world coordinates, else in object coordinates.</summary>
+    public Vec3? GetMeshData_Point(string key, bool global = false) => Get<Vec3>(key) is Vec3 p ? (global ? MatrixToWorld * p : p) : null;
+    public void SetMeshData_Point(string key, Vec3 value, bool global = false) => meshData[key] = global ? MatrixFromWorld * value : value;
+    public Vec3? GetMeshData_Direction(string key, bool global = false) => Get<Vec3>(key) is Vec3 d ? (global ? MatrixToWorld.MultDirMatrix(d) : d) : null;
+    public void SetMeshData_Direction(string key, Vec3 value, bool global = false, bool normalize = false)
+        => meshData[key] = (global ? MatrixFromWorld.MultDirMatrix(value) : value) is var d && normalize ? d.GetNormalized() : d;
+    public OBox3 GetMeshData_OBox3(string key) => meshData.TryGetValue(key, out var v) ? v as OBox3 : null;
+    public void SetMeshData_OBox3(string key, OBox3 value) => meshData[key] = value;
+
+    /// <summary>Copies the meta data of another object into this one.</summary>
+    public void SetMeshData_FromMesh(ViewerObject other, bool overwrite)
+    {
+        foreach (var p in other.meshData)
+            if (overwrite || !meshData.ContainsKey(p.Key)) meshData[p.Key] = p.Value;
+    }
+
+    public void Transform(Matrix4 matrix) => MatrixToWorld = matrix * MatrixToWorld;
+
+    public virtual void Dispose() => IsDisposedViewerObject = true;
+}

@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalConfig.AsyncAwaitHelperBase.
+namespace DentalConfig;
+
+public class AsyncAwaitHelperBase
+{
+}

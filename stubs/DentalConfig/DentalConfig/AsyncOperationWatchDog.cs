@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalConfig.AsyncOperationWatchDog.
+namespace DentalConfig;
+
+public class AsyncOperationWatchDog
+{
+}

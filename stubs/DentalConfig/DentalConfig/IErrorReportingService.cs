@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalConfig.IErrorReportingService.
+namespace DentalConfig;
+
+public interface IErrorReportingService
+{
+}

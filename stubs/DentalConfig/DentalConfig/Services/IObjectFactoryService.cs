@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalConfig.Services.IObjectFactoryService.
+namespace DentalConfig.Services;
+
+public interface IObjectFactoryService
+{
+}

@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalConfig.Services.IXmlSerializerService.
+namespace DentalConfig.Services;
+
+public interface IXmlSerializerService
+{
+}

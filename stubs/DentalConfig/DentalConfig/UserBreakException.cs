@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalConfig.UserBreakException.
+namespace DentalConfig;
+
+public class UserBreakException : Exception
+{
+}

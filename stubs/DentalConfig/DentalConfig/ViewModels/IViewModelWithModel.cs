@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalConfig.ViewModels.IViewModelWithModel.
+namespace DentalConfig.ViewModels;
+
+public interface IViewModelWithModel
+{
+}

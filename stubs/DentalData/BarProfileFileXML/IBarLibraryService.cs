@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's BarProfileFileXML.IBarLibraryService.
+namespace BarProfileFileXML;
+
+public interface IBarLibraryService
+{
+}

@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalData.ArtiRegisterSettings.
+namespace DentalData;
+
+public class ArtiRegisterSettings
+{
+}

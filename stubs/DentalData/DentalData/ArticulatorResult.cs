@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalData.ArticulatorResult.
+namespace DentalData;
+
+public class ArticulatorResult
+{
+}

@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalData.Config.IColorProviderCAD.
+namespace DentalData.Config;
+
+public interface IColorProviderCAD
+{
+}

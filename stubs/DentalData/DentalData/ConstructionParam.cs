@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalData.ConstructionParam.
+namespace DentalData;
+
+public enum ConstructionParam
+{
+    PartCantBeSplit,
+}

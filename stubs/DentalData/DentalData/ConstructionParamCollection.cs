@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalData.ConstructionParamCollection.
+namespace DentalData;
+
+public class ConstructionParamCollection : List<ConstructionParam>
+{
+}

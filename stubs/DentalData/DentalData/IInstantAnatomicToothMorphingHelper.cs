@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalData.IInstantAnatomicToothMorphingHelper.
+namespace DentalData;
+
+public interface IInstantAnatomicToothMorphingHelper
+{
+}

@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalData.ILoadToothModelService.
+namespace DentalData;
+
+public interface ILoadToothModelService
+{
+}

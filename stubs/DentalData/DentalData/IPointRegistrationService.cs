@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalData.IPointRegistrationService.
+namespace DentalData;
+
+public interface IPointRegistrationService
+{
+}

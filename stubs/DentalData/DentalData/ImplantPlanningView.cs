@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalData.ImplantPlanningView.
+namespace DentalData;
+
+public class ImplantPlanningView
+{
+}

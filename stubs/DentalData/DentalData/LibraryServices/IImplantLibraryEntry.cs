@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalData.LibraryServices.IImplantLibraryEntry.
+namespace DentalData.LibraryServices;
+
+public interface IImplantLibraryEntry
+{
+    string DisplayInformation { get; }
+}

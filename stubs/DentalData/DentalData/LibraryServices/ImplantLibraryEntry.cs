@@ -1,0 +1,11 @@
+// Stand-in for the CAD host's DentalData.LibraryServices.ImplantLibraryEntry.
+namespace DentalData.LibraryServices;
+
+public class ImplantLibraryEntry : IImplantLibraryEntry
+{
+    public string Keyword { get; set; }
+    public string Supplier { get; set; }
+    public string Version { get; set; }
+    public string DisplayInformation { get; set; }
+    public ImplantLibraryType LibraryType { get; set; }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalData.MinThicknessSpecialHandling.
+namespace DentalData;
+
+public enum MinThicknessSpecialHandling
+{
+    None,
+}

@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalData.ObjectPartInfo.
+namespace DentalData;
+
+public class ObjectPartInfo
+{
+}

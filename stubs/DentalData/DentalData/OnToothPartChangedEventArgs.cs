@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalData.OnToothPartChangedEventArgs.
+namespace DentalData;
+
+public class OnToothPartChangedEventArgs : EventArgs
+{
+}

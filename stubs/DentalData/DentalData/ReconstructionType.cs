@@ -1,0 +1,14 @@
+// Stand-in for the CAD host's DentalData.ReconstructionType.
+namespace DentalData;
+
+public enum ReconstructionType
+{
+    None,
+    Final,
+    Temporary,
+    Connector,
+    Denture,
+    Ovate,
+    PrimaryTooth,
+    RemainingDentition,
+}

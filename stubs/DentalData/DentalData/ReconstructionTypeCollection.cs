@@ -1,0 +1,11 @@
+// Stand-in for the CAD host's DentalData.ReconstructionTypeCollection with its named groups.
+namespace DentalData;
+
+public class ReconstructionTypeCollection : List<ReconstructionType>
+{
+    public ReconstructionTypeCollection(params ReconstructionType[] types) : base(types) { }
+
+    public static ReconstructionTypeCollection None => new(ReconstructionType.None);
+    public static ReconstructionTypeCollection Pontics => new(ReconstructionType.Ovate);
+    public static ReconstructionTypeCollection Waxups => new(ReconstructionType.Final, ReconstructionType.Temporary);
+}

@@ -1,0 +1,67 @@
+// Stand-in for the CAD host's DentalData.Tooth: one tooth of a jaw, its parts, axes and planning data.
+using DentalBaseDotNet;
+
+namespace DentalData;
+
+public class Tooth
+{
+    public int ToothNumber { get; set; }
+    public string ToothNumberForDisplay => ToothNumber.ToString();
+    public bool HasValidToothNumber => ToothNumber / 10 is >= 1 and <= 4 && ToothNumber % 10 is >= 1 and <= 8;
+    public int Quadrant => ToothNumber / 10;
+    public bool? IsLower => HasValidToothNumber ? Quadrant is 3 or 4 : null;
+    public bool IsMultidie { get; set; }
+    public Jaw Jaw { get; set; }
+    public List<ToothPart> Parts { get; } = new();
+    public Vec3? Center { get; set; }
+    public Vec3 AxisMesial { get; set; }
+    public Vec3 AxisOcclusal { get; set; }
+    public Vec3 AxisInsertion { get; set; }
+    public bool AxisInsertionDefined { get; set; }
+    public Tooth MesialNeighbor { get; set; }
+    public Tooth DistalNeighbor { get; set; }
+    public ImplantConfig ImplantConfig { get; set; }
+    public ImplantType ImplantType { get; set; }
+    public bool ImplantTypeHasAbutment { get; set; }
+    public ImplantType ImplantTypeForManualScrewChannelDefinition { get; set; }
+    public string ImplantLibraryRestrictionRegex { get; set; }
+    public string ImplantLibraryRestrictionRegexAbutment { get; set; }
+    public ReconstructionType ReconstructionType { get; set; }
+    public Dictionary<ConstructionParam, double> ConstructionParams { get; } = new();
+
+    public ToothPart this[ToothPartType type] => GetPartByType(type);
+
+    public void AddPart(ToothPart part)
+    {
+        Parts.Add(part);
+        if (!part.Teeth.Contains(this)) part.Teeth.Add(this);
+    }
+
+    public void RemovePart(ToothPart part)
+    {
+        Parts.Remove(part);
+        part.Teeth.Remove(this);
+    }
+
+    public void RemovePartByType(ToothPartType type) => GetAllPartsByType(new[] { type }).ToList().ForEach(RemovePart);
+    public ToothPart GetPartByType(ToothPartType type) => Parts.FirstOrDefault(p => p.PartType == type);
+    public List<ToothPart> GetAllPartsByType(IEnumerable<ToothPartType> types) => Parts.Where(p => types.Contains(p.PartType)).ToList();
+    public List<ToothPart> GetPartsOfTypes(IEnumerable<ToothPartType> types) => GetAllPartsByType(types);
+    public List<ToothPart> GetAllPartsByTypeOrderedByTypeList(IEnumerable<ToothPartType> types)
+        => types.SelectMany(t => Parts.Where(p => p.PartType == t)).ToList();
+
+    public double GetConstructionParam(ConstructionParam param, bool useDefault) => ConstructionParams.TryGetValue(param, out var v) ? v : 0;
+
+    /// <summary>The insertion axis, and the part it was taken from (none: the tooth's own axis).</summary>
+    public Vec3 GetInsertionDirection(out ToothPart partWithAxis, bool useDefault)
+    {
+        partWithAxis = null;
+        return AxisInsertionDefined || !useDefault ? AxisInsertion : AxisOcclusal;
+    }
+
+    public Vec3 GetPrimaryInsertionDirection(out ToothPart singlePart) => GetInsertionDirection(out singlePart, true);
+
+    /// <summary>The common insertion axis of the teeth of a bridge: the normalized sum of their axes.</summary>
+    public static Vec3 AxisInsertionForBridge(IEnumerable<Tooth> teeth)
+        => teeth.Select(t => t.GetInsertionDirection(out _, true)).Aggregate(Vec3.Zero, (a, b) => a + b).GetNormalized();
+}

@@ -1,0 +1,28 @@
+// Stand-in for the CAD host's DentalData.ToothPartTypeCollection, a set of part types with the host's named groups.
+namespace DentalData;
+
+public class ToothPartTypeCollection : List<ToothPartType>
+{
+    public ToothPartTypeCollection() { }
+    public ToothPartTypeCollection(params ToothPartType[] types) : base(types) { }
+    public ToothPartTypeCollection(IEnumerable<ToothPartType> types) : base(types) { }
+
+    public static ToothPartTypeCollection All => new(Enum.GetValues<ToothPartType>());
+    public static ToothPartTypeCollection ScanData => new(ToothPartType.ScanData, ToothPartType.JawScan);
+    public static ToothPartTypeCollection ScanDataOfJaw => new(ToothPartType.JawScan, ToothPartType.ScanData);
+    public static ToothPartTypeCollection AbutmentSupports => new(ToothPartType.ABUTMENTSUPPORT, ToothPartType.ImplantAbutmentSupport);
+    public static ToothPartTypeCollection ImplantPartsToLoadFromLibrary => new(ToothPartType.ImplantAbutment, ToothPartType.ImplantAbutment2ndPart, ToothPartType.ImplantAbutmentBlank, ToothPartType.ImplantAbutmentBlank2ndPart, ToothPartType.ImplantScanAbutment, ToothPartType.ImplantRotationalLock, ToothPartType.AbutmentAnalogModel, ToothPartType.ConnectionCylinder, ToothPartType.ConnectionCylinder2ndPart);
+    public static ToothPartTypeCollection SplitDentureInputPartsForCurve => new(ToothPartType.Waxup, ToothPartType.WaxupBase, ToothPartType.WaxupMerged, ToothPartType.WaxupBaseMerged);
+    public static ToothPartTypeCollection Reconstructions => new(ToothPartType.Waxup, ToothPartType.WaxupMerged, ToothPartType.WaxupBase, ToothPartType.WaxupBaseMerged);
+    public static ToothPartTypeCollection Preparations => new(ToothPartType.Support, ToothPartType.ABUTMENTSUPPORT);
+    public static ToothPartTypeCollection Bottoms => new(ToothPartType.WaxupBottom, ToothPartType.AbutmentBottom);
+    public static ToothPartTypeCollection MergedParts => new(ToothPartType.WaxupMerged, ToothPartType.WaxupBaseMerged, ToothPartType.USER_MERGE);
+    public static ToothPartTypeCollection MoveableObjects => new(ToothPartType.ImportedModel, ToothPartType.ToothLibraryModel);
+    public static ToothPartTypeCollection ModelBuilderHelperParts => new(ToothPartType.WaxKey);
+    public static ToothPartTypeCollection ImportedMarginsOfAllTypes => new(ToothPartType.MarginLineAndPointsImportedOrthoAnalyzerAll, ToothPartType.MarginLineAndPointsImportedOrthoAnalyzerLower, ToothPartType.MarginLineAndPointsImportedOrthoAnalyzerUpper, ToothPartType.MarginLineAndPointsImportedOrthoAnalyzerOfTooth);
+    public static ToothPartTypeCollection ExcludedFromUndoRedo => new(ToothPartType.Image2D, ToothPartType.SmileDesignPhoto);
+    public static ToothPartTypeCollection SmileDesignHelperRelatedParts => new(ToothPartType.SmileDesignPhoto, ToothPartType.Image2D);
+    public static ToothPartTypeCollection SegmentedToothPartTypesIncludingOrthoPlannedTooth => new(ToothPartType.Tooth, ToothPartType.OrthoplanTooth);
+    public static ToothPartTypeCollection PartsCreatedFromLibraryModelWithoutReduced => new(ToothPartType.ToothLibraryModel);
+    public static ToothPartTypeCollection PartTypesToConsiderForArticulatorAutoAlignment => new(ToothPartType.Tooth, ToothPartType.ToothLibraryModel, ToothPartType.Waxup);
+}

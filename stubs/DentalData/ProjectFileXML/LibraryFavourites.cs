@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's ProjectFileXML.LibraryFavourites.
+namespace ProjectFileXML;
+
+public class LibraryFavourites
+{
+}

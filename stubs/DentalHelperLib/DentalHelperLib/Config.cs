@@ -1,0 +1,11 @@
+// Stand-in for the CAD host's DentalHelperLib.Config: the CAD program's settings and colours.
+using DentalConfig;
+using DentalData;
+
+namespace DentalHelperLib;
+
+public class Config : ConfigBase
+{
+    public static ApplicationSettingsProviderCAD ApplicationSettings { get; set; } = new();
+    public static ColorParams ColorParams { get; set; } = new();
+}

@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalHelperLib.ToothProcessorException.
+namespace DentalHelperLib;
+
+public class ToothProcessorException : Exception
+{
+}

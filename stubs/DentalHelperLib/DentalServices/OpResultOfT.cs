@@ -1,0 +1,4 @@
+// Stand-in for the CAD host's DentalServices.OpResult<T>.
+namespace DentalServices;
+
+public record OpResult<T>(bool Success, T Value, string Error);

@@ -1,0 +1,165 @@
+// Stand-in for the CAD host's DentalHelperLib.IProcessor, the base class of every processor.
+using System.Windows.Threading;
+using DentalBaseDotNet;
+using DentalConfig;
+using DentalData;
+using DentalProcessors.Models.Interface;
+
+namespace DentalHelperLib;
+
+public abstract class IProcessor : IIProcessor
+{
+    public virtual Jaw GetJaw() { return default; }
+    public virtual Scene GetScene() { return default; }
+    public virtual void SetScene(Scene scene) { }
+    public virtual ToothPartTypeCollection GetModifiedParts() { return default; }
+    public virtual ToothPartTypeCollection GetInputParts() { return default; }
+    public virtual ToothPart GetPartForInput(Tooth t) { return default; }
+    public virtual ImplantTypeCollection GetRequiredImplantTypes() { return default; }
+    public virtual ToothPartTypeCollection GetRequiredParts() { return default; }
+    public virtual ReconstructionTypeCollection GetRequiredReconstructionType() { return default; }
+    public virtual ReconstructionTypeCollection GetRequiredReconstructionType(Tooth t) { return default; }
+    public virtual ImplantTypeCollection GetForbiddenImplantTypes() { return default; }
+    public virtual ToothPartTypeCollection GetForbiddenParts() { return default; }
+    public virtual bool IsCompatibleWithSmileDesignOpen { get; set; }
+    public virtual bool? DicomDataIsInputPart { get; set; }
+    public virtual bool IsAvailableInImplantPlanning { get; set; }
+    public virtual bool IsAvailableInSurgicalGuideStandaloneMode { get; set; }
+    public virtual List<Tooth> ApplicableTeeth { get; set; }
+    public virtual List<Tooth> ApplicableTeethLower { get; set; }
+    public virtual List<Tooth> ApplicableTeethUpper { get; set; }
+    public virtual IEnumerable<Tooth> ApplicableTeethSortedAlongJaw { get; set; }
+    public virtual IEnumerable<Tooth> TeethSortedAlongJaw { get; set; }
+    public virtual bool? ApplicapleTeethAreLowerOrUpper { get; set; }
+    public virtual bool? CalculateApplicableTeethForWizard { get; set; }
+    public virtual void SetCalculateApplicableTeethForWizardForceEnabled() { }
+    public virtual void SetCalculateApplicableTeethForWizardForce(bool value) { }
+    public virtual bool DisableApplicableTeethCaching { get; set; }
+    public virtual int HighPriority { get; set; }
+    public virtual bool? UseHighPriorityIfNoModifiedPartIsNotPresent(Tooth t) { return default; }
+    public virtual List<Tooth> Teeth { get; set; }
+    public event EventHandler<Tooth> PossiblyApplicableToothAdded;
+    public virtual List<Tooth> AddPossiblyApplicableTooth(List<ToothPart> forTheseParts) { return default; }
+    public virtual bool AddPossiblyApplicableTooth(Tooth t) { return default; }
+    public virtual List<Tooth> AddPossiblyApplicableTooth(ToothPart forAllTeethOfThisPart) { return default; }
+    public virtual List<Tooth> AddPossiblyApplicableToothForInputParts(bool onlyFirstPartForEachTooth) { return default; }
+    public virtual List<Tooth> AddPossiblyApplicableToothForModifiedParts(bool onlyFirstPartForEachTooth) { return default; }
+    public virtual void ApplicableTeethFlushCache() { }
+    public virtual bool IsToothInApplicableToothCache(Tooth t) { return default; }
+    public virtual List<Tooth> ApplicableTeethLowerOrUpper(bool? getLowerOnly) { return default; }
+    public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth, ref int priority) { return default; }
+    public virtual bool? IsApplicableTooth(Tooth t, List<Tooth> tryTeeth, ref int toothPriority) { return default; }
+    public virtual ReconstructionTypeCollection GetForbiddenReconstructionType() { return default; }
+    public virtual ToothPartTypeCollection GetModifiedPartsIndirectly() { return default; }
+    public virtual ToothPart GetPartToModify(Tooth t) { return default; }
+    public virtual bool? TreatmentPlanOptionInteractiveSessionShallFilterOnToothPart(Tooth t, ToothPart tp, bool isInputPart) { return default; }
+    public virtual List<ToothPart> GetAllPartsToModify(bool getOnlyFirstPartOfTooth) { return default; }
+    public virtual List<ToothPart> GetAllPartsForInput(bool getOnlyFirstPartOfTooth) { return default; }
+    public virtual List<ToothPart> GetAllPartsForInput(Tooth t, bool getOnlyFirstPartOfTooth) { return default; }
+    public virtual List<ToothPart> GetAllPartsToModify(Tooth t, bool getOnlyFirstPartOfTooth) { return default; }
+    public virtual List<ToothPart> GetAllPartsToModifyIncludingGetModifiedPartsIndirectly() { return default; }
+    public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth) { return default; }
+    public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth, ObjectPartInfo startLocationInfo) { return default; }
+    public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth, ObjectPartInfo startLocationInfo, ref int priority) { return default; }
+    public virtual bool? IsAdvancedApplicableForCurrentStartLocationInfo(List<Tooth> tryTeeth) { return default; }
+    public virtual double? GetCommonParameterForApplicableTeeth(ConstructionParam param) { return default; }
+    public virtual double? GetCombinedParameterForApplicableTeeth(ConstructionParam param) { return default; }
+    public virtual double? GetCombinedParameterForApplicableTeeth(ConstructionParam param, bool assumeDefaultValueForEachToothWhereParamIsNotDefinedInDentalProject) { return default; }
+    public virtual double GetCombinedParameterForTeethOrDefaultValue(ConstructionParam param) { return default; }
+    public virtual double GetConstructionParam(Tooth t, ConstructionParam param) { return default; }
+    public virtual double? GetConstructionParamIfSet(Tooth t, ConstructionParam param) { return default; }
+    public virtual double GetConstructionParamMaximum(Tooth t, ConstructionParam param) { return default; }
+    public virtual double GetConstructionParamMinimum(Tooth t, ConstructionParam param) { return default; }
+    public virtual void SetCommonParameterForApplicableTeeth(ConstructionParam param, double value) { }
+    public virtual void SetCommonParameterForApplicableTeeth(ConstructionParam param, double? value) { }
+    public virtual void SetCommonParameterForTeeth(List<Tooth> applicableTeeth, ConstructionParam param, double value) { }
+    public virtual void SetCommonParameterForTeeth(List<Tooth> applicableTeeth, ConstructionParam param, double? value) { }
+    public virtual void SetCommonParameterMaximumForTeeth(List<Tooth> applicableTeeth, ConstructionParam param, double value) { }
+    public virtual void SetCommonParameterMinimumForTeeth(List<Tooth> applicableTeeth, ConstructionParam param, double value) { }
+    public virtual void SetConstructionParam(Tooth t, ConstructionParam param, double? v) { }
+    public virtual void SetConstructionParamFromFirstToothToOtherTeethAccordingToGetPartForInput(ConstructionParamCollection paramOrParams) { }
+    public virtual void SetParameterForTooth(Tooth t, ConstructionParam param, double value) { }
+    public virtual void SetParameterForTooth(Tooth t, ConstructionParam param, double? value) { }
+    public virtual ConstructionParamCollection GetModifiedConstructionParameters() { return default; }
+    public virtual double? GetParameterForTooth(Tooth t, ConstructionParam param) { return default; }
+    public virtual ConstructionParam DerivedProcessorConstructionParamName(ConstructionParam param) { return default; }
+    public virtual void DerivedProcessorGenerateMissingConstructionParams(List<Tooth>? teeth = null) { }
+    public virtual IReadOnlyDictionary<ConstructionParam, ConstructionParam> DerivedProcessorConstructionParamDictionary { get; set; }
+    public virtual void UndoActionStoreExtraProcessorsAppliedOfPartsInTeethThatAreNotModifiedParts() { }
+    public virtual void UndoAction() { }
+    public virtual void UndoAction(Tooth t) { }
+    public virtual void UndoAction(Tooth t, ToothPart part) { }
+    public virtual void UndoAction(Tooth t, ToothPartTypeCollection partTypes) { }
+    public virtual void UndoAction(ToothPart part) { }
+    public virtual void UndoAction(ToothPartTypeCollection partTypes) { }
+    public virtual void UndoActionStoreBackup(bool overWriteExistingBackup) { }
+    public virtual void UndoActionStoreBackup(Tooth tooth, bool overWriteExistingBackup) { }
+    public virtual bool UndoActionStoreBackupForAdditionalPartInExistingToothBackup(Tooth tooth, ToothPart tp, bool overWriteExistingBackupOfrPart) { return default; }
+    public virtual List<ToothPart> BackupFindNewOrChangedPartsSinceProcessor(List<ToothPart> parts) { return default; }
+    public virtual void BackupSelectedPrinterPreset() { }
+    public virtual void RestoreSelectedPrinterPreset() { }
+    public virtual void Backup_TrimAllAfterUndoAction(ToothPart part) { }
+    public virtual bool? WouldReattachExistingProcessorCallUndoAction() { return default; }
+    public virtual void PrepareAction() { }
+    public virtual void FinalizeAction() { }
+    public virtual void UpdateAction() { }
+    public virtual void UpdateActionForTeeth(List<Tooth> teeth) { }
+    public virtual void UpdateActionForTooth(Tooth t) { }
+    public virtual void LaunchFinalizeActionForTooth(object o) { }
+    public virtual void LaunchPrepareActionForTooth(object o) { }
+    public virtual void LaunchUpdateActionForTooth(object o) { }
+    public virtual void MarkProcessorUsed() { }
+    public virtual void PrepareActionForTeeth() { }
+    public virtual void PrepareActionForTooth() { }
+    public virtual void PrepareActionForTooth(Tooth t) { }
+    public virtual void FinalizeActionForTeeth(List<Tooth> teeth) { }
+    public virtual void FinalizeActionForTooth(Tooth t) { }
+    public virtual bool TryRunFinalizeActionAvoidWindowsHangDetection() { return default; }
+    public virtual bool TryRunPrepareActionAvoidWindowsHangDetection() { return default; }
+    public virtual bool TryRunUpdateActionAvoidWindowsHangDetection() { return default; }
+    public virtual void RestoreAsyncSettingsNow() { }
+    public virtual void AsyncAwaitDestroyRenderCopyAndDisappearLockForPart(ToothPart part) { }
+    public virtual void AsyncAwaitUpdateExistingRenderCopies() { }
+    public virtual void AsyncAwaitUpdateExistingRenderCopy(ToothPart part) { }
+    public virtual AsyncOperationWatchDog WatchDogOfAsyncAwaitHelperThatIsResponsibleForCurrentProcessorRun { get; set; }
+    public virtual string FinalizingText { get; set; }
+    public virtual ToothProcessorException ProcessorException { get; set; }
+    public virtual void ProcessorExceptionReset() { }
+    public virtual bool SetJawNeedSaveSceneFlagAfterAccept { get; set; }
+    public virtual bool InteractivityRequired { get; set; }
+    public virtual string ControlTypeName { get; set; }
+    public virtual short DongleModuleID { get; set; }
+    public virtual bool JawMovementAllowed { get; set; }
+    public virtual bool AddingPartsByOtherBackgroundComponentsIsAllowed { get; set; }
+    public virtual bool ModifiesOnlyOnePart { get; set; }
+    public virtual int NumberOfMaximumThreadsIgnoringCPUCount { get; set; }
+    public virtual bool MultithreadAction { get; set; }
+    public virtual bool NeedsToBeSecretlyAddedToWizard { get; set; }
+    public virtual bool SetJawNeedSaveSceneFlagAfterReject { get; set; }
+    public virtual bool IsTemporaryProcessorSoDontStoreBackupsAtAll { get; set; }
+    public virtual Dispatcher Dispatcher { get; set; }
+    public virtual bool IsActiveProcessor { get; set; }
+    public virtual bool IsLastSceneOpenedWizardProcessor { get; set; }
+    public virtual bool ProcessorMustRunInWizard { get; set; }
+    public virtual ToothPartType? StartInfoLocationPartType { get; set; }
+    public virtual ToothPart StartInfoLocationToothPart { get; set; }
+    public virtual ObjectPartInfo StartLocationInfo { get; set; }
+    public virtual string ProcessorName { get; set; }
+    public virtual string ProcessorNameWithoutNamespace { get; set; }
+    public virtual bool WasDisposed { get; set; }
+    public virtual bool MaySkipOnWizardBackDueToSecretlyAddedWizardStep { get; set; }
+    public virtual bool WasSecretlyAddedToWizardHistory { get; set; }
+    public virtual bool WasRepeatedInWizard { get; set; }
+    public virtual bool WizardBackAllowedEvenWithoutApplicableTeeth { get; set; }
+    public virtual void DiscardInvalidTrianglesAndVerticesFromMeshStructureAndAddErrorLog() { }
+    public virtual void EnqueueToothPartMeshModifiedEvent(ToothPart tp, OnToothPartChangedEventArgs args) { }
+    public virtual void ToothPartMeshModifiedEventsCleanup(bool raiseEvents) { }
+    public virtual void InitMeshAcceleratorsForModifiedParts() { }
+    public virtual void InitMeshAcceleratorsForModifiedParts(bool includePartsInGetModifiedPartsIndirectly) { }
+    public virtual void Dispose() { }
+    public virtual void DisposeOfProcessorShallDisposeThisPartWhenItsNotAddedToViewerOrToothAndNotInAnyBackup(ToothPart tp) { }
+    public virtual bool? DongleModuleCheckDirect(HashSet<int> activatedModules) { return default; }
+    public virtual bool? GetAutoAcceptOnWizardClose() { return default; }
+    public virtual void GetFavoredDisfavoredNextProcessors(out Type favoredProcessor, out Type disfavoredProcessor, List<IIProcessor> lastProcessors) { favoredProcessor = default; disfavoredProcessor = default; }
+    public virtual bool ReferenceEqualsPartToModifyAny(ToothPart tp) { return default; }
+    public virtual bool ReferenceEqualsPartToModifyFirstOfTooth(ToothPart tp) { return default; }}
