@@ -1,7 +1,6 @@
 namespace DentalProcessors.Models.Articulator;
 
 using DentalBaseDotNet;
-using DentalBaseDotNet.Serialization.Model;
 using DentalConfig;
 using DentalConfig.MathUtils;
 using DentalProcessors.Models.Articulator;

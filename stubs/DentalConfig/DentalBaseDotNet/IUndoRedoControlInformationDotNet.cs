@@ -3,4 +3,6 @@ namespace DentalBaseDotNet;
 
 public interface IUndoRedoControlInformationDotNet
 {
+    void AddPart(ViewerObject part);
+    void RemovePart(ViewerObject part);
 }

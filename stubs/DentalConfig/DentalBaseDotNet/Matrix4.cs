@@ -8,6 +8,9 @@ public struct Matrix4 : IEquatable<Matrix4>
 
     public double this[int row, int col] { get => M[row * 4 + col]; set => M[row * 4 + col] = value; }
 
+    /// <summary>A matrix from its 16 values, row by row.</summary>
+    public Matrix4(params double[] rowMajor) => m = (double[])rowMajor.Clone();
+
     public static Matrix4 Zero => new() { m = new double[16] };
     public static Matrix4 Identity
     {
@@ -41,6 +44,8 @@ public struct Matrix4 : IEquatable<Matrix4>
     public static Matrix4 Rotation(Vec3 axis, double angle) => Rotation(axis, angle, Vec3.Zero);
 
     /// <summary>Maps world coordinates to the frame with the given origin and axes.</summary>
+    public static Matrix4 TransformationToCoordinateSystem(Vec3 axisX, Vec3 axisY, Vec3 axisZ) => TransformationToCoordinateSystem(Vec3.Zero, axisX, axisY, axisZ);
+
     public static Matrix4 TransformationToCoordinateSystem(Vec3 origin, Vec3 axisX, Vec3 axisY, Vec3 axisZ)
         => TransformationFromCoordinateSystem(origin, axisX, axisY, axisZ).Inverse();
 
@@ -90,9 +95,41 @@ public struct Matrix4 : IEquatable<Matrix4>
         return r;
     }
 
+    /// <summary>The determinant of the 3x3 rotation/scale part.</summary>
+    public double Det3 => this[0, 0] * (this[1, 1] * this[2, 2] - this[1, 2] * this[2, 1]) - this[0, 1] * (this[1, 0] * this[2, 2] - this[1, 2] * this[2, 0]) + this[0, 2] * (this[1, 0] * this[2, 1] - this[1, 1] * this[2, 0]);
+
+    /// <summary>This matrix without its translation.</summary>
+    public Matrix4 GetDirMatrix()
+    {
+        var r = this;
+        r.m = (double[])M.Clone();
+        r[0, 3] = r[1, 3] = r[2, 3] = 0;
+        return r;
+    }
+
+    /// <summary>The matrix with its 3x3 part made orthonormal (Gram-Schmidt on the columns).</summary>
+    public Matrix4 GetNearestOrthogonalMatrix3(bool keepTranslation = true)
+    {
+        var x = new Vec3(this[0, 0], this[1, 0], this[2, 0]).GetNormalized();
+        var y = new Vec3(this[0, 1], this[1, 1], this[2, 1]).GetOrthogonalized(x).GetNormalized();
+        return TransformationFromCoordinateSystem(keepTranslation ? new Vec3(this[0, 3], this[1, 3], this[2, 3]) : Vec3.Zero, x, y, x.Cross(y));
+    }
+
+    /// <summary>The rotation that turns direction 'from' into 'to'; opposite directions turn about the preferred axis.</summary>
+    public static Matrix4 RotationWithPreferredAxis(Vec3 from, Vec3 to, Vec3 preferredAxis)
+    {
+        var f = from.GetNormalized();
+        var t = to.GetNormalized();
+        double angle = Math.Acos(Math.Clamp(f.Dot(t), -1, 1));
+        if (angle < 1e-12) return Identity;
+        var axis = f.Cross(t);
+        return Rotation(axis.Length < 1e-12 ? preferredAxis : axis, angle);
+    }
+
     public bool isNaN => M.Any(double.IsNaN);
     public bool isInfinity => M.Any(double.IsInfinity);
     public bool isNaN_Or_Infinity => isNaN || isInfinity;
+    public bool isIdentity => isAlmostEqual(Identity, 0);
     public bool isZero => M.All(v => v == 0);
     public bool isAlmostEqual(Matrix4 o, double epsilon = 1e-9) => M.Zip(o.M, (a, b) => Math.Abs(a - b) <= epsilon).All(ok => ok);
     public bool isAlmostEqual_SinglePrecision(Matrix4 o) => isAlmostEqual(o, 1e-5);

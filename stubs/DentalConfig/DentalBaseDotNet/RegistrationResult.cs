@@ -3,4 +3,6 @@ namespace DentalBaseDotNet;
 
 public class RegistrationResult
 {
+    public Matrix4 Matrix { get; set; } = Matrix4.Identity;
+    public double Distance { get; set; }
 }

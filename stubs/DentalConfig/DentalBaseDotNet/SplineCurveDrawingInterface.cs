@@ -1,6 +1,55 @@
-// Stand-in for the CAD host's DentalBaseDotNet.SplineCurveDrawingInterface.
+// Stand-in for the CAD host's DentalBaseDotNet.SplineCurveDrawingInterface: a spline the user draws by control points
+// (no drawing here; control points are kept and stored to mesh meta data).
 namespace DentalBaseDotNet;
 
-public class SplineCurveDrawingInterface
+public class SplineCurveDrawingInterface : ViewerObject
 {
+    public SplineCurveDrawingInterface(object scene, bool closed, bool active, int curveType)
+    {
+        ClosedSpline = closed;
+        IsActive = active;
+        CurveType = curveType;
+    }
+
+    public int CurveType { get; }
+    public List<Vec3> ControlPoints { get; } = new();
+    public int ControlPointCount => ControlPoints.Count;
+    public bool ClosedSpline { get; set; }
+    public bool IsActive { get; set; }
+    public bool HideControlPoints { get; set; }
+    public bool IgnoreMouseEventsOnHiddenControlPoints { get; set; }
+    public double ControlPointRadius { get; set; }
+    public double ControlPointRadiusNearMouse { get; set; }
+    public System.Windows.Media.Color ColorOfLine { get; set; }
+    public System.Windows.Media.Color ColorOfErrors { get; set; }
+    public System.Windows.Media.Color ColorOfControlPoints { get; set; }
+    public List<ViewerObject> ClickTargetObjects { get; private set; } = new();
+
+    public void SetCurrentClickTargetObjects(List<ViewerObject> objects) => ClickTargetObjects = objects;
+    public void RecomputeRenderPoints() { }
+
+    /// <summary>The length of the curve through its control points (closing segment included when closed).</summary>
+    public double GetRenderPointArcLength()
+    {
+        double length = 0;
+        for (int i = 1; i < ControlPoints.Count; i++) length += ControlPoints[i].distanceTo(ControlPoints[i - 1]);
+        if (ClosedSpline && ControlPoints.Count > 2) length += ControlPoints[^1].distanceTo(ControlPoints[0]);
+        return length;
+    }
+
+    public void StoreSplineCurveToMeshMetaData(ViewerObject target, string key)
+    {
+        target.SetMeshData_Int(key + "_Count", ControlPoints.Count);
+        target.SetMeshData_Int(key + "_Closed", ClosedSpline ? 1 : 0);
+        for (int i = 0; i < ControlPoints.Count; i++) target.SetMeshData_Point($"{key}_{i}", ControlPoints[i]);
+    }
+
+    /// <summary>The curve stored under the key, or null when there is none.</summary>
+    public static SplineCurveDrawingInterface RestoreSplineCurveFromMeshMetaData(ViewerObject source, string key, bool active)
+    {
+        if (source.GetMeshData_Int(key + "_Count") is not int count) return null;
+        var curve = new SplineCurveDrawingInterface(null, source.GetMeshData_Int(key + "_Closed") == 1, active, 0);
+        for (int i = 0; i < count; i++) curve.ControlPoints.Add(source.GetMeshData_Point($"{key}_{i}") ?? Vec3.NaN);
+        return curve;
+    }
 }

@@ -23,6 +23,8 @@ public struct Vec3 : IEquatable<Vec3>
     public Vec3 Cross(Vec3 o) => new(y * o.z - z * o.y, z * o.x - x * o.z, x * o.y - y * o.x);
     public double distanceTo(Vec3 o) => (this - o).Length;
     public Vec3 GetNormalized() => this / Length;
+    public void Normalize() => this = GetNormalized();
+    public double this[int i] => i switch { 0 => x, 1 => y, _ => z };
     /// <summary>This vector without its part along the given direction.</summary>
     public Vec3 GetOrthogonalized(Vec3 direction)
     {

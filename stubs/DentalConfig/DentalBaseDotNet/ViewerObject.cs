@@ -21,14 +21,15 @@ public class ViewerObject : IDisposable
     public int TriangleCount { get; set; }
     public int VertexCount { get; set; }
 
-    public IEnumerable<string> GetMeshDataKeys() => meshData.Keys.ToList();
+    public List<string> GetMeshDataKeys() => meshData.Keys.ToList();
     public void ClearMeshData(string key) => meshData.Remove(key);
     public Dictionary<string, string> GetMeshDataAsStrings() => meshData.ToDictionary(p => p.Key, p => p.Value?.ToString());
 
     private T? Get<T>(string key) where T : struct => meshData.TryGetValue(key, out var v) && v is T t ? t : null;
 
     public int? GetMeshData_Int(string key) => Get<int>(key);
-    public void SetMeshData_Int(string key, int value) => meshData[key] = value;
+    /// <summary>Stores the value; null removes the key.</summary>
+    public void SetMeshData_Int(string key, int? value) { if (value is int v) meshData[key] = v; else meshData.Remove(key); }
     public double? GetMeshData_Double(string key) => Get<double>(key);
     public void SetMeshData_Double(string key, double value) => meshData[key] = value;
     public string GetMeshData_String(string key) => meshData.TryGetValue(key, out var v) ? v as string : null;
@@ -50,6 +51,27 @@ public class ViewerObject : IDisposable
     {
         foreach (var p in other.meshData)
             if (overwrite || !meshData.ContainsKey(p.Key)) meshData[p.Key] = p.Value;
+    }
+
+    public bool Lighting { get; set; }
+    public int NumberOfMillisecondsUntilObjectIsRemovedFromViewer { get; set; }
+    /// <summary>The object's bounding box in world coordinates (no mesh is modelled, so it is set by whoever builds the object).</summary>
+    public OBox3 BoundingBox { get; set; } = OBox3.EmptyBox;
+    public Dictionary<int, bool> Textures { get; } = new();
+    public List<DateTime> BackupSteps { get; } = new();
+
+    public OBox3 GetBoundingBoxO_XY(Vec3 axisZ) => BoundingBox;
+    public OBox3 GetBoundingBoxO_XY(Vec3 axisZ, Vec3 axisX) => BoundingBox;
+    public void CopyMeshFrom(ViewerObject other) { TriangleCount = other.TriangleCount; VertexCount = other.VertexCount; BoundingBox = other.BoundingBox; }
+    public void CopyIntoMesh(ViewerObject other, bool global, FeatureLabel from, FeatureLabel to) { TriangleCount += other.TriangleCount; VertexCount += other.VertexCount; }
+    public void Refresh(bool geometry, bool normals, bool colors, bool redraw) { }
+    public void SetTexture(int index, bool enabled) => Textures[index] = enabled;
+    public void Backup_StoreData(bool force) => BackupSteps.Add(DateTime.Now);
+    public long Backup_GetTimeOfCurrentStep() => BackupSteps.Count == 0 ? 0 : new DateTimeOffset(BackupSteps[^1]).ToUnixTimeMilliseconds();
+    public static void VisualizeDistancesWithFalseColorsInTexture(ViewerObject a, ViewerObject b, int textureIndex, double maximumDistance)
+    {
+        a.SetTexture(textureIndex, true);
+        b.SetTexture(textureIndex, true);
     }
 
     public void Transform(Matrix4 matrix) => MatrixToWorld = matrix * MatrixToWorld;

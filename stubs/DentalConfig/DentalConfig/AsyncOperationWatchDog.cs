@@ -1,6 +1,7 @@
-// Stand-in for the CAD host's DentalConfig.AsyncOperationWatchDog.
+// Stand-in for the CAD host's DentalConfig.AsyncOperationWatchDog, the cancel flag of a running operation.
 namespace DentalConfig;
 
 public class AsyncOperationWatchDog
 {
+    public bool CancellationPending { get; set; }
 }

@@ -3,4 +3,7 @@ namespace DentalConfig;
 
 public interface IErrorReportingService
 {
+    void HandleException(Exception exception, bool silent = false);
+    void AddSessionEvent(string text);
+    string GetMetaData(string key);
 }

@@ -3,4 +3,5 @@ namespace BarProfileFileXML;
 
 public interface IBarLibraryService
 {
+    BarLibraryEntry GetAttachmentInfos(string fileName, bool loadMesh);
 }

@@ -3,5 +3,93 @@ namespace DentalData
 {
     public class ApplicationSettingsProviderCAD
     {
+        public bool AbutmentMarkerProcessorUseNewProcessor { get; set; }
+        public bool AbutmentMarkerProcessor_AllowConnectionSelection { get; set; }
+        public bool AbutmentMatchingAllowWithExistingBottom { get; set; }
+        public bool AbutmentMatchingAllowedWithExistingPlanningImplant { get; set; }
+        public bool AbutmentMatchingAlsoVerifyAsymmetricAxisWhenReusingSupportTransformation { get; set; }
+        public bool AbutmentMatchingAlwaysShowDistances { get; set; }
+        public bool AbutmentMatchingCheckForCompatibleLabAnalog { get; set; }
+        public string AbutmentMatchingDownloadURL { get; set; }
+        public bool AbutmentMatchingEnablePartAngulationFilter { get; set; }
+        public bool AbutmentMatchingIgnoreLibraryRestrictionRegexFromDentalProject { get; set; }
+        public string AbutmentMatchingLibraryKeywordRegexForPremillVisualizerWithoutConnectionGeometry { get; set; }
+        public bool AbutmentMatchingLibraryRestrictionRegexFilterCanBeDisabled { get; set; }
+        public double AbutmentMatchingMarkerOpacityDuringMatching { get; set; }
+        public double AbutmentMatchingMarkerScanOpacityWhenTransparent { get; set; }
+        public double AbutmentMatchingMaximalMarkerClipRatio { get; set; }
+        public double AbutmentMatchingRegisterParameterMaxDistance { get; set; }
+        public double AbutmentMatchingRegisterParameterOverlapFactor { get; set; }
+        public double AbutmentMatchingRegistrationClickMarkerRadius { get; set; }
+        public bool AbutmentMatchingReuseSupportTransformationInsteadOfAutomaticallyRematchingIfAbutmentBottomExists { get; set; }
+        public bool AbutmentMatchingShowDownloadURL { get; set; }
+        public bool AbutmentMatchingStartProstheticSelectionAutomaticallyWhenSwitchingToToothWithUnfinishedSelection { get; set; }
+        public double AbutmentMatchingSupportOpacityDuringMatching { get; set; }
+        public int AbutmentMatchingTimeLagBetweenMarkerCutRatioChangeAndAutomaticMatching { get; set; }
+        public bool ArticulatorAutoAlignmentUseRegressionPlane { get; set; }
+        public bool ArticulatorAutoAlignmentUseRegressionPlane_OrthogonalizeMesialAxes { get; set; }
+        public int ArticulatorAutoAlignment_UseOcclusalAxesAdditionallyFromCount { get; set; }
+        public bool ArticulatorBiteforkRegistrationAllowAutomaticTiltProjectMatrixUndo { get; set; }
+        public bool ArticulatorBiteforkRegistrationAllowed { get; set; }
+        public bool ArticulatorJawCorrectionSmileCreator2DImageBasedAlignmentEnabled { get; set; }
+        public int AttachmentLibraryAllowScalingDefault { get; set; }
+        public bool AutoArticulatorAdjustAnteriorPositionCloselyToIncisalGuidePin { get; set; }
+        public bool AutoSaveSceneAfterSavingReconstructionsOrImportantStepts { get; set; }
+        public bool BarSplitDentureForceTeethToInputWaxup { get; set; }
+        public bool BridgeSplitCanSplitBars { get; set; }
+        public bool BridgeSplitDisableProcessorForDentures { get; set; }
+        public bool BridgeSplitEnableSetInsertionFromView { get; set; }
+        public int BridgeSplitReapplyMessageBoxOptions { get; set; }
+        public int BridgeSplitTransparencyMode { get; set; }
+        public bool CloudBackendEnabled { get; set; }
+        public bool CloudBackendForbidden { get; set; }
+        public string ContextMenuConfigurationFile { get; set; }
+        public bool DebugAutoArticulator { get; set; }
+        public bool DebugShowDataInAutoArticulator { get; set; }
+        public bool DebugShowToothBowInAutoArticulator { get; set; }
+        public int DebugShowToothBowInAutoArticulatorTime { get; set; }
+        public bool DebugShowToothBowInAutoArticulator_UpdateValues { get; set; }
+        public string DefaultSaveExtension { get; set; }
+        public bool DentalProjectDoNotSetOcclusalAxesToUnregisteredJawsIfBothAreUnregistered { get; set; }
+        public DentalBaseDotNet.Vec4 DicomViewControlClippingInImplantPlanningViewColorModifier { get; set; }
+        public double DicomViewControlClippingInImplantPlanningViewColorWeightModifier { get; set; }
+        public bool DicomViewControlVisualizeClippingInImplantPlanningView { get; set; }
+        public bool DuplicateDentureTiltProjectUseHighestPriorityIfNoJawScanAndAllDentureScansAreUnregistered { get; set; }
+        public string ImplantLibDir { get; set; }
+        public bool ImplantLibrarySortEntriesBasedOnDirectoryNameForCADProsthetic { get; set; }
+        public bool ImplantPlanningMode { get; set; }
+        public bool JawRegistrationProcessorResaveUnregisteredFiles_ForceAll { get; set; }
+        public string LibDir { get; set; }
+        public bool ModelCreatorMode { get; set; }
+        public bool NestingAlwaysEnqueueOnMergeParts { get; set; }
+        public string NestingAlwaysEnqueueOnMergePartsMaterialRegex { get; set; }
+        public bool OrthoMode { get; set; }
+        public bool PointCloudProcessorAvoidWindowsHangDetection { get; set; }
+        public double PointCloudReduction { get; set; }
+        public bool ProcessorAvoidWindowsHangDetection { get; set; }
+        public bool SmileVideoUploadEnabled { get; set; }
+        public bool SmileVideoUploadEnabledOnlyIfFeatureIsOnline { get; set; }
+        public bool SmileVideoUploadEnabledOnlyIfRestorationsArePresent { get; set; }
+        public bool SmileVideoUploadEnabledOnlyIfRestorationsArePresentOrAlternativelyOrthoPlan { get; set; }
+        public bool SmileVideoUploadEnabledOnlyIfRestorationsArePresentOrAlternativelySegmentedTooth { get; set; }
+        public bool SmileVideoUploadEnabledOnlyIfSmileDesignWasUsedOr2DImageExists { get; set; }
+        public int SmileVideoWizardProcessorPriority { get; set; }
+        public bool StudyModelMode { get; set; }
+        public bool SupportImplantReferenceFiles { get; set; }
+        public int TiltProjectForcedHighPriority { get; set; }
+        public int TiltProjectForcedHighPriorityEvenAboveBiteRegistration { get; set; }
+        public bool TiltProjectIsAllowedLaterDuringProjectDesign { get; set; }
+        public string WizardConfigurationFile { get; set; }
+
+        /// <summary>Makes a path below LibDir relative to it; false when it does not lie below LibDir.</summary>
+        public bool LibDir_MakePathRelativeTo(ref string path, string relativeTo)
+        {
+            string root = System.IO.Path.GetFullPath(relativeTo ?? LibDir ?? string.Empty);
+            string full = System.IO.Path.GetFullPath(path);
+            if (string.IsNullOrEmpty(LibDir) && relativeTo == null || !full.StartsWith(root, StringComparison.OrdinalIgnoreCase))
+                return false;
+            path = System.IO.Path.GetRelativePath(root, full);
+            return true;
+        }
     }
 }

@@ -1,6 +1,17 @@
-// Stand-in for the CAD host's DentalData.DicomScan.
+// Stand-in for the CAD host's DentalData.DicomScan: a loaded DICOM volume and its clip planes (no volume data here).
+using DentalBaseDotNet;
+
 namespace DentalData;
 
-public class DicomScan
+public class DicomScan : ViewerObject
 {
+    public string LoadedSeriesUID { get; set; }
+    public OBox3 BoundingBoxO { get; set; } = OBox3.EmptyBox;
+    public ABox3 Bounds { get; set; } = new();
+    public Dictionary<int, CPlane> ClipPlanes { get; } = new();
+    public bool PreviewMode { get; private set; }
+
+    public void SetClipPlane(int index, CPlane plane) => ClipPlanes[index] = plane;
+    public void ResetClipPlane(int index) => ClipPlanes.Remove(index);
+    public void SwitchPreviewMode(bool preview) => PreviewMode = preview;
 }

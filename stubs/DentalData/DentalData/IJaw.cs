@@ -1,11 +1,22 @@
 // Stand-in for the CAD host's DentalData.IJaw.
+using DentalBaseDotNet;
+
 namespace DentalData;
 
 public interface IJaw
 {
     List<Tooth> Teeth { get; }
-    IEnumerable<ToothPart> AllParts();
-    IEnumerable<ToothPart> AllPartsOfType(ToothPartType type);
-    IEnumerable<ToothPart> AllPartsOfType(IEnumerable<ToothPartType> types);
-    IEnumerable<ToothPart> AllPartsOfTypes(IEnumerable<ToothPartType> types);
+    Scene SceneOfFirstPart { get; }
+    List<DicomScan> DicomHeadScans { get; }
+    ImplantPlanningData ImplantPlanningData { get; }
+    bool? SmileDesignWasStartedOnce { get; }
+    List<ToothPart> AllParts { get; }
+    List<ToothPart> AllPartsOfType(ToothPartType type);
+    List<ToothPart> AllPartsOfType(IEnumerable<ToothPartType> types);
+    List<ToothPart> AllPartsOfTypes(params ToothPartType[] types);
+    List<ToothPart> AllPartsOfTypes(IEnumerable<ToothPartType> types);
+    List<ToothPart> AllPartsOfOneJaw(bool lower);
+    void TiltProject(Matrix4 matrix, string reason);
+    void SmileDesignHelpersTransformAllToothRelated(Matrix4 matrix, bool includeImages);
+    bool ProjectDirSetCurrentDirectoryToCheckWriteAccess(bool showMessage);
 }

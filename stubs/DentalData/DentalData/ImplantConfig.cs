@@ -1,27 +1,49 @@
 // Stand-in for the CAD host's DentalData.ImplantConfig: the library entry selected for an implant position.
 using DentalBaseDotNet;
-using DentalData.LibraryServices;
 
 namespace DentalData;
 
 public class ImplantConfig
 {
     public ImplantLibraryEntry SelectedLibraryEntry { get; set; }
+    public ImplantTypeConfig SelectedType { get; set; }
+    public ImplantSubtypeConfig SelectedSubtype { get; set; }
     public string DisplayInformationDescriptorForSelected { get; set; }
     public string DisplayInformationDescriptorForSelectedWithoutKeywords { get; set; }
     public string CAMDescriptorForSelected { get; set; }
     public List<string> SelectedImplantConnectionIDs { get; set; } = new();
     public List<string> InfoSignatures { get; set; } = new();
+    public string SelectedRegulatoryClearance { get; set; }
+    public string SelectedRegulatoryUnavailability { get; set; }
     public bool UseAnyWay { get; set; }
     public bool IsSigned { get; set; }
     public Vec3 SelectedAxisOcclusal { get; set; }
     public Vec3 SelectedAxisAsymmetric { get; set; }
     public ToothPartType? PreviewToothPartType { get; set; }
+    /// <summary>The tooth numbers the entry may be used for; empty allows every tooth.</summary>
+    public List<int> AllowedToothNumbers { get; set; } = new();
     public Dictionary<ToothPartType, string> MeshFileNames { get; } = new();
+    /// <summary>The catalogue data of the entry's parts, as its library states them.</summary>
+    public Dictionary<ToothPartType, DentalData.LibraryPartInfoNS.PartInfo> PartInfos { get; } = new();
 
     public string GetFilenameOfTheMeshUsedFor(ToothPartType type) => MeshFileNames.TryGetValue(type, out var f) ? f : null;
+    public bool IsSelectedAllowedForTooth(int toothNumber) => AllowedToothNumbers.Count == 0 || AllowedToothNumbers.Contains(toothNumber);
 
     public bool ConfigurationEquals(ImplantConfig other, bool validateVersion)
         => other != null && SelectedLibraryEntry?.Keyword == other.SelectedLibraryEntry?.Keyword
            && (!validateVersion || SelectedLibraryEntry?.Version == other.SelectedLibraryEntry?.Version);
+
+    /// <summary>Creates the library part of the given type (no mesh is read), or null when the entry has no mesh for it.</summary>
+    public ToothPart LoadImplantPart(Scene scene, ToothPartType type, Matrix4? transformation = null, bool addToViewer = true)
+    {
+        if (GetFilenameOfTheMeshUsedFor(type) is not string file) return null;
+        var part = new ToothPart(type) { Scene = scene, FileName = file, MatrixToWorld = transformation ?? Matrix4.Identity, IsAddedToViewer = addToViewer };
+        scene?.AddObject(part);
+        return part;
+    }
+
+    /// <summary>The host asks the user about unsigned libraries: null keeps the part, true uses it anyway, false does not.
+    /// No dialog here: a signed entry needs no question (null), an unsigned one is used only when UseAnyWay is set.</summary>
+    public bool? AskUserToLoadSelectedUnsignedImplantLibraryOrLibraryWithUnimplementedProperties(ToothPartTypeCollection types, bool showDialog)
+        => IsSigned ? null : UseAnyWay;
 }

@@ -1,6 +1,13 @@
 // Stand-in for the CAD host's DentalData.ImplantPlanningData.
+using DentalBaseDotNet;
+
 namespace DentalData;
 
 public class ImplantPlanningData
 {
+    public CPlane JawPlane { get; set; }
+    public Vec3 JawPlanePosition { get; set; }
+    public Vec3 JawAxisLeft { get; set; }
+    public Vec3 JawAxisFront { get; set; }
+    public Vec3 JawAxisTop { get; set; }
 }

@@ -1,12 +1,49 @@
-// Stand-in for the CAD host's DentalData.Jaw: the teeth and parts of a dental project.
+// Stand-in for the CAD host's DentalData.Jaw: the teeth, parts and project state of a dental project.
+using DentalBaseDotNet;
+
 namespace DentalData;
 
 public class Jaw : IJaw
 {
     public List<Tooth> Teeth { get; set; } = new();
+    public List<Tooth> UpperTeeth => Teeth.Where(t => t.IsLower == false).ToList();
+    public List<Tooth> LowerTeeth => Teeth.Where(t => t.IsLower == true).ToList();
+    public Scene Scene { get; set; }
+    public Scene SceneOfFirstPart => AllParts.FirstOrDefault()?.Scene ?? Scene;
+    public List<DicomScan> DicomHeadScans { get; } = new();
+    public ImplantPlanningData ImplantPlanningData { get; set; } = new();
+    public ModelBuilderSettings ModelBuilderSettings { get; set; }
+    public AntagonistType AntagonistType { get; set; }
+    public bool BiteRegistrationRequired { get; set; }
+    public bool BiteRegistrationRequiredBothOfLowerJawAndOfUpperJaw { get; set; }
+    public bool HasArticulatorDataAlignmentAssumed { get; set; }
+    public bool? SmileDesignWasStartedOnce { get; set; }
+    public string ScanInfoFile { get; set; }
+    public string ProjectDir { get; set; }
+    public Matrix4 TiltProjectMatrix { get; set; } = Matrix4.Identity;
+    public bool? TiltProjectRequired { get; set; }
+    public CutViewController CutViewController { get; set; }
 
-    public IEnumerable<ToothPart> AllParts() => Teeth.SelectMany(t => t.Parts).Distinct();
-    public IEnumerable<ToothPart> AllPartsOfType(ToothPartType type) => AllParts().Where(p => p.PartType == type);
-    public IEnumerable<ToothPart> AllPartsOfType(IEnumerable<ToothPartType> types) => AllParts().Where(p => types.Contains(p.PartType));
-    public IEnumerable<ToothPart> AllPartsOfTypes(IEnumerable<ToothPartType> types) => AllPartsOfType(types);
+    public List<ToothPart> AllParts => Teeth.SelectMany(t => t.Parts).Distinct().ToList();
+    public List<ToothPart> AllPartsOfType(ToothPartType type) => AllParts.Where(p => p.PartType == type).ToList();
+    public List<ToothPart> AllPartsOfType(IEnumerable<ToothPartType> types) => AllParts.Where(p => types.Contains(p.PartType)).ToList();
+    public List<ToothPart> AllPartsOfTypes(params ToothPartType[] types) => AllPartsOfType(types);
+    public List<ToothPart> AllPartsOfTypes(IEnumerable<ToothPartType> types) => AllPartsOfType(types);
+    /// <summary>The parts of the teeth of one jaw side: lower when true, upper when false.</summary>
+    public List<ToothPart> AllPartsOfOneJaw(bool lower) => (lower ? LowerTeeth : UpperTeeth).SelectMany(t => t.Parts).Distinct().ToList();
+
+    /// <summary>Moves every part of the project by the matrix and keeps the sum of all tilts.</summary>
+    public void TiltProject(Matrix4 matrix, string reason)
+    {
+        foreach (var part in AllParts) part.MatrixToWorld = matrix * part.MatrixToWorld;
+        TiltProjectMatrix = matrix * TiltProjectMatrix;
+    }
+
+    public void SetAxisOcclusalAfterTiltProject() { }
+    public void MarkupObjectsTransformAllToothRelated(Matrix4 matrix, object sender) { }
+    public void SmileDesignHelpersTransformAllToothRelated(Matrix4 matrix, bool includeImages) { }
+    public void TransformDicomHeadScans(Matrix4 matrix) => DicomHeadScans.ForEach(d => d.MatrixToWorld = matrix * d.MatrixToWorld);
+    public void TransformAxisNasalIfStored(Matrix4 matrix) { }
+    /// <summary>True when the project folder can be written to.</summary>
+    public bool ProjectDirSetCurrentDirectoryToCheckWriteAccess(bool showMessage) => ProjectDir != null && System.IO.Directory.Exists(ProjectDir);
 }

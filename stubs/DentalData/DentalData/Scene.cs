@@ -1,14 +1,34 @@
-// Stand-in for the CAD host's DentalData.Scene: the viewer scene of a jaw and its objects.
+// Stand-in for the CAD host's DentalData.Scene: the viewer scene of a jaw and its objects (no rendering).
 using DentalBaseDotNet;
+using DentalConfig;
 
 namespace DentalData;
 
-public class Scene : IScene, IDisposable
+public class Scene : Viewer, IScene, IDisposable
 {
     public Jaw Jaw { get; set; }
     public List<ViewerObject> ViewerObjects { get; } = new();
+    public Matrix4 ViewMatrix { get; set; } = Matrix4.Identity;
 
     public void AddObject(ViewerObject o) => ViewerObjects.Add(o);
-    public void RemoveObject(ViewerObject o) => ViewerObjects.Remove(o);
-    public void Dispose() { }
+    public void RemoveObject(ViewerObject o, bool dispose = false)
+    {
+        ViewerObjects.Remove(o);
+        if (dispose) o.Dispose();
+    }
+
+    /// <summary>Adds a sphere marker object at a point.</summary>
+    public ViewerObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool addToViewer = true)
+    {
+        var marker = new ViewerObject(this) { MatrixToWorld = Matrix4.Translation(location), IsAddedToViewer = addToViewer };
+        AddObject(marker);
+        return marker;
+    }
+
+    public IDisposable GetSuppressDrawLock() => new DisposableAction(null);
+    public IDisposable GetSuppressUserInputLock() => new DisposableAction(null);
+    public void EnforceDrawNow() { }
+    public void EnforceDrawSoon() { }
+    public void CustomViewsTransformByMatrix(Matrix4 matrix) { }
+    public override void Dispose() => ViewerObjects.Clear();
 }

@@ -5,11 +5,16 @@ namespace DentalData;
 
 public class Tooth
 {
+    public Tooth() { }
+    public Tooth(int toothNumber) => ToothNumber = toothNumber;
+
     public int ToothNumber { get; set; }
     public string ToothNumberForDisplay => ToothNumber.ToString();
+    public string Name => ToothNumberForDisplay;
     public bool HasValidToothNumber => ToothNumber / 10 is >= 1 and <= 4 && ToothNumber % 10 is >= 1 and <= 8;
     public int Quadrant => ToothNumber / 10;
     public bool? IsLower => HasValidToothNumber ? Quadrant is 3 or 4 : null;
+    public bool? IsUpper => IsLower.HasValue ? !IsLower.Value : null;
     public bool IsMultidie { get; set; }
     public Jaw Jaw { get; set; }
     public List<ToothPart> Parts { get; } = new();
@@ -23,7 +28,7 @@ public class Tooth
     public ImplantConfig ImplantConfig { get; set; }
     public ImplantType ImplantType { get; set; }
     public bool ImplantTypeHasAbutment { get; set; }
-    public ImplantType ImplantTypeForManualScrewChannelDefinition { get; set; }
+    public bool ImplantTypeForManualScrewChannelDefinition { get; set; }
     public string ImplantLibraryRestrictionRegex { get; set; }
     public string ImplantLibraryRestrictionRegexAbutment { get; set; }
     public ReconstructionType ReconstructionType { get; set; }
@@ -45,6 +50,7 @@ public class Tooth
 
     public void RemovePartByType(ToothPartType type) => GetAllPartsByType(new[] { type }).ToList().ForEach(RemovePart);
     public ToothPart GetPartByType(ToothPartType type) => Parts.FirstOrDefault(p => p.PartType == type);
+    public ToothPart GetPartByType(IEnumerable<ToothPartType> types) => Parts.FirstOrDefault(p => types.Contains(p.PartType));
     public List<ToothPart> GetAllPartsByType(IEnumerable<ToothPartType> types) => Parts.Where(p => types.Contains(p.PartType)).ToList();
     public List<ToothPart> GetPartsOfTypes(IEnumerable<ToothPartType> types) => GetAllPartsByType(types);
     public List<ToothPart> GetAllPartsByTypeOrderedByTypeList(IEnumerable<ToothPartType> types)

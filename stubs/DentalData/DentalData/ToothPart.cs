@@ -1,10 +1,14 @@
 // Stand-in for the CAD host's DentalData.ToothPart: a part of one or more teeth (scan, restoration, library part ...).
+// No geometry kernel: mesh operations keep the part's placement, axes and meta data only.
 using DentalBaseDotNet;
+using DentalConfig;
 
 namespace DentalData;
 
 public class ToothPart : ViewerObject
 {
+    private readonly HashSet<string> processorsUsed = new();
+
     public ToothPart() { }
     public ToothPart(ToothPartType partType) => PartType = partType;
 
@@ -12,10 +16,71 @@ public class ToothPart : ViewerObject
     public List<Tooth> Teeth { get; set; } = new();
     public Tooth Tooth => Teeth.FirstOrDefault();
     public Scene Scene { get; set; }
-    public Jaw Jaw => Scene?.Jaw;
+    public Jaw Jaw => Scene?.Jaw ?? Tooth?.Jaw;
     public bool? IsUpper { get; set; }
     public bool? IsLower => IsUpper.HasValue ? !IsUpper.Value : null;
     public bool IsUpperElseLower => IsUpper ?? false;
+    public bool? IsUnregistered { get; set; }
+    public string Name { get; set; }
     public string FileName { get; set; }
     public string SaveFileName { get; set; }
+    public bool SaveFileForProductionDisabledForThisPart { get; set; }
+    public Vec3 Location { get; set; }
+    public Vec3 AxisMesial { get; set; }
+    public Vec3 AxisOcclusal { get; set; }
+    public List<Vec3> Vertices { get; } = new();
+
+    /// <summary>Whether the processor (by type or full type name) has worked on this part.</summary>
+    public bool GetProcessorsUsed(Type processorType) => processorType != null && GetProcessorsUsed(processorType.FullName);
+    public bool GetProcessorsUsed(string processorTypeName) => processorsUsed.Contains(processorTypeName);
+    public void SetProcessorsUsed(Type processorType) => SetProcessorsUsed(processorType.FullName);
+    public void SetProcessorsUsed(string processorTypeName) => processorsUsed.Add(processorTypeName);
+
+    public Vec3 GetCenter() => BoundingBox.Center;
+    public Vec3 GetCenterOfTriangleGravity(bool findDeep) => GetCenter();
+    public Vec3 GetVertexAt(int index) => Vertices[index];
+    /// <summary>No mesh: the part's occlusal axis stands for the surface normal.</summary>
+    public Vec3 CalculateSmoothedNormal(Vec3 vertex) => AxisOcclusal;
+
+    /// <summary>The stored vertex nearest to a point, null when the part has none.</summary>
+    public MeshPointInfo findNearestPoint(Vec3 point)
+    {
+        if (Vertices.Count == 0) return null;
+        int best = Enumerable.Range(0, Vertices.Count).MinBy(i => (MatrixToWorld * Vertices[i]).distanceTo(point));
+        return new MeshPointInfo { VertexID = best, LocationGlobal = MatrixToWorld * Vertices[best] };
+    }
+
+    public MeshPointInfo findRayIntersection(Ray ray, double minDistance, double maxDistance) => null;
+
+    /// <summary>Moves the axes along with the part's matrix and makes the matrix the identity.</summary>
+    public void ApplyTransformationToMeshAndToothPartAxes()
+    {
+        Location = MatrixToWorld * Location;
+        AxisMesial = MatrixToWorld.MultDirMatrix(AxisMesial);
+        AxisOcclusal = MatrixToWorld.MultDirMatrix(AxisOcclusal);
+        BoundingBox = BoundingBox.GetTransformed(MatrixToWorld);
+        MatrixToWorld = Matrix4.Identity;
+    }
+
+    public void ApplyTransformationToMeshUsingJawMatrix() => ApplyTransformationToMeshAndToothPartAxes();
+    public void ApplyTransformationToMesh() => ApplyTransformationToMeshAndToothPartAxes();
+    public void InitMeshAccelerators() { }
+    public void SetColorAndOpacityByType() => Opacity = 1;
+    public void RemoveTriangles() => TriangleCount = 0;
+    public void ReducePointCloud(double value) { }
+    public void SetMeshFrom(ViewerObject mesh, bool keepFileName) => CopyMeshFrom(mesh);
+
+    public void RemovePart()
+    {
+        foreach (var t in Teeth.ToList()) t.RemovePart(this);
+        Scene?.RemoveObject(this);
+    }
+
+    /// <summary>Writes the part's file for production; without a mesh kernel only the file name is recorded.</summary>
+    public RetVal SaveToFileForProduction(string fileName, AsyncOperationWatchDog watchDog)
+    {
+        if (watchDog?.CancellationPending == true) return RetVal.UNKNOWN_ERROR;
+        SaveFileName = fileName;
+        return RetVal.OK;
+    }
 }

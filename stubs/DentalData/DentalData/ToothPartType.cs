@@ -94,4 +94,11 @@ public enum ToothPartType
     WaxupBottom,
     WaxupMerged,
     nonNEDG_Face,
+    Component,
+    Sleeve,
+    PremilledBlank,
+    MatchingScanbody,
+    Scanbody,
+    LabAnalog,
+    Screw,
 }

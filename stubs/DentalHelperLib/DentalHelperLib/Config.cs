@@ -6,6 +6,6 @@ namespace DentalHelperLib;
 
 public class Config : ConfigBase
 {
-    public static ApplicationSettingsProviderCAD ApplicationSettings { get; set; } = new();
+    public static ApplicationSettingsProviderCAD ApplicationSettings => DentalData.Config.ApplicationSettings.Provider;
     public static ColorParams ColorParams { get; set; } = new();
 }

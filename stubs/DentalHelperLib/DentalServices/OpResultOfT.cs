@@ -1,4 +1,4 @@
 // Stand-in for the CAD host's DentalServices.OpResult<T>.
 namespace DentalServices;
 
-public record OpResult<T>(bool Success, T Value, string Error);
+public record OpResult<T>(bool Success, T Result, string Error);

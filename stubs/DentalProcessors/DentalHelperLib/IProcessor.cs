@@ -4,17 +4,31 @@ using DentalBaseDotNet;
 using DentalConfig;
 using DentalData;
 using DentalProcessors.Models.Interface;
+using DentalProcessors.Models.Interface.Services;
 
 namespace DentalHelperLib;
 
 public abstract class IProcessor : IIProcessor
 {
-    public virtual Jaw GetJaw() { return default; }
-    public virtual Scene GetScene() { return default; }
-    public virtual void SetScene(Scene scene) { }
+    private Scene scene;
+    private List<Tooth> applicableTeeth;
+
+    /// <summary>The licence feature the processor needs; Undefined needs none.</summary>
+    protected LicensableFeature _licensableFeature;
+    public bool ShowOnlyIfHighPriorityOrExactlyOneToothIsApplicable { get; set; }
+    public bool ProcessorBackupIgnoreTiltProjectMatrixChangesForToothPartTransformation { get; set; }
+    public ProcessorBackup UndoActionBackup { get; set; } = new();
+
+    public static void __internMessageLoopDelegate(object sender, EventArgs e) { }
+
+    public void LogPrepareActionCall() => ErrorReporting.AddSessionEvent($"{ProcessorName}.PrepareAction");
+
+    public virtual Jaw GetJaw() => scene?.Jaw ?? Teeth?.FirstOrDefault()?.Jaw;
+    public virtual Scene GetScene() => scene ?? GetJaw()?.Scene;
+    public virtual void SetScene(Scene scene) { this.scene = scene; }
     public virtual ToothPartTypeCollection GetModifiedParts() { return default; }
     public virtual ToothPartTypeCollection GetInputParts() { return default; }
-    public virtual ToothPart GetPartForInput(Tooth t) { return default; }
+    public virtual ToothPart GetPartForInput(Tooth t) => t.GetPartByType(GetInputParts() ?? new());
     public virtual ImplantTypeCollection GetRequiredImplantTypes() { return default; }
     public virtual ToothPartTypeCollection GetRequiredParts() { return default; }
     public virtual ReconstructionTypeCollection GetRequiredReconstructionType() { return default; }
@@ -25,7 +39,7 @@ public abstract class IProcessor : IIProcessor
     public virtual bool? DicomDataIsInputPart { get; set; }
     public virtual bool IsAvailableInImplantPlanning { get; set; }
     public virtual bool IsAvailableInSurgicalGuideStandaloneMode { get; set; }
-    public virtual List<Tooth> ApplicableTeeth { get; set; }
+    public virtual List<Tooth> ApplicableTeeth { get => applicableTeeth ??= GetApplicableTeeth(Teeth ?? new()); set => applicableTeeth = value; }
     public virtual List<Tooth> ApplicableTeethLower { get; set; }
     public virtual List<Tooth> ApplicableTeethUpper { get; set; }
     public virtual IEnumerable<Tooth> ApplicableTeethSortedAlongJaw { get; set; }
@@ -44,21 +58,35 @@ public abstract class IProcessor : IIProcessor
     public virtual List<Tooth> AddPossiblyApplicableTooth(ToothPart forAllTeethOfThisPart) { return default; }
     public virtual List<Tooth> AddPossiblyApplicableToothForInputParts(bool onlyFirstPartForEachTooth) { return default; }
     public virtual List<Tooth> AddPossiblyApplicableToothForModifiedParts(bool onlyFirstPartForEachTooth) { return default; }
-    public virtual void ApplicableTeethFlushCache() { }
+    public virtual void ApplicableTeethFlushCache() { applicableTeeth = null; }
     public virtual bool IsToothInApplicableToothCache(Tooth t) { return default; }
     public virtual List<Tooth> ApplicableTeethLowerOrUpper(bool? getLowerOnly) { return default; }
-    public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth, ref int priority) { return default; }
+    /// <summary>The teeth that have an input part of this processor (all when it names none). A processor that needs a
+    /// licence feature gets no teeth while the licence service does not grant it.</summary>
+    public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth, ref int priority)
+    {
+        if (_licensableFeature != LicensableFeature.Undefined
+            && DentalConfig.Ioc.DependencyLocator.GetDependency<ICheckLicenseService>()?.IsModuleActive(_licensableFeature) != true)
+            return new List<Tooth>();
+        var input = GetInputParts();
+        return (tryTeeth ?? new()).Where(t => input == null || input.Count == 0 || t.GetPartByType(input) != null).ToList();
+    }
     public virtual bool? IsApplicableTooth(Tooth t, List<Tooth> tryTeeth, ref int toothPriority) { return default; }
     public virtual ReconstructionTypeCollection GetForbiddenReconstructionType() { return default; }
     public virtual ToothPartTypeCollection GetModifiedPartsIndirectly() { return default; }
-    public virtual ToothPart GetPartToModify(Tooth t) { return default; }
+    public virtual ToothPart GetPartToModify(Tooth t) => t.GetPartByType(GetModifiedParts() ?? new());
     public virtual bool? TreatmentPlanOptionInteractiveSessionShallFilterOnToothPart(Tooth t, ToothPart tp, bool isInputPart) { return default; }
-    public virtual List<ToothPart> GetAllPartsToModify(bool getOnlyFirstPartOfTooth) { return default; }
+    public virtual List<ToothPart> GetAllPartsToModify(bool getOnlyFirstPartOfTooth)
+        => ApplicableTeeth.SelectMany(t => GetAllPartsToModify(t, getOnlyFirstPartOfTooth)).Distinct().ToList();
     public virtual List<ToothPart> GetAllPartsForInput(bool getOnlyFirstPartOfTooth) { return default; }
     public virtual List<ToothPart> GetAllPartsForInput(Tooth t, bool getOnlyFirstPartOfTooth) { return default; }
-    public virtual List<ToothPart> GetAllPartsToModify(Tooth t, bool getOnlyFirstPartOfTooth) { return default; }
+    public virtual List<ToothPart> GetAllPartsToModify(Tooth t, bool getOnlyFirstPartOfTooth)
+    {
+        var parts = t.GetAllPartsByType(GetModifiedParts() ?? new());
+        return getOnlyFirstPartOfTooth ? parts.Take(1).ToList() : parts;
+    }
     public virtual List<ToothPart> GetAllPartsToModifyIncludingGetModifiedPartsIndirectly() { return default; }
-    public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth) { return default; }
+    public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth) { int priority = 0; return GetApplicableTeeth(tryTeeth, ref priority); }
     public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth, ObjectPartInfo startLocationInfo) { return default; }
     public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth, ObjectPartInfo startLocationInfo, ref int priority) { return default; }
     public virtual bool? IsAdvancedApplicableForCurrentStartLocationInfo(List<Tooth> tryTeeth) { return default; }
@@ -144,8 +172,8 @@ public abstract class IProcessor : IIProcessor
     public virtual ToothPartType? StartInfoLocationPartType { get; set; }
     public virtual ToothPart StartInfoLocationToothPart { get; set; }
     public virtual ObjectPartInfo StartLocationInfo { get; set; }
-    public virtual string ProcessorName { get; set; }
-    public virtual string ProcessorNameWithoutNamespace { get; set; }
+    public virtual string ProcessorName => GetType().FullName;
+    public virtual string ProcessorNameWithoutNamespace => GetType().Name;
     public virtual bool WasDisposed { get; set; }
     public virtual bool MaySkipOnWizardBackDueToSecretlyAddedWizardStep { get; set; }
     public virtual bool WasSecretlyAddedToWizardHistory { get; set; }

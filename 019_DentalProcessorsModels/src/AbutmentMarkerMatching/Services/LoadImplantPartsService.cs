@@ -93,6 +93,8 @@ namespace DentalProcessors.Models.AbutmentMarkerMatching.Services
 
         private Boolean DoesLibraryProvideMeshForToothPartType(ReloadImplantPartModel model) => !String.IsNullOrEmpty(model.ImplantConfig.GetFilenameOfTheMeshUsedFor(model.ToothPartType));
 
+        private Boolean IsLibraryPartAlreadyLoadedToTooth(ReloadImplantPartModel model) => model.Tooth.GetPartByType(model.ToothPartType) is not null;
+
         /// <summary>
         /// The transformation is checked here because ReloadImplantPart needs it, so a missing one
         /// fails before any dialog.

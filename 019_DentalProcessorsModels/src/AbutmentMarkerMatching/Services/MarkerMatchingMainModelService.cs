@@ -9,7 +9,6 @@ using DentalProcessors.Models.Interface.AbutmentMarkerMatching.Models;
 using DentalProcessors.Models.Interface.AbutmentMarkerMatching.Models.ProstheticSelection;
 using DentalProcessors.Models.Interface.AbutmentMarkerMatching.Services;
 using DentalProcessors.Models.Interface.AbutmentMarkerMatching.Services.Factories;
-using DentalProcessors.Processors.GuidedSurgery;
 using EnumerableExtensions;
 using System;
 using System.Collections.Generic;

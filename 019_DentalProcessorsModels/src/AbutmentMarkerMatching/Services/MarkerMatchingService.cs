@@ -1,10 +1,8 @@
 using DentalBaseDotNet;
 using DentalConfig;
 using DentalData;
-using DentalData.DataStructures;
 using DentalData.LibraryServices;
 using DentalHelperLib;
-using DentalProcessors.Models.Interface.AbutmentMarkerMatching.Exceptions;
 using DentalProcessors.Models.Interface.AbutmentMarkerMatching.Models;
 using DentalProcessors.Models.Interface.AbutmentMarkerMatching.Services;
 using System;

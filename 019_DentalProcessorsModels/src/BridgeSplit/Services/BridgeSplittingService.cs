@@ -266,7 +266,7 @@ internal class BridgeSplittingService : IBridgeSplittingService
 
             return OpResult.FromSuccess<Tooth>();
         }
-        catch (Exoception e)
+        catch (Exception e)
         {
             return OpResult.FromError<Tooth>("Split was not valid. " + e.Message);
         }

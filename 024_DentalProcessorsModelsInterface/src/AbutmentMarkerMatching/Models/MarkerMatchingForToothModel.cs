@@ -25,6 +25,8 @@ namespace DentalProcessors.Models.Interface.AbutmentMarkerMatching.Models
         public ImplantConfig? SelectedImplantConfig { get; set; }
         public MarkerClickModel? ClickModel { get; set; }
         public Matrix4? Matrix { get; set; }
+        /// <summary>True once a matrix is set, i.e. the prosthetic has been positioned by matching.</summary>
+        public bool IsProstheticPositioned => Matrix is not null;
         public Matrix4? SupportMeshFileToMatchedPositionTransformationIfAbutmentBottomExists { get; set; }
         /// <summary>
         /// Indicates whether the prosthetic components could not be installed when the marker was matched after the last marker matching or positioning of the prosthetic

@@ -7,5 +7,7 @@ public interface IPartInfoService
 {
     void RefreshCache(IEnumerable<ImplantConfig> configs, ToothPartTypeCollection partTypes);
 
+    IReadOnlyDictionary<ToothPartType, DentalData.LibraryPartInfoNS.PartInfo> GetPartInfos(ImplantConfig config);
+
     IEnumerable<string> GetAllCachedPartNumbersFor(ImplantConfig config, ToothPartTypeCollection partTypes);
 }

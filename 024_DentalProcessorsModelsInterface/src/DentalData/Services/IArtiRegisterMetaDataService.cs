@@ -9,8 +9,8 @@ public interface IArtiRegisterMetaDataService
     /// </summary>
     public const string PreCollapseFromQualityMetaDataName = "ArtiRegisterMetaDataService.PreCollapseFromQualityMetaDataName";
     public const string PreCollapseFromEdgeLengthMetaDataName = "ArtiRegisterMetaDataService.PreCollapseFromEdgeLength";
-    public const string PreCollapseToQualityMetaDataName = "ArtiRegisterMetaDataService.PreCollapseFromEdgeLength";
-    public const string PreCollapseToEdgeLengthMetaDataName = "ArtiRegisterMetaDataService.PreCollapseFromEdgeLength";
+    public const string PreCollapseToQualityMetaDataName = "ArtiRegisterMetaDataService.PreCollapseToQuality";
+    public const string PreCollapseToEdgeLengthMetaDataName = "ArtiRegisterMetaDataService.PreCollapseToEdgeLength";
     public const string MaxDistanceDefaultMetaDataName = "ArtiRegisterMetaDataService.MaxDistanceDefault";
     public const string OverlapFactorDefaultMetaDataName = "ArtiRegisterMetaDataService.OverlapFactorDefault";
     public const string PointRegistrationRadiusMetaDataName = "ArtiRegisterMetaDataService.PointRegistrationRadius";

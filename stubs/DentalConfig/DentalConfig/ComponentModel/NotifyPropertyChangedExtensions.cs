@@ -8,10 +8,10 @@ public static class NotifyPropertyChangedExtensions
 {
     /// <summary>Sets the property the expression names and raises PropertyChanged for it.</summary>
     public static void Set<TModel, TValue>(this TModel model, Expression<Func<TModel, TValue>> property, TValue value)
-        where TModel : NotifyPropertyChangedBase
+        where TModel : System.ComponentModel.INotifyPropertyChanged
     {
         var info = (PropertyInfo)((MemberExpression)property.Body).Member;
         info.SetValue(model, value);
-        model.OnPropertyChanged(info.Name);
+        (model as NotifyPropertyChangedBase)?.OnPropertyChanged(info.Name);
     }
 }

@@ -3,4 +3,5 @@ namespace DentalConfig.Services;
 
 public interface IObjectFactoryService
 {
+    object Create(Type type);
 }

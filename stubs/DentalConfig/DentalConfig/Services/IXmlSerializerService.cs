@@ -3,4 +3,5 @@ namespace DentalConfig.Services;
 
 public interface IXmlSerializerService
 {
+    T Deserialize<T>(string fileName);
 }

@@ -3,4 +3,5 @@ namespace DentalConfig.ViewModels;
 
 public interface IViewModelWithModel
 {
+    void Load(object model);
 }

@@ -3,4 +3,6 @@ namespace DentalData.Config;
 
 public interface IColorProviderCAD
 {
+    System.Drawing.Color GetColor(string name);
+    double GetOpacity(ToothPartType type);
 }

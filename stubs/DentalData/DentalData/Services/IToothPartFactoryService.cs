@@ -3,4 +3,5 @@ namespace DentalData.Services;
 
 public interface IToothPartFactoryService
 {
+    ToothPart CreateToothPart(ToothPartType type, Scene scene, string fileName = null);
 }

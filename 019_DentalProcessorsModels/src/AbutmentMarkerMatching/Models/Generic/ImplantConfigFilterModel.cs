@@ -8,12 +8,18 @@ namespace DentalProcessors.Models.AbutmentMarkerMatching.Models.Generic;
 
 
 /// <summary>
-/// The default predicate accepts every implant config. CanBeDisabled is always false because its
-/// field is readonly and set to false.
+/// The default predicate accepts every implant config. CanBeDisabled is fixed at construction.
 /// </summary>
 internal class ImplantConfigFilterModel<TFilterOption> : NotifyPropertyChangedBase, IImplantConfigFilterModel<TFilterOption>
 {
     private readonly bool canBeDisabled = false;
+
+    public ImplantConfigFilterModel(TFilterOption selectedOption, IReadOnlyCollection<TFilterOption> options, bool canBeDisabled)
+    {
+        SelectedOption = selectedOption;
+        Options = options;
+        this.canBeDisabled = canBeDisabled;
+    }
 
     public TFilterOption? SelectedOption { get; set; }
 

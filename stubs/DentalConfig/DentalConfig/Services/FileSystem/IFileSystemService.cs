@@ -3,4 +3,9 @@ namespace DentalConfig.Services.FileSystem;
 
 public interface IFileSystemService
 {
+    bool Exists(string path);
+    string JoinPaths(params string[] parts);
+    IFileInfo ToFile(string path);
+    IDirectoryInfo ToDirectory(string path);
+    IEnumerable<IFileInfo> GetFiles(IDirectoryInfo directory, string searchPattern, bool recursive);
 }

@@ -1,6 +1,9 @@
 // Stand-in for the CAD host's DentalConfig.Services.Timers.ITimerFactoryService.
+using DentalConfig.Services.Timers.Model;
+
 namespace DentalConfig.Services.Timers;
 
 public interface ITimerFactoryService
 {
+    IDispatcherTimer CreateDispatcherTimer();
 }

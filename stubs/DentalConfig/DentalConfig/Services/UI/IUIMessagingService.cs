@@ -3,4 +3,8 @@ namespace DentalConfig.Services.UI;
 
 public interface IUIMessagingService
 {
+    PromptOption ShowMessageBox(string message, string title = null, PromptOption option = PromptOption.OK, PromptImage image = PromptImage.Information);
+    int MultiMessageBoxShow(string title, string message, List<MultiMessageBoxItemData> items);
+    void SolverenNotificationShow(string title, string message, PromptImage image, bool autoClose);
+    void TraceAssert(string message);
 }

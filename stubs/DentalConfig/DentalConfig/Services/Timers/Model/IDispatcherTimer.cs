@@ -3,4 +3,8 @@ namespace DentalConfig.Services.Timers.Model;
 
 public interface IDispatcherTimer
 {
+    TimeSpan Interval { get; set; }
+    event EventHandler Tick;
+    void Start();
+    void Stop();
 }

@@ -1,5 +1,5 @@
-// Stand-in for the CAD host's DentalData.LibraryServices.ImplantLibraryType.
-namespace DentalData.LibraryServices;
+// Stand-in for the CAD host's DentalData.ImplantLibraryType.
+namespace DentalData;
 
 public enum ImplantLibraryType
 {

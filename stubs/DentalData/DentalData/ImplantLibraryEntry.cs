@@ -1,5 +1,5 @@
-// Stand-in for the CAD host's DentalData.LibraryServices.ImplantLibraryEntry.
-namespace DentalData.LibraryServices;
+// Stand-in for the CAD host's DentalData.ImplantLibraryEntry.
+namespace DentalData;
 
 public class ImplantLibraryEntry : IImplantLibraryEntry
 {

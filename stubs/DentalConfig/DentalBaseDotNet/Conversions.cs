@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalBaseDotNet.Conversions.
+namespace DentalBaseDotNet;
+
+public static class Conversions
+{
+    public static double DegToRad(double degrees) => degrees * Math.PI / 180;
+}

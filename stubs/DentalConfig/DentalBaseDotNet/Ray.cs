@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalBaseDotNet.Ray.
+namespace DentalBaseDotNet;
+
+public record Ray(Vec3 Origin, Vec3 Direction)
+{
+    public static Ray operator -(Ray r) => new(r.Origin, -r.Direction);
+}

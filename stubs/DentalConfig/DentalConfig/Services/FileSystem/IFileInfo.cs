@@ -1,0 +1,9 @@
+// Stand-in for the CAD host's DentalConfig.Services.FileSystem.IFileInfo.
+namespace DentalConfig.Services.FileSystem;
+
+public interface IFileInfo
+{
+    string FullName { get; }
+    string FileName { get; }
+    string FileExtension { get; }
+}

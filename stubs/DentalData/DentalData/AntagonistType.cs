@@ -1,0 +1,9 @@
+// Stand-in for the CAD host's DentalData.AntagonistType.
+namespace DentalData;
+
+public enum AntagonistType
+{
+    None,
+    LowerJawAntagonist,
+    UpperJawAntagonist
+}

@@ -1,0 +1,43 @@
+// Stand-in for the CAD host's DentalData.Config.ApplicationSettings: static access to the current settings.
+namespace DentalData.Config;
+
+public static class ApplicationSettings
+{
+    public static ApplicationSettingsProviderCAD Provider { get; set; } = new();
+
+    public static bool AbutmentMarkerProcessorUseNewProcessor => Provider.AbutmentMarkerProcessorUseNewProcessor;
+    public static bool AbutmentMarkerProcessor_AllowConnectionSelection => Provider.AbutmentMarkerProcessor_AllowConnectionSelection;
+    public static bool AbutmentMatchingAllowWithExistingBottom => Provider.AbutmentMatchingAllowWithExistingBottom;
+    public static bool AbutmentMatchingAllowedWithExistingPlanningImplant => Provider.AbutmentMatchingAllowedWithExistingPlanningImplant;
+    public static bool AbutmentMatchingAlsoVerifyAsymmetricAxisWhenReusingSupportTransformation => Provider.AbutmentMatchingAlsoVerifyAsymmetricAxisWhenReusingSupportTransformation;
+    public static bool AbutmentMatchingAlwaysShowDistances => Provider.AbutmentMatchingAlwaysShowDistances;
+    public static bool AbutmentMatchingCheckForCompatibleLabAnalog => Provider.AbutmentMatchingCheckForCompatibleLabAnalog;
+    public static string AbutmentMatchingDownloadURL => Provider.AbutmentMatchingDownloadURL;
+    public static bool AbutmentMatchingEnablePartAngulationFilter => Provider.AbutmentMatchingEnablePartAngulationFilter;
+    public static bool AbutmentMatchingIgnoreLibraryRestrictionRegexFromDentalProject => Provider.AbutmentMatchingIgnoreLibraryRestrictionRegexFromDentalProject;
+    public static string AbutmentMatchingLibraryKeywordRegexForPremillVisualizerWithoutConnectionGeometry => Provider.AbutmentMatchingLibraryKeywordRegexForPremillVisualizerWithoutConnectionGeometry;
+    public static bool AbutmentMatchingLibraryRestrictionRegexFilterCanBeDisabled => Provider.AbutmentMatchingLibraryRestrictionRegexFilterCanBeDisabled;
+    public static double AbutmentMatchingMarkerOpacityDuringMatching => Provider.AbutmentMatchingMarkerOpacityDuringMatching;
+    public static double AbutmentMatchingMarkerScanOpacityWhenTransparent => Provider.AbutmentMatchingMarkerScanOpacityWhenTransparent;
+    public static double AbutmentMatchingMaximalMarkerClipRatio => Provider.AbutmentMatchingMaximalMarkerClipRatio;
+    public static double AbutmentMatchingRegistrationClickMarkerRadius => Provider.AbutmentMatchingRegistrationClickMarkerRadius;
+    public static bool AbutmentMatchingReuseSupportTransformationInsteadOfAutomaticallyRematchingIfAbutmentBottomExists => Provider.AbutmentMatchingReuseSupportTransformationInsteadOfAutomaticallyRematchingIfAbutmentBottomExists;
+    public static bool AbutmentMatchingShowDownloadURL => Provider.AbutmentMatchingShowDownloadURL;
+    public static bool AbutmentMatchingStartProstheticSelectionAutomaticallyWhenSwitchingToToothWithUnfinishedSelection => Provider.AbutmentMatchingStartProstheticSelectionAutomaticallyWhenSwitchingToToothWithUnfinishedSelection;
+    public static double AbutmentMatchingSupportOpacityDuringMatching => Provider.AbutmentMatchingSupportOpacityDuringMatching;
+    public static int AbutmentMatchingTimeLagBetweenMarkerCutRatioChangeAndAutomaticMatching => Provider.AbutmentMatchingTimeLagBetweenMarkerCutRatioChangeAndAutomaticMatching;
+    public static bool AutoSaveSceneAfterSavingReconstructionsOrImportantStepts => Provider.AutoSaveSceneAfterSavingReconstructionsOrImportantStepts;
+    public static bool BarSplitDentureForceTeethToInputWaxup => Provider.BarSplitDentureForceTeethToInputWaxup;
+    public static bool BridgeSplitEnableSetInsertionFromView => Provider.BridgeSplitEnableSetInsertionFromView;
+    public static int BridgeSplitReapplyMessageBoxOptions => Provider.BridgeSplitReapplyMessageBoxOptions;
+    public static int BridgeSplitTransparencyMode => Provider.BridgeSplitTransparencyMode;
+    public static string ImplantLibDir => Provider.ImplantLibDir;
+    public static bool ImplantLibrarySortEntriesBasedOnDirectoryNameForCADProsthetic => Provider.ImplantLibrarySortEntriesBasedOnDirectoryNameForCADProsthetic;
+    public static bool ImplantPlanningMode => Provider.ImplantPlanningMode;
+    public static string LibDir => Provider.LibDir;
+    public static bool ModelCreatorMode => Provider.ModelCreatorMode;
+    public static bool NestingAlwaysEnqueueOnMergeParts => Provider.NestingAlwaysEnqueueOnMergeParts;
+    public static string NestingAlwaysEnqueueOnMergePartsMaterialRegex => Provider.NestingAlwaysEnqueueOnMergePartsMaterialRegex;
+    public static bool SupportImplantReferenceFiles => Provider.SupportImplantReferenceFiles;
+    public static bool ArticulatorBiteforkRegistrationAllowed => Provider.ArticulatorBiteforkRegistrationAllowed;
+}

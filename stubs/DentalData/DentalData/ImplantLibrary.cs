@@ -1,0 +1,12 @@
+// Stand-in for the CAD host's DentalData.ImplantLibrary, the installed implant library.
+namespace DentalData;
+
+public static class ImplantLibrary
+{
+    public static List<ImplantLibraryEntry> Entries { get; set; }
+    public static HashSet<ImplantLibraryEntry> SignedEntries { get; } = new();
+    public static HashSet<ImplantLibraryEntry> UnsignedWarningsShown { get; } = new();
+
+    public static bool IsSigned(ImplantLibraryEntry entry, bool warnIfNot) => entry != null && SignedEntries.Contains(entry);
+    public static void ResetUnsignedWarningMessages() => UnsignedWarningsShown.Clear();
+}

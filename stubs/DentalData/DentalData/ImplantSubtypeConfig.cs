@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalData.ImplantSubtypeConfig, a subtype within an implant type.
+namespace DentalData;
+
+public class ImplantSubtypeConfig
+{
+    public string Name { get; set; }
+}

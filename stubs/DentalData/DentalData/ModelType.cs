@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalData.ModelType, the kind of a model builder model.
+namespace DentalData;
+
+public class ModelType
+{
+    public bool ModelIsInArticulatorCoordinateSystem { get; set; }
+}

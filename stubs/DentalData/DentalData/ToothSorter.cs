@@ -1,0 +1,20 @@
+// Stand-in for the CAD host's DentalData.ToothSorter: tooth order along the jaw (FDI numbers).
+namespace DentalData;
+
+public static class ToothSorter
+{
+    /// <summary>All FDI tooth numbers from the upper right molar round to the lower right molar.</summary>
+    public static List<int> AllToothNumbers { get; } =
+        Enumerable.Range(1, 8).Reverse().Select(i => 10 + i).Concat(Enumerable.Range(1, 8).Select(i => 20 + i))
+        .Concat(Enumerable.Range(1, 8).Reverse().Select(i => 30 + i)).Concat(Enumerable.Range(1, 8).Select(i => 40 + i)).ToList();
+
+    private static int Position(Tooth t) => AllToothNumbers.IndexOf(t.ToothNumber);
+
+    public static int SortTeethAlongJawCompare(Tooth a, Tooth b) => Position(a).CompareTo(Position(b));
+
+    public static List<Tooth> GetSortedTeethAlongJaw(IEnumerable<Tooth> teeth) => teeth.OrderBy(Position).ToList();
+
+    /// <summary>The teeth of the bridge (a part shared by several teeth) the tooth belongs to; null when there is none.</summary>
+    public static List<Tooth> FindBridge(Tooth tooth, bool includePontics)
+        => tooth.Parts.Where(p => p.Teeth.Count > 1).Select(p => GetSortedTeethAlongJaw(p.Teeth)).FirstOrDefault();
+}

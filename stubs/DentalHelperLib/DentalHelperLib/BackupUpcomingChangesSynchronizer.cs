@@ -1,0 +1,12 @@
+// Stand-in for the CAD host's DentalHelperLib.BackupUpcomingChangesSynchronizer: while it lives, changes of the parts
+// go into one backup step; disposing it stores that step.
+using DentalBaseDotNet;
+
+namespace DentalHelperLib;
+
+public sealed class BackupUpcomingChangesSynchronizer(List<ViewerObject> parts) : IDisposable
+{
+    public List<ViewerObject> Parts { get; } = parts;
+
+    public void Dispose() => Parts.ForEach(p => p.Backup_StoreData(true));
+}

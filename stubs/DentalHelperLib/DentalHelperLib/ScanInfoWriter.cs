@@ -1,0 +1,15 @@
+// Stand-in for the CAD host's DentalHelperLib.ScanInfoWriter: writes the jaw's scan info file (one line per scan part file).
+using System.IO;
+using DentalData;
+
+namespace DentalHelperLib;
+
+public static class ScanInfoWriter
+{
+    public static bool ExportScanInfo(Jaw jaw)
+    {
+        if (string.IsNullOrEmpty(jaw?.ScanInfoFile)) return false;
+        File.WriteAllLines(jaw.ScanInfoFile, jaw.AllPartsOfType(ToothPartTypeCollection.ScanData).Select(p => p.FileName ?? string.Empty));
+        return true;
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalServices.IMonitoringService, which tells which online operations are available.
+namespace DentalServices;
+
+public interface IMonitoringService
+{
+    bool IsOperationAvailable(OperationIds operation);
+}

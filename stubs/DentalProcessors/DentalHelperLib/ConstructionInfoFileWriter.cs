@@ -1,0 +1,25 @@
+// Stand-in for the CAD host's DentalHelperLib.ConstructionInfoFileWriter: the construction info files of a project
+// (one line per saved part file, written next to the project).
+using System.IO;
+using DentalConfig;
+using DentalData;
+using DentalProcessors.Models.Interface.Services;
+
+namespace DentalHelperLib;
+
+public static class ConstructionInfoFileWriter
+{
+    /// <summary>Writes the info file and returns the files written (none when cancelled or without a project folder).</summary>
+    public static List<string> ExportConstructionInfoFiles(Jaw jaw, List<ToothPartType> modifiedPartTypes, List<ToothPart> savedParts, string errorTitle, AsyncOperationWatchDog watchDog)
+    {
+        if (jaw?.ProjectDir is null || watchDog?.CancellationPending == true) return new();
+        string file = Path.Combine(jaw.ProjectDir, "ConstructionInfo.txt");
+        File.WriteAllLines(file, savedParts.Select(p => p.SaveFileName ?? p.FileName ?? string.Empty));
+        return new() { file };
+    }
+
+    /// <summary>The parts whose file is still missing; with includeSavedButMissing also those saved earlier whose file is gone.</summary>
+    public static List<ToothPart> FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(Jaw jaw, ConstructionInfoType infoType, List<ToothPart> exclude, bool includeSavedButMissing)
+        => infoType == ConstructionInfoType.Disabled || jaw is null ? new()
+         : jaw.AllParts.Where(p => !exclude.Contains(p) && (p.SaveFileName is null || includeSavedButMissing && !File.Exists(p.SaveFileName))).ToList();
+}
