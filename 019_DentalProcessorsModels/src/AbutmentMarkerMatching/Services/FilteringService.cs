@@ -16,9 +16,9 @@ namespace DentalProcessors.Models.AbutmentMarkerMatching.Services
                 return entries;
             }
 
-            // The filters run lazily when the result is enumerated. After cancellation every
-            // remaining entry fails, and nothing is thrown.
-            IEnumerable<TEntry> filteredEntries = entries.Where(entry => activeFilters.All(filter => cancellationToken.IsCancellationRequested ? false : filter(entry)));
+            // The filters run here, before the check below. After cancellation every remaining
+            // entry fails, and nothing is thrown.
+            IEnumerable<TEntry> filteredEntries = entries.Where(entry => activeFilters.All(filter => cancellationToken.IsCancellationRequested ? false : filter(entry))).ToList();
 
             // Let's not apply any updates early, i.e. with just 50% of the full result.
             return cancellationToken.IsCancellationRequested ? Array.Empty<TEntry>() : filteredEntries;

@@ -8,7 +8,7 @@ namespace DentalProcessors.Models.Services.Favorites;
 public class LibraryFavoritesService<TLibraryFavourite> : ILibraryFavoritesService<TLibraryFavourite>
     where TLibraryFavourite : ILibraryFavorite
 {
-    internal StringHashSetLibraryFavorites LibraryFavorites { get; }
+    internal StringHashSetLibraryFavorites LibraryFavorites { get; } = new(TLibraryFavourite.LibraryKey);
 
     public void LoadAndApplyFavorites(
         ILibraryFavoriteSelectionModel<TLibraryFavourite> model,
