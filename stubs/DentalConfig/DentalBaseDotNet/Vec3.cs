@@ -45,7 +45,8 @@ public struct Vec3 : IEquatable<Vec3>
     public static bool operator ==(Vec3 a, Vec3 b) => a.Equals(b);
     public static bool operator !=(Vec3 a, Vec3 b) => !a.Equals(b);
 
-    public bool Equals(Vec3 o) => x == o.x && y == o.y && z == o.z;
+    /// <summary>Component-wise, with NaN equal to NaN (so Vec3.NaN == Vec3.NaN).</summary>
+    public bool Equals(Vec3 o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z);
     public override bool Equals(object obj) => obj is Vec3 o && Equals(o);
     public override int GetHashCode() => HashCode.Combine(x, y, z);
     public override string ToString() => $"({x}, {y}, {z})";

@@ -58,11 +58,13 @@ public class Tooth
 
     public double GetConstructionParam(ConstructionParam param, bool useDefault) => ConstructionParams.TryGetValue(param, out var v) ? v : 0;
 
-    /// <summary>The insertion axis, and the part it was taken from (none: the tooth's own axis).</summary>
+    /// <summary>The insertion axis: the tooth's own when defined, else the occlusal axis of its preparation part, else
+    /// (with useDefault) the tooth's occlusal axis. partWithAxis is the preparation part, if any.</summary>
     public Vec3 GetInsertionDirection(out ToothPart partWithAxis, bool useDefault)
     {
-        partWithAxis = null;
-        return AxisInsertionDefined || !useDefault ? AxisInsertion : AxisOcclusal;
+        partWithAxis = GetPartByType(ToothPartTypeCollection.Preparations);
+        if (AxisInsertionDefined) return AxisInsertion;
+        return partWithAxis?.MatrixToWorld.MultDirMatrix(partWithAxis.AxisOcclusal) ?? (useDefault ? AxisOcclusal : Vec3.NaN);
     }
 
     public Vec3 GetPrimaryInsertionDirection(out ToothPart singlePart) => GetInsertionDirection(out singlePart, true);
