@@ -13,7 +13,17 @@ public abstract class LibraryFavorites<T> where T : LibraryFavourites, new()
     protected abstract string FileName { get; }
     protected abstract string XMLRoot { get; }
 
-    public T XMLFavorites { get; private set; }
+    private T xmlFavorites;
+
+    /// <summary>The favourites; read from the file on first use.</summary>
+    public T XMLFavorites
+    {
+        get
+        {
+            if (xmlFavorites is null) LoadLibraryFavorites();
+            return xmlFavorites;
+        }
+    }
 
     private string FilePath => Path.Combine(Directory, FileName);
     private XmlSerializer Serializer => new(typeof(T), new XmlRootAttribute(XMLRoot));
@@ -23,11 +33,11 @@ public abstract class LibraryFavorites<T> where T : LibraryFavourites, new()
     {
         if (!File.Exists(FilePath))
         {
-            XMLFavorites = new T();
+            xmlFavorites = new T();
             return;
         }
         using var stream = File.OpenRead(FilePath);
-        XMLFavorites = (T)Serializer.Deserialize(stream);
+        xmlFavorites = (T)Serializer.Deserialize(stream);
     }
 
     public void SaveLibraryFavorites()
