@@ -18,8 +18,8 @@ public static class ConstructionInfoFileWriter
         return new() { file };
     }
 
-    /// <summary>The parts whose file is still missing; with includeSavedButMissing also those saved earlier whose file is gone.</summary>
+    /// <summary>With includeSavedButMissing: the production parts (those with a save file name) whose file is gone.</summary>
     public static List<ToothPart> FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(Jaw jaw, ConstructionInfoType infoType, List<ToothPart> exclude, bool includeSavedButMissing)
-        => infoType == ConstructionInfoType.Disabled || jaw is null ? new()
-         : jaw.AllParts.Where(p => !exclude.Contains(p) && (p.SaveFileName is null || includeSavedButMissing && !File.Exists(p.SaveFileName))).ToList();
+        => !includeSavedButMissing || infoType == ConstructionInfoType.Disabled || jaw is null ? new()
+         : jaw.AllParts.Where(p => !exclude.Contains(p) && p.SaveFileName != null && !File.Exists(p.SaveFileName)).ToList();
 }

@@ -1,0 +1,43 @@
+using DentalConfig;
+using DentalProcessors.Models.Interface;
+using DentalProcessors.Models.Interface.Services;
+
+namespace DentalProcessors.Models.Tests;
+
+public class ProcessorAndExportTests
+{
+    [Fact]
+    public void MvvmProcessorRotatesTheScanDataOfItsTeeth()
+    {
+        var scan = new ToothPart(ToothPartType.ScanData);
+        var tooth = new Tooth(36);
+        tooth.AddPart(scan);
+        tooth.AddPart(new ToothPart(ToothPartType.Waxup));
+        var processor = Host.Get<IDentalProcessorFactoryService>().CreateProcessor<IMVVMProcessor>();
+        processor.Teeth = new List<Tooth> { tooth };
+
+        processor.RotateScandata(Math.PI / 2);
+
+        Assert.True(scan.MatrixToWorld.MultDirMatrix(Vec3.AxisX).isEqual(Vec3.AxisY, 1e-9));
+        Assert.True(tooth.Parts[1].MatrixToWorld.isIdentity);
+    }
+
+    [Fact]
+    public void SavingModifiedPartsExportsTheEligiblePartsAndTheConstructionInfo()
+    {
+        var project = Host.TempDir();
+        var jaw = new Jaw { ProjectDir = project };
+        var tooth = new Tooth(11) { Jaw = jaw };
+        jaw.Teeth.Add(tooth);
+        var crown = new ToothPart(ToothPartType.Waxup) { VertexCount = 3, SaveFileName = Path.Combine(project, "crown.stl") };
+        var unnamed = new ToothPart(ToothPartType.Waxup) { VertexCount = 3, SaveFileName = "uninitialized_string" };
+        tooth.AddPart(crown);
+        tooth.AddPart(unnamed);
+        var service = Host.Get<ISaveModifiedPartsForConstructionService>();
+
+        Assert.True(service.SaveModifiedParts("Test", ToothPartTypeCollection.Reconstructions, new[] { crown, unnamed }, new AsyncOperationWatchDog()));
+        Assert.Equal(new[] { crown.SaveFileName }, File.ReadAllLines(Path.Combine(project, "ConstructionInfo.txt")));
+        Assert.Throws<UserBreakException>(() => service.SaveModifiedParts("Test", ToothPartTypeCollection.Reconstructions, new[] { crown }, new AsyncOperationWatchDog { CancellationPending = true }));
+        Assert.False(service.SaveModifiedParts("Test", ToothPartTypeCollection.Reconstructions, new[] { unnamed }, new AsyncOperationWatchDog()));
+    }
+}
