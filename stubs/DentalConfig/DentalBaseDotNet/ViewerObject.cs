@@ -3,5 +3,8 @@ namespace DentalBaseDotNet
 {
     public class ViewerObject
     {
+        public string Name { get; set; }
+
+        public bool Visible { get; set; } = true;
     }
 }

@@ -1,0 +1,19 @@
+// Stand-in for the CAD host's translation provider (DentalConfig.I18nProvider): a language file holds <Text Key="...">text</Text> entries.
+using System.Xml.Linq;
+
+namespace DentalConfig
+{
+    public class I18nProvider : ITranslationProvider
+    {
+        private readonly Dictionary<string, string> _texts = new Dictionary<string, string>();
+
+        public void Load(string fileName)
+        {
+            foreach (var text in XDocument.Load(fileName).Root.Elements("Text"))
+                _texts[(string)text.Attribute("Key")] = text.Value;
+        }
+
+        // An untranslated keyword is returned as it is.
+        public string this[string keyword] => _texts.TryGetValue(keyword, out var text) ? text : keyword;
+    }
+}

@@ -1,0 +1,42 @@
+// Stand-in for the CAD host's DentalHelperLib.ControlHostDialog: hosts one processor control and ends it with accept or reject.
+namespace DentalHelperLib
+{
+    public class ControlHostDialog : System.Windows.Controls.UserControl
+    {
+        private readonly ControlHostClosedHandler _onClosed;
+
+        public ControlHostDialog(IProcessorControl control, bool showAcceptRejectButtons, ControlHostClosedHandler onClosed = null)
+        {
+            Control = control;
+            Content = control;
+            _onClosed = onClosed;
+        }
+
+        public IProcessorControl Control { get; }
+
+        public IProcessorControl View => Control;
+
+        public async Task<bool> Accept(bool closeHost, bool runSynchronously)
+        {
+            bool done = await Control.AcceptAsync();
+            if (done && closeHost)
+                Close(true);
+            return done;
+        }
+
+        public async Task<bool> Reject(bool closeHost, bool runSynchronously)
+        {
+            bool done = await Control.RejectAsync();
+            if (done && closeHost)
+                Close(false);
+            return done;
+        }
+
+        private void Close(bool accepted)
+        {
+            _onClosed?.Invoke(this, new ControlHostClosedEventArgs(accepted, Control.Processor));
+            Control.Dispose();
+            System.Windows.Window.GetWindow(this)?.Close();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalHelperLib.ProcessorStatusChangedEventArgs: raised when a processor changes its status.
+namespace DentalHelperLib
+{
+    public class ProcessorStatusChangedEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,50 @@
+// Stand-in for the CAD host's DentalProcessors.ProcessorFactory: creates processors and the control that belongs to each.
+using DentalData;
+using DentalHelperLib;
+
+namespace DentalProcessors
+{
+    public class ProcessorFactory
+    {
+        private readonly System.Windows.Window _window;
+
+        public ProcessorFactory(System.Windows.Window window)
+        {
+            _window = window;
+        }
+
+        public IProcessor CreateProcessor(Type processorType, List<Tooth> applicableTeeth = null, Scene scene = null)
+        {
+            var processor = (IProcessor)Activator.CreateInstance(processorType);
+            if (applicableTeeth != null)
+                processor.ApplicableTeeth = applicableTeeth;
+            if (scene != null)
+                processor.SetScene(scene);
+            return processor;
+        }
+
+        // The control type is the processor's ControlTypeName; null when no such control exists.
+        public IProcessorControl CreateControlForExistingProcessor(IProcessor processor, EventHandler<ProcessorStatusChangedEventArgs> statusChanged = null, bool isInsideWizard = false)
+        {
+            string name = processor.ControlTypeName;
+            Type controlType = Type.GetType(name + ", DentalProcessorControls")
+                ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
+            if (controlType == null || !typeof(IProcessorControl).IsAssignableFrom(controlType))
+                return null;
+            var control = (IProcessorControl)Activator.CreateInstance(controlType);
+            control.DentalCADWindow = _window as IDentalCADWindow;
+            control.IsInsideWizard = isInsideWizard;
+            control.Processor = processor;
+            if (statusChanged != null)
+                processor.ProcessorStatusChanged += statusChanged;
+            control.PrepareControlAction();
+            return control;
+        }
+
+        public IProcessorControl CreateControlAndProcessor(out IProcessor processor, Type processorType, List<Tooth> applicableTeeth)
+        {
+            processor = CreateProcessor(processorType, applicableTeeth);
+            return CreateControlForExistingProcessor(processor);
+        }
+    }
+}
