@@ -20,6 +20,8 @@ namespace DentalHelperLib
 
         public IDentalCADWindow DentalCADWindow { get; set; }
 
+        public AsyncAwaitHelper AsyncAwaitHelper { get; set; }
+
         public virtual Scene GetScene()
         {
             return Processor?.GetScene();

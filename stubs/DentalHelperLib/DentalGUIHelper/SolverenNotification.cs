@@ -1,0 +1,23 @@
+// Stand-in for the CAD host's notification popups (DentalGUIHelper.SolverenNotification): keeps the shown texts in memory.
+using System.Windows;
+using DentalConfig;
+
+namespace DentalGUIHelper
+{
+    public static class SolverenNotification
+    {
+        public static List<string> Shown { get; } = new List<string>();
+
+        public static void Show(string textOrKeyword, bool autoHide)
+        {
+            Show(textOrKeyword, null, MessageBoxImage.Information, autoHide);
+        }
+
+        public static void Show(string textOrKeyword, string titleKeyword, MessageBoxImage image = MessageBoxImage.Information, bool autoHide = false)
+        {
+            string text = ConfigBase.Translation[textOrKeyword];
+            lock (Shown)
+                Shown.Add(titleKeyword == null ? text : ConfigBase.Translation[titleKeyword] + ": " + text);
+        }
+    }
+}
