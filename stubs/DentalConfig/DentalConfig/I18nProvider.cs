@@ -1,19 +1,8 @@
-// Stand-in for the CAD host's translation provider (DentalConfig.I18nProvider): a language file holds <Text Key="...">text</Text> entries.
-using System.Xml.Linq;
-
+// Stand-in for the CAD host's translation provider (DentalConfig.I18nProvider): holds no language file, so each keyword stands for itself.
 namespace DentalConfig
 {
     public class I18nProvider : ITranslationProvider
     {
-        private readonly Dictionary<string, string> _texts = new Dictionary<string, string>();
-
-        public void Load(string fileName)
-        {
-            foreach (var text in XDocument.Load(fileName).Root.Elements("Text"))
-                _texts[(string)text.Attribute("Key")] = text.Value;
-        }
-
-        // An untranslated keyword is returned as it is.
-        public string this[string keyword] => _texts.TryGetValue(keyword, out var text) ? text : keyword;
+        public string this[string keyword] => keyword;
     }
 }

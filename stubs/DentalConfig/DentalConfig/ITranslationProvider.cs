@@ -3,8 +3,6 @@ namespace DentalConfig
 {
     public interface ITranslationProvider
     {
-        void Load(string fileName);
-
         string this[string keyword] { get; }
     }
 }
