@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalData.ImplantLibraryTypeList.
+namespace DentalData
+{
+    public class ImplantLibraryTypeList : List<ImplantLibraryType>
+    {
+    }
+}
