@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml.Serialization;
@@ -24,12 +25,16 @@ namespace SylaNex.StartButtonPlugin
             // A missing option throws instead of returning a default.
             var option = _xml.Element(name) ?? throw new ArgumentException($"Option '{name}' not found", nameof(name));
             var type = typeof(T);
+            var valueType = Nullable.GetUnderlyingType(type) ?? type;
 
-            if(typeof(IConvertible).IsAssignableFrom(type))
+            if(valueType.IsEnum)
+                return (T)Enum.Parse(valueType, option.Value);
+
+            if(typeof(IConvertible).IsAssignableFrom(valueType))
             {
                 // Primitives aren't xml-serializable but they're
                 // all convertible via IConvertible.ToType().
-                return (T)Convert.ChangeType(option.Value, type);
+                return (T)Convert.ChangeType(option.Value, valueType, CultureInfo.InvariantCulture);
             }
 
             // Use xml reader to read an instance of T from
