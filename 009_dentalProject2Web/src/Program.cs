@@ -6,7 +6,6 @@ using System.Reflection;
 using DentalConfig.Utils;
 using DentalConfig;
 using System.Windows;
-using DentalConfig.Exceptions;
 using welnodor;
 
 namespace dentalProject2Web

@@ -86,7 +86,7 @@ namespace SolverenInstallerStartInstalledClientOrShowWebPage
 					{ "applicationCID", Config.ApplicationSettings.ApplicationCID ?? "" },
 					{ "applicationType", Config.ApplicationSettings.ApplicationType },
 					{ "applicationVersion", Config.ApplicationSettings.ApplicationVersion },
-					{ "vpn", Config.ApplicationSettings.VendorProductName }
+					{ "vpn", Config.ApplicationSettings.ApplicationVendorProductName }
 				});
 
 				ProcessFactory.Start(BuildFinalUri(url, queryArgsStr));

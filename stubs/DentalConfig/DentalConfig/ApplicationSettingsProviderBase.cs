@@ -1,0 +1,44 @@
+// Stand-in for the CAD host's settings base class (DentalConfig.ApplicationSettingsProviderBase): settings files are read into the object's public fields and properties.
+using System.IO;
+using System.Reflection;
+using System.Xml.Linq;
+using System.Xml.Serialization;
+
+namespace DentalConfig
+{
+    public class ApplicationSettingsProviderBase
+    {
+        public string ConfigDir { get; set; } = Path.Combine(AppContext.BaseDirectory, "config");
+
+        public string LanguageFileFullName { get; set; } = Path.Combine(AppContext.BaseDirectory, "language", "english.xml");
+
+        public virtual string UserSettingsFileName { get; set; }
+
+        public List<string> CommandLineFiles { get; set; } = Environment.GetCommandLineArgs().Skip(1).ToList();
+
+        /// <summary>
+        /// Reads each child element of the file's root into the member of the same name, so a later
+        /// file overrides what an earlier one set. A missing file leaves the settings as they are.
+        /// </summary>
+        public static void LoadOrUpdateApplicationSettings(string fileName, ApplicationSettingsProviderBase settings, string applicationName,
+            HashSet<string> ignoredProperties = null, ISet<string> propertiesToIgnoreForWriting = null, bool update = true, object reserved = null)
+        {
+            if (!File.Exists(fileName))
+                return;
+            foreach (var element in XDocument.Load(fileName).Root.Elements())
+            {
+                var name = element.Name.LocalName;
+                var member = settings.GetType().GetMember(name, BindingFlags.Public | BindingFlags.Instance)
+                    .FirstOrDefault(m => m is FieldInfo || m is PropertyInfo { CanWrite: true });
+                if (member == null || ignoredProperties?.Contains(name) == true)
+                    continue;
+                var type = (member as FieldInfo)?.FieldType ?? ((PropertyInfo)member).PropertyType;
+                var value = new XmlSerializer(type, new XmlRootAttribute(name)).Deserialize(element.CreateReader());
+                if (member is FieldInfo field)
+                    field.SetValue(settings, value);
+                else
+                    ((PropertyInfo)member).SetValue(settings, value);
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the CAD host's translation service interface (DentalConfig.ITranslationProvider).
+namespace DentalConfig
+{
+    public interface ITranslationProvider
+    {
+        void Load(string fileName);
+
+        string StringFormat(string keyword, params object[] args);
+    }
+}
