@@ -5,7 +5,13 @@ namespace DentalConfig
 {
     public static class SolverenMessageBox
     {
-        public static MessageBoxResult Show(string messageBoxText, string caption = "", MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage icon = MessageBoxImage.None)
+        // No caller reads the answer of a box with no button choice, so this form names no WPF type.
+        public static void Show(string messageBoxText, string caption = "")
+        {
+            System.Windows.MessageBox.Show(messageBoxText, caption);
+        }
+
+        public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon = MessageBoxImage.None)
         {
             return System.Windows.MessageBox.Show(messageBoxText, caption, button, icon);
         }
