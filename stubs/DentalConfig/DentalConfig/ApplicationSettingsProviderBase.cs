@@ -19,6 +19,7 @@ namespace DentalConfig
         /// <summary>
         /// Reads each child element of the file's root into the member of the same name, so a later
         /// file overrides what an earlier one set. A missing file leaves the settings as they are.
+        /// Nothing is written back: the write options are taken as the callers pass them.
         /// </summary>
         public static void LoadOrUpdateApplicationSettings(string fileName, ApplicationSettingsProviderBase settings, string applicationName,
             HashSet<string> ignoredProperties = null, ISet<string> propertiesToIgnoreForWriting = null, bool update = true, object reserved = null)
