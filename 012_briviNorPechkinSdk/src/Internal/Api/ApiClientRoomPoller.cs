@@ -81,7 +81,7 @@ namespace briviNor.Pechkin.Sdk.Internal.Api
         private async Task<ReceivingPollResponseRoom> PollAsync(ulong offset, CancellationToken token)
         {
             var request = new ReceivingPollRequest();
-            request.Rooms.Add(new ReceivingPollRequestRoom(_roomId, offset));
+            request.Rooms.Add(new ReceivingPollRequestRoom((string)_roomId, offset));
             var response = await _invoker.InvokeAsync<ReceivingPollResponse>(
                 request,
                 _receivingPollActionConfiguration.RelativeUrl,
