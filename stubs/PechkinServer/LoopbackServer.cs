@@ -33,7 +33,6 @@ public sealed class LoopbackServer : IDisposable
     /// <summary>Appends a JSON value to the room and returns its offset (the first is 1).</summary>
     public ulong Publish(string roomId, string json)
     {
-        JsonNode.Parse(json);
         lock (_rooms)
         {
             if (!_rooms.TryGetValue(roomId, out var messages))
