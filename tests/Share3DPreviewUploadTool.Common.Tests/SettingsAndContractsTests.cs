@@ -7,16 +7,16 @@ namespace Share3DPreviewUploadTool.Common.Tests
     public class SettingsAndContractsTests
     {
         [Fact]
-        public void WritesASettingsFileWhereThereIsNoneAndAppliesItsValues()
+        public void AppliesTheValuesOfASettingsFile()
         {
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
-            new ApplicationSettingsUploadToolCommon { Target = "Cloud" }.ApplySettingsFromFile(file, "UploadTool");
+            File.WriteAllText(file, "<ApplicationSettingsUploadToolCommon><Target>Cloud</Target></ApplicationSettingsUploadToolCommon>");
+            var settings = new ApplicationSettingsUploadToolCommon { Share3DPreviewRequestPath = "/in/r.share3dpreviewrequest" };
 
-            var settings = new ApplicationSettingsUploadToolCommon();
             settings.ApplySettingsFromFile(file, "UploadTool");
-
-            Assert.Equal("Cloud", settings.Target);
             File.Delete(file);
+
+            Assert.Equal(("Cloud", "/in/r.share3dpreviewrequest"), (settings.Target, settings.Share3DPreviewRequestPath));
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's DentalConfig.ApplicationSettingsProviderBase: settings whose public members load from an XML file.
+// Stand-in for the CAD host's settings base class (DentalConfig.ApplicationSettingsProviderBase): settings files are read into the object's public fields and properties.
 using System.IO;
 using System.Reflection;
 using System.Xml.Linq;
@@ -6,8 +6,16 @@ using System.Xml.Serialization;
 
 namespace DentalConfig
 {
-    public abstract class ApplicationSettingsProviderBase
+    public class ApplicationSettingsProviderBase
     {
+        public string ConfigDir { get; set; } = Path.Combine(AppContext.BaseDirectory, "config");
+
+        public string LanguageFileFullName { get; set; } = Path.Combine(AppContext.BaseDirectory, "language", "english.xml");
+
+        public virtual string UserSettingsFileName { get; set; }
+
+        public string UserSettingsStorageDir { get; set; }
+
         protected string _productname;
 
         public virtual string VendorProductName
@@ -16,43 +24,31 @@ namespace DentalConfig
             set { _productname = value; }
         }
 
-        public virtual string UserSettingsFileName { get; set; }
-
-        public string UserSettingsStorageDir { get; set; }
+        public List<string> CommandLineFiles { get; set; } = Environment.GetCommandLineArgs().Skip(1).ToList();
 
         /// <summary>
-        /// Sets each public field or writable property of settings named by an element under the file's root, except
-        /// ignoredProperties. A missing file is created from settings, without propertiesToIgnoreForWriting.
+        /// Reads each child element of the file's root into the member of the same name, so a later
+        /// file overrides what an earlier one set. A missing file leaves the settings as they are.
+        /// Nothing is written back: the write options are taken as the callers pass them.
         /// </summary>
         public static void LoadOrUpdateApplicationSettings(string fileName, ApplicationSettingsProviderBase settings, string applicationName,
-            HashSet<string> ignoredProperties, ISet<string> propertiesToIgnoreForWriting)
+            HashSet<string> ignoredProperties = null, ISet<string> propertiesToIgnoreForWriting = null, bool update = true, object reserved = null)
         {
-            var type = settings.GetType();
             if (!File.Exists(fileName))
-            {
-                var document = new XDocument();
-                using (var writer = document.CreateWriter())
-                    new XmlSerializer(type).Serialize(writer, settings);
-                document.Root.Elements().Where(e => propertiesToIgnoreForWriting?.Contains(e.Name.LocalName) == true).Remove();
-                document.Save(fileName);
                 return;
-            }
-
             foreach (var element in XDocument.Load(fileName).Root.Elements())
             {
                 var name = element.Name.LocalName;
-                if (ignoredProperties?.Contains(name) == true)
+                var member = settings.GetType().GetMember(name, BindingFlags.Public | BindingFlags.Instance)
+                    .FirstOrDefault(m => m is FieldInfo || m is PropertyInfo { CanWrite: true });
+                if (member == null || ignoredProperties?.Contains(name) == true)
                     continue;
-                var field = type.GetField(name, BindingFlags.Public | BindingFlags.Instance);
-                var property = field == null ? type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance) : null;
-                if (field == null && property?.CanWrite != true)
-                    continue;
-                var serializer = new XmlSerializer(field?.FieldType ?? property.PropertyType, new XmlRootAttribute(name));
-                var value = serializer.Deserialize(element.CreateReader());
-                if (field != null)
+                var type = (member as FieldInfo)?.FieldType ?? ((PropertyInfo)member).PropertyType;
+                var value = new XmlSerializer(type, new XmlRootAttribute(name)).Deserialize(element.CreateReader());
+                if (member is FieldInfo field)
                     field.SetValue(settings, value);
                 else
-                    property.SetValue(settings, value);
+                    ((PropertyInfo)member).SetValue(settings, value);
             }
         }
     }

@@ -1,14 +1,12 @@
-// Stand-in for the CAD host's DentalConfig.ConfigBase: the one shared slot of the running program's settings provider.
+// Stand-in for the CAD host's static configuration root (DentalConfig.ConfigBase).
 namespace DentalConfig
 {
     public class ConfigBase
     {
         public static ApplicationSettingsProviderBase _ApplicationSettingsProviderBase;
 
-        public static ApplicationSettingsProviderBase ApplicationSettings
-        {
-            get { return _ApplicationSettingsProviderBase; }
-            set { _ApplicationSettingsProviderBase = value; }
-        }
+        public static ApplicationSettingsProviderBase ApplicationSettings => _ApplicationSettingsProviderBase;
+
+        public static ITranslationProvider Translation { get; set; } = new I18nProvider();
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's welnodor.GenerateXmlSerializerIncludeAttribute (marks types for the host's XML serializer set).
+// Stand-in for the CAD host's marker of settings and data classes that its XML serializers include (welnodor.GenerateXmlSerializerIncludeAttribute).
 namespace welnodor
 {
     [AttributeUsage(AttributeTargets.Class)]
