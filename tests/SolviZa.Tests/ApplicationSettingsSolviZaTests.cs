@@ -9,12 +9,12 @@ namespace SolviZa.Tests
         public void AppDirOverridesPointTheLibrariesIntoTheAppDir()
         {
             var settings = new ApplicationSettingsSolviZa { UserSettingsStorageDir = "/user" };
-            DentalData.Config.ApplicationSettings = settings;
 
             settings.AppDirStaticOverride = "/app";
             settings.AppDirStaticOverride2 = "/app2";
 
             Assert.Equal(Path.Combine("/app", "library", "implant"), settings.ImplantLibDir);
+            Assert.Equal(settings.ImplantLibDir, DentalData.Config.ApplicationSettings.ImplantLibDir);
             Assert.False(settings.LibraryFolderThrowOnDirectoryError);
             Assert.Equal(Path.Combine("/app2", "library", "surgicalguide"), settings.SurgicalGuideLibDirStaticOverride);
             Assert.Equal(Path.Combine("/user", "ImplantConnectionIDs.xml"), settings.PathToImplantConnectionIDs);
