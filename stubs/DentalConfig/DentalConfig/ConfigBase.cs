@@ -3,6 +3,10 @@ namespace DentalConfig
 {
     public class ConfigBase
     {
+        public static ApplicationSettingsProviderBase _ApplicationSettingsProviderBase;
+
+        public static ApplicationSettingsProviderBase ApplicationSettings => _ApplicationSettingsProviderBase;
+
         public static ITranslationProvider Translation { get; set; } = new I18nProvider();
     }
 }

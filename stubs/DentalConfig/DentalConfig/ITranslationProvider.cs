@@ -3,6 +3,10 @@ namespace DentalConfig
 {
     public interface ITranslationProvider
     {
+        void Load(string fileName);
+
+        string StringFormat(string keyword, params object[] args);
+
         string this[string keyword] { get; }
     }
 }
