@@ -2,7 +2,6 @@ using DentalConfig;
 
 using Microsoft.Extensions.Logging;
 
-using static DentalConfig.Utils.Native.Methods;
 
 namespace Welnodor.ThirdPartyConnector.Common.ApplicationLauncher;
 

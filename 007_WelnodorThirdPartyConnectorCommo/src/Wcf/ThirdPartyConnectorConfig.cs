@@ -19,7 +19,7 @@ public class ThirdPartyConnectorConfig
 #pragma warning restore CA1416
 
     public static WcfBindingType DefaultServiceBindingType =>
-        IsOSPlatform(Windows)
+        IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows)
             ? WcfBindingType.NetNamedPipe
             : WcfBindingType.NetTcp;
 

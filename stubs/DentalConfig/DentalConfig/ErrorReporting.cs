@@ -1,0 +1,10 @@
+// Stand-in for the CAD host's error reporting (DentalConfig.ErrorReporting): writes the exception to the trace.
+using System.Diagnostics;
+
+namespace DentalConfig
+{
+    public static class ErrorReporting
+    {
+        public static void HandleException(Exception ex) => Trace.TraceError(ex.ToString());
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for the CAD host's file helpers (DentalConfig.Utils.FileUtils.FileUtil).
+using System.IO;
+namespace DentalConfig.Utils.FileUtils
+{
+    public static class FileUtil
+    {
+        public static bool IsValidFileExtension(string extension) =>
+            extension is { Length: > 1 } && extension[0] == '.' && !string.IsNullOrWhiteSpace(extension[1..]) &&
+            extension.IndexOfAny(Path.GetInvalidFileNameChars()) < 0;
+    }
+}
