@@ -30,12 +30,13 @@ public sealed class LauncherTests : IDisposable
         var second = CopyChild("b");
 
         Launcher(second).EnsureServiceProcessIsRunning(DateTime.UtcNow.AddSeconds(5));
-        Assert.Equal(second, Assert.Single(Launcher(second).GetInstancesCurrentlyRunning()).Path);
+        var old = Assert.Single(Launcher(second).GetInstancesCurrentlyRunning());
+        Assert.Equal(second, old.Path);
 
         var launcher = Launcher(first);
         launcher.EnsureServiceProcessIsRunning(DateTime.UtcNow.AddSeconds(5));
+        Assert.True(old.Process.WaitForExit(5000));
         launcher.EnsureServiceProcessIsRunning(DateTime.UtcNow.AddSeconds(5));
-        Thread.Sleep(200);
         var running = Assert.Single(launcher.GetInstancesCurrentlyRunning());
         Assert.Equal(first, running.Path);
         Assert.Empty(launcher.GetOtherInstancesCurrentlyRunning());
