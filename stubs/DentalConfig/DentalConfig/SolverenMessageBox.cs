@@ -1,0 +1,19 @@
+// Stand-in for the CAD host's styled message box (DentalConfig.SolverenMessageBox): shows the plain WPF message box.
+using System.Windows;
+
+namespace DentalConfig
+{
+    public static class SolverenMessageBox
+    {
+        // No caller reads the answer of a box with no button choice, so this form names no WPF type.
+        public static void Show(string messageBoxText, string caption = "")
+        {
+            System.Windows.MessageBox.Show(messageBoxText, caption);
+        }
+
+        public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon = MessageBoxImage.None)
+        {
+            return System.Windows.MessageBox.Show(messageBoxText, caption, button, icon);
+        }
+    }
+}
