@@ -48,9 +48,10 @@ public sealed class SettingsTests : IDisposable
         Assert.Same(setting, Assert.Single(_factory.Notified));
         Assert.True((bool)_factory.FromBoolean("AutoStart").CurrentValue);
 
-        _factory.FromBoolean("Tray").AutomaticallyUpdateInUserSettings(true);
+        var tray = _factory.FromBoolean("Tray");
+        tray.AutomaticallyUpdateInUserSettings(true);
         Assert.True((bool)_factory.FromBoolean("Tray").CurrentValue);
-        Assert.Single(_factory.Notified);
+        Assert.Same(tray, _factory.Notified.Last());
     }
 
     public void Dispose() => Directory.Delete(_dir, true);

@@ -10,7 +10,17 @@ namespace DentalConfigControl
 
         public string ApplicationSettingName { get; set; }
 
-        public object CurrentValue { get; set; }
+        private object _currentValue;
+
+        public object CurrentValue
+        {
+            get => _currentValue;
+            set
+            {
+                _currentValue = value;
+                OnValueChanged?.Invoke(this);
+            }
+        }
 
         public bool SettingNeedsRestartAfterChange { get; set; }
 
@@ -18,7 +28,7 @@ namespace DentalConfigControl
 
         private bool? _isCheckBoxCheckedRightNow;
 
-        /// <summary>The check box state; set while IgnoreUIEvents is off it is user input and raises OnValueChanged.</summary>
+        /// <summary>The check box state; set while IgnoreUIEvents is off it is user input and becomes the value.</summary>
         public bool? IsCheckBoxCheckedRightNow
         {
             get => _isCheckBoxCheckedRightNow;
@@ -27,9 +37,8 @@ namespace DentalConfigControl
                 _isCheckBoxCheckedRightNow = value;
                 if (!IgnoreUIEvents)
                 {
-                    CurrentValue = value;
                     WasModifiedByUser = true;
-                    OnValueChanged?.Invoke(this);
+                    CurrentValue = value;
                 }
             }
         }
