@@ -18,6 +18,16 @@ namespace DentalConfig
 
         public virtual string UserSettingsFileName { get; set; }
 
+        public string UserSettingsStorageDir { get; set; }
+
+        protected string _productname;
+
+        public virtual string VendorProductName
+        {
+            get { return _productname; }
+            set { _productname = value; }
+        }
+
         public List<string> CommandLineFiles { get; set; } = Environment.GetCommandLineArgs().Skip(1).ToList();
 
         /// <summary>
