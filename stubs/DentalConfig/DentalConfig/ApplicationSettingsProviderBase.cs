@@ -10,8 +10,6 @@ namespace DentalConfig
     {
         public static bool IsInternalBuild { get; set; }
 
-        public string UserSettingsStorageDir { get; set; }
-
         public string ConfigDir { get; set; } = Path.Combine(AppContext.BaseDirectory, "config");
 
         public string LanguageFileFullName { get; set; } = Path.Combine(AppContext.BaseDirectory, "language", "english.xml");
