@@ -8,6 +8,8 @@ namespace DentalConfig
 {
     public class ApplicationSettingsProviderBase
     {
+        public static bool IsInternalBuild { get; set; }
+
         public string ConfigDir { get; set; } = Path.Combine(AppContext.BaseDirectory, "config");
 
         public string LanguageFileFullName { get; set; } = Path.Combine(AppContext.BaseDirectory, "language", "english.xml");

@@ -1,11 +1,37 @@
-// Stand-in for the CAD host's DentalConfig.OpResult factory: builds operation results.
+// Stand-in for the CAD host's operation result (DentalConfig.OpResult).
 namespace DentalConfig
 {
-    public static class OpResult
+    public class OpResult
     {
-        public static OpResult<T> FromSuccess<T>(T value = default)
+        public bool Success => Errors.Count == 0;
+
+        public List<Exception> Errors { get; } = new();
+
+        public static OpResult FromSuccess() => new();
+
+        public static OpResult<T> FromSuccess<T>(T result = default) => new() { Result = result };
+
+        public static OpResult FromError(Exception error)
         {
-            return new OpResult<T> { Success = true, Value = value };
+            var res = new OpResult();
+            res.Errors.Add(error);
+            return res;
         }
+
+        public static OpResult<T> FromError<T>(Exception error) => FromError<T>(new[] { error });
+
+        public static OpResult<T> FromError<T>(IEnumerable<Exception> errors)
+        {
+            var res = new OpResult<T>();
+            res.Errors.AddRange(errors);
+            return res;
+        }
+
+        public void ThrowFirstError() => throw Errors[0];
+    }
+
+    public class OpResult<T> : OpResult
+    {
+        public T Result { get; set; }
     }
 }
