@@ -1,0 +1,36 @@
+// Stand-in for the CAD host's static configuration root (DentalConfig.ConfigBase).
+using Application = System.Windows.Application;
+using Color = System.Windows.Media.Color;
+
+namespace DentalConfig
+{
+    public class ConfigBase
+    {
+        public static ApplicationSettingsProviderBase _ApplicationSettingsProviderBase;
+
+        public static ApplicationSettingsProviderBase ApplicationSettings
+        {
+            get { return _ApplicationSettingsProviderBase; }
+            set { _ApplicationSettingsProviderBase = value; }
+        }
+
+        public static ITranslationProvider Translation { get; set; } = new I18nProvider();
+
+        public static IIconProvider Icon { get; set; } = new IconProvider();
+
+        public static bool Is64Bit => Environment.Is64BitProcess;
+
+        public static class ColorParams
+        {
+            public static Dictionary<string, Color> ConfiguredColors { get; } = new Dictionary<string, Color>();
+
+            // The XAML resource wins when the running application holds one under xamlKey.
+            public static Color GetColorWPFFromXamlOrConfig(string configKey, string xamlKey = null)
+            {
+                if (xamlKey != null && Application.Current?.TryFindResource(xamlKey) is Color xamlColor)
+                    return xamlColor;
+                return ConfiguredColors.GetValueOrDefault(configKey);
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for the CAD host's tool window (DentalGUIHelper.DentalToolWindowBase): a plain window around the given content.
+using System.Windows;
+
+namespace DentalGUIHelper
+{
+    public class DentalToolWindowBase : Window
+    {
+        public DentalToolWindowBase(Window owner, UIElement content, string title)
+        {
+            Owner = owner;
+            Content = content;
+            Title = title;
+        }
+    }
+}
