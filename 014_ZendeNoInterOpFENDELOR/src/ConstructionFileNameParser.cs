@@ -19,9 +19,10 @@ namespace ZendeNo.InterOp._FENDELOR
         private static readonly Regex partTypeRegex = new Regex("_(maxillary|mandibular|implant|ti-base|provisional|working-model|adjunctmodel|opposingmodel|pickupmodel|margin|opposing|adjunct|pickup|base|full-arch)(?:\\((?<number>[0-9]+)\\))?", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
         /// <summary>
-        /// Matches "_t" followed by digits and an optional "-digits" run.
+        /// Matches "_t" followed by the teeth segment, captured as group 1: tooth numbers joined by
+        /// "-", or a full-arch keyword such as "upperfullarch".
         /// </summary>
-        private static readonly Regex teethRegex = new Regex("_t(?:\\d+){1,}(-(?:\\d+)+)?", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static readonly Regex teethRegex = new Regex("_t(\\d+(?:-\\d+)*|[a-z]*" + KnownConstants.FULLARCH_KEYWORD + ")", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         private static readonly Regex modelPartTypeRegex = new Regex("_(maxillary|mandibular|working-model|adjunctmodel|opposingmodel|pickupmodel|margin|opposing|adjunct|pickup|full-arch)(?:\\((?<number>[0-9]+)\\))?", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         private static readonly Regex partialPartTypeRegex = new Regex("_(partial-fwk)(?:\\((?<number>[0-9]+)\\))?", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         private const string surgicalguide_mergedkeyword = "-merged";
@@ -74,15 +75,13 @@ namespace ZendeNo.InterOp._FENDELOR
 
                 // our filename should end with an underscore
                 filename = filename.Substring(0, filename.Length - 1);
-                // The teeth regex has no "1" group, so teethSegment is an empty string here, which
-                // splits to one empty entry and int.Parse then throws.
                 match = teethRegex.Match(filename); // we kind of assume the teeth segment exists...
                 if (match.Success)
                 {
                     teethSegment = match.Groups["1"].Value;
 
-                    // When the segment names a full arch, only one marker tooth is stored: 31 for
-                    // the upper keyword, otherwise 11.
+                    // When the segment names a full arch, only one marker tooth is stored: 11 for
+                    // the upper keyword, otherwise 31.
                     if (!teethSegment.ToLowerInvariant().Contains(KnownConstants.FULLARCH_KEYWORD))
                     {
                         string[] numbers = teethSegment.Split(new char[] { '-' });
@@ -93,7 +92,7 @@ namespace ZendeNo.InterOp._FENDELOR
                     else
                     {
                         fullarch = true;
-                        teethNumber.Add(teethSegment.ToLowerInvariant().Contains(KnownConstants.EXT_UPPER_FULLARCH) ? 31 : 11);
+                        teethNumber.Add(teethSegment.ToLowerInvariant().Contains(KnownConstants.EXT_UPPER_FULLARCH) ? 11 : 31);
                     }
                 }
             }
@@ -130,7 +129,7 @@ namespace ZendeNo.InterOp._FENDELOR
             match = teethRegex.Match(filename); // we kind of assume the teeth segment exists...
             // A "full-arch" part forces FullArch on even when the teeth list is explicit.
             bool isForceRequired = part.Equals(KnownConstants.FULLARCH, StringComparison.InvariantCultureIgnoreCase);
-            if (match.Success || isForceRequired)
+            if (match.Success)
             {
                 teethSegment = match.Groups["1"].Value;
 
@@ -143,7 +142,7 @@ namespace ZendeNo.InterOp._FENDELOR
                 else
                 {
                     fullarch = true;
-                    teethNumber.Add(teethSegment.ToLowerInvariant().Contains(KnownConstants.EXT_UPPER_FULLARCH) ? 31 : 11);
+                    teethNumber.Add(teethSegment.ToLowerInvariant().Contains(KnownConstants.EXT_UPPER_FULLARCH) ? 11 : 31);
                 }
             }
             // Checked after the block so a forced full-arch name still returns null when there is
@@ -196,7 +195,7 @@ namespace ZendeNo.InterOp._FENDELOR
                 else
                 {
                     fullarch = true;
-                    teethNumber.Add(teethSegment.ToLowerInvariant().Contains(KnownConstants.EXT_UPPER_FULLARCH) ? 31 : 11);
+                    teethNumber.Add(teethSegment.ToLowerInvariant().Contains(KnownConstants.EXT_UPPER_FULLARCH) ? 11 : 31);
                 }
             }
 
@@ -245,7 +244,7 @@ namespace ZendeNo.InterOp._FENDELOR
                 else
                 {
                     fullarch = true;
-                    teethNumber.Add(teethSegment.ToLowerInvariant().Contains(KnownConstants.EXT_UPPER_FULLARCH) ? 31 : 11);
+                    teethNumber.Add(teethSegment.ToLowerInvariant().Contains(KnownConstants.EXT_UPPER_FULLARCH) ? 11 : 31);
                 }
             }
 

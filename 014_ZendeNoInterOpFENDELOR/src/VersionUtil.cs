@@ -1,4 +1,3 @@
-using Caldefen.Common;
 using System;
 
 namespace ZendeNo.InterOp._FENDELOR

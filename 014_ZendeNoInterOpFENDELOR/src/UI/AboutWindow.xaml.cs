@@ -1,5 +1,4 @@
 using DentalConfig;
-using DentalConfig.Info;
 using DentalConfigControl;
 using System.Windows.Controls;
 using System.Windows;

@@ -11,6 +11,7 @@ using System.Windows.Data;
 using DentalGUIHelper;
 using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
+using RelayCommand = GalaSoft.MvvmLight.Command.RelayCommand;
 using ZendeNo.InterOp._FENDELOR.Model;
 
 namespace ZendeNo.InterOp._FENDELOR.ViewModel

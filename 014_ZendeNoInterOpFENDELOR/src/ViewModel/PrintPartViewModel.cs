@@ -34,7 +34,7 @@ namespace ZendeNo.InterOp._FENDELOR.ViewModel
         /// Empty for partials or when no source is set; teeth are ordered by the extended tooth
         /// number rather than the raw one.
         /// </summary>
-        public List<Tooth> Teeth => Source?.Teeth.OrderBy(t => solverenScanManager.ToothServices.TOOTH_NUMBER_TO_EXTENDED(t.Number)).ToList() ?? new List<Tooth>();
+        public List<Tooth> Teeth => Source?.Teeth.OrderBy(t => dorlaNia.ToothServices.TOOTH_NUMBER_TO_EXTENDED(t.Number)).ToList() ?? new List<Tooth>();
 
         public bool ShowToothColorInfo { get; set; }
 

@@ -1,0 +1,37 @@
+// Stand-in for the CAD host's operation result (DentalConfig.OpResult).
+namespace DentalConfig
+{
+    public class OpResult
+    {
+        public bool Success => Errors.Count == 0;
+
+        public List<Exception> Errors { get; } = new();
+
+        public static OpResult FromSuccess() => new();
+
+        public static OpResult<T> FromSuccess<T>(T result) => new() { Result = result };
+
+        public static OpResult FromError(Exception error)
+        {
+            var res = new OpResult();
+            res.Errors.Add(error);
+            return res;
+        }
+
+        public static OpResult<T> FromError<T>(Exception error) => FromError<T>(new[] { error });
+
+        public static OpResult<T> FromError<T>(IEnumerable<Exception> errors)
+        {
+            var res = new OpResult<T>();
+            res.Errors.AddRange(errors);
+            return res;
+        }
+
+        public void ThrowFirstError() => throw Errors[0];
+    }
+
+    public class OpResult<T> : OpResult
+    {
+        public T Result { get; set; }
+    }
+}
