@@ -95,7 +95,7 @@ namespace ZendeNo.InterOp._FENDELOR.ViewModel
                 RaisePropertyChanged(() => Shades);
                 // Setting a material clears nothing: the previous shade stays unless the new
                 // material has a single shade or the setting forces its first shade.
-                if (Shades != null)
+                if (Shades?.Count > 0)
                 {
                     {
                         if (Shades.Count == 1 || Config.ApplicationSettings.UseFirstAvailableMaterialShadeWhenMaterialChanged)

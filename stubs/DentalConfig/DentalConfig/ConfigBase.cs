@@ -16,7 +16,14 @@ namespace DentalConfig
 
         public static ITranslationProvider Translation { get; set; } = new I18nProvider();
 
-        public static IIconProvider Icon { get; set; } = new IconProvider();
+        private static IIconProvider _icon;
+
+        // Made on first use, so that code which shows no icon runs without WPF.
+        public static IIconProvider Icon
+        {
+            get { return _icon ??= new IconProvider(); }
+            set { _icon = value; }
+        }
 
         public static bool Is64Bit => Environment.Is64BitProcess;
 
