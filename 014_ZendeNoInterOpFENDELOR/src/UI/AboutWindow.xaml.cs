@@ -83,7 +83,7 @@ namespace ZendeNo.InterOp._FENDELOR.UI
                 // The success message appears only when the clipboard call reports success.
                 if (ClipboardHelper.SetClipboardData(serialString, true))
                 {
-                    MessageBoxResult messageBoxResult = SolverenMessageBox.Show("CopyToClipboardSuccessful");
+                    SolverenMessageBox.Show("CopyToClipboardSuccessful");
                 }
             }
         }

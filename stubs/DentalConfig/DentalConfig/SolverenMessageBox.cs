@@ -5,14 +5,23 @@ namespace DentalConfig
 {
     public static class SolverenMessageBox
     {
-        public static MessageBoxResult Show(string messageBoxText, string caption = "", MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage icon = MessageBoxImage.None)
+        // No caller reads the answer of a box with no button choice, so this form names no WPF type.
+        public static void Show(string messageBoxText, string caption = "")
         {
-            return System.Windows.MessageBox.Show(messageBoxText, caption, button, icon);
+            System.Windows.MessageBox.Show(messageBoxText, caption);
         }
 
-        public static MessageBoxResult Show(Window owner, string messageBoxText)
+        public static void Show(Window owner, string messageBoxText)
         {
-            return owner == null ? Show(messageBoxText) : System.Windows.MessageBox.Show(owner, messageBoxText);
+            if (owner == null)
+                Show(messageBoxText);
+            else
+                System.Windows.MessageBox.Show(owner, messageBoxText);
+        }
+
+        public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon = MessageBoxImage.None)
+        {
+            return System.Windows.MessageBox.Show(messageBoxText, caption, button, icon);
         }
     }
 }
