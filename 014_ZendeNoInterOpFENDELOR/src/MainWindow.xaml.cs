@@ -33,9 +33,11 @@ namespace ZendeNo.InterOp._FENDELOR
             var settings = File.Exists(mappingFile) ? ZendeNoSettings.Load(mappingFile) : new ZendeNoSettings();
             _viewModel = new MainViewModel(LoadProducts(_projectDir, settings), _projectId, settings.PrinterModels);
             DataContext = _viewModel;
-            Messenger.Default.Register<PrintPartIncompleteDefinitionMessage>(this, m => SolverenMessageBox.Show(Config.Translation["TransferTo3DPrinter.PartIncomplete"]));
+            Messenger.Default.Register<PrintPartIncompleteDefinitionMessage>(this, m =>
+                SolverenMessageBox.Show(SylaNex.Resources.Language.Translate("TransferTo3DPrinter.PartIncomplete", "Choose a material and shade for the part first.")));
             Messenger.Default.Register<PartsDeselectedBecauseOfPartSelectionWithDifferentMaterialMessage>(this, m =>
-                SolverenMessageBox.Show(Config.Translation.StringFormat("TransferTo3DPrinter.PartsDeselected", string.Join(", ", m.PartsAffected.Select(p => p.Info1 + " " + p.Info2)))));
+                SolverenMessageBox.Show(SylaNex.Resources.Language.Translate("TransferTo3DPrinter.PartsDeselected", "Parts of another material or shade were deselected:")
+                                        + " " + string.Join(", ", m.PartsAffected.Select(p => p.Info1 + " " + p.Info2))));
         }
 
         /// <summary>
