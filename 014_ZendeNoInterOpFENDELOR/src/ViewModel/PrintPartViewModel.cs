@@ -34,7 +34,7 @@ namespace ZendeNo.InterOp._FENDELOR.ViewModel
         /// Empty for partials or when no source is set; teeth are ordered by the extended tooth
         /// number rather than the raw one.
         /// </summary>
-        public List<Tooth> Teeth => Source?.Teeth.OrderBy(t => solverenScanManager.ToothServices.TOOTH_NUMBER_TO_EXTENDED(t.Number)).ToList() ?? new List<Tooth>();
+        public List<Tooth> Teeth => Source?.Teeth.OrderBy(t => dorlaNia.ToothServices.TOOTH_NUMBER_TO_EXTENDED(t.Number)).ToList() ?? new List<Tooth>();
 
         public bool ShowToothColorInfo { get; set; }
 
@@ -95,7 +95,7 @@ namespace ZendeNo.InterOp._FENDELOR.ViewModel
                 RaisePropertyChanged(() => Shades);
                 // Setting a material clears nothing: the previous shade stays unless the new
                 // material has a single shade or the setting forces its first shade.
-                if (Shades != null)
+                if (Shades?.Count > 0)
                 {
                     {
                         if (Shades.Count == 1 || Config.ApplicationSettings.UseFirstAvailableMaterialShadeWhenMaterialChanged)

@@ -1,12 +1,43 @@
 // Stand-in for the CAD host's static configuration root (DentalConfig.ConfigBase).
+using Application = System.Windows.Application;
+using Color = System.Windows.Media.Color;
+
 namespace DentalConfig
 {
     public class ConfigBase
     {
         public static ApplicationSettingsProviderBase _ApplicationSettingsProviderBase;
 
-        public static ApplicationSettingsProviderBase ApplicationSettings => _ApplicationSettingsProviderBase;
+        public static ApplicationSettingsProviderBase ApplicationSettings
+        {
+            get { return _ApplicationSettingsProviderBase; }
+            set { _ApplicationSettingsProviderBase = value; }
+        }
 
         public static ITranslationProvider Translation { get; set; } = new I18nProvider();
+
+        private static IIconProvider _icon;
+
+        // Made on first use, so that code which shows no icon runs without WPF.
+        public static IIconProvider Icon
+        {
+            get { return _icon ??= new IconProvider(); }
+            set { _icon = value; }
+        }
+
+        public static bool Is64Bit => Environment.Is64BitProcess;
+
+        public static class ColorParams
+        {
+            public static Dictionary<string, Color> ConfiguredColors { get; } = new Dictionary<string, Color>();
+
+            // The XAML resource wins when the running application holds one under xamlKey.
+            public static Color GetColorWPFFromXamlOrConfig(string configKey, string xamlKey = null)
+            {
+                if (xamlKey != null && Application.Current?.TryFindResource(xamlKey) is Color xamlColor)
+                    return xamlColor;
+                return ConfiguredColors.GetValueOrDefault(configKey);
+            }
+        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's error reporting (DentalConfig.ErrorReporting): keeps the session log and the handled exceptions in memory.
+// Stand-in for the CAD host's error reporting (DentalConfig.ErrorReporting): keeps the session log, the meta data and the handled exceptions in memory.
 namespace DentalConfig
 {
     public static class ErrorReporting
@@ -6,6 +6,18 @@ namespace DentalConfig
         public static List<string> SessionEvents { get; } = new List<string>();
 
         public static List<Exception> HandledExceptions { get; } = new List<Exception>();
+
+        public static string ErrorOccured { get; set; } = "An error occurred.";
+
+        public static string ErrorReportHeader { get; set; } = "Error";
+
+        public static Dictionary<string, string> MetaData { get; } = new Dictionary<string, string>();
+
+        public static void OnApplicationStartup()
+        {
+        }
+
+        public static void AddMetaData(string key, string value) => MetaData[key] = value;
 
         public static void AddSessionEvent(string sessionEvent)
         {
@@ -18,7 +30,13 @@ namespace DentalConfig
         {
             lock (HandledExceptions)
                 HandledExceptions.Add(ex);
-            AddSessionEvent(additionalInfo == null ? ex.ToString() : ex + " " + additionalInfo);
+            AddSessionEvent(additionalInfo == null ? ex?.ToString() : ex + " " + additionalInfo);
+        }
+
+        // The report lists the meta data, one "key: value" line each; arguments name extra entries.
+        public static string GenerateReportErrorInfoString(string product, Dictionary<string, object> arguments)
+        {
+            return string.Join(Environment.NewLine, MetaData.Select(m => m.Key + ": " + m.Value).Concat(arguments.Select(a => a.Key + ": " + a.Value)));
         }
     }
 }

@@ -20,5 +20,15 @@ namespace DentalConfig
         }
 
         public string this[string keyword] => _texts.TryGetValue(keyword, out var text) ? text : keyword;
+
+        public bool TryTranslate(string keyword, ref string text)
+        {
+            if (!_texts.TryGetValue(keyword, out var translated))
+                return false;
+            text = translated;
+            return true;
+        }
+
+        public static string GetToothNumberForDisplay(int toothNumber) => toothNumber.ToString();
     }
 }

@@ -8,5 +8,7 @@ namespace DentalConfig
         string StringFormat(string keyword, params object[] args);
 
         string this[string keyword] { get; }
+
+        bool TryTranslate(string keyword, ref string text);
     }
 }

@@ -11,6 +11,14 @@ namespace DentalConfig
             System.Windows.MessageBox.Show(messageBoxText, caption);
         }
 
+        public static void Show(Window owner, string messageBoxText)
+        {
+            if (owner == null)
+                Show(messageBoxText);
+            else
+                System.Windows.MessageBox.Show(owner, messageBoxText);
+        }
+
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon = MessageBoxImage.None)
         {
             return System.Windows.MessageBox.Show(messageBoxText, caption, button, icon);

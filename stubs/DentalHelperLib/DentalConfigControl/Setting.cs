@@ -1,6 +1,9 @@
-// Stand-in for the CAD host's editable setting (DentalConfigControl.Setting): values kept in XML user config files (<ClassName><SettingName>value</SettingName></ClassName>).
+// Stand-in for the CAD host's editable setting (DentalConfigControl.Setting): one settings member, its editor control and edit state; values kept in XML user config files (<ClassName><SettingName>value</SettingName></ClassName>).
 using System.IO;
+using System.Reflection;
+using System.Windows;
 using System.Xml.Linq;
+using DentalConfig;
 
 namespace DentalConfigControl
 {
@@ -8,7 +11,46 @@ namespace DentalConfigControl
     {
         private List<KeyValuePair<string, string>> _classAndPaths = new();
 
+        public static ApplicationSettingsProviderBase ApplicationSettingsDefault { get; set; }
+
         public string ApplicationSettingName { get; set; }
+
+        public string DisplayName { get; set; }
+
+        public UIElement WpfControl { get; set; }
+
+        public bool Visible { get; set; } = true;
+
+        public bool IsEnabled { get; set; } = true;
+
+        // WPF value types are kept as object, so the class loads where WPF does not (the connectors' tests).
+        private object _settingFontWeight, _descriptionlabelVerticalAlignment, _margin;
+
+        public FontWeight SettingFontWeight { get => _settingFontWeight is FontWeight w ? w : FontWeights.Normal; set => _settingFontWeight = value; }
+
+        public VerticalAlignment DescriptionlabelVerticalAlignment { get => _descriptionlabelVerticalAlignment is VerticalAlignment a ? a : VerticalAlignment.Center; set => _descriptionlabelVerticalAlignment = value; }
+
+        public Thickness Margin { get => _margin is Thickness t ? t : default; set => _margin = value; }
+
+        public string GroupBoxName { get; set; }
+
+        public string ExpanderName { get; set; }
+
+        public string SpecialSettingHeader { get; set; }
+
+        public object ToolTipContent { get; set; }
+
+        public Setting VisibilityIsDependendOnCheckedState { get; set; }
+
+        public Setting VisibilityIsDependentOnSetting { get; set; }
+
+        public bool MarkForRemovalFromUserSettings { get; set; }
+
+        public bool WasModifiedByUser { get; set; }
+
+        public bool SettingNeedsRestartAfterChange { get; set; }
+
+        public object SelectedValue { get; set; }
 
         private object _currentValue;
 
@@ -21,8 +63,6 @@ namespace DentalConfigControl
                 OnValueChanged?.Invoke(this);
             }
         }
-
-        public bool SettingNeedsRestartAfterChange { get; set; }
 
         public bool IgnoreUIEvents { get; set; }
 
@@ -42,10 +82,6 @@ namespace DentalConfigControl
                 }
             }
         }
-
-        public bool WasModifiedByUser { get; set; }
-
-        public event Action<Setting> OnValueChanged;
 
         public static Setting FromBoolean(string applicationSettingName, List<KeyValuePair<string, string>> applicationSettingsProviderClassAndPath) =>
             new() { ApplicationSettingName = applicationSettingName, CurrentValue = false, _classAndPaths = applicationSettingsProviderClassAndPath };
@@ -99,6 +135,38 @@ namespace DentalConfigControl
                 error = e.Message;
                 return false;
             }
+        }
+
+        public event Action<Setting> OnValueChanged;
+
+        /// <summary>Writes each user-modified value into the member of the same name of ApplicationSettingsDefault.</summary>
+        public static void ApplySettings(List<Setting> settings, out bool restartRequired)
+        {
+            restartRequired = false;
+            foreach (var s in settings.Where(s => s.WasModifiedByUser && ApplicationSettingsDefault != null))
+            {
+                var member = ApplicationSettingsDefault.GetType().GetMember(s.ApplicationSettingName, BindingFlags.Public | BindingFlags.Instance).FirstOrDefault();
+                if (member is FieldInfo field)
+                    field.SetValue(ApplicationSettingsDefault, s.CurrentValue);
+                else if (member is PropertyInfo property)
+                    property.SetValue(ApplicationSettingsDefault, s.CurrentValue);
+                restartRequired |= s.SettingNeedsRestartAfterChange;
+                s.WasModifiedByUser = false;
+            }
+        }
+
+        public static void CancelEventForSettings(List<Setting> settings)
+        {
+            foreach (var s in settings ?? new List<Setting>())
+            {
+                s.WasModifiedByUser = false;
+                s.MarkForRemovalFromUserSettings = false;
+            }
+        }
+
+        public static Setting GenerateLanguageSettings()
+        {
+            return new Setting { ApplicationSettingName = "Language", DisplayName = "Language", WpfControl = new System.Windows.Controls.ComboBox(), SettingNeedsRestartAfterChange = true };
         }
     }
 }
