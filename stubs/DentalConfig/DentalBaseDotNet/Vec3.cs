@@ -7,6 +7,10 @@ public struct Vec3 : IEquatable<Vec3>
 
     public Vec3(double x, double y, double z) { this.x = x; this.y = y; this.z = z; }
 
+    public double X { get => x; set => x = value; }
+    public double Y { get => y; set => y = value; }
+    public double Z { get => z; set => z = value; }
+
     public static Vec3 Zero => new(0, 0, 0);
     public static Vec3 AxisX => new(1, 0, 0);
     public static Vec3 AxisY => new(0, 1, 0);

@@ -9,6 +9,7 @@ public class ViewerObject : IDisposable
     public ViewerObject() { }
     public ViewerObject(object viewerOrScene) => Viewer = viewerOrScene as Viewer;
 
+    public string Name { get; set; }
     public Viewer Viewer { get; set; }
     public ViewerObject ChildObjectParent { get; set; }
     public Matrix4 MatrixToWorld { get; set; } = Matrix4.Identity;

@@ -1,11 +1,42 @@
-// Stand-in for the CAD host's DentalConfig.ErrorReporting: the error log of the session (kept in memory).
-namespace DentalConfig;
-
-public static class ErrorReporting
+// Stand-in for the CAD host's error reporting (DentalConfig.ErrorReporting): keeps the session log, the meta data and the handled exceptions in memory.
+namespace DentalConfig
 {
-    public static List<string> SessionEvents { get; } = new();
-    public static List<Exception> Exceptions { get; } = new();
+    public static class ErrorReporting
+    {
+        public static List<string> SessionEvents { get; } = new List<string>();
 
-    public static void AddSessionEvent(string text) => SessionEvents.Add(text);
-    public static void HandleException(Exception e, bool silent = false) => Exceptions.Add(e);
+        public static List<Exception> HandledExceptions { get; } = new List<Exception>();
+
+        public static string ErrorOccured { get; set; } = "An error occurred.";
+
+        public static string ErrorReportHeader { get; set; } = "Error";
+
+        public static Dictionary<string, string> MetaData { get; } = new Dictionary<string, string>();
+
+        public static void OnApplicationStartup()
+        {
+        }
+
+        public static void AddMetaData(string key, string value) => MetaData[key] = value;
+
+        public static void AddSessionEvent(string sessionEvent)
+        {
+            lock (SessionEvents)
+                SessionEvents.Add(sessionEvent);
+        }
+
+        // The stand-in shows no dialog; showMessageBox is accepted as the host's callers pass it.
+        public static void HandleException(Exception ex, bool showMessageBox = true, string additionalInfo = null)
+        {
+            lock (HandledExceptions)
+                HandledExceptions.Add(ex);
+            AddSessionEvent(additionalInfo == null ? ex?.ToString() : ex + " " + additionalInfo);
+        }
+
+        // The report lists the meta data, one "key: value" line each; arguments name extra entries.
+        public static string GenerateReportErrorInfoString(string product, Dictionary<string, object> arguments)
+        {
+            return string.Join(Environment.NewLine, MetaData.Select(m => m.Key + ": " + m.Value).Concat(arguments.Select(a => a.Key + ": " + a.Value)));
+        }
+    }
 }

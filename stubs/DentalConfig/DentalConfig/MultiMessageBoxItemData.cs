@@ -1,9 +1,23 @@
-// Stand-in for the CAD host's DentalConfig.MultiMessageBoxItemData, one choice of a multi-choice message box.
-namespace DentalConfig;
+// Stand-in for the CAD host's option of a multi-choice message box (DentalConfig.MultiMessageBoxItemData).
+using System.Windows.Media;
 
-public class MultiMessageBoxItemData
+namespace DentalConfig
 {
-    public string Text { get; set; }
+    public class MultiMessageBoxItemData
+    {
+        public MultiMessageBoxItemData(string text, string description, ImageSource icon)
+        {
+            Text = text;
+            Description = description;
+            Icon = icon;
+        }
 
-    public static MultiMessageBoxItemData FromKeyword(string keyword) => new() { Text = keyword };
+        public static MultiMessageBoxItemData FromKeyword(string keyword) => new(keyword, null, null);
+
+        public string Text { get; set; }
+
+        public string Description { get; set; }
+
+        public ImageSource Icon { get; set; }
+    }
 }

@@ -1,7 +1,27 @@
-// Stand-in for the CAD host's DentalConfig.SolverenMessageBox (no window here: the message goes to the error log).
-namespace DentalConfig;
+// Stand-in for the CAD host's styled message box (DentalConfig.SolverenMessageBox): shows the plain WPF message box.
+using System.Windows;
 
-public static class SolverenMessageBox
+namespace DentalConfig
 {
-    public static void Show(string message) => ErrorReporting.AddSessionEvent("MessageBox: " + message);
+    public static class SolverenMessageBox
+    {
+        // No caller reads the answer of a box with no button choice, so this form names no WPF type.
+        public static void Show(string messageBoxText, string caption = "")
+        {
+            System.Windows.MessageBox.Show(messageBoxText, caption);
+        }
+
+        public static void Show(Window owner, string messageBoxText)
+        {
+            if (owner == null)
+                Show(messageBoxText);
+            else
+                System.Windows.MessageBox.Show(owner, messageBoxText);
+        }
+
+        public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon = MessageBoxImage.None)
+        {
+            return System.Windows.MessageBox.Show(messageBoxText, caption, button, icon);
+        }
+    }
 }

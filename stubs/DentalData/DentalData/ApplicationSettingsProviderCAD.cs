@@ -1,8 +1,11 @@
 // Stand-in for the CAD host's application settings of the CAD programs (DentalData.ApplicationSettingsProviderCAD).
 namespace DentalData
 {
-    public class ApplicationSettingsProviderCAD
+    public class ApplicationSettingsProviderCAD : DentalConfig.ApplicationSettingsProviderBase
     {
+        public static int CustomerID;
+        public bool LibraryFolderThrowOnDirectoryError { get; set; }
+        public string SurgicalGuideLibDirStaticOverride { get; set; }
         public bool AbutmentMarkerProcessorUseNewProcessor { get; set; }
         public bool AbutmentMarkerProcessor_AllowConnectionSelection { get; set; }
         public bool AbutmentMatchingAllowWithExistingBottom { get; set; }

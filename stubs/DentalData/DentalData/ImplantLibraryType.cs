@@ -3,6 +3,12 @@ namespace DentalData;
 
 public enum ImplantLibraryType
 {
+    other,
+    natural,
+    mini,
+    implantPlanning,
+    zirconDisc,
+    abutmentBlankHolderLibrary,
     Abutment,
     Abutments,
     Bar,

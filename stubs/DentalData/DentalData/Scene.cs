@@ -6,7 +6,18 @@ namespace DentalData;
 
 public class Scene : Viewer, IScene, IDisposable
 {
-    public Jaw Jaw { get; set; }
+    public List<Jaw> Jaws { get; } = new();
+
+    /// <summary>The first jaw of the scene; setting it puts that jaw first.</summary>
+    public Jaw Jaw
+    {
+        get => Jaws.FirstOrDefault();
+        set
+        {
+            Jaws.Remove(value);
+            Jaws.Insert(0, value);
+        }
+    }
     public List<ViewerObject> ViewerObjects { get; } = new();
     public Matrix4 ViewMatrix { get; set; } = Matrix4.Identity;
 

@@ -14,14 +14,22 @@ public class ToothPart : ViewerObject
 
     public ToothPartType PartType { get; set; }
     public List<Tooth> Teeth { get; set; } = new();
-    public Tooth Tooth => Teeth.FirstOrDefault();
+    /// <summary>The (first) tooth of the part; setting it makes the part belong to that tooth alone.</summary>
+    public Tooth Tooth
+    {
+        get => Teeth.FirstOrDefault();
+        set
+        {
+            Teeth.Clear();
+            if (value != null) Teeth.Add(value);
+        }
+    }
     public Scene Scene { get; set; }
     public Jaw Jaw => Scene?.Jaw ?? Tooth?.Jaw;
     public bool? IsUpper { get; set; }
     public bool? IsLower => IsUpper.HasValue ? !IsUpper.Value : null;
     public bool IsUpperElseLower => IsUpper ?? false;
     public bool? IsUnregistered { get; set; }
-    public string Name { get; set; }
     public string FileName { get; set; }
     public string SaveFileName { get; set; }
     public bool SaveFileForProductionDisabledForThisPart { get; set; }

@@ -3,6 +3,7 @@ namespace DentalData;
 
 public enum ToothPartType
 {
+    None,
     ABUTMENTBAR,
     ABUTMENTBARSUPPORT,
     ABUTMENTBARSUPPORT_NONSLM,

@@ -7,5 +7,4 @@ namespace DentalHelperLib;
 public class Config : ConfigBase
 {
     public static ApplicationSettingsProviderCAD ApplicationSettings => DentalData.Config.ApplicationSettings.Provider;
-    public static ColorParams ColorParams { get; set; } = new();
 }

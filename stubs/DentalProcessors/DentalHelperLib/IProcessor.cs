@@ -8,9 +8,28 @@ using DentalProcessors.Models.Interface.Services;
 
 namespace DentalHelperLib;
 
-public abstract class IProcessor : IIProcessor
+public abstract class IProcessor : IIProcessor, IDisposable
 {
     private Scene scene;
+    private string controlTypeName;
+
+    public event EventHandler<ProcessorStatusChangedEventArgs> ProcessorStatusChanged;
+
+    protected void RaiseProcessorStatusChanged(ProcessorStatusChangedEventArgs e) => ProcessorStatusChanged?.Invoke(this, e);
+
+    public static void FullGarbageCollectorCleanupInvoke()
+    {
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+    }
+
+    /// <summary>By default the control of processor X is DentalProcessorControls.XControl.</summary>
+    public virtual string ControlTypeName
+    {
+        get => controlTypeName ?? "DentalProcessorControls." + GetType().Name + "Control";
+        set => controlTypeName = value;
+    }
     private List<Tooth> applicableTeeth;
 
     /// <summary>The licence feature the processor needs; Undefined needs none.</summary>
@@ -23,7 +42,8 @@ public abstract class IProcessor : IIProcessor
 
     public void LogPrepareActionCall() => ErrorReporting.AddSessionEvent($"{ProcessorName}.PrepareAction");
 
-    public virtual Jaw GetJaw() => scene?.Jaw ?? Teeth?.FirstOrDefault()?.Jaw;
+    /// <summary>The jaw of the scene that holds the applicable teeth, else the jaw of the teeth.</summary>
+    public virtual Jaw GetJaw() => scene?.Jaws.FirstOrDefault(j => j.Teeth.Intersect(ApplicableTeeth).Any()) ?? Teeth?.FirstOrDefault()?.Jaw;
     public virtual Scene GetScene() => scene ?? GetJaw()?.Scene;
     public virtual void SetScene(Scene scene) { this.scene = scene; }
     public virtual ToothPartTypeCollection GetModifiedParts() { return default; }
@@ -155,7 +175,6 @@ public abstract class IProcessor : IIProcessor
     public virtual void ProcessorExceptionReset() { }
     public virtual bool SetJawNeedSaveSceneFlagAfterAccept { get; set; }
     public virtual bool InteractivityRequired { get; set; }
-    public virtual string ControlTypeName { get; set; }
     public virtual short DongleModuleID { get; set; }
     public virtual bool JawMovementAllowed { get; set; }
     public virtual bool AddingPartsByOtherBackgroundComponentsIsAllowed { get; set; }

@@ -31,7 +31,7 @@ public static class ApplicationSettings
     public static bool BridgeSplitEnableSetInsertionFromView => Provider.BridgeSplitEnableSetInsertionFromView;
     public static int BridgeSplitReapplyMessageBoxOptions => Provider.BridgeSplitReapplyMessageBoxOptions;
     public static int BridgeSplitTransparencyMode => Provider.BridgeSplitTransparencyMode;
-    public static string ImplantLibDir => Provider.ImplantLibDir;
+    public static string ImplantLibDir { get => Provider.ImplantLibDir; set => Provider.ImplantLibDir = value; }
     public static bool ImplantLibrarySortEntriesBasedOnDirectoryNameForCADProsthetic => Provider.ImplantLibrarySortEntriesBasedOnDirectoryNameForCADProsthetic;
     public static bool ImplantPlanningMode => Provider.ImplantPlanningMode;
     public static string LibDir => Provider.LibDir;
