@@ -3,7 +3,7 @@ using System.Windows.Threading;
 
 namespace DentalHelperLib
 {
-    public class AsyncAwaitHelper
+    public class AsyncAwaitHelper : DentalConfig.AsyncAwaitHelperBase
     {
         private bool _isRunning;
 
