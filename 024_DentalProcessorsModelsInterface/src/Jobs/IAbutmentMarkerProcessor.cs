@@ -1,3 +1,5 @@
+using DentalProcessors.Models.Interface;
+
 namespace DentalProcessors.Models.Jobs.Models.Interface;
 
 /// <summary>
