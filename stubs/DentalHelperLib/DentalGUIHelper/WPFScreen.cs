@@ -1,0 +1,37 @@
+// Stand-in for the CAD host's DentalGUIHelper.WPFScreen: the screen a window is on, in WPF units.
+using System.Windows;
+using System.Windows.Interop;
+using FormsScreen = System.Windows.Forms.Screen;
+
+namespace DentalGUIHelper
+{
+    public class WPFScreen
+    {
+        private readonly FormsScreen _screen;
+
+        private WPFScreen(FormsScreen screen)
+        {
+            _screen = screen;
+        }
+
+        public static WPFScreen Primary => new WPFScreen(FormsScreen.PrimaryScreen);
+
+        public static WPFScreen GetScreenFrom(Window window)
+        {
+            return new WPFScreen(FormsScreen.FromHandle(new WindowInteropHelper(window).Handle));
+        }
+
+        public Rect WorkingArea
+        {
+            get
+            {
+                var area = _screen.WorkingArea;
+                return new Rect(area.X, area.Y, area.Width, area.Height);
+            }
+        }
+
+        public override bool Equals(object obj) => obj is WPFScreen other && Equals(_screen, other._screen);
+
+        public override int GetHashCode() => _screen.GetHashCode();
+    }
+}
