@@ -1,4 +1,6 @@
 // Stand-in for the CAD host's DentalBaseDotNet.Vec3: a 3D vector.
+using System.Globalization;
+
 namespace DentalBaseDotNet
 {
     public struct Vec3
@@ -12,6 +14,12 @@ namespace DentalBaseDotNet
             Z = z;
         }
 
+        public double x { get => X; set => X = value; }
+
+        public double y { get => Y; set => Y = value; }
+
+        public double z { get => Z; set => Z = value; }
+
         public static Vec3 Zero => new Vec3(0, 0, 0);
 
         public static Vec3 NaN => new Vec3(double.NaN, double.NaN, double.NaN);
@@ -21,5 +29,39 @@ namespace DentalBaseDotNet
         public static Vec3 AxisY => new Vec3(0, 1, 0);
 
         public static Vec3 AxisZ => new Vec3(0, 0, 1);
+
+        public double Length => Math.Sqrt(Dot(this));
+
+        public bool isNaN_Or_Infinity => !double.IsFinite(X) || !double.IsFinite(Y) || !double.IsFinite(Z);
+
+        public double Dot(Vec3 v) => X * v.X + Y * v.Y + Z * v.Z;
+
+        public Vec3 Cross(Vec3 v) => new Vec3(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
+
+        public void Normalize()
+        {
+            this = this * (1 / Length);
+        }
+
+        public static Vec3 operator +(Vec3 a, Vec3 b) => new Vec3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
+
+        public static Vec3 operator -(Vec3 a, Vec3 b) => new Vec3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
+
+        public static Vec3 operator *(Vec3 a, double s) => new Vec3(a.X * s, a.Y * s, a.Z * s);
+
+        public override string ToString() => string.Join(" ", new[] { X, Y, Z }.Select(d => d.ToString("R", CultureInfo.InvariantCulture)));
+
+        // Reads the "x y z" form ToString writes; anything else gives the fallback.
+        public static Vec3 FromString(string s, Vec3 fallback)
+        {
+            var parts = s?.Split(' ');
+            if (parts == null || parts.Length != 3)
+                return fallback;
+            var d = new double[3];
+            for (int i = 0; i < 3; i++)
+                if (!double.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out d[i]))
+                    return fallback;
+            return new Vec3(d[0], d[1], d[2]);
+        }
     }
 }

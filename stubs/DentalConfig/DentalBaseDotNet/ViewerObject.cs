@@ -1,4 +1,6 @@
 // Stand-in for the CAD host's DentalBaseDotNet.ViewerObject (an object shown in the 3D viewer).
+using Color = System.Windows.Media.Color;
+
 namespace DentalBaseDotNet
 {
     public class ViewerObject
@@ -6,5 +8,27 @@ namespace DentalBaseDotNet
         public string Name { get; set; }
 
         public bool Visible { get; set; } = true;
+
+        public string NameShort { get; set; }
+
+        public double Opacity { get; set; } = 1.0;
+
+        public RenderMaterial RenderMaterial { get; set; }
+
+        public Color VisibilityGroupColor { get; set; }
+
+        public string VisibilityGroupName { get; set; }
+
+        public bool SerializationDisabled { get; set; }
+
+        public bool IsAddedToViewer { get; set; }
+
+        public bool IsDisposedViewerObject { get; set; }
+
+        public Matrix4 MatrixToWorld { get; set; } = Matrix4.Identity;
+
+        public OBox3 BoundingBoxO { get; set; }
+
+        public Viewer Viewer { get; set; }
     }
 }

@@ -4,5 +4,7 @@ namespace DentalData
     public class Jaw
     {
         public List<Tooth> Teeth { get; } = new List<Tooth>();
+
+        public List<ToothPart> AllParts => Teeth.SelectMany(t => t.Parts).Distinct().ToList();
     }
 }

@@ -1,0 +1,15 @@
+// Stand-in for the CAD host's DentalBaseDotNet.OBox3: an oriented box by its three half-axes.
+namespace DentalBaseDotNet
+{
+    public class OBox3
+    {
+        private readonly Vec3[] _axes;
+
+        public OBox3(Vec3 axis0, Vec3 axis1, Vec3 axis2)
+        {
+            _axes = new[] { axis0, axis1, axis2 };
+        }
+
+        public Vec3 GetAxis(int i) => _axes[i];
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the CAD host's DentalBaseDotNet.RenderMaterial: the colours an object is drawn with.
+using Color = System.Windows.Media.Color;
+
+namespace DentalBaseDotNet
+{
+    public class RenderMaterial
+    {
+        public Color ColorDiffuse { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+// Stand-in for the CAD host's mesh factory (DentalBaseDotNet.MeshFactoryDotNet): makes the objects with their bounds, no mesh.
+using DentalData;
+
+namespace DentalBaseDotNet
+{
+    public static class MeshFactoryDotNet
+    {
+        // A square patch from -1 to 1 in the XY plane.
+        public static ViewerObject CreatePlanePatch(Scene scene, bool withTexCoords)
+        {
+            return new ViewerObject { BoundingBoxO = new OBox3(Vec3.AxisX, Vec3.AxisY, Vec3.Zero) };
+        }
+
+        public static ViewerObject CreateTriangleSubdivision(Scene scene, Vec3 p1, Vec3 p2, Vec3 p3, int subdivisions, Vec3 tex1, Vec3 tex2, Vec3 tex3)
+        {
+            return new ViewerObject { BoundingBoxO = new OBox3((p2 - p1) * 0.5, (p3 - p1) * 0.5, Vec3.Zero) };
+        }
+    }
+}
