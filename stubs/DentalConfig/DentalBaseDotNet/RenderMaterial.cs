@@ -1,5 +1,5 @@
 // Stand-in for the CAD host's DentalBaseDotNet.RenderMaterial: the colours an object is drawn with.
-using Color = System.Windows.Media.Color;
+using Color = System.Drawing.Color;
 
 namespace DentalBaseDotNet
 {

@@ -1,5 +1,5 @@
 // Stand-in for the CAD host's DentalBaseDotNet.ViewerObject (an object shown in the 3D viewer).
-using Color = System.Windows.Media.Color;
+using Color = System.Drawing.Color;
 
 namespace DentalBaseDotNet
 {
