@@ -4,5 +4,17 @@ namespace DentalData.Config
     public static class ApplicationSettings
     {
         public static string ImplantLibDir { get; set; }
+
+        public static bool ForceGroupSelectorSingleColor { get; set; }
+
+        public static float GroupSelectorMouseOverColorScaling { get; set; }
+
+        public static float? GroupSelectorPartSaturationFactor { get; set; }
+
+        public static float? GroupSelectorPartMinSaturation { get; set; }
+
+        public static float? GroupSelectorPartMaxSaturation { get; set; }
+
+        public static float GroupSelectorColorThreshold { get; set; }
     }
 }
