@@ -21,12 +21,10 @@ using SylaNex.DataAccess.Model.Treatment.MaterialParameters;
 using SylaNex.DataAccess.Model.Treatment.TreatmentParameters;
 using SylaNex.DentalObjects;
 using SylaNex.DentalObjects.Utils;
-using SylaNex.Config;
 using welnodor.Maintenance;
 using SylaNex.DSCore.Utils;
 using SylaNex.Import.Common.Model.Preferences;
 using SylaNex.Import.Common;
-using SylaNex.DataAccess.Exceptions;
 using EnumerableExtensions;
 
 namespace SylaNex.DSCore.FormatConversion
@@ -1899,14 +1897,14 @@ namespace SylaNex.DSCore.FormatConversion
                             ToothId = workingModelTreatment.ToothPositionsFdi.ToString(),
                         };
 
-                        var resultToothModificationTw = this.ApplyRecipientMaterialConfigurationToTooth(tw, this._workParamsInfo);
-                        if (resultToothModificationTw.Success == false)
+                        var resultNewToothModificationTw = this.ApplyRecipientMaterialConfigurationToTooth(tw, this._workParamsInfo);
+                        if (resultNewToothModificationTw.Success == false)
                         {
                             this._conversionRemarks.AddRemarkToSingleTooth(this._translations["ScanImport06.CaseImport.CaseCouldNotSetParametersOnTooth"], workingModelTreatment.ToothPositionsFdi);
                         }
                         else
                         {
-                            tw = resultToothModificationTw.Result;
+                            tw = resultNewToothModificationTw.Result;
                             UpdateTextualToothWorkParameter(tw, "ImplantType", "WithoutAbutment");
                             teeth.Add(tw);
                         }
@@ -2308,7 +2306,8 @@ namespace SylaNex.DSCore.FormatConversion
             foreach (int toothNumberFdi in ToothHelper.GetToothNumbers())
             {
                 ToothWork tweak = GenerateTooth(toothNumberFdi, emptyJawsWorkType, emptyJawsMaterial);
-                treatment.ToothList.Add(tweak);
+                if (tweak != null)
+                    treatment.ToothList.Add(tweak);
             }
         }
 

@@ -10,13 +10,13 @@ using System.Xml.Serialization;
 
 namespace SylaNex.DSCore.FormatConversion
 {
-	public class ScanImport06ImportExtensions
+	public static class ScanImport06ImportExtensions
 	{
 		/// <summary>
 		/// Only the directory of the archive path is used later, so the archive file itself need
 		/// not exist for the downloaded data to be removed.
 		/// </summary>
-		public static void CleanUpCaseData(ImportInfo importInfo)
+		public static void CleanUpCaseData(this ImportInfo importInfo)
 		{
 			var infoFile = importInfo.ImportProjectOriginalFullTriggerFileName;
 			var archiveFile = Path.Join(importInfo.OriginProjectPath, DSCoreConnector.Common.Constants.GetDefaultImportArchiveFileName(importInfo.Id));

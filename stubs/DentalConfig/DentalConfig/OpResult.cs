@@ -18,7 +18,11 @@ namespace DentalConfig
             return res;
         }
 
+        public static OpResult FromError(string message) => FromError(new Exception(message));
+
         public static OpResult<T> FromError<T>(Exception error) => FromError<T>(new[] { error });
+
+        public static OpResult<T> FromError<T>(string message) => FromError<T>(new Exception(message));
 
         public static OpResult<T> FromError<T>(IEnumerable<Exception> errors)
         {

@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 using SylaNex.DSCore.FormatConversion;
-using SylaNex.DSCore.Model.Api.EnumExtensions;
 using SylaNex.DSCore.Utils;
 
 namespace SylaNex.DSCore.Model.Api;

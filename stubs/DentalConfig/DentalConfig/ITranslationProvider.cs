@@ -1,0 +1,16 @@
+// Stand-in for the CAD host's translation service interface (DentalConfig.ITranslationProvider).
+namespace DentalConfig
+{
+    public interface ITranslationProvider
+    {
+        void Load(string fileName);
+
+        string StringFormat(string keyword, params object[] args);
+
+        string this[string keyword] { get; }
+
+        bool TryTranslate(string keyword, ref string text);
+
+        string GetBestTranslationOrLast(params string[] keywords);
+    }
+}

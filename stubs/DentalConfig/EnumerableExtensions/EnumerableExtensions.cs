@@ -1,0 +1,10 @@
+// Stand-in for the CAD host's collection helpers (EnumerableExtensions.EnumerableExtensions).
+namespace EnumerableExtensions
+{
+    public static class EnumerableExtensions
+    {
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> source) => source == null || !source.Any();
+
+        public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T> source) where T : class => source.Where(item => item != null);
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for the host's laboratory data model (SylaNex.DentalObjects.LabModel): stores practices with their laboratory.
+using SylaNex.DataAccess.Model;
+
+namespace SylaNex.DentalObjects
+{
+    public class LabModel
+    {
+        public void AddPractice(Laboratory lab, Practice practice, out string errorMessage)
+        {
+            errorMessage = null;
+            lab.Practices.Add(practice);
+        }
+    }
+}
