@@ -13,6 +13,13 @@ namespace DentalConfig
 
         public static ITranslationProvider Translation { get; set; } = new I18nProvider();
 
-        public static IIconProvider Icon { get; set; } = new IconProvider();
+        private static IIconProvider _icon;
+
+        // Made on first use, so code that never asks for an icon runs without WPF.
+        public static IIconProvider Icon
+        {
+            get { return _icon ??= new IconProvider(); }
+            set { _icon = value; }
+        }
     }
 }

@@ -1,0 +1,62 @@
+using SylaNex.DataAccess.Model;
+using SylaNex.DataAccess.Model.Treatment;
+using SylaNex.DSCore.FormatConversion;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SylaNex.DSCore.Tests;
+
+public class ConverterTests
+{
+    private const string Order = """
+        {
+          "name": "A17/3f2504e0-4f89-11d3-9a0c-0305e82c3301",
+          "readableId": "A17",
+          "dueTime": "2026-12-20T10:00:00",
+          "patient": { "givenName": "Ada", "familyName": "Lovelace", "birthday": "1990-05-01" },
+          "account": { "uri": "accounts/42", "displayName": "Smile Clinic" },
+          "items": [
+            { "type": "RESTORATION_SET", "detail": { "restorationSet": { "restorations": [
+              { "type": "CROWN", "toothPositionsFdi": [11], "material": "ZIRCONIA", "shade": "A2" },
+              { "type": "BRIDGE", "toothPositionsFdi": [14, 15, 16], "pontic": [4], "material": "ZIRCONIA", "shade": "A3" } ] } } },
+            { "type": "RESTORATION", "detail": { "customAbutment": { "restorations": [
+              { "toothPositionFdi": 36, "abutment": { "material": "TITANIUM", "retentionType": "SCREW_RETAINED" },
+                "crown": { "material": "ZIRCONIA", "shade": "A3" } } ] } } }
+          ]
+        }
+        """;
+
+    private static ToothWork Tooth(Treatment treatment, string id) => treatment.ToothList.Single(t => t.ToothId == id);
+
+    [Fact]
+    public void Convert_OrderWithCrownBridgeAndImplantAbutment_GivesToothWorksShadesNotesPatientAndPractice()
+    {
+        var lab = new Lab();
+
+        Treatment treatment = lab.Convert(Order);
+
+        Assert.Equal(["11", "14", "15", "16", "36"], treatment.ToothList.Select(t => t.ToothId).Order());
+        Assert.Equal(("AnatomicCrown", "ZR", "A2"), (Tooth(treatment, "11").WorkTypeString, Tooth(treatment, "11").MaterialString, Tooth(treatment, "11").ToothShade));
+        Assert.Equal(["AnatomicCrown", "AnatomicPontic", "AnatomicCrown"], new[] { "14", "15", "16" }.Select(id => Tooth(treatment, id).WorkTypeString));
+        Assert.Equal([false, true, true], new[] { "14", "15", "16" }.Select(id => Tooth(treatment, id).MesialConnector));
+        Assert.All(new[] { "14", "15", "16", "36" }, id => Assert.Equal("A3", Tooth(treatment, id).ToothShade));
+        Assert.Equal("A2", Tooth(treatment, "11").MaterialParameterList.Single(p => p.ShortName == "Color").ValueString);
+
+        var implantType = Tooth(treatment, "36").GetTextualParameter("ImplantType");
+        Assert.Equal("CustomAbutment", implantType.ValueString);
+        Assert.Equal(
+            [("MaterialAbutment", "TI"), ("AbutmentCutScrewChannelAlsoThroughSuperstructureMode", "1"), ("ScanAbutmentScan", "false")],
+            implantType.DependentParameterList.Select(d => (d.DependentParameterString, d.DependentParamValueString)));
+
+        Assert.StartsWith("DS Core order A17", treatment.Notes);
+        Assert.Contains("Teeth 11:" + Environment.NewLine + "Shade: A2", treatment.Notes);
+        Assert.Contains("Teeth 14, 15, 16:" + Environment.NewLine + "Shade: A3", treatment.Notes);
+        Assert.Contains("RetentionType: SCREW_RETAINED", treatment.Notes);
+
+        Assert.Equal(Guid.Parse("3f2504e0-4f89-11d3-9a0c-0305e82c3301"), treatment.ProjectGUID);
+        Assert.Equal("DSCore@A17", treatment.ImportedOrderId);
+        Assert.Equal(("Ada", "Lovelace", new DateTime(1990, 5, 1)), (treatment.Patient.FirstName, treatment.Patient.LastName, treatment.Patient.DateOfBirth));
+        Assert.Same(treatment.Practice, lab.Laboratory.Practices.Single());
+        Assert.Equal(("Smile Clinic", "42", true), (treatment.Practice.PracticeName, treatment.Practice.AllowedImportedIds.Single(), treatment.Practice.IsDataCompletionRequired));
+    }
+}
