@@ -60,3 +60,80 @@ public class ConverterTests
         Assert.Equal(("Smile Clinic", "42", true), (treatment.Practice.PracticeName, treatment.Practice.AllowedImportedIds.Single(), treatment.Practice.IsDataCompletionRequired));
     }
 }
+
+public class ConverterRuleTests
+{
+    private static string OrderWith(string restorations, string account = """{ "uri": "accounts/42", "displayName": "Smile Clinic" }""") => $$"""
+        { "name": "A18/3f2504e0-4f89-11d3-9a0c-0305e82c3301", "readableId": "A18", "account": {{account}},
+          "items": [ { "type": "RESTORATION_SET", "detail": { "restorationSet": { "restorations": [ {{restorations}} ] } } } ] }
+        """;
+
+    [Fact]
+    public void Convert_UnknownTypeAndUnmappablePontic_GiveRemarksOnThoseTeethOnly()
+    {
+        var treatment = new Lab().Convert(OrderWith("""
+            { "type": "INLAY", "toothPositionsFdi": [21], "material": "ZIRCONIA", "shade": "A2" },
+            { "type": "BRIDGE", "toothPositionsFdi": [24, 25, 26], "pontic": [40], "material": "ZIRCONIA", "shade": "A2" }
+            """));
+
+        Assert.Equal(["24", "25", "26"], treatment.ToothList.Select(t => t.ToothId).Order());
+        Assert.All(treatment.ToothList, t => Assert.Equal("AnatomicCrown", t.WorkTypeString));
+        Assert.Contains("Tooth 21:" + Environment.NewLine + "ScanImport06.CaseImport.RequestedReconstructionType", treatment.Notes);
+        Assert.Contains("Tooth 40:" + Environment.NewLine + "ScanImport06.CaseImport.CouldNotMatchToothWithNumber", treatment.Notes);
+    }
+
+    [Fact]
+    public void Convert_UnknownMaterialWithSeveralCandidates_FailsInBackgroundUnlessAChoiceIsRemembered()
+    {
+        var lab = new Lab(background: true);
+        string order = OrderWith("""{ "type": "CROWN", "toothPositionsFdi": [11], "material": "UNOBTAINIUM" }""");
+
+        Assert.Throws<DSCoreImportNonUniqueMaterialException>(() => lab.Convert(order));
+
+        lab.Preferences.GetForWorkParamsInfo(lab.WorkParams).AddOrUpdateMaterialPreference("UNOBTAINIUM", "UNOBTAINIUM", null, "EMAX", "EMAX");
+        Assert.Equal("EMAX", lab.Convert(order).ToothList.Single().MaterialString);
+    }
+
+    [Fact]
+    public void Convert_Practice_IsMatchedByImportedIdOrElseNeedsASelection()
+    {
+        var lab = new Lab();
+        string crown = """{ "type": "CROWN", "toothPositionsFdi": [11], "material": "ZIRCONIA" }""";
+        var known = new Practice { PracticeName = "Smile Clinic", AllowedImportedIds = ["42"] };
+        lab.Laboratory.Practices.Add(known);
+
+        Assert.Same(known, lab.Convert(OrderWith(crown)).Practice);
+
+        var error = Assert.Throws<DSCoreImportPracticeSelectionException>(() =>
+            lab.Convert(OrderWith(crown, """{ "uri": "accounts/43", "displayName": "Smile Clinic" }""")));
+        Assert.Equal(("Smile Clinic", "43"), (error.PracticeName, error.ImportedId));
+
+        lab.Converter.QueueForPracticeDelegate = (_, _, _) => known;
+        lab.Convert(OrderWith(crown, """{ "uri": "accounts/43", "displayName": "Smile Clinic" }"""));
+        Assert.Equal(["42", "43"], known.AllowedImportedIds);
+    }
+
+    [Fact]
+    public void Convert_WithAntagonistsAndEmptyJawFilling_AddsOpposingTeethOrFillsAnEmptyOrder()
+    {
+        Config.ApplicationSettings = new ApplicationSettingsProviderSylaNex
+        {
+            ConfigDir = Path.Combine(AppContext.BaseDirectory, "config"),
+            ScanImport06SetAntagonistsOnProjectImport = true,
+            ScanImport06AddTeethToEmptyJawsOnProjectImport = true
+        };
+        try
+        {
+            var lab = new Lab();
+            var crown = lab.Convert(OrderWith("""{ "type": "CROWN", "toothPositionsFdi": [11], "material": "ZIRCONIA" }"""));
+            var empty = lab.Convert(OrderWith(""));
+
+            Assert.Equal([("11", "AnatomicCrown"), ("41", "Antagonist")], crown.ToothList.Select(t => (t.ToothId, t.WorkTypeString)));
+            Assert.Equal(32, empty.ToothList.Count(t => t.WorkTypeString == "HealthyTooth" && t.MaterialString == "Healthy"));
+        }
+        finally
+        {
+            Config.ApplicationSettings = null;
+        }
+    }
+}

@@ -20,6 +20,7 @@ public class Lab
     public WorkParamsInfo WorkParams { get; } = new();
     public Laboratory Laboratory { get; } = new();
     public Customlogger Log { get; } = new();
+    public MaterialPreferenceCacheManager Preferences { get; } = new();
     public DSCoreToDentalProjectConverter Converter { get; }
 
     public Lab(bool background = false)
@@ -56,7 +57,7 @@ public class Lab
         Converter = new DSCoreToDentalProjectConverter(Log, new ConfigFileMappingProvider().GetMapping().Result,
             new DSCoreImportSettings { RunAutomaticImportInBackground = background },
             (lab, name) => lab.Practices.Where(p => p.PracticeName == name).ToList(), WorkParams,
-            new MaterialPreferenceCacheManager(), new MaterialPreferenceCacheManager(), _ => true);
+            Preferences, new MaterialPreferenceCacheManager(), _ => true);
     }
 
     public Treatment Convert(string orderJson) =>
