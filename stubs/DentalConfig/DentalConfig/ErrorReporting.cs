@@ -1,12 +1,24 @@
-// Stand-in for the CAD host's error reporting (DentalConfig.ErrorReporting): writes the exception and session events to the trace.
-using System.Diagnostics;
-
+// Stand-in for the CAD host's error reporting (DentalConfig.ErrorReporting): keeps the session log and the handled exceptions in memory.
 namespace DentalConfig
 {
     public static class ErrorReporting
     {
-        public static void HandleException(Exception ex) => Trace.TraceError(ex.ToString());
+        public static List<string> SessionEvents { get; } = new List<string>();
 
-        public static void AddSessionEvent(string sessionEvent) => Trace.TraceInformation(sessionEvent);
+        public static List<Exception> HandledExceptions { get; } = new List<Exception>();
+
+        public static void AddSessionEvent(string sessionEvent)
+        {
+            lock (SessionEvents)
+                SessionEvents.Add(sessionEvent);
+        }
+
+        // The stand-in shows no dialog; showMessageBox is accepted as the host's callers pass it.
+        public static void HandleException(Exception ex, bool showMessageBox = true, string additionalInfo = null)
+        {
+            lock (HandledExceptions)
+                HandledExceptions.Add(ex);
+            AddSessionEvent(additionalInfo == null ? ex.ToString() : ex + " " + additionalInfo);
+        }
     }
 }

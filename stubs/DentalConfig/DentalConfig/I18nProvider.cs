@@ -19,7 +19,7 @@ namespace DentalConfig
             return _texts.TryGetValue(keyword, out var format) ? string.Format(format, args) : keyword;
         }
 
-        public string this[string keyword] => StringFormat(keyword);
+        public string this[string keyword] => _texts.TryGetValue(keyword, out var text) ? text : keyword;
 
         public bool TryTranslate(string keyword, ref string text)
         {
@@ -37,8 +37,6 @@ namespace DentalConfig
                     return translated;
             return keywords.LastOrDefault();
         }
-
-        public static string GetToothNumberForDisplay(int toothNumber) => toothNumber.ToString();
 
         // Universal numbers 1-32 run from 18 to 11, 21 to 28, 38 to 31 and 41 to 48; anything else has no FDI number.
         public static int? GetToothNumberFDI(int universalToothNumber)

@@ -1,19 +1,21 @@
-// Stand-in for the CAD host's answer entry of the multi-answer message box (DentalConfig.MultiMessageBoxItemData).
+// Stand-in for the CAD host's option of a multi-choice message box (DentalConfig.MultiMessageBoxItemData).
 using System.Windows.Media;
 
 namespace DentalConfig
 {
     public class MultiMessageBoxItemData
     {
-        public MultiMessageBoxItemData(string title, string text, ImageSource icon)
+        public MultiMessageBoxItemData(string text, string description, ImageSource icon)
         {
-            Title = title;
             Text = text;
+            Description = description;
             Icon = icon;
         }
 
-        public string Title { get; }
-        public string Text { get; }
-        public ImageSource Icon { get; }
+        public string Text { get; set; }
+
+        public string Description { get; set; }
+
+        public ImageSource Icon { get; set; }
     }
 }

@@ -15,7 +15,7 @@ namespace DentalConfig
             for (int i = 0; i < options.Count; i++)
             {
                 int index = i;
-                var button = new System.Windows.Controls.Button { Content = options[i].Title, ToolTip = options[i].Text };
+                var button = new System.Windows.Controls.Button { Content = options[i].Text, ToolTip = options[i].Description };
                 button.Click += (_, _) => { Result = index; Close(); };
                 panel.Children.Add(button);
             }

@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's operation result (DentalConfig.OpResult).
+// Stand-in for the CAD host's operation result (DentalConfig.OpResult): successful unless errors were recorded.
 namespace DentalConfig
 {
     public class OpResult
@@ -9,7 +9,7 @@ namespace DentalConfig
 
         public static OpResult FromSuccess() => new();
 
-        public static OpResult<T> FromSuccess<T>(T result) => new() { Result = result };
+        public static OpResult<T> FromSuccess<T>(T result = default) => new() { Result = result };
 
         public static OpResult FromError(Exception error)
         {
@@ -32,10 +32,5 @@ namespace DentalConfig
         }
 
         public void ThrowFirstError() => throw Errors[0];
-    }
-
-    public class OpResult<T> : OpResult
-    {
-        public T Result { get; set; }
     }
 }

@@ -1,7 +1,7 @@
-// Stand-in for the CAD host's marker for XML serializer generation (welnodor.GenerateXmlSerializerIncludeAttribute).
+// Stand-in for the CAD host's marker of settings and data classes that its XML serializers include (welnodor.GenerateXmlSerializerIncludeAttribute).
 namespace welnodor
 {
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum)]
+    [AttributeUsage(AttributeTargets.Class)]
     public class GenerateXmlSerializerIncludeAttribute : Attribute
     {
     }
