@@ -109,7 +109,7 @@ namespace ZendeNo.InterOp._FENDELOR
                 if (e != null)
                     exceptionText += e + "\n" + e.StackTrace;
                 var text = ErrorReporting.ErrorOccured + "\n\n" + ex + "\n\n" + exceptionText;
-                var exceptionDuringExceptionHandling = SolverenMessageBox.Show(text, ErrorReporting.ErrorReportHeader);
+                SolverenMessageBox.Show(text, ErrorReporting.ErrorReportHeader);
             }
         }
 

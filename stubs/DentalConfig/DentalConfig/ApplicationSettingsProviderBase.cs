@@ -26,6 +26,20 @@ namespace DentalConfig
             set { _productname = value; }
         }
 
+        public string VendorProductVersion { get; set; }
+
+        public string VendorProductVersionAboutBoxExtended { get; set; }
+
+        public bool ShowFullVersionNumber { get; set; }
+
+        public bool ShowVendorProductVersionInWindowTitle { get; set; }
+
+        public bool IsWindowsXPOrEarlier => OperatingSystem.IsWindows() && !OperatingSystem.IsWindowsVersionAtLeast(6);
+
+        public bool ForceWindowsXPFileAssociationMode { get; set; }
+
+        protected virtual string GetProductIdentifierForLanguageLookup() => VendorProductName;
+
         public List<string> CommandLineFiles { get; set; } = Environment.GetCommandLineArgs().Skip(1).ToList();
 
         /// <summary>

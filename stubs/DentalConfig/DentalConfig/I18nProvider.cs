@@ -38,6 +38,8 @@ namespace DentalConfig
             return keywords.LastOrDefault();
         }
 
+        public static string GetToothNumberForDisplay(int toothNumber) => toothNumber.ToString();
+
         // Universal numbers 1-32 run from 18 to 11, 21 to 28, 38 to 31 and 41 to 48; anything else has no FDI number.
         public static int? GetToothNumberFDI(int universalToothNumber)
         {

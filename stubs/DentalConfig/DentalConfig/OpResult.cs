@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's operation result (DentalConfig.OpResult): successful unless errors were recorded.
+// Stand-in for the CAD host's operation result (DentalConfig.OpResult).
 namespace DentalConfig
 {
     public class OpResult
@@ -32,5 +32,10 @@ namespace DentalConfig
         }
 
         public void ThrowFirstError() => throw Errors[0];
+    }
+
+    public class OpResult<T> : OpResult
+    {
+        public T Result { get; set; }
     }
 }
