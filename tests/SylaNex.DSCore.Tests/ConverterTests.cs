@@ -54,7 +54,7 @@ public class ConverterTests
         Assert.Contains("RetentionType: SCREW_RETAINED", treatment.Notes);
 
         Assert.Equal(Guid.Parse("3f2504e0-4f89-11d3-9a0c-0305e82c3301"), treatment.ProjectGUID);
-        Assert.Equal("DSCore@A17", treatment.ImportedOrderId);
+        Assert.Equal(("DSCore@A17", new DateTime(2026, 12, 20, 10, 0, 0)), (treatment.ImportedOrderId, treatment.DueDate));
         Assert.Equal(("Ada", "Lovelace", new DateTime(1990, 5, 1)), (treatment.Patient.FirstName, treatment.Patient.LastName, treatment.Patient.DateOfBirth));
         Assert.Same(treatment.Practice, lab.Laboratory.Practices.Single());
         Assert.Equal(("Smile Clinic", "42", true), (treatment.Practice.PracticeName, treatment.Practice.AllowedImportedIds.Single(), treatment.Practice.IsDataCompletionRequired));
@@ -111,6 +111,18 @@ public class ConverterRuleTests
         lab.Converter.QueueForPracticeDelegate = (_, _, _) => known;
         lab.Convert(OrderWith(crown, """{ "uri": "accounts/43", "displayName": "Smile Clinic" }"""));
         Assert.Equal(["42", "43"], known.AllowedImportedIds);
+    }
+
+    [Fact]
+    public void Convert_NightGuard_CoversTheJawFromTheMappingAndASecondOneOnThatJawIsRefused()
+    {
+        string nightGuard = """{ "type": "NIGHT_GUARD", "detail": { "nightGuard": { "jaw": "UPPER" } } }""";
+        var treatment = new Lab().Convert($$"""{ "name": "A19/x", "readableId": "A19", "account": { "uri": "accounts/42", "displayName": "Smile Clinic" }, "items": [ {{nightGuard}}, {{nightGuard}} ] }""");
+
+        Assert.Equal(14, treatment.ToothList.Count);
+        Assert.All(treatment.ToothList, t => Assert.Equal(("Splint", "Resin", false), (t.WorkTypeString, t.MaterialString, t.ToothId.EndsWith('8'))));
+        Assert.Contains("ScanImport06.CaseImport.NightGuardRequested", treatment.Notes);
+        Assert.Contains("ScanImport06.PreventAddingToothTwice.UpperJaw", treatment.Notes);
     }
 
     [Fact]

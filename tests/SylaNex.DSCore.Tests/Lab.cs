@@ -41,7 +41,8 @@ public class Lab
         var emax = Material("EMAX", "Glass ceramic", "A1", "A2");
         var ti = Material("TI", "Ti");
         var healthy = Material("Healthy", "Healthy");
-        WorkParams.Materials.AddRange([zr, emax, ti, healthy]);
+        var resin = Material("Resin", "Resin");
+        WorkParams.Materials.AddRange([zr, emax, ti, healthy, resin]);
 
         var implantType = new TextualParameter { ShortName = "ImplantType" };
         implantType.Values.AddRange(new[] { "None", "CustomAbutment", "WithoutAbutment" }.Select(v => new ParamTextValue { ShortName = v }));
@@ -53,6 +54,7 @@ public class Lab
         WorkType("AnatomicPontic", null, zr);
         WorkType("Antagonist", null, healthy);
         WorkType("HealthyTooth", null, healthy);
+        WorkType("Splint", null, resin);
 
         Converter = new DSCoreToDentalProjectConverter(Log, new ConfigFileMappingProvider().GetMapping().Result,
             new DSCoreImportSettings { RunAutomaticImportInBackground = background },

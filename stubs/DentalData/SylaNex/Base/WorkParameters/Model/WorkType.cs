@@ -15,11 +15,10 @@ namespace SylaNex.Base.WorkParameters.Model
 
         public WorkDefinition GetWorkDefinition(string materialName) => UsedMaterials.FirstOrDefault(wd => wd.Material?.ShortName == materialName);
 
-        // The definitions whose material belongs to one of the classes; a filter keyword keeps only materials that list it.
+        // The definitions whose material belongs to one of the classes.
         public IList<WorkDefinition> FindWorkDefinitionFromMaterialClass(List<string> materialClasses, string filter, WorkParamsInfo workParamsInfo)
         {
-            return UsedMaterials.Where(wd => materialClasses.Contains(wd.Material.MaterialClass, StringComparer.OrdinalIgnoreCase)
-                && (string.IsNullOrEmpty(filter) || wd.Material.FilterKeywords.Contains(filter))).ToList();
+            return UsedMaterials.Where(wd => materialClasses.Contains(wd.Material.MaterialClass, StringComparer.OrdinalIgnoreCase)).ToList();
         }
     }
 }

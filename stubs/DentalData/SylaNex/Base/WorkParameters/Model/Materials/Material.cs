@@ -6,7 +6,6 @@ namespace SylaNex.Base.WorkParameters.Model.Materials
         public string ShortName { get; set; }
         public string DisplayName { get; set; }
         public string MaterialClass { get; set; }
-        public List<string> FilterKeywords { get; } = new List<string>();
         public IList<MaterialParameter> MaterialParameters { get; } = new List<MaterialParameter>();
         public MaterialImage MaterialImage { get; set; }
     }
