@@ -5,6 +5,8 @@ public struct CPlane
 {
     public CPlane(Vec3 normal, Vec3 point) : this(normal, normal.GetNormalized().Dot(point)) { }
 
+    public CPlane(Vec3 p1, Vec3 p2, Vec3 p3) : this((p2 - p1).Cross(p3 - p1), p1) { }
+
     public CPlane(Vec3 normal, double distanceToOrigin)
     {
         Normal = normal.GetNormalized();
@@ -22,4 +24,6 @@ public struct CPlane
     public double SignedDistance(Vec3 p) => Normal.Dot(p) - DistanceToOrigin;
     public Vec3 projectPoint(Vec3 p) => p - Normal * SignedDistance(p);
     public Vec3 projectVector(Vec3 v) => v - Normal * Normal.Dot(v);
+
+    public CPlane GetTransformed(Matrix4 m) => new(m.MultDirMatrix(Normal), m * (Normal * DistanceToOrigin));
 }

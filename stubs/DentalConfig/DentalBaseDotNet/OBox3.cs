@@ -7,6 +7,8 @@ public class OBox3
 
     public OBox3() { }
 
+    public OBox3(Vec3 axis0, Vec3 axis1, Vec3 axis2) : this(Vec3.Zero, axis0, axis1, axis2) { }
+
     public OBox3(Vec3 center, Vec3 axis0, Vec3 axis1, Vec3 axis2)
     {
         Center = center;

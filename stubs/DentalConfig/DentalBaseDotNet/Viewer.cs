@@ -5,6 +5,8 @@ public class Viewer : IDisposable
 {
     public static bool CustomerDisableOutputWriting { get; set; }
 
+    public void EnforceDrawNow() { }
+
     public long GetCurrentTimePointInMs() => DateTimeOffset.Now.ToUnixTimeMilliseconds();
     public List<ViewerObject> Markers { get; } = new();
 

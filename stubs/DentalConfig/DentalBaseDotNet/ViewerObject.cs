@@ -10,6 +10,10 @@ public class ViewerObject : IDisposable
     public ViewerObject(object viewerOrScene) => Viewer = viewerOrScene as Viewer;
 
     public string Name { get; set; }
+    public string NameShort { get; set; }
+    public RenderMaterial RenderMaterial { get; set; }
+    public System.Drawing.Color VisibilityGroupColor { get; set; }
+    public string VisibilityGroupName { get; set; }
     public Viewer Viewer { get; set; }
     public ViewerObject ChildObjectParent { get; set; }
     public Matrix4 MatrixToWorld { get; set; } = Matrix4.Identity;
@@ -17,7 +21,7 @@ public class ViewerObject : IDisposable
     public double Opacity { get; set; } = 1;
     public bool Visible { get; set; } = true;
     public bool IsAddedToViewer { get; set; }
-    public bool IsDisposedViewerObject { get; private set; }
+    public bool IsDisposedViewerObject { get; set; }
     public bool SerializationDisabled { get; set; }
     public int TriangleCount { get; set; }
     public int VertexCount { get; set; }
@@ -36,7 +40,8 @@ public class ViewerObject : IDisposable
     public string GetMeshData_String(string key) => meshData.TryGetValue(key, out var v) ? v as string : null;
     public void SetMeshData_String(string key, string value) => meshData[key] = value;
     public Matrix4? GetMeshData_Matrix4(string key) => Get<Matrix4>(key);
-    public void SetMeshData_Matrix4(string key, Matrix4 value) => meshData[key] = value;
+    /// <summary>Stores the value; null removes the key.</summary>
+    public void SetMeshData_Matrix4(string key, Matrix4? value) { if (value is Matrix4 v) meshData[key] = v; else meshData.Remove(key); }
 
     /// <summary>With global true the stored point is given in world coordinates, else in object coordinates.</summary>
     public Vec3? GetMeshData_Point(string key, bool global = false) => Get<Vec3>(key) is Vec3 p ? (global ? MatrixToWorld * p : p) : null;
@@ -58,6 +63,7 @@ public class ViewerObject : IDisposable
     public int NumberOfMillisecondsUntilObjectIsRemovedFromViewer { get; set; }
     /// <summary>The object's bounding box in world coordinates (no mesh is modelled, so it is set by whoever builds the object).</summary>
     public OBox3 BoundingBox { get; set; } = OBox3.EmptyBox;
+    public OBox3 BoundingBoxO { get => BoundingBox; set => BoundingBox = value; }
     public Dictionary<int, bool> Textures { get; } = new();
     public List<DateTime> BackupSteps { get; } = new();
 

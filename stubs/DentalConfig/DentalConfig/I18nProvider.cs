@@ -29,6 +29,31 @@ namespace DentalConfig
             return true;
         }
 
+        // The first keyword that has a translation gives it; otherwise the last keyword itself.
+        public string GetBestTranslationOrLast(params string[] keywords)
+        {
+            foreach (var keyword in keywords)
+                if (_texts.TryGetValue(keyword, out var translated))
+                    return translated;
+            return keywords.LastOrDefault();
+        }
+
         public static string GetToothNumberForDisplay(int toothNumber) => toothNumber.ToString();
+
+        // Universal numbers 1-32 run from 18 to 11, 21 to 28, 38 to 31 and 41 to 48; anything else has no FDI number.
+        public static int? GetToothNumberFDI(int universalToothNumber)
+        {
+            if (universalToothNumber < 1 || universalToothNumber > 32)
+                return null;
+            int quadrant = (universalToothNumber - 1) / 8 + 1;
+            int index = (universalToothNumber - 1) % 8;
+            return quadrant * 10 + (quadrant % 2 == 1 ? 8 - index : index + 1);
+        }
+
+        public static string GetToothNumberForDisplay(int fdiToothNumber, DentalNotation notation)
+        {
+            int universal = Enumerable.Range(1, 32).FirstOrDefault(u => GetToothNumberFDI(u) == fdiToothNumber);
+            return notation == DentalNotation.Universal && universal > 0 ? universal.ToString() : fdiToothNumber.ToString();
+        }
     }
 }

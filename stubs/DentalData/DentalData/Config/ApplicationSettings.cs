@@ -5,6 +5,13 @@ public static class ApplicationSettings
 {
     public static ApplicationSettingsProviderCAD Provider { get; set; } = new();
 
+    public static bool ForceGroupSelectorSingleColor { get; set; }
+    public static float GroupSelectorMouseOverColorScaling { get; set; }
+    public static float? GroupSelectorPartSaturationFactor { get; set; }
+    public static float? GroupSelectorPartMinSaturation { get; set; }
+    public static float? GroupSelectorPartMaxSaturation { get; set; }
+    public static float GroupSelectorColorThreshold { get; set; }
+
     public static bool AbutmentMarkerProcessorUseNewProcessor => Provider.AbutmentMarkerProcessorUseNewProcessor;
     public static bool AbutmentMarkerProcessor_AllowConnectionSelection => Provider.AbutmentMarkerProcessor_AllowConnectionSelection;
     public static bool AbutmentMatchingAllowWithExistingBottom => Provider.AbutmentMatchingAllowWithExistingBottom;

@@ -1,0 +1,25 @@
+// Stand-in for the CAD host's mesh factory (DentalBaseDotNet.MeshFactoryDotNet): makes the objects with their bounds, no mesh.
+using DentalData;
+
+namespace DentalBaseDotNet
+{
+    public static class MeshFactoryDotNet
+    {
+        public static ViewerObject CreateSphere(Viewer viewer, double radius)
+            => new ViewerObject(viewer) { BoundingBox = new OBox3(Vec3.Zero, Vec3.AxisX * radius, Vec3.AxisY * radius, Vec3.AxisZ * radius) };
+
+        // Cuts away the mesh in front of the plane; with no mesh only the bounding box is trimmed.
+        public static void CutMeshByPlane(ViewerObject mesh, CPlane plane, bool keepBack) => mesh.BoundingBox.TrimByPlane(plane);
+
+        // A square patch from -1 to 1 in the XY plane.
+        public static ViewerObject CreatePlanePatch(Scene scene, bool withTexCoords)
+        {
+            return new ViewerObject { BoundingBoxO = new OBox3(Vec3.AxisX, Vec3.AxisY, Vec3.Zero) };
+        }
+
+        public static ViewerObject CreateTriangleSubdivision(Scene scene, Vec3 p1, Vec3 p2, Vec3 p3, int subdivisions, Vec3 tex1, Vec3 tex2, Vec3 tex3)
+        {
+            return new ViewerObject { BoundingBoxO = new OBox3((p2 - p1) * 0.5, (p3 - p1) * 0.5, Vec3.Zero) };
+        }
+    }
+}
