@@ -4,5 +4,17 @@ namespace DentalData.Config
     public static class ApplicationSettings
     {
         public static string ImplantLibDir { get; set; }
+
+        public static double PreparationMarginSplineThickness { get; set; } = 1.0;
+
+        public static bool HidePrototypeWarning { get; set; }
+
+        public static bool HidePrototypeWarningInDeveloperBuilds { get; set; }
+
+        public static bool ImplantPlanningMode { get; set; }
+
+        public static bool ModelCreatorHidePrototypeWarning { get; set; }
+
+        public static bool StudyModelHidePrototypeWarning { get; set; }
     }
 }
