@@ -6,5 +6,9 @@ namespace DentalBaseDotNet
         public string Name { get; set; }
 
         public bool Visible { get; set; } = true;
+
+        public double Opacity { get; set; } = 1.0;
+
+        public MouseColliderState IsMouseCollider { get; set; }
     }
 }

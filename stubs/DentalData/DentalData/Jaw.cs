@@ -4,5 +4,7 @@ namespace DentalData
     public class Jaw
     {
         public List<Tooth> Teeth { get; } = new List<Tooth>();
+
+        public System.Windows.Threading.Dispatcher Dispatcher { get; set; }
     }
 }

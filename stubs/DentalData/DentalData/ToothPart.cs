@@ -8,5 +8,8 @@ namespace DentalData
         public ToothPartType PartType { get; set; }
 
         public Tooth Tooth { get; set; }
+
+        // A part may belong to several teeth (e.g. a bridge).
+        public List<Tooth> Teeth { get; } = new List<Tooth>();
     }
 }

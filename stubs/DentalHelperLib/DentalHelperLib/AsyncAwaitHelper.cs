@@ -39,6 +39,27 @@ namespace DentalHelperLib
             }
         }
 
+        public async Task<List<T>> callFuncAsyncMultiple<T>(IEnumerable<Func<T>> funcs)
+        {
+            var results = new List<T>();
+            foreach (var func in funcs)
+                results.Add(await callFuncAsync(func));
+            return results;
+        }
+
+        public async Task AddExternalTaskAndAwait(Task task)
+        {
+            IsRunning = true;
+            try
+            {
+                await task;
+            }
+            finally
+            {
+                IsRunning = false;
+            }
+        }
+
         public Task callFuncAsync(Action action)
         {
             return callFuncAsync(() => { action(); return true; });

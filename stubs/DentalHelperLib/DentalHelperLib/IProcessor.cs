@@ -35,6 +35,37 @@ namespace DentalHelperLib
             return GetScene()?.Jaws.FirstOrDefault(j => j.Teeth.Intersect(ApplicableTeeth).Any());
         }
 
+        public virtual void AddPossiblyApplicableTooth(Tooth tooth)
+        {
+            if (!ApplicableTeeth.Contains(tooth))
+                ApplicableTeeth.Add(tooth);
+        }
+
+        // The host's processors do their work in these steps; the stand-in has none to do.
+        public virtual void PrepareAction()
+        {
+        }
+
+        public virtual void FinalizeAction()
+        {
+        }
+
+        public virtual void UndoAction()
+        {
+        }
+
+        // How a control behaves while its processor runs asynchronously.
+        public class ProcessorAsyncSettings
+        {
+            public System.Windows.FrameworkElement ReplaceThisControlWithHelperControlWhileRunning { get; set; }
+
+            public bool EnableCancel { get; set; }
+
+            public bool EnableJawMovement { get; set; } = true;
+
+            public bool CancelButtonUsesAsyncAwait { get; set; }
+        }
+
         protected void RaiseProcessorStatusChanged(ProcessorStatusChangedEventArgs e)
         {
             ProcessorStatusChanged?.Invoke(this, e);

@@ -9,6 +9,7 @@ namespace DentalHelperLib
     public abstract class IProcessorControl : System.Windows.Controls.UserControl, IDisposable, IHotkeyHandler
     {
         private readonly Dictionary<ViewerObject, bool> _savedVisibility = new Dictionary<ViewerObject, bool>();
+        private readonly Dictionary<ViewerObject, (double, MouseColliderState)> _savedOpacity = new Dictionary<ViewerObject, (double, MouseColliderState)>();
 
         public virtual IProcessor Processor { get; set; }
 
@@ -21,6 +22,24 @@ namespace DentalHelperLib
         public IDentalCADWindow DentalCADWindow { get; set; }
 
         public AsyncAwaitHelper AsyncAwaitHelper { get; set; }
+
+        public IProcessor.ProcessorAsyncSettings ProcessorAsyncSettings { get; } = new IProcessor.ProcessorAsyncSettings();
+
+        // Raised by the host before it launches another processor; a handler may cancel the launch.
+        public static event ProcessorLaunchCheckPossibilityHandler ProcessorLaunchCheckPossibility;
+
+        public static bool CheckProcessorLaunchPossibility(object sender, ProcessorArgs args)
+        {
+            bool cancel = false;
+            if (!args.IgnoreProcessorLaunchCheckPossibility)
+                ProcessorLaunchCheckPossibility?.Invoke(sender, args, ref cancel);
+            return !cancel;
+        }
+
+        public System.Windows.Window ProcessorControlHostWindow => System.Windows.Window.GetWindow(this);
+
+        // The part types shown while this control is open.
+        public virtual ToothPartTypeCollection DefaultVisibleToothParts => new ToothPartTypeCollection();
 
         public virtual Scene GetScene()
         {
@@ -85,10 +104,53 @@ namespace DentalHelperLib
                 _savedVisibility[obj] = obj.Visible;
         }
 
-        public void SaveVisibilityFlags()
+        public void SaveVisibilityFlags(bool overwriteExisting = true)
         {
-            foreach (var part in GetJaw()?.Teeth.SelectMany(t => t.Parts) ?? Enumerable.Empty<ToothPart>())
-                SaveVisibilityFlag(part);
+            foreach (var part in JawParts())
+                SaveVisibilityFlag(part, overwriteExisting);
+        }
+
+        private IEnumerable<ToothPart> JawParts()
+        {
+            return GetJaw()?.Teeth.SelectMany(t => t.Parts).Distinct() ?? Enumerable.Empty<ToothPart>();
+        }
+
+        public void SaveTransparencyAndMouseColliderFlag(bool overwriteExisting = true)
+        {
+            foreach (var part in JawParts())
+                if (overwriteExisting || !_savedOpacity.ContainsKey(part))
+                    _savedOpacity[part] = (part.Opacity, part.IsMouseCollider);
+        }
+
+        public void RestoreTransparencyAndMouseColliderFlag(bool keepSaved = false)
+        {
+            foreach (var entry in _savedOpacity)
+                (entry.Key.Opacity, entry.Key.IsMouseCollider) = entry.Value;
+            if (!keepSaved)
+                _savedOpacity.Clear();
+        }
+
+        // Parts of the default visible types are shown opaque, all other parts are hidden.
+        public void ApplyDefaultVisibilitiesOpacitiesAndMouseColliderStates()
+        {
+            var visible = DefaultVisibleToothParts;
+            foreach (var part in JawParts())
+            {
+                part.Visible = visible.Any(t => (t & part.PartType) != 0);
+                part.Opacity = 1.0;
+                part.IsMouseCollider = MouseColliderState.Unset;
+            }
+        }
+
+        // Starts the async helper on the jaw's dispatcher; the replaced control is disabled while a run is active.
+        public void InitializeAsyncHelper()
+        {
+            AsyncAwaitHelper ??= new AsyncAwaitHelper(GetJaw()?.Dispatcher);
+            AsyncAwaitHelper.OnIsRunningChanged += (s, e) =>
+            {
+                if (ProcessorAsyncSettings.ReplaceThisControlWithHelperControlWhileRunning != null)
+                    ProcessorAsyncSettings.ReplaceThisControlWithHelperControlWhileRunning.IsEnabled = !AsyncAwaitHelper.IsRunning;
+            };
         }
 
         public void RestoreVisibilityFlag(ViewerObject obj)
@@ -97,10 +159,13 @@ namespace DentalHelperLib
                 obj.Visible = visible;
         }
 
-        public void RestoreVisibilityFlags()
+        public void RestoreVisibilityFlags(bool keepSaved = false)
         {
             foreach (var obj in _savedVisibility.Keys.ToList())
-                RestoreVisibilityFlag(obj);
+                if (keepSaved)
+                    obj.Visible = _savedVisibility[obj];
+                else
+                    RestoreVisibilityFlag(obj);
         }
 
         public void Dispose()

@@ -26,6 +26,8 @@ namespace DentalProcessors
         // The control type is the processor's ControlTypeName; null when no such control exists.
         public IProcessorControl CreateControlForExistingProcessor(IProcessor processor, EventHandler<ProcessorStatusChangedEventArgs> statusChanged = null, bool isInsideWizard = false)
         {
+            if (!IProcessorControl.CheckProcessorLaunchPossibility(this, new ProcessorArgs(processor.GetType(), processor.ApplicableTeeth)))
+                return null;
             string name = processor.ControlTypeName;
             Type controlType = Type.GetType(name + ", DentalProcessorControls")
                 ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);

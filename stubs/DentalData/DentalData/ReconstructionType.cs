@@ -1,0 +1,9 @@
+// Stand-in for the CAD host's DentalData.ReconstructionType: what is made for a tooth (members are added as callers come into the build).
+namespace DentalData
+{
+    public enum ReconstructionType
+    {
+        None,
+        ProductionBlank
+    }
+}
