@@ -5,6 +5,8 @@ namespace DentalBaseDotNet
     {
         Unset,
         Enabled,
-        Disabled
+        Disabled,
+        Visible_And_MouseColliderEnabled_And_NotPickable,
+        Invisible_And_MouseColliderDisabled_And_NotPickable
     }
 }

@@ -8,5 +8,11 @@ namespace DentalConfig
         public static void Walk(DependencyObject root)
         {
         }
+
+        // Lets the dispatcher handle the pending layout and render work.
+        public static void DoWPFRedrawEvents()
+        {
+            System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => { }));
+        }
     }
 }

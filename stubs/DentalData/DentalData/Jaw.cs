@@ -5,6 +5,8 @@ namespace DentalData
     {
         public List<Tooth> Teeth { get; } = new List<Tooth>();
 
+        public List<ToothPart> AllParts => Teeth.SelectMany(t => t.Parts).Distinct().ToList();
+
         public System.Windows.Threading.Dispatcher Dispatcher { get; set; }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the CAD host's DentalData.Scene: the loaded jaws.
 namespace DentalData
 {
-    public class Scene
+    public class Scene : DentalBaseDotNet.Viewer
     {
         public List<Jaw> Jaws { get; } = new List<Jaw>();
     }

@@ -6,5 +6,12 @@ namespace DentalData
         public ToothPartTypeCollection(params ToothPartType[] types) : base(types)
         {
         }
+
+        public static ToothPartTypeCollection ScanDataOfJaw => new ToothPartTypeCollection(ToothPartType.JawScan, ToothPartType.ScanData);
+
+        public ToothPartTypeCollection Join(ToothPartTypeCollection other)
+        {
+            return new ToothPartTypeCollection(this.Union(other).ToArray());
+        }
     }
 }

@@ -14,7 +14,48 @@ namespace DentalHelperLib
 
         public Dispatcher Dispatcher { get; }
 
-        public event EventHandler OnIsRunningChanged;
+        public class AsyncToggledEventArgs : EventArgs
+        {
+            public AsyncToggledEventArgs(bool isRunning)
+            {
+                IsRunning = isRunning;
+            }
+
+            public bool IsRunning { get; }
+        }
+
+        public event EventHandler<AsyncToggledEventArgs> OnIsRunningChanged;
+
+        private List<System.Windows.FrameworkElement> _disabled, _hidden;
+        private System.Windows.FrameworkElement _helperControl;
+        private bool _hasControls;
+
+        public List<System.Windows.FrameworkElement> DisableTheseControlsWhileRunning
+        {
+            get { return _disabled; }
+            set { _disabled = value; _hasControls = true; }
+        }
+
+        public List<System.Windows.FrameworkElement> HideTheseControlsWhileRunning
+        {
+            get { return _hidden; }
+            set { _hidden = value; _hasControls = true; }
+        }
+
+        // Shown while a run is active (e.g. its cancel button).
+        public System.Windows.FrameworkElement HelperControl
+        {
+            get { return _helperControl; }
+            set { _helperControl = value; _hasControls = true; }
+        }
+
+        // Cancelled when the user breaks the run.
+        public CancellationTokenSource WatchDog { get; private set; } = new CancellationTokenSource();
+
+        public void cancelWait(bool returnBecauseUserClicked)
+        {
+            WatchDog.Cancel();
+        }
 
         public bool IsRunning
         {
@@ -22,8 +63,22 @@ namespace DentalHelperLib
             private set
             {
                 _isRunning = value;
-                OnIsRunningChanged?.Invoke(this, EventArgs.Empty);
+                if (value && WatchDog.IsCancellationRequested)
+                    WatchDog = new CancellationTokenSource();
+                if (_hasControls)
+                    ApplyControlStates();
+                OnIsRunningChanged?.Invoke(this, new AsyncToggledEventArgs(value));
             }
+        }
+
+        private void ApplyControlStates()
+        {
+            foreach (var c in _disabled ?? new List<System.Windows.FrameworkElement>())
+                c.IsEnabled = !_isRunning;
+            foreach (var c in _hidden ?? new List<System.Windows.FrameworkElement>())
+                c.Visibility = _isRunning ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+            if (_helperControl != null)
+                _helperControl.Visibility = _isRunning ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
         }
 
         public async Task<T> callFuncAsync<T>(Func<T> func)

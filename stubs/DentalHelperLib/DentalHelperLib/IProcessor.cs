@@ -35,6 +35,29 @@ namespace DentalHelperLib
             return GetScene()?.Jaws.FirstOrDefault(j => j.Teeth.Intersect(ApplicableTeeth).Any());
         }
 
+        // The value all teeth share; null when they differ or none has it.
+        public static double? GetCommonParameterForTeeth(List<Tooth> teeth, ConstructionParam param)
+        {
+            var values = teeth.Select(t => t.GetConstructionParam(param, false)).Distinct().ToList();
+            return values.Count == 1 && !double.IsNaN(values[0]) ? values[0] : null;
+        }
+
+        public static double? GetCombinedParameterForTeeth(List<Tooth> teeth, ConstructionParam param)
+        {
+            return GetCommonParameterForTeeth(teeth, param);
+        }
+
+        public double? GetCommonParameterForApplicableTeeth(ConstructionParam param)
+        {
+            return GetCommonParameterForTeeth(ApplicableTeeth, param);
+        }
+
+        public void SetCommonParameterForApplicableTeeth(ConstructionParam param, double? value)
+        {
+            foreach (var tooth in ApplicableTeeth)
+                tooth.SetConstructionParam(param, value);
+        }
+
         public virtual void AddPossiblyApplicableTooth(Tooth tooth)
         {
             if (!ApplicableTeeth.Contains(tooth))

@@ -6,8 +6,53 @@ using DentalData;
 
 namespace DentalHelperLib
 {
-    public abstract class IProcessorControl : System.Windows.Controls.UserControl, IDisposable, IHotkeyHandler
+    public class IProcessorControl : System.Windows.Controls.UserControl, IDisposable, IHotkeyHandler, System.ComponentModel.INotifyPropertyChanged
     {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+        }
+
+        // Whether closing the host accepts (true) or rejects (false) this step.
+        public bool DefautAcceptOrRejectActionOnClose { get; set; }
+
+        public bool DistanceToAntagonistTemporarilyDisabled { get; private set; }
+
+        public void TemporaryDisableDistanceToAntagonist(bool disable)
+        {
+            DistanceToAntagonistTemporarilyDisabled = disable;
+        }
+
+        public DentalGUIHelper.OnlineHelpButton OnlineHelpButton { get; set; }
+
+        public virtual string OnlineHelpKeyword { get; set; }
+
+        // Grays out the parts that the freeform brush does not work on.
+        public bool FreeformGrayOut { get; private set; }
+
+        public void EnableFreeformGrayOut(bool enable)
+        {
+            FreeformGrayOut = enable;
+        }
+
+        public void DisableFreeformGrayOut()
+        {
+            FreeformGrayOut = false;
+        }
+
+        // Shows the teeth's common value of the parameter; teeth that differ leave the slider empty.
+        public void ConfigureValueSliderFromParam(List<Tooth> teeth, ConstructionParam param, DentalGUIHelper.ValueSlider slider)
+        {
+            slider.Value = IProcessor.GetCombinedParameterForTeeth(teeth, param);
+        }
+
+        // The host redraws the parts with their current flags; nothing is drawn here.
+        public void UpdateTransparencyAndVisibilityFlag()
+        {
+        }
+
         private readonly Dictionary<ViewerObject, bool> _savedVisibility = new Dictionary<ViewerObject, bool>();
         private readonly Dictionary<ViewerObject, (double, MouseColliderState)> _savedOpacity = new Dictionary<ViewerObject, (double, MouseColliderState)>();
 

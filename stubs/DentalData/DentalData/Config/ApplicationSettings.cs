@@ -16,5 +16,19 @@ namespace DentalData.Config
         public static bool ModelCreatorHidePrototypeWarning { get; set; }
 
         public static bool StudyModelHidePrototypeWarning { get; set; }
+
+        public static double TotalProsthesisMaxProstheticBaseHeight { get; set; }
+
+        public static bool TotalProsthesisShowMillingDiameter { get; set; }
+
+        public static bool TotalProsthesisWriteOldVersionConstructionPramsForBackwardCompatibility { get; set; }
+
+        public static bool TotalProsthesisShowBaseBottomMaxAllowedUndercut { get; set; }
+
+        public static bool TotalProsthesisShowBaseBottomBlockOutOffset { get; set; }
+
+        public static bool TotalProsthesisShowBaseBottomBlockOutAngle { get; set; }
+
+        public static bool AutoRun { get; set; }
     }
 }

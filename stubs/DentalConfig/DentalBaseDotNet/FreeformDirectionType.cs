@@ -1,0 +1,8 @@
+// Stand-in for the CAD host's DentalBaseDotNet.FreeformDirectionType: the direction a freeform stroke moves vertices in.
+namespace DentalBaseDotNet
+{
+    public enum FreeformDirectionType
+    {
+        SurfaceNormal
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the CAD host's DentalBaseDotNet.FreeformSettings: how a freeform brush stroke changes a mesh.
+namespace DentalBaseDotNet
+{
+    public struct FreeformSettings
+    {
+        public FreeformType type;
+        public FreeformDirectionType DirectionType;
+        public bool AdaptiveTriangulation;
+        public int PassiveDeformationEnabled;
+        public FeatureLabel MarkModifiedVerticesWithFeatureLabel;
+        public WeightFunction wfnc;
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the CAD host's DentalBaseDotNet.FreeformType: what a freeform stroke does.
+namespace DentalBaseDotNet
+{
+    public enum FreeformType
+    {
+        none,
+        changeTriangleData,
+        dragVertexPositionData
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for the CAD host's DentalBaseDotNet.RetVal.
+namespace DentalBaseDotNet;
+
+public enum RetVal
+{
+    NOT_INITIALIZED,
+    OK,
+    UNKNOWN_ERROR,
+    ERR_PARAMETER,
+    ERR_USER_BREAK,
+}

@@ -1,0 +1,33 @@
+// Stand-in for the CAD host's DentalBaseDotNet.UndoRedoControlInformation: the parts one undo/redo step covers.
+namespace DentalBaseDotNet;
+
+public class UndoRedoControlInformation : IUndoRedoControlInformationDotNet, IDisposable
+{
+    public List<ViewerObject> Parts { get; } = new();
+
+    public event UndoRedoActionEventHandler OnUndoRedoActionStart;
+    public event UndoRedoActionEventHandler OnUndoRedoActionEnd;
+
+    public void AddPart(ViewerObject part) => Parts.Add(part);
+    public void RemovePart(ViewerObject part) => Parts.Remove(part);
+
+    public void AddPart(ViewerObject part, bool makeBackupNow)
+    {
+        if (!Parts.Contains(part))
+            Parts.Add(part);
+    }
+
+    // The host keeps mesh backups of the parts; the stand-in holds none, so there is nothing to undo or redo.
+    public bool Undo() => false;
+    public bool Redo() => false;
+
+    public void Dispose() => Parts.Clear();
+
+    /// <summary>Runs an undo (or redo) step, raising the start and end events around it.</summary>
+    public void RunUndoRedo(bool undo, Action step)
+    {
+        OnUndoRedoActionStart?.Invoke(this, undo);
+        step?.Invoke();
+        OnUndoRedoActionEnd?.Invoke(this, undo);
+    }
+}

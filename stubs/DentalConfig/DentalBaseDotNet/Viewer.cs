@@ -1,0 +1,58 @@
+// Stand-in for the CAD host's DentalBaseDotNet.Viewer: the 3D view that shows viewer objects and runs freeform strokes (no rendering here).
+namespace DentalBaseDotNet
+{
+    public class Viewer
+    {
+        public class ContextMenusDisabledLock : IDisposable
+        {
+            public void Dispose()
+            {
+            }
+        }
+
+        public List<ViewerObject> Objects { get; } = new List<ViewerObject>();
+
+        public FreeformSettings FreeformSettings { get; set; }
+
+        public ViewerMouseButtons FreeformButtons { get; set; }
+
+        public bool ShowFreeformBrushOnMesh { get; set; }
+
+        // The sliders that the mouse wheel moves with Shift or Control held.
+        public System.Windows.FrameworkElement MouseWheelShiftSlider { get; set; }
+
+        public System.Windows.FrameworkElement MouseWheelControlSlider { get; set; }
+
+        public Vec3 ViewDirection { get; set; }
+
+        public Vec3 RotationCenter { get; private set; }
+
+        public ABox3 ZoomBox { get; private set; }
+
+        public event System.Windows.Forms.MouseEventHandler MouseUp;
+
+        public void SetRotationCenter(Vec3 center)
+        {
+            RotationCenter = center;
+        }
+
+        public void ZoomToBox(ABox3 box)
+        {
+            ZoomBox = box;
+        }
+
+        public void RemoveObject(ViewerObject obj, bool removeFromParent = false)
+        {
+            Objects.Remove(obj);
+        }
+
+        // Drawing and freeform strokes belong to the host's renderer.
+        public void EnforceDrawNow()
+        {
+        }
+
+        public void FreeformRestartNow()
+        {
+        }
+    }
+}

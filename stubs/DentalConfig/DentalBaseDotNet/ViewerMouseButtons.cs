@@ -1,0 +1,12 @@
+// Stand-in for the CAD host's DentalBaseDotNet.ViewerMouseButtons: the mouse buttons a viewer action reacts to.
+namespace DentalBaseDotNet
+{
+    [Flags]
+    public enum ViewerMouseButtons
+    {
+        NONE = 0,
+        LEFT = 1,
+        RIGHT = 2,
+        MIDDLE = 4
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the CAD host's DentalGUIHelper.OnlineHelpButton: opens the online help page of its keyword.
+namespace DentalGUIHelper
+{
+    public class OnlineHelpButton : System.Windows.Controls.Button
+    {
+        public string Keyword { get; set; }
+    }
+}

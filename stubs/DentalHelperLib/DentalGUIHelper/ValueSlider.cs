@@ -1,0 +1,47 @@
+// Stand-in for the CAD host's DentalGUIHelper.ValueSlider: a labelled slider for a value.
+using System.Windows;
+
+namespace DentalGUIHelper
+{
+    public class ValueSlider : System.Windows.Controls.UserControl
+    {
+        private readonly System.Windows.Controls.Slider _slider = new System.Windows.Controls.Slider { Maximum = 1.0 };
+
+        public ValueSlider()
+        {
+            Content = _slider;
+            _slider.ValueChanged += (s, e) =>
+            {
+                _empty = false;
+                ValueChanged?.Invoke(this, new RoutedEventArgs());
+            };
+        }
+
+        // Empty while the value is unknown (e.g. teeth with different values).
+        private bool _empty;
+
+        public string Description { get; set; }
+
+        public bool ButtonsVisible { get; set; } = true;
+
+        public event RoutedEventHandler ValueChanged;
+
+        public double? Value
+        {
+            get { return _empty ? null : _slider.Value; }
+            set
+            {
+                _slider.Value = value ?? 0;
+                _empty = value == null;
+            }
+        }
+
+        public double Max
+        {
+            get { return _slider.Maximum; }
+            set { _slider.Maximum = value; }
+        }
+
+        public bool DoMouseWheelUseLargeChange { get; set; }
+    }
+}

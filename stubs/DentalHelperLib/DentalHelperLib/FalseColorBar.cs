@@ -1,0 +1,8 @@
+// Stand-in for the CAD host's DentalHelperLib.FalseColorBar: the legend of a false-colour display.
+namespace DentalHelperLib
+{
+    public class FalseColorBar : System.Windows.Controls.UserControl
+    {
+        public double MaxValue { get; set; }
+    }
+}

@@ -1,0 +1,44 @@
+// Stand-in for the CAD host's DentalHelperLib.OcclusionsSelectionWithBrush: marks mesh areas of parts with a brush (the marking itself is the host's geometry kernel).
+using DentalBaseDotNet;
+using DentalData;
+
+namespace DentalHelperLib
+{
+    public class OcclusionsSelectionWithBrush
+    {
+        public OcclusionsSelectionWithBrush(bool showSphere, int featureLabelMarker)
+        {
+        }
+
+        public double BrushRadius { get; private set; }
+
+        public bool Enabled { get; private set; } = true;
+
+        public static FeatureLabel GetBrushSelectionFeatureLabelMarker() => FeatureLabel.None;
+
+        public void InitializeBrush(List<ToothPart> parts, Viewer viewer, DentalGUIHelper.ValueSlider radiusSlider)
+        {
+            BrushRadius = radiusSlider.Value ?? 0;
+        }
+
+        public void BrushRadiusChanged(Viewer viewer, double radius) => BrushRadius = radius;
+
+        public void EnabeOrDisable(List<ToothPart> parts, bool enable) => Enabled = enable;
+
+        public void DestroyBrush(List<ToothPart> parts, Viewer viewer)
+        {
+        }
+
+        public void DeselectAll(List<ToothPart> parts)
+        {
+        }
+
+        public void BackupAllWithBrushSelection(List<ToothPart> parts)
+        {
+        }
+
+        public void OnUndoRedo(List<ToothPart> parts, bool isUndo)
+        {
+        }
+    }
+}
