@@ -1,25 +1,25 @@
-// Stand-in for the CAD host's DentalBaseDotNet.CPlane: a plane given by its unit normal and its distance to the origin.
-namespace DentalBaseDotNet;
-
-public struct CPlane
+// Stand-in for the CAD host's DentalBaseDotNet.CPlane: a plane by unit normal and a point on it.
+namespace DentalBaseDotNet
 {
-    public CPlane(Vec3 normal, Vec3 point) : this(normal, normal.GetNormalized().Dot(point)) { }
-
-    public CPlane(Vec3 normal, double distanceToOrigin)
+    public class CPlane
     {
-        Normal = normal.GetNormalized();
-        DistanceToOrigin = distanceToOrigin;
+        private readonly Vec3 _point;
+
+        public CPlane(Vec3 normal, Vec3 point)
+        {
+            normal.Normalize();
+            Normal = normal;
+            _point = point;
+        }
+
+        public CPlane(Vec3 p1, Vec3 p2, Vec3 p3) : this((p2 - p1).Cross(p3 - p1), p1)
+        {
+        }
+
+        public Vec3 Normal { get; }
+
+        public Vec3 projectPoint(Vec3 p) => p - Normal * (p - _point).Dot(Normal);
+
+        public CPlane GetTransformed(Matrix4 m) => new CPlane(m.MultDirMatrix(Normal), m * _point);
     }
-
-    public Vec3 Normal { get; }
-    public double DistanceToOrigin { get; }
-    public bool IsValid => !Normal.isNaN_Or_Infinity && !Normal.isZeroVector;
-    public bool isValid() => IsValid;
-
-    /// <summary>A unit vector lying in the plane.</summary>
-    public Vec3 BasisVector0 => projectVector(Math.Abs(Normal.x) < 0.9 ? Vec3.AxisX : Vec3.AxisY).GetNormalized();
-
-    public double SignedDistance(Vec3 p) => Normal.Dot(p) - DistanceToOrigin;
-    public Vec3 projectPoint(Vec3 p) => p - Normal * SignedDistance(p);
-    public Vec3 projectVector(Vec3 v) => v - Normal * Normal.Dot(v);
 }

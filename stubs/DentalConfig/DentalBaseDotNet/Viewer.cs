@@ -1,8 +1,12 @@
-// Stand-in for the CAD host's DentalBaseDotNet.Viewer: the 3D view that shows viewer objects and runs freeform strokes (no rendering here).
+// Stand-in for the CAD host's 3D viewer (DentalBaseDotNet.Viewer); nothing is drawn here.
 namespace DentalBaseDotNet
 {
     public class Viewer
     {
+        public void EnforceDrawNow()
+        {
+        }
+
         public class ContextMenusDisabledLock : IDisposable
         {
             public void Dispose()
@@ -46,11 +50,7 @@ namespace DentalBaseDotNet
             Objects.Remove(obj);
         }
 
-        // Drawing and freeform strokes belong to the host's renderer.
-        public void EnforceDrawNow()
-        {
-        }
-
+        // Freeform strokes belong to the host's renderer.
         public void FreeformRestartNow()
         {
         }

@@ -1,4 +1,6 @@
 // Stand-in for the CAD host's DentalBaseDotNet.ViewerObject (an object shown in the 3D viewer).
+using Color = System.Drawing.Color;
+
 namespace DentalBaseDotNet
 {
     public class ViewerObject : IDisposable
@@ -7,13 +9,29 @@ namespace DentalBaseDotNet
 
         public bool Visible { get; set; } = true;
 
+        public string NameShort { get; set; }
+
         public double Opacity { get; set; } = 1.0;
 
-        public MouseColliderState IsMouseCollider { get; set; }
+        public RenderMaterial RenderMaterial { get; set; }
+
+        public Color VisibilityGroupColor { get; set; }
+
+        public string VisibilityGroupName { get; set; }
 
         public bool SerializationDisabled { get; set; }
 
-        public bool IsDisposedViewerObject { get; private set; }
+        public bool IsAddedToViewer { get; set; }
+
+        public bool IsDisposedViewerObject { get; set; }
+
+        public Matrix4 MatrixToWorld { get; set; } = Matrix4.Identity;
+
+        public OBox3 BoundingBoxO { get; set; }
+
+        public Viewer Viewer { get; set; }
+
+        public MouseColliderState IsMouseCollider { get; set; }
 
         // The object's bounding box in world coordinates (no mesh is modelled, so it is set by whoever builds the object).
         public OBox3 BoundingBox { get; set; } = OBox3.EmptyBox;

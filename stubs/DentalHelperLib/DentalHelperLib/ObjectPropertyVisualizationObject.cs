@@ -13,8 +13,6 @@ namespace DentalHelperLib
 
         public ToothPart ObjectToVisualizeProperties { get; }
 
-        public bool IsAddedToViewer { get; set; }
-
         public System.Drawing.Color TextColor { get; set; }
 
         public bool ChangeObjectColorUnderMouseRay { get; set; }
