@@ -66,6 +66,11 @@ namespace DentalHelperLib
 
         public IDentalCADWindow DentalCADWindow { get; set; }
 
+        public IProcessorControl()
+        {
+            AsyncAwaitHelper = new AsyncAwaitHelper(Dispatcher);
+        }
+
         public AsyncAwaitHelper AsyncAwaitHelper { get; set; }
 
         public IProcessor.ProcessorAsyncSettings ProcessorAsyncSettings { get; } = new IProcessor.ProcessorAsyncSettings();
@@ -187,10 +192,9 @@ namespace DentalHelperLib
             }
         }
 
-        // Starts the async helper on the jaw's dispatcher; the replaced control is disabled while a run is active.
+        // The replaced control is disabled while a run of the async helper is active.
         public void InitializeAsyncHelper()
         {
-            AsyncAwaitHelper ??= new AsyncAwaitHelper(GetJaw()?.Dispatcher);
             AsyncAwaitHelper.OnIsRunningChanged += (s, e) =>
             {
                 if (ProcessorAsyncSettings.ReplaceThisControlWithHelperControlWhileRunning != null)
