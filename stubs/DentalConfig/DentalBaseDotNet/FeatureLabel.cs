@@ -4,4 +4,5 @@ namespace DentalBaseDotNet;
 public enum FeatureLabel
 {
     None,
+    NONE = None,
 }

@@ -6,4 +6,6 @@ public enum RetVal
     NOT_INITIALIZED,
     OK,
     UNKNOWN_ERROR,
+    ERR_PARAMETER,
+    ERR_USER_BREAK,
 }

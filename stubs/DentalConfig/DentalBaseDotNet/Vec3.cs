@@ -68,6 +68,8 @@ namespace DentalBaseDotNet
 
         public bool isEqual(Vec3 o, double epsilon = 1e-9) => distanceTo(o) <= epsilon;
 
+        public bool isAlmostEqual(Vec3 v, double epsilon = 1e-6) => (this - v).Length <= epsilon;
+
         public static Vec3 operator +(Vec3 a, Vec3 b) => new Vec3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
 
         public static Vec3 operator -(Vec3 a, Vec3 b) => new Vec3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);

@@ -11,6 +11,7 @@ public class ViewerObject : IDisposable
 
     public string Name { get; set; }
     public string NameShort { get; set; }
+    public MouseColliderState IsMouseCollider { get; set; }
     public RenderMaterial RenderMaterial { get; set; }
     public System.Drawing.Color VisibilityGroupColor { get; set; }
     public string VisibilityGroupName { get; set; }

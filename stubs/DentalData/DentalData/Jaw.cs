@@ -6,6 +6,7 @@ namespace DentalData;
 public class Jaw : IJaw
 {
     public List<Tooth> Teeth { get; set; } = new();
+    public System.Windows.Threading.Dispatcher Dispatcher { get; set; }
     public List<Tooth> UpperTeeth => Teeth.Where(t => t.IsLower == false).ToList();
     public List<Tooth> LowerTeeth => Teeth.Where(t => t.IsLower == true).ToList();
     public Scene Scene { get; set; }

@@ -4,6 +4,8 @@ namespace DentalData;
 public enum ReconstructionType
 {
     None,
+    ProductionBlank,
+    Prosthesis,
     Final,
     Temporary,
     Connector,

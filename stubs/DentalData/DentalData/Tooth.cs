@@ -56,7 +56,27 @@ public class Tooth
     public List<ToothPart> GetAllPartsByTypeOrderedByTypeList(IEnumerable<ToothPartType> types)
         => types.SelectMany(t => Parts.Where(p => p.PartType == t)).ToList();
 
-    public double GetConstructionParam(ConstructionParam param, bool useDefault) => ConstructionParams.TryGetValue(param, out var v) ? v : 0;
+    public double GetConstructionParam(ConstructionParam param, bool useDefault) => ConstructionParams.TryGetValue(param, out var v) ? v : double.NaN;
+
+    // A null value leaves the stored value as it is.
+    public void SetConstructionParam(ConstructionParam param, double? value)
+    {
+        if (value.HasValue)
+            ConstructionParams[param] = value.Value;
+    }
+
+    public T GetConstructionParamAsEnum<T>(ConstructionParam param, T defaultValue) where T : struct, Enum
+        => ConstructionParams.TryGetValue(param, out var v) && !double.IsNaN(v) ? (T)Enum.ToObject(typeof(T), (int)v) : defaultValue;
+
+    // Copies the source value into target while the target is not set (NaN); with onlyIfSourceSet a missing source leaves it unset.
+    public void CopyConstructionParamIfNaN(ConstructionParam target, ConstructionParam source, bool onlyIfSourceSet)
+    {
+        if (!double.IsNaN(GetConstructionParam(target, false)))
+            return;
+        double value = GetConstructionParam(source, false);
+        if (!onlyIfSourceSet || !double.IsNaN(value))
+            ConstructionParams[target] = value;
+    }
 
     /// <summary>The insertion axis: the tooth's own when defined, else the occlusal axis of its preparation part, else
     /// (with useDefault) the tooth's occlusal axis. partWithAxis is the preparation part, if any.</summary>

@@ -37,6 +37,14 @@ public class ToothPart : ViewerObject
     public Vec3 AxisMesial { get; set; }
     public Vec3 AxisOcclusal { get; set; }
     public List<Vec3> Vertices { get; } = new();
+    public bool FreeformingAllowed { get; set; }
+
+    public event Action<ViewerObject> OnRenderEffectChanged;
+    public event ViewerMouseEventHandler OnMouseDownObject;
+    public event MeshChangedHandler OnMeshChanged;
+
+    // The freeform state belongs to the host's geometry kernel.
+    public void FreeformDestroyPassiveDeformationInformation(bool keepUndo) { }
 
     /// <summary>Whether the processor (by type or full type name) has worked on this part.</summary>
     public bool GetProcessorsUsed(Type processorType) => processorType != null && GetProcessorsUsed(processorType.FullName);

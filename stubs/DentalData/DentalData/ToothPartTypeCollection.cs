@@ -7,6 +7,8 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public ToothPartTypeCollection(params ToothPartType[] types) : base(types) { }
     public ToothPartTypeCollection(IEnumerable<ToothPartType> types) : base(types) { }
 
+    public ToothPartTypeCollection Join(ToothPartTypeCollection other) => new(this.Union(other).ToArray());
+
     public static ToothPartTypeCollection All => new(Enum.GetValues<ToothPartType>());
     public static ToothPartTypeCollection ScanData => new(ToothPartType.ScanData, ToothPartType.JawScan);
     public static ToothPartTypeCollection ScanDataOfJaw => new(ToothPartType.JawScan, ToothPartType.ScanData);

@@ -6,6 +6,18 @@ public static class ApplicationSettings
     public static ApplicationSettingsProviderCAD Provider { get; set; } = new();
 
     public static bool ForceGroupSelectorSingleColor { get; set; }
+    public static double PreparationMarginSplineThickness { get; set; } = 1.0;
+    public static bool HidePrototypeWarning { get; set; }
+    public static bool HidePrototypeWarningInDeveloperBuilds { get; set; }
+    public static bool ModelCreatorHidePrototypeWarning { get; set; }
+    public static bool StudyModelHidePrototypeWarning { get; set; }
+    public static double TotalProsthesisMaxProstheticBaseHeight { get; set; }
+    public static bool TotalProsthesisShowMillingDiameter { get; set; }
+    public static bool TotalProsthesisWriteOldVersionConstructionPramsForBackwardCompatibility { get; set; }
+    public static bool TotalProsthesisShowBaseBottomMaxAllowedUndercut { get; set; }
+    public static bool TotalProsthesisShowBaseBottomBlockOutOffset { get; set; }
+    public static bool TotalProsthesisShowBaseBottomBlockOutAngle { get; set; }
+    public static bool AutoRun { get; set; }
     public static float GroupSelectorMouseOverColorScaling { get; set; }
     public static float? GroupSelectorPartSaturationFactor { get; set; }
     public static float? GroupSelectorPartMinSaturation { get; set; }
@@ -40,7 +52,7 @@ public static class ApplicationSettings
     public static int BridgeSplitTransparencyMode => Provider.BridgeSplitTransparencyMode;
     public static string ImplantLibDir { get => Provider.ImplantLibDir; set => Provider.ImplantLibDir = value; }
     public static bool ImplantLibrarySortEntriesBasedOnDirectoryNameForCADProsthetic => Provider.ImplantLibrarySortEntriesBasedOnDirectoryNameForCADProsthetic;
-    public static bool ImplantPlanningMode => Provider.ImplantPlanningMode;
+    public static bool ImplantPlanningMode { get => Provider.ImplantPlanningMode; set => Provider.ImplantPlanningMode = value; }
     public static string LibDir => Provider.LibDir;
     public static bool ModelCreatorMode => Provider.ModelCreatorMode;
     public static bool NestingAlwaysEnqueueOnMergeParts => Provider.NestingAlwaysEnqueueOnMergeParts;

@@ -1,5 +1,6 @@
 // Stand-in for the CAD host's DentalData.Config.ColorParams: the render material of each named object kind.
 using DentalBaseDotNet;
+using DentalConfig;
 
 namespace DentalData.Config
 {
@@ -12,6 +13,12 @@ namespace DentalData.Config
             if (!Materials.TryGetValue(name, out var material))
                 Materials[name] = material = new RenderMaterial();
             return material;
+        }
+
+        public static System.Drawing.Color GetColor(string key)
+        {
+            var c = ConfigBase.ColorParams.ConfiguredColors.GetValueOrDefault(key);
+            return System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
         }
     }
 }

@@ -38,6 +38,15 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public bool ProcessorBackupIgnoreTiltProjectMatrixChangesForToothPartTransformation { get; set; }
     public ProcessorBackup UndoActionBackup { get; set; } = new();
 
+    // How a control behaves while its processor runs asynchronously.
+    public class ProcessorAsyncSettings
+    {
+        public System.Windows.FrameworkElement ReplaceThisControlWithHelperControlWhileRunning { get; set; }
+        public bool EnableCancel { get; set; }
+        public bool EnableJawMovement { get; set; } = true;
+        public bool CancelButtonUsesAsyncAwait { get; set; }
+    }
+
     public static void __internMessageLoopDelegate(object sender, EventArgs e) { }
 
     public void LogPrepareActionCall() => ErrorReporting.AddSessionEvent($"{ProcessorName}.PrepareAction");
@@ -74,7 +83,13 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual List<Tooth> Teeth { get; set; }
     public event EventHandler<Tooth> PossiblyApplicableToothAdded;
     public virtual List<Tooth> AddPossiblyApplicableTooth(List<ToothPart> forTheseParts) { return default; }
-    public virtual bool AddPossiblyApplicableTooth(Tooth t) { return default; }
+    /// <summary>Adds the tooth to the applicable teeth; false when it was there already.</summary>
+    public virtual bool AddPossiblyApplicableTooth(Tooth t)
+    {
+        if (ApplicableTeeth.Contains(t)) return false;
+        ApplicableTeeth.Add(t);
+        return true;
+    }
     public virtual List<Tooth> AddPossiblyApplicableTooth(ToothPart forAllTeethOfThisPart) { return default; }
     public virtual List<Tooth> AddPossiblyApplicableToothForInputParts(bool onlyFirstPartForEachTooth) { return default; }
     public virtual List<Tooth> AddPossiblyApplicableToothForModifiedParts(bool onlyFirstPartForEachTooth) { return default; }
@@ -110,7 +125,16 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth, ObjectPartInfo startLocationInfo) { return default; }
     public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth, ObjectPartInfo startLocationInfo, ref int priority) { return default; }
     public virtual bool? IsAdvancedApplicableForCurrentStartLocationInfo(List<Tooth> tryTeeth) { return default; }
-    public virtual double? GetCommonParameterForApplicableTeeth(ConstructionParam param) { return default; }
+    // The value all teeth share; null when they differ or none has it.
+    public static double? GetCommonParameterForTeeth(List<Tooth> teeth, ConstructionParam param)
+    {
+        var values = teeth.Select(t => t.GetConstructionParam(param, false)).Distinct().ToList();
+        return values.Count == 1 && !double.IsNaN(values[0]) ? values[0] : null;
+    }
+
+    public static double? GetCombinedParameterForTeeth(List<Tooth> teeth, ConstructionParam param) => GetCommonParameterForTeeth(teeth, param);
+
+    public virtual double? GetCommonParameterForApplicableTeeth(ConstructionParam param) => GetCommonParameterForTeeth(ApplicableTeeth, param);
     public virtual double? GetCombinedParameterForApplicableTeeth(ConstructionParam param) { return default; }
     public virtual double? GetCombinedParameterForApplicableTeeth(ConstructionParam param, bool assumeDefaultValueForEachToothWhereParamIsNotDefinedInDentalProject) { return default; }
     public virtual double GetCombinedParameterForTeethOrDefaultValue(ConstructionParam param) { return default; }
@@ -119,7 +143,11 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual double GetConstructionParamMaximum(Tooth t, ConstructionParam param) { return default; }
     public virtual double GetConstructionParamMinimum(Tooth t, ConstructionParam param) { return default; }
     public virtual void SetCommonParameterForApplicableTeeth(ConstructionParam param, double value) { }
-    public virtual void SetCommonParameterForApplicableTeeth(ConstructionParam param, double? value) { }
+    public virtual void SetCommonParameterForApplicableTeeth(ConstructionParam param, double? value)
+    {
+        foreach (var tooth in ApplicableTeeth)
+            tooth.SetConstructionParam(param, value);
+    }
     public virtual void SetCommonParameterForTeeth(List<Tooth> applicableTeeth, ConstructionParam param, double value) { }
     public virtual void SetCommonParameterForTeeth(List<Tooth> applicableTeeth, ConstructionParam param, double? value) { }
     public virtual void SetCommonParameterMaximumForTeeth(List<Tooth> applicableTeeth, ConstructionParam param, double value) { }

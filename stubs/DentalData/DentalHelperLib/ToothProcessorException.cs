@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's DentalHelperLib.ToothProcessorException, the error a processor step reports.
+// Stand-in for the CAD host's DentalHelperLib.ToothProcessorException, the error a processor step reports (kept in the DentalData stand-in, below part 024 whose IIProcessor names it).
 namespace DentalHelperLib;
 
 public class ToothProcessorException : Exception

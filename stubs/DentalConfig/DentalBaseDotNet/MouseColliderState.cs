@@ -1,0 +1,12 @@
+// Stand-in for the CAD host's DentalBaseDotNet.MouseColliderState: whether a viewer object takes mouse hits.
+namespace DentalBaseDotNet
+{
+    public enum MouseColliderState
+    {
+        Unset,
+        Enabled,
+        Disabled,
+        Visible_And_MouseColliderEnabled_And_NotPickable,
+        Invisible_And_MouseColliderDisabled_And_NotPickable
+    }
+}
