@@ -28,7 +28,7 @@ namespace DentalProcessorControls
             SolidColorBrush scb = null;
             if (isSame)
             {
-                scb = new SolidColorBrush(Config.ColorParams.GetColorWPF("ImplantPositioningProcessorCurrentToothEntry"));
+                scb = new SolidColorBrush(ConfigBase.ColorParams.GetColorWPF("ImplantPositioningProcessorCurrentToothEntry"));
             }
             else if (Application.Current != null)
             {

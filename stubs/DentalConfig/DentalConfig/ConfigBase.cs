@@ -38,6 +38,11 @@ namespace DentalConfig
                     return xamlColor;
                 return ConfiguredColors.GetValueOrDefault(configKey);
             }
+
+            public static Color GetColorWPF(string configKey)
+            {
+                return ConfiguredColors.GetValueOrDefault(configKey);
+            }
         }
     }
 }

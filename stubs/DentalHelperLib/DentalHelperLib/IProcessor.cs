@@ -10,6 +10,11 @@ namespace DentalHelperLib
 
         public event EventHandler<ProcessorStatusChangedEventArgs> ProcessorStatusChanged;
 
+        // How a processor's asynchronous run is shown.
+        public class ProcessorAsyncSettings
+        {
+        }
+
         public virtual List<Tooth> ApplicableTeeth { get; set; } = new List<Tooth>();
 
         // By default the control of processor X is DentalProcessorControls.XControl.
