@@ -1,0 +1,25 @@
+// Stand-in for the CAD host's DentalBaseDotNet.CPlane: a plane given by its unit normal and its distance to the origin.
+namespace DentalBaseDotNet;
+
+public struct CPlane
+{
+    public CPlane(Vec3 normal, Vec3 point) : this(normal, normal.GetNormalized().Dot(point)) { }
+
+    public CPlane(Vec3 normal, double distanceToOrigin)
+    {
+        Normal = normal.GetNormalized();
+        DistanceToOrigin = distanceToOrigin;
+    }
+
+    public Vec3 Normal { get; }
+    public double DistanceToOrigin { get; }
+    public bool IsValid => !Normal.isNaN_Or_Infinity && !Normal.isZeroVector;
+    public bool isValid() => IsValid;
+
+    /// <summary>A unit vector lying in the plane.</summary>
+    public Vec3 BasisVector0 => projectVector(Math.Abs(Normal.x) < 0.9 ? Vec3.AxisX : Vec3.AxisY).GetNormalized();
+
+    public double SignedDistance(Vec3 p) => Normal.Dot(p) - DistanceToOrigin;
+    public Vec3 projectPoint(Vec3 p) => p - Normal * SignedDistance(p);
+    public Vec3 projectVector(Vec3 v) => v - Normal * Normal.Dot(v);
+}

@@ -1,0 +1,55 @@
+// Stand-in for the CAD host's DentalBaseDotNet.OBox3: an oriented box given by its center and three half axes.
+namespace DentalBaseDotNet;
+
+public class OBox3
+{
+    private readonly Vec3[] axes = new Vec3[3];
+
+    public OBox3() { }
+
+    public OBox3(Vec3 center, Vec3 axis0, Vec3 axis1, Vec3 axis2)
+    {
+        Center = center;
+        axes[0] = axis0; axes[1] = axis1; axes[2] = axis2;
+    }
+
+    public static OBox3 EmptyBox => new();
+
+    public Vec3 Center { get; set; }
+    public Vec3 GetAxis(int i) => axes[i];
+    /// <summary>Corner i (0 to 7): bit k of i picks the + or - end of half axis k.</summary>
+    public Vec3 GetCorner(int i) => Center + axes[0] * ((i & 1) == 0 ? -1 : 1) + axes[1] * ((i & 2) == 0 ? -1 : 1) + axes[2] * ((i & 4) == 0 ? -1 : 1);
+    public Vec3 AxisLengths => new(axes[0].Length, axes[1].Length, axes[2].Length);
+    public void SetAxisLength(int i, double length) => axes[i] = axes[i].GetNormalized() * length;
+
+    /// <summary>The plane through the center with the given normal.</summary>
+    public CPlane GetPlane(Vec3 normal) => new(normal, Center);
+
+    public OBox3 GetTransformed(Matrix4 m) => new(m * Center, m.MultDirMatrix(axes[0]), m.MultDirMatrix(axes[1]), m.MultDirMatrix(axes[2]));
+
+    /// <summary>The extent of the box along a direction, measured from a point: the smallest and largest signed distance.</summary>
+    public void GetSpan(Vec3 direction, out double min, out double max, Vec3 from)
+    {
+        var d = direction.GetNormalized();
+        double c = (Center - from).Dot(d);
+        double r = axes.Sum(a => Math.Abs(a.Dot(d)));
+        min = c - r;
+        max = c + r;
+    }
+
+    /// <summary>Cuts away the part of the box in front of the plane along one of its axes.</summary>
+    public void TrimByPlane(CPlane plane)
+    {
+        for (int i = 0; i < 3; i++)
+        {
+            var a = axes[i];
+            if (a.isZeroVector || Math.Abs(a.GetNormalized().Dot(plane.Normal)) < 0.999) continue;
+            GetSpan(plane.Normal, out var lo, out var hi, Vec3.Zero);
+            double cut = Math.Clamp(plane.DistanceToOrigin, lo, hi);
+            double newLo = lo, newHi = cut;
+            Center += plane.Normal * (((newLo + newHi) / 2) - ((lo + hi) / 2));
+            axes[i] = a.GetNormalized() * ((newHi - newLo) / 2);
+            return;
+        }
+    }
+}
