@@ -113,7 +113,7 @@ namespace DentalProcessorControls
             }
             else
             {
-                color = Config.ColorParams.GetColorWPF(type.ToString());
+                color = ConfigBase.ColorParams.GetColorWPF(type.ToString());
                 // The configured colour is tried first. If it is white, black or already taken,
                 // random colours are drawn instead. After 1000 failed draws the last candidate is
                 // returned without being recorded, so it may repeat a colour another type uses.
@@ -144,7 +144,7 @@ namespace DentalProcessorControls
         private void UpdateLibraryToothControl(int restrictToThisToothNumber)
         {
             libraryToothControl.SelectionMode = SelectionType.ReadOnly;
-            libraryToothControl.DentalNotation = Config.ApplicationSettings.DentalNotation;
+            libraryToothControl.DentalNotation = ApplicationSettings.DentalNotation;
             // The handler is removed before it is added again because this method runs on every
             // refresh. Without that, each refresh would attach one more handler and a single click
             // would run several times.

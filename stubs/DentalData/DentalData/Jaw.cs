@@ -4,5 +4,18 @@ namespace DentalData
     public class Jaw
     {
         public List<Tooth> Teeth { get; } = new List<Tooth>();
+
+        public Tooth this[int toothNumber] => Teeth.FirstOrDefault(t => t.ToothNumber == toothNumber);
+
+        public void AddTooth(Tooth tooth)
+        {
+            Teeth.Add(tooth);
+            tooth.Jaw = this;
+        }
+
+        public void RemoveTooth(Tooth tooth)
+        {
+            Teeth.Remove(tooth);
+        }
     }
 }

@@ -3,6 +3,19 @@ namespace DentalData
 {
     public class Tooth
     {
+        public Tooth()
+        {
+        }
+
+        public Tooth(int toothNumber)
+        {
+            ToothNumber = toothNumber;
+        }
+
+        public Jaw Jaw { get; set; }
+
+        public ReconstructionType ReconstructionType { get; set; }
+
         public int ToothNumber { get; set; }
 
         public List<ToothPart> Parts { get; } = new List<ToothPart>();

@@ -8,5 +8,7 @@ namespace DentalData
         public ToothPartType PartType { get; set; }
 
         public Tooth Tooth { get; set; }
+
+        public bool UseVertexColoring { get; set; }
     }
 }

@@ -45,6 +45,14 @@ namespace DentalHelperLib
             ProcessorStatusChanged?.Invoke(this, e);
         }
 
+        public virtual void PrepareAction()
+        {
+        }
+
+        public virtual void FinalizeAction()
+        {
+        }
+
         public virtual void Dispose()
         {
         }

@@ -103,6 +103,21 @@ namespace DentalHelperLib
                 RestoreVisibilityFlag(obj);
         }
 
+        private readonly Dictionary<ToothPart, bool> _savedVertexColoring = new Dictionary<ToothPart, bool>();
+
+        public void SaveUseVertexColoringFlags()
+        {
+            foreach (var part in GetJaw()?.Teeth.SelectMany(t => t.Parts) ?? Enumerable.Empty<ToothPart>())
+                _savedVertexColoring[part] = part.UseVertexColoring;
+        }
+
+        public void RestoreUseVertexColoringFlags()
+        {
+            foreach (var saved in _savedVertexColoring)
+                saved.Key.UseVertexColoring = saved.Value;
+            _savedVertexColoring.Clear();
+        }
+
         public void Dispose()
         {
             Dispose(true);

@@ -1,10 +1,42 @@
 // Stand-in for the CAD host's tooth selection control (WPFToothSelectionControlv2.ToothSelectionControl).
 using System.Windows.Controls;
+using System.Windows.Media;
 
 namespace WPFToothSelectionControlv2
 {
     public class ToothSelectionControl : UserControl
     {
+        private readonly Dictionary<string, ToothControl> _teeth = new Dictionary<string, ToothControl>();
+
         public static Dongle GetDongle() => new Dongle();
+
+        public event ToothClickedEventHandler ToothClicked;
+
+        public SelectionType SelectionMode { get; set; }
+
+        public DentalConfig.DentalNotation DentalNotation { get; set; }
+
+        public Dictionary<string, Color> Legends { get; } = new Dictionary<string, Color>();
+
+        // The chart entry of a tooth number, made on first use.
+        public ToothControl this[string toothNumber]
+        {
+            get
+            {
+                if (!_teeth.TryGetValue(toothNumber, out var tooth))
+                    _teeth[toothNumber] = tooth = new ToothControl();
+                return tooth;
+            }
+        }
+
+        public void AddLegend(string text, Color color)
+        {
+            Legends[text] = color;
+        }
+
+        public void RemoveLegend(string text)
+        {
+            Legends.Remove(text);
+        }
     }
 }

@@ -1,0 +1,16 @@
+// Stand-in for the CAD host's DentalData.ReconstructionType.
+namespace DentalData;
+
+public enum ReconstructionType
+{
+    None,
+    Final,
+    Temporary,
+    Connector,
+    Denture,
+    Ovate,
+    PrimaryTooth,
+    RemainingDentition,
+    Tooth,
+    UndefinedTooth,
+}
