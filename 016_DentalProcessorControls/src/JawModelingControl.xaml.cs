@@ -6,11 +6,9 @@ using System.Windows.Forms.Integration;
 using DentalConfig;
 using System.Windows;
 using System.Windows.Controls;
-using DentalProcessors.SceneControllers;
 using DentalGUIHelper;
 using DentalConfig.Utility;
 using DentalData;
-using DentalData.DataModel;
 
 namespace DentalProcessorControls
 {
