@@ -129,10 +129,17 @@ namespace DentalProcessorControls
             int n = movements.Count;
             ang = new double[n];
             var pc = Centroid(points);
+            // The position along the axis is free: it is tied to the points' centre, and a tiny pull towards that
+            // centre keeps the equations solvable when no step rotates.
             var lhs = new double[3, 3];
             var rhs = new double[3];
-            AddTerm(lhs, rhs, Outer(d, d), pc, 1);
-            AddTerm(lhs, rhs, Outer(Vec3.AxisX, Vec3.AxisX, Vec3.AxisY, Vec3.AxisZ), pc, 1e-9);
+            for (int k = 0; k < 3; k++)
+                for (int l = 0; l < 3; l++)
+                {
+                    double m = d[k] * d[l] + (k == l ? 1e-9 : 0);
+                    lhs[k, l] += m;
+                    rhs[k] += m * pc[l];
+                }
             for (int i = 0; i < n; i++)
             {
                 var tc = Centroid(inputPoints[i]);
@@ -171,27 +178,6 @@ namespace DentalProcessorControls
         }
 
         private static Vec3 Centroid(List<Vec3> p) => p.Count == 0 ? Vec3.Zero : p.Aggregate(Vec3.Zero, (a, b) => a + b) / p.Count;
-
-        private static double[,] Outer(Vec3 d, Vec3 e, params Vec3[] more)
-        {
-            var o = new double[3, 3];
-            foreach (var (x, y) in new[] { (d, e) }.Concat(more.Select(v => (v, v))))
-                for (int k = 0; k < 3; k++)
-                    for (int l = 0; l < 3; l++)
-                        o[k, l] += x[k] * y[l];
-            return o;
-        }
-
-        // Adds weight * (m pos = m target) to the normal equations.
-        private static void AddTerm(double[,] lhs, double[] rhs, double[,] m, Vec3 target, double weight)
-        {
-            for (int k = 0; k < 3; k++)
-                for (int l = 0; l < 3; l++)
-                {
-                    lhs[k, l] += weight * m[k, l];
-                    rhs[k] += weight * m[k, l] * target[l];
-                }
-        }
 
         private static Vec3 Solve3(double[,] a, double[] b)
         {
