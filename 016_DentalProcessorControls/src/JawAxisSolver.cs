@@ -117,7 +117,7 @@ namespace DentalProcessorControls
             var sum = Vec3.Zero;
             foreach (var m in movements)
             {
-                var v = new Vec3(m[2, 1] - m[1, 2], m[0, 2] - m[2, 0], m[1, 0] - m[0, 1]);
+                var v = new Vec3(m.M[2, 1] - m.M[1, 2], m.M[0, 2] - m.M[2, 0], m.M[1, 0] - m.M[0, 1]);
                 sum += sum.Dot(v) < 0 ? -v : v;
             }
             return sum.Length < 1e-12 ? Vec3.AxisX : sum.GetNormalized();
@@ -157,7 +157,7 @@ namespace DentalProcessorControls
                 var a = new double[3, 3];
                 for (int k = 0; k < 3; k++)
                     for (int l = 0; l < 3; l++)
-                        a[k, l] = (k == l ? 1 : 0) - r[k, l];
+                        a[k, l] = (k == l ? 1 : 0) - r.M[k, l];
                 var b = tc - r * pc;
                 for (int k = 0; k < 3; k++)
                     for (int l = 0; l < 3; l++)
@@ -177,11 +177,14 @@ namespace DentalProcessorControls
             return n * points.Count == 0 ? 0 : Math.Sqrt(sq / (n * points.Count));
         }
 
-        private static Vec3 Centroid(List<Vec3> p) => p.Count == 0 ? Vec3.Zero : p.Aggregate(Vec3.Zero, (a, b) => a + b) / p.Count;
+        private static Vec3 Centroid(List<Vec3> p) => p.Count == 0 ? Vec3.Zero : p.Aggregate(Vec3.Zero, (a, b) => a + b) * (1.0 / p.Count);
 
         private static Vec3 Solve3(double[,] a, double[] b)
         {
-            var m = new Matrix4(a[0, 0], a[0, 1], a[0, 2], 0, a[1, 0], a[1, 1], a[1, 2], 0, a[2, 0], a[2, 1], a[2, 2], 0, 0, 0, 0, 1);
+            var m = Matrix4.Identity;
+            for (int k = 0; k < 3; k++)
+                for (int l = 0; l < 3; l++)
+                    m.M[k, l] = a[k, l];
             return m.Inverse().MultDirMatrix(new Vec3(b[0], b[1], b[2]));
         }
     }

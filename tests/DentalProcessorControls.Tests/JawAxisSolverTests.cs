@@ -25,7 +25,7 @@ public class JawAxisSolverTests
         Assert.Equal(moves[7] * Points[2], solver.getInputPoints(7).ElementAt(2), new Vec3Close());
 
         // The axis spans the box measured from the axis position.
-        solver.setBboxMarkers(new OBox3(at + new Vec3(5, 0, 0), new Vec3(30, 0, 0), new Vec3(0, 2, 0), new Vec3(0, 0, 2)));
+        solver.setBboxMarkers(new OBox3(new Vec3(30, 0, 0), new Vec3(0, 2, 0), new Vec3(0, 0, 2)) { Center = at + new Vec3(5, 0, 0) });
         double lo = 0, hi = 0;
         solver.getLengthFactors(ref lo, ref hi, false);
         Assert.True(hi - lo > 60 && hi - lo < 65);

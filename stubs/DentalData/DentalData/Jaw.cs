@@ -17,5 +17,7 @@ namespace DentalData
         {
             Teeth.Remove(tooth);
         }
+
+        public List<ToothPart> AllParts => Teeth.SelectMany(t => t.Parts).Distinct().ToList();
     }
 }
