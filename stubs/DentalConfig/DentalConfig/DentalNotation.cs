@@ -1,10 +1,9 @@
-// Stand-in for the CAD host's DentalConfig.DentalNotation, the tooth numbering scheme shown to the user.
+// Stand-in for the CAD host's tooth numbering schemes (DentalConfig.DentalNotation).
 namespace DentalConfig
 {
     public enum DentalNotation
     {
         FDI,
-        Universal,
-        Palmer
+        Universal
     }
 }
