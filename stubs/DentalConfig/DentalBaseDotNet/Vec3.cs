@@ -43,6 +43,19 @@ namespace DentalBaseDotNet
             this = this * (1 / Length);
         }
 
+        public double this[int i] => i == 0 ? X : i == 1 ? Y : Z;
+
+        public Vec3 GetNormalized() => this * (1 / Length);
+
+        // This vector without its part along the direction.
+        public Vec3 GetOrthogonalized(Vec3 direction)
+        {
+            var d = direction.GetNormalized();
+            return this - d * Dot(d);
+        }
+
+        public double distanceTo(Vec3 v) => (this - v).Length;
+
         public static Vec3 operator +(Vec3 a, Vec3 b) => new Vec3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
 
         public static Vec3 operator -(Vec3 a, Vec3 b) => new Vec3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);

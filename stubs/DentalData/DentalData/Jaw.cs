@@ -5,6 +5,19 @@ namespace DentalData
     {
         public List<Tooth> Teeth { get; } = new List<Tooth>();
 
+        public Tooth this[int toothNumber] => Teeth.FirstOrDefault(t => t.ToothNumber == toothNumber);
+
+        public void AddTooth(Tooth tooth)
+        {
+            Teeth.Add(tooth);
+            tooth.Jaw = this;
+        }
+
+        public void RemoveTooth(Tooth tooth)
+        {
+            Teeth.Remove(tooth);
+        }
+
         public List<ToothPart> AllParts => Teeth.SelectMany(t => t.Parts).Distinct().ToList();
 
         public System.Windows.Threading.Dispatcher Dispatcher { get; set; }
