@@ -19,6 +19,9 @@ public class OBox3
 
     public Vec3 Center { get; set; }
     public Vec3 GetAxis(int i) => axes[i];
+
+    // Corner i (0 to 7): bit k of i picks the + or - end of half-axis k.
+    public Vec3 GetCorner(int i) => Center + axes[0] * ((i & 1) == 0 ? -1 : 1) + axes[1] * ((i & 2) == 0 ? -1 : 1) + axes[2] * ((i & 4) == 0 ? -1 : 1);
     public Vec3 AxisLengths => new(axes[0].Length, axes[1].Length, axes[2].Length);
     public void SetAxisLength(int i, double length) => axes[i] = axes[i].GetNormalized() * length;
 

@@ -7,6 +7,16 @@ public class Jaw : IJaw
 {
     public List<Tooth> Teeth { get; set; } = new();
     public System.Windows.Threading.Dispatcher Dispatcher { get; set; }
+    public Tooth this[int toothNumber] => Teeth.FirstOrDefault(t => t.ToothNumber == toothNumber);
+
+    public void AddTooth(Tooth tooth)
+    {
+        Teeth.Add(tooth);
+        tooth.Jaw = this;
+    }
+
+    public void RemoveTooth(Tooth tooth) => Teeth.Remove(tooth);
+
     public List<Tooth> UpperTeeth => Teeth.Where(t => t.IsLower == false).ToList();
     public List<Tooth> LowerTeeth => Teeth.Where(t => t.IsLower == true).ToList();
     public Scene Scene { get; set; }

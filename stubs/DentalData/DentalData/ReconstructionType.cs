@@ -13,4 +13,6 @@ public enum ReconstructionType
     Ovate,
     PrimaryTooth,
     RemainingDentition,
+    Tooth,
+    UndefinedTooth,
 }

@@ -38,6 +38,7 @@ public class ToothPart : ViewerObject
     public Vec3 AxisOcclusal { get; set; }
     public List<Vec3> Vertices { get; } = new();
     public bool FreeformingAllowed { get; set; }
+    public bool UseVertexColoring { get; set; }
 
     public event Action<ViewerObject> OnRenderEffectChanged;
     public event ViewerMouseEventHandler OnMouseDownObject;

@@ -18,6 +18,7 @@ public static class ApplicationSettings
     public static bool TotalProsthesisShowBaseBottomBlockOutOffset { get; set; }
     public static bool TotalProsthesisShowBaseBottomBlockOutAngle { get; set; }
     public static bool AutoRun { get; set; }
+    public static DentalConfig.DentalNotation DentalNotation { get; set; }
     public static float GroupSelectorMouseOverColorScaling { get; set; }
     public static float? GroupSelectorPartSaturationFactor { get; set; }
     public static float? GroupSelectorPartMinSaturation { get; set; }

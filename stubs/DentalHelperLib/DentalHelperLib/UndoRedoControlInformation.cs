@@ -1,5 +1,7 @@
-// Stand-in for the CAD host's DentalBaseDotNet.UndoRedoControlInformation: the parts one undo/redo step covers.
-namespace DentalBaseDotNet;
+// Stand-in for the CAD host's DentalHelperLib.UndoRedoControlInformation: the parts one undo/redo step covers.
+using DentalBaseDotNet;
+
+namespace DentalHelperLib;
 
 public class UndoRedoControlInformation : IUndoRedoControlInformationDotNet, IDisposable
 {
