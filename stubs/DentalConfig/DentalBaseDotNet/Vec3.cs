@@ -21,5 +21,7 @@ namespace DentalBaseDotNet
         public static Vec3 AxisY => new Vec3(0, 1, 0);
 
         public static Vec3 AxisZ => new Vec3(0, 0, 1);
+
+        public static Vec3 operator -(Vec3 v) => new Vec3(-v.X, -v.Y, -v.Z);
     }
 }

@@ -4,5 +4,9 @@ namespace DentalData
     public class Jaw
     {
         public List<Tooth> Teeth { get; } = new List<Tooth>();
+
+        public bool IsUpperJaw { get; set; }
+
+        public DentalData.ImplantPlanning.ImplantPlanningData ImplantPlanningData { get; set; } = new DentalData.ImplantPlanning.ImplantPlanningData();
     }
 }

@@ -1,8 +1,31 @@
 // Stand-in for the CAD host's DentalData.Scene: the loaded jaws.
+using DentalBaseDotNet;
+
 namespace DentalData
 {
     public class Scene
     {
         public List<Jaw> Jaws { get; } = new List<Jaw>();
+
+        public (Vec3 Left, Vec3 Front, Vec3 Up) ViewAxes { get; private set; }
+
+        public Vec3 RotationCenter { get; private set; }
+
+        public OBox3 ZoomBox { get; private set; }
+
+        public void SetViewAxes(Vec3 left, Vec3 front, Vec3 up)
+        {
+            ViewAxes = (left, front, up);
+        }
+
+        public void SetRotationCenter(Vec3 center, bool animate = false)
+        {
+            RotationCenter = center;
+        }
+
+        public void ZoomToBox(OBox3 box)
+        {
+            ZoomBox = box;
+        }
     }
 }

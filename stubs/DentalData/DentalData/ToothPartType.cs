@@ -3,6 +3,7 @@ namespace DentalData
 {
     public enum ToothPartType
     {
-        None
+        None,
+        ExtractSurgicalGuideBottomDualScanMesh
     }
 }

@@ -6,5 +6,12 @@ namespace DentalData
         public ToothPartTypeCollection(params ToothPartType[] types) : base(types)
         {
         }
+
+        public static ToothPartTypeCollection All => new ToothPartTypeCollection(Enum.GetValues<ToothPartType>());
+
+        public ToothPartTypeCollection Minus(ToothPartTypeCollection other)
+        {
+            return new ToothPartTypeCollection(this.Except(other).ToArray());
+        }
     }
 }

@@ -32,6 +32,28 @@ namespace DentalHelperLib
             return Processor?.GetJaw();
         }
 
+        public virtual ToothPartTypeCollection DefaultVisibleToothParts => new ToothPartTypeCollection();
+
+        public virtual ToothPartTypeCollection DefaultInvisibleToothParts => new ToothPartTypeCollection();
+
+        public virtual List<Type> DefaultInvisibleViewerObjects => new List<Type>();
+
+        public virtual bool AllowSaveSceneInCurrentState => true;
+
+        // Shows the parts of the default visible types and hides those of the default invisible types, saving their flags first.
+        public void ApplyDefaultVisibilitiesOpacitiesAndMouseColliderStates()
+        {
+            foreach (var part in GetJaw()?.Teeth.SelectMany(t => t.Parts).ToList() ?? new List<ToothPart>())
+            {
+                bool show = DefaultVisibleToothParts.Contains(part.PartType);
+                if (show || DefaultInvisibleToothParts.Contains(part.PartType))
+                {
+                    SaveVisibilityFlag(part, false);
+                    part.Visible = show;
+                }
+            }
+        }
+
         public virtual void PrepareControlAction()
         {
         }

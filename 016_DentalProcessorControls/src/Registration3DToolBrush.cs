@@ -1,0 +1,70 @@
+using System.Drawing;
+using System.Windows;
+using System.Windows.Controls;
+using DentalBaseDotNet;
+using DentalGUIHelper;
+
+namespace DentalProcessorControls
+{
+    /// <summary>
+    /// Brush tool that marks regions on the given meshes with a feature label (the marks live in a texture of the
+    /// meshes, named by TextureID).
+    /// </summary>
+    public class Registration3DToolBrush : UserControl, IDisposable
+    {
+        public delegate void GetMarkerColorsDelegate(ViewerObject mesh, out Color? colMin, out Color? colMax, out Color? colExtra);
+
+        private static int _nextTextureId = 1;
+
+        public Button buttonMarkAutomatic = new Button(), buttonMarkAll = new Button(), buttonDeleteMarks = new Button(), buttonInvertMarks = new Button();
+        public ValueSlider sliderAutomaticMarkingDistance = new ValueSlider(), BrushSlider = new ValueSlider();
+        public Slider BrushSizeSlider = new Slider { Minimum = 0.1, Maximum = 20 };
+        public StackPanel panelMeshSelection = new StackPanel(), panelMeshTypeSelection = new StackPanel();
+        public CheckBox checkBoxInverseBrush = new CheckBox();
+
+        public Registration3DToolBrush(Scene scene, List<ToothPart> parts, int featureLabel, GetMarkerColorsDelegate getColors,
+                                       ToothPartTypeCollection partTypes, double brushSizeFactor = 1.0, bool showMeshSelection = true)
+        {
+            Scene = scene;
+            Parts = parts;
+            FeatureLabel = featureLabel;
+            GetColors = getColors;
+            PartTypes = partTypes;
+            BrushSizeFactor = brushSizeFactor;
+            TextureID = _nextTextureId++;
+            panelMeshSelection.Visibility = showMeshSelection ? Visibility.Visible : Visibility.Collapsed;
+            BrushSlider.Content = BrushSizeSlider;
+            var panel = new StackPanel();
+            foreach (UIElement e in new UIElement[] { panelMeshTypeSelection, panelMeshSelection, BrushSlider, checkBoxInverseBrush, buttonMarkAutomatic,
+                                                      sliderAutomaticMarkingDistance, buttonMarkAll, buttonDeleteMarks, buttonInvertMarks })
+                panel.Children.Add(e);
+            Content = panel;
+        }
+
+        public Scene Scene { get; }
+        public List<ToothPart> Parts { get; }
+        public int FeatureLabel { get; }
+        public GetMarkerColorsDelegate GetColors { get; }
+        public ToothPartTypeCollection PartTypes { get; }
+        public double BrushSizeFactor { get; }
+        public int TextureID { get; }
+        public double BrushRadiusIgnoringCurvature { get; set; }
+        public FreeformBrushType BrushType { get; set; }
+        public bool BrushRemoveModeByDefault { get; set; }
+
+        /// <summary>The parts the brush works on.</summary>
+        public HashSet<ToothPart> SelectedParts { get; } = new HashSet<ToothPart>();
+
+        public void SetInitialSelectionForAllParts(bool selected)
+        {
+            SelectedParts.Clear();
+            if (selected)
+                SelectedParts.UnionWith(Parts);
+        }
+
+        public void Dispose()
+        {
+            SelectedParts.Clear();
+        }
+    }
+}

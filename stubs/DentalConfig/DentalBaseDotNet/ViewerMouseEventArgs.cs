@@ -1,0 +1,8 @@
+// Stand-in for the CAD host's DentalBaseDotNet.ViewerMouseEventArgs: a mouse event on a viewer object.
+namespace DentalBaseDotNet
+{
+    public class ViewerMouseEventArgs : EventArgs
+    {
+        public System.Windows.Forms.MouseButtons Button { get; set; }
+    }
+}
