@@ -1,0 +1,38 @@
+using DentalProcessorControls;
+
+namespace DentalProcessorControls.Tests;
+
+// DispatcherTimer's members are reached dynamically: at compile time WindowsBase is only the framework's facade,
+// at run time it is the stand-in (stubs/WindowsBase).
+public class Issue16Tests
+{
+    [Fact]
+    public void TimerStopRaisesOnStopOnceAfterStoppingAndNotForRemovedHandlers()
+    {
+        var timer = new DispatcherTimerWithStopEvent();
+        var seenEnabled = new List<bool>();
+        DispatcherTimerWithStopEvent.EventHandler removed = (s, e) => seenEnabled.Add(true);
+        timer.OnStop += (s, e) => seenEnabled.Add(((dynamic)s).IsEnabled);
+        timer.OnStop += removed;
+        timer.OnStop -= removed;
+        ((dynamic)timer).Start();
+
+        ((dynamic)timer).Stop();
+
+        Assert.Equal(new[] { false }, seenEnabled);
+    }
+
+    [Fact]
+    public void TimerStopThroughTheBaseTypeRaisesNoOnStop()
+    {
+        var timer = new DispatcherTimerWithStopEvent();
+        int stops = 0;
+        timer.OnStop += (s, e) => stops++;
+        ((dynamic)timer).Start();
+
+        typeof(DispatcherTimerWithStopEvent).BaseType.GetMethod("Stop").Invoke(timer, null);
+
+        Assert.Equal(0, stops);
+        Assert.False(((dynamic)timer).IsEnabled);
+    }
+}
