@@ -18,11 +18,17 @@ namespace DentalProcessorControls
 
         public Button buttonMarkAutomatic = new Button(), buttonMarkAll = new Button(), buttonDeleteMarks = new Button(), buttonInvertMarks = new Button();
         public ValueSlider sliderAutomaticMarkingDistance = new ValueSlider(), BrushSlider = new ValueSlider();
-        public Slider BrushSizeSlider = new Slider { Minimum = 0.1, Maximum = 20 };
         public StackPanel panelMeshSelection = new StackPanel(), panelMeshTypeSelection = new StackPanel();
         public CheckBox checkBoxInverseBrush = new CheckBox();
 
         public Registration3DToolBrush(Scene scene, List<ToothPart> parts, int featureLabel, GetMarkerColorsDelegate getColors,
+                                       ToothPartTypeCollection partTypes, double brushSizeFactor = 1.0, bool showMeshSelection = true)
+            : this(scene, parts, featureLabel, mesh => { getColors(mesh, out var min, out var max, out var extra); return new BrushingMeshColors(min, max, extra, null); },
+                   partTypes, brushSizeFactor, showMeshSelection)
+        {
+        }
+
+        public Registration3DToolBrush(Scene scene, List<ToothPart> parts, int featureLabel, GetColorForMeshDelegate getColors,
                                        ToothPartTypeCollection partTypes, double brushSizeFactor = 1.0, bool showMeshSelection = true)
         {
             Scene = scene;
@@ -33,7 +39,6 @@ namespace DentalProcessorControls
             BrushSizeFactor = brushSizeFactor;
             TextureID = _nextTextureId++;
             panelMeshSelection.Visibility = showMeshSelection ? Visibility.Visible : Visibility.Collapsed;
-            BrushSlider.Content = BrushSizeSlider;
             var panel = new StackPanel();
             foreach (UIElement e in new UIElement[] { panelMeshTypeSelection, panelMeshSelection, BrushSlider, checkBoxInverseBrush, buttonMarkAutomatic,
                                                       sliderAutomaticMarkingDistance, buttonMarkAll, buttonDeleteMarks, buttonInvertMarks })
@@ -44,10 +49,11 @@ namespace DentalProcessorControls
         public Scene Scene { get; }
         public List<ToothPart> Parts { get; }
         public int FeatureLabel { get; }
-        public GetMarkerColorsDelegate GetColors { get; }
+        public GetColorForMeshDelegate GetColors { get; }
         public ToothPartTypeCollection PartTypes { get; }
         public double BrushSizeFactor { get; }
         public int TextureID { get; }
+        public ValueSlider BrushSizeSlider => BrushSlider;
         public double BrushRadiusIgnoringCurvature { get; set; }
         public FreeformBrushType BrushType { get; set; }
         public bool BrushRemoveModeByDefault { get; set; }

@@ -3,6 +3,7 @@ namespace DentalBaseDotNet
 {
     public enum FreeformBrushType
     {
-        Mark
+        Mark,
+        Eraser
     }
 }

@@ -7,6 +7,8 @@ namespace DentalData
     {
         public List<Jaw> Jaws { get; } = new List<Jaw>();
 
+        public event System.Windows.Forms.MouseEventHandler MouseDoubleClick;
+
         public (Vec3 Left, Vec3 Front, Vec3 Up) ViewAxes { get; private set; }
 
         public Vec3 RotationCenter { get; private set; }

@@ -1,10 +1,38 @@
 // Stand-in for the CAD host's DentalGUIHelper.ValueSlider: a labelled slider for a value.
+using System.Windows;
+
 namespace DentalGUIHelper
 {
     public class ValueSlider : System.Windows.Controls.UserControl
     {
+        private readonly System.Windows.Controls.Slider _slider = new System.Windows.Controls.Slider { Maximum = 1.0 };
+
+        public ValueSlider()
+        {
+            Content = _slider;
+            _slider.ValueChanged += (s, e) => ValueChanged?.Invoke(this, new RoutedEventArgs());
+        }
+
+        public System.Windows.Controls.Slider Slider => _slider;
+
         public string Description { get; set; }
 
         public bool ButtonsVisible { get; set; } = true;
+
+        public event RoutedEventHandler ValueChanged;
+
+        public double? Value
+        {
+            get { return _slider.Value; }
+            set { _slider.Value = value ?? 0; }
+        }
+
+        public double Max
+        {
+            get { return _slider.Maximum; }
+            set { _slider.Maximum = value; }
+        }
+
+        public bool DoMouseWheelUseLargeChange { get; set; }
     }
 }

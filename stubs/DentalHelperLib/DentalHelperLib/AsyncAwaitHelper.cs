@@ -14,6 +14,9 @@ namespace DentalHelperLib
 
         public Dispatcher Dispatcher { get; }
 
+        // Cancelling it asks the running work to stop.
+        public System.ComponentModel.BackgroundWorker WatchDog { get; } = new System.ComponentModel.BackgroundWorker { WorkerSupportsCancellation = true };
+
         public event EventHandler OnIsRunningChanged;
 
         public bool IsRunning

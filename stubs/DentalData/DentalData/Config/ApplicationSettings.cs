@@ -4,5 +4,7 @@ namespace DentalData.Config
     public static class ApplicationSettings
     {
         public static string ImplantLibDir { get; set; }
+
+        public static bool ImplantPlanningMode { get; set; }
     }
 }

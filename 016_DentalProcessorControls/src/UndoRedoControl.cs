@@ -1,0 +1,34 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace DentalProcessorControls
+{
+    // Undo and redo buttons over the undo/redo state of a processor control.
+    public class UndoRedoControl : UserControl
+    {
+        public UndoRedoControl()
+        {
+            var undo = new Button { Content = "Undo" };
+            var redo = new Button { Content = "Redo" };
+            undo.Click += (s, e) => Run(true);
+            redo.Click += (s, e) => Run(false);
+            Content = new StackPanel { Orientation = Orientation.Horizontal, Children = { undo, redo } };
+        }
+
+        public event UndoRedoControlBeforeEventHandler OnUndoRedoBefore;
+
+        public event UndoRedoControlAfterEventHandler OnUndoRedoAfter;
+
+        public UndoRedoControlInformation UndoRedoControlInformation { get; set; }
+
+        private void Run(bool isUndo)
+        {
+            bool cancel = false;
+            OnUndoRedoBefore?.Invoke(isUndo, ref cancel);
+            if (cancel || UndoRedoControlInformation == null)
+                return;
+            bool result = isUndo ? UndoRedoControlInformation.Undo() : UndoRedoControlInformation.Redo();
+            OnUndoRedoAfter?.Invoke(isUndo, result);
+        }
+    }
+}
