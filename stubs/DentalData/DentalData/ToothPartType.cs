@@ -4,6 +4,6 @@ namespace DentalData
     public enum ToothPartType
     {
         None,
-        ExtractSurgicalGuideBottomDualScanMesh
+        ExtractSurgicalGuideBottomDualScanMesh = 1 << 20
     }
 }
