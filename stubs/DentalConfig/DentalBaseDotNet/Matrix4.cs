@@ -7,6 +7,13 @@ namespace DentalBaseDotNet
 
         public static Matrix4 Zero => new Matrix4();
 
+        // Transforms a point (w = 1).
+        public static Vec3 operator *(Matrix4 m, Vec3 v)
+        {
+            double Row(int i) => m.M[i, 0] * v.X + m.M[i, 1] * v.Y + m.M[i, 2] * v.Z + m.M[i, 3];
+            return new Vec3(Row(0), Row(1), Row(2));
+        }
+
         public static Matrix4 Identity => Translation(Vec3.Zero);
 
         public static Matrix4 Translation(Vec3 v)

@@ -4,5 +4,7 @@ namespace DentalBaseDotNet
     public class ViewerMouseEventArgs : EventArgs
     {
         public System.Windows.Forms.MouseButtons Button { get; set; }
+
+        public ObjectPartInfo ObjectPartInfo { get; set; }
     }
 }

@@ -7,6 +7,8 @@ namespace DentalData
 
         public bool IsUpperJaw { get; set; }
 
+        public List<DicomScan> DicomHeadScans { get; } = new List<DicomScan>();
+
         public DentalData.ImplantPlanning.ImplantPlanningData ImplantPlanningData { get; set; } = new DentalData.ImplantPlanning.ImplantPlanningData();
     }
 }

@@ -9,6 +9,28 @@ namespace DentalData
 
         public event System.Windows.Forms.MouseEventHandler MouseDoubleClick;
 
+        public event System.Windows.Forms.MouseEventHandler MouseMove;
+
+        public event ViewerMouseEventHandler OnMouseDownObject, OnMouseUpObject, OnMouseMoveOverObject, OnMouseLeaveObject;
+
+        public event System.Windows.Forms.KeyEventHandler OnViewerKeyDown, OnViewerKeyUp;
+
+        // The slider that shift + mouse wheel moves.
+        public System.Windows.Controls.UserControl MouseWheelShiftSlider { get; set; }
+
+        public Vec3 ViewDirection { get; set; }
+
+        // The renderer draws here; nothing is drawn by the stand-in.
+        public void EnforceDrawSoon()
+        {
+        }
+
+        // No cursor moves over the stand-in's view, so no object is under it.
+        public ObjectPartInfo FindObjectUnderCursor(ViewerObject obj)
+        {
+            return null;
+        }
+
         public (Vec3 Left, Vec3 Front, Vec3 Up) ViewAxes { get; private set; }
 
         public Vec3 RotationCenter { get; private set; }

@@ -10,7 +10,7 @@ namespace DentalGUIHelper
         public ValueSlider()
         {
             Content = _slider;
-            _slider.ValueChanged += (s, e) => ValueChanged?.Invoke(this, new RoutedEventArgs());
+            _slider.ValueChanged += (s, e) => ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double?>(e.OldValue, e.NewValue));
         }
 
         public System.Windows.Controls.Slider Slider => _slider;
@@ -19,7 +19,10 @@ namespace DentalGUIHelper
 
         public bool ButtonsVisible { get; set; } = true;
 
-        public event RoutedEventHandler ValueChanged;
+        public event RoutedPropertyChangedEventHandler<double?> ValueChanged;
+
+        // Raised when the user has finished changing the value.
+        public event RoutedEventHandler ValueChangeCompleted;
 
         public double? Value
         {

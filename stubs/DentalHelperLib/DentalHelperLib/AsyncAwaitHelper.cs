@@ -42,6 +42,28 @@ namespace DentalHelperLib
             }
         }
 
+        // Marks the helper as running until disposed.
+        public IDisposable CreateTemporarySetRunning()
+        {
+            IsRunning = true;
+            return new RunningLock(this);
+        }
+
+        private sealed class RunningLock : IDisposable
+        {
+            private readonly AsyncAwaitHelper _helper;
+
+            public RunningLock(AsyncAwaitHelper helper)
+            {
+                _helper = helper;
+            }
+
+            public void Dispose()
+            {
+                _helper.IsRunning = false;
+            }
+        }
+
         public Task callFuncAsync(Action action)
         {
             return callFuncAsync(() => { action(); return true; });

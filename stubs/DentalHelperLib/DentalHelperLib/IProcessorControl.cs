@@ -6,7 +6,7 @@ using DentalData;
 
 namespace DentalHelperLib
 {
-    public abstract class IProcessorControl : System.Windows.Controls.UserControl, IDisposable, IHotkeyHandler
+    public abstract class IProcessorControl : ProcessorViewBase, IDisposable, IHotkeyHandler
     {
         private readonly Dictionary<ViewerObject, bool> _savedVisibility = new Dictionary<ViewerObject, bool>();
 

@@ -5,6 +5,10 @@ namespace DentalHelperLib
 {
     public static class ImplantPlanningHelper
     {
+        public static List<ImplantPlanningView> OpenedImplantPlanningViews { get; } = new List<ImplantPlanningView>();
+
+        public static event EventHandler<ImplantPlanningEventArgs> OpenImplantPlanningViewEvent, CloseImplantPlanningViewEvent;
+
         public static bool ImplantPlanningOnUpperJaw(Jaw jaw)
         {
             return jaw.IsUpperJaw;

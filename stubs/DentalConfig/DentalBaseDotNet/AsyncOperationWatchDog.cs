@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalBaseDotNet.AsyncOperationWatchDog, through which a long geometry operation can be cancelled.
+namespace DentalBaseDotNet
+{
+    public class AsyncOperationWatchDog
+    {
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the CAD host's DentalBaseDotNet.ObjectPartInfo: where the mouse hit a viewer object.
+namespace DentalBaseDotNet
+{
+    public class ObjectPartInfo
+    {
+        public Vec3 LocationGlobal { get; set; }
+    }
+}

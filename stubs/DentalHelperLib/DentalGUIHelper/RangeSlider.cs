@@ -1,0 +1,28 @@
+// Stand-in for the CAD host's DentalGUIHelper.RangeSlider: picks a lower and an upper value within absolute bounds.
+namespace DentalGUIHelper
+{
+    public class RangeSlider : System.Windows.Controls.UserControl
+    {
+        public delegate void RangeChangedEventHandler(object sender, double rmin, double rmax);
+
+        public event RangeChangedEventHandler RangeChanged;
+
+        public double AbsoluteMin { get; set; }
+
+        public double AbsoluteMax { get; set; }
+
+        private double _lower, _upper;
+
+        public double LowerValue
+        {
+            get { return _lower; }
+            set { _lower = value; RangeChanged?.Invoke(this, _lower, _upper); }
+        }
+
+        public double UpperValue
+        {
+            get { return _upper; }
+            set { _upper = value; RangeChanged?.Invoke(this, _lower, _upper); }
+        }
+    }
+}

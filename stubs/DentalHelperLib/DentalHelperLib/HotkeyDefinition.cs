@@ -1,0 +1,12 @@
+// Stand-in for the CAD host's DentalHelperLib.HotkeyDefinition: a key and the control it triggers.
+namespace DentalHelperLib
+{
+    public class HotkeyDefinition
+    {
+        public System.Windows.Input.Key Key { get; set; }
+
+        public object TargetControl { get; set; }
+
+        public bool ToggleButtonAllowUncheckByHotkey { get; set; }
+    }
+}
