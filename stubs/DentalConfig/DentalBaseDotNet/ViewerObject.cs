@@ -1,4 +1,6 @@
 // Stand-in for the CAD host's DentalBaseDotNet.ViewerObject (an object shown in the 3D viewer).
+using Color = System.Drawing.Color;
+
 namespace DentalBaseDotNet
 {
     public class ViewerObject
@@ -7,7 +9,27 @@ namespace DentalBaseDotNet
 
         public bool Visible { get; set; } = true;
 
+        public string NameShort { get; set; }
+
+        public double Opacity { get; set; } = 1.0;
+
+        public RenderMaterial RenderMaterial { get; set; }
+
+        public Color VisibilityGroupColor { get; set; }
+
+        public string VisibilityGroupName { get; set; }
+
+        public bool SerializationDisabled { get; set; }
+
+        public bool IsAddedToViewer { get; set; }
+
+        public bool IsDisposedViewerObject { get; set; }
+
+        public Matrix4 MatrixToWorld { get; set; } = Matrix4.Identity;
+
         public OBox3 BoundingBoxO { get; set; }
+
+        public Viewer Viewer { get; set; }
 
         public System.Drawing.Color ColorDiffuse { get; set; }
 

@@ -10,5 +10,6 @@ namespace DentalData
         public List<DicomScan> DicomHeadScans { get; } = new List<DicomScan>();
 
         public DentalData.ImplantPlanning.ImplantPlanningData ImplantPlanningData { get; set; } = new DentalData.ImplantPlanning.ImplantPlanningData();
+        public List<ToothPart> AllParts => Teeth.SelectMany(t => t.Parts).Distinct().ToList();
     }
 }

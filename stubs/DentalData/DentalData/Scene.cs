@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's DentalData.Scene: the loaded jaws.
+// Stand-in for the CAD host's DentalData.Scene: the loaded jaws and the objects in the viewer.
 using DentalBaseDotNet;
 
 namespace DentalData
@@ -50,6 +50,16 @@ namespace DentalData
         public void ZoomToBox(OBox3 box)
         {
             ZoomBox = box;
+        }
+
+        public List<ViewerObject> ViewerObjects { get; } = new List<ViewerObject>();
+
+        public void AddObject(ViewerObject vo) => ViewerObjects.Add(vo);
+
+        public void RemoveObject(ViewerObject vo, bool dispose)
+        {
+            ViewerObjects.Remove(vo);
+            vo.IsDisposedViewerObject |= dispose;
         }
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for the CAD host's DentalData.Config.ColorParams: the configured colours by key, as System.Drawing colours.
+// Stand-in for the CAD host's DentalData.Config.ColorParams: the render material of each named object kind and the configured colours by key.
+using DentalBaseDotNet;
 using DentalConfig;
 
 namespace DentalData.Config
@@ -9,6 +10,15 @@ namespace DentalData.Config
         {
             var c = ConfigBase.ColorParams.ConfiguredColors.GetValueOrDefault(key);
             return System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
+        }
+
+        public static Dictionary<string, RenderMaterial> Materials { get; } = new Dictionary<string, RenderMaterial>();
+
+        public static RenderMaterial GetRenderMaterial(string name)
+        {
+            if (!Materials.TryGetValue(name, out var material))
+                Materials[name] = material = new RenderMaterial();
+            return material;
         }
     }
 }
