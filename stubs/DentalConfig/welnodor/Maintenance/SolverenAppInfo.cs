@@ -5,10 +5,12 @@ namespace welnodor.Maintenance
     {
         public static Dictionary<string, int> UsageCounts { get; } = new Dictionary<string, int>();
 
-        public static void StatisticsLogUsage(string keyword)
+        public static void StatisticsLogUsage(string keyword) => StatisticsLogUsageWithCount(keyword, 1);
+
+        public static void StatisticsLogUsageWithCount(string keyword, uint count)
         {
             lock (UsageCounts)
-                UsageCounts[keyword] = UsageCounts.GetValueOrDefault(keyword) + 1;
+                UsageCounts[keyword] = UsageCounts.GetValueOrDefault(keyword) + (int)count;
         }
     }
 }
