@@ -8,7 +8,6 @@ using DentalData;
 using DentalData.Config;
 using DentalData.Utils;
 using DentalGUIHelper;
-using DentalGUIHelper.Abstractions;
 using DentalServices;
 using DentalServices.LegalDoc;
 using welnodor.Maintenance;
@@ -390,7 +389,7 @@ namespace DentalProcessorControls
                 {
 
                     URL = docServerManager.LegalDocumentsUrl;
-                    LegalDocumentRequestParams request = new LegalDocumentRequestParams(ApplicationSettings)
+                    LegalDocumentRequestParams request = new LegalDocumentRequestParams(ConfigBase.ApplicationSettings)
                     {
                         Product = "DentalCAD-CrownGeneration",
                         RequestedDocuments = new List<LegalDocType>

@@ -1,3 +1,7 @@
+using System.Security.Cryptography;
+using System.Text;
+using DentalConfig;
+using DentalData;
 using DentalProcessorControls;
 
 namespace DentalProcessorControls.Tests;
@@ -34,5 +38,33 @@ public class Issue16Tests
 
         Assert.Equal(0, stops);
         Assert.False(((dynamic)timer).IsEnabled);
+    }
+
+    [Fact]
+    public void EulaAnswerKeyIsPerLoggedInUserAndPerText()
+    {
+        ErrorReporting.AddMetaData("WebPortalClient.LoginUserHash", "user1");
+        string key = CloudBackendCrownGenerationEulaHandling.GenerateSoftwareEULAInformationHash("Terms v1");
+
+        Assert.Equal("SoftwareEULAInformation_CrownGeneration_user1" + Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes("Terms v1"))), key);
+        Assert.NotEqual(key, CloudBackendCrownGenerationEulaHandling.GenerateSoftwareEULAInformationHash("Terms v2"));
+        ErrorReporting.AddMetaData("WebPortalClient.LoginUserHash", "user2");
+        Assert.NotEqual(key, CloudBackendCrownGenerationEulaHandling.GenerateSoftwareEULAInformationHash("Terms v1"));
+    }
+
+    [Fact]
+    public void EulaIsNotRequiredOnlyForTheBrandedCustomer()
+    {
+        try
+        {
+            ApplicationSettingsProviderCAD.CustomerID = 225;
+            Assert.True(CloudBackendCrownGenerationEulaHandling.SoftwareEULAInformationNotRequiredDueToBranding());
+            ApplicationSettingsProviderCAD.CustomerID = 224;
+            Assert.False(CloudBackendCrownGenerationEulaHandling.SoftwareEULAInformationNotRequiredDueToBranding());
+        }
+        finally
+        {
+            ApplicationSettingsProviderCAD.CustomerID = 0;
+        }
     }
 }

@@ -19,6 +19,10 @@ namespace DentalConfig
 
         public static void AddMetaData(string key, string value) => MetaData[key] = value;
 
+        public static string GetMetaData(string key) => MetaData.GetValueOrDefault(key);
+
+        public static void HandleException(Exception ex, bool showMessageBox, string additionalInfo, bool silent) => HandleException(ex, showMessageBox, additionalInfo);
+
         public static void AddSessionEvent(string sessionEvent)
         {
             lock (SessionEvents)

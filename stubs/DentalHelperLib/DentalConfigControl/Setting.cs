@@ -13,6 +13,22 @@ namespace DentalConfigControl
 
         public static ApplicationSettingsProviderBase ApplicationSettingsDefault { get; set; }
 
+        public Setting()
+        {
+        }
+
+        public Setting(string applicationSettingName, List<KeyValuePair<string, string>> applicationSettingsProviderClassAndPath)
+        {
+            ApplicationSettingName = applicationSettingName;
+            _classAndPaths = applicationSettingsProviderClassAndPath ?? new();
+        }
+
+        public bool ApplySetting(out bool applied)
+        {
+            applied = ApplySetting(out string _);
+            return applied;
+        }
+
         public string ApplicationSettingName { get; set; }
 
         public string DisplayName { get; set; }

@@ -8,6 +8,12 @@ namespace DentalGUIHelper
     {
         public static List<string> Shown { get; } = new List<string>();
 
+        public static void Show(string text, string caption, MessageBoxImage image, bool isError, List<SolverenNotificationAction> actions)
+        {
+            lock (Shown)
+                Shown.Add(caption == null ? text : caption + ": " + text);
+        }
+
         public static void Show(string textOrKeyword, bool autoHide)
         {
             Show(textOrKeyword, null, MessageBoxImage.Information, autoHide);

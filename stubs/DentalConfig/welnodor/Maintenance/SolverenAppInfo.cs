@@ -5,6 +5,22 @@ namespace welnodor.Maintenance
     {
         public static Dictionary<string, int> UsageCounts { get; } = new Dictionary<string, int>();
 
+        // The stored answer to a software EULA, by the hash of the user and text (the host keeps them in the registry).
+        public static Dictionary<string, int> SoftwareEULAInformationMessageBoxPresented { get; } = new Dictionary<string, int>();
+
+        public static int? GetSoftwareEULAInformationMessageBoxPresented(string user, string hash)
+        {
+            return SoftwareEULAInformationMessageBoxPresented.TryGetValue(hash, out int state) ? state : null;
+        }
+
+        public static void SetSoftwareEULAInformationMessageBoxPresented(string user, int? state, string hash)
+        {
+            if (state.HasValue)
+                SoftwareEULAInformationMessageBoxPresented[hash] = state.Value;
+            else
+                SoftwareEULAInformationMessageBoxPresented.Remove(hash);
+        }
+
         public static void StatisticsLogUsage(string keyword) => StatisticsLogUsageWithCount(keyword, 1);
 
         public static void StatisticsLogUsageWithCount(string keyword, uint count)

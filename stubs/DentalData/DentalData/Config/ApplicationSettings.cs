@@ -6,6 +6,18 @@ namespace DentalData.Config
         public static string ImplantLibDir { get; set; }
 
         public static bool ImplantPlanningMode { get; set; }
+
+        public static bool CloudBackendCrownGenerationAllowRememberEULA { get; set; }
+
+        public static bool CloudBackendCrownGenerationProcessorForbiddenInWizard { get; set; }
+
+        public static bool CloudBackendCrownGenerationShowPleaseReviewMessage { get; set; }
+
+        public static string CloudLegalDocumentEnvironment { get; set; }
+
+        public static double SmileDesignCloudFeaturesEulaMaxHeight { get; set; }
+
+        public static bool SmileDesignCloudFeaturesEulaExpanded { get; set; }
         public static bool ForceGroupSelectorSingleColor { get; set; }
 
         public static float GroupSelectorMouseOverColorScaling { get; set; }

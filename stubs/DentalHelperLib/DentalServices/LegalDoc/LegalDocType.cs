@@ -1,0 +1,8 @@
+// Stand-in for the CAD host's kinds of legal document (DentalServices.LegalDoc.LegalDocType).
+namespace DentalServices.LegalDoc
+{
+    public enum LegalDocType
+    {
+        Agreement
+    }
+}
