@@ -23,12 +23,6 @@ namespace DentalConfigControl
             _classAndPaths = applicationSettingsProviderClassAndPath ?? new();
         }
 
-        public bool ApplySetting(out bool applied)
-        {
-            applied = ApplySetting(out string _);
-            return applied;
-        }
-
         public string ApplicationSettingName { get; set; }
 
         public string DisplayName { get; set; }
@@ -131,9 +125,9 @@ namespace DentalConfigControl
         }
 
         /// <summary>Writes CurrentValue into each settings file of the setting.</summary>
-        public bool ApplySetting(out string error)
+        public bool ApplySetting(out bool applied)
         {
-            error = null;
+            applied = false;
             try
             {
                 foreach (var (className, path) in _classAndPaths)
@@ -144,11 +138,10 @@ namespace DentalConfigControl
                     doc.Save(path);
                 }
 
-                return true;
+                return applied = true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                error = e.Message;
                 return false;
             }
         }
