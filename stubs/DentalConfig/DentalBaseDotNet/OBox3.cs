@@ -25,5 +25,9 @@ namespace DentalBaseDotNet
             var d = p - Center;
             return !IsEmpty && Enumerable.Range(0, 3).All(i => Math.Abs(d.Dot(box.GetAxis(i))) <= box.GetAxis(i).Dot(box.GetAxis(i)));
         }
+
+        public static OBox3 EmptyBox => new OBox3(Vec3.Zero, Vec3.Zero, Vec3.Zero);
+
+        public Vec3 AxisLengths => new Vec3(GetAxis(0).Length, GetAxis(1).Length, GetAxis(2).Length);
     }
 }

@@ -1,10 +1,13 @@
-// Stand-in for the CAD host's DentalBaseDotNet.RetVal: the result code of a geometry operation.
-namespace DentalBaseDotNet
+// Stand-in for the CAD host's DentalBaseDotNet.RetVal.
+namespace DentalBaseDotNet;
+
+public enum RetVal
 {
-    public enum RetVal
-    {
-        ok,
-        kInvalidArguments,
-        kFailed
-    }
+    NOT_INITIALIZED,
+    OK,
+    UNKNOWN_ERROR,
+    ERR_PARAMETER,
+    ERR_USER_BREAK,
+    ok,
+    kInvalidArguments,
 }

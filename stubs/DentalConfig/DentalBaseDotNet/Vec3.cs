@@ -30,8 +30,6 @@ namespace DentalBaseDotNet
 
         public static Vec3 AxisZ => new Vec3(0, 0, 1);
 
-        public static Vec3 operator -(Vec3 v) => new Vec3(-v.X, -v.Y, -v.Z);
-
         // Component-wise, with NaN equal to NaN (so Vec3.NaN == Vec3.NaN).
         public static bool operator ==(Vec3 a, Vec3 b) => a.Equals(b);
 
@@ -63,6 +61,10 @@ namespace DentalBaseDotNet
         public static Vec3 operator -(Vec3 a, Vec3 b) => new Vec3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
 
         public static Vec3 operator *(Vec3 a, double s) => new Vec3(a.X * s, a.Y * s, a.Z * s);
+
+        public static Vec3 operator -(Vec3 v) => new Vec3(-v.X, -v.Y, -v.Z);
+
+        public bool isAlmostEqual(Vec3 v, double epsilon = 1e-6) => (this - v).Length <= epsilon;
 
         public override string ToString() => string.Join(" ", new[] { X, Y, Z }.Select(d => d.ToString("R", CultureInfo.InvariantCulture)));
 

@@ -1,4 +1,5 @@
-// Stand-in for the CAD host's DentalConfig.MultiMessageBox: shows a MultiMessageBoxWindow with one button per option and returns the index of the clicked one (-1 when closed); the "do it for all" box is not shown, so its result stays as given.
+// Stand-in for the CAD host's message box with several buttons (DentalConfig.MultiMessageBox): no dialog can be shown here,
+// so it answers Answer (None) or ChosenOption (-1, closed) unless the caller sets them; the "do it for all" box keeps its given state.
 using System.Windows;
 
 namespace DentalConfig
@@ -16,18 +17,25 @@ namespace DentalConfig
             public bool? DoItForAllCheckBoxResult { get; set; }
         }
 
+        public static MessageBoxResult Answer { get; set; } = MessageBoxResult.None;
+
+        public static MessageBoxResult Show(string message, string[] buttons) => Answer;
+
+        // The index of the chosen option; -1 (closed) unless the caller sets ChosenOption.
+        public static int ChosenOption { get; set; } = -1;
+
+        public static int Show(string message, List<MultiMessageBoxItemData> options) => ChosenOption;
+
         public static int Show(string title, string description, string details, Window owner, List<MultiMessageBoxItemData> options, object icon, AdditionalOptions additionalOptions)
         {
-            var window = new MultiMessageBoxWindow(title, description, options, MessageBoxImage.None) { Owner = owner };
-            window.ShowDialog();
             if (additionalOptions != null)
                 additionalOptions.DoItForAllCheckBoxResult = additionalOptions.DoItForAllCheckBox;
-            return window.Result;
+            return ChosenOption;
         }
 
         public static int Show(string title, string description, Window owner, List<string> buttons, MessageBoxImage image, AdditionalOptions additionalOptions)
         {
-            return Show(title, description, null, owner, buttons.Select(b => new MultiMessageBoxItemData(b, null, null)).ToList(), image, additionalOptions);
+            return Show(title, description, null, owner, null, image, additionalOptions);
         }
     }
 }

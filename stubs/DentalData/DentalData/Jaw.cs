@@ -11,5 +11,7 @@ namespace DentalData
 
         public DentalData.ImplantPlanning.ImplantPlanningData ImplantPlanningData { get; set; } = new DentalData.ImplantPlanning.ImplantPlanningData();
         public List<ToothPart> AllParts => Teeth.SelectMany(t => t.Parts).Distinct().ToList();
+
+        public System.Windows.Threading.Dispatcher Dispatcher { get; set; }
     }
 }

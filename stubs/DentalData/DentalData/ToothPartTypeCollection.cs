@@ -13,5 +13,12 @@ namespace DentalData
         {
             return new ToothPartTypeCollection(this.Except(other).ToArray());
         }
+
+        public static ToothPartTypeCollection ScanDataOfJaw => new ToothPartTypeCollection(ToothPartType.JawScan, ToothPartType.ScanData);
+
+        public ToothPartTypeCollection Join(ToothPartTypeCollection other)
+        {
+            return new ToothPartTypeCollection(this.Union(other).ToArray());
+        }
     }
 }

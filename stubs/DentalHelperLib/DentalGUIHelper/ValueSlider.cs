@@ -10,8 +10,15 @@ namespace DentalGUIHelper
         public ValueSlider()
         {
             Content = _slider;
-            _slider.ValueChanged += (s, e) => ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double?>(e.OldValue, e.NewValue));
+            _slider.ValueChanged += (s, e) =>
+            {
+                _empty = false;
+                ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double?>(e.OldValue, e.NewValue));
+            };
         }
+
+        // Empty while the value is unknown (e.g. teeth with different values).
+        private bool _empty;
 
         public System.Windows.Controls.Slider Slider => _slider;
 
@@ -26,8 +33,12 @@ namespace DentalGUIHelper
 
         public double? Value
         {
-            get { return _slider.Value; }
-            set { _slider.Value = value ?? 0; }
+            get { return _empty ? null : _slider.Value; }
+            set
+            {
+                _slider.Value = value ?? 0;
+                _empty = value == null;
+            }
         }
 
         public double Max

@@ -14,10 +14,48 @@ namespace DentalHelperLib
 
         public Dispatcher Dispatcher { get; }
 
-        // Cancelling it asks the running work to stop.
-        public System.ComponentModel.BackgroundWorker WatchDog { get; } = new System.ComponentModel.BackgroundWorker { WorkerSupportsCancellation = true };
+        public class AsyncToggledEventArgs : EventArgs
+        {
+            public AsyncToggledEventArgs(bool isRunning)
+            {
+                IsRunning = isRunning;
+            }
 
-        public event EventHandler OnIsRunningChanged;
+            public bool IsRunning { get; }
+        }
+
+        public event EventHandler<AsyncToggledEventArgs> OnIsRunningChanged;
+
+        private List<System.Windows.FrameworkElement> _disabled, _hidden;
+        private System.Windows.FrameworkElement _helperControl;
+        private bool _hasControls;
+
+        public List<System.Windows.FrameworkElement> DisableTheseControlsWhileRunning
+        {
+            get { return _disabled; }
+            set { _disabled = value; _hasControls = true; }
+        }
+
+        public List<System.Windows.FrameworkElement> HideTheseControlsWhileRunning
+        {
+            get { return _hidden; }
+            set { _hidden = value; _hasControls = true; }
+        }
+
+        // Shown while a run is active (e.g. its cancel button).
+        public System.Windows.FrameworkElement HelperControl
+        {
+            get { return _helperControl; }
+            set { _helperControl = value; _hasControls = true; }
+        }
+
+        // Cancelled when the user breaks the run.
+        public CancellationTokenSource WatchDog { get; private set; } = new CancellationTokenSource();
+
+        public void cancelWait(bool returnBecauseUserClicked)
+        {
+            WatchDog.Cancel();
+        }
 
         public bool IsRunning
         {
@@ -25,8 +63,22 @@ namespace DentalHelperLib
             private set
             {
                 _isRunning = value;
-                OnIsRunningChanged?.Invoke(this, EventArgs.Empty);
+                if (value && WatchDog.IsCancellationRequested)
+                    WatchDog = new CancellationTokenSource();
+                if (_hasControls)
+                    ApplyControlStates();
+                OnIsRunningChanged?.Invoke(this, new AsyncToggledEventArgs(value));
             }
+        }
+
+        private void ApplyControlStates()
+        {
+            foreach (var c in _disabled ?? new List<System.Windows.FrameworkElement>())
+                c.IsEnabled = !_isRunning;
+            foreach (var c in _hidden ?? new List<System.Windows.FrameworkElement>())
+                c.Visibility = _isRunning ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+            if (_helperControl != null)
+                _helperControl.Visibility = _isRunning ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
         }
 
         public async Task<T> callFuncAsync<T>(Func<T> func)
@@ -61,6 +113,27 @@ namespace DentalHelperLib
             public void Dispose()
             {
                 _helper.IsRunning = false;
+            }
+        }
+
+        public async Task<List<T>> callFuncAsyncMultiple<T>(IEnumerable<Func<T>> funcs)
+        {
+            var results = new List<T>();
+            foreach (var func in funcs)
+                results.Add(await callFuncAsync(func));
+            return results;
+        }
+
+        public async Task AddExternalTaskAndAwait(Task task)
+        {
+            IsRunning = true;
+            try
+            {
+                await task;
+            }
+            finally
+            {
+                IsRunning = false;
             }
         }
 

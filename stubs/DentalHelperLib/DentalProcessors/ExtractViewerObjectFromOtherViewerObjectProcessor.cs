@@ -1,7 +1,6 @@
 // Stand-in for the CAD host's DentalProcessors.ExtractViewerObjectFromOtherViewerObjectProcessor: cuts a marked region
 // (by brush or by border spline) out of an input mesh. The mesh operations belong to the geometry kernel, which is not
-// here: they change nothing, and detection and extraction report kFailed.
-using System.ComponentModel;
+// here: they change nothing, and detection and extraction report UNKNOWN_ERROR.
 using DentalBaseDotNet;
 using DentalData;
 using DentalHelperLib;
@@ -60,15 +59,15 @@ namespace DentalProcessors
         public void FinalizeAction() => Finalized = true;
         public void RestoreAndSetupSplineCurve() { }
         public void ConvertBrushRegionToBorderSplineCurve() { }
-        public void ConvertBorderSplineCurveToBrushRegion(BackgroundWorker watchDog) { }
+        public void ConvertBorderSplineCurveToBrushRegion(CancellationTokenSource watchDog) { }
         public void StoreDeformationWeights(int index) { }
         public void RestoreDeformationWeightsFromMetaData() { }
         public void HideSelection() { }
         public void ShowSelection() { }
         public void OnMouseDoubleClick() { }
-        public RetVal AutomaticallyDetectBorderSplineCurve(BackgroundWorker watchDog) => RetVal.kFailed;
-        public RetVal ExtractBrushMethod(BackgroundWorker watchDog) => RetVal.kFailed;
-        public RetVal ExtractSplineMethod(BackgroundWorker watchDog) => RetVal.kFailed;
+        public RetVal AutomaticallyDetectBorderSplineCurve(CancellationTokenSource watchDog) => RetVal.UNKNOWN_ERROR;
+        public RetVal ExtractBrushMethod(CancellationTokenSource watchDog) => RetVal.UNKNOWN_ERROR;
+        public RetVal ExtractSplineMethod(CancellationTokenSource watchDog) => RetVal.UNKNOWN_ERROR;
 
         public void SaveStep()
         {

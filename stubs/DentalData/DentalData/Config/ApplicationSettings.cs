@@ -5,7 +5,7 @@ namespace DentalData.Config
     {
         public static string ImplantLibDir { get; set; }
 
-        public static bool ImplantPlanningMode { get; set; }
+        public static DentalConfig.DentalNotation DentalNotation { get; set; }
 
         public static bool CloudBackendCrownGenerationAllowRememberEULA { get; set; }
 
@@ -18,6 +18,7 @@ namespace DentalData.Config
         public static double SmileDesignCloudFeaturesEulaMaxHeight { get; set; }
 
         public static bool SmileDesignCloudFeaturesEulaExpanded { get; set; }
+
         public static bool ForceGroupSelectorSingleColor { get; set; }
 
         public static float GroupSelectorMouseOverColorScaling { get; set; }
@@ -29,5 +30,30 @@ namespace DentalData.Config
         public static float? GroupSelectorPartMaxSaturation { get; set; }
 
         public static float GroupSelectorColorThreshold { get; set; }
+        public static double PreparationMarginSplineThickness { get; set; } = 1.0;
+
+        public static bool HidePrototypeWarning { get; set; }
+
+        public static bool HidePrototypeWarningInDeveloperBuilds { get; set; }
+
+        public static bool ImplantPlanningMode { get; set; }
+
+        public static bool ModelCreatorHidePrototypeWarning { get; set; }
+
+        public static bool StudyModelHidePrototypeWarning { get; set; }
+
+        public static double TotalProsthesisMaxProstheticBaseHeight { get; set; }
+
+        public static bool TotalProsthesisShowMillingDiameter { get; set; }
+
+        public static bool TotalProsthesisWriteOldVersionConstructionPramsForBackwardCompatibility { get; set; }
+
+        public static bool TotalProsthesisShowBaseBottomMaxAllowedUndercut { get; set; }
+
+        public static bool TotalProsthesisShowBaseBottomBlockOutOffset { get; set; }
+
+        public static bool TotalProsthesisShowBaseBottomBlockOutAngle { get; set; }
+
+        public static bool AutoRun { get; set; }
     }
 }
