@@ -17,6 +17,17 @@ public class OBox3
 
     public static OBox3 EmptyBox => new();
 
+    public bool IsEmpty => axes.All(a => a.Length == 0);
+
+    public OBox3 GetScaled(double factor) => new(Center, axes[0] * factor, axes[1] * factor, axes[2] * factor);
+
+    // Inside when the offset from the centre projects within each half-axis.
+    public bool Contains(Vec3 p)
+    {
+        var d = p - Center;
+        return !IsEmpty && axes.All(a => Math.Abs(d.Dot(a)) <= a.Dot(a));
+    }
+
     public Vec3 Center { get; set; }
     public Vec3 GetAxis(int i) => axes[i];
 

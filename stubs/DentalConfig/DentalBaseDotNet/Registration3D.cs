@@ -4,6 +4,6 @@ namespace DentalBaseDotNet;
 
 public static class Registration3D
 {
-    public static double BestFitRegistration(ViewerObject target, ViewerObject moving, ref Matrix4 matrix, Registration3DSettings settings, DentalConfig.AsyncOperationWatchDog watchDog)
+    public static double BestFitRegistration(ViewerObject target, ViewerObject moving, ref Matrix4 matrix, Registration3DSettings settings, AsyncOperationWatchDog watchDog)
         => double.NaN;
 }

@@ -32,6 +32,17 @@ namespace DentalBaseDotNet
 
         public static Vec3 AxisZ => new Vec3(0, 0, 1);
 
+        // Component-wise, with NaN equal to NaN (so Vec3.NaN == Vec3.NaN).
+        public static bool operator ==(Vec3 a, Vec3 b) => a.Equals(b);
+
+        public static bool operator !=(Vec3 a, Vec3 b) => !a.Equals(b);
+
+        public bool Equals(Vec3 o) => X.Equals(o.X) && Y.Equals(o.Y) && Z.Equals(o.Z);
+
+        public override bool Equals(object obj) => obj is Vec3 o && Equals(o);
+
+        public override int GetHashCode() => HashCode.Combine(X, Y, Z);
+
         public double Length => Math.Sqrt(Dot(this));
 
         public bool isNaN => double.IsNaN(X) || double.IsNaN(Y) || double.IsNaN(Z);
@@ -81,17 +92,6 @@ namespace DentalBaseDotNet
         public static Vec3 operator *(double s, Vec3 a) => a * s;
 
         public static Vec3 operator /(Vec3 a, double s) => new Vec3(a.X / s, a.Y / s, a.Z / s);
-
-        public static bool operator ==(Vec3 a, Vec3 b) => a.Equals(b);
-
-        public static bool operator !=(Vec3 a, Vec3 b) => !a.Equals(b);
-
-        /// <summary>Component-wise, with NaN equal to NaN (so Vec3.NaN == Vec3.NaN).</summary>
-        public bool Equals(Vec3 o) => X.Equals(o.X) && Y.Equals(o.Y) && Z.Equals(o.Z);
-
-        public override bool Equals(object obj) => obj is Vec3 o && Equals(o);
-
-        public override int GetHashCode() => HashCode.Combine(X, Y, Z);
 
         public override string ToString() => string.Join(" ", new[] { X, Y, Z }.Select(d => d.ToString("R", CultureInfo.InvariantCulture)));
 

@@ -11,6 +11,10 @@ public class ViewerObject : IDisposable
 
     public string Name { get; set; }
     public string NameShort { get; set; }
+    public System.Drawing.Color ColorDiffuse { get; set; }
+    public event ViewerMouseEventHandler OnMouseUpObject;
+    private readonly Dictionary<Type, int> processorsUsedCount = new();
+    public void SetProcessorsUsedCount(Type processorType, int count) => processorsUsedCount[processorType] = count;
     public MouseColliderState IsMouseCollider { get; set; }
     public RenderMaterial RenderMaterial { get; set; }
     public System.Drawing.Color VisibilityGroupColor { get; set; }
@@ -61,6 +65,8 @@ public class ViewerObject : IDisposable
     }
 
     public bool Lighting { get; set; }
+    public Dictionary<string, object> RenderEffectParameters { get; } = new();
+    public void SetRenderEffectParameter(string name, object value) => RenderEffectParameters[name] = value;
     public int NumberOfMillisecondsUntilObjectIsRemovedFromViewer { get; set; }
     /// <summary>The object's bounding box in world coordinates (no mesh is modelled, so it is set by whoever builds the object).</summary>
     public OBox3 BoundingBox { get; set; } = OBox3.EmptyBox;

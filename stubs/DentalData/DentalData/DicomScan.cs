@@ -5,7 +5,22 @@ namespace DentalData;
 
 public class DicomScan : ViewerObject
 {
+    public class Window
+    {
+        public double Min { get; set; }
+        public double Max { get; set; }
+    }
+
+    public class Series
+    {
+        public Window FullRangeWindow { get; set; } = new();
+    }
+
+    public Series LoadedSeries { get; set; } = new();
     public string LoadedSeriesUID { get; set; }
+
+    // The voxels are not loaded by the stand-in, so no density is known.
+    public float GetAverageDensityGreyValue(Vec3 voxelPosition, float radius) => float.NaN;
     public OBox3 BoundingBoxO { get; set; } = OBox3.EmptyBox;
     public ABox3 Bounds { get; set; } = new();
     public Dictionary<int, CPlane> ClipPlanes { get; } = new();

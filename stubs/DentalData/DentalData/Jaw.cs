@@ -6,6 +6,7 @@ namespace DentalData;
 public class Jaw : IJaw
 {
     public List<Tooth> Teeth { get; set; } = new();
+    public bool IsUpperJaw { get; set; }
     public System.Windows.Threading.Dispatcher Dispatcher { get; set; }
     public Tooth this[int toothNumber] => Teeth.FirstOrDefault(t => t.ToothNumber == toothNumber);
 

@@ -21,6 +21,22 @@ public class Scene : Viewer, IScene, IDisposable
     public List<ViewerObject> ViewerObjects { get; } = new();
     public Matrix4 ViewMatrix { get; set; } = Matrix4.Identity;
 
+    public event System.Windows.Forms.MouseEventHandler MouseDoubleClick;
+    public event System.Windows.Forms.MouseEventHandler MouseMove;
+    public event ViewerMouseEventHandler OnMouseDownObject, OnMouseUpObject, OnMouseMoveOverObject, OnMouseLeaveObject;
+    public event System.Windows.Forms.KeyEventHandler OnViewerKeyDown, OnViewerKeyUp;
+
+    // The slider that shift + mouse wheel moves.
+    public new System.Windows.Controls.UserControl MouseWheelShiftSlider { get; set; }
+    public (Vec3 Left, Vec3 Front, Vec3 Up) ViewAxes { get; private set; }
+    public new OBox3 ZoomBox { get; private set; }
+
+    // No cursor moves over the stand-in's view, so no object is under it.
+    public ObjectPartInfo FindObjectUnderCursor(ViewerObject obj) => null;
+    public void SetViewAxes(Vec3 left, Vec3 front, Vec3 up) => ViewAxes = (left, front, up);
+    public void SetRotationCenter(Vec3 center, bool animate = false) => base.SetRotationCenter(center);
+    public void ZoomToBox(OBox3 box) => ZoomBox = box;
+
     public void AddObject(ViewerObject o) => ViewerObjects.Add(o);
     public void RemoveObject(ViewerObject o, bool dispose = false)
     {

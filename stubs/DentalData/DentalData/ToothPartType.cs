@@ -18,6 +18,7 @@ namespace DentalData
         MILLING_OBJECT_Z_OCCLUSION = 1L << 9,
         PreparationLine = 1L << 10,
         RestoreLine = 1L << 11,
+        ExtractSurgicalGuideBottomDualScanMesh = 1L << 20,
         ABUTMENTBAR = -1,
         ABUTMENTBARSUPPORT = -2,
         ABUTMENTBARSUPPORT_NONSLM = -3,

@@ -8,6 +8,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public ToothPartTypeCollection(IEnumerable<ToothPartType> types) : base(types) { }
 
     public ToothPartTypeCollection Join(ToothPartTypeCollection other) => new(this.Union(other).ToArray());
+    public ToothPartTypeCollection Minus(ToothPartTypeCollection other) => new(this.Except(other).ToArray());
 
     public static ToothPartTypeCollection All => new(Enum.GetValues<ToothPartType>());
     public static ToothPartTypeCollection ScanData => new(ToothPartType.ScanData, ToothPartType.JawScan);

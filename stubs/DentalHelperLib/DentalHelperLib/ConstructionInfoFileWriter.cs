@@ -1,6 +1,7 @@
 // Stand-in for the CAD host's DentalHelperLib.ConstructionInfoFileWriter: the construction info files of a project
 // (one line per saved part file, written next to the project).
 using System.IO;
+using DentalBaseDotNet;
 using DentalConfig;
 using DentalData;
 using DentalProcessors.Models.Interface.Services;

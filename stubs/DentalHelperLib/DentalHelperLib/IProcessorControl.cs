@@ -6,7 +6,7 @@ using DentalData;
 
 namespace DentalHelperLib
 {
-    public class IProcessorControl : System.Windows.Controls.UserControl, IDisposable, IHotkeyHandler, System.ComponentModel.INotifyPropertyChanged
+    public class IProcessorControl : ProcessorViewBase, IDisposable, IHotkeyHandler, System.ComponentModel.INotifyPropertyChanged
     {
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
@@ -53,7 +53,6 @@ namespace DentalHelperLib
         {
         }
 
-        private readonly Dictionary<ViewerObject, bool> _savedVisibility = new Dictionary<ViewerObject, bool>();
         private readonly Dictionary<ViewerObject, (double, MouseColliderState)> _savedOpacity = new Dictionary<ViewerObject, (double, MouseColliderState)>();
 
         public virtual IProcessor Processor { get; set; }
@@ -101,6 +100,12 @@ namespace DentalHelperLib
             return Processor?.GetJaw();
         }
 
+        public virtual ToothPartTypeCollection DefaultInvisibleToothParts => new ToothPartTypeCollection();
+
+        public virtual List<Type> DefaultInvisibleViewerObjects => new List<Type>();
+
+        public virtual bool AllowSaveSceneInCurrentState => true;
+
         public virtual void PrepareControlAction()
         {
         }
@@ -145,13 +150,6 @@ namespace DentalHelperLib
         public virtual bool HandleHotkey(object sender, Key key)
         {
             return false;
-        }
-
-        // Keeps the first saved state unless overwriteExisting.
-        public void SaveVisibilityFlag(ViewerObject obj, bool overwriteExisting = true)
-        {
-            if (overwriteExisting || !_savedVisibility.ContainsKey(obj))
-                _savedVisibility[obj] = obj.Visible;
         }
 
         public void SaveVisibilityFlags(bool overwriteExisting = true)

@@ -1,5 +1,6 @@
 // Stand-in for the CAD host's nesting queue (the nesting module). The queue is a licensed module; with the licence
 // stand-in refusing every module it is not used.
+using DentalBaseDotNet;
 using DentalConfig.Ioc;
 using DentalData;
 using DentalProcessors.Models.Interface.Nesting.Services;

@@ -18,6 +18,12 @@ public static class ApplicationSettings
     public static bool TotalProsthesisShowBaseBottomBlockOutOffset { get; set; }
     public static bool TotalProsthesisShowBaseBottomBlockOutAngle { get; set; }
     public static bool AutoRun { get; set; }
+    public static bool CloudBackendCrownGenerationAllowRememberEULA { get; set; }
+    public static bool CloudBackendCrownGenerationProcessorForbiddenInWizard { get; set; }
+    public static bool CloudBackendCrownGenerationShowPleaseReviewMessage { get; set; }
+    public static string CloudLegalDocumentEnvironment { get; set; }
+    public static double SmileDesignCloudFeaturesEulaMaxHeight { get; set; }
+    public static bool SmileDesignCloudFeaturesEulaExpanded { get; set; }
     public static DentalConfig.DentalNotation DentalNotation { get; set; }
     public static float GroupSelectorMouseOverColorScaling { get; set; }
     public static float? GroupSelectorPartSaturationFactor { get; set; }
