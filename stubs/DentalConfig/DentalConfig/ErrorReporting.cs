@@ -19,6 +19,8 @@ namespace DentalConfig
 
         public static void AddMetaData(string key, string value) => MetaData[key] = value;
 
+        public static string GetMetaData(string key) => MetaData.TryGetValue(key, out var value) ? value : null;
+
         public static void AddSessionEvent(string sessionEvent)
         {
             lock (SessionEvents)

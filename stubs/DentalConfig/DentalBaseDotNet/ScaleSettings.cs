@@ -1,0 +1,7 @@
+// Stand-in for the host's viewer scale/grid settings.
+namespace DentalBaseDotNet
+{
+    public class ScaleSettings
+    {
+    }
+}
