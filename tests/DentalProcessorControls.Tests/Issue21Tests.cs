@@ -1,0 +1,96 @@
+using System.IO;
+using System.Xml.Linq;
+using DentalData.SmileDesign.Helpers;
+using DentalProcessorControls.SmileDesign.Messaging;
+using DentalProcessorControls.SmileDesign.Models;
+using DentalProcessorControls.SmileDesign.Utils;
+using GalaSoft.MvvmLight.Messaging;
+using Solveren.Rpc.Smilevid.V1;
+
+namespace DentalProcessorControls.Tests
+{
+    public class Issue21Tests
+    {
+        [Fact]
+        public void CriticalMode_LastsUntilEveryEnterIsLeft()
+        {
+            using var service = new CriticalModeService();
+            var changes = 0;
+            service.PropertyChanged += (_, e) => changes += e.PropertyName == nameof(CriticalModeService.IsCriticalMode) ? 1 : 0;
+            var outer = new EnterCriticalModeMessage { DisplayPleaseWait = true, ControlNamesToBeDisabled = new[] { "Next" } };
+
+            Messenger.Default.Send(outer);
+            Messenger.Default.Send(new EnterCriticalModeMessage());
+            Messenger.Default.Send(new LeaveCriticalModeMessage());
+            Assert.True(service.IsCriticalMode);
+
+            var leave = new LeaveCriticalModeMessage(outer);
+            Messenger.Default.Send(leave);
+            Assert.False(service.IsCriticalMode);
+            Assert.Equal(3, changes);
+            Assert.True(leave.HidePleaseWait);
+            Assert.Equal(new[] { "Next" }, leave.ControlNamesToBeEnabled);
+        }
+
+        [Fact]
+        public void CriticalMode_DisposedServiceNoLongerListens()
+        {
+            var service = new CriticalModeService();
+            service.Dispose();
+            Messenger.Default.Send(new EnterCriticalModeMessage());
+            Assert.False(service.IsCriticalMode);
+        }
+
+        [Fact]
+        public void SubwizardMessage_NamesStepsByTypeFullName()
+        {
+            var msg = new EnterSubwizardMessage(new[] { typeof(NextStepMessage) }, typeof(PreviousStepMessage));
+            Assert.Equal(new[] { typeof(NextStepMessage).FullName }, msg.ViewModelsOfSteps);
+            Assert.Equal(typeof(PreviousStepMessage).FullName, msg.AfterCompletionContinueWith);
+            Assert.Null(msg.AfterCancellationContinueWith);
+        }
+
+        [Fact]
+        public void VideoSettings_WriteOnlyValidValuesOverTheParameters()
+        {
+            var parameters = new GenerateVideoRequest.Types.PipelineParameters { BlendingWidth = 7, MinThreshold = 2, Postprocess = "keep" };
+            new SmileVidPreprocessingSettings { ColorSmoothingKernelSize = " 3 ", BlendingWidth = "3.5", MinThreshold = "  ", Postprocess = "", DarkenTissue = false }
+                .WriteToPipelineParameters(parameters);
+            new SmileVidPostprocessingSettings { Vid2VidHowMany = "abc", EncodingPreset = "fast", AlphaBlendingRatioRampUpperBound = "2", SkipVideoGeneration = true }
+                .WriteToPipelineParameters(parameters);
+
+            Assert.Equal(3, parameters.ColorSmoothingKernelSize);
+            Assert.Equal(7, parameters.BlendingWidth);
+            Assert.Equal(2, parameters.MinThreshold);
+            Assert.Equal("keep", parameters.Postprocess);
+            Assert.True(parameters.HasDarkenTissue);
+            Assert.False(parameters.DarkenTissue);
+            Assert.False(parameters.HasVid2VidHowMany);
+            Assert.Equal("fast", parameters.EncodingPreset);
+            Assert.Equal(2f, parameters.AlphaBlendingRatioRampUpperBound);
+            Assert.True(parameters.SkipVideoGeneration);
+        }
+
+        [Fact]
+        public void VideoList_IsCreatedNewestFirstAndUpdatedWithoutRepeats()
+        {
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            var older = new SmileVideoGeneratedVideoMetaData { Url = "https://v/1", TimeStamp = new DateTime(2024, 1, 1) };
+            var newer = new SmileVideoGeneratedVideoMetaData { Url = "https://v/2", TimeStamp = new DateTime(2025, 1, 1) };
+            new SmileVidUploadHtmlFileProvider(new List<SmileVideoGeneratedVideoMetaData> { older, newer }, "P:12").CreateOrUpdateHtmlFile(dir);
+
+            var file = Assert.Single(Directory.GetFiles(dir));
+            Assert.EndsWith("_P_12.html", file);
+
+            older.TimeStamp = new DateTime(2026, 1, 1);
+            new SmileVidUploadHtmlFileProvider(new List<SmileVideoGeneratedVideoMetaData> { older }, "P:12").CreateOrUpdateHtmlFile(dir);
+
+            Assert.Single(Directory.GetFiles(dir));
+            var doc = XDocument.Load(file);
+            Assert.Single(doc.Descendants("header").Elements("p"));
+            var videos = doc.Descendants("div").Where(d => d.Attribute("id") == null).ToList();
+            Assert.Equal(new[] { "https://v/2", "https://v/1" }, videos.Select(v => v.Element("a").Value));
+            Assert.Equal("2026-01-01-00:00:00", videos[1].Element("h2").Value);
+        }
+    }
+}
