@@ -5,6 +5,8 @@ namespace DentalData.Config
     {
         public static string ImplantLibDir { get; set; }
 
+        public static string LibDir { get; set; }
+
         public static bool ForceGroupSelectorSingleColor { get; set; }
 
         public static float GroupSelectorMouseOverColorScaling { get; set; }
