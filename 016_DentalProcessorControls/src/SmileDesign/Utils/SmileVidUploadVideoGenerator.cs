@@ -219,7 +219,7 @@ internal class SmileVidUploadVideoGenerator : ISmileVidUploadVideoGenerator, IDi
         }
         UploadVideoFinished?.Invoke(this, EventArgs.Empty);
         
-        bool uploadToothSetupForVideoResult = await UploadToothSetup(Entities.OperationStep.ResultPlanned, uploadData, authContext, requestReason);
+        bool uploadToothSetupForVideoResult = await UploadToothSetup(Entities.OperationStep.SmilevidInput, uploadData, authContext, requestReason);
         if (!uploadToothSetupForVideoResult)
         {
             ErrorReporting.AddSessionEventForDentalCADRPC($"SmileVid.UploadAndGenerateAsync.FailedAfterUploadToothSetup({sessionPrefixString})", requestReason: requestReason?.ToSessionEventString());
