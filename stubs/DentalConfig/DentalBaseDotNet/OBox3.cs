@@ -11,5 +11,11 @@ namespace DentalBaseDotNet
         }
 
         public Vec3 GetAxis(int i) => _axes[i];
+
+        public static OBox3 EmptyBox => new OBox3(Vec3.Zero, Vec3.Zero, Vec3.Zero);
+
+        public Vec3 Center { get; set; }
+
+        public Vec3 AxisLengths => new Vec3(_axes[0].Length, _axes[1].Length, _axes[2].Length);
     }
 }

@@ -6,9 +6,55 @@ using DentalData;
 
 namespace DentalHelperLib
 {
-    public abstract class IProcessorControl : System.Windows.Controls.UserControl, IDisposable, IHotkeyHandler
+    public class IProcessorControl : System.Windows.Controls.UserControl, IDisposable, IHotkeyHandler, System.ComponentModel.INotifyPropertyChanged
     {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+        }
+
+        // Whether closing the host accepts (true) or rejects (false) this step.
+        public bool DefautAcceptOrRejectActionOnClose { get; set; }
+
+        public bool DistanceToAntagonistTemporarilyDisabled { get; private set; }
+
+        public void TemporaryDisableDistanceToAntagonist(bool disable)
+        {
+            DistanceToAntagonistTemporarilyDisabled = disable;
+        }
+
+        public DentalGUIHelper.OnlineHelpButton OnlineHelpButton { get; set; }
+
+        public virtual string OnlineHelpKeyword { get; set; }
+
+        // Grays out the parts that the freeform brush does not work on.
+        public bool FreeformGrayOut { get; private set; }
+
+        public void EnableFreeformGrayOut(bool enable)
+        {
+            FreeformGrayOut = enable;
+        }
+
+        public void DisableFreeformGrayOut()
+        {
+            FreeformGrayOut = false;
+        }
+
+        // Shows the teeth's common value of the parameter; teeth that differ leave the slider empty.
+        public void ConfigureValueSliderFromParam(List<Tooth> teeth, ConstructionParam param, DentalGUIHelper.ValueSlider slider)
+        {
+            slider.Value = IProcessor.GetCombinedParameterForTeeth(teeth, param);
+        }
+
+        // The host redraws the parts with their current flags; nothing is drawn here.
+        public void UpdateTransparencyAndVisibilityFlag()
+        {
+        }
+
         private readonly Dictionary<ViewerObject, bool> _savedVisibility = new Dictionary<ViewerObject, bool>();
+        private readonly Dictionary<ViewerObject, (double, MouseColliderState)> _savedOpacity = new Dictionary<ViewerObject, (double, MouseColliderState)>();
 
         public virtual IProcessor Processor { get; set; }
 
@@ -20,7 +66,30 @@ namespace DentalHelperLib
 
         public IDentalCADWindow DentalCADWindow { get; set; }
 
+        public IProcessorControl()
+        {
+            AsyncAwaitHelper = new AsyncAwaitHelper(Dispatcher);
+        }
+
         public AsyncAwaitHelper AsyncAwaitHelper { get; set; }
+
+        public IProcessor.ProcessorAsyncSettings ProcessorAsyncSettings { get; } = new IProcessor.ProcessorAsyncSettings();
+
+        // Raised by the host before it launches another processor; a handler may cancel the launch.
+        public static event ProcessorLaunchCheckPossibilityHandler ProcessorLaunchCheckPossibility;
+
+        public static bool CheckProcessorLaunchPossibility(object sender, ProcessorArgs args)
+        {
+            bool cancel = false;
+            if (!args.IgnoreProcessorLaunchCheckPossibility)
+                ProcessorLaunchCheckPossibility?.Invoke(sender, args, ref cancel);
+            return !cancel;
+        }
+
+        public System.Windows.Window ProcessorControlHostWindow => System.Windows.Window.GetWindow(this);
+
+        // The part types shown while this control is open.
+        public virtual ToothPartTypeCollection DefaultVisibleToothParts => new ToothPartTypeCollection();
 
         public virtual Scene GetScene()
         {
@@ -85,10 +154,52 @@ namespace DentalHelperLib
                 _savedVisibility[obj] = obj.Visible;
         }
 
-        public void SaveVisibilityFlags()
+        public void SaveVisibilityFlags(bool overwriteExisting = true)
         {
-            foreach (var part in GetJaw()?.Teeth.SelectMany(t => t.Parts) ?? Enumerable.Empty<ToothPart>())
-                SaveVisibilityFlag(part);
+            foreach (var part in JawParts())
+                SaveVisibilityFlag(part, overwriteExisting);
+        }
+
+        private IEnumerable<ToothPart> JawParts()
+        {
+            return GetJaw()?.Teeth.SelectMany(t => t.Parts).Distinct() ?? Enumerable.Empty<ToothPart>();
+        }
+
+        public void SaveTransparencyAndMouseColliderFlag(bool overwriteExisting = true)
+        {
+            foreach (var part in JawParts())
+                if (overwriteExisting || !_savedOpacity.ContainsKey(part))
+                    _savedOpacity[part] = (part.Opacity, part.IsMouseCollider);
+        }
+
+        public void RestoreTransparencyAndMouseColliderFlag(bool keepSaved = false)
+        {
+            foreach (var entry in _savedOpacity)
+                (entry.Key.Opacity, entry.Key.IsMouseCollider) = entry.Value;
+            if (!keepSaved)
+                _savedOpacity.Clear();
+        }
+
+        // Parts of the default visible types are shown opaque, all other parts are hidden.
+        public void ApplyDefaultVisibilitiesOpacitiesAndMouseColliderStates()
+        {
+            var visible = DefaultVisibleToothParts;
+            foreach (var part in JawParts())
+            {
+                part.Visible = visible.Any(t => (t & part.PartType) != 0);
+                part.Opacity = 1.0;
+                part.IsMouseCollider = MouseColliderState.Unset;
+            }
+        }
+
+        // The replaced control is disabled while a run of the async helper is active.
+        public void InitializeAsyncHelper()
+        {
+            AsyncAwaitHelper.OnIsRunningChanged += (s, e) =>
+            {
+                if (ProcessorAsyncSettings.ReplaceThisControlWithHelperControlWhileRunning != null)
+                    ProcessorAsyncSettings.ReplaceThisControlWithHelperControlWhileRunning.IsEnabled = !AsyncAwaitHelper.IsRunning;
+            };
         }
 
         public void RestoreVisibilityFlag(ViewerObject obj)
@@ -97,10 +208,13 @@ namespace DentalHelperLib
                 obj.Visible = visible;
         }
 
-        public void RestoreVisibilityFlags()
+        public void RestoreVisibilityFlags(bool keepSaved = false)
         {
             foreach (var obj in _savedVisibility.Keys.ToList())
-                RestoreVisibilityFlag(obj);
+                if (keepSaved)
+                    obj.Visible = _savedVisibility[obj];
+                else
+                    RestoreVisibilityFlag(obj);
         }
 
         public void Dispose()
