@@ -28,6 +28,8 @@ namespace DentalConfig
 
         public string VendorProductVersion { get; set; }
 
+        public string OnlineHelpURLPrefix { get; set; }
+
         public string VendorProductVersionAboutBoxExtended { get; set; }
 
         public bool ShowFullVersionNumber { get; set; }

@@ -1,0 +1,9 @@
+// Stand-in for the CAD host's DentalConfig.Services.UI.PromptOption.
+namespace DentalConfig.Services.UI;
+
+public enum PromptOption
+{
+    OK,
+    Ok,
+    Cancel,
+}
