@@ -1,9 +1,13 @@
 using System.IO;
+using DentalConfig;
+using DentalConfig.Services.UI;
+using DentalServices;
 using System.Xml.Linq;
 using DentalData.SmileDesign.Helpers;
 using DentalProcessorControls.SmileDesign.Messaging;
 using DentalProcessorControls.SmileDesign.Models;
 using DentalProcessorControls.SmileDesign.Utils;
+using DentalProcessorControls.SmileDesign.ViewModels;
 using GalaSoft.MvvmLight.Messaging;
 using Solveren.Rpc.Smilevid.V1;
 
@@ -91,6 +95,39 @@ namespace DentalProcessorControls.Tests
             var videos = doc.Descendants("div").Where(d => d.Attribute("id") == null).ToList();
             Assert.Equal(new[] { "https://v/2", "https://v/1" }, videos.Select(v => v.Element("a").Value));
             Assert.Equal("2026-01-01-00:00:00", videos[1].Element("h2").Value);
+        }
+    
+        private class Messages : IUIMessagingService
+        {
+            public List<string> Shown { get; } = new();
+            public PromptOption ShowMessageBox(string message, string title = null, PromptOption option = PromptOption.OK, PromptImage image = PromptImage.Information) { Shown.Add(title); return option; }
+            public int MultiMessageBoxShow(string title, string message, List<MultiMessageBoxItemData> items) => 0;
+            public int MultiMessageBoxShow(string caption, string description, PromptImage image, IEnumerable<MultiMessageBoxItemData> multiMessageBoxElements, bool stretchButtons = true) => 0;
+            public void SolverenNotificationShow(string title, string message, PromptImage image, bool autoClose) => Shown.Add(title);
+            public void TraceAssert(string message) { }
+        }
+
+        private class Videos : ISmileVidUploadVideoProvider
+        {
+            public SmileVidUploadVideoProperties GetVideoProperties(string filePath) =>
+                filePath.Contains("broken") ? null : new SmileVidUploadVideoProperties(filePath, new VideoProperties(10, 640, 480, "mp4", 30, "h.264", 12));
+        }
+
+        [Fact]
+        public void BrowseFile_AcceptsVideoExtensionsAndSelectsOnlyReadableVideos()
+        {
+            var messages = new Messages();
+            var vm = new SmileVidUploadBrowseFileViewModel(new Videos(), null, messages);
+
+            Assert.True(vm.IsFileExtensionAllowed("CLIP.MP4"));
+            Assert.False(vm.IsFileExtensionAllowed("clip.mp4.txt"));
+            Assert.Equal(new[] { ConfigBase.Translation["SmileDesign.SmileVid.OpenVideo.Failed.Caption"] }, messages.Shown);
+
+            Assert.True(vm.SelectVideoFile("clip.mov"));
+            Assert.Equal(12, vm.SmileVidUploadVideoProperties.VideoProperties.VideoDurationSeconds);
+            Assert.False(vm.SelectVideoFile("broken.mov"));
+            Assert.False(vm.IsVideoSelected);
+            Assert.Equal("SmileDesign.SmileVid.OpenVideo.Failed.Caption", messages.Shown[1]);
         }
     }
 }
