@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using DentalBase;
 using DentalConfig;
 using DentalHelperLib;
 using Control = System.Windows.Controls.Control;

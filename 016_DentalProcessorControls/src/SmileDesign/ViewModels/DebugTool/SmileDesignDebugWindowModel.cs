@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight;
-using DentalServices.PlanningID.V1_5;
 using System.Collections.Generic;
 using System.ComponentModel;
 
