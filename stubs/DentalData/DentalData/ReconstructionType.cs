@@ -5,6 +5,15 @@ namespace DentalData
     {
         None,
         ProductionBlank,
-        Prosthesis
+        Prosthesis,
+        Final,
+        Temporary,
+        Connector,
+        Denture,
+        Ovate,
+        PrimaryTooth,
+        RemainingDentition,
+        Tooth,
+        UndefinedTooth,
     }
 }

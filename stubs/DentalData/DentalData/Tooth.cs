@@ -3,11 +3,22 @@ namespace DentalData
 {
     public class Tooth
     {
+        public Tooth()
+        {
+        }
+
+        public Tooth(int toothNumber)
+        {
+            ToothNumber = toothNumber;
+        }
+
+        public Jaw Jaw { get; set; }
+
+        public ReconstructionType ReconstructionType { get; set; }
+
         public int ToothNumber { get; set; }
 
         public List<ToothPart> Parts { get; } = new List<ToothPart>();
-
-        public ReconstructionType ReconstructionType { get; set; }
 
         public bool? IsLower => ToothNumber / 10 is >= 1 and <= 4 ? ToothNumber / 10 is 3 or 4 : null;
 

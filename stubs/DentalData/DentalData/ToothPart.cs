@@ -11,6 +11,8 @@ namespace DentalData
 
         public Tooth Tooth { get; set; }
 
+        public bool UseVertexColoring { get; set; }
+
         public string GetMeshData_String(string key) => _meshData.GetValueOrDefault(key) as string;
 
         public double? GetMeshData_Double(string key) => _meshData.GetValueOrDefault(key) as double?;

@@ -7,6 +7,8 @@ namespace DentalData.Config
 
         public static string LibDir { get; set; }
 
+        public static DentalConfig.DentalNotation DentalNotation { get; set; }
+
         public static bool ForceGroupSelectorSingleColor { get; set; }
 
         public static float GroupSelectorMouseOverColorScaling { get; set; }
