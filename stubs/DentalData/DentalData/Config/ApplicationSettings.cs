@@ -5,6 +5,8 @@ namespace DentalData.Config
     {
         public static string ImplantLibDir { get; set; }
 
+        public static string LibDir { get; set; }
+
         public static DentalConfig.DentalNotation DentalNotation { get; set; }
 
         public static bool CloudBackendCrownGenerationAllowRememberEULA { get; set; }
@@ -30,6 +32,9 @@ namespace DentalData.Config
         public static float? GroupSelectorPartMaxSaturation { get; set; }
 
         public static float GroupSelectorColorThreshold { get; set; }
+
+        public static bool SmileDesignShowQRCodeOnReports { get; set; }
+
         public static double PreparationMarginSplineThickness { get; set; } = 1.0;
 
         public static bool HidePrototypeWarning { get; set; }
