@@ -1,7 +1,7 @@
 // Stand-in for the CAD host's DentalData.Jaw: one jaw and its teeth.
 namespace DentalData
 {
-    public class Jaw
+    public class Jaw : IJaw
     {
         public List<Tooth> Teeth { get; } = new List<Tooth>();
 

@@ -1,0 +1,9 @@
+// Stand-in for the CAD host's DentalData.OrthoMoveableToothMode: whether ortho may move a tooth (a tooth parameter).
+namespace DentalData;
+
+public enum OrthoMoveableToothMode
+{
+    Default,
+    NotMoveable,
+    Moveable,
+}

@@ -1,0 +1,9 @@
+// Stand-in for the CAD host's DentalData.ToothAlignmentEngine: the engine that plans the ortho tooth movement.
+namespace DentalData;
+
+public enum ToothAlignmentEngine
+{
+    ChairSide,
+    Libra,
+    Model,
+}

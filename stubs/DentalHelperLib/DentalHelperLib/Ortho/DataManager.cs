@@ -1,0 +1,13 @@
+// Stand-in for the CAD host's DentalHelperLib.Ortho.DataManager: ortho data read from the tooth parameters.
+using DentalData;
+
+namespace DentalHelperLib.Ortho;
+
+public static class DataManager
+{
+    public static bool HasNonMovableToothMode(Tooth tooth) => Mode(tooth) == OrthoMoveableToothMode.NotMoveable;
+
+    public static bool HasMovableToothMode(Tooth tooth) => Mode(tooth) == OrthoMoveableToothMode.Moveable;
+
+    private static OrthoMoveableToothMode Mode(Tooth tooth) => tooth.GetConstructionParamAsEnum(ConstructionParam.ORTHO_MOVEABLE_TOOTH_MODE, OrthoMoveableToothMode.Default);
+}

@@ -1,0 +1,58 @@
+using DentalBaseDotNet;
+using DentalData;
+using DentalProcessorControls.Ortho.Utils;
+using DentalProcessorControls.Utility.Scheduler;
+
+namespace DentalProcessorControls.Tests
+{
+    public class Issue23Tests
+    {
+        [Fact]
+        public void NonMovableTeethByEngine_BlocksMolarsPerEngine()
+        {
+            Assert.Equal(new[] { 16, 17, 18, 26, 27, 28, 36, 37, 38, 46, 47, 48 }, NonMovableTeethProvider.GetNonMovableTeethByEngine(ToothAlignmentEngine.ChairSide));
+            Assert.True(NonMovableTeethProvider.IsNonMovableByEngine(47, ToothAlignmentEngine.Libra));
+            Assert.False(NonMovableTeethProvider.IsNonMovableByEngine(16, ToothAlignmentEngine.Libra));
+            Assert.Empty(NonMovableTeethProvider.GetNonMovableTeethByEngine(ToothAlignmentEngine.Model));
+        }
+
+        [Fact]
+        public void NonMovableTeethOfJaw_FollowEachToothsMode()
+        {
+            var jaw = new Jaw();
+            foreach (var (number, mode) in new[] { (11, OrthoMoveableToothMode.NotMoveable), (12, OrthoMoveableToothMode.Moveable), (13, OrthoMoveableToothMode.Default) })
+            {
+                var tooth = new Tooth(number);
+                tooth.SetConstructionParam(ConstructionParam.ORTHO_MOVEABLE_TOOTH_MODE, (int)mode);
+                jaw.AddTooth(tooth);
+            }
+
+            Assert.Equal(new[] { 11 }, NonMovableTeethProvider.GetNonMovableTeethFdi(jaw));
+            Assert.Equal(new[] { 12 }, NonMovableTeethProvider.GetMovableTeethFdi(jaw));
+        }
+
+        [Fact]
+        public async Task DicomScheduler_ReportsReadableInfoOrNullWithTheSameTag()
+        {
+            string dicom = Path.GetTempFileName(), other = Path.GetTempFileName();
+            var bytes = new byte[200];
+            "DICM"u8.ToArray().CopyTo(bytes, 128);
+            File.WriteAllBytes(dicom, bytes);
+            File.WriteAllText(other, "not a scan");
+
+            async Task<Tuple<DicomInfo, string>> Read(string file, string tag)
+            {
+                var done = new TaskCompletionSource<Tuple<DicomInfo, string>>();
+                ScanForDicomDataTaskScheduler.TaskFinished = r => done.TrySetResult(r);
+                ScanForDicomDataTaskScheduler.Instance.NextTask = Tuple.Create(new DicomInfo(file), tag);
+                return await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            }
+
+            var read = await Read(dicom, "a");
+            Assert.Equal((dicom, "a"), (read.Item1.FileName, read.Item2));
+            var failed = await Read(other, "b");
+            Assert.Equal((null, "b"), (failed.Item1, failed.Item2));
+            Assert.False(ScanForDicomDataTaskScheduler.Instance.IsBusy);
+        }
+    }
+}
