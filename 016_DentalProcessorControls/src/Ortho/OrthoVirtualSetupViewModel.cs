@@ -168,14 +168,14 @@ namespace DentalProcessorControls.Ortho {
         async Task DownloadAlf(string filePath, AlfFileType alfFileType) {
             // Any unlisted type falls back to the same stage as FiPos.
             var typeToDownload = alfFileType switch {
-                AlfFileType.Segmented => OperationStep.SegmentationFinished,
-                AlfFileType.WithRestoratives => OperationStep.RestorativeFinished,
-                AlfFileType.FiPos => OperationStep.OrthoFinished,
-                _ => OperationStep.OrthoFinished
+                AlfFileType.Segmented => OperationStep.Segmented,
+                AlfFileType.WithRestoratives => OperationStep.Restoratives,
+                AlfFileType.FiPos => OperationStep.Fipos,
+                _ => OperationStep.Fipos
             };
             var jaw = this.GetJaw();
             // This id is used only in the failure session event.
-            var patientIdForSolverenOrthoBackend = PatientId.GetOrGenerate(jaw, PatientIdPurpose.SolverenOrthoBackend).Value;
+            var patientIdForSolverenOrthoBackend = DentalData.PatientId.GetOrGenerate(jaw, PatientIdPurpose.SolverenOrthoBackend).Value;
             var fiposGenerator = FiposGenerator.Value;
 
             bool errorOccurred = false;
@@ -522,7 +522,7 @@ namespace DentalProcessorControls.Ortho {
             _FiposGeneratorCancellationTokenSource = cancellationTokenSource;
             var cancellationToken = _FiposGeneratorCancellationTokenSource.Token;
             var generator = FiposGenerator.Value;
-            var patientIdForSolverenOrthoBackend = PatientId.GetOrGenerate(jaw, PatientIdPurpose.SolverenOrthoBackend).Value;
+            var patientIdForSolverenOrthoBackend = DentalData.PatientId.GetOrGenerate(jaw, PatientIdPurpose.SolverenOrthoBackend).Value;
 
             ((OrthoFiposGenerator)generator).PropertyChanged -= UpdateDownloadButton;
             ((OrthoFiposGenerator)generator).PropertyChanged += UpdateDownloadButton;
