@@ -1,5 +1,8 @@
 using DentalBaseDotNet;
+using DentalConfig;
+using DentalConfig.GenericLibrary;
 using DentalData;
+using DentalProcessorControls.Utility;
 using DentalProcessorControls.Ortho.Utils;
 using DentalProcessorControls.Utility.Scheduler;
 
@@ -53,6 +56,47 @@ namespace DentalProcessorControls.Tests
             var failed = await Read(other, "b");
             Assert.Equal((null, "b"), (failed.Item1, failed.Item2));
             Assert.False(ScanForDicomDataTaskScheduler.Instance.IsBusy);
+        }
+    
+        [Fact]
+        public void ImplantLibraryFavorites_SaveThenReloadOnlyWhenTheFileChanged()
+        {
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            DentalData.Config.ApplicationSettings.UserSettingsStorageDir = dir;
+            var file = dir + "\\ImplantLibraryFavourites.xml";
+            ImplantLibraryFavorites._implantLibraryFavorites = null;
+
+            ImplantLibraryFavorites.LoadImplantLibraryFavorites();
+            var created = ImplantLibraryFavorites._implantLibraryFavorites;
+            ImplantLibraryFavorites.SaveImplantLibraryFavorites();
+            ImplantLibraryFavorites.LoadImplantLibraryFavorites();
+            Assert.True(File.Exists(file));
+            Assert.Same(created, ImplantLibraryFavorites._implantLibraryFavorites);
+
+            File.SetLastWriteTimeUtc(file, DateTime.UtcNow.AddMinutes(1));
+            ImplantLibraryFavorites.LoadImplantLibraryFavorites();
+            var reloaded = ImplantLibraryFavorites._implantLibraryFavorites;
+            Assert.NotSame(created, reloaded);
+
+            File.WriteAllText(file, "not xml");
+            ImplantLibraryFavorites.LoadImplantLibraryFavorites();
+            Assert.Same(reloaded, ImplantLibraryFavorites._implantLibraryFavorites);
+        }
+
+        [Fact]
+        public void ImplantLibraryEntryItemSorter_EmptyThenFavoritesThenByName()
+        {
+            var b = new ImplantLibraryEntryItem(new ImplantLibraryEntry { DisplayInformation = "B", FullDirectoryName = "/lib/x/Beta" });
+            var a = new ImplantLibraryEntryItem(new ImplantLibraryEntry { DisplayInformation = "A", FullDirectoryName = "/lib/y/alpha" });
+            var favorite = new ImplantLibraryEntryItem(b, true) { IsFavoriteDuplicate = true };
+            var empty = new ImplantLibraryEntryItem(new KeywordAndDisplayInformation { Keyword = "none", DisplayInformation = "Z" }) { IsEmptyEntry = true };
+            var items = new System.Collections.ArrayList { b, a, favorite, empty };
+
+            items.Sort(new ImplantLibraryEntryItemSorter(ImplantLibraryEntryItemSorter.SortBy.DisplayInformation));
+            Assert.Equal(new object[] { empty, favorite, a, b }, items.ToArray());
+            Assert.Equal(0, new ImplantLibraryEntryItemSorter(ImplantLibraryEntryItemSorter.SortBy.DirectoryNameOrKeywordOrdinalIgnoreCase)
+                .Compare(b, new ImplantLibraryEntryItem(new ImplantLibraryEntry { FullDirectoryName = "/other/BETA" })));
+            Assert.Equal("none", empty.FullDirectoryNameOrKeyword);
         }
     }
 }

@@ -1,5 +1,4 @@
 using DentalConfig;
-using DentalConfig.Messages;
 using DentalData;
 using GalaSoft.MvvmLight.Messaging;
 using System;

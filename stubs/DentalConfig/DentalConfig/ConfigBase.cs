@@ -16,6 +16,8 @@ namespace DentalConfig
 
         public static ITranslationProvider Translation { get; set; } = new I18nProvider();
 
+        public static System.Xml.Serialization.XmlSerializer GetXmlSerializer(Type type) => new System.Xml.Serialization.XmlSerializer(type);
+
         private static IIconProvider _icon;
 
         // Made on first use, so that code which shows no icon runs without WPF.

@@ -5,6 +5,8 @@ namespace DentalData.Config
     {
         public static string ImplantLibDir { get; set; }
 
+        public static string UserSettingsStorageDir { get; set; }
+
         public static DentalConfig.DentalNotation DentalNotation { get; set; }
 
         public static bool ForceGroupSelectorSingleColor { get; set; }

@@ -1,0 +1,13 @@
+// Stand-in for the CAD host's DentalData.ImplantLibraryEntry: an implant library entry and its folder.
+using DentalConfig.GenericLibrary;
+
+namespace DentalData;
+
+public class ImplantLibraryEntry : IImplantLibraryEntry
+{
+    public string Keyword { get; set; }
+
+    public string DisplayInformation { get; set; }
+
+    public string FullDirectoryName { get; set; }
+}
