@@ -1,0 +1,21 @@
+// Stand-in for the CAD host's DentalConfig.ImageHelper: image conversions for WPF.
+using System.Windows.Media.Imaging;
+
+namespace DentalConfig;
+
+public static class ImageHelper
+{
+    // Decodes encoded image bytes (PNG, JPEG, ...); a width scales the image to it.
+    public static BitmapImage ConvertToWpfImage(byte[] data, int? width = null)
+    {
+        var image = new BitmapImage();
+        image.BeginInit();
+        image.CacheOption = BitmapCacheOption.OnLoad;
+        image.StreamSource = new System.IO.MemoryStream(data);
+        if (width.HasValue)
+            image.DecodePixelWidth = width.Value;
+        image.EndInit();
+        image.Freeze();
+        return image;
+    }
+}
