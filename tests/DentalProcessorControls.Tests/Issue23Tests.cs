@@ -3,6 +3,8 @@ using DentalConfig;
 using DentalConfig.GenericLibrary;
 using DentalData;
 using DentalProcessorControls.Utility;
+using DentalData.SolverenOrtho.Model;
+using DentalProcessorControls.Ortho.RxForm;
 using DentalProcessorControls.Ortho.Utils;
 using DentalProcessorControls.Utility.Scheduler;
 
@@ -97,6 +99,27 @@ namespace DentalProcessorControls.Tests
             Assert.Equal(0, new ImplantLibraryEntryItemSorter(ImplantLibraryEntryItemSorter.SortBy.DirectoryNameOrKeywordOrdinalIgnoreCase)
                 .Compare(b, new ImplantLibraryEntryItem(new ImplantLibraryEntry { FullDirectoryName = "/other/BETA" })));
             Assert.Equal("none", empty.FullDirectoryNameOrKeyword);
+        }
+    
+        [Fact]
+        public void RxFormValidityCheck_ListsRemainingRxTeethWithoutSegmentedTooth()
+        {
+            var jaw = new Jaw();
+            var tooth = new Tooth(11);
+            tooth.Parts.Add(new ToothPart { PartType = ToothPartType.SegmentedTooth });
+            jaw.AddTooth(tooth);
+            var form = new DentalData.SolverenOrtho.Model.RxForm();
+            form.SolverenArtRx.Jaw.Upper[11] = new RxTooth { ToothIntegrity = ToothIntegrity.Residual };
+            form.SolverenArtRx.Jaw.Upper[12] = new RxTooth { ToothIntegrity = ToothIntegrity.PreviouslyReconstructed };
+            form.SolverenArtRx.Jaw.Upper[13] = new RxTooth { ToothIntegrity = ToothIntegrity.MissingOmit };
+            form.SolverenArtRx.Jaw.Lower[41] = new RxTooth { ToothIntegrity = ToothIntegrity.Residual };
+
+            Assert.True(new RxFormValidityCheck(jaw, null, ConfigBase.Translation).AreTeethInRxFormButNotInJaw(form, out var missing));
+            Assert.Equal(new[] { 12, 41 }, missing);
+            form.SolverenArtRx.Jaw.Upper.Remove(12);
+            form.SolverenArtRx.Jaw.Lower.Clear();
+            Assert.False(new RxFormValidityCheck(jaw, null, ConfigBase.Translation).AreTeethInRxFormButNotInJaw(form, out missing));
+
         }
     }
 }

@@ -5,7 +5,7 @@ namespace DentalConfig
 {
     public class MultiMessageBoxItemData
     {
-        public MultiMessageBoxItemData(string text, string description, ImageSource icon)
+        public MultiMessageBoxItemData(string text, string description, ImageSource icon = null)
         {
             Text = text;
             Description = description;

@@ -1,4 +1,4 @@
-using DentalData.SyriBex.Model;
+using DentalData.SolverenOrtho.Model;
 using System.Collections.Generic;
 
 namespace DentalProcessorControls.Ortho.RxForm;
@@ -9,7 +9,7 @@ public interface IRxFormValidityCheck
     /// Returns true when some form teeth are absent from the jaw; those teeth come back in the out
     /// list.
     /// </summary>
-    bool AreTeethInRxFormButNotInJaw(DentalData.SyriBex.Model.RxForm rxForm, out IReadOnlyList<int> teethInRxButNotInJaw);
+    bool AreTeethInRxFormButNotInJaw(DentalData.SolverenOrtho.Model.RxForm rxForm, out IReadOnlyList<int> teethInRxButNotInJaw);
 
     /// <summary>
     /// The caller either cancels the whole import or drops only the listed teeth.

@@ -9,5 +9,7 @@ public static class DataManager
 
     public static bool HasMovableToothMode(Tooth tooth) => Mode(tooth) == OrthoMoveableToothMode.Moveable;
 
+    public static ToothPart GetSegmentedToothPart(Tooth tooth) => tooth[ToothPartType.SegmentedTooth];
+
     private static OrthoMoveableToothMode Mode(Tooth tooth) => tooth.GetConstructionParamAsEnum(ConstructionParam.ORTHO_MOVEABLE_TOOTH_MODE, OrthoMoveableToothMode.Default);
 }

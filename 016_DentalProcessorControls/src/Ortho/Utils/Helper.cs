@@ -1,0 +1,10 @@
+using DentalHelperLib.Ortho;
+
+namespace DentalProcessorControls.Ortho.Utils;
+
+internal static class Helper
+{
+    // The numbers of the jaw's teeth that segmentation has given a tooth part.
+    public static List<int> GetSegmentedTeeth(IJaw jaw) =>
+        jaw.Teeth.Where(t => DataManager.GetSegmentedToothPart(t) != null).Select(t => t.ToothNumber).ToList();
+}

@@ -1,0 +1,9 @@
+// Stand-in for the CAD host's DentalData.SolverenOrtho.Model.ToothIntegrity: the prescribed state of a tooth.
+namespace DentalData.SolverenOrtho.Model;
+
+public enum ToothIntegrity
+{
+    Residual,
+    PreviouslyReconstructed,
+    MissingOmit,
+}
