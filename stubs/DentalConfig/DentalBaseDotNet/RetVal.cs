@@ -8,4 +8,6 @@ public enum RetVal
     UNKNOWN_ERROR,
     ERR_PARAMETER,
     ERR_USER_BREAK,
+    ok,
+    kInvalidArguments,
 }

@@ -13,6 +13,16 @@ namespace DentalConfigControl
 
         public static ApplicationSettingsProviderBase ApplicationSettingsDefault { get; set; }
 
+        public Setting()
+        {
+        }
+
+        public Setting(string applicationSettingName, List<KeyValuePair<string, string>> applicationSettingsProviderClassAndPath)
+        {
+            ApplicationSettingName = applicationSettingName;
+            _classAndPaths = applicationSettingsProviderClassAndPath ?? new();
+        }
+
         public string ApplicationSettingName { get; set; }
 
         public string DisplayName { get; set; }
@@ -115,9 +125,9 @@ namespace DentalConfigControl
         }
 
         /// <summary>Writes CurrentValue into each settings file of the setting.</summary>
-        public bool ApplySetting(out string error)
+        public bool ApplySetting(out bool applied)
         {
-            error = null;
+            applied = false;
             try
             {
                 foreach (var (className, path) in _classAndPaths)
@@ -128,11 +138,10 @@ namespace DentalConfigControl
                     doc.Save(path);
                 }
 
-                return true;
+                return applied = true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                error = e.Message;
                 return false;
             }
         }

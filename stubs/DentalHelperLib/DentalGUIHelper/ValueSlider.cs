@@ -13,18 +13,23 @@ namespace DentalGUIHelper
             _slider.ValueChanged += (s, e) =>
             {
                 _empty = false;
-                ValueChanged?.Invoke(this, new RoutedEventArgs());
+                ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double?>(e.OldValue, e.NewValue));
             };
         }
 
         // Empty while the value is unknown (e.g. teeth with different values).
         private bool _empty;
 
+        public System.Windows.Controls.Slider Slider => _slider;
+
         public string Description { get; set; }
 
         public bool ButtonsVisible { get; set; } = true;
 
-        public event RoutedEventHandler ValueChanged;
+        public event RoutedPropertyChangedEventHandler<double?> ValueChanged;
+
+        // Raised when the user has finished changing the value.
+        public event RoutedEventHandler ValueChangeCompleted;
 
         public double? Value
         {
