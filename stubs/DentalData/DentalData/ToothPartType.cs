@@ -14,6 +14,7 @@ namespace DentalData
         FREEFORM_MODIFICATION_OF_PART = 1L << 7,
         MILLING_OBJECT_3D = 1L << 8,
         MILLING_OBJECT_Z_OCCLUSION = 1L << 9,
+        SegmentedTooth = 1L << 10,
         ExtractSurgicalGuideBottomDualScanMesh = 1L << 20
     }
 }
