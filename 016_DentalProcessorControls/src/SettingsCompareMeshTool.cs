@@ -1,4 +1,3 @@
-using DentalProcessors.Views;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;

@@ -1,4 +1,3 @@
-using DentalProcessorControls.Controls;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -16,5 +16,7 @@ namespace DentalData.Config
         public static float? GroupSelectorPartMaxSaturation { get; set; }
 
         public static float GroupSelectorColorThreshold { get; set; }
+
+        public static bool SollaDorLite { get; set; }
     }
 }
