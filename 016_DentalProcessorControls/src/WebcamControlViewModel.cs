@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using DentalConfig;
-using DentalConfig.Config;
 using DentalConfig.Utils;
 using DentalData.Config;
 using DentalGUIHelper;

@@ -10,5 +10,21 @@ namespace DentalConfig.Utils
                 messages.Add(e.Message);
             return string.Join(Environment.NewLine, messages);
         }
+
+        public static T FindInnerExceptionOfType<T>(this Exception exception) where T : Exception
+        {
+            for (var e = exception; e != null; e = e.InnerException)
+                if (e is T found)
+                    return found;
+            return null;
+        }
+
+        public static bool IsOperationCancelledExceptionOrSimilarCause(this Exception exception, bool includeInnerExceptions)
+        {
+            for (var e = exception; e != null; e = includeInnerExceptions ? e.InnerException : null)
+                if (e is OperationCanceledException)
+                    return true;
+            return false;
+        }
     }
 }

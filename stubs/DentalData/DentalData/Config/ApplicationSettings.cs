@@ -18,5 +18,11 @@ namespace DentalData.Config
         public static float GroupSelectorColorThreshold { get; set; }
 
         public static bool SollaDorLite { get; set; }
+
+        public static int WebcamGCCollectAfterFrames { get; set; } = 100;
+
+        public static bool WebcamUseAlternativeImageRetrievalMethod { get; set; }
+
+        public static int WebcamJpegEncoderQuality { get; set; } = 90;
     }
 }
