@@ -189,7 +189,7 @@ namespace DentalProcessorControls
         /// disposes the previous one first.
         /// </summary>
         private static IProcessor proc = null;
-        private static IProcessorViewModel _control;
+        private static IProcessorControl _control;
         private static DentalToolWindow _dtw;
 
 

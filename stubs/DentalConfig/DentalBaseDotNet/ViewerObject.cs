@@ -30,5 +30,7 @@ namespace DentalBaseDotNet
         public OBox3 BoundingBoxO { get; set; }
 
         public Viewer Viewer { get; set; }
+
+        public MouseColliderState IsMouseCollider { get; set; } = MouseColliderState.OnlyMesh;
     }
 }

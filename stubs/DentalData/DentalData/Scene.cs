@@ -16,5 +16,29 @@ namespace DentalData
             ViewerObjects.Remove(vo);
             vo.IsDisposedViewerObject |= dispose;
         }
+
+        public bool ShowBrushOnMeshes { get; set; }
+
+        public bool ShowFreeformBrushOnMesh { get; set; }
+
+        public float BrushClipValue { get; set; }
+
+        public System.Drawing.Color[] FreeformBrushColors { get; private set; }
+
+        public System.Windows.FrameworkElement MouseWheelShiftSlider { get; set; }
+
+        public FreeformSettings FreeformSettings { get; set; } = FreeformSettings.GetDefaultSettings();
+
+        public ViewerMouseButtons FreeformButtons { get; set; }
+
+        // Drawing is the renderer's.
+        public void EnforceDrawNow()
+        {
+        }
+
+        public void ShowFreeformBrushOnMesh_SetBrushColors(System.Drawing.Color erase, params System.Drawing.Color[] brush)
+        {
+            FreeformBrushColors = new[] { erase }.Concat(brush).ToArray();
+        }
     }
 }

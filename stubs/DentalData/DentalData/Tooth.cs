@@ -6,5 +6,7 @@ namespace DentalData
         public int ToothNumber { get; set; }
 
         public List<ToothPart> Parts { get; } = new List<ToothPart>();
+
+        public Jaw Jaw { get; set; }
     }
 }

@@ -28,5 +28,13 @@ namespace DentalData
         public void SetMeshData_Matrix4(string key, Matrix4? value) => _meshData[key] = value;
 
         public void ClearMeshData(string key) => _meshData.Remove(key);
+
+        public bool IsConfidentialByFileNameCheckOnly { get; set; }
+
+        public bool OutputAsForgedMeshOnly { get; set; }
+
+        public bool IsMeshForbiddenToBeUsedForLibraryPurposesBecauseOfLicenseIssues { get; set; }
+
+        public Scene Scene { get; set; }
     }
 }

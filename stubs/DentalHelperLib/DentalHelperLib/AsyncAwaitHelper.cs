@@ -1,5 +1,6 @@
 // Stand-in for the CAD host's DentalHelperLib.AsyncAwaitHelper: runs work off the GUI thread and reports while it runs.
 using System.Windows.Threading;
+using DentalBaseDotNet;
 
 namespace DentalHelperLib
 {
@@ -43,5 +44,7 @@ namespace DentalHelperLib
         {
             return callFuncAsync(() => { action(); return true; });
         }
+
+        public AsyncOperationWatchDog WatchDog { get; } = new AsyncOperationWatchDog();
     }
 }

@@ -50,5 +50,33 @@ namespace DentalHelperLib
             GC.WaitForPendingFinalizers();
             GC.Collect();
         }
+
+        public ProcessorAsyncSettings AsyncSettings { get; set; } = new ProcessorAsyncSettings();
+
+        public class ProcessorAsyncSettings
+        {
+            public bool EnableCancel { get; set; }
+
+            public System.Windows.UIElement ReplaceThisControlWithHelperControlWhileRunning { get; set; }
+
+            // Puts a processor's async settings back, on Dispose, to what they were when it was made.
+            public class ProcessorSettingsBackup : IDisposable
+            {
+                private readonly IProcessor _processor;
+                private readonly ProcessorAsyncSettings _saved;
+
+                public ProcessorSettingsBackup(IProcessor processor)
+                {
+                    _processor = processor;
+                    _saved = (ProcessorAsyncSettings)processor?.AsyncSettings.MemberwiseClone();
+                }
+
+                public void Dispose()
+                {
+                    if (_processor != null)
+                        _processor.AsyncSettings = _saved;
+                }
+            }
+        }
     }
 }

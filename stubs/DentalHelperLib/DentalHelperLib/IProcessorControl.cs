@@ -114,5 +114,35 @@ namespace DentalHelperLib
             if (disposing)
                 Processor?.Dispose();
         }
+
+        private readonly Dictionary<ViewerObject, (double Opacity, MouseColliderState Collider)> _savedTransparency = new Dictionary<ViewerObject, (double, MouseColliderState)>();
+
+        public IProcessor.ProcessorAsyncSettings ProcessorAsyncSettings => Processor?.AsyncSettings;
+
+        public void SaveTransparencyAndMouseColliderFlag()
+        {
+            foreach (var part in GetJaw()?.AllParts ?? new List<ToothPart>())
+                _savedTransparency[part] = (part.Opacity, part.IsMouseCollider);
+        }
+
+        public void RestoreTransparencyAndMouseColliderFlag()
+        {
+            foreach (var (obj, saved) in _savedTransparency)
+            {
+                obj.Opacity = saved.Opacity;
+                obj.IsMouseCollider = saved.Collider;
+            }
+            _savedTransparency.Clear();
+        }
+
+        // The host's undo bookkeeping of the flags; the flags themselves are already set on the objects.
+        public void UpdateTransparencyAndVisibilityFlag()
+        {
+        }
+
+        // The distance-to-antagonist colouring is the renderer's.
+        public void TemporaryDisableDistanceToAntagonist(bool disable)
+        {
+        }
     }
 }

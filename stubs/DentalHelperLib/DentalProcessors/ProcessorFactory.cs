@@ -34,6 +34,7 @@ namespace DentalProcessors
             var control = (IProcessorControl)Activator.CreateInstance(controlType);
             control.DentalCADWindow = _window as IDentalCADWindow;
             control.IsInsideWizard = isInsideWizard;
+            control.AsyncAwaitHelper = new AsyncAwaitHelper(control.Dispatcher);
             control.Processor = processor;
             if (statusChanged != null)
                 processor.ProcessorStatusChanged += statusChanged;

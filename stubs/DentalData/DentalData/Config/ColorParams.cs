@@ -13,5 +13,9 @@ namespace DentalData.Config
                 Materials[name] = material = new RenderMaterial();
             return material;
         }
+
+        public static Dictionary<string, System.Drawing.Color> Colors { get; } = new Dictionary<string, System.Drawing.Color>();
+
+        public static System.Drawing.Color GetColor(string name) => Colors.GetValueOrDefault(name);
     }
 }
