@@ -15,6 +15,7 @@ using DentalGUIHelper;
 using DentalHelperLib;
 using DentalProcessors;
 using Color = System.Drawing.Color;
+using Config = DentalData.Config;
 using Colors = System.Windows.Media.Colors;
 
 namespace DentalProcessorControls
