@@ -36,5 +36,11 @@ namespace DentalData
         public bool IsMeshForbiddenToBeUsedForLibraryPurposesBecauseOfLicenseIssues { get; set; }
 
         public Scene Scene { get; set; }
+
+        public void SetColorAndOpacityByType()
+        {
+            RenderMaterial = Config.ColorParams.GetRenderMaterial(PartType.ToString());
+            Opacity = 1.0;
+        }
     }
 }

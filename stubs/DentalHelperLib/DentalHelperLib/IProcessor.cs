@@ -78,5 +78,11 @@ namespace DentalHelperLib
                 }
             }
         }
+
+        // The parts of the applicable teeth.
+        public virtual List<ToothPart> GetAllPartsToModify(bool keepOnlyToothPartsIfAvailable = true)
+        {
+            return ApplicableTeeth.SelectMany(t => t.Parts).Distinct().ToList();
+        }
     }
 }

@@ -17,5 +17,7 @@ namespace DentalData.Config
         public static Dictionary<string, System.Drawing.Color> Colors { get; } = new Dictionary<string, System.Drawing.Color>();
 
         public static System.Drawing.Color GetColor(string name) => Colors.GetValueOrDefault(name);
+
+        public static RenderMaterial GetFreeformRenderMaterial(ToothPartType type) => GetRenderMaterial("Freeform." + type);
     }
 }
