@@ -1,17 +1,17 @@
-// Stand-in for the CAD host's DentalBaseDotNet.FreeformSettings: the brush the viewer paints or deforms meshes with.
+// Stand-in for the CAD host's DentalBaseDotNet.FreeformSettings: how a freeform brush stroke changes a mesh.
 namespace DentalBaseDotNet
 {
-    public class FreeformSettings
+    public struct FreeformSettings
     {
-        public WeightFunction wfnc { get; set; }
-
-        public FreeformType type { get; set; }
-
-        public int TextureId { get; set; } = -1;
-
-        public FreeformBrushType brushType { get; set; }
-
-        public int DeformationWeightBrushLevelCount { get; set; }
+        public FreeformType type;
+        public FreeformDirectionType DirectionType;
+        public bool AdaptiveTriangulation;
+        public int PassiveDeformationEnabled;
+        public FeatureLabel MarkModifiedVerticesWithFeatureLabel;
+        public WeightFunction wfnc;
+        public int TextureId;
+        public FreeformBrushType brushType;
+        public int DeformationWeightBrushLevelCount;
 
         public static FreeformSettings GetDefaultSettings()
         {

@@ -1,9 +1,11 @@
-// Stand-in for the CAD host's DentalBaseDotNet.FreeformType: how a freeform brush changes a mesh.
+// Stand-in for the CAD host's DentalBaseDotNet.FreeformType: what a freeform stroke does.
 namespace DentalBaseDotNet
 {
     public enum FreeformType
     {
-        None,
+        none,
+        changeTriangleData,
+        dragVertexPositionData,
         AdaptivMinErrorErrorFunction
     }
 }

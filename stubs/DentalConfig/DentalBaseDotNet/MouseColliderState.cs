@@ -1,8 +1,13 @@
-// Stand-in for the CAD host's DentalBaseDotNet.MouseColliderState: what of an object the mouse can hit.
+// Stand-in for the CAD host's DentalBaseDotNet.MouseColliderState: whether a viewer object takes mouse hits.
 namespace DentalBaseDotNet
 {
     public enum MouseColliderState
     {
+        Unset,
+        Enabled,
+        Disabled,
+        Visible_And_MouseColliderEnabled_And_NotPickable,
+        Invisible_And_MouseColliderDisabled_And_NotPickable,
         None,
         OnlyMesh
     }

@@ -1,11 +1,14 @@
-// Stand-in for the CAD host's DentalBaseDotNet.RetVal: result codes of the geometry kernel's operations.
-namespace DentalBaseDotNet
+// Stand-in for the CAD host's DentalBaseDotNet.RetVal.
+namespace DentalBaseDotNet;
+
+public enum RetVal
 {
-    public enum RetVal
-    {
-        OK,
-        Partly,
-        OperationCancelled,
-        InvalidInputData
-    }
+    NOT_INITIALIZED,
+    OK,
+    UNKNOWN_ERROR,
+    ERR_PARAMETER,
+    ERR_USER_BREAK,
+    Partly,
+    OperationCancelled,
+    InvalidInputData,
 }

@@ -1,10 +1,13 @@
-// Stand-in for the CAD host's DentalBaseDotNet.ViewerMouseButtons.
+// Stand-in for the CAD host's DentalBaseDotNet.ViewerMouseButtons: the mouse buttons a viewer action reacts to.
 namespace DentalBaseDotNet
 {
     [Flags]
     public enum ViewerMouseButtons
     {
-        None = 0,
-        Left = 1
+        NONE = 0,
+        LEFT = 1,
+        RIGHT = 2,
+        MIDDLE = 4,
+        Left = LEFT
     }
 }

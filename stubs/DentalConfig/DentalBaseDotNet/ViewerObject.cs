@@ -3,7 +3,7 @@ using Color = System.Drawing.Color;
 
 namespace DentalBaseDotNet
 {
-    public class ViewerObject
+    public class ViewerObject : IDisposable
     {
         public string Name { get; set; }
 
@@ -31,6 +31,13 @@ namespace DentalBaseDotNet
 
         public Viewer Viewer { get; set; }
 
-        public MouseColliderState IsMouseCollider { get; set; } = MouseColliderState.OnlyMesh;
+        public MouseColliderState IsMouseCollider { get; set; }
+
+        // The object's bounding box in world coordinates (no mesh is modelled, so it is set by whoever builds the object).
+        public OBox3 BoundingBox { get; set; } = OBox3.EmptyBox;
+
+        public OBox3 GetBoundingBoxO_XY(Vec3 axisZ) => BoundingBox;
+
+        public virtual void Dispose() => IsDisposedViewerObject = true;
     }
 }

@@ -3,7 +3,7 @@ using DentalBaseDotNet;
 
 namespace DentalData
 {
-    public class Scene
+    public class Scene : DentalBaseDotNet.Viewer
     {
         public List<Jaw> Jaws { get; } = new List<Jaw>();
 

@@ -29,6 +29,28 @@ namespace DentalData
 
         public void ClearMeshData(string key) => _meshData.Remove(key);
 
+        // A part may belong to several teeth (e.g. a bridge).
+        public List<Tooth> Teeth { get; } = new List<Tooth>();
+
+        public Vec3 AxisOcclusal { get; set; }
+
+        public bool FreeformingAllowed { get; set; }
+
+        public event Action<ViewerObject> OnRenderEffectChanged;
+
+        public event ViewerMouseEventHandler OnMouseDownObject;
+
+        public event MeshChangedHandler OnMeshChanged;
+
+        // The mesh and its freeform state belong to the host's geometry kernel.
+        public void ApplyTransformationToMeshUsingJawMatrix()
+        {
+        }
+
+        public void FreeformDestroyPassiveDeformationInformation(bool keepUndo)
+        {
+        }
+
         public bool IsConfidentialByFileNameCheckOnly { get; set; }
 
         public bool OutputAsForgedMeshOnly { get; set; }

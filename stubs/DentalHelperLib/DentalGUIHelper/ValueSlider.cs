@@ -1,22 +1,32 @@
-// Stand-in for the CAD host's DentalGUIHelper.ValueSlider: a control holding an optional value that reports its changes.
+// Stand-in for the CAD host's DentalGUIHelper.ValueSlider: a labelled slider for a value, reporting its changes.
 using System.Windows;
 
 namespace DentalGUIHelper
 {
     public class ValueSlider : System.Windows.Controls.UserControl
     {
-        public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
-            nameof(Value), typeof(double?), typeof(ValueSlider),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged));
-
         public static readonly RoutedEvent ValueChangedEvent = EventManager.RegisterRoutedEvent(
             nameof(ValueChanged), RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<double?>), typeof(ValueSlider));
 
-        public double? Value
+        private readonly System.Windows.Controls.Slider _slider = new System.Windows.Controls.Slider { Maximum = 1.0 };
+
+        public ValueSlider()
         {
-            get { return (double?)GetValue(ValueProperty); }
-            set { SetValue(ValueProperty, value); }
+            Content = _slider;
+            _slider.ValueChanged += (s, e) =>
+            {
+                double? oldValue = _empty ? null : e.OldValue;
+                _empty = false;
+                RaiseEvent(new RoutedPropertyChangedEventArgs<double?>(oldValue, e.NewValue, ValueChangedEvent));
+            };
         }
+
+        // Empty while the value is unknown (e.g. teeth with different values).
+        private bool _empty;
+
+        public string Description { get; set; }
+
+        public bool ButtonsVisible { get; set; } = true;
 
         public event RoutedPropertyChangedEventHandler<double?> ValueChanged
         {
@@ -24,9 +34,22 @@ namespace DentalGUIHelper
             remove { RemoveHandler(ValueChangedEvent, value); }
         }
 
-        private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        public double? Value
         {
-            ((ValueSlider)d).RaiseEvent(new RoutedPropertyChangedEventArgs<double?>((double?)e.OldValue, (double?)e.NewValue, ValueChangedEvent));
+            get { return _empty ? null : _slider.Value; }
+            set
+            {
+                _slider.Value = value ?? 0;
+                _empty = value == null;
+            }
         }
+
+        public double Max
+        {
+            get { return _slider.Maximum; }
+            set { _slider.Maximum = value; }
+        }
+
+        public bool DoMouseWheelUseLargeChange { get; set; }
     }
 }

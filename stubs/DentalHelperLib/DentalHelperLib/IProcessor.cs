@@ -35,6 +35,83 @@ namespace DentalHelperLib
             return GetScene()?.Jaws.FirstOrDefault(j => j.Teeth.Intersect(ApplicableTeeth).Any());
         }
 
+        // The value all teeth share; null when they differ or none has it.
+        public static double? GetCommonParameterForTeeth(List<Tooth> teeth, ConstructionParam param)
+        {
+            var values = teeth.Select(t => t.GetConstructionParam(param, false)).Distinct().ToList();
+            return values.Count == 1 && !double.IsNaN(values[0]) ? values[0] : null;
+        }
+
+        public static double? GetCombinedParameterForTeeth(List<Tooth> teeth, ConstructionParam param)
+        {
+            return GetCommonParameterForTeeth(teeth, param);
+        }
+
+        public double? GetCommonParameterForApplicableTeeth(ConstructionParam param)
+        {
+            return GetCommonParameterForTeeth(ApplicableTeeth, param);
+        }
+
+        public void SetCommonParameterForApplicableTeeth(ConstructionParam param, double? value)
+        {
+            foreach (var tooth in ApplicableTeeth)
+                tooth.SetConstructionParam(param, value);
+        }
+
+        public virtual void AddPossiblyApplicableTooth(Tooth tooth)
+        {
+            if (!ApplicableTeeth.Contains(tooth))
+                ApplicableTeeth.Add(tooth);
+        }
+
+        // The host's processors do their work in these steps; the stand-in has none to do.
+        public virtual void PrepareAction()
+        {
+        }
+
+        public virtual void FinalizeAction()
+        {
+        }
+
+        public virtual void UndoAction()
+        {
+        }
+
+        // How a control behaves while its processor runs asynchronously.
+        public class ProcessorAsyncSettings
+        {
+            public System.Windows.FrameworkElement ReplaceThisControlWithHelperControlWhileRunning { get; set; }
+
+            public bool EnableCancel { get; set; }
+
+            public bool EnableJawMovement { get; set; } = true;
+
+            public bool CancelButtonUsesAsyncAwait { get; set; }
+
+            // Puts a processor's async settings back, on Dispose, to what they were when it was made.
+            public class ProcessorSettingsBackup : IDisposable
+            {
+                private readonly ProcessorAsyncSettings _settings;
+                private readonly ProcessorAsyncSettings _saved;
+
+                public ProcessorSettingsBackup(IProcessor processor)
+                {
+                    _settings = processor?.AsyncSettings;
+                    _saved = (ProcessorAsyncSettings)_settings?.MemberwiseClone();
+                }
+
+                public void Dispose()
+                {
+                    if (_settings != null)
+                        foreach (var property in typeof(ProcessorAsyncSettings).GetProperties())
+                            property.SetValue(_settings, property.GetValue(_saved));
+                }
+            }
+        }
+
+        // The settings of the control that runs this processor (handed on by the ProcessorFactory).
+        public ProcessorAsyncSettings AsyncSettings { get; set; }
+
         protected void RaiseProcessorStatusChanged(ProcessorStatusChangedEventArgs e)
         {
             ProcessorStatusChanged?.Invoke(this, e);
@@ -49,34 +126,6 @@ namespace DentalHelperLib
             GC.Collect();
             GC.WaitForPendingFinalizers();
             GC.Collect();
-        }
-
-        public ProcessorAsyncSettings AsyncSettings { get; set; } = new ProcessorAsyncSettings();
-
-        public class ProcessorAsyncSettings
-        {
-            public bool EnableCancel { get; set; }
-
-            public System.Windows.UIElement ReplaceThisControlWithHelperControlWhileRunning { get; set; }
-
-            // Puts a processor's async settings back, on Dispose, to what they were when it was made.
-            public class ProcessorSettingsBackup : IDisposable
-            {
-                private readonly IProcessor _processor;
-                private readonly ProcessorAsyncSettings _saved;
-
-                public ProcessorSettingsBackup(IProcessor processor)
-                {
-                    _processor = processor;
-                    _saved = (ProcessorAsyncSettings)processor?.AsyncSettings.MemberwiseClone();
-                }
-
-                public void Dispose()
-                {
-                    if (_processor != null)
-                        _processor.AsyncSettings = _saved;
-                }
-            }
         }
 
         // The parts of the applicable teeth.

@@ -26,6 +26,8 @@ namespace DentalProcessors
         // The control type is the processor's ControlTypeName; null when no such control exists.
         public IProcessorControl CreateControlForExistingProcessor(IProcessor processor, EventHandler<ProcessorStatusChangedEventArgs> statusChanged = null, bool isInsideWizard = false)
         {
+            if (!IProcessorControl.CheckProcessorLaunchPossibility(this, new ProcessorArgs(processor.GetType(), processor.ApplicableTeeth)))
+                return null;
             string name = processor.ControlTypeName;
             Type controlType = Type.GetType(name + ", DentalProcessorControls")
                 ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
@@ -34,7 +36,7 @@ namespace DentalProcessors
             var control = (IProcessorControl)Activator.CreateInstance(controlType);
             control.DentalCADWindow = _window as IDentalCADWindow;
             control.IsInsideWizard = isInsideWizard;
-            control.AsyncAwaitHelper = new AsyncAwaitHelper(control.Dispatcher);
+            processor.AsyncSettings = control.ProcessorAsyncSettings;
             control.Processor = processor;
             if (statusChanged != null)
                 processor.ProcessorStatusChanged += statusChanged;

@@ -49,9 +49,9 @@ namespace DentalProcessors
         {
         }
 
-        public RetVal FillHolesWithMarkedRegions(AsyncOperationWatchDog watchDog, bool fromDifferentMesh)
+        public RetVal FillHolesWithMarkedRegions(CancellationTokenSource watchDog, bool fromDifferentMesh)
         {
-            if (watchDog != null && watchDog.CancellationPending)
+            if (watchDog != null && watchDog.IsCancellationRequested)
                 return RetVal.OperationCancelled;
             return AnyMarked ? RetVal.OK : RetVal.InvalidInputData;
         }

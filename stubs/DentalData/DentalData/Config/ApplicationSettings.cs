@@ -24,5 +24,31 @@ namespace DentalData.Config
         public static bool WebcamUseAlternativeImageRetrievalMethod { get; set; }
 
         public static int WebcamJpegEncoderQuality { get; set; } = 90;
+
+        public static double PreparationMarginSplineThickness { get; set; } = 1.0;
+
+        public static bool HidePrototypeWarning { get; set; }
+
+        public static bool HidePrototypeWarningInDeveloperBuilds { get; set; }
+
+        public static bool ImplantPlanningMode { get; set; }
+
+        public static bool ModelCreatorHidePrototypeWarning { get; set; }
+
+        public static bool StudyModelHidePrototypeWarning { get; set; }
+
+        public static double TotalProsthesisMaxProstheticBaseHeight { get; set; }
+
+        public static bool TotalProsthesisShowMillingDiameter { get; set; }
+
+        public static bool TotalProsthesisWriteOldVersionConstructionPramsForBackwardCompatibility { get; set; }
+
+        public static bool TotalProsthesisShowBaseBottomMaxAllowedUndercut { get; set; }
+
+        public static bool TotalProsthesisShowBaseBottomBlockOutOffset { get; set; }
+
+        public static bool TotalProsthesisShowBaseBottomBlockOutAngle { get; set; }
+
+        public static bool AutoRun { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the CAD host's DentalData.Config.ColorParams: the render material of each named object kind.
 using DentalBaseDotNet;
+using DentalConfig;
 
 namespace DentalData.Config
 {
@@ -14,10 +15,12 @@ namespace DentalData.Config
             return material;
         }
 
-        public static Dictionary<string, System.Drawing.Color> Colors { get; } = new Dictionary<string, System.Drawing.Color>();
-
-        public static System.Drawing.Color GetColor(string name) => Colors.GetValueOrDefault(name);
-
         public static RenderMaterial GetFreeformRenderMaterial(ToothPartType type) => GetRenderMaterial("Freeform." + type);
+
+        public static System.Drawing.Color GetColor(string key)
+        {
+            var c = ConfigBase.ColorParams.ConfiguredColors.GetValueOrDefault(key);
+            return System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
+        }
     }
 }
