@@ -11,4 +11,6 @@ public enum RetVal
     Partly,
     OperationCancelled,
     InvalidInputData,
+    USER_CANCELED,
+    INVALID_INPUT_COULD_NOT_GET_PRESET_NAME,
 }

@@ -39,5 +39,7 @@ namespace DentalConfig
                 return ConfiguredColors.GetValueOrDefault(configKey);
             }
         }
+
+        public static System.Xml.Serialization.XmlSerializer GetXmlSerializer(Type type) => new System.Xml.Serialization.XmlSerializer(type);
     }
 }
