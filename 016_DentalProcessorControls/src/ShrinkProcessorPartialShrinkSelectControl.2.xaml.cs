@@ -257,6 +257,10 @@ namespace DentalProcessorControls {
 		/// re-enables the accept buttons that were disabled at drag start. With the setting off,
 		/// nothing is applied here.
 		/// </summary>
+		private void AutoApplyNonShrinkLabels(int mode) {
+			(ShrinkProcessorControl.Processor as DentalProcessors.ShrinkProcessor).AutoApplyNonShrinkLabels(thicknessSlider.Value.GetValueOrDefault(), mode, IncludePontics);
+		}
+
 		private void AutoApplyNonShrinkLabelsOnDrag() {
 			if (Config.ApplicationSettings.ShrinkProcessorPartialShrinkSelectIsValueChangedRaisedByTimerToAvoidInputLag) {
 				// same like in mouse up/drag completed:
@@ -268,6 +272,10 @@ namespace DentalProcessorControls {
 			}
 		}
 
+
+		private void cbGingivaShrinkPreserveThicknessAroundTeeth_CheckedChanged(object sender, RoutedEventArgs e) {
+			Config.ApplicationSettings.ShrinkGingivaPreserveThicknessAroundTeeth = cbButtonGingivaShrinkPreserveThicknessAroundTeeth.IsChecked.GetValueOrDefault(false);
+		}
 
 		private void checkboxExludePontics_Checked(object sender, RoutedEventArgs e) {
 			SelectionChanged?.Invoke();
@@ -308,6 +316,10 @@ namespace DentalProcessorControls {
 
 		public void Dispose() {
 			Dispose(true);
+		}
+
+		protected virtual void Dispose(bool disposing) {
+			disposed = true;
 		}
 
 		public event PropertyChangedEventHandler PropertyChanged {

@@ -20,4 +20,7 @@ public enum ConstructionParam
     BIAS_SPECIFIC_POINT_A,
     SECONDS_PER_LAYER,
     LAYER_PITCH,
+    ShrinkGingivaHeight,
+    ShrinkBrushThickness,
+    InterpolationGapToPreceedingTeeth,
 }

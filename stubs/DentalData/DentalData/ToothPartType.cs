@@ -13,6 +13,7 @@ namespace DentalData
         TOTAL_PROSTHESIS_BASE_BOTTOM = 1L << 6,
         FREEFORM_MODIFICATION_OF_PART = 1L << 7,
         MILLING_OBJECT_3D = 1L << 8,
-        MILLING_OBJECT_Z_OCCLUSION = 1L << 9
+        MILLING_OBJECT_Z_OCCLUSION = 1L << 9,
+        Pontic = 1L << 10
     }
 }

@@ -7,6 +7,8 @@ namespace DentalData
         {
         }
 
+        public static ToothPartTypeCollection Pontics => new ToothPartTypeCollection(ToothPartType.Pontic);
+
         public static ToothPartTypeCollection ScanDataOfJaw => new ToothPartTypeCollection(ToothPartType.JawScan, ToothPartType.ScanData);
 
         public ToothPartTypeCollection Join(ToothPartTypeCollection other)

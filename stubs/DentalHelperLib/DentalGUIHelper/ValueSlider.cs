@@ -19,7 +19,17 @@ namespace DentalGUIHelper
                 _empty = false;
                 RaiseEvent(new RoutedPropertyChangedEventArgs<double?>(oldValue, e.NewValue, ValueChangedEvent));
             };
+            _slider.AddHandler(System.Windows.Controls.Primitives.Thumb.DragStartedEvent, new RoutedEventHandler((s, e) => SliderDragStarted?.Invoke(this, e)));
         }
+
+        public event RoutedEventHandler SliderDragStarted;
+
+        // The host raises ValueChanged from a timer while dragging when this is set; here the values are held.
+        public bool IsValueChangedRaisedByTimerToAvoidInputLag { get; set; }
+
+        public int IfValueChangedRaisedByTimerToAvoidInputLagInterval { get; set; }
+
+        public bool IfValueChangedRaisedByTimerUseWaitCursor { get; set; }
 
         // Empty while the value is unknown (e.g. teeth with different values).
         private bool _empty;

@@ -133,5 +133,11 @@ namespace DentalHelperLib
         {
             return ApplicableTeeth.SelectMany(t => t.Parts).Distinct().ToList();
         }
+
+        // The parts of the applicable teeth.
+        public virtual List<ToothPart> GetAllPartsForInput(bool keepOnlyToothPartsIfAvailable = true)
+        {
+            return ApplicableTeeth.SelectMany(t => t.Parts).Distinct().ToList();
+        }
     }
 }

@@ -50,5 +50,15 @@ namespace DentalData.Config
         public static bool TotalProsthesisShowBaseBottomBlockOutAngle { get; set; }
 
         public static bool AutoRun { get; set; }
+
+        public static bool ShrinkAutoBrushDialogPonticsExcludedByDefault { get; set; }
+
+        public static bool ShrinkProcessorPartialShrinkSelectIsValueChangedRaisedByTimerToAvoidInputLag { get; set; }
+
+        public static int ShrinkProcessorPartialShrinkSelectIfValueChangedRaisedByTimerToAvoidInputLagInterval { get; set; }
+
+        public static bool ShrinkProcessorPartialShrinkSelectIfValueChangedRaisedByTimerUseWaitCursor { get; set; }
+
+        public static bool ShrinkGingivaPreserveThicknessAroundTeeth { get; set; }
     }
 }
