@@ -8,6 +8,7 @@ using DentalData;
 using DentalProcessors;
 using System.Collections.ObjectModel;
 using DentalConfig;
+using DentalGUIHelper;
 
 using System.Threading.Tasks;
 

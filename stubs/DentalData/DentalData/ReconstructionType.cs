@@ -5,6 +5,8 @@ namespace DentalData
     {
         None,
         ProductionBlank,
-        Prosthesis
+        Prosthesis,
+        Pontic_Waxup,
+        PreparationSimulationForBarBuilder
     }
 }

@@ -48,5 +48,13 @@ namespace DentalData
             if (!onlyIfSourceSet || !double.IsNaN(value))
                 ConstructionParams[target] = value;
         }
+
+        public ImplantType ImplantType { get; set; }
+
+        public ImplantType? RemovedImplantType { get; set; }
+
+        public string ToothNumberForDisplay => DentalConfig.I18nProvider.GetToothNumberForDisplay(ToothNumber);
+
+        public List<ToothPart> GetPartsOfTypesAnyOrder(IEnumerable<ToothPartType> types) => GetPartsOfTypes(types);
     }
 }

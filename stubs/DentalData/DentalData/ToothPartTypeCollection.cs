@@ -9,6 +9,14 @@ namespace DentalData
 
         public static ToothPartTypeCollection Pontics => new ToothPartTypeCollection(ToothPartType.Pontic);
 
+        public static ToothPartTypeCollection AnatomicParts => new ToothPartTypeCollection(ToothPartType.Crown);
+
+        public static ToothPartTypeCollection ReducedParts => new ToothPartTypeCollection();
+
+        public static ToothPartTypeCollection Preparations => new ToothPartTypeCollection(ToothPartType.Preparation);
+
+        public static ToothPartTypeCollection Bottoms => new ToothPartTypeCollection(ToothPartType.CrownBottom);
+
         public static ToothPartTypeCollection ScanDataOfJaw => new ToothPartTypeCollection(ToothPartType.JawScan, ToothPartType.ScanData);
 
         public ToothPartTypeCollection Join(ToothPartTypeCollection other)

@@ -13,5 +13,7 @@ namespace DentalGUIHelper
         public static int ChosenOption { get; set; } = -1;
 
         public static int Show(string message, List<DentalConfig.MultiMessageBoxItemData> options) => ChosenOption;
+
+        public static int Show(string title, string message, System.Windows.Window owner, MessageBoxImage image, params string[] buttonKeywords) => ChosenOption;
     }
 }

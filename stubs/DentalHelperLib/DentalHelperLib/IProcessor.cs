@@ -139,5 +139,10 @@ namespace DentalHelperLib
         {
             return ApplicableTeeth.SelectMany(t => t.Parts).Distinct().ToList();
         }
+
+        // The host keeps the state an undo goes back to; processors that can undo store it here.
+        public virtual void UndoActionStoreBackup(bool overwriteExisting)
+        {
+        }
     }
 }

@@ -233,5 +233,14 @@ namespace DentalHelperLib
             if (disposing)
                 Processor?.Dispose();
         }
+
+        // The postfix of the scene file a processor step saves into the project folder.
+        public virtual string AutoSaveScenePostFix => string.Empty;
+
+        // Saving scenes to the project folder is the host's; nothing is saved here.
+        public Task<bool> AutoSaveSceneToProjectDirForProcessorAsync(bool waitForCompletion, bool showErrors)
+        {
+            return Task.FromResult(false);
+        }
     }
 }

@@ -60,5 +60,21 @@ namespace DentalData.Config
         public static bool ShrinkProcessorPartialShrinkSelectIfValueChangedRaisedByTimerUseWaitCursor { get; set; }
 
         public static bool ShrinkGingivaPreserveThicknessAroundTeeth { get; set; }
+
+        public static bool SelectImplantTypeProcessorAllowManualTypes { get; set; }
+
+        public static bool ImlantTypeManualForbiddenDueToRegulatoryMarketComplianceRequiredForAbutmentCAD { get; set; }
+
+        public static bool SelectImplantTypeImplantTypeNoneForcePontic { get; set; }
+
+        public static bool SelectImplantTypeProcessorAutoSaveSceneOnlyWhenWarningAppeared { get; set; }
+
+        public static bool? SelectImplantTypeProcessorAutoSaveSceneBefore { get; set; }
+
+        public static bool? SelectImplantTypeProcessorAutoSaveSceneAfter { get; set; }
+
+        public static bool AutoSaveSceneOnImportantSteps { get; set; }
+
+        public static bool SelectImplantTypeProcessorAllowedOnlyWithoutWarningCase { get; set; }
     }
 }
