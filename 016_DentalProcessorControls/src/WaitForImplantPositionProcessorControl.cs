@@ -2,7 +2,6 @@ using DentalConfig;
 using DentalProcessors;
 using System.Windows;
 using System.Windows.Controls;
-using DentalProcessors.ViewModels.Interface;
 using System;
 using DentalData;
 using System.Windows.Threading;

@@ -8,5 +8,10 @@ namespace DentalData
         public List<ToothPart> AllParts => Teeth.SelectMany(t => t.Parts).Distinct().ToList();
 
         public System.Windows.Threading.Dispatcher Dispatcher { get; set; }
+
+        public event ToothPartChangedEventHandler OnToothPartChanged;
+
+        // Called by whoever adds or changes a part of this jaw.
+        public void RaiseToothPartChanged(ToothPart part) => OnToothPartChanged?.Invoke(this, new ChangedEventArgs(part));
     }
 }
