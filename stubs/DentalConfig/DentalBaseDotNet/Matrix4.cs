@@ -48,6 +48,9 @@ namespace DentalBaseDotNet
             return m;
         }
 
+        // Rotation by angle (radians) about an axis through center.
+        public static Matrix4 Rotation(Vec3 axis, double angle, Vec3 center) => Translation(center) * Rotation(axis, angle) * Translation(-center);
+
         // Maps local coordinates along the given axes to world coordinates around origin.
         public static Matrix4 TransformationToCoordinateSystem(Vec3 axis1, Vec3 axis2, Vec3 axis3, Vec3 origin)
         {

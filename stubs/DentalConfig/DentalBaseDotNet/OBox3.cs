@@ -17,5 +17,17 @@ namespace DentalBaseDotNet
         public Vec3 Center { get; set; }
 
         public Vec3 AxisLengths => new Vec3(_axes[0].Length, _axes[1].Length, _axes[2].Length);
+        // Corner i (0 to 7): bit k of i picks the + or - end of half-axis k.
+        public Vec3 GetCorner(int i) => Center + _axes[0] * ((i & 1) == 0 ? -1 : 1) + _axes[1] * ((i & 2) == 0 ? -1 : 1) + _axes[2] * ((i & 4) == 0 ? -1 : 1);
+
+        // The extent of the box along a direction, as the smallest and largest signed distance from a point.
+        public void GetSpan(Vec3 direction, out double min, out double max, Vec3 from)
+        {
+            var d = direction.GetNormalized();
+            double c = (Center - from).Dot(d);
+            double r = _axes.Sum(a => Math.Abs(a.Dot(d)));
+            min = c - r;
+            max = c + r;
+        }
     }
 }

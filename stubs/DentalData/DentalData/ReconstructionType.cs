@@ -6,6 +6,15 @@ namespace DentalData
         None,
         ProductionBlank,
         Prosthesis,
+        Final,
+        Temporary,
+        Connector,
+        Denture,
+        Ovate,
+        PrimaryTooth,
+        RemainingDentition,
+        Tooth,
+        UndefinedTooth,
         Pontic_Waxup,
         PreparationSimulationForBarBuilder
     }

@@ -3,6 +3,15 @@ namespace DentalData
 {
     public class Tooth
     {
+        public Tooth()
+        {
+        }
+
+        public Tooth(int toothNumber)
+        {
+            ToothNumber = toothNumber;
+        }
+
         public int ToothNumber { get; set; }
 
         public List<ToothPart> Parts { get; } = new List<ToothPart>();
