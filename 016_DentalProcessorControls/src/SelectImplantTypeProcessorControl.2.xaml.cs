@@ -8,7 +8,6 @@ using DentalData;
 using DentalProcessors;
 using System.Collections.ObjectModel;
 using DentalConfig;
-using DentalGUIHelper;
 
 using System.Threading.Tasks;
 

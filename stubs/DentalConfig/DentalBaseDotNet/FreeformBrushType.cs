@@ -1,9 +1,10 @@
-// Stand-in for the CAD host's DentalBaseDotNet.FreeformBrushType.
+// Stand-in for the CAD host's DentalBaseDotNet.FreeformBrushType: what a brush stroke does.
 namespace DentalBaseDotNet
 {
     public enum FreeformBrushType
     {
-        Standard,
+        Mark,
+        Eraser,
         Artificial
     }
 }

@@ -8,6 +8,8 @@ public enum RetVal
     UNKNOWN_ERROR,
     ERR_PARAMETER,
     ERR_USER_BREAK,
+    ok,
+    kInvalidArguments,
     Partly,
     OperationCancelled,
     InvalidInputData,

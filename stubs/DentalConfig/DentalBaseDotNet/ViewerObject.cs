@@ -39,5 +39,16 @@ namespace DentalBaseDotNet
         public OBox3 GetBoundingBoxO_XY(Vec3 axisZ) => BoundingBox;
 
         public virtual void Dispose() => IsDisposedViewerObject = true;
+
+        public System.Drawing.Color ColorDiffuse { get; set; }
+
+        public event ViewerMouseEventHandler OnMouseUpObject;
+
+        private readonly Dictionary<Type, int> _processorsUsedCount = new Dictionary<Type, int>();
+
+        public void SetProcessorsUsedCount(Type processorType, int count)
+        {
+            _processorsUsedCount[processorType] = count;
+        }
     }
 }

@@ -1,8 +1,20 @@
-// Stand-in for the CAD host's movable message box with several options (DentalGUIHelper.MultiMessageBoxMoveable): no dialog can be shown here, so it answers ChosenOption (-1, closed, unless the caller sets it).
+// Stand-in for the CAD host's DentalGUIHelper.MultiMessageBoxMoveable: a movable message box with one button per answer; returns the answer's index.
+using System.Windows;
+
 namespace DentalGUIHelper
 {
     public static class MultiMessageBoxMoveable
     {
+        public static int Show(string title, string description, Window owner, params string[] answers)
+        {
+            if (owner == null)
+                System.Windows.MessageBox.Show(description, title);
+            else
+                System.Windows.MessageBox.Show(owner, description, title);
+            return 0;
+        }
+
+        // The index of the chosen option for the option-list form; -1 (closed) unless the caller sets it.
         public static int ChosenOption { get; set; } = -1;
 
         public static int Show(string title, string description, List<DentalConfig.MultiMessageBoxItemData> items) => ChosenOption;

@@ -1,13 +1,10 @@
-// Stand-in for the CAD host's DentalGUIHelper.ValueSlider: a labelled slider for a value, reporting its changes.
+// Stand-in for the CAD host's DentalGUIHelper.ValueSlider: a labelled slider for a value.
 using System.Windows;
 
 namespace DentalGUIHelper
 {
     public class ValueSlider : System.Windows.Controls.UserControl
     {
-        public static readonly RoutedEvent ValueChangedEvent = EventManager.RegisterRoutedEvent(
-            nameof(ValueChanged), RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<double?>), typeof(ValueSlider));
-
         private readonly System.Windows.Controls.Slider _slider = new System.Windows.Controls.Slider { Maximum = 1.0 };
 
         public ValueSlider()
@@ -15,9 +12,8 @@ namespace DentalGUIHelper
             Content = _slider;
             _slider.ValueChanged += (s, e) =>
             {
-                double? oldValue = _empty ? null : e.OldValue;
                 _empty = false;
-                RaiseEvent(new RoutedPropertyChangedEventArgs<double?>(oldValue, e.NewValue, ValueChangedEvent));
+                ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double?>(e.OldValue, e.NewValue));
             };
             _slider.AddHandler(System.Windows.Controls.Primitives.Thumb.DragStartedEvent, new RoutedEventHandler((s, e) => SliderDragStarted?.Invoke(this, e)));
         }
@@ -34,15 +30,16 @@ namespace DentalGUIHelper
         // Empty while the value is unknown (e.g. teeth with different values).
         private bool _empty;
 
+        public System.Windows.Controls.Slider Slider => _slider;
+
         public string Description { get; set; }
 
         public bool ButtonsVisible { get; set; } = true;
 
-        public event RoutedPropertyChangedEventHandler<double?> ValueChanged
-        {
-            add { AddHandler(ValueChangedEvent, value); }
-            remove { RemoveHandler(ValueChangedEvent, value); }
-        }
+        public event RoutedPropertyChangedEventHandler<double?> ValueChanged;
+
+        // Raised when the user has finished changing the value.
+        public event RoutedEventHandler ValueChangeCompleted;
 
         public double? Value
         {

@@ -94,6 +94,28 @@ namespace DentalHelperLib
             }
         }
 
+        // Marks the helper as running until disposed.
+        public IDisposable CreateTemporarySetRunning()
+        {
+            IsRunning = true;
+            return new RunningLock(this);
+        }
+
+        private sealed class RunningLock : IDisposable
+        {
+            private readonly AsyncAwaitHelper _helper;
+
+            public RunningLock(AsyncAwaitHelper helper)
+            {
+                _helper = helper;
+            }
+
+            public void Dispose()
+            {
+                _helper.IsRunning = false;
+            }
+        }
+
         public async Task<List<T>> callFuncAsyncMultiple<T>(IEnumerable<Func<T>> funcs)
         {
             var results = new List<T>();

@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's DentalData.Config.ColorParams: the render material of each named object kind.
+// Stand-in for the CAD host's DentalData.Config.ColorParams: the render material of each named object kind and the configured colours by key.
 using DentalBaseDotNet;
 using DentalConfig;
 
@@ -6,6 +6,12 @@ namespace DentalData.Config
 {
     public static class ColorParams
     {
+        public static System.Drawing.Color GetColor(string key)
+        {
+            var c = ConfigBase.ColorParams.ConfiguredColors.GetValueOrDefault(key);
+            return System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
+        }
+
         public static Dictionary<string, RenderMaterial> Materials { get; } = new Dictionary<string, RenderMaterial>();
 
         public static RenderMaterial GetRenderMaterial(string name)
@@ -16,11 +22,5 @@ namespace DentalData.Config
         }
 
         public static RenderMaterial GetFreeformRenderMaterial(ToothPartType type) => GetRenderMaterial("Freeform." + type);
-
-        public static System.Drawing.Color GetColor(string key)
-        {
-            var c = ConfigBase.ColorParams.ConfiguredColors.GetValueOrDefault(key);
-            return System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
-        }
     }
 }

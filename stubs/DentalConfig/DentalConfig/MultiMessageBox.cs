@@ -1,0 +1,43 @@
+// Stand-in for the CAD host's message box with several buttons (DentalConfig.MultiMessageBox): no dialog can be shown here,
+// so it answers Answer (None) or ChosenOption (-1, closed) unless the caller sets them; the "do it for all" box keeps its given state.
+using System.Windows;
+
+namespace DentalConfig
+{
+    public static class MultiMessageBox
+    {
+        public class AdditionalOptions
+        {
+            public object DetailsContent { get; set; }
+            public string DetailsTextHeader { get; set; }
+            public bool DetailsExpandedByDefault { get; set; }
+            public bool? DoItForAllCheckBox { get; set; }
+            public string DoItForAllCheckBoxDisplayStringOrNulForDefault { get; set; }
+            public string DoItForAllCheckBoxDisplayStringOrNulForDefaultToolTip { get; set; }
+            public bool? DoItForAllCheckBoxResult { get; set; }
+        }
+
+        public static MessageBoxResult Answer { get; set; } = MessageBoxResult.None;
+
+        public static MessageBoxResult Show(string message, string[] buttons) => Answer;
+
+        // The index of the chosen option; -1 (closed) unless the caller sets ChosenOption.
+        public static int ChosenOption { get; set; } = -1;
+
+        public static int Show(string message, List<MultiMessageBoxItemData> options) => ChosenOption;
+
+        public static int Show(string title, string description, string details, Window owner, List<MultiMessageBoxItemData> options, object icon, AdditionalOptions additionalOptions)
+        {
+            if (additionalOptions != null)
+                additionalOptions.DoItForAllCheckBoxResult = additionalOptions.DoItForAllCheckBox;
+            return ChosenOption;
+        }
+
+        public static int Show(string title, string description, Window owner, List<string> buttons, MessageBoxImage image, AdditionalOptions additionalOptions)
+        {
+            return Show(title, description, null, owner, null, image, additionalOptions);
+        }
+
+        public static int Show(string title, string description, Window owner, MessageBoxImage image, params string[] buttonKeywords) => ChosenOption;
+    }
+}
