@@ -10,4 +10,9 @@ public enum RetVal
     ERR_USER_BREAK,
     ok,
     kInvalidArguments,
+    Partly,
+    OperationCancelled,
+    InvalidInputData,
+    USER_CANCELED,
+    INVALID_INPUT_COULD_NOT_GET_PRESET_NAME,
 }

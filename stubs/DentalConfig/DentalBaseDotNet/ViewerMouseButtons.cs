@@ -7,6 +7,7 @@ namespace DentalBaseDotNet
         NONE = 0,
         LEFT = 1,
         RIGHT = 2,
-        MIDDLE = 4
+        MIDDLE = 4,
+        Left = LEFT
     }
 }

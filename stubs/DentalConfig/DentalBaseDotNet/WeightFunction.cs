@@ -11,6 +11,13 @@ namespace DentalBaseDotNet
 
         public double OuterExponent { get; private set; }
 
+        public double MaxDistance { get; private set; }
+
+        public static WeightFunction equalDistribution(double radiusOfInfluence, double maxDistance)
+        {
+            return new WeightFunction { RadiusOfInfluence = radiusOfInfluence, MaxDistance = maxDistance };
+        }
+
         public static WeightFunction smoothDistribution(double radiusOfInfluence, double strength, double innerExponent, double outerExponent)
         {
             return new WeightFunction { RadiusOfInfluence = radiusOfInfluence, Strength = strength, InnerExponent = innerExponent, OuterExponent = outerExponent };

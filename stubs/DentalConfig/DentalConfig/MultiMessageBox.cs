@@ -37,5 +37,7 @@ namespace DentalConfig
         {
             return Show(title, description, null, owner, null, image, additionalOptions);
         }
+
+        public static int Show(string title, string description, Window owner, MessageBoxImage image, params string[] buttonKeywords) => ChosenOption;
     }
 }

@@ -15,5 +15,7 @@ namespace DentalData
         RemainingDentition,
         Tooth,
         UndefinedTooth,
+        Pontic_Waxup,
+        PreparationSimulationForBarBuilder
     }
 }

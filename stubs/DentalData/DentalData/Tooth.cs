@@ -12,13 +12,13 @@ namespace DentalData
             ToothNumber = toothNumber;
         }
 
-        public Jaw Jaw { get; set; }
-
-        public ReconstructionType ReconstructionType { get; set; }
-
         public int ToothNumber { get; set; }
 
         public List<ToothPart> Parts { get; } = new List<ToothPart>();
+
+        public Jaw Jaw { get; set; }
+
+        public ReconstructionType ReconstructionType { get; set; }
 
         public bool? IsLower => ToothNumber / 10 is >= 1 and <= 4 ? ToothNumber / 10 is 3 or 4 : null;
 
@@ -57,5 +57,13 @@ namespace DentalData
             if (!onlyIfSourceSet || !double.IsNaN(value))
                 ConstructionParams[target] = value;
         }
+
+        public ImplantType ImplantType { get; set; }
+
+        public ImplantType? RemovedImplantType { get; set; }
+
+        public string ToothNumberForDisplay => DentalConfig.I18nProvider.GetToothNumberForDisplay(ToothNumber);
+
+        public List<ToothPart> GetPartsOfTypesAnyOrder(IEnumerable<ToothPartType> types) => GetPartsOfTypes(types);
     }
 }

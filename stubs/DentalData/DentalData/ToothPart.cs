@@ -52,5 +52,19 @@ namespace DentalData
         public void FreeformDestroyPassiveDeformationInformation(bool keepUndo)
         {
         }
+
+        public bool IsConfidentialByFileNameCheckOnly { get; set; }
+
+        public bool OutputAsForgedMeshOnly { get; set; }
+
+        public bool IsMeshForbiddenToBeUsedForLibraryPurposesBecauseOfLicenseIssues { get; set; }
+
+        public Scene Scene { get; set; }
+
+        public void SetColorAndOpacityByType()
+        {
+            RenderMaterial = Config.ColorParams.GetRenderMaterial(PartType.ToString());
+            Opacity = 1.0;
+        }
     }
 }

@@ -7,6 +7,16 @@ namespace DentalData
         {
         }
 
+        public static ToothPartTypeCollection Pontics => new ToothPartTypeCollection(ToothPartType.Pontic);
+
+        public static ToothPartTypeCollection AnatomicParts => new ToothPartTypeCollection(ToothPartType.Crown);
+
+        public static ToothPartTypeCollection ReducedParts => new ToothPartTypeCollection();
+
+        public static ToothPartTypeCollection Preparations => new ToothPartTypeCollection(ToothPartType.Preparation);
+
+        public static ToothPartTypeCollection Bottoms => new ToothPartTypeCollection(ToothPartType.CrownBottom);
+
         public static ToothPartTypeCollection All => new ToothPartTypeCollection(Enum.GetValues<ToothPartType>());
 
         public ToothPartTypeCollection Minus(ToothPartTypeCollection other)

@@ -13,5 +13,10 @@ namespace DentalGUIHelper
                 System.Windows.MessageBox.Show(owner, description, title);
             return 0;
         }
+
+        // The index of the chosen option for the option-list form; -1 (closed) unless the caller sets it.
+        public static int ChosenOption { get; set; } = -1;
+
+        public static int Show(string title, string description, List<DentalConfig.MultiMessageBoxItemData> items) => ChosenOption;
     }
 }

@@ -87,7 +87,30 @@ namespace DentalHelperLib
             public bool EnableJawMovement { get; set; } = true;
 
             public bool CancelButtonUsesAsyncAwait { get; set; }
+
+            // Puts a processor's async settings back, on Dispose, to what they were when it was made.
+            public class ProcessorSettingsBackup : IDisposable
+            {
+                private readonly ProcessorAsyncSettings _settings;
+                private readonly ProcessorAsyncSettings _saved;
+
+                public ProcessorSettingsBackup(IProcessor processor)
+                {
+                    _settings = processor?.AsyncSettings;
+                    _saved = (ProcessorAsyncSettings)_settings?.MemberwiseClone();
+                }
+
+                public void Dispose()
+                {
+                    if (_settings != null)
+                        foreach (var property in typeof(ProcessorAsyncSettings).GetProperties())
+                            property.SetValue(_settings, property.GetValue(_saved));
+                }
+            }
         }
+
+        // The settings of the control that runs this processor (handed on by the ProcessorFactory).
+        public ProcessorAsyncSettings AsyncSettings { get; set; }
 
         protected void RaiseProcessorStatusChanged(ProcessorStatusChangedEventArgs e)
         {
@@ -103,6 +126,23 @@ namespace DentalHelperLib
             GC.Collect();
             GC.WaitForPendingFinalizers();
             GC.Collect();
+        }
+
+        // The parts of the applicable teeth.
+        public virtual List<ToothPart> GetAllPartsToModify(bool keepOnlyToothPartsIfAvailable = true)
+        {
+            return ApplicableTeeth.SelectMany(t => t.Parts).Distinct().ToList();
+        }
+
+        // The parts of the applicable teeth.
+        public virtual List<ToothPart> GetAllPartsForInput(bool keepOnlyToothPartsIfAvailable = true)
+        {
+            return ApplicableTeeth.SelectMany(t => t.Parts).Distinct().ToList();
+        }
+
+        // The host keeps the state an undo goes back to; processors that can undo store it here.
+        public virtual void UndoActionStoreBackup(bool overwriteExisting)
+        {
         }
     }
 }

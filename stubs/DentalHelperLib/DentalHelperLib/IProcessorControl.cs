@@ -48,6 +48,11 @@ namespace DentalHelperLib
             slider.Value = IProcessor.GetCombinedParameterForTeeth(teeth, param);
         }
 
+        public static void ConfigureValueSliderFromParam(List<Tooth> teeth, ConstructionParam param, DentalGUIHelper.ValueSlider slider, IProcessor processor, bool notify)
+        {
+            slider.Value = IProcessor.GetCombinedParameterForTeeth(teeth, param);
+        }
+
         // The host redraws the parts with their current flags; nothing is drawn here.
         public void UpdateTransparencyAndVisibilityFlag()
         {
@@ -248,6 +253,15 @@ namespace DentalHelperLib
         {
             if (disposing)
                 Processor?.Dispose();
+        }
+
+        // The postfix of the scene file a processor step saves into the project folder.
+        public virtual string AutoSaveScenePostFix => string.Empty;
+
+        // Saving scenes to the project folder is the host's; nothing is saved here.
+        public Task<bool> AutoSaveSceneToProjectDirForProcessorAsync(bool waitForCompletion, bool showErrors)
+        {
+            return Task.FromResult(false);
         }
     }
 }

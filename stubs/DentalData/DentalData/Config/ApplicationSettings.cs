@@ -37,6 +37,14 @@ namespace DentalData.Config
 
         public static bool SmileDesignShowQRCodeOnReports { get; set; }
 
+        public static bool SollaDorLite { get; set; }
+
+        public static int WebcamGCCollectAfterFrames { get; set; } = 100;
+
+        public static bool WebcamUseAlternativeImageRetrievalMethod { get; set; }
+
+        public static int WebcamJpegEncoderQuality { get; set; } = 90;
+
         public static double PreparationMarginSplineThickness { get; set; } = 1.0;
 
         public static bool HidePrototypeWarning { get; set; }
@@ -62,5 +70,31 @@ namespace DentalData.Config
         public static bool TotalProsthesisShowBaseBottomBlockOutAngle { get; set; }
 
         public static bool AutoRun { get; set; }
+
+        public static bool ShrinkAutoBrushDialogPonticsExcludedByDefault { get; set; }
+
+        public static bool ShrinkProcessorPartialShrinkSelectIsValueChangedRaisedByTimerToAvoidInputLag { get; set; }
+
+        public static int ShrinkProcessorPartialShrinkSelectIfValueChangedRaisedByTimerToAvoidInputLagInterval { get; set; }
+
+        public static bool ShrinkProcessorPartialShrinkSelectIfValueChangedRaisedByTimerUseWaitCursor { get; set; }
+
+        public static bool ShrinkGingivaPreserveThicknessAroundTeeth { get; set; }
+
+        public static bool SelectImplantTypeProcessorAllowManualTypes { get; set; }
+
+        public static bool ImlantTypeManualForbiddenDueToRegulatoryMarketComplianceRequiredForAbutmentCAD { get; set; }
+
+        public static bool SelectImplantTypeImplantTypeNoneForcePontic { get; set; }
+
+        public static bool SelectImplantTypeProcessorAutoSaveSceneOnlyWhenWarningAppeared { get; set; }
+
+        public static bool? SelectImplantTypeProcessorAutoSaveSceneBefore { get; set; }
+
+        public static bool? SelectImplantTypeProcessorAutoSaveSceneAfter { get; set; }
+
+        public static bool AutoSaveSceneOnImportantSteps { get; set; }
+
+        public static bool SelectImplantTypeProcessorAllowedOnlyWithoutWarningCase { get; set; }
     }
 }

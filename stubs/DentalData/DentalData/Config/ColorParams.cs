@@ -20,5 +20,7 @@ namespace DentalData.Config
                 Materials[name] = material = new RenderMaterial();
             return material;
         }
+
+        public static RenderMaterial GetFreeformRenderMaterial(ToothPartType type) => GetRenderMaterial("Freeform." + type);
     }
 }
