@@ -363,7 +363,7 @@ public static class AIDesignFacade
 
         var services = _serviceProvider.Value;
         var logger = services.GetRequiredService<ILogger>();
-        const string operationOid = CrownGenerationOperation.Oid;
+        string operationOid = CrownGenerationOperation.Oid;
         using var _ = logger.BeginScope(treatment, operationOid);
 
         var operationState = services

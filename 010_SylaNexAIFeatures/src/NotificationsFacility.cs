@@ -267,7 +267,7 @@ internal class NotificationsFacility : INotificationsFacility
         }
     }
 
-    public int PromptForConfirmationOnInsufficientFunds()
+    public System.Windows.MessageBoxResult PromptForConfirmationOnInsufficientFunds()
     {
         return MultiMessageBox.Show("AIDesign.SubmitTreatment.InsufficientCredits", ["AIDesign.SubmitTreatment.InsufficientCredits.Continue", "AIDesign.SubmitTreatment.InsufficientCredits.Cancel"]);
     }
@@ -348,7 +348,7 @@ internal class NotificationsFacility : INotificationsFacility
         // Errors of type Unspecified or with an empty message are dropped. If none remain and
         // there is no description, nothing is added.
         List<CrownGenerationError>? crownErrors = errorInfo.Errors?
-            .Where(x => x.ErrorType != Error.Unspecified && !string.IsNullOrEmpty(x.ErrorMessage))
+            .Where(x => x.ErrorType != CrownErrorType.Unspecified && !string.IsNullOrEmpty(x.ErrorMessage))
             .ToList();
 
         if (crownErrors != null && crownErrors.Count > 0)

@@ -135,7 +135,7 @@ internal class WebPortalAIDesignProvider : IAIDesignProvider
             }
 
             _logger.LogInformation("create operation succeeded");
-            result.Add(AIDesignOperationInfo.Available(operation));
+            result.Add(AIDesignOperationInfo.Available(operation, false));
         }
 
         return result;

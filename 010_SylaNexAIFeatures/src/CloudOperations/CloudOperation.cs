@@ -3,7 +3,6 @@ using System.Runtime.ExceptionServices;
 using System.Text.Json;
 using DentalConfig;
 using SylaNex.AIFeatures.CloudOperations.Authentication;
-using SylaNex.AIFeatures.CloudOperations.Messages;
 using SylaNex.AIFeatures.DataAccess;
 using SylaNex.AIFeatures.Utilities;
 using SylaNex.DataAccess.DAO;

@@ -13,7 +13,6 @@ using SylaNex.AIFeatures.CloudOperations.Availability;
 using SylaNex.AIFeatures.DataAccess;
 using SylaNex.AIFeatures.Utilities;
 using SylaNex.DataAccess.Model.Treatment;
-using SylaNex.Logic.Common;
 using DentalConfig;
 using DentalConfig.Utils;
 using Microsoft.Extensions.Logging;

@@ -1,6 +1,5 @@
-using Config;
+using static DentalConfig.Config;
 using DentalConfig;
-using DentalConfig.Caching;
 using DentalConfig.Utils;
 using SylaNex.AIFeatures.CloudOperations.Authentication;
 using SylaNex.DentalObjects.Caching.Extensions;

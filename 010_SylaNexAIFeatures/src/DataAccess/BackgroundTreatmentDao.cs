@@ -1,4 +1,3 @@
-using SylaNex.DataAccess.DAO.BusinessModels.Treatment;
 using SylaNex.DataAccess.DAO.Treatment;
 using SylaNex.DataAccess.Model.Treatment;
 using SylaNex.DataAccess.Model.User;

@@ -13,12 +13,12 @@ internal static class LoggerExtensions
 	/// <summary>
 	/// A null treatment gives a scope holding only the use case and operation ids.
 	/// </summary>
-	public static IDisposable? BeginScope(this ILogger logger, Treatment? treatment, string? operationId, string? useCaseId)
+	public static IDisposable? BeginScope(this ILogger logger, Treatment? treatment = null, string? operationId = null, string? useCaseId = null)
 	{
 		return logger.BeginScope(treatment?.AsAITreatment(), operationId, useCaseId);
 	}
 
-	public static IDisposable? BeginScope(this ILogger logger, IAITreatment? treatment, string? operationId, string? useCaseId)
+	public static IDisposable? BeginScope(this ILogger logger, IAITreatment? treatment, string? operationId, string? useCaseId = null)
 	{
 		// UseCaseId is always added. It falls back to the default request metadata when the
 		// argument is null or empty.

@@ -103,7 +103,7 @@ internal static class ToothWorkExtensions
 		ExtractKeepPreopUnlessPreopExists = 7,
 	}
 
-	public delegate double ParameterResolver(string parameterName, double fallback);
+	public delegate double ParameterResolver(string parameterName, double defaultValue = double.NaN);
 
 	public static int FdiNumber(this ToothWork toothWork)
 	{

@@ -3,7 +3,6 @@ using SylaNex.DentalObjects.DentalCAD.Model;
 using SylaNex.DentalObjects.DentalCAD.ToothPartServices;
 using DentalConfig.Utils.FileUtils;
 using DentalConfig;
-using MaterialDesignThemes.Wpf;
 using System.Security.Cryptography;
 using System.Text;
 

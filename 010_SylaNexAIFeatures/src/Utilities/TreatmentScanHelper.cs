@@ -1,12 +1,9 @@
-using SylaNex.AIFeatures.CloudOperations.Meshes.ScanMeshes;
 using SylaNex.DentalObjects.DentalCAD.Model;
 using dorlaNia;
 using System.Collections.Generic;
 using DentalConfig.Utils;
 using DentalConfig;
 using DentalConfig.Utils.FileUtils;
-using log4net.Repository.Hierarchy;
-using SylaNex.AIFeatures.CloudOperations.Jobs.Providers.WelnodorBackend;
 using SylaNex.AIFeatures.CloudOperations.Meshes;
 
 

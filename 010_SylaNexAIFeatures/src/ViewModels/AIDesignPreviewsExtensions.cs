@@ -1,7 +1,6 @@
 using System.Security.Cryptography;
 using SylaNex.DataAccess.Model.Treatment;
 using SylaNex.DentalObjects.Utils;
-using SylaNex.StaticObjects;
 using EnumerableExtensions;
 
 namespace SylaNex.AIFeatures.ViewModels;

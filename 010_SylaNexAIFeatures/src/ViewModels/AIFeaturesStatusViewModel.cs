@@ -6,7 +6,6 @@ using System.Windows.Threading;
 using DentalConfig;
 using DentalConfig.Utils.Threading.Tasks;
 using SylaNex.AIFeatures.CloudOperations.Availability;
-using SylaNex.StaticObjects;
 using DentalServices;
 using DentalServices.Remote;
 using welnodor.Maintenance;

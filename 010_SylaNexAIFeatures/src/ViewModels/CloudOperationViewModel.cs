@@ -113,7 +113,7 @@ namespace SylaNex.AIFeatures.ViewModels
             try
             {
                 await _operationMonitor.TryCancelOperation(Treatment.AsAITreatment(), Operation,
-                    waitForFinishedStatus: true, CancellationToken.None);
+                    showCancelNotification: true, CancellationToken.None);
             }
             catch (Exception e)
             {

@@ -9,10 +9,7 @@ using DentalConfig.Utils;
 using DentalConfig.Utils.Threading.Tasks;
 using SylaNex.AIFeatures.CloudOperations;
 using SylaNex.AIFeatures.DataAccess;
-using SylaNex.AIFeatures.Web;
 using SylaNex.DataAccess.Model.Treatment;
-using SylaNex.DentalObjects.Enums;
-using SylaNex.DentalObjects.Enums.Desktop.Utils;
 using DentalGUIHelper;
 using welnodor.Maintenance;
 using GalaSoft.MvvmLight;
@@ -23,7 +20,7 @@ namespace SylaNex.AIFeatures.ViewModels;
 
 using Treatment = global::SylaNex.DataAccess.Model.Treatment.Treatment;
 
-internal interface IMultiTreatmentAIDesignViewModel
+public interface IMultiTreatmentAIDesignViewModel
 {
     int SelectedTreatmentCount { get; }
     bool CanCancelTreatments { get; }

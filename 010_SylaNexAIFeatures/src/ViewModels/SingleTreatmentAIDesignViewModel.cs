@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using Config;
+using static DentalConfig.Config;
 using DentalConfig;
 using DentalConfig.Utils;
 using DentalConfig.Utils.Threading.Tasks;

@@ -103,7 +103,7 @@ internal class StartCloudOperationViewModel : CloudOperationViewModel, IActivate
             await _operationSubmitter
                 .SubmitAsync(Treatment, Operation,
                     promptForConfirmation: (_, _) =>
-                        NotificationsFacility.Instance.PromptForConfirmationOnInsufficientFunds() is MessageBoxResult.Yes)
+                        NotificationsFacility.Instance.PromptForConfirmationOnInsufficientFunds() is System.Windows.MessageBoxResult.Yes)
                 .ConfigureAwait(false);
         }
         catch (Exception ex)

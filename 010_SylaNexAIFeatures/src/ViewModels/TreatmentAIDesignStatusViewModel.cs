@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using DentalConfig;
-using DentalConfig.Export;
 using DentalConfig.Utils;
 using DentalConfig.Utils.Threading.Tasks;
 using SylaNex.AIFeatures.CloudOperations;
@@ -655,7 +654,7 @@ namespace SylaNex.AIFeatures.ViewModels
             {
                 SolverenAppInfo.StatisticsLogUsage("AIDesign.CancelTreatment");
                 ErrorReporting.AddSessionEvent($"LoadDialog_AIDesign.CancelTreatment ProjectGUID={Treatment.ProjectGUID}, OperationId={_operationInfo?.Operation?.Id ?? "<null>"}, Requesting cancel");
-                var cancelResult = await _operationMonitor.TryCancelOperation(Treatment.AsAITreatment(), operation);
+                var cancelResult = await _operationMonitor.TryCancelOperation(Treatment.AsAITreatment(), operation, showCancelNotification: false);
                 // A null result and a result with IsCancelled false both count as failed.
                 if (cancelResult?.IsCancelled == true)
                 {
@@ -738,7 +737,7 @@ namespace SylaNex.AIFeatures.ViewModels
                 {
                     _logger.LogWarning("Not submitting treatment {ProjectDuid} for AI design because of insufficient credits. TotalCredits: {TotalCredits}, EstimatedCost: {EstimatedCost}", treatmentDescription.ProjectGUID, userTotalCredits.Value, operation.EstimatedCost.Value);
                     // Anything other than an explicit Yes discards the submission.
-                    if (NotificationsFacility.Instance.PromptForConfirmationOnInsufficientFunds() != NotificationsFacility.DialogResult.Yes)
+                    if (NotificationsFacility.Instance.PromptForConfirmationOnInsufficientFunds() != System.Windows.MessageBoxResult.Yes)
                         return false;
                 }
 

@@ -13,6 +13,10 @@ namespace DentalConfig
                 _texts[(string)text.Attribute("Key")] = text.Value;
         }
 
+        public string this[string keyword] => TryTranslate(keyword, out var text) ? text : keyword;
+
+        public bool TryTranslate(string keyword, out string text) => _texts.TryGetValue(keyword, out text);
+
         // An untranslated keyword is returned as it is.
         public string StringFormat(string keyword, params object[] args)
         {

@@ -6,5 +6,9 @@ namespace DentalConfig
         void Load(string fileName);
 
         string StringFormat(string keyword, params object[] args);
+
+        string this[string keyword] { get; }
+
+        bool TryTranslate(string keyword, out string text);
     }
 }

@@ -11,6 +11,11 @@ namespace DentalConfig
             System.Windows.MessageBox.Show(messageBoxText, caption);
         }
 
+        public static void Show(Window owner, string messageBoxText)
+        {
+            System.Windows.MessageBox.Show(owner, messageBoxText);
+        }
+
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon = MessageBoxImage.None)
         {
             return System.Windows.MessageBox.Show(messageBoxText, caption, button, icon);

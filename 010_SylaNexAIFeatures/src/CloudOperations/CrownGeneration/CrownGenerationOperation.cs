@@ -25,7 +25,7 @@ using Microsoft.Extensions.Logging;
 /// crown meshes. The lifecycle runs in this order: validate and upload in StartCore, create the job
 /// with retries, store extra data, verify, download meshes, then fetch previews.
 /// </summary>
-internal class CrownGenerationOperation : CloudOperation<CrownGenerationJob>, IOperationId
+internal partial class CrownGenerationOperation : CloudOperation<CrownGenerationJob>, IOperationId
 {
     public static string Oid => "CrownGeneration.GenerateCrown";
 
@@ -45,7 +45,7 @@ internal class CrownGenerationOperation : CloudOperation<CrownGenerationJob>, IO
         public ILogger Logger { get; } = logger;
     }
 
-    protected override async Task<(JobInfo jobInfo, IDisposable calculationLease)> StartCore(
+    protected override async Task<(JobInfo, IDisposable)> StartCore(
         Treatment treatment,
         CancellationToken cancellationToken,
         IProgress<CloudOperationProgress> progress,
@@ -171,8 +171,8 @@ internal class CrownGenerationOperation : CloudOperation<CrownGenerationJob>, IO
         void UpdateUploadProgress(double percentDone) => progress.Report(
             new(
                 Id,
-                Stage: 1,
-                StageCount: 2,
+                Step: 1,
+                StepCount: 2,
                 Message: _i18n["AIDesign.CrownGeneration.UploadingScanData"])
             {
                 PercentDone = percentDone
@@ -208,8 +208,8 @@ internal class CrownGenerationOperation : CloudOperation<CrownGenerationJob>, IO
         }
 
         var crownGenRequest = new MultiCrownGenerationRequest(
-            UpperJawMesh: MeshKey.FromHash(upperJawKey),
-            LowerJawMesh: MeshKey.FromHash(lowerJawKey),
+            UpperJawMeshKey: MeshKey.FromHash(upperJawKey),
+            LowerJawMeshKey: MeshKey.FromHash(lowerJawKey),
             ToothConfigs: toothConfigs,
             Iid: new Iid(treatment.GenerateAcsIid(_config.CrownGeneration_AcsIidPrefix)),
             ExportMode: _config.AIDesign3DPreviewExportMode);
@@ -224,8 +224,8 @@ internal class CrownGenerationOperation : CloudOperation<CrownGenerationJob>, IO
         progress.Report(
             new(
                 Id,
-                Stage: 2,
-                StageCount: 2,
+                Step: 2,
+                StepCount: 2,
                 Message: _i18n["AIDesign.CrownGeneration.StartingCrownGeneration"])
             {
                 PercentDone = 1.0
@@ -295,8 +295,8 @@ internal class CrownGenerationOperation : CloudOperation<CrownGenerationJob>, IO
                 var searchResult = await crownGenClient.FindCrowns(
                     new FindCrownsRequest(
                         CaseLabels: caseLabels,
-                        UpperJawMesh: null,
-                        LowerJawMesh: null,
+                        UpperJawMeshKey: null,
+                        LowerJawMeshKey: null,
                         ToothConfigs: null),
                     cancellationToken).ConfigureAwait(false);
 
@@ -444,8 +444,8 @@ internal class CrownGenerationOperation : CloudOperation<CrownGenerationJob>, IO
                                 // A Complete or Modified status with an empty portal link yields
                                 // no preview for that tooth.
                                 return !string.IsNullOrEmpty(exportInfo.PortalLink) ? new AIDesignPreview(
-                                    ToothNumber: toothData.ToothFdi,
-                                    PortalLink: exportInfo.PortalLink) :
+                                    ToothNumberFdi: toothData.ToothFdi,
+                                    Url: exportInfo.PortalLink) :
                                     null;
 
                             case SceneExportStatus.Processing:
@@ -701,25 +701,25 @@ internal class CrownGenerationOperation : CloudOperation<CrownGenerationJob>, IO
                 Style: style,
                 OffsetAmount: valueOf("CrownGenStyleTransferStrength", _config.CrownGeneration_OffsetAmount),
                 RequestedSurfaceDetails: valueOf("CrownGenStyleRequestedSurfaceDetails", _config.CrownGeneration_RequestedSurfaceDetails),
-                MinDistanceToAntagonist: -valueOf("CrownGenDistanceToAntagonist",
+                MaxDepth: -valueOf("CrownGenDistanceToAntagonist",
                     valueOf("DistanceToAntagonist", _config.CrownGeneration_DistanceToAntagonist)
                         + _config.CrownGeneration_DistanceToAntagonistOcclusalOffset),
-                MinDistanceToNeighbour: -valueOf("CrownGenDistanceToNeighbor",
+                LeftDepth: -valueOf("CrownGenDistanceToNeighbor",
                     valueOf("DistanceToNeighbor", _config.CrownGeneration_DistanceToNeighbor)
                         + _config.CrownGeneration_DistanceToNeighborOcclusalOffset),
-                MinDistanceToNeighbor: -valueOf("CrownGenDistanceToNeighbor",
+                RightDepth: -valueOf("CrownGenDistanceToNeighbor",
                     valueOf("DistanceToNeighbor", _config.CrownGeneration_DistanceToNeighbor)
                         + _config.CrownGeneration_DistanceToNeighborOcclusalOffset),
                 DoArealInterproximalContacts: valueOf("CrownGenDoArealInterproximalContacts", _config.CrownGeneration_DoArealInterproximalContacts),
-                MinThickness: valueOf("MinThickness", _config.CrownGeneration_MinThickness)
+                PrepMatStrengthChew: valueOf("MinThickness", _config.CrownGeneration_MinThickness)
                     + _config.CrownGeneration_MinThicknessOcclusalOffset
                     + (_config.CrownGeneration_MinThicknessOcclusalOffsetAdd
                         ? valueOf("MinThicknessOcclusalOffset", defaultValue: 0)
                         : 0),
-                MinThicknessSides: valueOf("MinThickness", _config.CrownGeneration_MinThickness)
+                PrepMatStrengthSides: valueOf("MinThickness", _config.CrownGeneration_MinThickness)
                     + _config.CrownGeneration_MinThicknessSideOffset,
-                IdealDistanceToAntagonist: valueOf("DistanceToAntagonist", _config.CrownGeneration_DistanceToAntagonist),
-                IdealDistanceToNeighbor: valueOf("DistanceToNeighbor", _config.CrownGeneration_DistanceToNeighbor),
+                DistanceToAntagonist: valueOf("DistanceToAntagonist", _config.CrownGeneration_DistanceToAntagonist),
+                DistanceToNeighbor: valueOf("DistanceToNeighbor", _config.CrownGeneration_DistanceToNeighbor),
                 DoHighResStyle: valueOf("CrownGenDoHighResStyle", (Config.ApplicationSettings.CloudBackendCrownGenerationDoHighResStyle ? 1 : 0)) > 0,
                 EnforceInterproximalContacts: valueOf("CrownGenEnforceInterproximalContacts", (Config.ApplicationSettings.CloudBackendCrownGenEnforceInterproximalContacts ? 1 : 0)) > 0,
                 Version: _config.CrownGeneration_Version
@@ -747,12 +747,12 @@ internal class CrownGenerationOperation : CloudOperation<CrownGenerationJob>, IO
     private static CaseLabels CreateCaseLabels(IAITreatment treatment)
     {
         return new CaseLabels(
-            OrganizationId: string.Empty,
-            IntakefilesSha256: treatment.ScanHelper.OriginalFilesHash,
+            ScanDataHashInMemory: string.Empty,
+            ScanDataHashOriginalFiles: treatment.ScanHelper.OriginalFilesHash,
             ProjectGuid: treatment.ProjectGuid.ToString() ?? string.Empty,
-            ProjectId: treatment.ProjectId,
+            ProjectName: treatment.ProjectId,
             OrderId: treatment.ImportedOrderId ?? string.Empty,
-            WelnodorVersion: string.Empty
+            PatientGuid: string.Empty
         );
     }
 

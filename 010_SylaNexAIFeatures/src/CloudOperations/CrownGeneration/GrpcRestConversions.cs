@@ -1,3 +1,6 @@
+// The gRPC message types are named like the client records, so this file's usings sit inside its own namespace.
+namespace SylaNex.AIFeatures.CloudOperations.CrownGeneration.RpcConversions;
+
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +11,6 @@ using MeshKey = Solveren.Rpc.MeshKey;
 using IId = Solveren.Rpc.Restoplan.Iid;
 using CrownGenerationConfig = SylaNex.AIFeatures.CloudOperations.CrownGeneration.CrownGenerationConfig;
 
-namespace SylaNex.AIFeatures.CloudOperations.CrownGeneration;
 
 /// <summary>
 /// Maps crown-generation requests and results between the app's models and the cloud service's gRPC
@@ -140,7 +142,7 @@ internal static class GrpcRestConversions
             Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationJobStatus.Idle => Response.CrownGenerationJobStatus.Idle,
             Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationJobStatus.Running => Response.CrownGenerationJobStatus.Running,
             Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationJobStatus.Completed => Response.CrownGenerationJobStatus.Completed,
-            Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationJobStatus.Failed => Response.CrownGenerationJobStatus.Failed,
+            Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationJobStatus.Error => Response.CrownGenerationJobStatus.Failed,
             Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationJobStatus.Cancelled => Response.CrownGenerationJobStatus.Cancelled,
             Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationJobStatus.Unspecified => Response.CrownGenerationJobStatus.Unspecified,
             _ => status.UnknownEnumValue(Response.CrownGenerationJobStatus.Unknown)
@@ -180,7 +182,7 @@ internal static class GrpcRestConversions
         {
             Solveren.Rpc.Ai.Crowngeneration.V2.CrownErrorType.Segmentation => Result.CrownErrorType.Segmentation,
             Solveren.Rpc.Ai.Crowngeneration.V2.CrownErrorType.Crown => Result.CrownErrorType.Crown,
-            Solveren.Rpc.Ai.Crowngeneration.V2.CrownErrorType.Ok => Result.CrownErrorType.Ok,
+            Solveren.Rpc.Ai.Crowngeneration.V2.CrownErrorType.None => Result.CrownErrorType.Ok,
             Solveren.Rpc.Ai.Crowngeneration.V2.CrownErrorType.Unknown => Result.CrownErrorType.Unknown,
             _ => type.UnknownEnumValue(Result.CrownErrorType.Unknown)
         };
@@ -308,9 +310,9 @@ internal static class GrpcRestConversions
     {
         return mode switch
         {
-            AIDesign3DPreviewExportMode.OverwriteMeshes => Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationExportBehavior.OverwriteMeshes,
-            AIDesign3DPreviewExportMode.AppendNewWithIndices => Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationExportBehavior.AppendNewWithIndices,
-            AIDesign3DPreviewExportMode.AppendNew => Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationExportBehavior.AppendNew,
+            AIDesign3DPreviewExportMode.OverwriteMeshes => Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationExportBehavior.Enabled,
+            AIDesign3DPreviewExportMode.AppendNewWithIndices => Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationExportBehavior.Enabled,
+            AIDesign3DPreviewExportMode.AppendNew => Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationExportBehavior.Enabled,
             _ => throw new ArgumentException($"Unknown {nameof(AIDesign3DPreviewExportMode)}: {mode}")
         };
     }
@@ -321,9 +323,7 @@ internal static class GrpcRestConversions
     private static AIDesign3DPreviewExportMode ToAIDesign3DPreviewExportMode(this Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationExportBehavior
     behavior) => behavior switch
     {
-        Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationExportBehavior.OverwriteMeshes => AIDesign3DPreviewExportMode.OverwriteMeshes,
-        Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationExportBehavior.AppendNewWithIndices => AIDesign3DPreviewExportMode.AppendNewWithIndices,
-        Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationExportBehavior.AppendNew => AIDesign3DPreviewExportMode.AppendNew,
+        Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationExportBehavior.Enabled => AIDesign3DPreviewExportMode.OverwriteMeshes,
         _ => behavior.UnknownEnumValue(AIDesign3DPreviewExportMode.OverwriteMeshes),
     };
     

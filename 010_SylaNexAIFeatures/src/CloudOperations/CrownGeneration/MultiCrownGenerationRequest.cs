@@ -1,4 +1,3 @@
-using SylaNex.Client;
 
 namespace SylaNex.AIFeatures.CloudOperations.CrownGeneration;
 

@@ -1,5 +1,3 @@
-using SylaNex.Client;
-using DentalConfig.Shared;
 
 namespace SylaNex.AIFeatures.CloudOperations.CrownGeneration;
 

@@ -183,10 +183,10 @@ internal class GrpcMeshClient : IGrpcClient<GrpcMeshClient>, IMeshClient
         var meshFormatSuffix = MeshFormat.Deduce(filePath);
         return meshFormatSuffix switch
         {
-            MeshFormat.Ply => RpcMeshFormat.Ply,
-            MeshFormat.Obj => RpcMeshFormat.Obj,
-            MeshFormat.Stl => RpcMeshFormat.Stl,
-            MeshFormat.Dcm => RpcMeshFormat.Dcm,
+            MeshFormat.Ply => RpcMeshFormat.PlyBinary,
+            MeshFormat.Obj => RpcMeshFormat.ObjAscii,
+            MeshFormat.Stl => RpcMeshFormat.StlBinary,
+            MeshFormat.Dcm => RpcMeshFormat.DcmAscii,
             _ => throw new ArgumentOutOfRangeException(filePath, "invalid file format. ply, obj, stl or dcm required"),
         };
     }

@@ -1,4 +1,4 @@
-using Config;
+using static DentalConfig.Config;
 
 namespace SylaNex.AIFeatures.CloudOperations.Meshes;
 

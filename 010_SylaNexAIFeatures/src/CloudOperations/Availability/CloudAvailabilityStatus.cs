@@ -1,0 +1,9 @@
+namespace SylaNex.AIFeatures.CloudOperations.Availability;
+
+internal enum CloudAvailabilityStatus
+{
+    Unknown,
+    Unavailable,
+    Available,
+    LoginRequired,
+}

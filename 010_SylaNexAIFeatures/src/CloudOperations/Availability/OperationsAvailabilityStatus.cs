@@ -1,0 +1,8 @@
+namespace SylaNex.AIFeatures.CloudOperations.Availability;
+
+internal enum OperationsAvailabilityStatus
+{
+    Unavailable,
+    Available,
+    LoginRequired,
+}

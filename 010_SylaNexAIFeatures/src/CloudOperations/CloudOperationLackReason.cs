@@ -1,0 +1,8 @@
+namespace SylaNex.AIFeatures.CloudOperations;
+
+public enum CloudOperationLackReason
+{
+    None,
+    NotAllowed,
+    Unavailable,
+}

@@ -1,0 +1,10 @@
+namespace SylaNex.AIFeatures.CloudOperations.CrownGeneration;
+
+internal enum SceneExportStatus
+{
+    Unknown,
+    Pending,
+    Processing,
+    Complete,
+    Modified,
+}

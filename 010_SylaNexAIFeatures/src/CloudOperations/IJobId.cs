@@ -1,0 +1,6 @@
+namespace SylaNex.AIFeatures.CloudOperations;
+
+internal interface IJobId
+{
+    string Id { get; }
+}

@@ -1,0 +1,9 @@
+namespace SylaNex.AIFeatures.Messaging;
+
+internal enum OperationMonitoringChange
+{
+    Added,
+    Queued,
+    Started,
+    Removed,
+}

@@ -1,0 +1,8 @@
+namespace SylaNex.AIFeatures.ViewModels;
+
+public enum AIDesignStatusInitializationOutcome
+{
+    Completed,
+    Cancelled,
+    Failed,
+}

@@ -1,0 +1,107 @@
+// Stand-in for the CAD host's application settings of the CAD program (DentalConfig.ApplicationSettingsDB): the settings the AI features read, with working defaults.
+namespace DentalConfig
+{
+    public class ApplicationSettingsDB : ApplicationSettingsProviderBase
+    {
+        public string DateTimeFormat { get; set; } = "{0:yyyy-MM-dd HH:mm}";
+        public bool DebugShowTaskLimiterOutput { get; set; }
+        public string VendorProductName { get; set; } = "";
+        public string VendorProductVersion { get; set; } = "";
+        public string VendorProductVersionAboutBoxExtended { get; set; } = "";
+        public string PortalClientDefaultWebPortalEnvironment { get; set; } = "";
+        public TimeSpan WebportalClientTotalCreditsTTLOnSuccess { get; set; } = TimeSpan.FromMinutes(1);
+        public TimeSpan WebportalClientTotalCreditsTTLOnFailure { get; set; } = TimeSpan.FromSeconds(10);
+
+        public AIDesign3DPreviewExportMode AIDesign3DPreviewExportMode { get; set; } = AIDesign3DPreviewExportMode.Disabled;
+        public bool AIDesignAllowCloudOperationRestarts { get; set; } = true;
+        public bool AIDesignAllowForeignDataType1 { get; set; }
+        public bool AIDesignAllowResubmittingFinishedProjects { get; set; }
+        public TimeSpan AIDesignCancellationPendingSubmissionsSweepsDelay { get; set; } = TimeSpan.FromMilliseconds(200);
+        public int AIDesignCancellationTimeoutInSeconds { get; set; } = 30;
+        public int AIDesignCheckingEligibilityRetryMillis { get; set; } = 500;
+        public int AIDesignCheckingEligibilityTimeoutMillis { get; set; } = 30000;
+        public int AIDesignCheckingFeaturesOnlineIntervalInSeconds { get; set; } = 60;
+        public bool AIDesignDownloadResults { get; set; } = true;
+        public bool AIDesignDownloadResultsIgnoreVisibility { get; set; }
+        public bool AIDesignDownloadResultsVisible { get; set; } = true;
+        public int AIDesignIdleOperationWatchIntervalSeconds { get; set; } = 60;
+        public bool AIDesignLogOriginalScansHash { get; set; }
+        public int AIDesignMaxParallelCalculations { get; set; } = 4;
+        public string[] AIDesignNonEligibleReconstructionsDefault { get; set; } = [];
+        public string AIDesignNonEligibleReconstructionsOverride { get; set; } = "";
+        public bool AIDesignNotificationsUseCaseIdTreatmentDateFormat { get; set; }
+        public bool AIDesignNotifyOnOperationStarted { get; set; } = true;
+        public bool AIDesignNotifyOnOperationStarting { get; set; } = true;
+        public bool AIDesignNotifyOnOperationSucceeded { get; set; } = true;
+        public bool AIDesignNotifyOnSingleProjectSubmitted { get; set; } = true;
+        public int AIDesignOperationStartingTimeoutSeconds { get; set; } = 600;
+        public int AIDesignOperationTimeoutInSeconds { get; set; } = -1;
+        public int AIDesignOperationWatchingPollIntervalInSeconds { get; set; } = 5;
+        public bool AIDesignProjectDetectShortStandardFileNames { get; set; }
+        public int AIDesignProjectDirectoryChangesDebounceIntervalMillis { get; set; } = 500;
+        public string AIDesignQualifiedImplantTypesOverride { get; set; } = "";
+        public string[] DefaultAIDesignQualifiedImplantTypes { get; set; } = [];
+        public int AIDesignRunningOperationResumeTimeoutMinutes { get; set; } = 60;
+        public int AIDesignRunningOperationWatchIntervalSeconds { get; set; } = 10;
+        public int AIDesignStartOperationMaxRaceRetryAttempts { get; set; } = 3;
+        public int AIDesignStartingOperationWatchIntervalSeconds { get; set; } = 5;
+        public int AIDesignStatusChangeEventsDebounceIntervalInMilliseconds { get; set; } = 200;
+        public TimeSpan AIDesignStatusWatcherComeBackOnlineDelay { get; set; } = TimeSpan.FromSeconds(5);
+        public TimeSpan AIDesignStatusWatcherLimiterSaturationBackoff { get; set; } = TimeSpan.FromSeconds(1);
+        public TimeSpan AIDesignStatusWatcherLimiterSaturationWait { get; set; } = TimeSpan.FromSeconds(1);
+        public TimeSpan AIDesignStatusWatcherMaxConcurrencyInitialDelay { get; set; } = TimeSpan.Zero;
+        public TimeSpan AIDesignStatusWatcherMaxConcurrencySleep { get; set; } = TimeSpan.FromSeconds(1);
+        public TimeSpan AIDesignStatusWatcherMinRescheduleInterval { get; set; } = TimeSpan.FromSeconds(1);
+        public TimeSpan AIDesignStatusWatcherShutdownDrainTimeout { get; set; } = TimeSpan.FromSeconds(5);
+        public TimeSpan AIDesignStatusWatcherUnexpectedErrorBackoff { get; set; } = TimeSpan.FromSeconds(5);
+
+        public bool CloudBackendConnectivityTotalCreditsShow { get; set; } = true;
+        public bool CloudBackendConnectivityTotalCreditsShowClickableToWeb { get; set; }
+        public int CloudBackendConnectivityTotalCreditsShowDigits { get; set; }
+        public double CloudBackendConnectivityTotalCreditsShowMax { get; set; } = 9999;
+        public double CloudBackendConnectivityTotalCreditsShowMin { get; set; }
+        public bool CloudBackendCrownGenEnforceInterproximalContacts { get; set; }
+        public bool CloudBackendCrownGenerationDoHighResStyle { get; set; }
+        public bool CloudBackendCrownGenerationDoMaxDepth { get; set; }
+        public string CloudBackendCrownGenerationFeatureFlags = "";
+        public bool CloudBackendCrownGenerationGenerateAlternativeStyle { get; set; }
+        public string CloudBackendCrownGenerationStyleAlternative { get; set; } = "";
+        public string CloudBackendCrownGenerationStyleDefault { get; set; } = "default";
+        public bool CloudBackendForbidden { get; set; }
+        public int CloudOperationAvailabilityCheck_BatchDelayMillis { get; set; } = 100;
+        public int CloudOperationAvailabilityCheck_BatchSize { get; set; } = 20;
+        public int CloudThroughputMeasurementDownloadSize { get; set; } = 65536;
+        public int CloudThroughputMeasurementIterations { get; set; } = 3;
+        public int CloudThroughputMeasurementUploadSize { get; set; } = 65536;
+
+        public string CrownGeneration_AcsIidPrefix { get; set; } = "";
+        public int CrownGeneration_CreateJobRetryDebugThrowCount { get; set; }
+        public int CrownGeneration_CreateJobRetryDelayJitterMax { get; set; } = 3;
+        public int CrownGeneration_CreateJobRetryDelayLongSeconds { get; set; } = 30;
+        public int CrownGeneration_CreateJobRetryDelaySeconds { get; set; } = 5;
+        public TimeSpan CrownGeneration_CreateJobRetryTimeLimit { get; set; } = TimeSpan.FromMinutes(5);
+        public string CrownGeneration_DefaultResidualDentitionType { get; set; } = "";
+        public bool CrownGeneration_DisableCaching { get; set; }
+        public double CrownGeneration_DistanceToAntagonist { get; set; }
+        public double CrownGeneration_DistanceToAntagonistOcclusalOffset { get; set; }
+        public double CrownGeneration_DistanceToNeighbor { get; set; }
+        public double CrownGeneration_DistanceToNeighborOcclusalOffset { get; set; }
+        public double CrownGeneration_DoArealInterproximalContacts { get; set; }
+        public double CrownGeneration_MinThickness { get; set; }
+        public double CrownGeneration_MinThicknessOcclusalOffset { get; set; }
+        public bool CrownGeneration_MinThicknessOcclusalOffsetAdd { get; set; }
+        public double CrownGeneration_MinThicknessSideOffset { get; set; }
+        public bool CrownGeneration_MockMode { get; set; }
+        public double CrownGeneration_MockMode_ExpectedDurationSeconds { get; set; } = 5;
+        public int CrownGeneration_MockMode_StartStepCount { get; set; } = 1;
+        public double CrownGeneration_OffsetAmount { get; set; }
+        public string CrownGeneration_OutputMeshFormat { get; set; } = "stl";
+        public double CrownGeneration_RequestedSurfaceDetails { get; set; }
+        public TimeSpan CrownGeneration_SceneExportStatusCheckDelay { get; set; } = TimeSpan.FromSeconds(2);
+        public TimeSpan CrownGeneration_SceneExportStatusCheckMaxDuration { get; set; } = TimeSpan.FromMinutes(1);
+        public int CrownGeneration_SceneExportStatusPollingTimeoutSeconds { get; set; } = 10;
+        public bool CrownGeneration_UseGrpc { get; set; }
+        public bool CrownGeneration_VerifyJobUsingSearchApi { get; set; }
+        public int CrownGeneration_Version { get; set; } = 2;
+    }
+}

@@ -1,0 +1,19 @@
+// Stand-in for the CAD host's user notification that is also reported to the online portals (DentalConfig.SolverenNotificationWithRelationToOnlinePortals): shown notifications are kept in Shown.
+using System.Collections.Concurrent;
+using System.Windows;
+
+namespace DentalConfig
+{
+    public static class SolverenNotificationWithRelationToOnlinePortals
+    {
+        public record Notification(string Message, string Title, MessageBoxImage Image, string NotificationId, Exception Exception, IReadOnlyList<SolverenNotificationAction> Actions);
+
+        public static ConcurrentQueue<Notification> Shown { get; } = new ConcurrentQueue<Notification>();
+
+        public static void Show(string message, string title, MessageBoxImage image, bool persistent, string source,
+            Exception exception = null, string helpLink = null, string details = null, List<SolverenNotificationAction> actions = null)
+        {
+            Shown.Enqueue(new Notification(message, title, image, source, exception, actions ?? []));
+        }
+    }
+}

@@ -1,0 +1,63 @@
+// Stand-in for the web portal client (Welnodor.WebPortalClient.WebPortalService), a sign-in and credits service: nobody is signed in and there are no credits until the caller's own SignIn and TotalCredits; the cloud URL comes from its CloudUrl setting.
+using System.Collections.Concurrent;
+using Welnodor.WebPortalClient.Models;
+
+namespace Welnodor.WebPortalClient
+{
+    public class WebPortalService
+    {
+        private record SignedInUser(string AccessToken, string UserId, string MachineGuidHW, string IdentityProvider) : IAuthenticationInfo;
+
+        public WebPortalService()
+        {
+            CloudOperations = new CloudOperationsClient(this);
+        }
+
+        public static WebPortalService Current { get; set; }
+
+        public event EventHandler AccountLoggedIn;
+
+        public event EventHandler AccountLoggedOut;
+
+        public CloudOperationsClient CloudOperations { get; }
+
+        /// <summary>The cloud backend address handed to signed-in users.</summary>
+        public string CloudUrl { get; set; }
+
+        public Uri WebPortalBaseUri { get; set; }
+
+        /// <summary>The operations the account may run.</summary>
+        public List<CloudOperationInfo> Operations { get; } = [];
+
+        public double TotalCredits { get; set; }
+
+        public IAuthenticationInfo AuthenticationInfo { get; private set; }
+
+        /// <summary>Reserved operations: uuid to unit count.</summary>
+        public ConcurrentDictionary<string, int> Reservations { get; } = new ConcurrentDictionary<string, int>();
+
+        public void SignIn(string userId, string accessToken)
+        {
+            AuthenticationInfo = new SignedInUser(accessToken, userId, Environment.MachineName, "portal");
+            AccountLoggedIn?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void SignOut()
+        {
+            AuthenticationInfo = null;
+            AccountLoggedOut?.Invoke(this, EventArgs.Empty);
+        }
+
+        public Task<IAuthenticationInfo> GetAuthenticationInfoAsync() => Task.FromResult(AuthenticationInfo);
+
+        /// <summary>There is no interactive sign-in here: the login succeeds only when a user is already signed in.</summary>
+        public Task<bool> LoginUserAsync(string userName, string password, bool interactive, bool remember, bool force, object owner) =>
+            Task.FromResult(AuthenticationInfo != null);
+
+        public bool CanOpenAccountProfileInDefaultBrowser() => false;
+
+        public void OpenAccountProfileInDefaultBrowser(string source, string reason, string page, string checkData, string query)
+        {
+        }
+    }
+}
