@@ -23,6 +23,7 @@ public sealed class LoopbackCloudBackend : IDisposable
     private readonly ConcurrentDictionary<string, Job> _jobs = new ConcurrentDictionary<string, Job>();
     private readonly ConcurrentDictionary<string, int> _operationTokens = new ConcurrentDictionary<string, int>();
     private int _rejectNextCreates;
+    private int _availabilityRequests;
 
     private sealed record Job(string Id, JsonNode Request, DateTimeOffset DoneAt);
 
@@ -45,6 +46,9 @@ public sealed class LoopbackCloudBackend : IDisposable
     public TimeSpan JobDuration { get; set; } = TimeSpan.FromSeconds(1);
 
     public int JobsCreated => _jobs.Count;
+
+    /// <summary>Availability requests answered (each may hold several scenes).</summary>
+    public int AvailabilityRequests => _availabilityRequests;
 
     /// <summary>The next count job creations are answered 429 (too many running jobs).</summary>
     public void RejectNextCreates(int count) => Interlocked.Exchange(ref _rejectNextCreates, count);
@@ -112,11 +116,13 @@ public sealed class LoopbackCloudBackend : IDisposable
                 }), null);
             case ("POST", "/available-operations"):
             {
+                Interlocked.Increment(ref _availabilityRequests);
                 var body = await ReadJsonAsync(request);
                 return (200, Availability(body!["operations"]!.AsArray(), body["scene"]!), null);
             }
             case ("POST", "/api/features/v2/available-operations"):
             {
+                Interlocked.Increment(ref _availabilityRequests);
                 var body = await ReadJsonAsync(request);
                 var operations = body!["operations"]!.AsArray();
                 return (200, new JsonObject { ["operationsPerScene"] = new JsonArray(body["scenes"]!.AsArray().Select(scene => (JsonNode)Availability(operations, scene!)).ToArray()) }, null);

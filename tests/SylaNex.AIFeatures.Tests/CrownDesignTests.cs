@@ -1,4 +1,5 @@
 using SylaNex.AIFeatures.CloudOperations;
+using welnodor.Maintenance;
 
 namespace SylaNex.AIFeatures.Tests;
 
@@ -21,6 +22,57 @@ public class CrownDesignTests
         Assert.True(File.Exists(result));
         Assert.Equal(File.ReadAllText(Path.Combine(treatment.ProjectFolder, $"{treatment.ProjectId}-upperjaw.stl")), File.ReadAllText(result));
         Assert.Equal(1, backend.JobsCreated);
+    }
+
+    [Fact]
+    public async Task InsufficientCredits_StopTheRequestBeforeAnyJob()
+    {
+        CloudFixture.Settings();
+        using var backend = CloudFixture.StartBackend(out var portal, credits: 0);
+        var treatment = CloudFixture.Treatment();
+        AIDesignFacade.Init(new AIDesignFacade.StartupInfo(true, "Test", "1.0", new DefaultPreSubmitTreatmentsCheck()), new NoPresenter());
+
+        await AIDesignFacade.SingleTreatmentAIDesignViewModel().RequestDesign(treatment);
+        var state = await CloudFixture.WaitForJobStatus(treatment, (int)CloudOperationStatus.Completed, (int)CloudOperationStatus.Failed);
+
+        Assert.Equal(CloudOperationStatus.Failed, (CloudOperationStatus)state.JobStatus);
+        Assert.Equal(CloudOperationFaultCode.QuotaExceeded, (CloudOperationFaultCode)state.JobFaultCode);
+        Assert.Equal(0, backend.JobsCreated);
+        Assert.Empty(portal.Reservations);
+    }
+
+    [Fact]
+    public async Task JobCreation_AnsweredTooManyRequests_IsRetried()
+    {
+        CloudFixture.Settings();
+        using var backend = CloudFixture.StartBackend(out _, credits: 10);
+        backend.RejectNextCreates(2);
+        var treatment = CloudFixture.Treatment();
+        AIDesignFacade.Init(new AIDesignFacade.StartupInfo(true, "Test", "1.0", new DefaultPreSubmitTreatmentsCheck()), new NoPresenter());
+        var retriesBefore = SolverenAppInfo.UsageCounts.GetValueOrDefault("AIDesign.CrownGen.CreateJobRetry");
+
+        await AIDesignFacade.SingleTreatmentAIDesignViewModel().RequestDesign(treatment);
+        var state = await CloudFixture.WaitForJobStatus(treatment, (int)CloudOperationStatus.Completed, (int)CloudOperationStatus.Failed);
+
+        Assert.Equal(CloudOperationStatus.Completed, (CloudOperationStatus)state.JobStatus);
+        Assert.Equal(1, backend.JobsCreated);
+        Assert.Equal(2, SolverenAppInfo.UsageCounts["AIDesign.CrownGen.CreateJobRetry"] - retriesBefore);
+    }
+
+    [Fact]
+    public async Task MockMode_CompletesWithoutCloudJob()
+    {
+        CloudFixture.Settings().CrownGeneration_MockMode = true;
+        using var backend = CloudFixture.StartBackend(out _, credits: 10);
+        var treatment = CloudFixture.Treatment();
+        AIDesignFacade.Init(new AIDesignFacade.StartupInfo(true, "Test", "1.0", new DefaultPreSubmitTreatmentsCheck()), new NoPresenter());
+
+        await AIDesignFacade.SingleTreatmentAIDesignViewModel().RequestDesign(treatment);
+        var state = await CloudFixture.WaitForJobStatus(treatment, (int)CloudOperationStatus.Completed, (int)CloudOperationStatus.Failed);
+
+        Assert.Equal(CloudOperationStatus.Completed, (CloudOperationStatus)state.JobStatus);
+        Assert.Equal(0, backend.JobsCreated);
+        Assert.False(File.Exists(Path.Combine(treatment.ProjectFolder, $"{treatment.ProjectId}-14-toothmodel_cad.stl")));
     }
 }
 
