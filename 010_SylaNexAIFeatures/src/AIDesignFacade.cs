@@ -14,7 +14,6 @@ using SylaNex.AIFeatures.ViewModels;
 using SylaNex.Base.WorkParameters.Model.Materials;
 using SylaNex.DataAccess.DAO.Treatment;
 using SylaNex.DataAccess.Model.Treatment;
-using SylaNex.DentalObjects.Controllers;
 using welnodor.Maintenance;
 using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Extensions.Caching.Hybrid;

@@ -4,7 +4,6 @@ using SylaNex.AIFeatures.CloudOperations.Authentication;
 using SylaNex.AIFeatures.CloudOperations.CrownGeneration;
 using SylaNex.DataAccess;
 using SylaNex.DataAccess.Model.Treatment;
-using SylaNex.DentalObjects.Controllers;
 using static SylaNex.DentalObjects.LabModel;
 using SylaNex.DentalObjects.Utils;
 using DentalConfig.Utils;

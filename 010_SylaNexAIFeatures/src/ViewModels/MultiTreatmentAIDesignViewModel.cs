@@ -14,6 +14,7 @@ using DentalGUIHelper;
 using welnodor.Maintenance;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
+using RelayCommand = GalaSoft.MvvmLight.Command.RelayCommand;
 using Microsoft.Extensions.Logging;
 
 namespace SylaNex.AIFeatures.ViewModels;

@@ -1,5 +1,4 @@
 using DentalConfig;
-using DentalConfig.Info;
 using DentalConfigControl;
 using System.Windows.Controls;
 using System.Windows;
@@ -84,7 +83,7 @@ namespace ZendeNo.InterOp._FENDELOR.UI
                 // The success message appears only when the clipboard call reports success.
                 if (ClipboardHelper.SetClipboardData(serialString, true))
                 {
-                    MessageBoxResult messageBoxResult = SolverenMessageBox.Show("CopyToClipboardSuccessful");
+                    SolverenMessageBox.Show("CopyToClipboardSuccessful");
                 }
             }
         }

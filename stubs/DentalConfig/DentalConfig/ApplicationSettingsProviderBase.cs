@@ -8,11 +8,37 @@ namespace DentalConfig
 {
     public class ApplicationSettingsProviderBase
     {
+        public static bool IsInternalBuild { get; set; }
+
         public string ConfigDir { get; set; } = Path.Combine(AppContext.BaseDirectory, "config");
 
         public string LanguageFileFullName { get; set; } = Path.Combine(AppContext.BaseDirectory, "language", "english.xml");
 
         public virtual string UserSettingsFileName { get; set; }
+
+        public string UserSettingsStorageDir { get; set; }
+
+        protected string _productname;
+
+        public virtual string VendorProductName
+        {
+            get { return _productname; }
+            set { _productname = value; }
+        }
+
+        public string VendorProductVersion { get; set; }
+
+        public string VendorProductVersionAboutBoxExtended { get; set; }
+
+        public bool ShowFullVersionNumber { get; set; }
+
+        public bool ShowVendorProductVersionInWindowTitle { get; set; }
+
+        public bool IsWindowsXPOrEarlier => OperatingSystem.IsWindows() && !OperatingSystem.IsWindowsVersionAtLeast(6);
+
+        public bool ForceWindowsXPFileAssociationMode { get; set; }
+
+        protected virtual string GetProductIdentifierForLanguageLookup() => VendorProductName;
 
         public List<string> CommandLineFiles { get; set; } = Environment.GetCommandLineArgs().Skip(1).ToList();
 

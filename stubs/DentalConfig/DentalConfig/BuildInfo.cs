@@ -1,9 +1,10 @@
-// Stand-in for the CAD host's build information of the program (DentalConfig.BuildInfo).
+// Stand-in for the CAD host's build stamp (DentalConfig.BuildInfo), which the host's build system fills in; unset here.
 namespace DentalConfig
 {
     public static class BuildInfo
     {
-        /// <summary>"branch/commit" of the build; empty for a local build.</summary>
-        public static string BuildSystemString { get; set; } = "";
+        public static string BuildSystemString { get; set; }
+
+        public static int BuildNumberDay { get; set; }
     }
 }

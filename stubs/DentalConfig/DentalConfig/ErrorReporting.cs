@@ -1,27 +1,58 @@
-// Stand-in for the CAD host's error reporting (DentalConfig.ErrorReporting): metadata and session events are kept in memory, exceptions are written to the trace.
-using System.Collections.Concurrent;
-using System.Diagnostics;
-
+// Stand-in for the CAD host's error reporting (DentalConfig.ErrorReporting): keeps the session log, the meta data and the handled exceptions in memory.
 namespace DentalConfig
 {
     public static class ErrorReporting
     {
-        private static readonly ConcurrentDictionary<string, string> _metaData = new ConcurrentDictionary<string, string>();
+        public static List<string> SessionEvents { get; } = new List<string>();
+
+        public static List<Exception> HandledExceptions { get; } = new List<Exception>();
+
+        public static string ErrorOccured { get; set; } = "An error occurred.";
+
+        public static string ErrorReportHeader { get; set; } = "Error";
+
+        public static Dictionary<string, string> MetaData { get; } = new Dictionary<string, string>();
+
+        public static void OnApplicationStartup()
+        {
+        }
 
         public const string DateTimeStampStringFormat = "yyyy-MM-dd HH:mm:ss.fff";
 
         public static readonly Guid StartGuid = Guid.NewGuid();
 
-        public static ConcurrentQueue<string> SessionEvents { get; } = new ConcurrentQueue<string>();
+        public static void AddMetaData(string key, string value)
+        {
+            lock (MetaData)
+                MetaData[key] = value;
+        }
 
-        public static void AddMetaData(string key, string value) => _metaData[key] = value;
+        public static string GetMetaData(string key)
+        {
+            lock (MetaData)
+                return MetaData.TryGetValue(key, out var value) ? value : null;
+        }
 
-        public static string GetMetaData(string key) => _metaData.TryGetValue(key, out var value) ? value : null;
+        public static void AddSessionEventForDentalCADRPC(string sessionEvent) => AddSessionEvent(sessionEvent);
 
-        public static void AddSessionEvent(string text) => SessionEvents.Enqueue(text);
+        public static void AddSessionEvent(string sessionEvent)
+        {
+            lock (SessionEvents)
+                SessionEvents.Add(sessionEvent);
+        }
 
-        public static void AddSessionEventForDentalCADRPC(string text) => SessionEvents.Enqueue(text);
+        // The stand-in shows no dialog; showMessageBox is accepted as the host's callers pass it.
+        public static void HandleException(Exception ex, bool showMessageBox = true, string additionalInfo = null)
+        {
+            lock (HandledExceptions)
+                HandledExceptions.Add(ex);
+            AddSessionEvent(additionalInfo == null ? ex?.ToString() : ex + " " + additionalInfo);
+        }
 
-        public static void HandleException(Exception exception, bool silent = false, string details = null) => Trace.TraceError($"{exception}{Environment.NewLine}{details}");
+        // The report lists the meta data, one "key: value" line each; arguments name extra entries.
+        public static string GenerateReportErrorInfoString(string product, Dictionary<string, object> arguments)
+        {
+            return string.Join(Environment.NewLine, MetaData.Select(m => m.Key + ": " + m.Value).Concat(arguments.Select(a => a.Key + ": " + a.Value)));
+        }
     }
 }

@@ -13,14 +13,22 @@ namespace DentalConfig
                 _texts[(string)text.Attribute("Key")] = text.Value;
         }
 
-        public string this[string keyword] => TryTranslate(keyword, out var text) ? text : keyword;
-
-        public bool TryTranslate(string keyword, out string text) => _texts.TryGetValue(keyword, out text);
-
         // An untranslated keyword is returned as it is.
         public string StringFormat(string keyword, params object[] args)
         {
             return _texts.TryGetValue(keyword, out var format) ? string.Format(format, args) : keyword;
         }
+
+        public string this[string keyword] => _texts.TryGetValue(keyword, out var text) ? text : keyword;
+
+        public bool TryTranslate(string keyword, ref string text)
+        {
+            if (!_texts.TryGetValue(keyword, out var translated))
+                return false;
+            text = translated;
+            return true;
+        }
+
+        public static string GetToothNumberForDisplay(int toothNumber) => toothNumber.ToString();
     }
 }

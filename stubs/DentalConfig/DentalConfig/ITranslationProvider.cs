@@ -9,6 +9,6 @@ namespace DentalConfig
 
         string this[string keyword] { get; }
 
-        bool TryTranslate(string keyword, out string text);
+        bool TryTranslate(string keyword, ref string text);
     }
 }

@@ -13,7 +13,10 @@ namespace DentalConfig
 
         public static void Show(Window owner, string messageBoxText)
         {
-            System.Windows.MessageBox.Show(owner, messageBoxText);
+            if (owner == null)
+                Show(messageBoxText);
+            else
+                System.Windows.MessageBox.Show(owner, messageBoxText);
         }
 
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon = MessageBoxImage.None)

@@ -3,8 +3,7 @@ namespace DentalConfig.Utils
 {
     public static class DelegateHelper
     {
-        /// <summary>Runs the action until it succeeds or has failed the given number of tries, waiting between tries.</summary>
-        public static OpResult ExecuteActionUntilCompleteOrTriesExceeded(Action action, string name, int tries, int delayMilliseconds)
+        public static OpResult ExecuteActionUntilCompleteOrTriesExceeded(Action action, string retryId, int tries, int delayMilliseconds)
         {
             var errors = new List<Exception>();
             for (var i = 0; i < tries; i++)
@@ -12,15 +11,20 @@ namespace DentalConfig.Utils
                 try
                 {
                     action();
-                    return new OpResult { Success = true, Errors = errors };
+                    return OpResult.FromSuccess();
                 }
-                catch (Exception ex)
+                catch (Exception e)
                 {
-                    errors.Add(ex);
+                    errors.Add(new Exception($"{retryId}: try {i + 1} of {tries} failed.", e));
+                }
+
+                if (i + 1 < tries)
+                {
                     Thread.Sleep(delayMilliseconds);
                 }
             }
-            return new OpResult { Errors = errors };
+
+            return OpResult.FromError<object>(errors);
         }
     }
 }

@@ -1,14 +1,20 @@
-// Stand-in for the CAD host's usage statistics (welnodor.Maintenance.SolverenAppInfo): counts are kept in memory.
-using System.Collections.Concurrent;
-
+// Stand-in for the CAD host's usage statistics (welnodor.Maintenance.SolverenAppInfo): counts each logged keyword in memory.
 namespace welnodor.Maintenance
 {
     public static class SolverenAppInfo
     {
-        public static ConcurrentDictionary<string, long> UsageCounts { get; } = new ConcurrentDictionary<string, long>();
+        public static Dictionary<string, int> UsageCounts { get; } = new Dictionary<string, int>();
 
-        public static void StatisticsLogUsage(string key) => StatisticsLogUsageWithCount(key, 1);
+        public static void StatisticsLogUsage(string keyword)
+        {
+            lock (UsageCounts)
+                UsageCounts[keyword] = UsageCounts.GetValueOrDefault(keyword) + 1;
+        }
 
-        public static void StatisticsLogUsageWithCount(string key, uint count) => UsageCounts.AddOrUpdate(key, count, (_, c) => c + count);
+        public static void StatisticsLogUsageWithCount(string keyword, uint count)
+        {
+            lock (UsageCounts)
+                UsageCounts[keyword] = UsageCounts.GetValueOrDefault(keyword) + (int)count;
+        }
     }
 }
