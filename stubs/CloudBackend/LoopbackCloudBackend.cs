@@ -1,13 +1,24 @@
-// Stand-in for the AI cloud backend (REST): features, operation availability and cost, operation tokens, meshes and crown generation jobs, kept in memory.
+// Stand-in for the AI cloud backend (REST and gRPC over HTTP/2): features, operation availability and cost, operation tokens, meshes,
+// crown generation jobs (kept in memory) and the throughput measurement of the monitoring service.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using Google.Protobuf;
+using Grpc.Core;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Server.Kestrel.Core;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Solveren.Rpc.Monitoring.V1;
 
 namespace CloudBackend;
 
 /// <summary>
+/// Served with HTTP/2 only (prior knowledge on plain http), as the gRPC client needs.
 /// Requests need "Authorization: Bearer &lt;portal token&gt;" with a token in PortalTokens; creating a job needs
 /// "Authorization: WebPortalJwt &lt;operation token&gt;" from POST /operations. Otherwise 401.
 /// A job runs for JobDuration, then completes with one output mesh per requested tooth config (the scan of the
@@ -18,7 +29,7 @@ public sealed class LoopbackCloudBackend : IDisposable
     // The client's numbers: job status Running 2, Completed 3; generation step OutputMesh 3; operation status Available 1.
     private const int JobRunning = 2, JobCompleted = 3, StepOutputMesh = 3, OperationAvailable = 1, OperationUnavailable = 0;
 
-    private readonly HttpListener _listener = new HttpListener();
+    private readonly WebApplication _app;
     private readonly ConcurrentDictionary<string, byte[]> _meshes = new ConcurrentDictionary<string, byte[]>();
     private readonly ConcurrentDictionary<string, Job> _jobs = new ConcurrentDictionary<string, Job>();
     private readonly ConcurrentDictionary<string, int> _operationTokens = new ConcurrentDictionary<string, int>();
@@ -30,9 +41,18 @@ public sealed class LoopbackCloudBackend : IDisposable
     /// <summary>Serves the base URL given, e.g. http://127.0.0.1:5390/.</summary>
     public LoopbackCloudBackend(string url)
     {
-        _listener.Prefixes.Add(new Uri(url).GetLeftPart(UriPartial.Authority) + "/");
-        _listener.Start();
-        _ = AcceptAsync();
+        var uri = new Uri(url);
+        var builder = WebApplication.CreateSlimBuilder();
+        builder.Logging.ClearProviders();
+        builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(
+            uri.IsLoopback && !IPAddress.TryParse(uri.Host, out _) ? IPAddress.Loopback : IPAddress.Parse(uri.Host), uri.Port,
+            listen => listen.Protocols = HttpProtocols.Http2));
+        builder.Services.AddGrpc();
+        builder.Services.AddSingleton(this);
+        _app = builder.Build();
+        _app.MapGrpcService<Monitoring>();
+        _app.MapFallback(HandleAsync);
+        _app.StartAsync().GetAwaiter().GetResult();
     }
 
     public HashSet<string> PortalTokens { get; } = [];
@@ -53,60 +73,45 @@ public sealed class LoopbackCloudBackend : IDisposable
     /// <summary>The next count job creations are answered 429 (too many running jobs).</summary>
     public void RejectNextCreates(int count) => Interlocked.Exchange(ref _rejectNextCreates, count);
 
-    public void Dispose() => _listener.Close();
+    public void Dispose() => _app.DisposeAsync().AsTask().GetAwaiter().GetResult();
 
-    private async Task AcceptAsync()
-    {
-        while (true)
-        {
-            HttpListenerContext context;
-            try { context = await _listener.GetContextAsync(); }
-            catch (Exception) { return; }
-            _ = HandleAsync(context);
-        }
-    }
-
-    private async Task HandleAsync(HttpListenerContext context)
+    private async Task HandleAsync(HttpContext context)
     {
         var request = context.Request;
         var response = context.Response;
         try
         {
-            var path = request.Url!.AbsolutePath.TrimEnd('/');
-            var auth = request.Headers["Authorization"] ?? "";
-            var (status, body, bytes) = !IsAuthorized(auth, path == "/api/crowns/v2/jobs" && request.HttpMethod == "POST")
+            var path = request.Path.Value!.TrimEnd('/');
+            var auth = request.Headers.Authorization.ToString();
+            var (status, body, bytes) = !IsAuthorized(auth, path == "/api/crowns/v2/jobs" && request.Method == "POST")
                 ? (401, null, null)
                 : await RouteAsync(request, path);
             response.StatusCode = status;
             if (bytes != null)
             {
                 response.ContentType = "application/octet-stream";
-                await response.OutputStream.WriteAsync(bytes);
+                await response.Body.WriteAsync(bytes);
             }
             else if (body != null)
             {
                 response.ContentType = "application/json";
-                await response.OutputStream.WriteAsync(JsonSerializer.SerializeToUtf8Bytes(body));
+                await response.Body.WriteAsync(JsonSerializer.SerializeToUtf8Bytes(body));
             }
         }
         catch (Exception)
         {
             response.StatusCode = 500;
         }
-        finally
-        {
-            response.Close();
-        }
     }
 
-    private bool IsAuthorized(string auth, bool needsOperationToken) => needsOperationToken
+    internal bool IsAuthorized(string auth, bool needsOperationToken) => needsOperationToken
         ? auth.StartsWith("WebPortalJwt ") && _operationTokens.ContainsKey(auth[13..])
         : auth.StartsWith("Bearer ") && PortalTokens.Contains(auth[7..]);
 
-    private async Task<(int Status, JsonNode Body, byte[] Bytes)> RouteAsync(HttpListenerRequest request, string path)
+    private async Task<(int Status, JsonNode Body, byte[] Bytes)> RouteAsync(HttpRequest request, string path)
     {
-        var query = System.Web.HttpUtility.ParseQueryString(request.Url!.Query);
-        switch (request.HttpMethod, path)
+        var query = request.Query;
+        switch (request.Method, path)
         {
             case ("GET", "/features"):
                 return (200, new JsonArray(new JsonObject
@@ -129,7 +134,7 @@ public sealed class LoopbackCloudBackend : IDisposable
             }
             case ("POST", "/operations"):
             {
-                if (string.IsNullOrEmpty(query["uuid"]) || !int.TryParse(query["unitCount"], out var units))
+                if (string.IsNullOrEmpty(query["uuid"]) || !int.TryParse(query["unitCount"].ToString(), out var units))
                     return (400, null, null);
                 var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
                 _operationTokens[token] = units;
@@ -139,18 +144,20 @@ public sealed class LoopbackCloudBackend : IDisposable
                 return await CreateJobAsync(request);
             case ("POST", "/api/meshes/v1"):
             {
-                var blob = await ReadMultipartFileAsync(request);
-                var key = Convert.ToHexStringLower(SHA256.HashData(blob));
-                _meshes[key] = blob;
+                var form = await request.ReadFormAsync();
+                using var blob = new MemoryStream();
+                await form.Files["blob"]!.CopyToAsync(blob);
+                var key = Convert.ToHexStringLower(SHA256.HashData(blob.ToArray()));
+                _meshes[key] = blob.ToArray();
                 return (200, new JsonObject { ["key"] = key }, null);
             }
         }
         var parts = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
-        if (request.HttpMethod == "GET" && parts is ["api", "crowns", "v2", "jobs", var jobId])
-            return await GetJobAsync(jobId, TimeSpan.FromMilliseconds(double.TryParse(query["timeoutMs"]?.Replace(",", ""), out var ms) ? ms : 0));
-        if (request.HttpMethod == "GET" && parts is ["api", "meshes", "v1", var meshKey])
+        if (request.Method == "GET" && parts is ["api", "crowns", "v2", "jobs", var jobId])
+            return await GetJobAsync(jobId, TimeSpan.FromMilliseconds(double.TryParse(query["timeoutMs"].ToString().Replace(",", ""), out var ms) ? ms : 0));
+        if (request.Method == "GET" && parts is ["api", "meshes", "v1", var meshKey])
             return _meshes.ContainsKey(meshKey) ? (200, new JsonObject { ["meshForbidden"] = false, ["textureCount"] = 0 }, null) : (404, null, null);
-        if (request.HttpMethod == "GET" && parts is ["api", "meshes", "v1", var blobKey, "blob"])
+        if (request.Method == "GET" && parts is ["api", "meshes", "v1", var blobKey, "blob"])
             return _meshes.TryGetValue(blobKey, out var mesh) ? (200, null, mesh) : (404, null, null);
         return (404, null, null);
     }
@@ -175,7 +182,7 @@ public sealed class LoopbackCloudBackend : IDisposable
         };
     }
 
-    private async Task<(int, JsonNode, byte[])> CreateJobAsync(HttpListenerRequest request)
+    private async Task<(int, JsonNode, byte[])> CreateJobAsync(HttpRequest request)
     {
         if (Interlocked.Decrement(ref _rejectNextCreates) >= 0)
             return (429, null, null);
@@ -232,19 +239,16 @@ public sealed class LoopbackCloudBackend : IDisposable
         };
     }
 
-    private static async Task<JsonNode> ReadJsonAsync(HttpListenerRequest request) => await JsonNode.ParseAsync(request.InputStream);
+    private static async Task<JsonNode> ReadJsonAsync(HttpRequest request) => await JsonNode.ParseAsync(request.Body);
 
-    /// <summary>The content of the first file part of a multipart/form-data body.</summary>
-    private static async Task<byte[]> ReadMultipartFileAsync(HttpListenerRequest request)
+    /// <summary>The monitoring service: answers each throughput request with the payload length asked for.</summary>
+    private sealed class Monitoring(LoopbackCloudBackend backend) : MonitoringService.MonitoringServiceBase
     {
-        using var buffer = new MemoryStream();
-        await request.InputStream.CopyToAsync(buffer);
-        var data = buffer.ToArray();
-        var boundary = "--" + request.ContentType!.Split("boundary=")[1].Trim('"');
-        var headerEnd = IndexOf(data, "\r\n\r\n"u8.ToArray(), 0) + 4;
-        var end = IndexOf(data, System.Text.Encoding.ASCII.GetBytes("\r\n" + boundary), headerEnd);
-        return data[headerEnd..end];
+        public override Task<MeasureThroughputResponse> MeasureThroughput(MeasureThroughputRequest request, ServerCallContext context)
+        {
+            if (!backend.IsAuthorized(context.RequestHeaders.GetValue("authorization") ?? "", false))
+                throw new RpcException(new Status(StatusCode.Unauthenticated, "portal token required"));
+            return Task.FromResult(new MeasureThroughputResponse { Payload = ByteString.CopyFrom(new byte[request.RxPayloadLength]) });
+        }
     }
-
-    private static int IndexOf(byte[] data, byte[] pattern, int start) => data.AsSpan(start).IndexOf(pattern) + start;
 }

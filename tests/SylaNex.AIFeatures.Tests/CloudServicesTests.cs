@@ -2,6 +2,8 @@ using Microsoft.Extensions.Logging.Abstractions;
 using SylaNex.AIFeatures.CloudOperations;
 using SylaNex.AIFeatures.CloudOperations.Authentication;
 using SylaNex.AIFeatures.CloudOperations.Availability;
+using SylaNex.AIFeatures.CloudOperations.CrownGeneration;
+using Microsoft.Extensions.DependencyInjection;
 using SylaNex.AIFeatures.DataAccess;
 using SylaNex.DataAccess.DAO.Treatment;
 using SylaNex.DataAccess.Model.Treatment;
@@ -30,6 +32,30 @@ public class CloudServicesTests
         Assert.Equal(1, backend.AvailabilityRequests);
         Assert.Equal([OperationStatus.Available, OperationStatus.Unavailable, OperationStatus.Available], statuses.Select(x => x!.Status));
         Assert.Equal(2, statuses[0]!.Cost);
+    }
+
+    [Fact]
+    public async Task CloudStatus_ListsOperationsOnlineAndMeasuresThroughput_OrAsksForLogin()
+    {
+        var settings = CloudFixture.Settings();
+        using var backend = CloudFixture.StartBackend(out var portal, credits: 10);
+        var stateDao = new BackgroundCloudOperationStateDao(new CloudOperationStateDao());
+        var services = new ServiceCollection()
+            .AddSingleton(WebPortalAccessor.Instance)
+            .AddSingleton<ICloudOperationProvider>(new CrownGenerationOperationProvider(settings, new BackgroundTreatmentDao(new TreatmentDAOHibernate()), stateDao,
+                new StaleJobStatusRecovery(settings, stateDao, NullLogger.Instance), DentalConfig.ConfigBase.Translation, NullLoggerFactory.Instance, new CrownGenerationFeatureFlagParser()))
+            .BuildServiceProvider();
+        var designProvider = new WebPortalAIDesignProvider(NullLogger.Instance, services, null!, settings);
+
+        var online = await designProvider.CheckCloudAvailability();
+        portal.SignOut();
+        var signedOut = await designProvider.CheckCloudAvailability();
+
+        Assert.Equal(CloudAvailabilityStatus.Available, online.Status);
+        Assert.Equal([CloudFixture.CrownGeneration], online.OperationsOnline);
+        Assert.Equal((long)settings.CloudThroughputMeasurementUploadSize * settings.CloudThroughputMeasurementIterations, online.Throughput.TotalUploadedBytes);
+        Assert.Equal((long)settings.CloudThroughputMeasurementDownloadSize * settings.CloudThroughputMeasurementIterations, online.Throughput.TotalDownloadedBytes);
+        Assert.Equal(CloudAvailabilityStatus.LoginRequired, signedOut.Status);
     }
 
     [Fact]

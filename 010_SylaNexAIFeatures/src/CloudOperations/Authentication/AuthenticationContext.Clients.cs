@@ -17,7 +17,7 @@ internal partial class AuthenticationContext
       {
          BaseAddress = _baseAddress,
          DefaultRequestVersion = _httpVersion,
-         DefaultVersionPolicy = HttpVersionPolicy.RequestVersionOrLower,
+         DefaultVersionPolicy = HttpVersionPolicy.RequestVersionExact,
       };
       foreach (var (key, value) in RequestMetadata)
       {
