@@ -1,5 +1,5 @@
 // Stand-in for the AI cloud backend (REST and gRPC over HTTP/2): features, operation availability and cost, operation tokens, meshes,
-// crown generation jobs (kept in memory) and the throughput measurement of the monitoring service.
+// crown generation jobs (kept in memory; over gRPC also cancelled) and the throughput measurement of the monitoring service.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Security.Cryptography;
@@ -14,6 +14,8 @@ using Microsoft.AspNetCore.Server.Kestrel.Core;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Solveren.Rpc.Monitoring.V1;
+using Rpc = Solveren.Rpc.Ai.Crowngeneration.V2;
+using RpcMesh = Solveren.Rpc.Mesh.V1;
 
 namespace CloudBackend;
 
@@ -36,7 +38,11 @@ public sealed class LoopbackCloudBackend : IDisposable
     private int _rejectNextCreates;
     private int _availabilityRequests;
 
-    private sealed record Job(string Id, JsonNode Request, DateTimeOffset DoneAt);
+    /// <summary>A job created over REST holds its JSON request, one created over gRPC its message.</summary>
+    private sealed record Job(string Id, JsonNode Request, Rpc.MultiCrownGenerationRequest RpcRequest, DateTimeOffset DoneAt)
+    {
+        public bool Cancelled { get; set; }
+    }
 
     /// <summary>Serves the base URL given, e.g. http://127.0.0.1:5390/.</summary>
     public LoopbackCloudBackend(string url)
@@ -51,6 +57,8 @@ public sealed class LoopbackCloudBackend : IDisposable
         builder.Services.AddSingleton(this);
         _app = builder.Build();
         _app.MapGrpcService<Monitoring>();
+        _app.MapGrpcService<CrownGeneration>();
+        _app.MapGrpcService<Meshes>();
         _app.MapFallback(HandleAsync);
         _app.StartAsync().GetAwaiter().GetResult();
     }
@@ -66,6 +74,8 @@ public sealed class LoopbackCloudBackend : IDisposable
     public TimeSpan JobDuration { get; set; } = TimeSpan.FromSeconds(1);
 
     public int JobsCreated => _jobs.Count;
+
+    public int JobsCancelled => _jobs.Values.Count(x => x.Cancelled);
 
     /// <summary>Availability requests answered (each may hold several scenes).</summary>
     public int AvailabilityRequests => _availabilityRequests;
@@ -191,7 +201,7 @@ public sealed class LoopbackCloudBackend : IDisposable
         foreach (var jaw in new[] { "upperJawMeshKey", "lowerJawMeshKey" })
             if ((string)jobRequest[jaw]?["hash"] is { Length: > 0 } hash && !_meshes.ContainsKey(hash))
                 return (400, null, null);
-        var job = new Job(Guid.NewGuid().ToString("N"), jobRequest.DeepClone(), DateTimeOffset.UtcNow + JobDuration);
+        var job = new Job(Guid.NewGuid().ToString("N"), jobRequest.DeepClone(), null, DateTimeOffset.UtcNow + JobDuration);
         _jobs[job.Id] = job;
         return (200, ToJson(job), null);
     }
@@ -199,7 +209,7 @@ public sealed class LoopbackCloudBackend : IDisposable
     /// <summary>Waits up to the timeout for the job to complete, then answers its state.</summary>
     private async Task<(int, JsonNode, byte[])> GetJobAsync(string jobId, TimeSpan timeout)
     {
-        if (!_jobs.TryGetValue(jobId, out var job))
+        if (!_jobs.TryGetValue(jobId, out var job) || job.Request == null)
             return (404, null, null);
         var wait = job.DoneAt - DateTimeOffset.UtcNow;
         if (wait > TimeSpan.Zero)
@@ -241,13 +251,113 @@ public sealed class LoopbackCloudBackend : IDisposable
 
     private static async Task<JsonNode> ReadJsonAsync(HttpRequest request) => await JsonNode.ParseAsync(request.Body);
 
+    private void Authorize(ServerCallContext context, bool needsOperationToken = false)
+    {
+        if (!IsAuthorized(context.RequestHeaders.GetValue("authorization") ?? "", needsOperationToken))
+            throw new RpcException(new Status(StatusCode.Unauthenticated, "token required"));
+    }
+
+    /// <summary>The crown generation service: jobs as over REST; a job's results are Crown steps with the tooth's jaw scan.</summary>
+    private sealed class CrownGeneration(LoopbackCloudBackend backend) : Rpc.CrownGenerationService.CrownGenerationServiceBase
+    {
+        public override Task<Rpc.CreateJobResponse> CreateJob(Rpc.CreateJobRequest request, ServerCallContext context)
+        {
+            backend.Authorize(context, needsOperationToken: true);
+            if (Interlocked.Decrement(ref backend._rejectNextCreates) >= 0)
+                throw new RpcException(new Status(StatusCode.ResourceExhausted, "too many running jobs"));
+            var job = new Job(Guid.NewGuid().ToString("N"), null, request.Request, DateTimeOffset.UtcNow + backend.JobDuration);
+            backend._jobs[job.Id] = job;
+            return Task.FromResult(new Rpc.CreateJobResponse { Job = ToRpc(job) });
+        }
+
+        public override async Task<Rpc.JobResponse> GetJob(Rpc.GetJobRequest request, ServerCallContext context)
+        {
+            backend.Authorize(context);
+            if (!backend._jobs.TryGetValue(request.JobId, out var job) || job.RpcRequest == null)
+                throw new RpcException(new Status(StatusCode.NotFound, request.JobId));
+            var wait = job.DoneAt - DateTimeOffset.UtcNow;
+            var timeout = request.Timeout?.ToTimeSpan() ?? TimeSpan.Zero;
+            if (wait > TimeSpan.Zero && !job.Cancelled)
+                await Task.Delay(wait < timeout ? wait : timeout, context.CancellationToken);
+            return new Rpc.JobResponse { Job = ToRpc(job) };
+        }
+
+        public override Task<Rpc.CancelJobResponse> CancelJob(Rpc.CancelJobRequest request, ServerCallContext context)
+        {
+            backend.Authorize(context);
+            var response = new Rpc.CancelJobResponse();
+            foreach (var id in request.JobIds)
+            {
+                if (!backend._jobs.TryGetValue(id, out var job))
+                    continue;
+                if (DateTimeOffset.UtcNow < job.DoneAt)
+                    job.Cancelled = true;
+                response.JobStatuses[id] = ToRpc(job).Status;
+            }
+            return Task.FromResult(response);
+        }
+
+        private static Rpc.CrownGenerationJob ToRpc(Job job)
+        {
+            var done = DateTimeOffset.UtcNow >= job.DoneAt;
+            var rpcJob = new Rpc.CrownGenerationJob
+            {
+                Id = job.Id,
+                Status = job.Cancelled ? Rpc.CrownGenerationJobStatus.Cancelled : done ? Rpc.CrownGenerationJobStatus.Completed : Rpc.CrownGenerationJobStatus.Running,
+                Request = job.RpcRequest,
+            };
+            if (done && !job.Cancelled)
+                rpcJob.Results.AddRange(job.RpcRequest.ToothConfigs.Where(x => x.Config != null).Select(x => new Rpc.MultiCrownGenerationResult
+                {
+                    GenerationStep = Rpc.CrownGenerationStep.Crown,
+                    MissingToothNo = x.MissingToothNo,
+                    OutputMeshKey = x.MissingToothNo.Fdi / 10 is 1 or 2 ? job.RpcRequest.UpperJawMeshKey : job.RpcRequest.LowerJawMeshKey,
+                    OutputInfoJson = "{}",
+                    RequestId = Guid.NewGuid().ToString("N"),
+                    Config = x.Config,
+                }));
+            return rpcJob;
+        }
+    }
+
+    /// <summary>The mesh service: meshes pushed and pulled in parts, stored under the SHA-256 of their content.</summary>
+    private sealed class Meshes(LoopbackCloudBackend backend) : RpcMesh.MeshService.MeshServiceBase
+    {
+        public override Task<RpcMesh.FindMeshResponse> FindMesh(RpcMesh.FindMeshRequest request, ServerCallContext context)
+        {
+            backend.Authorize(context);
+            return backend._meshes.ContainsKey(request.Key.Hash)
+                ? Task.FromResult(new RpcMesh.FindMeshResponse())
+                : throw new RpcException(new Status(StatusCode.NotFound, request.Key.Hash));
+        }
+
+        public override async Task<RpcMesh.PushMeshResponse> PushMesh(IAsyncStreamReader<RpcMesh.PushMeshRequest> requestStream, ServerCallContext context)
+        {
+            backend.Authorize(context);
+            using var blob = new MemoryStream();
+            await foreach (var part in requestStream.ReadAllAsync(context.CancellationToken))
+                part.BlobPart.WriteTo(blob);
+            var key = Convert.ToHexStringLower(SHA256.HashData(blob.ToArray()));
+            backend._meshes[key] = blob.ToArray();
+            return new RpcMesh.PushMeshResponse { Key = new Solveren.Rpc.MeshKey { Hash = key } };
+        }
+
+        public override async Task PullMesh(RpcMesh.PullMeshRequest request, IServerStreamWriter<RpcMesh.PullMeshResponse> responseStream, ServerCallContext context)
+        {
+            backend.Authorize(context);
+            if (!backend._meshes.TryGetValue(request.Key.Hash, out var mesh))
+                throw new RpcException(new Status(StatusCode.NotFound, request.Key.Hash));
+            foreach (var part in mesh.Chunk(65536))
+                await responseStream.WriteAsync(new RpcMesh.PullMeshResponse { BlobPart = ByteString.CopyFrom(part) });
+        }
+    }
+
     /// <summary>The monitoring service: answers each throughput request with the payload length asked for.</summary>
     private sealed class Monitoring(LoopbackCloudBackend backend) : MonitoringService.MonitoringServiceBase
     {
         public override Task<MeasureThroughputResponse> MeasureThroughput(MeasureThroughputRequest request, ServerCallContext context)
         {
-            if (!backend.IsAuthorized(context.RequestHeaders.GetValue("authorization") ?? "", false))
-                throw new RpcException(new Status(StatusCode.Unauthenticated, "portal token required"));
+            backend.Authorize(context);
             return Task.FromResult(new MeasureThroughputResponse { Payload = ByteString.CopyFrom(new byte[request.RxPayloadLength]) });
         }
     }

@@ -60,6 +60,27 @@ public class CrownDesignTests
     }
 
     [Fact]
+    public async Task RunningDesign_IsCancelledHereAndInTheCloud_OverGrpc()
+    {
+        CloudFixture.Settings().CrownGeneration_UseGrpc = true;
+        using var backend = CloudFixture.StartBackend(out _, credits: 10);
+        backend.JobDuration = TimeSpan.FromMinutes(5);
+        var treatment = CloudFixture.Treatment();
+        AIDesignFacade.Init(new AIDesignFacade.StartupInfo(true, "Test", "1.0", new DefaultPreSubmitTreatmentsCheck()), new NoPresenter());
+        await AIDesignFacade.SingleTreatmentAIDesignViewModel().RequestDesign(treatment);
+        await CloudFixture.WaitForJobStatus(treatment, (int)CloudOperationStatus.Running);
+
+        Assert.True(AIDesignFacade.HasExecutingDesignForTreatment(treatment, out var canBeCancelled) && canBeCancelled);
+        var results = await AIDesignFacade.CancelExecutingDesignsForTreatmentAsync(treatment.RecordId, "test", false);
+        var state = await CloudFixture.WaitForJobStatus(treatment, (int)CloudOperationStatus.None);
+
+        Assert.True(Assert.Single(results).IsCancelled);
+        Assert.Equal(CloudOperationFaultCode.Cancelled, (CloudOperationFaultCode)state.JobFaultCode);
+        Assert.Equal(1, backend.JobsCancelled);
+        Assert.False(AIDesignFacade.HasExecutingDesignForTreatment(treatment, out _));
+    }
+
+    [Fact]
     public async Task MockMode_CompletesWithoutCloudJob()
     {
         CloudFixture.Settings().CrownGeneration_MockMode = true;

@@ -310,6 +310,7 @@ internal static class GrpcRestConversions
     {
         return mode switch
         {
+            AIDesign3DPreviewExportMode.Disabled => Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationExportBehavior.Disabled,
             AIDesign3DPreviewExportMode.OverwriteMeshes => Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationExportBehavior.Enabled,
             AIDesign3DPreviewExportMode.AppendNewWithIndices => Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationExportBehavior.Enabled,
             AIDesign3DPreviewExportMode.AppendNew => Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationExportBehavior.Enabled,
@@ -323,6 +324,7 @@ internal static class GrpcRestConversions
     private static AIDesign3DPreviewExportMode ToAIDesign3DPreviewExportMode(this Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationExportBehavior
     behavior) => behavior switch
     {
+        Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationExportBehavior.Disabled => AIDesign3DPreviewExportMode.Disabled,
         Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationExportBehavior.Enabled => AIDesign3DPreviewExportMode.OverwriteMeshes,
         _ => behavior.UnknownEnumValue(AIDesign3DPreviewExportMode.OverwriteMeshes),
     };
