@@ -18,7 +18,10 @@ public class CrownDesignTests
         var state = await CloudFixture.WaitForJobStatus(treatment, (int)CloudOperationStatus.Completed, (int)CloudOperationStatus.Failed);
 
         Assert.Equal(CloudOperationStatus.Completed, (CloudOperationStatus)state.JobStatus);
+        // The results are downloaded once the operation has completed.
         var result = Path.Combine(treatment.ProjectFolder, $"{treatment.ProjectId}-14-toothmodel_cad.stl");
+        for (var i = 0; i < 50 && !(File.Exists(result) && new FileInfo(result).Length > 0); i++)
+            await Task.Delay(100);
         Assert.True(File.Exists(result));
         Assert.Equal(File.ReadAllText(Path.Combine(treatment.ProjectFolder, $"{treatment.ProjectId}-upperjaw.stl")), File.ReadAllText(result));
         Assert.Equal(1, backend.JobsCreated);
