@@ -3,9 +3,11 @@
 // a crown design and prints each state of the operation until it ends.
 using CloudBackend;
 using DentalConfig;
+using SylaNex;
 using SylaNex.AIFeatures;
 using SylaNex.AIFeatures.CloudOperations;
 using SylaNex.AIFeatures.Utilities;
+using SylaNex.Base.WorkParameters.Model;
 using SylaNex.DataAccess.DAO.Treatment;
 using SylaNex.DataAccess.Model.Treatment;
 using Welnodor.WebPortalClient;
@@ -28,7 +30,7 @@ File.WriteAllText(Path.Combine(folder, "P1-lowerjaw.stl"), "solid lower\nendsoli
 var treatment = new Treatment
 {
     RecordId = 1, CaseId = "Case 1", ProjectId = "P1", ProjectFolder = folder, ProjectGUID = Guid.NewGuid(),
-    ToothList = [new ToothWork { ToothId = "14", WorkTypeString = "Crown" }, new ToothWork { ToothId = "15", WorkTypeString = "Crown" }],
+    ToothList = { new ToothWork { ToothId = "14", WorkType = new WorkType { ShortName = "Crown" } }, new ToothWork { ToothId = "15", WorkType = new WorkType { ShortName = "Crown" } } },
 };
 new TreatmentDAOHibernate().SaveItem(treatment);
 var description = new TreatmentDescription { RecordId = 1, CaseId = "Case 1", ProjectId = "P1", FullPath = folder, ProjectGUID = treatment.ProjectGUID };

@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using CloudBackend;
 using DentalConfig;
+using SylaNex.Base.WorkParameters.Model;
 using SylaNex.DataAccess.DAO.Treatment;
 using SylaNex.DataAccess.Model.Treatment;
 using Welnodor.WebPortalClient;
@@ -54,7 +55,7 @@ internal static class CloudFixture
             ProjectId = $"P{id}",
             ProjectFolder = folder,
             ProjectGUID = Guid.NewGuid(),
-            ToothList = [new ToothWork { ToothId = "14", WorkTypeString = "Crown" }, new ToothWork { ToothId = "15", WorkTypeString = "HealthyTooth" }],
+            ToothList = { new ToothWork { ToothId = "14", WorkType = new WorkType { ShortName = "Crown" } }, new ToothWork { ToothId = "15", WorkType = new WorkType { ShortName = "HealthyTooth" } } },
         };
         new TreatmentDAOHibernate().SaveItem(treatment);
         return treatment;

@@ -1,4 +1,4 @@
-using static DentalConfig.Config;
+using static SylaNex.Config;
 using DentalConfig;
 using DentalConfig.Utils;
 using SylaNex.AIFeatures.CloudOperations.Authentication;

@@ -1,6 +1,5 @@
 using SylaNex.DataAccess.DAO.Treatment;
 using SylaNex.DataAccess.Model.Treatment;
-using SylaNex.DataAccess.Model.User;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Threading.Tasks;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SylaNex.Base.Utils;
-using SylaNex.Base.WorkParameters.Model.Treatment.BlackBox;
 using SylaNex.DataAccess.Model.Treatment;
 using SylaNex.DataAccess.Model.Treatment.Parameters;
 using SylaNex.DentalObjects.Utils;

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using static DentalConfig.Config;
+using static SylaNex.Config;
 using DentalConfig;
 using DentalConfig.Utils;
 using DentalConfig.Utils.Threading.Tasks;

@@ -1,8 +1,19 @@
-// Stand-in for the CAD host's application settings of the CAD program (DentalConfig.ApplicationSettingsDB): the settings the AI features read, with working defaults.
+// Stand-in for the host's application settings (DentalConfig.ApplicationSettingsDB) that SylaNex.Config holds: the lab import settings as set, and the AI features' settings with working defaults.
 namespace DentalConfig
 {
     public class ApplicationSettingsDB : ApplicationSettingsProviderBase
     {
+        public DentalNotation DentalNotation { get; set; }
+        public bool ScanImport06ForceAddThirdMolarsToFullJawReconstructions { get; set; }
+        public bool ScanImport06SetAntagonistsOnProjectImport { get; set; }
+        public bool ScanImport06AddTeethToEmptyJawsOnProjectImport { get; set; }
+        public bool ScanImport06AllowCustomAntagonistType { get; set; }
+        public string ScanImport06CustomAntagonistType { get; set; }
+        public bool ScanImport06ForceUseDefaultMaterialFilter { get; set; }
+        public bool ScanImport06DeleteProjectInfoFileOnSuccessfulImport { get; set; }
+        public bool ScanImport06DeleteDownloadedCaseFilesOnSuccessfulImport { get; set; }
+        public bool ScanImport06DeleteImportInfoWhenOpeningOrderWithIncompleteDataImport { get; set; }
+
         public string DateTimeFormat { get; set; } = "{0:yyyy-MM-dd HH:mm}";
         public bool DebugShowTaskLimiterOutput { get; set; }
         public string VendorProductName { get; set; } = "";

@@ -10,5 +10,7 @@ namespace DentalConfig
         string this[string keyword] { get; }
 
         bool TryTranslate(string keyword, ref string text);
+
+        string GetBestTranslationOrLast(params string[] keywords);
     }
 }

@@ -8,5 +8,10 @@ namespace DentalGUIHelper
         public static MessageBoxResult Answer { get; set; } = MessageBoxResult.None;
 
         public static MessageBoxResult Show(string message, string[] buttons) => Answer;
+
+        // The index of the chosen option; -1 (closed) unless the caller sets ChosenOption.
+        public static int ChosenOption { get; set; } = -1;
+
+        public static int Show(string message, List<DentalConfig.MultiMessageBoxItemData> options) => ChosenOption;
     }
 }

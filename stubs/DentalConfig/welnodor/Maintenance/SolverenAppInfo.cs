@@ -5,11 +5,7 @@ namespace welnodor.Maintenance
     {
         public static Dictionary<string, int> UsageCounts { get; } = new Dictionary<string, int>();
 
-        public static void StatisticsLogUsage(string keyword)
-        {
-            lock (UsageCounts)
-                UsageCounts[keyword] = UsageCounts.GetValueOrDefault(keyword) + 1;
-        }
+        public static void StatisticsLogUsage(string keyword) => StatisticsLogUsageWithCount(keyword, 1);
 
         public static void StatisticsLogUsageWithCount(string keyword, uint count)
         {

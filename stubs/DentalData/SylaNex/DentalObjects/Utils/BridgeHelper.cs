@@ -1,10 +1,21 @@
-// Stand-in for the CAD host's bridge helpers (SylaNex.DentalObjects.Utils.BridgeHelper): a bridge is a run of teeth with neighbouring FDI positions in one quadrant whose work type is Bridge or BridgeAbutment.
+// Stand-in for the host's bridge helper (SylaNex.DentalObjects.Utils.BridgeHelper): a bridge tooth connects mesially exactly when its mesial neighbour is in the bridge;
+// a treatment's bridges are the runs of teeth with neighbouring FDI positions whose work type is Bridge or BridgeAbutment.
+using solverenScanManager;
 using SylaNex.DataAccess.Model.Treatment;
 
 namespace SylaNex.DentalObjects.Utils
 {
     public static class BridgeHelper
     {
+        public static void ProceedConnectorsInBridge(ToothBridge bridge)
+        {
+            foreach (var tooth in bridge.Teeth)
+            {
+                string mesial = ToothServices.GetMesialToothIdForTooth(tooth.ToothId);
+                tooth.MesialConnector = bridge.Teeth.Any(t => t.ToothId == mesial);
+            }
+        }
+
         public class Bridge : List<ToothWork>
         {
             public Bridge(IEnumerable<ToothWork> teeth) : base(teeth) { }

@@ -1,0 +1,24 @@
+// Stand-in for the CAD host's DentalData.Config.ColorParams: the render material of each named object kind.
+using DentalBaseDotNet;
+using DentalConfig;
+
+namespace DentalData.Config
+{
+    public static class ColorParams
+    {
+        public static Dictionary<string, RenderMaterial> Materials { get; } = new Dictionary<string, RenderMaterial>();
+
+        public static RenderMaterial GetRenderMaterial(string name)
+        {
+            if (!Materials.TryGetValue(name, out var material))
+                Materials[name] = material = new RenderMaterial();
+            return material;
+        }
+
+        public static System.Drawing.Color GetColor(string key)
+        {
+            var c = ConfigBase.ColorParams.ConfiguredColors.GetValueOrDefault(key);
+            return System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
+        }
+    }
+}
