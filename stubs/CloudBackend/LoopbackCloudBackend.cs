@@ -1,5 +1,4 @@
-// Stand-in for the AI cloud backend (REST and gRPC over HTTP/2): features, operation availability and cost, operation tokens, meshes,
-// crown generation jobs (kept in memory; over gRPC also cancelled) and the throughput measurement of the monitoring service.
+// Stand-in for the AI cloud backend (REST and gRPC over HTTP/2): features, operation availability and cost, operation tokens, meshes, crown generation jobs (kept in memory; over gRPC also cancelled) and the throughput measurement of the monitoring service.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Security.Cryptography;

@@ -27,13 +27,11 @@ namespace DentalConfig
                 MetaData[key] = value;
         }
 
-        public static string GetMetaData(string key)
-        {
-            lock (MetaData)
-                return MetaData.TryGetValue(key, out var value) ? value : null;
-        }
-
         public static void AddSessionEventForDentalCADRPC(string sessionEvent) => AddSessionEvent(sessionEvent);
+
+        public static string GetMetaData(string key) => MetaData.GetValueOrDefault(key);
+
+        public static void HandleException(Exception ex, bool showMessageBox, string additionalInfo, bool silent) => HandleException(ex, showMessageBox, additionalInfo);
 
         public static void AddSessionEvent(string sessionEvent)
         {

@@ -5,12 +5,15 @@ namespace DentalConfig
 {
     public class SolverenNotificationAction
     {
-        public SolverenNotificationAction(string text, ICommand command, bool closesNotification)
+        public SolverenNotificationAction(string text, ICommand command, bool closesNotification = true, bool relaunchDentalCADAfterAction = false)
         {
             Text = text;
             Command = command;
             ClosesNotification = closesNotification;
+            RelaunchDentalCADAfterAction = relaunchDentalCADAfterAction;
         }
+
+        public bool RelaunchDentalCADAfterAction { get; }
 
         public string Text { get; }
 

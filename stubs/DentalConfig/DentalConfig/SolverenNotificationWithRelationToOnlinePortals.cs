@@ -15,5 +15,12 @@ namespace DentalConfig
         {
             Shown.Enqueue(new Notification(message, title, image, source, exception, actions ?? []));
         }
+
+        // Returns whether a notification was shown for the failure (always, here).
+        public static bool ShowForDentalServiceRelatedTaskException(Exception exception, string message, string title, string reason)
+        {
+            Show(message, title, MessageBoxImage.Error, false, reason, exception);
+            return true;
+        }
     }
 }

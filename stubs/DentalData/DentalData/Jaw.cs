@@ -5,6 +5,12 @@ namespace DentalData
     {
         public List<Tooth> Teeth { get; } = new List<Tooth>();
 
+        public bool IsUpperJaw { get; set; }
+
+        public List<DicomScan> DicomHeadScans { get; } = new List<DicomScan>();
+
+        public DentalData.ImplantPlanning.ImplantPlanningData ImplantPlanningData { get; set; } = new DentalData.ImplantPlanning.ImplantPlanningData();
+
         public Tooth this[int toothNumber] => Teeth.FirstOrDefault(t => t.ToothNumber == toothNumber);
 
         public void AddTooth(Tooth tooth)

@@ -8,6 +8,12 @@ namespace DentalGUIHelper
     {
         public static List<string> Shown { get; } = new List<string>();
 
+        public static void Show(string text, string caption, MessageBoxImage image, bool isError, List<SolverenNotificationAction> actions)
+        {
+            lock (Shown)
+                Shown.Add(caption == null ? text : caption + ": " + text);
+        }
+
         public static void Show(string textOrKeyword, bool autoHide)
         {
             Show(textOrKeyword, null, MessageBoxImage.Information, autoHide);
@@ -22,12 +28,6 @@ namespace DentalGUIHelper
 
         /// <summary>A notification with action buttons; the id names it for the host's settings.</summary>
         public static void Show(string text, string title, string notificationId, bool autoHide, List<SolverenNotificationAction> actions = null)
-        {
-            lock (Shown)
-                Shown.Add(title + ": " + text);
-        }
-
-        public static void Show(string text, string title, MessageBoxImage image, bool autoHide, List<SolverenNotificationAction> actions)
         {
             lock (Shown)
                 Shown.Add(title + ": " + text);

@@ -1,4 +1,4 @@
-// Stand-in for the web portal client (Welnodor.WebPortalClient.WebPortalService), a sign-in and credits service: nobody is signed in and there are no credits until the caller's own SignIn and TotalCredits; the cloud URL comes from its CloudUrl setting.
+// Stand-in for the web portal client (Welnodor.WebPortalClient.WebPortalService), a sign-in and credits service: nobody is signed in and there are no credits until the caller's own SignIn (or UserLoggedIn) and TotalCredits; there is no interactive login; the cloud URL comes from its CloudUrl setting; the legal document links are those the caller sets.
 using System.Collections.Concurrent;
 using Welnodor.WebPortalClient.Models;
 
@@ -14,6 +14,10 @@ namespace Welnodor.WebPortalClient
         }
 
         public static WebPortalService Current { get; set; }
+
+        public bool UserLoggedIn { get; set; }
+
+        public ILegalDocumentLinks LegalDocumentLinks { get; set; }
 
         public event EventHandler AccountLoggedIn;
 
@@ -39,14 +43,22 @@ namespace Welnodor.WebPortalClient
         public void SignIn(string userId, string accessToken)
         {
             AuthenticationInfo = new SignedInUser(accessToken, userId, Environment.MachineName, "portal");
+            UserLoggedIn = true;
             AccountLoggedIn?.Invoke(this, EventArgs.Empty);
         }
 
         public void SignOut()
         {
             AuthenticationInfo = null;
+            UserLoggedIn = false;
             AccountLoggedOut?.Invoke(this, EventArgs.Empty);
         }
+
+        public bool IsUserLoggedIn() => UserLoggedIn;
+
+        public Task<bool> LoginUserAsync() => Task.FromResult(UserLoggedIn);
+
+        public ILegalDocumentLinks GetLegalDocumentLinks() => LegalDocumentLinks;
 
         public Task<IAuthenticationInfo> GetAuthenticationInfoAsync() => Task.FromResult(AuthenticationInfo);
 

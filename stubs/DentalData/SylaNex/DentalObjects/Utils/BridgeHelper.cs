@@ -1,5 +1,4 @@
-// Stand-in for the host's bridge helper (SylaNex.DentalObjects.Utils.BridgeHelper): a bridge tooth connects mesially exactly when its mesial neighbour is in the bridge;
-// a treatment's bridges are the runs of teeth with neighbouring FDI positions whose work type is Bridge or BridgeAbutment.
+// Stand-in for the host's bridge helper (SylaNex.DentalObjects.Utils.BridgeHelper): a bridge tooth connects mesially exactly when its mesial neighbour is in the bridge; a treatment's bridges are the runs of teeth with neighbouring FDI positions whose work type is Bridge or BridgeAbutment.
 using solverenScanManager;
 using SylaNex.DataAccess.Model.Treatment;
 

@@ -1,5 +1,4 @@
-// Stand-in for the CAD host's project file reader (SylaNex.DentalObjects.DentalCAD.Model.DentalProjectFileReader): finds a project's jaw scans by file name,
-// "<project id>-upperjaw.<ext>" and "<project id>-lowerjaw.<ext>" ("upperjaw.<ext>" and "lowerjaw.<ext>" too with short standard file names).
+// Stand-in for the CAD host's project file reader (SylaNex.DentalObjects.DentalCAD.Model.DentalProjectFileReader): finds a project's jaw scans by file name, "<project id>-upperjaw.<ext>" and "<project id>-lowerjaw.<ext>" ("upperjaw.<ext>" and "lowerjaw.<ext>" too with short standard file names).
 using System.IO;
 using SylaNex.DataAccess.Model.Treatment;
 
