@@ -14,7 +14,6 @@ using SylaNex.AIFeatures.ViewModels;
 using SylaNex.Base.WorkParameters.Model.Materials;
 using SylaNex.DataAccess.DAO.Treatment;
 using SylaNex.DataAccess.Model.Treatment;
-using SylaNex.DentalObjects.Controllers;
 using welnodor.Maintenance;
 using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Extensions.Caching.Hybrid;
@@ -363,7 +362,7 @@ public static class AIDesignFacade
 
         var services = _serviceProvider.Value;
         var logger = services.GetRequiredService<ILogger>();
-        const string operationOid = CrownGenerationOperation.Oid;
+        string operationOid = CrownGenerationOperation.Oid;
         using var _ = logger.BeginScope(treatment, operationOid);
 
         var operationState = services

@@ -1,6 +1,5 @@
-using Config;
+using static SylaNex.Config;
 using DentalConfig;
-using DentalConfig.Caching;
 using DentalConfig.Utils;
 using SylaNex.AIFeatures.CloudOperations.Authentication;
 using SylaNex.DentalObjects.Caching.Extensions;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SylaNex.Base.Utils;
-using SylaNex.Base.WorkParameters.Model.Treatment.BlackBox;
 using SylaNex.DataAccess.Model.Treatment;
 using SylaNex.DataAccess.Model.Treatment.Parameters;
 using SylaNex.DentalObjects.Utils;
@@ -103,7 +102,7 @@ internal static class ToothWorkExtensions
 		ExtractKeepPreopUnlessPreopExists = 7,
 	}
 
-	public delegate double ParameterResolver(string parameterName, double fallback);
+	public delegate double ParameterResolver(string parameterName, double defaultValue = double.NaN);
 
 	public static int FdiNumber(this ToothWork toothWork)
 	{

@@ -71,7 +71,7 @@ internal static class ValueConverters {
         // "AIDesign.CloudOperationStatus.Failed".
         var translationKey = prefix + (key?.ToString());
         string translatedText = null;
-        return ConfigBase.Translation.TryTranslate(translationKey, out translatedText)
+        return ConfigBase.Translation.TryTranslate(translationKey, ref translatedText)
             ? translatedText
             : key.ToString();
     }

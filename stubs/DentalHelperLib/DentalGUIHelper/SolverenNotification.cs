@@ -25,5 +25,12 @@ namespace DentalGUIHelper
             lock (Shown)
                 Shown.Add(titleKeyword == null ? text : ConfigBase.Translation[titleKeyword] + ": " + text);
         }
+
+        /// <summary>A notification with action buttons; the id names it for the host's settings.</summary>
+        public static void Show(string text, string title, string notificationId, bool autoHide, List<SolverenNotificationAction> actions = null)
+        {
+            lock (Shown)
+                Shown.Add(title + ": " + text);
+        }
     }
 }

@@ -1,4 +1,4 @@
-using Config;
+using static SylaNex.Config;
 
 namespace SylaNex.AIFeatures.CloudOperations.Meshes;
 

@@ -20,20 +20,28 @@ namespace DentalConfig.Utils
             return string.Join(Environment.NewLine, messages);
         }
 
-        public static T FindInnerExceptionOfType<T>(this Exception exception) where T : Exception
+        /// <summary>The exception itself or the first of its inner exceptions (aggregates included) that is a T.</summary>
+        public static T FindInnerExceptionOfType<T>(this Exception exception) where T : Exception =>
+            (T)exception?.FindInExceptionGraph(e => e is T);
+
+        public static Exception FindInExceptionGraph(this Exception exception, Func<Exception, bool> predicate)
         {
-            for (var e = exception; e != null; e = e.InnerException)
-                if (e is T found)
-                    return found;
-            return null;
+            if (exception == null)
+                return null;
+            if (predicate(exception))
+                return exception;
+            if (exception is AggregateException aggregate)
+                return aggregate.InnerExceptions.Select(e => e.FindInExceptionGraph(predicate)).FirstOrDefault(e => e != null);
+            return exception.InnerException.FindInExceptionGraph(predicate);
         }
 
-        public static bool IsOperationCancelledExceptionOrSimilarCause(this Exception exception, bool includeInnerExceptions)
+        /// <summary>True for a cancellation anywhere in the exception chain; one found only inside is traced when asked.</summary>
+        public static bool IsOperationCancelledExceptionOrSimilarCause(this Exception exception, bool logWarningIfNotWholeExceptionIsCancellation = true)
         {
-            for (var e = exception; e != null; e = includeInnerExceptions ? e.InnerException : null)
-                if (e is OperationCanceledException)
-                    return true;
-            return false;
+            var cancellation = exception?.FindInnerExceptionOfType<OperationCanceledException>();
+            if (cancellation != null && cancellation != exception && logWarningIfNotWholeExceptionIsCancellation)
+                System.Diagnostics.Trace.TraceWarning($"cancellation inside {exception.GetType().Name}: {exception.Message}");
+            return cancellation != null;
         }
     }
 }

@@ -5,6 +5,8 @@ namespace SylaNex.DentalObjects
 {
     public class LabModel
     {
+        public const string DateTimeFormat = "{0:yyyy-MM-dd HH:mm}";
+
         public void AddPractice(Laboratory lab, Practice practice, out string errorMessage)
         {
             errorMessage = null;

@@ -1,6 +1,7 @@
-// Stand-in for the host's treatment (SylaNex.DataAccess.Model.Treatment.Treatment): one order's teeth, parameters, patient and practice.
+// Stand-in for the host's treatment (SylaNex.DataAccess.Model.Treatment.Treatment): one order's teeth, parameters, patient and practice, in its project folder.
 using SylaNex.Base.WorkParameters.Model;
 using SylaNex.DataAccess.Model.Treatment.TreatmentParameters;
+using System.IO;
 using solverenScanManager;
 
 namespace SylaNex.DataAccess.Model.Treatment
@@ -8,7 +9,15 @@ namespace SylaNex.DataAccess.Model.Treatment
     public class Treatment
     {
         public WorkParamsInfo WorkParamsInfo { get; set; }
-        public Guid ProjectGUID { get; set; }
+        public long RecordId { get; set; }
+        public string CaseId { get; set; }
+        public DateTime Date { get; set; }
+        public string ProjectId { get; set; }
+        /// <summary>The folder of the project files.</summary>
+        public string ProjectFolder { get; set; }
+        public bool IsMultiDieTreatment { get; set; }
+        public bool TreatmentSaved { get; set; }
+        public Guid? ProjectGUID { get; set; }
         public string ImportedOrderId { get; set; }
         public string ImportedCompanyId { get; set; }
         public DateTime DueDate { get; set; }
@@ -17,6 +26,15 @@ namespace SylaNex.DataAccess.Model.Treatment
         public Practice Practice { get; set; }
         public List<ToothWork> ToothList { get; } = new List<ToothWork>();
         public List<ValuedTextualTreatmentParameter> TreatmentParameterList { get; } = new List<ValuedTextualTreatmentParameter>();
+
+        public string GetProjectId() => ProjectId;
+
+        public string GetProjectAbsolutePath() => ProjectFolder;
+
+        public string GetProjectFullName() => ProjectFolder == null ? ProjectId : Path.Combine(ProjectFolder, ProjectId);
+
+        public IList<ToothWorkReduced> GetAsToothWorkReducedList() =>
+            ToothList.Select(x => new ToothWorkReduced { ToothId = x.ToothId, WorkTypeString = x.WorkTypeString }).ToList();
 
         public bool ContainsToothWork(string toothId) => ToothList.Any(t => t.ToothId == toothId);
 
