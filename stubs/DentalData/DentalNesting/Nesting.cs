@@ -1,8 +1,38 @@
-// Stand-in for the CAD host's nesting engine (DentalNesting.Nesting): holds the shared material block type provider.
+// Stand-in for the CAD host's nesting engine (DentalNesting.Nesting): holds the nesting's parameters, supports and disconnect state.
 namespace DentalNesting
 {
-    public class Nesting
+    public class Nesting : INesting
     {
+        private bool? _disconnectParamsWhereDefinedByUserResetOverride;
+
         public static MaterialBlockTypeProvider MaterialBlockTypeProvider { get; set; }
+
+        public Dictionary<NestingParam, double> NestingParameters { get; } = new Dictionary<NestingParam, double>();
+
+        public List<Support> Supports { get; set; } = new List<Support>();
+
+        public MachineDescriptor CurrentMachineDescriptor { get; set; }
+
+        public object MaterialBlockSupportHolderArea { get; set; }
+
+        public double DisconnectAfterMillingPercentage { get; set; } = double.NaN;
+
+        public double DisconnectAfterMillingPercentageMin { get; set; }
+
+        public double DisconnectAfterMillingPercentageMax { get; set; } = 100;
+
+        public DisconnectAfterMillingType DisconnectAfterMillingType { get; set; }
+
+        public bool DisconnectAfterMillingForbidden { get; set; }
+
+        public bool DisconnectAfterMillingPercentageSupported => CurrentMachineDescriptor?.RunCNCSettings?.DisconnectAfterMillingPercentageSupported == true;
+
+        public bool DisconnectParamsWhereDefinedByUserReset { get; set; }
+
+        public double GetNestingParameterOrDefault(NestingParam param) => NestingParameters.TryGetValue(param, out var value) ? value : double.NaN;
+
+        public bool? DisconnectParamsWhereDefinedByUserResetIsActive() => _disconnectParamsWhereDefinedByUserResetOverride;
+
+        public void DisconnectParamsWhereDefinedByUserResetOverride(bool? value) => _disconnectParamsWhereDefinedByUserResetOverride = value;
     }
 }

@@ -1,10 +1,5 @@
 using System;
 using System.Linq;
-using DentalProcessors.NestingDescriptorInterface;
-using DentalProcessors.Processors;
-using DentalProcessors.UnityExportImportInterface;
-using DentalProcessors.WorkSessionInterface;
-using DentalProcessorControls.Interfaces;
 using DentalNesting;
 using welnodor.Maintenance;
 using DentalConfig;

@@ -43,5 +43,17 @@ namespace DentalData.Config
         public static bool TotalProsthesisShowBaseBottomBlockOutAngle { get; set; }
 
         public static bool AutoRun { get; set; }
+
+        public static bool ProductionBlankCreateSupportShowSprueEditorAllowDisconnectAfterMillingPercentage { get; set; }
+
+        public static bool NestingSTLImportAllowSelectSecondaryTelescope { get; set; }
+
+        public static bool NestingSTLImportAllowBar { get; set; }
+
+        public static bool NestingSTLImportAllowWaxupSecondary { get; set; }
+
+        public static bool NestingPartialInfoImportAllowed { get; set; }
+
+        public static bool NestingMockupToothAllowed { get; set; }
     }
 }
