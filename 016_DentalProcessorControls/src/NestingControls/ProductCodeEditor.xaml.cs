@@ -2,8 +2,6 @@ using DentalBaseDotNet;
 using DentalConfig;
 using DentalData;
 using DentalGUIHelper;
-using DentalGUIHelper.Models;
-using MaterialDesignThemes.Wpf;
 using System;
 using System.Windows;
 using System.Windows.Controls;

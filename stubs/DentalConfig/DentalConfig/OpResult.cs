@@ -32,6 +32,8 @@ namespace DentalConfig
         }
 
         public void ThrowFirstError() => throw Errors[0];
+
+        public string GetErrorMessage() => string.Join(Environment.NewLine, Errors.Select(e => e.Message));
     }
 
     public class OpResult<T> : OpResult
