@@ -5,7 +5,7 @@ namespace DentalGUIHelper
 {
     public class DentalToolWindowBase : Window
     {
-        public DentalToolWindowBase(Window owner, UIElement content, string title)
+        public DentalToolWindowBase(Window owner, UIElement content, string title, string positionKey = null)
         {
             Owner = owner;
             Content = content;

@@ -55,5 +55,7 @@ namespace DentalData.Config
         public static bool NestingPartialInfoImportAllowed { get; set; }
 
         public static bool NestingMockupToothAllowed { get; set; }
+
+        public static bool NestingSTLImportAllowAngulatedScrewChannels { get; set; }
     }
 }
