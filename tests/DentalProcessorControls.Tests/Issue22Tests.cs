@@ -1,6 +1,8 @@
 using DentalData.Config;
 using DentalNesting;
 using DentalProcessorControls;
+using DentalData;
+using DentalProcessorControls.NestingControls;
 using DentalProcessorControls.NestingControls.Service;
 using DentalProcessorControls.NestingControls.ViewModel;
 
@@ -93,6 +95,64 @@ namespace DentalProcessorControls.Tests
             var model = NewService(true).CreateModel();
             var vm = new SprueEditorDisconnectAfterMillingPercentageEditViewModel(NewService(true)) { SprueEditorModel = model };
             Assert.Throws<Exception>(() => ((DentalConfig.ComponentModel.NotifyPropertyChangedBase)model).OnPropertyChanged("Nesting"));
+        }
+
+        [Fact]
+        public void ReconstructionSelectionGroupsFollowModeAndSettings()
+        {
+            ApplicationSettings.NestingSTLImportAllowSelectSecondaryTelescope = false;
+            ApplicationSettings.NestingSTLImportAllowBar = true;
+            ApplicationSettings.NestingSTLImportAllowWaxupSecondary = true;
+            ApplicationSettings.NestingPartialInfoImportAllowed = false;
+            ApplicationSettings.NestingMockupToothAllowed = true;
+
+            var all = ReconstructionSelectionGroupsBuilder.BuildGroups(false, false, false, true);
+            Assert.Equal(6, all.Count);
+            Assert.Single(all[1].Items);
+            Assert.True(all[2].Items.Single(i => i.IsPremillAbutment).IsDisabled);
+            Assert.Equal(ReconstructionType.AdditionalDrillHole, all[2].Items.Last().Result);
+            Assert.Equal(new[] { ReconstructionType.BiteSplint, ReconstructionType.MockupTooth }, all[5].Items.Select(i => i.Result));
+
+            var waxup = ReconstructionSelectionGroupsBuilder.BuildGroups(true, false, true, true);
+            Assert.Equal(new[] { ReconstructionType.AdditionalDrillHole, ReconstructionType.WaxupSecondary }, waxup.SelectMany(g => g.Items).Select(i => i.Result));
+            var splint = ReconstructionSelectionGroupsBuilder.BuildGroups(false, true, true, true);
+            Assert.Equal(ReconstructionType.BiteSplint, Assert.Single(Assert.Single(splint).Items).Result);
+        }
+
+        [Theory]
+        [InlineData(ReconstructionType.Veneer, ReconstructionFeatureSelection.WithScrewChannelAngulated, false)]
+        [InlineData(ReconstructionType.AdditionalDrillHole, ReconstructionFeatureSelection.CementedNoScrewHole, false)]
+        [InlineData(ReconstructionType.Abutment, ReconstructionFeatureSelection.CementedNoScrewHole, false)]
+        [InlineData(ReconstructionType.Abutment, ReconstructionFeatureSelection.WithScrewChannelStraight, true)]
+        [InlineData(ReconstructionType.Veneer, ReconstructionFeatureSelection.Default, true)]
+        public void ReconstructionFeatureCombinations(ReconstructionType type, ReconstructionFeatureSelection feature, bool allowed)
+        {
+            Assert.Equal(allowed, ReconstructionSelectionGroupsBuilder.IsCombinationAllowed(type, feature));
+        }
+
+        [Fact]
+        public void ReconstructionSelectionViewModelPacksColumnsAndGreysTilesByFeature()
+        {
+            ApplicationSettings.NestingSTLImportAllowAngulatedScrewChannels = false;
+            ApplicationSettings.NestingSTLImportAllowSelectSecondaryTelescope = true;
+            ApplicationSettings.NestingSTLImportAllowBar = true;
+            ApplicationSettings.NestingSTLImportAllowWaxupSecondary = false;
+            ApplicationSettings.NestingPartialInfoImportAllowed = true;
+            ApplicationSettings.NestingMockupToothAllowed = false;
+            var groups = ReconstructionSelectionGroupsBuilder.BuildGroups(false, false, true, false);
+            var vm = new ReconstructionSelectionDialogViewModel(null, ReconstructionType.None, groups, ReconstructionFeatureSelection.WithScrewChannelAngulated);
+
+            Assert.Equal(ReconstructionFeatureSelection.Default, vm.SelectedFeature);
+            Assert.False(vm.ShowUndefinedButton);
+            Assert.Equal(new[] { 2, 3 }, vm.Columns.Select(c => c.Groups.Count));
+            Assert.True(vm.Columns[0].Groups[0].ShowDefaultAssumptionHint);
+            var veneer = vm.Columns.SelectMany(c => c.Groups).SelectMany(g => g.Items).Single(i => i.Model.Result == ReconstructionType.Veneer);
+            Assert.True(veneer.IsInteractive);
+            vm.SelectedFeature = ReconstructionFeatureSelection.WithScrewChannelStraight;
+            Assert.False(veneer.IsInteractive);
+            Assert.False(vm.Columns[0].Groups[0].ShowDefaultAssumptionHint);
+            Assert.Equal(EditReconstructionControl.ReconstructionSelectionScrewHoleType.WithScrewHole, veneer.ComputeScrewHole(vm.SelectedFeature));
+            Assert.Equal(EditReconstructionControl.ReconstructionSelectionScrewHoleType.WithScrewHole, ReconstructionSelectionGroupsBuilder.GetDefaultScrewHoleTypeForReconstructionType(ReconstructionType.Bar));
         }
     }
 }
