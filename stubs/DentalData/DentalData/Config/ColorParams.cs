@@ -20,5 +20,14 @@ namespace DentalData.Config
             var c = ConfigBase.ColorParams.ConfiguredColors.GetValueOrDefault(key);
             return System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
         }
+
+        // A configured colour replaces the given one; otherwise it stays as it was.
+        public static bool TryGetColor(string key, ref System.Windows.Media.Color color)
+        {
+            if (!ConfigBase.ColorParams.ConfiguredColors.TryGetValue(key, out var configured))
+                return false;
+            color = configured;
+            return true;
+        }
     }
 }

@@ -1,0 +1,18 @@
+// Stand-in for the CAD host's DentalNesting.NestingQueueEntry: one reconstruction waiting in the nesting queue.
+namespace DentalNesting
+{
+    public class NestingQueueEntry
+    {
+        public NestingQueueEntryStatus Status { get; set; }
+
+        public bool IsCurrentlyUsed { get; set; }
+
+        public bool IsCurrentlyUsedButNeedsRefresh { get; set; }
+
+        public bool IsMarkedAsPossible { get; set; }
+
+        public bool HasExternalNestingInformation { get; set; }
+
+        public bool IsAutoNestingPossibleUsingExternalNestingInformation { get; set; }
+    }
+}

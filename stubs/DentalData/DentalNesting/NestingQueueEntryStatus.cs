@@ -1,0 +1,12 @@
+// Stand-in for the CAD host's DentalNesting.NestingQueueEntryStatus: where a queued reconstruction stands.
+namespace DentalNesting
+{
+    public enum NestingQueueEntryStatus
+    {
+        Scanned,
+        Nested,
+        InCncFile,
+        Produced,
+        Removed,
+    }
+}
