@@ -5,6 +5,18 @@ namespace DentalBaseDotNet
 {
     public class ViewerObject : IDisposable
     {
+        private readonly Dictionary<string, object> meshData = new();
+
+        private T? Get<T>(string key) where T : struct => meshData.TryGetValue(key, out var v) && v is T t ? t : null;
+
+        public int? GetMeshData_Int(string key) => Get<int>(key);
+
+        public void SetMeshData_Int(string key, int? value) { if (value is int v) meshData[key] = v; else meshData.Remove(key); }
+
+        public string GetMeshData_String(string key) => meshData.TryGetValue(key, out var v) ? v as string : null;
+
+        public void SetMeshData_String(string key, string value) => meshData[key] = value;
+
         public string Name { get; set; }
 
         public bool Visible { get; set; } = true;

@@ -4,5 +4,11 @@ namespace DentalNesting
     public class MaterialBlockTypeProvider
     {
         public List<MaterialBlockTypeDescriptor> MaterialBlockList { get; set; }
+
+        // The stand-in knows no per-machine variants: the type of that descriptor in the list.
+        public MaterialBlockTypeDescriptor CreateMaterialDescriptorInstance(MachineDescriptor machine, string materialDescriptor)
+        {
+            return MaterialBlockList?.Find(d => d.MaterialDescriptor == materialDescriptor);
+        }
     }
 }

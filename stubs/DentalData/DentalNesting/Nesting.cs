@@ -1,4 +1,6 @@
 // Stand-in for the CAD host's nesting engine (DentalNesting.Nesting): holds the nesting's parameters, supports and disconnect state.
+using DentalBaseDotNet;
+
 namespace DentalNesting
 {
     public class Nesting : INesting
@@ -6,6 +8,16 @@ namespace DentalNesting
         private bool? _disconnectParamsWhereDefinedByUserResetOverride;
 
         public static MaterialBlockTypeProvider MaterialBlockTypeProvider { get; set; }
+
+        public static bool HideScaleFactors { get; set; }
+
+        public static string TranslateScaleFactorForDisplay(NestingScaleFactorDisplayType type) => DentalConfig.ConfigBase.Translation[type.ToString()];
+
+        public static string ConvertScaleFactorForDisplayString(MaterialBlock materialBlock) => materialBlock.ScaleFactor.ToString();
+
+        public List<ViewerObject> Reconstructions { get; set; } = new List<ViewerObject>();
+
+        public bool InPremillAbutmentMode { get; set; }
 
         public Dictionary<NestingParam, double> NestingParameters { get; } = new Dictionary<NestingParam, double>();
 

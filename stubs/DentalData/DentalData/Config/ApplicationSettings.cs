@@ -57,5 +57,19 @@ namespace DentalData.Config
         public static bool NestingMockupToothAllowed { get; set; }
 
         public static bool NestingSTLImportAllowAngulatedScrewChannels { get; set; }
+
+        public static int NestingSupportPremillAbutmentAlwaysDisplayImplantLibraryDisplayInformation { get; set; }
+
+        public static bool NestingShowBlockDiameters { get; set; }
+
+        public static bool? NestingShowMachineShowHolder { get; set; }
+
+        public static bool NestingMaterialBlockCreatorAllowMaterialFreeTextField { get; set; }
+
+        public static bool NestingMaterialBlockCreatorAllowMaterialFreeTextFieldShowInMaterialControl { get; set; }
+
+        public static double NestingMaterialBlockCreatorAllowMaterialFreeTextFieldMaxHeight { get; set; }
+
+        public static bool Nesting3DExportShowCNCFilePath { get; set; }
     }
 }

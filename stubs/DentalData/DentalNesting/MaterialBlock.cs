@@ -1,0 +1,31 @@
+// Stand-in for the CAD host's DentalNesting.MaterialBlock: the blank a nesting is milled from, with its labels and sizes.
+using DentalBaseDotNet;
+
+namespace DentalNesting
+{
+    public class MaterialBlock : ViewerObject
+    {
+        public MaterialBlockTypeDescriptor MaterialDescriptorInstance { get; set; }
+        public Nesting Nesting { get; set; }
+        public bool HasWidthAndLength { get; set; }
+        public double Diameter { get; set; }
+        public double Width { get; set; }
+        public double Length { get; set; }
+        public double Height { get; set; }
+        public string MaterialBlockID { get; set; }
+        public string MaterialBlockIDForDisplay { get; set; }
+        public string PremillAbutmentImplantLibraryDisplayInformation { get; set; }
+        public string PremillAbutmentImplantLibraryCAMDescriptor { get; set; }
+        public string MaterialBlockLabelSN { get; set; }
+        public string MaterialBlockCustomUserInformation { get; set; }
+        public string MaterialDescriptorForDisplay { get; set; }
+        public string FileName { get; set; }
+        public string MaterialBlockLotNr { get; set; }
+        public string MaterialColor { get; set; }
+        public string CNCFileNameIfExists { get; set; }
+        public string MaterialBlockSlotID { get; set; }
+        public MachineDescriptor MachineDescriptorOnWrite { get; set; }
+        public NestingScaleFactorDisplayType ScaleFactorDisplayType { get; set; }
+        public double ScaleFactor { get; set; } = 1;
+    }
+}
