@@ -1,6 +1,4 @@
 // Stand-in for the CAD host's nesting engine (DentalNesting.Nesting): holds the nesting's parameters, supports and disconnect state.
-using DentalBaseDotNet;
-
 namespace DentalNesting
 {
     public class Nesting : INesting
@@ -15,7 +13,7 @@ namespace DentalNesting
 
         public static string ConvertScaleFactorForDisplayString(MaterialBlock materialBlock) => materialBlock.ScaleFactor.ToString();
 
-        public List<ViewerObject> Reconstructions { get; set; } = new List<ViewerObject>();
+        public List<Reconstruction> Reconstructions { get; set; } = new List<Reconstruction>();
 
         public bool InPremillAbutmentMode { get; set; }
 
