@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's DentalBaseDotNet.OBox3: an oriented box by its three half-axes.
+// Stand-in for the CAD host's DentalBaseDotNet.OBox3: an oriented box by its centre and its three half-axes.
 namespace DentalBaseDotNet
 {
     public class OBox3
@@ -28,6 +28,17 @@ namespace DentalBaseDotNet
             double r = _axes.Sum(a => Math.Abs(a.Dot(d)));
             min = c - r;
             max = c + r;
+        }
+
+        public bool IsEmpty => _axes.All(a => a.Length == 0);
+
+        public OBox3 GetScaled(double factor) => new OBox3(_axes[0] * factor, _axes[1] * factor, _axes[2] * factor) { Center = Center };
+
+        // Inside when the offset from the centre projects within each half-axis.
+        public bool Contains(Vec3 p)
+        {
+            var d = p - Center;
+            return !IsEmpty && _axes.All(a => Math.Abs(d.Dot(a)) <= a.Dot(a));
         }
     }
 }

@@ -30,6 +30,17 @@ namespace DentalBaseDotNet
 
         public static Vec3 AxisZ => new Vec3(0, 0, 1);
 
+        // Component-wise, with NaN equal to NaN (so Vec3.NaN == Vec3.NaN).
+        public static bool operator ==(Vec3 a, Vec3 b) => a.Equals(b);
+
+        public static bool operator !=(Vec3 a, Vec3 b) => !a.Equals(b);
+
+        public bool Equals(Vec3 o) => X.Equals(o.X) && Y.Equals(o.Y) && Z.Equals(o.Z);
+
+        public override bool Equals(object obj) => obj is Vec3 o && Equals(o);
+
+        public override int GetHashCode() => HashCode.Combine(X, Y, Z);
+
         public double Length => Math.Sqrt(Dot(this));
 
         public bool isNaN_Or_Infinity => !double.IsFinite(X) || !double.IsFinite(Y) || !double.IsFinite(Z);

@@ -7,6 +7,13 @@ namespace DentalData
         {
         }
 
+        public static ToothPartTypeCollection All => new ToothPartTypeCollection(Enum.GetValues<ToothPartType>());
+
+        public ToothPartTypeCollection Minus(ToothPartTypeCollection other)
+        {
+            return new ToothPartTypeCollection(this.Except(other).ToArray());
+        }
+
         public static ToothPartTypeCollection ScanDataOfJaw => new ToothPartTypeCollection(ToothPartType.JawScan, ToothPartType.ScanData);
 
         public ToothPartTypeCollection Join(ToothPartTypeCollection other)

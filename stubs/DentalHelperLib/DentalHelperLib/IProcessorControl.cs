@@ -6,7 +6,7 @@ using DentalData;
 
 namespace DentalHelperLib
 {
-    public class IProcessorControl : System.Windows.Controls.UserControl, IDisposable, IHotkeyHandler, System.ComponentModel.INotifyPropertyChanged
+    public class IProcessorControl : ProcessorViewBase, IDisposable, IHotkeyHandler, System.ComponentModel.INotifyPropertyChanged
     {
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
@@ -100,6 +100,12 @@ namespace DentalHelperLib
         {
             return Processor?.GetJaw();
         }
+
+        public virtual ToothPartTypeCollection DefaultInvisibleToothParts => new ToothPartTypeCollection();
+
+        public virtual List<Type> DefaultInvisibleViewerObjects => new List<Type>();
+
+        public virtual bool AllowSaveSceneInCurrentState => true;
 
         public virtual void PrepareControlAction()
         {

@@ -7,6 +7,18 @@ namespace DentalData.Config
 
         public static DentalConfig.DentalNotation DentalNotation { get; set; }
 
+        public static bool CloudBackendCrownGenerationAllowRememberEULA { get; set; }
+
+        public static bool CloudBackendCrownGenerationProcessorForbiddenInWizard { get; set; }
+
+        public static bool CloudBackendCrownGenerationShowPleaseReviewMessage { get; set; }
+
+        public static string CloudLegalDocumentEnvironment { get; set; }
+
+        public static double SmileDesignCloudFeaturesEulaMaxHeight { get; set; }
+
+        public static bool SmileDesignCloudFeaturesEulaExpanded { get; set; }
+
         public static bool ForceGroupSelectorSingleColor { get; set; }
 
         public static float GroupSelectorMouseOverColorScaling { get; set; }
