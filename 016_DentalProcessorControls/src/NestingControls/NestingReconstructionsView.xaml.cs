@@ -1,7 +1,6 @@
 using DentalBaseDotNet;
 using DentalData;
 using DentalGUIHelper;
-using DentalGUIHelper.Models;
 using DentalNesting;
 using System;
 using System.Collections.Generic;

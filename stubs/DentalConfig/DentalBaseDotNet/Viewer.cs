@@ -3,6 +3,11 @@ namespace DentalBaseDotNet
 {
     public class Viewer
     {
+        public bool IsDisposed { get; set; }
+
+        // No renderer: there is no viewer window to show a context menu in.
+        public void ShowContextMenu(ViewerObject viewerObject) { }
+
         public void EnforceDrawNow()
         {
         }

@@ -19,6 +19,13 @@ namespace DentalBaseDotNet
 
         public string Name { get; set; }
 
+        public int ViewerObjectID { get; set; }
+
+        public int TriangleCount { get; set; }
+
+        // No renderer: there is no camera to move.
+        public void ZoomToObject() { }
+
         public bool Visible { get; set; } = true;
 
         public string NameShort { get; set; }
