@@ -16,6 +16,20 @@ namespace DentalData
         Tooth,
         UndefinedTooth,
         Pontic_Waxup,
-        PreparationSimulationForBarBuilder
+        PreparationSimulationForBarBuilder,
+        AnatomicCrown,
+        Coping,
+        OverpressCrown,
+        AnatomicInlay,
+        Veneer,
+        PrimaryTelescope,
+        SecondaryTelescope,
+        Abutment,
+        AdditionalDrillHole,
+        Bar,
+        WaxupSecondary,
+        BiteSplint,
+        PartialFramework,
+        MockupTooth,
     }
 }
