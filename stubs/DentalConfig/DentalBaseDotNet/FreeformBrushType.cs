@@ -4,6 +4,7 @@ namespace DentalBaseDotNet
     public enum FreeformBrushType
     {
         Mark,
-        Eraser
+        Eraser,
+        Artificial
     }
 }

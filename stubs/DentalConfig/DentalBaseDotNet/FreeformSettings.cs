@@ -9,5 +9,13 @@ namespace DentalBaseDotNet
         public int PassiveDeformationEnabled;
         public FeatureLabel MarkModifiedVerticesWithFeatureLabel;
         public WeightFunction wfnc;
+        public int TextureId;
+        public FreeformBrushType brushType;
+        public int DeformationWeightBrushLevelCount;
+
+        public static FreeformSettings GetDefaultSettings()
+        {
+            return new FreeformSettings();
+        }
     }
 }

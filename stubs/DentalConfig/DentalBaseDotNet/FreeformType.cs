@@ -5,6 +5,7 @@ namespace DentalBaseDotNet
     {
         none,
         changeTriangleData,
-        dragVertexPositionData
+        dragVertexPositionData,
+        AdaptivMinErrorErrorFunction
     }
 }

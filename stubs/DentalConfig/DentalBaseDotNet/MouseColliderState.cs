@@ -7,6 +7,8 @@ namespace DentalBaseDotNet
         Enabled,
         Disabled,
         Visible_And_MouseColliderEnabled_And_NotPickable,
-        Invisible_And_MouseColliderDisabled_And_NotPickable
+        Invisible_And_MouseColliderDisabled_And_NotPickable,
+        None,
+        OnlyMesh
     }
 }

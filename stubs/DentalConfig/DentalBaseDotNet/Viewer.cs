@@ -5,6 +5,11 @@ public class Viewer : IDisposable
 {
     public static bool CustomerDisableOutputWriting { get; set; }
 
+    public bool IsDisposed { get; set; }
+
+    // No renderer: there is no viewer window to show a context menu in.
+    public void ShowContextMenu(ViewerObject viewerObject) { }
+
     public void EnforceDrawNow() { }
 
     public class ContextMenusDisabledLock : IDisposable

@@ -11,6 +11,9 @@ public class ViewerObject : IDisposable
 
     public string Name { get; set; }
     public string NameShort { get; set; }
+    public int ViewerObjectID { get; set; }
+    // No renderer: there is no camera to move.
+    public void ZoomToObject() { }
     public System.Drawing.Color ColorDiffuse { get; set; }
     public event ViewerMouseEventHandler OnMouseUpObject;
     private readonly Dictionary<Type, int> processorsUsedCount = new();

@@ -17,7 +17,17 @@ namespace DentalConfig
         {
         }
 
-        public static void AddMetaData(string key, string value) => MetaData[key] = value;
+        public const string DateTimeStampStringFormat = "yyyy-MM-dd HH:mm:ss.fff";
+
+        public static readonly Guid StartGuid = Guid.NewGuid();
+
+        public static void AddMetaData(string key, string value)
+        {
+            lock (MetaData)
+                MetaData[key] = value;
+        }
+
+        public static void AddSessionEventForDentalCADRPC(string sessionEvent) => AddSessionEvent(sessionEvent);
 
         public static string GetMetaData(string key) => MetaData.GetValueOrDefault(key);
 

@@ -5,9 +5,9 @@ namespace EnumerableExtensions
     {
         public static bool IsNullOrEmpty<T>(this IEnumerable<T> source) => source == null || !source.Any();
 
-        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
         {
-            foreach (var item in source)
+            foreach (var item in items)
                 action(item);
         }
 

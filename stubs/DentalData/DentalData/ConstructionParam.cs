@@ -17,4 +17,11 @@ public enum ConstructionParam
     ADAPT_MARGIN_MANUAL_CHANGE_STRENGTH,
     ADAPT_MARGIN_MANUAL_CHANGE_RADIUS,
     MARKINGLINE_OFFSET,
+    ORTHO_MOVEABLE_TOOTH_MODE,
+    BIAS_SPECIFIC_POINT_A,
+    SECONDS_PER_LAYER,
+    LAYER_PITCH,
+    ShrinkGingivaHeight,
+    ShrinkBrushThickness,
+    InterpolationGapToPreceedingTeeth,
 }

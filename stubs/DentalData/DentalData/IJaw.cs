@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's DentalData.IJaw.
+// Stand-in for the CAD host's DentalData.IJaw: a jaw and its teeth.
 using DentalBaseDotNet;
 
 namespace DentalData;

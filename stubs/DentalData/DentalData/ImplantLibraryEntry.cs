@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's DentalData.ImplantLibraryEntry.
+// Stand-in for the CAD host's DentalData.ImplantLibraryEntry: an implant library entry and its folder.
 namespace DentalData;
 
 public class ImplantLibraryEntry : IImplantLibraryEntry
@@ -8,4 +8,5 @@ public class ImplantLibraryEntry : IImplantLibraryEntry
     public string Version { get; set; }
     public string DisplayInformation { get; set; }
     public ImplantLibraryType LibraryType { get; set; }
+    public string FullDirectoryName { get; set; }
 }

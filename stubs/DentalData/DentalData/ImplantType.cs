@@ -1,13 +1,21 @@
-// Stand-in for the CAD host's DentalData.ImplantType.
-namespace DentalData;
-
-public enum ImplantType
+// Stand-in for the CAD host's DentalData.ImplantType: the implant system of a tooth.
+namespace DentalData
 {
-    Abutment,
-    Implant,
-    None,
-    RBType_Existing,
-    RBType_Implant,
-    RBType_ImplantCroAda,
-    RBType_NonFunctional,
+    public enum ImplantType
+    {
+        NotSet,
+        None,
+        Adapted,
+        Straumann,
+        Nobel,
+        Ankylos,
+        NotSetImplantTypeManualTintanimAbluenRoller,
+        NotSetImplantTypeManualTintanimAbluenCylinder,
+        Abutment,
+        Implant,
+        RBType_Existing,
+        RBType_Implant,
+        RBType_ImplantCroAda,
+        RBType_NonFunctional,
+    }
 }

@@ -36,6 +36,11 @@ public class Jaw : IJaw
     public bool? TiltProjectRequired { get; set; }
     public CutViewController CutViewController { get; set; }
 
+    public event ToothPartChangedEventHandler OnToothPartChanged;
+
+    // Called by whoever adds or changes a part of this jaw.
+    public void RaiseToothPartChanged(ToothPart part) => OnToothPartChanged?.Invoke(this, new ChangedEventArgs(part));
+
     public List<ToothPart> AllParts => Teeth.SelectMany(t => t.Parts).Distinct().ToList();
     public List<ToothPart> AllPartsOfType(ToothPartType type) => AllParts.Where(p => p.PartType == type).ToList();
     public List<ToothPart> AllPartsOfType(IEnumerable<ToothPartType> types) => AllParts.Where(p => types.Contains(p.PartType)).ToList();

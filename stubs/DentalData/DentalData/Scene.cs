@@ -18,6 +18,16 @@ public class Scene : Viewer, IScene, IDisposable
             Jaws.Insert(0, value);
         }
     }
+
+    public Scene() => FreeformSettings = FreeformSettings.GetDefaultSettings();
+
+    public bool ShowBrushOnMeshes { get; set; }
+    public float BrushClipValue { get; set; }
+    public System.Drawing.Color[] FreeformBrushColors { get; private set; }
+
+    public void ShowFreeformBrushOnMesh_SetBrushColors(System.Drawing.Color erase, params System.Drawing.Color[] brush)
+        => FreeformBrushColors = new[] { erase }.Concat(brush).ToArray();
+
     public List<ViewerObject> ViewerObjects { get; } = new();
     public Matrix4 ViewMatrix { get; set; } = Matrix4.Identity;
 

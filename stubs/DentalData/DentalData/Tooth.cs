@@ -9,7 +9,7 @@ public class Tooth
     public Tooth(int toothNumber) => ToothNumber = toothNumber;
 
     public int ToothNumber { get; set; }
-    public string ToothNumberForDisplay => ToothNumber.ToString();
+    public string ToothNumberForDisplay => DentalConfig.I18nProvider.GetToothNumberForDisplay(ToothNumber);
     public string Name => ToothNumberForDisplay;
     public bool HasValidToothNumber => ToothNumber / 10 is >= 1 and <= 4 && ToothNumber % 10 is >= 1 and <= 8;
     public int Quadrant => ToothNumber / 10;
@@ -27,6 +27,7 @@ public class Tooth
     public Tooth DistalNeighbor { get; set; }
     public ImplantConfig ImplantConfig { get; set; }
     public ImplantType ImplantType { get; set; }
+    public ImplantType? RemovedImplantType { get; set; }
     public bool ImplantTypeHasAbutment { get; set; }
     public bool ImplantTypeForManualScrewChannelDefinition { get; set; }
     public string ImplantLibraryRestrictionRegex { get; set; }
@@ -53,6 +54,7 @@ public class Tooth
     public ToothPart GetPartByType(IEnumerable<ToothPartType> types) => Parts.FirstOrDefault(p => types.Contains(p.PartType));
     public List<ToothPart> GetAllPartsByType(IEnumerable<ToothPartType> types) => Parts.Where(p => types.Contains(p.PartType)).ToList();
     public List<ToothPart> GetPartsOfTypes(IEnumerable<ToothPartType> types) => GetAllPartsByType(types);
+    public List<ToothPart> GetPartsOfTypesAnyOrder(IEnumerable<ToothPartType> types) => GetPartsOfTypes(types);
     public List<ToothPart> GetAllPartsByTypeOrderedByTypeList(IEnumerable<ToothPartType> types)
         => types.SelectMany(t => Parts.Where(p => p.PartType == t)).ToList();
 

@@ -24,6 +24,9 @@ public class ToothPart : ViewerObject
             if (value != null) Teeth.Add(value);
         }
     }
+    public bool IsConfidentialByFileNameCheckOnly { get; set; }
+    public bool OutputAsForgedMeshOnly { get; set; }
+    public bool IsMeshForbiddenToBeUsedForLibraryPurposesBecauseOfLicenseIssues { get; set; }
     public Scene Scene { get; set; }
     public Jaw Jaw => Scene?.Jaw ?? Tooth?.Jaw;
     public bool? IsUpper { get; set; }
@@ -82,7 +85,11 @@ public class ToothPart : ViewerObject
     public void ApplyTransformationToMeshUsingJawMatrix() => ApplyTransformationToMeshAndToothPartAxes();
     public void ApplyTransformationToMesh() => ApplyTransformationToMeshAndToothPartAxes();
     public void InitMeshAccelerators() { }
-    public void SetColorAndOpacityByType() => Opacity = 1;
+    public void SetColorAndOpacityByType()
+    {
+        RenderMaterial = Config.ColorParams.GetRenderMaterial(PartType.ToString());
+        Opacity = 1.0;
+    }
     public void RemoveTriangles() => TriangleCount = 0;
     public void ReducePointCloud(double value) { }
     public void SetMeshFrom(ViewerObject mesh, bool keepFileName) => CopyMeshFrom(mesh);

@@ -10,6 +10,9 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public ToothPartTypeCollection Join(ToothPartTypeCollection other) => new(this.Union(other).ToArray());
     public ToothPartTypeCollection Minus(ToothPartTypeCollection other) => new(this.Except(other).ToArray());
 
+    public static ToothPartTypeCollection Pontics => new(ToothPartType.Pontic);
+    public static ToothPartTypeCollection AnatomicParts => new(ToothPartType.Crown);
+    public static ToothPartTypeCollection ReducedParts => new();
     public static ToothPartTypeCollection All => new(Enum.GetValues<ToothPartType>());
     public static ToothPartTypeCollection ScanData => new(ToothPartType.ScanData, ToothPartType.JawScan);
     public static ToothPartTypeCollection ScanDataOfJaw => new(ToothPartType.JawScan, ToothPartType.ScanData);
@@ -17,8 +20,8 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection ImplantPartsToLoadFromLibrary => new(ToothPartType.ImplantAbutment, ToothPartType.ImplantAbutment2ndPart, ToothPartType.ImplantAbutmentBlank, ToothPartType.ImplantAbutmentBlank2ndPart, ToothPartType.ImplantScanAbutment, ToothPartType.ImplantRotationalLock, ToothPartType.AbutmentAnalogModel, ToothPartType.ConnectionCylinder, ToothPartType.ConnectionCylinder2ndPart);
     public static ToothPartTypeCollection SplitDentureInputPartsForCurve => new(ToothPartType.Waxup, ToothPartType.WaxupBase, ToothPartType.WaxupMerged, ToothPartType.WaxupBaseMerged);
     public static ToothPartTypeCollection Reconstructions => new(ToothPartType.Waxup, ToothPartType.WaxupMerged, ToothPartType.WaxupBase, ToothPartType.WaxupBaseMerged);
-    public static ToothPartTypeCollection Preparations => new(ToothPartType.Support, ToothPartType.ABUTMENTSUPPORT);
-    public static ToothPartTypeCollection Bottoms => new(ToothPartType.WaxupBottom, ToothPartType.AbutmentBottom);
+    public static ToothPartTypeCollection Preparations => new(ToothPartType.Preparation, ToothPartType.Support, ToothPartType.ABUTMENTSUPPORT);
+    public static ToothPartTypeCollection Bottoms => new(ToothPartType.CrownBottom, ToothPartType.WaxupBottom, ToothPartType.AbutmentBottom);
     public static ToothPartTypeCollection MergedParts => new(ToothPartType.WaxupMerged, ToothPartType.WaxupBaseMerged, ToothPartType.USER_MERGE);
     public static ToothPartTypeCollection MoveableObjects => new(ToothPartType.ImportedModel, ToothPartType.ToothLibraryModel);
     public static ToothPartTypeCollection ModelBuilderHelperParts => new(ToothPartType.WaxKey);

@@ -17,4 +17,10 @@ public static class ToothSorter
     /// <summary>The teeth of the bridge (a part shared by several teeth) the tooth belongs to; null when there is none.</summary>
     public static List<Tooth> FindBridge(Tooth tooth, bool includePontics)
         => tooth.Parts.Where(p => p.Teeth.Count > 1).Select(p => GetSortedTeethAlongJaw(p.Teeth)).FirstOrDefault();
+
+    // From the patient's right (quadrants 1 and 4) to the left (quadrants 2 and 3); upper before lower at one position.
+    public static void SortTeethAlongJaw(List<int> teeth) =>
+        teeth.Sort((a, b) => (Position(a), a / 10 > 2).CompareTo((Position(b), b / 10 > 2)));
+
+    private static int Position(int tooth) => tooth / 10 is 1 or 4 ? -(tooth % 10) : tooth % 10;
 }

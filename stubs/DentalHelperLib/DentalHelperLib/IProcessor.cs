@@ -45,7 +45,30 @@ public abstract class IProcessor : IIProcessor, IDisposable
         public bool EnableCancel { get; set; }
         public bool EnableJawMovement { get; set; } = true;
         public bool CancelButtonUsesAsyncAwait { get; set; }
+
+        // Puts a processor's async settings back, on Dispose, to what they were when it was made.
+        public class ProcessorSettingsBackup : IDisposable
+        {
+            private readonly ProcessorAsyncSettings _settings;
+            private readonly ProcessorAsyncSettings _saved;
+
+            public ProcessorSettingsBackup(IProcessor processor)
+            {
+                _settings = processor?.AsyncSettings;
+                _saved = (ProcessorAsyncSettings)_settings?.MemberwiseClone();
+            }
+
+            public void Dispose()
+            {
+                if (_settings != null)
+                    foreach (var property in typeof(ProcessorAsyncSettings).GetProperties())
+                        property.SetValue(_settings, property.GetValue(_saved));
+            }
+        }
     }
+
+    // The settings of the control that runs this processor (handed on by the ProcessorFactory).
+    public ProcessorAsyncSettings AsyncSettings { get; set; }
 
     public static void __internMessageLoopDelegate(object sender, EventArgs e) { }
 
@@ -113,7 +136,8 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual bool? TreatmentPlanOptionInteractiveSessionShallFilterOnToothPart(Tooth t, ToothPart tp, bool isInputPart) { return default; }
     public virtual List<ToothPart> GetAllPartsToModify(bool getOnlyFirstPartOfTooth)
         => ApplicableTeeth.SelectMany(t => GetAllPartsToModify(t, getOnlyFirstPartOfTooth)).Distinct().ToList();
-    public virtual List<ToothPart> GetAllPartsForInput(bool getOnlyFirstPartOfTooth) { return default; }
+    // The parts of the applicable teeth.
+    public virtual List<ToothPart> GetAllPartsForInput(bool keepOnlyToothPartsIfAvailable = true) => ApplicableTeeth.SelectMany(t => t.Parts).Distinct().ToList();
     public virtual List<ToothPart> GetAllPartsForInput(Tooth t, bool getOnlyFirstPartOfTooth) { return default; }
     public virtual List<ToothPart> GetAllPartsToModify(Tooth t, bool getOnlyFirstPartOfTooth)
     {

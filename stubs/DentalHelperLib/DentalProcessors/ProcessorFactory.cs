@@ -36,6 +36,7 @@ namespace DentalProcessors
             var control = (IProcessorControl)Activator.CreateInstance(controlType);
             control.DentalCADWindow = _window as IDentalCADWindow;
             control.IsInsideWizard = isInsideWizard;
+            processor.AsyncSettings = control.ProcessorAsyncSettings;
             control.Processor = processor;
             if (statusChanged != null)
                 processor.ProcessorStatusChanged += statusChanged;

@@ -60,10 +60,44 @@ public static class ApplicationSettings
     public static string ImplantLibDir { get => Provider.ImplantLibDir; set => Provider.ImplantLibDir = value; }
     public static bool ImplantLibrarySortEntriesBasedOnDirectoryNameForCADProsthetic => Provider.ImplantLibrarySortEntriesBasedOnDirectoryNameForCADProsthetic;
     public static bool ImplantPlanningMode { get => Provider.ImplantPlanningMode; set => Provider.ImplantPlanningMode = value; }
-    public static string LibDir => Provider.LibDir;
+    public static string LibDir { get => Provider.LibDir; set => Provider.LibDir = value; }
     public static bool ModelCreatorMode => Provider.ModelCreatorMode;
     public static bool NestingAlwaysEnqueueOnMergeParts => Provider.NestingAlwaysEnqueueOnMergeParts;
     public static string NestingAlwaysEnqueueOnMergePartsMaterialRegex => Provider.NestingAlwaysEnqueueOnMergePartsMaterialRegex;
     public static bool SupportImplantReferenceFiles => Provider.SupportImplantReferenceFiles;
     public static bool ArticulatorBiteforkRegistrationAllowed => Provider.ArticulatorBiteforkRegistrationAllowed;
+
+    public static string UserSettingsStorageDir { get; set; }
+    public static bool SmileDesignShowQRCodeOnReports { get; set; }
+    public static bool SollaDorLite { get; set; }
+    public static int WebcamGCCollectAfterFrames { get; set; } = 100;
+    public static bool WebcamUseAlternativeImageRetrievalMethod { get; set; }
+    public static int WebcamJpegEncoderQuality { get; set; } = 90;
+    public static bool ShrinkAutoBrushDialogPonticsExcludedByDefault { get; set; }
+    public static bool ShrinkProcessorPartialShrinkSelectIsValueChangedRaisedByTimerToAvoidInputLag { get; set; }
+    public static int ShrinkProcessorPartialShrinkSelectIfValueChangedRaisedByTimerToAvoidInputLagInterval { get; set; }
+    public static bool ShrinkProcessorPartialShrinkSelectIfValueChangedRaisedByTimerUseWaitCursor { get; set; }
+    public static bool ShrinkGingivaPreserveThicknessAroundTeeth { get; set; }
+    public static bool SelectImplantTypeProcessorAllowManualTypes { get; set; }
+    public static bool ImlantTypeManualForbiddenDueToRegulatoryMarketComplianceRequiredForAbutmentCAD { get; set; }
+    public static bool SelectImplantTypeImplantTypeNoneForcePontic { get; set; }
+    public static bool SelectImplantTypeProcessorAutoSaveSceneOnlyWhenWarningAppeared { get; set; }
+    public static bool? SelectImplantTypeProcessorAutoSaveSceneBefore { get; set; }
+    public static bool? SelectImplantTypeProcessorAutoSaveSceneAfter { get; set; }
+    public static bool AutoSaveSceneOnImportantSteps { get; set; }
+    public static bool SelectImplantTypeProcessorAllowedOnlyWithoutWarningCase { get; set; }
+    public static bool ProductionBlankCreateSupportShowSprueEditorAllowDisconnectAfterMillingPercentage { get; set; }
+    public static bool NestingSTLImportAllowSelectSecondaryTelescope { get; set; }
+    public static bool NestingSTLImportAllowBar { get; set; }
+    public static bool NestingSTLImportAllowWaxupSecondary { get; set; }
+    public static bool NestingPartialInfoImportAllowed { get; set; }
+    public static bool NestingMockupToothAllowed { get; set; }
+    public static bool NestingSTLImportAllowAngulatedScrewChannels { get; set; }
+    public static int NestingSupportPremillAbutmentAlwaysDisplayImplantLibraryDisplayInformation { get; set; }
+    public static bool NestingShowBlockDiameters { get; set; }
+    public static bool? NestingShowMachineShowHolder { get; set; }
+    public static bool NestingMaterialBlockCreatorAllowMaterialFreeTextField { get; set; }
+    public static bool NestingMaterialBlockCreatorAllowMaterialFreeTextFieldShowInMaterialControl { get; set; }
+    public static double NestingMaterialBlockCreatorAllowMaterialFreeTextFieldMaxHeight { get; set; }
+    public static bool Nesting3DExportShowCNCFilePath { get; set; }
 }

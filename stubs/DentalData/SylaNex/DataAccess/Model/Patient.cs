@@ -6,5 +6,6 @@ namespace SylaNex.DataAccess.Model
         public string FirstName { get; set; }
         public string LastName { get; set; }
         public DateTime? DateOfBirth { get; set; }
+        public Guid? PatientGuid { get; set; }
     }
 }

@@ -13,6 +13,8 @@ namespace SylaNex.Base.WorkParameters.Model
 
         public IEnumerable<NumericWorkTypeParameter> NumericWorkTypeParameters => UsedMaterials.SelectMany(wd => wd.GetNumericParams());
 
+        public List<NumericEnumWorkTypeParameter> NumericEnumWorkTypeParameters { get; } = new List<NumericEnumWorkTypeParameter>();
+
         public WorkDefinition GetWorkDefinition(string materialName) => UsedMaterials.FirstOrDefault(wd => wd.Material?.ShortName == materialName);
 
         // The definitions whose material belongs to one of the classes.

@@ -17,6 +17,7 @@ namespace SylaNex.DataAccess.Model.Treatment
         public string ToothShade { get; set; }
         public bool MesialConnector { get; set; }
         public bool IsOldWork { get; set; }
+        public bool IsDesigned { get; set; }
 
         public WorkType WorkType
         {

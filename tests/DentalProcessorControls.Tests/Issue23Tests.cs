@@ -1,0 +1,124 @@
+using DentalBaseDotNet;
+using DentalConfig;
+using DentalConfig.GenericLibrary;
+using DentalData;
+using DentalProcessorControls.Utility;
+using DentalData.SolverenOrtho.Model;
+using DentalProcessorControls.Ortho.RxForm;
+using DentalProcessorControls.Ortho.Utils;
+using DentalProcessorControls.Utility.Scheduler;
+
+namespace DentalProcessorControls.Tests
+{
+    public class Issue23Tests
+    {
+        [Fact]
+        public void NonMovableTeethByEngine_BlocksMolarsPerEngine()
+        {
+            Assert.Equal(new[] { 16, 17, 18, 26, 27, 28, 36, 37, 38, 46, 47, 48 }, NonMovableTeethProvider.GetNonMovableTeethByEngine(ToothAlignmentEngine.ChairSide));
+            Assert.True(NonMovableTeethProvider.IsNonMovableByEngine(47, ToothAlignmentEngine.Libra));
+            Assert.False(NonMovableTeethProvider.IsNonMovableByEngine(16, ToothAlignmentEngine.Libra));
+            Assert.Empty(NonMovableTeethProvider.GetNonMovableTeethByEngine(ToothAlignmentEngine.Model));
+        }
+
+        [Fact]
+        public void NonMovableTeethOfJaw_FollowEachToothsMode()
+        {
+            var jaw = new Jaw();
+            foreach (var (number, mode) in new[] { (11, OrthoMoveableToothMode.NotMoveable), (12, OrthoMoveableToothMode.Moveable), (13, OrthoMoveableToothMode.Default) })
+            {
+                var tooth = new Tooth(number);
+                tooth.SetConstructionParam(ConstructionParam.ORTHO_MOVEABLE_TOOTH_MODE, (int)mode);
+                jaw.AddTooth(tooth);
+            }
+
+            Assert.Equal(new[] { 11 }, NonMovableTeethProvider.GetNonMovableTeethFdi(jaw));
+            Assert.Equal(new[] { 12 }, NonMovableTeethProvider.GetMovableTeethFdi(jaw));
+        }
+
+        [Fact]
+        public async Task DicomScheduler_ReportsReadableInfoOrNullWithTheSameTag()
+        {
+            string dicom = Path.GetTempFileName(), other = Path.GetTempFileName();
+            var bytes = new byte[200];
+            "DICM"u8.ToArray().CopyTo(bytes, 128);
+            File.WriteAllBytes(dicom, bytes);
+            File.WriteAllText(other, "not a scan");
+
+            async Task<Tuple<DicomInfo, string>> Read(string file, string tag)
+            {
+                var done = new TaskCompletionSource<Tuple<DicomInfo, string>>();
+                ScanForDicomDataTaskScheduler.TaskFinished = r => done.TrySetResult(r);
+                ScanForDicomDataTaskScheduler.Instance.NextTask = Tuple.Create(new DicomInfo(file), tag);
+                return await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            }
+
+            var read = await Read(dicom, "a");
+            Assert.Equal((dicom, "a"), (read.Item1.FileName, read.Item2));
+            var failed = await Read(other, "b");
+            Assert.Equal((null, "b"), (failed.Item1, failed.Item2));
+        }
+    
+        [Fact]
+        public void ImplantLibraryFavorites_SaveThenReloadOnlyWhenTheFileChanged()
+        {
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            DentalData.Config.ApplicationSettings.UserSettingsStorageDir = dir;
+            var file = dir + "\\ImplantLibraryFavourites.xml";
+            ImplantLibraryFavorites._implantLibraryFavorites = null;
+
+            ImplantLibraryFavorites.LoadImplantLibraryFavorites();
+            var created = ImplantLibraryFavorites._implantLibraryFavorites;
+            ImplantLibraryFavorites.SaveImplantLibraryFavorites();
+            ImplantLibraryFavorites.LoadImplantLibraryFavorites();
+            Assert.True(File.Exists(file));
+            Assert.Same(created, ImplantLibraryFavorites._implantLibraryFavorites);
+
+            File.SetLastWriteTimeUtc(file, DateTime.UtcNow.AddMinutes(1));
+            ImplantLibraryFavorites.LoadImplantLibraryFavorites();
+            var reloaded = ImplantLibraryFavorites._implantLibraryFavorites;
+            Assert.NotSame(created, reloaded);
+
+            File.WriteAllText(file, "not xml");
+            ImplantLibraryFavorites.LoadImplantLibraryFavorites();
+            Assert.Same(reloaded, ImplantLibraryFavorites._implantLibraryFavorites);
+        }
+
+        [Fact]
+        public void ImplantLibraryEntryItemSorter_EmptyThenFavoritesThenByName()
+        {
+            var b = new ImplantLibraryEntryItem(new ImplantLibraryEntry { DisplayInformation = "B", FullDirectoryName = "/lib/x/Beta" });
+            var a = new ImplantLibraryEntryItem(new ImplantLibraryEntry { DisplayInformation = "A", FullDirectoryName = "/lib/y/alpha" });
+            var favorite = new ImplantLibraryEntryItem(b, true) { IsFavoriteDuplicate = true };
+            var empty = new ImplantLibraryEntryItem(new KeywordAndDisplayInformation { Keyword = "none", DisplayInformation = "Z" }) { IsEmptyEntry = true };
+            var items = new System.Collections.ArrayList { b, a, favorite, empty };
+
+            items.Sort(new ImplantLibraryEntryItemSorter(ImplantLibraryEntryItemSorter.SortBy.DisplayInformation));
+            Assert.Equal(new object[] { empty, favorite, a, b }, items.ToArray());
+            Assert.Equal(0, new ImplantLibraryEntryItemSorter(ImplantLibraryEntryItemSorter.SortBy.DirectoryNameOrKeywordOrdinalIgnoreCase)
+                .Compare(b, new ImplantLibraryEntryItem(new ImplantLibraryEntry { FullDirectoryName = "/other/BETA" })));
+            Assert.Equal("none", empty.FullDirectoryNameOrKeyword);
+        }
+    
+        [Fact]
+        public void RxFormValidityCheck_ListsRemainingRxTeethWithoutSegmentedTooth()
+        {
+            var jaw = new Jaw();
+            var tooth = new Tooth(11);
+            tooth.Parts.Add(new ToothPart { PartType = ToothPartType.SegmentedTooth });
+            jaw.AddTooth(tooth);
+            var form = new DentalData.SolverenOrtho.Model.RxForm();
+            form.SolverenArtRx.Jaw.Upper[11] = new RxTooth { ToothIntegrity = ToothIntegrity.Residual };
+            form.SolverenArtRx.Jaw.Upper[12] = new RxTooth { ToothIntegrity = ToothIntegrity.PreviouslyReconstructed };
+            form.SolverenArtRx.Jaw.Upper[13] = new RxTooth { ToothIntegrity = ToothIntegrity.MissingOmit };
+            form.SolverenArtRx.Jaw.Lower[41] = new RxTooth { ToothIntegrity = ToothIntegrity.Residual };
+
+            Assert.True(new RxFormValidityCheck(jaw, null, ConfigBase.Translation).AreTeethInRxFormButNotInJaw(form, out var missing));
+            Assert.Equal(new[] { 12, 41 }, missing);
+            form.SolverenArtRx.Jaw.Upper.Remove(12);
+            form.SolverenArtRx.Jaw.Lower.Clear();
+            Assert.False(new RxFormValidityCheck(jaw, null, ConfigBase.Translation).AreTeethInRxFormButNotInJaw(form, out missing));
+
+        }
+    }
+}
