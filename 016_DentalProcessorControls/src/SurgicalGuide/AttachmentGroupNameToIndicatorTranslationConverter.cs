@@ -31,7 +31,7 @@ namespace DentalProcessorControls.SurgicalGuide
                 // the key is left intact.
                 string possibleIndicatorKey = key.Substring(0, key.Length - groupNameSuffix.Length) + indicatorNameSuffix;
                 string possibleIndicatorText = null;
-                if (ConfigBase.Translation.TryTranslate(possibleIndicatorKey, out possibleIndicatorText))
+                if (ConfigBase.Translation.TryTranslate(possibleIndicatorKey, ref possibleIndicatorText))
                 {
                     return possibleIndicatorText;
                 }

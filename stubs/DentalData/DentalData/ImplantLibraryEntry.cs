@@ -10,4 +10,8 @@ public class ImplantLibraryEntry : IImplantLibraryEntry
     public string DisplayInformation { get; set; }
 
     public string FullDirectoryName { get; set; }
+
+    public string Supplier { get; set; }
+
+    public System.Windows.Media.Imaging.BitmapSource SupplierIconSource { get; set; }
 }
