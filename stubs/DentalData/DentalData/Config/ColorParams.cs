@@ -22,5 +22,14 @@ namespace DentalData.Config
         }
 
         public static RenderMaterial GetFreeformRenderMaterial(ToothPartType type) => GetRenderMaterial("Freeform." + type);
+
+        // A configured colour replaces the given one; otherwise it stays as it was.
+        public static bool TryGetColor(string key, ref System.Windows.Media.Color color)
+        {
+            if (!ConfigBase.ColorParams.ConfiguredColors.TryGetValue(key, out var configured))
+                return false;
+            color = configured;
+            return true;
+        }
     }
 }
