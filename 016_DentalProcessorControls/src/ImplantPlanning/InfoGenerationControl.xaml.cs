@@ -1,4 +1,3 @@
-using DentalProcessors.ViewModels.Interface;
 using System.Windows;
 using System.Windows.Controls;
 

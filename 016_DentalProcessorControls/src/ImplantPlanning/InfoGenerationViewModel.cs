@@ -9,13 +9,6 @@ using DentalBaseDotNet;
 using DentalConfig;
 using DentalConfig.ComponentModel;
 using DentalHelperLib;
-using DentalHelperLib.GUI;
-using DentalProcessorControls.ImplantPlanning.ToothPosTableSubParts;
-using DentalProcessors.Common;
-using DentalProcessors.Views.ImplantPlanning;
-using DentalProcessors.Views.Main;
-using DentalServices;
-using MaterialDesignThemes.Wpf;
 
 namespace DentalProcessorControls.ImplantPlanning;
 

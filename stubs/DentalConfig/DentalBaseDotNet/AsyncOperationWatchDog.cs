@@ -1,7 +1,10 @@
 // Stand-in for the CAD host's DentalBaseDotNet.AsyncOperationWatchDog, through which a long geometry operation can be cancelled.
 namespace DentalBaseDotNet
 {
-    public class AsyncOperationWatchDog
+    public class AsyncOperationWatchDog : CancellationTokenSource
     {
+        public int MainStepCount { get; set; }
+
+        public int ProgressMainStep { get; set; }
     }
 }

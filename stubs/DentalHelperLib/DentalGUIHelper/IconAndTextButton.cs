@@ -3,5 +3,13 @@ namespace DentalGUIHelper
 {
     public class IconAndTextButton : System.Windows.Controls.Button
     {
+        private string _keywordText;
+
+        // The translation keyword of the text shown.
+        public string KeywordText
+        {
+            get { return _keywordText; }
+            set { _keywordText = value; Content = DentalConfig.ConfigBase.Translation[value]; }
+        }
     }
 }

@@ -50,11 +50,28 @@ namespace DentalHelperLib
         }
 
         // Cancelled when the user breaks the run.
-        public CancellationTokenSource WatchDog { get; private set; } = new CancellationTokenSource();
+        public DentalBaseDotNet.AsyncOperationWatchDog WatchDog { get; private set; } = new DentalBaseDotNet.AsyncOperationWatchDog();
 
         public void cancelWait(bool returnBecauseUserClicked)
         {
             WatchDog.Cancel();
+        }
+
+        public class ExternalTaskInfo
+        {
+            public ExternalTaskInfo(Task task)
+            {
+                Task = task;
+            }
+
+            public Task Task { get; }
+        }
+
+        // Cancels the run and waits until the given tasks have ended.
+        public async Task cancelWaitAsync(bool returnBecauseUserClicked, bool canceledByReject, bool waitForRunEnd, IEnumerable<ExternalTaskInfo> externalTasks)
+        {
+            WatchDog.Cancel();
+            await Task.WhenAll(externalTasks.Select(t => t.Task));
         }
 
         public bool IsRunning
@@ -64,7 +81,7 @@ namespace DentalHelperLib
             {
                 _isRunning = value;
                 if (value && WatchDog.IsCancellationRequested)
-                    WatchDog = new CancellationTokenSource();
+                    WatchDog = new DentalBaseDotNet.AsyncOperationWatchDog();
                 if (_hasControls)
                     ApplyControlStates();
                 OnIsRunningChanged?.Invoke(this, new AsyncToggledEventArgs(value));
