@@ -1,7 +1,6 @@
 namespace DentalProcessors.Models.Articulator;
 
 using DentalBaseDotNet;
-using DentalBaseDotNet.Serialization.Model;
 using DentalConfig;
 using DentalConfig.MathUtils;
 using DentalProcessors.Models.Articulator;
@@ -31,6 +30,9 @@ internal class ArticulatorAutoRegistrationService : IArticulatorAutoRegistration
         loadToothModelService = _loadToothModelService;
         modelBuilderNativeService = _modelBuilderNativeService;
     }
+
+    public bool AutoRegistrationPossible(IJaw jaw)
+        => jaw.AllPartsOfType(configService.PartTypesToConsiderForAlignment).Any(tp => tp.Teeth.Count == 1 && tp.IsUpper.HasValue);
 
     public RegistrationResult? EstimateTransformationToArticulatorCoordinateSystem(IJaw jaw, Matrix4 transformationToArticulatorPlane, bool useMetaDataMatrixInsteadOfMatrixToWorld)
     {

@@ -3,6 +3,8 @@ namespace DentalBaseDotNet
 {
     public class AsyncOperationWatchDog : CancellationTokenSource
     {
+        public bool CancellationPending { get; set; }
+
         public int MainStepCount { get; set; }
 
         public int ProgressMainStep { get; set; }

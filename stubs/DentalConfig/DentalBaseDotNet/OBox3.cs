@@ -1,44 +1,69 @@
-// Stand-in for the CAD host's DentalBaseDotNet.OBox3: an oriented box by its centre and its three half-axes.
-namespace DentalBaseDotNet
+// Stand-in for the CAD host's DentalBaseDotNet.OBox3: an oriented box given by its center and three half axes.
+namespace DentalBaseDotNet;
+
+public class OBox3
 {
-    public class OBox3
+    private readonly Vec3[] axes = new Vec3[3];
+
+    public OBox3() { }
+
+    public OBox3(Vec3 axis0, Vec3 axis1, Vec3 axis2) : this(Vec3.Zero, axis0, axis1, axis2) { }
+
+    public OBox3(Vec3 center, Vec3 axis0, Vec3 axis1, Vec3 axis2)
     {
-        private readonly Vec3[] _axes;
+        Center = center;
+        axes[0] = axis0; axes[1] = axis1; axes[2] = axis2;
+    }
 
-        public OBox3(Vec3 axis0, Vec3 axis1, Vec3 axis2)
+    public static OBox3 EmptyBox => new();
+
+    public bool IsEmpty => axes.All(a => a.Length == 0);
+
+    public OBox3 GetScaled(double factor) => new(Center, axes[0] * factor, axes[1] * factor, axes[2] * factor);
+
+    // Inside when the offset from the centre projects within each half-axis.
+    public bool Contains(Vec3 p)
+    {
+        var d = p - Center;
+        return !IsEmpty && axes.All(a => Math.Abs(d.Dot(a)) <= a.Dot(a));
+    }
+
+    public Vec3 Center { get; set; }
+    public Vec3 GetAxis(int i) => axes[i];
+
+    // Corner i (0 to 7): bit k of i picks the + or - end of half-axis k.
+    public Vec3 GetCorner(int i) => Center + axes[0] * ((i & 1) == 0 ? -1 : 1) + axes[1] * ((i & 2) == 0 ? -1 : 1) + axes[2] * ((i & 4) == 0 ? -1 : 1);
+    public Vec3 AxisLengths => new(axes[0].Length, axes[1].Length, axes[2].Length);
+    public void SetAxisLength(int i, double length) => axes[i] = axes[i].GetNormalized() * length;
+
+    /// <summary>The plane through the center with the given normal.</summary>
+    public CPlane GetPlane(Vec3 normal) => new(normal, Center);
+
+    public OBox3 GetTransformed(Matrix4 m) => new(m * Center, m.MultDirMatrix(axes[0]), m.MultDirMatrix(axes[1]), m.MultDirMatrix(axes[2]));
+
+    /// <summary>The extent of the box along a direction, measured from a point: the smallest and largest signed distance.</summary>
+    public void GetSpan(Vec3 direction, out double min, out double max, Vec3 from)
+    {
+        var d = direction.GetNormalized();
+        double c = (Center - from).Dot(d);
+        double r = axes.Sum(a => Math.Abs(a.Dot(d)));
+        min = c - r;
+        max = c + r;
+    }
+
+    /// <summary>Cuts away the part of the box in front of the plane along one of its axes.</summary>
+    public void TrimByPlane(CPlane plane)
+    {
+        for (int i = 0; i < 3; i++)
         {
-            _axes = new[] { axis0, axis1, axis2 };
-        }
-
-        public Vec3 GetAxis(int i) => _axes[i];
-
-        public static OBox3 EmptyBox => new OBox3(Vec3.Zero, Vec3.Zero, Vec3.Zero);
-
-        public Vec3 Center { get; set; }
-
-        public Vec3 AxisLengths => new Vec3(_axes[0].Length, _axes[1].Length, _axes[2].Length);
-        // Corner i (0 to 7): bit k of i picks the + or - end of half-axis k.
-        public Vec3 GetCorner(int i) => Center + _axes[0] * ((i & 1) == 0 ? -1 : 1) + _axes[1] * ((i & 2) == 0 ? -1 : 1) + _axes[2] * ((i & 4) == 0 ? -1 : 1);
-
-        // The extent of the box along a direction, as the smallest and largest signed distance from a point.
-        public void GetSpan(Vec3 direction, out double min, out double max, Vec3 from)
-        {
-            var d = direction.GetNormalized();
-            double c = (Center - from).Dot(d);
-            double r = _axes.Sum(a => Math.Abs(a.Dot(d)));
-            min = c - r;
-            max = c + r;
-        }
-
-        public bool IsEmpty => _axes.All(a => a.Length == 0);
-
-        public OBox3 GetScaled(double factor) => new OBox3(_axes[0] * factor, _axes[1] * factor, _axes[2] * factor) { Center = Center };
-
-        // Inside when the offset from the centre projects within each half-axis.
-        public bool Contains(Vec3 p)
-        {
-            var d = p - Center;
-            return !IsEmpty && _axes.All(a => Math.Abs(d.Dot(a)) <= a.Dot(a));
+            var a = axes[i];
+            if (a.isZeroVector || Math.Abs(a.GetNormalized().Dot(plane.Normal)) < 0.999) continue;
+            GetSpan(plane.Normal, out var lo, out var hi, Vec3.Zero);
+            double cut = Math.Clamp(plane.DistanceToOrigin, lo, hi);
+            double newLo = lo, newHi = cut;
+            Center += plane.Normal * (((newLo + newHi) / 2) - ((lo + hi) / 2));
+            axes[i] = a.GetNormalized() * ((newHi - newLo) / 2);
+            return;
         }
     }
 }

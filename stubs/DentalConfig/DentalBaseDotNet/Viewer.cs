@@ -1,63 +1,51 @@
-// Stand-in for the CAD host's 3D viewer (DentalBaseDotNet.Viewer); nothing is drawn here.
-namespace DentalBaseDotNet
+// Stand-in for the CAD host's DentalBaseDotNet.Viewer (no rendering: only the viewer's clock and switches).
+namespace DentalBaseDotNet;
+
+public class Viewer : IDisposable
 {
-    public class Viewer
+    public static bool CustomerDisableOutputWriting { get; set; }
+
+    public bool IsDisposed { get; set; }
+
+    // No renderer: there is no viewer window to show a context menu in.
+    public void ShowContextMenu(ViewerObject viewerObject) { }
+
+    public void EnforceDrawNow() { }
+
+    public class ContextMenusDisabledLock : IDisposable
     {
-        public bool IsDisposed { get; set; }
-
-        // No renderer: there is no viewer window to show a context menu in.
-        public void ShowContextMenu(ViewerObject viewerObject) { }
-
-        public void EnforceDrawNow()
-        {
-        }
-
-        public class ContextMenusDisabledLock : IDisposable
-        {
-            public void Dispose()
-            {
-            }
-        }
-
-        public List<ViewerObject> Objects { get; } = new List<ViewerObject>();
-
-        public FreeformSettings FreeformSettings { get; set; }
-
-        public ViewerMouseButtons FreeformButtons { get; set; }
-
-        public bool ShowFreeformBrushOnMesh { get; set; }
-
-        // The sliders that the mouse wheel moves with Shift or Control held.
-        public System.Windows.FrameworkElement MouseWheelShiftSlider { get; set; }
-
-        public System.Windows.FrameworkElement MouseWheelControlSlider { get; set; }
-
-        public Vec3 ViewDirection { get; set; }
-
-        public Vec3 RotationCenter { get; private set; }
-
-        public ABox3 ZoomBox { get; private set; }
-
-        public event System.Windows.Forms.MouseEventHandler MouseUp;
-
-        public void SetRotationCenter(Vec3 center)
-        {
-            RotationCenter = center;
-        }
-
-        public void ZoomToBox(ABox3 box)
-        {
-            ZoomBox = box;
-        }
-
-        public void RemoveObject(ViewerObject obj, bool removeFromParent = false)
-        {
-            Objects.Remove(obj);
-        }
-
-        // Freeform strokes belong to the host's renderer.
-        public void FreeformRestartNow()
-        {
-        }
+        public void Dispose() { }
     }
+
+    public List<ViewerObject> Objects { get; } = new();
+    public FreeformSettings FreeformSettings { get; set; }
+    public ViewerMouseButtons FreeformButtons { get; set; }
+    public bool ShowFreeformBrushOnMesh { get; set; }
+    // The sliders that the mouse wheel moves with Shift or Control held.
+    public System.Windows.FrameworkElement MouseWheelShiftSlider { get; set; }
+    public System.Windows.FrameworkElement MouseWheelControlSlider { get; set; }
+    public Vec3 ViewDirection { get; set; }
+    public Vec3 RotationCenter { get; private set; }
+    public ABox3 ZoomBox { get; private set; }
+
+    public event System.Windows.Forms.MouseEventHandler MouseUp;
+
+    public void SetRotationCenter(Vec3 center) => RotationCenter = center;
+    public void ZoomToBox(ABox3 box) => ZoomBox = box;
+    public void RemoveObject(ViewerObject obj, bool removeFromParent = false) => Objects.Remove(obj);
+    // Freeform strokes belong to the host's renderer.
+    public void FreeformRestartNow() { }
+
+    public long GetCurrentTimePointInMs() => DateTimeOffset.Now.ToUnixTimeMilliseconds();
+    public List<ViewerObject> Markers { get; } = new();
+
+    /// <summary>Adds an arrow marker from one point to another.</summary>
+    public ViewerObject AddArrowMarker(Vec3 from, Vec3 to, System.Drawing.Color color)
+    {
+        var marker = new ViewerObject(this) { MatrixToWorld = Matrix4.Translation(from) };
+        Markers.Add(marker);
+        return marker;
+    }
+
+    public virtual void Dispose() { }
 }

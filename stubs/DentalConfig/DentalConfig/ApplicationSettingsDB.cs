@@ -1,4 +1,4 @@
-// Stand-in for the host's application settings (DentalConfig.ApplicationSettingsDB) that SylaNex.Config holds: the lab import settings as set, and the AI features' settings with working defaults.
+// Stand-in for the host's application settings (DentalConfig.ApplicationSettingsDB) that SylaNex.Config and Config.ApplicationSettings hold: the lab import settings as set, and the AI features' settings with working defaults.
 namespace DentalConfig
 {
     public class ApplicationSettingsDB : ApplicationSettingsProviderBase
@@ -16,9 +16,7 @@ namespace DentalConfig
 
         public string DateTimeFormat { get; set; } = "{0:yyyy-MM-dd HH:mm}";
         public bool DebugShowTaskLimiterOutput { get; set; }
-        public string VendorProductName { get; set; } = "";
-        public string VendorProductVersion { get; set; } = "";
-        public string VendorProductVersionAboutBoxExtended { get; set; } = "";
+        public ApplicationSettingsDB() => VendorProductName = VendorProductVersion = VendorProductVersionAboutBoxExtended = "";
         public string PortalClientDefaultWebPortalEnvironment { get; set; } = "";
         public TimeSpan WebportalClientTotalCreditsTTLOnSuccess { get; set; } = TimeSpan.FromMinutes(1);
         public TimeSpan WebportalClientTotalCreditsTTLOnFailure { get; set; } = TimeSpan.FromSeconds(10);
@@ -114,5 +112,47 @@ namespace DentalConfig
         public bool CrownGeneration_UseGrpc { get; set; }
         public bool CrownGeneration_VerifyJobUsingSearchApi { get; set; }
         public int CrownGeneration_Version { get; set; } = 2;
+
+        public DentalBaseDotNet.Vec4 DicomViewControlClippingInImplantPlanningViewColorModifier { get; set; }
+        public bool ArticulatorBiteforkRegistrationAllowed { get; set; }
+        public bool ArticulatorJawCorrectionSmileCreator2DImageBasedAlignmentEnabled { get; set; }
+        public bool CloudBackendEnabled { get; set; }
+        public bool DentalProjectDoNotSetOcclusalAxesToUnregisteredJawsIfBothAreUnregistered { get; set; }
+        public bool DicomViewControlVisualizeClippingInImplantPlanningView { get; set; }
+        public bool DuplicateDentureTiltProjectUseHighestPriorityIfNoJawScanAndAllDentureScansAreUnregistered { get; set; }
+        public bool ImplantPlanningMode { get; set; }
+        public bool JawRegistrationProcessorResaveUnregisteredFiles_ForceAll { get; set; }
+        public bool OrthoMode { get; set; }
+        public bool PointCloudProcessorAvoidWindowsHangDetection { get; set; }
+        public bool ProcessorAvoidWindowsHangDetection { get; set; }
+        public bool SmileVideoUploadEnabled { get; set; }
+        public bool SmileVideoUploadEnabledOnlyIfFeatureIsOnline { get; set; }
+        public bool SmileVideoUploadEnabledOnlyIfRestorationsArePresent { get; set; }
+        public bool SmileVideoUploadEnabledOnlyIfRestorationsArePresentOrAlternativelyOrthoPlan { get; set; }
+        public bool SmileVideoUploadEnabledOnlyIfRestorationsArePresentOrAlternativelySegmentedTooth { get; set; }
+        public bool SmileVideoUploadEnabledOnlyIfSmileDesignWasUsedOr2DImageExists { get; set; }
+        public bool StudyModelMode { get; set; }
+        public bool TiltProjectIsAllowedLaterDuringProjectDesign { get; set; }
+        public double AbutmentMatchingRegisterParameterMaxDistance { get; set; }
+        public double AbutmentMatchingRegisterParameterOverlapFactor { get; set; }
+        public double DicomViewControlClippingInImplantPlanningViewColorWeightModifier { get; set; }
+        public double PointCloudReduction { get; set; }
+        public int AttachmentLibraryAllowScalingDefault { get; set; }
+        public int SmileVideoWizardProcessorPriority { get; set; }
+        public int TiltProjectForcedHighPriority { get; set; }
+        public int TiltProjectForcedHighPriorityEvenAboveBiteRegistration { get; set; }
+        public string DefaultSaveExtension { get; set; }
+        public string LibDir { get; set; }
+
+        /// <summary>Makes a path below LibDir relative to it; false when it does not lie below LibDir.</summary>
+        public bool LibDir_MakePathRelativeTo(ref string path, string relativeTo)
+        {
+            string root = System.IO.Path.GetFullPath(relativeTo ?? LibDir ?? string.Empty);
+            string full = System.IO.Path.GetFullPath(path);
+            if (string.IsNullOrEmpty(LibDir) && relativeTo == null || !full.StartsWith(root, StringComparison.OrdinalIgnoreCase))
+                return false;
+            path = System.IO.Path.GetRelativePath(root, full);
+            return true;
+        }
     }
 }

@@ -33,6 +33,8 @@ namespace DentalConfig
         {
             public static Dictionary<string, Color> ConfiguredColors { get; } = new Dictionary<string, Color>();
 
+            public static Color GetColor(string configKey) => ConfiguredColors.GetValueOrDefault(configKey);
+
             // The XAML resource wins when the running application holds one under xamlKey.
             public static Color GetColorWPFFromXamlOrConfig(string configKey, string xamlKey = null)
             {

@@ -12,6 +12,8 @@ namespace DentalConfig
             Icon = icon;
         }
 
+        public static MultiMessageBoxItemData FromKeyword(string keyword) => new(keyword, null, null);
+
         public string Text { get; set; }
 
         public string Description { get; set; }

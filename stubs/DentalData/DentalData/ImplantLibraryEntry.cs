@@ -1,17 +1,13 @@
 // Stand-in for the CAD host's DentalData.ImplantLibraryEntry: an implant library entry and its folder.
-using DentalConfig.GenericLibrary;
-
 namespace DentalData;
 
 public class ImplantLibraryEntry : IImplantLibraryEntry
 {
     public string Keyword { get; set; }
-
-    public string DisplayInformation { get; set; }
-
-    public string FullDirectoryName { get; set; }
-
     public string Supplier { get; set; }
-
+    public string Version { get; set; }
+    public string DisplayInformation { get; set; }
+    public ImplantLibraryType LibraryType { get; set; }
+    public string FullDirectoryName { get; set; }
     public System.Windows.Media.Imaging.BitmapSource SupplierIconSource { get; set; }
 }

@@ -1,13 +1,18 @@
-// Stand-in for the CAD host's DentalData.ImplantLibraryType (kinds of implant library).
-namespace DentalData
+// Stand-in for the CAD host's DentalData.ImplantLibraryType.
+namespace DentalData;
+
+public enum ImplantLibraryType
 {
-    public enum ImplantLibraryType
-    {
-        other,
-        natural,
-        mini,
-        implantPlanning,
-        zirconDisc,
-        abutmentBlankHolderLibrary
-    }
+    other,
+    natural,
+    mini,
+    implantPlanning,
+    zirconDisc,
+    abutmentBlankHolderLibrary,
+    Abutment,
+    Abutments,
+    Bar,
+    CADProsthetic,
+    JawBridges,
+    ProductionProsthetic,
 }

@@ -1,36 +1,66 @@
-// Stand-in for the CAD host's DentalData.Jaw: one jaw and its teeth.
-namespace DentalData
+// Stand-in for the CAD host's DentalData.Jaw: the teeth, parts and project state of a dental project.
+using DentalBaseDotNet;
+
+namespace DentalData;
+
+public class Jaw : IJaw
 {
-    public class Jaw : IJaw
+    public List<Tooth> Teeth { get; set; } = new();
+    public bool IsUpperJaw { get; set; }
+    public System.Windows.Threading.Dispatcher Dispatcher { get; set; }
+    public Tooth this[int toothNumber] => Teeth.FirstOrDefault(t => t.ToothNumber == toothNumber);
+
+    public void AddTooth(Tooth tooth)
     {
-        public List<Tooth> Teeth { get; } = new List<Tooth>();
-
-        public bool IsUpperJaw { get; set; }
-
-        public List<DicomScan> DicomHeadScans { get; } = new List<DicomScan>();
-
-        public DentalData.ImplantPlanning.ImplantPlanningData ImplantPlanningData { get; set; } = new DentalData.ImplantPlanning.ImplantPlanningData();
-
-        public Tooth this[int toothNumber] => Teeth.FirstOrDefault(t => t.ToothNumber == toothNumber);
-
-        public void AddTooth(Tooth tooth)
-        {
-            Teeth.Add(tooth);
-            tooth.Jaw = this;
-        }
-
-        public void RemoveTooth(Tooth tooth)
-        {
-            Teeth.Remove(tooth);
-        }
-
-        public List<ToothPart> AllParts => Teeth.SelectMany(t => t.Parts).Distinct().ToList();
-
-        public System.Windows.Threading.Dispatcher Dispatcher { get; set; }
-
-        public event ToothPartChangedEventHandler OnToothPartChanged;
-
-        // Called by whoever adds or changes a part of this jaw.
-        public void RaiseToothPartChanged(ToothPart part) => OnToothPartChanged?.Invoke(this, new ChangedEventArgs(part));
+        Teeth.Add(tooth);
+        tooth.Jaw = this;
     }
+
+    public void RemoveTooth(Tooth tooth) => Teeth.Remove(tooth);
+
+    public List<Tooth> UpperTeeth => Teeth.Where(t => t.IsLower == false).ToList();
+    public List<Tooth> LowerTeeth => Teeth.Where(t => t.IsLower == true).ToList();
+    public Scene Scene { get; set; }
+    public Scene SceneOfFirstPart => AllParts.FirstOrDefault()?.Scene ?? Scene;
+    public List<DicomScan> DicomHeadScans { get; } = new();
+    public ImplantPlanningData ImplantPlanningData { get; set; } = new();
+    public ModelBuilderSettings ModelBuilderSettings { get; set; }
+    public AntagonistType AntagonistType { get; set; }
+    public bool BiteRegistrationRequired { get; set; }
+    public bool BiteRegistrationRequiredBothOfLowerJawAndOfUpperJaw { get; set; }
+    public bool HasArticulatorDataAlignmentAssumed { get; set; }
+    public bool? SmileDesignWasStartedOnce { get; set; }
+    public string ScanInfoFile { get; set; }
+    public string ProjectDir { get; set; }
+    public Matrix4 TiltProjectMatrix { get; set; } = Matrix4.Identity;
+    public bool? TiltProjectRequired { get; set; }
+    public CutViewController CutViewController { get; set; }
+
+    public event ToothPartChangedEventHandler OnToothPartChanged;
+
+    // Called by whoever adds or changes a part of this jaw.
+    public void RaiseToothPartChanged(ToothPart part) => OnToothPartChanged?.Invoke(this, new ChangedEventArgs(part));
+
+    public List<ToothPart> AllParts => Teeth.SelectMany(t => t.Parts).Distinct().ToList();
+    public List<ToothPart> AllPartsOfType(ToothPartType type) => AllParts.Where(p => p.PartType == type).ToList();
+    public List<ToothPart> AllPartsOfType(IEnumerable<ToothPartType> types) => AllParts.Where(p => types.Contains(p.PartType)).ToList();
+    public List<ToothPart> AllPartsOfTypes(params ToothPartType[] types) => AllPartsOfType(types);
+    public List<ToothPart> AllPartsOfTypes(IEnumerable<ToothPartType> types) => AllPartsOfType(types);
+    /// <summary>The parts of the teeth of one jaw side: lower when true, upper when false.</summary>
+    public List<ToothPart> AllPartsOfOneJaw(bool lower) => (lower ? LowerTeeth : UpperTeeth).SelectMany(t => t.Parts).Distinct().ToList();
+
+    /// <summary>Moves every part of the project by the matrix and keeps the sum of all tilts.</summary>
+    public void TiltProject(Matrix4 matrix, string reason)
+    {
+        foreach (var part in AllParts) part.MatrixToWorld = matrix * part.MatrixToWorld;
+        TiltProjectMatrix = matrix * TiltProjectMatrix;
+    }
+
+    public void SetAxisOcclusalAfterTiltProject() { }
+    public void MarkupObjectsTransformAllToothRelated(Matrix4 matrix, object sender) { }
+    public void SmileDesignHelpersTransformAllToothRelated(Matrix4 matrix, bool includeImages) { }
+    public void TransformDicomHeadScans(Matrix4 matrix) => DicomHeadScans.ForEach(d => d.MatrixToWorld = matrix * d.MatrixToWorld);
+    public void TransformAxisNasalIfStored(Matrix4 matrix) { }
+    /// <summary>True when the project folder can be written to.</summary>
+    public bool ProjectDirSetCurrentDirectoryToCheckWriteAccess(bool showMessage) => ProjectDir != null && System.IO.Directory.Exists(ProjectDir);
 }

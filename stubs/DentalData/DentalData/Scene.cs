@@ -1,87 +1,71 @@
-// Stand-in for the CAD host's DentalData.Scene: the loaded jaws and the objects in the viewer.
+// Stand-in for the CAD host's DentalData.Scene: the viewer scene of a jaw and its objects (no rendering).
 using DentalBaseDotNet;
+using DentalConfig;
 
-namespace DentalData
+namespace DentalData;
+
+public class Scene : Viewer, IScene, IDisposable
 {
-    public class Scene : DentalBaseDotNet.Viewer
+    public List<Jaw> Jaws { get; } = new();
+
+    /// <summary>The first jaw of the scene; setting it puts that jaw first.</summary>
+    public Jaw Jaw
     {
-        public List<Jaw> Jaws { get; } = new List<Jaw>();
-
-        public event System.Windows.Forms.MouseEventHandler MouseDoubleClick;
-
-        public event System.Windows.Forms.MouseEventHandler MouseMove;
-
-        public event ViewerMouseEventHandler OnMouseDownObject, OnMouseUpObject, OnMouseMoveOverObject, OnMouseLeaveObject;
-
-        public event System.Windows.Forms.KeyEventHandler OnViewerKeyDown, OnViewerKeyUp;
-
-        // The slider that shift + mouse wheel moves.
-        public System.Windows.Controls.UserControl MouseWheelShiftSlider { get; set; }
-
-        public Vec3 ViewDirection { get; set; }
-
-        // The renderer draws here; nothing is drawn by the stand-in.
-        public void EnforceDrawSoon()
+        get => Jaws.FirstOrDefault();
+        set
         {
-        }
-
-        // No cursor moves over the stand-in's view, so no object is under it.
-        public ObjectPartInfo FindObjectUnderCursor(ViewerObject obj)
-        {
-            return null;
-        }
-
-        public (Vec3 Left, Vec3 Front, Vec3 Up) ViewAxes { get; private set; }
-
-        public Vec3 RotationCenter { get; private set; }
-
-        public OBox3 ZoomBox { get; private set; }
-
-        public void SetViewAxes(Vec3 left, Vec3 front, Vec3 up)
-        {
-            ViewAxes = (left, front, up);
-        }
-
-        public void SetRotationCenter(Vec3 center, bool animate = false)
-        {
-            RotationCenter = center;
-        }
-
-        public void ZoomToBox(OBox3 box)
-        {
-            ZoomBox = box;
-        }
-
-        public List<ViewerObject> ViewerObjects { get; } = new List<ViewerObject>();
-
-        public void AddObject(ViewerObject vo) => ViewerObjects.Add(vo);
-
-        public void RemoveObject(ViewerObject vo, bool dispose)
-        {
-            ViewerObjects.Remove(vo);
-            vo.IsDisposedViewerObject |= dispose;
-        }
-
-        public bool ShowBrushOnMeshes { get; set; }
-
-        public bool ShowFreeformBrushOnMesh { get; set; }
-
-        public float BrushClipValue { get; set; }
-
-        public System.Drawing.Color[] FreeformBrushColors { get; private set; }
-
-        public FreeformSettings FreeformSettings { get; set; } = FreeformSettings.GetDefaultSettings();
-
-        public ViewerMouseButtons FreeformButtons { get; set; }
-
-        // Drawing is the renderer's.
-        public void EnforceDrawNow()
-        {
-        }
-
-        public void ShowFreeformBrushOnMesh_SetBrushColors(System.Drawing.Color erase, params System.Drawing.Color[] brush)
-        {
-            FreeformBrushColors = new[] { erase }.Concat(brush).ToArray();
+            Jaws.Remove(value);
+            Jaws.Insert(0, value);
         }
     }
+
+    public Scene() => FreeformSettings = FreeformSettings.GetDefaultSettings();
+
+    public bool ShowBrushOnMeshes { get; set; }
+    public float BrushClipValue { get; set; }
+    public System.Drawing.Color[] FreeformBrushColors { get; private set; }
+
+    public void ShowFreeformBrushOnMesh_SetBrushColors(System.Drawing.Color erase, params System.Drawing.Color[] brush)
+        => FreeformBrushColors = new[] { erase }.Concat(brush).ToArray();
+
+    public List<ViewerObject> ViewerObjects { get; } = new();
+    public Matrix4 ViewMatrix { get; set; } = Matrix4.Identity;
+
+    public event System.Windows.Forms.MouseEventHandler MouseDoubleClick;
+    public event System.Windows.Forms.MouseEventHandler MouseMove;
+    public event ViewerMouseEventHandler OnMouseDownObject, OnMouseUpObject, OnMouseMoveOverObject, OnMouseLeaveObject;
+    public event System.Windows.Forms.KeyEventHandler OnViewerKeyDown, OnViewerKeyUp;
+
+    // The slider that shift + mouse wheel moves.
+    public new System.Windows.Controls.UserControl MouseWheelShiftSlider { get; set; }
+    public (Vec3 Left, Vec3 Front, Vec3 Up) ViewAxes { get; private set; }
+    public new OBox3 ZoomBox { get; private set; }
+
+    // No cursor moves over the stand-in's view, so no object is under it.
+    public ObjectPartInfo FindObjectUnderCursor(ViewerObject obj) => null;
+    public void SetViewAxes(Vec3 left, Vec3 front, Vec3 up) => ViewAxes = (left, front, up);
+    public void SetRotationCenter(Vec3 center, bool animate = false) => base.SetRotationCenter(center);
+    public void ZoomToBox(OBox3 box) => ZoomBox = box;
+
+    public void AddObject(ViewerObject o) => ViewerObjects.Add(o);
+    public void RemoveObject(ViewerObject o, bool dispose = false)
+    {
+        ViewerObjects.Remove(o);
+        if (dispose) o.Dispose();
+    }
+
+    /// <summary>Adds a sphere marker object at a point.</summary>
+    public ViewerObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool addToViewer = true)
+    {
+        var marker = new ViewerObject(this) { MatrixToWorld = Matrix4.Translation(location), IsAddedToViewer = addToViewer };
+        AddObject(marker);
+        return marker;
+    }
+
+    public IDisposable GetSuppressDrawLock() => new DisposableAction(null);
+    public IDisposable GetSuppressUserInputLock() => new DisposableAction(null);
+    public void EnforceDrawNow() { }
+    public void EnforceDrawSoon() { }
+    public void CustomViewsTransformByMatrix(Matrix4 matrix) { }
+    public override void Dispose() => ViewerObjects.Clear();
 }

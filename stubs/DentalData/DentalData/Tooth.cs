@@ -1,69 +1,97 @@
-// Stand-in for the CAD host's DentalData.Tooth: one tooth position and its parts.
-namespace DentalData
+// Stand-in for the CAD host's DentalData.Tooth: one tooth of a jaw, its parts, axes and planning data.
+using DentalBaseDotNet;
+
+namespace DentalData;
+
+public class Tooth
 {
-    public class Tooth
+    public Tooth() { }
+    public Tooth(int toothNumber) => ToothNumber = toothNumber;
+
+    public int ToothNumber { get; set; }
+    public string ToothNumberForDisplay => DentalConfig.I18nProvider.GetToothNumberForDisplay(ToothNumber);
+    public string Name => ToothNumberForDisplay;
+    public bool HasValidToothNumber => ToothNumber / 10 is >= 1 and <= 4 && ToothNumber % 10 is >= 1 and <= 8;
+    public int Quadrant => ToothNumber / 10;
+    public bool? IsLower => HasValidToothNumber ? Quadrant is 3 or 4 : null;
+    public bool? IsUpper => IsLower.HasValue ? !IsLower.Value : null;
+    public bool IsMultidie { get; set; }
+    public Jaw Jaw { get; set; }
+    public List<ToothPart> Parts { get; } = new();
+    public Vec3? Center { get; set; }
+    public Vec3 AxisMesial { get; set; }
+    public Vec3 AxisOcclusal { get; set; }
+    public Vec3 AxisInsertion { get; set; }
+    public bool AxisInsertionDefined { get; set; }
+    public Tooth MesialNeighbor { get; set; }
+    public Tooth DistalNeighbor { get; set; }
+    public ImplantConfig ImplantConfig { get; set; }
+    public ImplantType ImplantType { get; set; }
+    public ImplantType? RemovedImplantType { get; set; }
+    public bool ImplantTypeHasAbutment { get; set; }
+    public bool ImplantTypeForManualScrewChannelDefinition { get; set; }
+    public string ImplantLibraryRestrictionRegex { get; set; }
+    public string ImplantLibraryRestrictionRegexAbutment { get; set; }
+    public ReconstructionType ReconstructionType { get; set; }
+    public Dictionary<ConstructionParam, double> ConstructionParams { get; } = new();
+
+    public ToothPart this[ToothPartType type] => GetPartByType(type);
+
+    public void AddPart(ToothPart part)
     {
-        public Tooth()
-        {
-        }
-
-        public Tooth(int toothNumber)
-        {
-            ToothNumber = toothNumber;
-        }
-
-        public int ToothNumber { get; set; }
-
-        public List<ToothPart> Parts { get; } = new List<ToothPart>();
-
-        public Jaw Jaw { get; set; }
-
-        public ReconstructionType ReconstructionType { get; set; }
-
-        public bool? IsLower => ToothNumber / 10 is >= 1 and <= 4 ? ToothNumber / 10 is 3 or 4 : null;
-
-        public Dictionary<ConstructionParam, double> ConstructionParams { get; } = new Dictionary<ConstructionParam, double>();
-
-        public ToothPart this[ToothPartType type] => Parts.FirstOrDefault(p => p.PartType == type);
-
-        public List<ToothPart> GetPartsOfTypes(IEnumerable<ToothPartType> types) => Parts.Where(p => types.Contains(p.PartType)).ToList();
-
-        public void RemovePart(ToothPart part)
-        {
-            Parts.Remove(part);
-            part.Teeth.Remove(this);
-        }
-
-        public double GetConstructionParam(ConstructionParam param, bool useDefault) => ConstructionParams.TryGetValue(param, out var v) ? v : double.NaN;
-
-        // A null value leaves the stored value as it is.
-        public void SetConstructionParam(ConstructionParam param, double? value)
-        {
-            if (value.HasValue)
-                ConstructionParams[param] = value.Value;
-        }
-
-        public T GetConstructionParamAsEnum<T>(ConstructionParam param, T defaultValue) where T : struct, Enum
-        {
-            return ConstructionParams.TryGetValue(param, out var v) && !double.IsNaN(v) ? (T)Enum.ToObject(typeof(T), (int)v) : defaultValue;
-        }
-
-        // Copies the source value into target while the target is not set (NaN); with onlyIfSourceSet a missing source leaves it unset.
-        public void CopyConstructionParamIfNaN(ConstructionParam target, ConstructionParam source, bool onlyIfSourceSet)
-        {
-            if (!double.IsNaN(GetConstructionParam(target, false)))
-                return;
-            double value = GetConstructionParam(source, false);
-            if (!onlyIfSourceSet || !double.IsNaN(value))
-                ConstructionParams[target] = value;
-        }
-
-        public ImplantType ImplantType { get; set; }
-
-        public ImplantType? RemovedImplantType { get; set; }
-
-        public string ToothNumberForDisplay => DentalConfig.I18nProvider.GetToothNumberForDisplay(ToothNumber);
-
-        public List<ToothPart> GetPartsOfTypesAnyOrder(IEnumerable<ToothPartType> types) => GetPartsOfTypes(types);
+        Parts.Add(part);
+        if (!part.Teeth.Contains(this)) part.Teeth.Add(this);
     }
+
+    public void RemovePart(ToothPart part)
+    {
+        Parts.Remove(part);
+        part.Teeth.Remove(this);
+    }
+
+    public void RemovePartByType(ToothPartType type) => GetAllPartsByType(new[] { type }).ToList().ForEach(RemovePart);
+    public ToothPart GetPartByType(ToothPartType type) => Parts.FirstOrDefault(p => p.PartType == type);
+    public ToothPart GetPartByType(IEnumerable<ToothPartType> types) => Parts.FirstOrDefault(p => types.Contains(p.PartType));
+    public List<ToothPart> GetAllPartsByType(IEnumerable<ToothPartType> types) => Parts.Where(p => types.Contains(p.PartType)).ToList();
+    public List<ToothPart> GetPartsOfTypes(IEnumerable<ToothPartType> types) => GetAllPartsByType(types);
+    public List<ToothPart> GetPartsOfTypesAnyOrder(IEnumerable<ToothPartType> types) => GetPartsOfTypes(types);
+    public List<ToothPart> GetAllPartsByTypeOrderedByTypeList(IEnumerable<ToothPartType> types)
+        => types.SelectMany(t => Parts.Where(p => p.PartType == t)).ToList();
+
+    public double GetConstructionParam(ConstructionParam param, bool useDefault) => ConstructionParams.TryGetValue(param, out var v) ? v : double.NaN;
+
+    // A null value leaves the stored value as it is.
+    public void SetConstructionParam(ConstructionParam param, double? value)
+    {
+        if (value.HasValue)
+            ConstructionParams[param] = value.Value;
+    }
+
+    public T GetConstructionParamAsEnum<T>(ConstructionParam param, T defaultValue) where T : struct, Enum
+        => ConstructionParams.TryGetValue(param, out var v) && !double.IsNaN(v) ? (T)Enum.ToObject(typeof(T), (int)v) : defaultValue;
+
+    // Copies the source value into target while the target is not set (NaN); with onlyIfSourceSet a missing source leaves it unset.
+    public void CopyConstructionParamIfNaN(ConstructionParam target, ConstructionParam source, bool onlyIfSourceSet)
+    {
+        if (!double.IsNaN(GetConstructionParam(target, false)))
+            return;
+        double value = GetConstructionParam(source, false);
+        if (!onlyIfSourceSet || !double.IsNaN(value))
+            ConstructionParams[target] = value;
+    }
+
+    /// <summary>The insertion axis: the tooth's own when defined, else the occlusal axis of its preparation part, else
+    /// (with useDefault) the tooth's occlusal axis. partWithAxis is the preparation part, if any.</summary>
+    public Vec3 GetInsertionDirection(out ToothPart partWithAxis, bool useDefault)
+    {
+        partWithAxis = GetPartByType(ToothPartTypeCollection.Preparations);
+        if (AxisInsertionDefined) return AxisInsertion;
+        return partWithAxis?.MatrixToWorld.MultDirMatrix(partWithAxis.AxisOcclusal) ?? (useDefault ? AxisOcclusal : Vec3.NaN);
+    }
+
+    public Vec3 GetPrimaryInsertionDirection(out ToothPart singlePart) => GetInsertionDirection(out singlePart, true);
+
+    /// <summary>The common insertion axis of the teeth of a bridge: the normalized sum of their axes.</summary>
+    public static Vec3 AxisInsertionForBridge(IEnumerable<Tooth> teeth)
+        => teeth.Select(t => t.GetInsertionDirection(out _, true)).Aggregate(Vec3.Zero, (a, b) => a + b).GetNormalized();
 }

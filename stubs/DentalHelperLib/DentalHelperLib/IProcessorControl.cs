@@ -58,7 +58,6 @@ namespace DentalHelperLib
         {
         }
 
-        private readonly Dictionary<ViewerObject, bool> _savedVisibility = new Dictionary<ViewerObject, bool>();
         private readonly Dictionary<ViewerObject, (double, MouseColliderState)> _savedOpacity = new Dictionary<ViewerObject, (double, MouseColliderState)>();
 
         public virtual IProcessor Processor { get; set; }
@@ -156,13 +155,6 @@ namespace DentalHelperLib
         public virtual bool HandleHotkey(object sender, Key key)
         {
             return false;
-        }
-
-        // Keeps the first saved state unless overwriteExisting.
-        public void SaveVisibilityFlag(ViewerObject obj, bool overwriteExisting = true)
-        {
-            if (overwriteExisting || !_savedVisibility.ContainsKey(obj))
-                _savedVisibility[obj] = obj.Visible;
         }
 
         public void SaveVisibilityFlags(bool overwriteExisting = true)

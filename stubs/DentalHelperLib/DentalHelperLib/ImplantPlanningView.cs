@@ -8,7 +8,11 @@ namespace DentalHelperLib
     {
         public Scene SceneSecondary { get; set; } = new Scene();
 
+        public bool IsPanoramic { get; set; }
+
         public ViewerObject CutTextureObject { get; set; }
+
+        public ViewerObject CutTextureObjectPrimary { get; set; }
 
         public ViewerCanvas SceneSecondaryCanvas { get; set; } = new ViewerCanvas();
 

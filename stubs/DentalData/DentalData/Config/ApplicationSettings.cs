@@ -1,128 +1,103 @@
-// Stand-in for the CAD host's DentalData.Config.ApplicationSettings: the data layer's global settings.
-namespace DentalData.Config
+// Stand-in for the CAD host's DentalData.Config.ApplicationSettings: static access to the current settings.
+namespace DentalData.Config;
+
+public static class ApplicationSettings
 {
-    public static class ApplicationSettings
-    {
-        public static string ImplantLibDir { get; set; }
+    public static ApplicationSettingsProviderCAD Provider { get; set; } = new();
 
-        public static string LibDir { get; set; }
+    public static bool ForceGroupSelectorSingleColor { get; set; }
+    public static double PreparationMarginSplineThickness { get; set; } = 1.0;
+    public static bool HidePrototypeWarning { get; set; }
+    public static bool HidePrototypeWarningInDeveloperBuilds { get; set; }
+    public static bool ModelCreatorHidePrototypeWarning { get; set; }
+    public static bool StudyModelHidePrototypeWarning { get; set; }
+    public static double TotalProsthesisMaxProstheticBaseHeight { get; set; }
+    public static bool TotalProsthesisShowMillingDiameter { get; set; }
+    public static bool TotalProsthesisWriteOldVersionConstructionPramsForBackwardCompatibility { get; set; }
+    public static bool TotalProsthesisShowBaseBottomMaxAllowedUndercut { get; set; }
+    public static bool TotalProsthesisShowBaseBottomBlockOutOffset { get; set; }
+    public static bool TotalProsthesisShowBaseBottomBlockOutAngle { get; set; }
+    public static bool AutoRun { get; set; }
+    public static bool CloudBackendCrownGenerationAllowRememberEULA { get; set; }
+    public static bool CloudBackendCrownGenerationProcessorForbiddenInWizard { get; set; }
+    public static bool CloudBackendCrownGenerationShowPleaseReviewMessage { get; set; }
+    public static string CloudLegalDocumentEnvironment { get; set; }
+    public static double SmileDesignCloudFeaturesEulaMaxHeight { get; set; }
+    public static bool SmileDesignCloudFeaturesEulaExpanded { get; set; }
+    public static DentalConfig.DentalNotation DentalNotation { get; set; }
+    public static float GroupSelectorMouseOverColorScaling { get; set; }
+    public static float? GroupSelectorPartSaturationFactor { get; set; }
+    public static float? GroupSelectorPartMinSaturation { get; set; }
+    public static float? GroupSelectorPartMaxSaturation { get; set; }
+    public static float GroupSelectorColorThreshold { get; set; }
 
-        public static string UserSettingsStorageDir { get; set; }
+    public static bool AbutmentMarkerProcessorUseNewProcessor => Provider.AbutmentMarkerProcessorUseNewProcessor;
+    public static bool AbutmentMarkerProcessor_AllowConnectionSelection => Provider.AbutmentMarkerProcessor_AllowConnectionSelection;
+    public static bool AbutmentMatchingAllowWithExistingBottom => Provider.AbutmentMatchingAllowWithExistingBottom;
+    public static bool AbutmentMatchingAllowedWithExistingPlanningImplant => Provider.AbutmentMatchingAllowedWithExistingPlanningImplant;
+    public static bool AbutmentMatchingAlsoVerifyAsymmetricAxisWhenReusingSupportTransformation => Provider.AbutmentMatchingAlsoVerifyAsymmetricAxisWhenReusingSupportTransformation;
+    public static bool AbutmentMatchingAlwaysShowDistances => Provider.AbutmentMatchingAlwaysShowDistances;
+    public static bool AbutmentMatchingCheckForCompatibleLabAnalog => Provider.AbutmentMatchingCheckForCompatibleLabAnalog;
+    public static string AbutmentMatchingDownloadURL => Provider.AbutmentMatchingDownloadURL;
+    public static bool AbutmentMatchingEnablePartAngulationFilter => Provider.AbutmentMatchingEnablePartAngulationFilter;
+    public static bool AbutmentMatchingIgnoreLibraryRestrictionRegexFromDentalProject => Provider.AbutmentMatchingIgnoreLibraryRestrictionRegexFromDentalProject;
+    public static string AbutmentMatchingLibraryKeywordRegexForPremillVisualizerWithoutConnectionGeometry => Provider.AbutmentMatchingLibraryKeywordRegexForPremillVisualizerWithoutConnectionGeometry;
+    public static bool AbutmentMatchingLibraryRestrictionRegexFilterCanBeDisabled => Provider.AbutmentMatchingLibraryRestrictionRegexFilterCanBeDisabled;
+    public static double AbutmentMatchingMarkerOpacityDuringMatching => Provider.AbutmentMatchingMarkerOpacityDuringMatching;
+    public static double AbutmentMatchingMarkerScanOpacityWhenTransparent => Provider.AbutmentMatchingMarkerScanOpacityWhenTransparent;
+    public static double AbutmentMatchingMaximalMarkerClipRatio => Provider.AbutmentMatchingMaximalMarkerClipRatio;
+    public static double AbutmentMatchingRegistrationClickMarkerRadius => Provider.AbutmentMatchingRegistrationClickMarkerRadius;
+    public static bool AbutmentMatchingReuseSupportTransformationInsteadOfAutomaticallyRematchingIfAbutmentBottomExists => Provider.AbutmentMatchingReuseSupportTransformationInsteadOfAutomaticallyRematchingIfAbutmentBottomExists;
+    public static bool AbutmentMatchingShowDownloadURL => Provider.AbutmentMatchingShowDownloadURL;
+    public static bool AbutmentMatchingStartProstheticSelectionAutomaticallyWhenSwitchingToToothWithUnfinishedSelection => Provider.AbutmentMatchingStartProstheticSelectionAutomaticallyWhenSwitchingToToothWithUnfinishedSelection;
+    public static double AbutmentMatchingSupportOpacityDuringMatching => Provider.AbutmentMatchingSupportOpacityDuringMatching;
+    public static int AbutmentMatchingTimeLagBetweenMarkerCutRatioChangeAndAutomaticMatching => Provider.AbutmentMatchingTimeLagBetweenMarkerCutRatioChangeAndAutomaticMatching;
+    public static bool AutoSaveSceneAfterSavingReconstructionsOrImportantStepts => Provider.AutoSaveSceneAfterSavingReconstructionsOrImportantStepts;
+    public static bool BarSplitDentureForceTeethToInputWaxup => Provider.BarSplitDentureForceTeethToInputWaxup;
+    public static bool BridgeSplitEnableSetInsertionFromView => Provider.BridgeSplitEnableSetInsertionFromView;
+    public static int BridgeSplitReapplyMessageBoxOptions => Provider.BridgeSplitReapplyMessageBoxOptions;
+    public static int BridgeSplitTransparencyMode => Provider.BridgeSplitTransparencyMode;
+    public static string ImplantLibDir { get => Provider.ImplantLibDir; set => Provider.ImplantLibDir = value; }
+    public static bool ImplantLibrarySortEntriesBasedOnDirectoryNameForCADProsthetic => Provider.ImplantLibrarySortEntriesBasedOnDirectoryNameForCADProsthetic;
+    public static bool ImplantPlanningMode { get => Provider.ImplantPlanningMode; set => Provider.ImplantPlanningMode = value; }
+    public static string LibDir { get => Provider.LibDir; set => Provider.LibDir = value; }
+    public static bool ModelCreatorMode => Provider.ModelCreatorMode;
+    public static bool NestingAlwaysEnqueueOnMergeParts => Provider.NestingAlwaysEnqueueOnMergeParts;
+    public static string NestingAlwaysEnqueueOnMergePartsMaterialRegex => Provider.NestingAlwaysEnqueueOnMergePartsMaterialRegex;
+    public static bool SupportImplantReferenceFiles => Provider.SupportImplantReferenceFiles;
+    public static bool ArticulatorBiteforkRegistrationAllowed => Provider.ArticulatorBiteforkRegistrationAllowed;
 
-        public static DentalConfig.DentalNotation DentalNotation { get; set; }
-
-        public static bool CloudBackendCrownGenerationAllowRememberEULA { get; set; }
-
-        public static bool CloudBackendCrownGenerationProcessorForbiddenInWizard { get; set; }
-
-        public static bool CloudBackendCrownGenerationShowPleaseReviewMessage { get; set; }
-
-        public static string CloudLegalDocumentEnvironment { get; set; }
-
-        public static double SmileDesignCloudFeaturesEulaMaxHeight { get; set; }
-
-        public static bool SmileDesignCloudFeaturesEulaExpanded { get; set; }
-
-        public static bool ForceGroupSelectorSingleColor { get; set; }
-
-        public static float GroupSelectorMouseOverColorScaling { get; set; }
-
-        public static float? GroupSelectorPartSaturationFactor { get; set; }
-
-        public static float? GroupSelectorPartMinSaturation { get; set; }
-
-        public static float? GroupSelectorPartMaxSaturation { get; set; }
-
-        public static float GroupSelectorColorThreshold { get; set; }
-
-        public static bool SmileDesignShowQRCodeOnReports { get; set; }
-
-        public static bool SollaDorLite { get; set; }
-
-        public static int WebcamGCCollectAfterFrames { get; set; } = 100;
-
-        public static bool WebcamUseAlternativeImageRetrievalMethod { get; set; }
-
-        public static int WebcamJpegEncoderQuality { get; set; } = 90;
-
-        public static double PreparationMarginSplineThickness { get; set; } = 1.0;
-
-        public static bool HidePrototypeWarning { get; set; }
-
-        public static bool HidePrototypeWarningInDeveloperBuilds { get; set; }
-
-        public static bool ImplantPlanningMode { get; set; }
-
-        public static bool ModelCreatorHidePrototypeWarning { get; set; }
-
-        public static bool StudyModelHidePrototypeWarning { get; set; }
-
-        public static double TotalProsthesisMaxProstheticBaseHeight { get; set; }
-
-        public static bool TotalProsthesisShowMillingDiameter { get; set; }
-
-        public static bool TotalProsthesisWriteOldVersionConstructionPramsForBackwardCompatibility { get; set; }
-
-        public static bool TotalProsthesisShowBaseBottomMaxAllowedUndercut { get; set; }
-
-        public static bool TotalProsthesisShowBaseBottomBlockOutOffset { get; set; }
-
-        public static bool TotalProsthesisShowBaseBottomBlockOutAngle { get; set; }
-
-        public static bool AutoRun { get; set; }
-
-        public static bool ShrinkAutoBrushDialogPonticsExcludedByDefault { get; set; }
-
-        public static bool ShrinkProcessorPartialShrinkSelectIsValueChangedRaisedByTimerToAvoidInputLag { get; set; }
-
-        public static int ShrinkProcessorPartialShrinkSelectIfValueChangedRaisedByTimerToAvoidInputLagInterval { get; set; }
-
-        public static bool ShrinkProcessorPartialShrinkSelectIfValueChangedRaisedByTimerUseWaitCursor { get; set; }
-
-        public static bool ShrinkGingivaPreserveThicknessAroundTeeth { get; set; }
-
-        public static bool SelectImplantTypeProcessorAllowManualTypes { get; set; }
-
-        public static bool ImlantTypeManualForbiddenDueToRegulatoryMarketComplianceRequiredForAbutmentCAD { get; set; }
-
-        public static bool SelectImplantTypeImplantTypeNoneForcePontic { get; set; }
-
-        public static bool SelectImplantTypeProcessorAutoSaveSceneOnlyWhenWarningAppeared { get; set; }
-
-        public static bool? SelectImplantTypeProcessorAutoSaveSceneBefore { get; set; }
-
-        public static bool? SelectImplantTypeProcessorAutoSaveSceneAfter { get; set; }
-
-        public static bool AutoSaveSceneOnImportantSteps { get; set; }
-
-        public static bool SelectImplantTypeProcessorAllowedOnlyWithoutWarningCase { get; set; }
-
-        public static bool ProductionBlankCreateSupportShowSprueEditorAllowDisconnectAfterMillingPercentage { get; set; }
-
-        public static bool NestingSTLImportAllowSelectSecondaryTelescope { get; set; }
-
-        public static bool NestingSTLImportAllowBar { get; set; }
-
-        public static bool NestingSTLImportAllowWaxupSecondary { get; set; }
-
-        public static bool NestingPartialInfoImportAllowed { get; set; }
-
-        public static bool NestingMockupToothAllowed { get; set; }
-
-        public static bool NestingSTLImportAllowAngulatedScrewChannels { get; set; }
-
-        public static int NestingSupportPremillAbutmentAlwaysDisplayImplantLibraryDisplayInformation { get; set; }
-
-        public static bool NestingShowBlockDiameters { get; set; }
-
-        public static bool? NestingShowMachineShowHolder { get; set; }
-
-        public static bool NestingMaterialBlockCreatorAllowMaterialFreeTextField { get; set; }
-
-        public static bool NestingMaterialBlockCreatorAllowMaterialFreeTextFieldShowInMaterialControl { get; set; }
-
-        public static double NestingMaterialBlockCreatorAllowMaterialFreeTextFieldMaxHeight { get; set; }
-
-        public static bool Nesting3DExportShowCNCFilePath { get; set; }
-    }
+    public static string UserSettingsStorageDir { get; set; }
+    public static bool SmileDesignShowQRCodeOnReports { get; set; }
+    public static bool SollaDorLite { get; set; }
+    public static int WebcamGCCollectAfterFrames { get; set; } = 100;
+    public static bool WebcamUseAlternativeImageRetrievalMethod { get; set; }
+    public static int WebcamJpegEncoderQuality { get; set; } = 90;
+    public static bool ShrinkAutoBrushDialogPonticsExcludedByDefault { get; set; }
+    public static bool ShrinkProcessorPartialShrinkSelectIsValueChangedRaisedByTimerToAvoidInputLag { get; set; }
+    public static int ShrinkProcessorPartialShrinkSelectIfValueChangedRaisedByTimerToAvoidInputLagInterval { get; set; }
+    public static bool ShrinkProcessorPartialShrinkSelectIfValueChangedRaisedByTimerUseWaitCursor { get; set; }
+    public static bool ShrinkGingivaPreserveThicknessAroundTeeth { get; set; }
+    public static bool SelectImplantTypeProcessorAllowManualTypes { get; set; }
+    public static bool ImlantTypeManualForbiddenDueToRegulatoryMarketComplianceRequiredForAbutmentCAD { get; set; }
+    public static bool SelectImplantTypeImplantTypeNoneForcePontic { get; set; }
+    public static bool SelectImplantTypeProcessorAutoSaveSceneOnlyWhenWarningAppeared { get; set; }
+    public static bool? SelectImplantTypeProcessorAutoSaveSceneBefore { get; set; }
+    public static bool? SelectImplantTypeProcessorAutoSaveSceneAfter { get; set; }
+    public static bool AutoSaveSceneOnImportantSteps { get; set; }
+    public static bool SelectImplantTypeProcessorAllowedOnlyWithoutWarningCase { get; set; }
+    public static bool ProductionBlankCreateSupportShowSprueEditorAllowDisconnectAfterMillingPercentage { get; set; }
+    public static bool NestingSTLImportAllowSelectSecondaryTelescope { get; set; }
+    public static bool NestingSTLImportAllowBar { get; set; }
+    public static bool NestingSTLImportAllowWaxupSecondary { get; set; }
+    public static bool NestingPartialInfoImportAllowed { get; set; }
+    public static bool NestingMockupToothAllowed { get; set; }
+    public static bool NestingSTLImportAllowAngulatedScrewChannels { get; set; }
+    public static int NestingSupportPremillAbutmentAlwaysDisplayImplantLibraryDisplayInformation { get; set; }
+    public static bool NestingShowBlockDiameters { get; set; }
+    public static bool? NestingShowMachineShowHolder { get; set; }
+    public static bool NestingMaterialBlockCreatorAllowMaterialFreeTextField { get; set; }
+    public static bool NestingMaterialBlockCreatorAllowMaterialFreeTextFieldShowInMaterialControl { get; set; }
+    public static double NestingMaterialBlockCreatorAllowMaterialFreeTextFieldMaxHeight { get; set; }
+    public static bool Nesting3DExportShowCNCFilePath { get; set; }
 }
