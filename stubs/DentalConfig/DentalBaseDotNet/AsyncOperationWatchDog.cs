@@ -1,8 +1,12 @@
 // Stand-in for the CAD host's DentalBaseDotNet.AsyncOperationWatchDog, through which a long geometry operation can be cancelled.
 namespace DentalBaseDotNet
 {
-    public class AsyncOperationWatchDog
+    public class AsyncOperationWatchDog : CancellationTokenSource
     {
         public bool CancellationPending { get; set; }
+
+        public int MainStepCount { get; set; }
+
+        public int ProgressMainStep { get; set; }
     }
 }

@@ -17,6 +17,7 @@ public class ImplantConfig
     public string SelectedRegulatoryUnavailability { get; set; }
     public bool UseAnyWay { get; set; }
     public bool IsSigned { get; set; }
+    public bool SelectedIsWithRotationLock { get; set; }
     public Vec3 SelectedAxisOcclusal { get; set; }
     public Vec3 SelectedAxisAsymmetric { get; set; }
     public ToothPartType? PreviewToothPartType { get; set; }

@@ -9,4 +9,5 @@ public class ImplantLibraryEntry : IImplantLibraryEntry
     public string DisplayInformation { get; set; }
     public ImplantLibraryType LibraryType { get; set; }
     public string FullDirectoryName { get; set; }
+    public System.Windows.Media.Imaging.BitmapSource SupplierIconSource { get; set; }
 }
