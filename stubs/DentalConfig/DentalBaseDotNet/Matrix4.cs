@@ -10,6 +10,8 @@ namespace DentalBaseDotNet
 
         public double[,] M { get; }
 
+        public double this[int i, int j] { get => M[i, j]; set => M[i, j] = value; }
+
         public static Matrix4 Zero => new Matrix4();
 
         public static Matrix4 Identity => Translation(Vec3.Zero);

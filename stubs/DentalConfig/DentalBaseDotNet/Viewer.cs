@@ -29,6 +29,8 @@ namespace DentalBaseDotNet
 
         public Vec3 ViewDirection { get; set; }
 
+        public ViewDefinition ViewDefinition { get; set; }
+
         public Vec3 RotationCenter { get; private set; }
 
         public ABox3 ZoomBox { get; private set; }

@@ -96,5 +96,23 @@ namespace DentalData.Config
         public static bool AutoSaveSceneOnImportantSteps { get; set; }
 
         public static bool SelectImplantTypeProcessorAllowedOnlyWithoutWarningCase { get; set; }
+
+        public static bool PrinterPresetRememberLastUsedSelectedPrinterPreset { get; set; }
+
+        public static string PrinterPresetDownloadUrl { get; set; }
+
+        public static bool LibraryManagerAllowStartExe { get; set; }
+
+        public static bool PrinterPresetDownloadAllowUseLibraryManager { get; set; }
+
+        public static bool IsDownloadMorePresetsEnabled { get; set; }
+
+        public static PrinterPresetPreferredMaterialUserSettings PrinterPresetPreferredMaterialUserSettings { get; set; }
+
+        public static bool PrinterPresetDontAskToSaveChangedPreset { get; set; }
+
+        public static string PreferredPrinterPresetFile { get; set; }
+
+        public static bool SceneReorientationToolEnabled { get; set; }
     }
 }

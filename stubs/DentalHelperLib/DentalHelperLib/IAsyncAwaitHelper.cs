@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalHelperLib.IAsyncAwaitHelper: sets up the synchronization context for awaited calls (no member is used here).
+namespace DentalHelperLib
+{
+    public interface IAsyncAwaitHelper
+    {
+    }
+}
