@@ -114,5 +114,33 @@ namespace DentalData.Config
         public static string PreferredPrinterPresetFile { get; set; }
 
         public static bool SceneReorientationToolEnabled { get; set; }
+
+        public static bool ProductionBlankCreateSupportShowSprueEditorAllowDisconnectAfterMillingPercentage { get; set; }
+
+        public static bool NestingSTLImportAllowSelectSecondaryTelescope { get; set; }
+
+        public static bool NestingSTLImportAllowBar { get; set; }
+
+        public static bool NestingSTLImportAllowWaxupSecondary { get; set; }
+
+        public static bool NestingPartialInfoImportAllowed { get; set; }
+
+        public static bool NestingMockupToothAllowed { get; set; }
+
+        public static bool NestingSTLImportAllowAngulatedScrewChannels { get; set; }
+
+        public static int NestingSupportPremillAbutmentAlwaysDisplayImplantLibraryDisplayInformation { get; set; }
+
+        public static bool NestingShowBlockDiameters { get; set; }
+
+        public static bool? NestingShowMachineShowHolder { get; set; }
+
+        public static bool NestingMaterialBlockCreatorAllowMaterialFreeTextField { get; set; }
+
+        public static bool NestingMaterialBlockCreatorAllowMaterialFreeTextFieldShowInMaterialControl { get; set; }
+
+        public static double NestingMaterialBlockCreatorAllowMaterialFreeTextFieldMaxHeight { get; set; }
+
+        public static bool Nesting3DExportShowCNCFilePath { get; set; }
     }
 }
