@@ -58,3 +58,51 @@ namespace DentalProcessorControls.Tests
         }
     }
 }
+
+namespace DentalProcessorControls.Tests
+{
+    using DentalProcessorControls.ProstheticPlaneRegistrationDevice;
+    using DentalProcessorControls.ProstheticPlaneRegistrationDevice.ProstheticPlaneRegistrationDevice;
+
+    public class Issue25DeviceTests
+    {
+        static ProstheticPlaneRegistrationDeviceModel Device() => new()
+        {
+            Name = "fork",
+            MatrixToWorld = Matrix4.Translation(new Vec3(1, 2, 3)),
+            CurrentAngleBPInDeg = 4,
+            CurrentAngleCEInDeg = 5,
+            RotationAxisBP = new() { DirectionVector = new Vec3(1, 0, 0), PivotPoint = new Vec3(0, 0, 0), AngleMinValue = -10, AngleMaxValue = 10 },
+            RotationAxisCE = new() { DirectionVector = new Vec3(0, 1, 0), PivotPoint = new Vec3(0, 0, 1), AngleMinValue = -5, AngleMaxValue = 5 },
+            OcclusalPlane = new() { Normal = new Vec3(0, 0, 1), PivotPoint = new Vec3(0, 0, 2), Position = new Vec3(0, 0, 3), CurrentHeight = 7 },
+            ProstheticPlaneRegistrationDeviceModelParts = new()
+        };
+
+        [Fact]
+        public void DeviceModelRoundTripsThroughXml()
+        {
+            var xml = Device().SerializeObjectToXml();
+            var back = ProstheticPlaneRegistrationDeviceModel.DeserializeObjectFromXml(new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml)));
+            Assert.Equal("fork", back.Name);
+            Assert.Equal(5, back.CurrentAngleCEInDeg);
+            Assert.Equal(new Vec3(0, 1, 0), back.RotationAxisCE.DirectionVector);
+            Assert.Equal(7, back.OcclusalPlane.CurrentHeight);
+            Assert.Equal(new Vec3(1, 2, 3), back.MatrixToWorld * new Vec3(0, 0, 0));
+        }
+
+        [Fact]
+        public void CopyGivesOwnPlaneAndAxesAndRejectsReversedLimits()
+        {
+            var device = Device();
+            var copy = DefineOcclusalPlaneToolCopyService.DefaultInstance.CopyModel(device);
+            copy.OcclusalPlane.CurrentHeight = 1;
+            copy.RotationAxisBP.AngleMaxValue = 20;
+            Assert.Equal(7, device.OcclusalPlane.CurrentHeight);
+            Assert.Equal(10, device.RotationAxisBP.AngleMaxValue);
+            Assert.Same(device.ProstheticPlaneRegistrationDeviceModelParts, copy.ProstheticPlaneRegistrationDeviceModelParts);
+
+            device.RotationAxisCE.AngleMinValue = 6;
+            Assert.Throws<ArgumentException>(() => DefineOcclusalPlaneToolCopyService.DefaultInstance.CopyModel(device));
+        }
+    }
+}

@@ -1,7 +1,4 @@
-using DentalBaseDotNet.ComponentModel;
-using DentalBaseDotNet.Exceptions;
 using DentalConfig;
-using DentalConfig.Services.FileSystem;
 using DentalData;
 using System.Xml.Serialization;
 

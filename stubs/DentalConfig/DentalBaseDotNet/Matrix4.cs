@@ -18,6 +18,11 @@ namespace DentalBaseDotNet
 
         public bool isZero => M == null || M.Cast<double>().All(d => d == 0);
 
+        // The XML form of the matrix, row by row, so that XML-serialised models keep it.
+        public double[] Values { get => M?.Cast<double>().ToArray(); set { for (int i = 0; i < 16; i++) M[i / 4, i % 4] = value[i]; } }
+
+        public bool isNaN_Or_Infinity => M.Cast<double>().Any(d => !double.IsFinite(d));
+
         public static Matrix4 Translation(Vec3 v)
         {
             var m = new Matrix4();

@@ -41,6 +41,8 @@ namespace DentalBaseDotNet
 
         public override int GetHashCode() => HashCode.Combine(X, Y, Z);
 
+        public bool isAlmostZero(double eps) => Math.Abs(X) <= eps && Math.Abs(Y) <= eps && Math.Abs(Z) <= eps;
+
         public double Length => Math.Sqrt(Dot(this));
 
         public bool isNaN_Or_Infinity => !double.IsFinite(X) || !double.IsFinite(Y) || !double.IsFinite(Z);
