@@ -3,5 +3,6 @@ namespace DentalBaseDotNet
 {
     public class AsyncOperationWatchDog
     {
+        public bool CancellationPending { get; set; }
     }
 }

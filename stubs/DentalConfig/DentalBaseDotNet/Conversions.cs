@@ -1,8 +1,7 @@
-// Stand-in for the CAD host's DentalBaseDotNet.Conversions: unit conversions.
-namespace DentalBaseDotNet
+// Stand-in for the CAD host's DentalBaseDotNet.Conversions.
+namespace DentalBaseDotNet;
+
+public static class Conversions
 {
-    public static class Conversions
-    {
-        public static double DegToRad(double deg) => deg * Math.PI / 180;
-    }
+    public static double DegToRad(double degrees) => degrees * Math.PI / 180;
 }

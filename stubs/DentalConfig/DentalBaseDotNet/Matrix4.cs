@@ -1,27 +1,43 @@
 // Stand-in for the CAD host's DentalBaseDotNet.Matrix4: a 4x4 transformation matrix, row-major, acting on column vectors.
 namespace DentalBaseDotNet
 {
-    public struct Matrix4
+    public struct Matrix4 : IEquatable<Matrix4>
     {
+        private double[,] m;
+
         public Matrix4()
         {
-            M = new double[4, 4];
+            m = new double[4, 4];
         }
 
-        public double[,] M { get; }
+        /// <summary>A matrix from its 16 values, row by row.</summary>
+        public Matrix4(params double[] rowMajor) : this()
+        {
+            for (int i = 0; i < 16; i++)
+                m[i / 4, i % 4] = rowMajor[i];
+        }
 
-        public double this[int i, int j] { get => M[i, j]; set => M[i, j] = value; }
+        // default(Matrix4) holds no array yet; it reads as all zeros.
+        public double[,] M => m ??= new double[4, 4];
+
+        public double this[int row, int col] { get => M[row, col]; set => M[row, col] = value; }
 
         public static Matrix4 Zero => new Matrix4();
 
         public static Matrix4 Identity => Translation(Vec3.Zero);
 
-        public bool isZero => M == null || M.Cast<double>().All(d => d == 0);
+        public bool isZero => m == null || m.Cast<double>().All(d => d == 0);
+
+        public bool isNaN => M.Cast<double>().Any(double.IsNaN);
+
+        public bool isInfinity => M.Cast<double>().Any(double.IsInfinity);
+
+        public bool isNaN_Or_Infinity => isNaN || isInfinity;
+
+        public bool isIdentity => isAlmostEqual(Identity, 0);
 
         // The XML form of the matrix, row by row, so that XML-serialised models keep it.
-        public double[] Values { get => M?.Cast<double>().ToArray(); set { for (int i = 0; i < 16; i++) M[i / 4, i % 4] = value[i]; } }
-
-        public bool isNaN_Or_Infinity => M.Cast<double>().Any(d => !double.IsFinite(d));
+        public double[] Values { get => M.Cast<double>().ToArray(); set { for (int i = 0; i < 16; i++) M[i / 4, i % 4] = value[i]; } }
 
         public static Matrix4 Translation(Vec3 v)
         {
@@ -55,8 +71,20 @@ namespace DentalBaseDotNet
             return m;
         }
 
-        // Rotation by angle (radians) about an axis through center.
-        public static Matrix4 Rotation(Vec3 axis, double angle, Vec3 center) => Translation(center) * Rotation(axis, angle) * Translation(-center);
+        /// <summary>Rotation by an angle in radians about an axis through a point.</summary>
+        public static Matrix4 Rotation(Vec3 axis, double angle, Vec3 center)
+            => Translation(center) * Rotation(axis, angle) * Translation(-center);
+
+        /// <summary>The rotation that turns direction 'from' into 'to'; opposite directions turn about the preferred axis.</summary>
+        public static Matrix4 RotationWithPreferredAxis(Vec3 from, Vec3 to, Vec3 preferredAxis)
+        {
+            var f = from.GetNormalized();
+            var t = to.GetNormalized();
+            double angle = Math.Acos(Math.Clamp(f.Dot(t), -1, 1));
+            if (angle < 1e-12) return Identity;
+            var axis = f.Cross(t);
+            return Rotation(axis.Length < 1e-12 ? preferredAxis : axis, angle);
+        }
 
         // Maps local coordinates along the given axes to world coordinates around origin.
         public static Matrix4 TransformationToCoordinateSystem(Vec3 axis1, Vec3 axis2, Vec3 axis3, Vec3 origin)
@@ -71,6 +99,13 @@ namespace DentalBaseDotNet
             }
             return m;
         }
+
+        public static Matrix4 TransformationToCoordinateSystem(Vec3 axis1, Vec3 axis2, Vec3 axis3)
+            => TransformationToCoordinateSystem(axis1, axis2, axis3, Vec3.Zero);
+
+        /// <summary>Maps the frame with the given origin and axes to world coordinates.</summary>
+        public static Matrix4 TransformationFromCoordinateSystem(Vec3 origin, Vec3 axisX, Vec3 axisY, Vec3 axisZ)
+            => TransformationToCoordinateSystem(axisX, axisY, axisZ, origin);
 
         public Vec3 MultDirMatrix(Vec3 v) => new Vec3(
             M[0, 0] * v.X + M[0, 1] * v.Y + M[0, 2] * v.Z,
@@ -87,6 +122,26 @@ namespace DentalBaseDotNet
                     for (int k = 0; k < 4; k++)
                         m.M[i, j] += a.M[i, k] * b.M[k, j];
             return m;
+        }
+
+        /// <summary>The determinant of the 3x3 rotation/scale part.</summary>
+        public double Det3 => M[0, 0] * (M[1, 1] * M[2, 2] - M[1, 2] * M[2, 1]) - M[0, 1] * (M[1, 0] * M[2, 2] - M[1, 2] * M[2, 0]) + M[0, 2] * (M[1, 0] * M[2, 1] - M[1, 1] * M[2, 0]);
+
+        /// <summary>This matrix without its translation.</summary>
+        public Matrix4 GetDirMatrix()
+        {
+            var r = new Matrix4();
+            Array.Copy(M, r.M, 16);
+            r.M[0, 3] = r.M[1, 3] = r.M[2, 3] = 0;
+            return r;
+        }
+
+        /// <summary>The matrix with its 3x3 part made orthonormal (Gram-Schmidt on the columns).</summary>
+        public Matrix4 GetNearestOrthogonalMatrix3(bool keepTranslation = true)
+        {
+            var x = new Vec3(M[0, 0], M[1, 0], M[2, 0]).GetNormalized();
+            var y = new Vec3(M[0, 1], M[1, 1], M[2, 1]).GetOrthogonalized(x).GetNormalized();
+            return TransformationToCoordinateSystem(x, y, x.Cross(y), keepTranslation ? new Vec3(M[0, 3], M[1, 3], M[2, 3]) : Vec3.Zero);
         }
 
         // Gauss-Jordan elimination with partial pivoting.
@@ -121,5 +176,15 @@ namespace DentalBaseDotNet
             }
             return inv;
         }
+
+        public bool isAlmostEqual(Matrix4 o, double epsilon = 1e-9) => M.Cast<double>().Zip(o.M.Cast<double>(), (a, b) => Math.Abs(a - b) <= epsilon).All(ok => ok);
+
+        public bool isAlmostEqual_SinglePrecision(Matrix4 o) => isAlmostEqual(o, 1e-5);
+
+        public bool Equals(Matrix4 o) => isAlmostEqual(o, 0);
+
+        public override bool Equals(object obj) => obj is Matrix4 o && Equals(o);
+
+        public override int GetHashCode() => M.Cast<double>().Aggregate(0, (h, v) => HashCode.Combine(h, v));
     }
 }

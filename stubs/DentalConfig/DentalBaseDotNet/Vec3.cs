@@ -1,9 +1,9 @@
-// Stand-in for the CAD host's DentalBaseDotNet.Vec3: a 3D vector.
+// Stand-in for the CAD host's DentalBaseDotNet.Vec3: a 3D point or direction.
 using System.Globalization;
 
 namespace DentalBaseDotNet
 {
-    public struct Vec3
+    public struct Vec3 : IEquatable<Vec3>
     {
         public double X, Y, Z;
 
@@ -19,6 +19,8 @@ namespace DentalBaseDotNet
         public double y { get => Y; set => Y = value; }
 
         public double z { get => Z; set => Z = value; }
+
+        public double this[int i] => i switch { 0 => X, 1 => Y, _ => Z };
 
         public static Vec3 Zero => new Vec3(0, 0, 0);
 
@@ -45,39 +47,53 @@ namespace DentalBaseDotNet
 
         public double Length => Math.Sqrt(Dot(this));
 
+        public bool isNaN => double.IsNaN(X) || double.IsNaN(Y) || double.IsNaN(Z);
+
+        public bool isInfinity => double.IsInfinity(X) || double.IsInfinity(Y) || double.IsInfinity(Z);
+
         public bool isNaN_Or_Infinity => !double.IsFinite(X) || !double.IsFinite(Y) || !double.IsFinite(Z);
+
+        public bool isZeroVector => X == 0 && Y == 0 && Z == 0;
 
         public double Dot(Vec3 v) => X * v.X + Y * v.Y + Z * v.Z;
 
         public Vec3 Cross(Vec3 v) => new Vec3(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
+
+        public double distanceTo(Vec3 o) => (this - o).Length;
 
         public void Normalize()
         {
             this = this * (1 / Length);
         }
 
-        public double this[int i] => i == 0 ? X : i == 1 ? Y : Z;
-
         public Vec3 GetNormalized() => this * (1 / Length);
 
-        // This vector without its part along the direction.
+        /// <summary>This vector without its part along the given direction.</summary>
         public Vec3 GetOrthogonalized(Vec3 direction)
         {
             var d = direction.GetNormalized();
             return this - d * Dot(d);
         }
 
-        public double distanceTo(Vec3 v) => (this - v).Length;
+        /// <summary>The angle to the other vector, in degrees.</summary>
+        public double CalculateInnerAngle(Vec3 o)
+            => Math.Acos(Math.Clamp(GetNormalized().Dot(o.GetNormalized()), -1, 1)) * 180 / Math.PI;
+
+        public bool isEqual(Vec3 o, double epsilon = 1e-9) => distanceTo(o) <= epsilon;
+
+        public bool isAlmostEqual(Vec3 v, double epsilon = 1e-6) => (this - v).Length <= epsilon;
 
         public static Vec3 operator +(Vec3 a, Vec3 b) => new Vec3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
 
         public static Vec3 operator -(Vec3 a, Vec3 b) => new Vec3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
 
+        public static Vec3 operator -(Vec3 a) => new Vec3(-a.X, -a.Y, -a.Z);
+
         public static Vec3 operator *(Vec3 a, double s) => new Vec3(a.X * s, a.Y * s, a.Z * s);
 
-        public static Vec3 operator -(Vec3 v) => new Vec3(-v.X, -v.Y, -v.Z);
+        public static Vec3 operator *(double s, Vec3 a) => a * s;
 
-        public bool isAlmostEqual(Vec3 v, double epsilon = 1e-6) => (this - v).Length <= epsilon;
+        public static Vec3 operator /(Vec3 a, double s) => new Vec3(a.X / s, a.Y / s, a.Z / s);
 
         public override string ToString() => string.Join(" ", new[] { X, Y, Z }.Select(d => d.ToString("R", CultureInfo.InvariantCulture)));
 

@@ -1,73 +1,97 @@
-// Stand-in for the CAD host's DentalBaseDotNet.ViewerObject (an object shown in the 3D viewer).
-using Color = System.Drawing.Color;
+// Stand-in for the CAD host's DentalBaseDotNet.ViewerObject: a mesh object of a viewer with its key/value mesh meta data.
+// No geometry kernel: the mesh itself is not modelled, only its placement, display flags and meta data.
+namespace DentalBaseDotNet;
 
-namespace DentalBaseDotNet
+public class ViewerObject : IDisposable
 {
-    public class ViewerObject : IDisposable
+    private readonly Dictionary<string, object> meshData = new();
+
+    public ViewerObject() { }
+    public ViewerObject(object viewerOrScene) => Viewer = viewerOrScene as Viewer;
+
+    public string Name { get; set; }
+    public string NameShort { get; set; }
+    public int ViewerObjectID { get; set; }
+    // No renderer: there is no camera to move.
+    public void ZoomToObject() { }
+    public System.Drawing.Color ColorDiffuse { get; set; }
+    public event ViewerMouseEventHandler OnMouseUpObject;
+    private readonly Dictionary<Type, int> processorsUsedCount = new();
+    public void SetProcessorsUsedCount(Type processorType, int count) => processorsUsedCount[processorType] = count;
+    public MouseColliderState IsMouseCollider { get; set; }
+    public RenderMaterial RenderMaterial { get; set; }
+    public System.Drawing.Color VisibilityGroupColor { get; set; }
+    public string VisibilityGroupName { get; set; }
+    public Viewer Viewer { get; set; }
+    public ViewerObject ChildObjectParent { get; set; }
+    public Matrix4 MatrixToWorld { get; set; } = Matrix4.Identity;
+    public Matrix4 MatrixFromWorld { get => MatrixToWorld.Inverse(); set => MatrixToWorld = value.Inverse(); }
+    public double Opacity { get; set; } = 1;
+    public bool Visible { get; set; } = true;
+    public bool IsAddedToViewer { get; set; }
+    public bool IsDisposedViewerObject { get; set; }
+    public bool SerializationDisabled { get; set; }
+    public int TriangleCount { get; set; }
+    public int VertexCount { get; set; }
+
+    public List<string> GetMeshDataKeys() => meshData.Keys.ToList();
+    public void ClearMeshData(string key) => meshData.Remove(key);
+    public Dictionary<string, string> GetMeshDataAsStrings() => meshData.ToDictionary(p => p.Key, p => p.Value?.ToString());
+
+    private T? Get<T>(string key) where T : struct => meshData.TryGetValue(key, out var v) && v is T t ? t : null;
+
+    public int? GetMeshData_Int(string key) => Get<int>(key);
+    /// <summary>Stores the value; null removes the key.</summary>
+    public void SetMeshData_Int(string key, int? value) { if (value is int v) meshData[key] = v; else meshData.Remove(key); }
+    public double? GetMeshData_Double(string key) => Get<double>(key);
+    public void SetMeshData_Double(string key, double value) => meshData[key] = value;
+    public string GetMeshData_String(string key) => meshData.TryGetValue(key, out var v) ? v as string : null;
+    public void SetMeshData_String(string key, string value) => meshData[key] = value;
+    public Matrix4? GetMeshData_Matrix4(string key) => Get<Matrix4>(key);
+    /// <summary>Stores the value; null removes the key.</summary>
+    public void SetMeshData_Matrix4(string key, Matrix4? value) { if (value is Matrix4 v) meshData[key] = v; else meshData.Remove(key); }
+
+    /// <summary>With global true the stored point is given in world coordinates, else in object coordinates.</summary>
+    public Vec3? GetMeshData_Point(string key, bool global = false) => Get<Vec3>(key) is Vec3 p ? (global ? MatrixToWorld * p : p) : null;
+    public void SetMeshData_Point(string key, Vec3 value, bool global = false) => meshData[key] = global ? MatrixFromWorld * value : value;
+    public Vec3? GetMeshData_Direction(string key, bool global = false) => Get<Vec3>(key) is Vec3 d ? (global ? MatrixToWorld.MultDirMatrix(d) : d) : null;
+    public void SetMeshData_Direction(string key, Vec3 value, bool global = false, bool normalize = false)
+        => meshData[key] = (global ? MatrixFromWorld.MultDirMatrix(value) : value) is var d && normalize ? d.GetNormalized() : d;
+    public OBox3 GetMeshData_OBox3(string key) => meshData.TryGetValue(key, out var v) ? v as OBox3 : null;
+    public void SetMeshData_OBox3(string key, OBox3 value) => meshData[key] = value;
+
+    /// <summary>Copies the meta data of another object into this one.</summary>
+    public void SetMeshData_FromMesh(ViewerObject other, bool overwrite)
     {
-        private readonly Dictionary<string, object> meshData = new();
-
-        private T? Get<T>(string key) where T : struct => meshData.TryGetValue(key, out var v) && v is T t ? t : null;
-
-        public int? GetMeshData_Int(string key) => Get<int>(key);
-
-        public void SetMeshData_Int(string key, int? value) { if (value is int v) meshData[key] = v; else meshData.Remove(key); }
-
-        public string GetMeshData_String(string key) => meshData.TryGetValue(key, out var v) ? v as string : null;
-
-        public void SetMeshData_String(string key, string value) => meshData[key] = value;
-
-        public string Name { get; set; }
-
-        public int ViewerObjectID { get; set; }
-
-        public int TriangleCount { get; set; }
-
-        // No renderer: there is no camera to move.
-        public void ZoomToObject() { }
-
-        public bool Visible { get; set; } = true;
-
-        public string NameShort { get; set; }
-
-        public double Opacity { get; set; } = 1.0;
-
-        public RenderMaterial RenderMaterial { get; set; }
-
-        public Color VisibilityGroupColor { get; set; }
-
-        public string VisibilityGroupName { get; set; }
-
-        public bool SerializationDisabled { get; set; }
-
-        public bool IsAddedToViewer { get; set; }
-
-        public bool IsDisposedViewerObject { get; set; }
-
-        public Matrix4 MatrixToWorld { get; set; } = Matrix4.Identity;
-
-        public OBox3 BoundingBoxO { get; set; }
-
-        public Viewer Viewer { get; set; }
-
-        public MouseColliderState IsMouseCollider { get; set; }
-
-        // The object's bounding box in world coordinates (no mesh is modelled, so it is set by whoever builds the object).
-        public OBox3 BoundingBox { get; set; } = OBox3.EmptyBox;
-
-        public OBox3 GetBoundingBoxO_XY(Vec3 axisZ) => BoundingBox;
-
-        public virtual void Dispose() => IsDisposedViewerObject = true;
-
-        public System.Drawing.Color ColorDiffuse { get; set; }
-
-        public event ViewerMouseEventHandler OnMouseUpObject;
-
-        private readonly Dictionary<Type, int> _processorsUsedCount = new Dictionary<Type, int>();
-
-        public void SetProcessorsUsedCount(Type processorType, int count)
-        {
-            _processorsUsedCount[processorType] = count;
-        }
+        foreach (var p in other.meshData)
+            if (overwrite || !meshData.ContainsKey(p.Key)) meshData[p.Key] = p.Value;
     }
+
+    public bool Lighting { get; set; }
+    public Dictionary<string, object> RenderEffectParameters { get; } = new();
+    public void SetRenderEffectParameter(string name, object value) => RenderEffectParameters[name] = value;
+    public int NumberOfMillisecondsUntilObjectIsRemovedFromViewer { get; set; }
+    /// <summary>The object's bounding box in world coordinates (no mesh is modelled, so it is set by whoever builds the object).</summary>
+    public OBox3 BoundingBox { get; set; } = OBox3.EmptyBox;
+    public OBox3 BoundingBoxO { get => BoundingBox; set => BoundingBox = value; }
+    public Dictionary<int, bool> Textures { get; } = new();
+    public List<DateTime> BackupSteps { get; } = new();
+
+    public OBox3 GetBoundingBoxO_XY(Vec3 axisZ) => BoundingBox;
+    public OBox3 GetBoundingBoxO_XY(Vec3 axisZ, Vec3 axisX) => BoundingBox;
+    public void CopyMeshFrom(ViewerObject other) { TriangleCount = other.TriangleCount; VertexCount = other.VertexCount; BoundingBox = other.BoundingBox; }
+    public void CopyIntoMesh(ViewerObject other, bool global, FeatureLabel from, FeatureLabel to) { TriangleCount += other.TriangleCount; VertexCount += other.VertexCount; }
+    public void Refresh(bool geometry, bool normals, bool colors, bool redraw) { }
+    public void SetTexture(int index, bool enabled) => Textures[index] = enabled;
+    public void Backup_StoreData(bool force) => BackupSteps.Add(DateTime.Now);
+    public long Backup_GetTimeOfCurrentStep() => BackupSteps.Count == 0 ? 0 : new DateTimeOffset(BackupSteps[^1]).ToUnixTimeMilliseconds();
+    public static void VisualizeDistancesWithFalseColorsInTexture(ViewerObject a, ViewerObject b, int textureIndex, double maximumDistance)
+    {
+        a.SetTexture(textureIndex, true);
+        b.SetTexture(textureIndex, true);
+    }
+
+    public void Transform(Matrix4 matrix) => MatrixToWorld = matrix * MatrixToWorld;
+
+    public virtual void Dispose() => IsDisposedViewerObject = true;
 }

@@ -5,6 +5,12 @@ namespace DentalBaseDotNet
 {
     public static class MeshFactoryDotNet
     {
+        public static ViewerObject CreateSphere(Viewer viewer, double radius)
+            => new ViewerObject(viewer) { BoundingBox = new OBox3(Vec3.Zero, Vec3.AxisX * radius, Vec3.AxisY * radius, Vec3.AxisZ * radius) };
+
+        // Cuts away the mesh in front of the plane; with no mesh only the bounding box is trimmed.
+        public static void CutMeshByPlane(ViewerObject mesh, CPlane plane, bool keepBack) => mesh.BoundingBox.TrimByPlane(plane);
+
         // A square patch from -1 to 1 in the XY plane.
         public static ViewerObject CreatePlanePatch(Scene scene, bool withTexCoords)
         {

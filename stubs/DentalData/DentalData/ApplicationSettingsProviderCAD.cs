@@ -1,16 +1,57 @@
 // Stand-in for the CAD host's application settings of the CAD programs (DentalData.ApplicationSettingsProviderCAD).
-using DentalConfig;
-
 namespace DentalData
 {
-    public class ApplicationSettingsProviderCAD : ApplicationSettingsProviderBase
+    public class ApplicationSettingsProviderCAD : DentalConfig.ApplicationSettingsDB
     {
         public static int CustomerID;
-
-        public string ImplantLibDir { get; set; }
-
         public bool LibraryFolderThrowOnDirectoryError { get; set; }
-
         public string SurgicalGuideLibDirStaticOverride { get; set; }
+        public bool AbutmentMarkerProcessorUseNewProcessor { get; set; }
+        public bool AbutmentMarkerProcessor_AllowConnectionSelection { get; set; }
+        public bool AbutmentMatchingAllowWithExistingBottom { get; set; }
+        public bool AbutmentMatchingAllowedWithExistingPlanningImplant { get; set; }
+        public bool AbutmentMatchingAlsoVerifyAsymmetricAxisWhenReusingSupportTransformation { get; set; }
+        public bool AbutmentMatchingAlwaysShowDistances { get; set; }
+        public bool AbutmentMatchingCheckForCompatibleLabAnalog { get; set; }
+        public string AbutmentMatchingDownloadURL { get; set; }
+        public bool AbutmentMatchingEnablePartAngulationFilter { get; set; }
+        public bool AbutmentMatchingIgnoreLibraryRestrictionRegexFromDentalProject { get; set; }
+        public string AbutmentMatchingLibraryKeywordRegexForPremillVisualizerWithoutConnectionGeometry { get; set; }
+        public bool AbutmentMatchingLibraryRestrictionRegexFilterCanBeDisabled { get; set; }
+        public double AbutmentMatchingMarkerOpacityDuringMatching { get; set; }
+        public double AbutmentMatchingMarkerScanOpacityWhenTransparent { get; set; }
+        public double AbutmentMatchingMaximalMarkerClipRatio { get; set; }
+        public double AbutmentMatchingRegistrationClickMarkerRadius { get; set; }
+        public bool AbutmentMatchingReuseSupportTransformationInsteadOfAutomaticallyRematchingIfAbutmentBottomExists { get; set; }
+        public bool AbutmentMatchingShowDownloadURL { get; set; }
+        public bool AbutmentMatchingStartProstheticSelectionAutomaticallyWhenSwitchingToToothWithUnfinishedSelection { get; set; }
+        public double AbutmentMatchingSupportOpacityDuringMatching { get; set; }
+        public int AbutmentMatchingTimeLagBetweenMarkerCutRatioChangeAndAutomaticMatching { get; set; }
+        public bool ArticulatorAutoAlignmentUseRegressionPlane { get; set; }
+        public bool ArticulatorAutoAlignmentUseRegressionPlane_OrthogonalizeMesialAxes { get; set; }
+        public int ArticulatorAutoAlignment_UseOcclusalAxesAdditionallyFromCount { get; set; }
+        public bool ArticulatorBiteforkRegistrationAllowAutomaticTiltProjectMatrixUndo { get; set; }
+        public bool AutoArticulatorAdjustAnteriorPositionCloselyToIncisalGuidePin { get; set; }
+        public bool AutoSaveSceneAfterSavingReconstructionsOrImportantStepts { get; set; }
+        public bool BarSplitDentureForceTeethToInputWaxup { get; set; }
+        public bool BridgeSplitCanSplitBars { get; set; }
+        public bool BridgeSplitDisableProcessorForDentures { get; set; }
+        public bool BridgeSplitEnableSetInsertionFromView { get; set; }
+        public int BridgeSplitReapplyMessageBoxOptions { get; set; }
+        public int BridgeSplitTransparencyMode { get; set; }
+        public string ContextMenuConfigurationFile { get; set; }
+        public bool DebugAutoArticulator { get; set; }
+        public bool DebugShowDataInAutoArticulator { get; set; }
+        public bool DebugShowToothBowInAutoArticulator { get; set; }
+        public int DebugShowToothBowInAutoArticulatorTime { get; set; }
+        public bool DebugShowToothBowInAutoArticulator_UpdateValues { get; set; }
+        public string ImplantLibDir { get; set; }
+        public bool ImplantLibrarySortEntriesBasedOnDirectoryNameForCADProsthetic { get; set; }
+        public bool ModelCreatorMode { get; set; }
+        public bool NestingAlwaysEnqueueOnMergeParts { get; set; }
+        public string NestingAlwaysEnqueueOnMergePartsMaterialRegex { get; set; }
+        public bool SupportImplantReferenceFiles { get; set; }
+        public string WizardConfigurationFile { get; set; }
+
     }
 }

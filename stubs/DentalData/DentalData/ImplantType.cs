@@ -10,6 +10,12 @@ namespace DentalData
         Nobel,
         Ankylos,
         NotSetImplantTypeManualTintanimAbluenRoller,
-        NotSetImplantTypeManualTintanimAbluenCylinder
+        NotSetImplantTypeManualTintanimAbluenCylinder,
+        Abutment,
+        Implant,
+        RBType_Existing,
+        RBType_Implant,
+        RBType_ImplantCroAda,
+        RBType_NonFunctional,
     }
 }

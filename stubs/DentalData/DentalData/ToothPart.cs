@@ -1,70 +1,110 @@
-// Stand-in for the CAD host's DentalData.ToothPart (one part of a tooth, e.g. its crown or its preparation).
+// Stand-in for the CAD host's DentalData.ToothPart: a part of one or more teeth (scan, restoration, library part ...).
+// No geometry kernel: mesh operations keep the part's placement, axes and meta data only.
 using DentalBaseDotNet;
+using DentalConfig;
 
-namespace DentalData
+namespace DentalData;
+
+public class ToothPart : ViewerObject
 {
-    public class ToothPart : ViewerObject
+    private readonly HashSet<string> processorsUsed = new();
+
+    public ToothPart() { }
+    public ToothPart(ToothPartType partType) => PartType = partType;
+
+    public ToothPartType PartType { get; set; }
+    public List<Tooth> Teeth { get; set; } = new();
+    /// <summary>The (first) tooth of the part; setting it makes the part belong to that tooth alone.</summary>
+    public Tooth Tooth
     {
-        private readonly Dictionary<string, object> _meshData = new Dictionary<string, object>();
-
-        public ToothPartType PartType { get; set; }
-
-        public Tooth Tooth { get; set; }
-
-        public bool UseVertexColoring { get; set; }
-
-        public string GetMeshData_String(string key) => _meshData.GetValueOrDefault(key) as string;
-
-        public double? GetMeshData_Double(string key) => _meshData.GetValueOrDefault(key) as double?;
-
-        public int? GetMeshData_Int(string key) => _meshData.GetValueOrDefault(key) as int?;
-
-        public Matrix4? GetMeshData_Matrix4(string key) => _meshData.GetValueOrDefault(key) as Matrix4?;
-
-        public void SetMeshData_String(string key, string value) => _meshData[key] = value;
-
-        public void SetMeshData_Double(string key, double value) => _meshData[key] = value;
-
-        public void SetMeshData_Int(string key, int value) => _meshData[key] = value;
-
-        public void SetMeshData_Matrix4(string key, Matrix4? value) => _meshData[key] = value;
-
-        public void ClearMeshData(string key) => _meshData.Remove(key);
-
-        // A part may belong to several teeth (e.g. a bridge).
-        public List<Tooth> Teeth { get; } = new List<Tooth>();
-
-        public Vec3 AxisOcclusal { get; set; }
-
-        public bool FreeformingAllowed { get; set; }
-
-        public event Action<ViewerObject> OnRenderEffectChanged;
-
-        public event ViewerMouseEventHandler OnMouseDownObject;
-
-        public event MeshChangedHandler OnMeshChanged;
-
-        // The mesh and its freeform state belong to the host's geometry kernel.
-        public void ApplyTransformationToMeshUsingJawMatrix()
+        get => Teeth.FirstOrDefault();
+        set
         {
+            Teeth.Clear();
+            if (value != null) Teeth.Add(value);
         }
+    }
+    public bool IsConfidentialByFileNameCheckOnly { get; set; }
+    public bool OutputAsForgedMeshOnly { get; set; }
+    public bool IsMeshForbiddenToBeUsedForLibraryPurposesBecauseOfLicenseIssues { get; set; }
+    public Scene Scene { get; set; }
+    public Jaw Jaw => Scene?.Jaw ?? Tooth?.Jaw;
+    public bool? IsUpper { get; set; }
+    public bool? IsLower => IsUpper.HasValue ? !IsUpper.Value : null;
+    public bool IsUpperElseLower => IsUpper ?? false;
+    public bool? IsUnregistered { get; set; }
+    public string FileName { get; set; }
+    public string SaveFileName { get; set; }
+    public bool SaveFileForProductionDisabledForThisPart { get; set; }
+    public Vec3 Location { get; set; }
+    public Vec3 AxisMesial { get; set; }
+    public Vec3 AxisOcclusal { get; set; }
+    public List<Vec3> Vertices { get; } = new();
+    public bool FreeformingAllowed { get; set; }
+    public bool UseVertexColoring { get; set; }
 
-        public void FreeformDestroyPassiveDeformationInformation(bool keepUndo)
-        {
-        }
+    public event Action<ViewerObject> OnRenderEffectChanged;
+    public event ViewerMouseEventHandler OnMouseDownObject;
+    public event MeshChangedHandler OnMeshChanged;
 
-        public bool IsConfidentialByFileNameCheckOnly { get; set; }
+    // The freeform state belongs to the host's geometry kernel.
+    public void FreeformDestroyPassiveDeformationInformation(bool keepUndo) { }
 
-        public bool OutputAsForgedMeshOnly { get; set; }
+    /// <summary>Whether the processor (by type or full type name) has worked on this part.</summary>
+    public bool GetProcessorsUsed(Type processorType) => processorType != null && GetProcessorsUsed(processorType.FullName);
+    public bool GetProcessorsUsed(string processorTypeName) => processorsUsed.Contains(processorTypeName);
+    public void SetProcessorsUsed(Type processorType) => SetProcessorsUsed(processorType.FullName);
+    public void SetProcessorsUsed(string processorTypeName) => processorsUsed.Add(processorTypeName);
 
-        public bool IsMeshForbiddenToBeUsedForLibraryPurposesBecauseOfLicenseIssues { get; set; }
+    public Vec3 GetCenter() => BoundingBox.Center;
+    public Vec3 GetCenterOfTriangleGravity(bool findDeep) => GetCenter();
+    public Vec3 GetVertexAt(int index) => Vertices[index];
+    /// <summary>No mesh: the part's occlusal axis stands for the surface normal.</summary>
+    public Vec3 CalculateSmoothedNormal(Vec3 vertex) => AxisOcclusal;
 
-        public Scene Scene { get; set; }
+    /// <summary>The stored vertex nearest to a point, null when the part has none.</summary>
+    public MeshPointInfo findNearestPoint(Vec3 point)
+    {
+        if (Vertices.Count == 0) return null;
+        int best = Enumerable.Range(0, Vertices.Count).MinBy(i => (MatrixToWorld * Vertices[i]).distanceTo(point));
+        return new MeshPointInfo { VertexID = best, LocationGlobal = MatrixToWorld * Vertices[best] };
+    }
 
-        public void SetColorAndOpacityByType()
-        {
-            RenderMaterial = Config.ColorParams.GetRenderMaterial(PartType.ToString());
-            Opacity = 1.0;
-        }
+    public MeshPointInfo findRayIntersection(Ray ray, double minDistance, double maxDistance) => null;
+
+    /// <summary>Moves the axes along with the part's matrix and makes the matrix the identity.</summary>
+    public void ApplyTransformationToMeshAndToothPartAxes()
+    {
+        Location = MatrixToWorld * Location;
+        AxisMesial = MatrixToWorld.MultDirMatrix(AxisMesial);
+        AxisOcclusal = MatrixToWorld.MultDirMatrix(AxisOcclusal);
+        BoundingBox = BoundingBox.GetTransformed(MatrixToWorld);
+        MatrixToWorld = Matrix4.Identity;
+    }
+
+    public void ApplyTransformationToMeshUsingJawMatrix() => ApplyTransformationToMeshAndToothPartAxes();
+    public void ApplyTransformationToMesh() => ApplyTransformationToMeshAndToothPartAxes();
+    public void InitMeshAccelerators() { }
+    public void SetColorAndOpacityByType()
+    {
+        RenderMaterial = Config.ColorParams.GetRenderMaterial(PartType.ToString());
+        Opacity = 1.0;
+    }
+    public void RemoveTriangles() => TriangleCount = 0;
+    public void ReducePointCloud(double value) { }
+    public void SetMeshFrom(ViewerObject mesh, bool keepFileName) => CopyMeshFrom(mesh);
+
+    public void RemovePart()
+    {
+        foreach (var t in Teeth.ToList()) t.RemovePart(this);
+        Scene?.RemoveObject(this);
+    }
+
+    /// <summary>Writes the part's file for production; without a mesh kernel only the file name is recorded.</summary>
+    public RetVal SaveToFileForProduction(string fileName, AsyncOperationWatchDog watchDog)
+    {
+        if (watchDog?.CancellationPending == true) return RetVal.UNKNOWN_ERROR;
+        SaveFileName = fileName;
+        return RetVal.OK;
     }
 }

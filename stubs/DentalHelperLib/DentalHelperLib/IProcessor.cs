@@ -1,148 +1,264 @@
 // Stand-in for the CAD host's DentalHelperLib.IProcessor, the base class of every processor.
+using System.Windows.Threading;
+using DentalBaseDotNet;
+using DentalConfig;
 using DentalData;
+using DentalProcessors.Models.Interface;
+using DentalProcessors.Models.Interface.Services;
 
-namespace DentalHelperLib
+namespace DentalHelperLib;
+
+public abstract class IProcessor : IIProcessor, IDisposable
 {
-    public abstract class IProcessor : IDisposable
+    private Scene scene;
+    private string controlTypeName;
+
+    public event EventHandler<ProcessorStatusChangedEventArgs> ProcessorStatusChanged;
+
+    protected void RaiseProcessorStatusChanged(ProcessorStatusChangedEventArgs e) => ProcessorStatusChanged?.Invoke(this, e);
+
+    public static void FullGarbageCollectorCleanupInvoke()
     {
-        private Scene _scene;
-        private string _controlTypeName;
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+    }
 
-        public event EventHandler<ProcessorStatusChangedEventArgs> ProcessorStatusChanged;
+    /// <summary>By default the control of processor X is DentalProcessorControls.XControl.</summary>
+    public virtual string ControlTypeName
+    {
+        get => controlTypeName ?? "DentalProcessorControls." + GetType().Name + "Control";
+        set => controlTypeName = value;
+    }
+    private List<Tooth> applicableTeeth;
 
-        public virtual List<Tooth> ApplicableTeeth { get; set; } = new List<Tooth>();
+    /// <summary>The licence feature the processor needs; Undefined needs none.</summary>
+    protected LicensableFeature _licensableFeature;
+    public bool ShowOnlyIfHighPriorityOrExactlyOneToothIsApplicable { get; set; }
+    public bool ProcessorBackupIgnoreTiltProjectMatrixChangesForToothPartTransformation { get; set; }
+    public ProcessorBackup UndoActionBackup { get; set; } = new();
 
-        // By default the control of processor X is DentalProcessorControls.XControl.
-        public virtual string ControlTypeName
+    // How a control behaves while its processor runs asynchronously.
+    public class ProcessorAsyncSettings
+    {
+        public System.Windows.FrameworkElement ReplaceThisControlWithHelperControlWhileRunning { get; set; }
+        public bool EnableCancel { get; set; }
+        public bool EnableJawMovement { get; set; } = true;
+        public bool CancelButtonUsesAsyncAwait { get; set; }
+
+        // Puts a processor's async settings back, on Dispose, to what they were when it was made.
+        public class ProcessorSettingsBackup : IDisposable
         {
-            get { return _controlTypeName ?? "DentalProcessorControls." + GetType().Name + "Control"; }
-            set { _controlTypeName = value; }
-        }
+            private readonly ProcessorAsyncSettings _settings;
+            private readonly ProcessorAsyncSettings _saved;
 
-        public virtual Scene GetScene()
-        {
-            return _scene;
-        }
-
-        public virtual void SetScene(Scene scene)
-        {
-            _scene = scene;
-        }
-
-        // The jaw of the scene that holds the applicable teeth.
-        public virtual Jaw GetJaw()
-        {
-            return GetScene()?.Jaws.FirstOrDefault(j => j.Teeth.Intersect(ApplicableTeeth).Any());
-        }
-
-        // The value all teeth share; null when they differ or none has it.
-        public static double? GetCommonParameterForTeeth(List<Tooth> teeth, ConstructionParam param)
-        {
-            var values = teeth.Select(t => t.GetConstructionParam(param, false)).Distinct().ToList();
-            return values.Count == 1 && !double.IsNaN(values[0]) ? values[0] : null;
-        }
-
-        public static double? GetCombinedParameterForTeeth(List<Tooth> teeth, ConstructionParam param)
-        {
-            return GetCommonParameterForTeeth(teeth, param);
-        }
-
-        public double? GetCommonParameterForApplicableTeeth(ConstructionParam param)
-        {
-            return GetCommonParameterForTeeth(ApplicableTeeth, param);
-        }
-
-        public void SetCommonParameterForApplicableTeeth(ConstructionParam param, double? value)
-        {
-            foreach (var tooth in ApplicableTeeth)
-                tooth.SetConstructionParam(param, value);
-        }
-
-        public virtual void AddPossiblyApplicableTooth(Tooth tooth)
-        {
-            if (!ApplicableTeeth.Contains(tooth))
-                ApplicableTeeth.Add(tooth);
-        }
-
-        // The host's processors do their work in these steps; the stand-in has none to do.
-        public virtual void PrepareAction()
-        {
-        }
-
-        public virtual void FinalizeAction()
-        {
-        }
-
-        public virtual void UndoAction()
-        {
-        }
-
-        // How a control behaves while its processor runs asynchronously.
-        public class ProcessorAsyncSettings
-        {
-            public System.Windows.FrameworkElement ReplaceThisControlWithHelperControlWhileRunning { get; set; }
-
-            public bool EnableCancel { get; set; }
-
-            public bool EnableJawMovement { get; set; } = true;
-
-            public bool CancelButtonUsesAsyncAwait { get; set; }
-
-            // Puts a processor's async settings back, on Dispose, to what they were when it was made.
-            public class ProcessorSettingsBackup : IDisposable
+            public ProcessorSettingsBackup(IProcessor processor)
             {
-                private readonly ProcessorAsyncSettings _settings;
-                private readonly ProcessorAsyncSettings _saved;
+                _settings = processor?.AsyncSettings;
+                _saved = (ProcessorAsyncSettings)_settings?.MemberwiseClone();
+            }
 
-                public ProcessorSettingsBackup(IProcessor processor)
-                {
-                    _settings = processor?.AsyncSettings;
-                    _saved = (ProcessorAsyncSettings)_settings?.MemberwiseClone();
-                }
-
-                public void Dispose()
-                {
-                    if (_settings != null)
-                        foreach (var property in typeof(ProcessorAsyncSettings).GetProperties())
-                            property.SetValue(_settings, property.GetValue(_saved));
-                }
+            public void Dispose()
+            {
+                if (_settings != null)
+                    foreach (var property in typeof(ProcessorAsyncSettings).GetProperties())
+                        property.SetValue(_settings, property.GetValue(_saved));
             }
         }
-
-        // The settings of the control that runs this processor (handed on by the ProcessorFactory).
-        public ProcessorAsyncSettings AsyncSettings { get; set; }
-
-        protected void RaiseProcessorStatusChanged(ProcessorStatusChangedEventArgs e)
-        {
-            ProcessorStatusChanged?.Invoke(this, e);
-        }
-
-        public virtual void Dispose()
-        {
-        }
-
-        public static void FullGarbageCollectorCleanupInvoke()
-        {
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-            GC.Collect();
-        }
-
-        // The parts of the applicable teeth.
-        public virtual List<ToothPart> GetAllPartsToModify(bool keepOnlyToothPartsIfAvailable = true)
-        {
-            return ApplicableTeeth.SelectMany(t => t.Parts).Distinct().ToList();
-        }
-
-        // The parts of the applicable teeth.
-        public virtual List<ToothPart> GetAllPartsForInput(bool keepOnlyToothPartsIfAvailable = true)
-        {
-            return ApplicableTeeth.SelectMany(t => t.Parts).Distinct().ToList();
-        }
-
-        // The host keeps the state an undo goes back to; processors that can undo store it here.
-        public virtual void UndoActionStoreBackup(bool overwriteExisting)
-        {
-        }
     }
-}
+
+    // The settings of the control that runs this processor (handed on by the ProcessorFactory).
+    public ProcessorAsyncSettings AsyncSettings { get; set; }
+
+    public static void __internMessageLoopDelegate(object sender, EventArgs e) { }
+
+    public void LogPrepareActionCall() => ErrorReporting.AddSessionEvent($"{ProcessorName}.PrepareAction");
+
+    /// <summary>The jaw of the scene that holds the applicable teeth, else the jaw of the teeth.</summary>
+    public virtual Jaw GetJaw() => scene?.Jaws.FirstOrDefault(j => j.Teeth.Intersect(ApplicableTeeth).Any()) ?? Teeth?.FirstOrDefault()?.Jaw;
+    public virtual Scene GetScene() => scene ?? GetJaw()?.Scene;
+    public virtual void SetScene(Scene scene) { this.scene = scene; }
+    public virtual ToothPartTypeCollection GetModifiedParts() { return default; }
+    public virtual ToothPartTypeCollection GetInputParts() { return default; }
+    public virtual ToothPart GetPartForInput(Tooth t) => t.GetPartByType(GetInputParts() ?? new());
+    public virtual ImplantTypeCollection GetRequiredImplantTypes() { return default; }
+    public virtual ToothPartTypeCollection GetRequiredParts() { return default; }
+    public virtual ReconstructionTypeCollection GetRequiredReconstructionType() { return default; }
+    public virtual ReconstructionTypeCollection GetRequiredReconstructionType(Tooth t) { return default; }
+    public virtual ImplantTypeCollection GetForbiddenImplantTypes() { return default; }
+    public virtual ToothPartTypeCollection GetForbiddenParts() { return default; }
+    public virtual bool IsCompatibleWithSmileDesignOpen { get; set; }
+    public virtual bool? DicomDataIsInputPart { get; set; }
+    public virtual bool IsAvailableInImplantPlanning { get; set; }
+    public virtual bool IsAvailableInSurgicalGuideStandaloneMode { get; set; }
+    public virtual List<Tooth> ApplicableTeeth { get => applicableTeeth ??= GetApplicableTeeth(Teeth ?? new()); set => applicableTeeth = value; }
+    public virtual List<Tooth> ApplicableTeethLower { get; set; }
+    public virtual List<Tooth> ApplicableTeethUpper { get; set; }
+    public virtual IEnumerable<Tooth> ApplicableTeethSortedAlongJaw { get; set; }
+    public virtual IEnumerable<Tooth> TeethSortedAlongJaw { get; set; }
+    public virtual bool? ApplicapleTeethAreLowerOrUpper { get; set; }
+    public virtual bool? CalculateApplicableTeethForWizard { get; set; }
+    public virtual void SetCalculateApplicableTeethForWizardForceEnabled() { }
+    public virtual void SetCalculateApplicableTeethForWizardForce(bool value) { }
+    public virtual bool DisableApplicableTeethCaching { get; set; }
+    public virtual int HighPriority { get; set; }
+    public virtual bool? UseHighPriorityIfNoModifiedPartIsNotPresent(Tooth t) { return default; }
+    public virtual List<Tooth> Teeth { get; set; }
+    public event EventHandler<Tooth> PossiblyApplicableToothAdded;
+    public virtual List<Tooth> AddPossiblyApplicableTooth(List<ToothPart> forTheseParts) { return default; }
+    /// <summary>Adds the tooth to the applicable teeth; false when it was there already.</summary>
+    public virtual bool AddPossiblyApplicableTooth(Tooth t)
+    {
+        if (ApplicableTeeth.Contains(t)) return false;
+        ApplicableTeeth.Add(t);
+        return true;
+    }
+    public virtual List<Tooth> AddPossiblyApplicableTooth(ToothPart forAllTeethOfThisPart) { return default; }
+    public virtual List<Tooth> AddPossiblyApplicableToothForInputParts(bool onlyFirstPartForEachTooth) { return default; }
+    public virtual List<Tooth> AddPossiblyApplicableToothForModifiedParts(bool onlyFirstPartForEachTooth) { return default; }
+    public virtual void ApplicableTeethFlushCache() { applicableTeeth = null; }
+    public virtual bool IsToothInApplicableToothCache(Tooth t) { return default; }
+    public virtual List<Tooth> ApplicableTeethLowerOrUpper(bool? getLowerOnly) { return default; }
+    /// <summary>The teeth that have an input part of this processor (all when it names none). A processor that needs a
+    /// licence feature gets no teeth while the licence service does not grant it.</summary>
+    public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth, ref int priority)
+    {
+        if (_licensableFeature != LicensableFeature.Undefined
+            && DentalConfig.Ioc.DependencyLocator.GetDependency<ICheckLicenseService>()?.IsModuleActive(_licensableFeature) != true)
+            return new List<Tooth>();
+        var input = GetInputParts();
+        return (tryTeeth ?? new()).Where(t => input == null || input.Count == 0 || t.GetPartByType(input) != null).ToList();
+    }
+    public virtual bool? IsApplicableTooth(Tooth t, List<Tooth> tryTeeth, ref int toothPriority) { return default; }
+    public virtual ReconstructionTypeCollection GetForbiddenReconstructionType() { return default; }
+    public virtual ToothPartTypeCollection GetModifiedPartsIndirectly() { return default; }
+    public virtual ToothPart GetPartToModify(Tooth t) => t.GetPartByType(GetModifiedParts() ?? new());
+    public virtual bool? TreatmentPlanOptionInteractiveSessionShallFilterOnToothPart(Tooth t, ToothPart tp, bool isInputPart) { return default; }
+    public virtual List<ToothPart> GetAllPartsToModify(bool getOnlyFirstPartOfTooth)
+        => ApplicableTeeth.SelectMany(t => GetAllPartsToModify(t, getOnlyFirstPartOfTooth)).Distinct().ToList();
+    // The parts of the applicable teeth.
+    public virtual List<ToothPart> GetAllPartsForInput(bool keepOnlyToothPartsIfAvailable = true) => ApplicableTeeth.SelectMany(t => t.Parts).Distinct().ToList();
+    public virtual List<ToothPart> GetAllPartsForInput(Tooth t, bool getOnlyFirstPartOfTooth) { return default; }
+    public virtual List<ToothPart> GetAllPartsToModify(Tooth t, bool getOnlyFirstPartOfTooth)
+    {
+        var parts = t.GetAllPartsByType(GetModifiedParts() ?? new());
+        return getOnlyFirstPartOfTooth ? parts.Take(1).ToList() : parts;
+    }
+    public virtual List<ToothPart> GetAllPartsToModifyIncludingGetModifiedPartsIndirectly() { return default; }
+    public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth) { int priority = 0; return GetApplicableTeeth(tryTeeth, ref priority); }
+    public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth, ObjectPartInfo startLocationInfo) { return default; }
+    public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth, ObjectPartInfo startLocationInfo, ref int priority) { return default; }
+    public virtual bool? IsAdvancedApplicableForCurrentStartLocationInfo(List<Tooth> tryTeeth) { return default; }
+    // The value all teeth share; null when they differ or none has it.
+    public static double? GetCommonParameterForTeeth(List<Tooth> teeth, ConstructionParam param)
+    {
+        var values = teeth.Select(t => t.GetConstructionParam(param, false)).Distinct().ToList();
+        return values.Count == 1 && !double.IsNaN(values[0]) ? values[0] : null;
+    }
+
+    public static double? GetCombinedParameterForTeeth(List<Tooth> teeth, ConstructionParam param) => GetCommonParameterForTeeth(teeth, param);
+
+    public virtual double? GetCommonParameterForApplicableTeeth(ConstructionParam param) => GetCommonParameterForTeeth(ApplicableTeeth, param);
+    public virtual double? GetCombinedParameterForApplicableTeeth(ConstructionParam param) { return default; }
+    public virtual double? GetCombinedParameterForApplicableTeeth(ConstructionParam param, bool assumeDefaultValueForEachToothWhereParamIsNotDefinedInDentalProject) { return default; }
+    public virtual double GetCombinedParameterForTeethOrDefaultValue(ConstructionParam param) { return default; }
+    public virtual double GetConstructionParam(Tooth t, ConstructionParam param) { return default; }
+    public virtual double? GetConstructionParamIfSet(Tooth t, ConstructionParam param) { return default; }
+    public virtual double GetConstructionParamMaximum(Tooth t, ConstructionParam param) { return default; }
+    public virtual double GetConstructionParamMinimum(Tooth t, ConstructionParam param) { return default; }
+    public virtual void SetCommonParameterForApplicableTeeth(ConstructionParam param, double value) { }
+    public virtual void SetCommonParameterForApplicableTeeth(ConstructionParam param, double? value)
+    {
+        foreach (var tooth in ApplicableTeeth)
+            tooth.SetConstructionParam(param, value);
+    }
+    public virtual void SetCommonParameterForTeeth(List<Tooth> applicableTeeth, ConstructionParam param, double value) { }
+    public virtual void SetCommonParameterForTeeth(List<Tooth> applicableTeeth, ConstructionParam param, double? value) { }
+    public virtual void SetCommonParameterMaximumForTeeth(List<Tooth> applicableTeeth, ConstructionParam param, double value) { }
+    public virtual void SetCommonParameterMinimumForTeeth(List<Tooth> applicableTeeth, ConstructionParam param, double value) { }
+    public virtual void SetConstructionParam(Tooth t, ConstructionParam param, double? v) { }
+    public virtual void SetConstructionParamFromFirstToothToOtherTeethAccordingToGetPartForInput(ConstructionParamCollection paramOrParams) { }
+    public virtual void SetParameterForTooth(Tooth t, ConstructionParam param, double value) { }
+    public virtual void SetParameterForTooth(Tooth t, ConstructionParam param, double? value) { }
+    public virtual ConstructionParamCollection GetModifiedConstructionParameters() { return default; }
+    public virtual double? GetParameterForTooth(Tooth t, ConstructionParam param) { return default; }
+    public virtual ConstructionParam DerivedProcessorConstructionParamName(ConstructionParam param) { return default; }
+    public virtual void DerivedProcessorGenerateMissingConstructionParams(List<Tooth>? teeth = null) { }
+    public virtual IReadOnlyDictionary<ConstructionParam, ConstructionParam> DerivedProcessorConstructionParamDictionary { get; set; }
+    public virtual void UndoActionStoreExtraProcessorsAppliedOfPartsInTeethThatAreNotModifiedParts() { }
+    public virtual void UndoAction() { }
+    public virtual void UndoAction(Tooth t) { }
+    public virtual void UndoAction(Tooth t, ToothPart part) { }
+    public virtual void UndoAction(Tooth t, ToothPartTypeCollection partTypes) { }
+    public virtual void UndoAction(ToothPart part) { }
+    public virtual void UndoAction(ToothPartTypeCollection partTypes) { }
+    public virtual void UndoActionStoreBackup(bool overWriteExistingBackup) { }
+    public virtual void UndoActionStoreBackup(Tooth tooth, bool overWriteExistingBackup) { }
+    public virtual bool UndoActionStoreBackupForAdditionalPartInExistingToothBackup(Tooth tooth, ToothPart tp, bool overWriteExistingBackupOfrPart) { return default; }
+    public virtual List<ToothPart> BackupFindNewOrChangedPartsSinceProcessor(List<ToothPart> parts) { return default; }
+    public virtual void BackupSelectedPrinterPreset() { }
+    public virtual void RestoreSelectedPrinterPreset() { }
+    public virtual void Backup_TrimAllAfterUndoAction(ToothPart part) { }
+    public virtual bool? WouldReattachExistingProcessorCallUndoAction() { return default; }
+    public virtual void PrepareAction() { }
+    public virtual void FinalizeAction() { }
+    public virtual void UpdateAction() { }
+    public virtual void UpdateActionForTeeth(List<Tooth> teeth) { }
+    public virtual void UpdateActionForTooth(Tooth t) { }
+    public virtual void LaunchFinalizeActionForTooth(object o) { }
+    public virtual void LaunchPrepareActionForTooth(object o) { }
+    public virtual void LaunchUpdateActionForTooth(object o) { }
+    public virtual void MarkProcessorUsed() { }
+    public virtual void PrepareActionForTeeth() { }
+    public virtual void PrepareActionForTooth() { }
+    public virtual void PrepareActionForTooth(Tooth t) { }
+    public virtual void FinalizeActionForTeeth(List<Tooth> teeth) { }
+    public virtual void FinalizeActionForTooth(Tooth t) { }
+    public virtual bool TryRunFinalizeActionAvoidWindowsHangDetection() { return default; }
+    public virtual bool TryRunPrepareActionAvoidWindowsHangDetection() { return default; }
+    public virtual bool TryRunUpdateActionAvoidWindowsHangDetection() { return default; }
+    public virtual void RestoreAsyncSettingsNow() { }
+    public virtual void AsyncAwaitDestroyRenderCopyAndDisappearLockForPart(ToothPart part) { }
+    public virtual void AsyncAwaitUpdateExistingRenderCopies() { }
+    public virtual void AsyncAwaitUpdateExistingRenderCopy(ToothPart part) { }
+    public virtual AsyncOperationWatchDog WatchDogOfAsyncAwaitHelperThatIsResponsibleForCurrentProcessorRun { get; set; }
+    public virtual string FinalizingText { get; set; }
+    public virtual ToothProcessorException ProcessorException { get; set; }
+    public virtual void ProcessorExceptionReset() { }
+    public virtual bool SetJawNeedSaveSceneFlagAfterAccept { get; set; }
+    public virtual bool InteractivityRequired { get; set; }
+    public virtual short DongleModuleID { get; set; }
+    public virtual bool JawMovementAllowed { get; set; }
+    public virtual bool AddingPartsByOtherBackgroundComponentsIsAllowed { get; set; }
+    public virtual bool ModifiesOnlyOnePart { get; set; }
+    public virtual int NumberOfMaximumThreadsIgnoringCPUCount { get; set; }
+    public virtual bool MultithreadAction { get; set; }
+    public virtual bool NeedsToBeSecretlyAddedToWizard { get; set; }
+    public virtual bool SetJawNeedSaveSceneFlagAfterReject { get; set; }
+    public virtual bool IsTemporaryProcessorSoDontStoreBackupsAtAll { get; set; }
+    public virtual Dispatcher Dispatcher { get; set; }
+    public virtual bool IsActiveProcessor { get; set; }
+    public virtual bool IsLastSceneOpenedWizardProcessor { get; set; }
+    public virtual bool ProcessorMustRunInWizard { get; set; }
+    public virtual ToothPartType? StartInfoLocationPartType { get; set; }
+    public virtual ToothPart StartInfoLocationToothPart { get; set; }
+    public virtual ObjectPartInfo StartLocationInfo { get; set; }
+    public virtual string ProcessorName => GetType().FullName;
+    public virtual string ProcessorNameWithoutNamespace => GetType().Name;
+    public virtual bool WasDisposed { get; set; }
+    public virtual bool MaySkipOnWizardBackDueToSecretlyAddedWizardStep { get; set; }
+    public virtual bool WasSecretlyAddedToWizardHistory { get; set; }
+    public virtual bool WasRepeatedInWizard { get; set; }
+    public virtual bool WizardBackAllowedEvenWithoutApplicableTeeth { get; set; }
+    public virtual void DiscardInvalidTrianglesAndVerticesFromMeshStructureAndAddErrorLog() { }
+    public virtual void EnqueueToothPartMeshModifiedEvent(ToothPart tp, OnToothPartChangedEventArgs args) { }
+    public virtual void ToothPartMeshModifiedEventsCleanup(bool raiseEvents) { }
+    public virtual void InitMeshAcceleratorsForModifiedParts() { }
+    public virtual void InitMeshAcceleratorsForModifiedParts(bool includePartsInGetModifiedPartsIndirectly) { }
+    public virtual void Dispose() { }
+    public virtual void DisposeOfProcessorShallDisposeThisPartWhenItsNotAddedToViewerOrToothAndNotInAnyBackup(ToothPart tp) { }
+    public virtual bool? DongleModuleCheckDirect(HashSet<int> activatedModules) { return default; }
+    public virtual bool? GetAutoAcceptOnWizardClose() { return default; }
+    public virtual void GetFavoredDisfavoredNextProcessors(out Type favoredProcessor, out Type disfavoredProcessor, List<IIProcessor> lastProcessors) { favoredProcessor = default; disfavoredProcessor = default; }
+    public virtual bool ReferenceEqualsPartToModifyAny(ToothPart tp) { return default; }
+    public virtual bool ReferenceEqualsPartToModifyFirstOfTooth(ToothPart tp) { return default; }}

@@ -1,0 +1,11 @@
+// Stand-in for the CAD host's DentalConfig.Services.FileSystem.IFileSystemService.
+namespace DentalConfig.Services.FileSystem;
+
+public interface IFileSystemService
+{
+    bool Exists(string path);
+    string JoinPaths(params string[] parts);
+    IFileInfo ToFile(string path);
+    IDirectoryInfo ToDirectory(string path);
+    IEnumerable<IFileInfo> GetFiles(IDirectoryInfo directory, string searchPattern, bool recursive);
+}

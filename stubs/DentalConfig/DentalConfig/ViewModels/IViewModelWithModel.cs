@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalConfig.ViewModels.IViewModelWithModel.
+namespace DentalConfig.ViewModels;
+
+public interface IViewModelWithModel
+{
+    void Load(object model);
+}

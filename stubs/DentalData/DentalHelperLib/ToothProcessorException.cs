@@ -1,0 +1,8 @@
+// Stand-in for the CAD host's DentalHelperLib.ToothProcessorException, the error a processor step reports (kept in the DentalData stand-in, below part 024 whose IIProcessor names it).
+namespace DentalHelperLib;
+
+public class ToothProcessorException : Exception
+{
+    public ToothProcessorException() { }
+    public ToothProcessorException(string message) : base(message) { }
+}
