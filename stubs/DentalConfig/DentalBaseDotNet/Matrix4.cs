@@ -36,6 +36,9 @@ namespace DentalBaseDotNet
 
         public bool isIdentity => isAlmostEqual(Identity, 0);
 
+        // The XML form of the matrix, row by row, so that XML-serialised models keep it.
+        public double[] Values { get => M.Cast<double>().ToArray(); set { for (int i = 0; i < 16; i++) M[i / 4, i % 4] = value[i]; } }
+
         public static Matrix4 Translation(Vec3 v)
         {
             var m = new Matrix4();

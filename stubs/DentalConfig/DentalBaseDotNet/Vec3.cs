@@ -43,6 +43,8 @@ namespace DentalBaseDotNet
 
         public override int GetHashCode() => HashCode.Combine(X, Y, Z);
 
+        public bool isAlmostZero(double eps) => Math.Abs(X) <= eps && Math.Abs(Y) <= eps && Math.Abs(Z) <= eps;
+
         public double Length => Math.Sqrt(Dot(this));
 
         public bool isNaN => double.IsNaN(X) || double.IsNaN(Y) || double.IsNaN(Z);

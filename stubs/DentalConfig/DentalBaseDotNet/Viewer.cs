@@ -25,6 +25,8 @@ public class Viewer : IDisposable
     public System.Windows.FrameworkElement MouseWheelShiftSlider { get; set; }
     public System.Windows.FrameworkElement MouseWheelControlSlider { get; set; }
     public Vec3 ViewDirection { get; set; }
+
+    public ViewDefinition ViewDefinition { get; set; }
     public Vec3 RotationCenter { get; private set; }
     public ABox3 ZoomBox { get; private set; }
 

@@ -100,4 +100,13 @@ public static class ApplicationSettings
     public static bool NestingMaterialBlockCreatorAllowMaterialFreeTextFieldShowInMaterialControl { get; set; }
     public static double NestingMaterialBlockCreatorAllowMaterialFreeTextFieldMaxHeight { get; set; }
     public static bool Nesting3DExportShowCNCFilePath { get; set; }
+    public static bool PrinterPresetRememberLastUsedSelectedPrinterPreset { get; set; }
+    public static string PrinterPresetDownloadUrl { get; set; }
+    public static bool LibraryManagerAllowStartExe { get; set; }
+    public static bool PrinterPresetDownloadAllowUseLibraryManager { get; set; }
+    public static bool IsDownloadMorePresetsEnabled { get; set; }
+    public static PrinterPresetPreferredMaterialUserSettings PrinterPresetPreferredMaterialUserSettings { get; set; }
+    public static bool PrinterPresetDontAskToSaveChangedPreset { get; set; }
+    public static string PreferredPrinterPresetFile { get; set; }
+    public static bool SceneReorientationToolEnabled { get; set; }
 }
