@@ -1,7 +1,7 @@
 // Stand-in for the CAD host's DentalConfig.ViewModels.IViewModelWithModel.
 namespace DentalConfig.ViewModels;
 
-public interface IViewModelWithModel
+public interface IViewModelWithModel : IViewModel
 {
     void Load(object model);
 }
