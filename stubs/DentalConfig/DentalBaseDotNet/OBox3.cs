@@ -29,6 +29,40 @@ public class OBox3
     }
 
     public Vec3 Center { get; set; }
+
+    /// <summary>Grows the box along its own axes until it holds the corners of the other box; an empty box takes the other one.</summary>
+    public void ExtendBy(OBox3 other, bool keepCenter)
+    {
+        if (other == null || other.IsEmpty) return;
+        if (IsEmpty)
+        {
+            Center = other.Center;
+            for (int i = 0; i < 3; i++) axes[i] = other.axes[i];
+            return;
+        }
+        var shift = Vec3.Zero;
+        var half = new double[3];
+        for (int i = 0; i < 3; i++)
+        {
+            var d = axes[i].GetNormalized();
+            double lo = -axes[i].Length, hi = axes[i].Length;
+            for (int c = 0; c < 8; c++)
+            {
+                double t = (other.GetCorner(c) - Center).Dot(d);
+                lo = Math.Min(lo, t);
+                hi = Math.Max(hi, t);
+            }
+            if (keepCenter)
+                half[i] = Math.Max(-lo, hi);
+            else
+            {
+                half[i] = (hi - lo) / 2;
+                shift += d * ((hi + lo) / 2);
+            }
+            axes[i] = d * half[i];
+        }
+        Center += shift;
+    }
     public Vec3 GetAxis(int i) => axes[i];
 
     // Corner i (0 to 7): bit k of i picks the + or - end of half-axis k.

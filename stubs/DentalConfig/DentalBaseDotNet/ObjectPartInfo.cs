@@ -4,5 +4,8 @@ namespace DentalBaseDotNet
     public class ObjectPartInfo
     {
         public Vec3 LocationGlobal { get; set; }
+
+        // The object that was hit.
+        public ViewerObject ViewerObject { get; set; }
     }
 }

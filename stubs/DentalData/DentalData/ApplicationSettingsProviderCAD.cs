@@ -52,6 +52,28 @@ namespace DentalData
         public string NestingAlwaysEnqueueOnMergePartsMaterialRegex { get; set; }
         public bool SupportImplantReferenceFiles { get; set; }
         public string WizardConfigurationFile { get; set; }
+        public bool CementGapBrushDisabled { get; set; }
+        public bool CementGapBrushDisabledAlwaysShowTopSlider { get; set; }
+        public bool CrownAdditionalSpacingLockAxialRadialEnabled { get; set; }
+        public bool CrownAdditionalSpacingLockAxialRadialVisible { get; set; }
+        public bool CrownAdditionalSpacingLockXY { get; set; }
+        public bool CrownAdditionalSpacingMB { get; set; }
+        public bool CrownBottomEditInsertionDirection { get; set; }
+        public bool CrownBottomHideAntagonist { get; set; }
+        public bool CrownBottomHideGingivaScan { get; set; }
+        public bool CrownBottomHideShowUndercuts { get; set; }
+        public bool CrownBottomHideSituScan { get; set; }
+        public bool CrownBottomHideWaxupScan { get; set; }
+        public bool CrownBottomInsertionDirectionWithSecondaryArrows { get; set; }
+        public bool CrownBottomTestMeshTopologyAndSelfIntersectionsAtEnd { get; set; }
+        public bool InlayShowBorderRunOutParam { get; set; }
+        public bool ShowCrownBorderVerticalDown { get; set; }
+        public bool ShowMillingDiameter { get; set; }
+        public bool ShowMillingDiameterFlatToolCheckBox { get; set; }
+        public bool ShowMillingDiameterFlatToolCheckBoxAutoShowIfEnabledAsConstructionParam { get; set; }
+        public bool ShowMillingDiameterFlatToolCheckBoxInlay { get; set; }
+        // Display mode of the insertion axes in the crown bottom step; 0 shows none.
+        public int CrownBottomProcessorShowAxes { get; set; }
 
     }
 }

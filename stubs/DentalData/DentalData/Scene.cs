@@ -65,6 +65,16 @@ public class Scene : Viewer, IScene, IDisposable
     public IDisposable GetSuppressDrawLock() => new DisposableAction(null);
     public IDisposable GetSuppressUserInputLock() => new DisposableAction(null);
     public void EnforceDrawNow() { }
+    public bool HasShaderSupport { get; set; }
+    public event System.Windows.Forms.MouseEventHandler MouseDown;
+    public event GetContextMenuStripContentEvent GetContextMenuStripContent;
+
+    // The freeform brush settings go back to their defaults.
+    public void FreeformSettingsResetAll() => FreeformSettings = FreeformSettings.GetDefaultSettings();
+
+    // The camera moves back until the box is in view; the camera is the host's, so only the box is kept.
+    public void ZoomOutUntilFullyVisible(OBox3 box) => ZoomOutBox = box;
+    public OBox3 ZoomOutBox { get; private set; }
     public void EnforceDrawSoon() { }
     public void CustomViewsTransformByMatrix(Matrix4 matrix) { }
     public override void Dispose() => ViewerObjects.Clear();

@@ -24,6 +24,23 @@ public class Tooth
     public Vec3 AxisInsertion { get; set; }
     public bool AxisInsertionDefined { get; set; }
     public Tooth MesialNeighbor { get; set; }
+
+    // The Universal number of the tooth (1 to 16 upper, right to left; 17 to 32 lower, left to right); 0 for no valid FDI number.
+    public int UniversalId => !HasValidToothNumber ? 0 : Quadrant switch
+    {
+        1 => 9 - ToothNumber % 10,
+        2 => 8 + ToothNumber % 10,
+        3 => 25 - ToothNumber % 10,
+        _ => 24 + ToothNumber % 10,
+    };
+
+    // The preparation line the user edited and the one detected automatically; null when there is none.
+    public DentalBaseDotNet.ViewerObject EditedPreparationLine { get; set; }
+    public DentalBaseDotNet.ViewerObject DetectedPreparationLine { get; set; }
+
+    // The manual construction actions (e.g. brush strokes) recorded on this tooth.
+    public List<object> ManualConstructionActions { get; } = new();
+    public List<object> GetConstructionActionOfThisToothManual() => ManualConstructionActions;
     public Tooth DistalNeighbor { get; set; }
     public ImplantConfig ImplantConfig { get; set; }
     public ImplantType ImplantType { get; set; }

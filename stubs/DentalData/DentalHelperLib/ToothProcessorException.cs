@@ -5,4 +5,7 @@ public class ToothProcessorException : Exception
 {
     public ToothProcessorException() { }
     public ToothProcessorException(string message) : base(message) { }
+
+    // Set when the step failed (rather than only warned).
+    public bool Error { get; set; }
 }

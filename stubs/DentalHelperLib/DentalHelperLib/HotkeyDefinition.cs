@@ -7,6 +7,9 @@ namespace DentalHelperLib
 
         public object TargetControl { get; set; }
 
+        // The tab selected before the target control is triggered.
+        public System.Windows.Controls.TabItem SwitchToTab { get; set; }
+
         public bool ToggleButtonAllowUncheckByHotkey { get; set; }
     }
 }

@@ -192,7 +192,7 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual void UndoAction(Tooth t, ToothPartTypeCollection partTypes) { }
     public virtual void UndoAction(ToothPart part) { }
     public virtual void UndoAction(ToothPartTypeCollection partTypes) { }
-    public virtual void UndoActionStoreBackup(bool overWriteExistingBackup) { }
+    public virtual void UndoActionStoreBackup(bool persistent) { }
     public virtual void UndoActionStoreBackup(Tooth tooth, bool overWriteExistingBackup) { }
     public virtual bool UndoActionStoreBackupForAdditionalPartInExistingToothBackup(Tooth tooth, ToothPart tp, bool overWriteExistingBackupOfrPart) { return default; }
     public virtual List<ToothPart> BackupFindNewOrChangedPartsSinceProcessor(List<ToothPart> parts) { return default; }
@@ -225,6 +225,15 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual string FinalizingText { get; set; }
     public virtual ToothProcessorException ProcessorException { get; set; }
     public virtual void ProcessorExceptionReset() { }
+    // When false, errors of a run are kept in ProcessorException for the control to show instead of being thrown.
+    public virtual bool ThrowProcessorExceptionAutomatically { get; set; } = true;
+
+    // Runs the action for each tooth, one after the other.
+    public static void RunOnTeeth(List<Tooth> teeth, Action<Tooth> action)
+    {
+        foreach (Tooth tooth in teeth)
+            action(tooth);
+    }
     public virtual bool SetJawNeedSaveSceneFlagAfterAccept { get; set; }
     public virtual bool InteractivityRequired { get; set; }
     public virtual short DongleModuleID { get; set; }

@@ -77,6 +77,22 @@ namespace DentalHelperLib
 
         public AsyncAwaitHelper AsyncAwaitHelper { get; set; }
 
+        // The watchdog of the running step, through which it can be cancelled.
+        public AsyncOperationWatchDog WatchDog => AsyncAwaitHelper?.WatchDog;
+
+        // The opacity of the parts a control edits.
+        public virtual double OpacityForEditing { get; set; } = 1.0;
+
+        // Shows the error the processor reported, if any; true when an error was shown.
+        public bool? ShowProcessorExceptionErrors()
+        {
+            ToothProcessorException exception = Processor?.ProcessorException;
+            if (exception == null || !exception.Error)
+                return false;
+            exception.ShowToothProcessorErrorToUser(true, Title, Title);
+            return true;
+        }
+
         public IProcessor.ProcessorAsyncSettings ProcessorAsyncSettings { get; } = new IProcessor.ProcessorAsyncSettings();
 
         // Raised by the host before it launches another processor; a handler may cancel the launch.
@@ -173,6 +189,12 @@ namespace DentalHelperLib
             foreach (var part in JawParts())
                 if (overwriteExisting || !_savedOpacity.ContainsKey(part))
                     _savedOpacity[part] = (part.Opacity, part.IsMouseCollider);
+        }
+
+        public void SaveTransparencyAndMouseColliderFlag(ToothPart part, bool overwriteExisting = true)
+        {
+            if (overwriteExisting || !_savedOpacity.ContainsKey(part))
+                _savedOpacity[part] = (part.Opacity, part.IsMouseCollider);
         }
 
         public void RestoreTransparencyAndMouseColliderFlag(bool keepSaved = false)

@@ -109,4 +109,5 @@ public static class ApplicationSettings
     public static bool PrinterPresetDontAskToSaveChangedPreset { get; set; }
     public static string PreferredPrinterPresetFile { get; set; }
     public static bool SceneReorientationToolEnabled { get; set; }
+    public static bool CrownBottomShowUndercutLeaveWithoutApplyMessageBox { get; set; }
 }
