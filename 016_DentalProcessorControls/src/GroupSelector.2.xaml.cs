@@ -7,8 +7,6 @@ using System.Windows.Controls;
 using DentalHelperLib;
 using DentalConfig;
 using AForge;
-using DentalProcessors.ViewModels.Interface.PartialParts.MaterialAndProperty;
-using DentalProcessors.Models.Interface.PartialParts.MaterialAndProperty;
 using DentalGUIHelper;
 using DentalConfigControl;
 using DentalBaseDotNet;

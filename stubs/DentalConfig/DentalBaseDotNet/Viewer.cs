@@ -50,4 +50,13 @@ public class Viewer : IDisposable
     }
 
     public virtual void Dispose() { }
+    public static int CustomerID { get; set; }
+    public bool ContextMenusDisabled { get; set; }
+    public bool SuppressUserZoom { get; set; }
+    // No renderer: there is no viewer window to show a context menu in.
+    public void ShowContextMenu(System.Windows.Forms.ContextMenuStrip menu) { }
+    // Raised when the mouse enters or leaves the viewer's window.
+    public event EventHandler MouseEnter, MouseLeave;
+    public void RaiseMouseEnter() => MouseEnter?.Invoke(this, EventArgs.Empty);
+    public void RaiseMouseLeave() => MouseLeave?.Invoke(this, EventArgs.Empty);
 }

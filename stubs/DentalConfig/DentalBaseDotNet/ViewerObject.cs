@@ -27,7 +27,12 @@ public class ViewerObject : IDisposable
     public Matrix4 MatrixToWorld { get; set; } = Matrix4.Identity;
     public Matrix4 MatrixFromWorld { get => MatrixToWorld.Inverse(); set => MatrixToWorld = value.Inverse(); }
     public double Opacity { get; set; } = 1;
-    public bool Visible { get; set; } = true;
+    private bool visible = true;
+    public bool Visible
+    {
+        get => visible;
+        set { if (visible == value) return; visible = value; OnVisibilityChanged?.Invoke(this); }
+    }
     public bool IsAddedToViewer { get; set; }
     public bool IsDisposedViewerObject { get; set; }
     public bool SerializationDisabled { get; set; }
@@ -94,4 +99,36 @@ public class ViewerObject : IDisposable
     public void Transform(Matrix4 matrix) => MatrixToWorld = matrix * MatrixToWorld;
 
     public virtual void Dispose() => IsDisposedViewerObject = true;
+
+    public enum IlluminationAcquirationType { MOUSE_MOVE }
+
+    // A highlight held on the object until it is disposed.
+    public class IlluminationAcquiration : IDisposable
+    {
+        private readonly ViewerObject owner;
+        public IlluminationAcquiration(ViewerObject owner) => this.owner = owner;
+        public void Dispose() => owner.Illuminations.Remove(this);
+    }
+
+    public List<IlluminationAcquiration> Illuminations { get; } = new();
+
+    public IlluminationAcquiration AcquireIllumination(IlluminationAcquirationType type)
+    {
+        var acquiration = new IlluminationAcquiration(this);
+        Illuminations.Add(acquiration);
+        return acquiration;
+    }
+
+    // Raised when Visible changes.
+    public event Action<ViewerObject> OnVisibilityChanged;
+    public event ViewerMouseEventHandler OnMouseEnterObject;
+    public event ViewerMouseEventHandler OnMouseLeaveObject;
+    public event ViewerMouseEventHandler OnMouseMoveOverObject;
+    public bool OpacityIsFixedForUsers { get; set; }
+    public bool? Show2DTexturing { get; set; }
+    public bool TextureLightInfluenceUserChangable { get; set; }
+    public bool Wireframe { get; set; }
+    public bool Outline { get; set; }
+    public bool FlatShadingOnly { get; set; }
+    public bool PointCloud { get; set; }
 }

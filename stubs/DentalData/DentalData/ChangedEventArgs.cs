@@ -9,5 +9,10 @@ namespace DentalData
         }
 
         public ToothPart Part { get; }
+
+        public ToothChangedReason Reasons { get; set; }
+
+        // True when the part was added, false when it was removed, null for a plain change.
+        public bool? WasAdded { get; set; }
     }
 }

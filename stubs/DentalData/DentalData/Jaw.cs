@@ -63,4 +63,9 @@ public class Jaw : IJaw
     public void TransformAxisNasalIfStored(Matrix4 matrix) { }
     /// <summary>True when the project folder can be written to.</summary>
     public bool ProjectDirSetCurrentDirectoryToCheckWriteAccess(bool showMessage) => ProjectDir != null && System.IO.Directory.Exists(ProjectDir);
+    public bool ToothSelectionDisabled { get; set; }
+    // Raised from any thread when a part of the jaw changes, is added or removed.
+    public event ToothPartChangedEventHandler OnToothPartChangedInAnyThread;
+    public void RaiseToothPartChangedInAnyThread(ChangedEventArgs e) => OnToothPartChangedInAnyThread?.Invoke(this, e);
+    public TreatmentPlanOptions TreatmentPlanOptions { get; set; }
 }

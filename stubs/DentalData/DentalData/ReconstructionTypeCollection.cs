@@ -10,6 +10,7 @@ namespace DentalData
         public static ReconstructionTypeCollection None => new(ReconstructionType.None);
         public static ReconstructionTypeCollection Pontics => new(ReconstructionType.Ovate);
         public static ReconstructionTypeCollection Waxups => new(ReconstructionType.Final, ReconstructionType.Temporary);
+        public static ReconstructionTypeCollection TeethWithReconstructions => new(ReconstructionType.Final, ReconstructionType.Temporary);
         public static ReconstructionTypeCollection PonticsOrWaxupPontic => new ReconstructionTypeCollection(ReconstructionType.Pontic_Waxup);
     }
 }

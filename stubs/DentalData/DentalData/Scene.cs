@@ -68,4 +68,7 @@ public class Scene : Viewer, IScene, IDisposable
     public void EnforceDrawSoon() { }
     public void CustomViewsTransformByMatrix(Matrix4 matrix) { }
     public override void Dispose() => ViewerObjects.Clear();
+    // Raised with the changed object, or with the scene when every object's visibility group may have changed.
+    public event EventHandler OnVisibilityGroupNameChanged;
+    public void RaiseVisibilityGroupNameChanged(object sender) => OnVisibilityGroupNameChanged?.Invoke(sender, EventArgs.Empty);
 }

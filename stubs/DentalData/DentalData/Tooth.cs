@@ -94,4 +94,8 @@ public class Tooth
     /// <summary>The common insertion axis of the teeth of a bridge: the normalized sum of their axes.</summary>
     public static Vec3 AxisInsertionForBridge(IEnumerable<Tooth> teeth)
         => teeth.Select(t => t.GetInsertionDirection(out _, true)).Aggregate(Vec3.Zero, (a, b) => a + b).GetNormalized();
+    public string Material { get; set; }
+    public string MaterialName { get; set; }
+    public bool Selected { get; set; }
+    public string ToothColor { get; set; }
 }

@@ -107,4 +107,7 @@ public class ToothPart : ViewerObject
         SaveFileName = fileName;
         return RetVal.OK;
     }
+    public string Material { get; set; }
+    public string MaterialName { get; set; }
+    public List<string> ScanPlugins { get; } = new();
 }

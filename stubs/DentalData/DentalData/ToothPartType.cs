@@ -129,5 +129,15 @@ namespace DentalData
         Scanbody = -92,
         LabAnalog = -93,
         Screw = -94,
+        Implant = -95,
+        ImplantBase = -96,
+        FilledPreparation = -97,
+        FacetPreparation = -98,
+        FacetTooth = -99,
+        PartialCrown = -100,
+        Veneer = -101,
+        MolarStoop = -102,
+        MolarApproximationVolume = -103,
+        OverlayTexture = -104,
     }
 }

@@ -31,4 +31,6 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection SegmentedToothPartTypesIncludingOrthoPlannedTooth => new(ToothPartType.Tooth, ToothPartType.OrthoplanTooth);
     public static ToothPartTypeCollection PartsCreatedFromLibraryModelWithoutReduced => new(ToothPartType.ToothLibraryModel);
     public static ToothPartTypeCollection PartTypesToConsiderForArticulatorAutoAlignment => new(ToothPartType.Tooth, ToothPartType.ToothLibraryModel, ToothPartType.Waxup);
+    public static ToothPartTypeCollection ModelBuilderAndStudyModelResults => new();
+    public static List<ToothPartTypeCollection> ToothPartCollectionsWhereOnlyOnePerToothShouldBeShownWhenUserClicksItInGroupSelectorAndHoldsCtrl { get; } = new();
 }

@@ -15,6 +15,21 @@ namespace DentalGUIHelper
             return null;
         }
 
+        // The first element below the parent in the visual tree with the given type and name.
+        public static T FindChild<T>(DependencyObject parent, string childName) where T : DependencyObject
+        {
+            if (parent == null) return null;
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                var child = VisualTreeHelper.GetChild(parent, i);
+                if (child is T found && (string.IsNullOrEmpty(childName) || (child as FrameworkElement)?.Name == childName))
+                    return found;
+                var deeper = FindChild<T>(child, childName);
+                if (deeper != null) return deeper;
+            }
+            return null;
+        }
+
         private static DependencyObject GetParent(DependencyObject child) =>
             child is Visual ? VisualTreeHelper.GetParent(child) ?? LogicalTreeHelper.GetParent(child) : LogicalTreeHelper.GetParent(child);
     }

@@ -109,4 +109,10 @@ public static class ApplicationSettings
     public static bool PrinterPresetDontAskToSaveChangedPreset { get; set; }
     public static string PreferredPrinterPresetFile { get; set; }
     public static bool SceneReorientationToolEnabled { get; set; }
+    public static string DebugShowAddOutline { get; set; }
+    public static bool GroupSelectorBackgroundBruchColorMissingThenAlwaysUseFirstElementOfGroupForAllSingleToothPartGroupsByDefault { get; set; }
+    public static bool GroupSelectorVisualizeMouseOverFrom3D { get; set; }
+    public static bool GroupSelectorVisualizeMouseOverIn3D { get; set; }
+    public static bool GroupSelectorVisualizeMouseOverIn3DBringIntoView { get; set; }
+    public static bool ShowToothCutView { get; set; }
 }

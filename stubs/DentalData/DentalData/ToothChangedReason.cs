@@ -1,0 +1,14 @@
+// Stand-in for the CAD host's DentalData.ToothChangedReason: why a tooth part changed (members are added as callers come into the build).
+namespace DentalData
+{
+    [Flags]
+    public enum ToothChangedReason
+    {
+        None = 0,
+        VisibilityGroupNameChanged = 1 << 0,
+        WasCopied = 1 << 1,
+        IsComparisonValueChangedComparing = 1 << 2,
+        DataUnloadedReason = 1 << 3,
+        MissingConnectionDataLoadedReason = 1 << 4,
+    }
+}

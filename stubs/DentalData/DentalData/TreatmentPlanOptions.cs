@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalData.TreatmentPlanOptions, a jaw's treatment plan display options (members are added as callers come into the build).
+namespace DentalData
+{
+    public class TreatmentPlanOptions
+    {
+    }
+}

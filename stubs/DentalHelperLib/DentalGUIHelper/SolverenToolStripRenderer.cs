@@ -1,0 +1,15 @@
+// Stand-in for the CAD host's DentalGUIHelper.SolverenToolStripRenderer, the renderer and fonts of its Windows Forms menus.
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace DentalGUIHelper
+{
+    public class SolverenToolStripRenderer : ToolStripProfessionalRenderer
+    {
+        public static SolverenToolStripRenderer Instance { get; } = new SolverenToolStripRenderer();
+
+        public static Font DefaultMenuItemFontHeadline { get; set; } = SystemFonts.MenuFont;
+
+        public static Font DefaultMenuItemFontHeadlineBold { get; set; } = new Font(SystemFonts.MenuFont, FontStyle.Bold);
+    }
+}

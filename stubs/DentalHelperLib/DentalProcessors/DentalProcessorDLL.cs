@@ -1,0 +1,8 @@
+// Stand-in for the CAD host's DentalProcessors.DentalProcessorDLL, the native processor library's feature switches.
+namespace DentalProcessors
+{
+    public static class DentalProcessorDLL
+    {
+        public static bool OutlineRenderingSupported { get; set; }
+    }
+}
