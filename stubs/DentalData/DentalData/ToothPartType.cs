@@ -144,5 +144,15 @@ namespace DentalData
         PartialWaxupOriginal = -107,
         PartialWaxupRigid = -108,
         Shell = -109,
+        Implant = -110,
+        ImplantBase = -111,
+        FilledPreparation = -112,
+        FacetPreparation = -113,
+        FacetTooth = -114,
+        PartialCrown = -115,
+        Veneer = -116,
+        MolarStoop = -117,
+        MolarApproximationVolume = -118,
+        OverlayTexture = -119,
     }
 }

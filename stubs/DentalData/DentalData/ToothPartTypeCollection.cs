@@ -34,4 +34,6 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection Adapted => new();
     public static ToothPartTypeCollection AttachedToImplants => new();
     public static ToothPartTypeCollection BiteRegisterParts => new();
+    public static ToothPartTypeCollection ModelBuilderAndStudyModelResults => new();
+    public static List<ToothPartTypeCollection> ToothPartCollectionsWhereOnlyOnePerToothShouldBeShownWhenUserClicksItInGroupSelectorAndHoldsCtrl { get; } = new();
 }
