@@ -3,8 +3,8 @@ using DentalData;
 using DentalGUIHelper;
 using DentalHelperLib;
 using DentalProcessors;
-using welnodor.Loggers;
 using System;
+using Microsoft.Win32;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -113,7 +113,7 @@ namespace DentalProcessorControls
         /// </summary>
         public override bool Accept()
         {
-            using (new DentalGUIHelper.HourGlassHolder())
+            using (new HourGlassHolder())
             {
                 Processor.FinalizeAction();
             }
@@ -123,7 +123,7 @@ namespace DentalProcessorControls
 
         public override bool Reject()
         {
-            using (new DentalGUIHelper.HourGlassHolder())
+            using (new HourGlassHolder())
             {
                 Processor.UndoAction();
             }

@@ -13,6 +13,12 @@ public class ABox3
     public bool IsEmpty => Min.x > Max.x || Min.y > Max.y || Min.z > Max.z;
     public Vec3 Center => (Min + Max) * 0.5;
 
+    /// <summary>The plane through the center with the given normal.</summary>
+    public CPlane GetPlane(Vec3 normal) => new(normal, Center);
+
+    /// <summary>The box scaled about its center.</summary>
+    public ABox3 GetScaled(double factor) => new(Center + (Min - Center) * factor, Center + (Max - Center) * factor);
+
     /// <summary>Grows the box to hold the corners of the oriented box.</summary>
     public void ExtendBy(OBox3 box)
     {

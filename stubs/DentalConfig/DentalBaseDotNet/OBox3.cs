@@ -7,6 +7,9 @@ public class OBox3
 
     public OBox3() { }
 
+    /// <summary>The oriented box that covers the axis aligned box.</summary>
+    public OBox3(ABox3 box) : this(box.Center, new Vec3((box.Max.x - box.Min.x) * 0.5, 0, 0), new Vec3(0, (box.Max.y - box.Min.y) * 0.5, 0), new Vec3(0, 0, (box.Max.z - box.Min.z) * 0.5)) { }
+
     public OBox3(Vec3 axis0, Vec3 axis1, Vec3 axis2) : this(Vec3.Zero, axis0, axis1, axis2) { }
 
     public OBox3(Vec3 center, Vec3 axis0, Vec3 axis1, Vec3 axis2)

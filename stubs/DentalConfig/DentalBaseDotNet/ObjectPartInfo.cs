@@ -4,5 +4,7 @@ namespace DentalBaseDotNet
     public class ObjectPartInfo
     {
         public Vec3 LocationGlobal { get; set; }
+
+        public int VertexID { get; set; } = -1;
     }
 }

@@ -25,6 +25,9 @@ public class Jaw : IJaw
     public List<DicomScan> DicomHeadScans { get; } = new();
     public ImplantPlanningData ImplantPlanningData { get; set; } = new();
     public ModelBuilderSettings ModelBuilderSettings { get; set; }
+    // Whether reconstructions are modelled on the lower or upper jaw.
+    public bool LowerModeling { get; set; }
+    public bool UpperModeling { get; set; }
     public AntagonistType AntagonistType { get; set; }
     public bool BiteRegistrationRequired { get; set; }
     public bool BiteRegistrationRequiredBothOfLowerJawAndOfUpperJaw { get; set; }

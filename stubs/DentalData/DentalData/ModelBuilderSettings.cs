@@ -22,6 +22,16 @@ public class ModelBuilderSettings
         public List<GingivaMarginPoint> margin { get; set; } = new();
     }
 
+    public struct DieInfo
+    {
+        public int toothno;
+        public bool extradie;
+    }
+
+    // The teeth with dies of older projects; TeethWithDiesExt replaces it.
+    public List<int> TeethWithDies { get; set; }
+    public Dictionary<int, DieInfo> TeethWithDiesExt { get; set; }
+
     public ModelType ModelType { get; set; }
     public Matrix4? PostAlignmentTransform { get; set; }
     public Vec3? SkewDirectionUpper { get; set; }

@@ -4,4 +4,5 @@ namespace DentalData;
 public class ModelType
 {
     public bool ModelIsInArticulatorCoordinateSystem { get; set; }
+    public bool SeparableDies { get; set; }
 }

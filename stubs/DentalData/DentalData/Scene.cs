@@ -46,6 +46,8 @@ public class Scene : Viewer, IScene, IDisposable
     public void SetViewAxes(Vec3 left, Vec3 front, Vec3 up) => ViewAxes = (left, front, up);
     public void SetRotationCenter(Vec3 center, bool animate = false) => base.SetRotationCenter(center);
     public void ZoomToBox(OBox3 box) => ZoomBox = box;
+    public void ZoomToBox(ABox3 box) => ZoomBox = new OBox3(box);
+    public void ZoomOutUntilFullyVisible(OBox3 box) => ZoomBox = box;
 
     public void AddObject(ViewerObject o) => ViewerObjects.Add(o);
     public void RemoveObject(ViewerObject o, bool dispose = false)

@@ -32,6 +32,7 @@ public class ToothPart : ViewerObject
     public bool? IsUpper { get; set; }
     public bool? IsLower => IsUpper.HasValue ? !IsUpper.Value : null;
     public bool IsUpperElseLower => IsUpper ?? false;
+    public JawType JawType { get; set; }
     public bool? IsUnregistered { get; set; }
     public string FileName { get; set; }
     public string SaveFileName { get; set; }
@@ -61,6 +62,7 @@ public class ToothPart : ViewerObject
     public Vec3 GetVertexAt(int index) => Vertices[index];
     /// <summary>No mesh: the part's occlusal axis stands for the surface normal.</summary>
     public Vec3 CalculateSmoothedNormal(Vec3 vertex) => AxisOcclusal;
+    public Vec3 CalculateSmoothedNormal(Vec3 vertex, int neighbourhood, double weight) => AxisOcclusal;
 
     /// <summary>The stored vertex nearest to a point, null when the part has none.</summary>
     public MeshPointInfo findNearestPoint(Vec3 point)

@@ -129,5 +129,7 @@ namespace DentalData
         Scanbody = -92,
         LabAnalog = -93,
         Screw = -94,
+        MeasuringPoints = -95,
+        ModelScan = -96,
     }
 }

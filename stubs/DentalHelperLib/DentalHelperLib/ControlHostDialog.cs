@@ -8,6 +8,7 @@ namespace DentalHelperLib
         public ControlHostDialog(IProcessorControl control, bool showAcceptRejectButtons, ControlHostClosedHandler onClosed = null)
         {
             Control = control;
+            control.IProcessorControlHostExternal = this;
             Content = control;
             _onClosed = onClosed;
         }
@@ -16,7 +17,7 @@ namespace DentalHelperLib
 
         public IProcessorControl View => Control;
 
-        public async Task<bool> Accept(bool closeHost, bool runSynchronously)
+        public async Task<bool> Accept(bool closeHost, bool runSynchronously = false)
         {
             bool done = await Control.AcceptAsync();
             if (done && closeHost)
@@ -24,7 +25,7 @@ namespace DentalHelperLib
             return done;
         }
 
-        public async Task<bool> Reject(bool closeHost, bool runSynchronously)
+        public async Task<bool> Reject(bool closeHost, bool runSynchronously = false)
         {
             bool done = await Control.RejectAsync();
             if (done && closeHost)

@@ -60,13 +60,16 @@ namespace DentalHelperLib
 
         private readonly Dictionary<ViewerObject, (double, MouseColliderState)> _savedOpacity = new Dictionary<ViewerObject, (double, MouseColliderState)>();
 
-        public virtual IProcessor Processor { get; set; }
-
         public virtual string Title { get; set; }
 
         public virtual bool AcceptEnabled { get; set; } = true;
 
         public bool IsInsideWizard { get; set; }
+
+        // The host element showing this control (a ControlHostDialog sets itself).
+        public object IProcessorControlHostExternal { get; set; }
+
+        public bool IsInControlHostDialog => IProcessorControlHostExternal is ControlHostDialog;
 
         public IDentalCADWindow DentalCADWindow { get; set; }
 

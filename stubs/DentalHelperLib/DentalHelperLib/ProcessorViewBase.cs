@@ -8,6 +8,8 @@ namespace DentalHelperLib
         protected readonly Dictionary<ToothPart, double> SavedOpacities = new();
         protected readonly Dictionary<DentalBaseDotNet.ViewerObject, bool> _savedVisibility = new();
 
+        public virtual IProcessor Processor { get; set; }
+
         public List<HotkeyDefinition> Hotkeys { get; } = new List<HotkeyDefinition>();
 
         public void RegisterHotkey(HotkeyDefinition definition)

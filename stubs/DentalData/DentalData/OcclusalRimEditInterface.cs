@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalData.OcclusalRimEditInterface, the editor of an occlusal rim.
+namespace DentalData;
+
+public class OcclusalRimEditInterface
+{
+}

@@ -1,0 +1,8 @@
+// Stand-in for the CAD host's DentalProcessors.MeasuringPointType, the kind of a measuring point.
+namespace DentalProcessors
+{
+    public enum MeasuringPointType
+    {
+        Registration
+    }
+}

@@ -1,0 +1,16 @@
+using DentalData;
+
+namespace DentalProcessorControls.Tests
+{
+    public class Issue18Tests
+    {
+        [Fact]
+        public void ModelBuilderNextStepShowsTheQuickLabelOnlyForQuick()
+        {
+            Assert.Equal("DentalProcessors.MergeParstsProcessor.ModelCreator.Quick",
+                new ModelBuilderNextStepSelectionViewModel(ModelBuilderNextStepSelection.Quick).DisplayName);
+            Assert.Equal("DentalProcessors.MergeParstsProcessor.ModelCreator.Custom",
+                new ModelBuilderNextStepSelectionViewModel(ModelBuilderNextStepSelection.Custom).DisplayName);
+        }
+    }
+}
