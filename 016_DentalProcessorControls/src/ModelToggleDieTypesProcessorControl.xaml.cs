@@ -107,7 +107,7 @@ namespace DentalProcessorControls
             // acceptance and keeps the control open without storing the selection.
             if (all_missing_teeth.Count() > 0)
             {
-                int dialog_result = MultiMessageBox.Show(Config.Translation["ModelToggleDieTypeProcessorControl.DeselectedTeethWithSegmentedPart"] +
+                int dialog_result = MultiMessageBox.Show(ConfigBase.Translation["ModelToggleDieTypeProcessorControl.DeselectedTeethWithSegmentedPart"] +
                     string.Join(", ", all_missing_teeth.ToArray()), "ModelToggleDieTypeProcessorControl.Continue", "ModelToggleDieTypeProcessorControl.Cancel");
 
                 if (dialog_result == 1)
@@ -311,7 +311,7 @@ namespace DentalProcessorControls
                                 }
                             }
 
-                            int choice = MultiMessageBoxMoveable.Show(Config.Translation.StringFormat("DentalProcessors.ModelToggleDieTypesProcessor.SelectScanMessageBoxText", t.ToothNumberForDisplay),
+                            int choice = MultiMessageBoxMoveable.Show(ConfigBase.Translation.StringFormat("DentalProcessors.ModelToggleDieTypesProcessor.SelectScanMessageBoxText", t.ToothNumberForDisplay),
                                 candidates.Select(x => x.GetPartDescription(true)).ToList());
 
                             // choice indexes the list as displayed, including the swap above.
@@ -399,8 +399,8 @@ namespace DentalProcessorControls
             // the dispatcher at the end.
             this.tsc.UpdateLegendOnColorChange = false;
 
-            tsc.AddLegend(Config.Translation[DetachableKey], Config.ColorParams.GetWindowsMediaColor(DetachableKey));
-            tsc.AddLegend(Config.Translation[ExtraDieKey], Config.ColorParams.GetWindowsMediaColor(ExtraDieKey));
+            tsc.AddLegend(ConfigBase.Translation[DetachableKey], Config.ColorParams.GetWindowsMediaColor(DetachableKey));
+            tsc.AddLegend(ConfigBase.Translation[ExtraDieKey], Config.ColorParams.GetWindowsMediaColor(ExtraDieKey));
 
             foreach(int tno in DentalData.Tooth.AllToothNumbers)
             {
@@ -426,7 +426,7 @@ namespace DentalProcessorControls
                 {
                     // ColorKey holds the translated legend label, matching the text passed to
                     // AddLegend, not the raw key.
-                    tsc[t.ToothNumber.ToString()].ColorKey = Config.Translation[di.extradie ? ExtraDieKey : DetachableKey];
+                    tsc[t.ToothNumber.ToString()].ColorKey = ConfigBase.Translation[di.extradie ? ExtraDieKey : DetachableKey];
                 }
                 else
                 {
@@ -456,7 +456,7 @@ namespace DentalProcessorControls
                 di.extradie = !GetJaw().ModelBuilderSettings.ModelType.SeparableDies;
 
                 teeth_with_dies.Add(e.ToothNumber, di);
-                tsc[e.ToothNumber.ToString()].ColorKey = Config.Translation[di.extradie ? ExtraDieKey : DetachableKey];
+                tsc[e.ToothNumber.ToString()].ColorKey = ConfigBase.Translation[di.extradie ? ExtraDieKey : DetachableKey];
             }
             else if ((Keyboard.Modifiers & (ModifierKeys.Shift | ModifierKeys.Control)) != 0)
             {
@@ -466,7 +466,7 @@ namespace DentalProcessorControls
                 // the toggle would be lost.
                 teeth_with_dies[e.ToothNumber] = di;
 
-                tsc[e.ToothNumber.ToString()].ColorKey = Config.Translation[di.extradie ? ExtraDieKey : DetachableKey];
+                tsc[e.ToothNumber.ToString()].ColorKey = ConfigBase.Translation[di.extradie ? ExtraDieKey : DetachableKey];
             }
             else
             {

@@ -24,6 +24,8 @@ namespace DentalConfig
         // The index of the chosen option; -1 (closed) unless the caller sets ChosenOption.
         public static int ChosenOption { get; set; } = -1;
 
+        public static int Show(string message, string button0, string button1) => ChosenOption;
+
         public static int Show(string message, List<MultiMessageBoxItemData> options) => ChosenOption;
 
         public static int Show(string title, string description, string details, Window owner, List<MultiMessageBoxItemData> options, object icon, AdditionalOptions additionalOptions)

@@ -3,4 +3,6 @@ namespace DentalData;
 
 public class ConstructionParamCollection : List<ConstructionParam>
 {
+    // The model builder's parameters; none of them is among the stood-in parameters.
+    public static ConstructionParamCollection ModelBuilderParams => new();
 }

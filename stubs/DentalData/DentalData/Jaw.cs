@@ -27,6 +27,17 @@ public class Jaw : IJaw
     public ModelBuilderSettings ModelBuilderSettings { get; set; }
     // Whether reconstructions are modelled on the lower or upper jaw.
     public bool LowerModeling { get; set; }
+
+    public List<Tooth> TeethOfSameJaw(bool upper) => Teeth.Where(t => Tooth.IsUpperNumber(t.ToothNumber) == upper).ToList();
+
+    // The tooth with that number; a missing one is created and added.
+    public Tooth GetOrCreateByNumber(int toothNumber)
+    {
+        var tooth = this[toothNumber];
+        if (tooth == null)
+            AddTooth(tooth = new Tooth(toothNumber));
+        return tooth;
+    }
     public bool UpperModeling { get; set; }
     public AntagonistType AntagonistType { get; set; }
     public bool BiteRegistrationRequired { get; set; }

@@ -10,6 +10,11 @@ namespace DentalData
         public static ReconstructionTypeCollection None => new(ReconstructionType.None);
         public static ReconstructionTypeCollection Pontics => new(ReconstructionType.Ovate);
         public static ReconstructionTypeCollection Waxups => new(ReconstructionType.Final, ReconstructionType.Temporary);
+        public static ReconstructionTypeCollection Crowns => new(ReconstructionType.AnatomicCrown, ReconstructionType.Coping, ReconstructionType.OverpressCrown);
+        public static ReconstructionTypeCollection Inlays => new(ReconstructionType.AnatomicInlay);
+        public static ReconstructionTypeCollection TeethWithoutReconstruction => new(ReconstructionType.None, ReconstructionType.Tooth, ReconstructionType.RemainingDentition);
+        // The reconstructions whose preparation is kept as a die: crowns and inlays.
+        public static ReconstructionTypeCollection SaveCeramicPrep => new(ReconstructionType.AnatomicCrown, ReconstructionType.Coping, ReconstructionType.OverpressCrown, ReconstructionType.AnatomicInlay);
         public static ReconstructionTypeCollection PonticsOrWaxupPontic => new ReconstructionTypeCollection(ReconstructionType.Pontic_Waxup);
     }
 }

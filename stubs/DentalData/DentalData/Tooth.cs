@@ -61,6 +61,35 @@ public class Tooth
     public double GetConstructionParam(ConstructionParam param, bool useDefault) => ConstructionParams.TryGetValue(param, out var v) ? v : double.NaN;
 
     // A null value leaves the stored value as it is.
+    public Dictionary<ConstructionParam, double> ConstructionParameters => ConstructionParams;
+    public Dictionary<ConstructionParam, double> ConstructionParamMinimums { get; } = new();
+    public Dictionary<ConstructionParam, double> ConstructionParamMaximums { get; } = new();
+    public void SetConstructionParamMinimum(ConstructionParam param, double value) => ConstructionParamMinimums[param] = value;
+    public void SetConstructionParamMaximum(ConstructionParam param, double value) => ConstructionParamMaximums[param] = value;
+    public double GetConstructionParamMinimum(ConstructionParam param) => ConstructionParamMinimums.TryGetValue(param, out var v) ? v : double.NaN;
+    public double GetConstructionParamMaximum(ConstructionParam param) => ConstructionParamMaximums.TryGetValue(param, out var v) ? v : double.NaN;
+
+    // Counts the backups of construction parameters for debugging; the count is the host's.
+    public void Debug_UpdateConstructionParamBackupCount(ConstructionParam param, bool increase) { }
+
+    public static string ConvertToothNumberForDisplay(int toothNumber) => DentalConfig.I18nProvider.GetToothNumberForDisplay(toothNumber);
+    public static List<int> AllToothNumbers => ToothSorter.AllToothNumbers;
+    public static int TOOTH_NUMBER_TO_EXTENDED(int toothNumber) => ToothExtensions.TOOTH_NUMBER_TO_EXTENDED(toothNumber);
+
+    // Quadrants 1 and 2 are upper, 3 and 4 lower; other numbers have no side.
+    public static bool? IsUpperNumber(int toothNumber) => (toothNumber / 10) switch { 1 or 2 => true, 3 or 4 => false, _ => null };
+
+    // The nearest tooth of the same jaw on that side in the order of ToothSorter; null when there is none.
+    public Tooth GetNeighbor(bool toTheLeft)
+    {
+        var row = Jaw?.Teeth.Where(t => IsUpperNumber(t.ToothNumber) == IsUpperNumber(ToothNumber) && t != this)
+            .Select(t => (Tooth: t, Position: ToothSorter.AllToothNumbers.IndexOf(t.ToothNumber))) ?? Enumerable.Empty<(Tooth, int)>();
+        int position = ToothSorter.AllToothNumbers.IndexOf(ToothNumber);
+        return toTheLeft
+            ? row.Where(e => e.Position < position).OrderByDescending(e => e.Position).Select(e => e.Tooth).FirstOrDefault()
+            : row.Where(e => e.Position > position).OrderBy(e => e.Position).Select(e => e.Tooth).FirstOrDefault();
+    }
+
     public void SetConstructionParam(ConstructionParam param, double? value)
     {
         if (value.HasValue)

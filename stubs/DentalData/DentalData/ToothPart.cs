@@ -33,6 +33,9 @@ public class ToothPart : ViewerObject
     public bool? IsLower => IsUpper.HasValue ? !IsUpper.Value : null;
     public bool IsUpperElseLower => IsUpper ?? false;
     public JawType JawType { get; set; }
+
+    // The part's name for lists: its file name, or its type when it has none.
+    public string GetPartDescription(bool withFileName) => withFileName && !string.IsNullOrEmpty(FileName) ? System.IO.Path.GetFileName(FileName) : PartType.ToString();
     public bool? IsUnregistered { get; set; }
     public string FileName { get; set; }
     public string SaveFileName { get; set; }

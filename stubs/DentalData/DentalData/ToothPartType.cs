@@ -131,5 +131,11 @@ namespace DentalData
         Screw = -94,
         MeasuringPoints = -95,
         ModelScan = -96,
+        MissingTeethDetected = -97,
+        ScanDataUpper = -98,
+        ScanDataLower = -99,
+        ModelWelnodor = -100,
+        ScanDataUpperIntraoral = -101,
+        ScanDataLowerIntraoral = -102,
     }
 }

@@ -16,6 +16,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection All => new(Enum.GetValues<ToothPartType>());
     public static ToothPartTypeCollection ScanData => new(ToothPartType.ScanData, ToothPartType.JawScan);
     public static ToothPartTypeCollection MeasuringPoints => new(ToothPartType.MeasuringPoints);
+    public static ToothPartTypeCollection PrefabricatedParts => new(ToothPartType.ModelWelnodor);
     public static ToothPartTypeCollection ScanDataOfJaw => new(ToothPartType.JawScan, ToothPartType.ScanData);
     public static ToothPartTypeCollection AbutmentSupports => new(ToothPartType.ABUTMENTSUPPORT, ToothPartType.ImplantAbutmentSupport);
     public static ToothPartTypeCollection ImplantPartsToLoadFromLibrary => new(ToothPartType.ImplantAbutment, ToothPartType.ImplantAbutment2ndPart, ToothPartType.ImplantAbutmentBlank, ToothPartType.ImplantAbutmentBlank2ndPart, ToothPartType.ImplantScanAbutment, ToothPartType.ImplantRotationalLock, ToothPartType.AbutmentAnalogModel, ToothPartType.ConnectionCylinder, ToothPartType.ConnectionCylinder2ndPart);

@@ -156,6 +156,9 @@ public abstract class IProcessor : IIProcessor, IDisposable
         return values.Count == 1 && !double.IsNaN(values[0]) ? values[0] : null;
     }
 
+    public static double GetLowestParameterMinimumForTeeth(List<Tooth> teeth, ConstructionParam param) => teeth.Select(t => t.GetConstructionParamMinimum(param)).DefaultIfEmpty(double.NaN).Min();
+    public static double GetHighestParameterMaximumForTeeth(List<Tooth> teeth, ConstructionParam param) => teeth.Select(t => t.GetConstructionParamMaximum(param)).DefaultIfEmpty(double.NaN).Max();
+
     public static double? GetCombinedParameterForTeeth(List<Tooth> teeth, ConstructionParam param) => GetCommonParameterForTeeth(teeth, param);
 
     public virtual double? GetCommonParameterForApplicableTeeth(ConstructionParam param) => GetCommonParameterForTeeth(ApplicableTeeth, param);

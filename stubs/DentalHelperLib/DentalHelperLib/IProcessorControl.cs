@@ -69,6 +69,11 @@ namespace DentalHelperLib
         // The host element showing this control (a ControlHostDialog sets itself).
         public object IProcessorControlHostExternal { get; set; }
 
+        // The host's touch screen buttons; none are shown here.
+        public void UpdateTouchScreenButtonToCustomStates(bool visible, string acceptText, string rejectText, bool acceptHidden, bool rejectHidden)
+        {
+        }
+
         public bool IsInControlHostDialog => IProcessorControlHostExternal is ControlHostDialog;
 
         public IDentalCADWindow DentalCADWindow { get; set; }

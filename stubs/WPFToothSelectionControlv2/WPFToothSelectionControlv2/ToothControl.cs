@@ -8,5 +8,14 @@ namespace WPFToothSelectionControlv2
         public string TooltipText { get; set; }
 
         public Color HighlightColor { get; set; }
+
+        public Color SelectedColor { get; set; }
+
+        // The legend entry whose colour the tooth shows; empty for none.
+        public string ColorKey { get; set; }
+
+        public bool ConnectorEnabled { get; set; }
+
+        public bool IsEnabled { get; set; } = true;
     }
 }

@@ -34,6 +34,13 @@ namespace WPFToothSelectionControlv2
             Legends[text] = color;
         }
 
+        public bool UpdateLegendOnColorChange { get; set; } = true;
+
+        // The legend is drawn by the host's chart; the entries are kept in Legends.
+        public void UpdateLegend()
+        {
+        }
+
         public void RemoveLegend(string text)
         {
             Legends.Remove(text);

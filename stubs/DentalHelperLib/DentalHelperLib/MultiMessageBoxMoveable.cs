@@ -1,7 +1,7 @@
 // Stand-in for the CAD host's DentalGUIHelper.MultiMessageBoxMoveable: a movable message box with one button per answer; returns the answer's index.
 using System.Windows;
 
-namespace DentalGUIHelper
+namespace DentalHelperLib
 {
     public static class MultiMessageBoxMoveable
     {
@@ -18,5 +18,7 @@ namespace DentalGUIHelper
         public static int ChosenOption { get; set; } = -1;
 
         public static int Show(string title, string description, List<DentalConfig.MultiMessageBoxItemData> items) => ChosenOption;
+
+        public static int Show(string description, List<string> answers) => ChosenOption;
     }
 }
