@@ -7,5 +7,6 @@ namespace DentalBaseDotNet
 
         // The object that was hit.
         public ViewerObject ViewerObject { get; set; }
+        public int VertexID { get; set; } = -1;
     }
 }

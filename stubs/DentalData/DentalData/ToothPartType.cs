@@ -154,5 +154,13 @@ namespace DentalData
         MolarStoop = -117,
         MolarApproximationVolume = -118,
         OverlayTexture = -119,
+        MeasuringPoints = -120,
+        ModelScan = -121,
+        MissingTeethDetected = -122,
+        ScanDataUpper = -123,
+        ScanDataLower = -124,
+        ModelWelnodor = -125,
+        ScanDataUpperIntraoral = -126,
+        ScanDataLowerIntraoral = -127,
     }
 }

@@ -60,13 +60,21 @@ namespace DentalHelperLib
 
         private readonly Dictionary<ViewerObject, (double, MouseColliderState)> _savedOpacity = new Dictionary<ViewerObject, (double, MouseColliderState)>();
 
-        public virtual IProcessor Processor { get; set; }
-
         public virtual string Title { get; set; }
 
         public virtual bool AcceptEnabled { get; set; } = true;
 
         public bool IsInsideWizard { get; set; }
+
+        // The host element showing this control (a ControlHostDialog sets itself).
+        public object IProcessorControlHostExternal { get; set; }
+
+        // The host's touch screen buttons; none are shown here.
+        public void UpdateTouchScreenButtonToCustomStates(bool visible, string acceptText, string rejectText, bool acceptHidden, bool rejectHidden)
+        {
+        }
+
+        public bool IsInControlHostDialog => IProcessorControlHostExternal is ControlHostDialog;
 
         public IDentalCADWindow DentalCADWindow { get; set; }
 
