@@ -537,6 +537,20 @@ namespace DentalProcessorControls
 		}
 
 		/// <summary>
+		/// Moves a point onto the mesh along the axis (whichever way hits nearer) when it lies
+		/// farther than maxDistance from the mesh. Null when it is near enough or nothing is hit.
+		/// </summary>
+		public static Vec3? ProjectPointOnMeshIfTooFar(Vec3 point, Vec3 axis, ToothPart mesh, double maxDistance)
+		{
+			if (mesh == null) return null;
+			var nearest = mesh.findNearestPoint(point);
+			if (nearest != null && nearest.LocationGlobal.distanceTo(point) <= maxDistance) return null;
+			var hits = new[] { mesh.findRayIntersection(new Ray(point, axis), 0, double.MaxValue), mesh.findRayIntersection(new Ray(point, -axis), 0, double.MaxValue) };
+			var hit = hits.Where(h => h != null).OrderBy(h => h.LocationGlobal.distanceTo(point)).FirstOrDefault();
+			return hit?.LocationGlobal;
+		}
+
+		/// <summary>
 		/// Read on every access from the storage part's metadata. A missing part or a missing value
 		/// yields Undefined, which the restore code treats like the spline-based modes.
 		/// </summary>
@@ -722,7 +736,7 @@ namespace DentalProcessorControls
 				{
 					// The centre is moved onto the upper jaw along the occlusal axis only when it
 					// is farther than 0.01 from the mesh. A null result keeps the original point.
-					var p = ProstheticModelAnalysisProcessorControl.ProjectPointOnMeshIfTooFar(cIcenter.Value, AxisOcclusal, UpperJaw, 0.01);
+					var p = ProjectPointOnMeshIfTooFar(cIcenter.Value, AxisOcclusal, UpperJaw, 0.01);
 					if (p.HasValue)
 					{
 						cIcenter = p.Value;
@@ -771,7 +785,7 @@ namespace DentalProcessorControls
 				}
 				if (cIcenter != null)
 				{
-					var p = ProstheticModelAnalysisProcessorControl.ProjectPointOnMeshIfTooFar(cIcenter.Value, AxisOcclusal, UpperJaw, 0.01);
+					var p = ProjectPointOnMeshIfTooFar(cIcenter.Value, AxisOcclusal, UpperJaw, 0.01);
 					if (p.HasValue)
 					{
 						cIcenter = p.Value;
@@ -819,7 +833,7 @@ namespace DentalProcessorControls
 					}
 				}
 				if (cIcenter != null) {
-					var p = ProstheticModelAnalysisProcessorControl.ProjectPointOnMeshIfTooFar(cIcenter.Value, AxisOcclusal, LowerJaw, 0.01);
+					var p = ProjectPointOnMeshIfTooFar(cIcenter.Value, AxisOcclusal, LowerJaw, 0.01);
 					if (p.HasValue)
 					{
 						cIcenter = p.Value;
@@ -865,7 +879,7 @@ namespace DentalProcessorControls
 				if (cIcenter != null) {
 					// Same projection as for the other sphere markers, with the point kept
 					// unchanged when no projection is returned.
-					cIcenter = ProstheticModelAnalysisProcessorControl.ProjectPointOnMeshIfTooFar(cIcenter.Value, AxisOcclusal, LowerJaw, 0.01).GetValueOrDefault(cIcenter.Value);
+					cIcenter = ProjectPointOnMeshIfTooFar(cIcenter.Value, AxisOcclusal, LowerJaw, 0.01).GetValueOrDefault(cIcenter.Value);
 
 
 					var o = ((Viewer)jawPart.Scene).AddSphereMarker(cIcenter.Value, ProstheticModelAnalysisStyle.SphereMarkerRadius, ProstheticModelAnalysisStyle.SphereMarkerColorRed, true);

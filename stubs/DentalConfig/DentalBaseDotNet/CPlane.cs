@@ -13,6 +13,8 @@ public struct CPlane
         DistanceToOrigin = distanceToOrigin;
     }
 
+    public static CPlane NaN => new(Vec3.NaN, double.NaN);
+
     public Vec3 Normal { get; }
     public double DistanceToOrigin { get; }
     public bool IsValid => !Normal.isNaN_Or_Infinity && !Normal.isZeroVector;

@@ -20,10 +20,16 @@ public class SplineCurveDrawingInterface : ViewerObject
     public bool IgnoreMouseEventsOnHiddenControlPoints { get; set; }
     public double ControlPointRadius { get; set; }
     public double ControlPointRadiusNearMouse { get; set; }
-    public System.Windows.Media.Color ColorOfLine { get; set; }
-    public System.Windows.Media.Color ColorOfErrors { get; set; }
-    public System.Windows.Media.Color ColorOfControlPoints { get; set; }
+    public System.Drawing.Color ColorOfLine { get; set; }
+    public System.Drawing.Color ColorOfErrors { get; set; }
+    public System.Drawing.Color ColorOfControlPoints { get; set; }
     public List<ViewerObject> ClickTargetObjects { get; private set; } = new();
+    public ViewerObject CurrentClickTargetObjectSingle { get; set; }
+    public bool CurrentClickTargetObjectDoNotProjectRenderPoints { get; set; }
+    public double LineThickness { get; set; }
+
+    // The centre of the control points.
+    public override Vec3 Location => ControlPoints.Count == 0 ? Vec3.NaN : ControlPoints.Aggregate(Vec3.Zero, (sum, p) => sum + p) * (1.0 / ControlPoints.Count);
 
     public void SetCurrentClickTargetObjects(List<ViewerObject> objects) => ClickTargetObjects = objects;
     public void RecomputeRenderPoints() { }

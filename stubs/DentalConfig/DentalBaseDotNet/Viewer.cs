@@ -49,5 +49,13 @@ public class Viewer : IDisposable
         return marker;
     }
 
+    /// <summary>Adds a sphere marker object at a point.</summary>
+    public virtual ViewerObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool addToViewer = true)
+    {
+        var marker = new ViewerObject(this) { MatrixToWorld = Matrix4.Translation(location), IsAddedToViewer = addToViewer };
+        Markers.Add(marker);
+        return marker;
+    }
+
     public virtual void Dispose() { }
 }

@@ -27,6 +27,8 @@ public class ViewerObject : IDisposable
     public Matrix4 MatrixToWorld { get; set; } = Matrix4.Identity;
     public Matrix4 MatrixFromWorld { get => MatrixToWorld.Inverse(); set => MatrixToWorld = value.Inverse(); }
     public double Opacity { get; set; } = 1;
+    // Where the object sits in the world: the origin of its own frame.
+    public virtual Vec3 Location => MatrixToWorld * Vec3.Zero;
     public bool Visible { get; set; } = true;
     public bool IsAddedToViewer { get; set; }
     public bool IsDisposedViewerObject { get; set; }

@@ -33,7 +33,11 @@ namespace DentalConfig
         {
             public static Dictionary<string, Color> ConfiguredColors { get; } = new Dictionary<string, Color>();
 
-            public static Color GetColor(string configKey) => ConfiguredColors.GetValueOrDefault(configKey);
+            public static System.Drawing.Color GetColor(string configKey)
+            {
+                var c = ConfiguredColors.GetValueOrDefault(configKey);
+                return System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
+            }
 
             // The XAML resource wins when the running application holds one under xamlKey.
             public static Color GetColorWPFFromXamlOrConfig(string configKey, string xamlKey = null)

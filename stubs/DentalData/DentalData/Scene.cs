@@ -55,7 +55,7 @@ public class Scene : Viewer, IScene, IDisposable
     }
 
     /// <summary>Adds a sphere marker object at a point.</summary>
-    public ViewerObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool addToViewer = true)
+    public override ViewerObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool addToViewer = true)
     {
         var marker = new ViewerObject(this) { MatrixToWorld = Matrix4.Translation(location), IsAddedToViewer = addToViewer };
         AddObject(marker);

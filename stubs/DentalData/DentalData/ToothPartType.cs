@@ -129,5 +129,7 @@ namespace DentalData
         Scanbody = -92,
         LabAnalog = -93,
         Screw = -94,
+        UpperJaw = -1901,
+        PlannedTeethOrDenture = -1902,
     }
 }

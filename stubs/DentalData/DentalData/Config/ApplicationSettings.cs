@@ -17,6 +17,7 @@ public static class ApplicationSettings
     public static bool TotalProsthesisShowBaseBottomMaxAllowedUndercut { get; set; }
     public static bool TotalProsthesisShowBaseBottomBlockOutOffset { get; set; }
     public static bool TotalProsthesisShowBaseBottomBlockOutAngle { get; set; }
+    public static bool TotalProsthesisEnableOcclusalProjectionOfAlveolarRidgeLine { get; set; }
     public static bool AutoRun { get; set; }
     public static bool CloudBackendCrownGenerationAllowRememberEULA { get; set; }
     public static bool CloudBackendCrownGenerationProcessorForbiddenInWizard { get; set; }
