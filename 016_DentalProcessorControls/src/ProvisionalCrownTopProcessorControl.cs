@@ -1,9 +1,7 @@
 #region || using directives ||
 
 using DentalHelperLib;
-using DentalProcessorControls.ProvisionalCrownBottom;
 using DentalProcessors;
-using SupportingFunctions1.View.DataGrid;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -31,5 +31,6 @@ namespace DentalData
         BiteSplint,
         PartialFramework,
         MockupTooth,
+        PonticTooth,
     }
 }

@@ -131,5 +131,6 @@ namespace DentalData
         Screw = -94,
         UpperJaw = -1901,
         PlannedTeethOrDenture = -1902,
+        ProvisionalCrownTop = -1903,
     }
 }

@@ -18,6 +18,9 @@ public static class ApplicationSettings
     public static bool TotalProsthesisShowBaseBottomBlockOutOffset { get; set; }
     public static bool TotalProsthesisShowBaseBottomBlockOutAngle { get; set; }
     public static bool TotalProsthesisEnableOcclusalProjectionOfAlveolarRidgeLine { get; set; }
+    public static bool ProvisionalCrownTopConsiderSegmentedTooth { get; set; }
+    public static bool ProvisionalPonticExtractInWizard { get; set; }
+    public static bool ProvisionalPonticExtractInWizardRightAfterCopy { get; set; }
     public static bool AutoRun { get; set; }
     public static bool CloudBackendCrownGenerationAllowRememberEULA { get; set; }
     public static bool CloudBackendCrownGenerationProcessorForbiddenInWizard { get; set; }
