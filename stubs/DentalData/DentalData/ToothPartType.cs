@@ -162,5 +162,8 @@ namespace DentalData
         ModelWelnodor = -125,
         ScanDataUpperIntraoral = -126,
         ScanDataLowerIntraoral = -127,
+        UpperJaw = -128,
+        PlannedTeethOrDenture = -129,
+        ProvisionalCrownTop = -130,
     }
 }
