@@ -14,13 +14,11 @@ using DentalConfig.Utils;
 using DentalData;
 using DentalHelperLib;
 using DentalProcessors;
-using DentalProcessors.ViewModels.Interface;
-using MaterialDesignThemes.Wpf;
 using WPFToothSelectionControlv2;
-using static DentalData.Config;
 using Color = System.Windows.Media.Color;
 using MessageBox = System.Windows.MessageBox;
 using Path = System.IO.Path;
+using MouseEventButton = System.Windows.Forms.MouseButtons;
 
 namespace DentalProcessorControls
 {

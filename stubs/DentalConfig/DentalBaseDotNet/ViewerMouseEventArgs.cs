@@ -6,5 +6,7 @@ namespace DentalBaseDotNet
         public System.Windows.Forms.MouseButtons Button { get; set; }
 
         public ObjectPartInfo ObjectPartInfo { get; set; }
+
+        public ViewerObject ViewerObject { get; set; }
     }
 }

@@ -41,6 +41,11 @@ public class Jaw : IJaw
     // Called by whoever adds or changes a part of this jaw.
     public void RaiseToothPartChanged(ToothPart part) => OnToothPartChanged?.Invoke(this, new ChangedEventArgs(part));
 
+    public event Action<Tooth> ToothColorsChanged;
+
+    // Called by whoever changes the colour of a tooth of this jaw.
+    public void RaiseToothColorsChanged(Tooth tooth) => ToothColorsChanged?.Invoke(tooth);
+
     public List<ToothPart> AllParts => Teeth.SelectMany(t => t.Parts).Distinct().ToList();
     public List<ToothPart> AllPartsOfType(ToothPartType type) => AllParts.Where(p => p.PartType == type).ToList();
     public List<ToothPart> AllPartsOfType(IEnumerable<ToothPartType> types) => AllParts.Where(p => types.Contains(p.PartType)).ToList();

@@ -47,7 +47,15 @@ public class Scene : Viewer, IScene, IDisposable
     public void SetRotationCenter(Vec3 center, bool animate = false) => base.SetRotationCenter(center);
     public void ZoomToBox(OBox3 box) => ZoomBox = box;
 
-    public void AddObject(ViewerObject o) => ViewerObjects.Add(o);
+    public event Action<ViewerObject> OnAddObject;
+    // Set while the viewer's mouse view mode (rotating/panning with the mouse) is on.
+    public bool IsMouseViewIsActivated { get; set; }
+
+    public void AddObject(ViewerObject o)
+    {
+        ViewerObjects.Add(o);
+        OnAddObject?.Invoke(o);
+    }
     public void RemoveObject(ViewerObject o, bool dispose = false)
     {
         ViewerObjects.Remove(o);

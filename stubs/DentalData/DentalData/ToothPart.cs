@@ -42,6 +42,10 @@ public class ToothPart : ViewerObject
     public List<Vec3> Vertices { get; } = new();
     public bool FreeformingAllowed { get; set; }
     public bool UseVertexColoring { get; set; }
+    // The name of the render effect that shows the tooth colour; the colour selection as stored in the project.
+    public string ToothColorRenderEffectName { get; set; }
+    public string ToothColorSelection { get; set; }
+    public string GetToothColorSelectionOrPredefinition() => ToothColorSelection;
 
     public event Action<ViewerObject> OnRenderEffectChanged;
     public event ViewerMouseEventHandler OnMouseDownObject;

@@ -175,6 +175,12 @@ namespace DentalHelperLib
                     _savedOpacity[part] = (part.Opacity, part.IsMouseCollider);
         }
 
+        public void SaveTransparencyAndMouseColliderFlag(ToothPart part, bool overwriteExisting = true)
+        {
+            if (overwriteExisting || !_savedOpacity.ContainsKey(part))
+                _savedOpacity[part] = (part.Opacity, part.IsMouseCollider);
+        }
+
         public void RestoreTransparencyAndMouseColliderFlag(bool keepSaved = false)
         {
             foreach (var entry in _savedOpacity)

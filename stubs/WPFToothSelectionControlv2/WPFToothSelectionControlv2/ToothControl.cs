@@ -8,5 +8,10 @@ namespace WPFToothSelectionControlv2
         public string TooltipText { get; set; }
 
         public Color HighlightColor { get; set; }
+
+        public Color SelectedColor { get; set; }
+
+        // The legend entry the tooth is shown under.
+        public string ColorKey { get; set; }
     }
 }

@@ -18,6 +18,13 @@ namespace WPFToothSelectionControlv2
 
         public Dictionary<string, Color> Legends { get; } = new Dictionary<string, Color>();
 
+        public bool AllConnectorsHidden { get; private set; }
+
+        public void HideAllConnectors(bool hide)
+        {
+            AllConnectorsHidden = hide;
+        }
+
         // The chart entry of a tooth number, made on first use.
         public ToothControl this[string toothNumber]
         {

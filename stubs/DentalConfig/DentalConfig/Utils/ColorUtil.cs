@@ -8,6 +8,8 @@ namespace DentalConfig.Utils
         // Perceived brightness (ITU-R BT.601 weights) above half scale.
         public static bool IsHighLuminanceColor(Color c) => 0.299 * c.R + 0.587 * c.G + 0.114 * c.B > 127.5;
 
+        public static Color ToWPFColor(this System.Drawing.Color c) => Color.FromArgb(c.A, c.R, c.G, c.B);
+
         public static Color AdjustSaturation(this Color c, float factor) => c.WithHsv((h, s, v) => (h, s * factor, v));
 
         public static Color ClampSaturation(this Color c, float min, float max) => c.WithHsv((h, s, v) => (h, Math.Clamp(s, min, max), v));

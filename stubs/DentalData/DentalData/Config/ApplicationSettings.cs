@@ -70,6 +70,11 @@ public static class ApplicationSettings
     public static string UserSettingsStorageDir { get; set; }
     public static bool SmileDesignShowQRCodeOnReports { get; set; }
     public static bool SollaDorLite { get; set; }
+    public static string ToothSelectionControlRenderEffectRegExp { get; set; }
+    public static List<string> ToothSelectionControlColorList { get; set; } = new();
+    // ';'-separated colour names added to ToothSelectionControlColorList.
+    public static string ToothSelectionControlColorListAdditional { get; set; } = "";
+    public static string RenderEffectsDir { get; set; }
     public static int WebcamGCCollectAfterFrames { get; set; } = 100;
     public static bool WebcamUseAlternativeImageRetrievalMethod { get; set; }
     public static int WebcamJpegEncoderQuality { get; set; } = 90;

@@ -31,5 +31,13 @@ namespace DentalData.Config
             color = configured;
             return true;
         }
+
+        public static bool TryGetColor(string key, ref System.Drawing.Color color)
+        {
+            if (!ConfigBase.ColorParams.ConfiguredColors.TryGetValue(key, out var configured))
+                return false;
+            color = System.Drawing.Color.FromArgb(configured.A, configured.R, configured.G, configured.B);
+            return true;
+        }
     }
 }

@@ -1,0 +1,58 @@
+// Stand-in for the CAD host's DentalHelperLib.RenderEffectProvider: switches the SollaDor render effects (tooth colour shading) on parts; drawing is the host's renderer.
+using DentalData;
+
+namespace DentalHelperLib
+{
+    public static class RenderEffectProvider
+    {
+        // The file name postfix of the lite variant of an effect; the host sets it with its effects.
+        public static string litePostfix { get; set; }
+
+        // The effect files found in the render effects folder; the host fills this when it loads them.
+        public static List<string> RenderEffectFileNames { get; } = new List<string>();
+
+        public static bool SollaDorEnabled { get; private set; }
+
+        public static RenderEffectDrawMode DrawMode { get; private set; }
+
+        public static SmileDesignDrawMode SmileDesignDrawMode { get; private set; }
+
+        public static void SetDrawModes(RenderEffectDrawMode drawMode, SmileDesignDrawMode smileDesignDrawMode)
+        {
+            DrawMode = drawMode;
+            SmileDesignDrawMode = smileDesignDrawMode;
+        }
+
+        public static void SetSollaDor(Scene scene, Jaw jaw, bool enabled)
+        {
+            SollaDorEnabled = enabled;
+        }
+
+        // Re-applies the effects of the parts; the renderer does the work.
+        public static void RefreshSollaDor(Jaw jaw, bool force)
+        {
+        }
+
+        public static void RefreshSollaDor(ToothPart part, bool force)
+        {
+        }
+
+        // The parts of an effect file name: the name without extension and lite postfix, and whether it is the lite variant.
+        public class RenderEffectFileNameInfo
+        {
+            public RenderEffectFileNameInfo(string fileName)
+            {
+                string name = System.IO.Path.GetFileNameWithoutExtension(fileName);
+                IsLiteEffect = !string.IsNullOrEmpty(litePostfix) && name.EndsWith(litePostfix, StringComparison.OrdinalIgnoreCase);
+                NameWithColor = IsLiteEffect ? name.Substring(0, name.Length - litePostfix.Length) : name;
+                ToothColorName = NameWithColor;
+            }
+
+            public bool IsLiteEffect { get; }
+
+            public string NameWithColor { get; }
+
+            public string ToothColorName { get; }
+        }
+    }
+}
