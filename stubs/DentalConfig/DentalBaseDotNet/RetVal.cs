@@ -8,6 +8,7 @@ public enum RetVal
     UNKNOWN_ERROR,
     ERR_PARAMETER,
     ERR_USER_BREAK,
+    USER_BREAK,
     ok,
     kInvalidArguments,
     Partly,

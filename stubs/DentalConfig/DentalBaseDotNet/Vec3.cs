@@ -83,6 +83,10 @@ namespace DentalBaseDotNet
 
         public bool isAlmostEqual(Vec3 v, double epsilon = 1e-6) => (this - v).Length <= epsilon;
 
+        public bool isAlmostEqual_SinglePrecision(Vec3 v) => isAlmostEqual(v, 1e-5);
+
+        public Vec3 MultiplyComponents(Vec3 o) => new Vec3(X * o.X, Y * o.Y, Z * o.Z);
+
         public static Vec3 operator +(Vec3 a, Vec3 b) => new Vec3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
 
         public static Vec3 operator -(Vec3 a, Vec3 b) => new Vec3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);

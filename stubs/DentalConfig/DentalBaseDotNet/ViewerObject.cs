@@ -15,6 +15,8 @@ public class ViewerObject : IDisposable
     // No renderer: there is no camera to move.
     public void ZoomToObject() { }
     public System.Drawing.Color ColorDiffuse { get; set; }
+    public System.Drawing.Color ColorSpecular { get; set; }
+    public void SetColorDiffuseAndSpecular(System.Drawing.Color color) => ColorDiffuse = ColorSpecular = color;
     public event ViewerMouseEventHandler OnMouseUpObject;
     private readonly Dictionary<Type, int> processorsUsedCount = new();
     public void SetProcessorsUsedCount(Type processorType, int count) => processorsUsedCount[processorType] = count;
@@ -54,6 +56,10 @@ public class ViewerObject : IDisposable
     /// <summary>With global true the stored point is given in world coordinates, else in object coordinates.</summary>
     public Vec3? GetMeshData_Point(string key, bool global = false) => Get<Vec3>(key) is Vec3 p ? (global ? MatrixToWorld * p : p) : null;
     public void SetMeshData_Point(string key, Vec3 value, bool global = false) => meshData[key] = global ? MatrixFromWorld * value : value;
+    public List<Vec3> GetMeshData_PointArray(string key, bool global = false)
+        => meshData.TryGetValue(key, out var v) && v is List<Vec3> points ? points.Select(p => global ? MatrixToWorld * p : p).ToList() : null;
+    public void SetMeshData_PointArray(string key, List<Vec3> value, bool global = false)
+        => meshData[key] = value.Select(p => global ? MatrixFromWorld * p : p).ToList();
     public Vec3? GetMeshData_Direction(string key, bool global = false) => Get<Vec3>(key) is Vec3 d ? (global ? MatrixToWorld.MultDirMatrix(d) : d) : null;
     public void SetMeshData_Direction(string key, Vec3 value, bool global = false, bool normalize = false)
         => meshData[key] = (global ? MatrixFromWorld.MultDirMatrix(value) : value) is var d && normalize ? d.GetNormalized() : d;

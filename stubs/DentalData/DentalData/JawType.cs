@@ -6,6 +6,9 @@ namespace DentalData
         UPPER,
         LOWER,
         UPPER_JAW,
-        LOWER_JAW
+        LOWER_JAW,
+        Upper,
+        Lower,
+        Both
     }
 }

@@ -46,7 +46,24 @@ namespace DentalHelperLib
         public System.Windows.FrameworkElement HelperControl
         {
             get { return _helperControl; }
-            set { _helperControl = value; _hasControls = true; }
+            set
+            {
+                if (_helperControl is AsyncAwaitHelperControl oldControl)
+                    oldControl.Canceled -= OnHelperControlCanceled;
+                _helperControl = value;
+                _hasControls = true;
+                if (value is AsyncAwaitHelperControl control)
+                    control.Canceled += OnHelperControlCanceled;
+            }
+        }
+
+        // Raised (with this helper as sender) when the user cancels the run with the helper control's button.
+        public event System.Windows.RoutedEventHandler CancelButtonClickedByInHelperControlUser;
+
+        private void OnHelperControlCanceled(object sender, System.Windows.RoutedEventArgs e)
+        {
+            cancelWait(true);
+            CancelButtonClickedByInHelperControlUser?.Invoke(this, e);
         }
 
         // Cancelled when the user breaks the run.

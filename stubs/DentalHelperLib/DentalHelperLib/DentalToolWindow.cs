@@ -14,5 +14,30 @@ namespace DentalHelperLib
         }
 
         public Scene Scene { get; }
+
+        public Util.AnchorPositon AnchorPosition { get; set; }
+
+        public bool DockingAllowed { get; set; }
+
+        // The offset of this window from its owner, kept while the owner moves.
+        public double XOffset { get; set; }
+
+        public double YOffset { get; set; }
+
+        public void UpdateAnchorFromWindowPosition()
+        {
+            if (Owner == null)
+                return;
+            XOffset = Left - Owner.Left;
+            YOffset = Top - Owner.Top;
+        }
+
+        public void CalculateAndPositionAsStickyChildWindow()
+        {
+            if (Owner == null)
+                return;
+            Left = Owner.Left + XOffset;
+            Top = Owner.Top + YOffset;
+        }
     }
 }

@@ -222,6 +222,8 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual void AsyncAwaitUpdateExistingRenderCopies() { }
     public virtual void AsyncAwaitUpdateExistingRenderCopy(ToothPart part) { }
     public virtual AsyncOperationWatchDog WatchDogOfAsyncAwaitHelperThatIsResponsibleForCurrentProcessorRun { get; set; }
+    // The async helper of the control that runs this processor (set when the control is made for it).
+    public virtual AsyncAwaitHelper AsyncAwaitHelperThatIsResponsibleForCurrentProcessorRun { get; set; }
     public virtual string FinalizingText { get; set; }
     public virtual ToothProcessorException ProcessorException { get; set; }
     public virtual void ProcessorExceptionReset() { }

@@ -17,5 +17,11 @@ namespace DentalHelperLib
         public ViewerCanvas SceneSecondaryCanvas { get; set; } = new ViewerCanvas();
 
         public bool DisableMouseWheelBrigthnessContrastModification { get; set; }
+
+        public ViewerObject AddObject(ViewerObject obj)
+        {
+            SceneSecondary.AddObject(obj);
+            return obj;
+        }
     }
 }

@@ -37,6 +37,7 @@ namespace DentalProcessors
             control.DentalCADWindow = _window as IDentalCADWindow;
             control.IsInsideWizard = isInsideWizard;
             processor.AsyncSettings = control.ProcessorAsyncSettings;
+            processor.AsyncAwaitHelperThatIsResponsibleForCurrentProcessorRun = control.AsyncAwaitHelper;
             control.Processor = processor;
             if (statusChanged != null)
                 processor.ProcessorStatusChanged += statusChanged;

@@ -1,0 +1,12 @@
+// Stand-in for the CAD host's DentalHelperLib.BoneReductionMask: the stored form of a bone reduction mask (its outline points and placement).
+using DentalBaseDotNet;
+
+namespace DentalHelperLib
+{
+    public class BoneReductionMask
+    {
+        public Matrix4 placement_matrix;
+
+        public List<Vec3> points = new List<Vec3>();
+    }
+}
