@@ -17,5 +17,6 @@ namespace WPFToothSelectionControlv2
         public bool ConnectorEnabled { get; set; }
 
         public bool IsEnabled { get; set; } = true;
+        // The legend entry the tooth is shown under.
     }
 }
