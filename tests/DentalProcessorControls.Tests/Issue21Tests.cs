@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading.Tasks;
 using DentalConfig;
 using DentalConfig.Services.UI;
 using DentalServices;
@@ -128,6 +129,92 @@ namespace DentalProcessorControls.Tests
             Assert.False(vm.SelectVideoFile("broken.mov"));
             Assert.False(vm.IsVideoSelected);
             Assert.Equal("SmileDesign.SmileVid.OpenVideo.Failed.Caption", messages.Shown[1]);
+        }
+
+        private class Generator : ISmileVidUploadVideoGenerator
+        {
+            public UploadAndGenerateParams Sent { get; private set; }
+            public bool Disposed { get; private set; }
+            public string VideoFilePath { get; set; }
+            public SmileVideoGeneratedVideoMetaData ReturnedVideoMetaData { get; set; }
+            public event EventHandler<int> UploadProgressChanged;
+            public event EventHandler UploadAndGenerateCopyDataStarted;
+            public event EventHandler UploadAndGenerateStarted;
+            public event EventHandler UploadAndGenerateFinished;
+            public event EventHandler UploadAndGenerateFailed;
+            public event EventHandler UploadVideoFinished;
+            public event EventHandler UploadToothSetupFinished;
+            public Task UploadAndGenerateAsync(UploadAndGenerateParams uploadAndGenerateParams, ServiceRequestReason serviceRequestReason)
+            {
+                Sent = uploadAndGenerateParams;
+                return Task.CompletedTask;
+            }
+            public void Dispose() => Disposed = true;
+        }
+
+        private static string LanguageFolders(params string[] names)
+        {
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            foreach (var name in names)
+                Directory.CreateDirectory(Path.Combine(dir, name));
+            I18nProvider.CultureNameForLanguageSetting["english"] = "en-US";
+            I18nProvider.CultureNameForLanguageSetting["german"] = "de-DE";
+            DentalConfigControl.Setting.ApplicationSettingsDefault = new ApplicationSettingsProviderBase { LanguageDir = dir };
+            ConfigBase.ApplicationSettings ??= new ApplicationSettingsProviderBase();
+            return dir;
+        }
+
+        [Fact]
+        public void Language_ReadsItsProductLanguageFileAndShowsUnknownIdsRaw()
+        {
+            var dir = LanguageFolders("german");
+            ConfigBase.ApplicationSettings.LanguageDir = dir;
+            ApplicationSettingsProviderBase.AssemblyForVersionBase = typeof(Issue21Tests).Assembly;
+            new XDocument(new XElement("Texts", new XElement("Text", new XAttribute("Key", "Disclaimer"), "Hinweis")))
+                .Save(Path.Combine(dir, "german", typeof(Issue21Tests).Assembly.GetName().Name + "-german.xml"));
+
+            Assert.Equal("Hinweis", new Language("german").GetTranslation("Disclaimer"));
+            Assert.Equal("de-DE", new Language("german").CultureName);
+            Assert.Null(new Language("latvian").CultureName);
+            Assert.Equal("latvian", new Language("latvian").DisplayName);
+        }
+
+        [Fact]
+        public void UploadSettings_DisclaimerLanguage_IsTheApplicationsLanguageFolderElseTheFirst()
+        {
+            LanguageFolders("english", "german", "notes");
+            ConfigBase.ApplicationSettings.LanguageId = "german";
+            var vm = new SmileVidUploadSettingsViewModel(new Generator(), () => 0, () => { }, false);
+
+            Assert.Equal(new[] { "english", "german" }, vm.Languages.Select(l => l.LanguageId).OrderBy(id => id));
+            Assert.Equal("german", vm.SelectedDisclaimerTextLanguage.LanguageId);
+            vm.SelectedDisclaimerTextLanguage = null;
+            Assert.Equal("german", vm.SelectedDisclaimerTextLanguage.LanguageId);
+
+            LanguageFolders("english");
+            Assert.Equal("english", new SmileVidUploadSettingsViewModel(new Generator(), () => 0, () => { }, false).SelectedDisclaimerTextLanguage.LanguageId);
+        }
+
+        [Fact]
+        public void UploadSettings_StartGenerate_SendsTheCurrentChoicesAndDisposeDisposesTheGenerator()
+        {
+            LanguageFolders("english");
+            var generator = new Generator();
+            var vm = new SmileVidUploadSettingsViewModel(generator, () => 90, () => { }, true) { VideoStabilization = VideoStabilizationMode.Off, SelectedWhiteningFactor = 7 };
+            vm.IsInAdvancedSettings = true;
+            vm.IsViewActive = false;
+            Assert.False(vm.IsInAdvancedSettings);
+
+            vm.StartGenerateCommand.Execute(null);
+
+            Assert.False(generator.Sent.EnableVideoStabilization);
+            Assert.Equal(VideoStabilizationMode.Off, generator.Sent.StabilizationMode);
+            Assert.Equal(90, generator.Sent.VideoRotationCorrection);
+            Assert.Equal(7, generator.Sent.SelectedWhiteningFactor);
+            Assert.Equal("english", generator.Sent.SelectedDisclaimerLanguage.LanguageId);
+            Assert.Equal(SmileVidToothSetupParameter.TreatmentPlanType.Alignment, generator.Sent.ToothSetupParameter.TreatmentPlan);
+            vm.Dispose();
+            Assert.True(generator.Disposed);
         }
     }
 }

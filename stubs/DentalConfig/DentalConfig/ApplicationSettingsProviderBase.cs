@@ -18,6 +18,13 @@ namespace DentalConfig
 
         public string UserSettingsStorageDir { get; set; }
 
+        public string LanguageDir { get; set; }
+
+        public string LanguageId { get; set; }
+
+        // The assembly whose name and version stand for the product.
+        public static Assembly AssemblyForVersionBase { get; set; } = Assembly.GetEntryAssembly();
+
         protected string _productname;
 
         public virtual string VendorProductName

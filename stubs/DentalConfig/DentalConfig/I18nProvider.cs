@@ -7,6 +7,9 @@ namespace DentalConfig
     {
         private readonly Dictionary<string, string> _texts = new Dictionary<string, string>();
 
+        // Language setting (language folder name) to .NET culture name; filled by the host.
+        public static Dictionary<string, string> CultureNameForLanguageSetting { get; } = new Dictionary<string, string>();
+
         public void Load(string fileName)
         {
             foreach (var text in XDocument.Load(fileName).Root.Elements("Text"))

@@ -1,5 +1,3 @@
-using DentalServices.Application;
-using DentalProcessorControls.SmileDesign.DataTemplates;
 using DentalProcessorControls.SmileDesign.ViewModels;
 
 namespace DentalProcessorControls.SmileDesign.Utils

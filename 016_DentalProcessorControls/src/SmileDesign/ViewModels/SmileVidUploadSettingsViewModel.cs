@@ -10,8 +10,6 @@ using DentalData.SmileDesign.Helpers;
 using DentalGUIHelper;
 using DentalProcessorControls.SmileDesign.Utils;
 using DentalServices;
-using DentalServices.Application;
-using DentalServices.SmileDesign.Uploader;
 
 namespace DentalProcessorControls.SmileDesign.ViewModels;
 

@@ -24,6 +24,9 @@ public static class ApplicationSettings
     public static string CloudLegalDocumentEnvironment { get; set; }
     public static double SmileDesignCloudFeaturesEulaMaxHeight { get; set; }
     public static bool SmileDesignCloudFeaturesEulaExpanded { get; set; }
+    public static bool SmileVideoAdvancedToothSetup { get; set; }
+    public static bool SmileVideoAllowOrtho { get; set; }
+    public static bool SmileVideoShowProcessingParameters { get; set; }
     public static DentalConfig.DentalNotation DentalNotation { get; set; }
     public static float GroupSelectorMouseOverColorScaling { get; set; }
     public static float? GroupSelectorPartSaturationFactor { get; set; }

@@ -1,10 +1,5 @@
-using DentalConfig.Src;
 using DentalData;
-using DentalProcessorControls.DentalProcessorControls.SmileVid.Utils;
-using ext;
 using System.Windows.Resources;
-using TextTranslationLibrary;
-using Utils.Tuple;
 
 namespace DentalProcessorControls.SmileDesign.ViewModels.Report
 {

@@ -7,5 +7,7 @@ namespace DentalConfig.Utils.FileUtils
         public static bool IsValidFileExtension(string extension) =>
             extension is { Length: > 1 } && extension[0] == '.' && !string.IsNullOrWhiteSpace(extension[1..]) &&
             extension.IndexOfAny(Path.GetInvalidFileNameChars()) < 0;
+
+        public static string JoinPaths(string path1, string path2) => Path.Combine(path1, path2);
     }
 }
