@@ -1,6 +1,7 @@
 using System.IO;
 using System.Threading.Tasks;
 using DentalConfig;
+using DentalData;
 using DentalConfig.Services.UI;
 using DentalServices;
 using System.Xml.Linq;
@@ -215,6 +216,26 @@ namespace DentalProcessorControls.Tests
             Assert.Equal(SmileVidToothSetupParameter.TreatmentPlanType.Alignment, generator.Sent.ToothSetupParameter.TreatmentPlan);
             vm.Dispose();
             Assert.True(generator.Disposed);
+        }
+            private static Tooth ToothWith(int number, params ToothPartType[] types)
+        {
+            var tooth = new Tooth(number);
+            foreach (var type in types)
+                tooth.AddPart(new ToothPart(type));
+            return tooth;
+        }
+
+        [Fact]
+        public void SmileVidGingiva_TakesTheFirstTypeOfItsPriorityListPresentInEachJaw()
+        {
+            var jaw = new Jaw();
+            jaw.Teeth.Add(ToothWith(11, ToothPartType.AdvancedPreprocessGingiva));
+            jaw.Teeth.Add(ToothWith(21, ToothPartType.InitialPreprocessGingiva, ToothPartType.FalseColorGingivaOrtho));
+            jaw.Teeth.Add(ToothWith(31, ToothPartType.FalseColorGingivaOrtho));
+            var provider = new SmileVidGingivaProvider();
+
+            Assert.Equal((ToothPartType.InitialPreprocessGingiva, ToothPartType.Undefined), provider.GetTypesToUploadWithoutOrtho(jaw));
+            Assert.Equal((ToothPartType.FalseColorGingivaOrtho, ToothPartType.FalseColorGingivaOrtho), provider.GetTypesToUploadWithOrtho(jaw));
         }
     }
 }

@@ -6,6 +6,8 @@ namespace DentalData;
 public interface IJaw
 {
     List<Tooth> Teeth { get; }
+    List<Tooth> UpperTeeth { get; }
+    List<Tooth> LowerTeeth { get; }
     Scene SceneOfFirstPart { get; }
     List<DicomScan> DicomHeadScans { get; }
     ImplantPlanningData ImplantPlanningData { get; }

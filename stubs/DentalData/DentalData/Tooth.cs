@@ -18,6 +18,7 @@ public class Tooth
     public bool IsMultidie { get; set; }
     public Jaw Jaw { get; set; }
     public List<ToothPart> Parts { get; } = new();
+    public IEnumerable<ToothPartType> ToothPartTypes => Parts.Select(p => p.PartType);
     public Vec3? Center { get; set; }
     public Vec3 AxisMesial { get; set; }
     public Vec3 AxisOcclusal { get; set; }

@@ -129,5 +129,9 @@ namespace DentalData
         Scanbody = -92,
         LabAnalog = -93,
         Screw = -94,
+        Undefined = -95,
+        InitialPreprocessGingiva = -96,
+        AdvancedPreprocessGingiva = -97,
+        FalseColorGingivaOrtho = -98,
     }
 }

@@ -27,6 +27,8 @@ public static class ApplicationSettings
     public static bool SmileVideoAdvancedToothSetup { get; set; }
     public static bool SmileVideoAllowOrtho { get; set; }
     public static bool SmileVideoShowProcessingParameters { get; set; }
+    public static string MicrosoftStoreLinkForVideoExtensionHevc { get; set; }
+    public static string MicrosoftStoreLinkForVideoExtensionMpeg2 { get; set; }
     public static DentalConfig.DentalNotation DentalNotation { get; set; }
     public static float GroupSelectorMouseOverColorScaling { get; set; }
     public static float? GroupSelectorPartSaturationFactor { get; set; }

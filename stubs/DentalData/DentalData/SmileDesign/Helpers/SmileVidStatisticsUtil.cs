@@ -6,5 +6,7 @@ namespace DentalData.SmileDesign.Helpers
     public static class SmileVidStatisticsUtil
     {
         public static void StatisticLogsUsage(string usage, string origin) => SolverenAppInfo.StatisticsLogUsage($"SmileVid.{origin}.{usage}");
+
+        public static void StatisticLogsUsage(string usage) => SolverenAppInfo.StatisticsLogUsage($"SmileVid.{usage}");
     }
 }
