@@ -237,5 +237,29 @@ namespace DentalProcessorControls.Tests
             Assert.Equal((ToothPartType.InitialPreprocessGingiva, ToothPartType.Undefined), provider.GetTypesToUploadWithoutOrtho(jaw));
             Assert.Equal((ToothPartType.FalseColorGingivaOrtho, ToothPartType.FalseColorGingivaOrtho), provider.GetTypesToUploadWithOrtho(jaw));
         }
+            [Fact]
+        public void ToothColorPickers_OneIsActiveAndDeactivatingAReplacedOneKeepsTheNewer()
+        {
+            var parent = new ToothColorPickerViewModel();
+            var scenePicker = new DentalProcessorControls.SmileDesign.ToothColorPicker.SceneColorPicker();
+            var base_ = new ToothColorViewModel(parent, scenePicker);
+            var highlight = new ToothColorViewModel(parent, scenePicker);
+            var picked = new List<System.Drawing.Color>();
+            base_.ColorChanged += (_, e) => picked.Add(e.Color);
+
+            base_.IsActive = true;
+            Assert.Same(base_, parent.ActiveColorPicker);
+            Assert.True(scenePicker.IsColorPicking);
+            highlight.IsActive = true;
+            base_.IsActive = false;
+            Assert.Same(highlight, parent.ActiveColorPicker);
+            Assert.False(scenePicker.IsColorPicking);
+            highlight.IsActive = false;
+            Assert.Null(parent.ActiveColorPicker);
+
+            base_.Color = System.Drawing.Color.Ivory;
+            base_.Color = System.Drawing.Color.Ivory;
+            Assert.Equal(new[] { System.Drawing.Color.Ivory }, picked);
+        }
     }
 }
