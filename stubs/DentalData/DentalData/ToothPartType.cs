@@ -165,5 +165,9 @@ namespace DentalData
         UpperJaw = -128,
         PlannedTeethOrDenture = -129,
         ProvisionalCrownTop = -130,
+        Undefined = -131,
+        InitialPreprocessGingiva = -132,
+        AdvancedPreprocessGingiva = -133,
+        FalseColorGingivaOrtho = -134,
     }
 }
