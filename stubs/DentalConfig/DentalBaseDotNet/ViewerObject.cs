@@ -37,7 +37,6 @@ public class ViewerObject : IDisposable
     }
     // Where the object sits in the world: the origin of its own frame.
     public virtual Vec3 Location => MatrixToWorld * Vec3.Zero;
-    public bool Visible { get; set; } = true;
     public bool IsAddedToViewer { get; set; }
     public bool IsDisposedViewerObject { get; set; }
     public bool SerializationDisabled { get; set; }
@@ -140,4 +139,28 @@ public class ViewerObject : IDisposable
     public bool Outline { get; set; }
     public bool FlatShadingOnly { get; set; }
     public bool PointCloud { get; set; }
+
+    private int renderEffectDisabledLocks;
+
+    // Render effects stay off the object while a lock returned here is held; clearing the effect is the renderer's work.
+    public RenderEffectDisabledLock GetRenderEffectDisabledLock(bool clearEffectOnAcquire) => new RenderEffectDisabledLock(this);
+
+    public class RenderEffectDisabledLock : IDisposable
+    {
+        private ViewerObject owner;
+
+        public RenderEffectDisabledLock(ViewerObject owner)
+        {
+            this.owner = owner;
+            owner.renderEffectDisabledLocks++;
+        }
+
+        public void Dispose()
+        {
+            if (owner == null)
+                return;
+            owner.renderEffectDisabledLocks--;
+            owner = null;
+        }
+    }
 }

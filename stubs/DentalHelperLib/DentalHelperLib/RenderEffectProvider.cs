@@ -37,6 +37,11 @@ namespace DentalHelperLib
         {
         }
 
+        // Removes the effects from the part; the renderer does the work.
+        public static void ClearSollaDor(ToothPart part)
+        {
+        }
+
         // The parts of an effect file name: the name without extension and lite postfix, and whether it is the lite variant.
         public class RenderEffectFileNameInfo
         {
