@@ -12,6 +12,28 @@ public class Viewer : IDisposable
 
     public void EnforceDrawNow() { }
 
+    // The size of the viewer's drawing area in pixels.
+    public System.Drawing.Size ClientSize { get; set; }
+
+    // While false the viewer keeps redrawing instead of idling.
+    public bool IdleMode { get; set; }
+
+    // The viewer's lamps by index (0 is the headlight); a lamp not yet set is a new, switched-off one.
+    private readonly Dictionary<int, (Light light, ViewerLightFlags flags)> lights = new();
+
+    public Light GetLight(int index) => lights.TryGetValue(index, out var entry) ? entry.light : new Light();
+
+    public ViewerLightFlags GetLightFlags(int index) => lights.TryGetValue(index, out var entry) ? entry.flags : ViewerLightFlags.None;
+
+    public void SetLight(int index, Light light, ViewerLightFlags flags) => lights[index] = (light, flags);
+
+    public void SetLight(int index, bool enabled)
+    {
+        var light = GetLight(index);
+        light.Enabled = enabled;
+        lights[index] = (light, GetLightFlags(index));
+    }
+
     public class ContextMenusDisabledLock : IDisposable
     {
         public void Dispose() { }
