@@ -17,6 +17,11 @@ namespace DentalConfigControl
         {
         }
 
+        public Setting(string applicationSettingName)
+            : this(applicationSettingName, null)
+        {
+        }
+
         public Setting(string applicationSettingName, List<KeyValuePair<string, string>> applicationSettingsProviderClassAndPath)
         {
             ApplicationSettingName = applicationSettingName;
@@ -75,6 +80,22 @@ namespace DentalConfigControl
         }
 
         public bool IgnoreUIEvents { get; set; }
+
+        /// <summary>The value the first of the setting's user settings files holds; null when none holds one.</summary>
+        public object CurrentValueFromUserSettingsFile
+        {
+            get
+            {
+                foreach (var (className, path) in _classAndPaths)
+                {
+                    var value = QueryUserConfigFile(path, className, ApplicationSettingName, typeof(string), out bool success);
+                    if (success && value != null)
+                        return value;
+                }
+
+                return null;
+            }
+        }
 
         private bool? _isCheckBoxCheckedRightNow;
 

@@ -35,6 +35,8 @@ public static class ApplicationSettings
     public static bool SmileVideoShowProcessingParameters { get; set; }
     public static string MicrosoftStoreLinkForVideoExtensionHevc { get; set; }
     public static string MicrosoftStoreLinkForVideoExtensionMpeg2 { get; set; }
+    public static string SmileDesign2DColorBarCustomPresets { get; set; } = string.Empty;
+    public static string SmileDesign2DGingivaColorBarCustomPresets { get; set; } = string.Empty;
     public static DentalConfig.DentalNotation DentalNotation { get; set; }
     public static float GroupSelectorMouseOverColorScaling { get; set; }
     public static float? GroupSelectorPartSaturationFactor { get; set; }
