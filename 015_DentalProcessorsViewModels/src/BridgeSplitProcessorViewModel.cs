@@ -1,23 +1,19 @@
 using DentalProcessors.Models.Interface.BridgeSplit;
 using DentalProcessors.Models.Interface;
 using DentalProcessors.Models.BridgeSplit.Service;
-using DentalProcessors.Models.Interface.Enum.BridgeSplit;
 using DentalProcessors.Models.Interface.Services;
 using DentalProcessors.Models.Interface.BridgeSplit.Services;
 using DentalProcessors.ViewModels.Interface.BridgeSplit;
 using DentalConfig.ViewModels;
 using DentalConfig.Ioc;
 using DentalProcessors.ViewModels.Interface;
-using DentalProcessors.Models.Interface.SlidingDeformationProcessor;
 using System.Collections.Generic;
 using System;
 using DentalData;
 using DentalHelperLib;
-using DentalHelperLib.ViewModels.Enums;
 using System.Windows.Input;
 using DentalConfig;
 using DentalGUIHelper;
-using DentalProcessors.Models.Interface.Enum;
 using System.Threading.Tasks;
 using DentalBaseDotNet;
 using System.Linq;
@@ -390,7 +386,7 @@ namespace DentalProcessors.ViewModels
 		{
 			get => _splitBridgeCommand
 				?? (_splitBridgeCommand = new RelayCommand(
-					(async obj) => await this.SplitBridge(),
+					async obj => await this.SplitBridge(),
 					obj => this.IsSplitterActive));
 		}
 

@@ -5,7 +5,6 @@ using DentalHelperLib;
 using DentalProcessors.Models.Interface;
 using DentalProcessors.ViewModels.Interface;
 using System.Windows.Input;
-using DentalData.Coordinate;
 using DentalBaseDotNet;
 using DentalConfig.Services.UI;
 

@@ -123,7 +123,7 @@ namespace DentalProcessors.Models.Interface
         bool? TreatmentPlanOptionInteractiveSessionShallFilterOnToothPart(Tooth t, ToothPart tp, bool isInputPart);
 
 
-        List<ToothPart> GetAllPartsToModify(bool getOnlyFirstPartOfTooth);
+        List<ToothPart> GetAllPartsToModify(bool getOnlyFirstPartOfTooth = false);
         List<ToothPart> GetAllPartsForInput(bool getOnlyFirstPartOfTooth);
         List<ToothPart> GetAllPartsForInput(Tooth t, bool getOnlyFirstPartOfTooth);
         List<ToothPart> GetAllPartsToModify(Tooth t, bool getOnlyFirstPartOfTooth);

@@ -1,4 +1,3 @@
-using DentalConfig.ValidationRules;
 using DentalConfig.ViewModels;
 using DentalHelperLib;
 using DentalProcessors.Models.Interface.AbutmentMarkerMatching.Models.ProstheticSelection;

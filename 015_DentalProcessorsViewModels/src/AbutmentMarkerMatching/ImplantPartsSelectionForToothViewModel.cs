@@ -11,7 +11,6 @@ using DentalProcessors.ViewModels.Interface.Selection;
 
 using DentalConfig;
 using DentalConfig.Services.FileSystem;
-using DentalConfig.Utilities;
 using DentalConfig.ViewModels;
 
 using DentalHelperLib;
@@ -345,9 +344,9 @@ public class ImplantPartsSelectionForToothViewModel : ViewModelWithModel<Implant
 
                                                                                                                               RaisePropertyChanged("IsProstheticPositioned");
                                                                                                                           },
-                                                                                                                          nameof(ImplantConnectionSelectionFilteringModel.SelectedImplantSupplier),
-                                                                                                                          nameof(ImplantConnectionSelectionFilteringModel.SelectedImplantConnection),
-                                                                                                                          nameof(ImplantConnectionSelectionFilteringModel.SelectedPlatformSize));
+                                                                                                                          nameof(FilteringModel.SelectedImplantSupplier),
+                                                                                                                          nameof(FilteringModel.SelectedImplantConnection),
+                                                                                                                          nameof(FilteringModel.SelectedPlatformSize));
 
             ModelInternal.ImplantConnectionSelectionModel.RegisterOnPropertyChanged(this, (o, e) => RaisePropertyChanged("IsConnectionSelectionOngoing")
             , nameof(ImplantConnectionSelectionModel.IsSelectionOngoing));

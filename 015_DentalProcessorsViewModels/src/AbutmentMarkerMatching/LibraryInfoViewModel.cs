@@ -12,7 +12,6 @@ using DentalHelperLib;
 using DentalProcessors.Models.Interface.AbutmentMarkerMatching.Models.ProstheticSelection;
 using DentalProcessors.Models.Interface.AbutmentMarkerMatching.Services;
 using DentalProcessors.ViewModels.Interface.AbutmentMarkerMatching;
-using DentalProcessors.ViewModels.Interface.AbutmentMarkerMatching.Events;
 using GalaSoft.MvvmLight;
 
 namespace DentalProcessors.ViewModels.AbutmentMarkerMatching;

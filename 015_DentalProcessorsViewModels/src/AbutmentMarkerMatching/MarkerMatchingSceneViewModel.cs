@@ -1,6 +1,5 @@
 using DentalBaseDotNet;
 using DentalConfig.ComponentModel;
-using DentalConfig.FormattingFunctionality;
 using DentalConfig.TypeExtensions;
 using DentalConfig.ViewModels;
 using DentalData;
@@ -8,7 +7,6 @@ using DentalHelperLib;
 using DentalProcessors.Models.Interface.AbutmentMarkerMatching.Models;
 using DentalProcessors.Models.Interface.AbutmentMarkerMatching.Services;
 using DentalProcessors.ViewModels.Interface.AbutmentMarkerMatching;
-using DentalProcessors.ViewModels.Interface.AbutmentMarkerMatching.Events;
 using GalaSoft.MvvmLight;
 
 namespace DentalProcessors.ViewModels.AbutmentMarkerMatching;

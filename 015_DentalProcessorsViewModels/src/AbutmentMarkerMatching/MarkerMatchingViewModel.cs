@@ -1,5 +1,4 @@
 using DentalBaseDotNet;
-using DentalBaseDotNet.Viewer;
 using DentalConfig;
 using DentalConfig.ComponentModel;
 using DentalConfig.Services;

@@ -122,9 +122,23 @@ namespace DentalProcessors.ViewModels.AbutmentMarkerMatching
         }
 
         public IProductTileViewModel? SelectedProductViewModel
-            => ModelInternal.SelectedComponentSystem != null
+        {
+            get => ModelInternal.SelectedComponentSystem != null
             ? _productViewModels.OfType<IComponentSystemTileViewModel>().FirstOrDefault(vm => vm.Model == ModelInternal.SelectedComponentSystem)
             : null;
+            set
+            {
+                ComponentSystemModel? model = ((IViewModelWithModel?)value)?.Model.As<ComponentSystemModel>();
+                if (ModelInternal.SelectedComponentSystem == model)
+                {
+                    return;
+                }
+
+                ModelInternal.Set(m => m.SelectedComponentSystem, model);
+
+                SelectImplantConfig(model);
+            }
+        }
 
         public IEnumerable<IComponentTypeViewModel> ProstheticTypes
         {
@@ -152,10 +166,24 @@ namespace DentalProcessors.ViewModels.AbutmentMarkerMatching
             }
         }
 
-        public IComponentTypeViewModel? SelectedProstheticType =>
-            ModelInternal.SelectedType != null
+        public IComponentTypeViewModel? SelectedProstheticType
+        {
+            get => ModelInternal.SelectedType != null
             ? ProstheticTypes.FirstOrDefault(type => type.Model == ModelInternal.SelectedType)
             : null;
+            set
+            {
+                ComponentTypeModel? model = value?.Model.As<ComponentTypeModel>();
+                if (ModelInternal.SelectedType == model)
+                {
+                    return;
+                }
+
+                ModelInternal.Set(m => m.SelectedType, model);
+
+                SelectImplantConfig(model);
+            }
+        }
 
         public IComponentSubTypeViewModel? SelectedProstheticSubType
         {

@@ -1,8 +1,6 @@
 using DentalConfig.Services.FileSystem;
 using DentalHelperLib;
 using DentalProcessors.ViewModels.Interface.AbutmentMarkerMatching;
-using DentalProcessors.ViewModels.Interface.AbutmentMarkerMatching.Presenters;
-using DentalProcessors.ViewModels.Interface.AbutmentMarkerMatching.Services.Factories;
 using DentalProcessors.ViewModels.Interface.Selection;
 using DentalData;
 using System.Linq;

@@ -5,7 +5,6 @@ using DentalProcessors.ViewModels.Interface.AbutmentMarkerMatching;
 using DentalProcessors.ViewModels.Interface.Selection;
 using DentalProcessors.Models.Interface.AbutmentMarkerMatching.Models.ProstheticSelection;
 using DentalConfig.ComponentModel;
-using DentalProcessors.ViewModels.Interface.AbutmentMarkerMatching.Presenters;
 
 namespace DentalProcessors.ViewModels.AbutmentMarkerMatching
 {

@@ -1,5 +1,3 @@
-using DentalProcessors.ViewModels.Interface.AbutmentMarkerMatching.Presenters;
-using static DentalData.Enums.ImplantConfigSelectionEnumsAndExtensions;
 using DentalConfig.Services.FileSystem;
 using DentalHelperLib;
 using DentalProcessors.ViewModels.Interface.AbutmentMarkerMatching;

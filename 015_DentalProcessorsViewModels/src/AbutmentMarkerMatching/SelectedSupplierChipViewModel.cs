@@ -6,7 +6,6 @@ using System.Linq;
 using DentalProcessors.Models.Interface.AbutmentMarkerMatching.Models.ProstheticSelection;
 using DentalConfig.ComponentModel;
 using DentalConfig.ViewModels;
-using DentalProcessors.ViewModels.Interface.AbutmentMarkerMatching.Presenters;
 
 namespace DentalProcessors.ViewModels.AbutmentMarkerMatching
 {

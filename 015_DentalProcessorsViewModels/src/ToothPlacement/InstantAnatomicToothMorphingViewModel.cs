@@ -3,7 +3,6 @@ using DentalConfig;
 using DentalConfig.ComponentModel;
 using DentalConfig.MathUtils;
 using DentalConfig.Services.UI;
-using DentalConfig.Utils.Benchmarks;
 using DentalData;
 using DentalHelperLib;
 using DentalProcessors.Models.Interface;

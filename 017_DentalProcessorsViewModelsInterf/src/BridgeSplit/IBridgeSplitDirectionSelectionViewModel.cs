@@ -8,7 +8,7 @@ namespace DentalProcessors.ViewModels.Interface.BridgeSplit;
 /// <summary>
 /// Insertion direction choice for bridge splitting, set by default, from the view or from a tooth.
 /// </summary>
-public interface IBridgeSplitDirectionSelectionViewModel : IViewModel
+public interface IBridgeSplitDirectionSelectionViewModel : IViewModelWithModel
 {
     ICommand SetDefaultAxisCommand { get; }
     ICommand SetAxisFromViewCommand { get; }

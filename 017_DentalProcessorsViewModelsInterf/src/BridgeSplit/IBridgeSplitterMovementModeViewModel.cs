@@ -3,7 +3,10 @@ namespace DentalProcessors.ViewModels.Interface.BridgeSplit;
 public enum BridgeSplitterMovementMode
 {
     Move,
-    Rotate
+    Rotate,
+    // The names the views read for the same two modes.
+    SplitBridge = Move,
+    SplitBridgeAndPartVisibility = Rotate
 }
 
 /// <summary>

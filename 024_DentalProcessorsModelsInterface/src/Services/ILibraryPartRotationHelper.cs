@@ -3,7 +3,7 @@ namespace DentalProcessors.Models.Interface.Services;
 public interface ILibraryPartRotationHelper : IDisposable
 {
     /// <summary>
-    /// Members take implicit values 0 to 10 in declaration order, so inserting one shifts every
+    /// Members take implicit values 0 to 11 in declaration order, so inserting one shifts every
     /// later value.
     /// </summary>
     public enum RotationMode
@@ -18,7 +18,8 @@ public interface ILibraryPartRotationHelper : IDisposable
         Bottom,
         AxialProsthetic,
         TopProsthetic,
-        CrossSection2D2
+        CrossSection2D2,
+        Both
     }
 
     ToothPart? CurrentInvasivePart { get; }

@@ -6,6 +6,7 @@ namespace DentalBaseDotNet
         Unset,
         Enabled,
         Disabled,
+        DISABLED = Disabled,
         Visible_And_MouseColliderEnabled_And_NotPickable,
         Invisible_And_MouseColliderDisabled_And_NotPickable,
         None,

@@ -46,6 +46,7 @@ namespace DentalBaseDotNet
         public bool isAlmostZero(double eps) => Math.Abs(X) <= eps && Math.Abs(Y) <= eps && Math.Abs(Z) <= eps;
 
         public double Length => Math.Sqrt(Dot(this));
+        public double GetLength() => Length;
 
         public bool isNaN => double.IsNaN(X) || double.IsNaN(Y) || double.IsNaN(Z);
 

@@ -16,6 +16,9 @@ public class ViewerObject : IDisposable
     public void ZoomToObject() { }
     public System.Drawing.Color ColorDiffuse { get; set; }
     public event ViewerMouseEventHandler OnMouseUpObject;
+    public event ViewerMouseEventHandler OnMouseDownObject;
+    // The plane that cuts the object when drawn; null draws it whole.
+    public CPlane? ClipPlane { get; set; }
     private readonly Dictionary<Type, int> processorsUsedCount = new();
     public void SetProcessorsUsedCount(Type processorType, int count) => processorsUsedCount[processorType] = count;
     public MouseColliderState IsMouseCollider { get; set; }

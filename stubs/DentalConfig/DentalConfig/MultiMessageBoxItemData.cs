@@ -12,6 +12,12 @@ namespace DentalConfig
             Icon = icon;
         }
 
+        public MultiMessageBoxItemData(string text, string description, ImageSource icon, bool isDefault)
+            : this(text, description, icon)
+        {
+            IsDefault = isDefault;
+        }
+
         public static MultiMessageBoxItemData FromKeyword(string keyword) => new(keyword, null, null);
 
         public string Text { get; set; }
@@ -19,5 +25,8 @@ namespace DentalConfig
         public string Description { get; set; }
 
         public ImageSource Icon { get; set; }
+
+        // The option that is preselected.
+        public bool IsDefault { get; set; }
     }
 }

@@ -11,6 +11,13 @@ namespace EnumerableExtensions
                 action(item);
         }
 
+        // The only item (matching the predicate, if given); null when there is none or more than one.
+        public static T FindSingleItemOnlyOrNull<T>(this IEnumerable<T> source, Func<T, bool> predicate = null) where T : class
+        {
+            var items = (predicate == null ? source : source.Where(predicate)).Take(2).ToList();
+            return items.Count == 1 ? items[0] : null;
+        }
+
         public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T> source) where T : class => source.Where(item => item != null);
     }
 }

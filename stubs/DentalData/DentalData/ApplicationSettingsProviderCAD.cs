@@ -37,6 +37,7 @@ namespace DentalData
         public bool BridgeSplitCanSplitBars { get; set; }
         public bool BridgeSplitDisableProcessorForDentures { get; set; }
         public bool BridgeSplitEnableSetInsertionFromView { get; set; }
+        public bool BridgeSplitDefaultButtonEnabled { get; set; }
         public int BridgeSplitReapplyMessageBoxOptions { get; set; }
         public int BridgeSplitTransparencyMode { get; set; }
         public string ContextMenuConfigurationFile { get; set; }

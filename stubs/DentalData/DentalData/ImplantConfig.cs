@@ -10,6 +10,11 @@ public class ImplantConfig
     public ImplantSubtypeConfig SelectedSubtype { get; set; }
     public string DisplayInformationDescriptorForSelected { get; set; }
     public string DisplayInformationDescriptorForSelectedWithoutKeywords { get; set; }
+    public string DisplayInformationDescriptorForSelectedWithoutKeywordsWithLineBreak { get; set; }
+    public string SelectedSupplierV4IconFilename { get; set; }
+    public string SelectedPreviewV4IconFilename { get; set; }
+    public double SelectedReferenceHeightOffset { get; set; }
+    public double SelectedReferenceRotationOffset { get; set; }
     public string CAMDescriptorForSelected { get; set; }
     public List<string> SelectedImplantConnectionIDs { get; set; } = new();
     public List<string> InfoSignatures { get; set; } = new();
@@ -45,6 +50,17 @@ public class ImplantConfig
 
     /// <summary>The host asks the user about unsigned libraries: null keeps the part, true uses it anyway, false does not.
     /// No dialog here: a signed entry needs no question (null), an unsigned one is used only when UseAnyWay is set.</summary>
-    public bool? AskUserToLoadSelectedUnsignedImplantLibraryOrLibraryWithUnimplementedProperties(ToothPartTypeCollection types, bool showDialog)
+    public bool? AskUserToLoadSelectedUnsignedImplantLibraryOrLibraryWithUnimplementedProperties(ToothPartTypeCollection toothPartTypes, bool showDialog)
         => IsSigned ? null : UseAnyWay;
+
+    /// <summary>The host hides loaded parts the library marks as hidden by default; the stand-in keeps no such marks,
+    /// so the part stays as it is.</summary>
+    // The library, type and subtype names of the selection, joined by the separator.
+    public string DisplayInformationDescriptorForSelectedWithoutKeywordsWithCustomSeparator(string separator)
+        => string.Join(separator, new[] { SelectedLibraryEntry?.DisplayInformation, SelectedType?.DisplayInformation, SelectedSubtype?.DisplayInformation }
+            .Where(name => !string.IsNullOrEmpty(name)));
+
+    public void AdjustLoadedPartDefaultVisibilityIfNeccessary(ToothPart toothPart, bool forceVisible)
+    {
+    }
 }

@@ -4,6 +4,10 @@ namespace DentalData;
 public static class ImplantLibrary
 {
     public static List<ImplantLibraryEntry> Entries { get; set; }
+    public static bool IsInitialized { get; private set; }
+
+    // The host reads the library files here; the stand-in only marks the library as initialised.
+    public static void Initialize() => IsInitialized = true;
     public static HashSet<ImplantLibraryEntry> SignedEntries { get; } = new();
     public static HashSet<ImplantLibraryEntry> UnsignedWarningsShown { get; } = new();
 

@@ -4,6 +4,7 @@ namespace DentalData;
 public class ImplantLibraryEntry : IImplantLibraryEntry
 {
     public string Keyword { get; set; }
+    public string SupplierLink { get; set; }
     public string Supplier { get; set; }
     public string Version { get; set; }
     public string DisplayInformation { get; set; }

@@ -18,6 +18,10 @@ public static class ImplantLibraryRegulatoryClearance
         return Split(required).All(r => has.Contains(r) && !missing.Contains(r));
     }
 
+    /// <summary>The same for the selected library of a config.</summary>
+    public static bool? LibraryHasRequiredRegulatoryMarketClearance(ImplantConfig config, string required)
+        => LibraryHasRequiredRegulatoryMarketClearance(required, config.SelectedRegulatoryClearance, config.SelectedRegulatoryUnavailability, config.IsSigned);
+
     private static HashSet<string> Split(string s)
         => (s ?? string.Empty).Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToHashSet(StringComparer.OrdinalIgnoreCase);
 }

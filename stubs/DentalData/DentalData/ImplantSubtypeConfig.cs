@@ -4,4 +4,5 @@ namespace DentalData;
 public class ImplantSubtypeConfig
 {
     public string Name { get; set; }
+    public string DisplayInformation { get; set; }
 }

@@ -4,4 +4,5 @@ namespace DentalData;
 public class ImplantTypeConfig
 {
     public string Name { get; set; }
+    public string DisplayInformation { get; set; }
 }

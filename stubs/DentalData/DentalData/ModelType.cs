@@ -3,5 +3,6 @@ namespace DentalData;
 
 public class ModelType
 {
+    public string Keyword { get; set; }
     public bool ModelIsInArticulatorCoordinateSystem { get; set; }
 }

@@ -31,5 +31,10 @@ namespace DentalData
         BiteSplint,
         PartialFramework,
         MockupTooth,
+        NoToothPart,
+        Undefined,
+        ImplantBar,
+        Implant,
+        AnatomicalCrown,
     }
 }

@@ -66,6 +66,7 @@ public class Scene : Viewer, IScene, IDisposable
     public IDisposable GetSuppressUserInputLock() => new DisposableAction(null);
     public void EnforceDrawNow() { }
     public void EnforceDrawSoon() { }
+    public void Invalidate() { }
     public void CustomViewsTransformByMatrix(Matrix4 matrix) { }
     public override void Dispose() => ViewerObjects.Clear();
 }

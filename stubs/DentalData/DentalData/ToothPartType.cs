@@ -129,5 +129,9 @@ namespace DentalData
         Scanbody = -92,
         LabAnalog = -93,
         Screw = -94,
+        ScanAidFor4dAnalog = -95,
+        Anchor = -96,
+        OcclusalSupportInLibrary = -97,
+        SurfaceSupport = -98,
     }
 }

@@ -70,8 +70,31 @@ namespace DentalHelperLib
         // Cancels the run and waits until the given tasks have ended.
         public async Task cancelWaitAsync(bool returnBecauseUserClicked, bool canceledByReject, bool waitForRunEnd, IEnumerable<ExternalTaskInfo> externalTasks)
         {
+            Rejected |= canceledByReject;
             WatchDog.Cancel();
             await Task.WhenAll(externalTasks.Select(t => t.Task));
+        }
+
+        // Set once the run was cancelled because the step was rejected.
+        public bool Rejected { get; private set; }
+
+        // False runs the work on the calling thread.
+        public bool AsyncEnabled { get; set; } = true;
+
+        // Turns running off the calling thread off while held.
+        public class TemporaryDisableAsyncEnabled : IDisposable
+        {
+            private readonly AsyncAwaitHelper _helper;
+            private readonly bool _wasEnabled;
+
+            public TemporaryDisableAsyncEnabled(AsyncAwaitHelper helper)
+            {
+                _helper = helper;
+                _wasEnabled = helper.AsyncEnabled;
+                helper.AsyncEnabled = false;
+            }
+
+            public void Dispose() => _helper.AsyncEnabled = _wasEnabled;
         }
 
         public bool IsRunning
@@ -103,7 +126,7 @@ namespace DentalHelperLib
             IsRunning = true;
             try
             {
-                return await Task.Run(func);
+                return AsyncEnabled ? await Task.Run(func) : func();
             }
             finally
             {

@@ -3,5 +3,11 @@ namespace DentalHelperLib
 {
     public interface IDentalCADWindow
     {
+        // The open align-meshes tool, null when it is not open.
+        IRegistration3DTool IsAlignMeshesToolOpened();
+
+        IRegistration3DTool ShowAlignMeshesTool();
+
+        bool CloseAlignMeshesTool();
     }
 }

@@ -44,6 +44,16 @@ namespace DentalProcessors
             return control;
         }
 
+        // A processor whose ControlTypeName names a view model ("Namespace.XxxViewModel, Assembly") gets that view model,
+        // created with the processor; null when no such type exists.
+        public object CreateViewModelForExistingProcessor(IProcessor processor)
+        {
+            Type viewModelType = Type.GetType(processor.ControlTypeName);
+            if (viewModelType == null)
+                return null;
+            return Activator.CreateInstance(viewModelType, processor);
+        }
+
         public IProcessorControl CreateControlAndProcessor(out IProcessor processor, Type processorType, List<Tooth> applicableTeeth)
         {
             processor = CreateProcessor(processorType, applicableTeeth);

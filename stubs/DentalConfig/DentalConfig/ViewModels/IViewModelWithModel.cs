@@ -3,5 +3,7 @@ namespace DentalConfig.ViewModels;
 
 public interface IViewModelWithModel : IViewModel
 {
+    object Model { get; }
+
     void Load(object model);
 }

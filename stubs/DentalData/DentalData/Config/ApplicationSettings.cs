@@ -55,6 +55,7 @@ public static class ApplicationSettings
     public static bool AutoSaveSceneAfterSavingReconstructionsOrImportantStepts => Provider.AutoSaveSceneAfterSavingReconstructionsOrImportantStepts;
     public static bool BarSplitDentureForceTeethToInputWaxup => Provider.BarSplitDentureForceTeethToInputWaxup;
     public static bool BridgeSplitEnableSetInsertionFromView => Provider.BridgeSplitEnableSetInsertionFromView;
+    public static bool BridgeSplitDefaultButtonEnabled => Provider.BridgeSplitDefaultButtonEnabled;
     public static int BridgeSplitReapplyMessageBoxOptions => Provider.BridgeSplitReapplyMessageBoxOptions;
     public static int BridgeSplitTransparencyMode => Provider.BridgeSplitTransparencyMode;
     public static string ImplantLibDir { get => Provider.ImplantLibDir; set => Provider.ImplantLibDir = value; }

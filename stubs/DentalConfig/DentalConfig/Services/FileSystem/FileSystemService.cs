@@ -11,7 +11,10 @@ public class FileSystemService : IFileSystemService
         public string FileExtension => Path.GetExtension(FullName);
     }
 
-    private record DirectoryEntry(string FullName) : IDirectoryInfo;
+    private record DirectoryEntry(string FullName) : IDirectoryInfo
+    {
+        public string DirectoryName => Path.GetFileName(Path.TrimEndingDirectorySeparator(FullName));
+    }
 
     public bool Exists(string path) => File.Exists(path) || Directory.Exists(path);
     /// <summary>Joins the parts; backslashes in a part count as separators, as on the host.</summary>

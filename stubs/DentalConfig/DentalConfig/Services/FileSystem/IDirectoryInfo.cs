@@ -4,4 +4,5 @@ namespace DentalConfig.Services.FileSystem;
 public interface IDirectoryInfo
 {
     string FullName { get; }
+    string DirectoryName { get; }
 }

@@ -6,4 +6,5 @@ namespace DentalConfig.Services.Timers;
 public interface ITimerFactoryService
 {
     IDispatcherTimer CreateDispatcherTimer();
+    System.Threading.ITimer CreateTimer(System.Threading.TimerCallback callback, object state, int dueTime, int period);
 }

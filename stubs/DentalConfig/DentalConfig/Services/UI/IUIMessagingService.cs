@@ -6,6 +6,8 @@ public interface IUIMessagingService
     PromptOption ShowMessageBox(string message, string title = null, PromptOption option = PromptOption.OK, PromptImage image = PromptImage.Information);
     int MultiMessageBoxShow(string title, string message, List<MultiMessageBoxItemData> items);
     int MultiMessageBoxShow(string caption, string description, PromptImage image, IEnumerable<MultiMessageBoxItemData> multiMessageBoxElements, bool stretchButtons = true);
+    // The index of the chosen option; null when the box is closed without a choice (as here, where no box is shown).
+    int? MultiMessageBoxShow(string caption, string description, PromptImage image, IEnumerable<DentalConfig.UI.CaptionDescriptionIcon> options) => null;
     void SolverenNotificationShow(string title, string message, PromptImage image, bool autoClose);
     void TraceAssert(string message);
 }

@@ -2,14 +2,9 @@ using DentalConfig.ComponentModel;
 using DentalBaseDotNet;
 using DentalProcessors.Models.Interface.BridgeSplit.Models;
 using DentalProcessors.ViewModels.Interface.BridgeSplit;
-using DentalData.Entities;
 using DentalData;
 using System.Resources;
-using DentalHelperLib.Models;
 using System.Runtime.CompilerServices;
-using DentalConfig.ToolTypes;
-using static DentalConfig.Services.Localization.ILocalizaitonService;
-using DentalConfig.EqualityComparers;
 using EnumerableExtensions;
 
 namespace DentalProcessors.Models.BridgeSplit.Service

@@ -10,6 +10,6 @@ namespace DentalProcessors.Models.Interface.AbutmentMarkerMatching.Models.Prosth
         /// Applies every active predicate to each entry. The token lets a long filtering run be
         /// abandoned.
         /// </summary>
-        IEnumerable<TEntry> FilterEntries<TEntry>(IEnumerable<TEntry> entries, IEnumerable<Func<TEntry, bool>> activeFilters, CancellationToken cancellationToken);
+        IEnumerable<TEntry> FilterEntries<TEntry>(IEnumerable<TEntry> entries, IEnumerable<Func<TEntry, bool>> activeFilters, CancellationToken cancellationToken = default);
     }
 }

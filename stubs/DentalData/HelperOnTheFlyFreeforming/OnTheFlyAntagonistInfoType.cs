@@ -1,0 +1,8 @@
+// Stand-in for the CAD host's HelperOnTheFlyFreeforming.OnTheFlyAntagonistInfoType.
+namespace HelperOnTheFlyFreeforming;
+
+public enum OnTheFlyAntagonistInfoType
+{
+    Static,
+    DynamicSurface
+}
