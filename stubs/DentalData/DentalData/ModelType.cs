@@ -3,6 +3,7 @@ namespace DentalData;
 
 public class ModelType
 {
+    public string Keyword { get; set; }
     public bool ModelIsInArticulatorCoordinateSystem { get; set; }
     public bool SeparableDies { get; set; }
 }

@@ -32,5 +32,10 @@ namespace DentalData
         PartialFramework,
         MockupTooth,
         PonticTooth,
+        NoToothPart,
+        Undefined,
+        ImplantBar,
+        Implant,
+        AnatomicalCrown,
     }
 }
