@@ -261,5 +261,77 @@ namespace DentalProcessorControls.Tests
             base_.Color = System.Drawing.Color.Ivory;
             Assert.Equal(new[] { System.Drawing.Color.Ivory }, picked);
         }
+            private static Jaw UploadableJaw(params ToothPartType[] extraParts)
+        {
+            DentalData.Config.ApplicationSettings.SmileVideoUploadEnabled = true;
+            DentalProcessors.DentalProcessorDLL.SmileDesignSupported = true;
+            DentalData.Config.ApplicationSettings.CloudBackendEnabled = true;
+            DentalData.Config.ApplicationSettings.CloudBackendForbidden = false;
+            DentalData.Config.ApplicationSettings.SmileVideoUploadEnabledOnlyIfRestorationsArePresent = false;
+            DentalData.Config.ApplicationSettings.SmileVideoUploadEnabledOnlyIfRestorationsArePresentOrAlternativelySegmentedTooth = false;
+            DentalData.Config.ApplicationSettings.SmileVideoUploadEnabledOnlyIfRestorationsArePresentOrAlternativelyOrthoPlan = false;
+            DentalData.Config.ApplicationSettings.SmileVideoUploadEnabledOnlyIfSmileDesignWasUsedOr2DImageExists = false;
+            DentalData.Config.ApplicationSettings.SmileVideoUploadEnabledOnlyIfFeatureIsOnline = false;
+            var jaw = new Jaw();
+            jaw.AddTooth(ToothWith(11, extraParts.Prepend(ToothPartType.ScanData).ToArray()));
+            return jaw;
+        }
+
+        [Fact]
+        public void SmileVidUpload_NeedsTheSettingsSmileDesignTheCloudBackendAndScanData()
+        {
+            Assert.True(SmileVidUploadUtils.SmileVideoUploadCouldBePossible(UploadableJaw()));
+            Assert.False(SmileVidUploadUtils.SmileVideoUploadCouldBePossible(null));
+            Assert.False(SmileVidUploadUtils.SmileVideoUploadCouldBePossible(new Jaw()));
+
+            var jaw = UploadableJaw();
+            DentalData.Config.ApplicationSettings.CloudBackendForbidden = true;
+            Assert.False(SmileVidUploadUtils.SmileVideoUploadCouldBePossible(jaw));
+            DentalData.Config.ApplicationSettings.CloudBackendForbidden = false;
+            DentalProcessors.DentalProcessorDLL.SmileDesignSupported = false;
+            Assert.False(SmileVidUploadUtils.SmileVideoUploadCouldBePossible(jaw));
+        }
+
+        [Fact]
+        public void SmileVidUpload_WithoutRestorationsOnlyAnEnabledAlternativeQualifies()
+        {
+            var jaw = UploadableJaw(ToothPartType.Tooth);
+            DentalData.Config.ApplicationSettings.SmileVideoUploadEnabledOnlyIfRestorationsArePresent = true;
+            Assert.False(SmileVidUploadUtils.SmileVideoUploadCouldBePossible(jaw));
+            DentalData.Config.ApplicationSettings.SmileVideoUploadEnabledOnlyIfRestorationsArePresentOrAlternativelyOrthoPlan = true;
+            Assert.False(SmileVidUploadUtils.SmileVideoUploadCouldBePossible(jaw));
+            DentalData.Config.ApplicationSettings.SmileVideoUploadEnabledOnlyIfRestorationsArePresentOrAlternativelySegmentedTooth = true;
+            Assert.True(SmileVidUploadUtils.SmileVideoUploadCouldBePossible(jaw));
+
+            jaw = UploadableJaw(ToothPartType.ToothLibraryModel);
+            DentalData.Config.ApplicationSettings.SmileVideoUploadEnabledOnlyIfRestorationsArePresent = true;
+            Assert.True(SmileVidUploadUtils.SmileVideoUploadCouldBePossible(jaw));
+        }
+
+        [Fact]
+        public void SmileVidUpload_CanRequireSmileDesignUseAndBothOnlineOperations()
+        {
+            var jaw = UploadableJaw();
+            DentalData.Config.ApplicationSettings.SmileVideoUploadEnabledOnlyIfSmileDesignWasUsedOr2DImageExists = true;
+            Assert.False(SmileVidUploadUtils.SmileVideoUploadCouldBePossible(jaw));
+            jaw.SmileDesignWasStartedOnce = true;
+            Assert.True(SmileVidUploadUtils.SmileVideoUploadCouldBePossible(jaw));
+
+            DentalData.Config.ApplicationSettings.SmileVideoUploadEnabledOnlyIfFeatureIsOnline = true;
+            var monitoring = new DentalServiceFactory.MonitoringService();
+            var before = DentalServiceFactory.MonitoringServiceInstance;
+            DentalServiceFactory.MonitoringServiceInstance = monitoring;
+            try
+            {
+                monitoring.AvailableOperations.Add(OperationIds.SmileVidUploadVideo);
+                Assert.False(SmileVidUploadUtils.SmileVideoUploadCouldBePossible(jaw));
+                monitoring.AvailableOperations.Add(OperationIds.SmileVidGenerateVideo);
+                Assert.True(SmileVidUploadUtils.SmileVideoUploadCouldBePossible(jaw));
+            }
+            finally
+            {
+                DentalServiceFactory.MonitoringServiceInstance = before;
+            }
+        }
     }
 }

@@ -173,5 +173,7 @@ namespace DentalData
         Anchor = -136,
         OcclusalSupportInLibrary = -137,
         SurfaceSupport = -138,
+        Face2dRelated = -139,
+        OrthoPlan = -140,
     }
 }

@@ -1,17 +1,7 @@
 using DentalBaseDotNet;
-using DentalConfig.Src;
 using DentalData;
 using DentalData.Config;
-using DentalProcessorControls.SmileDesign.Operations.SelectingTeethOperation;
 using DentalProcessors;
-using DentalProcessorControls.ViewModels.SmileDesign;
-using DentalSettingsAccess;
-using DentalUtilsWPF.Import;
-using SFram.App.SmileDesign;
-using SFram.App.SmileDesign.Configuration;
-using SFram.App.SmileDesign.OperationDialogs;
-using SFram.App.SmileDesign.SelectionOperation;
-using SFram.App.SmileDesign.Utils;
 using System.Collections.Concurrent;
 using System.Diagnostics.Contracts;
 using System.Linq;
@@ -19,20 +9,9 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows;
 using System.Windows.Controls;
-using TextTranslationLibrary;
-using Utils.Collections;
 using WPFToothSelectionControlv2;
-using Utils.Tuple;
-using ApplicationService.LibraryClient3;
-using static DentalData.FramUtils;
-using Anatomy3D.DTO;
-using DentalBaseDotNet.Src.TransformationFormula;
-using DentalProcessors.Utils;
 using DentalProcessorControls.SmileDesign.Utils;
-using WelnodorWPFVisualization;
-using DentalProcessorControls.SmileDesign.Operations.SpecialRestorationGenerationOperations.Nightguard;
 using System.Windows.Threading;
-using MaterialDesignThemes.Wpf;
 using DentalServices;
 
 #nullable enable

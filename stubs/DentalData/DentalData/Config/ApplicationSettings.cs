@@ -33,6 +33,14 @@ public static class ApplicationSettings
     public static bool SmileVideoAdvancedToothSetup { get; set; }
     public static bool SmileVideoAllowOrtho { get; set; }
     public static bool SmileVideoShowProcessingParameters { get; set; }
+    public static bool SmileVideoUploadEnabled { get; set; }
+    public static bool SmileVideoUploadEnabledOnlyIfFeatureIsOnline { get; set; }
+    public static bool SmileVideoUploadEnabledOnlyIfRestorationsArePresent { get; set; }
+    public static bool SmileVideoUploadEnabledOnlyIfRestorationsArePresentOrAlternativelyOrthoPlan { get; set; }
+    public static bool SmileVideoUploadEnabledOnlyIfRestorationsArePresentOrAlternativelySegmentedTooth { get; set; }
+    public static bool SmileVideoUploadEnabledOnlyIfSmileDesignWasUsedOr2DImageExists { get; set; }
+    public static bool CloudBackendEnabled { get; set; }
+    public static bool CloudBackendForbidden { get; set; }
     public static string MicrosoftStoreLinkForVideoExtensionHevc { get; set; }
     public static string MicrosoftStoreLinkForVideoExtensionMpeg2 { get; set; }
     public static string SmileDesign2DColorBarCustomPresets { get; set; } = string.Empty;
