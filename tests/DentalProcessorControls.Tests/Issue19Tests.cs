@@ -59,5 +59,51 @@ namespace DentalProcessorControls.Tests
             lower.SetMeshData_Int("ModelAnalysis.Mode", (int)ProstheticModelAnalysisProcessor.ModelAnalyseType.HardPalate);
             Assert.Null(data.BasicStaticLowerLeft);
         }
+        [Fact]
+        public void ModelAnalysisDistance1323TakesNoseWidthThenRugaeThenPremolarsInOrthognathicMode()
+        {
+            var (jaw, lower, _) = JawWithScans(ToothPartType.UpperJaw);
+            var data = new ProstheticModelAnalysisData(null, jaw, true)
+            {
+                OcclusalPlane = new CPlane(new Vec3(0, 0, 1), 0.0),
+                FirstPremolarPositionUpperLeft = new Vec3(-20, 0, 0),
+                FirstPremolarPositionUpperRight = new Vec3(20, 0, 0),
+            };
+
+            // premolars count only for orthognathic models
+            Assert.True(double.IsNaN(data.Distance1323));
+            lower.SetMeshData_Int("ModelAnalysis.Mode", (int)ProstheticModelAnalysisProcessor.ModelAnalyseType.OrthognathicModels);
+            Assert.Equal(40, data.Distance1323, 9);
+
+            // the rugae are measured on the occlusal plane, so their height difference drops out
+            data.FirstRugaLateralLeft = new Vec3(-15, 0, 3);
+            data.FirstRugaLateralRight = new Vec3(15, 0, -3);
+            Assert.Equal(30, data.Distance1323, 9);
+
+            data.NoseWidth = 0;
+            Assert.Equal(30, data.Distance1323, 9);
+            data.NoseWidth = 34;
+            Assert.Equal(34, data.Distance1323);
+        }
+
+        [Fact]
+        public void ModelAnalysisOuterCorrectionNeedsTheTuberculumOnlyWhenSecondMolarsArePlaced()
+        {
+            var (jaw, _, _) = JawWithScans(ToothPartType.UpperJaw);
+            var data = new ProstheticModelAnalysisData(null, jaw, true)
+            {
+                OcclusalPlane = new CPlane(new Vec3(0, 0, 1), 0.0),
+                FirstPremolarPositionLowerLeft = new Vec3(0, 0, 0),
+                MolarPointLowerLeft = new Vec3(0, 20, 0),
+            };
+
+            // no tuberculum marker: no plane, and no fall back to the molar point
+            Assert.Null(data.OuterCorrectionLowerLeft);
+
+            data.PlaceSecondMolar = false;
+            var plane = data.OuterCorrectionLowerLeft.Value;
+            Assert.Equal(new Vec3(1, 0, 0), plane.Normal);
+            Assert.Equal(0, plane.SignedDistance(new Vec3(0, 10, 0)), 9);
+        }
     }
 }
