@@ -32,6 +32,10 @@ public class ToothPart : ViewerObject
     public bool? IsUpper { get; set; }
     public bool? IsLower => IsUpper.HasValue ? !IsUpper.Value : null;
     public bool IsUpperElseLower => IsUpper ?? false;
+    public JawType JawType { get; set; }
+
+    // The part's name for lists: its file name, or its type when it has none.
+    public string GetPartDescription(bool withFileName) => withFileName && !string.IsNullOrEmpty(FileName) ? System.IO.Path.GetFileName(FileName) : PartType.ToString();
     public bool? IsUnregistered { get; set; }
     public string FileName { get; set; }
     public string SaveFileName { get; set; }
@@ -42,6 +46,10 @@ public class ToothPart : ViewerObject
     public List<Vec3> Vertices { get; } = new();
     public bool FreeformingAllowed { get; set; }
     public bool UseVertexColoring { get; set; }
+    // The name of the render effect that shows the tooth colour; the colour selection as stored in the project.
+    public string ToothColorRenderEffectName { get; set; }
+    public string ToothColorSelection { get; set; }
+    public string GetToothColorSelectionOrPredefinition() => ToothColorSelection;
 
     public event Action<ViewerObject> OnRenderEffectChanged;
     public event ViewerMouseEventHandler OnMouseDownObject;
@@ -61,6 +69,7 @@ public class ToothPart : ViewerObject
     public Vec3 GetVertexAt(int index) => Vertices[index];
     /// <summary>No mesh: the part's occlusal axis stands for the surface normal.</summary>
     public Vec3 CalculateSmoothedNormal(Vec3 vertex) => AxisOcclusal;
+    public Vec3 CalculateSmoothedNormal(Vec3 vertex, int neighbourhood, double weight) => AxisOcclusal;
 
     /// <summary>The stored vertex nearest to a point, null when the part has none.</summary>
     public MeshPointInfo findNearestPoint(Vec3 point)
@@ -107,4 +116,7 @@ public class ToothPart : ViewerObject
         SaveFileName = fileName;
         return RetVal.OK;
     }
+    public string Material { get; set; }
+    public string MaterialName { get; set; }
+    public List<string> ScanPlugins { get; } = new();
 }

@@ -1,3 +1,4 @@
+// Stand-in for the CAD host's DentalProcessors.ToothSegmentationProcessor: its input part types.
 // Stand-in for the CAD host's DentalProcessors.ToothSegmentationProcessor: cuts a tooth mesh out of its input part along a
 // margin (the cut and the mesh generation are the host's geometry kernel).
 using DentalData;
@@ -7,6 +8,8 @@ namespace DentalProcessors
 {
     public class ToothSegmentationProcessor : IProcessor
     {
+        // The scans a tooth is segmented from.
+        public static ToothPartTypeCollection InputPartTypes => ToothPartTypeCollection.ScanDataOfJaw;
         // The part this step generated on the current tooth; null until one is generated.
         public ToothPart GeneratedToothPart { get; set; }
 
