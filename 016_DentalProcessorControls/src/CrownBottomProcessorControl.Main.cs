@@ -94,11 +94,6 @@ namespace DentalProcessorControls
             set { this.m_processor = (CrownBottomProcessor)value; }
         }
 
-        public override void PrepareControlAction()
-        {
-            _ = this.PrepareControlActionAsync();
-        }
-
         public override Task PrepareControlActionAsync()
         {
             return this.InitAsync();

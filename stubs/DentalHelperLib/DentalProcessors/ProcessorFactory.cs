@@ -40,7 +40,8 @@ namespace DentalProcessors
             control.Processor = processor;
             if (statusChanged != null)
                 processor.ProcessorStatusChanged += statusChanged;
-            control.PrepareControlAction();
+            // The async form: by default it runs PrepareControlAction; controls that prepare asynchronously override it.
+            _ = control.PrepareControlActionAsync();
             return control;
         }
 
