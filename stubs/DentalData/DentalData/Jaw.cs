@@ -25,6 +25,20 @@ public class Jaw : IJaw
     public List<DicomScan> DicomHeadScans { get; } = new();
     public ImplantPlanningData ImplantPlanningData { get; set; } = new();
     public ModelBuilderSettings ModelBuilderSettings { get; set; }
+    // Whether reconstructions are modelled on the lower or upper jaw.
+    public bool LowerModeling { get; set; }
+
+    public List<Tooth> TeethOfSameJaw(bool upper) => Teeth.Where(t => Tooth.IsUpperNumber(t.ToothNumber) == upper).ToList();
+
+    // The tooth with that number; a missing one is created and added.
+    public Tooth GetOrCreateByNumber(int toothNumber)
+    {
+        var tooth = this[toothNumber];
+        if (tooth == null)
+            AddTooth(tooth = new Tooth(toothNumber));
+        return tooth;
+    }
+    public bool UpperModeling { get; set; }
     public AntagonistType AntagonistType { get; set; }
     public bool BiteRegistrationRequired { get; set; }
     public bool BiteRegistrationRequiredBothOfLowerJawAndOfUpperJaw { get; set; }
@@ -40,6 +54,11 @@ public class Jaw : IJaw
 
     // Called by whoever adds or changes a part of this jaw.
     public void RaiseToothPartChanged(ToothPart part) => OnToothPartChanged?.Invoke(this, new ChangedEventArgs(part));
+
+    public event Action<Tooth> ToothColorsChanged;
+
+    // Called by whoever changes the colour of a tooth of this jaw.
+    public void RaiseToothColorsChanged(Tooth tooth) => ToothColorsChanged?.Invoke(tooth);
 
     public List<ToothPart> AllParts => Teeth.SelectMany(t => t.Parts).Distinct().ToList();
     public List<ToothPart> AllPartsOfType(ToothPartType type) => AllParts.Where(p => p.PartType == type).ToList();
@@ -63,4 +82,9 @@ public class Jaw : IJaw
     public void TransformAxisNasalIfStored(Matrix4 matrix) { }
     /// <summary>True when the project folder can be written to.</summary>
     public bool ProjectDirSetCurrentDirectoryToCheckWriteAccess(bool showMessage) => ProjectDir != null && System.IO.Directory.Exists(ProjectDir);
+    public bool ToothSelectionDisabled { get; set; }
+    // Raised from any thread when a part of the jaw changes, is added or removed.
+    public event ToothPartChangedEventHandler OnToothPartChangedInAnyThread;
+    public void RaiseToothPartChangedInAnyThread(ChangedEventArgs e) => OnToothPartChangedInAnyThread?.Invoke(this, e);
+    public TreatmentPlanOptions TreatmentPlanOptions { get; set; }
 }

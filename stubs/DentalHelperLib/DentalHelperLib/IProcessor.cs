@@ -156,6 +156,9 @@ public abstract class IProcessor : IIProcessor, IDisposable
         return values.Count == 1 && !double.IsNaN(values[0]) ? values[0] : null;
     }
 
+    public static double GetLowestParameterMinimumForTeeth(List<Tooth> teeth, ConstructionParam param) => teeth.Select(t => t.GetConstructionParamMinimum(param)).DefaultIfEmpty(double.NaN).Min();
+    public static double GetHighestParameterMaximumForTeeth(List<Tooth> teeth, ConstructionParam param) => teeth.Select(t => t.GetConstructionParamMaximum(param)).DefaultIfEmpty(double.NaN).Max();
+
     public static double? GetCombinedParameterForTeeth(List<Tooth> teeth, ConstructionParam param) => GetCommonParameterForTeeth(teeth, param);
 
     public virtual double? GetCommonParameterForApplicableTeeth(ConstructionParam param) => GetCommonParameterForTeeth(ApplicableTeeth, param);
@@ -222,6 +225,8 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual void AsyncAwaitUpdateExistingRenderCopies() { }
     public virtual void AsyncAwaitUpdateExistingRenderCopy(ToothPart part) { }
     public virtual AsyncOperationWatchDog WatchDogOfAsyncAwaitHelperThatIsResponsibleForCurrentProcessorRun { get; set; }
+    // The async helper of the control that runs this processor (set when the control is made for it).
+    public virtual AsyncAwaitHelper AsyncAwaitHelperThatIsResponsibleForCurrentProcessorRun { get; set; }
     public virtual string FinalizingText { get; set; }
     public virtual ToothProcessorException ProcessorException { get; set; }
     public virtual void ProcessorExceptionReset() { }
