@@ -82,9 +82,6 @@ public class Scene : Viewer, IScene, IDisposable
     // The freeform brush settings go back to their defaults.
     public void FreeformSettingsResetAll() => FreeformSettings = FreeformSettings.GetDefaultSettings();
 
-    // The camera moves back until the box is in view; the camera is the host's, so only the box is kept.
-    public void ZoomOutUntilFullyVisible(OBox3 box) => ZoomOutBox = box;
-    public OBox3 ZoomOutBox { get; private set; }
     public void EnforceDrawSoon() { }
     public void CustomViewsTransformByMatrix(Matrix4 matrix) { }
     public override void Dispose() => ViewerObjects.Clear();
