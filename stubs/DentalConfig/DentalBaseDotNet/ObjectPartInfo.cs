@@ -5,6 +5,8 @@ namespace DentalBaseDotNet
     {
         public Vec3 LocationGlobal { get; set; }
 
+        // The object that was hit.
+        public ViewerObject ViewerObject { get; set; }
         public int VertexID { get; set; } = -1;
     }
 }

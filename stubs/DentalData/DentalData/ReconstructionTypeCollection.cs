@@ -10,6 +10,7 @@ namespace DentalData
         public static ReconstructionTypeCollection None => new(ReconstructionType.None);
         public static ReconstructionTypeCollection Pontics => new(ReconstructionType.Ovate);
         public static ReconstructionTypeCollection Waxups => new(ReconstructionType.Final, ReconstructionType.Temporary);
+        public static ReconstructionTypeCollection TeethWithReconstructions => new(ReconstructionType.Final, ReconstructionType.Temporary);
         public static ReconstructionTypeCollection Crowns => new(ReconstructionType.AnatomicCrown, ReconstructionType.Coping, ReconstructionType.OverpressCrown);
         public static ReconstructionTypeCollection Inlays => new(ReconstructionType.AnatomicInlay);
         public static ReconstructionTypeCollection TeethWithoutReconstruction => new(ReconstructionType.None, ReconstructionType.Tooth, ReconstructionType.RemainingDentition);
