@@ -37,7 +37,6 @@ public class ViewerObject : IDisposable
     }
     // Where the object sits in the world: the origin of its own frame.
     public virtual Vec3 Location => MatrixToWorld * Vec3.Zero;
-    public bool Visible { get; set; } = true;
     public bool IsAddedToViewer { get; set; }
     public bool IsDisposedViewerObject { get; set; }
     public bool SerializationDisabled { get; set; }

@@ -1,4 +1,3 @@
-// Stand-in for the CAD host's DentalProcessors.ToothSegmentationProcessor: its input part types.
 // Stand-in for the CAD host's DentalProcessors.ToothSegmentationProcessor: cuts a tooth mesh out of its input part along a
 // margin (the cut and the mesh generation are the host's geometry kernel).
 using DentalData;
