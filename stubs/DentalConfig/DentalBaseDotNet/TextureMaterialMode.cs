@@ -5,4 +5,5 @@ namespace DentalBaseDotNet;
 public enum TextureMaterialMode
 {
     DiffuseBlue,
+    SegmentedToothModel,
 }

@@ -64,6 +64,8 @@ namespace DentalHelperLib
 
         public virtual bool AcceptEnabled { get; set; } = true;
 
+        public virtual bool RejectEnabled { get; set; } = true;
+
         public bool IsInsideWizard { get; set; }
 
         // The host element showing this control (a ControlHostDialog sets itself).

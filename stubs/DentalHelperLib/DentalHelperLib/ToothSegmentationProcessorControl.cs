@@ -20,6 +20,9 @@ namespace DentalHelperLib
         // Buttons that move the whole margin up or down; hidden unless a step shows them.
         protected readonly FrameworkElement moveAllUpDownControls = new System.Windows.Controls.StackPanel { Visibility = Visibility.Collapsed };
 
+        // The tab of the host's control where the margin is drawn.
+        protected readonly System.Windows.Controls.TabItem tabMargin = new System.Windows.Controls.TabItem();
+
         // The margin the user draws on the input part.
         protected SplineCurveDrawingInterface SegmentMargin { get; set; }
 
@@ -34,6 +37,14 @@ namespace DentalHelperLib
         protected virtual string BoundaryMetaDataKey => null;
 
         protected virtual TextureMaterialMode SegmentationTextureMaterialMode => default;
+
+        // Whether a change of the margin disables accept until the part is generated again.
+        protected virtual bool DisableAcceptOnMarginChange => false;
+
+        // The host enables accept and reject by the margin state; the steps refine it in their overrides.
+        protected virtual void UpdateAcceptRejectEnabled()
+        {
+        }
 
         protected virtual void SetMarginClickTargets()
         {

@@ -14,6 +14,9 @@ namespace DentalProcessors
 
         public bool IsCurrentPathSegmented { get; set; }
 
+        // Whether the host is generating the tooth part right now.
+        public bool IsRunning { get; set; }
+
         public Tooth CurrentTooth => ApplicableTeeth.FirstOrDefault();
 
         // The host fits the generated mesh to the margin; nothing is fitted here.

@@ -6,6 +6,7 @@ public static class ApplicationSettings
     public static ApplicationSettingsProviderCAD Provider { get; set; } = new();
 
     public static bool ForceGroupSelectorSingleColor { get; set; }
+    public static bool ModelSegmentationConsiderSegmentedTooth { get; set; }
     public static bool DebugConstructionParamBackups { get; set; }
     public static bool DigitalWaxupModelSaveOnlyModelWithReconstructions { get; set; }
     public static double PreparationMarginSplineThickness { get; set; } = 1.0;
