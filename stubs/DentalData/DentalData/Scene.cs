@@ -47,6 +47,7 @@ public class Scene : Viewer, IScene, IDisposable
     public void SetRotationCenter(Vec3 center, bool animate = false) => base.SetRotationCenter(center);
     public void ZoomToBox(OBox3 box) => ZoomBox = box;
     public void ZoomToBox(ABox3 box) => ZoomBox = new OBox3(box);
+    public void ZoomOutUntilFullyVisible(OBox3 box) => ZoomBox = box;
 
     public event Action<ViewerObject> OnAddObject;
     // Set while the viewer's mouse view mode (rotating/panning with the mouse) is on.
