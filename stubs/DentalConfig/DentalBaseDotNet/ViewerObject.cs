@@ -18,6 +18,9 @@ public class ViewerObject : IDisposable
     public System.Drawing.Color ColorSpecular { get; set; }
     public void SetColorDiffuseAndSpecular(System.Drawing.Color color) => ColorDiffuse = ColorSpecular = color;
     public event ViewerMouseEventHandler OnMouseUpObject;
+    public event ViewerMouseEventHandler OnMouseDownObject;
+    // The plane that cuts the object when drawn; null draws it whole.
+    public CPlane? ClipPlane { get; set; }
     private readonly Dictionary<Type, int> processorsUsedCount = new();
     public void SetProcessorsUsedCount(Type processorType, int count) => processorsUsedCount[processorType] = count;
     public MouseColliderState IsMouseCollider { get; set; }
