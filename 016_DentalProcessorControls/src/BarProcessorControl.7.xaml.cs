@@ -16,11 +16,9 @@ using DentalConfig;
 using Vec3 = DentalBaseDotNet.Vec3;
 using DentalBaseDotNet;
 using DentalProcessors;
-using LogicNP.FolderView.WPF;
 using DentalHelperLib;
 using DentalGUIHelper;
 using System.Windows.Markup;
-using static DentalData.Config;
 
 namespace DentalProcessorControls
 {
@@ -2408,7 +2406,7 @@ namespace DentalProcessorControls
 				this.viewerHost.SceneContainer.Loaded += InitializeWPFSceneControl;
 			}
 			s.IsSingleObjectModeViewer = true;
-			s.BackColor = ((ColorProvider)DentalData.Config.ColorParams).GetColor("DialogBackground");
+			s.BackColor = DentalData.Config.ColorParams.GetColor("DialogBackground");
 			// Context menus stay disabled in the preview for as long as the lock is held; it is
 			// released in Dispose.
 			m_lockPrevieww = s.GetContextMenusDisabledLock();

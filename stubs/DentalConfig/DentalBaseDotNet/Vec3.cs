@@ -75,11 +75,26 @@ namespace DentalBaseDotNet
             return this - d * Dot(d);
         }
 
-        /// <summary>The angle to the other vector, in degrees.</summary>
+        /// <summary>The angle to the other vector, in radians (callers convert with 180 / PI).</summary>
         public double CalculateInnerAngle(Vec3 o)
-            => Math.Acos(Math.Clamp(GetNormalized().Dot(o.GetNormalized()), -1, 1)) * 180 / Math.PI;
+            => Math.Acos(Math.Clamp(GetNormalized().Dot(o.GetNormalized()), -1, 1));
 
         public bool isEqual(Vec3 o, double epsilon = 1e-9) => distanceTo(o) <= epsilon;
+
+        /// <summary>Tilts axis towards reference so that the angle between them is at most maxAngle (radians); true when
+        /// the axis was changed.</summary>
+        public static bool ClampAxisToAngleLimit(ref Vec3 axis, Vec3 reference, double maxAngle)
+        {
+            Vec3 r = reference.GetNormalized();
+            Vec3 a = axis.GetNormalized();
+            double angle = Math.Acos(Math.Clamp(a.Dot(r), -1, 1));
+            if (angle <= maxAngle) return false;
+            Vec3 perpendicular = a - r * a.Dot(r);
+            if (perpendicular.Length == 0) return false;
+            perpendicular.Normalize();
+            axis = (r * Math.Cos(maxAngle) + perpendicular * Math.Sin(maxAngle)) * axis.Length;
+            return true;
+        }
 
         public bool isAlmostEqual(Vec3 v, double epsilon = 1e-6) => (this - v).Length <= epsilon;
 

@@ -17,6 +17,11 @@ public class Viewer : IDisposable
         public void Dispose() { }
     }
 
+    public class SuppressDrawLock : IDisposable
+    {
+        public void Dispose() { }
+    }
+
     public List<ViewerObject> Objects { get; } = new();
     public FreeformSettings FreeformSettings { get; set; }
     public ViewerMouseButtons FreeformButtons { get; set; }

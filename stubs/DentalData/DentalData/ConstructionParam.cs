@@ -24,4 +24,7 @@ public enum ConstructionParam
     ShrinkGingivaHeight,
     ShrinkBrushThickness,
     InterpolationGapToPreceedingTeeth,
+    DistanceToGingivaParam,
+    BarProfileLibrarySideAngleParam,
+    InsertionTypeParam,
 }

@@ -62,7 +62,29 @@ public class Scene : Viewer, IScene, IDisposable
         return marker;
     }
 
-    public IDisposable GetSuppressDrawLock() => new DisposableAction(null);
+    public Viewer.SuppressDrawLock GetSuppressDrawLock() => new Viewer.SuppressDrawLock();
+    public Viewer.ContextMenusDisabledLock GetContextMenusDisabledLock() => new Viewer.ContextMenusDisabledLock();
+
+    // Window settings of the scene's viewer control; held, nothing is drawn.
+    public System.Drawing.Color BackColor { get; set; }
+    // Kept as an int, so that loading Scene needs no Windows Forms assembly (tests run without it).
+    private int borderStyle;
+    public System.Windows.Forms.BorderStyle BorderStyle
+    {
+        get => (System.Windows.Forms.BorderStyle)borderStyle;
+        set => borderStyle = (int)value;
+    }
+    public System.Drawing.Color BrushColorOnMeshes { get; set; }
+    public int Input3DMouseEnabled { get; set; }
+    public bool IsSingleObjectModeViewer { get; set; }
+    public bool IsMouseViewIsActivated { get; set; }
+    public bool IsInitialized { get; private set; }
+    public event EventHandler MouseEnter;
+
+    public void Initialize() => IsInitialized = true;
+    // Ray accelerators and redraws belong to the renderer.
+    public void InitMeshAcceleratorsForRays() { }
+    public void Refresh() { }
     public IDisposable GetSuppressUserInputLock() => new DisposableAction(null);
     public void EnforceDrawNow() { }
     public void EnforceDrawSoon() { }

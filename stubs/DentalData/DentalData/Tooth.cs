@@ -16,6 +16,7 @@ public class Tooth
     public bool? IsLower => HasValidToothNumber ? Quadrant is 3 or 4 : null;
     public bool? IsUpper => IsLower.HasValue ? !IsLower.Value : null;
     public bool IsMultidie { get; set; }
+    public bool? IsArticulated { get; set; }
     public Jaw Jaw { get; set; }
     public List<ToothPart> Parts { get; } = new();
     public Vec3? Center { get; set; }
@@ -53,12 +54,13 @@ public class Tooth
     public ToothPart GetPartByType(ToothPartType type) => Parts.FirstOrDefault(p => p.PartType == type);
     public ToothPart GetPartByType(IEnumerable<ToothPartType> types) => Parts.FirstOrDefault(p => types.Contains(p.PartType));
     public List<ToothPart> GetAllPartsByType(IEnumerable<ToothPartType> types) => Parts.Where(p => types.Contains(p.PartType)).ToList();
+    public List<ToothPart> GetAllPartsByType(ToothPartType type) => GetAllPartsByType(new[] { type });
     public List<ToothPart> GetPartsOfTypes(IEnumerable<ToothPartType> types) => GetAllPartsByType(types);
     public List<ToothPart> GetPartsOfTypesAnyOrder(IEnumerable<ToothPartType> types) => GetPartsOfTypes(types);
     public List<ToothPart> GetAllPartsByTypeOrderedByTypeList(IEnumerable<ToothPartType> types)
         => types.SelectMany(t => Parts.Where(p => p.PartType == t)).ToList();
 
-    public double GetConstructionParam(ConstructionParam param, bool useDefault) => ConstructionParams.TryGetValue(param, out var v) ? v : double.NaN;
+    public double GetConstructionParam(ConstructionParam param, bool useDefault = true) => ConstructionParams.TryGetValue(param, out var v) ? v : double.NaN;
 
     // A null value leaves the stored value as it is.
     public void SetConstructionParam(ConstructionParam param, double? value)

@@ -6,5 +6,9 @@ namespace DentalData
         public ToothList(IEnumerable<Tooth> teeth) : base(teeth)
         {
         }
+
+        /// <summary>Whether both lists hold the same teeth (in any order).</summary>
+        public static bool AreEqual(List<Tooth> a, List<Tooth> b)
+            => a != null && b != null && a.Count == b.Count && a.All(b.Contains) && b.All(a.Contains);
     }
 }

@@ -25,6 +25,11 @@ public class ToothPart : ViewerObject
         }
     }
     public bool IsConfidentialByFileNameCheckOnly { get; set; }
+    public bool IsConfidential { get; set; }
+    public bool FlatShadingOnly { get; set; }
+    // The host's change time stamp of the part.
+    public long LastChangedTIMEVALUE { get; set; }
+    public bool Visible_InDrawArea => Visible;
     public bool OutputAsForgedMeshOnly { get; set; }
     public bool IsMeshForbiddenToBeUsedForLibraryPurposesBecauseOfLicenseIssues { get; set; }
     public Scene Scene { get; set; }

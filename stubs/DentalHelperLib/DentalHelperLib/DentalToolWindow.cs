@@ -14,5 +14,7 @@ namespace DentalHelperLib
         }
 
         public Scene Scene { get; }
+
+        public bool DisableCloseButton { get; set; }
     }
 }

@@ -27,6 +27,12 @@ namespace DentalHelperLib
 
         public DentalGUIHelper.OnlineHelpButton OnlineHelpButton { get; set; }
 
+        // The touch-screen buttons of the host window; there is no touch screen here.
+        public void UpdateTouchScreenButtonToCustomStates() { }
+
+        // The host asks whether to reject; no dialog can be shown here, so the reject goes ahead.
+        public bool ShowAskForRejectQuestionNow() => true;
+
         public virtual string OnlineHelpKeyword { get; set; }
 
         // Grays out the parts that the freeform brush does not work on.

@@ -12,6 +12,7 @@ public class UndoRedoControlInformation : IUndoRedoControlInformationDotNet, IDi
 
     public void AddPart(ViewerObject part) => Parts.Add(part);
     public void RemovePart(ViewerObject part) => Parts.Remove(part);
+    public void RemovePart(ViewerObject part, bool removeFromToothBackup) => Parts.Remove(part);
 
     public void AddPart(ViewerObject part, bool makeBackupNow)
     {

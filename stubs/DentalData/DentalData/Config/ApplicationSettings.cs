@@ -18,6 +18,19 @@ public static class ApplicationSettings
     public static bool TotalProsthesisShowBaseBottomBlockOutOffset { get; set; }
     public static bool TotalProsthesisShowBaseBottomBlockOutAngle { get; set; }
     public static bool AutoRun { get; set; }
+    public static string DefaultAttachmentLibrary { get; set; }
+    public static string DefaultBoltLibrary { get; set; }
+    public static string DefaultVisualizerLibrary { get; set; }
+    public static string DefaultRetentionLibrary { get; set; }
+    public static bool ViewShowBrushesOnMeshBar { get; set; }
+    public static bool BarUseMaxAngulationAbutmentAdditionalLimit { get; set; }
+    public static bool? BarAttachmentWithDifferentInsertionAxisDetectedMessage { get; set; }
+    public static bool BarAttachmentAutoCheckGingivaAdaptation { get; set; }
+    public static bool? BarSelectiveLaserMeltingMode { get; set; }
+    public static bool ShowSupplierInfoInfo { get; set; }
+    public static double SupplierInfoVisibilityDuration { get; set; }
+    public static bool AllowUserCloseSupplierInfo { get; set; }
+    public static bool AttachmentLfCrSgn { get; set; }
     public static bool CloudBackendCrownGenerationAllowRememberEULA { get; set; }
     public static bool CloudBackendCrownGenerationProcessorForbiddenInWizard { get; set; }
     public static bool CloudBackendCrownGenerationShowPleaseReviewMessage { get; set; }

@@ -1,0 +1,20 @@
+// Stand-in for the CAD host's DentalData.ViewerHost: the host of a secondary scene viewer (no renderer here, so it has no
+// scene container until one is set).
+namespace DentalData
+{
+    public class ViewerHost : IDisposable
+    {
+        public DentalBaseDotNet.Viewer Scene { get; set; }
+        public System.Windows.FrameworkElement SceneContainer { get; set; }
+        public bool IsUsingD3D { get; set; }
+        public IntPtr WindowHandle { get; private set; }
+
+        public void InitializeWPFScene(IntPtr windowHandle) => WindowHandle = windowHandle;
+
+        public void Dispose()
+        {
+            Scene?.Dispose();
+            Scene = null;
+        }
+    }
+}
