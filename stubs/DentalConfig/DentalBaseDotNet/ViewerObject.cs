@@ -15,6 +15,8 @@ public class ViewerObject : IDisposable
     // No renderer: there is no camera to move.
     public void ZoomToObject() { }
     public System.Drawing.Color ColorDiffuse { get; set; }
+    public System.Drawing.Color ColorSpecular { get; set; }
+    public void SetColorDiffuseAndSpecular(System.Drawing.Color color) => ColorDiffuse = ColorSpecular = color;
     public event ViewerMouseEventHandler OnMouseUpObject;
     private readonly Dictionary<Type, int> processorsUsedCount = new();
     public void SetProcessorsUsedCount(Type processorType, int count) => processorsUsedCount[processorType] = count;
@@ -27,7 +29,14 @@ public class ViewerObject : IDisposable
     public Matrix4 MatrixToWorld { get; set; } = Matrix4.Identity;
     public Matrix4 MatrixFromWorld { get => MatrixToWorld.Inverse(); set => MatrixToWorld = value.Inverse(); }
     public double Opacity { get; set; } = 1;
-    public bool Visible { get; set; } = true;
+    private bool visible = true;
+    public bool Visible
+    {
+        get => visible;
+        set { if (visible == value) return; visible = value; OnVisibilityChanged?.Invoke(this); }
+    }
+    // Where the object sits in the world: the origin of its own frame.
+    public virtual Vec3 Location => MatrixToWorld * Vec3.Zero;
     public bool IsAddedToViewer { get; set; }
     public bool IsDisposedViewerObject { get; set; }
     public bool SerializationDisabled { get; set; }
@@ -54,6 +63,10 @@ public class ViewerObject : IDisposable
     /// <summary>With global true the stored point is given in world coordinates, else in object coordinates.</summary>
     public Vec3? GetMeshData_Point(string key, bool global = false) => Get<Vec3>(key) is Vec3 p ? (global ? MatrixToWorld * p : p) : null;
     public void SetMeshData_Point(string key, Vec3 value, bool global = false) => meshData[key] = global ? MatrixFromWorld * value : value;
+    public List<Vec3> GetMeshData_PointArray(string key, bool global = false)
+        => meshData.TryGetValue(key, out var v) && v is List<Vec3> points ? points.Select(p => global ? MatrixToWorld * p : p).ToList() : null;
+    public void SetMeshData_PointArray(string key, List<Vec3> value, bool global = false)
+        => meshData[key] = value.Select(p => global ? MatrixFromWorld * p : p).ToList();
     public Vec3? GetMeshData_Direction(string key, bool global = false) => Get<Vec3>(key) is Vec3 d ? (global ? MatrixToWorld.MultDirMatrix(d) : d) : null;
     public void SetMeshData_Direction(string key, Vec3 value, bool global = false, bool normalize = false)
         => meshData[key] = (global ? MatrixFromWorld.MultDirMatrix(value) : value) is var d && normalize ? d.GetNormalized() : d;
@@ -94,4 +107,36 @@ public class ViewerObject : IDisposable
     public void Transform(Matrix4 matrix) => MatrixToWorld = matrix * MatrixToWorld;
 
     public virtual void Dispose() => IsDisposedViewerObject = true;
+
+    public enum IlluminationAcquirationType { MOUSE_MOVE }
+
+    // A highlight held on the object until it is disposed.
+    public class IlluminationAcquiration : IDisposable
+    {
+        private readonly ViewerObject owner;
+        public IlluminationAcquiration(ViewerObject owner) => this.owner = owner;
+        public void Dispose() => owner.Illuminations.Remove(this);
+    }
+
+    public List<IlluminationAcquiration> Illuminations { get; } = new();
+
+    public IlluminationAcquiration AcquireIllumination(IlluminationAcquirationType type)
+    {
+        var acquiration = new IlluminationAcquiration(this);
+        Illuminations.Add(acquiration);
+        return acquiration;
+    }
+
+    // Raised when Visible changes.
+    public event Action<ViewerObject> OnVisibilityChanged;
+    public event ViewerMouseEventHandler OnMouseEnterObject;
+    public event ViewerMouseEventHandler OnMouseLeaveObject;
+    public event ViewerMouseEventHandler OnMouseMoveOverObject;
+    public bool OpacityIsFixedForUsers { get; set; }
+    public bool? Show2DTexturing { get; set; }
+    public bool TextureLightInfluenceUserChangable { get; set; }
+    public bool Wireframe { get; set; }
+    public bool Outline { get; set; }
+    public bool FlatShadingOnly { get; set; }
+    public bool PointCloud { get; set; }
 }

@@ -24,11 +24,11 @@ namespace DentalConfig
         // The index of the chosen option; -1 (closed) unless the caller sets ChosenOption.
         public static int ChosenOption { get; set; } = -1;
 
+        public static int Show(string message, string button0, string button1) => ChosenOption;
+
         public static int Show(string message, List<MultiMessageBoxItemData> options) => ChosenOption;
 
         // A question with the given option texts; answers the index of the chosen option.
-        public static int Show(string message, string option0, string option1) => ChosenOption;
-
         public static int Show(string message, string option0, string option1, string option2) => ChosenOption;
 
         public static int Show(string title, string description, string details, Window owner, List<MultiMessageBoxItemData> options, object icon, AdditionalOptions additionalOptions)

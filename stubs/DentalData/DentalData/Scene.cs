@@ -46,8 +46,18 @@ public class Scene : Viewer, IScene, IDisposable
     public void SetViewAxes(Vec3 left, Vec3 front, Vec3 up) => ViewAxes = (left, front, up);
     public void SetRotationCenter(Vec3 center, bool animate = false) => base.SetRotationCenter(center);
     public void ZoomToBox(OBox3 box) => ZoomBox = box;
+    public void ZoomToBox(ABox3 box) => ZoomBox = new OBox3(box);
+    public void ZoomOutUntilFullyVisible(OBox3 box) => ZoomBox = box;
 
-    public void AddObject(ViewerObject o) => ViewerObjects.Add(o);
+    public event Action<ViewerObject> OnAddObject;
+    // Set while the viewer's mouse view mode (rotating/panning with the mouse) is on.
+    public bool IsMouseViewIsActivated { get; set; }
+
+    public void AddObject(ViewerObject o)
+    {
+        ViewerObjects.Add(o);
+        OnAddObject?.Invoke(o);
+    }
     public void RemoveObject(ViewerObject o, bool dispose = false)
     {
         ViewerObjects.Remove(o);
@@ -55,7 +65,7 @@ public class Scene : Viewer, IScene, IDisposable
     }
 
     /// <summary>Adds a sphere marker object at a point.</summary>
-    public ViewerObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool addToViewer = true)
+    public override ViewerObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool addToViewer = true)
     {
         var marker = new ViewerObject(this) { MatrixToWorld = Matrix4.Translation(location), IsAddedToViewer = addToViewer };
         AddObject(marker);
@@ -77,7 +87,6 @@ public class Scene : Viewer, IScene, IDisposable
     public System.Drawing.Color BrushColorOnMeshes { get; set; }
     public int Input3DMouseEnabled { get; set; }
     public bool IsSingleObjectModeViewer { get; set; }
-    public bool IsMouseViewIsActivated { get; set; }
     public bool IsInitialized { get; private set; }
     public event EventHandler MouseEnter;
 
@@ -87,7 +96,17 @@ public class Scene : Viewer, IScene, IDisposable
     public void Refresh() { }
     public IDisposable GetSuppressUserInputLock() => new DisposableAction(null);
     public void EnforceDrawNow() { }
+    public bool HasShaderSupport { get; set; }
+    public event System.Windows.Forms.MouseEventHandler MouseDown;
+    public event GetContextMenuStripContentEvent GetContextMenuStripContent;
+
+    // The freeform brush settings go back to their defaults.
+    public void FreeformSettingsResetAll() => FreeformSettings = FreeformSettings.GetDefaultSettings();
+
     public void EnforceDrawSoon() { }
     public void CustomViewsTransformByMatrix(Matrix4 matrix) { }
     public override void Dispose() => ViewerObjects.Clear();
+    // Raised with the changed object, or with the scene when every object's visibility group may have changed.
+    public event EventHandler OnVisibilityGroupNameChanged;
+    public void RaiseVisibilityGroupNameChanged(object sender) => OnVisibilityGroupNameChanged?.Invoke(sender, EventArgs.Empty);
 }

@@ -156,6 +156,9 @@ public abstract class IProcessor : IIProcessor, IDisposable
         return values.Count == 1 && !double.IsNaN(values[0]) ? values[0] : null;
     }
 
+    public static double GetLowestParameterMinimumForTeeth(List<Tooth> teeth, ConstructionParam param) => teeth.Select(t => t.GetConstructionParamMinimum(param)).DefaultIfEmpty(double.NaN).Min();
+    public static double GetHighestParameterMaximumForTeeth(List<Tooth> teeth, ConstructionParam param) => teeth.Select(t => t.GetConstructionParamMaximum(param)).DefaultIfEmpty(double.NaN).Max();
+
     public static double? GetCombinedParameterForTeeth(List<Tooth> teeth, ConstructionParam param) => GetCommonParameterForTeeth(teeth, param);
 
     public virtual double? GetCommonParameterForApplicableTeeth(ConstructionParam param) => GetCommonParameterForTeeth(ApplicableTeeth, param);
@@ -192,7 +195,7 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual void UndoAction(Tooth t, ToothPartTypeCollection partTypes) { }
     public virtual void UndoAction(ToothPart part) { }
     public virtual void UndoAction(ToothPartTypeCollection partTypes) { }
-    public virtual void UndoActionStoreBackup(bool overWriteExistingBackup) { }
+    public virtual void UndoActionStoreBackup(bool persistent) { }
     public virtual void UndoActionStoreBackup(Tooth tooth, bool overWriteExistingBackup) { }
     public virtual bool UndoActionStoreBackupForAdditionalPartInExistingToothBackup(Tooth tooth, ToothPart tp, bool overWriteExistingBackupOfrPart) { return default; }
     public virtual List<ToothPart> BackupFindNewOrChangedPartsSinceProcessor(List<ToothPart> parts) { return default; }
@@ -222,9 +225,20 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual void AsyncAwaitUpdateExistingRenderCopies() { }
     public virtual void AsyncAwaitUpdateExistingRenderCopy(ToothPart part) { }
     public virtual AsyncOperationWatchDog WatchDogOfAsyncAwaitHelperThatIsResponsibleForCurrentProcessorRun { get; set; }
+    // The async helper of the control that runs this processor (set when the control is made for it).
+    public virtual AsyncAwaitHelper AsyncAwaitHelperThatIsResponsibleForCurrentProcessorRun { get; set; }
     public virtual string FinalizingText { get; set; }
     public virtual ToothProcessorException ProcessorException { get; set; }
     public virtual void ProcessorExceptionReset() { }
+    // When false, errors of a run are kept in ProcessorException for the control to show instead of being thrown.
+    public virtual bool ThrowProcessorExceptionAutomatically { get; set; } = true;
+
+    // Runs the action for each tooth, one after the other.
+    public static void RunOnTeeth(List<Tooth> teeth, Action<Tooth> action)
+    {
+        foreach (Tooth tooth in teeth)
+            action(tooth);
+    }
     public virtual bool SetJawNeedSaveSceneFlagAfterAccept { get; set; }
     public virtual bool InteractivityRequired { get; set; }
     public virtual short DongleModuleID { get; set; }

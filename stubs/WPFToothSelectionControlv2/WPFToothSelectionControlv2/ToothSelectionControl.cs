@@ -18,6 +18,13 @@ namespace WPFToothSelectionControlv2
 
         public Dictionary<string, Color> Legends { get; } = new Dictionary<string, Color>();
 
+        public bool AllConnectorsHidden { get; private set; }
+
+        public void HideAllConnectors(bool hide)
+        {
+            AllConnectorsHidden = hide;
+        }
+
         // The chart entry of a tooth number, made on first use.
         public ToothControl this[string toothNumber]
         {
@@ -32,6 +39,13 @@ namespace WPFToothSelectionControlv2
         public void AddLegend(string text, Color color)
         {
             Legends[text] = color;
+        }
+
+        public bool UpdateLegendOnColorChange { get; set; } = true;
+
+        // The legend is drawn by the host's chart; the entries are kept in Legends.
+        public void UpdateLegend()
+        {
         }
 
         public void RemoveLegend(string text)
