@@ -6,8 +6,6 @@ namespace DentalData
         // One changeable parameter of the profile.
         public class BarProfileParameter
         {
-            public string Name { get; set; }
-            public double Value { get; set; }
         }
     }
 }

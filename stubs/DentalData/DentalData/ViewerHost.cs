@@ -7,9 +7,9 @@ namespace DentalData
         public DentalBaseDotNet.Viewer Scene { get; set; }
         public System.Windows.FrameworkElement SceneContainer { get; set; }
         public bool IsUsingD3D { get; set; }
-        public IntPtr WindowHandle { get; private set; }
 
-        public void InitializeWPFScene(IntPtr windowHandle) => WindowHandle = windowHandle;
+        // The renderer's set-up on the window handle is the host's.
+        public void InitializeWPFScene(IntPtr windowHandle) { }
 
         public void Dispose()
         {

@@ -1,5 +1,5 @@
 // Stand-in for the CAD host's DentalConfig.SolverenSplashScreen: the splash shown while a processor prepares (nothing is
-// drawn here; it only knows whether it is shown).
+// drawn here).
 using DentalHelperLib;
 
 namespace DentalConfig
@@ -8,15 +8,12 @@ namespace DentalConfig
     {
         public SolverenSplashScreen(string imageName, bool FastMode)
         {
-            ImageName = imageName;
         }
 
-        public string ImageName { get; }
         public IDentalCADWindow PlaceAboveThisWindowThatIsAlreadyLoadedAndDisplayed { get; set; }
-        public bool IsShown { get; private set; }
 
-        public void Show(bool topMost) => IsShown = true;
+        public void Show(bool topMost) { }
 
-        public void Close(TimeSpan fadeOut) => IsShown = false;
+        public void Close(TimeSpan fadeOut) { }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the CAD host's DentalProcessors.BarEditInterface: the editable bar of a jaw. It holds the bar's settings,
-// axes, attachments and profile; building the bar mesh, generating elements and fitting them to the gingiva are the host's
+// axes and attachments; building the bar mesh, generating elements and fitting them to the gingiva are the host's
 // geometry kernel, so nothing is built (CreateBar and the generators give null, nothing is adapted).
 using System.Runtime.CompilerServices;
 using DentalBaseDotNet;
@@ -33,11 +33,7 @@ namespace DentalProcessors
         public bool ForceInsertionAxisToOcclusalPlane { get; set; }
         // 0 rotates attachments freely; other values bind the rotation (to the axis, to the view).
         public int AttachmentRotationMode { get; set; }
-        public bool StraightShape { get; private set; }
         public ToothPart CurrentAttachmentInsertCopyObject { get; set; }
-        public BarProfile AppliedBarProfile { get; private set; }
-        public Vec3 OcclusalPlaneNormal { get; private set; } = Vec3.NaN;
-        public Vec3 OcclusalPlaneCenter { get; private set; } = Vec3.NaN;
 
         public double GetDistanceToGingiva(int index) => distanceToGingiva;
         public void SetDistanceToGingiva(double distance, int index) => distanceToGingiva = distance;
@@ -45,16 +41,11 @@ namespace DentalProcessors
         public bool? GetSnapToGingivaFlag() => snapToGingiva;
         public void SetSnapToGingivaFlag(bool? snap) => snapToGingiva = snap;
 
-        public void SetStraightShapeFlag(bool straight) => StraightShape = straight;
-
-        public bool SetOcclusalPlane(Vec3 normal, Vec3 center)
-        {
-            OcclusalPlaneNormal = normal;
-            OcclusalPlaneCenter = center;
-            return true;
-        }
-
-        public void ApplyBarProfile(BarProfile profile, int whereFlag) => AppliedBarProfile = profile;
+        // The shape, the occlusal plane and the profile change the bar's geometry, which is the host's kernel; the plane
+        // is taken as given.
+        public void SetStraightShapeFlag(bool straight) { }
+        public bool SetOcclusalPlane(Vec3 normal, Vec3 center) => true;
+        public void ApplyBarProfile(BarProfile profile, int whereFlag) { }
 
         // The attachment axes are measured on the meshes.
         public void GetAttachmentAxes(ToothPart attachment, out Vec3 position, out Vec3 tangent, out Vec3 insertionAxis)

@@ -13,13 +13,9 @@ namespace DentalProcessors
 
         public SetPlaneInSpaceTool(Scene scene, Vec3 initialNormal, DefinePlaneInSpaceInformation information)
         {
-            Scene = scene;
-            InitialNormal = initialNormal;
             DefinePlaneInSpaceInformation = information;
         }
 
-        public Scene Scene { get; }
-        public Vec3 InitialNormal { get; }
         public DefinePlaneInSpaceInformation DefinePlaneInSpaceInformation { get; set; }
     }
 }
