@@ -1,0 +1,19 @@
+// Stand-in for the CAD host's DentalConfig.SolverenSplashScreen: the splash shown while a processor prepares (nothing is
+// drawn here).
+using DentalHelperLib;
+
+namespace DentalConfig
+{
+    public class SolverenSplashScreen
+    {
+        public SolverenSplashScreen(string imageName, bool FastMode)
+        {
+        }
+
+        public IDentalCADWindow PlaceAboveThisWindowThatIsAlreadyLoadedAndDisplayed { get; set; }
+
+        public void Show(bool topMost) { }
+
+        public void Close(TimeSpan fadeOut) { }
+    }
+}
