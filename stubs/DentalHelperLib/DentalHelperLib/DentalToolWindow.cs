@@ -15,6 +15,7 @@ namespace DentalHelperLib
 
         public Scene Scene { get; }
 
+        public bool DisableCloseButton { get; set; }
         public Util.AnchorPositon AnchorPosition { get; set; }
 
         public bool DockingAllowed { get; set; }
