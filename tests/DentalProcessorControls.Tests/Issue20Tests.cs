@@ -1,4 +1,6 @@
+using DentalConfig.Services;
 using DentalData;
+using DentalProcessorControls.ProvisionalCrownBottom;
 
 namespace DentalProcessorControls.Tests
 {
@@ -21,6 +23,30 @@ namespace DentalProcessorControls.Tests
 
             Assert.Equal(new[] { (part, true), (part, true) }, reported);
             Assert.True(new SelectableToothPart(part).IsChecked);
+        }
+
+        private class ToothViewModelFactory : IObjectFactoryService
+        {
+            public object Create(Type type) => new ToothViewModel();
+        }
+
+        [Fact]
+        public void DisablingTheToothPickerShowsOnePlaceholderAndEnablingBringsTeethAndSelectionBack()
+        {
+            var teeth = new List<Tooth> { new Tooth(11), new Tooth(12), new Tooth(13) };
+            var picker = new ToothSelectionViewModel(new ToothViewModelFactory());
+            picker.Teeth = teeth;
+            picker.SelectedTeeth = new[] { teeth[2] };
+
+            picker.IsEnabled = false;
+            Assert.Equal(new Tooth[] { null }, picker.ToothViewModels.Select(vm => vm.Model));
+            Assert.Equal(new Tooth[] { null }, picker.SelectedTeeth);
+
+            // A second disable must not back up the placeholder over the real teeth.
+            picker.IsEnabled = false;
+            picker.IsEnabled = true;
+            Assert.Equal(teeth, picker.ToothViewModels.Select(vm => vm.Model));
+            Assert.Equal(new[] { teeth[2] }, picker.SelectedTeeth);
         }
     }
 }
