@@ -11,10 +11,14 @@ using DentalConfig;
 using DentalBaseDotNet;
 using DentalGUIHelper;
 using DentalData;
+using DentalProcessors.Views;
 using DentalServices;
+using DentalData.PreparationAnalysis;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using DentalHelperLib;
+using DentalProcessors.ViewModels.Interface;
+using DentalData.Misc;
 
 namespace DentalProcessorControls
 {
