@@ -60,13 +60,21 @@ namespace DentalHelperLib
 
         private readonly Dictionary<ViewerObject, (double, MouseColliderState)> _savedOpacity = new Dictionary<ViewerObject, (double, MouseColliderState)>();
 
-        public virtual IProcessor Processor { get; set; }
-
         public virtual string Title { get; set; }
 
         public virtual bool AcceptEnabled { get; set; } = true;
 
         public bool IsInsideWizard { get; set; }
+
+        // The host element showing this control (a ControlHostDialog sets itself).
+        public object IProcessorControlHostExternal { get; set; }
+
+        // The host's touch screen buttons; none are shown here.
+        public void UpdateTouchScreenButtonToCustomStates(bool visible, string acceptText, string rejectText, bool acceptHidden, bool rejectHidden)
+        {
+        }
+
+        public bool IsInControlHostDialog => IProcessorControlHostExternal is ControlHostDialog;
 
         public IDentalCADWindow DentalCADWindow { get; set; }
 
@@ -76,6 +84,22 @@ namespace DentalHelperLib
         }
 
         public AsyncAwaitHelper AsyncAwaitHelper { get; set; }
+
+        // The watchdog of the running step, through which it can be cancelled.
+        public AsyncOperationWatchDog WatchDog => AsyncAwaitHelper?.WatchDog;
+
+        // The opacity of the parts a control edits.
+        public virtual double OpacityForEditing { get; set; } = 1.0;
+
+        // Shows the error the processor reported, if any; true when an error was shown.
+        public bool? ShowProcessorExceptionErrors()
+        {
+            ToothProcessorException exception = Processor?.ProcessorException;
+            if (exception == null || !exception.Error)
+                return false;
+            exception.ShowToothProcessorErrorToUser(true, Title, Title);
+            return true;
+        }
 
         public IProcessor.ProcessorAsyncSettings ProcessorAsyncSettings { get; } = new IProcessor.ProcessorAsyncSettings();
 

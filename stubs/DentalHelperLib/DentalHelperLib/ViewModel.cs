@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's DentalHelperLib.ViewModel: the base of view models, raising PropertyChanged.
+// Stand-in for the CAD host's base of view models (DentalHelperLib.ViewModel): property change notification.
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
@@ -7,6 +7,16 @@ namespace DentalHelperLib
     public class ViewModel : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>Stores the value and notifies; false (and no notification) when it equals the stored one.</summary>
+        protected bool SetProperty<T>(ref T field, T value, string propertyName)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value))
+                return false;
+            field = value;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            return true;
+        }
 
         protected void RaisePropertyChanged([CallerMemberName] string propertyName = null)
         {

@@ -14,6 +14,12 @@ namespace DentalHelperLib
             OnModelLoaded();
         }
 
+        // Lets go of the model.
+        public void Unload()
+        {
+            ModelInternal = default;
+        }
+
         protected virtual T OnLoadModel()
         {
             return default;

@@ -11,7 +11,12 @@ namespace WPFToothSelectionControlv2
 
         public Color SelectedColor { get; set; }
 
-        // The legend entry the tooth is shown under.
+        // The legend entry whose colour the tooth shows; empty for none.
         public string ColorKey { get; set; }
+
+        public bool ConnectorEnabled { get; set; }
+
+        public bool IsEnabled { get; set; } = true;
+        // The legend entry the tooth is shown under.
     }
 }
