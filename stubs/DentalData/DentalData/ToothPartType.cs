@@ -169,5 +169,9 @@ namespace DentalData
         InitialPreprocessGingiva = -132,
         AdvancedPreprocessGingiva = -133,
         FalseColorGingivaOrtho = -134,
+        ScanAidFor4dAnalog = -135,
+        Anchor = -136,
+        OcclusalSupportInLibrary = -137,
+        SurfaceSupport = -138,
     }
 }

@@ -1,32 +1,43 @@
-// Stand-in for the CAD host's DentalHelperLib.ViewModelWithModel: a view model that shows one model object.
-namespace DentalHelperLib
+// Stand-in for the CAD host's DentalHelperLib.ViewModelWithModel<T>: a view model that wraps one model at a time.
+using DentalConfig.ViewModels;
+
+namespace DentalHelperLib;
+
+public class ViewModelWithModel<T> : ViewModel, IViewModelWithModel
 {
-    public class ViewModelWithModel<T> : ViewModel, DentalConfig.ViewModels.IViewModelWithModel
+    protected T ModelInternal { get; private set; }
+
+    public T Model => ModelInternal;
+
+    object IViewModelWithModel.Model => ModelInternal;
+
+    /// <summary>Unloads the model held so far (if any), then takes the given one; without one the view model loads its own.</summary>
+    public void Load(object model)
     {
-        public T Model => ModelInternal;
+        if (ModelInternal is not null)
+            OnModelUnloaded(ModelInternal);
+        ModelInternal = model is null ? OnLoadModel() : (T)model;
+        OnModelLoaded();
+    }
 
-        protected T ModelInternal { get; private set; }
+    public override void Unload()
+    {
+        if (ModelInternal is null)
+            return;
+        OnModelUnloaded(ModelInternal);
+        ModelInternal = default;
+    }
 
-        // Loads the given model; without one the view model loads its own.
-        public void Load(object model)
-        {
-            ModelInternal = model is T given ? given : OnLoadModel();
-            OnModelLoaded();
-        }
+    protected virtual T OnLoadModel()
+    {
+        return default;
+    }
 
-        // Lets go of the model.
-        public void Unload()
-        {
-            ModelInternal = default;
-        }
+    protected virtual void OnModelLoaded()
+    {
+    }
 
-        protected virtual T OnLoadModel()
-        {
-            return default;
-        }
-
-        protected virtual void OnModelLoaded()
-        {
-        }
+    protected virtual void OnModelUnloaded(T oldModel)
+    {
     }
 }
