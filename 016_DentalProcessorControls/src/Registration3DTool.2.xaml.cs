@@ -4,8 +4,6 @@ using DentalData;
 using DentalGUIHelper;
 using DentalHelperLib;
 using DentalProcessors;
-using DentalProcessors.ViewModels.Interface;
-using DentalProcessors.Views;
 using System;
 using System.ComponentModel;
 using System.Drawing;

@@ -3,19 +3,9 @@ using DentalConfig;
 using DentalData;
 using DentalGUIHelper;
 using DentalHelperLib;
-using DentalHelperLib.ModelBuilderHelper;
-using DentalHelperLib.Segmentation.AiInfrastructure;
-using DentalHelperLib.Segmentation.AiServer;
-using DentalHelperLib.Segmentation.Crosssections;
-using DentalHelperLib.Segmentation.Crosssections.Dialogs;
 using DentalProcessors;
 using DentalProcessors.Models.Interface;
-using DentalProcessors.ViewModels.Interface;
-using DentalProcessors.Views;
-using DentalProcessorsTools;
 using DentalServices;
-using MaterialDesignThemes.Wpf;
-using Microsoft.Xaml.Behaviors.Core;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -29,7 +19,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using static DentalHelperLib.PositionCompareForm;
 
 
 namespace DentalProcessorControls
@@ -51,7 +40,7 @@ namespace DentalProcessorControls
         private ICommand _ListBoxItemMouseLeaveCommand;
         private RotationControl _rotationControl;
 
-        protected Dictionary<ViewerObject, MouseColliderState> _MouseColliderDic;
+        protected Dictionary<ViewerObject, MouseColliderState> _MouseColliderDic = new Dictionary<ViewerObject, MouseColliderState>();
 
 
         private Dictionary<ViewerObject, bool> _visibilityDic;
@@ -84,6 +73,289 @@ namespace DentalProcessorControls
 
         private List<ViewerObject> _viewerObjectsOnCtrlDown;
         private bool _UserControl_LoadedOnce;
+
+        #endregion
+
+        #region Construction
+
+        /// <summary>
+        /// Registration within one scene: parts of scene are moved onto other parts of it.
+        /// </summary>
+        public Registration3DTool(Scene scene)
+            : this(scene, null)
+        {
+        }
+
+        /// <summary>
+        /// Registration of the parts of secondaryScene (the ones moved) onto the parts of scene (the
+        /// fixed target). With secondaryScene null, both sides are in scene.
+        /// </summary>
+        public Registration3DTool(Scene scene, Scene secondaryScene)
+        {
+            Scene = scene;
+            SecondaryScene = secondaryScene;
+            InitializeComponent();
+            Loaded += Registration3DTool_Loaded;
+        }
+
+        /// <summary>
+        /// The first time the tool is shown, the objects that can be picked are made mouse colliders;
+        /// Dispose restores them.
+        /// </summary>
+        private void Registration3DTool_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (_UserControl_LoadedOnce)
+                return;
+            _UserControl_LoadedOnce = true;
+            StoreMouseColliders();
+        }
+
+        #endregion
+
+        #region Point associations
+
+        /// <summary>
+        /// The picked point pairs by their number.
+        /// </summary>
+        private readonly Dictionary<int, PointAssociation> m_PointAssociations = new Dictionary<int, PointAssociation>();
+
+        /// <summary>
+        /// The scene the tool works in; the fixed target when a secondary scene is given.
+        /// </summary>
+        public Scene Scene { get; }
+
+        /// <summary>
+        /// The scene of the parts that are moved, or null when both sides are in Scene.
+        /// </summary>
+        public Scene SecondaryScene { get; }
+
+        /// <summary>
+        /// True while the next pick is the From point (on a part that is moved), false while it is
+        /// the To point of the pair.
+        /// </summary>
+        public bool RegisterFromMode { get; set; } = true;
+
+        public System.Drawing.Color ColorFrom { get; set; } = System.Drawing.Color.Red;
+
+        public System.Drawing.Color ColorTo { get; set; } = System.Drawing.Color.Green;
+
+        /// <summary>
+        /// When set, only these parts can take the From points (the parts that are moved).
+        /// </summary>
+        public List<ViewerObject> RestrictFromClicksToThisParts { get; set; } = new List<ViewerObject>();
+
+        /// <summary>
+        /// When set, only these parts can take the To points (the fixed parts).
+        /// </summary>
+        public List<ViewerObject> RestrictToClicksToThisParts { get; set; } = new List<ViewerObject>();
+
+        /// <summary>
+        /// By default RestrictFromClicksToThisParts all move together with the clicked parts; set, only
+        /// the parts that were clicked on move.
+        /// </summary>
+        public bool DoNotAddRestrictFromClicksToThisPartsToMovedParts { get; set; }
+
+        public bool UseSecondarySceneInseadOfMainScenrForAdditionalFloatingParts { get; set; }
+
+        /// <summary>
+        /// Drops imported margin lines from the floating parts offered.
+        /// </summary>
+        public bool FloatingPartsRemoveImportedMargin { get; set; }
+
+        /// <summary>
+        /// The parts that are moved: the From parts of all pairs, then (unless
+        /// DoNotAddRestrictFromClicksToThisPartsToMovedParts) RestrictFromClicksToThisParts, each once.
+        /// </summary>
+        public List<ViewerObject> MovingPartsThatWereClickedOn
+        {
+            get
+            {
+                var parts = m_PointAssociations.Values.Where(p => p.From != null && p.From.obj != null).Select(p => p.From.obj).ToList();
+                if (!DoNotAddRestrictFromClicksToThisPartsToMovedParts && RestrictFromClicksToThisParts != null)
+                    parts.AddRange(RestrictFromClicksToThisParts);
+                return parts.Distinct().ToList();
+            }
+        }
+
+        /// <summary>
+        /// The parts the moved parts are registered onto: the To parts of all pairs, each once.
+        /// </summary>
+        public List<ViewerObject> StaticPartsThatWereClickedOn
+        {
+            get
+            {
+                return m_PointAssociations.Values.Where(p => p.To != null && p.To.obj != null).Select(p => p.To.obj).Distinct().ToList();
+            }
+        }
+
+        /// <summary>
+        /// Articulator parts without triangles of their own (the ones with triangles are counted as
+        /// meshes already) are candidates while visible.
+        /// </summary>
+        private bool ShouldConsiderArticulatorPart(ViewerObject v)
+        {
+            return v is ArticulatorPartObject && v.Visible && v.TriangleCount == 0;
+        }
+
+        /// <summary>
+        /// Child objects move with their parent, so they are never picked on their own.
+        /// </summary>
+        protected void FilterOutChildrenObjects(List<ViewerObject> lst)
+        {
+            if (lst == null)
+                return;
+            lst.RemoveAll(v => v.ChildObjectParent != null);
+        }
+
+        /// <summary>
+        /// With FloatingPartsRemoveImportedMargin, imported margin lines are removed from lst.
+        /// </summary>
+        protected void FilterOutImportedMarginsIfNecessary(List<ViewerObject> lst)
+        {
+            if (lst == null || !FloatingPartsRemoveImportedMargin)
+                return;
+            lst.RemoveAll(v => v is ToothPart tp && (tp.PartType == ToothPartType.MarginLineAndPointsImportedOrthoAnalyzerAll
+                || tp.PartType == ToothPartType.MarginLineAndPointsImportedOrthoAnalyzerLower
+                || tp.PartType == ToothPartType.MarginLineAndPointsImportedOrthoAnalyzerOfTooth
+                || tp.PartType == ToothPartType.MarginLineAndPointsImportedOrthoAnalyzerUpper));
+        }
+
+        /// <summary>
+        /// Without keepAlreadyUsedObjects, the parts already in a point pair (moved or fixed) are left
+        /// out; the caller's OnFilterAdditionalFloatingPartsFunc then filters the rest. Returns a new list.
+        /// </summary>
+        protected List<ViewerObject> FilterAccordingAlreadyUsedObjects(List<ViewerObject> lst, bool keepAlreadyUsedObjects)
+        {
+            var result = new List<ViewerObject>(lst ?? new List<ViewerObject>());
+            if (!keepAlreadyUsedObjects)
+            {
+                var used = MovingPartsThatWereClickedOn;
+                used.AddRange(StaticPartsThatWereClickedOn);
+                result.RemoveAll(v => used.Contains(v));
+            }
+            if (OnFilterAdditionalFloatingPartsFunc != null)
+                result = OnFilterAdditionalFloatingPartsFunc(result) ?? new List<ViewerObject>();
+            return result;
+        }
+
+        /// <summary>
+        /// Whether v is a tooth part the registration may move: visible and not empty. Reconstructions
+        /// (crowns and roots) count only while reconstructions on the jaws are considered
+        /// (IsConsiderReconstructionsOnLowerUpper); with includeHidden, hidden parts count as well.
+        /// </summary>
+        private bool isScandataMovementRestrictedDueToReconstructions(ViewerObject v, bool includeHidden)
+        {
+            var tp = v as ToothPart;
+            if (tp == null || tp.IsDisposedViewerObject || tp.VertexCount == 0)
+                return false;
+            if (!includeHidden && !tp.Visible)
+                return false;
+            if (tp.PartType == ToothPartType.Crown || tp.PartType == ToothPartType.Root)
+                return IsConsiderReconstructionsOnLowerUpper;
+            return true;
+        }
+
+        /// <summary>
+        /// Makes every visible, non-empty object a mouse collider and keeps the state it had, so that
+        /// Dispose can put it back.
+        /// </summary>
+        protected virtual void StoreMouseColliders()
+        {
+            if (Scene == null)
+                return;
+            foreach (var v in Scene.ViewerObjects)
+            {
+                if (v.Visible && v.VertexCount != 0 && v.IsMouseCollider != MouseColliderState.Enabled && !_MouseColliderDic.ContainsKey(v))
+                {
+                    _MouseColliderDic[v] = v.IsMouseCollider;
+                    v.IsMouseCollider = MouseColliderState.Enabled;
+                }
+            }
+        }
+
+        private void RestoreMouseColliders()
+        {
+            foreach (var entry in _MouseColliderDic)
+                entry.Key.IsMouseCollider = entry.Value;
+            _MouseColliderDic.Clear();
+        }
+
+        /// <summary>
+        /// Disables the tool while a long operation runs; disposing the token enables it again.
+        /// OnAsyncIsRunningEvent tells both.
+        /// </summary>
+        private LongTermOperationToken StartLongTermOperation()
+        {
+            IsEnabled = false;
+            OnAsyncIsRunningEvent?.Invoke(this, true);
+            return new LongTermOperationToken
+            {
+                OnDisposeCommand = new DentalGUIHelper.RelayCommand(_ =>
+                {
+                    IsEnabled = true;
+                    OnAsyncIsRunningEvent?.Invoke(this, false);
+                })
+            };
+        }
+
+        /// <summary>
+        /// Removes all point pairs and their markers; the next pick is a From point again.
+        /// </summary>
+        private void ClearPointAssociations()
+        {
+            foreach (var association in m_PointAssociations.Values)
+                association.ClearMarkers();
+            m_PointAssociations.Clear();
+            RegisterFromMode = true;
+        }
+
+        /// <summary>
+        /// Clears the point pairs; the caller's OnClearFunc then resets what it did.
+        /// </summary>
+        private void buttonClear_Click(object sender, RoutedEventArgs e)
+        {
+            ClearPointAssociations();
+            if (OnClearFunc != null)
+            {
+                using (var token = StartLongTermOperation())
+                    OnClearFunc(token);
+            }
+        }
+
+        /// <summary>
+        /// Undoes the last registration through the caller's OnUndoFunc.
+        /// </summary>
+        private void buttonUndo_Click(object sender, RoutedEventArgs e)
+        {
+            if (OnUndoFunc != null)
+            {
+                using (var token = StartLongTermOperation())
+                    OnUndoFunc(token);
+            }
+        }
+
+        /// <summary>
+        /// Puts the mouse colliders back, closes the brush and tells the caller through
+        /// OnDisposeBrushToolCommand and OnDisposeControlCommand.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                ClearPointAssociations();
+                RestoreMouseColliders();
+                if (m_Registration3DToolBrush != null)
+                {
+                    m_Registration3DToolBrush.Dispose();
+                    m_Registration3DToolBrush = null;
+                    OnDisposeBrushToolCommand?.Execute(this);
+                }
+                m_Registration3DToolBrushWindow?.Close();
+                m_Registration3DToolBrushWindow = null;
+                OnDisposeControlCommand?.Execute(this);
+            }
+            base.Dispose(disposing);
+        }
 
         #endregion
 

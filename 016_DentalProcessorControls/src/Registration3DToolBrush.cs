@@ -46,7 +46,7 @@ namespace DentalProcessorControls
             Content = panel;
         }
 
-        public Scene Scene { get; }
+        public Scene Scene { get; private set; }
         public List<ToothPart> Parts { get; }
         public int FeatureLabel { get; }
         public GetColorForMeshDelegate GetColors { get; }
@@ -60,6 +60,20 @@ namespace DentalProcessorControls
 
         /// <summary>The parts the brush works on.</summary>
         public HashSet<ToothPart> SelectedParts { get; } = new HashSet<ToothPart>();
+
+        /// <summary>The parts whose marks were changed with this brush.</summary>
+        public List<object> ModifiedParts { get; set; } = new List<object>();
+
+        /// <summary>
+        /// Points the brush at the given scene and meshes (after the meshes were replaced, e.g. moved
+        /// into another scene) and selects those of them it works on.
+        /// </summary>
+        public void RefreshMeshForDrawingAndInitializeBrush(Scene scene, List<object> meshes)
+        {
+            Scene = scene;
+            SelectedParts.Clear();
+            SelectedParts.UnionWith(meshes.OfType<ToothPart>());
+        }
 
         public void SetInitialSelectionForAllParts(bool selected)
         {

@@ -3,10 +3,33 @@ namespace DentalBaseDotNet
 {
     public class ObjectPartInfo
     {
+        public ObjectPartInfo()
+        {
+        }
+
+        // The given point of the object.
+        public ObjectPartInfo(ViewerObject obj, MeshPointInfo point)
+        {
+            ViewerObject = obj;
+            VertexID = point.VertexID;
+            LocationGlobal = point.LocationGlobal;
+        }
+
+        // The hit of other carried over onto obj; with sameMesh, obj is a copy of the hit mesh and the vertex is kept.
+        public ObjectPartInfo(ObjectPartInfo other, ViewerObject obj, bool sameMesh)
+        {
+            ViewerObject = obj;
+            LocationGlobal = other.LocationGlobal;
+            VertexID = sameMesh ? other.VertexID : -1;
+        }
+
         public Vec3 LocationGlobal { get; set; }
 
         // The object that was hit.
         public ViewerObject ViewerObject { get; set; }
+
+        public ViewerObject obj { get => ViewerObject; set => ViewerObject = value; }
+
         public int VertexID { get; set; } = -1;
     }
 }

@@ -45,6 +45,11 @@ public class ViewerObject : IDisposable
     public bool SerializationDisabled { get; set; }
     public int TriangleCount { get; set; }
     public int VertexCount { get; set; }
+    // The number of points (vertices in use) of the mesh.
+    public int PointCount { get; set; }
+
+    // The vertex with the given id; its position is mesh data of the host's kernel.
+    public MeshPointInfo GetVertexAt(int vertexID) => new MeshPointInfo { VertexID = vertexID };
 
     public List<string> GetMeshDataKeys() => meshData.Keys.ToList();
     public void ClearMeshData(string key) => meshData.Remove(key);

@@ -14,6 +14,8 @@ public class ToothPart : ViewerObject
 
     public ToothPartType PartType { get; set; }
     public List<Tooth> Teeth { get; set; } = new();
+
+    public List<Tooth> TeethSortedAlongJaw => ToothSorter.GetSortedTeethAlongJaw(Teeth);
     /// <summary>The (first) tooth of the part; setting it makes the part belong to that tooth alone.</summary>
     public Tooth Tooth
     {

@@ -192,5 +192,6 @@ namespace DentalData
         SurfaceSupport = -138,
         Face2dRelated = -139,
         OrthoPlan = -140,
+        Root = -141,
     }
 }

@@ -12,6 +12,8 @@ public static class ToothSorter
 
     public static int SortTeethAlongJawCompare(Tooth a, Tooth b) => Position(a).CompareTo(Position(b));
 
+    public static int SortTeethAlongJawCompare(int a, int b) => (Position(a), a / 10 > 2).CompareTo((Position(b), b / 10 > 2));
+
     public static List<Tooth> GetSortedTeethAlongJaw(IEnumerable<Tooth> teeth) => teeth.OrderBy(Position).ToList();
 
     /// <summary>The teeth of the bridge (a part shared by several teeth) the tooth belongs to; null when there is none.</summary>

@@ -74,6 +74,15 @@ namespace DentalHelperLib
 
         public bool IsInsideWizard { get; set; }
 
+        // Whether the host passes no mouse clicks in the scene to this control.
+        public virtual bool IgnoreMouseClicks { get; set; }
+
+        // Objects the host never passes clicks on to this control.
+        public virtual bool NeverAllowClicksToThisObject(ViewerObject obj)
+        {
+            return false;
+        }
+
         // The host element showing this control (a ControlHostDialog sets itself).
         public object IProcessorControlHostExternal { get; set; }
 

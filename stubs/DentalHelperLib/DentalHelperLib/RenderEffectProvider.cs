@@ -5,6 +5,14 @@ namespace DentalHelperLib
 {
     public static class RenderEffectProvider
     {
+        // Keeps the SollaDor effects off while held; disposing it ends the hold.
+        public class SollaDorTemporaryDisabledLock : IDisposable
+        {
+            public void Dispose()
+            {
+            }
+        }
+
         // The file name postfix of the lite variant of an effect; the host sets it with its effects.
         public static string litePostfix { get; set; }
 

@@ -6,6 +6,11 @@ public static class ApplicationSettings
     public static ApplicationSettingsProviderCAD Provider { get; set; } = new();
 
     public static bool ForceGroupSelectorSingleColor { get; set; }
+    public static bool Registration3DToolAllowManualAlignment { get; set; }
+    public static bool Registration3DToolAllowFloatingPartsFeature { get; set; }
+    public static bool Registration3DAllowToMoveAllVisibleObjects { get; set; }
+    public static bool Registration3DToolAllowClicksOnAllVisibleObjects { get; set; }
+    public static bool CompareMeshTesting { get; set; }
     public static bool ModelSegmentationConsiderSegmentedTooth { get; set; }
     public static bool DebugConstructionParamBackups { get; set; }
     public static bool DigitalWaxupModelSaveOnlyModelWithReconstructions { get; set; }
