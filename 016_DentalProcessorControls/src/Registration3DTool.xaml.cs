@@ -99,8 +99,8 @@ namespace DentalProcessorControls
         }
 
         /// <summary>
-        /// The first time the tool is shown, the objects that can be picked are made mouse colliders;
-        /// Dispose restores them.
+        /// The first time the tool is shown, the objects that can be picked are made mouse colliders
+        /// (Dispose restores them) and the additional floating parts are listed.
         /// </summary>
         private void Registration3DTool_Loaded(object sender, RoutedEventArgs e)
         {
@@ -108,6 +108,7 @@ namespace DentalProcessorControls
                 return;
             _UserControl_LoadedOnce = true;
             StoreMouseColliders();
+            HandleAdditionalFloatingParts();
         }
 
         #endregion
@@ -161,6 +162,110 @@ namespace DentalProcessorControls
         /// Drops imported margin lines from the floating parts offered.
         /// </summary>
         public bool FloatingPartsRemoveImportedMargin { get; set; }
+
+        /// <summary>
+        /// Lets the start button run with no point pair (registration by the parts' centres).
+        /// </summary>
+        public bool AllowStartButtonWithNoPointsForCenterPointRegistration { get; set; } = true;
+
+        /// <summary>
+        /// Offers scaling in the tool (its scaling check box).
+        /// </summary>
+        public bool AllowScaling
+        {
+            get { return IsCheckBoxScalingAllowed; }
+            set { IsCheckBoxScalingAllowed = value; }
+        }
+
+        /// <summary>
+        /// Brush marks take part in undo and redo through BrushSelectionUndoRedo.
+        /// </summary>
+        public bool UseBrushSelectionUndoRedo { get; set; }
+
+        /// <summary>
+        /// The move of the last registration; identity before one and after undo.
+        /// </summary>
+        public Matrix4 CurrentMoveMatrix { get; set; } = Matrix4.Identity;
+
+        /// <summary>
+        /// The texture the registration brush marks in; -1 while no brush was opened.
+        /// </summary>
+        public int Registration3DToolBrushTextureID
+        {
+            get { return m_Registration3DToolBrush != null ? m_Registration3DToolBrush.TextureID : -1; }
+        }
+
+        /// <summary>
+        /// The texture of the false colour (distance) display.
+        /// </summary>
+        public int FalseColorTextureID
+        {
+            get { return _FalseColorTextureID; }
+        }
+
+        public bool IsRegistration3DToolBrushOpened
+        {
+            get { return m_Registration3DToolBrushWindow != null; }
+        }
+
+        /// <summary>
+        /// True while the distances are shown in false colours.
+        /// </summary>
+        public bool IsShowDistanceActive
+        {
+            get { return _FalseColorBarEnabled; }
+        }
+
+        public event IRegistration3DTool.PreRegistrationEventHandler PreRegistrationEvent;
+
+        public event IRegistration3DTool.OnRegistrationEventHandler OnRegistrationEvent;
+
+        private Func<ViewerObject, bool, bool> _onRegistrationObjectCheck;
+
+        /// <summary>
+        /// The caller's check whether an object may take part in the registration; it is given the
+        /// object and AllowClicksOnAllVisibleObjects.
+        /// </summary>
+        public void SetOnRegistrationObjectCheckEvent(Func<ViewerObject, bool, bool> check)
+        {
+            _onRegistrationObjectCheck = check;
+            HandleAdditionalFloatingParts();
+        }
+
+        /// <summary>
+        /// The additional floating parts selected in the list; they move together with the moving parts.
+        /// </summary>
+        public List<ViewerObject> GetSelectedAdditionalFloatingParts()
+        {
+            return lstAdditionalFloatingParts.SelectedItems.OfType<ViewerObject>().ToList();
+        }
+
+        /// <summary>
+        /// Fills the list with PossibleAdditionalFloatingPartsToSelect (those the caller's check lets
+        /// through), keeping the selection of parts still offered.
+        /// </summary>
+        public void HandleAdditionalFloatingParts()
+        {
+            var selected = GetSelectedAdditionalFloatingParts();
+            var parts = PossibleAdditionalFloatingPartsToSelect;
+            if (_onRegistrationObjectCheck != null)
+                parts = parts.Where(v => _onRegistrationObjectCheck(v, AllowClicksOnAllVisibleObjects)).ToList();
+            lstAdditionalFloatingParts.ItemsSource = parts;
+            SelectAdditionalFloatingParts(selected);
+        }
+
+        /// <summary>
+        /// Selects the given parts in the list of additional floating parts; parts not offered are skipped.
+        /// </summary>
+        public void SelectAdditionalFloatingParts(List<ViewerObject> parts)
+        {
+            lstAdditionalFloatingParts.SelectedItems.Clear();
+            foreach (var part in parts)
+            {
+                if (lstAdditionalFloatingParts.Items.Contains(part))
+                    lstAdditionalFloatingParts.SelectedItems.Add(part);
+            }
+        }
 
         /// <summary>
         /// The parts that are moved: the From parts of all pairs, then (unless
@@ -281,21 +386,35 @@ namespace DentalProcessorControls
         }
 
         /// <summary>
-        /// Disables the tool while a long operation runs; disposing the token enables it again.
-        /// OnAsyncIsRunningEvent tells both.
+        /// Runs one of the caller's long operations with a fresh token: the tool is disabled meanwhile
+        /// and OnAsyncIsRunningEvent tells start and end. The token is disposed (running the caller's
+        /// OnDisposeCommand) when the operation has ended, also on an exception.
         /// </summary>
-        private LongTermOperationToken StartLongTermOperation()
+        private async Task<bool> RunLongTermOperation(Func<LongTermOperationToken, Task<bool>> operation)
         {
             IsEnabled = false;
             OnAsyncIsRunningEvent?.Invoke(this, true);
-            return new LongTermOperationToken
+            try
             {
-                OnDisposeCommand = new DentalGUIHelper.RelayCommand(_ =>
-                {
-                    IsEnabled = true;
-                    OnAsyncIsRunningEvent?.Invoke(this, false);
-                })
-            };
+                using (var token = new LongTermOperationToken())
+                    return await operation(token);
+            }
+            finally
+            {
+                IsEnabled = true;
+                OnAsyncIsRunningEvent?.Invoke(this, false);
+            }
+        }
+
+        /// <summary>
+        /// Clears the point pairs; with resetMoveMatrix, the move of the last registration is
+        /// forgotten as well.
+        /// </summary>
+        public void Clear(bool resetMoveMatrix)
+        {
+            ClearPointAssociations();
+            if (resetMoveMatrix)
+                CurrentMoveMatrix = Matrix4.Identity;
         }
 
         /// <summary>
@@ -316,10 +435,7 @@ namespace DentalProcessorControls
         {
             ClearPointAssociations();
             if (OnClearFunc != null)
-            {
-                using (var token = StartLongTermOperation())
-                    OnClearFunc(token);
-            }
+                _ = RunLongTermOperation(token => Task.FromResult(OnClearFunc(token)));
         }
 
         /// <summary>
@@ -329,9 +445,46 @@ namespace DentalProcessorControls
         {
             if (OnUndoFunc != null)
             {
-                using (var token = StartLongTermOperation())
-                    OnUndoFunc(token);
+                _ = RunLongTermOperation(token => Task.FromResult(OnUndoFunc(token)));
+                CurrentMoveMatrix = Matrix4.Identity;
             }
+        }
+
+        /// <summary>
+        /// Registers the moving parts by the point pairs: PreRegistrationEvent, the caller's
+        /// OnStartClickFunc, then OnRegistrationEvent. Without a pair it runs only when
+        /// AllowStartButtonWithNoPointsForCenterPointRegistration.
+        /// </summary>
+        private async void buttonStart_Click(object sender, RoutedEventArgs e)
+        {
+            if (m_PointAssociations.Count == 0 && !AllowStartButtonWithNoPointsForCenterPointRegistration)
+                return;
+            var movingParts = MovingPartsThatWereClickedOn;
+            movingParts.AddRange(GetSelectedAdditionalFloatingParts().Where(v => !movingParts.Contains(v)));
+            PreRegistrationEvent?.Invoke(this, movingParts);
+            bool registered = true;
+            if (OnStartClickFunc != null)
+                registered = await RunLongTermOperation(OnStartClickFunc);
+            if (registered)
+                OnRegistrationEvent?.Invoke(this, movingParts);
+        }
+
+        /// <summary>
+        /// Refines the registration by a best fit of the moving parts onto the fixed parts, through the
+        /// caller's OnBestFitFunc, between PreRegistrationEvent and OnRegistrationEvent.
+        /// </summary>
+        private async void buttonBestFit_Click(object sender, RoutedEventArgs e)
+        {
+            var movingParts = MovingPartsThatWereClickedOn;
+            movingParts.AddRange(GetSelectedAdditionalFloatingParts().Where(v => !movingParts.Contains(v)));
+            if (movingParts.Count == 0)
+                return;
+            PreRegistrationEvent?.Invoke(this, movingParts);
+            bool registered = true;
+            if (OnBestFitFunc != null)
+                registered = await RunLongTermOperation(OnBestFitFunc);
+            if (registered)
+                OnRegistrationEvent?.Invoke(this, movingParts);
         }
 
         /// <summary>
