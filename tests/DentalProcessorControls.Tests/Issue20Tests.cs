@@ -48,5 +48,22 @@ namespace DentalProcessorControls.Tests
             Assert.Equal(teeth, picker.ToothViewModels.Select(vm => vm.Model));
             Assert.Equal(new[] { teeth[2] }, picker.SelectedTeeth);
         }
+
+        [Fact]
+        public void ClearingAPointPairsMarkersDisposesThemAndKeepsItsPoints()
+        {
+            var from = new DentalBaseDotNet.ObjectPartInfo { VertexID = 3 };
+            var to = new DentalBaseDotNet.ObjectPartInfo { VertexID = 7 };
+            var pair = new PointAssociation(from, to, 1, System.Drawing.Color.Red, System.Drawing.Color.Green);
+            var marker = new DentalBaseDotNet.ViewerObject();
+            pair.Markers.Add(marker);
+
+            pair.ClearMarkers();
+
+            Assert.True(marker.IsDisposedViewerObject);
+            Assert.Empty(pair.Markers);
+            Assert.Same(from, pair.From);
+            Assert.Same(to, pair.To);
+        }
     }
 }
