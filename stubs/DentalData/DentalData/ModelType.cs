@@ -5,4 +5,5 @@ public class ModelType
 {
     public string Keyword { get; set; }
     public bool ModelIsInArticulatorCoordinateSystem { get; set; }
+    public bool SeparableDies { get; set; }
 }

@@ -36,5 +36,6 @@ namespace DentalData
         ImplantBar,
         Implant,
         AnatomicalCrown,
+        PonticTooth,
     }
 }

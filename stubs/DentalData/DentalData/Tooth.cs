@@ -18,12 +18,30 @@ public class Tooth
     public bool IsMultidie { get; set; }
     public Jaw Jaw { get; set; }
     public List<ToothPart> Parts { get; } = new();
+    public IEnumerable<ToothPartType> ToothPartTypes => Parts.Select(p => p.PartType);
     public Vec3? Center { get; set; }
     public Vec3 AxisMesial { get; set; }
     public Vec3 AxisOcclusal { get; set; }
     public Vec3 AxisInsertion { get; set; }
     public bool AxisInsertionDefined { get; set; }
     public Tooth MesialNeighbor { get; set; }
+
+    // The Universal number of the tooth (1 to 16 upper, right to left; 17 to 32 lower, left to right); 0 for no valid FDI number.
+    public int UniversalId => !HasValidToothNumber ? 0 : Quadrant switch
+    {
+        1 => 9 - ToothNumber % 10,
+        2 => 8 + ToothNumber % 10,
+        3 => 25 - ToothNumber % 10,
+        _ => 24 + ToothNumber % 10,
+    };
+
+    // The preparation line the user edited and the one detected automatically; null when there is none.
+    public DentalBaseDotNet.ViewerObject EditedPreparationLine { get; set; }
+    public DentalBaseDotNet.ViewerObject DetectedPreparationLine { get; set; }
+
+    // The manual construction actions (e.g. brush strokes) recorded on this tooth.
+    public List<object> ManualConstructionActions { get; } = new();
+    public List<object> GetConstructionActionOfThisToothManual() => ManualConstructionActions;
     public Tooth DistalNeighbor { get; set; }
     public ImplantConfig ImplantConfig { get; set; }
     public ImplantType ImplantType { get; set; }
@@ -61,6 +79,35 @@ public class Tooth
     public double GetConstructionParam(ConstructionParam param, bool useDefault) => ConstructionParams.TryGetValue(param, out var v) ? v : double.NaN;
 
     // A null value leaves the stored value as it is.
+    public Dictionary<ConstructionParam, double> ConstructionParameters => ConstructionParams;
+    public Dictionary<ConstructionParam, double> ConstructionParamMinimums { get; } = new();
+    public Dictionary<ConstructionParam, double> ConstructionParamMaximums { get; } = new();
+    public void SetConstructionParamMinimum(ConstructionParam param, double value) => ConstructionParamMinimums[param] = value;
+    public void SetConstructionParamMaximum(ConstructionParam param, double value) => ConstructionParamMaximums[param] = value;
+    public double GetConstructionParamMinimum(ConstructionParam param) => ConstructionParamMinimums.TryGetValue(param, out var v) ? v : double.NaN;
+    public double GetConstructionParamMaximum(ConstructionParam param) => ConstructionParamMaximums.TryGetValue(param, out var v) ? v : double.NaN;
+
+    // Counts the backups of construction parameters for debugging; the count is the host's.
+    public void Debug_UpdateConstructionParamBackupCount(ConstructionParam param, bool increase) { }
+
+    public static string ConvertToothNumberForDisplay(int toothNumber) => DentalConfig.I18nProvider.GetToothNumberForDisplay(toothNumber);
+    public static List<int> AllToothNumbers => ToothSorter.AllToothNumbers;
+    public static int TOOTH_NUMBER_TO_EXTENDED(int toothNumber) => ToothExtensions.TOOTH_NUMBER_TO_EXTENDED(toothNumber);
+
+    // Quadrants 1 and 2 are upper, 3 and 4 lower; other numbers have no side.
+    public static bool? IsUpperNumber(int toothNumber) => (toothNumber / 10) switch { 1 or 2 => true, 3 or 4 => false, _ => null };
+
+    // The nearest tooth of the same jaw on that side in the order of ToothSorter; null when there is none.
+    public Tooth GetNeighbor(bool toTheLeft)
+    {
+        var row = Jaw?.Teeth.Where(t => IsUpperNumber(t.ToothNumber) == IsUpperNumber(ToothNumber) && t != this)
+            .Select(t => (Tooth: t, Position: ToothSorter.AllToothNumbers.IndexOf(t.ToothNumber))) ?? Enumerable.Empty<(Tooth, int)>();
+        int position = ToothSorter.AllToothNumbers.IndexOf(ToothNumber);
+        return toTheLeft
+            ? row.Where(e => e.Position < position).OrderByDescending(e => e.Position).Select(e => e.Tooth).FirstOrDefault()
+            : row.Where(e => e.Position > position).OrderBy(e => e.Position).Select(e => e.Tooth).FirstOrDefault();
+    }
+
     public void SetConstructionParam(ConstructionParam param, double? value)
     {
         if (value.HasValue)
@@ -94,4 +141,8 @@ public class Tooth
     /// <summary>The common insertion axis of the teeth of a bridge: the normalized sum of their axes.</summary>
     public static Vec3 AxisInsertionForBridge(IEnumerable<Tooth> teeth)
         => teeth.Select(t => t.GetInsertionDirection(out _, true)).Aggregate(Vec3.Zero, (a, b) => a + b).GetNormalized();
+    public string Material { get; set; }
+    public string MaterialName { get; set; }
+    public bool Selected { get; set; }
+    public string ToothColor { get; set; }
 }

@@ -12,6 +12,8 @@ namespace DentalData.Config
             return System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
         }
 
+        public static System.Windows.Media.Color GetWindowsMediaColor(string key) => ConfigBase.ColorParams.ConfiguredColors.GetValueOrDefault(key);
+
         public static Dictionary<string, RenderMaterial> Materials { get; } = new Dictionary<string, RenderMaterial>();
 
         public static RenderMaterial GetRenderMaterial(string name)
@@ -29,6 +31,14 @@ namespace DentalData.Config
             if (!ConfigBase.ColorParams.ConfiguredColors.TryGetValue(key, out var configured))
                 return false;
             color = configured;
+            return true;
+        }
+
+        public static bool TryGetColor(string key, ref System.Drawing.Color color)
+        {
+            if (!ConfigBase.ColorParams.ConfiguredColors.TryGetValue(key, out var configured))
+                return false;
+            color = System.Drawing.Color.FromArgb(configured.A, configured.R, configured.G, configured.B);
             return true;
         }
     }
