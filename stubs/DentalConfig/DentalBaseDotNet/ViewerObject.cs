@@ -99,7 +99,48 @@ public class ViewerObject : IDisposable
     public void CopyIntoMesh(ViewerObject other, bool global, FeatureLabel from, FeatureLabel to) { TriangleCount += other.TriangleCount; VertexCount += other.VertexCount; }
     public void Refresh(bool geometry, bool normals, bool colors, bool redraw) { }
     public void SetTexture(int index, bool enabled) => Textures[index] = enabled;
-    public void Backup_StoreData(bool force) => BackupSteps.Add(DateTime.Now);
+    // Raised before a backup step is stored; a handler may cancel it.
+    public event BackupStoreDataBeforeEventHandler Backup_OnBackupStoreDataBeforeEvent;
+
+    public void Backup_StoreData(bool force = false)
+    {
+        bool cancel = false, forbidMatrix4BackupOnly = false;
+        Backup_OnBackupStoreDataBeforeEvent?.Invoke(this, ref cancel, ref forbidMatrix4BackupOnly);
+        if (!cancel)
+            BackupSteps.Add(DateTime.Now);
+    }
+
+    // The index of the current backup step; -1 without one.
+    public int BackupCurrentID => BackupSteps.Count - 1;
+
+    // The stand-in keeps no mesh data in its steps, so there is nothing to put back.
+    public void Backup_RestoreData(int backupId)
+    {
+    }
+
+    public void Backup_RemoveCurrent()
+    {
+        if (BackupSteps.Count > 0)
+            BackupSteps.RemoveAt(BackupSteps.Count - 1);
+    }
+
+    // The native 3D object's undo/redo is the host renderer's; nothing is bound here.
+    public void Backup_BindUndoRedoEventHandlersToNativeObject3D(bool bind)
+    {
+    }
+
+    // Stores one new backup step for each object.
+    public static void Backup_StoreData_And_Synchronize(IEnumerable<ViewerObject> objects)
+    {
+        foreach (var viewerObject in objects)
+            viewerObject.Backup_StoreData(true);
+    }
+
+    public static void Backup_StoreData_And_Synchronize_With_New_Backup_For_All_If_Required(IEnumerable<ViewerObject> objects)
+        => Backup_StoreData_And_Synchronize(objects);
+
+    // Objects with the same id above zero are moved together when freeformed.
+    public int FreeformMovementGroupId { get; set; }
     public long Backup_GetTimeOfCurrentStep() => BackupSteps.Count == 0 ? 0 : new DateTimeOffset(BackupSteps[^1]).ToUnixTimeMilliseconds();
     public static void VisualizeDistancesWithFalseColorsInTexture(ViewerObject a, ViewerObject b, int textureIndex, double maximumDistance)
     {

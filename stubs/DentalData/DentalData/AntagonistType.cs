@@ -5,5 +5,6 @@ public enum AntagonistType
 {
     None,
     LowerJawAntagonist,
-    UpperJawAntagonist
+    UpperJawAntagonist,
+    Invalid
 }

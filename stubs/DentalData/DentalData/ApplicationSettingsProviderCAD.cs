@@ -38,6 +38,30 @@ namespace DentalData
         public bool BridgeSplitDisableProcessorForDentures { get; set; }
         public bool BridgeSplitEnableSetInsertionFromView { get; set; }
         public bool BridgeSplitDefaultButtonEnabled { get; set; }
+        public bool ArticulatorAutoRun { get; set; }
+        public bool CloudBackendCrownGenerationInstantAnatomicToothMorphingActive { get; set; }
+        public int CloudBackendCrownGenerationInstantAnatomicToothMorphingDefaultAdaptToAntagonistMode { get; set; }
+        public bool CloudBackendCrownGenerationInstantAnatomicToothMorphingMinThicknessActive { get; set; }
+        public bool CorrectPlacementProcessorMarkToothRoot { get; set; }
+        public bool LoadSingleToothShowPositionShapeInExpander { get; set; }
+        public int LoadSingleToothmodelDefaultAdaptToAntagonistMode { get; set; }
+        public int LoadSingleToothmodelDefaultAdaptToAntagonistModeForAICrowns { get; set; }
+        public bool MinThicknessAllowSpecialHandling_ShowInLoadSingleTooth { get; set; }
+        public double SingleToothPlacementOnTheFlyFreeformingROI_small { get; set; }
+        public bool SingleToothPlacementOnTheFlyHelperAbrasionFacets_ActuatedByDefault { get; set; }
+        public bool SingleToothPlacementOnTheFlyHelperAbrasionFacets_Allowed { get; set; }
+        public double SingleToothPlacementOnTheFlyHelperAbrasionFacets_StaticOffsetRange { get; set; }
+        public bool SingleToothPlacementOnTheFlyHelperAbrasionFacets_UIVisible { get; set; }
+        public bool SingleToothPlacementOnTheFlyHelperAllowDynamicOcclusion { get; set; }
+        public bool SingleToothPlacementOnTheFlyHelperAllowDynamicOcclusion_AllowRerunViaHotkey { get; set; }
+        public bool SingleToothPlacementOnTheFlyHelperAllowDynamicOcclusion_AwaitInitialArticulator { get; set; }
+        public bool SingleToothPlacementOnTheFlyHelperAllowDynamicOcclusion_CutVirtualImprintByBB { get; set; }
+        public double SingleToothPlacementOnTheFlyHelperAllowDynamicOcclusion_RearticulateAndDisableIfMovedMilimeters { get; set; }
+        public double SingleToothPlacementOnTheFlyHelperAllowDynamicOcclusion_RearticulateAndDisableIfRotatedDegrees { get; set; }
+        public double SingleToothPlacementOnTheFlyHelperAllowDynamicOcclusion_RearticulateSilentIfMovedMilimeters { get; set; }
+        public double SingleToothPlacementOnTheFlyHelperAllowDynamicOcclusion_RearticulateSilentIfRotatedDegrees { get; set; }
+        public bool SingleToothPlacementOnTheFlyHelperAllowDynamicOcclusion_VirtualImprintVisibleInViewer { get; set; }
+        public bool SingleToothPlacementOnTheFlyHelperToolsActive { get; set; }
         public int BridgeSplitReapplyMessageBoxOptions { get; set; }
         public int BridgeSplitTransparencyMode { get; set; }
         public string ContextMenuConfigurationFile { get; set; }

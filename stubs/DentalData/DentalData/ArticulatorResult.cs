@@ -3,4 +3,8 @@ namespace DentalData;
 
 public class ArticulatorResult
 {
+    public bool CreatedByAutoArticulator { get; set; }
+    public List<DentalBaseDotNet.Matrix4> MovementTransformations { get; set; }
+    // Whether the dynamic imprint was taken for the upper jaw; null when not known.
+    public bool? IsDynamicImprintRangeImageOfUpperJaw { get; set; }
 }

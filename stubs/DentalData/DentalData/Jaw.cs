@@ -40,6 +40,30 @@ public class Jaw : IJaw
     }
     public bool UpperModeling { get; set; }
     public AntagonistType AntagonistType { get; set; }
+
+    // The articulator results saved to the jaw, by movement.
+    public Dictionary<ArticulatorMovementType, ArticulatorResult> ArticulatorResults { get; } = new();
+    public event EventHandler OnArticulatorSaveResultsToJawCompleted;
+    public bool CheckScandataIntersectionsInEditMeshs { get; set; }
+    public bool? AutoArticulatorWasUsed { get; set; }
+
+    public void SetArticulatorResult(ArticulatorMovementType movementType, ArticulatorResult result)
+    {
+        ArticulatorResults[movementType] = result;
+        OnArticulatorSaveResultsToJawCompleted?.Invoke(this, EventArgs.Empty);
+    }
+
+    public void ClearArticulatorResults()
+    {
+        ArticulatorResults.Clear();
+        OnArticulatorSaveResultsToJawCompleted?.Invoke(this, EventArgs.Empty);
+    }
+
+    // Whether the jaw has an antagonist scan (with includeVirtual, a virtual antagonist counts too).
+    public bool HasAntagonistScan(bool includeVirtual) => AntagonistType != AntagonistType.None && AntagonistType != AntagonistType.Invalid;
+
+    // Whether the scans are taken to lie in the articulator's coordinate system already (as their model type says).
+    public bool IsArticulatorDataAlignmentAssumed(ModelBuilderSettings settings) => settings?.ModelType?.ModelIsInArticulatorCoordinateSystem == true;
     public bool BiteRegistrationRequired { get; set; }
     public bool BiteRegistrationRequiredBothOfLowerJawAndOfUpperJaw { get; set; }
     public bool HasArticulatorDataAlignmentAssumed { get; set; }

@@ -13,6 +13,10 @@ public class ToothPart : ViewerObject
     public ToothPart(ToothPartType partType) => PartType = partType;
 
     public ToothPartType PartType { get; set; }
+
+    // The parts for the session log, e.g. "11:Waxup,12:Waxup".
+    public static string GenerateSessionInfoConsolidatedStringForListOfToothParts(List<ToothPart> parts)
+        => string.Join(",", parts.Select(part => $"{part.Tooth?.ToothNumber}:{part.PartType}"));
     public List<Tooth> Teeth { get; set; } = new();
     /// <summary>The (first) tooth of the part; setting it makes the part belong to that tooth alone.</summary>
     public Tooth Tooth

@@ -15,6 +15,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection ReducedParts => new();
     public static ToothPartTypeCollection All => new(Enum.GetValues<ToothPartType>());
     public static ToothPartTypeCollection ScanData => new(ToothPartType.ScanData, ToothPartType.JawScan);
+    public static ToothPartTypeCollection ScanTypesThatDefineJaws => new(ToothPartType.ScanData, ToothPartType.JawScan);
     public static ToothPartTypeCollection MeasuringPoints => new(ToothPartType.MeasuringPoints);
     public static ToothPartTypeCollection PrefabricatedParts => new(ToothPartType.ModelWelnodor);
     public static ToothPartTypeCollection ScanDataOfJaw => new(ToothPartType.JawScan, ToothPartType.ScanData);

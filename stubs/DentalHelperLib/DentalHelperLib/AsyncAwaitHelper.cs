@@ -12,6 +12,11 @@ namespace DentalHelperLib
             Dispatcher = dispatcher;
         }
 
+        public AsyncAwaitHelper()
+            : this(null)
+        {
+        }
+
         public Dispatcher Dispatcher { get; }
 
         public class AsyncToggledEventArgs : EventArgs
@@ -72,6 +77,40 @@ namespace DentalHelperLib
         public void cancelWait(bool returnBecauseUserClicked)
         {
             WatchDog.Cancel();
+        }
+
+        public void cancelWait(bool returnBecauseUserClicked, bool canceledByReject)
+        {
+            Rejected |= canceledByReject;
+            WatchDog.Cancel();
+        }
+
+        public bool CancellationPending => WatchDog.IsCancellationRequested;
+
+        // Whether the window shows the run as running (no separate GUI state is kept here).
+        public bool IsRunningGUIState => IsRunning;
+
+        // The size of the hourglass shown while running; null leaves the choice to the helper.
+        public bool? UseSmallHourglass { get; set; }
+
+        // Completes once the helper is no longer running.
+        public Task DelayUntilCompletion()
+        {
+            if (!IsRunning)
+                return Task.CompletedTask;
+            var completion = new TaskCompletionSource();
+            EventHandler<AsyncToggledEventArgs> handler = null;
+            handler = (s, e) =>
+            {
+                if (e.IsRunning)
+                    return;
+                OnIsRunningChanged -= handler;
+                completion.TrySetResult();
+            };
+            OnIsRunningChanged += handler;
+            if (!IsRunning)
+                completion.TrySetResult();
+            return completion.Task;
         }
 
         public class ExternalTaskInfo

@@ -8,5 +8,7 @@ public enum PromptImage
     Information,
     Question,
     Warning,
+    PromptImageWarning = Warning,
+    PromptImageInformation = Information,
     RotateRealRestore,
 }
