@@ -47,7 +47,7 @@ namespace DentalProcessors
 
         // A processor whose ControlTypeName names a view model ("Namespace.XxxViewModel, Assembly") gets that view model,
         // created with the processor; null when no such type exists.
-        public object CreateViewModelForExistingProcessor(IProcessor processor)
+        public static object CreateViewModelForExistingProcessor(IProcessor processor)
         {
             Type viewModelType = Type.GetType(processor.ControlTypeName);
             if (viewModelType == null)
