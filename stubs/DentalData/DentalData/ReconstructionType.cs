@@ -31,11 +31,11 @@ namespace DentalData
         BiteSplint,
         PartialFramework,
         MockupTooth,
+        PonticTooth,
         NoToothPart,
         Undefined,
         ImplantBar,
         Implant,
         AnatomicalCrown,
-        PonticTooth,
     }
 }

@@ -1,4 +1,3 @@
-// Stand-in for the CAD host's DentalProcessors.ToothSegmentationProcessor: its input part types.
 // Stand-in for the CAD host's DentalProcessors.ToothSegmentationProcessor: cuts a tooth mesh out of its input part along a
 // margin (the cut and the mesh generation are the host's geometry kernel).
 using DentalData;
@@ -14,6 +13,9 @@ namespace DentalProcessors
         public ToothPart GeneratedToothPart { get; set; }
 
         public bool IsCurrentPathSegmented { get; set; }
+
+        // Whether the host is generating the tooth part right now.
+        public bool IsRunning { get; set; }
 
         public Tooth CurrentTooth => ApplicableTeeth.FirstOrDefault();
 
