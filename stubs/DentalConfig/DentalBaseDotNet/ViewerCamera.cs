@@ -1,10 +1,16 @@
-// Stand-in for the CAD host's DentalBaseDotNet.ViewerCamera: only its projection mode enum is used.
+// Stand-in for the CAD host's DentalBaseDotNet.ViewerCamera: its view mode.
 namespace DentalBaseDotNet
 {
     public class ViewerCamera
     {
         public enum ViewMode
         {
+            Buccal
         }
+
+        // The direction the camera looks from (the host moves the camera; nothing is rendered here).
+        public ViewMode? CurrentViewMode { get; private set; }
+
+        public void SetViewMode(ViewMode viewMode) => CurrentViewMode = viewMode;
     }
 }

@@ -105,6 +105,7 @@ public class Scene : Viewer, IScene, IDisposable
 
     public void EnforceDrawSoon() { }
     public void Invalidate() { }
+    public ViewerCamera Camera { get; } = new();
     public void CustomViewsTransformByMatrix(Matrix4 matrix) { }
     public override void Dispose() => ViewerObjects.Clear();
     // Raised with the changed object, or with the scene when every object's visibility group may have changed.

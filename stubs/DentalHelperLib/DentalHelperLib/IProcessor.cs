@@ -45,6 +45,7 @@ public abstract class IProcessor : IIProcessor, IDisposable
         public bool EnableCancel { get; set; }
         public bool EnableJawMovement { get; set; } = true;
         public bool CancelButtonUsesAsyncAwait { get; set; }
+        public bool ShowBusyControlWhileRunning { get; set; }
 
         // Puts a processor's async settings back, on Dispose, to what they were when it was made.
         public class ProcessorSettingsBackup : IDisposable

@@ -59,13 +59,6 @@ namespace DentalHelperLib
             slider.Value = IProcessor.GetCombinedParameterForTeeth(teeth, param);
         }
 
-        // The host redraws the parts with their current flags; nothing is drawn here.
-        public void UpdateTransparencyAndVisibilityFlag()
-        {
-        }
-
-        private readonly Dictionary<ViewerObject, (double, MouseColliderState)> _savedOpacity = new Dictionary<ViewerObject, (double, MouseColliderState)>();
-
         public virtual string Title { get; set; }
 
         public virtual bool AcceptEnabled { get; set; } = true;
@@ -86,13 +79,6 @@ namespace DentalHelperLib
 
         public IDentalCADWindow DentalCADWindow { get; set; }
 
-        public IProcessorControl()
-        {
-            AsyncAwaitHelper = new AsyncAwaitHelper(Dispatcher);
-        }
-
-        public AsyncAwaitHelper AsyncAwaitHelper { get; set; }
-
         // The watchdog of the running step, through which it can be cancelled.
         public AsyncOperationWatchDog WatchDog => AsyncAwaitHelper?.WatchDog;
 
@@ -109,8 +95,6 @@ namespace DentalHelperLib
             return true;
         }
 
-        public IProcessor.ProcessorAsyncSettings ProcessorAsyncSettings { get; } = new IProcessor.ProcessorAsyncSettings();
-
         // Raised by the host before it launches another processor; a handler may cancel the launch.
         public static event ProcessorLaunchCheckPossibilityHandler ProcessorLaunchCheckPossibility;
 
@@ -126,16 +110,6 @@ namespace DentalHelperLib
 
         // The part types shown while this control is open.
         public virtual ToothPartTypeCollection DefaultVisibleToothParts => new ToothPartTypeCollection();
-
-        public virtual Scene GetScene()
-        {
-            return Processor?.GetScene();
-        }
-
-        public virtual Jaw GetJaw()
-        {
-            return Processor?.GetJaw();
-        }
 
         public virtual ToothPartTypeCollection DefaultInvisibleToothParts => new ToothPartTypeCollection();
 
@@ -189,38 +163,6 @@ namespace DentalHelperLib
             return false;
         }
 
-        public void SaveVisibilityFlags(bool overwriteExisting = true)
-        {
-            foreach (var part in JawParts())
-                SaveVisibilityFlag(part, overwriteExisting);
-        }
-
-        private IEnumerable<ToothPart> JawParts()
-        {
-            return GetJaw()?.Teeth.SelectMany(t => t.Parts).Distinct() ?? Enumerable.Empty<ToothPart>();
-        }
-
-        public void SaveTransparencyAndMouseColliderFlag(bool overwriteExisting = true)
-        {
-            foreach (var part in JawParts())
-                if (overwriteExisting || !_savedOpacity.ContainsKey(part))
-                    _savedOpacity[part] = (part.Opacity, part.IsMouseCollider);
-        }
-
-        public void SaveTransparencyAndMouseColliderFlag(ToothPart part, bool overwriteExisting = true)
-        {
-            if (overwriteExisting || !_savedOpacity.ContainsKey(part))
-                _savedOpacity[part] = (part.Opacity, part.IsMouseCollider);
-        }
-
-        public void RestoreTransparencyAndMouseColliderFlag(bool keepSaved = false)
-        {
-            foreach (var entry in _savedOpacity)
-                (entry.Key.Opacity, entry.Key.IsMouseCollider) = entry.Value;
-            if (!keepSaved)
-                _savedOpacity.Clear();
-        }
-
         // Parts of the default visible types are shown opaque, all other parts are hidden.
         public void ApplyDefaultVisibilitiesOpacitiesAndMouseColliderStates()
         {
@@ -231,31 +173,6 @@ namespace DentalHelperLib
                 part.Opacity = 1.0;
                 part.IsMouseCollider = MouseColliderState.Unset;
             }
-        }
-
-        // The replaced control is disabled while a run of the async helper is active.
-        public void InitializeAsyncHelper()
-        {
-            AsyncAwaitHelper.OnIsRunningChanged += (s, e) =>
-            {
-                if (ProcessorAsyncSettings.ReplaceThisControlWithHelperControlWhileRunning != null)
-                    ProcessorAsyncSettings.ReplaceThisControlWithHelperControlWhileRunning.IsEnabled = !AsyncAwaitHelper.IsRunning;
-            };
-        }
-
-        public void RestoreVisibilityFlag(ViewerObject obj)
-        {
-            if (_savedVisibility.Remove(obj, out bool visible))
-                obj.Visible = visible;
-        }
-
-        public void RestoreVisibilityFlags(bool keepSaved = false)
-        {
-            foreach (var obj in _savedVisibility.Keys.ToList())
-                if (keepSaved)
-                    obj.Visible = _savedVisibility[obj];
-                else
-                    RestoreVisibilityFlag(obj);
         }
 
         private readonly Dictionary<ToothPart, bool> _savedVertexColoring = new Dictionary<ToothPart, bool>();
@@ -271,18 +188,6 @@ namespace DentalHelperLib
             foreach (var saved in _savedVertexColoring)
                 saved.Key.UseVertexColoring = saved.Value;
             _savedVertexColoring.Clear();
-        }
-
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        protected virtual void Dispose(bool disposing)
-        {
-            if (disposing)
-                Processor?.Dispose();
         }
 
         // The postfix of the scene file a processor step saves into the project folder.

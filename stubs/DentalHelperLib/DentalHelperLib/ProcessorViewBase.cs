@@ -1,10 +1,119 @@
-// Stand-in for the CAD host's DentalHelperLib.ProcessorViewBase, the view base of processor controls: keeps their hotkeys and view state backups.
+// Stand-in for the CAD host's DentalHelperLib.ProcessorViewBase, the view base of processor controls and of processor views (which show a view model): keeps their hotkeys, async helper and view state backups.
+using DentalBaseDotNet;
 using DentalData;
 
 namespace DentalHelperLib
 {
-    public class ProcessorViewBase : System.Windows.Controls.UserControl
+    public class ProcessorViewBase : System.Windows.Controls.UserControl, IDisposable
     {
+        // The host redraws the parts with their current flags; nothing is drawn here.
+        public void UpdateTransparencyAndVisibilityFlag()
+        {
+        }
+
+        private readonly Dictionary<ViewerObject, (double, MouseColliderState)> _savedOpacity = new Dictionary<ViewerObject, (double, MouseColliderState)>();
+
+        public ProcessorViewBase()
+        {
+            AsyncAwaitHelper = new AsyncAwaitHelper(Dispatcher);
+        }
+
+        // A processor's view shows its view model and works on the view model's processor.
+        public ProcessorViewBase(object viewModel)
+            : this()
+        {
+            DataContext = viewModel;
+            Processor = viewModel?.GetType().GetProperty("Processor")?.GetValue(viewModel) as IProcessor;
+        }
+
+        public AsyncAwaitHelper AsyncAwaitHelper { get; set; }
+
+        // While set, the user cannot change the view mode of the scene.
+        public bool ViewModeChangeByUserDisabled { get; private set; }
+
+        public void DisableViewModeChangeByUser(bool disable) => ViewModeChangeByUserDisabled = disable;
+
+        public IProcessor.ProcessorAsyncSettings ProcessorAsyncSettings { get; } = new IProcessor.ProcessorAsyncSettings();
+
+        public virtual Scene GetScene()
+        {
+            return Processor?.GetScene();
+        }
+
+        public virtual Jaw GetJaw()
+        {
+            return Processor?.GetJaw();
+        }
+
+        public void SaveVisibilityFlags(bool overwriteExisting = true)
+        {
+            foreach (var part in JawParts())
+                SaveVisibilityFlag(part, overwriteExisting);
+        }
+
+        protected IEnumerable<ToothPart> JawParts()
+        {
+            return GetJaw()?.Teeth.SelectMany(t => t.Parts).Distinct() ?? Enumerable.Empty<ToothPart>();
+        }
+
+        public void SaveTransparencyAndMouseColliderFlag(bool overwriteExisting = true)
+        {
+            foreach (var part in JawParts())
+                if (overwriteExisting || !_savedOpacity.ContainsKey(part))
+                    _savedOpacity[part] = (part.Opacity, part.IsMouseCollider);
+        }
+
+        public void SaveTransparencyAndMouseColliderFlag(ToothPart part, bool overwriteExisting = true)
+        {
+            if (overwriteExisting || !_savedOpacity.ContainsKey(part))
+                _savedOpacity[part] = (part.Opacity, part.IsMouseCollider);
+        }
+
+        public void RestoreTransparencyAndMouseColliderFlag(bool keepSaved = false)
+        {
+            foreach (var entry in _savedOpacity)
+                (entry.Key.Opacity, entry.Key.IsMouseCollider) = entry.Value;
+            if (!keepSaved)
+                _savedOpacity.Clear();
+        }
+
+        // The replaced control is disabled while a run of the async helper is active.
+        public void InitializeAsyncHelper()
+        {
+            AsyncAwaitHelper.OnIsRunningChanged += (s, e) =>
+            {
+                if (ProcessorAsyncSettings.ReplaceThisControlWithHelperControlWhileRunning != null)
+                    ProcessorAsyncSettings.ReplaceThisControlWithHelperControlWhileRunning.IsEnabled = !AsyncAwaitHelper.IsRunning;
+            };
+        }
+
+        public void RestoreVisibilityFlag(ViewerObject obj)
+        {
+            if (_savedVisibility.Remove(obj, out bool visible))
+                obj.Visible = visible;
+        }
+
+        public void RestoreVisibilityFlags(bool keepSaved = false)
+        {
+            foreach (var obj in _savedVisibility.Keys.ToList())
+                if (keepSaved)
+                    obj.Visible = _savedVisibility[obj];
+                else
+                    RestoreVisibilityFlag(obj);
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+                Processor?.Dispose();
+        }
+
         protected readonly Dictionary<ToothPart, double> SavedOpacities = new();
         protected readonly Dictionary<DentalBaseDotNet.ViewerObject, bool> _savedVisibility = new();
 

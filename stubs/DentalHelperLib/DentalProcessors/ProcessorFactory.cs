@@ -56,6 +56,21 @@ namespace DentalProcessors
             return Activator.CreateInstance(viewModelType, processor);
         }
 
+        // The view of a processor's view model: DentalProcessors.ViewModels.XxxViewModel is shown by
+        // DentalProcessors.Views.XxxView (assembly DentalProcessors.Views), created with the view model; null when no
+        // such view exists.
+        public static ProcessorViewBase CreateViewForViewModel(object viewModel)
+        {
+            string name = viewModel.GetType().FullName;
+            if (!name.EndsWith("ViewModel"))
+                return null;
+            name = name.Replace(".ViewModels.", ".Views.")[..^"ViewModel".Length] + "View, DentalProcessors.Views";
+            Type viewType = Type.GetType(name);
+            if (viewType == null || !typeof(ProcessorViewBase).IsAssignableFrom(viewType))
+                return null;
+            return (ProcessorViewBase)Activator.CreateInstance(viewType, viewModel);
+        }
+
         public IProcessorControl CreateControlAndProcessor(out IProcessor processor, Type processorType, List<Tooth> applicableTeeth)
         {
             processor = CreateProcessor(processorType, applicableTeeth);

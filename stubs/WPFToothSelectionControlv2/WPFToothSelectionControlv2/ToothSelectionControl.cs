@@ -41,6 +41,19 @@ namespace WPFToothSelectionControlv2
             Legends[text] = color;
         }
 
+        public void AddLegendBunch(Dictionary<string, Color> legends)
+        {
+            foreach (var legend in legends)
+                AddLegend(legend.Key, legend.Value);
+        }
+
+        // The colour of teeth whose colour key has no legend.
+        public Color ColorForUnknownKey { get; set; }
+
+        public bool ShowUnusedLegends { get; set; } = true;
+
+        public JawDisplayMode DisplayMode { get; set; }
+
         public bool UpdateLegendOnColorChange { get; set; } = true;
 
         // The legend is drawn by the host's chart; the entries are kept in Legends.

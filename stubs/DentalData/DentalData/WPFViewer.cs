@@ -1,0 +1,12 @@
+// Stand-in for the CAD host's DentalData.WPFViewer, the WPF element that shows a scene (no renderer here: it holds the scene).
+namespace DentalData;
+
+public class WPFViewer : System.Windows.Controls.UserControl
+{
+    public Scene Scene { get; private set; }
+
+    public void SetScene(Scene scene, bool createDefaultCamera)
+    {
+        Scene = scene;
+    }
+}
