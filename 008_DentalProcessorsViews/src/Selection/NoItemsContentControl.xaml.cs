@@ -29,7 +29,7 @@ namespace DentalProcessors.Views.Selection
         }
 
         public static readonly DependencyProperty TargetVisibilityProperty =
-            DependencyProperty.Register(nameof(TargetVisibility), typeof(Visibility), typeof(NoItemsContentControl));
+            DependencyProperty.Register(nameof(TargetVisibility), typeof(FrameworkElement), typeof(NoItemsContentControl));
 
         public NoItemsContentControl()
         {

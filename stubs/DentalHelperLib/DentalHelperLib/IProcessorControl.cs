@@ -158,10 +158,6 @@ namespace DentalHelperLib
             return Task.FromResult(Reject());
         }
 
-        public virtual bool HandleHotkey(object sender, Key key)
-        {
-            return false;
-        }
 
         // Parts of the default visible types are shown opaque, all other parts are hidden.
         public void ApplyDefaultVisibilitiesOpacitiesAndMouseColliderStates()

@@ -121,6 +121,12 @@ namespace DentalHelperLib
 
         public List<HotkeyDefinition> Hotkeys { get; } = new List<HotkeyDefinition>();
 
+        // True when the key was handled.
+        public virtual bool HandleHotkey(object sender, System.Windows.Input.Key key)
+        {
+            return false;
+        }
+
         public void RegisterHotkey(HotkeyDefinition definition)
         {
             Hotkeys.Add(definition);
