@@ -5,12 +5,11 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using DentalConfig;
-using DentalConfig.Types;
 using DentalConfig.TypeExtensions;
 using DentalData;
 using DentalHelperLib;
-using DentalHelperLib.AsyncAwaitHelper;
-using DentalHelperLib.IProcessor.ProcessorAsyncSettings;
+using static DentalHelperLib.AsyncAwaitHelper;
+using static DentalHelperLib.IProcessor.ProcessorAsyncSettings;
 using DentalProcessors.ViewModels.Interface;
 using DentalProcessors.Views.AbutmentMarkerMatching;
 

@@ -4,6 +4,7 @@ namespace DentalBaseDotNet
     public class ObjectPartInfo
     {
         public Vec3 LocationGlobal { get; set; }
+        public Vec3 NormalGlobal { get; set; }
 
         // The object that was hit.
         public ViewerObject ViewerObject { get; set; }

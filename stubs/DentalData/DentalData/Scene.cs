@@ -90,7 +90,24 @@ public class Scene : Viewer, IScene, IDisposable
     public bool IsInitialized { get; private set; }
     public event EventHandler MouseEnter;
 
-    public void Initialize() => IsInitialized = true;
+    public void Initialize()
+    {
+        IsInitialized = true;
+        OnViewerInitializationStateChanged?.Invoke(this, OnViewerInitializationState.Initialized);
+    }
+
+    public event OnViewerInitializationStateChangedHandler OnViewerInitializationStateChanged;
+    public event System.Windows.Forms.InvalidateEventHandler Invalidated;
+    public bool ShowAxes { get; set; } = true;
+    // Raised when the mouse leaves the scene's window.
+    public event EventHandler Leave;
+    public event EventHandler SizeChanged;
+
+    // The camera is the host's: these only say which view the host should set up.
+    public bool ZoomedToFullScene { get; private set; }
+    public void ZoomToFullScene(bool keepViewAxes) => ZoomedToFullScene = true;
+    public bool ViewRotationPivotIsSceneCenter { get; private set; }
+    public void ViewRotationPivotSetToSceneCenter() => ViewRotationPivotIsSceneCenter = true;
     // Ray accelerators and redraws belong to the renderer.
     public void InitMeshAcceleratorsForRays() { }
     public void Refresh() { }
@@ -104,7 +121,8 @@ public class Scene : Viewer, IScene, IDisposable
     public void FreeformSettingsResetAll() => FreeformSettings = FreeformSettings.GetDefaultSettings();
 
     public void EnforceDrawSoon() { }
-    public void Invalidate() { }
+    // The host redraws; here the request is only announced.
+    public void Invalidate() => Invalidated?.Invoke(this, new System.Windows.Forms.InvalidateEventArgs(System.Drawing.Rectangle.Empty));
     public ViewerCamera Camera { get; } = new();
     public void CustomViewsTransformByMatrix(Matrix4 matrix) { }
     public override void Dispose() => ViewerObjects.Clear();

@@ -191,17 +191,17 @@ namespace DentalHelperLib
         }
 
         // Marks the helper as running until disposed.
-        public IDisposable CreateTemporarySetRunning()
+        public TemporarySetRunning CreateTemporarySetRunning()
         {
             IsRunning = true;
-            return new RunningLock(this);
+            return new TemporarySetRunning(this);
         }
 
-        private sealed class RunningLock : IDisposable
+        public sealed class TemporarySetRunning : IDisposable
         {
             private readonly AsyncAwaitHelper _helper;
 
-            public RunningLock(AsyncAwaitHelper helper)
+            public TemporarySetRunning(AsyncAwaitHelper helper)
             {
                 _helper = helper;
             }

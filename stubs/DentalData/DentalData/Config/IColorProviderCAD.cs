@@ -5,4 +5,5 @@ public interface IColorProviderCAD
 {
     System.Drawing.Color GetColor(string name);
     double GetOpacity(ToothPartType type);
+    ColorDefinition GetColorDefinition(string key);
 }
