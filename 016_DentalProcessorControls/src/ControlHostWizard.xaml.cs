@@ -1,4 +1,6 @@
 using DentalConfig;
+using DentalConfig.Ioc;
+using DentalConfig.Utils;
 using DentalData;
 using DentalData.Config;
 using DentalGUIHelper;

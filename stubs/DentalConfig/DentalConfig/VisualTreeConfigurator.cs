@@ -9,6 +9,12 @@ namespace DentalConfig
         {
         }
 
+        // Without the host's skins no hover or pressed images are swapped in.
+        public static void AttachMouseEffects(FrameworkElement eventSource, FrameworkElement target, System.Windows.Media.ImageSource normal,
+            System.Windows.Media.ImageSource disabled, System.Windows.Media.ImageSource hover, System.Windows.Media.ImageSource pressed)
+        {
+        }
+
         // Lets the dispatcher handle the pending layout and render work.
         public static void DoWPFRedrawEvents()
         {

@@ -11,5 +11,8 @@ namespace DentalGUIHelper
             Content = content;
             Title = title;
         }
+
+        // The control the window shows.
+        public UIElement Control => Content as UIElement;
     }
 }

@@ -3,5 +3,13 @@ namespace DentalGUIHelper
 {
     public class ImageAndTextButton : System.Windows.Controls.Button
     {
+        public string Text { get => Content as string; set => Content = value; }
+
+        public bool ShowText { get; set; } = true;
+
+        // The size of the image shown beside the text.
+        public double ContentWidth { get; set; }
+
+        public double ContentHeight { get; set; }
     }
 }

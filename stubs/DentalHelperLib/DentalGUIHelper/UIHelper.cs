@@ -30,6 +30,27 @@ namespace DentalGUIHelper
             return null;
         }
 
+        // The elements below root in the visual tree that are of the given type (or derive from it), down to maxDepth levels.
+        public static List<DependencyObject> VisualTreeFindDependencyObjectsOfSameType(DependencyObject root, Type type, bool includeDerivedTypes,
+            int maxDepth, int maxCount)
+        {
+            var found = new List<DependencyObject>();
+            FindOfType(root, type, includeDerivedTypes, maxDepth, maxCount, found);
+            return found;
+        }
+
+        private static void FindOfType(DependencyObject parent, Type type, bool includeDerivedTypes, int depth, int maxCount, List<DependencyObject> found)
+        {
+            if (parent == null || depth <= 0) return;
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent) && found.Count < maxCount; i++)
+            {
+                var child = VisualTreeHelper.GetChild(parent, i);
+                if (includeDerivedTypes ? type.IsInstanceOfType(child) : child.GetType() == type)
+                    found.Add(child);
+                FindOfType(child, type, includeDerivedTypes, depth - 1, maxCount, found);
+            }
+        }
+
         private static DependencyObject GetParent(DependencyObject child) =>
             child is Visual ? VisualTreeHelper.GetParent(child) ?? LogicalTreeHelper.GetParent(child) : LogicalTreeHelper.GetParent(child);
     }

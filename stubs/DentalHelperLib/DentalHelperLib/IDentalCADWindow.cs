@@ -9,5 +9,11 @@ namespace DentalHelperLib
         IRegistration3DTool ShowAlignMeshesTool();
 
         bool CloseAlignMeshesTool();
+
+        public struct ColorScanButtonEventArgs
+        {
+        }
+
+        public delegate void OnColorScanButtonChangedEventHandler(object sender, ColorScanButtonEventArgs e);
     }
 }

@@ -87,6 +87,7 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual ReconstructionTypeCollection GetRequiredReconstructionType(Tooth t) { return default; }
     public virtual ImplantTypeCollection GetForbiddenImplantTypes() { return default; }
     public virtual ToothPartTypeCollection GetForbiddenParts() { return default; }
+    public virtual bool? IsThisNewProcessorForbiddenToLaunchInParallel(ProcessorArgs newProcessorArgs, bool checkBothDirections) { return default; }
     public virtual bool IsCompatibleWithSmileDesignOpen { get; set; }
     public virtual bool? DicomDataIsInputPart { get; set; }
     public virtual bool IsAvailableInImplantPlanning { get; set; }

@@ -12,5 +12,11 @@ namespace DentalConfig.Utils
             dpiX = dpi.PixelsPerInchX;
             dpiY = dpi.PixelsPerInchY;
         }
+
+        // Whether the window fits the height of the work area of the screen it is on.
+        public static bool IsScreenHeightSufficient(Window window)
+        {
+            return window == null || window.ActualHeight <= SystemParameters.WorkArea.Height;
+        }
     }
 }

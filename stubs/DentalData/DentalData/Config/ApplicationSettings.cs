@@ -157,4 +157,22 @@ public static class ApplicationSettings
     public static bool GroupSelectorVisualizeMouseOverIn3D { get; set; }
     public static bool GroupSelectorVisualizeMouseOverIn3DBringIntoView { get; set; }
     public static bool ShowToothCutView { get; set; }
+    public static bool MainWindowAltKeyForShowingCADPartsEnabled { get; set; }
+    public static bool SolverenOrthoMode { get; set; }
+    public static bool PreoperativeRestorativeTreatmentPlanningMode { get; set; }
+    public static string SolverenOrthoModeShowARTWizardIcon { get; set; }
+    public static string WizardCustomBackButtonStyle { get; set; }
+    public static string WizardCustomNextButtonStyle { get; set; }
+    public static double? WizardCustomNavigationContentSize { get; set; }
+    public static bool WizardCustomLayout { get; set; }
+    public static double WizardBackground_OffsetLeft { get; set; }
+    public static double WizardBackground_OffsetTop { get; set; }
+    public static double WizardBackground_OffsetRight { get; set; }
+    public static double WizardBackground_OffsetBottom { get; set; }
+    public static int WizardButtonHeight { get; set; }
+    public static int WizardButtonWidth { get; set; }
+    public static int WizardButtonBorder { get; set; }
+    public static bool WizardButtonNoText { get; set; }
+    public static int WizardCloseButton_OffsetRight { get; set; }
+    public static int WizardCloseButton_OffsetTop { get; set; }
 }

@@ -14,6 +14,10 @@ namespace DentalData.Config
 
         public static System.Windows.Media.Color GetWindowsMediaColor(string key) => ConfigBase.ColorParams.ConfiguredColors.GetValueOrDefault(key);
 
+        public static bool ColorAvailable(string key) => ConfigBase.ColorParams.ConfiguredColors.ContainsKey(key);
+
+        public static System.Windows.Media.Color GetColorWPF(string key) => ConfigBase.ColorParams.ConfiguredColors.GetValueOrDefault(key);
+
         public static Dictionary<string, RenderMaterial> Materials { get; } = new Dictionary<string, RenderMaterial>();
 
         public static RenderMaterial GetRenderMaterial(string name)

@@ -1,0 +1,13 @@
+// Stand-in for the CAD host's DentalHelperLib.DentalToolWindowParameters: what a tool window is opened with.
+namespace DentalHelperLib
+{
+    public class DentalToolWindowParameters
+    {
+        public DentalToolWindowParameters(System.Windows.Controls.UserControl control)
+        {
+            Control = control;
+        }
+
+        public System.Windows.Controls.UserControl Control { get; }
+    }
+}

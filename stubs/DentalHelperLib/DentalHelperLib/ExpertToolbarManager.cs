@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's ExpertToolbarManager: the buttons of the expert mode toolbar.
+namespace DentalHelperLib
+{
+    public class ExpertToolbarManager
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's IWizardControls contract (a control host with wizard navigation buttons).
+namespace DentalHelperLib
+{
+    public interface IWizardControls
+    {
+    }
+}

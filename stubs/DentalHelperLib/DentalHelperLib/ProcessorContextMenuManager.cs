@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalHelperLib.ProcessorContextMenuManager: the scene's processor context menu.
+namespace DentalHelperLib
+{
+    public class ProcessorContextMenuManager
+    {
+    }
+}
