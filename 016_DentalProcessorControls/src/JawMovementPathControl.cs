@@ -13,7 +13,7 @@ using System.Windows.Forms;
 using DentalConfig;
 using DentalConfig.Services.UI;
 using DentalData;
-using static DentalData.Config;
+using DentalData.Config;
 using DentalProcessors;
 using DentalProcessors.Models.Interface;
 
@@ -442,7 +442,7 @@ namespace DentalProcessorControls {
                 if (DentalData.Config.ApplicationSettings.JawMovementVisualizeEstimatedRotationAxis <= 0)
                     return false;
                 if (_IsShowRotationAxisAllowedByFeatureKey == null && DentalData.ApplicationSettingsProviderCAD.CustomerID != 0) {
-                    _IsShowRotationAxisAllowedByFeatureKey = DentalData.Config.IsFeatureEnabled("JawMotionEstimateRotationAxis");
+                    _IsShowRotationAxisAllowedByFeatureKey = DentalData.Config.FeatureKeys.IsFeatureEnabled("JawMotionEstimateRotationAxis");
                 }
                 return _IsShowRotationAxisAllowedByFeatureKey ?? DentalData.ApplicationSettingsProviderCAD.CustomerID == 0;
             } 

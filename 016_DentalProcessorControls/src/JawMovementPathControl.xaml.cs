@@ -13,7 +13,7 @@ using System.Windows.Forms;
 
 using DentalConfig;
 using DentalData;
-using static DentalData.Config;
+using DentalData.Config;
 using DentalProcessors;
 
 using DentalBaseDotNet;

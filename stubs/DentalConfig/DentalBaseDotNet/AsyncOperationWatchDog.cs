@@ -7,6 +7,8 @@ namespace DentalBaseDotNet
 
         public int MainStepCount { get; set; }
 
+        public string MainStepLabel { get; set; }
+
         public int ProgressMainStep { get; set; }
     }
 }

@@ -12,9 +12,26 @@ public class Viewer : IDisposable
 
     public void EnforceDrawNow() { }
 
+    // Disables the viewer's context menus until disposed.
     public class ContextMenusDisabledLock : IDisposable
     {
-        public void Dispose() { }
+        private readonly Viewer viewer;
+        private readonly bool wasDisabled;
+
+        public ContextMenusDisabledLock() { }
+
+        public ContextMenusDisabledLock(Viewer viewer)
+        {
+            this.viewer = viewer;
+            if (viewer == null) return;
+            wasDisabled = viewer.ContextMenusDisabled;
+            viewer.ContextMenusDisabled = true;
+        }
+
+        public void Dispose()
+        {
+            if (viewer != null) viewer.ContextMenusDisabled = wasDisabled;
+        }
     }
 
     public List<ViewerObject> Objects { get; } = new();
@@ -59,4 +76,7 @@ public class Viewer : IDisposable
     public event EventHandler MouseEnter, MouseLeave;
     public void RaiseMouseEnter() => MouseEnter?.Invoke(this, EventArgs.Empty);
     public void RaiseMouseLeave() => MouseLeave?.Invoke(this, EventArgs.Empty);
+    // Without a window of its own the viewer is always on the calling thread.
+    public bool InvokeRequired => false;
+    public bool RangeImageGPURendererSupported { get; set; }
 }

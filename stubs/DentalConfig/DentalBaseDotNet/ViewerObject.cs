@@ -131,4 +131,16 @@ public class ViewerObject : IDisposable
     public bool Outline { get; set; }
     public bool FlatShadingOnly { get; set; }
     public bool PointCloud { get; set; }
+    public Vec3 Location { get; set; }
+    public List<ViewerObject> ChildObjects { get; } = new();
+    // No mesh kernel: a mesh change only records what the mesh was made from.
+    public void ApplyThisTransformationDirectlyToMeshIgnoringMatrixToWorld(Matrix4 matrix) { }
+    public void SetMeshFrom(ViewerObject other, bool copyMatrix, bool copyMeshData)
+    {
+        CopyMeshFrom(other);
+        if (copyMatrix) MatrixToWorld = other.MatrixToWorld;
+        if (copyMeshData) SetMeshData_FromMesh(other, true);
+    }
+    public void CopyIntoMesh(ViewerObject other) { TriangleCount += other.TriangleCount; VertexCount += other.VertexCount; }
+    public void ClearMesh() { TriangleCount = 0; VertexCount = 0; }
 }

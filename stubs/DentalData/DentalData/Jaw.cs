@@ -68,4 +68,6 @@ public class Jaw : IJaw
     public event ToothPartChangedEventHandler OnToothPartChangedInAnyThread;
     public void RaiseToothPartChangedInAnyThread(ChangedEventArgs e) => OnToothPartChangedInAnyThread?.Invoke(this, e);
     public TreatmentPlanOptions TreatmentPlanOptions { get; set; }
+    public JawMovementData JawMovementData { get; set; }
+    public Dictionary<ArticulatorMovementType, ArticulatorResult> ArticulatorResults { get; } = new();
 }

@@ -55,9 +55,9 @@ public class Scene : Viewer, IScene, IDisposable
     }
 
     /// <summary>Adds a sphere marker object at a point.</summary>
-    public ViewerObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool addToViewer = true)
+    public SphereObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool addToViewer = true)
     {
-        var marker = new ViewerObject(this) { MatrixToWorld = Matrix4.Translation(location), IsAddedToViewer = addToViewer };
+        var marker = new SphereObject(this) { MatrixToWorld = Matrix4.Translation(location), Location = location, IsAddedToViewer = addToViewer };
         AddObject(marker);
         return marker;
     }
@@ -71,4 +71,17 @@ public class Scene : Viewer, IScene, IDisposable
     // Raised with the changed object, or with the scene when every object's visibility group may have changed.
     public event EventHandler OnVisibilityGroupNameChanged;
     public void RaiseVisibilityGroupNameChanged(object sender) => OnVisibilityGroupNameChanged?.Invoke(sender, EventArgs.Empty);
+    public TextObject AddTextMarker(Vec3 location, string text, int size, System.Drawing.Color color)
+    {
+        var marker = new TextObject(this) { Name = text, MatrixToWorld = Matrix4.Translation(location), Location = location, IsAddedToViewer = true };
+        AddObject(marker);
+        return marker;
+    }
+
+    public CylinderObject AddCylinderMarker(Vec3 center, double radius, Vec3 direction, double height, System.Drawing.Color color)
+    {
+        var marker = new CylinderObject(this) { MatrixToWorld = Matrix4.Translation(center), Location = center, IsAddedToViewer = true };
+        AddObject(marker);
+        return marker;
+    }
 }

@@ -11,6 +11,7 @@ public class ToothPart : ViewerObject
 
     public ToothPart() { }
     public ToothPart(ToothPartType partType) => PartType = partType;
+    public ToothPart(ToothPartType partType, Scene scene) : base(scene) { PartType = partType; Scene = scene; }
 
     public ToothPartType PartType { get; set; }
     public List<Tooth> Teeth { get; set; } = new();
@@ -36,7 +37,6 @@ public class ToothPart : ViewerObject
     public string FileName { get; set; }
     public string SaveFileName { get; set; }
     public bool SaveFileForProductionDisabledForThisPart { get; set; }
-    public Vec3 Location { get; set; }
     public Vec3 AxisMesial { get; set; }
     public Vec3 AxisOcclusal { get; set; }
     public List<Vec3> Vertices { get; } = new();
@@ -110,4 +110,5 @@ public class ToothPart : ViewerObject
     public string Material { get; set; }
     public string MaterialName { get; set; }
     public List<string> ScanPlugins { get; } = new();
+    public JawMovementFileFormats.MovementRegisterInfo MovementRegisterInfo { get; set; }
 }

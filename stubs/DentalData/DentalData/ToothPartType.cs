@@ -139,5 +139,7 @@ namespace DentalData
         MolarStoop = -102,
         MolarApproximationVolume = -103,
         OverlayTexture = -104,
+        LaserMarker = -105,
+        JawRegisterObject = -106,
     }
 }

@@ -33,4 +33,6 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection PartTypesToConsiderForArticulatorAutoAlignment => new(ToothPartType.Tooth, ToothPartType.ToothLibraryModel, ToothPartType.Waxup);
     public static ToothPartTypeCollection ModelBuilderAndStudyModelResults => new();
     public static List<ToothPartTypeCollection> ToothPartCollectionsWhereOnlyOnePerToothShouldBeShownWhenUserClicksItInGroupSelectorAndHoldsCtrl { get; } = new();
+    public static ToothPartTypeCollection JawRegisterObject => new(ToothPartType.JawRegisterObject);
+    public static ToothPartTypeCollection JawRegisterdObjects => new(ToothPartType.JawScan);
 }

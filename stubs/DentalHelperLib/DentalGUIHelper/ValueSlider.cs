@@ -57,6 +57,18 @@ namespace DentalGUIHelper
             set { _slider.Maximum = value; }
         }
 
+        public double MinSlider
+        {
+            get { return _slider.Minimum; }
+            set { _slider.Minimum = value; }
+        }
+
+        public double MaxSlider
+        {
+            get { return _slider.Maximum; }
+            set { _slider.Maximum = value; }
+        }
+
         public bool DoMouseWheelUseLargeChange { get; set; }
     }
 }

@@ -3,8 +3,23 @@ using System.Windows.Threading;
 
 namespace DentalHelperLib
 {
-    public class AsyncAwaitHelper : DentalConfig.AsyncAwaitHelperBase
+    public class AsyncAwaitHelper : DentalConfig.AsyncAwaitHelperBase, IDisposable
     {
+        public DentalBaseDotNet.AsyncOperationWatchDog _watchDog => WatchDog;
+
+        // No hour glass window here: the text it would show is kept.
+        public string HourGlassText { get; private set; }
+
+        public void ShowHourGlass(System.Windows.Window owner, bool show, string text, bool canCancel = false, bool showProgress = false, bool topmost = false)
+        {
+            HourGlassText = show ? text : null;
+        }
+
+        public void Dispose()
+        {
+            HourGlassText = null;
+        }
+
         private bool _isRunning;
 
         public AsyncAwaitHelper(Dispatcher dispatcher)

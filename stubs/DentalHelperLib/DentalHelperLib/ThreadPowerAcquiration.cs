@@ -7,7 +7,7 @@ public static class ThreadPowerAcquiration
     public static bool IsCurrentlyRunningInNonThreadMessageQueueBlockingArea { get; set; }
 
     /// <summary>Runs the function; returns whether it was aborted (never, here).</summary>
-    public static object RunThisFunctionAvoidWindowsHangDetection(Delegate function, object[] args, EventHandler messageLoop)
+    public static object RunThisFunctionAvoidWindowsHangDetection(Delegate function, object[] args = null, EventHandler messageLoop = null)
     {
         function.DynamicInvoke(args);
         return false;

@@ -4,5 +4,7 @@ namespace DentalProcessors
     public static class DentalProcessorDLL
     {
         public static bool OutlineRenderingSupported { get; set; }
+
+        public static bool JawMovementPathSupported { get; set; }
     }
 }

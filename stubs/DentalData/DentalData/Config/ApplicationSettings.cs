@@ -115,4 +115,29 @@ public static class ApplicationSettings
     public static bool GroupSelectorVisualizeMouseOverIn3D { get; set; }
     public static bool GroupSelectorVisualizeMouseOverIn3DBringIntoView { get; set; }
     public static bool ShowToothCutView { get; set; }
+    public static int JawMovementVisualizationRenderMode { get; set; } = 1;
+    public static bool ZebrisFileParserPossible { get; set; }
+    public static string ZebrisFileExtensionFilter { get; set; }
+    public static double JawMovementVisualizeEstimatedRotationAxisLength { get; set; }
+    public static double JawMovementVisualizeEstimatedRotationAxisDebugVisualizationRadius { get; set; }
+    public static int JawMovementVisualizeEstimatedRotationAxis { get; set; }
+    public static bool JawMovementAllowShowImprint { get; set; }
+    public static double JawMovementAllPointsVisualizationRadiusSmall { get; set; }
+    public static double JawMotionRemoveIntersectionsFromJawsIgnoreTooHighValue { get; set; }
+    public static double JawMotionRemoveIntersectionsFromJawsIgnoreTooLowValue { get; set; }
+    public static double ThresholdDistanceBetweenJaws { get; set; }
+    public static bool RangeImageGPU { get; set; }
+    public static bool JawMovement_ImprintGenerationOnGPU { get; set; }
+    public static bool JawMovementVisualizeEstimatedRotationAxisDebugVisualization { get; set; }
+    public static bool JawMovementPathControlRemovesIntersectionsInWizard { get; set; }
+    public static bool JawMovementGenerateImprintAsync { get; set; }
+    public static bool JawMovementDefaultShowDecorationMesh { get; set; }
+    public static bool JawMovementDebugMarkLocation { get; set; }
+    public static double JawMovementCurrentPointsVisualizationRadius { get; set; }
+    public static bool JawMovementControlImprintGenerationIncludeAllByDefault { get; set; }
+    public static bool JawMovementAutoClearImprintOnClose { get; set; }
+    public static double JawMovementAllPointsVisualizationMinimumDistance { get; set; }
+    public static bool AutoLoadJawMotionFiles { get; set; }
+    public static double ArticulatorSupportRemoveIntersectionsMaxDistanceVisualization { get; set; }
+    public static double ArticulatorRemoveIntersectionsFromJawsIgnoreFailedProblemsValue { get; set; }
 }
