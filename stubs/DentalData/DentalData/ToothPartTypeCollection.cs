@@ -15,6 +15,8 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection ReducedParts => new();
     public static ToothPartTypeCollection All => new(Enum.GetValues<ToothPartType>());
     public static ToothPartTypeCollection ScanData => new(ToothPartType.ScanData, ToothPartType.JawScan);
+    public static ToothPartTypeCollection MeasuringPoints => new(ToothPartType.MeasuringPoints);
+    public static ToothPartTypeCollection PrefabricatedParts => new(ToothPartType.ModelWelnodor);
     public static ToothPartTypeCollection ScanDataOfJaw => new(ToothPartType.JawScan, ToothPartType.ScanData);
     public static ToothPartTypeCollection AbutmentSupports => new(ToothPartType.ABUTMENTSUPPORT, ToothPartType.ImplantAbutmentSupport);
     public static ToothPartTypeCollection ImplantPartsToLoadFromLibrary => new(ToothPartType.ImplantAbutment, ToothPartType.ImplantAbutment2ndPart, ToothPartType.ImplantAbutmentBlank, ToothPartType.ImplantAbutmentBlank2ndPart, ToothPartType.ImplantScanAbutment, ToothPartType.ImplantRotationalLock, ToothPartType.AbutmentAnalogModel, ToothPartType.ConnectionCylinder, ToothPartType.ConnectionCylinder2ndPart);
@@ -31,6 +33,9 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection SegmentedToothPartTypesIncludingOrthoPlannedTooth => new(ToothPartType.Tooth, ToothPartType.OrthoplanTooth);
     public static ToothPartTypeCollection PartsCreatedFromLibraryModelWithoutReduced => new(ToothPartType.ToothLibraryModel);
     public static ToothPartTypeCollection PartTypesToConsiderForArticulatorAutoAlignment => new(ToothPartType.Tooth, ToothPartType.ToothLibraryModel, ToothPartType.Waxup);
+    public static ToothPartTypeCollection Adapted => new();
+    public static ToothPartTypeCollection AttachedToImplants => new();
+    public static ToothPartTypeCollection BiteRegisterParts => new();
     public static ToothPartTypeCollection ModelBuilderAndStudyModelResults => new();
     public static List<ToothPartTypeCollection> ToothPartCollectionsWhereOnlyOnePerToothShouldBeShownWhenUserClicksItInGroupSelectorAndHoldsCtrl { get; } = new();
     public static ToothPartTypeCollection JawRegisterObject => new(ToothPartType.JawRegisterObject);

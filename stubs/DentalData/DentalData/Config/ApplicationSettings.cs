@@ -6,6 +6,8 @@ public static class ApplicationSettings
     public static ApplicationSettingsProviderCAD Provider { get; set; } = new();
 
     public static bool ForceGroupSelectorSingleColor { get; set; }
+    public static bool DebugConstructionParamBackups { get; set; }
+    public static bool DigitalWaxupModelSaveOnlyModelWithReconstructions { get; set; }
     public static double PreparationMarginSplineThickness { get; set; } = 1.0;
     public static bool HidePrototypeWarning { get; set; }
     public static bool HidePrototypeWarningInDeveloperBuilds { get; set; }
@@ -17,6 +19,10 @@ public static class ApplicationSettings
     public static bool TotalProsthesisShowBaseBottomMaxAllowedUndercut { get; set; }
     public static bool TotalProsthesisShowBaseBottomBlockOutOffset { get; set; }
     public static bool TotalProsthesisShowBaseBottomBlockOutAngle { get; set; }
+    public static bool TotalProsthesisEnableOcclusalProjectionOfAlveolarRidgeLine { get; set; }
+    public static bool ProvisionalCrownTopConsiderSegmentedTooth { get; set; }
+    public static bool ProvisionalPonticExtractInWizard { get; set; }
+    public static bool ProvisionalPonticExtractInWizardRightAfterCopy { get; set; }
     public static bool AutoRun { get; set; }
     public static bool CloudBackendCrownGenerationAllowRememberEULA { get; set; }
     public static bool CloudBackendCrownGenerationProcessorForbiddenInWizard { get; set; }
@@ -24,6 +30,11 @@ public static class ApplicationSettings
     public static string CloudLegalDocumentEnvironment { get; set; }
     public static double SmileDesignCloudFeaturesEulaMaxHeight { get; set; }
     public static bool SmileDesignCloudFeaturesEulaExpanded { get; set; }
+    public static bool SmileVideoAdvancedToothSetup { get; set; }
+    public static bool SmileVideoAllowOrtho { get; set; }
+    public static bool SmileVideoShowProcessingParameters { get; set; }
+    public static string MicrosoftStoreLinkForVideoExtensionHevc { get; set; }
+    public static string MicrosoftStoreLinkForVideoExtensionMpeg2 { get; set; }
     public static DentalConfig.DentalNotation DentalNotation { get; set; }
     public static float GroupSelectorMouseOverColorScaling { get; set; }
     public static float? GroupSelectorPartSaturationFactor { get; set; }
@@ -70,6 +81,11 @@ public static class ApplicationSettings
     public static string UserSettingsStorageDir { get; set; }
     public static bool SmileDesignShowQRCodeOnReports { get; set; }
     public static bool SollaDorLite { get; set; }
+    public static string ToothSelectionControlRenderEffectRegExp { get; set; }
+    public static List<string> ToothSelectionControlColorList { get; set; } = new();
+    // ';'-separated colour names added to ToothSelectionControlColorList.
+    public static string ToothSelectionControlColorListAdditional { get; set; } = "";
+    public static string RenderEffectsDir { get; set; }
     public static int WebcamGCCollectAfterFrames { get; set; } = 100;
     public static bool WebcamUseAlternativeImageRetrievalMethod { get; set; }
     public static int WebcamJpegEncoderQuality { get; set; } = 90;
@@ -109,6 +125,7 @@ public static class ApplicationSettings
     public static bool PrinterPresetDontAskToSaveChangedPreset { get; set; }
     public static string PreferredPrinterPresetFile { get; set; }
     public static bool SceneReorientationToolEnabled { get; set; }
+    public static bool CrownBottomShowUndercutLeaveWithoutApplyMessageBox { get; set; }
     public static string DebugShowAddOutline { get; set; }
     public static bool GroupSelectorBackgroundBruchColorMissingThenAlwaysUseFirstElementOfGroupForAllSingleToothPartGroupsByDefault { get; set; }
     public static bool GroupSelectorVisualizeMouseOverFrom3D { get; set; }
