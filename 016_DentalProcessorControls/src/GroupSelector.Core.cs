@@ -446,6 +446,39 @@ namespace DentalProcessorControls
             _doOnMouseEnterObject = false;
         }
 
+        /// <summary>
+        /// A right click on an entry opens the context menu for the objects below it.
+        /// </summary>
+        private void tree_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (e.Handled)
+            {
+                return;
+            }
+            var view = DentalGUIHelper.TreeViewHelper.GetTreeViewItemUnderMouse(e)?.Header as ToothPartVisibilityView;
+            if (view == null)
+            {
+                return;
+            }
+            var parts = new List<ViewerObject>();
+            CollectViewerObjects(view, parts);
+            var teeth = parts.OfType<ToothPart>().SelectMany(p => p.Teeth).Distinct().ToList();
+            ShowContextMenuForParts(parts, teeth, view.ToothRestriction, view.Name);
+            e.Handled = true;
+        }
+
+        private static void CollectViewerObjects(ToothPartVisibilityView view, List<ViewerObject> objects)
+        {
+            if (view.ViewerObject != null && !objects.Contains(view.ViewerObject))
+            {
+                objects.Add(view.ViewerObject);
+            }
+            foreach (var child in view)
+            {
+                CollectViewerObjects(child, objects);
+            }
+        }
+
         private void showAll_Click(object sender, RoutedEventArgs e)
         {
             // Shows every hidden part; with none hidden, hides every part of the group tree.
