@@ -1,7 +1,7 @@
-// Stand-in for the CAD host's DentalGUIHelper.ICanDropFilesToMainWindow: a control that takes files dropped on the main window.
+// Stand-in for the CAD host's DentalHelperLib.ICanDropFilesToMainWindow: a control that takes files dropped on the main window.
 using System.IO;
 
-namespace DentalGUIHelper
+namespace DentalHelperLib
 {
     public interface ICanDropFilesToMainWindow
     {

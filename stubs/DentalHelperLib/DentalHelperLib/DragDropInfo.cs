@@ -1,7 +1,7 @@
-// Stand-in for the CAD host's DentalGUIHelper.DragDropInfo, one file dropped on the main window and the control to load it.
+// Stand-in for the CAD host's DentalHelperLib.DragDropInfo, one file dropped on the main window and the control to load it.
 using System.IO;
 
-namespace DentalGUIHelper
+namespace DentalHelperLib
 {
     public class DragDropInfo
     {
