@@ -15,6 +15,8 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection ReducedParts => new();
     public static ToothPartTypeCollection All => new(Enum.GetValues<ToothPartType>());
     public static ToothPartTypeCollection ScanData => new(ToothPartType.ScanData, ToothPartType.JawScan);
+    // The elements that sit on a bar: attachments, locking elements (bolts) and retention elements.
+    public static ToothPartTypeCollection BarAttachedParts => new(ToothPartType.BarAttachment, ToothPartType.BarLocking, ToothPartType.BarRetentionElement);
     public static ToothPartTypeCollection MeasuringPoints => new(ToothPartType.MeasuringPoints);
     public static ToothPartTypeCollection PrefabricatedParts => new(ToothPartType.ModelWelnodor);
     public static ToothPartTypeCollection ScanDataOfJaw => new(ToothPartType.JawScan, ToothPartType.ScanData);

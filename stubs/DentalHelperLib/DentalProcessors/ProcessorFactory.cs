@@ -41,8 +41,19 @@ namespace DentalProcessors
             control.Processor = processor;
             if (statusChanged != null)
                 processor.ProcessorStatusChanged += statusChanged;
-            control.PrepareControlAction();
+            // The async form: by default it runs PrepareControlAction; controls that prepare asynchronously override it.
+            _ = control.PrepareControlActionAsync();
             return control;
+        }
+
+        // A processor whose ControlTypeName names a view model ("Namespace.XxxViewModel, Assembly") gets that view model,
+        // created with the processor; null when no such type exists.
+        public object CreateViewModelForExistingProcessor(IProcessor processor)
+        {
+            Type viewModelType = Type.GetType(processor.ControlTypeName);
+            if (viewModelType == null)
+                return null;
+            return Activator.CreateInstance(viewModelType, processor);
         }
 
         public IProcessorControl CreateControlAndProcessor(out IProcessor processor, Type processorType, List<Tooth> applicableTeeth)

@@ -6,6 +6,7 @@ public static class ApplicationSettings
     public static ApplicationSettingsProviderCAD Provider { get; set; } = new();
 
     public static bool ForceGroupSelectorSingleColor { get; set; }
+    public static bool ModelSegmentationConsiderSegmentedTooth { get; set; }
     public static bool DebugConstructionParamBackups { get; set; }
     public static bool DigitalWaxupModelSaveOnlyModelWithReconstructions { get; set; }
     public static double PreparationMarginSplineThickness { get; set; } = 1.0;
@@ -24,6 +25,19 @@ public static class ApplicationSettings
     public static bool ProvisionalPonticExtractInWizard { get; set; }
     public static bool ProvisionalPonticExtractInWizardRightAfterCopy { get; set; }
     public static bool AutoRun { get; set; }
+    public static string DefaultAttachmentLibrary { get; set; }
+    public static string DefaultBoltLibrary { get; set; }
+    public static string DefaultVisualizerLibrary { get; set; }
+    public static string DefaultRetentionLibrary { get; set; }
+    public static bool ViewShowBrushesOnMeshBar { get; set; }
+    public static bool BarUseMaxAngulationAbutmentAdditionalLimit { get; set; }
+    public static bool? BarAttachmentWithDifferentInsertionAxisDetectedMessage { get; set; }
+    public static bool BarAttachmentAutoCheckGingivaAdaptation { get; set; }
+    public static bool? BarSelectiveLaserMeltingMode { get; set; }
+    public static bool ShowSupplierInfoInfo { get; set; }
+    public static double SupplierInfoVisibilityDuration { get; set; }
+    public static bool AllowUserCloseSupplierInfo { get; set; }
+    public static bool AttachmentLfCrSgn { get; set; }
     public static bool CloudBackendCrownGenerationAllowRememberEULA { get; set; }
     public static bool CloudBackendCrownGenerationProcessorForbiddenInWizard { get; set; }
     public static bool CloudBackendCrownGenerationShowPleaseReviewMessage { get; set; }
@@ -66,6 +80,7 @@ public static class ApplicationSettings
     public static bool AutoSaveSceneAfterSavingReconstructionsOrImportantStepts => Provider.AutoSaveSceneAfterSavingReconstructionsOrImportantStepts;
     public static bool BarSplitDentureForceTeethToInputWaxup => Provider.BarSplitDentureForceTeethToInputWaxup;
     public static bool BridgeSplitEnableSetInsertionFromView => Provider.BridgeSplitEnableSetInsertionFromView;
+    public static bool BridgeSplitDefaultButtonEnabled => Provider.BridgeSplitDefaultButtonEnabled;
     public static int BridgeSplitReapplyMessageBoxOptions => Provider.BridgeSplitReapplyMessageBoxOptions;
     public static int BridgeSplitTransparencyMode => Provider.BridgeSplitTransparencyMode;
     public static string ImplantLibDir { get => Provider.ImplantLibDir; set => Provider.ImplantLibDir = value; }
