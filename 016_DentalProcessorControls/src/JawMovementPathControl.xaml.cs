@@ -945,7 +945,7 @@ namespace DentalProcessorControls {
         /// </summary>
         void ClearImprintMeshes() {
             if (Jaw != null && Jaw.ArticulatorResults != null) {
-                using (new DentalGUIHelper.HourGlassHolder()) {
+                using (new DentalBaseDotNet.HourGlassHolder()) {
                     foreach (ArticulatorMovementType type in ArticulatorMovementTypeCollection.JawMovementPathData) {
                         if (Jaw.ArticulatorResults.ContainsKey(type)) {
                             ArticulatorResult articulatorResult = Jaw.ArticulatorResults[type];
@@ -966,7 +966,7 @@ namespace DentalProcessorControls {
         private async Task<bool> ShowOrHideImprint(bool show) {
             if (Jaw != null && Jaw.ArticulatorResults != null) {
                 List<ArticulatorMovementType> all = ArticulatorMovementTypeCollection.JawMovementPathData.Where(t => Jaw.ArticulatorResults.ContainsKey(t)).ToList();
-                using (new DentalGUIHelper.HourGlassHolder()) {
+                using (new DentalBaseDotNet.HourGlassHolder()) {
                     Window mainWindow = Window.GetWindow(this);
                     using (AsyncAwaitHelper asyncAwaitHelper = new AsyncAwaitHelper(this.Dispatcher)) {
                         this.IsEnabled = false;
