@@ -190,7 +190,9 @@ namespace DentalData
         Anchor = -136,
         OcclusalSupportInLibrary = -137,
         SurfaceSupport = -138,
-        LaserMarker = -139,
-        JawRegisterObject = -140,
+        Face2dRelated = -139,
+        OrthoPlan = -140,
+        LaserMarker = -141,
+        JawRegisterObject = -142,
     }
 }

@@ -7,14 +7,16 @@ public class ViewModelWithModel<T> : ViewModel, IViewModelWithModel
 {
     protected T ModelInternal { get; private set; }
 
-    public object Model => ModelInternal;
+    public T Model => ModelInternal;
 
-    /// <summary>Unloads the model held so far (if any), then takes the given one.</summary>
+    object IViewModelWithModel.Model => ModelInternal;
+
+    /// <summary>Unloads the model held so far (if any), then takes the given one; without one the view model loads its own.</summary>
     public void Load(object model)
     {
         if (ModelInternal is not null)
             OnModelUnloaded(ModelInternal);
-        ModelInternal = (T)model;
+        ModelInternal = model is null ? OnLoadModel() : (T)model;
         OnModelLoaded();
     }
 
@@ -24,6 +26,11 @@ public class ViewModelWithModel<T> : ViewModel, IViewModelWithModel
             return;
         OnModelUnloaded(ModelInternal);
         ModelInternal = default;
+    }
+
+    protected virtual T OnLoadModel()
+    {
+        return default;
     }
 
     protected virtual void OnModelLoaded()

@@ -6,5 +6,7 @@ namespace DentalProcessors
         public static bool OutlineRenderingSupported { get; set; }
 
         public static bool JawMovementPathSupported { get; set; }
+
+        public static bool SmileDesignSupported { get; set; }
     }
 }
