@@ -39,7 +39,12 @@ public class ViewerObject : IDisposable
         set { if (visible == value) return; visible = value; OnVisibilityChanged?.Invoke(this); }
     }
     // Where the object sits in the world: the origin of its own frame.
-    public virtual Vec3 Location => MatrixToWorld * Vec3.Zero;
+    // Setting it moves the object so that its origin lands there.
+    public virtual Vec3 Location
+    {
+        get => MatrixToWorld * Vec3.Zero;
+        set => MatrixToWorld = Matrix4.Translation(value - Location) * MatrixToWorld;
+    }
     public bool IsAddedToViewer { get; set; }
     public bool IsDisposedViewerObject { get; set; }
     public bool SerializationDisabled { get; set; }
@@ -183,6 +188,17 @@ public class ViewerObject : IDisposable
     public bool Outline { get; set; }
     public bool FlatShadingOnly { get; set; }
     public bool PointCloud { get; set; }
+    public List<ViewerObject> ChildObjects { get; } = new();
+    // No mesh kernel: a mesh change only records what the mesh was made from.
+    public void ApplyThisTransformationDirectlyToMeshIgnoringMatrixToWorld(Matrix4 matrix) { }
+    public void SetMeshFrom(ViewerObject other, bool copyMatrix, bool copyMeshData)
+    {
+        CopyMeshFrom(other);
+        if (copyMatrix) MatrixToWorld = other.MatrixToWorld;
+        if (copyMeshData) SetMeshData_FromMesh(other, true);
+    }
+    public void CopyIntoMesh(ViewerObject other) { TriangleCount += other.TriangleCount; VertexCount += other.VertexCount; }
+    public void ClearMesh() { TriangleCount = 0; VertexCount = 0; }
 
     private int renderEffectDisabledLocks;
 

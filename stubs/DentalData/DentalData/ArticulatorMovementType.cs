@@ -6,5 +6,7 @@ public enum ArticulatorMovementType
     AllChewingMovements,
     ProtrusiveTwoPointMotion,
     LaterotrusionMotion,
-    VirtualDynamicImprint_VirtualAntagonist
+    VirtualDynamicImprint_VirtualAntagonist,
+    LarsonsRuleHigherPoint,
+    JawMovementPath,
 }

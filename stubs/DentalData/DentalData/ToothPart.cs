@@ -11,6 +11,7 @@ public class ToothPart : ViewerObject
 
     public ToothPart() { }
     public ToothPart(ToothPartType partType) => PartType = partType;
+    public ToothPart(ToothPartType partType, Scene scene) : base(scene) { PartType = partType; Scene = scene; }
 
     public ToothPartType PartType { get; set; }
 
@@ -128,4 +129,5 @@ public class ToothPart : ViewerObject
     public string Material { get; set; }
     public string MaterialName { get; set; }
     public List<string> ScanPlugins { get; } = new();
+    public JawMovementFileFormats.MovementRegisterInfo MovementRegisterInfo { get; set; }
 }
