@@ -65,9 +65,9 @@ public class Scene : Viewer, IScene, IDisposable
     }
 
     /// <summary>Adds a sphere marker object at a point.</summary>
-    public override ViewerObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool addToViewer = true)
+    public override SphereObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool addToViewer = true)
     {
-        var marker = new ViewerObject(this) { MatrixToWorld = Matrix4.Translation(location), IsAddedToViewer = addToViewer };
+        var marker = new SphereObject(this) { MatrixToWorld = Matrix4.Translation(location), IsAddedToViewer = addToViewer };
         AddObject(marker);
         return marker;
     }
@@ -90,7 +90,24 @@ public class Scene : Viewer, IScene, IDisposable
     public bool IsInitialized { get; private set; }
     public event EventHandler MouseEnter;
 
-    public void Initialize() => IsInitialized = true;
+    public void Initialize()
+    {
+        IsInitialized = true;
+        OnViewerInitializationStateChanged?.Invoke(this, OnViewerInitializationState.Initialized);
+    }
+
+    public event OnViewerInitializationStateChangedHandler OnViewerInitializationStateChanged;
+    public event System.Windows.Forms.InvalidateEventHandler Invalidated;
+    public bool ShowAxes { get; set; } = true;
+    // Raised when the mouse leaves the scene's window.
+    public event EventHandler Leave;
+    public event EventHandler SizeChanged;
+
+    // The camera is the host's: these only say which view the host should set up.
+    public bool ZoomedToFullScene { get; private set; }
+    public void ZoomToFullScene(bool keepViewAxes) => ZoomedToFullScene = true;
+    public bool ViewRotationPivotIsSceneCenter { get; private set; }
+    public void ViewRotationPivotSetToSceneCenter() => ViewRotationPivotIsSceneCenter = true;
     // Ray accelerators and redraws belong to the renderer.
     public void InitMeshAcceleratorsForRays() { }
     public void Refresh() { }
@@ -104,10 +121,25 @@ public class Scene : Viewer, IScene, IDisposable
     public void FreeformSettingsResetAll() => FreeformSettings = FreeformSettings.GetDefaultSettings();
 
     public void EnforceDrawSoon() { }
-    public void Invalidate() { }
+    // The host redraws; here the request is only announced.
+    public void Invalidate() => Invalidated?.Invoke(this, new System.Windows.Forms.InvalidateEventArgs(System.Drawing.Rectangle.Empty));
+    public ViewerCamera Camera { get; } = new();
     public void CustomViewsTransformByMatrix(Matrix4 matrix) { }
     public override void Dispose() => ViewerObjects.Clear();
     // Raised with the changed object, or with the scene when every object's visibility group may have changed.
     public event EventHandler OnVisibilityGroupNameChanged;
     public void RaiseVisibilityGroupNameChanged(object sender) => OnVisibilityGroupNameChanged?.Invoke(sender, EventArgs.Empty);
+    public TextObject AddTextMarker(Vec3 location, string text, int size, System.Drawing.Color color)
+    {
+        var marker = new TextObject(this) { Name = text, MatrixToWorld = Matrix4.Translation(location), IsAddedToViewer = true };
+        AddObject(marker);
+        return marker;
+    }
+
+    public CylinderObject AddCylinderMarker(Vec3 center, double radius, Vec3 direction, double height, System.Drawing.Color color)
+    {
+        var marker = new CylinderObject(this) { MatrixToWorld = Matrix4.Translation(center), IsAddedToViewer = true };
+        AddObject(marker);
+        return marker;
+    }
 }

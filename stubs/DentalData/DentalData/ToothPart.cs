@@ -11,8 +11,13 @@ public class ToothPart : ViewerObject
 
     public ToothPart() { }
     public ToothPart(ToothPartType partType) => PartType = partType;
+    public ToothPart(ToothPartType partType, Scene scene) : base(scene) { PartType = partType; Scene = scene; }
 
     public ToothPartType PartType { get; set; }
+
+    // The parts for the session log, e.g. "11:Waxup,12:Waxup".
+    public static string GenerateSessionInfoConsolidatedStringForListOfToothParts(List<ToothPart> parts)
+        => string.Join(",", parts.Select(part => $"{part.Tooth?.ToothNumber}:{part.PartType}"));
     public List<Tooth> Teeth { get; set; } = new();
 
     public List<Tooth> TeethSortedAlongJaw => ToothSorter.GetSortedTeethAlongJaw(Teeth);
@@ -126,4 +131,5 @@ public class ToothPart : ViewerObject
     public string Material { get; set; }
     public string MaterialName { get; set; }
     public List<string> ScanPlugins { get; } = new();
+    public JawMovementFileFormats.MovementRegisterInfo MovementRegisterInfo { get; set; }
 }

@@ -192,6 +192,8 @@ namespace DentalData
         SurfaceSupport = -138,
         Face2dRelated = -139,
         OrthoPlan = -140,
-        Root = -141,
+        LaserMarker = -141,
+        JawRegisterObject = -142,
+        Root = -143,
     }
 }

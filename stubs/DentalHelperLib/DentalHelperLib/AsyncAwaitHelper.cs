@@ -3,13 +3,33 @@ using System.Windows.Threading;
 
 namespace DentalHelperLib
 {
-    public class AsyncAwaitHelper : DentalConfig.AsyncAwaitHelperBase
+    public class AsyncAwaitHelper : DentalConfig.AsyncAwaitHelperBase, IDisposable
     {
+        public DentalBaseDotNet.AsyncOperationWatchDog _watchDog => WatchDog;
+
+        // No hour glass window here: the text it would show is kept.
+        public string HourGlassText { get; private set; }
+
+        public void ShowHourGlass(System.Windows.Window owner, bool show, string text, bool canCancel = false, bool showProgress = false, bool topmost = false)
+        {
+            HourGlassText = show ? text : null;
+        }
+
+        public void Dispose()
+        {
+            HourGlassText = null;
+        }
+
         private bool _isRunning;
 
         public AsyncAwaitHelper(Dispatcher dispatcher)
         {
             Dispatcher = dispatcher;
+        }
+
+        public AsyncAwaitHelper()
+            : this(null)
+        {
         }
 
         public Dispatcher Dispatcher { get; }
@@ -72,6 +92,40 @@ namespace DentalHelperLib
         public void cancelWait(bool returnBecauseUserClicked)
         {
             WatchDog.Cancel();
+        }
+
+        public void cancelWait(bool returnBecauseUserClicked, bool canceledByReject)
+        {
+            Rejected |= canceledByReject;
+            WatchDog.Cancel();
+        }
+
+        public bool CancellationPending => WatchDog.IsCancellationRequested;
+
+        // Whether the window shows the run as running (no separate GUI state is kept here).
+        public bool IsRunningGUIState => IsRunning;
+
+        // The size of the hourglass shown while running; null leaves the choice to the helper.
+        public bool? UseSmallHourglass { get; set; }
+
+        // Completes once the helper is no longer running.
+        public Task DelayUntilCompletion()
+        {
+            if (!IsRunning)
+                return Task.CompletedTask;
+            var completion = new TaskCompletionSource();
+            EventHandler<AsyncToggledEventArgs> handler = null;
+            handler = (s, e) =>
+            {
+                if (e.IsRunning)
+                    return;
+                OnIsRunningChanged -= handler;
+                completion.TrySetResult();
+            };
+            OnIsRunningChanged += handler;
+            if (!IsRunning)
+                completion.TrySetResult();
+            return completion.Task;
         }
 
         public class ExternalTaskInfo
@@ -152,17 +206,17 @@ namespace DentalHelperLib
         }
 
         // Marks the helper as running until disposed.
-        public IDisposable CreateTemporarySetRunning()
+        public TemporarySetRunning CreateTemporarySetRunning()
         {
             IsRunning = true;
-            return new RunningLock(this);
+            return new TemporarySetRunning(this);
         }
 
-        private sealed class RunningLock : IDisposable
+        public sealed class TemporarySetRunning : IDisposable
         {
             private readonly AsyncAwaitHelper _helper;
 
-            public RunningLock(AsyncAwaitHelper helper)
+            public TemporarySetRunning(AsyncAwaitHelper helper)
             {
                 _helper = helper;
             }

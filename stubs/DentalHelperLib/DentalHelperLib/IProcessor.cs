@@ -45,6 +45,7 @@ public abstract class IProcessor : IIProcessor, IDisposable
         public bool EnableCancel { get; set; }
         public bool EnableJawMovement { get; set; } = true;
         public bool CancelButtonUsesAsyncAwait { get; set; }
+        public bool ShowBusyControlWhileRunning { get; set; }
 
         // Puts a processor's async settings back, on Dispose, to what they were when it was made.
         public class ProcessorSettingsBackup : IDisposable
@@ -87,6 +88,7 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual ReconstructionTypeCollection GetRequiredReconstructionType(Tooth t) { return default; }
     public virtual ImplantTypeCollection GetForbiddenImplantTypes() { return default; }
     public virtual ToothPartTypeCollection GetForbiddenParts() { return default; }
+    public virtual bool? IsThisNewProcessorForbiddenToLaunchInParallel(ProcessorArgs newProcessorArgs, bool checkBothDirections) { return default; }
     public virtual bool IsCompatibleWithSmileDesignOpen { get; set; }
     public virtual bool? DicomDataIsInputPart { get; set; }
     public virtual bool IsAvailableInImplantPlanning { get; set; }
