@@ -10,6 +10,7 @@ using DentalProcessorControls.SmileDesign.Messaging;
 using DentalProcessorControls.SmileDesign.Models;
 using DentalProcessorControls.SmileDesign.Utils;
 using DentalProcessorControls.SmileDesign.ViewModels;
+using DentalProcessorControls.SmileDesign.ViewModels.InternalSteps;
 using GalaSoft.MvvmLight.Messaging;
 using Solveren.Rpc.Smilevid.V1;
 
@@ -45,6 +46,35 @@ namespace DentalProcessorControls.Tests
             service.Dispose();
             Messenger.Default.Send(new EnterCriticalModeMessage());
             Assert.False(service.IsCriticalMode);
+        }
+
+        [Fact]
+        public void WizardStep_AnnouncesItsLifecycleUnderItsTokenAndCancelsItsWorkOnDeactivate()
+        {
+            var step = new PreviewPageViewModel();
+            var recipient = new object();
+            var seen = new System.Collections.Generic.List<string>();
+            Messenger.Default.Register<ActivateStepMessage>(recipient, MessageTokens.MainWizard, m => seen.Add("activate:" + m.AffectedStepName));
+            Messenger.Default.Register<NextStepMessage>(recipient, MessageTokens.MainWizard, _ => seen.Add("next"));
+            Messenger.Default.Register<PreviousStepMessage>(recipient, MessageTokens.MainWizard, _ => seen.Add("previous"));
+            try
+            {
+                step.Activate();
+                var firstToken = step.CancellationToken;
+                step.Confirm();
+                step.Deactivate();
+                Assert.True(firstToken.IsCancellationRequested);
+                Assert.False(step.IsActive);
+                step.Activate();
+                Assert.False(step.CancellationToken.IsCancellationRequested);
+                Assert.True(step.IsActive);
+                step.Cancel();
+                Assert.Equal(new[] { "activate:PreviewPageModel", "next", "activate:PreviewPageModel", "previous" }, seen);
+            }
+            finally
+            {
+                Messenger.Default.Unregister(recipient);
+            }
         }
 
         [Fact]
