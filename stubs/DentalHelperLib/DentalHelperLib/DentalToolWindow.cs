@@ -16,7 +16,11 @@ namespace DentalHelperLib
         public Scene Scene { get; }
 
         public bool DisableCloseButton { get; set; }
-        public Util.AnchorPositon AnchorPosition { get; set; }
+        public DentalConfig.AnchorPositon AnchorPositon { get; set; }
+
+        public bool ShowTitleBar { get; set; }
+
+        public bool PositionRememberingWindow_AutoReloadOnInitialize { get; set; }
 
         public bool DockingAllowed { get; set; }
 
@@ -25,7 +29,7 @@ namespace DentalHelperLib
 
         public double YOffset { get; set; }
 
-        public void UpdateAnchorFromWindowPosition()
+        public void UpdateAnchorFromWindowPosition(bool onlyImportant = true)
         {
             if (Owner == null)
                 return;
