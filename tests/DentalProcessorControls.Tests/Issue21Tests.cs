@@ -11,6 +11,9 @@ using DentalProcessorControls.SmileDesign.Models;
 using DentalProcessorControls.SmileDesign.Utils;
 using DentalProcessorControls.SmileDesign.ViewModels;
 using DentalProcessorControls.SmileDesign.ViewModels.InternalSteps;
+using DentalProcessorControls.SmileDesign.ViewerObjects;
+using DentalData.SmileDesign;
+using DentalBaseDotNet;
 using GalaSoft.MvvmLight.Messaging;
 using Solveren.Rpc.Smilevid.V1;
 
@@ -75,6 +78,31 @@ namespace DentalProcessorControls.Tests
             {
                 Messenger.Default.Unregister(recipient);
             }
+        }
+
+        [Fact]
+        public void RegistrationMarker_WorksOnlyOnAPairAndIgnoresExtraPoints()
+        {
+            var scene = new Scene();
+            var markers = new RegistrationMarker();
+            markers.AddMarker(new SphereMarker(scene, new Vec3(0, 0, 0), System.Drawing.Color.Red));
+            Assert.False(markers.CanContinue());
+            Assert.Equal(Vec3.Zero, markers.GetCenter());
+            Assert.True(markers.CheckMarkersCount(2));
+
+            markers.AddMarker(new SphereMarker(scene, new Vec3(10, 2, 0), System.Drawing.Color.Blue), isVisible: false);
+            Assert.True(markers.CanContinue());
+            Assert.False(markers.CheckMarkersCount(2));
+            Assert.False(markers.GetMarker(1).Visible);
+            Assert.Equal(new Vec3(5, 1, 0), markers.GetCenter());
+
+            markers.SetLocations(Matrix4.Identity, new[] { new Vec3(2, 0, 0), new Vec3(4, 0, 0), new Vec3(9, 9, 9) });
+            Assert.Equal(new Vec3(3, 0, 0), markers.GetCenter());
+            Assert.Equal(Vec3.Zero, markers.GetMarkerLocation(2));
+
+            markers.Dispose();
+            Assert.Equal(0, markers.GetMarkerCount());
+            Assert.Empty(scene.ViewerObjects);
         }
 
         [Fact]

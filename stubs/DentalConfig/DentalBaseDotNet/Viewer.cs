@@ -7,6 +7,8 @@ public class Viewer : IDisposable
 
     public bool IsDisposed { get; set; }
 
+    public Matrix4 ViewMatrix { get; set; } = Matrix4.Identity;
+
     // No renderer: there is no viewer window to show a context menu in.
     public void ShowContextMenu(ViewerObject viewerObject) { }
 

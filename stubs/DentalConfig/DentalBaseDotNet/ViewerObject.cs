@@ -24,6 +24,8 @@ public class ViewerObject : IDisposable
     private readonly Dictionary<Type, int> processorsUsedCount = new();
     public void SetProcessorsUsedCount(Type processorType, int count) => processorsUsedCount[processorType] = count;
     public MouseColliderState IsMouseCollider { get; set; }
+    // How far in front of the object mouse hits are taken.
+    public double MouseColliderDepthOffset { get; set; }
     public RenderMaterial RenderMaterial { get; set; }
     public System.Drawing.Color VisibilityGroupColor { get; set; }
     public string VisibilityGroupName { get; set; }

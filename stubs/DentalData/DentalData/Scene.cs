@@ -29,7 +29,6 @@ public class Scene : Viewer, IScene, IDisposable
         => FreeformBrushColors = new[] { erase }.Concat(brush).ToArray();
 
     public List<ViewerObject> ViewerObjects { get; } = new();
-    public Matrix4 ViewMatrix { get; set; } = Matrix4.Identity;
 
     public event System.Windows.Forms.MouseEventHandler MouseDoubleClick;
     public event System.Windows.Forms.MouseEventHandler MouseMove;

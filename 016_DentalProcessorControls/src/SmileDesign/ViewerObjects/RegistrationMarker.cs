@@ -4,7 +4,7 @@ using DentalBaseDotNet;
 using DentalData;
 using DentalData.SmileDesign;
 using DentalData.SmileDesign.Helpers;
-using DentalProcessorControls.SmileDesign.Utils.DetectionContext;
+using static DentalProcessorControls.SmileDesign.Utils.DetectionContext;
 
 namespace DentalProcessorControls.SmileDesign.ViewerObjects
 {
