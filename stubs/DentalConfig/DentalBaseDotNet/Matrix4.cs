@@ -128,36 +128,6 @@ namespace DentalBaseDotNet
         public double Det3 => M[0, 0] * (M[1, 1] * M[2, 2] - M[1, 2] * M[2, 1]) - M[0, 1] * (M[1, 0] * M[2, 2] - M[1, 2] * M[2, 0]) + M[0, 2] * (M[1, 0] * M[2, 1] - M[1, 1] * M[2, 0]);
 
         /// <summary>This matrix without its translation.</summary>
-        // Splits the matrix into translation, rotation (axis and angle), per-axis scaling, shearing (none is separated)
-        // and the homogeneous divide.
-        public void GetTransform(out Vec3 translation, out Vec3 rotationAxis, out double rotationAngle, out Vec3 scaling, out Vec3 shearing, out double homogeneousDivide)
-        {
-            translation = new Vec3(M[0, 3], M[1, 3], M[2, 3]);
-            scaling = new Vec3(new Vec3(M[0, 0], M[1, 0], M[2, 0]).Length, new Vec3(M[0, 1], M[1, 1], M[2, 1]).Length, new Vec3(M[0, 2], M[1, 2], M[2, 2]).Length);
-            shearing = Vec3.Zero;
-            homogeneousDivide = M[3, 3];
-            double[] s = { scaling.X, scaling.Y, scaling.Z };
-            var m = M;
-            double R(int r, int c) => s[c] == 0 ? 0 : m[r, c] / s[c];
-            double cos = Math.Clamp((R(0, 0) + R(1, 1) + R(2, 2) - 1) / 2, -1, 1);
-            rotationAngle = Math.Acos(cos);
-            var axis = new Vec3(R(2, 1) - R(1, 2), R(0, 2) - R(2, 0), R(1, 0) - R(0, 1));
-            if (axis.Length > 1e-12)
-            {
-                rotationAxis = axis.GetNormalized();
-            }
-            else if (rotationAngle < 1e-12)
-            {
-                rotationAxis = Vec3.Zero;
-            }
-            else
-            {
-                // Half turn: the axis is the column of R + I with the largest length.
-                var cols = Enumerable.Range(0, 3).Select(c => new Vec3(R(0, c) + (c == 0 ? 1 : 0), R(1, c) + (c == 1 ? 1 : 0), R(2, c) + (c == 2 ? 1 : 0))).ToList();
-                rotationAxis = cols.OrderByDescending(v => v.Length).First().GetNormalized();
-            }
-        }
-
         public Matrix4 GetDirMatrix()
         {
             var r = new Matrix4();
