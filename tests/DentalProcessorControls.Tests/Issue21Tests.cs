@@ -10,6 +10,10 @@ using DentalProcessorControls.SmileDesign.Messaging;
 using DentalProcessorControls.SmileDesign.Models;
 using DentalProcessorControls.SmileDesign.Utils;
 using DentalProcessorControls.SmileDesign.ViewModels;
+using DentalProcessorControls.SmileDesign.ViewModels.InternalSteps;
+using DentalProcessorControls.SmileDesign.ViewerObjects;
+using DentalData.SmileDesign;
+using DentalBaseDotNet;
 using GalaSoft.MvvmLight.Messaging;
 using Solveren.Rpc.Smilevid.V1;
 
@@ -45,6 +49,60 @@ namespace DentalProcessorControls.Tests
             service.Dispose();
             Messenger.Default.Send(new EnterCriticalModeMessage());
             Assert.False(service.IsCriticalMode);
+        }
+
+        [Fact]
+        public void WizardStep_AnnouncesItsLifecycleUnderItsTokenAndCancelsItsWorkOnDeactivate()
+        {
+            var step = new PreviewPageViewModel();
+            var recipient = new object();
+            var seen = new System.Collections.Generic.List<string>();
+            Messenger.Default.Register<ActivateStepMessage>(recipient, MessageTokens.MainWizard, m => seen.Add("activate:" + m.AffectedStepName));
+            Messenger.Default.Register<NextStepMessage>(recipient, MessageTokens.MainWizard, _ => seen.Add("next"));
+            Messenger.Default.Register<PreviousStepMessage>(recipient, MessageTokens.MainWizard, _ => seen.Add("previous"));
+            try
+            {
+                step.Activate();
+                var firstToken = step.CancellationToken;
+                step.Confirm();
+                step.Deactivate();
+                Assert.True(firstToken.IsCancellationRequested);
+                Assert.False(step.IsActive);
+                step.Activate();
+                Assert.False(step.CancellationToken.IsCancellationRequested);
+                Assert.True(step.IsActive);
+                step.Cancel();
+                Assert.Equal(new[] { "activate:PreviewPageModel", "next", "activate:PreviewPageModel", "previous" }, seen);
+            }
+            finally
+            {
+                Messenger.Default.Unregister(recipient);
+            }
+        }
+
+        [Fact]
+        public void RegistrationMarker_WorksOnlyOnAPairAndIgnoresExtraPoints()
+        {
+            var scene = new Scene();
+            var markers = new RegistrationMarker();
+            markers.AddMarker(new SphereMarker(scene, new Vec3(0, 0, 0), System.Drawing.Color.Red));
+            Assert.False(markers.CanContinue());
+            Assert.Equal(Vec3.Zero, markers.GetCenter());
+            Assert.True(markers.CheckMarkersCount(2));
+
+            markers.AddMarker(new SphereMarker(scene, new Vec3(10, 2, 0), System.Drawing.Color.Blue), isVisible: false);
+            Assert.True(markers.CanContinue());
+            Assert.False(markers.CheckMarkersCount(2));
+            Assert.False(markers.GetMarker(1).Visible);
+            Assert.Equal(new Vec3(5, 1, 0), markers.GetCenter());
+
+            markers.SetLocations(Matrix4.Identity, new[] { new Vec3(2, 0, 0), new Vec3(4, 0, 0), new Vec3(9, 9, 9) });
+            Assert.Equal(new Vec3(3, 0, 0), markers.GetCenter());
+            Assert.Equal(Vec3.Zero, markers.GetMarkerLocation(2));
+
+            markers.Dispose();
+            Assert.Equal(0, markers.GetMarkerCount());
+            Assert.Empty(scene.ViewerObjects);
         }
 
         [Fact]
