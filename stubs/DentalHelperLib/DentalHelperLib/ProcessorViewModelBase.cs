@@ -84,10 +84,10 @@ public class ProcessorViewModelBase<T> : ViewModel, IDisposable where T : class,
         return null;
     }
 
-    // The host asks the user whether to reject; no one is asked here, so rejecting is not confirmed.
+    // The host asks whether to reject; no dialog can be shown here, so the reject goes ahead (as for the controls).
     protected bool ShowAskForRejectQuestionNow()
     {
-        return false;
+        return true;
     }
 
     // Called when the host saves the scene while this step is open; false refuses, with a reason.
