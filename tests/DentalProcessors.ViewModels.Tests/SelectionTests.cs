@@ -5,6 +5,7 @@ using DentalProcessors.Models.Interface.AbutmentMarkerMatching.Services.Factorie
 using DentalProcessors.ViewModels.AbutmentMarkerMatching;
 using DentalProcessors.ViewModels.Interface.AbutmentMarkerMatching;
 using DentalProcessors.ViewModels.Interface.Selection;
+using DentalConfig.ComponentModel;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace DentalProcessors.ViewModels.Tests;
@@ -69,5 +70,33 @@ public class SelectionTests
         Assert.Null(model.SelectedSupplier);
         Assert.Empty(chips.ActiveChips);
         Assert.Equal(2, viewModel.FilteredProductViewModels.Count());
+    }
+}
+
+public class ToothSelectionTests
+{
+    [Fact]
+    public void EachToothGetsItsPartsSelectionTheCurrentToothIsSelectedAndEndingItsSelectionIsFollowed()
+    {
+        var provider = Host.Start();
+        var jaw = new Jaw();
+        var teeth = new[] { 35, 36 }.Select(number => new Tooth(number) { Jaw = jaw }).ToList();
+        jaw.Teeth.AddRange(teeth);
+        teeth.ForEach(tooth => tooth.AddPart(new ToothPart(ToothPartType.ScanData)));
+        var mainModel = provider.GetRequiredService<DentalProcessors.Models.Interface.AbutmentMarkerMatching.Services.IMarkerMatchingMainModelService>()
+            .Create(teeth, false, Array.Empty<ImplantConfig>());
+
+        var viewModel = provider.GetRequiredService<IViewModelWithModelFactoryService>().CreateViewModel<IToothSelectionViewModel>(mainModel);
+
+        Assert.Equal(mainModel.ImplantPartsSelectionForTeeth, viewModel.ComponentsForTeeth.Select(tooth => tooth.Model));
+        Assert.Same(mainModel.ImplantPartsSelectionForCurrentTooth, viewModel.SelectedTooth.Model);
+        Assert.True(viewModel.AnySelectionOngoing);
+        var raised = new List<string>();
+        ((System.ComponentModel.INotifyPropertyChanged)viewModel).PropertyChanged += (_, e) => raised.Add(e.PropertyName);
+
+        mainModel.ImplantPartsSelectionForCurrentTooth.ProstheticSelectionModel.Set(model => model.IsSelectionOngoing, false);
+
+        Assert.False(viewModel.AnySelectionOngoing);
+        Assert.Contains(nameof(IToothSelectionViewModel.AnySelectionOngoing), raised);
     }
 }

@@ -16,7 +16,7 @@ using EnumerableExtensions;
 
 namespace DentalProcessors.ViewModels.AbutmentMarkerMatching
 {
-  public class ToothSelectionViewModel : ViewModelWithModel<MarkerMatchingMainModel>, IToothSelectionViewModel
+  public partial class ToothSelectionViewModel : ViewModelWithModel<MarkerMatchingMainModel>, IToothSelectionViewModel
   {
     private IViewModelWithModelFactoryService ViewModelWithModelFactory { get; }
     private IMarkerMatchingMainModelService MainModelService { get; }
