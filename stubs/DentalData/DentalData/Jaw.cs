@@ -114,5 +114,4 @@ public class Jaw : IJaw
     public void RaiseToothPartChangedInAnyThread(ChangedEventArgs e) => OnToothPartChangedInAnyThread?.Invoke(this, e);
     public TreatmentPlanOptions TreatmentPlanOptions { get; set; }
     public JawMovementData JawMovementData { get; set; }
-    public Dictionary<ArticulatorMovementType, ArticulatorResult> ArticulatorResults { get; } = new();
 }
