@@ -185,6 +185,35 @@ namespace DentalBaseDotNet
 
         public override bool Equals(object obj) => obj is Matrix4 o && Equals(o);
 
+        /// <summary>Splits the matrix into translation, rotation (axis and angle in radians), scaling along the
+        /// columns, shearing (xy, xz, yz) and the homogeneous divide.</summary>
+        public void GetTransform(out Vec3 translation, out Vec3 rotationAxis, out double rotationAngle, out Vec3 scaling, out Vec3 shearing, out double homogeneousDivide)
+        {
+            translation = new Vec3(M[0, 3], M[1, 3], M[2, 3]);
+            homogeneousDivide = M[3, 3];
+            var col0 = new Vec3(M[0, 0], M[1, 0], M[2, 0]);
+            var col1 = new Vec3(M[0, 1], M[1, 1], M[2, 1]);
+            var col2 = new Vec3(M[0, 2], M[1, 2], M[2, 2]);
+            double sx = col0.Length;
+            var c0 = col0 * (1 / sx);
+            double shxy = c0.Dot(col1);
+            col1 = col1 - c0 * shxy;
+            double sy = col1.Length;
+            var c1 = col1 * (1 / sy);
+            double shxz = c0.Dot(col2);
+            col2 = col2 - c0 * shxz;
+            double shyz = c1.Dot(col2);
+            col2 = col2 - c1 * shyz;
+            double sz = col2.Length;
+            var c2 = col2 * (1 / sz);
+            scaling = new Vec3(sx, sy, sz);
+            shearing = new Vec3(shxy / sy, shxz / sz, shyz / sz);
+            double trace = c0.X + c1.Y + c2.Z;
+            rotationAngle = Math.Acos(Math.Clamp((trace - 1) / 2, -1, 1));
+            var axis = new Vec3(c1.Z - c2.Y, c2.X - c0.Z, c0.Y - c1.X);
+            rotationAxis = axis.Length > 0 ? axis.GetNormalized() : Vec3.Zero;
+        }
+
         public override int GetHashCode() => M.Cast<double>().Aggregate(0, (h, v) => HashCode.Combine(h, v));
     }
 }
