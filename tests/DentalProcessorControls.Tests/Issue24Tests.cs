@@ -1,5 +1,7 @@
 using System.Collections.Immutable;
+using DentalData.ImplantPlanning;
 using DentalProcessorControls.ImplantPlanning;
+using DentalProcessorControls.ImplantPlanning.UtilityTools;
 
 namespace DentalProcessorControls.Tests
 {
@@ -46,6 +48,19 @@ namespace DentalProcessorControls.Tests
         {
             var noStart = Progress.SetItem(GenerationState.Idle, 5);
             Assert.Throws<InvalidOperationException>(() => new InfoGenerationViewModel<GenerationState>(null, "k", noStart, () => Task.CompletedTask));
+        }
+
+        private class Implant : IImplantInformation { }
+
+        [Fact]
+        public void AngleRowKeepsAListOfAnglesAndDropsOtherSequences()
+        {
+            var implant = new Implant();
+            var angles = new List<AngleItem>();
+            var row = new AngleRow(implant, angles);
+            Assert.Same(implant, row.Implant);
+            Assert.Same(angles, row.Angles);
+            Assert.Null(new AngleRow(implant, new AngleItem[0]).Angles);
         }
     }
 }

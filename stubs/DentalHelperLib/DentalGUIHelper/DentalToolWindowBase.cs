@@ -11,5 +11,32 @@ namespace DentalGUIHelper
             Content = content;
             Title = title;
         }
+
+        // Whether the window shows its title bar.
+        public bool ShowTitleBar
+        {
+            get { return WindowStyle != WindowStyle.None; }
+            set { WindowStyle = value ? WindowStyle.ToolWindow : WindowStyle.None; }
+        }
+
+        // Where the window opens; null for the default place.
+        public System.Windows.Point? StartupLocationOrNullForDefault
+        {
+            get { return WindowStartupLocation == WindowStartupLocation.Manual ? new System.Windows.Point(Left, Top) : (System.Windows.Point?)null; }
+            set
+            {
+                if (value == null)
+                    return;
+                WindowStartupLocation = WindowStartupLocation.Manual;
+                Left = value.Value.X;
+                Top = value.Value.Y;
+            }
+        }
+
+        // Closes the window from code; the flag tells whether the close counts as accepted.
+        public void CloseFromOutsideCodeBehind(bool accepted)
+        {
+            Close();
+        }
     }
 }
