@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using DentalData.SurgicalGuide;
-using DentalProcessors.EventArguments.Implant;
 
 namespace DentalProcessorControls.ImplantPlanning
 {

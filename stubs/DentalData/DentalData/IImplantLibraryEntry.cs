@@ -5,4 +5,5 @@ public interface IImplantLibraryEntry
 {
     string Keyword { get; }
     string DisplayInformation { get; }
+    System.Drawing.Color? ReferenceColor { get; }
 }

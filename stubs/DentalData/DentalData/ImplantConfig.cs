@@ -22,6 +22,18 @@ public class ImplantConfig
     public string SelectedRegulatoryUnavailability { get; set; }
     public bool UseAnyWay { get; set; }
     public bool IsSigned { get; set; }
+    // The matrix to the secondary connection of an angulated implant; null for a straight one.
+    public Matrix4? SelectedMatrixToSecondaryConnection { get; set; }
+    // The official length and diameters of the selection as the library states them; null when it states none.
+    public double? SelectedImplantLengthOfficialForDisplay { get; set; }
+    public double? SelectedImplantPlatformDiameterOfficialForDisplay { get; set; }
+    public double? SelectedImplantBodyDiameterOfficialForDisplay { get; set; }
+    // The reference colour of the most specific selection (subtype, type, library entry); Color.Empty when none has one.
+    public System.Drawing.Color SelectedReferenceColor
+        => SelectedSubtype?.ReferenceColor ?? SelectedType?.ReferenceColor ?? SelectedLibraryEntry?.ReferenceColor ?? System.Drawing.Color.Empty;
+    // The most specific selection (subtype, type, library entry).
+    public IImplantLibraryEntry SelectedSubTypeOrTypeOrLibraryEntry
+        => (IImplantLibraryEntry)SelectedSubtype ?? (IImplantLibraryEntry)SelectedType ?? SelectedLibraryEntry;
     public bool SelectedIsWithRotationLock { get; set; }
     public Vec3 SelectedAxisOcclusal { get; set; }
     public Vec3 SelectedAxisAsymmetric { get; set; }

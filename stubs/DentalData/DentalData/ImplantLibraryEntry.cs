@@ -8,6 +8,7 @@ public class ImplantLibraryEntry : IImplantLibraryEntry
     public string Supplier { get; set; }
     public string Version { get; set; }
     public string DisplayInformation { get; set; }
+    public System.Drawing.Color? ReferenceColor { get; set; }
     public ImplantLibraryType LibraryType { get; set; }
     public string FullDirectoryName { get; set; }
     public System.Windows.Media.Imaging.BitmapSource SupplierIconSource { get; set; }

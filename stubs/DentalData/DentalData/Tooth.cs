@@ -45,6 +45,7 @@ public class Tooth
     public List<object> GetConstructionActionOfThisToothManual() => ManualConstructionActions;
     public Tooth DistalNeighbor { get; set; }
     public ImplantConfig ImplantConfig { get; set; }
+    public ImplantConfigs ImplantConfigs { get; set; }
     public ImplantType ImplantType { get; set; }
     public ImplantType? RemovedImplantType { get; set; }
     public bool ImplantTypeHasAbutment { get; set; }

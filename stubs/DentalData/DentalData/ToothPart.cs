@@ -13,6 +13,10 @@ public class ToothPart : ViewerObject
     public ToothPart(ToothPartType partType) => PartType = partType;
 
     public ToothPartType PartType { get; set; }
+    // The part type as shown to the user.
+    public string PartTypeForDisplay => PartType.ToString();
+    // The numbers of the part's teeth as shown to the user.
+    public string ToothNumberStringForDisplay => string.Join(", ", Teeth.Select(t => t.ToothNumberForDisplay));
     public List<Tooth> Teeth { get; set; } = new();
     /// <summary>The (first) tooth of the part; setting it makes the part belong to that tooth alone.</summary>
     public Tooth Tooth

@@ -192,5 +192,7 @@ namespace DentalData
         SurfaceSupport = -138,
         Face2dRelated = -139,
         OrthoPlan = -140,
+        ImplantAbutmentToothPart = -141,
+        ImplantSleeveToothPart = -142,
     }
 }

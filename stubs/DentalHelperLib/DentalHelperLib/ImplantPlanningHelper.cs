@@ -16,6 +16,19 @@ namespace DentalHelperLib
             return double.NaN;
         }
 
+        // The default description of a secondary view of the given kind: the kind's name.
+        public static string GetImplantPlanningViewDefaultDescriptionString(ImplantPlanningViewType type)
+        {
+            return type.ToString();
+        }
+
+        // Whether the implant's insertion direction differs from the prosthetic axis of its top part. The axes are the
+        // host's scene geometry, absent here, so no difference is found.
+        public static bool ImplantInsertionDirectionDiffersFromTopPartProstheticAxis(DentalData.ImplantPlanning.PlanningImplant implant)
+        {
+            return false;
+        }
+
         public static bool ImplantPlanningOnUpperJaw(Jaw jaw)
         {
             return jaw.IsUpperJaw;

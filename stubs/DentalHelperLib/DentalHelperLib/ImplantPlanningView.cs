@@ -10,6 +10,8 @@ namespace DentalHelperLib
 
         public bool IsPanoramic { get; set; }
 
+        public ImplantPlanningViewType ImplantPlanningViewType { get; set; }
+
         public ViewerObject CutTextureObject { get; set; }
 
         public ViewerObject CutTextureObjectPrimary { get; set; }

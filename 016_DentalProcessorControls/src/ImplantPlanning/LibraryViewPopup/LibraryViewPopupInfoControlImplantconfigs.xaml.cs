@@ -8,8 +8,6 @@ using DentalConfig.Utils;
 using DentalConfig.ViewModels;
 using DentalData;
 using DentalData.LibraryPartInfoNS;
-using DentalData.Settings.UI;
-using DentalProcessorControls.ImplantPlanning.GuideImplantControl;
 
 namespace DentalProcessorControls.ImplantPlanning.LibraryViewPopup
 {

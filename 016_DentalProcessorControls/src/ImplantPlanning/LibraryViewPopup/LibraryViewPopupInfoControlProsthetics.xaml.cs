@@ -8,7 +8,6 @@ using DentalConfig.Utils;
 using DentalConfig.ViewModels;
 using DentalData;
 using DentalData.LibraryPartInfoNS;
-using DentalData.Settings.UI;
 
 namespace DentalProcessorControls.ImplantPlanning.LibraryViewPopup
 {

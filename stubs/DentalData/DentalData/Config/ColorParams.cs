@@ -12,6 +12,8 @@ namespace DentalData.Config
             return System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
         }
 
+        public static System.Windows.Media.Color GetColorWPF(string key) => ConfigBase.ColorParams.GetColorWPF(key);
+
         public static System.Windows.Media.Color GetWindowsMediaColor(string key) => ConfigBase.ColorParams.ConfiguredColors.GetValueOrDefault(key);
 
         public static Dictionary<string, RenderMaterial> Materials { get; } = new Dictionary<string, RenderMaterial>();

@@ -1,11 +1,9 @@
-// Stand-in for the CAD host's DentalData.ImplantPlanning.PlanningImplant (a planned implant object of the scene).
-using DentalBaseDotNet;
-
+// Stand-in for the CAD host's DentalData.ImplantPlanning.PlanningImplant (a planned implant part of the scene).
 namespace DentalData.ImplantPlanning
 {
-    public class PlanningImplant : ViewerObject, IImplantInformation
+    public class PlanningImplant : ToothPart, IImplantInformation
     {
-        // The tooth the implant is planned for.
-        public Tooth Tooth { get; set; }
+        // The number of the implant's tooth as shown to the user.
+        public string ToothNumberForDisplay => Tooth?.ToothNumberForDisplay;
     }
 }

@@ -9,5 +9,12 @@ public class Kit : ILibraryGeneralData
 
     public BitmapSource SupplierIconSource { get; set; }
 
-    public string KeywordAndDisplayInformation { get; set; }
+    public DentalConfig.GenericLibrary.KeywordAndDisplayInformation? KeywordAndDisplayInformation { get; set; }
+
+    public string SupplierLink { get; set; }
+
+    // A generic kit belongs to no supplier.
+    public bool IsGenericKit { get; set; }
+
+    public bool IsSignedAndOfIntegrity { get; set; }
 }

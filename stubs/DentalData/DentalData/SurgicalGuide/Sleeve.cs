@@ -10,4 +10,13 @@ public class Sleeve : ILibraryGeneralData
     public BitmapSource SupplierIconSource { get; set; }
 
     public List<string> KeywordAndDisplayInformations { get; set; }
+
+    public string SleeveName { get; set; }
+
+    public string SupplierLink { get; set; }
+
+    // Whether the sleeve needs a drill protocol; null when its library does not say.
+    public bool? HasDrillProtocol { get; set; }
+
+    public bool IsSignedAndOfIntegrity { get; set; }
 }

@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalGUIHelper.ImageAndTextRadioButton: a radio button showing an image and a text.
+namespace DentalGUIHelper
+{
+    public class ImageAndTextRadioButton : System.Windows.Controls.RadioButton
+    {
+    }
+}

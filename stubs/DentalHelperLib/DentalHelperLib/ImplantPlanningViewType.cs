@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalHelperLib.ImplantPlanningViewType (the kind of a secondary implant planning view).
+namespace DentalHelperLib
+{
+    public enum ImplantPlanningViewType
+    {
+    }
+}
