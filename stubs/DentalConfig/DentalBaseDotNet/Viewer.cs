@@ -12,6 +12,12 @@ public class Viewer : IDisposable
 
     public void EnforceDrawNow() { }
 
+    // The ray under the mouse; null while the mouse is over no view.
+    public Ray MouseRay { get; set; }
+
+    // The objects the ray hits, nearest first. There is no geometry kernel here, so the ray hits nothing.
+    public List<ObjectPartInfo> castRay(Ray ray) => new List<ObjectPartInfo>();
+
     // The size of the viewer's drawing area in pixels.
     public System.Drawing.Size ClientSize { get; set; }
 

@@ -14,6 +14,8 @@ public class ImplantConfig
     public string SelectedSupplierV4IconFilename { get; set; }
     public string SelectedPreviewV4IconFilename { get; set; }
     public double SelectedReferenceHeightOffset { get; set; }
+    // The bone height offset of the selection; null when the library gives none.
+    public double? SelectedBoneHeightOffset { get; set; }
     public double SelectedReferenceRotationOffset { get; set; }
     public string CAMDescriptorForSelected { get; set; }
     public List<string> SelectedImplantConnectionIDs { get; set; } = new();

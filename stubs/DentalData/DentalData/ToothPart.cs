@@ -16,6 +16,8 @@ public class ToothPart : ViewerObject
     // The part type as shown to the user.
     public string PartTypeForDisplay => PartType.ToString();
     // The numbers of the part's teeth as shown to the user.
+    // Whether the part lies in the jaw of the given tooth.
+    public bool IsInSameJaw(Tooth tooth) => tooth != null && Jaw == tooth.Jaw;
     public string ToothNumberStringForDisplay => string.Join(", ", Teeth.Select(t => t.ToothNumberForDisplay));
     public List<Tooth> Teeth { get; set; } = new();
     /// <summary>The (first) tooth of the part; setting it makes the part belong to that tooth alone.</summary>

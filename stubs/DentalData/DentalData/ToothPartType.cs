@@ -194,5 +194,9 @@ namespace DentalData
         OrthoPlan = -140,
         ImplantAbutmentToothPart = -141,
         ImplantSleeveToothPart = -142,
+        ScanTop = -143,
+        ScanBottom = -144,
+        ScanJaw = -145,
+        ImplantGeneralReferencePlane = -146,
     }
 }

@@ -10,6 +10,8 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public ToothPartTypeCollection Join(ToothPartTypeCollection other) => new(this.Union(other).ToArray());
     public ToothPartTypeCollection Minus(ToothPartTypeCollection other) => new(this.Except(other).ToArray());
 
+    // The scan types that define a jaw: the host's list is not known here, so a new empty list on each call.
+    public static ToothPartTypeCollection ScanTypesThatDefineJaws => new();
     public static ToothPartTypeCollection Pontics => new(ToothPartType.Pontic);
     public static ToothPartTypeCollection AnatomicParts => new(ToothPartType.Crown);
     public static ToothPartTypeCollection ReducedParts => new();

@@ -5,6 +5,13 @@ namespace DentalHelperLib
 {
     public static class ImplantPlanningHelper
     {
+        // The jaw whose implants are planned, its primary scene and its planned implants.
+        public static Jaw Jaw { get; set; }
+
+        public static Scene ScenePrimary { get; set; }
+
+        public static List<DentalData.ImplantPlanning.PlanningImplant> PlanningImplants { get; } = new List<DentalData.ImplantPlanning.PlanningImplant>();
+
         public static List<ImplantPlanningView> OpenedImplantPlanningViews { get; } = new List<ImplantPlanningView>();
 
         public static event EventHandler<ImplantPlanningEventArgs> OpenImplantPlanningViewEvent, CloseImplantPlanningViewEvent;

@@ -10,6 +10,14 @@ namespace DentalHelperLib
 
         public bool IsPanoramic { get; set; }
 
+        // Whether the view follows an implant (its section moves with the implant).
+        public bool IsImplantDependent { get; set; }
+
+        // The section plane of the view.
+        public Vec3 SecondaryNormal { get; set; }
+
+        public Vec3 SecondaryCenter { get; set; }
+
         public ImplantPlanningViewType ImplantPlanningViewType { get; set; }
 
         public ViewerObject CutTextureObject { get; set; }

@@ -4,5 +4,8 @@ namespace DentalData.ImplantPlanning
     public class ImplantPlanningGeneralReferencePlane : ToothPart
     {
         public string ReferencePlaneName { get; set; }
+
+        // Whether the plane is the bone reduction plane of the upper jaw (true) or the lower jaw (false); null for another plane.
+        public bool? boneReductionPlaneUpper { get; set; }
     }
 }

@@ -5,5 +5,10 @@ namespace DentalData.ImplantPlanning
     {
         // The number of the implant's tooth as shown to the user.
         public string ToothNumberForDisplay => Tooth?.ToothNumberForDisplay;
+
+        // Highlight flags: the implant is the reference, or a target, of a pending alignment.
+        public bool IsToBeAlignedReference { get; set; }
+
+        public bool IsToBeAlignedTarget { get; set; }
     }
 }
