@@ -11,14 +11,19 @@ public class ToothPart : ViewerObject
 
     public ToothPart() { }
     public ToothPart(ToothPartType partType) => PartType = partType;
+    public ToothPart(ToothPartType partType, Scene scene) : base(scene) { PartType = partType; Scene = scene; }
 
     public ToothPartType PartType { get; set; }
     // The part type as shown to the user.
     public string PartTypeForDisplay => PartType.ToString();
-    // The numbers of the part's teeth as shown to the user.
     // Whether the part lies in the jaw of the given tooth.
     public bool IsInSameJaw(Tooth tooth) => tooth != null && Jaw == tooth.Jaw;
+    // The numbers of the part's teeth as shown to the user.
     public string ToothNumberStringForDisplay => string.Join(", ", Teeth.Select(t => t.ToothNumberForDisplay));
+
+    // The parts for the session log, e.g. "11:Waxup,12:Waxup".
+    public static string GenerateSessionInfoConsolidatedStringForListOfToothParts(List<ToothPart> parts)
+        => string.Join(",", parts.Select(part => $"{part.Tooth?.ToothNumber}:{part.PartType}"));
     public List<Tooth> Teeth { get; set; } = new();
     /// <summary>The (first) tooth of the part; setting it makes the part belong to that tooth alone.</summary>
     public Tooth Tooth
@@ -130,4 +135,5 @@ public class ToothPart : ViewerObject
     public string Material { get; set; }
     public string MaterialName { get; set; }
     public List<string> ScanPlugins { get; } = new();
+    public JawMovementFileFormats.MovementRegisterInfo MovementRegisterInfo { get; set; }
 }

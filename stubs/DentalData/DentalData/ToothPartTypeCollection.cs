@@ -10,13 +10,12 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public ToothPartTypeCollection Join(ToothPartTypeCollection other) => new(this.Union(other).ToArray());
     public ToothPartTypeCollection Minus(ToothPartTypeCollection other) => new(this.Except(other).ToArray());
 
-    // The scan types that define a jaw: the host's list is not known here, so a new empty list on each call.
-    public static ToothPartTypeCollection ScanTypesThatDefineJaws => new();
     public static ToothPartTypeCollection Pontics => new(ToothPartType.Pontic);
     public static ToothPartTypeCollection AnatomicParts => new(ToothPartType.Crown);
     public static ToothPartTypeCollection ReducedParts => new();
     public static ToothPartTypeCollection All => new(Enum.GetValues<ToothPartType>());
     public static ToothPartTypeCollection ScanData => new(ToothPartType.ScanData, ToothPartType.JawScan);
+    public static ToothPartTypeCollection ScanTypesThatDefineJaws => new(ToothPartType.ScanData, ToothPartType.JawScan);
     // The elements that sit on a bar: attachments, locking elements (bolts) and retention elements.
     public static ToothPartTypeCollection BarAttachedParts => new(ToothPartType.BarAttachment, ToothPartType.BarLocking, ToothPartType.BarRetentionElement);
     public static ToothPartTypeCollection MeasuringPoints => new(ToothPartType.MeasuringPoints);
@@ -42,4 +41,6 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection BiteRegisterParts => new();
     public static ToothPartTypeCollection ModelBuilderAndStudyModelResults => new();
     public static List<ToothPartTypeCollection> ToothPartCollectionsWhereOnlyOnePerToothShouldBeShownWhenUserClicksItInGroupSelectorAndHoldsCtrl { get; } = new();
+    public static ToothPartTypeCollection JawRegisterObject => new(ToothPartType.JawRegisterObject);
+    public static ToothPartTypeCollection JawRegisterdObjects => new(ToothPartType.JawScan);
 }

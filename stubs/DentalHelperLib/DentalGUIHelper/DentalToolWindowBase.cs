@@ -38,5 +38,8 @@ namespace DentalGUIHelper
         {
             Close();
         }
+
+        // The control the window shows.
+        public UIElement Control => Content as UIElement;
     }
 }

@@ -5,6 +5,8 @@ namespace DentalProcessors
     {
         public static bool OutlineRenderingSupported { get; set; }
 
+        public static bool JawMovementPathSupported { get; set; }
+
         public static bool SmileDesignSupported { get; set; }
     }
 }

@@ -12,9 +12,11 @@ namespace DentalData.Config
             return System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
         }
 
-        public static System.Windows.Media.Color GetColorWPF(string key) => ConfigBase.ColorParams.GetColorWPF(key);
-
         public static System.Windows.Media.Color GetWindowsMediaColor(string key) => ConfigBase.ColorParams.ConfiguredColors.GetValueOrDefault(key);
+
+        public static bool ColorAvailable(string key) => ConfigBase.ColorParams.ConfiguredColors.ContainsKey(key);
+
+        public static System.Windows.Media.Color GetColorWPF(string key) => ConfigBase.ColorParams.ConfiguredColors.GetValueOrDefault(key);
 
         public static Dictionary<string, RenderMaterial> Materials { get; } = new Dictionary<string, RenderMaterial>();
 
