@@ -1,4 +1,6 @@
 using System.Collections.Immutable;
+using DentalBaseDotNet;
+using DentalData;
 using DentalData.ImplantPlanning;
 using DentalProcessorControls.ImplantPlanning;
 using DentalProcessorControls.ImplantPlanning.UtilityTools;
@@ -61,6 +63,29 @@ namespace DentalProcessorControls.Tests
             Assert.Same(implant, row.Implant);
             Assert.Same(angles, row.Angles);
             Assert.Null(new AngleRow(implant, new AngleItem[0]).Angles);
+        }
+    }
+
+        [Fact]
+        public void AlignmentPartsShowPlaneAndDirectionNamesElsePartAndTooth()
+        {
+            var plane = new ToothPartForAlignment { tp = new ImplantPlanningGeneralReferencePlane { ReferencePlaneName = "Plane 1" } };
+            var direction = new ToothPartForAlignment { tp = new ImplantPlanningReferenceDirectionObject { ReferenceDirectionName = "Direction 1" } };
+            var implant = new PlanningImplant { Tooth = new Tooth(36) };
+            Assert.Equal("Plane 1", plane.Name);
+            Assert.Equal("Direction 1", direction.Name);
+            Assert.Equal(implant.PartTypeForDisplay + " " + implant.ToothNumberStringForDisplay, new ToothPartForAlignment { tp = implant }.Name);
+        }
+
+        [Fact]
+        public void AnImplantIsAngulatedOnlyWhenItsFirstToothHasASecondaryConnection()
+        {
+            Assert.False(new ImplantForAlignment { implant = new PlanningImplant() }.IsAngulatedImplant);
+            var tooth = new Tooth(36) { ImplantConfigs = new ImplantConfigs { ImplantForImplantPlanningConfig = new ImplantConfig() } };
+            var straight = new ImplantForAlignment { implant = new PlanningImplant { Tooth = tooth } };
+            Assert.False(straight.IsAngulatedImplant);
+            tooth.ImplantConfigs.ImplantForImplantPlanningConfig.SelectedMatrixToSecondaryConnection = Matrix4.Identity;
+            Assert.True(straight.IsAngulatedImplant);
         }
     }
 }

@@ -45,4 +45,5 @@ public enum ConstructionParam
     UndercutOffset,
     UntouchableAngle,
     PreparationMarginDownExtension,
+    ManufacturingOffsetRadial,
 }

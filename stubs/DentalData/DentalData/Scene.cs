@@ -105,7 +105,7 @@ public class Scene : Viewer, IScene, IDisposable
 
     // The camera is the host's: these only say which view the host should set up.
     public bool ZoomedToFullScene { get; private set; }
-    public void ZoomToFullScene(bool keepViewAxes) => ZoomedToFullScene = true;
+    public void ZoomToFullScene(bool keepViewAxes = false) => ZoomedToFullScene = true;
     public bool ViewRotationPivotIsSceneCenter { get; private set; }
     public void ViewRotationPivotSetToSceneCenter() => ViewRotationPivotIsSceneCenter = true;
     // Ray accelerators and redraws belong to the renderer.

@@ -200,5 +200,15 @@ namespace DentalData
         ScanBottom = -146,
         ScanJaw = -147,
         ImplantGeneralReferencePlane = -148,
+        ToothOpaque = -149,
+        PrepMarginTooth = -150,
+        ToothModelOpaqueFullSize = -151,
+        SoftTissueScan = -152,
+        MExtendedScan = -153,
+        BoundingBox = -154,
+        ToothPartTypeUnknown = -155,
+        ToothTransparent = -156,
+        GenericImplant = -157,
+        ImplantBundle = -158,
     }
 }

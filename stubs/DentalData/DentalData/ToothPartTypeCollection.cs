@@ -10,6 +10,11 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public ToothPartTypeCollection Join(ToothPartTypeCollection other) => new(this.Union(other).ToArray());
     public ToothPartTypeCollection Minus(ToothPartTypeCollection other) => new(this.Except(other).ToArray());
 
+    // The parts built with the radial manufacturing offset: the host's list is not known here, so a new empty list on each call.
+    public static ToothPartTypeCollection SurgicalGuideManufacturingParametersProcessorRadialOffsetDependantParts => new();
+    // The part types of the tooth models and the abutment part types: the host's lists are not known here, so new empty lists.
+    public static ToothPartTypeCollection ToothModelToothPartTypes => new();
+    public static ToothPartTypeCollection AbutmentParts => new();
     public static ToothPartTypeCollection Pontics => new(ToothPartType.Pontic);
     public static ToothPartTypeCollection AnatomicParts => new(ToothPartType.Crown);
     public static ToothPartTypeCollection ReducedParts => new();

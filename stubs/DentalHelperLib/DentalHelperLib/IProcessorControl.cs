@@ -54,6 +54,11 @@ namespace DentalHelperLib
             slider.Value = IProcessor.GetCombinedParameterForTeeth(teeth, param);
         }
 
+        public void ConfigureValueSliderFromParam(List<Tooth> teeth, ConstructionParam param, DentalGUIHelper.ValueSlider slider, bool notify)
+        {
+            slider.Value = IProcessor.GetCombinedParameterForTeeth(teeth, param);
+        }
+
         public static void ConfigureValueSliderFromParam(List<Tooth> teeth, ConstructionParam param, DentalGUIHelper.ValueSlider slider, IProcessor processor, bool notify)
         {
             slider.Value = IProcessor.GetCombinedParameterForTeeth(teeth, param);
@@ -112,6 +117,8 @@ namespace DentalHelperLib
         public virtual ToothPartTypeCollection DefaultVisibleToothParts => new ToothPartTypeCollection();
 
         public virtual ToothPartTypeCollection DefaultInvisibleToothParts => new ToothPartTypeCollection();
+
+        public virtual Dictionary<ToothPartType, double> DefaultOpacitiesToothParts => new Dictionary<ToothPartType, double>();
 
         public virtual List<Type> DefaultInvisibleViewerObjects => new List<Type>();
 
