@@ -64,7 +64,6 @@ namespace DentalProcessorControls.Tests
             Assert.Same(angles, row.Angles);
             Assert.Null(new AngleRow(implant, new AngleItem[0]).Angles);
         }
-    }
 
         [Fact]
         public void AlignmentPartsShowPlaneAndDirectionNamesElsePartAndTooth()
