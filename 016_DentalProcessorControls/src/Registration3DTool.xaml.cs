@@ -3,19 +3,9 @@ using DentalConfig;
 using DentalData;
 using DentalGUIHelper;
 using DentalHelperLib;
-using DentalHelperLib.ModelBuilderHelper;
-using DentalHelperLib.Segmentation.AiInfrastructure;
-using DentalHelperLib.Segmentation.AiServer;
-using DentalHelperLib.Segmentation.Crosssections;
-using DentalHelperLib.Segmentation.Crosssections.Dialogs;
 using DentalProcessors;
 using DentalProcessors.Models.Interface;
-using DentalProcessors.ViewModels.Interface;
-using DentalProcessors.Views;
-using DentalProcessorsTools;
 using DentalServices;
-using MaterialDesignThemes.Wpf;
-using Microsoft.Xaml.Behaviors.Core;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -29,7 +19,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using static DentalHelperLib.PositionCompareForm;
 
 
 namespace DentalProcessorControls
@@ -51,7 +40,7 @@ namespace DentalProcessorControls
         private ICommand _ListBoxItemMouseLeaveCommand;
         private RotationControl _rotationControl;
 
-        protected Dictionary<ViewerObject, MouseColliderState> _MouseColliderDic;
+        protected Dictionary<ViewerObject, MouseColliderState> _MouseColliderDic = new Dictionary<ViewerObject, MouseColliderState>();
 
 
         private Dictionary<ViewerObject, bool> _visibilityDic;
@@ -84,6 +73,442 @@ namespace DentalProcessorControls
 
         private List<ViewerObject> _viewerObjectsOnCtrlDown;
         private bool _UserControl_LoadedOnce;
+
+        #endregion
+
+        #region Construction
+
+        /// <summary>
+        /// Registration within one scene: parts of scene are moved onto other parts of it.
+        /// </summary>
+        public Registration3DTool(Scene scene)
+            : this(scene, null)
+        {
+        }
+
+        /// <summary>
+        /// Registration of the parts of secondaryScene (the ones moved) onto the parts of scene (the
+        /// fixed target). With secondaryScene null, both sides are in scene.
+        /// </summary>
+        public Registration3DTool(Scene scene, Scene secondaryScene)
+        {
+            Scene = scene;
+            SecondaryScene = secondaryScene;
+            InitializeComponent();
+            Loaded += Registration3DTool_Loaded;
+        }
+
+        /// <summary>
+        /// The first time the tool is shown, the objects that can be picked are made mouse colliders
+        /// (Dispose restores them) and the additional floating parts are listed.
+        /// </summary>
+        private void Registration3DTool_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (_UserControl_LoadedOnce)
+                return;
+            _UserControl_LoadedOnce = true;
+            StoreMouseColliders();
+            HandleAdditionalFloatingParts();
+        }
+
+        #endregion
+
+        #region Point associations
+
+        /// <summary>
+        /// The picked point pairs by their number.
+        /// </summary>
+        private readonly Dictionary<int, PointAssociation> m_PointAssociations = new Dictionary<int, PointAssociation>();
+
+        /// <summary>
+        /// The scene the tool works in; the fixed target when a secondary scene is given.
+        /// </summary>
+        public Scene Scene { get; }
+
+        /// <summary>
+        /// The scene of the parts that are moved, or null when both sides are in Scene.
+        /// </summary>
+        public Scene SecondaryScene { get; }
+
+        /// <summary>
+        /// True while the next pick is the From point (on a part that is moved), false while it is
+        /// the To point of the pair.
+        /// </summary>
+        public bool RegisterFromMode { get; set; } = true;
+
+        public System.Drawing.Color ColorFrom { get; set; } = System.Drawing.Color.Red;
+
+        public System.Drawing.Color ColorTo { get; set; } = System.Drawing.Color.Green;
+
+        /// <summary>
+        /// When set, only these parts can take the From points (the parts that are moved).
+        /// </summary>
+        public List<ViewerObject> RestrictFromClicksToThisParts { get; set; } = new List<ViewerObject>();
+
+        /// <summary>
+        /// When set, only these parts can take the To points (the fixed parts).
+        /// </summary>
+        public List<ViewerObject> RestrictToClicksToThisParts { get; set; } = new List<ViewerObject>();
+
+        /// <summary>
+        /// By default RestrictFromClicksToThisParts all move together with the clicked parts; set, only
+        /// the parts that were clicked on move.
+        /// </summary>
+        public bool DoNotAddRestrictFromClicksToThisPartsToMovedParts { get; set; }
+
+        public bool UseSecondarySceneInseadOfMainScenrForAdditionalFloatingParts { get; set; }
+
+        /// <summary>
+        /// Drops imported margin lines from the floating parts offered.
+        /// </summary>
+        public bool FloatingPartsRemoveImportedMargin { get; set; }
+
+        /// <summary>
+        /// Lets the start button run with no point pair (registration by the parts' centres).
+        /// </summary>
+        public bool AllowStartButtonWithNoPointsForCenterPointRegistration { get; set; } = true;
+
+        /// <summary>
+        /// Offers scaling in the tool (its scaling check box).
+        /// </summary>
+        public bool AllowScaling
+        {
+            get { return IsCheckBoxScalingAllowed; }
+            set { IsCheckBoxScalingAllowed = value; }
+        }
+
+        /// <summary>
+        /// Brush marks take part in undo and redo through BrushSelectionUndoRedo.
+        /// </summary>
+        public bool UseBrushSelectionUndoRedo { get; set; }
+
+        /// <summary>
+        /// The move of the last registration; identity before one and after undo.
+        /// </summary>
+        public Matrix4 CurrentMoveMatrix { get; set; } = Matrix4.Identity;
+
+        /// <summary>
+        /// The texture the registration brush marks in; -1 while no brush was opened.
+        /// </summary>
+        public int Registration3DToolBrushTextureID
+        {
+            get { return m_Registration3DToolBrush != null ? m_Registration3DToolBrush.TextureID : -1; }
+        }
+
+        /// <summary>
+        /// The texture of the false colour (distance) display.
+        /// </summary>
+        public int FalseColorTextureID
+        {
+            get { return _FalseColorTextureID; }
+        }
+
+        public bool IsRegistration3DToolBrushOpened
+        {
+            get { return m_Registration3DToolBrushWindow != null; }
+        }
+
+        /// <summary>
+        /// True while the distances are shown in false colours.
+        /// </summary>
+        public bool IsShowDistanceActive
+        {
+            get { return _FalseColorBarEnabled; }
+        }
+
+        public event IRegistration3DTool.PreRegistrationEventHandler PreRegistrationEvent;
+
+        public event IRegistration3DTool.OnRegistrationEventHandler OnRegistrationEvent;
+
+        private Func<ViewerObject, bool, bool> _onRegistrationObjectCheck;
+
+        /// <summary>
+        /// The caller's check whether an object may take part in the registration; it is given the
+        /// object and AllowClicksOnAllVisibleObjects.
+        /// </summary>
+        public void SetOnRegistrationObjectCheckEvent(Func<ViewerObject, bool, bool> check)
+        {
+            _onRegistrationObjectCheck = check;
+            HandleAdditionalFloatingParts();
+        }
+
+        /// <summary>
+        /// The additional floating parts selected in the list; they move together with the moving parts.
+        /// </summary>
+        public List<ViewerObject> GetSelectedAdditionalFloatingParts()
+        {
+            return lstAdditionalFloatingParts.SelectedItems.OfType<ViewerObject>().ToList();
+        }
+
+        /// <summary>
+        /// Fills the list with PossibleAdditionalFloatingPartsToSelect (those the caller's check lets
+        /// through), keeping the selection of parts still offered.
+        /// </summary>
+        public void HandleAdditionalFloatingParts()
+        {
+            var selected = GetSelectedAdditionalFloatingParts();
+            var parts = PossibleAdditionalFloatingPartsToSelect;
+            if (_onRegistrationObjectCheck != null)
+                parts = parts.Where(v => _onRegistrationObjectCheck(v, AllowClicksOnAllVisibleObjects)).ToList();
+            lstAdditionalFloatingParts.ItemsSource = parts;
+            SelectAdditionalFloatingParts(selected);
+        }
+
+        /// <summary>
+        /// Selects the given parts in the list of additional floating parts; parts not offered are skipped.
+        /// </summary>
+        public void SelectAdditionalFloatingParts(List<ViewerObject> parts)
+        {
+            lstAdditionalFloatingParts.SelectedItems.Clear();
+            foreach (var part in parts)
+            {
+                if (lstAdditionalFloatingParts.Items.Contains(part))
+                    lstAdditionalFloatingParts.SelectedItems.Add(part);
+            }
+        }
+
+        /// <summary>
+        /// The parts that are moved: the From parts of all pairs, then (unless
+        /// DoNotAddRestrictFromClicksToThisPartsToMovedParts) RestrictFromClicksToThisParts, each once.
+        /// </summary>
+        public List<ViewerObject> MovingPartsThatWereClickedOn
+        {
+            get
+            {
+                var parts = m_PointAssociations.Values.Where(p => p.From != null && p.From.obj != null).Select(p => p.From.obj).ToList();
+                if (!DoNotAddRestrictFromClicksToThisPartsToMovedParts && RestrictFromClicksToThisParts != null)
+                    parts.AddRange(RestrictFromClicksToThisParts);
+                return parts.Distinct().ToList();
+            }
+        }
+
+        /// <summary>
+        /// The parts the moved parts are registered onto: the To parts of all pairs, each once.
+        /// </summary>
+        public List<ViewerObject> StaticPartsThatWereClickedOn
+        {
+            get
+            {
+                return m_PointAssociations.Values.Where(p => p.To != null && p.To.obj != null).Select(p => p.To.obj).Distinct().ToList();
+            }
+        }
+
+        /// <summary>
+        /// Articulator parts without triangles of their own (the ones with triangles are counted as
+        /// meshes already) are candidates while visible.
+        /// </summary>
+        private bool ShouldConsiderArticulatorPart(ViewerObject v)
+        {
+            return v is ArticulatorPartObject && v.Visible && v.TriangleCount == 0;
+        }
+
+        /// <summary>
+        /// Child objects move with their parent, so they are never picked on their own.
+        /// </summary>
+        protected void FilterOutChildrenObjects(List<ViewerObject> lst)
+        {
+            if (lst == null)
+                return;
+            lst.RemoveAll(v => v.ChildObjectParent != null);
+        }
+
+        /// <summary>
+        /// With FloatingPartsRemoveImportedMargin, imported margin lines are removed from lst.
+        /// </summary>
+        protected void FilterOutImportedMarginsIfNecessary(List<ViewerObject> lst)
+        {
+            if (lst == null || !FloatingPartsRemoveImportedMargin)
+                return;
+            lst.RemoveAll(v => v is ToothPart tp && (tp.PartType == ToothPartType.MarginLineAndPointsImportedOrthoAnalyzerAll
+                || tp.PartType == ToothPartType.MarginLineAndPointsImportedOrthoAnalyzerLower
+                || tp.PartType == ToothPartType.MarginLineAndPointsImportedOrthoAnalyzerOfTooth
+                || tp.PartType == ToothPartType.MarginLineAndPointsImportedOrthoAnalyzerUpper));
+        }
+
+        /// <summary>
+        /// Without keepAlreadyUsedObjects, the parts already in a point pair (moved or fixed) are left
+        /// out; the caller's OnFilterAdditionalFloatingPartsFunc then filters the rest. Returns a new list.
+        /// </summary>
+        protected List<ViewerObject> FilterAccordingAlreadyUsedObjects(List<ViewerObject> lst, bool keepAlreadyUsedObjects)
+        {
+            var result = new List<ViewerObject>(lst ?? new List<ViewerObject>());
+            if (!keepAlreadyUsedObjects)
+            {
+                var used = MovingPartsThatWereClickedOn;
+                used.AddRange(StaticPartsThatWereClickedOn);
+                result.RemoveAll(v => used.Contains(v));
+            }
+            if (OnFilterAdditionalFloatingPartsFunc != null)
+                result = OnFilterAdditionalFloatingPartsFunc(result) ?? new List<ViewerObject>();
+            return result;
+        }
+
+        /// <summary>
+        /// Whether v is a tooth part the registration may move: visible and not empty. Reconstructions
+        /// (crowns and roots) count only while reconstructions on the jaws are considered
+        /// (IsConsiderReconstructionsOnLowerUpper); with includeHidden, hidden parts count as well.
+        /// </summary>
+        private bool isScandataMovementRestrictedDueToReconstructions(ViewerObject v, bool includeHidden)
+        {
+            var tp = v as ToothPart;
+            if (tp == null || tp.IsDisposedViewerObject || tp.VertexCount == 0)
+                return false;
+            if (!includeHidden && !tp.Visible)
+                return false;
+            if (tp.PartType == ToothPartType.Crown || tp.PartType == ToothPartType.Root)
+                return IsConsiderReconstructionsOnLowerUpper;
+            return true;
+        }
+
+        /// <summary>
+        /// Makes every visible, non-empty object a mouse collider and keeps the state it had, so that
+        /// Dispose can put it back.
+        /// </summary>
+        protected virtual void StoreMouseColliders()
+        {
+            if (Scene == null)
+                return;
+            foreach (var v in Scene.ViewerObjects)
+            {
+                if (v.Visible && v.VertexCount != 0 && v.IsMouseCollider != MouseColliderState.Enabled && !_MouseColliderDic.ContainsKey(v))
+                {
+                    _MouseColliderDic[v] = v.IsMouseCollider;
+                    v.IsMouseCollider = MouseColliderState.Enabled;
+                }
+            }
+        }
+
+        private void RestoreMouseColliders()
+        {
+            foreach (var entry in _MouseColliderDic)
+                entry.Key.IsMouseCollider = entry.Value;
+            _MouseColliderDic.Clear();
+        }
+
+        /// <summary>
+        /// Runs one of the caller's long operations with a fresh token: the tool is disabled meanwhile
+        /// and OnAsyncIsRunningEvent tells start and end. The token is disposed (running the caller's
+        /// OnDisposeCommand) when the operation has ended, also on an exception.
+        /// </summary>
+        private async Task<bool> RunLongTermOperation(Func<LongTermOperationToken, Task<bool>> operation)
+        {
+            IsEnabled = false;
+            OnAsyncIsRunningEvent?.Invoke(this, true);
+            try
+            {
+                using (var token = new LongTermOperationToken())
+                    return await operation(token);
+            }
+            finally
+            {
+                IsEnabled = true;
+                OnAsyncIsRunningEvent?.Invoke(this, false);
+            }
+        }
+
+        /// <summary>
+        /// Clears the point pairs; with resetMoveMatrix, the move of the last registration is
+        /// forgotten as well.
+        /// </summary>
+        public void Clear(bool resetMoveMatrix)
+        {
+            ClearPointAssociations();
+            if (resetMoveMatrix)
+                CurrentMoveMatrix = Matrix4.Identity;
+        }
+
+        /// <summary>
+        /// Removes all point pairs and their markers; the next pick is a From point again.
+        /// </summary>
+        private void ClearPointAssociations()
+        {
+            foreach (var association in m_PointAssociations.Values)
+                association.ClearMarkers();
+            m_PointAssociations.Clear();
+            RegisterFromMode = true;
+        }
+
+        /// <summary>
+        /// Clears the point pairs; the caller's OnClearFunc then resets what it did.
+        /// </summary>
+        private void buttonClear_Click(object sender, RoutedEventArgs e)
+        {
+            ClearPointAssociations();
+            if (OnClearFunc != null)
+                _ = RunLongTermOperation(token => Task.FromResult(OnClearFunc(token)));
+        }
+
+        /// <summary>
+        /// Undoes the last registration through the caller's OnUndoFunc.
+        /// </summary>
+        private void buttonUndo_Click(object sender, RoutedEventArgs e)
+        {
+            if (OnUndoFunc != null)
+            {
+                _ = RunLongTermOperation(token => Task.FromResult(OnUndoFunc(token)));
+                CurrentMoveMatrix = Matrix4.Identity;
+            }
+        }
+
+        /// <summary>
+        /// Registers the moving parts by the point pairs: PreRegistrationEvent, the caller's
+        /// OnStartClickFunc, then OnRegistrationEvent. Without a pair it runs only when
+        /// AllowStartButtonWithNoPointsForCenterPointRegistration.
+        /// </summary>
+        private async void buttonStart_Click(object sender, RoutedEventArgs e)
+        {
+            if (m_PointAssociations.Count == 0 && !AllowStartButtonWithNoPointsForCenterPointRegistration)
+                return;
+            var movingParts = MovingPartsThatWereClickedOn;
+            movingParts.AddRange(GetSelectedAdditionalFloatingParts().Where(v => !movingParts.Contains(v)));
+            PreRegistrationEvent?.Invoke(this, movingParts);
+            bool registered = true;
+            if (OnStartClickFunc != null)
+                registered = await RunLongTermOperation(OnStartClickFunc);
+            if (registered)
+                OnRegistrationEvent?.Invoke(this, movingParts);
+        }
+
+        /// <summary>
+        /// Refines the registration by a best fit of the moving parts onto the fixed parts, through the
+        /// caller's OnBestFitFunc, between PreRegistrationEvent and OnRegistrationEvent.
+        /// </summary>
+        private async void buttonBestFit_Click(object sender, RoutedEventArgs e)
+        {
+            var movingParts = MovingPartsThatWereClickedOn;
+            movingParts.AddRange(GetSelectedAdditionalFloatingParts().Where(v => !movingParts.Contains(v)));
+            if (movingParts.Count == 0)
+                return;
+            PreRegistrationEvent?.Invoke(this, movingParts);
+            bool registered = true;
+            if (OnBestFitFunc != null)
+                registered = await RunLongTermOperation(OnBestFitFunc);
+            if (registered)
+                OnRegistrationEvent?.Invoke(this, movingParts);
+        }
+
+        /// <summary>
+        /// Puts the mouse colliders back, closes the brush and tells the caller through
+        /// OnDisposeBrushToolCommand and OnDisposeControlCommand.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                ClearPointAssociations();
+                RestoreMouseColliders();
+                if (m_Registration3DToolBrush != null)
+                {
+                    m_Registration3DToolBrush.Dispose();
+                    m_Registration3DToolBrush = null;
+                    OnDisposeBrushToolCommand?.Execute(this);
+                }
+                m_Registration3DToolBrushWindow?.Close();
+                m_Registration3DToolBrushWindow = null;
+                OnDisposeControlCommand?.Execute(this);
+            }
+            base.Dispose(disposing);
+        }
 
         #endregion
 
