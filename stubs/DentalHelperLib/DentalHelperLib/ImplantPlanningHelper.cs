@@ -5,9 +5,36 @@ namespace DentalHelperLib
 {
     public static class ImplantPlanningHelper
     {
+        // The jaw whose implants are planned, its primary scene and its planned implants.
+        public static Jaw Jaw { get; set; }
+
+        public static Scene ScenePrimary { get; set; }
+
+        public static List<DentalData.ImplantPlanning.PlanningImplant> PlanningImplants { get; } = new List<DentalData.ImplantPlanning.PlanningImplant>();
+
         public static List<ImplantPlanningView> OpenedImplantPlanningViews { get; } = new List<ImplantPlanningView>();
 
         public static event EventHandler<ImplantPlanningEventArgs> OpenImplantPlanningViewEvent, CloseImplantPlanningViewEvent;
+
+        // The angle between the axes of two planned implants. The implant axes are the host's scene geometry, absent
+        // here, so the angle stays not computed (NaN).
+        public static double CalculateAngleBetweenImplants(DentalData.ImplantPlanning.PlanningImplant implant1, DentalData.ImplantPlanning.PlanningImplant implant2)
+        {
+            return double.NaN;
+        }
+
+        // The default description of a secondary view of the given kind: the kind's name.
+        public static string GetImplantPlanningViewDefaultDescriptionString(ImplantPlanningViewType type)
+        {
+            return type.ToString();
+        }
+
+        // Whether the implant's insertion direction differs from the prosthetic axis of its top part. The axes are the
+        // host's scene geometry, absent here, so no difference is found.
+        public static bool ImplantInsertionDirectionDiffersFromTopPartProstheticAxis(DentalData.ImplantPlanning.PlanningImplant implant)
+        {
+            return false;
+        }
 
         // Leaves out the objects that implant planning does not allow to be moved; the host knows which, so all are kept here.
         public static List<DentalBaseDotNet.ViewerObject> FilterOutViewerObjectsAllowedToBeMovedInImplantPlanningMode(List<DentalBaseDotNet.ViewerObject> objects)
