@@ -106,3 +106,137 @@ namespace DentalProcessorControls.Tests
         }
     }
 }
+
+namespace DentalProcessorControls.Tests
+{
+    using System.IO;
+    using DentalConfig.Services.UI;
+    using DentalProcessorControls.GothicArchTracer.Models;
+    using DentalProcessorControls.GothicArchTracer.Services;
+    using DentalProcessorControls.ProstheticPlaneRegistrationDevice;
+    using DentalProcessorControls.ProstheticPlaneRegistrationDevice.Services;
+    using Mode = DentalProcessorControls.ProstheticPlaneRegistrationDevice.Services.IProstheticPlaneRegistrationDeviceService.ProstheticPlaneRegistrationDeviceMode;
+
+    // Both tests read their model files from the library folder of the application settings.
+    public class Issue25LibraryTests
+    {
+        static string LibFolder(string root, string id)
+        {
+            var lib = Path.Combine(Path.GetTempPath(), "issue25-" + Guid.NewGuid());
+            var folder = Path.Combine(new[] { lib, root }.Concat(id.Split('_')).ToArray());
+            Directory.CreateDirectory(folder);
+            DentalData.Config.ApplicationSettings.LibDir = lib;
+            return folder;
+        }
+
+        static Jaw JawWith(Action<Tooth> setId)
+        {
+            var tooth = new Tooth(11);
+            setId(tooth);
+            return new Jaw { Teeth = new List<Tooth> { tooth } };
+        }
+
+        [Fact]
+        public void DeviceLoadKeepsThePartsOfTheModeAndHidesThemForRegistration()
+        {
+            var folder = LibFolder("prostheticplaneregister", "maker_device");
+            var device = new ProstheticPlaneRegistrationDeviceModel
+            {
+                Name = "device",
+                OcclusalPlane = new() { Normal = new Vec3(0, 0, 1), PivotPoint = new Vec3(1, 1, 1), Position = new Vec3(10, 5, 3), BiteForkZValue = -2 },
+                ProstheticPlaneRegistrationDeviceModelParts = new()
+                {
+                    new() { ModelPartType = ModelPartType.ProstheticPlaneRegister, Visible = true },
+                    new() { ModelPartType = ModelPartType.BiteFork, Visible = true },
+                    new() { ModelPartType = ModelPartType.Static, Visible = true },
+                }
+            };
+            File.WriteAllText(Path.Combine(folder, "model.xml"), device.SerializeObjectToXml());
+            var jaw = JawWith(t => t.OcclusalPlaneRegistrationDeviceID = "maker_device");
+            var service = new ProstheticPlaneRegistrationDeviceService();
+
+            var register = service.LoadModel(jaw, Mode.ProstheticPlaneRegisterRegistration);
+            Assert.Equal(new[] { ModelPartType.ProstheticPlaneRegister, ModelPartType.Static },
+                register.ProstheticPlaneRegistrationDeviceModelParts.Select(p => p.ModelPartType));
+            Assert.All(register.ProstheticPlaneRegistrationDeviceModelParts, p => Assert.False(p.Visible));
+
+            var fork = service.LoadModel(jaw, Mode.BiteForkOcclusalPlaneCorrection);
+            Assert.Equal(new[] { ModelPartType.BiteFork, ModelPartType.Static },
+                fork.ProstheticPlaneRegistrationDeviceModelParts.Select(p => p.ModelPartType));
+            Assert.Equal(new[] { false, true }, fork.ProstheticPlaneRegistrationDeviceModelParts.Select(p => p.Visible));
+            Assert.Equal(new Vec3(10, 5, -2), fork.OcclusalPlane.Position);
+        }
+
+        [Fact]
+        public void TracerModelLoadThrowsForMissingFileAndReportsUnreadableOne()
+        {
+            var folder = LibFolder("gothicarchtracer", "maker_tracer");
+            var jaw = JawWith(t => t.GothicArchTracerID = "maker_tracer");
+            var service = new GothicArchTracerModelLoadingService();
+            Assert.Throws<ArgumentException>(() => service.LoadModel(jaw));
+
+            File.WriteAllText(Path.Combine(folder, "model.xml"), "<not-a-model/>");
+            Assert.Null(service.LoadModel(jaw));
+            Assert.Contains(DentalConfig.ErrorReportingService.Handled, e => e.Message.Contains(Path.Combine(folder, "model.xml")));
+        }
+
+        [Fact]
+        public void TracerMetaDataRoundTripsAndKeepsAnUnsetLimitUnset()
+        {
+            var service = new GothicArchTracerMetaDataService();
+            var part = new ToothPart();
+            service.SaveToMetaData(new GothicArchTracerModel
+            {
+                OcclusalRimHeightOffset = 1.5,
+                MaximalHorizontalOffset = 2,
+                GothicArchTracerAbsoluteRotationAngleLimit = 10,
+                InitialOcclusalRimMidline = new List<Vec3> { new Vec3(1, 0, 0) },
+                ModelFilePath = "model.xml",
+                RotationCenter = new Vec3(0, 0, 4)
+            }, part);
+
+            Assert.Equal(1.5, service.GetOcclusalRimHeightOffset(part));
+            Assert.Equal(10, service.GetGothicArchTracerAbsoluteRotationAngleLimit(part));
+            Assert.Null(service.GetGothicArchTracerRelativeTranslationLimit(part));
+            Assert.Equal(new[] { new Vec3(1, 0, 0) }, service.GetInitialOcclusalRimMidline(part, true));
+            Assert.Equal(new Vec3(0, 0, 4), service.GetRotationCenter(part));
+            Assert.Throws<ArgumentNullException>(() => service.SaveToMetaData(null, part));
+        }
+    }
+}
+
+namespace DentalProcessorControls.Tests
+{
+    using DentalData.Services;
+    using DentalProcessorControls.BiteOpening.Services;
+
+    public class Issue25BiteOpeningMetaDataTests
+    {
+        static BiteOpeningMetaData Data(JawSelectionMode mode, double lower, double upper) => new(mode, lower, upper, 1, 1,
+            new DenturePlacementCoordinatesMetaData(new Vec3(0, 0, 1), new Vec3(0, 0, 1), new Vec3(1, 0, 0), "arti"),
+            new Vec3(1, 0, 0), new Vec3(0, 2, 0));
+
+        [Fact]
+        public void MetaDataRoundTripsThroughTheDefaultInstance()
+        {
+            var part = new ToothPart();
+            BiteOpeningMetaDataService.DefaultInstance.SaveData(part, Data(JawSelectionMode.Lower, 3, 0));
+
+            var back = BiteOpeningMetaDataService.DefaultInstance.LoadData(part);
+            Assert.Equal(JawSelectionMode.Lower, back.SelectionMode);
+            Assert.Equal(3, back.CurrentTranslationValueLower);
+            Assert.Equal(new Vec3(0, 2, 0), back.RotationAxisPoint);
+            Assert.Equal("arti", back.DenturePlacementBackup.ArticulatorFolderName);
+            Assert.Null(BiteOpeningMetaDataService.DefaultInstance.LoadData(new ToothPart()));
+        }
+
+        [Fact]
+        public void MetaDataRefusesNoJawAndContradictingBothJawValues()
+        {
+            var part = new ToothPart();
+            Assert.Throws<ArgumentException>(() => BiteOpeningMetaDataService.DefaultInstance.SaveData(part, Data(JawSelectionMode.None, 3, 3)));
+            Assert.Throws<ArgumentException>(() => BiteOpeningMetaDataService.DefaultInstance.SaveData(part, Data(JawSelectionMode.Both, 3, 2)));
+            Assert.Null(BiteOpeningMetaDataService.DefaultInstance.LoadData(part));
+        }
+    }
+}

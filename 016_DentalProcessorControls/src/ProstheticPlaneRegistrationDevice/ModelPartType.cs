@@ -9,5 +9,6 @@ public enum ModelPartType
     BiteFork,
     Static,
     DynamicRotationAxisCE,
-    DynamicRotationAxisBP
+    DynamicRotationAxisBP,
+    None
 }

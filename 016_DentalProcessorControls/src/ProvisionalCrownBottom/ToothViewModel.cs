@@ -1,6 +1,5 @@
 using DentalConfig;
 using DentalConfig.ComponentModel;
-using DentalConfig.TranslationTransparency;
 using DentalData;
 using DentalHelperLib;
 

@@ -128,6 +128,9 @@ namespace DentalBaseDotNet
         public double Det3 => M[0, 0] * (M[1, 1] * M[2, 2] - M[1, 2] * M[2, 1]) - M[0, 1] * (M[1, 0] * M[2, 2] - M[1, 2] * M[2, 0]) + M[0, 2] * (M[1, 0] * M[2, 1] - M[1, 1] * M[2, 0]);
 
         /// <summary>This matrix without its translation.</summary>
+        // Row i of the host's row-vector layout (axes 0..2, translation 3): column i of this stand-in's layout.
+        public Vec3 GetRow3(int i) => new Vec3(M[0, i], M[1, i], M[2, i]);
+
         public Matrix4 GetDirMatrix()
         {
             var r = new Matrix4();

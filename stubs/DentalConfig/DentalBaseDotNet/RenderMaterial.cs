@@ -6,5 +6,9 @@ namespace DentalBaseDotNet
     public class RenderMaterial
     {
         public Color ColorDiffuse { get; set; }
+        public Color ColorAmbient { get; set; }
+        public Color ColorEmissive { get; set; }
+        public Color ColorSpecular { get; set; }
+        public double ColorShininess { get; set; }
     }
 }

@@ -56,7 +56,7 @@ public class ViewerObject : IDisposable
     /// <summary>Stores the value; null removes the key.</summary>
     public void SetMeshData_Int(string key, int? value) { if (value is int v) meshData[key] = v; else meshData.Remove(key); }
     public double? GetMeshData_Double(string key) => Get<double>(key);
-    public void SetMeshData_Double(string key, double value) => meshData[key] = value;
+    public void SetMeshData_Double(string key, double? value) { if (value is double v) meshData[key] = v; else meshData.Remove(key); }
     public string GetMeshData_String(string key) => meshData.TryGetValue(key, out var v) ? v as string : null;
     public void SetMeshData_String(string key, string value) => meshData[key] = value;
     public Matrix4? GetMeshData_Matrix4(string key) => Get<Matrix4>(key);
@@ -69,7 +69,10 @@ public class ViewerObject : IDisposable
     public List<Vec3> GetMeshData_PointArray(string key, bool global = false)
         => meshData.TryGetValue(key, out var v) && v is List<Vec3> points ? points.Select(p => global ? MatrixToWorld * p : p).ToList() : null;
     public void SetMeshData_PointArray(string key, List<Vec3> value, bool global = false)
-        => meshData[key] = value.Select(p => global ? MatrixFromWorld * p : p).ToList();
+    {
+        if (value is null) meshData.Remove(key);
+        else meshData[key] = value.Select(p => global ? MatrixFromWorld * p : p).ToList();
+    }
     public Vec3? GetMeshData_Direction(string key, bool global = false) => Get<Vec3>(key) is Vec3 d ? (global ? MatrixToWorld.MultDirMatrix(d) : d) : null;
     public void SetMeshData_Direction(string key, Vec3 value, bool global = false, bool normalize = false)
         => meshData[key] = (global ? MatrixFromWorld.MultDirMatrix(value) : value) is var d && normalize ? d.GetNormalized() : d;

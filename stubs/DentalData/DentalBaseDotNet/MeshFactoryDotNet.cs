@@ -5,6 +5,13 @@ namespace DentalBaseDotNet
 {
     public static class MeshFactoryDotNet
     {
+        public static ViewerObject CreateSphere(Viewer viewer, double radius, int subdivisions)
+            => CreateSphere(viewer, radius);
+
+        // A disk in the XY plane around the origin (no mesh).
+        public static ViewerObject CreateDisk(Viewer viewer, double radius, int segments, double thickness)
+            => new ViewerObject(viewer) { BoundingBox = new OBox3(Vec3.Zero, Vec3.AxisX * radius, Vec3.AxisY * radius, Vec3.AxisZ * thickness / 2) };
+
         public static ViewerObject CreateSphere(Viewer viewer, double radius)
             => new ViewerObject(viewer) { BoundingBox = new OBox3(Vec3.Zero, Vec3.AxisX * radius, Vec3.AxisY * radius, Vec3.AxisZ * radius) };
 

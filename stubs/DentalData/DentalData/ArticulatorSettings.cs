@@ -13,6 +13,8 @@ namespace DentalData
 
         public Vec3 ArticulationPlaneIncisalNeedle { get; set; }
 
+        public double ArticulationPlaneIncisalNeedleMarkerLengthY { get; set; }
+
         public double AnteriorPosteriorDistance { get; set; }
 
         public double HeightIncisalNeedle { get; set; }

@@ -13,6 +13,7 @@ public interface IJaw
     ImplantPlanningData ImplantPlanningData { get; }
     bool? SmileDesignWasStartedOnce { get; }
     List<ToothPart> AllParts { get; }
+    void RemovePart(ToothPart part);
     List<ToothPart> AllPartsOfType(ToothPartType type);
     List<ToothPart> AllPartsOfType(IEnumerable<ToothPartType> types);
     List<ToothPart> AllPartsOfTypes(params ToothPartType[] types);

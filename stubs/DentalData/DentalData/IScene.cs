@@ -6,4 +6,7 @@ namespace DentalData;
 public interface IScene
 {
     List<ViewerObject> ViewerObjects { get; }
+    Viewer Viewer { get; }
+    void RemoveObject(ViewerObject o, bool dispose = false);
+    void EnforceDrawNow();
 }

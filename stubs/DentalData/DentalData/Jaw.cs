@@ -61,6 +61,11 @@ public class Jaw : IJaw
     public void RaiseToothColorsChanged(Tooth tooth) => ToothColorsChanged?.Invoke(tooth);
 
     public List<ToothPart> AllParts => Teeth.SelectMany(t => t.Parts).Distinct().ToList();
+    public void RemovePart(ToothPart part)
+    {
+        foreach (var tooth in Teeth)
+            tooth.RemovePart(part);
+    }
     public List<ToothPart> AllPartsOfType(ToothPartType type) => AllParts.Where(p => p.PartType == type).ToList();
     // With flags, every part whose type has one of the given flag bits.
     public List<ToothPart> AllPartsOfType(ToothPartType type, bool flags) => flags ? AllParts.Where(p => (p.PartType & type) != 0).ToList() : AllPartsOfType(type);

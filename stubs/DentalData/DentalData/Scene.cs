@@ -96,6 +96,7 @@ public class Scene : Viewer, IScene, IDisposable
     public void Refresh() { }
     public IDisposable GetSuppressUserInputLock() => new DisposableAction(null);
     public void EnforceDrawNow() { }
+    public Viewer Viewer => this;
     public bool HasShaderSupport { get; set; }
     public event System.Windows.Forms.MouseEventHandler MouseDown;
     public event GetContextMenuStripContentEvent GetContextMenuStripContent;

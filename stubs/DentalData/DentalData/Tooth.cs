@@ -50,6 +50,8 @@ public class Tooth
     public bool ImplantTypeHasAbutment { get; set; }
     public bool ImplantTypeForManualScrewChannelDefinition { get; set; }
     public string ImplantLibraryRestrictionRegex { get; set; }
+    public string GothicArchTracerID { get; set; }
+    public string OcclusalPlaneRegistrationDeviceID { get; set; }
     public string ImplantLibraryRestrictionRegexAbutment { get; set; }
     public ReconstructionType ReconstructionType { get; set; }
     public Dictionary<ConstructionParam, double> ConstructionParams { get; } = new();

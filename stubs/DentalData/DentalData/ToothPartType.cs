@@ -190,5 +190,8 @@ namespace DentalData
         Anchor = -136,
         OcclusalSupportInLibrary = -137,
         SurfaceSupport = -138,
+        ProstheticPlaneRegistrationDevicePartMesh = -139,
+        ProstheticPlaneRegistrationDevicePlateMesh = -140,
+        EditInterfaceProvisionalCrownBottomInsertionDirection = -141,
     }
 }

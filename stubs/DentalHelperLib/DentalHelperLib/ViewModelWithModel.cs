@@ -26,6 +26,9 @@ public class ViewModelWithModel<T> : ViewModel, IViewModelWithModel
         ModelInternal = default;
     }
 
+    // The model the view model would load by itself; none unless a derived class gives one.
+    protected virtual T OnLoadModel() => default;
+
     protected virtual void OnModelLoaded()
     {
     }

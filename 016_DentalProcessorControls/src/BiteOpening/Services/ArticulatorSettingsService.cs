@@ -48,11 +48,10 @@ namespace DentalProcessorControls.BiteOpening.Services
                 this.ArticulatorConfigFileName
             );
 
-            var parameters = DentalData.Config.ArticulatorParameters;
             // The jaw is cast with `as`, so an IJaw that is not a Jaw arrives as null.
-            parameters.Load(filePath, jaw as Jaw);
+            DentalData.Config.ArticulatorParameters.Load(filePath, jaw as Jaw);
 
-            return parameters.getArticulatorSettings();
+            return DentalData.Config.ArticulatorParameters.getArticulatorSettings();
         }
     }
 }

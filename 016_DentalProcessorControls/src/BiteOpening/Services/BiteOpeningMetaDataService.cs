@@ -16,7 +16,7 @@ namespace DentalProcessorControls.BiteOpening.Services
         /// <inheritdoc cref="IBiteOpeningMetaDataService.DefaultInstance"/>
         public static BiteOpeningMetaDataService DefaultInstance => m_DefaultInstance;
         // ReSharper disable once InconsistentNaming
-        private static readonly BiteOpeningMetaDataService m_DefaultInstance;
+        private static readonly BiteOpeningMetaDataService m_DefaultInstance = new BiteOpeningMetaDataService();
 
         /// <summary>
         /// The runtime runs this static constructor once, before the first use of the type.
@@ -95,9 +95,9 @@ namespace DentalProcessorControls.BiteOpening.Services
                 return null;
 
 
-            // Neither is a defined enum value, but it carries no opening state.
+            // None is a defined enum value, but it carries no opening state.
             var mode = (JawSelectionMode)i_localJawSelectionMode;
-            if (mode == JawSelectionMode.Neither)
+            if (mode == JawSelectionMode.None)
                 return null;
 
             // Placement values are not validated. Missing ones are passed on as NaN vectors.
@@ -142,7 +142,7 @@ namespace DentalProcessorControls.BiteOpening.Services
 
             // All checks run before any write, so a rejected save leaves the stored data
             // untouched.
-            if (data.SelectionMode == JawSelectionMode.Neither ||
+            if (data.SelectionMode == JawSelectionMode.None ||
                 double.IsNaN(data.CurrentTranslationValueUpper) || double.IsNaN(data.CurrentTranslationValueLower) ||
                 double.IsNaN(data.CurrentRotationValueUpper) || double.IsNaN(data.CurrentRotationValueLower) ||
                 data.DenturePlacementBackup == null ||

@@ -35,7 +35,7 @@ public interface IProstheticPlaneRegistrationDeviceService
     /// </summary>
     void SetGlobalCoordinateSystemByDefiningThreePoints(ProstheticPlaneRegistrationDeviceModel model, Vec3 incisal, Vec3 left, Vec3 right);
 
-    (Vec3 origin, Vec3 left, Vec3 right) GetInitialOcclusalPlane(ProstheticPlaneRegistrationDeviceModel model);
+    (Vec3 OcclusalPlaneNormal, Vec3 OcclusalPlanePosition, Vec3 OcclusalPlanePivot) GetInitialOcclusalPlane(ProstheticPlaneRegistrationDeviceModel model);
 
     Vec3 GetRotationAxisDirectionCE(ProstheticPlaneRegistrationDeviceModel model);
 

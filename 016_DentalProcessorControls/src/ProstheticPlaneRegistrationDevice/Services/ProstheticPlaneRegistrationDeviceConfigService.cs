@@ -1,9 +1,7 @@
-using welnodor.UsageStatistics;
 using DentalConfig;
 using DentalConfig.Services.FileSystem;
 using DentalData;
 using DentalGUIHelper;
-using DentalProcessors.Views.Interface;
 using EnumerableExtensions;
 using System;
 using System.Runtime.InteropServices;

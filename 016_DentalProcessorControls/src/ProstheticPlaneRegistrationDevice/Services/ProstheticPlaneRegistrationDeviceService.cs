@@ -4,7 +4,6 @@ using System.Linq;
 using DentalBaseDotNet;
 using DentalConfig;
 using DentalConfig.Extensions;
-using DentalConfig.RenderEffectSettings;
 using DentalConfig.Services;
 using DentalConfig.Services.FileSystem;
 using DentalConfig.Services.UI;
@@ -33,7 +32,8 @@ namespace DentalProcessorControls.ProstheticPlaneRegistrationDevice.Services
 			IUIMessagingService uIService = default,
 			ITranslationProvider translationProvider = default,
 			IErrorReportingService errorReportingService = default,
-			IToothPartFactoryService toothPartFactoryService = default)
+			IToothPartFactoryService toothPartFactoryService = default,
+			IViewerObjectFactoryService viewerObjectFactoryService = default)
 		{
 			// Any dependency that is not passed in is replaced by a default instance. Translation
 			// falls back to ConfigBase.Translation.
@@ -44,6 +44,7 @@ namespace DentalProcessorControls.ProstheticPlaneRegistrationDevice.Services
 			TranslationProvider = translationProvider ?? ConfigBase.Translation;
 			ErrorReportingService = errorReportingService ?? new ErrorReportingService();
 			ToothPartFactoryService = toothPartFactoryService ?? new ToothPartFactoryService();
+			ViewerObjectFactoryService = viewerObjectFactoryService ?? new ViewerObjectFactoryService();
 		}
 
 		#region Interface
@@ -106,7 +107,7 @@ namespace DentalProcessorControls.ProstheticPlaneRegistrationDevice.Services
 
 			// remove unnecessary parts for each mode
 			// remove bite fork
-			if (mode == IProstheticPlaneRegistrationDeviceService.ProstheticPlaneRegistrationDeviceMode.None ||
+			if (mode == IProstheticPlaneRegistrationDeviceService.ProstheticPlaneRegistrationDeviceMode.ProstheticPlaneRegisterRegistration ||
 				mode == IProstheticPlaneRegistrationDeviceService.ProstheticPlaneRegistrationDeviceMode.ProstheticPlaneRegisterOcclusalPlaneCorrection)
 			{
 				// Either lookup may find no part of that type. The removals must run before the
@@ -133,10 +134,10 @@ namespace DentalProcessorControls.ProstheticPlaneRegistrationDevice.Services
 			}
 
 			// special setup for some modes
-			if (mode == IProstheticPlaneRegistrationDeviceService.ProstheticPlaneRegistrationDeviceMode.None ||
+			if (mode == IProstheticPlaneRegistrationDeviceService.ProstheticPlaneRegistrationDeviceMode.ProstheticPlaneRegisterRegistration ||
 				mode == IProstheticPlaneRegistrationDeviceService.ProstheticPlaneRegistrationDeviceMode.BiteForkRegistration)
 			{
-				// In None and BiteForkRegistration every remaining part is flagged hidden.
+				// In ProstheticPlaneRegisterRegistration and BiteForkRegistration every remaining part is flagged hidden.
 				// InitVisibility later copies these flags onto the created objects.
 				model.ProstheticPlaneRegistrationDeviceModelParts?.ForEach(m => m.Visible = false);
 				return;
@@ -304,7 +305,7 @@ namespace DentalProcessorControls.ProstheticPlaneRegistrationDevice.Services
 			string renderEffectFilePath = ProstheticPlaneRegistrationDeviceConfigService.GetRenderEffectFilePath(jaw, modelPart.RenderEffectFile);
 			if (!FileService.Exists(FileService.ToFile(renderEffectFilePath))) return;
 
-			RenderEffectSettings settings = RenderEffectSettings.Load(renderEffectFilePath);
+			RenderEffectSettings.RenderEffectSettings settings = RenderEffectSettings.RenderEffectSettings.Load(renderEffectFilePath);
 
 			if (settings != default)
 				RenderEffectSettingsHelper.SetRenderEffectSettings(modelPart.ToothPartObject, settings, true);

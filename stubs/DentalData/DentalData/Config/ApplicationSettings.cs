@@ -6,6 +6,15 @@ public static class ApplicationSettings
     public static ApplicationSettingsProviderCAD Provider { get; set; } = new();
 
     public static bool ForceGroupSelectorSingleColor { get; set; }
+    public static bool GothicArchTracerRegistrationApproximateAdditionalReferencePointByDefault { get; set; }
+    public static bool GothicArchTracerAutoRegistrationUpdateViewEnabled { get; set; }
+    public static bool GothicArchTracerRegistrationDoNotUseVertexColoringByDefault { get; set; }
+    public static double GothicArchTracerRegistrationPointSelectionDistanceThreshold { get; set; }
+    public static bool GothicArchTracerRegistrationShowDescriptionForUserSelectedPoints { get; set; }
+    public static int GothicArchTracerRegistration3DSettingsNIterations { get; set; }
+    public static double GothicArchTracerRegistration3DSettingsStopError { get; set; }
+    public static double GothicArchTracerRegistration3DSettingsMaxDistance { get; set; }
+    public static double GothicArchTracerRegistration3DSettingsOverlapFactor { get; set; }
     public static bool ModelSegmentationConsiderSegmentedTooth { get; set; }
     public static bool DebugConstructionParamBackups { get; set; }
     public static bool DigitalWaxupModelSaveOnlyModelWithReconstructions { get; set; }

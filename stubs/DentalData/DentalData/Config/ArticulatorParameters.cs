@@ -6,5 +6,10 @@ namespace DentalData.Config
         public static ArticulatorSettings Settings { get; set; } = new ArticulatorSettings();
 
         public static ArticulatorSettings getArticulatorSettings() => Settings;
+
+        // The file format is the host's; the stand-in keeps the current settings and remembers what was loaded.
+        public static string LoadedFile { get; private set; }
+
+        public static void Load(string fileName, Jaw jaw) => LoadedFile = fileName;
     }
 }

@@ -3,5 +3,8 @@ using DentalBaseDotNet;
 
 namespace DentalData.Services
 {
-    public record DenturePlacementCoordinatesMetaData(Vec3 IncisalPoint, Vec3 OcclusalPlaneNormal, Vec3 MedianPlaneNormal, string ArticulatorFolderName);
+    public record DenturePlacementCoordinatesMetaData(Vec3 IncisalPoint, Vec3 OcclusalPlaneNormal, Vec3 MedianPlaneNormal, string ArticulatorFolderName)
+    {
+        public Vec3 MedianPlaneNormal { get; set; } = MedianPlaneNormal;
+    }
 }

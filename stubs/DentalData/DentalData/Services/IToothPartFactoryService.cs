@@ -3,5 +3,5 @@ namespace DentalData.Services;
 
 public interface IToothPartFactoryService
 {
-    ToothPart CreateToothPart(ToothPartType type, Scene scene, string fileName = null);
+    ToothPart CreateToothPart(ToothPartType type, IScene scene, string fileName = null);
 }

@@ -6,4 +6,5 @@ public interface IFileInfo
     string FullName { get; }
     string FileName { get; }
     string FileExtension { get; }
+    string FileNameWithoutExtension => System.IO.Path.GetFileNameWithoutExtension(FullName);
 }

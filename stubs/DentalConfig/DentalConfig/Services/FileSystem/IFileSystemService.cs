@@ -4,6 +4,7 @@ namespace DentalConfig.Services.FileSystem;
 public interface IFileSystemService
 {
     bool Exists(string path);
+    bool Exists(IFileInfo file) => Exists(file.FullName);
     string JoinPaths(params string[] parts);
     IFileInfo ToFile(string path);
     IDirectoryInfo ToDirectory(string path);

@@ -9,5 +9,11 @@ public interface IUIMessagingService
     // The index of the chosen option; null when the box is closed without a choice (as here, where no box is shown).
     int? MultiMessageBoxShow(string caption, string description, PromptImage image, IEnumerable<DentalConfig.UI.CaptionDescriptionIcon> options) => null;
     void SolverenNotificationShow(string title, string message, PromptImage image, bool autoClose);
+    // The form with the cancel switch answers the option the notification closes with (here it is only recorded: OK).
+    PromptOption SolverenNotificationShow(string title, string message, PromptImage image, bool autoClose = false, bool disableCancel = false)
+    {
+        SolverenNotificationShow(title, message, image, autoClose);
+        return PromptOption.OK;
+    }
     void TraceAssert(string message);
 }

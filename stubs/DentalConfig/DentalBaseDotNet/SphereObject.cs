@@ -1,0 +1,20 @@
+// Stand-in for the CAD host's DentalBaseDotNet.SphereObject: a sphere marker at a location (no mesh).
+namespace DentalBaseDotNet;
+
+public class SphereObject : ViewerObject
+{
+    public SphereObject(Viewer viewer, Vec3 location, double radius, bool lighting) : base(viewer)
+    {
+        Location = location;
+        Radius = radius;
+        Lighting = lighting;
+    }
+
+    public double Radius { get; set; }
+
+    public new Vec3 Location
+    {
+        get => base.Location;
+        set => MatrixToWorld = Matrix4.Translation(value);
+    }
+}

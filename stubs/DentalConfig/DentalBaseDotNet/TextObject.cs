@@ -1,0 +1,21 @@
+// Stand-in for the CAD host's DentalBaseDotNet.TextObject: a text label at a location (nothing is drawn).
+namespace DentalBaseDotNet;
+
+public class TextObject : ViewerObject
+{
+    public TextObject(Viewer viewer, string text, double fontSize) : base(viewer)
+    {
+        Text = text;
+        FontSize = fontSize;
+    }
+
+    public string Text { get; set; }
+
+    public double FontSize { get; set; }
+
+    public new Vec3 Location
+    {
+        get => base.Location;
+        set => MatrixToWorld = Matrix4.Translation(value);
+    }
+}

@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalData.Services.ViewerObjectFactoryService.
+namespace DentalData.Services;
+
+public class ViewerObjectFactoryService : IViewerObjectFactoryService
+{
+}

@@ -1,0 +1,8 @@
+// Stand-in for the CAD host's DentalProcessors.GothicArchTracerRegistrationProcessor: the processor the gothic arch tracer registration control runs for.
+namespace DentalProcessors
+{
+    public class GothicArchTracerRegistrationProcessor : DentalHelperLib.IProcessor
+    {
+        public override string ControlTypeName => "DentalProcessorControls.GothicArchTracerRegistrationControl";
+    }
+}
