@@ -145,4 +145,28 @@ public class ViewerObject : IDisposable
     public bool Outline { get; set; }
     public bool FlatShadingOnly { get; set; }
     public bool PointCloud { get; set; }
+
+    private int renderEffectDisabledLocks;
+
+    // Render effects stay off the object while a lock returned here is held; clearing the effect is the renderer's work.
+    public RenderEffectDisabledLock GetRenderEffectDisabledLock(bool clearEffectOnAcquire) => new RenderEffectDisabledLock(this);
+
+    public class RenderEffectDisabledLock : IDisposable
+    {
+        private ViewerObject owner;
+
+        public RenderEffectDisabledLock(ViewerObject owner)
+        {
+            this.owner = owner;
+            owner.renderEffectDisabledLocks++;
+        }
+
+        public void Dispose()
+        {
+            if (owner == null)
+                return;
+            owner.renderEffectDisabledLocks--;
+            owner = null;
+        }
+    }
 }

@@ -190,8 +190,10 @@ namespace DentalData
         Anchor = -136,
         OcclusalSupportInLibrary = -137,
         SurfaceSupport = -138,
-        ProstheticPlaneRegistrationDevicePartMesh = -139,
-        ProstheticPlaneRegistrationDevicePlateMesh = -140,
-        EditInterfaceProvisionalCrownBottomInsertionDirection = -141,
+        Face2dRelated = -139,
+        OrthoPlan = -140,
+        ProstheticPlaneRegistrationDevicePartMesh = -141,
+        ProstheticPlaneRegistrationDevicePlateMesh = -142,
+        EditInterfaceProvisionalCrownBottomInsertionDirection = -143,
     }
 }

@@ -7,14 +7,16 @@ public class ViewModelWithModel<T> : ViewModel, IViewModelWithModel
 {
     protected T ModelInternal { get; private set; }
 
-    public object Model => ModelInternal;
+    public T Model => ModelInternal;
 
-    /// <summary>Unloads the model held so far (if any), then takes the given one.</summary>
+    object IViewModelWithModel.Model => ModelInternal;
+
+    /// <summary>Unloads the model held so far (if any), then takes the given one; without one the view model loads its own.</summary>
     public void Load(object model)
     {
         if (ModelInternal is not null)
             OnModelUnloaded(ModelInternal);
-        ModelInternal = (T)model;
+        ModelInternal = model is null ? OnLoadModel() : (T)model;
         OnModelLoaded();
     }
 
@@ -26,8 +28,10 @@ public class ViewModelWithModel<T> : ViewModel, IViewModelWithModel
         ModelInternal = default;
     }
 
-    // The model the view model would load by itself; none unless a derived class gives one.
-    protected virtual T OnLoadModel() => default;
+    protected virtual T OnLoadModel()
+    {
+        return default;
+    }
 
     protected virtual void OnModelLoaded()
     {
