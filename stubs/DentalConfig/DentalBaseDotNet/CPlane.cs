@@ -17,6 +17,17 @@ public struct CPlane
 
     public Vec3 Normal { get; }
     public double DistanceToOrigin { get; }
+    /// <summary>The point of the plane nearest the origin.</summary>
+    public Vec3 Point => Normal * DistanceToOrigin;
+
+    /// <summary>How far a ray from the origin point runs along the direction until it meets the plane; NaN when it never does.</summary>
+    public double GetDistanceInRayDirection(Vec3 origin, Vec3 direction)
+    {
+        double along = Normal.Dot(direction);
+        double t = along == 0 ? double.NaN : -SignedDistance(origin) / along;
+        return t >= 0 ? t * direction.Length : double.NaN;
+    }
+
     public bool IsValid => !Normal.isNaN_Or_Infinity && !Normal.isZeroVector;
     public bool isValid() => IsValid;
 

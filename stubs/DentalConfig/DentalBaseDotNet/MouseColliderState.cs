@@ -10,6 +10,7 @@ namespace DentalBaseDotNet
         Visible_And_MouseColliderEnabled_And_NotPickable,
         Invisible_And_MouseColliderDisabled_And_NotPickable,
         None,
-        OnlyMesh
+        OnlyMesh,
+        Ignored
     }
 }

@@ -13,6 +13,14 @@ public class TextObject : ViewerObject
 
     public double FontSize { get; set; }
 
+    public System.Drawing.Color ColorAmbient { get; set; }
+
+    public double ColorShininess { get; set; }
+
+    public bool DrawInOverlay { get; set; }
+
+    public bool CastShadow { get; set; }
+
     public new Vec3 Location
     {
         get => base.Location;

@@ -61,6 +61,12 @@ public class Viewer : IDisposable
 
     public void SetRotationCenter(Vec3 center) => RotationCenter = center;
     public void ZoomToBox(ABox3 box) => ZoomBox = box;
+
+    // The drawing area on screen; nothing is drawn here, so it stays empty unless a caller sets it.
+    public System.Drawing.Rectangle Viewport { get; set; }
+    public System.Drawing.Rectangle GetViewport() => Viewport;
+    // Millimetres per pixel at a point; without a renderer the scale is 1.
+    public double GetZoomFactor(Vec3 position) => 1;
     public void RemoveObject(ViewerObject obj, bool removeFromParent = false) => Objects.Remove(obj);
     // Freeform strokes belong to the host's renderer.
     public void FreeformRestartNow() { }

@@ -1,0 +1,17 @@
+// Stand-in for the CAD host's DentalBaseDotNet.ArrowObject: an arrow along a line segment (nothing is drawn).
+namespace DentalBaseDotNet;
+
+public class ArrowObject : ViewerObject
+{
+    public ArrowObject(Viewer viewer, LineSegment line) : base(viewer) => Line = line;
+
+    public LineSegment Line { get; set; }
+
+    public bool UseFixedRadiuses { get; set; }
+
+    public double FixedHeadRadius { get; set; }
+
+    public double FixedBodyRadius { get; set; }
+
+    public DrawStyle3D DrawStyle3D { get; set; }
+}

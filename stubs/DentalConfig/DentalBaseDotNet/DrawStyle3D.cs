@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalBaseDotNet.DrawStyle3D.
+namespace DentalBaseDotNet;
+
+public enum DrawStyle3D
+{
+    Default,
+}

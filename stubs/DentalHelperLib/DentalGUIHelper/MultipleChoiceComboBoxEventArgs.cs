@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalGUIHelper.MultipleChoiceComboBoxEventArgs.
+namespace DentalGUIHelper
+{
+    public class MultipleChoiceComboBoxEventArgs : EventArgs
+    {
+    }
+}
