@@ -120,6 +120,16 @@ namespace DentalProcessorControls.Tests
     // Both tests read their model files from the library folder of the application settings.
     public class Issue25LibraryTests
     {
+        class Messages : IUIMessagingService
+        {
+            public List<PromptImage> Shown { get; } = new();
+            public PromptOption ShowMessageBox(string message, string title = null, PromptOption option = PromptOption.OK, PromptImage image = PromptImage.Information) => option;
+            public int MultiMessageBoxShow(string title, string message, List<DentalConfig.MultiMessageBoxItemData> items) => -1;
+            public int MultiMessageBoxShow(string caption, string description, PromptImage image, IEnumerable<DentalConfig.MultiMessageBoxItemData> multiMessageBoxElements, bool stretchButtons = true) => -1;
+            public void SolverenNotificationShow(string title, string message, PromptImage image, bool autoClose) => Shown.Add(image);
+            public void TraceAssert(string message) { }
+        }
+
         static string LibFolder(string root, string id)
         {
             var lib = Path.Combine(Path.GetTempPath(), "issue25-" + Guid.NewGuid());
@@ -172,11 +182,13 @@ namespace DentalProcessorControls.Tests
         {
             var folder = LibFolder("gothicarchtracer", "maker_tracer");
             var jaw = JawWith(t => t.GothicArchTracerID = "maker_tracer");
-            var service = new GothicArchTracerModelLoadingService();
+            var messages = new Messages();
+            var service = new GothicArchTracerModelLoadingService(uIService: messages);
             Assert.Throws<ArgumentException>(() => service.LoadModel(jaw));
 
             File.WriteAllText(Path.Combine(folder, "model.xml"), "<not-a-model/>");
             Assert.Null(service.LoadModel(jaw));
+            Assert.Equal(PromptImage.Warning, Assert.Single(messages.Shown));
             Assert.Contains(DentalConfig.ErrorReportingService.Handled, e => e.Message.Contains(Path.Combine(folder, "model.xml")));
         }
 
@@ -237,6 +249,40 @@ namespace DentalProcessorControls.Tests
             Assert.Throws<ArgumentException>(() => BiteOpeningMetaDataService.DefaultInstance.SaveData(part, Data(JawSelectionMode.None, 3, 3)));
             Assert.Throws<ArgumentException>(() => BiteOpeningMetaDataService.DefaultInstance.SaveData(part, Data(JawSelectionMode.Both, 3, 2)));
             Assert.Null(BiteOpeningMetaDataService.DefaultInstance.LoadData(part));
+        }
+    }
+}
+
+namespace DentalProcessorControls.Tests
+{
+    using DentalProcessorControls.ProstheticPlaneRegistrationDevice.Services;
+
+    public class Issue25AverageHeightTests
+    {
+        static readonly DefineOcclusalPlaneToolAverageHeightService Service = DefineOcclusalPlaneToolAverageHeightService.DefaultInstance;
+        static readonly CPlane Plane = new(new Vec3(0, 0, 1), new Vec3(0, 0, 0));
+
+        [Fact]
+        public void AverageHeightIsHalfTheUpperMinusTheLowerDistance()
+        {
+            Assert.Equal(1, Service.ComputeAverageHeightDelta(Plane, new Vec3(0, 0, 3), new Vec3(0, 0, -1)), 9);
+            // an upper point below the plane is measured the other way round
+            Assert.Equal(0.5, Service.ComputeAverageHeightDelta(Plane, new Vec3(5, 0, -2), new Vec3(0, 0, -1)), 9);
+            Assert.Throws<ArgumentException>(() => Service.ComputeAverageHeightDelta(Plane, Vec3.NaN, new Vec3(0, 0, -1)));
+            Assert.Throws<ArgumentException>(() => Service.ComputeAverageHeightDelta(CPlane.NaN, new Vec3(0, 0, 3), new Vec3(0, 0, -1)));
+        }
+
+        [Fact]
+        public void PositionMetaDataIsSavedLoadedAndRemoved()
+        {
+            var part = new ToothPart();
+            Assert.True(Service.LoadPositionFromMetaData(part).isNaN_Or_Infinity);
+            Assert.Throws<ArgumentException>(() => Service.SavePositionToMetaData(part, Vec3.NaN));
+
+            Service.SavePositionToMetaData(part, new Vec3(1, 2, 3));
+            Assert.Equal(new Vec3(1, 2, 3), Service.LoadPositionFromMetaData(part));
+            Service.RemovePositionFromMetadata(part);
+            Assert.True(Service.LoadPositionFromMetaData(part).isNaN_Or_Infinity);
         }
     }
 }
