@@ -1,20 +1,23 @@
-// Stand-in for the CAD host's DentalBaseDotNet.SphereObject: a sphere marker at a location (no mesh).
-namespace DentalBaseDotNet;
-
-public class SphereObject : ViewerObject
+// Stand-in for the CAD host's DentalBaseDotNet.SphereObject, a marker object of a viewer: a sphere at a location (no mesh).
+namespace DentalBaseDotNet
 {
-    public SphereObject(Viewer viewer, Vec3 location, double radius, bool lighting) : base(viewer)
+    public class SphereObject : ViewerObject
     {
-        Location = location;
-        Radius = radius;
-        Lighting = lighting;
-    }
+        public SphereObject(object viewerOrScene) : base(viewerOrScene) { }
 
-    public double Radius { get; set; }
+        public SphereObject(Viewer viewer, Vec3 location, double radius, bool lighting) : base(viewer)
+        {
+            Location = location;
+            Radius = radius;
+            Lighting = lighting;
+        }
 
-    public new Vec3 Location
-    {
-        get => base.Location;
-        set => MatrixToWorld = Matrix4.Translation(value);
+        public double Radius { get; set; }
+
+        public new Vec3 Location
+        {
+            get => base.Location;
+            set => MatrixToWorld = Matrix4.Translation(value);
+        }
     }
 }

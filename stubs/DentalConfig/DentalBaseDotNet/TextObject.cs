@@ -1,29 +1,32 @@
-// Stand-in for the CAD host's DentalBaseDotNet.TextObject: a text label at a location (nothing is drawn).
-namespace DentalBaseDotNet;
-
-public class TextObject : ViewerObject
+// Stand-in for the CAD host's DentalBaseDotNet.TextObject, a marker object of a viewer: a text label at a location (nothing is drawn).
+namespace DentalBaseDotNet
 {
-    public TextObject(Viewer viewer, string text, double fontSize) : base(viewer)
+    public class TextObject : ViewerObject
     {
-        Text = text;
-        FontSize = fontSize;
-    }
+        public TextObject(object viewerOrScene) : base(viewerOrScene) { }
 
-    public string Text { get; set; }
+        public TextObject(Viewer viewer, string text, double fontSize) : base(viewer)
+        {
+            Text = text;
+            FontSize = fontSize;
+        }
 
-    public double FontSize { get; set; }
+        public string Text { get; set; }
 
-    public System.Drawing.Color ColorAmbient { get; set; }
+        public double FontSize { get; set; }
 
-    public double ColorShininess { get; set; }
+        public System.Drawing.Color ColorAmbient { get; set; }
 
-    public bool DrawInOverlay { get; set; }
+        public double ColorShininess { get; set; }
 
-    public bool CastShadow { get; set; }
+        public bool DrawInOverlay { get; set; }
 
-    public new Vec3 Location
-    {
-        get => base.Location;
-        set => MatrixToWorld = Matrix4.Translation(value);
+        public bool CastShadow { get; set; }
+
+        public new Vec3 Location
+        {
+            get => base.Location;
+            set => MatrixToWorld = Matrix4.Translation(value);
+        }
     }
 }

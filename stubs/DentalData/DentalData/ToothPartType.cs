@@ -192,8 +192,10 @@ namespace DentalData
         SurfaceSupport = -138,
         Face2dRelated = -139,
         OrthoPlan = -140,
-        ProstheticPlaneRegistrationDevicePartMesh = -141,
-        ProstheticPlaneRegistrationDevicePlateMesh = -142,
-        EditInterfaceProvisionalCrownBottomInsertionDirection = -143,
+        LaserMarker = -141,
+        JawRegisterObject = -142,
+        ProstheticPlaneRegistrationDevicePartMesh = -143,
+        ProstheticPlaneRegistrationDevicePlateMesh = -144,
+        EditInterfaceProvisionalCrownBottomInsertionDirection = -145,
     }
 }

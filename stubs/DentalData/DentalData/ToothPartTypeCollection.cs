@@ -15,6 +15,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection ReducedParts => new();
     public static ToothPartTypeCollection All => new(Enum.GetValues<ToothPartType>());
     public static ToothPartTypeCollection ScanData => new(ToothPartType.ScanData, ToothPartType.JawScan);
+    public static ToothPartTypeCollection ScanTypesThatDefineJaws => new(ToothPartType.ScanData, ToothPartType.JawScan);
     // The elements that sit on a bar: attachments, locking elements (bolts) and retention elements.
     public static ToothPartTypeCollection BarAttachedParts => new(ToothPartType.BarAttachment, ToothPartType.BarLocking, ToothPartType.BarRetentionElement);
     public static ToothPartTypeCollection MeasuringPoints => new(ToothPartType.MeasuringPoints);
@@ -40,4 +41,6 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection BiteRegisterParts => new();
     public static ToothPartTypeCollection ModelBuilderAndStudyModelResults => new();
     public static List<ToothPartTypeCollection> ToothPartCollectionsWhereOnlyOnePerToothShouldBeShownWhenUserClicksItInGroupSelectorAndHoldsCtrl { get; } = new();
+    public static ToothPartTypeCollection JawRegisterObject => new(ToothPartType.JawRegisterObject);
+    public static ToothPartTypeCollection JawRegisterdObjects => new(ToothPartType.JawScan);
 }

@@ -167,4 +167,47 @@ public static class ApplicationSettings
     public static bool GroupSelectorVisualizeMouseOverIn3D { get; set; }
     public static bool GroupSelectorVisualizeMouseOverIn3DBringIntoView { get; set; }
     public static bool ShowToothCutView { get; set; }
+    public static bool MainWindowAltKeyForShowingCADPartsEnabled { get; set; }
+    public static bool SolverenOrthoMode { get; set; }
+    public static bool PreoperativeRestorativeTreatmentPlanningMode { get; set; }
+    public static string SolverenOrthoModeShowARTWizardIcon { get; set; }
+    public static string WizardCustomBackButtonStyle { get; set; }
+    public static string WizardCustomNextButtonStyle { get; set; }
+    public static double? WizardCustomNavigationContentSize { get; set; }
+    public static bool WizardCustomLayout { get; set; }
+    public static double WizardBackground_OffsetLeft { get; set; }
+    public static double WizardBackground_OffsetTop { get; set; }
+    public static double WizardBackground_OffsetRight { get; set; }
+    public static double WizardBackground_OffsetBottom { get; set; }
+    public static int WizardButtonHeight { get; set; }
+    public static int WizardButtonWidth { get; set; }
+    public static int WizardButtonBorder { get; set; }
+    public static bool WizardButtonNoText { get; set; }
+    public static int WizardCloseButton_OffsetRight { get; set; }
+    public static int WizardCloseButton_OffsetTop { get; set; }
+    public static int JawMovementVisualizationRenderMode { get; set; } = 1;
+    public static bool ZebrisFileParserPossible { get; set; }
+    public static string ZebrisFileExtensionFilter { get; set; }
+    public static double JawMovementVisualizeEstimatedRotationAxisLength { get; set; }
+    public static double JawMovementVisualizeEstimatedRotationAxisDebugVisualizationRadius { get; set; }
+    public static int JawMovementVisualizeEstimatedRotationAxis { get; set; }
+    public static bool JawMovementAllowShowImprint { get; set; }
+    public static double JawMovementAllPointsVisualizationRadiusSmall { get; set; }
+    public static double JawMotionRemoveIntersectionsFromJawsIgnoreTooHighValue { get; set; }
+    public static double JawMotionRemoveIntersectionsFromJawsIgnoreTooLowValue { get; set; }
+    public static double ThresholdDistanceBetweenJaws { get; set; }
+    public static bool RangeImageGPU { get; set; }
+    public static bool JawMovement_ImprintGenerationOnGPU { get; set; }
+    public static bool JawMovementVisualizeEstimatedRotationAxisDebugVisualization { get; set; }
+    public static bool JawMovementPathControlRemovesIntersectionsInWizard { get; set; }
+    public static bool JawMovementGenerateImprintAsync { get; set; }
+    public static bool JawMovementDefaultShowDecorationMesh { get; set; }
+    public static bool JawMovementDebugMarkLocation { get; set; }
+    public static double JawMovementCurrentPointsVisualizationRadius { get; set; }
+    public static bool JawMovementControlImprintGenerationIncludeAllByDefault { get; set; }
+    public static bool JawMovementAutoClearImprintOnClose { get; set; }
+    public static double JawMovementAllPointsVisualizationMinimumDistance { get; set; }
+    public static bool AutoLoadJawMotionFiles { get; set; }
+    public static double ArticulatorSupportRemoveIntersectionsMaxDistanceVisualization { get; set; }
+    public static double ArticulatorRemoveIntersectionsFromJawsIgnoreFailedProblemsValue { get; set; }
 }
