@@ -178,6 +178,38 @@ namespace DentalProcessorControls.Tests
         }
 
         [Fact]
+        public void DeviceViewModelLoadsItsModelIntoTheJawAndTurnsTheCEPartsWithTheAngle()
+        {
+            var folder = LibFolder("prostheticplaneregister", "maker_debug");
+            foreach (var mesh in new[] { "fork.stl", "ce.stl" })
+                File.WriteAllText(Path.Combine(folder, mesh), "");
+            var device = new ProstheticPlaneRegistrationDeviceModel
+            {
+                Name = "device",
+                MatrixToWorld = Matrix4.Identity,
+                RotationAxisCE = new() { DirectionVector = new Vec3(1, 0, 0), PivotPoint = new Vec3(0, 0, 0) },
+                RotationAxisBP = new() { DirectionVector = new Vec3(0, 1, 0), PivotPoint = new Vec3(0, 0, 0) },
+                OcclusalPlane = new() { Normal = new Vec3(0, 0, 1) },
+                ProstheticPlaneRegistrationDeviceModelParts = new()
+                {
+                    new() { ModelPartType = ModelPartType.BiteFork, Visible = true, Filename = "fork.stl" },
+                    new() { ModelPartType = ModelPartType.DynamicRotationAxisCE, Visible = true, Filename = "ce.stl" },
+                }
+            };
+            File.WriteAllText(Path.Combine(folder, "model.xml"), device.SerializeObjectToXml());
+            var viewModel = new ProstheticPlaneRegistrationDeviceViewModel(new Scene(), JawWith(t => t.OcclusalPlaneRegistrationDeviceID = "maker_debug"));
+
+            viewModel.Load(null);
+            var parts = ((ProstheticPlaneRegistrationDeviceModel)viewModel.Model).ProstheticPlaneRegistrationDeviceModelParts;
+            Assert.Equal(new[] { false, true }, parts.Select(p => p.ToothPartObject.Visible));
+            Assert.Equal("ce", parts[1].ToothPartObject.NameShort);
+
+            viewModel.AngleCE = 90;
+            Assert.Equal(1, (parts[1].ToothPartObject.MatrixToWorld * new Vec3(0, 1, 0)).Z, 9);
+            Assert.Equal(new Vec3(0, 1, 0), parts[0].ToothPartObject.MatrixToWorld * new Vec3(0, 1, 0));
+        }
+
+        [Fact]
         public void TracerModelLoadThrowsForMissingFileAndReportsUnreadableOne()
         {
             var folder = LibFolder("gothicarchtracer", "maker_tracer");

@@ -87,7 +87,7 @@ public class Jaw : IJaw
     public List<ToothPart> AllParts => Teeth.SelectMany(t => t.Parts).Distinct().ToList();
     public void RemovePart(ToothPart part)
     {
-        foreach (var tooth in Teeth)
+        foreach (var tooth in Teeth.Where(t => t.Parts.Contains(part)))
             tooth.RemovePart(part);
     }
     public List<ToothPart> AllPartsOfType(ToothPartType type) => AllParts.Where(p => p.PartType == type).ToList();
