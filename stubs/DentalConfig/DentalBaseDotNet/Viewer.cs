@@ -7,10 +7,18 @@ public class Viewer : IDisposable
 
     public bool IsDisposed { get; set; }
 
+    public Matrix4 ViewMatrix { get; set; } = Matrix4.Identity;
+
     // No renderer: there is no viewer window to show a context menu in.
     public void ShowContextMenu(ViewerObject viewerObject) { }
 
     public void EnforceDrawNow() { }
+
+    // The ray under the mouse; null while the mouse is over no view.
+    public Ray MouseRay { get; set; }
+
+    // The objects the ray hits, nearest first. There is no geometry kernel here, so the ray hits nothing.
+    public List<ObjectPartInfo> castRay(Ray ray) => new List<ObjectPartInfo>();
 
     // The size of the viewer's drawing area in pixels.
     public System.Drawing.Size ClientSize { get; set; }

@@ -24,6 +24,8 @@ public class ViewerObject : IDisposable
     private readonly Dictionary<Type, int> processorsUsedCount = new();
     public void SetProcessorsUsedCount(Type processorType, int count) => processorsUsedCount[processorType] = count;
     public MouseColliderState IsMouseCollider { get; set; }
+    // How far in front of the object mouse hits are taken.
+    public double MouseColliderDepthOffset { get; set; }
     public RenderMaterial RenderMaterial { get; set; }
     public System.Drawing.Color VisibilityGroupColor { get; set; }
     public string VisibilityGroupName { get; set; }
@@ -50,6 +52,11 @@ public class ViewerObject : IDisposable
     public bool SerializationDisabled { get; set; }
     public int TriangleCount { get; set; }
     public int VertexCount { get; set; }
+    // The number of points (vertices in use) of the mesh.
+    public int PointCount { get; set; }
+
+    // The vertex with the given id; its position is mesh data of the host's kernel.
+    public MeshPointInfo GetVertexAt(int vertexID) => new MeshPointInfo { VertexID = vertexID };
 
     public List<string> GetMeshDataKeys() => meshData.Keys.ToList();
     public void ClearMeshData(string key) => meshData.Remove(key);

@@ -14,11 +14,19 @@ public class ToothPart : ViewerObject
     public ToothPart(ToothPartType partType, Scene scene) : base(scene) { PartType = partType; Scene = scene; }
 
     public ToothPartType PartType { get; set; }
+    // The part type as shown to the user.
+    public string PartTypeForDisplay => PartType.ToString();
+    // Whether the part lies in the jaw of the given tooth.
+    public bool IsInSameJaw(Tooth tooth) => tooth != null && Jaw == tooth.Jaw;
+    // The numbers of the part's teeth as shown to the user.
+    public string ToothNumberStringForDisplay => string.Join(", ", Teeth.Select(t => t.ToothNumberForDisplay));
 
     // The parts for the session log, e.g. "11:Waxup,12:Waxup".
     public static string GenerateSessionInfoConsolidatedStringForListOfToothParts(List<ToothPart> parts)
         => string.Join(",", parts.Select(part => $"{part.Tooth?.ToothNumber}:{part.PartType}"));
     public List<Tooth> Teeth { get; set; } = new();
+
+    public List<Tooth> TeethSortedAlongJaw => ToothSorter.GetSortedTeethAlongJaw(Teeth);
     /// <summary>The (first) tooth of the part; setting it makes the part belong to that tooth alone.</summary>
     public Tooth Tooth
     {

@@ -54,6 +54,11 @@ namespace DentalHelperLib
             slider.Value = IProcessor.GetCombinedParameterForTeeth(teeth, param);
         }
 
+        public void ConfigureValueSliderFromParam(List<Tooth> teeth, ConstructionParam param, DentalGUIHelper.ValueSlider slider, bool notify)
+        {
+            slider.Value = IProcessor.GetCombinedParameterForTeeth(teeth, param);
+        }
+
         public static void ConfigureValueSliderFromParam(List<Tooth> teeth, ConstructionParam param, DentalGUIHelper.ValueSlider slider, IProcessor processor, bool notify)
         {
             slider.Value = IProcessor.GetCombinedParameterForTeeth(teeth, param);
@@ -66,6 +71,15 @@ namespace DentalHelperLib
         public virtual bool RejectEnabled { get; set; } = true;
 
         public bool IsInsideWizard { get; set; }
+
+        // Whether the host passes no mouse clicks in the scene to this control.
+        public virtual bool IgnoreMouseClicks { get; set; }
+
+        // Objects the host never passes clicks on to this control.
+        public virtual bool NeverAllowClicksToThisObject(ViewerObject obj)
+        {
+            return false;
+        }
 
         // The host element showing this control (a ControlHostDialog sets itself).
         public object IProcessorControlHostExternal { get; set; }
@@ -112,6 +126,8 @@ namespace DentalHelperLib
         public virtual ToothPartTypeCollection DefaultVisibleToothParts => new ToothPartTypeCollection();
 
         public virtual ToothPartTypeCollection DefaultInvisibleToothParts => new ToothPartTypeCollection();
+
+        public virtual Dictionary<ToothPartType, double> DefaultOpacitiesToothParts => new Dictionary<ToothPartType, double>();
 
         public virtual List<Type> DefaultInvisibleViewerObjects => new List<Type>();
 

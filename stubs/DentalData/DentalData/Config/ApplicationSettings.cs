@@ -16,6 +16,11 @@ public static class ApplicationSettings
     public static double GothicArchTracerRegistration3DSettingsStopError { get; set; }
     public static double GothicArchTracerRegistration3DSettingsMaxDistance { get; set; }
     public static double GothicArchTracerRegistration3DSettingsOverlapFactor { get; set; }
+    public static bool Registration3DToolAllowManualAlignment { get; set; }
+    public static bool Registration3DToolAllowFloatingPartsFeature { get; set; }
+    public static bool Registration3DAllowToMoveAllVisibleObjects { get; set; }
+    public static bool Registration3DToolAllowClicksOnAllVisibleObjects { get; set; }
+    public static bool CompareMeshTesting { get; set; }
     public static bool ModelSegmentationConsiderSegmentedTooth { get; set; }
     public static bool DebugConstructionParamBackups { get; set; }
     public static bool DigitalWaxupModelSaveOnlyModelWithReconstructions { get; set; }
