@@ -3,6 +3,8 @@ namespace DentalBaseDotNet;
 
 public class ArrowObject : ViewerObject
 {
+    public ArrowObject() { }
+
     public ArrowObject(Viewer viewer, LineSegment line) : base(viewer) => Line = line;
 
     public LineSegment Line { get; set; }
