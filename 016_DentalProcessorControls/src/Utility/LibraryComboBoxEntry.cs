@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Media;
 using DentalConfig.ComponentModel;
 using DentalConfig.GenericLibrary;
-using DentalData.Interface;
 
 // ReSharper disable ExplicitCallerInfoArgument
 

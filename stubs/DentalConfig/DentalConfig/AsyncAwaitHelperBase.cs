@@ -3,4 +3,7 @@ namespace DentalConfig;
 
 public class AsyncAwaitHelperBase
 {
+    public static int TotalAsyncTasksRunning { get; set; }
+
+    public static event EventHandler AsyncTasksFinished;
 }

@@ -29,6 +29,8 @@ namespace DentalConfig
 
         public static bool Is64Bit => Environment.Is64BitProcess;
 
+        public static bool HasHardShutdownStarted { get; set; }
+
         public static class ColorParams
         {
             public static Dictionary<string, Color> ConfiguredColors { get; } = new Dictionary<string, Color>();

@@ -50,6 +50,7 @@ public class Scene : Viewer, IScene, IDisposable
     public void ZoomOutUntilFullyVisible(OBox3 box) => ZoomBox = box;
 
     public event Action<ViewerObject> OnAddObject;
+    public event Action<Viewer> OnBeginFrame;
     // Set while the viewer's mouse view mode (rotating/panning with the mouse) is on.
     public bool IsMouseViewIsActivated { get; set; }
 

@@ -146,6 +146,7 @@ namespace DentalData
         SafetyBorder = -1515,
         Taper = -1516,
         Tapering = -1517,
+        ToothVisualizationMesh = -1518,
         AbutmentScrewFixationHole = -95,
         Antagonist = -96,
         BridgeConnectorSurfaceBH = -97,

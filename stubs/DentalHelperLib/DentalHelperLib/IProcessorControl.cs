@@ -127,7 +127,7 @@ namespace DentalHelperLib
         // The part types shown while this control is open.
         public virtual ToothPartTypeCollection DefaultVisibleToothParts => new ToothPartTypeCollection();
 
-        public virtual Scene GetScene()
+        public override Scene GetScene()
         {
             return Processor?.GetScene();
         }

@@ -10,6 +10,8 @@ namespace DentalHelperLib
 
         public virtual IProcessor Processor { get; set; }
 
+        public virtual Scene GetScene() => Processor?.GetScene();
+
         public List<HotkeyDefinition> Hotkeys { get; } = new List<HotkeyDefinition>();
 
         public void RegisterHotkey(HotkeyDefinition definition)

@@ -6,6 +6,13 @@ public static class ApplicationSettings
     public static ApplicationSettingsProviderCAD Provider { get; set; } = new();
 
     public static bool ForceGroupSelectorSingleColor { get; set; }
+    public static string VendorProductName => Provider.VendorProductName;
+    public static string VendorProductVersion => Provider.VendorProductVersion;
+    public static bool MaintenanceSoftwareUpdateAllowHTMLBrowser { get; set; }
+    public static bool MaintenanceSoftwareUpdateAllowRemoteBrowser { get; set; }
+    public static double MaintenanceSoftwareUpdateBrowserMaxWidth { get; set; }
+    public static double MaintenanceSoftwareUpdateBrowserMaxHeight { get; set; }
+    public static bool MaintenanceSoftwareUpdateAvailableHTMLForceLinkInDefaultBrowser { get; set; }
     public static bool ModelSegmentationConsiderSegmentedTooth { get; set; }
     public static bool DebugConstructionParamBackups { get; set; }
     public static bool DigitalWaxupModelSaveOnlyModelWithReconstructions { get; set; }
