@@ -9,6 +9,19 @@ namespace DentalConfig
         {
         }
 
+        // The nearest parent (at most maxLevels up) whose type is one of the given types, or null.
+        public static DependencyObject GetParentOfType(DependencyObject child, List<Type> types, int maxLevels)
+        {
+            var current = child;
+            for (int level = 0; level < maxLevels && current != null; level++)
+            {
+                current = System.Windows.Media.VisualTreeHelper.GetParent(current) ?? LogicalTreeHelper.GetParent(current);
+                if (current != null && types.Any(t => t.IsInstanceOfType(current)))
+                    return current;
+            }
+            return null;
+        }
+
         // Lets the dispatcher handle the pending layout and render work.
         public static void DoWPFRedrawEvents()
         {

@@ -1,7 +1,6 @@
 using System.IO;
 using DentalData;
 using DentalConfig;
-using DentalProcessors.ViewModels.Interface;
 
 namespace DentalProcessorControls.Utility.ScreenshotImageEditor
 {

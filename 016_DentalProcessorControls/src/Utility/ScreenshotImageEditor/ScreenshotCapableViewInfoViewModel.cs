@@ -54,7 +54,7 @@ namespace DentalProcessorControls.Utility.ScreenshotImageEditor
 
             // ScreenshotCapableView and ToolTip stay null with this constructor; only the first
             // one sets the view.
-            MakeScreenshotCommand = new RelayCommand((o) => makeScreenshot(), predicate);
+            MakeScreenshotCommand = new RelayCommand((o) => makeScreenshot(), predicate == null ? null : predicate.Invoke);
         }
 
         public ScreenshotCapableViewInfoViewModel(string title,
@@ -68,7 +68,7 @@ namespace DentalProcessorControls.Utility.ScreenshotImageEditor
             // Only this constructor sets ToolTip.
             ToolTip = toolTip;
 
-            MakeScreenshotCommand = new RelayCommand((o) => makeScreenshot(), predicate);
+            MakeScreenshotCommand = new RelayCommand((o) => makeScreenshot(), predicate == null ? null : predicate.Invoke);
         }
     }
 }

@@ -5,7 +5,6 @@ using System.ComponentModel;
 
 using DentalConfig;
 using DentalGUIHelper;
-using DentalProcessors.ViewModels.Interface;
 
 namespace DentalProcessorControls.Utility.ScreenshotImageEditor
 {

@@ -12,7 +12,6 @@ using DentalData;
 using DentalConfig;
 using DentalGUIHelper;
 using DentalServices;
-using DentalProcessors.ViewModels.Interface;
 
 namespace DentalProcessorControls.Utility.ScreenshotImageEditor
 {

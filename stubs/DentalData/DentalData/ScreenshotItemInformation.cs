@@ -1,0 +1,15 @@
+// Stand-in for the CAD host's DentalData.ScreenshotItemInformation: one screenshot and where it is exported to.
+namespace DentalData
+{
+    public class ScreenshotItemInformation
+    {
+        [Flags]
+        public enum ScreenshotExportTargets
+        {
+            None = 0,
+            SmileDesignReport = 1,
+        }
+
+        public byte[] ScreenshotData { get; set; }
+    }
+}
