@@ -5,6 +5,9 @@ namespace EnumerableExtensions
     {
         public static bool IsNullOrEmpty<T>(this IEnumerable<T> source) => source == null || !source.Any();
 
+        // The items, or none for null.
+        public static IEnumerable<T> GetOrDefault<T>(this IEnumerable<T> source) => source ?? Enumerable.Empty<T>();
+
         public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
         {
             foreach (var item in items)

@@ -7,6 +7,7 @@ public class Jaw : IJaw
 {
     public List<Tooth> Teeth { get; set; } = new();
     public bool IsUpperJaw { get; set; }
+    public global::DentalData.SurgicalGuideData.SurgicalGuideData SurgicalGuideData { get; } = new();
     public System.Windows.Threading.Dispatcher Dispatcher { get; set; }
     public Tooth this[int toothNumber] => Teeth.FirstOrDefault(t => t.ToothNumber == toothNumber);
 

@@ -105,6 +105,7 @@ public class Scene : Viewer, IScene, IDisposable
     public void FreeformSettingsResetAll() => FreeformSettings = FreeformSettings.GetDefaultSettings();
 
     public void EnforceDrawSoon() { }
+    public void ZoomToObjects(IEnumerable<ViewerObject> objects) { }
     public void Invalidate() { }
     public void CustomViewsTransformByMatrix(Matrix4 matrix) { }
     public override void Dispose() => ViewerObjects.Clear();

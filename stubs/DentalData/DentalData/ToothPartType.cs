@@ -147,6 +147,7 @@ namespace DentalData
         Taper = -1516,
         Tapering = -1517,
         ToothVisualizationMesh = -1518,
+        Unspecified = -1519,
         AbutmentScrewFixationHole = -95,
         Antagonist = -96,
         BridgeConnectorSurfaceBH = -97,

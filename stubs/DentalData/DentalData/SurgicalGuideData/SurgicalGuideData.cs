@@ -3,6 +3,11 @@ namespace DentalData.SurgicalGuideData;
 
 public class SurgicalGuideData
 {
+    public List<SurgicalGuideLayerInfo> Layers { get; } = new();
+
+    public SurgicalGuideLayerInfo GetSurgicalGuideLayerByItsMergedGuideIfExisting(ToothPart mergedGuide) =>
+        Layers.FirstOrDefault(layer => layer.MergedGuide == mergedGuide);
+
     // The design-mode list shows the first two workflows in this order.
     public enum SurgicalGuideWorkflows
     {
