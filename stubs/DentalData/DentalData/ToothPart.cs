@@ -13,6 +13,9 @@ public class ToothPart : ViewerObject
     public ToothPart(ToothPartType partType) => PartType = partType;
 
     public ToothPartType PartType { get; set; }
+
+    // The stand-in keeps no backups, so there is nothing to store or synchronize.
+    public static void Backup_StoreData_And_Synchronize_With_New_Backup_For_All_If_Required(List<ToothPart> toothParts) { }
     public List<Tooth> Teeth { get; set; } = new();
     /// <summary>The (first) tooth of the part; setting it makes the part belong to that tooth alone.</summary>
     public Tooth Tooth

@@ -11,6 +11,9 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public ToothPartTypeCollection Minus(ToothPartTypeCollection other) => new(this.Except(other).ToArray());
 
     public static ToothPartTypeCollection Pontics => new(ToothPartType.Pontic);
+    public static ToothPartTypeCollection SegmentedToothPartTypes => new(ToothPartType.SegmentedTooth);
+    // The stand-in knows no separate ortho plan types, so the initial type is kept.
+    public static ToothPartType GetOrthoPlanRestorativeToothModelTypeFromInitialModelType(ToothPartType initialType) => initialType;
     public static ToothPartTypeCollection AnatomicParts => new(ToothPartType.Crown);
     public static ToothPartTypeCollection ReducedParts => new();
     public static ToothPartTypeCollection All => new(Enum.GetValues<ToothPartType>());

@@ -3,5 +3,7 @@ namespace DentalData
 {
     public class TreatmentPlanOptions
     {
+        public bool? InteractiveSessionIncludeOrthoPlans { get; set; }
+        public bool? InteractiveSessionIncludeInitialSituation { get; set; }
     }
 }

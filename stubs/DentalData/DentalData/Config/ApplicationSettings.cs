@@ -6,6 +6,8 @@ public static class ApplicationSettings
     public static ApplicationSettingsProviderCAD Provider { get; set; } = new();
 
     public static bool ForceGroupSelectorSingleColor { get; set; }
+    public static string DefaultToothLibrary { get; set; }
+    public static bool SolverenOrthoMode { get; set; }
     public static string VendorProductName => Provider.VendorProductName;
     public static string VendorProductVersion => Provider.VendorProductVersion;
     public static bool MaintenanceSoftwareUpdateAllowHTMLBrowser { get; set; }

@@ -1,0 +1,23 @@
+// Stand-in for the CAD host's DentalData.ToothLibrary: a tooth model library and the special entries of the library selection.
+namespace DentalData
+{
+    public class ToothLibrary
+    {
+        public static readonly ToothLibrary ToothLibraryUnknown = new ToothLibrary();
+        public static readonly ToothLibrary ToothLibraryCopySegmentedTooth = new ToothLibrary();
+        public static readonly ToothLibrary ToothLibraryCopySegmentedToothAlignment = new ToothLibrary();
+
+        public string Name { get; set; }
+
+        public bool? IsUnlocked { get; set; }
+
+        // The stand-in holds no library data, so no part is known to come from a library or a copy.
+        public static ToothLibrary FindToothLibraryByTeeth(List<Tooth> teeth) => null;
+
+        public static ToothLibrary FindToothLibraryByTeeth(List<ToothPart> toothParts) => null;
+
+        public static bool? IsCopiedToothModel(ToothPart toothPart) => null;
+
+        public static ToothPartType? IsCopiedFromToothPartType(ToothPart toothPart) => null;
+    }
+}
