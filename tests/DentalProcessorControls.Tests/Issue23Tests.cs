@@ -120,5 +120,37 @@ namespace DentalProcessorControls.Tests
             Assert.False(new RxFormValidityCheck(jaw, null, ConfigBase.Translation).AreTeethInRxFormButNotInJaw(form, out missing));
 
         }
+    
+        [Fact]
+        public void RxToothWrapper_ClearsOptionsTheIntegrityForbidsAndRestoresTheUsersChoice()
+        {
+            var rxTooth = new RxTooth { ToothIntegrity = ToothIntegrity.Residual };
+            var wrapper = new RxToothWrapper(rxTooth, 11, hasTwoNeighbors: true) { Attachment = true };
+
+            wrapper.ToothIntegrity = ToothIntegrity.MissingOmit;
+            Assert.False(rxTooth.Attachment);
+            Assert.True(wrapper.IsGap);
+            wrapper.Extracted = true;
+
+            wrapper.ToothIntegrity = ToothIntegrity.Residual;
+            Assert.True(rxTooth.Attachment);
+            Assert.False(rxTooth.Extracted);
+            Assert.False(wrapper.IsGap);
+        }
+
+        [Fact]
+        public void RxToothWrapper_UserGapSizeReachesTheModelOnlyInUserDefinedMode()
+        {
+            var rxTooth = new RxTooth { ToothIntegrity = ToothIntegrity.MissingOmit };
+            rxTooth.GapModeSettings.AutomaticGapSize = 7;
+            var wrapper = new RxToothWrapper(rxTooth, 12, hasTwoNeighbors: true) { IsOpenGapModeAutomaticSelected = true, UserDefinedGapSize = 3 };
+            Assert.Equal(7, rxTooth.GapModeSettings.GapSize);
+
+            wrapper.IsOpenGapModeUserDefinedSelected = true;
+            Assert.Equal(3, rxTooth.GapModeSettings.GapSize);
+            Assert.False(wrapper.IsOpenGapModeAutomaticSelected);
+            wrapper.UserDefinedGapSize = 4;
+            Assert.Equal(4, rxTooth.GapModeSettings.GapSize);
+        }
     }
 }

@@ -6,4 +6,6 @@ public enum ToothIntegrity
     Residual,
     PreviouslyReconstructed,
     MissingOmit,
+    ReplacementPlanned,
+    RestorativePlanned,
 }
