@@ -197,5 +197,7 @@ namespace DentalData
         SurfaceSupport = -138,
         Face2dRelated = -139,
         OrthoPlan = -140,
+        LaserMarker = -141,
+        JawRegisterObject = -142,
     }
 }

@@ -48,12 +48,27 @@ namespace DentalProcessors
 
         // A processor whose ControlTypeName names a view model ("Namespace.XxxViewModel, Assembly") gets that view model,
         // created with the processor; null when no such type exists.
-        public object CreateViewModelForExistingProcessor(IProcessor processor)
+        public static object CreateViewModelForExistingProcessor(IProcessor processor)
         {
             Type viewModelType = Type.GetType(processor.ControlTypeName);
             if (viewModelType == null)
                 return null;
             return Activator.CreateInstance(viewModelType, processor);
+        }
+
+        // The view of a processor's view model: DentalProcessors.ViewModels.XxxViewModel is shown by
+        // DentalProcessors.Views.XxxView (assembly DentalProcessors.Views), created with the view model; null when no
+        // such view exists.
+        public static ProcessorViewBase CreateViewForViewModel(object viewModel)
+        {
+            string name = viewModel.GetType().FullName;
+            if (!name.EndsWith("ViewModel"))
+                return null;
+            name = name.Replace(".ViewModels.", ".Views.")[..^"ViewModel".Length] + "View, DentalProcessors.Views";
+            Type viewType = Type.GetType(name);
+            if (viewType == null || !typeof(ProcessorViewBase).IsAssignableFrom(viewType))
+                return null;
+            return (ProcessorViewBase)Activator.CreateInstance(viewType, viewModel);
         }
 
         public IProcessorControl CreateControlAndProcessor(out IProcessor processor, Type processorType, List<Tooth> applicableTeeth)
