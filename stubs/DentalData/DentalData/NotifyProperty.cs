@@ -10,5 +10,15 @@ namespace DentalData
 
         protected void NotifyPropertyChanged([CallerMemberName] string propertyName = null) =>
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+
+        // Stores the value and notifies when it changed.
+        protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value))
+                return false;
+            field = value;
+            NotifyPropertyChanged(propertyName);
+            return true;
+        }
     }
 }
