@@ -21,6 +21,8 @@ public class ToothPart : ViewerObject
     public static string GenerateSessionInfoConsolidatedStringForListOfToothParts(List<ToothPart> parts)
         => string.Join(",", parts.Select(part => $"{part.Tooth?.ToothNumber}:{part.PartType}"));
     public List<Tooth> Teeth { get; set; } = new();
+
+    public List<Tooth> TeethSortedAlongJaw => ToothSorter.GetSortedTeethAlongJaw(Teeth);
     /// <summary>The (first) tooth of the part; setting it makes the part belong to that tooth alone.</summary>
     public Tooth Tooth
     {

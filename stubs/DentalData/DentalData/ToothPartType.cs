@@ -199,5 +199,6 @@ namespace DentalData
         OrthoPlan = -140,
         LaserMarker = -141,
         JawRegisterObject = -142,
+        Root = -143,
     }
 }

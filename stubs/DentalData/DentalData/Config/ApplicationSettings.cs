@@ -14,6 +14,11 @@ public static class ApplicationSettings
     public static double MaintenanceSoftwareUpdateBrowserMaxWidth { get; set; }
     public static double MaintenanceSoftwareUpdateBrowserMaxHeight { get; set; }
     public static bool MaintenanceSoftwareUpdateAvailableHTMLForceLinkInDefaultBrowser { get; set; }
+    public static bool Registration3DToolAllowManualAlignment { get; set; }
+    public static bool Registration3DToolAllowFloatingPartsFeature { get; set; }
+    public static bool Registration3DAllowToMoveAllVisibleObjects { get; set; }
+    public static bool Registration3DToolAllowClicksOnAllVisibleObjects { get; set; }
+    public static bool CompareMeshTesting { get; set; }
     public static bool ModelSegmentationConsiderSegmentedTooth { get; set; }
     public static bool DebugConstructionParamBackups { get; set; }
     public static bool DigitalWaxupModelSaveOnlyModelWithReconstructions { get; set; }
