@@ -21,6 +21,8 @@ public class ToothPart : ViewerObject
     // The numbers of the part's teeth as shown to the user.
     public string ToothNumberStringForDisplay => string.Join(", ", Teeth.Select(t => t.ToothNumberForDisplay));
 
+    // The stand-in keeps no backups, so there is nothing to store or synchronize.
+    public static void Backup_StoreData_And_Synchronize_With_New_Backup_For_All_If_Required(List<ToothPart> toothParts) { }
     // The parts for the session log, e.g. "11:Waxup,12:Waxup".
     public static string GenerateSessionInfoConsolidatedStringForListOfToothParts(List<ToothPart> parts)
         => string.Join(",", parts.Select(part => $"{part.Tooth?.ToothNumber}:{part.PartType}"));
