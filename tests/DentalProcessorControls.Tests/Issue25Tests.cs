@@ -316,5 +316,19 @@ namespace DentalProcessorControls.Tests
             Service.RemovePositionFromMetadata(part);
             Assert.True(Service.LoadPositionFromMetaData(part).isNaN_Or_Infinity);
         }
+
+        [Fact]
+        public void JawConnectorsPairEachToothWithItsNeighbourAcrossTheMidline()
+        {
+            var upper = ToothSelectionControlExtensionMethods.ToothSelectionControlExtensions.AllConnectorsInJaw(true);
+            var lower = ToothSelectionControlExtensionMethods.ToothSelectionControlExtensions.AllConnectorsInJaw(false);
+
+            Assert.Equal(15, upper.Count);
+            Assert.Equal(Tuple.Create(18, 17), upper[0]);
+            Assert.Contains(Tuple.Create(11, 21), upper);
+            Assert.Equal(15, lower.Count);
+            Assert.Contains(Tuple.Create(31, 41), lower);
+            Assert.DoesNotContain(lower, c => c.Item1 <= 28 || c.Item2 <= 28);
+        }
     }
 }

@@ -17,6 +17,18 @@ namespace WPFToothSelectionControlv2
         public bool ConnectorEnabled { get; set; }
 
         public bool IsEnabled { get; set; } = true;
+
+        // The tooth number the chart entry stands for.
+        public string ToothId { get; set; }
+
+        public bool Clicked { get; set; }
+
+        public bool ConnectorLocked { get; set; }
+
+        public void ClearConnectorLock()
+        {
+            ConnectorLocked = false;
+        }
         // The legend entry the tooth is shown under.
     }
 }

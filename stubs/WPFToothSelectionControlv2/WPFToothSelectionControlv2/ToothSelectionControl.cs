@@ -31,7 +31,7 @@ namespace WPFToothSelectionControlv2
             get
             {
                 if (!_teeth.TryGetValue(toothNumber, out var tooth))
-                    _teeth[toothNumber] = tooth = new ToothControl();
+                    _teeth[toothNumber] = tooth = new ToothControl { ToothId = toothNumber };
                 return tooth;
             }
         }
@@ -59,6 +59,29 @@ namespace WPFToothSelectionControlv2
         // The legend is drawn by the host's chart; the entries are kept in Legends.
         public void UpdateLegend()
         {
+        }
+
+        public string ConnectorColorLockedState { get; private set; }
+
+        public void SetConnectorColorLockedState(string state)
+        {
+            ConnectorColorLockedState = state;
+        }
+
+        // FDI ids: the mesial neighbour of a central incisor is the central incisor across the midline.
+        public string GetMesialToothIdForTooth(string toothId)
+        {
+            int quadrant = int.Parse(toothId) / 10, position = int.Parse(toothId) % 10;
+            if (position > 1)
+                return (quadrant * 10 + position - 1).ToString();
+            return ((quadrant % 2 == 1 ? quadrant + 1 : quadrant - 1) * 10 + 1).ToString();
+        }
+
+        // FDI ids: a third molar has no distal neighbour (empty id).
+        public string GetDistalToothIdForTooth(string toothId)
+        {
+            int quadrant = int.Parse(toothId) / 10, position = int.Parse(toothId) % 10;
+            return position < 8 ? (quadrant * 10 + position + 1).ToString() : string.Empty;
         }
 
         public void RemoveLegend(string text)
