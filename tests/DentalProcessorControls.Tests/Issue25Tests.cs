@@ -106,3 +106,215 @@ namespace DentalProcessorControls.Tests
         }
     }
 }
+
+namespace DentalProcessorControls.Tests
+{
+    using System.IO;
+    using DentalConfig.Services.UI;
+    using DentalProcessorControls.GothicArchTracer.Models;
+    using DentalProcessorControls.GothicArchTracer.Services;
+    using DentalProcessorControls.ProstheticPlaneRegistrationDevice;
+    using DentalProcessorControls.ProstheticPlaneRegistrationDevice.Services;
+    using Mode = DentalProcessorControls.ProstheticPlaneRegistrationDevice.Services.IProstheticPlaneRegistrationDeviceService.ProstheticPlaneRegistrationDeviceMode;
+
+    // Both tests read their model files from the library folder of the application settings.
+    public class Issue25LibraryTests
+    {
+        class Messages : IUIMessagingService
+        {
+            public List<PromptImage> Shown { get; } = new();
+            public PromptOption ShowMessageBox(string message, string title = null, PromptOption option = PromptOption.OK, PromptImage image = PromptImage.Information) => option;
+            public int MultiMessageBoxShow(string title, string message, List<DentalConfig.MultiMessageBoxItemData> items) => -1;
+            public int MultiMessageBoxShow(string caption, string description, PromptImage image, IEnumerable<DentalConfig.MultiMessageBoxItemData> multiMessageBoxElements, bool stretchButtons = true) => -1;
+            public void SolverenNotificationShow(string title, string message, PromptImage image, bool autoClose) => Shown.Add(image);
+            public void TraceAssert(string message) { }
+        }
+
+        static string LibFolder(string root, string id)
+        {
+            var lib = Path.Combine(Path.GetTempPath(), "issue25-" + Guid.NewGuid());
+            var folder = Path.Combine(new[] { lib, root }.Concat(id.Split('_')).ToArray());
+            Directory.CreateDirectory(folder);
+            DentalData.Config.ApplicationSettings.LibDir = lib;
+            return folder;
+        }
+
+        static Jaw JawWith(Action<Tooth> setId)
+        {
+            var tooth = new Tooth(11);
+            setId(tooth);
+            return new Jaw { Teeth = new List<Tooth> { tooth } };
+        }
+
+        [Fact]
+        public void DeviceLoadKeepsThePartsOfTheModeAndHidesThemForRegistration()
+        {
+            var folder = LibFolder("prostheticplaneregister", "maker_device");
+            var device = new ProstheticPlaneRegistrationDeviceModel
+            {
+                Name = "device",
+                OcclusalPlane = new() { Normal = new Vec3(0, 0, 1), PivotPoint = new Vec3(1, 1, 1), Position = new Vec3(10, 5, 3), BiteForkZValue = -2 },
+                ProstheticPlaneRegistrationDeviceModelParts = new()
+                {
+                    new() { ModelPartType = ModelPartType.ProstheticPlaneRegister, Visible = true },
+                    new() { ModelPartType = ModelPartType.BiteFork, Visible = true },
+                    new() { ModelPartType = ModelPartType.Static, Visible = true },
+                }
+            };
+            File.WriteAllText(Path.Combine(folder, "model.xml"), device.SerializeObjectToXml());
+            var jaw = JawWith(t => t.OcclusalPlaneRegistrationDeviceID = "maker_device");
+            var service = new ProstheticPlaneRegistrationDeviceService();
+
+            var register = service.LoadModel(jaw, Mode.ProstheticPlaneRegisterRegistration);
+            Assert.Equal(new[] { ModelPartType.ProstheticPlaneRegister, ModelPartType.Static },
+                register.ProstheticPlaneRegistrationDeviceModelParts.Select(p => p.ModelPartType));
+            Assert.All(register.ProstheticPlaneRegistrationDeviceModelParts, p => Assert.False(p.Visible));
+
+            var fork = service.LoadModel(jaw, Mode.BiteForkOcclusalPlaneCorrection);
+            Assert.Equal(new[] { ModelPartType.BiteFork, ModelPartType.Static },
+                fork.ProstheticPlaneRegistrationDeviceModelParts.Select(p => p.ModelPartType));
+            Assert.Equal(new[] { false, true }, fork.ProstheticPlaneRegistrationDeviceModelParts.Select(p => p.Visible));
+            Assert.Equal(new Vec3(10, 5, -2), fork.OcclusalPlane.Position);
+        }
+
+        [Fact]
+        public void DeviceViewModelLoadsItsModelIntoTheJawAndTurnsTheCEPartsWithTheAngle()
+        {
+            var folder = LibFolder("prostheticplaneregister", "maker_debug");
+            foreach (var mesh in new[] { "fork.stl", "ce.stl" })
+                File.WriteAllText(Path.Combine(folder, mesh), "");
+            var device = new ProstheticPlaneRegistrationDeviceModel
+            {
+                Name = "device",
+                MatrixToWorld = Matrix4.Identity,
+                RotationAxisCE = new() { DirectionVector = new Vec3(1, 0, 0), PivotPoint = new Vec3(0, 0, 0) },
+                RotationAxisBP = new() { DirectionVector = new Vec3(0, 1, 0), PivotPoint = new Vec3(0, 0, 0) },
+                OcclusalPlane = new() { Normal = new Vec3(0, 0, 1) },
+                ProstheticPlaneRegistrationDeviceModelParts = new()
+                {
+                    new() { ModelPartType = ModelPartType.BiteFork, Visible = true, Filename = "fork.stl" },
+                    new() { ModelPartType = ModelPartType.DynamicRotationAxisCE, Visible = true, Filename = "ce.stl" },
+                }
+            };
+            File.WriteAllText(Path.Combine(folder, "model.xml"), device.SerializeObjectToXml());
+            var viewModel = new ProstheticPlaneRegistrationDeviceViewModel(new Scene(), JawWith(t => t.OcclusalPlaneRegistrationDeviceID = "maker_debug"));
+
+            viewModel.Load(null);
+            var parts = ((ProstheticPlaneRegistrationDeviceModel)viewModel.Model).ProstheticPlaneRegistrationDeviceModelParts;
+            Assert.Equal(new[] { false, true }, parts.Select(p => p.ToothPartObject.Visible));
+            Assert.Equal("ce", parts[1].ToothPartObject.NameShort);
+
+            viewModel.AngleCE = 90;
+            Assert.Equal(1, (parts[1].ToothPartObject.MatrixToWorld * new Vec3(0, 1, 0)).Z, 9);
+            Assert.Equal(new Vec3(0, 1, 0), parts[0].ToothPartObject.MatrixToWorld * new Vec3(0, 1, 0));
+        }
+
+        [Fact]
+        public void TracerModelLoadThrowsForMissingFileAndReportsUnreadableOne()
+        {
+            var folder = LibFolder("gothicarchtracer", "maker_tracer");
+            var jaw = JawWith(t => t.GothicArchTracerID = "maker_tracer");
+            var messages = new Messages();
+            var service = new GothicArchTracerModelLoadingService(uIService: messages);
+            Assert.Throws<ArgumentException>(() => service.LoadModel(jaw));
+
+            File.WriteAllText(Path.Combine(folder, "model.xml"), "<not-a-model/>");
+            Assert.Null(service.LoadModel(jaw));
+            Assert.Equal(PromptImage.Warning, Assert.Single(messages.Shown));
+            Assert.Contains(DentalConfig.ErrorReportingService.Handled, e => e.Message.Contains(Path.Combine(folder, "model.xml")));
+        }
+
+        [Fact]
+        public void TracerMetaDataRoundTripsAndKeepsAnUnsetLimitUnset()
+        {
+            var service = new GothicArchTracerMetaDataService();
+            var part = new ToothPart();
+            service.SaveToMetaData(new GothicArchTracerModel
+            {
+                OcclusalRimHeightOffset = 1.5,
+                MaximalHorizontalOffset = 2,
+                GothicArchTracerAbsoluteRotationAngleLimit = 10,
+                InitialOcclusalRimMidline = new List<Vec3> { new Vec3(1, 0, 0) },
+                ModelFilePath = "model.xml",
+                RotationCenter = new Vec3(0, 0, 4)
+            }, part);
+
+            Assert.Equal(1.5, service.GetOcclusalRimHeightOffset(part));
+            Assert.Equal(10, service.GetGothicArchTracerAbsoluteRotationAngleLimit(part));
+            Assert.Null(service.GetGothicArchTracerRelativeTranslationLimit(part));
+            Assert.Equal(new[] { new Vec3(1, 0, 0) }, service.GetInitialOcclusalRimMidline(part, true));
+            Assert.Equal(new Vec3(0, 0, 4), service.GetRotationCenter(part));
+            Assert.Throws<ArgumentNullException>(() => service.SaveToMetaData(null, part));
+        }
+    }
+}
+
+namespace DentalProcessorControls.Tests
+{
+    using DentalData.Services;
+    using DentalProcessorControls.BiteOpening.Services;
+
+    public class Issue25BiteOpeningMetaDataTests
+    {
+        static BiteOpeningMetaData Data(JawSelectionMode mode, double lower, double upper) => new(mode, lower, upper, 1, 1,
+            new DenturePlacementCoordinatesMetaData(new Vec3(0, 0, 1), new Vec3(0, 0, 1), new Vec3(1, 0, 0), "arti"),
+            new Vec3(1, 0, 0), new Vec3(0, 2, 0));
+
+        [Fact]
+        public void MetaDataRoundTripsThroughTheDefaultInstance()
+        {
+            var part = new ToothPart();
+            BiteOpeningMetaDataService.DefaultInstance.SaveData(part, Data(JawSelectionMode.Lower, 3, 0));
+
+            var back = BiteOpeningMetaDataService.DefaultInstance.LoadData(part);
+            Assert.Equal(JawSelectionMode.Lower, back.SelectionMode);
+            Assert.Equal(3, back.CurrentTranslationValueLower);
+            Assert.Equal(new Vec3(0, 2, 0), back.RotationAxisPoint);
+            Assert.Equal("arti", back.DenturePlacementBackup.ArticulatorFolderName);
+            Assert.Null(BiteOpeningMetaDataService.DefaultInstance.LoadData(new ToothPart()));
+        }
+
+        [Fact]
+        public void MetaDataRefusesNoJawAndContradictingBothJawValues()
+        {
+            var part = new ToothPart();
+            Assert.Throws<ArgumentException>(() => BiteOpeningMetaDataService.DefaultInstance.SaveData(part, Data(JawSelectionMode.None, 3, 3)));
+            Assert.Throws<ArgumentException>(() => BiteOpeningMetaDataService.DefaultInstance.SaveData(part, Data(JawSelectionMode.Both, 3, 2)));
+            Assert.Null(BiteOpeningMetaDataService.DefaultInstance.LoadData(part));
+        }
+    }
+}
+
+namespace DentalProcessorControls.Tests
+{
+    using DentalProcessorControls.ProstheticPlaneRegistrationDevice.Services;
+
+    public class Issue25AverageHeightTests
+    {
+        static readonly DefineOcclusalPlaneToolAverageHeightService Service = DefineOcclusalPlaneToolAverageHeightService.DefaultInstance;
+        static readonly CPlane Plane = new(new Vec3(0, 0, 1), new Vec3(0, 0, 0));
+
+        [Fact]
+        public void AverageHeightIsHalfTheUpperMinusTheLowerDistance()
+        {
+            Assert.Equal(1, Service.ComputeAverageHeightDelta(Plane, new Vec3(0, 0, 3), new Vec3(0, 0, -1)), 9);
+            // an upper point below the plane is measured the other way round
+            Assert.Equal(0.5, Service.ComputeAverageHeightDelta(Plane, new Vec3(5, 0, -2), new Vec3(0, 0, -1)), 9);
+            Assert.Throws<ArgumentException>(() => Service.ComputeAverageHeightDelta(Plane, Vec3.NaN, new Vec3(0, 0, -1)));
+            Assert.Throws<ArgumentException>(() => Service.ComputeAverageHeightDelta(CPlane.NaN, new Vec3(0, 0, 3), new Vec3(0, 0, -1)));
+        }
+
+        [Fact]
+        public void PositionMetaDataIsSavedLoadedAndRemoved()
+        {
+            var part = new ToothPart();
+            Assert.True(Service.LoadPositionFromMetaData(part).isNaN_Or_Infinity);
+            Assert.Throws<ArgumentException>(() => Service.SavePositionToMetaData(part, Vec3.NaN));
+
+            Service.SavePositionToMetaData(part, new Vec3(1, 2, 3));
+            Assert.Equal(new Vec3(1, 2, 3), Service.LoadPositionFromMetaData(part));
+            Service.RemovePositionFromMetadata(part);
+            Assert.True(Service.LoadPositionFromMetaData(part).isNaN_Or_Infinity);
+        }
+    }
+}
