@@ -15,5 +15,4 @@ public class ArrowObject : ViewerObject
 
     public double FixedBodyRadius { get; set; }
 
-    public DrawStyle3D DrawStyle3D { get; set; }
 }

@@ -4,4 +4,5 @@ namespace DentalBaseDotNet;
 public enum DrawStyle3D
 {
     Default,
+    Nothing,
 }

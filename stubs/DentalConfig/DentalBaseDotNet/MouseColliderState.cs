@@ -11,6 +11,9 @@ namespace DentalBaseDotNet
         Invisible_And_MouseColliderDisabled_And_NotPickable,
         None,
         OnlyMesh,
-        Ignored
+        Ignored,
+        Off,
+        On,
+        OnTransparent90Percent
     }
 }

@@ -24,6 +24,8 @@ public class ViewerObject : IDisposable
     private readonly Dictionary<Type, int> processorsUsedCount = new();
     public void SetProcessorsUsedCount(Type processorType, int count) => processorsUsedCount[processorType] = count;
     public MouseColliderState IsMouseCollider { get; set; }
+
+    public DrawStyle3D DrawStyle3D { get; set; }
     // How far in front of the object mouse hits are taken.
     public double MouseColliderDepthOffset { get; set; }
     public RenderMaterial RenderMaterial { get; set; }
@@ -134,6 +136,12 @@ public class ViewerObject : IDisposable
     }
 
     public void Backup_RemoveCurrent()
+    {
+        if (BackupSteps.Count > 0)
+            BackupSteps.RemoveAt(BackupSteps.Count - 1);
+    }
+
+    public void Backup_RemoveLast()
     {
         if (BackupSteps.Count > 0)
             BackupSteps.RemoveAt(BackupSteps.Count - 1);

@@ -1,7 +1,7 @@
 // Stand-in for the CAD host's DentalNesting.Support: one sprue of a nesting with its disconnect parameters.
 namespace DentalNesting
 {
-    public class Support
+    public class Support : DentalBaseDotNet.ViewerObject
     {
         public bool DisconnectParamsWhereDefinedByUser { get; set; }
 
