@@ -49,6 +49,7 @@ public class Scene : Viewer, IScene, IDisposable
     public void ZoomOutUntilFullyVisible(OBox3 box) => ZoomBox = box;
 
     public event Action<ViewerObject> OnAddObject;
+    public event Action<Viewer> OnBeginFrame;
     // Set while the viewer's mouse view mode (rotating/panning with the mouse) is on.
     public bool IsMouseViewIsActivated { get; set; }
 
@@ -121,6 +122,7 @@ public class Scene : Viewer, IScene, IDisposable
     public void FreeformSettingsResetAll() => FreeformSettings = FreeformSettings.GetDefaultSettings();
 
     public void EnforceDrawSoon() { }
+    public void ZoomToObjects(IEnumerable<ViewerObject> objects) { }
     // The host redraws; here the request is only announced.
     public void Invalidate() => Invalidated?.Invoke(this, new System.Windows.Forms.InvalidateEventArgs(System.Drawing.Rectangle.Empty));
     public ViewerCamera Camera { get; } = new();
