@@ -330,5 +330,19 @@ namespace DentalProcessorControls.Tests
             Assert.Contains(Tuple.Create(31, 41), lower);
             Assert.DoesNotContain(lower, c => c.Item1 <= 28 || c.Item2 <= 28);
         }
+
+        [Fact]
+        public void AbutmentFlagParametersReadNaNAsUnsetAndOnlyPositiveAsTrue()
+        {
+            Assert.False(Abutment.AbutmentUtils.ParamValueToBool(double.NaN));
+            Assert.False(Abutment.AbutmentUtils.ParamValueToBool(0));
+            Assert.True(Abutment.AbutmentUtils.ParamValueToBool(0.5));
+            Assert.Null(Abutment.AbutmentUtils.ParamValueToNullableBool(double.NaN));
+            Assert.Null(Abutment.AbutmentUtils.ParamValueToNullableBool((double?)null));
+            Assert.False(Abutment.AbutmentUtils.ParamValueToNullableBool(-1));
+            Assert.True(double.IsNaN(Abutment.AbutmentUtils.NullableBoolParamToDouble(null)));
+            Assert.Equal(1, Abutment.AbutmentUtils.NullableBoolParamToDouble(true));
+            Assert.Equal(0, Abutment.AbutmentUtils.NullableBoolParamToDouble(false));
+        }
     }
 }
