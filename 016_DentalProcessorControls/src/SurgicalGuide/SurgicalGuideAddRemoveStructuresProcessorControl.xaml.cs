@@ -22,7 +22,7 @@ namespace DentalProcessorControls.SurgicalGuide
 	/// <summary>
 	/// Interaction logic for SurgicalGuideAddRemoveStructuresProcessorControl.xaml
 	/// </summary>
-	public partial class SurgicalGuideAddRemoveStructuresProcessorControl : Grid, IProcessorControl, IHotkeyHandler
+	public partial class SurgicalGuideAddRemoveStructuresProcessorControl : IProcessorControl, IHotkeyHandler
 	{
 		private void DeselectStructure(SurgicalGuideAddSubtractStructure sgs)
 		{
