@@ -10,7 +10,6 @@ using DentalConfig;
 using DentalConfig.Converters;
 using DentalConfig.Utils;
 using DentalData;
-using static DentalData.Config;
 using DentalGUIHelper;
 using DentalHelperLib;
 using Binding = System.Windows.Data.Binding;
@@ -482,9 +481,7 @@ public partial class ToothReductionPlanToolbarControl : UserControl
 		// Icon colors are computed only when a frame color count is configured.
 		if (ApplicationSettings.MenuIconFrameColorCount > 0)
 		{
-			var colorParams = (ColorProvider)ColorParams;
-
-			Color? iconColor = colorParams.GetIconColor(button.KeywordIconWithoutDimension, ApplicationSettings.MenuIconFrameColorCount, ApplicationSettings.MenuColorsDarkThemeTargetContrast, backgroundDrawingColor: _backgroundDrawingColor);
+			Color? iconColor = ColorParams.GetIconColor(button.KeywordIconWithoutDimension, ApplicationSettings.MenuIconFrameColorCount, ApplicationSettings.MenuColorsDarkThemeTargetContrast, backgroundDrawingColor: _backgroundDrawingColor);
 
 			if (iconColor.HasValue)
 			{

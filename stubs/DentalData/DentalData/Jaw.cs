@@ -6,6 +6,7 @@ namespace DentalData;
 public class Jaw : IJaw
 {
     public List<Tooth> Teeth { get; set; } = new();
+    public List<Tooth> SelectedTeeth { get; set; } = new();
     public bool IsUpperJaw { get; set; }
     public global::DentalData.SurgicalGuideData.SurgicalGuideData SurgicalGuideData { get; } = new();
     public System.Windows.Threading.Dispatcher Dispatcher { get; set; }

@@ -5,5 +5,7 @@ namespace DentalData
     {
         public bool? InteractiveSessionIncludeOrthoPlans { get; set; }
         public bool? InteractiveSessionIncludeInitialSituation { get; set; }
+        public bool? InteractiveSessionIncludeVeneer { get; set; }
+        public bool? InteractiveSessionIncludeCrown { get; set; }
     }
 }

@@ -7,6 +7,8 @@ namespace DentalGUIHelper
 
         public bool ShowText { get; set; } = true;
 
+        public string KeywordIcon { get; set; }
+
         // The size of the image shown beside the text.
         public double ContentWidth { get; set; }
 

@@ -68,6 +68,18 @@ public abstract class IProcessor : IIProcessor, IDisposable
         }
     }
 
+    // The marker a toolbar button of this processor shows for the given teeth.
+    public enum StatusIndicator
+    {
+        None,
+        ExclamationMark,
+        QuestionMark
+    }
+
+    public virtual StatusIndicator GetStatusIndicatorSymbolForTeeth(IEnumerable<Tooth> teeth) => StatusIndicator.None;
+    public virtual string ToothReductionPlanRestorativeType { get; set; }
+    public virtual string ToothReductionPlanGroupRow { get; set; }
+
     // The settings of the control that runs this processor (handed on by the ProcessorFactory).
     public ProcessorAsyncSettings AsyncSettings { get; set; }
 

@@ -10,6 +10,8 @@ namespace DentalConfig.Utils
 
         public static Color ToWPFColor(this System.Drawing.Color c) => Color.FromArgb(c.A, c.R, c.G, c.B);
 
+        public static System.Windows.Media.SolidColorBrush ToBrush(this System.Drawing.Color c) => new(c.ToWPFColor());
+
         public static Color AdjustSaturation(this Color c, float factor) => c.WithHsv((h, s, v) => (h, s * factor, v));
 
         public static Color ClampSaturation(this Color c, float min, float max) => c.WithHsv((h, s, v) => (h, Math.Clamp(s, min, max), v));

@@ -223,4 +223,7 @@ public static class ApplicationSettings
     public static bool AutoLoadJawMotionFiles { get; set; }
     public static double ArticulatorSupportRemoveIntersectionsMaxDistanceVisualization { get; set; }
     public static double ArticulatorRemoveIntersectionsFromJawsIgnoreFailedProblemsValue { get; set; }
+    public static List<string> ToothReductionPlanToolbarDefaultColumns { get; set; }
+    public static int MenuIconFrameColorCount { get; set; }
+    public static double MenuColorsDarkThemeTargetContrast { get; set; }
 }

@@ -6,6 +6,9 @@ namespace DentalData.Config
 {
     public static class ColorParams
     {
+        // The recoloured menu icon colour is worked out by the host's icon library, absent here: none.
+        public static System.Drawing.Color? GetIconColor(string iconName, int frameColorCount, double targetContrast, System.Drawing.Color backgroundDrawingColor) => null;
+
         public static System.Drawing.Color GetColor(string key)
         {
             var c = ConfigBase.ColorParams.ConfiguredColors.GetValueOrDefault(key);
