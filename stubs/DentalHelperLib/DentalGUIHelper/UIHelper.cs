@@ -16,7 +16,7 @@ namespace DentalGUIHelper
         }
 
         // The first element below the parent in the visual tree with the given type and name.
-        public static T FindChild<T>(DependencyObject parent, string childName) where T : DependencyObject
+        public static T FindChild<T>(DependencyObject parent, string childName = null) where T : DependencyObject
         {
             if (parent == null) return null;
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)

@@ -5,6 +5,11 @@ namespace DentalHelperLib
     {
         public System.Windows.Input.Key Key { get; set; }
 
+        public System.Windows.Input.ModifierKeys Modifiers { get; set; }
+
+        // The command the key runs (instead of a target control).
+        public System.Windows.Input.ICommand HotkeyCommand { get; set; }
+
         public object TargetControl { get; set; }
 
         // The tab selected before the target control is triggered.
