@@ -127,6 +127,9 @@ namespace DentalBaseDotNet
         /// <summary>The determinant of the 3x3 rotation/scale part.</summary>
         public double Det3 => M[0, 0] * (M[1, 1] * M[2, 2] - M[1, 2] * M[2, 1]) - M[0, 1] * (M[1, 0] * M[2, 2] - M[1, 2] * M[2, 0]) + M[0, 2] * (M[1, 0] * M[2, 1] - M[1, 1] * M[2, 0]);
 
+        // Row i of the host's row-vector layout (axes 0..2, translation 3): column i of this stand-in's layout.
+        public Vec3 GetRow3(int i) => new Vec3(M[0, i], M[1, i], M[2, i]);
+
         /// <summary>This matrix without its translation.</summary>
         public Matrix4 GetDirMatrix()
         {

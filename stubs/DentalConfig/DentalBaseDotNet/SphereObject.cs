@@ -1,8 +1,23 @@
-// Stand-in for the CAD host's DentalBaseDotNet.SphereObject, a marker object of a viewer.
+// Stand-in for the CAD host's DentalBaseDotNet.SphereObject, a marker object of a viewer: a sphere at a location (no mesh).
 namespace DentalBaseDotNet
 {
     public class SphereObject : ViewerObject
     {
         public SphereObject(object viewerOrScene) : base(viewerOrScene) { }
+
+        public SphereObject(Viewer viewer, Vec3 location, double radius, bool lighting) : base(viewer)
+        {
+            Location = location;
+            Radius = radius;
+            Lighting = lighting;
+        }
+
+        public double Radius { get; set; }
+
+        public new Vec3 Location
+        {
+            get => base.Location;
+            set => MatrixToWorld = Matrix4.Translation(value);
+        }
     }
 }

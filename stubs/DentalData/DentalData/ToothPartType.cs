@@ -211,5 +211,8 @@ namespace DentalData
         ToothTransparent = -157,
         GenericImplant = -158,
         ImplantBundle = -159,
+        ProstheticPlaneRegistrationDevicePartMesh = -160,
+        ProstheticPlaneRegistrationDevicePlateMesh = -161,
+        EditInterfaceProvisionalCrownBottomInsertionDirection = -162,
     }
 }

@@ -14,7 +14,7 @@ public class UIWindowsMessagingService : IUIMessagingService
     public int MultiMessageBoxShow(string caption, string description, PromptImage image, IEnumerable<MultiMessageBoxItemData> multiMessageBoxElements, bool stretchButtons = true) =>
         MultiMessageBox.Show(description, multiMessageBoxElements.ToList());
 
-    public void SolverenNotificationShow(string title, string message, PromptImage image, bool autoClose = false) => SolverenMessageBox.Show(message, title);
+    public void SolverenNotificationShow(string title, string message, PromptImage image, bool autoClose) => SolverenMessageBox.Show(message, title);
 
     public void TraceAssert(string message) => System.Diagnostics.Trace.Assert(false, message);
 }
