@@ -34,6 +34,12 @@ namespace DentalHelperLib
 
         public Dispatcher Dispatcher { get; }
 
+        // How runs of this helper behave (set by the view that owns it).
+        public IProcessor.ProcessorAsyncSettings AsyncSettings { get; set; } = new IProcessor.ProcessorAsyncSettings();
+
+        // Shown while a run is active.
+        public BusyControl BusyControl { get; } = new BusyControl();
+
         public class AsyncToggledEventArgs : EventArgs
         {
             public AsyncToggledEventArgs(bool isRunning)

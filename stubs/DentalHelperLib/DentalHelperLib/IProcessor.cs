@@ -46,6 +46,8 @@ public abstract class IProcessor : IIProcessor, IDisposable
         public bool EnableJawMovement { get; set; } = true;
         public bool CancelButtonUsesAsyncAwait { get; set; }
         public bool ShowBusyControlWhileRunning { get; set; }
+        // The scene's objects stay interactive while a run is active.
+        public bool EnableViewerObjectInteraction { get; set; }
 
         // Puts a processor's async settings back, on Dispose, to what they were when it was made.
         public class ProcessorSettingsBackup : IDisposable

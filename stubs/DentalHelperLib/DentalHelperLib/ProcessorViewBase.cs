@@ -77,9 +77,10 @@ namespace DentalHelperLib
                 _savedOpacity.Clear();
         }
 
-        // The replaced control is disabled while a run of the async helper is active.
+        // Creates the async helper if none is set; the replaced control is disabled while a run of it is active.
         public void InitializeAsyncHelper()
         {
+            AsyncAwaitHelper ??= new AsyncAwaitHelper(Dispatcher);
             AsyncAwaitHelper.OnIsRunningChanged += (s, e) =>
             {
                 if (ProcessorAsyncSettings.ReplaceThisControlWithHelperControlWhileRunning != null)
