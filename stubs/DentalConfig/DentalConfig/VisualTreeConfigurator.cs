@@ -9,6 +9,19 @@ namespace DentalConfig
         {
         }
 
+        // The nearest parent (at most maxLevels up) whose type is one of the given types, or null.
+        public static DependencyObject GetParentOfType(DependencyObject child, List<Type> types, int maxLevels)
+        {
+            var current = child;
+            for (int level = 0; level < maxLevels && current != null; level++)
+            {
+                current = System.Windows.Media.VisualTreeHelper.GetParent(current) ?? LogicalTreeHelper.GetParent(current);
+                if (current != null && types.Any(t => t.IsInstanceOfType(current)))
+                    return current;
+            }
+            return null;
+        }
+
         // Without the host's skins no hover or pressed images are swapped in.
         public static void AttachMouseEffects(FrameworkElement eventSource, FrameworkElement target, System.Windows.Media.ImageSource normal,
             System.Windows.Media.ImageSource disabled, System.Windows.Media.ImageSource hover, System.Windows.Media.ImageSource pressed)

@@ -1,10 +1,18 @@
-// Stand-in for the CAD host's DentalGUIHelper.ListBoxHelper (host GUI helper): plain scrolling of a list box.
+// Stand-in for the CAD host's DentalGUIHelper.ListBoxHelper: attached list box switches (it holds their values) and plain scrolling of a list box.
+using System.Windows;
 using ListBox = System.Windows.Controls.ListBox;
 
 namespace DentalGUIHelper
 {
     public static class ListBoxHelper
     {
+        public static readonly DependencyProperty DisableUnselectLast =
+            DependencyProperty.RegisterAttached("DisableUnselectLast", typeof(bool), typeof(ListBoxHelper), new PropertyMetadata(false));
+
+        public static bool GetDisableUnselectLast(DependencyObject element) => (bool)element.GetValue(DisableUnselectLast);
+
+        public static void SetDisableUnselectLast(DependencyObject element, bool value) => element.SetValue(DisableUnselectLast, value);
+
         // Scrolls the items before and after the selected one into view, then the selected one.
         public static void BringCurrentPreviousAndNextIntoView(ListBox listBox)
         {

@@ -16,6 +16,14 @@ public static class ApplicationSettings
     public static double GothicArchTracerRegistration3DSettingsStopError { get; set; }
     public static double GothicArchTracerRegistration3DSettingsMaxDistance { get; set; }
     public static double GothicArchTracerRegistration3DSettingsOverlapFactor { get; set; }
+    public static string DefaultToothLibrary { get; set; }
+    public static string VendorProductName => Provider.VendorProductName;
+    public static string VendorProductVersion => Provider.VendorProductVersion;
+    public static bool MaintenanceSoftwareUpdateAllowHTMLBrowser { get; set; }
+    public static bool MaintenanceSoftwareUpdateAllowRemoteBrowser { get; set; }
+    public static double MaintenanceSoftwareUpdateBrowserMaxWidth { get; set; }
+    public static double MaintenanceSoftwareUpdateBrowserMaxHeight { get; set; }
+    public static bool MaintenanceSoftwareUpdateAvailableHTMLForceLinkInDefaultBrowser { get; set; }
     public static bool Registration3DToolAllowManualAlignment { get; set; }
     public static bool Registration3DToolAllowFloatingPartsFeature { get; set; }
     public static bool Registration3DAllowToMoveAllVisibleObjects { get; set; }
