@@ -12,6 +12,10 @@ namespace DentalBaseDotNet
         public int TextureId;
         public FreeformBrushType brushType;
         public int DeformationWeightBrushLevelCount;
+        public FreeformCenterPointType CenterPointType;
+        // The direction a translating stroke moves along.
+        public Vec3 Direction;
+        public bool UseFreeformMovementGroupIds;
 
         public static FreeformSettings GetDefaultSettings()
         {

@@ -6,6 +6,7 @@ namespace DentalBaseDotNet
         none,
         changeTriangleData,
         dragVertexPositionData,
-        AdaptivMinErrorErrorFunction
+        AdaptivMinErrorErrorFunction,
+        Translate
     }
 }

@@ -4,6 +4,9 @@ namespace DentalBaseDotNet;
 
 public class ViewerObject : IDisposable
 {
+    // Whether a freeform drag may move the object.
+    public bool FreeformingAllowed { get; set; }
+
     private readonly Dictionary<string, object> meshData = new();
 
     public ViewerObject() { }

@@ -49,6 +49,7 @@ namespace DentalData
         public bool MinThicknessAllowSpecialHandling_ShowInLoadSingleTooth { get; set; }
         public double SingleToothPlacementOnTheFlyFreeformingROI_small { get; set; }
         public bool SingleToothPlacementOnTheFlyHelperAbrasionFacets_ActuatedByDefault { get; set; }
+        public double OnTheFlyToothAbrasionMouseWheelAbrasionDelta { get; set; }
         public bool SingleToothPlacementOnTheFlyHelperAbrasionFacets_Allowed { get; set; }
         public double SingleToothPlacementOnTheFlyHelperAbrasionFacets_StaticOffsetRange { get; set; }
         public bool SingleToothPlacementOnTheFlyHelperAbrasionFacets_UIVisible { get; set; }

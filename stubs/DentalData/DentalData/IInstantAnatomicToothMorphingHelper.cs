@@ -34,4 +34,6 @@ public interface IInstantAnatomicToothMorphingHelper : IDisposable
     void OnTheFly_OnBeforeBackup_StoreMetaData(ToothPart part);
     void OnTheFly_MarkUndoRedoDone();
     void OnTheFlyHelperToolsTabSelected(bool selected);
+    void OnViewerKeyDown(object sender, System.Windows.Forms.KeyEventArgs e);
+    void OnViewerKeyUp(object sender, System.Windows.Forms.KeyEventArgs e);
 }

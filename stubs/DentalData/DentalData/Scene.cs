@@ -42,6 +42,13 @@ public class Scene : Viewer, IScene, IDisposable
 
     // No cursor moves over the stand-in's view, so no object is under it.
     public ObjectPartInfo FindObjectUnderCursor(ViewerObject obj) => null;
+    // The index of the object's part under the cursor, -1 when it is not under the cursor (no picking here).
+    public int IsObjectUnderCursor(ViewerObject obj) => -1;
+    public event System.Windows.Forms.MouseEventHandler MouseWheel;
+    // Raised for each step an object is moved by a freeform drag (object, relative matrix, object the mouse moved if different).
+    public event Action<ViewerObject, Matrix4, ViewerObject> OnViewerFreeformMovement;
+    public (TouchScreenButtonActivationStates First, TouchScreenButtonActivationStates Second) TouchScreenButtonStates { get; private set; }
+    public void SetTouchScreenButtonActivationStates(TouchScreenButtonActivationStates first, TouchScreenButtonActivationStates second) => TouchScreenButtonStates = (first, second);
     public void SetViewAxes(Vec3 left, Vec3 front, Vec3 up) => ViewAxes = (left, front, up);
     public void SetRotationCenter(Vec3 center, bool animate = false) => base.SetRotationCenter(center);
     public void ZoomToBox(OBox3 box) => ZoomBox = box;

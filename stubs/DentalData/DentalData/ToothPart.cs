@@ -64,7 +64,6 @@ public class ToothPart : ViewerObject
     public Vec3 AxisMesial { get; set; }
     public Vec3 AxisOcclusal { get; set; }
     public List<Vec3> Vertices { get; } = new();
-    public bool FreeformingAllowed { get; set; }
     public bool UseVertexColoring { get; set; }
     // The name of the render effect that shows the tooth colour; the colour selection as stored in the project.
     public string ToothColorRenderEffectName { get; set; }

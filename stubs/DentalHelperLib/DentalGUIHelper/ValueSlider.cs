@@ -16,9 +16,14 @@ namespace DentalGUIHelper
                 ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double?>(e.OldValue, e.NewValue));
             };
             _slider.AddHandler(System.Windows.Controls.Primitives.Thumb.DragStartedEvent, new RoutedEventHandler((s, e) => SliderDragStarted?.Invoke(this, e)));
+            _slider.AddHandler(System.Windows.Controls.Primitives.Thumb.DragStartedEvent, new RoutedEventHandler((s, e) => ThumbIsDragging = true));
+            _slider.AddHandler(System.Windows.Controls.Primitives.Thumb.DragCompletedEvent, new RoutedEventHandler((s, e) => ThumbIsDragging = false));
         }
 
         public event RoutedEventHandler SliderDragStarted;
+
+        // True while the user drags the slider's thumb.
+        public bool ThumbIsDragging { get; private set; }
 
         // The host raises ValueChanged from a timer while dragging when this is set; here the values are held.
         public bool IsValueChangedRaisedByTimerToAvoidInputLag { get; set; }

@@ -52,7 +52,7 @@ namespace DentalHelperLib
 
         public event EventHandler<AsyncToggledEventArgs> OnIsRunningChanged;
 
-        private List<System.Windows.FrameworkElement> _disabled, _hidden;
+        private List<System.Windows.FrameworkElement> _disabled, _hidden, _shown;
         private System.Windows.FrameworkElement _helperControl;
         private bool _hasControls;
 
@@ -66,6 +66,12 @@ namespace DentalHelperLib
         {
             get { return _hidden; }
             set { _hidden = value; _hasControls = true; }
+        }
+
+        public List<System.Windows.FrameworkElement> ShowTheseControlsWhileRunning
+        {
+            get { return _shown; }
+            set { _shown = value; _hasControls = true; }
         }
 
         // Shown while a run is active (e.g. its cancel button).
@@ -194,6 +200,8 @@ namespace DentalHelperLib
                 c.IsEnabled = !_isRunning;
             foreach (var c in _hidden ?? new List<System.Windows.FrameworkElement>())
                 c.Visibility = _isRunning ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+            foreach (var c in _shown ?? new List<System.Windows.FrameworkElement>())
+                c.Visibility = _isRunning ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
             if (_helperControl != null)
                 _helperControl.Visibility = _isRunning ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
         }

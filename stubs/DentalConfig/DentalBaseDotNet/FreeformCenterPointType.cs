@@ -1,0 +1,8 @@
+// Stand-in for the CAD host's DentalBaseDotNet.FreeformCenterPointType: where a freeform stroke is centred.
+namespace DentalBaseDotNet
+{
+    public enum FreeformCenterPointType
+    {
+        MousePosition
+    }
+}
