@@ -1,5 +1,6 @@
-// Stand-in for the CAD host's DentalGUIHelper.ListBoxHelper: attached list box switches (it holds their values).
+// Stand-in for the CAD host's DentalGUIHelper.ListBoxHelper: attached list box switches (it holds their values) and plain scrolling of a list box.
 using System.Windows;
+using ListBox = System.Windows.Controls.ListBox;
 
 namespace DentalGUIHelper
 {
@@ -11,5 +12,18 @@ namespace DentalGUIHelper
         public static bool GetDisableUnselectLast(DependencyObject element) => (bool)element.GetValue(DisableUnselectLast);
 
         public static void SetDisableUnselectLast(DependencyObject element, bool value) => element.SetValue(DisableUnselectLast, value);
+
+        // Scrolls the items before and after the selected one into view, then the selected one.
+        public static void BringCurrentPreviousAndNextIntoView(ListBox listBox)
+        {
+            int index = listBox.SelectedIndex;
+            if (index < 0)
+                return;
+            if (index > 0)
+                listBox.ScrollIntoView(listBox.Items[index - 1]);
+            if (index + 1 < listBox.Items.Count)
+                listBox.ScrollIntoView(listBox.Items[index + 1]);
+            listBox.ScrollIntoView(listBox.Items[index]);
+        }
     }
 }

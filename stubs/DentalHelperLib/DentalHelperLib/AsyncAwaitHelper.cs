@@ -34,6 +34,12 @@ namespace DentalHelperLib
 
         public Dispatcher Dispatcher { get; }
 
+        // How runs of this helper behave (set by the view that owns it).
+        public IProcessor.ProcessorAsyncSettings AsyncSettings { get; set; } = new IProcessor.ProcessorAsyncSettings();
+
+        // Shown while a run is active.
+        public BusyControl BusyControl { get; } = new BusyControl();
+
         public class AsyncToggledEventArgs : EventArgs
         {
             public AsyncToggledEventArgs(bool isRunning)
@@ -46,7 +52,7 @@ namespace DentalHelperLib
 
         public event EventHandler<AsyncToggledEventArgs> OnIsRunningChanged;
 
-        private List<System.Windows.FrameworkElement> _disabled, _hidden;
+        private List<System.Windows.FrameworkElement> _disabled, _hidden, _shown;
         private System.Windows.FrameworkElement _helperControl;
         private bool _hasControls;
 
@@ -60,6 +66,12 @@ namespace DentalHelperLib
         {
             get { return _hidden; }
             set { _hidden = value; _hasControls = true; }
+        }
+
+        public List<System.Windows.FrameworkElement> ShowTheseControlsWhileRunning
+        {
+            get { return _shown; }
+            set { _shown = value; _hasControls = true; }
         }
 
         // Shown while a run is active (e.g. its cancel button).
@@ -188,6 +200,8 @@ namespace DentalHelperLib
                 c.IsEnabled = !_isRunning;
             foreach (var c in _hidden ?? new List<System.Windows.FrameworkElement>())
                 c.Visibility = _isRunning ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+            foreach (var c in _shown ?? new List<System.Windows.FrameworkElement>())
+                c.Visibility = _isRunning ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
             if (_helperControl != null)
                 _helperControl.Visibility = _isRunning ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
         }
