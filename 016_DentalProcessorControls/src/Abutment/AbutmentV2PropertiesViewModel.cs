@@ -7,7 +7,6 @@ using DentalConfig;
 using DentalData;
 using DentalProcessors;
 using DentalProcessors.Models.Interface;
-using DentalServices.Interface.NLog;
 using GalaSoft.MvvmLight.Messaging;
 using System.Windows;
 using DentalGUIHelper;

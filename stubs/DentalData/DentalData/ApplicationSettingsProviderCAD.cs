@@ -7,6 +7,7 @@ namespace DentalData
         public bool LibraryFolderThrowOnDirectoryError { get; set; }
         public string SurgicalGuideLibDirStaticOverride { get; set; }
         public bool AbutmentMarkerProcessorUseNewProcessor { get; set; }
+        public bool AbutmentV2ChangedParametersHighlightedWithAsterisk { get; set; }
         public bool AbutmentMarkerProcessor_AllowConnectionSelection { get; set; }
         public bool AbutmentMatchingAllowWithExistingBottom { get; set; }
         public bool AbutmentMatchingAllowedWithExistingPlanningImplant { get; set; }

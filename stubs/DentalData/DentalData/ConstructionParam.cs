@@ -46,4 +46,8 @@ public enum ConstructionParam
     UntouchableAngle,
     PreparationMarginDownExtension,
     ManufacturingOffsetRadial,
+    AbutmentSideAngle,
+    AbutmentV2SideAngle,
+    TopSideMarginSize,
+    TopSideAngularity,
 }

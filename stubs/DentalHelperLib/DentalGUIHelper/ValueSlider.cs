@@ -3,7 +3,7 @@ using System.Windows;
 
 namespace DentalGUIHelper
 {
-    public class ValueSlider : System.Windows.Controls.UserControl
+    public class ValueSlider : System.Windows.Controls.UserControl, IValueSlider
     {
         private readonly System.Windows.Controls.Slider _slider = new System.Windows.Controls.Slider { Maximum = 1.0 };
 
@@ -18,9 +18,20 @@ namespace DentalGUIHelper
             _slider.AddHandler(System.Windows.Controls.Primitives.Thumb.DragStartedEvent, new RoutedEventHandler((s, e) => SliderDragStarted?.Invoke(this, e)));
             _slider.AddHandler(System.Windows.Controls.Primitives.Thumb.DragStartedEvent, new RoutedEventHandler((s, e) => ThumbIsDragging = true));
             _slider.AddHandler(System.Windows.Controls.Primitives.Thumb.DragCompletedEvent, new RoutedEventHandler((s, e) => ThumbIsDragging = false));
+            _slider.AddHandler(System.Windows.Controls.Primitives.Thumb.DragCompletedEvent, new RoutedEventHandler((s, e) => SliderDragCompleted?.Invoke(this, e)));
         }
 
         public event RoutedEventHandler SliderDragStarted;
+
+        public event RoutedEventHandler SliderDragCompleted;
+
+        // Sets range and value together; a NaN value leaves the slider empty.
+        public void CommitState(ValueSliderState state)
+        {
+            MinSlider = state.Min;
+            MaxSlider = state.Max;
+            Value = double.IsNaN(state.Value) ? null : state.Value;
+        }
 
         // True while the user drags the slider's thumb.
         public bool ThumbIsDragging { get; private set; }

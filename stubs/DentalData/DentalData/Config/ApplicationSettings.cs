@@ -90,6 +90,7 @@ public static class ApplicationSettings
     public static float GroupSelectorColorThreshold { get; set; }
 
     public static bool AbutmentMarkerProcessorUseNewProcessor => Provider.AbutmentMarkerProcessorUseNewProcessor;
+    public static bool AbutmentV2ChangedParametersHighlightedWithAsterisk => Provider.AbutmentV2ChangedParametersHighlightedWithAsterisk;
     public static double OnTheFlyToothAbrasionMouseWheelAbrasionDelta => Provider.OnTheFlyToothAbrasionMouseWheelAbrasionDelta;
     public static bool AbutmentMarkerProcessor_AllowConnectionSelection => Provider.AbutmentMarkerProcessor_AllowConnectionSelection;
     public static bool AbutmentMatchingAllowWithExistingBottom => Provider.AbutmentMatchingAllowWithExistingBottom;
