@@ -13,6 +13,7 @@ using DentalConfig.Extensions;
 using DentalConfig.Ioc;
 using DentalConfig.Services.FileSystem;
 using DentalConfig.Utils;
+using DentalConfig.Utils.FileUtils;
 using DentalGUIHelper;
 using Microsoft.Xaml.Behaviors;
 using Newtonsoft.Json;

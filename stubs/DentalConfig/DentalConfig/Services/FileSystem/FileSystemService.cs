@@ -17,6 +17,9 @@ public class FileSystemService : IFileSystemService
     }
 
     public bool Exists(string path) => File.Exists(path) || Directory.Exists(path);
+
+    // The usual limit of one file name on common file systems.
+    public int GetFileNameMaxLength() => 255;
     /// <summary>Joins the parts; backslashes in a part count as separators, as on the host.</summary>
     public string JoinPaths(params string[] parts) => Path.Combine(parts.Select(p => p.Replace('\\', Path.DirectorySeparatorChar)).ToArray());
     public IFileInfo ToFile(string path) => new FileEntry(path);

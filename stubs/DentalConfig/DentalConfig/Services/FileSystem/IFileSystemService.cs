@@ -9,4 +9,5 @@ public interface IFileSystemService
     IFileInfo ToFile(string path);
     IDirectoryInfo ToDirectory(string path);
     IEnumerable<IFileInfo> GetFiles(IDirectoryInfo directory, string searchPattern, bool recursive);
+    int GetFileNameMaxLength();
 }
