@@ -21,6 +21,9 @@ namespace EnumerableExtensions
             return items.Count == 1 ? items[0] : null;
         }
 
+        // Each value that occurs more than once, listed once.
+        public static List<T> GetDuplicates<T>(this IEnumerable<T> source) => source.GroupBy(item => item).Where(group => group.Count() > 1).Select(group => group.Key).ToList();
+
         public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T> source) where T : class => source.Where(item => item != null);
     }
 }
