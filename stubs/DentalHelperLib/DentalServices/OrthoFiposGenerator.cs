@@ -9,12 +9,12 @@ namespace DentalServices
     public class OrthoFiposGenerator
     {
         // No segmentation run exists here.
-        public virtual IReadOnlyList<int> GetSegmentedToothNumbersFromLastRunFdi() => null;
+        public IReadOnlyList<int> GetSegmentedToothNumbersFromLastRunFdi() => null;
 
-        public virtual Task RemoveTeeth(IReadOnlyCollection<SwitchToothNumberInstruction> instructions, CancellationToken cancellationToken, ServiceRequestReason reason)
+        public Task RemoveTeeth(IReadOnlyCollection<SwitchToothNumberInstruction> instructions, CancellationToken cancellationToken, ServiceRequestReason reason)
             => Task.CompletedTask;
 
-        public virtual Task ChangeToothNumbersAsync(IReadOnlyList<SwitchToothNumberInstruction> instructions, CancellationToken cancellationToken, ServiceRequestReason reason)
+        public Task ChangeToothNumbersAsync(IReadOnlyList<SwitchToothNumberInstruction> instructions, CancellationToken cancellationToken, ServiceRequestReason reason)
             => Task.CompletedTask;
     }
 }
