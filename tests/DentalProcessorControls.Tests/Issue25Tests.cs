@@ -344,5 +344,22 @@ namespace DentalProcessorControls.Tests
             Assert.Equal(1, Abutment.AbutmentUtils.NullableBoolParamToDouble(true));
             Assert.Equal(0, Abutment.AbutmentUtils.NullableBoolParamToDouble(false));
         }
+
+        [Fact]
+        public void GothicArchTracerManualRegistrationDisableUndoesTheFreeformOfTheParts()
+        {
+            var service = new GothicArchTracer.Services.GothicArchTracerManualRegistrationService();
+            var scene = new Scene { FreeformButtons = ViewerMouseButtons.Left };
+            var part = new ToothPart { FreeformingAllowed = true, FreeformMovementGroupId = 349 };
+            var model = new GothicArchTracer.Models.GothicArchTracerManualRegistrationModel(null, scene, new List<ToothPart> { part });
+
+            service.DisableManualRegistrationMode(model);
+
+            Assert.False(part.FreeformingAllowed);
+            Assert.Equal(0, part.FreeformMovementGroupId);
+            Assert.Equal(ViewerMouseButtons.None, scene.FreeformButtons);
+            Assert.Equal(FreeformType.JustMove, scene.FreeformSettings.type);
+            Assert.False(scene.FreeformSettings.UseFreeformMovementGroupIds);
+        }
     }
 }

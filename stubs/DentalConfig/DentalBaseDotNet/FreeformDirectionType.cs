@@ -3,6 +3,9 @@ namespace DentalBaseDotNet
 {
     public enum FreeformDirectionType
     {
-        SurfaceNormal
+        SurfaceNormal,
+        NoRestriction,
+        Incremental,
+        Direct
     }
 }

@@ -7,6 +7,8 @@ namespace DentalBaseDotNet
         changeTriangleData,
         dragVertexPositionData,
         AdaptivMinErrorErrorFunction,
-        Translate
+        Translate,
+        FreeformRelativeToMovementGroup,
+        JustMove
     }
 }

@@ -8,6 +8,7 @@ namespace DentalBaseDotNet
         LEFT = 1,
         RIGHT = 2,
         MIDDLE = 4,
-        Left = LEFT
+        Left = LEFT,
+        None = NONE
     }
 }

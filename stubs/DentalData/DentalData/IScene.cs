@@ -9,4 +9,8 @@ public interface IScene
     Viewer Viewer { get; }
     void RemoveObject(ViewerObject o, bool dispose = false);
     void EnforceDrawNow();
+    FreeformSettings FreeformSettings { get; set; }
+    ViewerMouseButtons FreeformButtons { get; set; }
+    bool SetTouchScreenButtonDescriptionFromFreeformSettingsAutomatically { get; set; }
+    void ClearTouchScreenButtonDescription(bool update);
 }

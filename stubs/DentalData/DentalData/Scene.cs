@@ -49,6 +49,10 @@ public class Scene : Viewer, IScene, IDisposable
     public event Action<ViewerObject, Matrix4, ViewerObject> OnViewerFreeformMovement;
     public (TouchScreenButtonActivationStates First, TouchScreenButtonActivationStates Second) TouchScreenButtonStates { get; private set; }
     public void SetTouchScreenButtonActivationStates(TouchScreenButtonActivationStates first, TouchScreenButtonActivationStates second) => TouchScreenButtonStates = (first, second);
+    // Set while the touch screen button description follows the freeform settings.
+    public bool SetTouchScreenButtonDescriptionFromFreeformSettingsAutomatically { get; set; }
+    // The stand-in holds no touch screen button description, so there is nothing to clear.
+    public void ClearTouchScreenButtonDescription(bool update) { }
     public void SetViewAxes(Vec3 left, Vec3 front, Vec3 up) => ViewAxes = (left, front, up);
     public void SetRotationCenter(Vec3 center, bool animate = false) => base.SetRotationCenter(center);
     public void ZoomToBox(OBox3 box) => ZoomBox = box;

@@ -34,16 +34,16 @@ public class GothicArchTracerManualRegistrationService : IGothicArchTracerManual
             FreeformSettings freeformSettings = scene.FreeformSettings;
             freeformSettings.UseFreeformMovementGroupIds = true;
 
-            // Rotation gives unrestricted movement with a zero direction. Sagittal translation
-            // toward the condyle moves in increments along Z. Every other mode moves directly
+            // MoveRotateAny gives unrestricted movement with a zero direction. MoveXY (sagittal translation
+            // toward the condyle) moves in increments along Z. MoveZ moves directly
             // along Z.
             freeformSettings.DirectionType =
-                model.RegistrationSelectionMode == RegistrationSelectionMode.Rotation ? FreeformDirectionType.NoRestriction
-                    : model.RegistrationSelectionMode == RegistrationSelectionMode.SagittalTranslationTowardCondyle ? FreeformDirectionType.Incremental
+                model.RegistrationSelectionMode == GothicArchTracerManualRegistrationSelectionMode.MoveRotateAny ? FreeformDirectionType.NoRestriction
+                    : model.RegistrationSelectionMode == GothicArchTracerManualRegistrationSelectionMode.MoveXY ? FreeformDirectionType.Incremental
                     : FreeformDirectionType.Direct;
 
             freeformSettings.Direction =
-                model.RegistrationSelectionMode == RegistrationSelectionMode.Rotation ? Vec3.Zero
+                model.RegistrationSelectionMode == GothicArchTracerManualRegistrationSelectionMode.MoveRotateAny ? Vec3.Zero
                     : Vec3.AxisZ;
 
             freeformSettings.type = FreeformType.FreeformRelativeToMovementGroup;

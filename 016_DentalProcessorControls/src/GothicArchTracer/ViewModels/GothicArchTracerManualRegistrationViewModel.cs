@@ -16,7 +16,7 @@ namespace DentalProcessorControls.GothicArchTracer.ViewModels
         private GothicArchTracerManualRegistrationModel _model;
 
         private GothicArchTracerManualRegistrationSelectionMode _registrationSelectionMode =
-            GothicArchTracerManualRegistrationSelectionMode.Transform;
+            GothicArchTracerManualRegistrationSelectionMode.MoveRotateAny;
 
         protected override void OnLoad(object model)
         {
