@@ -28,7 +28,19 @@ public class ViewModel : INotifyPropertyChanged, IViewModel
     protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         => Set(ref field, value, propertyName);
 
+    // Hands the model to the view model.
+    public void Load(object model) => OnLoad(model);
+
+    protected virtual void OnLoad(object model)
+    {
+    }
+
     public virtual void Unload()
+    {
+        OnUnload();
+    }
+
+    protected virtual void OnUnload()
     {
     }
 }
