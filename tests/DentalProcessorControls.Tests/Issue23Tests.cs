@@ -45,18 +45,23 @@ namespace DentalProcessorControls.Tests
             File.WriteAllBytes(dicom, bytes);
             File.WriteAllText(other, "not a scan");
 
-            async Task<Tuple<DicomInfo, string>> Read(string file, string tag)
+            // The next scan is queued from the result handler, as the scheduler's users do: its result
+            // comes back on a worker thread while the scheduler finishes the current read.
+            var results = new List<Tuple<DicomInfo, string>>();
+            var done = new TaskCompletionSource<bool>();
+            ScanForDicomDataTaskScheduler.TaskFinished = r =>
             {
-                var done = new TaskCompletionSource<Tuple<DicomInfo, string>>();
-                ScanForDicomDataTaskScheduler.TaskFinished = r => done.TrySetResult(r);
-                ScanForDicomDataTaskScheduler.Instance.NextTask = Tuple.Create(new DicomInfo(file), tag);
-                return await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
-            }
+                results.Add(r);
+                if (r.Item2 == "a")
+                    ScanForDicomDataTaskScheduler.Instance.NextTask = Tuple.Create(new DicomInfo(other), "b");
+                else
+                    done.TrySetResult(true);
+            };
+            ScanForDicomDataTaskScheduler.Instance.NextTask = Tuple.Create(new DicomInfo(dicom), "a");
+            await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
 
-            var read = await Read(dicom, "a");
-            Assert.Equal((dicom, "a"), (read.Item1.FileName, read.Item2));
-            var failed = await Read(other, "b");
-            Assert.Equal((null, "b"), (failed.Item1, failed.Item2));
+            Assert.Equal((dicom, "a"), (results[0].Item1.FileName, results[0].Item2));
+            Assert.Equal((null, "b"), (results[1].Item1, results[1].Item2));
         }
     
         [Fact]
