@@ -11,11 +11,10 @@ using DentalProcessors;
 using DentalBaseDotNet;
 using DentalData;
 using ImplantPlanningData = DentalData.ImplantPlanning;
+using SurgicalGuideData = DentalData.SurgicalGuideData.SurgicalGuideData;
 using DentalConfig;
 using DentalGUIHelper;
 using System.Windows.Threading;
-using DentalProcessorControls.Dialogs;
-using DentalHelperLib.Tracking;
 
 namespace DentalProcessorControls.SurgicalGuide
 {

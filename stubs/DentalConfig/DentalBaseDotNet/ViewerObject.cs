@@ -14,6 +14,8 @@ public class ViewerObject : IDisposable
 
     public string Name { get; set; }
     public string NameShort { get; set; }
+    // Any value a caller keeps with the object.
+    public object Tag { get; set; }
     public int ViewerObjectID { get; set; }
     // No renderer: there is no camera to move.
     public void ZoomToObject() { }

@@ -64,6 +64,20 @@ public class Scene : Viewer, IScene, IDisposable
     // Set while the viewer's mouse view mode (rotating/panning with the mouse) is on.
     public bool IsMouseViewIsActivated { get; set; }
 
+    // The matrix from world to screen pixels (set by the host's renderer).
+    public Matrix4 ScreenMatrix { get; set; } = Matrix4.Identity;
+    // The mouse position in the view's pixels.
+    public System.Drawing.Point MousePositionInScreenCoordinates { get; set; }
+    public System.Drawing.Point GetMousePositionInScreenCoordinates() => MousePositionInScreenCoordinates;
+    // The hits of the objects under the cursor; no cursor moves over the stand-in's view, so none.
+    public List<ObjectPartInfo> ObjectsUnderCursor { get; } = new();
+    // Set while the user drags an object (freeform).
+    public bool FreeformingGoingOn { get; set; }
+    public bool IsFreeformingGoingOnRightNow(bool includePreview) => FreeformingGoingOn;
+    // The camera animation between two views is the host's renderer; the view is set at once here.
+    public void AnimateFrom() { }
+    public void AnimateTo(bool wait) { }
+
     public void AddObject(ViewerObject o)
     {
         ViewerObjects.Add(o);

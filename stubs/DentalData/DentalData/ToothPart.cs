@@ -53,6 +53,8 @@ public class ToothPart : ViewerObject
     public bool? IsLower => IsUpper.HasValue ? !IsUpper.Value : null;
     public bool IsUpperElseLower => IsUpper ?? false;
     public JawType JawType { get; set; }
+    // Shown highlighted as chosen by the user.
+    public bool IsSelected { get; set; }
 
     // The part's name for lists: its file name, or its type when it has none.
     public string GetPartDescription(bool withFileName) => withFileName && !string.IsNullOrEmpty(FileName) ? System.IO.Path.GetFileName(FileName) : PartType.ToString();
@@ -98,7 +100,9 @@ public class ToothPart : ViewerObject
         return new MeshPointInfo { VertexID = best, LocationGlobal = MatrixToWorld * Vertices[best] };
     }
 
-    public MeshPointInfo findRayIntersection(Ray ray, double minDistance, double maxDistance) => null;
+    public ObjectPartInfo findRayIntersection(Ray ray, double minDistance, double maxDistance) => null;
+    // All hits of the ray, nearest first; no geometry kernel, so none.
+    public List<ObjectPartInfo> findRayIntersections(Ray ray, double minDistance, double maxDistance) => new();
 
     /// <summary>Moves the axes along with the part's matrix and makes the matrix the identity.</summary>
     public void ApplyTransformationToMeshAndToothPartAxes()

@@ -12,6 +12,13 @@ namespace DentalHelperLib
 
         public static List<DentalData.ImplantPlanning.PlanningImplant> PlanningImplants { get; } = new List<DentalData.ImplantPlanning.PlanningImplant>();
 
+        public static List<DentalData.ImplantPlanning.AnchorPin> AnchorPins { get; } = new List<DentalData.ImplantPlanning.AnchorPin>();
+
+        // The host redraws every implant planning view; nothing is drawn here.
+        public static void EnforceDrawSoonAll()
+        {
+        }
+
         public static List<ImplantPlanningView> OpenedImplantPlanningViews { get; } = new List<ImplantPlanningView>();
 
         public static event EventHandler<ImplantPlanningEventArgs> OpenImplantPlanningViewEvent, CloseImplantPlanningViewEvent;

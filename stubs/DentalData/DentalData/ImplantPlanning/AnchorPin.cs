@@ -7,5 +7,13 @@ namespace DentalData.ImplantPlanning
     {
         // The pin's number as shown to the user.
         public string PinIndex { get; set; }
+
+        // The scene parts that belong to the pin, one per part type.
+        public List<ToothPart> AssociatedParts { get; } = new List<ToothPart>();
+
+        public ToothPart GetAssociatedPartOfType(ToothPartType type)
+        {
+            return AssociatedParts.FirstOrDefault(p => p.PartType == type);
+        }
     }
 }

@@ -5,6 +5,9 @@ public class SurgicalGuideData
 {
     public List<SurgicalGuideLayerInfo> Layers { get; } = new();
 
+    // Set while a fixation guide is to be made from the surgical guide.
+    public bool FixationGuideCreationIsPending { get; set; }
+
     public SurgicalGuideLayerInfo GetSurgicalGuideLayerByItsMergedGuideIfExisting(ToothPart mergedGuide) =>
         Layers.FirstOrDefault(layer => layer.MergedGuide == mergedGuide);
 
