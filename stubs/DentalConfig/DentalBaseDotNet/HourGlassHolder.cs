@@ -17,5 +17,22 @@ namespace DentalBaseDotNet
         {
             Mouse.OverrideCursor = _previous;
         }
+
+        // Takes the wait cursor away until disposed (e.g. while a modal dialog is open).
+        public class TemporaryDisabledLock : IDisposable
+        {
+            private readonly System.Windows.Input.Cursor _previous;
+
+            public TemporaryDisabledLock()
+            {
+                _previous = Mouse.OverrideCursor;
+                Mouse.OverrideCursor = null;
+            }
+
+            public void Dispose()
+            {
+                Mouse.OverrideCursor = _previous;
+            }
+        }
     }
 }
