@@ -33,6 +33,8 @@ public struct CPlane
 
     /// <summary>A unit vector lying in the plane.</summary>
     public Vec3 BasisVector0 => projectVector(Math.Abs(Normal.x) < 0.9 ? Vec3.AxisX : Vec3.AxisY).GetNormalized();
+    /// <summary>The unit vector in the plane at right angles to BasisVector0.</summary>
+    public Vec3 BasisVector1 => Normal.Cross(BasisVector0).GetNormalized();
 
     public double SignedDistance(Vec3 p) => Normal.Dot(p) - DistanceToOrigin;
     public Vec3 projectPoint(Vec3 p) => p - Normal * SignedDistance(p);

@@ -16,6 +16,10 @@ namespace DentalBaseDotNet
         // The direction a translating stroke moves along.
         public Vec3 Direction;
         public bool UseFreeformMovementGroupIds;
+        // The point a rotation turns about (CenterPointType Point).
+        public Vec3 CenterPoint;
+        public bool MoveRotateScaleAll;
+        public bool DisableFreeformAutoBackup;
 
         public static FreeformSettings GetDefaultSettings()
         {

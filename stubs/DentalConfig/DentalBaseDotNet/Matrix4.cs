@@ -58,6 +58,10 @@ namespace DentalBaseDotNet
             return m;
         }
 
+        /// <summary>Scaling by s about a point.</summary>
+        public static Matrix4 Scaling(double s, Vec3 center)
+            => Translation(center) * Scaling(s) * Translation(-center);
+
         // Rotation by angle (radians) about an axis through the origin.
         public static Matrix4 Rotation(Vec3 axis, double angle)
         {

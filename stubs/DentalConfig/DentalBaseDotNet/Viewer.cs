@@ -85,6 +85,10 @@ public class Viewer : IDisposable
     public event System.Windows.Forms.MouseEventHandler MouseUp;
 
     public void SetRotationCenter(Vec3 center) => RotationCenter = center;
+    public Vec3 GetRotationCenter() => RotationCenter;
+    // Set while the user drags an object (freeform).
+    public bool FreeformingGoingOn { get; set; }
+    public bool IsFreeformingGoingOnRightNow(bool includePreview) => FreeformingGoingOn;
     public void ZoomToBox(ABox3 box) => ZoomBox = box;
 
     // The drawing area on screen; nothing is drawn here, so it stays empty unless a caller sets it.

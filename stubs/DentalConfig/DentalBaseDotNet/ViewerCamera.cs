@@ -12,5 +12,10 @@ namespace DentalBaseDotNet
         public ViewMode? CurrentViewMode { get; private set; }
 
         public void SetViewMode(ViewMode viewMode) => CurrentViewMode = viewMode;
+
+        // The plane the camera looks at (set by the host's renderer from the camera's axes).
+        public CPlane PrincipalPlane { get; set; }
+
+        public CPlane GetPrincipalPlane() => PrincipalPlane;
     }
 }

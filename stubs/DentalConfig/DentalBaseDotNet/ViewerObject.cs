@@ -11,6 +11,8 @@ public class ViewerObject : IDisposable
 
     public ViewerObject() { }
     public ViewerObject(object viewerOrScene) => Viewer = viewerOrScene as Viewer;
+    // An object with the mesh of the given file; there is no mesh kernel, so only the viewer is kept.
+    public ViewerObject(Viewer viewer, string meshFileName, bool a, bool b) : this(viewer) { }
 
     public string Name { get; set; }
     public string NameShort { get; set; }
@@ -21,6 +23,9 @@ public class ViewerObject : IDisposable
     public void ZoomToObject() { }
     public System.Drawing.Color ColorDiffuse { get; set; }
     public System.Drawing.Color ColorSpecular { get; set; }
+    public System.Drawing.Color ColorAmbient { get; set; }
+    // How far towards the camera the object is drawn.
+    public double RenderDepthOffsetInWorldUnits { get; set; }
     public void SetColorDiffuseAndSpecular(System.Drawing.Color color) => ColorDiffuse = ColorSpecular = color;
     public event ViewerMouseEventHandler OnMouseUpObject;
     public event ViewerMouseEventHandler OnMouseDownObject;
@@ -112,6 +117,7 @@ public class ViewerObject : IDisposable
     /// <summary>The object's bounding box in world coordinates (no mesh is modelled, so it is set by whoever builds the object).</summary>
     public OBox3 BoundingBox { get; set; } = OBox3.EmptyBox;
     public OBox3 BoundingBoxO { get => BoundingBox; set => BoundingBox = value; }
+    public Vec3 GetCenter() => BoundingBox.Center;
     public Dictionary<int, bool> Textures { get; } = new();
     public List<DateTime> BackupSteps { get; } = new();
 

@@ -10,4 +10,5 @@ public class ImplantPlanningData
     public Vec3 JawAxisLeft { get; set; }
     public Vec3 JawAxisFront { get; set; }
     public Vec3 JawAxisTop { get; set; }
+    public List<DentalData.ImplantPlanning.ImplantPlanningGeneralReferencePlane> GeneralReferencePlaneObjects { get; } = new();
 }

@@ -71,9 +71,6 @@ public class Scene : Viewer, IScene, IDisposable
     public System.Drawing.Point GetMousePositionInScreenCoordinates() => MousePositionInScreenCoordinates;
     // The hits of the objects under the cursor; no cursor moves over the stand-in's view, so none.
     public List<ObjectPartInfo> ObjectsUnderCursor { get; } = new();
-    // Set while the user drags an object (freeform).
-    public bool FreeformingGoingOn { get; set; }
-    public bool IsFreeformingGoingOnRightNow(bool includePreview) => FreeformingGoingOn;
     // The camera animation between two views is the host's renderer; the view is set at once here.
     public void AnimateFrom() { }
     public void AnimateTo(bool wait) { }

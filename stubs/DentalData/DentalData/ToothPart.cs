@@ -85,7 +85,6 @@ public class ToothPart : ViewerObject
     public void SetProcessorsUsed(Type processorType) => SetProcessorsUsed(processorType.FullName);
     public void SetProcessorsUsed(string processorTypeName) => processorsUsed.Add(processorTypeName);
 
-    public Vec3 GetCenter() => BoundingBox.Center;
     public Vec3 GetCenterOfTriangleGravity(bool findDeep) => GetCenter();
     public Vec3 GetVertexAt(int index) => Vertices[index];
     /// <summary>No mesh: the part's occlusal axis stands for the surface normal.</summary>

@@ -221,5 +221,6 @@ namespace DentalData
         EditInterfaceProvisionalCrownBottomInsertionDirection = -162,
         ImplantMount = -163,
         AnchorPin = -164,
+        GeneralPlane = -165,
     }
 }

@@ -86,5 +86,19 @@ namespace DentalGUIHelper
         }
 
         public bool DoMouseWheelUseLargeChange { get; set; }
+
+        public double SmallChange
+        {
+            get { return _slider.SmallChange; }
+            set { _slider.SmallChange = value; }
+        }
+
+        // Sets range and value together.
+        public void ConfigureSlider(double min, double max, double value)
+        {
+            MinSlider = min;
+            MaxSlider = max;
+            Value = value;
+        }
     }
 }

@@ -21,6 +21,17 @@ namespace DentalHelperLib
 
         public static List<ImplantPlanningView> OpenedImplantPlanningViews { get; } = new List<ImplantPlanningView>();
 
+        // The views shown and the one focused.
+        public static ImplantPlanningVisualizationPreset CurrentImplantPlanningVisualizationPreset { get; set; } = new ImplantPlanningVisualizationPreset();
+
+        public static List<Tooth> TeethOfJawThatIsCurrentlyPlannedOn => Jaw?.Teeth ?? new List<Tooth>();
+
+        // The open view that shows the object as the copy of a primary object.
+        public static ImplantPlanningView GetImplantPlanningViewOfSecondaryViewerObject(DentalBaseDotNet.ViewerObject obj)
+        {
+            return OpenedImplantPlanningViews.FirstOrDefault(v => v.SecondaryObjects.ContainsValue(obj));
+        }
+
         public static event EventHandler<ImplantPlanningEventArgs> OpenImplantPlanningViewEvent, CloseImplantPlanningViewEvent;
 
         // The angle between the axes of two planned implants. The implant axes are the host's scene geometry, absent

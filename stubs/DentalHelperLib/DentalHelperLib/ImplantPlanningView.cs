@@ -18,6 +18,21 @@ namespace DentalHelperLib
 
         public Vec3 SecondaryCenter { get; set; }
 
+        // The in-plane axes of the section.
+        public Vec3 SecondaryDirectionRight { get; set; }
+
+        public Vec3 SecondaryDirectionUp { get; set; }
+
+        // The copy shown in this view of each object of the primary scene.
+        public Dictionary<ViewerObject, ViewerObject> SecondaryObjects { get; } = new Dictionary<ViewerObject, ViewerObject>();
+
+        // The transformation from this view's scene into the primary scene.
+        public Matrix4 MatrixSecondaryToPrimary { get; set; } = Matrix4.Identity;
+
+        public Vec3 GetPrimaryCoordinate(Vec3 secondary) => MatrixSecondaryToPrimary * secondary;
+
+        public ViewerObject GetSecondary(ViewerObject primary) => SecondaryObjects.TryGetValue(primary, out var secondary) ? secondary : null;
+
         public ImplantPlanningViewType ImplantPlanningViewType { get; set; }
 
         public ViewerObject CutTextureObject { get; set; }

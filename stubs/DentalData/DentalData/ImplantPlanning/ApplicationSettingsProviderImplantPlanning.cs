@@ -9,5 +9,8 @@ namespace DentalData.ImplantPlanning
 
         // Degrees a structure turns per arrow key press.
         public double SurgicalGuideAddRemoveStructureManualRotationValue { get; set; }
+
+        // Opacity of the spheres that mark the points of a reference object.
+        public double DefineReferenceObjectsSphereControlPointsOpacity { get; set; }
     }
 }
