@@ -1,26 +1,19 @@
-using DentalBaseDotNet.Meshes.Geometry;
 using DentalConfig;
-using DentalConfig.ConfigReader;
-using DentalConfigControl.CommonGui;
 using DentalData;
 using DentalData.Config;
 using DentalHelperLib;
 using DentalBaseDotNet;
 using DentalProcessors;
-using DentalProcessors.Jobs;
 using DentalProcessors.Models;
 using DentalProcessors.ViewModels;
 using DentalProcessorControls.Abutment;
-using MaterialDesignThemes.Wpf;
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using WPFToothSelectionControl;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using DentalProcessors.Defaults;
 using System.Collections.Concurrent;
 
 namespace DentalProcessorControls
@@ -130,7 +123,7 @@ namespace DentalProcessorControls
         /// disposed, an update is already running, or the undo stack still has to be cleared. Calls
         /// that are not prepare actions also need the control to be prepared.
         /// </summary>
-        private async System.Threading.Tasks.Task ApplyPendingToothChanges(bool isPrepareAction)
+        private async System.Threading.Tasks.Task ApplyPendingToothChanges(bool isPrepareAction = false)
         {
             if (m_processor == null || BaseWasDisposed || m_UpdateIsRunning || m_3DUpdateIsRunning || _MustClearUndoRedoStackAfterLoadingCaseToAvoidCrash?.Count > 0)
                 return;

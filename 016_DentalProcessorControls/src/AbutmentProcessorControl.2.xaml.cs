@@ -7,8 +7,6 @@ using DentalProcessors;
 using DentalProcessors.Models.Interface;
 using DentalProcessors.ViewModels;
 using DentalProcessors.ViewModels.Interface;
-using DentalProcessors.Views;
-using DentalProcessorViewsControls;
 using DentalProcessorControls.Properties;
 using System;
 using System.Collections.Generic;
@@ -18,7 +16,6 @@ using System.Windows;
 
 using WPFToothSelectionControlv2;
 using DentalServices;
-using DentalSVC;
 using Microsoft.Extensions.DependencyInjection;
 using DentalBaseDotNet;
 using DentalProcessorControls.Abutment;

@@ -9,22 +9,13 @@ using DentalData;
 
 using DentalHelperLib;
 
-using DentalProcessorComponents;
-using DentalProcessorComponents.Helpers;
 
 using DentalProcessors;
 using DentalProcessors.ViewModels;
 using static DentalHelperLib.IProcessor.ProcessorAsyncSettings;
 
-using Helpers.Dispatcher;
-using Utils.Logging;
 using System.Threading;
-using DentalProcessorComponents.ViewModels;
-using DentalProcessorComponents.AutomaticEditingModule;
-using DentalProcessors.Views;
 using DentalConfig;
-using DentalConfig.Jaw;
-using DentalData.JawMovement;
 using DentalProcessorControls.Abutment;
 using File = System.IO.File;
 using Path = System.IO.Path;

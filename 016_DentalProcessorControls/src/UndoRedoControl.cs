@@ -8,18 +8,29 @@ namespace DentalProcessorControls
     {
         public UndoRedoControl()
         {
-            var undo = new Button { Content = "Undo" };
-            var redo = new Button { Content = "Redo" };
+            undo = new Button { Content = "Undo" };
+            redo = new Button { Content = "Redo" };
             undo.Click += (s, e) => Run(true);
             redo.Click += (s, e) => Run(false);
             Content = new StackPanel { Orientation = Orientation.Horizontal, Children = { undo, redo } };
         }
+
+        private readonly Button undo;
+        private readonly Button redo;
 
         public event UndoRedoControlBeforeEventHandler OnUndoRedoBefore;
 
         public event UndoRedoControlAfterEventHandler OnUndoRedoAfter;
 
         public UndoRedoControlInformation UndoRedoControlInformation { get; set; }
+
+        // The buttons are usable while there are parts whose backups they step through.
+        public void EnableOrDisableButtonsDependingOnAvailableBackups()
+        {
+            bool available = UndoRedoControlInformation != null && UndoRedoControlInformation.Parts.Count > 0;
+            undo.IsEnabled = available;
+            redo.IsEnabled = available;
+        }
 
         private void Run(bool isUndo)
         {

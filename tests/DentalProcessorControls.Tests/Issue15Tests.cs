@@ -2,6 +2,8 @@ using DentalBaseDotNet;
 using DentalData;
 using DentalData.Config;
 using DentalProcessorControls;
+using DentalProcessorControls.Utility;
+using DentalProcessors;
 
 namespace DentalProcessorControls.Tests
 {
@@ -88,6 +90,66 @@ namespace DentalProcessorControls.Tests
             Assert.False(restoredOcclusal.Visible);
             Assert.Equal(0.3, restoredOcclusal.Opacity);
             Assert.Equal(0.5, restoredVertical.Opacity);
+        }
+
+        private sealed class Creator : IAngleEditToothPartCreator
+        {
+        }
+
+        // A tooth whose implant axis is z, whose asymmetric implant axis is x (implant matrix of the table geometry
+        // given), with an angle edit of the creator turning about +y.
+        private static Tooth ToothWithAngleEdit(IAngleEditToothPartCreator creator, Matrix4 implantMatrix, bool dragging, out AngleEditToothPart edit)
+        {
+            var tooth = new Tooth(36) { AxisImplant = new Vec3(0, 0, 1), ImplantConfig = new ImplantConfig { SelectedAxisAsymmetric = new Vec3(1, 0, 0) } };
+            var geo = new ToothPart(ToothPartType.TableGeo);
+            geo.SetMeshData_Matrix4("ImplantMatrixOnFileLoad", implantMatrix);
+            tooth.AddPart(geo);
+            edit = new AngleEditToothPart(creator, null, null, null, false, false) { IsDragging = dragging, RotationAxis = new Vec3(0, 2, 0) };
+            tooth.AddPart(edit);
+            return tooth;
+        }
+
+        [Fact]
+        public void WhileDraggingTheScrewChannelTurnsInThePlaneOfTheImplantAxesUntilDeactivated()
+        {
+            var creator = new Creator();
+            var editor = new AngulatedScrewChannelEditor(creator);
+            var tooth = ToothWithAngleEdit(creator, Matrix4.Identity, true, out var edit);
+
+            editor.ActivateAxisAsymmetricalAxisImplantConstraint(new List<Tooth> { tooth });
+            // x cross z = -y; the axis keeps facing the way the current one did (+y), normalized.
+            Assert.True(edit.IsLockedToPlane);
+            Assert.Equal(new Vec3(0, 1, 0), edit.RotationAxis);
+
+            editor.DeactivateAxisAsymmetricalAxisImplantConstraint(new List<Tooth> { tooth });
+            Assert.False(edit.IsLockedToPlane);
+        }
+
+        [Fact]
+        public void TheImplantAxisConstraintNeedsADragAndAStoredImplantMatrix()
+        {
+            var creator = new Creator();
+            var editor = new AngulatedScrewChannelEditor(creator);
+            var notDragged = ToothWithAngleEdit(creator, Matrix4.Identity, false, out var notDraggedEdit);
+            var noMatrix = ToothWithAngleEdit(creator, Matrix4.Zero, true, out var noMatrixEdit);
+
+            editor.ActivateAxisAsymmetricalAxisImplantConstraint(new List<Tooth> { notDragged, noMatrix });
+            Assert.False(notDraggedEdit.IsLockedToPlane);
+            Assert.False(noMatrixEdit.IsLockedToPlane);
+            Assert.Equal(new Vec3(0, 2, 0), noMatrixEdit.RotationAxis);
+        }
+
+        [Fact]
+        public void FinishingTheSessionRemovesOnlyTheEditorsOwnAngleEdits()
+        {
+            var creator = new Creator();
+            var editor = new AngulatedScrewChannelEditor(creator);
+            var own = ToothWithAngleEdit(creator, Matrix4.Identity, false, out var ownEdit);
+            var other = ToothWithAngleEdit(new Creator(), Matrix4.Identity, false, out var otherEdit);
+
+            editor.FinishAngleEditSession(new List<Tooth> { own, other });
+            Assert.Null(own[ToothPartType.AngleEdit]);
+            Assert.Same(otherEdit, other[ToothPartType.AngleEdit]);
         }
     }
 }

@@ -118,6 +118,8 @@ public class Viewer : IDisposable
     public virtual void Dispose() { }
     public static int CustomerID { get; set; }
     public bool ContextMenusDisabled { get; set; }
+    // Set while the viewer's mouse view mode (rotating/panning with the mouse) is on.
+    public bool IsMouseViewIsActivated { get; set; }
     public bool SuppressUserZoom { get; set; }
     // No renderer: there is no viewer window to show a context menu in.
     public void ShowContextMenu(System.Windows.Forms.ContextMenuStrip menu) { }

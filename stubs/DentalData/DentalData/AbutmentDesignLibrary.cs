@@ -16,6 +16,20 @@ public class AbutmentDesignLibrary
     public string CustomDesignDir { get; set; } =
         Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "AbutmentDesigns");
 
+    // The library is made once when the class is first used.
+    public static void InitializeOnce()
+    {
+    }
+
+    // The names of the held designs.
+    public List<string> DesignNames => new List<string>(_designs.Keys);
+
+    // The held design of that name; null when there is none.
+    public AbutmentDesign LoadDesign(string name)
+    {
+        return name != null && _designs.TryGetValue(name, out var design) ? design : null;
+    }
+
     public bool DesignExists(string name) => name != null && _designs.ContainsKey(name);
 
     // Holds the design under its name and writes its export text to <dir>/<fileName>.abutmentDesign.

@@ -61,8 +61,6 @@ public class Scene : Viewer, IScene, IDisposable
 
     public event Action<ViewerObject> OnAddObject;
     public event Action<Viewer> OnBeginFrame;
-    // Set while the viewer's mouse view mode (rotating/panning with the mouse) is on.
-    public bool IsMouseViewIsActivated { get; set; }
 
     public void AddObject(ViewerObject o)
     {

@@ -23,6 +23,7 @@ public class Tooth
     public Vec3? Center { get; set; }
     public Vec3 AxisMesial { get; set; }
     public Vec3 AxisOcclusal { get; set; }
+    public Vec3 AxisImplant { get; set; }
     public Vec3 AxisInsertion { get; set; }
     public bool AxisInsertionDefined { get; set; }
     public Tooth MesialNeighbor { get; set; }
@@ -56,6 +57,11 @@ public class Tooth
     public string ImplantLibraryRestrictionRegexAbutment { get; set; }
     public ReconstructionType ReconstructionType { get; set; }
     public Dictionary<ConstructionParam, double> ConstructionParams { get; } = new();
+
+    // The abutment design chosen for the tooth.
+    public AbutmentDesign AbutmentDesign { get; set; }
+    // Which axes of the tooth are shown.
+    public AxisVisualizationType AxisVisualization { get; set; }
 
     public ToothPart this[ToothPartType type] => GetPartByType(type);
 

@@ -8,6 +8,13 @@ namespace DentalData
         }
 
         /// <summary>Whether both lists hold the same teeth (in any order).</summary>
+        // The tooth numbers joined for a file name, e.g. "11_12", sorted when asked.
+        public static string ToothNumbersForFileNames(List<Tooth> teeth, bool sorted)
+        {
+            var numbers = teeth.Select(t => t.ToothNumber);
+            return string.Join("_", sorted ? numbers.OrderBy(n => n) : numbers);
+        }
+
         public static bool AreEqual(List<Tooth> a, List<Tooth> b)
             => a != null && b != null && a.Count == b.Count && a.All(b.Contains) && b.All(a.Contains);
     }

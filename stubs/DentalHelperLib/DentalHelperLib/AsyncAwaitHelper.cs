@@ -262,6 +262,18 @@ namespace DentalHelperLib
             }
         }
 
+        // Runs the action; the caller cancels it through the token source, which the action's own code watches.
+        public Task callFuncAsync(Action action, CancellationTokenSource cancellationTokenSource)
+        {
+            return callFuncAsync(action);
+        }
+
+        // The token through which the running task can be cancelled (the watchdog's), null when none runs and none is asked for.
+        public CancellationToken? GetCancellationTokenOfExecutingTask(bool createIfNotRunning)
+        {
+            return IsRunning || createIfNotRunning ? WatchDog.Token : null;
+        }
+
         public Task callFuncAsync(Action action)
         {
             return callFuncAsync(() => { action(); return true; });

@@ -49,6 +49,12 @@ public abstract class IProcessor : IIProcessor, IDisposable
         // The scene's objects stay interactive while a run is active.
         public bool EnableViewerObjectInteraction { get; set; }
 
+        // Other controls are disabled while a helper control stands in for this one.
+        public bool DisableAllOtherWhenReplacingWithHelperControl { get; set; }
+        public bool RenderCopiesForModifiedParts { get; set; }
+        public bool EnableSollaDor { get; set; }
+        public bool EnableDistanceToAntagonist { get; set; }
+
         // Puts a processor's async settings back, on Dispose, to what they were when it was made.
         public class ProcessorSettingsBackup : IDisposable
         {
@@ -191,6 +197,12 @@ public abstract class IProcessor : IIProcessor, IDisposable
         foreach (var tooth in ApplicableTeeth)
             tooth.SetConstructionParam(param, value);
     }
+    // Sets the value on every applicable tooth unless it is null or NaN.
+    public virtual void SetCommonParameterForApplicableTeethUnlessNullOrNaN(ConstructionParam param, double? value)
+    {
+        if (value.HasValue && !double.IsNaN(value.Value))
+            SetCommonParameterForApplicableTeeth(param, value);
+    }
     public virtual void SetCommonParameterForTeeth(List<Tooth> applicableTeeth, ConstructionParam param, double value) { }
     public virtual void SetCommonParameterForTeeth(List<Tooth> applicableTeeth, ConstructionParam param, double? value) { }
     public virtual void SetCommonParameterMaximumForTeeth(List<Tooth> applicableTeeth, ConstructionParam param, double value) { }
@@ -250,6 +262,27 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual bool ThrowProcessorExceptionAutomatically { get; set; } = true;
 
     // Runs the action for each tooth, one after the other.
+    // Raised by a processor after it changed parts of teeth; receivers add the teeth they updated in turn.
+    public delegate void ToothPartChangedByProcessorEventHandler(IProcessor callingProcessor, List<Tooth> teeth, List<ToothPart> toothParts, List<Tooth> teethThatWereUpdatedByEventRecievers);
+
+    public static event ToothPartChangedByProcessorEventHandler OnToothPartChanged;
+
+    // Runs the action on each object, in parallel unless maxThreads is 1 (-1: no limit).
+    public static void RunActionOnObjects<T>(List<T> objects, Action<T> action, int maxThreads = -1)
+    {
+        Parallel.ForEach(objects, new ParallelOptions { MaxDegreeOfParallelism = maxThreads == 0 ? -1 : maxThreads }, action);
+    }
+
+    public static void RunOnObjects<T>(List<T> objects, Action<object> action, int maxThreads = -1)
+    {
+        RunActionOnObjects(objects, o => action(o), maxThreads);
+    }
+
+    public static void RunOnTeeth(List<Tooth> teeth, System.Threading.ParameterizedThreadStart action, int maxThreads)
+    {
+        RunActionOnObjects(teeth, t => action(t), maxThreads);
+    }
+
     public static void RunOnTeeth(List<Tooth> teeth, Action<Tooth> action)
     {
         foreach (Tooth tooth in teeth)

@@ -210,5 +210,10 @@ namespace DentalHelperLib
         {
             return Task.FromResult(false);
         }
+
+        public Task<bool> AutoSaveSceneToProjectDirForProcessorAsync(bool waitForCompletion, bool showErrors, string fileNameSuffix)
+        {
+            return AutoSaveSceneToProjectDirForProcessorAsync(waitForCompletion, showErrors);
+        }
     }
 }

@@ -77,6 +77,15 @@ namespace DentalHelperLib
                 _savedOpacity.Clear();
         }
 
+        public void RestoreTransparencyAndMouseColliderFlag(ToothPart part)
+        {
+            if (part != null && _savedOpacity.Remove(part, out var saved))
+                (part.Opacity, part.IsMouseCollider) = saved;
+        }
+
+        // The view of the processor: the control itself.
+        public ProcessorViewBase ProcessorView => this;
+
         // Creates the async helper if none is set; the replaced control is disabled while a run of it is active.
         public void InitializeAsyncHelper()
         {

@@ -25,10 +25,14 @@ namespace DentalHelperLib
 
         public static SmileDesignDrawMode SmileDesignDrawMode { get; private set; }
 
+        // Raised when the draw mode is switched.
+        public static event EventHandler RenderEffectDrawModeChanged;
+
         public static void SetDrawModes(RenderEffectDrawMode drawMode, SmileDesignDrawMode smileDesignDrawMode)
         {
             DrawMode = drawMode;
             SmileDesignDrawMode = smileDesignDrawMode;
+            RenderEffectDrawModeChanged?.Invoke(null, EventArgs.Empty);
         }
 
         public static void SetSollaDor(Scene scene, Jaw jaw, bool enabled)

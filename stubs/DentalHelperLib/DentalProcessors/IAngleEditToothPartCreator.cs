@@ -3,5 +3,10 @@ namespace DentalProcessors
 {
     public interface IAngleEditToothPartCreator
     {
+        // Another creator takes over the tooth: the part of this creator is taken off its teeth.
+        void Destroy(AngleEditToothPart part, IAngleEditToothPartCreator newCreator)
+        {
+            part.RemovePart();
+        }
     }
 }

@@ -24,5 +24,10 @@ namespace DentalProcessors
             ShownAxisTeeth = teeth;
             ShownAxisMode = mode;
         }
+
+        public static void HideAxisInsertion(List<Tooth> teeth)
+        {
+            ShownAxisTeeth = null;
+        }
     }
 }

@@ -228,4 +228,20 @@ public static class ApplicationSettings
     public static List<string> ToothReductionPlanToolbarDefaultColumns { get; set; }
     public static int MenuIconFrameColorCount { get; set; }
     public static double MenuColorsDarkThemeTargetContrast { get; set; }
+    public static bool AbutmentDesignMultithreadingPerTooth { get; set; }
+    public static string AbutmentV2DesignLibraryDefault { get; set; }
+    public static bool AbutmentEditScrewChannelsWithArrows { get; set; }
+    public static string LastUsedAbutmentDesign { get; set; }
+    public static bool? AbutmentValidationPremillAndImplantTransitionEnforceShapeForEmergenceProfileEditInterfaceOnAccept { get; set; }
+    public static bool AbutmentValidationPremillAndImplantTransitionIgnoreForEmergenceProfileEditInterface { get; set; }
+    public static bool AbutmentDesignUseAsyncAwaitPerTooth { get; set; }
+    public static bool AbutmentDesignUseAsyncAwaitPerToothForSliders { get; set; }
+    public static bool EmergenceProfileFinalizeActionShouldAlsoAdaptLibraryModelToBorder { get; set; }
+    public static bool EmergenceProfileDesignDefomsCrown { get; set; }
+    public static bool EmergenceProfileAdvancedTabAllowEditWithAbutment { get; set; }
+    public static bool HideAbutmentInsertionAngleNumberOnMouseOver { get; set; }
+    public static bool AbutmentEditScrewChannelsWithSecondaryArrows { get; set; }
+    public static bool AbutmentEditScrewChannelsSnapToInteger { get; set; }
+    public static int AbutmentEditScrewChannelsAngleDisplayDigits { get; set; }
+    public static int? AbutmentDesignImplementationVersionMaxSupported { get; set; }
 }

@@ -15,6 +15,9 @@ namespace DentalData.Config
             return System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
         }
 
+        // The configured colour of the key, else the given default.
+        public static System.Drawing.Color GetColor(string key, System.Drawing.Color defaultColor) => ColorAvailable(key) ? GetColor(key) : defaultColor;
+
         public static ColorDefinition GetColorDefinition(string key) => new ColorDefinition { TypeColor = GetColor(key) };
 
         public static System.Windows.Media.Color GetWindowsMediaColor(string key) => ConfigBase.ColorParams.ConfiguredColors.GetValueOrDefault(key);
@@ -31,6 +34,8 @@ namespace DentalData.Config
                 Materials[name] = material = new RenderMaterial();
             return material;
         }
+
+        public static RenderMaterial GetRenderMaterial(ToothPartType type) => GetRenderMaterial(type.ToString());
 
         public static RenderMaterial GetFreeformRenderMaterial(ToothPartType type) => GetRenderMaterial("Freeform." + type);
 
