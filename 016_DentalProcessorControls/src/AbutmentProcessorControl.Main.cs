@@ -104,8 +104,6 @@ namespace DentalProcessorControls
 
         public Visibility AbutmentV2Visibility => AbutmentV2Supported ? Visibility.Visible : Visibility.Collapsed;
 
-        public bool IsAccepted { get; private set; }
-
         /// <summary>
         /// The abutments (tops), whose changes one undo step holds.
         /// </summary>
@@ -155,10 +153,11 @@ namespace DentalProcessorControls
 
             foreach (Tooth t in m_processor.ApplicableTeeth)
             {
-                SaveVisibilityFlag(t[ToothPartType.Modified]);
-                SaveVisibilityFlag(t[ToothPartType.InsertionDirection]);
                 foreach (ToothPart part in t.Parts)
+                {
+                    SaveVisibilityFlag(part);
                     SaveTransparencyAndMouseColliderFlag(part);
+                }
             }
 
             // Teeth without an abutment get one: of the second implementation when designs exist, else the first.
@@ -210,7 +209,6 @@ namespace DentalProcessorControls
                 return false;
             StopTimer();
             m_processor?.FinalizeAction();
-            IsAccepted = true;
             EndStep();
             return true;
         }
@@ -282,12 +280,16 @@ namespace DentalProcessorControls
                 return;
             if (cancelRunningUpdate)
                 _ApplyPendingToothChangesGoingOnRightNowCancelToken?.Cancel();
-            try
+            // On the control's thread the dispatcher keeps running while waiting, since the update ends there.
+            if (Dispatcher.CheckAccess())
             {
-                running.Wait();
+                var frame = new DispatcherFrame();
+                running.ContinueWith(_ => frame.Continue = false, TaskScheduler.Default);
+                Dispatcher.PushFrame(frame);
             }
-            catch (AggregateException)
+            else
             {
+                ((IAsyncResult)running).AsyncWaitHandle.WaitOne();
             }
             if (cancelRunningUpdate && undoCancelledUpdate && m_processor != null)
                 UndoAction();

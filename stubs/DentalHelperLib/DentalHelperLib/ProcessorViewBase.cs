@@ -99,7 +99,7 @@ namespace DentalHelperLib
 
         public void RestoreVisibilityFlag(ViewerObject obj)
         {
-            if (_savedVisibility.Remove(obj, out bool visible))
+            if (obj != null && _savedVisibility.Remove(obj, out bool visible))
                 obj.Visible = visible;
         }
 
