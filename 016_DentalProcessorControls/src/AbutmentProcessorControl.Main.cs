@@ -160,19 +160,19 @@ namespace DentalProcessorControls
                 }
             }
 
-            // Teeth without an abutment get one: of the second implementation when designs exist, else the first.
+            // Teeth without an abutment get one: from the current design when the library holds designs, else the plain one.
             var teethWithoutAbutment = m_processor.ApplicableTeeth.Where(t => t[ToothPartType.Abutment] == null && t[ToothPartType.AUTOMATED_PATIENT_ABUTMNET_V2] == null).ToList();
             try
             {
                 if (AbutmentV2Supported)
                 {
-                    await AddAbutmentsToTeeth(teethWithoutAbutment, null, CurrentAbutmentDesign);
-                }
-                else
-                {
                     var created = await CreateAbutmentEditInterfacesV2(teethWithoutAbutment);
                     foreach (var entry in created.Where(c => c.Value != null))
                         entry.Key.AddPart(entry.Value);
+                }
+                else
+                {
+                    await AddAbutmentsToTeeth(teethWithoutAbutment);
                 }
             }
             catch (UserBreakException)
