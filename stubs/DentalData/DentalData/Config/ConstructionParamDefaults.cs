@@ -1,0 +1,20 @@
+// Stand-in for the CAD host's default construction parameters (its Config.DefaultParameters): the default value of each
+// construction parameter as configured; an unconfigured one is NaN (no value).
+namespace DentalData.Config
+{
+    public static class ConstructionParamDefaults
+    {
+        public static DefaultParameterTable DefaultParameters { get; } = new DefaultParameterTable();
+
+        public class DefaultParameterTable
+        {
+            private readonly Dictionary<ConstructionParam, double> _values = new Dictionary<ConstructionParam, double>();
+
+            public double this[ConstructionParam param]
+            {
+                get => _values.TryGetValue(param, out var value) ? value : double.NaN;
+                set => _values[param] = value;
+            }
+        }
+    }
+}
