@@ -1,0 +1,2 @@
+// TEMPORARY placeholder for the issue 14 closure work (never merged into main)
+namespace DentalProcessorControls { public class DistanceToAntagonists : System.Windows.Controls.UserControl {} }
