@@ -15,6 +15,7 @@ using DentalGUIHelper;
 using DentalHelperLib;
 using welnodor.Maintenance;
 using FontStyle = System.Drawing.FontStyle;
+using MenuItem = System.Windows.Controls.MenuItem;
 using ToolStrip = System.Windows.Forms.ToolStrip;
 using ToolStripMenuItem = System.Windows.Forms.ToolStripMenuItem;
 

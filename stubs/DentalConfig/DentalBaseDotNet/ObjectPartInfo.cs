@@ -32,5 +32,8 @@ namespace DentalBaseDotNet
         public ViewerObject obj { get => ViewerObject; set => ViewerObject = value; }
 
         public int VertexID { get; set; } = -1;
+
+        // The viewer the object was hit in.
+        public Viewer Viewer { get; set; }
     }
 }

@@ -14,6 +14,9 @@ public class Viewer : IDisposable
 
     public void EnforceDrawNow() { }
 
+    // No renderer: the viewer adds no context menu entries for the object.
+    public void CreateContextMenuContent(System.Windows.Forms.ToolStripItemCollection items, ObjectPartInfo objectPartInfo) { }
+
     // The ray under the mouse; null while the mouse is over no view.
     public Ray MouseRay { get; set; }
 

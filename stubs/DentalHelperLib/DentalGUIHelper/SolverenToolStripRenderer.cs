@@ -11,5 +11,13 @@ namespace DentalGUIHelper
         public static Font DefaultMenuItemFontHeadline { get; set; } = SystemFonts.MenuFont;
 
         public static Font DefaultMenuItemFontHeadlineBold { get; set; } = new Font(SystemFonts.MenuFont, FontStyle.Bold);
+
+        // The background of a checked menu item.
+        public static Color GetBackgroundColorChecked() => Instance.ColorTable.CheckBackground;
+
+        // The Tag of a menu item drawn as a headline.
+        public class MenuItemHeadlineTag
+        {
+        }
     }
 }

@@ -15,6 +15,8 @@ namespace DentalGUIHelper
             return null;
         }
 
+        public static T FindVisualOrLogicalAncestor<T>(this DependencyObject child) where T : DependencyObject => FindParent<T>(child);
+
         // The first element below the parent in the visual tree with the given type and name.
         public static T FindChild<T>(DependencyObject parent, string childName = null) where T : DependencyObject
         {

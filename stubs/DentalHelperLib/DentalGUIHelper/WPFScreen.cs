@@ -9,17 +9,22 @@ namespace DentalGUIHelper
     {
         private readonly FormsScreen _screen;
 
-        private WPFScreen(FormsScreen screen)
+        private WPFScreen(FormsScreen screen, double dpiScaleFactor = 1)
         {
             _screen = screen;
+            DpiScaleFactor = dpiScaleFactor;
         }
 
         public static WPFScreen Primary => new WPFScreen(FormsScreen.PrimaryScreen);
 
         public static WPFScreen GetScreenFrom(Window window)
         {
-            return new WPFScreen(FormsScreen.FromHandle(new WindowInteropHelper(window).Handle));
+            return new WPFScreen(FormsScreen.FromHandle(new WindowInteropHelper(window).Handle),
+                System.Windows.Media.VisualTreeHelper.GetDpi(window).DpiScaleX);
         }
+
+        // Device pixels per WPF unit of the window it was taken from (1 at 96 dpi).
+        public double DpiScaleFactor { get; }
 
         public Rect WorkingArea
         {

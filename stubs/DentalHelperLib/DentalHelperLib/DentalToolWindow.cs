@@ -24,6 +24,15 @@ namespace DentalHelperLib
 
         public bool DockingAllowed { get; set; }
 
+        // True once the window is closed.
+        public bool IsDisposed { get; private set; }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            IsDisposed = true;
+            base.OnClosed(e);
+        }
+
         // The offset of this window from its owner, kept while the owner moves.
         public double XOffset { get; set; }
 

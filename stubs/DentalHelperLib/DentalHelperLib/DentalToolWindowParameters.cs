@@ -8,6 +8,27 @@ namespace DentalHelperLib
             Control = control;
         }
 
+        public DentalToolWindowParameters(System.Windows.Controls.UserControl control, string title, bool rememberPosition,
+            bool showTitleBar, System.Windows.Style style, bool disableCloseButton)
+        {
+            Control = control;
+            Title = title;
+            RememberPosition = rememberPosition;
+            ShowTitleBar = showTitleBar;
+            Style = style;
+            DisableCloseButton = disableCloseButton;
+        }
+
         public System.Windows.Controls.UserControl Control { get; }
+
+        public string Title { get; }
+
+        public bool RememberPosition { get; }
+
+        public bool ShowTitleBar { get; }
+
+        public System.Windows.Style Style { get; }
+
+        public bool DisableCloseButton { get; }
     }
 }

@@ -17,6 +17,12 @@ namespace DentalHelperLib
 
         public string KeywordText { get; set; }
 
+        public string ButtonText { get; set; }
+
+        public string InternalIdentifierOfFunction { get; set; }
+
+        public bool IsHighestPriorityProcessor { get; set; }
+
         public string KeywordIcon { get; set; }
 
         public string KeywordIconWithoutDimension { get; set; }

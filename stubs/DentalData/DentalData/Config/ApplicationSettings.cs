@@ -228,4 +228,13 @@ public static class ApplicationSettings
     public static List<string> ToothReductionPlanToolbarDefaultColumns { get; set; }
     public static int MenuIconFrameColorCount { get; set; }
     public static double MenuColorsDarkThemeTargetContrast { get; set; }
+    public static bool ColorizeMenuIconFrames { get; set; }
+    public static bool ColorizeMenuIcons { get; set; }
+    public static bool RecolorMenuIcons { get; set; }
+    public static bool InvertIconsInMenu { get; set; }
+    public static double MenuIconFrameWidth { get; set; }
+    public static bool MenuItemImageUseCache { get; set; }
+    public static bool MenuItemDropdownPostponeTranslationAndStyle { get; set; }
+    public static string SolverenSearchItemAndSubItemCharacterSeparator { get; set; }
+    public static int SolverenSearchWindowClickInteractionCloseWindowDelay { get; set; }
 }
