@@ -86,7 +86,7 @@ namespace DentalProcessorControls
 			// become Caller.
 			bool openedNow = ((((ProcessorViewBase)sender).DentalCADWindow as DentalCADWindow).IsToolWindowOpen(typeof(DistanceToAntagonists), true) as DentalToolWindow) == null;
 
-			DistanceToAntagonists control = (((ProcessorViewBase)sender).DentalCADWindow as DentalCADWindow).ShowDistanceToAntagonistsControl();
+			DistanceToAntagonists control = (((ProcessorViewBase)sender).DentalCADWindow as DentalCADWindow).ShowDistanceToAntagonistsControl(sender, EventArgs.Empty);
 
 			if (control != null)
 			{

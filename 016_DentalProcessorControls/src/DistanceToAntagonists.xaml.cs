@@ -1,18 +1,13 @@
 using DentalData;
-using DentalData.BetweenJaws.Occlusion;
 using DentalHelperLib;
-using DentalProcessors.Authorization.Services;
 using DentalProcessors.Models.Interface;
 using DentalProcessors.ViewModels.Interface;
-using MaterialDesignThemes.Wpf;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using static DentalData.BetweenJaws.Occlusion.OverbiteOverjetMandible;
-using static DentalData.BetweenJaws.Occlusion.OverbiteOverjetMaxilla;
 using DataPoint = System.Collections.Generic.List<System.Collections.Generic.List<double>>;
 using DentalGUIHelper;
 using DentalConfig;

@@ -7,6 +7,12 @@ namespace DentalBaseDotNet
         {
         }
 
+        // The object as a whole.
+        public ObjectPartInfo(ViewerObject obj)
+        {
+            ViewerObject = obj;
+        }
+
         // The given point of the object.
         public ObjectPartInfo(ViewerObject obj, MeshPointInfo point)
         {

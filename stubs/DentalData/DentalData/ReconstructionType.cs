@@ -37,5 +37,6 @@ namespace DentalData
         ImplantBar,
         Implant,
         AnatomicalCrown,
+        BiteSplint_ToothMockup,
     }
 }

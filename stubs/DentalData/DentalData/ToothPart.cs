@@ -63,6 +63,21 @@ public class ToothPart : ViewerObject
     public Vec3 Location { get; set; }
     public Vec3 AxisMesial { get; set; }
     public Vec3 AxisOcclusal { get; set; }
+    // The parts a merged part was made from.
+    public List<ToothPart> MergedPartSourceToothParts { get; } = new();
+    // The source parts of the given types; with recursive, also the sources of merged source parts.
+    public List<ToothPart> MergedPartSourceToothPartsGetByType(IEnumerable<ToothPartType> types, bool recursive)
+    {
+        var found = new List<ToothPart>();
+        foreach (var source in MergedPartSourceToothParts)
+        {
+            if (types.Contains(source.PartType))
+                found.Add(source);
+            if (recursive)
+                found.AddRange(source.MergedPartSourceToothPartsGetByType(types, true));
+        }
+        return found;
+    }
     public List<Vec3> Vertices { get; } = new();
     public bool UseVertexColoring { get; set; }
     // The name of the render effect that shows the tooth colour; the colour selection as stored in the project.

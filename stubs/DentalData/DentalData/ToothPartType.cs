@@ -219,5 +219,11 @@ namespace DentalData
         ProstheticPlaneRegistrationDevicePartMesh = -160,
         ProstheticPlaneRegistrationDevicePlateMesh = -161,
         EditInterfaceProvisionalCrownBottomInsertionDirection = -162,
+        Distance_Measurement_Bar = -163,
+        ToothPos_OrthoAlignment = -164,
+        ToothPos_VirtualPrep = -165,
+        ToothReducedPart = -166,
+        ToothPos_CrownBridge = -167,
+        ToothPos_MockUp = -168,
     }
 }

@@ -21,6 +21,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartType GetOrthoPlanRestorativeToothModelTypeFromInitialModelType(ToothPartType initialType) => initialType;
     public static ToothPartTypeCollection AnatomicParts => new(ToothPartType.Crown);
     public static ToothPartTypeCollection ReducedParts => new();
+    public static ToothPartTypeCollection OrthoReducedParts => new();
     public static ToothPartTypeCollection All => new(Enum.GetValues<ToothPartType>());
     public static ToothPartTypeCollection ScanData => new(ToothPartType.ScanData, ToothPartType.JawScan);
     public static ToothPartTypeCollection ScanTypesThatDefineJaws => new(ToothPartType.ScanData, ToothPartType.JawScan);

@@ -43,6 +43,10 @@ namespace DentalGUIHelper
 
         public bool IfValueChangedRaisedByTimerUseWaitCursor { get; set; }
 
+        public bool IfValueChangedRaisedByTimerToAvoidInputLagThenDoNotEvenUpdateValueUntilRaised { get; set; }
+
+        public bool IfValueChangedRaisedByTimerForceUsingInterval { get; set; }
+
         // Empty while the value is unknown (e.g. teeth with different values).
         private bool _empty;
 

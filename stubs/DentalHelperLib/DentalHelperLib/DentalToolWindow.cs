@@ -15,6 +15,11 @@ namespace DentalHelperLib
 
         public Scene Scene { get; }
 
+        // The control the window shows.
+        public System.Windows.UIElement Control => Content as System.Windows.UIElement;
+
+        public System.Windows.UIElement ControlContent => Control;
+
         public bool DisableCloseButton { get; set; }
         public DentalConfig.AnchorPositon AnchorPositon { get; set; }
 

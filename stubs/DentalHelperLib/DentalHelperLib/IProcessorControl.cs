@@ -91,8 +91,6 @@ namespace DentalHelperLib
 
         public bool IsInControlHostDialog => IProcessorControlHostExternal is ControlHostDialog;
 
-        public IDentalCADWindow DentalCADWindow { get; set; }
-
         // The watchdog of the running step, through which it can be cancelled.
         public AsyncOperationWatchDog WatchDog => AsyncAwaitHelper?.WatchDog;
 

@@ -28,6 +28,8 @@ namespace DentalHelperLib
 
         public AsyncAwaitHelper AsyncAwaitHelper { get; set; }
 
+        public IDentalCADWindow DentalCADWindow { get; set; }
+
         // While set, the user cannot change the view mode of the scene.
         public bool ViewModeChangeByUserDisabled { get; private set; }
 

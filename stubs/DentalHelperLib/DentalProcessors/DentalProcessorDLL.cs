@@ -8,5 +8,7 @@ namespace DentalProcessors
         public static bool JawMovementPathSupported { get; set; }
 
         public static bool SmileDesignSupported { get; set; }
+
+        public static bool PreoperativeRestorativePlanningSupported { get; set; }
     }
 }

@@ -237,4 +237,33 @@ public static class ApplicationSettings
     public static bool MenuItemDropdownPostponeTranslationAndStyle { get; set; }
     public static string SolverenSearchItemAndSubItemCharacterSeparator { get; set; }
     public static int SolverenSearchWindowClickInteractionCloseWindowDelay { get; set; }
+    public static bool DistanceToAntagonistVisualizeAnglesToAxisAllowed { get; set; }
+    public static bool DistanceToAntagonistVisualizeAnglesToAxisIsValueChangedRaisedByTimerToAvoidInputLag { get; set; }
+    public static bool DistanceToAntagonistsIfValueChangedRaisedByTimerToAvoidInputLagThenDoNotEvenUpdateValueUntilRaised { get; set; }
+    public static bool DistanceToAntagonistsIfValueChangedRaisedByTimerForceUsingInterval { get; set; }
+    public static int DistanceToAntagonistsIfValueChangedRaisedByTimerToAvoidInputLagInterval { get; set; }
+    public static bool DistanceToAntagonistsIfValueChangedRaisedUseWaitCursor { get; set; }
+    public static bool DistanceToAntagonistVisualizeBarDistanceToAnatomicIsValueChangedRaisedByTimerToAvoidInputLag { get; set; }
+    public static bool DistanceToAntagonistsBarDistanceToAnatomicIfValueChangedRaisedByTimerToAvoidInputLagThenDoNotEvenUpdateValueUntilRaised { get; set; }
+    public static bool DistanceToAntagonistsBarDistanceToAnatomicIfValueChangedRaisedByTimerForceUsingInterval { get; set; }
+    public static int DistanceToAntagonistsBarDistanceToAnatomicIfValueChangedRaisedByTimerToAvoidInputLagInterval { get; set; }
+    public static bool DistanceToAntagonistsBarDistanceToAnatomicIfValueChangedRaisedUseWaitCursor { get; set; }
+    public static bool DistanceToAntagonistPreferInside { get; set; }
+    public static bool DistanceToAntagonistsBarToAnatomicAllowUnsignedDistance { get; set; }
+    public static bool DistanceToAntagonistAngleMeasureToPlaneOfAxisByDefault { get; set; }
+    public static bool AutoArticulatorOnlyStoreCombinedArticulatorResultToJaw { get; set; }
+    public static bool DistanceToAntagonistShowOnlyOneDynamicCheckbox { get; set; }
+    public static bool DistanceToAntagonistShowDynamicCheckbox { get; set; }
+    public static bool DistanceToAntagonistVisualizePreOpOrSituAllowed { get; set; }
+    public static bool DistanceToAntagonistVisualizeBarToAnatomicAllowed { get; set; }
+    public static bool DistanceToAntagonistVisualizeDistanceToScanDataAllowed { get; set; }
+    public static bool DistanceToAntagonistVisualizeDistanceToAbutmentAllowed { get; set; }
+    public static bool DistanceToAntagonistVisualizeReductionAllowed { get; set; }
+    public static bool DistanceToAntagonistVisualizeThicknessAllowed { get; set; }
+    public static VisualizeDistanceModeComboBox DefaultShowDistanceModeComboBox { get; set; }
+    public static IDistanceToAntagonistVisualizationMode AutoShowDistanceToAntagonistsInitialMode { get; set; }
+    public static bool OrthoVirtualPreparationToothReductionVisualizationPossible { get; set; }
+    public static bool OrthoMode { get; set; }
+    public static bool OrthoModeAllowForRestorative { get; set; }
+    public static bool VirtualPreparationToothReductionVisualizationPossible { get; set; }
 }

@@ -11,5 +11,8 @@ public static class DataManager
 
     public static ToothPart GetSegmentedToothPart(Tooth tooth) => tooth[ToothPartType.SegmentedTooth];
 
+    // The restorative part the ortho reduction of the tooth aims at; the stand-in's ortho reduced part types are empty, so none.
+    public static ToothPart GetOrthoReducedToothTargetRestorativePart(Tooth tooth) => null;
+
     private static OrthoMoveableToothMode Mode(Tooth tooth) => tooth.GetConstructionParamAsEnum(ConstructionParam.ORTHO_MOVEABLE_TOOTH_MODE, OrthoMoveableToothMode.Default);
 }
