@@ -22,13 +22,10 @@ namespace DentalGUIHelper
         private readonly List<ToolStripItem> _toolStripItemsWithTag = new List<ToolStripItem>();
         private DentalToolWindow _toolWindow;
 
+        // The host lays out and colours the popup from these; nothing is laid out here.
         public SolverenSearchWindow(Window mainWindow, SolverenSearchWindowSetting settings, bool wasGenerated,
             SolverenSearchAnchorElement anchorElement)
         {
-            MainWindow = mainWindow;
-            Settings = settings;
-            WasGenerated = wasGenerated;
-            AnchorElement = anchorElement;
         }
 
         // The element the popup is placed at, with a vertical offset.
@@ -44,18 +41,6 @@ namespace DentalGUIHelper
 
             public double Offset { get; }
         }
-
-        public Window MainWindow { get; }
-
-        public SolverenSearchWindowSetting Settings { get; }
-
-        public bool WasGenerated { get; }
-
-        public SolverenSearchAnchorElement AnchorElement { get; }
-
-        public IReadOnlyList<SolverenSearchItem> Items => _items;
-
-        public IReadOnlyList<ToolStripItem> ToolStripItemsWithTag => _toolStripItemsWithTag;
 
         public string SolverenSearchWindowHeaderText { get; set; }
 
@@ -85,7 +70,7 @@ namespace DentalGUIHelper
             _toolStripItemsWithTag.Add(item);
         }
 
-        // Builds the menu tree from the strip's items, under parent or at the top.
+        // The host builds a WPF menu tree from the strip's items (under parent or at the top); the stand-in shows no menu.
         public void AddMenuItems(ToolStripItemCollection items, MenuItem parent = null, bool isSubmenu = false)
         {
         }
