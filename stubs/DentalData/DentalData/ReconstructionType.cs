@@ -37,6 +37,7 @@ namespace DentalData
         ImplantBar,
         Implant,
         AnatomicalCrown,
+        Bridge,
         BiteSplint_ToothMockup,
     }
 }
