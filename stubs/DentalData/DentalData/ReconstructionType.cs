@@ -38,5 +38,6 @@ namespace DentalData
         Implant,
         AnatomicalCrown,
         Bridge,
+        BiteSplint_ToothMockup,
     }
 }

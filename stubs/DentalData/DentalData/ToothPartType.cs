@@ -236,5 +236,11 @@ namespace DentalData
         TableGeo = -1621,
         AngulatedScrewChannels = -1622,
         AngledScrewChannelGeometry = -1623,
+        Distance_Measurement_Bar = -1401,
+        ToothPos_OrthoAlignment = -1402,
+        ToothPos_VirtualPrep = -1403,
+        ToothReducedPart = -1404,
+        ToothPos_CrownBridge = -1405,
+        ToothPos_MockUp = -1406,
     }
 }

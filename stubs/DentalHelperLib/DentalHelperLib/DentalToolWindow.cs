@@ -15,6 +15,11 @@ namespace DentalHelperLib
 
         public Scene Scene { get; }
 
+        // The control the window shows.
+        public System.Windows.UIElement Control => Content as System.Windows.UIElement;
+
+        public System.Windows.UIElement ControlContent => Control;
+
         public bool DisableCloseButton { get; set; }
         public DentalConfig.AnchorPositon AnchorPositon { get; set; }
 
@@ -23,6 +28,15 @@ namespace DentalHelperLib
         public bool PositionRememberingWindow_AutoReloadOnInitialize { get; set; }
 
         public bool DockingAllowed { get; set; }
+
+        // True once the window is closed.
+        public bool IsDisposed { get; private set; }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            IsDisposed = true;
+            base.OnClosed(e);
+        }
 
         // The offset of this window from its owner, kept while the owner moves.
         public double XOffset { get; set; }
