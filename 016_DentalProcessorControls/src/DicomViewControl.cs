@@ -12,57 +12,30 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 
-using Welnodor.WebPortalClient.Common.Query;
-using MaterialDesignThemes.Wpf;
 
 using DentalConfig;
-using DentalConfig.Configuration;
-using DentalConfig.Modules;
 
 using DentalData;
-using DentalData.DicomData;
-using DentalData.SolverenConfigurator;
-using DentalData.Identifiers;
 
-using VeldeLor.Interact.Utility;
 
 using DentalGUIHelper;
-using DentalGUIHelper.Extensions;
 
 using DentalBaseDotNet;
 using static DentalBaseDotNet.VoxelationObject;
 
 using DentalNesting;
 using DentalProcessors;
-using DentalServices.Compatibility;
+using DentalProcessors.Helpers;
 
 using DentalHelperLib;
-using DentalHelperLib.MVVM;
 
-using DentalProcessors.Helpers;
-using static DentalProcessors.Helpers.DicomInformationHelper;
-using static DentalProcessors.Helpers.SerialPortHelper;
 using DentalProcessors.ViewModels.Interface;
-using DentalProcessors.ViewModels.Workflow;
-using DentalProcessors.Views.Status;
 
-using DentalProcessorControls.SoftandHardware.Utility;
-using DentalProcessorControls.UserControls;
-using DentalProcessorControls.Windows;
 
-using WPFToothSelectionControlv2.Configuration;
 
-using IProcessStep = DentalProcessors.ViewModels.Interface.IProcessStepViewModel;
 using AForge.Video.DirectShow;
-using DentalProcessorControls.Common;
-using DentalData.ErrorLogReporting;
 using DentalProcessorControls.Helpers;
-using static DentalData.DicomData.DicomFileProcessingResult;
-using static DentalProcessors.Helpers.LabFlowHelper;
-using DentalProcessors.Views;
-using DentalProcessorControls.Services;
 using DentalProcessors.Models;
-using DentalProcessorControls.Services.Compatibility;
 
 
 namespace DentalProcessorControls

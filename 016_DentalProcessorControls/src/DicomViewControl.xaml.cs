@@ -1,16 +1,8 @@
 using DentalBaseDotNet;
 using DentalData;
 using DentalGUIHelper;
-using DentalGUIHelper.DialogContentUserControls;
 using DentalHelperLib;
-using DentalHelperLib.DentalExportClasses;
-using DentalHelperLib.SceneObjects;
 using DentalProcessors;
-using DentalProcessors.Base;
-using DentalProcessors.Processors;
-using DentalProcessors.ProcessArgsTree.SegmentationTree;
-using DentalProcessors.Visualization;
-using MaterialDesignThemes.Wpf;
 using Newtonsoft.Json;
 using System;
 using System.Windows;

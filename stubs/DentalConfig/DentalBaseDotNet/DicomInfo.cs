@@ -10,6 +10,8 @@ public class DicomInfo
 
     public string FileName { get; }
 
+    public List<DicomPatient> Patients { get; set; }
+
     // A DICOM file holds "DICM" after its 128-byte preamble.
     public bool ReadInfo()
     {

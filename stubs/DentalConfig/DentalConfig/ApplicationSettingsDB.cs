@@ -121,6 +121,7 @@ namespace DentalConfig
         public bool DicomViewControlVisualizeClippingInImplantPlanningView { get; set; }
         public bool DuplicateDentureTiltProjectUseHighestPriorityIfNoJawScanAndAllDentureScansAreUnregistered { get; set; }
         public bool ImplantPlanningMode { get; set; }
+        public bool DicomDevelopmentMode { get; set; }
         public bool JawRegistrationProcessorResaveUnregisteredFiles_ForceAll { get; set; }
         public bool OrthoMode { get; set; }
         public bool PointCloudProcessorAvoidWindowsHangDetection { get; set; }

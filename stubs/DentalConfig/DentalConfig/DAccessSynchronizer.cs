@@ -5,6 +5,9 @@ namespace DentalConfig
     {
         private static Mutex _mutex;
 
+        // Set while the program shuts down.
+        public static bool IsShutdown { get; set; }
+
         public static void InitMutexOnce(object application)
         {
             _mutex ??= new Mutex(false, "DAccessSynchronizer." + application.GetType().Assembly.GetName().Name);

@@ -9,6 +9,7 @@ public class DicomScan : ViewerObject
     {
         public double Min { get; set; }
         public double Max { get; set; }
+        public double Width => Max - Min;
     }
 
     public class Series
@@ -29,4 +30,39 @@ public class DicomScan : ViewerObject
     public void SetClipPlane(int index, CPlane plane) => ClipPlanes[index] = plane;
     public void ResetClipPlane(int index) => ClipPlanes.Remove(index);
     public void SwitchPreviewMode(bool preview) => PreviewMode = preview;
+
+    public bool FastPreview { get; set; }
+    public VoxelationObject.VisualizationMode VisualizationType { get; set; }
+    // No voxels are loaded, so there is no gradient map to build.
+    public void InitGradientMap(bool force, object progress) { }
+    private readonly Dictionary<VoxelationObject.density_t, float> _densityReferenceValues = new();
+    // Only references set by a caller are known (no voxels are loaded to measure one).
+    public float? GetDensityReferenceValue(VoxelationObject.density_t referenceType) => _densityReferenceValues.TryGetValue(referenceType, out var value) ? value : null;
+    public void SetDensityReferenceValue(VoxelationObject.density_t referenceType, float value) => _densityReferenceValues[referenceType] = value;
+    // No voxels are loaded, so no surface is extracted.
+    public ToothPart ExtractIsoSurface(double threshold) => null;
+
+    // The display settings of the visualization modes (held; nothing is rendered).
+    public Window CurrentWindow { get; set; }
+    public double XRayDensity { get; set; }
+    public float IsoInnerThreshold { get; set; }
+    public double IsoOuterThreshold { get; set; }
+    public double IsoOuterOpacity { get; set; }
+    public bool StippleAlpha { get; set; }
+    public double MediaThreshold { get; set; }
+    public double MediaDenseThreshold { get; set; }
+    public double MediaScale { get; set; }
+    public double MediaExponent { get; set; }
+    public double MediaDensity { get; set; }
+    public bool SolidHighlighting { get; set; }
+    public bool NearestMode { get; set; }
+    public double SolidHighlightValue { get; set; }
+    public double SolidHighlightWidth { get; set; }
+    public double MediaCustomThreshold { get; set; }
+    public double MediaCustomOpacity { get; set; }
+    public string MediaCustomTransferFunction { get; set; }
+    public double SolidFalseColorGradientContrast { get; set; }
+    public MinMaxDouble XRayRange { get; set; } = new();
+    public double XRayBlacklevel { get; set; }
+    public Tuple<double, double> SmallestIntervalContainingAllWindows => Tuple.Create(LoadedSeries.FullRangeWindow.Min, LoadedSeries.FullRangeWindow.Max);
 }

@@ -10,4 +10,6 @@ public class ImplantPlanningData
     public Vec3 JawAxisLeft { get; set; }
     public Vec3 JawAxisFront { get; set; }
     public Vec3 JawAxisTop { get; set; }
+    public DicomRegistrationInformation RegistrationInformation { get; set; }
+    public object RegistrationInformationForMovingJaw { get; set; }
 }

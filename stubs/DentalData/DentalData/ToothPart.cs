@@ -10,6 +10,8 @@ public class ToothPart : ViewerObject
     private readonly HashSet<string> processorsUsed = new();
 
     public ToothPart() { }
+    // The stand-in holds no triangles, so there are no normals to flip.
+    public void FlipNormals() { }
     public ToothPart(ToothPartType partType) => PartType = partType;
     public ToothPart(ToothPartType partType, Scene scene) : base(scene) { PartType = partType; Scene = scene; }
 

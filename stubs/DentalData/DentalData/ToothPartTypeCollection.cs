@@ -21,6 +21,8 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartType GetOrthoPlanRestorativeToothModelTypeFromInitialModelType(ToothPartType initialType) => initialType;
     public static ToothPartTypeCollection AnatomicParts => new(ToothPartType.Crown);
     public static ToothPartTypeCollection ReducedParts => new();
+    // The part types of the surfaces extracted from DICOM data: the host's list is not known here, so a new empty list.
+    public static ToothPartTypeCollection MeshesExtractedFromDicomData => new();
     public static ToothPartTypeCollection All => new(Enum.GetValues<ToothPartType>());
     public static ToothPartTypeCollection ScanData => new(ToothPartType.ScanData, ToothPartType.JawScan);
     public static ToothPartTypeCollection ScanTypesThatDefineJaws => new(ToothPartType.ScanData, ToothPartType.JawScan);

@@ -3,13 +3,17 @@ namespace DentalGUIHelper
 {
     public class RangeSlider : System.Windows.Controls.UserControl
     {
-        public delegate void RangeChangedEventHandler(object sender, double rmin, double rmax);
-
-        public event RangeChangedEventHandler RangeChanged;
+        public event RangeSliderChangedEventHandler RangeChanged;
 
         public double AbsoluteMin { get; set; }
 
         public double AbsoluteMax { get; set; }
+
+        public double MinSlider { get; set; }
+
+        public double MaxSlider { get; set; }
+
+        public double SmallChange { get; set; }
 
         private double _lower, _upper;
 

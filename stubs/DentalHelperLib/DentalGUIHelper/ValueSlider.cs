@@ -52,7 +52,7 @@ namespace DentalGUIHelper
 
         public bool ButtonsVisible { get; set; } = true;
 
-        public event RoutedPropertyChangedEventHandler<double?> ValueChanged;
+        public event ValueSliderChangedEventHandler ValueChanged;
 
         // Raised when the user has finished changing the value.
         public event RoutedEventHandler ValueChangeCompleted;
@@ -86,5 +86,44 @@ namespace DentalGUIHelper
         }
 
         public bool DoMouseWheelUseLargeChange { get; set; }
+
+        public double AbsoluteMin { get; set; }
+
+        public double AbsoluteMax { get; set; }
+
+        public void SetAbsoluteMinAndAbsoluteMax(double absoluteMin, double absoluteMax)
+        {
+            AbsoluteMin = absoluteMin;
+            AbsoluteMax = absoluteMax;
+        }
+
+        public int Decimals { get; set; }
+
+        public double SmallChange
+        {
+            get { return _slider.SmallChange; }
+            set { _slider.SmallChange = value; }
+        }
+
+        // Sets range, value and step together; with notify false, ValueChanged is not raised for the new value.
+        public void ConfigureSlider(double min, double max, double? value, bool notify, double smallChange = 0)
+        {
+            MinSlider = min;
+            MaxSlider = max;
+            if (smallChange > 0)
+            {
+                SmallChange = smallChange;
+            }
+            var handlers = ValueChanged;
+            if (!notify)
+            {
+                ValueChanged = null;
+            }
+            Value = value;
+            if (!notify)
+            {
+                ValueChanged = handlers;
+            }
+        }
     }
 }

@@ -121,6 +121,7 @@ public static class ApplicationSettings
     public static string ImplantLibDir { get => Provider.ImplantLibDir; set => Provider.ImplantLibDir = value; }
     public static bool ImplantLibrarySortEntriesBasedOnDirectoryNameForCADProsthetic => Provider.ImplantLibrarySortEntriesBasedOnDirectoryNameForCADProsthetic;
     public static bool ImplantPlanningMode { get => Provider.ImplantPlanningMode; set => Provider.ImplantPlanningMode = value; }
+    public static bool DicomDevelopmentMode => Provider.DicomDevelopmentMode;
     public static string LibDir { get => Provider.LibDir; set => Provider.LibDir = value; }
     public static bool ModelCreatorMode => Provider.ModelCreatorMode;
     public static bool NestingAlwaysEnqueueOnMergeParts => Provider.NestingAlwaysEnqueueOnMergeParts;
