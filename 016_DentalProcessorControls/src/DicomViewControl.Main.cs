@@ -418,6 +418,7 @@ namespace DentalProcessorControls
             IsDicomDataLoadingInPending = true;
             DicomScan dicomScan = new DicomScan { LoadedSeriesUID = series.UID };
             Jaw.DicomHeadScans.Add(dicomScan);
+            Scene.AddObject(dicomScan);
             WindowList.Clear();
             WindowList.Add(dicomScan.LoadedSeries.FullRangeWindow);
             SelectedWindow = WindowList[0];
@@ -439,6 +440,10 @@ namespace DentalProcessorControls
             if (Jaw == null)
             {
                 return;
+            }
+            foreach (DicomScan dicomScan in Jaw.DicomHeadScans)
+            {
+                Scene.RemoveObject(dicomScan, true);
             }
             Jaw.DicomHeadScans.Clear();
             WindowList.Clear();
