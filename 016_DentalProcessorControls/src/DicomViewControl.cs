@@ -25,10 +25,10 @@ using static DentalBaseDotNet.VoxelationObject;
 
 using DentalNesting;
 using DentalProcessors;
-using DentalProcessors.Helpers;
 
 using DentalHelperLib;
 
+using DentalProcessors.Helpers;
 using DentalProcessors.ViewModels.Interface;
 
 
