@@ -2,7 +2,7 @@
 namespace DentalProcessorControls
 {
     using DentalBaseDotNet;
-    using DentalBaseDotNet.Viewer;
+    using ContextMenusDisabledLock = DentalBaseDotNet.Viewer.ContextMenusDisabledLock;
     using DentalConfig;
     using DentalData;
     using DentalData.Config;

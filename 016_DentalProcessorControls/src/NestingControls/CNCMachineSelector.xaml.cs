@@ -73,6 +73,7 @@ namespace DentalProcessorControls.NestingControls
                 {
                     _selectedMachine = desc;
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SelectedMachine)));
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsConfigureToolsButtonEnabled)));
                 }
             }
             ShowSelectedMachine();
@@ -102,6 +103,18 @@ namespace DentalProcessorControls.NestingControls
             // Without an apply button a picked machine is applied at once.
             if (!_updatingComboBox && !_showApplyButton)
                 ApplyMachine(comboBoxMachines.SelectedItem as MachineDescriptor);
+        }
+
+        /// <summary>
+        /// The machine tools can be configured once a machine is picked.
+        /// </summary>
+        public bool IsConfigureToolsButtonEnabled => _selectedMachine != null;
+
+        public bool ShowConfigureToolsButton { get; set; } = true;
+
+        // The machine tool configuration dialog is the host's and in no file.
+        public void buttonConfigureMachineTools_Click(object sender, RoutedEventArgs e)
+        {
         }
 
         private void buttonApply_Click(object sender, RoutedEventArgs e)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
+using settings = DentalData.Config.ApplicationSettings;
 
 namespace DentalProcessorControls.NestingControls
 {
@@ -239,7 +240,7 @@ namespace DentalProcessorControls.NestingControls
         {
             try
             {
-                using (var w = new DentalGUIHelper.HourGlassHolder())
+                using (var w = new DentalBaseDotNet.HourGlassHolder())
                 {
                     DentalNesting.RunCNCProcess.Dispatcher = dispatcher;
                     DentalNesting.Nesting.InitBlankLibraryAndMachineDescriptors();
@@ -266,7 +267,6 @@ namespace DentalProcessorControls.NestingControls
 
         static void CreateMaterialBlockPrototypesIfRequired()
         {
-            var settings = DentalData.Config.ApplicationSettings;
             if (!settings.NestingMaterialBlockCreateBlankFromFileCreatePrototypesIfRequired || string.IsNullOrWhiteSpace(settings.MaterialBlockLibraryPrototypeDir))
                 return;
 

@@ -8,7 +8,6 @@ using System.Windows.Threading;
 using DentalNesting;
 using DentalBaseDotNet;
 using DentalGUIHelper;
-using NestingIntegrationDotNet;
 using DentalProcessors;
 using DentalConfig;
 using System.Windows.Media.Animation;

@@ -6,6 +6,12 @@ namespace DentalConfig
 {
     public static class MultiMessageBox
     {
+        public enum MessageResult
+        {
+            ButtonOKFineTuningAvailable,
+            ButtonOKFineTuningUnavailable,
+        }
+
         public class AdditionalOptions
         {
             public object DetailsContent { get; set; }

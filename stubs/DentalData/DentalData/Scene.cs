@@ -8,6 +8,9 @@ public class Scene : Viewer, IScene, IDisposable
 {
     public List<Jaw> Jaws { get; } = new();
 
+    // Whether the host has put the scene's viewer to rest.
+    public bool ViewerHibernation { get; set; }
+
     /// <summary>The first jaw of the scene; setting it puts that jaw first.</summary>
     public Jaw Jaw
     {

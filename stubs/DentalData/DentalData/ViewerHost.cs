@@ -4,6 +4,15 @@ namespace DentalData
 {
     public class ViewerHost : IDisposable
     {
+        public ViewerHost()
+        {
+        }
+
+        public ViewerHost(bool useD3D)
+        {
+            IsUsingD3D = useD3D;
+        }
+
         public DentalBaseDotNet.Viewer Scene { get; set; }
         public System.Windows.FrameworkElement SceneContainer { get; set; }
         public bool IsUsingD3D { get; set; }

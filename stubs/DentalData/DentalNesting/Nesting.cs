@@ -3,6 +3,13 @@ namespace DentalNesting
 {
     public class Nesting : INesting
     {
+        public class DisableRenderEffectsHolder : System.IDisposable
+        {
+            public void Dispose()
+            {
+            }
+        }
+
         private bool? _disconnectParamsWhereDefinedByUserResetOverride;
 
         public static MaterialBlockTypeProvider MaterialBlockTypeProvider { get; set; }
@@ -14,6 +21,13 @@ namespace DentalNesting
         public static string ConvertScaleFactorForDisplayString(MaterialBlock materialBlock) => materialBlock.ScaleFactor.ToString();
 
         public List<Reconstruction> Reconstructions { get; set; } = new List<Reconstruction>();
+
+        public MaterialBlock MaterialBlock { get; set; }
+
+        // Reads the host's blank library and machine descriptors; there are none here.
+        public static void InitBlankLibraryAndMachineDescriptors()
+        {
+        }
 
         public bool InPremillAbutmentMode { get; set; }
 

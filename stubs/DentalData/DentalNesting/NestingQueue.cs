@@ -1,7 +1,7 @@
 // Stand-in for the CAD host's DentalNesting.NestingQueue: no renderer, so no thumbnail is made (callers show their placeholder).
 namespace DentalNesting
 {
-    public static class NestingQueue
+    public class NestingQueue
     {
         public static System.Windows.Media.ImageSource CreateThumbnailForReconstruction(Reconstruction reconstruction) => null;
     }

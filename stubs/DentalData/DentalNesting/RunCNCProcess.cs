@@ -5,6 +5,8 @@ namespace DentalNesting
 {
     public static class RunCNCProcess
     {
+        public static System.Windows.Threading.Dispatcher Dispatcher { get; set; }
+
         public static List<MachineDescriptor> MachineDescriptors { get; set; } = new List<MachineDescriptor>();
 
         public static List<MachineDescriptor> MachineDescriptorsWithToolPathCalculationPossibleAndUnlocked { get; set; } = new List<MachineDescriptor>();

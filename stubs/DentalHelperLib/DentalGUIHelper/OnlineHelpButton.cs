@@ -4,5 +4,10 @@ namespace DentalGUIHelper
     public class OnlineHelpButton : System.Windows.Controls.Button
     {
         public string Keyword { get; set; }
+
+        // Opening a browser page is the host's; nothing is opened here.
+        public static void OpenHelpForURLTranslation(string url)
+        {
+        }
     }
 }

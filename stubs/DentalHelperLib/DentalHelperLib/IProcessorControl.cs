@@ -35,6 +35,9 @@ namespace DentalHelperLib
 
         public virtual string OnlineHelpKeyword { get; set; }
 
+        // Whether the host hides the control's window while the step runs.
+        public virtual bool HideControlWindowDuringExecution => false;
+
         // Grays out the parts that the freeform brush does not work on.
         public bool FreeformGrayOut { get; private set; }
 
@@ -67,6 +70,9 @@ namespace DentalHelperLib
         public virtual string Title { get; set; }
 
         public virtual bool AcceptEnabled { get; set; } = true;
+
+        // Set when the step is finished, so the host moves on.
+        public bool Terminated { get; set; }
 
         public virtual bool RejectEnabled { get; set; } = true;
 

@@ -228,4 +228,25 @@ public static class ApplicationSettings
     public static List<string> ToothReductionPlanToolbarDefaultColumns { get; set; }
     public static int MenuIconFrameColorCount { get; set; }
     public static double MenuColorsDarkThemeTargetContrast { get; set; }
+    public static bool NestingShowVisualizeUndercutsByAngles { get; set; }
+    public static bool ForceNesting { get; set; }
+    public static bool UseD3DInteropForMainViewer { get; set; }
+    public static bool NestingHideImportButton { get; set; }
+    public static bool NestingFilterMaterialBlocksByMachine { get; set; }
+    public static bool NestingLimit4AxisManualRotationsByDefault { get; set; }
+    public static bool NestingShowDefaultViews { get; set; }
+    public static bool NestingShowSaveButtonAsCAM { get; set; }
+    public static bool NestingShowCloseButton { get; set; }
+    public static bool NestingShowVisualizeUndercuts { get; set; }
+    public static bool NestingShowLoadedDesigns { get; set; }
+    public static bool? NestingMachineCardExpandedOnStartup { get; set; }
+    public static bool NestingCardsExpandedOnStartup { get; set; }
+    public static bool ShowHelpButtonInNestingWindow { get; set; }
+    public static string ShowHelpButtonInNestingWindowURL { get; set; }
+    public static string MaterialBlockLibraryDir { get; set; }
+    public static string MaterialBlockLibraryPrototypeDir { get; set; }
+    public static bool NestingMaterialBlockCreateBlankFromFileCreatePrototypesIfRequired { get; set; }
+    public static bool NestingMaterialBlockCreateBlankFromFileAndExit { get; set; }
+    public static bool NestingCAMSoftwareExecutableRunOnStartAllowedAtCurrentProcessStage { get; set; }
+    public static bool AutoDownloadExocamAllowedAtCurrentProcessStage { get; set; }
 }

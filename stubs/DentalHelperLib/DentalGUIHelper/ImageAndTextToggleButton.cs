@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalGUIHelper.ImageAndTextToggleButton, a toggle button with image and text.
+namespace DentalGUIHelper
+{
+    public class ImageAndTextToggleButton : System.Windows.Controls.Primitives.ToggleButton
+    {
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the CAD host's DentalProcessors.NestingProcessor, the processor of the nesting step.
+using DentalHelperLib;
+
+namespace DentalProcessors
+{
+    public class NestingProcessor : IProcessor
+    {
+        // Gives back the CAD meshes the nesting page swapped out to save memory; nothing is swapped out here.
+        public void UndoNestingPageCADMeshesToIncreaseRAM()
+        {
+        }
+    }
+}
