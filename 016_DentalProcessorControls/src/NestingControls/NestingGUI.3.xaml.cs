@@ -11,12 +11,16 @@ using DentalData;
 using DentalData.Config;
 using DentalHelperLib;
 using DentalConfig;
+using DentalData.DataViewer3D;
 using DentalBaseDotNet;
 using DentalNesting;
+using DentalConfig.Base;
 using GalaSoft.MvvmLight.Command;
 using System.Windows.Input;
 using System.Windows.Threading;
 using DentalGUIHelper;
+using SolverenCAMWrapper;
+using DentalDataExport.Nesting;
 
 namespace DentalProcessorControls.NestingControls
 {

@@ -44,6 +44,9 @@ namespace DentalProcessorControls.NestingControls
             UpdateMainWindowTitle();
         }
 
+        /// <summary>
+        /// The machine picked in the selector is taken as it is: the built rests hold nothing that depends on it.
+        /// </summary>
         private void cncSelector_OnApplyMachine(CNCMachineSelector sender, MachineDescriptor desc, ref bool cancel)
         {
         }
@@ -66,7 +69,8 @@ namespace DentalProcessorControls.NestingControls
 
         /// <summary>
         /// Closes the nesting screen as its close button does: the processor control showing it is told, without one
-        /// this screen is the whole application and it shuts down.
+        /// this screen is the whole application and it shuts down. (The close button handler with its save prompt is in
+        /// NestingGUI.2.2.cs, not yet in the build; when it comes in, this copy goes.)
         /// </summary>
         public void InvokeCloseNestingButton()
         {
@@ -78,8 +82,13 @@ namespace DentalProcessorControls.NestingControls
             this.NestingProcessorControl.NestingGUIClosed(true, true);
         }
 
+        /// <summary>
+        /// Frees the 3D viewer host the constructor made.
+        /// </summary>
         public void Dispose()
         {
+            viewerHost?.Dispose();
+            viewerHost = null;
         }
     }
 }

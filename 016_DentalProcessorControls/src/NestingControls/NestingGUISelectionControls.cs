@@ -8,6 +8,7 @@ using System.Windows.Threading;
 using DentalNesting;
 using DentalBaseDotNet;
 using DentalGUIHelper;
+using NestingIntegrationDotNet;
 using DentalProcessors;
 using DentalConfig;
 using System.Windows.Media.Animation;

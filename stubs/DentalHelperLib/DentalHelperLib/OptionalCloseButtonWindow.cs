@@ -8,12 +8,10 @@ namespace DentalHelperLib
         {
         }
 
-        // Hides the window; the flag tells whether its owner is activated again.
-        public void Hide(bool activateOwner)
+        // Hides the window at once (no fading here).
+        public void Hide(bool immediately)
         {
             Hide();
-            if (activateOwner)
-                Owner?.Activate();
         }
     }
 }
