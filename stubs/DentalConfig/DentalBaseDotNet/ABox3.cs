@@ -13,6 +13,12 @@ public class ABox3
     public bool IsEmpty => Min.x > Max.x || Min.y > Max.y || Min.z > Max.z;
     public Vec3 Center => (Min + Max) * 0.5;
 
+    public void MakeEmpty()
+    {
+        Min = EmptyBox.Min;
+        Max = EmptyBox.Max;
+    }
+
     /// <summary>The plane through the center with the given normal.</summary>
     public CPlane GetPlane(Vec3 normal) => new(normal, Center);
 

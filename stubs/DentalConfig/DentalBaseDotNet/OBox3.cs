@@ -22,6 +22,9 @@ public class OBox3
 
     public bool IsEmpty => axes.All(a => a.Length == 0);
 
+    // The half lengths of the box along its three axes.
+    public Vec3 Extends => new(axes[0].Length, axes[1].Length, axes[2].Length);
+
     public OBox3 GetScaled(double factor) => new(Center, axes[0] * factor, axes[1] * factor, axes[2] * factor);
 
     // Inside when the offset from the centre projects within each half-axis.

@@ -78,6 +78,12 @@ public class Viewer : IDisposable
     public System.Windows.FrameworkElement MouseWheelControlSlider { get; set; }
     public Vec3 ViewDirection { get; set; }
 
+    // The point the camera looks at.
+    public Vec3 ViewPosition { get; set; }
+
+    // Raised when the user turns, moves or zooms the view; the host's camera raises it (nothing moves it here).
+    public event OnViewerCameraChangedByUserInputEvent OnViewerCameraChangedByUserInput;
+
     public ViewDefinition ViewDefinition { get; set; }
     public Vec3 RotationCenter { get; private set; }
     public ABox3 ZoomBox { get; private set; }
@@ -86,6 +92,7 @@ public class Viewer : IDisposable
 
     public void SetRotationCenter(Vec3 center) => RotationCenter = center;
     public void ZoomToBox(ABox3 box) => ZoomBox = box;
+    public void ZoomToScene(ABox3 sceneBox) => ZoomToBox(sceneBox);
 
     // The drawing area on screen; nothing is drawn here, so it stays empty unless a caller sets it.
     public System.Drawing.Rectangle Viewport { get; set; }

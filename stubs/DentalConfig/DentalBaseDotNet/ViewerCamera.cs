@@ -5,12 +5,15 @@ namespace DentalBaseDotNet
     {
         public enum ViewMode
         {
-            Buccal
+            Buccal,
+            Orthographic
         }
 
         // The direction the camera looks from (the host moves the camera; nothing is rendered here).
         public ViewMode? CurrentViewMode { get; private set; }
 
         public void SetViewMode(ViewMode viewMode) => CurrentViewMode = viewMode;
+
+        public ViewMode? GetViewMode() => CurrentViewMode;
     }
 }

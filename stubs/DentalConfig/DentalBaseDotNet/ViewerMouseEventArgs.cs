@@ -7,6 +7,8 @@ namespace DentalBaseDotNet
 
         public ObjectPartInfo ObjectPartInfo { get; set; }
 
+        public KeyModifiers ModifierKeys { get; set; }
+
         public ViewerObject ViewerObject { get; set; }
 
         // Set by a handler so the viewer passes the event on to no further handler.

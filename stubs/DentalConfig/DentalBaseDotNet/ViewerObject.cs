@@ -32,6 +32,8 @@ public class ViewerObject : IDisposable
     // How far in front of the object mouse hits are taken.
     public double MouseColliderDepthOffset { get; set; }
     public RenderMaterial RenderMaterial { get; set; }
+    // Vertex colours that were made from a 2D texture (e.g. a coloured scan).
+    public bool HasVertexColoringLike2DTexture { get; set; }
     public System.Drawing.Color VisibilityGroupColor { get; set; }
     public string VisibilityGroupName { get; set; }
     public Viewer Viewer { get; set; }

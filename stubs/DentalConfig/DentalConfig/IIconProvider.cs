@@ -6,5 +6,11 @@ namespace DentalConfig
     public interface IIconProvider
     {
         BitmapSource this[string key] { get; }
+
+        // Draws a frame of the given width and colour around the icon (filled behind it when fill is set).
+        System.Drawing.Bitmap AddFrameToIcon(System.Drawing.Bitmap icon, int frameWidth, System.Drawing.Color color, bool fill);
+
+        // Tints the icon's pixels with the colour, keeping their transparency.
+        System.Drawing.Bitmap ColorizeIcon(System.Drawing.Bitmap icon, System.Drawing.Color color);
     }
 }

@@ -8,6 +8,14 @@ public class Jaw : IJaw
     public List<Tooth> Teeth { get; set; } = new();
     public List<Tooth> SelectedTeeth { get; set; } = new();
     public bool IsUpperJaw { get; set; }
+
+    // The scan data's up direction as loaded; onUpperJaw tells whether it was given on the upper jaw.
+    public Vec3 DefaultScanDataOrientationAxis { get; set; } = Vec3.AxisZ;
+    public Vec3 GetDefaultScanDataOrientationAxis(out bool onUpperJaw)
+    {
+        onUpperJaw = IsUpperJaw;
+        return DefaultScanDataOrientationAxis;
+    }
     public global::DentalData.SurgicalGuideData.SurgicalGuideData SurgicalGuideData { get; } = new();
     public System.Windows.Threading.Dispatcher Dispatcher { get; set; }
     public Tooth this[int toothNumber] => Teeth.FirstOrDefault(t => t.ToothNumber == toothNumber);

@@ -38,6 +38,8 @@ public class Scene : Viewer, IScene, IDisposable
     // The slider that shift + mouse wheel moves.
     public new System.Windows.Controls.UserControl MouseWheelShiftSlider { get; set; }
     public (Vec3 Left, Vec3 Front, Vec3 Up) ViewAxes { get; private set; }
+    public Vec3 ViewAxisRight => -ViewAxes.Left;
+    public Vec3 ViewAxisUp => ViewAxes.Up;
     public new OBox3 ZoomBox { get; private set; }
 
     // No cursor moves over the stand-in's view, so no object is under it.

@@ -77,6 +77,7 @@ public class Tooth
     public List<ToothPart> GetAllPartsByType(IEnumerable<ToothPartType> types) => Parts.Where(p => types.Contains(p.PartType)).ToList();
     public List<ToothPart> GetAllPartsByType(ToothPartType type) => GetAllPartsByType(new[] { type });
     public List<ToothPart> GetPartsOfTypes(IEnumerable<ToothPartType> types) => GetAllPartsByType(types);
+    public List<ToothPart> GetPartsOfTypes(params ToothPartType[] types) => GetAllPartsByType(types);
     public List<ToothPart> GetPartsOfTypesAnyOrder(IEnumerable<ToothPartType> types) => GetPartsOfTypes(types);
     public List<ToothPart> GetAllPartsByTypeOrderedByTypeList(IEnumerable<ToothPartType> types)
         => types.SelectMany(t => Parts.Where(p => p.PartType == t)).ToList();

@@ -64,7 +64,20 @@ public class ToothPart : ViewerObject
     public Vec3 AxisMesial { get; set; }
     public Vec3 AxisOcclusal { get; set; }
     public List<Vec3> Vertices { get; } = new();
-    public bool UseVertexColoring { get; set; }
+    private bool _useVertexColoring;
+    public bool UseVertexColoring
+    {
+        get => _useVertexColoring;
+        set
+        {
+            if (_useVertexColoring == value) return;
+            _useVertexColoring = value;
+            OnUseVertexColoringChanged?.Invoke(this);
+        }
+    }
+    public event Action<ViewerObject> OnUseVertexColoringChanged;
+    // Raised by the host's texture handling when a texture channel is switched (object, channel, dimension, valid, on).
+    public event Action<ViewerObject, int, int, bool, bool> OnTextureChannelConfigurationChanged;
     // The name of the render effect that shows the tooth colour; the colour selection as stored in the project.
     public string ToothColorRenderEffectName { get; set; }
     public string ToothColorSelection { get; set; }

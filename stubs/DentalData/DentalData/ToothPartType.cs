@@ -219,5 +219,9 @@ namespace DentalData
         ProstheticPlaneRegistrationDevicePartMesh = -160,
         ProstheticPlaneRegistrationDevicePlateMesh = -161,
         EditInterfaceProvisionalCrownBottomInsertionDirection = -162,
+        DentureScan = -2102,
+        Plan = -2104,
+        PreparationGumMask = -2105,
+        StereolithographyModel = -2107,
     }
 }

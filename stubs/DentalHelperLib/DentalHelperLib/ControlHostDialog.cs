@@ -5,7 +5,8 @@ namespace DentalHelperLib
     {
         private readonly ControlHostClosedHandler _onClosed;
 
-        public ControlHostDialog(IProcessorControl control, bool showAcceptRejectButtons, ControlHostClosedHandler onClosed = null)
+        // parentControl: the control that opened this one (it stays open beside it).
+        public ControlHostDialog(IProcessorControl control, bool showAcceptRejectButtons, ControlHostClosedHandler onClosed = null, IProcessorControl parentControl = null)
         {
             Control = control;
             control.IProcessorControlHostExternal = this;

@@ -15,6 +15,32 @@ namespace DentalHelperLib
 
         public Scene Scene { get; }
 
+        // The control shown (the content, when it is a user control).
+        public System.Windows.Controls.UserControl Control => Content as System.Windows.Controls.UserControl;
+
+        // The key under which the window's position is remembered.
+        public string KeywordWindowPosition { get; set; }
+
+        // Positions remembered per key in this session.
+        private static readonly Dictionary<string, System.Windows.Rect> RememberedPositions = new();
+
+        public void PositionRememberingWindow_ReloadFromFile()
+        {
+            if (KeywordWindowPosition != null && RememberedPositions.TryGetValue(KeywordWindowPosition, out var r))
+            {
+                Left = r.Left;
+                Top = r.Top;
+            }
+        }
+
+        // Closes the window and remembers its position.
+        public void Dispose()
+        {
+            if (KeywordWindowPosition != null)
+                RememberedPositions[KeywordWindowPosition] = new System.Windows.Rect(Left, Top, Width, Height);
+            Close();
+        }
+
         public bool DisableCloseButton { get; set; }
         public DentalConfig.AnchorPositon AnchorPositon { get; set; }
 

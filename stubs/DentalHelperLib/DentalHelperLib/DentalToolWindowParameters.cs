@@ -8,6 +8,13 @@ namespace DentalHelperLib
             Control = control;
         }
 
+        public DentalToolWindowParameters(System.Windows.Controls.UserControl control, string title) : this(control)
+        {
+            Title = title;
+        }
+
         public System.Windows.Controls.UserControl Control { get; }
+
+        public string Title { get; }
     }
 }

@@ -68,6 +68,9 @@ namespace DentalHelperLib
 
         public virtual bool AcceptEnabled { get; set; } = true;
 
+        // Set when the step is ended from inside (the host's wizard then goes on to the next step).
+        public bool Terminated { get; set; }
+
         public virtual bool RejectEnabled { get; set; } = true;
 
         public bool IsInsideWizard { get; set; }

@@ -226,6 +226,11 @@ public static class ApplicationSettings
     public static double ArticulatorSupportRemoveIntersectionsMaxDistanceVisualization { get; set; }
     public static double ArticulatorRemoveIntersectionsFromJawsIgnoreFailedProblemsValue { get; set; }
     public static List<string> ToothReductionPlanToolbarDefaultColumns { get; set; }
-    public static int MenuIconFrameColorCount { get; set; }
+    public static uint MenuIconFrameColorCount { get; set; }
     public static double MenuColorsDarkThemeTargetContrast { get; set; }
+    public static bool ColorizeMenuIcons { get; set; }
+    public static int MenuIconFrameWidth { get; set; }
+    public static bool TiltProjectNextTriggersSetCurrentView { get; set; }
+    public static bool TiltProjectResetButtonAsLinkButton { get; set; }
+    public static bool TiltProjectSetCurrentViewTriggersNext { get; set; }
 }

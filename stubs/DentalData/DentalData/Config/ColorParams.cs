@@ -7,12 +7,29 @@ namespace DentalData.Config
     public static class ColorParams
     {
         // The recoloured menu icon colour is worked out by the host's icon library, absent here: none.
-        public static System.Drawing.Color? GetIconColor(string iconName, int frameColorCount, double targetContrast, System.Drawing.Color backgroundDrawingColor) => null;
+        public static System.Drawing.Color? GetIconColor(string iconName, uint frameColorCount, double targetContrast, System.Drawing.Color backgroundDrawingColor) => null;
 
         public static System.Drawing.Color GetColor(string key)
         {
             var c = ConfigBase.ColorParams.ConfiguredColors.GetValueOrDefault(key);
             return System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
+        }
+
+        // The colour configured under the key, or the default.
+        public static System.Drawing.Color GetColor(string key, System.Drawing.Color defaultColor)
+        {
+            var color = defaultColor;
+            TryGetColor(key, ref color);
+            return color;
+        }
+
+        // A stable hash of the text (the same on every run), to pick one of several colours for it.
+        public static ulong GetStringHashForColorIndices(string text)
+        {
+            ulong hash = 17;
+            foreach (char c in text ?? "")
+                hash = unchecked(hash * 31 + c);
+            return hash;
         }
 
         public static ColorDefinition GetColorDefinition(string key) => new ColorDefinition { TypeColor = GetColor(key) };
