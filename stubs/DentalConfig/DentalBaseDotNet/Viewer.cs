@@ -78,6 +78,9 @@ public class Viewer : IDisposable
     public System.Windows.FrameworkElement MouseWheelControlSlider { get; set; }
     public Vec3 ViewDirection { get; set; }
 
+    // Scales control point sizes to the viewer (the host's zoom and screen resolution); 1 here.
+    public double SuggestedControlPointSizeFactor { get; set; } = 1;
+
     // The point the camera looks at.
     public Vec3 ViewPosition { get; set; }
 
@@ -125,6 +128,8 @@ public class Viewer : IDisposable
     public virtual void Dispose() { }
     public static int CustomerID { get; set; }
     public bool ContextMenusDisabled { get; set; }
+    // Set while the viewer's mouse view mode (rotating/panning with the mouse) is on.
+    public bool IsMouseViewIsActivated { get; set; }
     public bool SuppressUserZoom { get; set; }
     // No renderer: there is no viewer window to show a context menu in.
     public void ShowContextMenu(System.Windows.Forms.ContextMenuStrip menu) { }

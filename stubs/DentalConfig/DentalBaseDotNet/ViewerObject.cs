@@ -41,6 +41,17 @@ public class ViewerObject : IDisposable
     public Matrix4 MatrixToWorld { get; set; } = Matrix4.Identity;
     public Matrix4 MatrixFromWorld { get => MatrixToWorld.Inverse(); set => MatrixToWorld = value.Inverse(); }
     public double Opacity { get; set; } = 1;
+
+    // The opacity, negative while the object is hidden.
+    public double OpacitySignedWithVisibility
+    {
+        get => Visible ? Opacity : -Opacity;
+        set
+        {
+            Visible = value >= 0;
+            Opacity = Math.Abs(value);
+        }
+    }
     private bool visible = true;
     public bool Visible
     {

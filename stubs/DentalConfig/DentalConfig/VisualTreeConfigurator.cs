@@ -29,6 +29,13 @@ namespace DentalConfig
         }
 
         // Lets the dispatcher handle the pending layout and render work.
+        public static void DoWPFRedrawEvents(System.Windows.Threading.DispatcherPriority priority, bool onlyIfOnDispatcherThread)
+        {
+            if (onlyIfOnDispatcherThread && System.Windows.Application.Current?.Dispatcher.CheckAccess() == false)
+                return;
+            System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(priority, new Action(() => { }));
+        }
+
         public static void DoWPFRedrawEvents()
         {
             System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => { }));

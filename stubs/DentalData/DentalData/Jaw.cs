@@ -95,6 +95,12 @@ public class Jaw : IJaw
     public void RaiseToothColorsChanged(Tooth tooth) => ToothColorsChanged?.Invoke(tooth);
 
     public List<ToothPart> AllParts => Teeth.SelectMany(t => t.Parts).Distinct().ToList();
+    public void RemoveParts(IEnumerable<ToothPart> parts)
+    {
+        foreach (var part in parts.ToList())
+            RemovePart(part);
+    }
+
     public void RemovePart(ToothPart part)
     {
         foreach (var tooth in Teeth.Where(t => t.Parts.Contains(part)))

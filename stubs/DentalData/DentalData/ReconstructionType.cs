@@ -37,5 +37,8 @@ namespace DentalData
         ImplantBar,
         Implant,
         AnatomicalCrown,
+        Bridge,
+        Pontic,
+        VMK,
     }
 }

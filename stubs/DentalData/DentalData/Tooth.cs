@@ -23,6 +23,7 @@ public class Tooth
     public Vec3? Center { get; set; }
     public Vec3 AxisMesial { get; set; }
     public Vec3 AxisOcclusal { get; set; }
+    public Vec3 AxisImplant { get; set; }
     public Vec3 AxisInsertion { get; set; }
     public bool AxisInsertionDefined { get; set; }
     public Tooth MesialNeighbor { get; set; }
@@ -57,6 +58,11 @@ public class Tooth
     public ReconstructionType ReconstructionType { get; set; }
     public Dictionary<ConstructionParam, double> ConstructionParams { get; } = new();
 
+    // The abutment design chosen for the tooth.
+    public AbutmentDesign AbutmentDesign { get; set; }
+    // Which axes of the tooth are shown.
+    public AxisVisualizationType AxisVisualization { get; set; }
+
     public ToothPart this[ToothPartType type] => GetPartByType(type);
 
     public void AddPart(ToothPart part)
@@ -82,6 +88,12 @@ public class Tooth
     public List<ToothPart> GetAllPartsByTypeOrderedByTypeList(IEnumerable<ToothPartType> types)
         => types.SelectMany(t => Parts.Where(p => p.PartType == t)).ToList();
 
+    // The parameter's value on this tooth, or null when it is not set here.
+    public double? GetConstructionParamIfSet(ConstructionParam param) => ConstructionParams.TryGetValue(param, out var v) ? v : null;
+
+    // Whether the other tooth is the mesial or distal neighbour of this one.
+    public bool IsNeighbor(Tooth other, bool sameJawOnly) => other != null && (other == MesialNeighbor || other == DistalNeighbor);
+
     public double GetConstructionParam(ConstructionParam param, bool useDefault = true) => ConstructionParams.TryGetValue(param, out var v) ? v : double.NaN;
 
     // A null value leaves the stored value as it is.
@@ -89,6 +101,14 @@ public class Tooth
     public Dictionary<ConstructionParam, double> ConstructionParamMinimums { get; } = new();
     public Dictionary<ConstructionParam, double> ConstructionParamMaximums { get; } = new();
     public void SetConstructionParamMinimum(ConstructionParam param, double value) => ConstructionParamMinimums[param] = value;
+    // A null minimum removes it.
+    public void SetConstructionParamMinimum(ConstructionParam param, double? value)
+    {
+        if (value.HasValue)
+            ConstructionParamMinimums[param] = value.Value;
+        else
+            ConstructionParamMinimums.Remove(param);
+    }
     public void SetConstructionParamMaximum(ConstructionParam param, double value) => ConstructionParamMaximums[param] = value;
     public double GetConstructionParamMinimum(ConstructionParam param) => ConstructionParamMinimums.TryGetValue(param, out var v) ? v : double.NaN;
     public double GetConstructionParamMaximum(ConstructionParam param) => ConstructionParamMaximums.TryGetValue(param, out var v) ? v : double.NaN;

@@ -12,7 +12,11 @@ namespace DentalHelperLib
             control.IProcessorControlHostExternal = this;
             Content = control;
             _onClosed = onClosed;
+            buttonOK.Click += async (s, e) => await Accept(true);
         }
+
+        // The OK button of the host dialog: it accepts the control and closes the host.
+        public System.Windows.Controls.Button buttonOK { get; } = new System.Windows.Controls.Button();
 
         public IProcessorControl Control { get; }
 

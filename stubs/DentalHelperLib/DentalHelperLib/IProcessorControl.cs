@@ -178,6 +178,9 @@ namespace DentalHelperLib
         }
 
 
+        // The step's parts start with the default visibilities.
+        public void SetInitialPartVisibility() => ApplyDefaultVisibilitiesOpacitiesAndMouseColliderStates();
+
         // Parts of the default visible types are shown opaque, all other parts are hidden.
         public void ApplyDefaultVisibilitiesOpacitiesAndMouseColliderStates()
         {
@@ -209,9 +212,14 @@ namespace DentalHelperLib
         public virtual string AutoSaveScenePostFix => string.Empty;
 
         // Saving scenes to the project folder is the host's; nothing is saved here.
-        public Task<bool> AutoSaveSceneToProjectDirForProcessorAsync(bool waitForCompletion, bool showErrors)
+        public Task<bool> AutoSaveSceneToProjectDirForProcessorAsync(bool waitForCompletion = true, bool showErrors = true)
         {
             return Task.FromResult(false);
+        }
+
+        public Task<bool> AutoSaveSceneToProjectDirForProcessorAsync(bool waitForCompletion, bool showErrors, string fileNameSuffix)
+        {
+            return AutoSaveSceneToProjectDirForProcessorAsync(waitForCompletion, showErrors);
         }
     }
 }

@@ -233,4 +233,29 @@ public static class ApplicationSettings
     public static bool TiltProjectNextTriggersSetCurrentView { get; set; }
     public static bool TiltProjectResetButtonAsLinkButton { get; set; }
     public static bool TiltProjectSetCurrentViewTriggersNext { get; set; }
+    public static bool AbutmentDesignMultithreadingPerTooth { get; set; }
+    public static string AbutmentV2DesignLibraryDefault { get; set; }
+    public static bool AbutmentEditScrewChannelsWithArrows { get; set; }
+    public static string LastUsedAbutmentDesign { get; set; }
+    public static bool? AbutmentValidationPremillAndImplantTransitionEnforceShapeForEmergenceProfileEditInterfaceOnAccept { get; set; }
+    public static bool AbutmentValidationPremillAndImplantTransitionIgnoreForEmergenceProfileEditInterface { get; set; }
+    public static bool AbutmentDesignUseAsyncAwaitPerTooth { get; set; }
+    public static bool AbutmentDesignUseAsyncAwaitPerToothForSliders { get; set; }
+    public static bool EmergenceProfileFinalizeActionShouldAlsoAdaptLibraryModelToBorder { get; set; }
+    public static bool EmergenceProfileDesignDefomsCrown { get; set; }
+    public static bool EmergenceProfileAdvancedTabAllowEditWithAbutment { get; set; }
+    public static bool HideAbutmentInsertionAngleNumberOnMouseOver { get; set; }
+    public static bool AbutmentEditScrewChannelsWithSecondaryArrows { get; set; }
+    public static bool AbutmentEditScrewChannelsSnapToInteger { get; set; }
+    public static int AbutmentEditScrewChannelsAngleDisplayDigits { get; set; }
+    public static int? AbutmentDesignImplementationVersionMaxSupported { get; set; }
+    public static bool PartialFrameworkVirtualGingivaAllowOverdentureWorkflowWithoutFullDentureModuleWarnUser { get; set; }
+    public static bool PartialFrameworkVirtualGingivaAutoCombineBridges { get; set; }
+    public static bool ThimbleConsiderForVirtualGingivaGeneration { get; set; }
+    public static bool VirtualGingivaAskToJoinManySeparatedTeeth { get; set; }
+    public static bool VirtualGingivaAskToJoinManySeparatedTeethAlwaysForPartialFramework { get; set; }
+    public static bool VirtualGingivaAskToJoinManySeparatedTeethAlwaysForPartialFrameworkAndPontics { get; set; }
+    public static bool VirtualGingivaAskToJoinManySeparatedTeethAlwaysForPartialFrameworkButNotWithConstructionParamVirtualGingivaConnectToNextBridgeUsage { get; set; }
+    public static bool VirtualGingivaConnectToNextBridgeModeConsiderations { get; set; }
+    public static bool VirtualGingivaShowDebugCervBoderSpline { get; set; }
 }

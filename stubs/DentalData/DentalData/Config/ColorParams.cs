@@ -15,13 +15,8 @@ namespace DentalData.Config
             return System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
         }
 
-        // The colour configured under the key, or the default.
-        public static System.Drawing.Color GetColor(string key, System.Drawing.Color defaultColor)
-        {
-            var color = defaultColor;
-            TryGetColor(key, ref color);
-            return color;
-        }
+        // The configured colour of the key, else the given default.
+        public static System.Drawing.Color GetColor(string key, System.Drawing.Color defaultColor) => ColorAvailable(key) ? GetColor(key) : defaultColor;
 
         // A stable hash of the text (the same on every run), to pick one of several colours for it.
         public static ulong GetStringHashForColorIndices(string text)
@@ -48,6 +43,8 @@ namespace DentalData.Config
                 Materials[name] = material = new RenderMaterial();
             return material;
         }
+
+        public static RenderMaterial GetRenderMaterial(ToothPartType type) => GetRenderMaterial(type.ToString());
 
         public static RenderMaterial GetFreeformRenderMaterial(ToothPartType type) => GetRenderMaterial("Freeform." + type);
 
