@@ -13,12 +13,10 @@ using DentalGUIHelper;
 using DentalData;
 using DentalProcessors.Views;
 using DentalServices;
-using DentalData.PreparationAnalysis;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using DentalHelperLib;
 using DentalProcessors.ViewModels.Interface;
-using DentalData.Misc;
 
 namespace DentalProcessorControls
 {
@@ -1297,7 +1295,7 @@ namespace DentalProcessorControls
                     var val = m_processor.GetCommonParameterForApplicableTeeth(ConstructionParam.VirtualGingivaThicknessCervical) ?? 1;
                     if (val == 0)
                     {
-                        CervicalThicknessSlider.Value = Config.DefaultParameters[ConstructionParam.VirtualGingivaThicknessCervical];
+                        CervicalThicknessSlider.Value = Config.ConstructionParamDefaults.DefaultParameters[ConstructionParam.VirtualGingivaThicknessCervical];
                     }
                 }
             }

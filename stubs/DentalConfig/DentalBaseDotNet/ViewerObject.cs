@@ -32,6 +32,8 @@ public class ViewerObject : IDisposable
     // How far in front of the object mouse hits are taken.
     public double MouseColliderDepthOffset { get; set; }
     public RenderMaterial RenderMaterial { get; set; }
+    // Vertex colours that were made from a 2D texture (e.g. a coloured scan).
+    public bool HasVertexColoringLike2DTexture { get; set; }
     public System.Drawing.Color VisibilityGroupColor { get; set; }
     public string VisibilityGroupName { get; set; }
     public Viewer Viewer { get; set; }
@@ -39,6 +41,17 @@ public class ViewerObject : IDisposable
     public Matrix4 MatrixToWorld { get; set; } = Matrix4.Identity;
     public Matrix4 MatrixFromWorld { get => MatrixToWorld.Inverse(); set => MatrixToWorld = value.Inverse(); }
     public double Opacity { get; set; } = 1;
+
+    // The opacity, negative while the object is hidden.
+    public double OpacitySignedWithVisibility
+    {
+        get => Visible ? Opacity : -Opacity;
+        set
+        {
+            Visible = value >= 0;
+            Opacity = Math.Abs(value);
+        }
+    }
     private bool visible = true;
     public bool Visible
     {

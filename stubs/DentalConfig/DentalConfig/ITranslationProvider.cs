@@ -12,5 +12,8 @@ namespace DentalConfig
         bool TryTranslate(string keyword, ref string text);
 
         string GetBestTranslationOrLast(params string[] keywords);
+
+        // Sets the text of a keyword (e.g. a description made at run time).
+        void SetTranslationKeyword(string keyword, string text);
     }
 }

@@ -61,4 +61,11 @@ public enum ConstructionParam
     ObesityFactorBottom,
     MinThicknessConstraint,
     MinAnatomyConstraint,
+    VirtualGingivaConnectToNextBridgeWidth,
+    VirtualGingivaMorphologicalClosureRadius,
+    VirtualGingivaThickness,
+    VirtualGingivaThicknessApex,
+    VirtualGingivaThicknessCervical,
+    VirtualGingivaThickness_ThimbleCrown_Horizontal,
+    VirtualGingivaThickness_ThimbleCrown_Vertical,
 }

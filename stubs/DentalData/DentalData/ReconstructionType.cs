@@ -39,5 +39,7 @@ namespace DentalData
         AnatomicalCrown,
         Bridge,
         BiteSplint_ToothMockup,
+        Pontic,
+        VMK,
     }
 }

@@ -219,6 +219,10 @@ namespace DentalData
         ProstheticPlaneRegistrationDevicePartMesh = -160,
         ProstheticPlaneRegistrationDevicePlateMesh = -161,
         EditInterfaceProvisionalCrownBottomInsertionDirection = -162,
+        DentureScan = -2102,
+        Plan = -2104,
+        PreparationGumMask = -2105,
+        StereolithographyModel = -2107,
         AbutmentProcessor = -1601,
         EmergenceProfile = -1602,
         EmergenceProfileProcessor = -1603,
@@ -242,5 +246,9 @@ namespace DentalData
         ToothReducedPart = -1404,
         ToothPos_CrownBridge = -1405,
         ToothPos_MockUp = -1406,
+        BottomWaxup = -2101,
+        LongitudinalAttachment = -2103,
+        SoftwareCreatedVirtualGingivaPart = -2106,
+        VirtualGingivaConnectToNextBridge = -2108,
     }
 }

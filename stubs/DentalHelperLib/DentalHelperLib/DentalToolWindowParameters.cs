@@ -19,6 +19,11 @@ namespace DentalHelperLib
             DisableCloseButton = disableCloseButton;
         }
 
+        public DentalToolWindowParameters(System.Windows.Controls.UserControl control, string title) : this(control)
+        {
+            Title = title;
+        }
+
         public System.Windows.Controls.UserControl Control { get; }
 
         public string Title { get; }

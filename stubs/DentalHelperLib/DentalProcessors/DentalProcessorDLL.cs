@@ -10,5 +10,8 @@ namespace DentalProcessors
         public static bool SmileDesignSupported { get; set; }
 
         public static bool PreoperativeRestorativePlanningSupported { get; set; }
+
+        // The full denture module is a licensed module; it is not licensed here.
+        public static bool FullDentureAllowed => false;
     }
 }

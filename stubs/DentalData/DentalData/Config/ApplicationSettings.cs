@@ -227,7 +227,7 @@ public static class ApplicationSettings
     public static double ArticulatorSupportRemoveIntersectionsMaxDistanceVisualization { get; set; }
     public static double ArticulatorRemoveIntersectionsFromJawsIgnoreFailedProblemsValue { get; set; }
     public static List<string> ToothReductionPlanToolbarDefaultColumns { get; set; }
-    public static int MenuIconFrameColorCount { get; set; }
+    public static uint MenuIconFrameColorCount { get; set; }
     public static double MenuColorsDarkThemeTargetContrast { get; set; }
     public static bool NestingShowVisualizeUndercutsByAngles { get; set; }
     public static bool ForceNesting { get; set; }
@@ -250,6 +250,9 @@ public static class ApplicationSettings
     public static bool NestingMaterialBlockCreateBlankFromFileAndExit { get; set; }
     public static bool NestingCAMSoftwareExecutableRunOnStartAllowedAtCurrentProcessStage { get; set; }
     public static bool AutoDownloadExocamAllowedAtCurrentProcessStage { get; set; }
+    public static bool TiltProjectNextTriggersSetCurrentView { get; set; }
+    public static bool TiltProjectResetButtonAsLinkButton { get; set; }
+    public static bool TiltProjectSetCurrentViewTriggersNext { get; set; }
     public static bool AbutmentDesignMultithreadingPerTooth { get; set; }
     public static string AbutmentV2DesignLibraryDefault { get; set; }
     public static bool AbutmentEditScrewChannelsWithArrows { get; set; }
@@ -304,4 +307,13 @@ public static class ApplicationSettings
     public static bool OrthoMode { get; set; }
     public static bool OrthoModeAllowForRestorative { get; set; }
     public static bool VirtualPreparationToothReductionVisualizationPossible { get; set; }
+    public static bool PartialFrameworkVirtualGingivaAllowOverdentureWorkflowWithoutFullDentureModuleWarnUser { get; set; }
+    public static bool PartialFrameworkVirtualGingivaAutoCombineBridges { get; set; }
+    public static bool ThimbleConsiderForVirtualGingivaGeneration { get; set; }
+    public static bool VirtualGingivaAskToJoinManySeparatedTeeth { get; set; }
+    public static bool VirtualGingivaAskToJoinManySeparatedTeethAlwaysForPartialFramework { get; set; }
+    public static bool VirtualGingivaAskToJoinManySeparatedTeethAlwaysForPartialFrameworkAndPontics { get; set; }
+    public static bool VirtualGingivaAskToJoinManySeparatedTeethAlwaysForPartialFrameworkButNotWithConstructionParamVirtualGingivaConnectToNextBridgeUsage { get; set; }
+    public static bool VirtualGingivaConnectToNextBridgeModeConsiderations { get; set; }
+    public static bool VirtualGingivaShowDebugCervBoderSpline { get; set; }
 }
