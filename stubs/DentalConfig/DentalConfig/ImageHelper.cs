@@ -18,4 +18,28 @@ public static class ImageHelper
         image.Freeze();
         return image;
     }
+
+    // Renders the element at the given pixel size (it is measured and arranged to it first) into a bitmap of 96 dpi.
+    public static BitmapSource RenderFrameworkElement(System.Windows.FrameworkElement element, double width, double height, bool freeze)
+    {
+        var size = new System.Windows.Size(width, height);
+        element.Measure(size);
+        element.Arrange(new System.Windows.Rect(size));
+        element.UpdateLayout();
+        var bitmap = new RenderTargetBitmap((int)width, (int)height, 96, 96, System.Windows.Media.PixelFormats.Pbgra32);
+        bitmap.Render(element);
+        if (freeze)
+            bitmap.Freeze();
+        return bitmap;
+    }
+
+    // The image encoded as PNG.
+    public static byte[] ToByteArray(BitmapSource image)
+    {
+        var encoder = new PngBitmapEncoder();
+        encoder.Frames.Add(BitmapFrame.Create(image));
+        using var stream = new System.IO.MemoryStream();
+        encoder.Save(stream);
+        return stream.ToArray();
+    }
 }

@@ -14,5 +14,17 @@ namespace DentalProcessorControls.SmileDesign.ViewModels
             get => _activeColorPicker;
             set => SetProperty(ref _activeColorPicker, value, nameof(ActiveColorPicker));
         }
+
+        /// <summary>The pickers of the tooth colour bar: base and highlight colour.</summary>
+        public ToothColorViewModel BaseColorViewModel { get; set; }
+
+        public ToothColorViewModel HighlightColorViewModel { get; set; }
+
+        /// <summary>The pickers of the gingiva colour bar: main, convex and concave colour.</summary>
+        public ToothColorViewModel GingivaMainColorViewModel { get; set; }
+
+        public ToothColorViewModel GingivaConvexColorViewModel { get; set; }
+
+        public ToothColorViewModel GingivaConcaveColorViewModel { get; set; }
     }
 }

@@ -82,6 +82,8 @@ public static class ApplicationSettings
     public static string MicrosoftStoreLinkForVideoExtensionMpeg2 { get; set; }
     public static string SmileDesign2DColorBarCustomPresets { get; set; } = string.Empty;
     public static string SmileDesign2DGingivaColorBarCustomPresets { get; set; } = string.Empty;
+    public static bool SmileDesign2DColorBarIsRotated { get; set; }
+    public static bool SmileDesign2DColorBarAllowResize { get; set; }
     public static DentalConfig.DentalNotation DentalNotation { get; set; }
     public static float GroupSelectorMouseOverColorScaling { get; set; }
     public static float? GroupSelectorPartSaturationFactor { get; set; }

@@ -50,5 +50,14 @@ namespace DentalData.Config
             color = System.Drawing.Color.FromArgb(configured.A, configured.R, configured.G, configured.B);
             return true;
         }
+
+        // A brush of the application's XAML resources under the key, else one of the configured colour; false when neither has it.
+        public static bool TryGetBrushFromXamlOrConfig(string key, out System.Windows.Media.Brush brush)
+        {
+            brush = System.Windows.Application.Current?.TryFindResource(key) as System.Windows.Media.Brush;
+            if (brush == null && ConfigBase.ColorParams.ConfiguredColors.TryGetValue(key, out var configured))
+                brush = new System.Windows.Media.SolidColorBrush(configured);
+            return brush != null;
+        }
     }
 }
