@@ -27,6 +27,16 @@ public class SplineCurveDrawingInterface : ViewerObject
     public ViewerObject CurrentClickTargetObjectSingle { get; set; }
     public bool CurrentClickTargetObjectDoNotProjectRenderPoints { get; set; }
     public double LineThickness { get; set; }
+    // Removing a point needs the mouse over it (not just both buttons pressed anywhere).
+    public bool DisallowRemovingPointsByClickingBothButtonsWithoutHoveringOverAControlPoint { get; set; }
+    // When the control points last changed (ms; the host's editing updates it too).
+    public ulong LastChangedTimeInMs { get; private set; }
+
+    public void ClearControlPoints()
+    {
+        ControlPoints.Clear();
+        LastChangedTimeInMs = (ulong)DateTimeOffset.Now.ToUnixTimeMilliseconds();
+    }
 
     // The centre of the control points.
     public override Vec3 Location => ControlPoints.Count == 0 ? Vec3.NaN : ControlPoints.Aggregate(Vec3.Zero, (sum, p) => sum + p) * (1.0 / ControlPoints.Count);

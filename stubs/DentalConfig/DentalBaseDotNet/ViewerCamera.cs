@@ -5,13 +5,16 @@ namespace DentalBaseDotNet
     {
         public enum ViewMode
         {
-            Buccal
+            Buccal,
+            Orthographic
         }
 
         // The direction the camera looks from (the host moves the camera; nothing is rendered here).
         public ViewMode? CurrentViewMode { get; private set; }
 
         public void SetViewMode(ViewMode viewMode) => CurrentViewMode = viewMode;
+
+        public ViewMode? GetViewMode() => CurrentViewMode;
 
         // The plane the camera looks at (set by the host's renderer from the camera's axes).
         public CPlane PrincipalPlane { get; set; }

@@ -10,5 +10,7 @@ public class ImplantPlanningData
     public Vec3 JawAxisLeft { get; set; }
     public Vec3 JawAxisFront { get; set; }
     public Vec3 JawAxisTop { get; set; }
+    public DicomRegistrationInformation RegistrationInformation { get; set; }
+    public object RegistrationInformationForMovingJaw { get; set; }
     public List<DentalData.ImplantPlanning.ImplantPlanningGeneralReferencePlane> GeneralReferencePlaneObjects { get; } = new();
 }

@@ -37,5 +37,9 @@ namespace DentalData
         ImplantBar,
         Implant,
         AnatomicalCrown,
+        Bridge,
+        BiteSplint_ToothMockup,
+        Pontic,
+        VMK,
     }
 }

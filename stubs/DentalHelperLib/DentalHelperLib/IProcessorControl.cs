@@ -35,6 +35,9 @@ namespace DentalHelperLib
 
         public virtual string OnlineHelpKeyword { get; set; }
 
+        // Whether the host hides the control's window while the step runs.
+        public virtual bool HideControlWindowDuringExecution => false;
+
         // Grays out the parts that the freeform brush does not work on.
         public bool FreeformGrayOut { get; private set; }
 
@@ -68,6 +71,9 @@ namespace DentalHelperLib
 
         public virtual bool AcceptEnabled { get; set; } = true;
 
+        // Set when the step is finished, so the host moves on.
+        public bool Terminated { get; set; }
+
         public virtual bool RejectEnabled { get; set; } = true;
 
         public bool IsInsideWizard { get; set; }
@@ -90,8 +96,6 @@ namespace DentalHelperLib
         }
 
         public bool IsInControlHostDialog => IProcessorControlHostExternal is ControlHostDialog;
-
-        public IDentalCADWindow DentalCADWindow { get; set; }
 
         // The watchdog of the running step, through which it can be cancelled.
         public AsyncOperationWatchDog WatchDog => AsyncAwaitHelper?.WatchDog;
@@ -175,6 +179,9 @@ namespace DentalHelperLib
         }
 
 
+        // The step's parts start with the default visibilities.
+        public void SetInitialPartVisibility() => ApplyDefaultVisibilitiesOpacitiesAndMouseColliderStates();
+
         // Parts of the default visible types are shown opaque, all other parts are hidden.
         public void ApplyDefaultVisibilitiesOpacitiesAndMouseColliderStates()
         {
@@ -206,9 +213,14 @@ namespace DentalHelperLib
         public virtual string AutoSaveScenePostFix => string.Empty;
 
         // Saving scenes to the project folder is the host's; nothing is saved here.
-        public Task<bool> AutoSaveSceneToProjectDirForProcessorAsync(bool waitForCompletion, bool showErrors)
+        public Task<bool> AutoSaveSceneToProjectDirForProcessorAsync(bool waitForCompletion = true, bool showErrors = true)
         {
             return Task.FromResult(false);
+        }
+
+        public Task<bool> AutoSaveSceneToProjectDirForProcessorAsync(bool waitForCompletion, bool showErrors, string fileNameSuffix)
+        {
+            return AutoSaveSceneToProjectDirForProcessorAsync(waitForCompletion, showErrors);
         }
     }
 }

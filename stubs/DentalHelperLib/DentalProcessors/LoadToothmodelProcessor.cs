@@ -5,6 +5,12 @@ namespace DentalProcessors
 {
     public class LoadToothmodelProcessor
     {
+        // The pre-reduced thimble crown model loaded for the tooth, if any (the library loading is the host's: registered
+        // per tooth here).
+        public static Dictionary<Tooth, ToothPart> PrereducedThimbleCrowns { get; } = new();
+
+        public static ToothPart GetPrereducedThimbleCrownIfLoaded(Tooth tooth) => PrereducedThimbleCrowns.GetValueOrDefault(tooth);
+
         public static bool IsPontic(Tooth tooth, bool checkReconstructionType)
         {
             return tooth[ToothPartType.Pontic] != null || (checkReconstructionType && ReconstructionTypeCollection.PonticsOrWaxupPontic.Contains(tooth.ReconstructionType));
