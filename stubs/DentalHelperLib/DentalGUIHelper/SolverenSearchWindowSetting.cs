@@ -6,7 +6,7 @@ namespace DentalGUIHelper
         public bool ColorizeMenuIconFrames { get; set; }
         public bool ColorizeMenuIcons { get; set; }
         public bool RecolorMenuIcons { get; set; }
-        public int MenuIconFrameColorCount { get; set; }
+        public uint MenuIconFrameColorCount { get; set; }
         public bool InvertIconsInMenu { get; set; }
         public double MenuIconFrameWidth { get; set; }
         public double MenuColorsDarkThemeTargetContrast { get; set; }
