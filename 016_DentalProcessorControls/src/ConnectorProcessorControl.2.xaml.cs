@@ -14,7 +14,6 @@ using DentalGUIHelper;
 using DentalHelperLib;
 using DentalProcessors;
 using welnodor.Maintenance;
-using ToothSelectionControl;
 
 namespace DentalProcessorControls
 {

@@ -199,18 +199,6 @@ namespace DentalProcessorControls
             await PrepareControlActionAsync();
         }
 
-        async void HandlebuttonConnectorResetPlacementButton_Click(object sender, RoutedEventArgs e)
-        {
-            try {
-                // A slider update in progress sets the placement values itself, so a reset now
-                // would act on values that are still changing.
-                if (!m_isPrepared || !AllowAutoApplyOnAnyInputChangeSliderChange || _UpdateSlidersFromConnectorsIsRunning > 0) {
-                    return;
-                }
-                await HandlebuttonConnectorResetPlacementButton_Click(null, true);
-            } catch (UserBreakException) { }
-        }
-
         async void HandlebuttonApplyConnectorShape_Click(object sender, RoutedEventArgs e)
         {
             try {

@@ -4,12 +4,9 @@ namespace DentalProcessorControls
     using DentalConfig;
     using DentalData;
     using DentalGUIHelper;
-    using DentalGUIHelper.Windows;
     using DentalHelperLib;
     using DentalNesting;
     using DentalProcessors;
-    using DentalProcessors.ConnectorProcessor;
-    using LogicNP.FolderView.WPF;
     using System;
     using System.Threading.Tasks;
     using System.Windows;
@@ -20,8 +17,6 @@ namespace DentalProcessorControls
 
     public partial class ConnectorProcessorControl : IProcessorControl, IHotkeyHandler
     {
-        public delegate void ConnectorPartChangedHandler(ConnectorPart part);
-
         /// <summary>
         /// Choosing a cross-section shape leaves tooth-to-tooth mode and the delete-links mode, and
         /// turns the cross-section panel back on.

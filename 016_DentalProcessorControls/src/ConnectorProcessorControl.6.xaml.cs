@@ -29,7 +29,7 @@ namespace DentalProcessorControls
 
         private List<ViewerObject> BridgeLenghtViewerObjects = new List<ViewerObject>();
         private List<SplineCurveDrawingInterface> BridgeLengthSplineObjects = new List<SplineCurveDrawingInterface>();
-        private readonly Dictionary<ToothPart, ConstructionParamCollection> m_faultyconnectors = new Dictionary<ToothPart, ConstructionParamCollection>();
+        private Dictionary<ToothPart, ConstructionParamCollection> m_faultyconnectors = new Dictionary<ToothPart, ConstructionParamCollection>();
         private bool BridgeConnectorAllowToothToToothShowPrototypeWarning = Config.ApplicationSettings.BridgeConnectorAllowToothToToothShowPrototypeWarning;
 
         private bool m_isPrepared = false;
@@ -80,49 +80,6 @@ namespace DentalProcessorControls
         private Visibility oldNoConnectorsVisibility;
         private ConnectorViews _connectorViews;
 
-        internal UndoRedoControl undoRedoControl;
-        internal TabControl tabControl;
-        internal TabItem tabDefault;
-        internal Button buttonApply;
-        internal DockPanel panelConnectorViewNextBack;
-        internal StackPanel ConnectorViewNextBack;
-        internal ToggleButton ConnectorViewButton;
-        internal StackPanel panelDefault;
-        internal GroupBox CrossSectionPanel;
-        internal StackPanel pnlCrossSectionSliders;
-        internal StackPanel panelByAreaOrByWidth;
-        internal RadioButton byArea;
-        internal RadioButton byHeightWidth;
-        internal ValueSlider AreaSlider;
-        internal ValueSlider sliderHeight;
-        internal ValueSlider sliderWidth;
-        internal CheckBox chkConnectorConstraints;
-        internal CheckBox chkToothToToothConstraints;
-        internal CheckBox checkBoxBottomMillingCompensationMode;
-        internal CheckBox checkBoxVisualizeThickness;
-        internal UniformGrid CircularProfileWpfContainer;
-        internal RecoloredPresenter ToothToToothConnectorIconPresenter;
-        internal System.Windows.Controls.Image ToothToToothConnectorIcon;
-        internal RecoloredPresenter NoConnectorsPresenter;
-        internal System.Windows.Controls.Image NoConnectors;
-        internal GroupBox panelConnectorMinimumDistanceToScanDataOnBottom;
-        internal CheckBox cbConnectorMinimumDistanceToScanDataOnBottom;
-        internal ValueSlider sliderConnectorMinimumDistanceToScanDataOnBottom;
-        internal CheckBox chkNoConnectorsForGingiva;
-        internal Expander expanderInitialPlacement;
-        internal ValueSlider sliderConnectorPullDownToVirtualGingiva;
-        internal ValueSlider sliderConnectorBelowContact;
-        internal ValueSlider sliderConnectorLingualOfContactAnterior;
-        internal CheckBox autoApplyConnectorResetPlacementButton;
-        internal Button buttonConnectorResetPlacementButton;
-        internal TabItem tabFree;
-        internal StackPanel ConnectorViewNextBack2;
-        internal ToggleButton ConnectorViewButton2;
-        internal System.Windows.Controls.Image ConnectorFreeformHelp;
-        internal CheckBox checkBoxVisualizeThicknessFreeform;
-        internal GroupBox falseColorBar;
-        internal FalseColorBar falseColors;
-        internal Grid progressbarPlaceholder;
 
         public ConnectorProcessorControl()
         {
