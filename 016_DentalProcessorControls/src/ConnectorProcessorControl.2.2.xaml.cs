@@ -62,8 +62,8 @@ namespace DentalProcessorControls
                     }
 
                     // The Checked handler is attached before the default is checked below, so
-                    // checking the default already runs CircularProfileWpf_Checked.
-                    circularProfileWpf.Checked += CircularProfileWpf_Checked;
+                    // checking the default already runs ConnectorProfileCircularProfileWpf_OnChecked.
+                    circularProfileWpf.Checked += ConnectorProfileCircularProfileWpf_OnChecked;
                     // The dictionary is filled before the insert, so Count - 1 is the index of
                     // this shape. The buttons therefore go in front of any children already in the
                     // container, in configuration order.

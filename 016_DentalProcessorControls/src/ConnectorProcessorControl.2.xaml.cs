@@ -326,7 +326,7 @@ namespace DentalProcessorControls
 			{
 				// The views open to the right of the host window: its left edge in main window
 				// coordinates plus its width. Otherwise the offset stays 0.
-				onewondowopeningxoffset = ProcessorControlHostWindow.TranslatePoint(new System.Windows.Point(0, 0), DentalCADWindow).X + ProcessorControlHostWindow.Width;
+				onewondowopeningxoffset = ProcessorControlHostWindow.TranslatePoint(new System.Windows.Point(0, 0), DentalCADWindow as UIElement).X + ProcessorControlHostWindow.Width;
 			}
 
 			if (tabDefault.IsSelected)
@@ -620,7 +620,7 @@ namespace DentalProcessorControls
 			}
 
 			// The change is applied immediately.
-			buttonApply_Click(null, null);
+			HandlebuttonApplyConnectorShape_Click(null, null);
 		}
 	}
 }

@@ -45,7 +45,7 @@ namespace DentalProcessorControls
                             {
                                 ResetSelected();
                                 tabDefault.IsSelected = false;
-                                tabControl.IsSelected = true;
+                                System.Windows.Controls.Primitives.Selector.SetIsSelected(tabControl, true);
                                 tabFree.IsSelected = false;
                             }), System.Windows.Threading.DispatcherPriority.ContextIdle);
                             return;
@@ -196,7 +196,7 @@ namespace DentalProcessorControls
 
             m_processor = copiedProcessor;
 
-            await PrepareControlActionAsync();
+            await PrepareControlAction();
         }
 
         async void HandlebuttonApplyConnectorShape_Click(object sender, RoutedEventArgs e)
@@ -272,7 +272,7 @@ namespace DentalProcessorControls
                     return;
                 }
 
-                Task task = applyConnectorShapeInternalDoNotCallDirectly(resetCenterPositions, keepInteractiveControlWithCancel, callNumber);
+                Task task = applyConnectorShapeInternalDoNotCallDirectly(callNumber, resetCenterPositions, keepInteractiveControlWithCancel);
                 _applyConnectorShapeLastTask = task;
                 await task;
 

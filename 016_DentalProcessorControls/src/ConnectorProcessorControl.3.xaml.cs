@@ -58,7 +58,7 @@ namespace DentalProcessorControls
 					if (DefaultCircularProfileWpf == null || (CircularProfileCurves[DefaultCircularProfileWpf].IsDefault ?? 0) < (shape.IsDefault ?? 0))
 						DefaultCircularProfileWpf = profile;
 
-					profile.Checked += CircularProfileWpf_Checked;
+					profile.Checked += ConnectorProfileCircularProfileWpf_OnChecked;
 					CircularProfileCurves[profile] = shape;
 					// The index grows with each shape added (0, 1, 2, …), so the profiles take the
 					// first slots in settings order, ahead of any other children. This relies on
@@ -67,7 +67,7 @@ namespace DentalProcessorControls
 				}
 
 				// The box is checked only after every handler is attached, so
-				// CircularProfileWpf_Checked also runs for the default shape.
+				// ConnectorProfileCircularProfileWpf_OnChecked also runs for the default shape.
 				if (DefaultCircularProfileWpf != null)
 					DefaultCircularProfileWpf.IsChecked = true;
 			}

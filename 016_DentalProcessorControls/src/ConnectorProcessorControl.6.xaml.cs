@@ -228,7 +228,7 @@ namespace DentalProcessorControls
         /// touched; null means all connectors. Nothing happens before preparation or without a
         /// scene.
         /// </summary>
-        public void UpdateEditInterfaces(bool enable, List<Tooth> affectedTeethOrAll = null)
+        public void UpdateEditInterfaces(bool enable = true, List<Tooth> affectedTeethOrAll = null)
         {
             if (m_processor == null || !m_isPrepared || GetScene() == null)
             {

@@ -16,6 +16,7 @@ namespace DentalBaseDotNet
         // The direction a translating stroke moves along.
         public Vec3 Direction;
         public bool UseFreeformMovementGroupIds;
+        public bool DisableFreeformAutoBackup;
 
         public static FreeformSettings GetDefaultSettings()
         {

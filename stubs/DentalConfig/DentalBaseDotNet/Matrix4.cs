@@ -112,6 +112,8 @@ namespace DentalBaseDotNet
             M[1, 0] * v.X + M[1, 1] * v.Y + M[1, 2] * v.Z,
             M[2, 0] * v.X + M[2, 1] * v.Y + M[2, 2] * v.Z);
 
+        public Vec3 Mult(Vec3 v) => this * v;
+
         public static Vec3 operator *(Matrix4 m, Vec3 v) => m.MultDirMatrix(v) + new Vec3(m.M[0, 3], m.M[1, 3], m.M[2, 3]);
 
         public static Matrix4 operator *(Matrix4 a, Matrix4 b)

@@ -14,6 +14,6 @@ namespace DentalBaseDotNet
         Ignored,
         Off,
         On,
-        OnTransparent90Percent
+        OnTransparent90Percent, Nope
     }
 }

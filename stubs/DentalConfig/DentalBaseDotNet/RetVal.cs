@@ -16,4 +16,5 @@ public enum RetVal
     InvalidInputData,
     USER_CANCELED,
     INVALID_INPUT_COULD_NOT_GET_PRESET_NAME,
+    ERROR,
 }

@@ -33,6 +33,9 @@ public class SplineCurveDrawingInterface : ViewerObject
 
     public void SetCurrentClickTargetObjects(List<ViewerObject> objects) => ClickTargetObjects = objects;
     public void RecomputeRenderPoints() { }
+    // The normal of a control point is the host's rendering matter; the point is kept.
+    public void AddControlPoint(Vec3 point, Vec3 normal) => ControlPoints.Add(point);
+    public Vec3 GetCenter() => Location;
 
     /// <summary>The length of the curve through its control points (closing segment included when closed).</summary>
     public double GetRenderPointArcLength()

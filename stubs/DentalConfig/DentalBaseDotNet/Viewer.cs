@@ -69,6 +69,8 @@ public class Viewer : IDisposable
         public void Dispose() { }
     }
 
+    public SuppressDrawLock GetSuppressDrawLock() => new SuppressDrawLock();
+
     public List<ViewerObject> Objects { get; } = new();
     public FreeformSettings FreeformSettings { get; set; }
     public ViewerMouseButtons FreeformButtons { get; set; }

@@ -5,7 +5,8 @@ namespace DentalBaseDotNet
     {
         public enum ViewMode
         {
-            Buccal
+            Buccal,
+            Default
         }
 
         // The direction the camera looks from (the host moves the camera; nothing is rendered here).

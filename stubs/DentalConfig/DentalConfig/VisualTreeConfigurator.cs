@@ -5,6 +5,11 @@ namespace DentalConfig
 {
     public static class VisualTreeConfigurator
     {
+        // Sets the image to the host's icon of that key; the host's icons are absent, so the image stays as it is.
+        public static void CreateAndConfigureImageSource(System.Windows.Controls.Image image, string iconKey)
+        {
+        }
+
         public static void Walk(DependencyObject root)
         {
         }

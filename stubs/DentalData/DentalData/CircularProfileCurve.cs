@@ -3,4 +3,8 @@ namespace DentalData;
 
 public struct CircularProfileCurve
 {
+    public double Circularity { get; set; }
+    public double Ellipticity { get; set; }
+    public double ExcentricX { get; set; }
+    public double ExcentricY { get; set; }
 }

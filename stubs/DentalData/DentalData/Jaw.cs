@@ -121,4 +121,6 @@ public class Jaw : IJaw
     public void RaiseToothPartChangedInAnyThread(ChangedEventArgs e) => OnToothPartChangedInAnyThread?.Invoke(this, e);
     public TreatmentPlanOptions TreatmentPlanOptions { get; set; }
     public JawMovementData JawMovementData { get; set; }
+    public bool IsFullDentureOrSingleArchDentureCase { get; set; }
+    public int NumberOfScanObjectsOrConnectionObject { get; set; }
 }

@@ -38,5 +38,6 @@ namespace DentalData
         Implant,
         AnatomicalCrown,
         Bridge,
+        ProstheticTooth,
     }
 }

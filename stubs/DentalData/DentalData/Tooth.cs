@@ -83,6 +83,7 @@ public class Tooth
     public List<ToothPart> GetAllPartsByType(IEnumerable<ToothPartType> types) => Parts.Where(p => types.Contains(p.PartType)).ToList();
     public List<ToothPart> GetAllPartsByType(ToothPartType type) => GetAllPartsByType(new[] { type });
     public List<ToothPart> GetPartsOfTypes(IEnumerable<ToothPartType> types) => GetAllPartsByType(types);
+    public List<ToothPart> GetPartsOfTypes(ToothPartType type) => GetAllPartsByType(type);
     public List<ToothPart> GetPartsOfTypesAnyOrder(IEnumerable<ToothPartType> types) => GetPartsOfTypes(types);
     public List<ToothPart> GetAllPartsByTypeOrderedByTypeList(IEnumerable<ToothPartType> types)
         => types.SelectMany(t => Parts.Where(p => p.PartType == t)).ToList();
@@ -156,4 +157,18 @@ public class Tooth
     public string MaterialName { get; set; }
     public bool Selected { get; set; }
     public string ToothColor { get; set; }
+    // Connector data of the tooth: whether it is joined to its mesial neighbour, the connector to it, and where the
+    // connector is placed (values in the scene's units).
+    public bool ConnectToMesialNeighbor { get; set; }
+    public ToothPart MesialConnector => Parts.FirstOrDefault(p => p.PartType == ToothPartType.Connector && MesialNeighbor != null && p.Teeth.Contains(MesialNeighbor));
+    public ToothPart ConnectedToMesialNeighborByExistingConstruction { get; set; }
+    public ToothPart ConnectedToDistalNeighborByExistingConstruction { get; set; }
+    public double ConnectorInterSectionBelowContact { get; set; }
+    public double ConnectorInterSectionLingualOfContactAnterior { get; set; }
+    public double ConnectorInterSectionPullDownToVirtualGingivaFarBuccal { get; set; }
+    public ToothPart GetPart(ToothPartType type) => GetPartByType(type);
+    public bool IsAbutmentTooth { get; set; }
+    public bool IsSplined { get; set; }
+    public bool LastEdge { get; set; }
+    public bool VirtualGingiva { get; set; }
 }

@@ -15,6 +15,13 @@ namespace DentalData
             return string.Join("_", sorted ? numbers.OrderBy(n => n) : numbers);
         }
 
+        // The numbers of the parts' teeth as shown to the user, each once, sorted along the jaw when asked.
+        public static string ToothNumbersForDisplay(IEnumerable<ToothPart> parts, bool sorted)
+        {
+            var teeth = parts.SelectMany(p => p.Teeth).Distinct();
+            return string.Join(", ", (sorted ? ToothSorter.GetSortedTeethAlongJaw(teeth) : teeth).Select(t => t.ToothNumberForDisplay));
+        }
+
         public static bool AreEqual(List<Tooth> a, List<Tooth> b)
             => a != null && b != null && a.Count == b.Count && a.All(b.Contains) && b.All(a.Contains);
     }

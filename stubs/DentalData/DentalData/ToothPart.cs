@@ -139,4 +139,10 @@ public class ToothPart : ViewerObject
     public string MaterialName { get; set; }
     public List<string> ScanPlugins { get; } = new();
     public JawMovementFileFormats.MovementRegisterInfo MovementRegisterInfo { get; set; }
+    // The opacity with the visibility as its sign: negative while the part is hidden.
+    public double OpacitySignedWithVisibility
+    {
+        get => Visible ? Opacity : -Opacity;
+        set { Visible = value >= 0; Opacity = Math.Abs(value); }
+    }
 }

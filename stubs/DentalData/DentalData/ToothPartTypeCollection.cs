@@ -49,6 +49,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection BiteRegisterParts => new();
     public static ToothPartTypeCollection ModelBuilderAndStudyModelResults => new();
     public static List<ToothPartTypeCollection> ToothPartCollectionsWhereOnlyOnePerToothShouldBeShownWhenUserClicksItInGroupSelectorAndHoldsCtrl { get; } = new();
+    public static ToothPartTypeCollection WaxupsReducedFirst => new(ToothPartType.Waxup, ToothPartType.WaxupBase);
     public static ToothPartTypeCollection JawRegisterObject => new(ToothPartType.JawRegisterObject);
     public static ToothPartTypeCollection JawRegisterdObjects => new(ToothPartType.JawScan);
 }

@@ -24,5 +24,11 @@ public static class ToothSorter
     public static void SortTeethAlongJaw(List<int> teeth) =>
         teeth.Sort((a, b) => (Position(a), a / 10 > 2).CompareTo((Position(b), b / 10 > 2)));
 
+    public static int TOOTH_NUMBER_TO_EXTENDED(int toothNumber) => ToothExtensions.TOOTH_NUMBER_TO_EXTENDED(toothNumber);
+
+    // Parts go by their first tooth, in the same order as the teeth.
+    public static void SortTeethAlongJaw(List<ToothPart> parts) =>
+        parts.Sort((a, b) => SortTeethAlongJawCompare(a.Tooth?.ToothNumber ?? 0, b.Tooth?.ToothNumber ?? 0));
+
     private static int Position(int tooth) => tooth / 10 is 1 or 4 ? -(tooth % 10) : tooth % 10;
 }

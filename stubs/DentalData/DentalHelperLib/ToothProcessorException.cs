@@ -8,4 +8,7 @@ public class ToothProcessorException : Exception
 
     // Set when the step failed (rather than only warned).
     public bool Error { get; set; }
+
+    // Asks the user to accept a prototype feature; no dialog can be shown here, so it is not accepted.
+    public static bool ShowPrototypeWarningMessage(string descriptionKey, bool showCancel) => false;
 }

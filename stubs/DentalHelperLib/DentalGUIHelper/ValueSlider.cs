@@ -86,5 +86,17 @@ namespace DentalGUIHelper
         }
 
         public bool DoMouseWheelUseLargeChange { get; set; }
+
+        // Sets the range and the value (null leaves the slider empty); the step sizes stay when not given.
+        public void ConfigureSlider(double min, double max, double? value, bool notify, double? smallChange = null, double? largeChange = null)
+        {
+            MinSlider = min;
+            MaxSlider = max;
+            Value = value;
+            if (smallChange.HasValue)
+                _slider.SmallChange = smallChange.Value;
+            if (largeChange.HasValue)
+                _slider.LargeChange = largeChange.Value;
+        }
     }
 }

@@ -114,6 +114,15 @@ namespace DentalHelperLib
 
         public bool CancellationPending => WatchDog.IsCancellationRequested;
 
+        // A pending cancellation is taken (a new watchdog follows) and reported as a user break.
+        public void CheckCancellationPending()
+        {
+            if (!CancellationPending)
+                return;
+            WatchDog = new DentalBaseDotNet.AsyncOperationWatchDog();
+            throw new DentalBaseDotNet.UserBreakException();
+        }
+
         // Whether the window shows the run as running (no separate GUI state is kept here).
         public bool IsRunningGUIState => IsRunning;
 

@@ -14,5 +14,22 @@ public sealed class BackupUpcomingChangesSynchronizer(List<ViewerObject> parts) 
 
     public BackupUpcomingChangesSynchronizer(List<DentalData.ToothPart> parts, bool synchronize, AsyncOperationWatchDog watchDog, bool storeOnDispose, object arg5, object arg6) : this(parts) { }
 
-    public void Dispose() => Parts.ForEach(p => p.Backup_StoreData(true));
+    public BackupUpcomingChangesSynchronizer(List<DentalData.ToothPart> parts, bool synchronize, AsyncOperationWatchDog watchDog, bool storeOnDispose, object arg5) : this(parts) { }
+
+    // When this watchdog was cancelled, disposing undoes the changes instead of storing them.
+    public AsyncOperationWatchDog UndoOnDisposeIfThisWatchDogWasCanceled { get; set; }
+
+    public void Dispose()
+    {
+        if (UndoOnDisposeIfThisWatchDogWasCanceled?.IsCancellationRequested == true)
+            return;
+        Parts.ForEach(p => p.Backup_StoreData(true));
+    }
+
+    // Ends the synchronizer; the step is stored only when asked.
+    public void DisposeAndCleanup(bool storeBackup = true)
+    {
+        if (storeBackup)
+            Dispose();
+    }
 }

@@ -42,6 +42,8 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public class ProcessorAsyncSettings
     {
         public System.Windows.FrameworkElement ReplaceThisControlWithHelperControlWhileRunning { get; set; }
+        // Render copies are made only of parts that contain all of these teeth.
+        public List<Tooth> RenderCopiesRestrictToPartsThatContainAllOfTheseTeeth { get; set; }
         public bool EnableCancel { get; set; }
         public bool EnableJawMovement { get; set; } = true;
         public bool CancelButtonUsesAsyncAwait { get; set; }

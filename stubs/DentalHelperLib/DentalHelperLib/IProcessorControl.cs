@@ -72,6 +72,53 @@ namespace DentalHelperLib
 
         public bool IsInsideWizard { get; set; }
 
+        // While set, the user cannot change the tooth selection of the jaw.
+        public bool ToothSelectionDisabled
+        {
+            get => GetJaw()?.ToothSelectionDisabled ?? false;
+            set
+            {
+                var jaw = GetJaw();
+                if (jaw != null)
+                    jaw.ToothSelectionDisabled = value;
+            }
+        }
+
+        // Whether the host shows the tool tip of the control's header and its hot keys button.
+        public bool HeaderToolTipEnabled { get; set; }
+
+        public bool HotKeysButtonEnabled { get; set; }
+
+        // Parts of the type stop taking mouse hits; their state is saved first so that it can be restored.
+        public void DisableMouseColliderForType(ToothPartType type)
+        {
+            foreach (var part in JawParts().Where(p => p.PartType == type).ToList())
+            {
+                SaveTransparencyAndMouseColliderFlag(part, false);
+                part.IsMouseCollider = MouseColliderState.Disabled;
+            }
+        }
+
+        // Before an existing processor is attached again; the host's hooks of the old one are not kept here.
+        public void PrepareReattach(IProcessor processor)
+        {
+        }
+
+        // The stand-in scene works in millimetres, so no conversion is made.
+        public static double Mm2Pix(double mm) => mm;
+
+        // The host's selection state of the control; none is kept here.
+        public void ResetSelected()
+        {
+        }
+
+        // Puts back the transparency, mouse collider and visibility states the control saved.
+        public virtual void Cleanup()
+        {
+            RestoreTransparencyAndMouseColliderFlag();
+            RestoreVisibilityFlags();
+        }
+
         // Whether the host passes no mouse clicks in the scene to this control.
         public virtual bool IgnoreMouseClicks { get; set; }
 

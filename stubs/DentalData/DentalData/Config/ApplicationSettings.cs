@@ -244,4 +244,36 @@ public static class ApplicationSettings
     public static bool AbutmentEditScrewChannelsSnapToInteger { get; set; }
     public static int AbutmentEditScrewChannelsAngleDisplayDigits { get; set; }
     public static int? AbutmentDesignImplementationVersionMaxSupported { get; set; }
+    public static bool BridgeConnectorAddViewsHorizontally { get; set; }
+    public static bool BridgeConnectorAllowResetPlacement { get; set; }
+    public static bool BridgeConnectorAllowResetPlacementAutoApplyAllowed { get; set; }
+    public static bool BridgeConnectorAllowResetPlacementAutoApplyDefault { get; set; }
+    public static bool BridgeConnectorAllowResetPlacementFullDenture { get; set; }
+    public static bool BridgeConnectorAllowResetPlacementFullDentureHideBelowApproxSlider { get; set; }
+    public static bool BridgeConnectorAllowToothToTooth { get; set; }
+    public static bool BridgeConnectorAllowToothToToothAutoApply { get; set; }
+    public static bool BridgeConnectorAllowToothToToothShowPrototypeWarning { get; set; }
+    public static bool BridgeConnectorAlwaysStoreConnectorShapeType { get; set; }
+    public static bool BridgeConnectorAutoOpenConnectorViews { get; set; }
+    public static bool BridgeConnectorDrawThicknessTextInForeground { get; set; }
+    public static bool BridgeConnectorEditInterfaceAvailable { get; set; }
+    public static bool BridgeConnectorEnforceSizeConstraints { get; set; }
+    public static bool BridgeConnectorGingivaConnectorDisableDeleteAllConnectors { get; set; }
+    public static bool BridgeConnectorMinimumDistanceToScanDataOnBottomConsiderProstheticBaseMinThicknessUnderTeeth { get; set; }
+    public static bool BridgeConnectorMinimumDistanceToScanDataOnBottomModeAllowed { get; set; }
+    public static bool BridgeConnectorMinimumDistanceToScanDataOnBottomModeDefault { get; set; }
+    public static bool BridgeConnectorMinimumDistanceToScanDataOnBottomModeDefaultForProstheticTeeth { get; set; }
+    public static bool BridgeConnectorOnlyShowThicknessTextOnMouseOver { get; set; }
+    public static bool BridgeConnectorSizeAndArcLengthIsHardBlock { get; set; }
+    public static bool BridgeConnectorSliderAllowSmallestAndBiggestParams { get; set; }
+    public static bool BridgeConnectorToothToToothObeyUserConstraintsCanBeChangedByUser { get; set; }
+    public static bool BridgeConnectorToothToToothShowApplyNotification { get; set; }
+    public static bool BridgeConnectorUseCrownBorderSafetyInterface { get; set; }
+    public static bool BridgeConnectorViewsAllowed { get; set; }
+    public static bool BridgeConnectorVisualizeLengths { get; set; }
+    public static bool TotalProsthesisBridgeConnectorAllowDeleteInGingivaShapeFeature { get; set; }
+    public static bool TotalProsthesisBridgeConnectorPullDownToGingiva { get; set; }
+    public static double BridgeConnectorAllowResetPlacementAutoApplyTimeDelay { get; set; }
+    public static double TotalProsthesisBridgeConnectorPullDownToGingivaSetGingivaOpacityMax { get; set; } = double.NaN;
+    public static List<BridgeConnectorShape> BridgeConnectorShapes { get; set; } = new();
 }
