@@ -24,6 +24,24 @@ namespace DentalProcessorControls
         /// <summary>Set when enforcing the size constraints left connectors that still break them.</summary>
         private bool m_enforceFailed;
 
+        #region Host entry points
+        // The host prepares, reattaches and accepts through these; the control's own steps carry other names.
+        public override Task PrepareControlActionAsync()
+        {
+            return PrepareControlAction();
+        }
+
+        public override Task ReattachExistingProcessorAsync(IProcessor processor)
+        {
+            return ReattachExistingProcessor(processor);
+        }
+
+        public override Task<bool> AcceptAsync()
+        {
+            return CloseControlActionAsync();
+        }
+        #endregion
+
         #region Shape state of the panel
         /// <summary>The remove-links mode (the NoConnectors icon): applying deletes the connectors.</summary>
         public bool DeleteConnectorsChecked
