@@ -49,7 +49,8 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection BiteRegisterParts => new();
     public static ToothPartTypeCollection ModelBuilderAndStudyModelResults => new();
     public static List<ToothPartTypeCollection> ToothPartCollectionsWhereOnlyOnePerToothShouldBeShownWhenUserClicksItInGroupSelectorAndHoldsCtrl { get; } = new();
-    public static ToothPartTypeCollection WaxupsReducedFirst => new(ToothPartType.Waxup, ToothPartType.WaxupBase);
+    // The waxup types whose reduced part is built first: the host's list is not known here, so a new empty list.
+    public static ToothPartTypeCollection WaxupsReducedFirst => new();
     public static ToothPartTypeCollection JawRegisterObject => new(ToothPartType.JawRegisterObject);
     public static ToothPartTypeCollection JawRegisterdObjects => new(ToothPartType.JawScan);
 }
