@@ -14,6 +14,8 @@ namespace DentalBaseDotNet
         Ignored,
         Off,
         On,
-        OnTransparent90Percent, Nope
+        OnTransparent90Percent,
+        Active,
+        Nope,
     }
 }

@@ -7,6 +7,12 @@ namespace DentalBaseDotNet
         {
         }
 
+        // The object as a whole.
+        public ObjectPartInfo(ViewerObject obj)
+        {
+            ViewerObject = obj;
+        }
+
         // The given point of the object.
         public ObjectPartInfo(ViewerObject obj, MeshPointInfo point)
         {
@@ -32,5 +38,8 @@ namespace DentalBaseDotNet
         public ViewerObject obj { get => ViewerObject; set => ViewerObject = value; }
 
         public int VertexID { get; set; } = -1;
+
+        // The viewer the object was hit in.
+        public Viewer Viewer { get; set; }
     }
 }

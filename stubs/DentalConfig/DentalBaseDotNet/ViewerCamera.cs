@@ -6,6 +6,7 @@ namespace DentalBaseDotNet
         public enum ViewMode
         {
             Buccal,
+            Orthographic,
             Default
         }
 
@@ -13,5 +14,7 @@ namespace DentalBaseDotNet
         public ViewMode? CurrentViewMode { get; private set; }
 
         public void SetViewMode(ViewMode viewMode) => CurrentViewMode = viewMode;
+
+        public ViewMode? GetViewMode() => CurrentViewMode;
     }
 }

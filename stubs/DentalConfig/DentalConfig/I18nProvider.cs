@@ -41,6 +41,8 @@ namespace DentalConfig
             return keywords.LastOrDefault();
         }
 
+        public void SetTranslationKeyword(string keyword, string text) => _texts[keyword] = text;
+
         public static string GetToothNumberForDisplay(int toothNumber) => toothNumber.ToString();
 
         // Universal numbers 1-32 run from 18 to 11, 21 to 28, 38 to 31 and 41 to 48; anything else has no FDI number.

@@ -39,5 +39,8 @@ namespace DentalData
         AnatomicalCrown,
         Bridge,
         ProstheticTooth,
+        BiteSplint_ToothMockup,
+        Pontic,
+        VMK,
     }
 }
