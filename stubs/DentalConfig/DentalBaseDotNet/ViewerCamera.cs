@@ -6,7 +6,8 @@ namespace DentalBaseDotNet
         public enum ViewMode
         {
             Buccal,
-            Orthographic
+            Orthographic,
+            Default
         }
 
         // The direction the camera looks from (the host moves the camera; nothing is rendered here).
