@@ -6,6 +6,10 @@ namespace DentalBaseDotNet
         SurfaceNormal,
         NoRestriction,
         Incremental,
-        Direct
+        Direct,
+        Any,
+        Axial,
+        AxialOnlyUpperLower,
+        OnlyUpperLower
     }
 }

@@ -16,6 +16,8 @@ namespace DentalBaseDotNet
         // The direction a translating stroke moves along.
         public Vec3 Direction;
         public bool UseFreeformMovementGroupIds;
+        // Moves, rotates or scales all freeformable objects together.
+        public bool MoveRotateScaleAll;
 
         public static FreeformSettings GetDefaultSettings()
         {

@@ -9,6 +9,10 @@ namespace DentalBaseDotNet
         AdaptivMinErrorErrorFunction,
         Translate,
         FreeformRelativeToMovementGroup,
-        JustMove
+        JustMove,
+        Any,
+        Rotate,
+        Scale,
+        ScaleAxial
     }
 }

@@ -14,6 +14,7 @@ namespace DentalBaseDotNet
         Ignored,
         Off,
         On,
-        OnTransparent90Percent
+        OnTransparent90Percent,
+        Transparent
     }
 }

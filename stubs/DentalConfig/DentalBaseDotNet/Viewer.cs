@@ -70,6 +70,9 @@ public class Viewer : IDisposable
     }
 
     public List<ViewerObject> Objects { get; } = new();
+    // The objects added to the viewer.
+    public List<ViewerObject> ViewerObjects { get; } = new();
+    public virtual void AddObject(ViewerObject o) => ViewerObjects.Add(o);
     public FreeformSettings FreeformSettings { get; set; }
     public ViewerMouseButtons FreeformButtons { get; set; }
     public bool ShowFreeformBrushOnMesh { get; set; }

@@ -20,6 +20,10 @@ public class ViewerObject : IDisposable
     public System.Drawing.Color ColorDiffuse { get; set; }
     public System.Drawing.Color ColorSpecular { get; set; }
     public void SetColorDiffuseAndSpecular(System.Drawing.Color color) => ColorDiffuse = ColorSpecular = color;
+    public System.Drawing.Color ColorAmbient { get; set; }
+    public double ColorShininess { get; set; }
+    // The host renderer queues mesh changes and raises their events here; the stand-in queues none.
+    public void ProcessMeshChangedEvents(bool processChildren, bool force) { }
     public event ViewerMouseEventHandler OnMouseUpObject;
     public event ViewerMouseEventHandler OnMouseDownObject;
     // The plane that cuts the object when drawn; null draws it whole.

@@ -28,8 +28,6 @@ public class Scene : Viewer, IScene, IDisposable
     public void ShowFreeformBrushOnMesh_SetBrushColors(System.Drawing.Color erase, params System.Drawing.Color[] brush)
         => FreeformBrushColors = new[] { erase }.Concat(brush).ToArray();
 
-    public List<ViewerObject> ViewerObjects { get; } = new();
-
     public event System.Windows.Forms.MouseEventHandler MouseDoubleClick;
     public event System.Windows.Forms.MouseEventHandler MouseMove;
     public event ViewerMouseEventHandler OnMouseDownObject, OnMouseUpObject, OnMouseMoveOverObject, OnMouseLeaveObject;
@@ -46,7 +44,7 @@ public class Scene : Viewer, IScene, IDisposable
     public int IsObjectUnderCursor(ViewerObject obj) => -1;
     public event System.Windows.Forms.MouseEventHandler MouseWheel;
     // Raised for each step an object is moved by a freeform drag (object, relative matrix, object the mouse moved if different).
-    public event Action<ViewerObject, Matrix4, ViewerObject> OnViewerFreeformMovement;
+    public event OnViewerFreeformMovementEventHandler OnViewerFreeformMovement;
     public (TouchScreenButtonActivationStates First, TouchScreenButtonActivationStates Second) TouchScreenButtonStates { get; private set; }
     public void SetTouchScreenButtonActivationStates(TouchScreenButtonActivationStates first, TouchScreenButtonActivationStates second) => TouchScreenButtonStates = (first, second);
     // Set while the touch screen button description follows the freeform settings.
@@ -64,9 +62,9 @@ public class Scene : Viewer, IScene, IDisposable
     // Set while the viewer's mouse view mode (rotating/panning with the mouse) is on.
     public bool IsMouseViewIsActivated { get; set; }
 
-    public void AddObject(ViewerObject o)
+    public override void AddObject(ViewerObject o)
     {
-        ViewerObjects.Add(o);
+        base.AddObject(o);
         OnAddObject?.Invoke(o);
     }
     public void RemoveObject(ViewerObject o, bool dispose = false)

@@ -219,5 +219,7 @@ namespace DentalData
         ProstheticPlaneRegistrationDevicePartMesh = -160,
         ProstheticPlaneRegistrationDevicePlateMesh = -161,
         EditInterfaceProvisionalCrownBottomInsertionDirection = -162,
+        Bridge = -163,
+        ImplantVisualization = -164,
     }
 }

@@ -8,6 +8,15 @@ namespace DentalHelperLib
             Control = control;
         }
 
+        public DentalToolWindowParameters(System.Windows.Controls.UserControl control, string title, bool modal)
+        {
+            Control = control;
+            Title = title;
+            Modal = modal;
+        }
+
         public System.Windows.Controls.UserControl Control { get; }
+        public string Title { get; }
+        public bool Modal { get; }
     }
 }

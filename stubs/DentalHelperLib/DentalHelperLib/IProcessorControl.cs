@@ -33,6 +33,15 @@ namespace DentalHelperLib
         // The host asks whether to reject; no dialog can be shown here, so the reject goes ahead.
         public bool ShowAskForRejectQuestionNow() => true;
 
+        public bool AskForReject() => true;
+
+        // Parts of the type take no mouse hits until the saved flags are restored.
+        public void DisableMouseColliderForType(ToothPartType type)
+        {
+            foreach (var part in JawParts().Where(p => p.PartType == type))
+                part.IsMouseCollider = MouseColliderState.Disabled;
+        }
+
         public virtual string OnlineHelpKeyword { get; set; }
 
         // Grays out the parts that the freeform brush does not work on.

@@ -5,6 +5,10 @@ namespace DentalProcessors
 {
     public class LoadToothmodelProcessor
     {
+        // Fitting a premanufactured tooth to its library tooth (and back) is the host's geometry work; the stand-in leaves the tooth as it is.
+        public static void UpdatePreManufacturedToothFromLibraryTooth(Tooth tooth, bool force) { }
+        public static void UpdatePreManufacturedToothToLibraryTooth(Tooth tooth, bool force) { }
+
         public static bool IsPontic(Tooth tooth, bool checkReconstructionType)
         {
             return tooth[ToothPartType.Pontic] != null || (checkReconstructionType && ReconstructionTypeCollection.PonticsOrWaxupPontic.Contains(tooth.ReconstructionType));
