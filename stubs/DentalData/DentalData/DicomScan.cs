@@ -3,7 +3,7 @@ using DentalBaseDotNet;
 
 namespace DentalData;
 
-public class DicomScan : ViewerObject
+public class DicomScan : DicomObject
 {
     public class Window
     {

@@ -26,6 +26,7 @@ public class Jaw : IJaw
     public Scene SceneOfFirstPart => AllParts.FirstOrDefault()?.Scene ?? Scene;
     public List<DicomScan> DicomHeadScans { get; } = new();
     public ImplantPlanningData ImplantPlanningData { get; set; } = new();
+    public DicomDataSettings DicomDataSettings { get; set; }
     public ModelBuilderSettings ModelBuilderSettings { get; set; }
     // Whether reconstructions are modelled on the lower or upper jaw.
     public bool LowerModeling { get; set; }

@@ -131,6 +131,7 @@ public class Scene : Viewer, IScene, IDisposable
     public void FreeformSettingsResetAll() => FreeformSettings = FreeformSettings.GetDefaultSettings();
 
     public void EnforceDrawSoon() { }
+    public void EnforceDrawLater() { }
     public void ZoomToObjects(IEnumerable<ViewerObject> objects) { }
     // The host redraws; here the request is only announced.
     public void Invalidate() => Invalidated?.Invoke(this, new System.Windows.Forms.InvalidateEventArgs(System.Drawing.Rectangle.Empty));

@@ -10,6 +10,7 @@ public class ToothPart : ViewerObject
     private readonly HashSet<string> processorsUsed = new();
 
     public ToothPart() { }
+    public ToothPart(Scene scene) : base(scene) { Scene = scene; }
     public ToothPart(ToothPartType partType) => PartType = partType;
     public ToothPart(ToothPartType partType, Scene scene) : base(scene) { PartType = partType; Scene = scene; }
 

@@ -221,5 +221,7 @@ namespace DentalData
         EditInterfaceProvisionalCrownBottomInsertionDirection = -162,
         Bridge = -163,
         ImplantVisualization = -164,
+        ImplantPlanningSegmentationObject = -165,
+        ImplantPlanningSegmentationObjectReduced = -166,
     }
 }

@@ -11,6 +11,14 @@ namespace DentalGUIHelper
 
         public double AbsoluteMax { get; set; }
 
+        // The range the thumbs can be moved in (within the absolute bounds).
+        public double MinSlider { get; set; }
+
+        public double MaxSlider { get; set; }
+
+        // Whether the thumbs move together when the range between them is dragged.
+        public bool DifferenceMode { get; set; }
+
         private double _lower, _upper;
 
         public double LowerValue

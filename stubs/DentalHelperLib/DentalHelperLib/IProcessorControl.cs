@@ -35,6 +35,14 @@ namespace DentalHelperLib
 
         public bool AskForReject() => true;
 
+        public static ITranslationProvider Translation => ConfigBase.Translation;
+
+        // The translation key of the wizard's Next button text while the control customizes it; null for the default.
+        public string WizardNextLabelIsCustomizedWithKey { get; set; }
+
+        // The factory that created the control; it creates the processors and controls the control embeds.
+        public DentalProcessors.ProcessorFactory ProcessorFactory { get; set; }
+
         // Parts of the type take no mouse hits until the saved flags are restored.
         public void DisableMouseColliderForType(ToothPartType type)
         {
@@ -139,6 +147,7 @@ namespace DentalHelperLib
         public virtual Dictionary<ToothPartType, double> DefaultOpacitiesToothParts => new Dictionary<ToothPartType, double>();
 
         public virtual List<Type> DefaultInvisibleViewerObjects => new List<Type>();
+        public virtual List<Type> DefaultVisibleViewerObjects => new List<Type>();
 
         public virtual bool AllowSaveSceneInCurrentState => true;
 

@@ -7,6 +7,7 @@ public static class ApplicationSettings
 
     public static bool ForceGroupSelectorSingleColor { get; set; }
     public static bool Premanufactured_AlwaysSnapModelsToScale { get; set; }
+    public static bool AddRemoveMeshApplySceneMatrixFromConstructionInfo { get; set; }
     public static bool OutlineMeasurementLabels { get; set; }
     public static bool GothicArchTracerRegistrationApproximateAdditionalReferencePointByDefault { get; set; }
     public static bool GothicArchTracerAutoRegistrationUpdateViewEnabled { get; set; }
