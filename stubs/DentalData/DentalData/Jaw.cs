@@ -8,6 +8,8 @@ public class Jaw : IJaw
     public List<Tooth> Teeth { get; set; } = new();
     public List<Tooth> SelectedTeeth { get; set; } = new();
     public bool IsUpperJaw { get; set; }
+    // Set while the jaw has changes that are not saved in the scene.
+    public bool NeedSaveScene { get; set; }
     public global::DentalData.SurgicalGuideData.SurgicalGuideData SurgicalGuideData { get; } = new();
     public System.Windows.Threading.Dispatcher Dispatcher { get; set; }
     public Tooth this[int toothNumber] => Teeth.FirstOrDefault(t => t.ToothNumber == toothNumber);

@@ -10,7 +10,7 @@ namespace DentalHelperLib
     {
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
-        protected void RaisePropertyChanged(string propertyName)
+        protected void RaisePropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         }
@@ -34,6 +34,16 @@ namespace DentalHelperLib
         public bool ShowAskForRejectQuestionNow() => true;
 
         public bool AskForReject() => true;
+
+        // Whether the host skips its save-scene prompt after this step.
+        public virtual bool DisableSaveScenePrompt { get; protected set; }
+
+        // What the host does once this step is accepted: close the program, or leave the wizard.
+        public bool CloseSoftwareAfterThisProcessor { get; set; }
+        public bool AbortWizardAfterThisProcessor { get; set; }
+
+        // Set where the host needs blocking calls instead of awaiting (its plug-in threads).
+        public bool AvoidUsingAwait { get; set; }
 
         public static ITranslationProvider Translation => ConfigBase.Translation;
 

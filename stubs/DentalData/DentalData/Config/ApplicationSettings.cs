@@ -7,6 +7,8 @@ public static class ApplicationSettings
 
     public static bool ForceGroupSelectorSingleColor { get; set; }
     public static bool Premanufactured_AlwaysSnapModelsToScale { get; set; }
+    public static bool ModelCreatorModeFinishedExitByDefault { get; set; }
+    public static bool ModelCreatorModeFinishedDesignRestorationsByDefault { get; set; }
     public static bool AddRemoveMeshApplySceneMatrixFromConstructionInfo { get; set; }
     public static bool OutlineMeasurementLabels { get; set; }
     public static bool GothicArchTracerRegistrationApproximateAdditionalReferencePointByDefault { get; set; }
