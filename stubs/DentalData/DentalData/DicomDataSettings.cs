@@ -1,8 +1,8 @@
-// Stand-in for the CAD host's DentalData.DicomDataSettings: the display settings of a jaw's DICOM data.
-namespace DentalData
+// Stand-in for the CAD host's DentalData.DicomDataSettings: the display settings kept with loaded DICOM data.
+namespace DentalData;
+
+public class DicomDataSettings
 {
-    public class DicomDataSettings
-    {
-        public double? CurrentIsoSurfaceThresholdValue { get; set; }
-    }
+    public double CurrentXRayThreshold { get; set; }
+    public double? CurrentIsoSurfaceThresholdValue { get; set; }
 }

@@ -15,4 +15,6 @@ public class ImplantPlanningData
     public bool IsDualJawPlanning { get; set; }
     public bool UpperJawBoneSegmentationWasSkippedByUser { get; set; }
     public bool LowerJawBoneSegmentationWasSkippedByUser { get; set; }
+    public DicomRegistrationInformation RegistrationInformation { get; set; }
+    public object RegistrationInformationForMovingJaw { get; set; }
 }

@@ -38,5 +38,8 @@ namespace DentalData
         Implant,
         AnatomicalCrown,
         Bridge,
+        BiteSplint_ToothMockup,
+        Pontic,
+        VMK,
     }
 }

@@ -11,6 +11,8 @@ public class ToothPart : ViewerObject
 
     public ToothPart() { }
     public ToothPart(Scene scene) : base(scene) { Scene = scene; }
+    // The stand-in holds no triangles, so there are no normals to flip.
+    public void FlipNormals() { }
     public ToothPart(ToothPartType partType) => PartType = partType;
     public ToothPart(ToothPartType partType, Scene scene) : base(scene) { PartType = partType; Scene = scene; }
 
@@ -64,8 +66,36 @@ public class ToothPart : ViewerObject
     public Vec3 Location { get; set; }
     public Vec3 AxisMesial { get; set; }
     public Vec3 AxisOcclusal { get; set; }
+    // The parts a merged part was made from.
+    public List<ToothPart> MergedPartSourceToothParts { get; } = new();
+    // The source parts of the given types; with recursive, also the sources of merged source parts.
+    public List<ToothPart> MergedPartSourceToothPartsGetByType(IEnumerable<ToothPartType> types, bool recursive)
+    {
+        var found = new List<ToothPart>();
+        foreach (var source in MergedPartSourceToothParts)
+        {
+            if (types.Contains(source.PartType))
+                found.Add(source);
+            if (recursive)
+                found.AddRange(source.MergedPartSourceToothPartsGetByType(types, true));
+        }
+        return found;
+    }
     public List<Vec3> Vertices { get; } = new();
-    public bool UseVertexColoring { get; set; }
+    private bool _useVertexColoring;
+    public bool UseVertexColoring
+    {
+        get => _useVertexColoring;
+        set
+        {
+            if (_useVertexColoring == value) return;
+            _useVertexColoring = value;
+            OnUseVertexColoringChanged?.Invoke(this);
+        }
+    }
+    public event Action<ViewerObject> OnUseVertexColoringChanged;
+    // Raised by the host's texture handling when a texture channel is switched (object, channel, dimension, valid, on).
+    public event Action<ViewerObject, int, int, bool, bool> OnTextureChannelConfigurationChanged;
     // The name of the render effect that shows the tooth colour; the colour selection as stored in the project.
     public string ToothColorRenderEffectName { get; set; }
     public string ToothColorSelection { get; set; }

@@ -3,21 +3,20 @@ namespace DentalGUIHelper
 {
     public class RangeSlider : System.Windows.Controls.UserControl
     {
-        public delegate void RangeChangedEventHandler(object sender, double rmin, double rmax);
-
-        public event RangeChangedEventHandler RangeChanged;
+        public event RangeSliderChangedEventHandler RangeChanged;
 
         public double AbsoluteMin { get; set; }
 
         public double AbsoluteMax { get; set; }
 
-        // The range the thumbs can be moved in (within the absolute bounds).
+        // Whether the thumbs move together when the range between them is dragged.
+        public bool DifferenceMode { get; set; }
+
         public double MinSlider { get; set; }
 
         public double MaxSlider { get; set; }
 
-        // Whether the thumbs move together when the range between them is dragged.
-        public bool DifferenceMode { get; set; }
+        public double SmallChange { get; set; }
 
         private double _lower, _upper;
 

@@ -8,5 +8,10 @@ namespace DentalProcessors
         public static bool JawMovementPathSupported { get; set; }
 
         public static bool SmileDesignSupported { get; set; }
+
+        public static bool PreoperativeRestorativePlanningSupported { get; set; }
+
+        // The full denture module is a licensed module; it is not licensed here.
+        public static bool FullDentureAllowed => false;
     }
 }
