@@ -10,6 +10,8 @@ namespace DentalBaseDotNet
         Any,
         Axial,
         AxialOnlyUpperLower,
-        OnlyUpperLower
+        OnlyUpperLower,
+        PrincipalAxis,
+        None
     }
 }

@@ -13,6 +13,7 @@ namespace DentalBaseDotNet
         Any,
         Rotate,
         Scale,
-        ScaleAxial
+        ScaleAxial,
+        RotateAroundPoint
     }
 }

@@ -17,5 +17,6 @@ namespace DentalBaseDotNet
         OnTransparent90Percent,
         Transparent,
         Active,
+        Yes
     }
 }

@@ -17,4 +17,5 @@ public class ImplantPlanningData
     public bool LowerJawBoneSegmentationWasSkippedByUser { get; set; }
     public DicomRegistrationInformation RegistrationInformation { get; set; }
     public object RegistrationInformationForMovingJaw { get; set; }
+    public List<DentalData.ImplantPlanning.ImplantPlanningGeneralReferencePlane> GeneralReferencePlaneObjects { get; } = new();
 }

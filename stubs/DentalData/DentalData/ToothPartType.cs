@@ -254,5 +254,8 @@ namespace DentalData
         LongitudinalAttachment = -2103,
         SoftwareCreatedVirtualGingivaPart = -2106,
         VirtualGingivaConnectToNextBridge = -2108,
+        ImplantMount = -163,
+        AnchorPin = -164,
+        GeneralPlane = -165,
     }
 }

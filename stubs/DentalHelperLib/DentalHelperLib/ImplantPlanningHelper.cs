@@ -12,7 +12,25 @@ namespace DentalHelperLib
 
         public static List<DentalData.ImplantPlanning.PlanningImplant> PlanningImplants { get; } = new List<DentalData.ImplantPlanning.PlanningImplant>();
 
+        public static List<DentalData.ImplantPlanning.AnchorPin> AnchorPins { get; } = new List<DentalData.ImplantPlanning.AnchorPin>();
+
+        // The host redraws every implant planning view; nothing is drawn here.
+        public static void EnforceDrawSoonAll()
+        {
+        }
+
         public static List<ImplantPlanningView> OpenedImplantPlanningViews { get; } = new List<ImplantPlanningView>();
+
+        // The views shown and the one focused.
+        public static ImplantPlanningVisualizationPreset CurrentImplantPlanningVisualizationPreset { get; set; } = new ImplantPlanningVisualizationPreset();
+
+        public static List<Tooth> TeethOfJawThatIsCurrentlyPlannedOn => Jaw?.Teeth ?? new List<Tooth>();
+
+        // The open view that shows the object as the copy of a primary object.
+        public static ImplantPlanningView GetImplantPlanningViewOfSecondaryViewerObject(DentalBaseDotNet.ViewerObject obj)
+        {
+            return OpenedImplantPlanningViews.FirstOrDefault(v => v.SecondaryObjects.ContainsValue(obj));
+        }
 
         public static event EventHandler<ImplantPlanningEventArgs> OpenImplantPlanningViewEvent, CloseImplantPlanningViewEvent;
 
@@ -49,9 +67,6 @@ namespace DentalHelperLib
 
         // The scale of the DICOM object's box that the scene zooms to when a step starts.
         public const double DEFAULT_ZOOM_FACTOR_FOR_DICOM_OBJECT_AT_PROCESSOR_START = 1.0;
-
-        // The views the implant planning shows; set by the open step.
-        public static ImplantPlanningVisualizationPreset CurrentImplantPlanningVisualizationPreset { get; set; }
 
         // While set, the user may move only parts of these types (set by the open step; null allows all).
         public static ToothPartTypeCollection AllowMovementOnlyOfThesePartsByUserFromOpenProcessor { get; set; }

@@ -1,14 +1,22 @@
-// Stand-in for the CAD host's ImplantPlanningVisualizationPreset (the implant planning view presets): the views a preset opens.
+// Stand-in for the CAD host's implant planning visualization preset: which views are open and which one has the focus.
 namespace DentalHelperLib
 {
     public class ImplantPlanningVisualizationPreset
     {
-        public ImplantPlanningVisualizationPreset(ImplantPlanningViewTypeCollection openedViews)
+        public ImplantPlanningVisualizationPreset()
         {
-            OpenedViews = openedViews;
         }
 
-        public ImplantPlanningViewTypeCollection OpenedViews { get; }
+        public ImplantPlanningVisualizationPreset(ImplantPlanningViewTypeCollection openedViews)
+        {
+            OpenedViews.AddRange(openedViews);
+        }
+
+        public bool IsMainViewerOpened { get; set; } = true;
+
+        public ImplantPlanningViewType ViewToSetFocusOn { get; set; }
+
+        public List<ImplantPlanningViewType> OpenedViews { get; } = new List<ImplantPlanningViewType>();
 
         // The host's preset of the jaw bone segmentation step; its view list is the host's, none is known here.
         public static ImplantPlanningVisualizationPreset JawBoneSegmentationPreset { get; } = new ImplantPlanningVisualizationPreset(new ImplantPlanningViewTypeCollection());

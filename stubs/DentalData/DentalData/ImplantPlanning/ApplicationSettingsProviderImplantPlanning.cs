@@ -8,5 +8,11 @@ namespace DentalData.ImplantPlanning
         public bool ExtractSurgicalGuideBottomProcessorUseAutoDetection { get; set; }
         public int JawBoneSegmentationMinimumTriangleCount { get; set; }
         public double DefaultSuggestionDensityBone { get; set; }
+
+        // Degrees a structure turns per arrow key press.
+        public double SurgicalGuideAddRemoveStructureManualRotationValue { get; set; }
+
+        // Opacity of the spheres that mark the points of a reference object.
+        public double DefineReferenceObjectsSphereControlPointsOpacity { get; set; }
     }
 }
