@@ -12,4 +12,8 @@ public class ImplantPlanningData
     public Vec3 JawAxisTop { get; set; }
     public DicomRegistrationInformation RegistrationInformation { get; set; }
     public object RegistrationInformationForMovingJaw { get; set; }
+    public IEnumerable<DentalHelperLib.BoneReductionMask> LowerJawBoneReductionMasks { get; set; }
+    public IEnumerable<DentalHelperLib.BoneReductionMask> UpperJawBoneReductionMasks { get; set; }
+    public bool LowerJawBoneReductionWasSkippedByUser { get; set; }
+    public bool UpperJawBoneReductionWasSkippedByUser { get; set; }
 }

@@ -3,10 +3,17 @@ using DentalBaseDotNet;
 
 namespace DentalHelperLib
 {
-    public class BoneReductionMask
+    public class BoneReductionMask : ICloneable
     {
         public Matrix4 placement_matrix;
 
         public List<Vec3> points = new List<Vec3>();
+
+        public object Clone()
+        {
+            var clone = (BoneReductionMask)MemberwiseClone();
+            clone.points = new List<Vec3>(points);
+            return clone;
+        }
     }
 }

@@ -1,0 +1,12 @@
+// Stand-in for the CAD host's DentalHelperLib.CollisionDetectionService: the collision test of implant planning parts and its colouring (host geometry).
+using DentalData.ImplantPlanning;
+
+namespace DentalHelperLib
+{
+    public static class CollisionDetectionService
+    {
+        public static void ApplyAcceptedCollisionValue(ImplantPlanningToothPart part, bool accepted, bool updateColor)
+        {
+        }
+    }
+}
