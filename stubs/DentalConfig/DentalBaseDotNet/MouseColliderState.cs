@@ -16,5 +16,6 @@ namespace DentalBaseDotNet
         On,
         OnTransparent90Percent,
         Active,
+        Yes
     }
 }

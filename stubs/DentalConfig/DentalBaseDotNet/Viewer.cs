@@ -97,6 +97,10 @@ public class Viewer : IDisposable
     public event System.Windows.Forms.MouseEventHandler MouseUp;
 
     public void SetRotationCenter(Vec3 center) => RotationCenter = center;
+    public Vec3 GetRotationCenter() => RotationCenter;
+    // Set while the user drags an object (freeform).
+    public bool FreeformingGoingOn { get; set; }
+    public bool IsFreeformingGoingOnRightNow(bool includePreview) => FreeformingGoingOn;
     public void ZoomToBox(ABox3 box) => ZoomBox = box;
     public void ZoomToScene(ABox3 sceneBox) => ZoomToBox(sceneBox);
 

@@ -16,4 +16,5 @@ public class ImplantPlanningData
     public IEnumerable<DentalHelperLib.BoneReductionMask> UpperJawBoneReductionMasks { get; set; }
     public bool LowerJawBoneReductionWasSkippedByUser { get; set; }
     public bool UpperJawBoneReductionWasSkippedByUser { get; set; }
+    public List<DentalData.ImplantPlanning.ImplantPlanningGeneralReferencePlane> GeneralReferencePlaneObjects { get; } = new();
 }

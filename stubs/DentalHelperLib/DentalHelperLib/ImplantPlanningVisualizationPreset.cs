@@ -1,8 +1,15 @@
-// Stand-in for the CAD host's ImplantPlanningVisualizationPreset (the implant planning view presets).
+// Stand-in for the CAD host's implant planning visualization preset: which views are open and which one has the focus.
 namespace DentalHelperLib
 {
-    public enum ImplantPlanningVisualizationPreset
+    public class ImplantPlanningVisualizationPreset
     {
-        BoneReductionProfilePreset
+        public bool IsMainViewerOpened { get; set; } = true;
+
+        public ImplantPlanningViewType ViewToSetFocusOn { get; set; }
+
+        public List<ImplantPlanningViewType> OpenedViews { get; } = new List<ImplantPlanningViewType>();
+
+        // The preset of the bone reduction profile step; its views are the host's defaults.
+        public static ImplantPlanningVisualizationPreset BoneReductionProfilePreset { get; } = new ImplantPlanningVisualizationPreset();
     }
 }

@@ -6,5 +6,11 @@ namespace DentalData.ImplantPlanning
         public static ApplicationSettingsProviderImplantPlanning Instance { get; } = new ApplicationSettingsProviderImplantPlanning();
 
         public bool ExtractSurgicalGuideBottomProcessorUseAutoDetection { get; set; }
+
+        // Degrees a structure turns per arrow key press.
+        public double SurgicalGuideAddRemoveStructureManualRotationValue { get; set; }
+
+        // Opacity of the spheres that mark the points of a reference object.
+        public double DefineReferenceObjectsSphereControlPointsOpacity { get; set; }
     }
 }
