@@ -76,6 +76,8 @@ public class ViewerObject : IDisposable
     public bool IsDisposedViewerObject { get; set; }
     public bool SerializationDisabled { get; set; }
     public int TriangleCount { get; set; }
+    // Whether the object (a range image) holds a mesh.
+    public bool HasImage => TriangleCount > 0;
     public int VertexCount { get; set; }
     // The number of points (vertices in use) of the mesh.
     public int PointCount { get; set; }

@@ -6,5 +6,13 @@ namespace DentalData
     public class DicomObject : ViewerObject
     {
         public bool UseStippleAlpha { get; set; }
+
+        // How many times each processor type has used the DICOM data.
+        public static Dictionary<Type, int> ProcessorUseCounts { get; } = new Dictionary<Type, int>();
+
+        public static void SetProcessorUseCount(Type processorType, int count)
+        {
+            ProcessorUseCounts[processorType] = count;
+        }
     }
 }

@@ -101,6 +101,8 @@ public class Jaw : IJaw
             RemovePart(part);
     }
 
+    public void RemoveParts(IEnumerable<ToothPartType> types) => RemoveParts(AllPartsOfType(types));
+
     public void RemovePart(ToothPart part)
     {
         foreach (var tooth in Teeth.Where(t => t.Parts.Contains(part)))
@@ -110,6 +112,7 @@ public class Jaw : IJaw
     // With flags, every part whose type has one of the given flag bits.
     public List<ToothPart> AllPartsOfType(ToothPartType type, bool flags) => flags ? AllParts.Where(p => (p.PartType & type) != 0).ToList() : AllPartsOfType(type);
     public List<ToothPart> AllPartsOfType(IEnumerable<ToothPartType> types) => AllParts.Where(p => types.Contains(p.PartType)).ToList();
+    public List<ToothPart> AllPartsOfType(IEnumerable<ToothPartType> types, bool isUpper) => AllPartsOfType(types).Where(p => p.IsUpper == isUpper).ToList();
     public List<ToothPart> AllPartsOfTypes(params ToothPartType[] types) => AllPartsOfType(types);
     public List<ToothPart> AllPartsOfTypes(IEnumerable<ToothPartType> types) => AllPartsOfType(types);
     /// <summary>The parts of the teeth of one jaw side: lower when true, upper when false.</summary>

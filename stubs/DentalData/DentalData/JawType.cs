@@ -9,6 +9,11 @@ namespace DentalData
         LOWER_JAW,
         Upper,
         Lower,
-        Both
+        Both,
+        // The names the bone reduction control gives the same jaw choices.
+        UpperAndLower = Both,
+        OnlyUpper = Upper,
+        OnlyLower = Lower,
+        Unknown
     }
 }

@@ -253,5 +253,12 @@ namespace DentalData
         ImplantMount = -163,
         AnchorPin = -164,
         GeneralPlane = -165,
+        MaxillaJoinedIgnoredParts = -2150,
+        MandibulaJoinedIgnoredParts = -2151,
+        MaxillaVestibularNerveCanal = -2152,
+        MandibulaVestibularNerveCanal = -2153,
+        NasalSeptum = -2154,
+        BiteSplintTop = -2155,
+        ImplantSuperstructure = -2156,
     }
 }

@@ -15,6 +15,8 @@ public class ToothPartTypeCollection : List<ToothPartType>
     // The part types of the tooth models and the abutment part types: the host's lists are not known here, so new empty lists.
     public static ToothPartTypeCollection ToothModelToothPartTypes => new();
     public static ToothPartTypeCollection AbutmentParts => new();
+    public static ToothPartTypeCollection BaseMeshPartTypesForBoneSupportedSurgicalGuides => new();
+    public static ToothPartTypeCollection BlockingPartsForBoneReduction => new();
     public static ToothPartTypeCollection Pontics => new(ToothPartType.Pontic);
     public static ToothPartTypeCollection SegmentedToothPartTypes => new(ToothPartType.SegmentedTooth);
     // The stand-in knows no separate ortho plan types, so the initial type is kept.

@@ -8,4 +8,9 @@ public class ToothProcessorException : Exception
 
     // Set when the step failed (rather than only warned).
     public bool Error { get; set; }
+
+    // The reasons the step gives, one message each.
+    public List<string> Reasons { get; set; } = new List<string>();
+
+    public string TranslateError() => DentalConfig.ConfigBase.Translation[Message];
 }

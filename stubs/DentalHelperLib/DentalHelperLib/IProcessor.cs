@@ -158,6 +158,9 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual bool? TreatmentPlanOptionInteractiveSessionShallFilterOnToothPart(Tooth t, ToothPart tp, bool isInputPart) { return default; }
     public virtual List<ToothPart> GetAllPartsToModify(bool getOnlyFirstPartOfTooth)
         => ApplicableTeeth.SelectMany(t => GetAllPartsToModify(t, getOnlyFirstPartOfTooth)).Distinct().ToList();
+    // Every part to modify is a tooth part here, so keeping only tooth parts keeps them all.
+    public virtual List<ToothPart> GetAllPartsToModify(bool getOnlyFirstPartOfTooth = false, bool keepOnlyToothPartsIfAvailable = true)
+        => GetAllPartsToModify(getOnlyFirstPartOfTooth);
     // The parts of the applicable teeth.
     public virtual List<ToothPart> GetAllPartsForInput(bool keepOnlyToothPartsIfAvailable = true) => ApplicableTeeth.SelectMany(t => t.Parts).Distinct().ToList();
     public virtual List<ToothPart> GetAllPartsForInput(Tooth t, bool getOnlyFirstPartOfTooth) { return default; }
@@ -180,6 +183,8 @@ public abstract class IProcessor : IIProcessor, IDisposable
 
     public static double GetLowestParameterMinimumForTeeth(List<Tooth> teeth, ConstructionParam param) => teeth.Select(t => t.GetConstructionParamMinimum(param)).DefaultIfEmpty(double.NaN).Min();
     public static double GetHighestParameterMaximumForTeeth(List<Tooth> teeth, ConstructionParam param) => teeth.Select(t => t.GetConstructionParamMaximum(param)).DefaultIfEmpty(double.NaN).Max();
+    public static double GetHighestParameterMinimumForTeeth(List<Tooth> teeth, ConstructionParam param) => teeth.Select(t => t.GetConstructionParamMinimum(param)).DefaultIfEmpty(double.NaN).Max();
+    public static double GetLowestParameterMaximumForTeeth(List<Tooth> teeth, ConstructionParam param) => teeth.Select(t => t.GetConstructionParamMaximum(param)).DefaultIfEmpty(double.NaN).Min();
 
     public static double? GetCombinedParameterForTeeth(List<Tooth> teeth, ConstructionParam param) => GetCommonParameterForTeeth(teeth, param);
 

@@ -33,6 +33,11 @@ namespace DentalHelperLib
         // The host asks whether to reject; no dialog can be shown here, so the reject goes ahead.
         public bool ShowAskForRejectQuestionNow() => true;
 
+        public bool AskForReject() => true;
+
+        // The translation key of the wizard's next button text; null for the standard text.
+        public string WizardNextLabelIsCustomizedWithKey { get; set; }
+
         public virtual string OnlineHelpKeyword { get; set; }
 
         // Whether the host hides the control's window while the step runs.

@@ -60,6 +60,12 @@ namespace DentalHelperLib
             return objects;
         }
 
+        // The risk structures a bone reduction keeps its safety distance to are the nerve canals; missing when the jaw has none.
+        public static bool AreRiskStructuresForBoneReductionMissing(Jaw jaw)
+        {
+            return !jaw.AllPartsOfTypes(ToothPartType.MaxillaVestibularNerveCanal, ToothPartType.MandibulaVestibularNerveCanal).Any();
+        }
+
         public static bool ImplantPlanningOnUpperJaw(Jaw jaw)
         {
             return jaw.IsUpperJaw;

@@ -17,6 +17,17 @@ namespace DentalHelperLib
 
         public ReductionMaskCube ActiveMask { get; private set; }
 
+        // How far below and above its placement a mask reaches.
+        public float ReductionMaskOffsetBelow { get; private set; }
+
+        public float ReductionMaskOffsetAbove { get; private set; }
+
+        public void SetReductionMaskOffsets(float below, float above)
+        {
+            ReductionMaskOffsetBelow = below;
+            ReductionMaskOffsetAbove = above;
+        }
+
         public void ShowHideMasks(bool show)
         {
             foreach (var mask in ReductionMasks)

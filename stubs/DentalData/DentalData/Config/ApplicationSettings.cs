@@ -48,6 +48,8 @@ public static class ApplicationSettings
     public static bool ProvisionalPonticExtractInWizard { get; set; }
     public static bool ProvisionalPonticExtractInWizardRightAfterCopy { get; set; }
     public static bool AutoRun { get; set; }
+    public static bool? AutoRunAdjustingOcclusionsAndContactPoints { get; set; }
+    public static bool ChairsideMode { get; set; }
     public static string DefaultAttachmentLibrary { get; set; }
     public static string DefaultBoltLibrary { get; set; }
     public static string DefaultVisualizerLibrary { get; set; }
