@@ -388,7 +388,7 @@ namespace DentalProcessorControls
 
 					UpdateEditInterfaces(true, ApplicableTeethOrCurrentlySelectedOnly);
 					UpdateRenderMaterial(updateCons);
-					UpdateSlidersFromConnectors();
+					UpdateSlidersFromConnectors(false);
 					UpdateAdvancedPlacementAndAutoApplyButtonStatus();
 
 					AcceptEnabled = true;

@@ -16,6 +16,7 @@ namespace DentalBaseDotNet
         On,
         OnTransparent90Percent,
         Active,
-        Yes
+        Yes,
+        Nope,
     }
 }

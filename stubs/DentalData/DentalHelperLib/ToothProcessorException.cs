@@ -13,4 +13,7 @@ public class ToothProcessorException : Exception
     public List<string> Reasons { get; set; } = new List<string>();
 
     public string TranslateError() => DentalConfig.ConfigBase.Translation[Message];
+
+    // Asks the user to accept a prototype feature; no dialog can be shown here, so it is not accepted.
+    public static bool ShowPrototypeWarningMessage(string descriptionKey, bool showCancel) => false;
 }

@@ -135,5 +135,13 @@ namespace DentalGUIHelper
         {
             ConfigureSlider(min, max, value, true);
         }
+
+        // With the step sizes given (null keeps a step as it is).
+        public void ConfigureSlider(double min, double max, double? value, bool notify, double? smallChange, double? largeChange)
+        {
+            ConfigureSlider(min, max, value, notify, smallChange ?? 0);
+            if (largeChange.HasValue)
+                _slider.LargeChange = largeChange.Value;
+        }
     }
 }
