@@ -9,6 +9,11 @@ public class ToothProcessorException : Exception
     // Set when the step failed (rather than only warned).
     public bool Error { get; set; }
 
+    // The reasons the step gives, one message each.
+    public List<string> Reasons { get; set; } = new List<string>();
+
+    public string TranslateError() => DentalConfig.ConfigBase.Translation[Message];
+
     // Asks the user to accept a prototype feature; no dialog can be shown here, so it is not accepted.
     public static bool ShowPrototypeWarningMessage(string descriptionKey, bool showCancel) => false;
 }
