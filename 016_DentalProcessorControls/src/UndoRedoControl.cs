@@ -21,6 +21,9 @@ namespace DentalProcessorControls
 
         public UndoRedoControlInformation UndoRedoControlInformation { get; set; }
 
+        // The information belongs to the control that set it and is disposed there; this only lets go of it.
+        public void Dispose() => UndoRedoControlInformation = null;
+
         private void Run(bool isUndo)
         {
             bool cancel = false;

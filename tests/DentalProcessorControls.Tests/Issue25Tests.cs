@@ -363,3 +363,35 @@ namespace DentalProcessorControls.Tests
         }
     }
 }
+
+namespace DentalProcessorControls.Tests
+{
+    using DentalProcessorControls.GothicArchTracer.Models;
+    using DentalProcessorControls.GothicArchTracer.Services;
+
+    public class Issue25GothicArchTracerRegistrationTests
+    {
+        [Fact]
+        public void InitialRegistrationMovesTheUserPicksOntoTheTemplatePoints()
+        {
+            DentalData.Config.ApplicationSettings.GothicArchTracerRegistrationApproximateAdditionalReferencePointByDefault = false;
+            var scene = new Scene();
+            var shift = new Vec3(2, 3, 5);
+            var points = new GothicArchTracerRegistrationModel { Left = new Vec3(-1, 0, 0), Right = new Vec3(1, 0, 0), Additional = new Vec3(0, 1, 0) };
+            var tracer = new GothicArchTracerModel { RegistrationPoints = points };
+            var service = new IVGothicArchTracerRegistrationService();
+            Assert.Equal(GothicArchTracer.ViewModels.GothicArchTracerRegistrationSelectionMode.Left, service.GetNextCorrespondenceToSet(tracer));
+
+            points.LeftUserSelected = new PointSelection(scene, points.Left + shift);
+            points.RightUserSelected = new PointSelection(scene, points.Right + shift);
+            Assert.Equal(GothicArchTracer.ViewModels.GothicArchTracerRegistrationSelectionMode.Middle, service.GetNextCorrespondenceToSet(tracer));
+            points.AdditionalUserSelected = new PointSelection(scene, points.Additional + shift);
+
+            service.PerformInitialRegistration(new GothicArchTracerAutoRegistrationModel(new DentalProcessors.GothicArchTracerRegistrationProcessor(), tracer));
+
+            Assert.True(points.LeftUserSelected.Position.distanceTo(points.Left) < 1e-9);
+            Assert.True(points.RightUserSelected.Position.distanceTo(points.Right) < 1e-9);
+            Assert.True(points.AdditionalUserSelected.Position.distanceTo(points.Additional) < 1e-9);
+        }
+    }
+}

@@ -63,6 +63,9 @@ public class ViewerObject : IDisposable
     // The vertex with the given id; its position is mesh data of the host's kernel.
     public MeshPointInfo GetVertexAt(int vertexID) => new MeshPointInfo { VertexID = vertexID };
 
+    // Where the ray meets the mesh: the mesh is the host kernel's, so there is no hit here.
+    public MeshPointInfo findRayIntersection(Ray ray) => null;
+
     public List<string> GetMeshDataKeys() => meshData.Keys.ToList();
     public void ClearMeshData(string key) => meshData.Remove(key);
     public Dictionary<string, string> GetMeshDataAsStrings() => meshData.ToDictionary(p => p.Key, p => p.Value?.ToString());

@@ -16,6 +16,7 @@ public interface IJaw
     void RemovePart(ToothPart part);
     List<ToothPart> AllPartsOfType(ToothPartType type);
     List<ToothPart> AllPartsOfType(IEnumerable<ToothPartType> types);
+    List<ToothPart> AllPartsOfType(IEnumerable<ToothPartType> types, bool flags);
     List<ToothPart> AllPartsOfTypes(params ToothPartType[] types);
     List<ToothPart> AllPartsOfTypes(IEnumerable<ToothPartType> types);
     List<ToothPart> AllPartsOfOneJaw(bool lower);

@@ -13,4 +13,8 @@ public interface IScene
     ViewerMouseButtons FreeformButtons { get; set; }
     bool SetTouchScreenButtonDescriptionFromFreeformSettingsAutomatically { get; set; }
     void ClearTouchScreenButtonDescription(bool update);
+    event System.Windows.Forms.MouseEventHandler MouseDown;
+    event System.Windows.Forms.MouseEventHandler MouseUp;
+    event ViewerMouseEventHandler OnMouseDownObject, OnMouseUpObject, OnMouseMoveOverObject;
+    void SetDefaultViewByAxes(Vec3 eye, Vec3 up, Vec3 from);
 }

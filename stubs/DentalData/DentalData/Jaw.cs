@@ -96,6 +96,7 @@ public class Jaw : IJaw
     // With flags, every part whose type has one of the given flag bits.
     public List<ToothPart> AllPartsOfType(ToothPartType type, bool flags) => flags ? AllParts.Where(p => (p.PartType & type) != 0).ToList() : AllPartsOfType(type);
     public List<ToothPart> AllPartsOfType(IEnumerable<ToothPartType> types) => AllParts.Where(p => types.Contains(p.PartType)).ToList();
+    public List<ToothPart> AllPartsOfType(IEnumerable<ToothPartType> types, bool flags) => flags ? AllParts.Where(p => types.Any(t => (p.PartType & t) != 0)).ToList() : AllPartsOfType(types);
     public List<ToothPart> AllPartsOfTypes(params ToothPartType[] types) => AllPartsOfType(types);
     public List<ToothPart> AllPartsOfTypes(IEnumerable<ToothPartType> types) => AllPartsOfType(types);
     /// <summary>The parts of the teeth of one jaw side: lower when true, upper when false.</summary>

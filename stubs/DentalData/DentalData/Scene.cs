@@ -54,6 +54,9 @@ public class Scene : Viewer, IScene, IDisposable
     // The stand-in holds no touch screen button description, so there is nothing to clear.
     public void ClearTouchScreenButtonDescription(bool update) { }
     public void SetViewAxes(Vec3 left, Vec3 front, Vec3 up) => ViewAxes = (left, front, up);
+    // The default view the host returns to: looking from 'from' towards 'eye' with 'up' upwards.
+    public (Vec3 Eye, Vec3 Up, Vec3 From) DefaultViewAxes { get; private set; }
+    public void SetDefaultViewByAxes(Vec3 eye, Vec3 up, Vec3 from) => DefaultViewAxes = (eye, up, from);
     public void SetRotationCenter(Vec3 center, bool animate = false) => base.SetRotationCenter(center);
     public void ZoomToBox(OBox3 box) => ZoomBox = box;
     public void ZoomToBox(ABox3 box) => ZoomBox = new OBox3(box);

@@ -100,6 +100,31 @@ public class ToothPart : ViewerObject
 
     public MeshPointInfo findRayIntersection(Ray ray, double minDistance, double maxDistance) => null;
 
+    // The render offset by part type is the host renderer's; nothing is rendered here.
+    public void SetRenderOffsetByType() { }
+
+    /// <summary>Keeps the mesial and occlusal axes in the part's meta data (object coordinates).</summary>
+    public void StoreMesialAndOcclusalAxisToMetaData()
+    {
+        SetMeshData_Direction("AxisMesial", AxisMesial, true);
+        SetMeshData_Direction("AxisOcclusal", AxisOcclusal, true);
+    }
+
+    /// <summary>Sets the mesial and occlusal axes from the part's meta data, where stored.</summary>
+    public void UpdateMesialAndOcclusalAxisFromMetaData()
+    {
+        AxisMesial = GetMeshData_Direction("AxisMesial", true) ?? AxisMesial;
+        AxisOcclusal = GetMeshData_Direction("AxisOcclusal", true) ?? AxisOcclusal;
+    }
+
+    /// <summary>Stores the SHA-256 hash of the file in the meta data key "LoadToothPartFileHash".</summary>
+    public bool SetMeshData_HashSHAFromFile_LoadToothPartFileHash(string fileName)
+    {
+        using var stream = System.IO.File.OpenRead(fileName);
+        SetMeshData_String("LoadToothPartFileHash", Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(stream)));
+        return true;
+    }
+
     /// <summary>Moves the axes along with the part's matrix and makes the matrix the identity.</summary>
     public void ApplyTransformationToMeshAndToothPartAxes()
     {

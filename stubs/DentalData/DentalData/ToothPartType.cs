@@ -219,5 +219,9 @@ namespace DentalData
         ProstheticPlaneRegistrationDevicePartMesh = -160,
         ProstheticPlaneRegistrationDevicePlateMesh = -161,
         EditInterfaceProvisionalCrownBottomInsertionDirection = -162,
+        ProstheticGothicArchTracerParts = -163,
+        RegistrationSelection = -164,
+        GothicArchTracerSpline = -165,
+        LOWER = -166,
     }
 }

@@ -50,5 +50,9 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection ModelBuilderAndStudyModelResults => new();
     public static List<ToothPartTypeCollection> ToothPartCollectionsWhereOnlyOnePerToothShouldBeShownWhenUserClicksItInGroupSelectorAndHoldsCtrl { get; } = new();
     public static ToothPartTypeCollection JawRegisterObject => new(ToothPartType.JawRegisterObject);
+    // The parts of a gothic arch tracer model the callers name: the tracer parts, its registration selection and its spline.
+    public static ToothPartTypeCollection ProstheticGothicArchTracerParts => new(ToothPartType.ProstheticGothicArchTracerParts, ToothPartType.RegistrationSelection, ToothPartType.GothicArchTracerSpline);
+    // The part tree of the lower jaw: the host's list is not known here, so a new empty list.
+    public static ToothPartTypeCollection LOWERALLPTREE => new();
     public static ToothPartTypeCollection JawRegisterdObjects => new(ToothPartType.JawScan);
 }

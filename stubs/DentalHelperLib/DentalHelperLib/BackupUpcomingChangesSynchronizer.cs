@@ -6,6 +6,8 @@ namespace DentalHelperLib;
 
 public sealed class BackupUpcomingChangesSynchronizer(List<ViewerObject> parts) : IDisposable
 {
+    public BackupUpcomingChangesSynchronizer(List<DentalData.ToothPart> parts) : this(parts?.Cast<ViewerObject>().ToList() ?? new()) { }
+
     public List<ViewerObject> Parts { get; } = parts;
 
     public void Dispose() => Parts.ForEach(p => p.Backup_StoreData(true));

@@ -160,7 +160,9 @@ public abstract class IProcessor : IIProcessor, IDisposable
         var parts = t.GetAllPartsByType(GetModifiedParts() ?? new());
         return getOnlyFirstPartOfTooth ? parts.Take(1).ToList() : parts;
     }
-    public virtual List<ToothPart> GetAllPartsToModifyIncludingGetModifiedPartsIndirectly() { return default; }
+    // The parts to modify and the parts of the applicable teeth of the types modified indirectly.
+    public virtual List<ToothPart> GetAllPartsToModifyIncludingGetModifiedPartsIndirectly()
+        => GetAllPartsToModify(false).Union(ApplicableTeeth.SelectMany(t => t.GetAllPartsByType(GetModifiedPartsIndirectly() ?? new()))).ToList();
     public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth) { int priority = 0; return GetApplicableTeeth(tryTeeth, ref priority); }
     public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth, ObjectPartInfo startLocationInfo) { return default; }
     public virtual List<Tooth> GetApplicableTeeth(List<Tooth> tryTeeth, ObjectPartInfo startLocationInfo, ref int priority) { return default; }

@@ -195,6 +195,11 @@ namespace DentalHelperLib
                 _savedVertexColoring[part] = part.UseVertexColoring;
         }
 
+        public void SaveUseVertexColoringFlag(ToothPart part) => _savedVertexColoring[part] = part.UseVertexColoring;
+
+        // The translation key of the text the host wizard shows on its Next button; null shows the default text.
+        public string WizardNextLabelIsCustomizedWithKey { get; set; }
+
         public void RestoreUseVertexColoringFlags()
         {
             foreach (var saved in _savedVertexColoring)

@@ -3,6 +3,9 @@ namespace DentalProcessors
 {
     public class GothicArchTracerRegistrationProcessor : DentalHelperLib.IProcessor
     {
-        public override string ControlTypeName => "DentalProcessorControls.GothicArchTracerRegistrationControl";
+        public override string ControlTypeName => "DentalProcessorControls.GothicArchTracer.GothicArchTracerRegistrationControl";
+
+        // Whether the jaw scans were registered to the tracer in this step.
+        public bool Registered { get; set; }
     }
 }

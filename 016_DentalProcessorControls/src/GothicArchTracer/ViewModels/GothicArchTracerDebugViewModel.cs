@@ -73,7 +73,7 @@ namespace DentalProcessorControls.GothicArchTracer.ViewModels
         {
             // Null when the jaw has no spline part. It is passed to the metadata service as is.
             var splinePart = Jaw.AllPartsOfType(ToothPartType.GothicArchTracerSpline).FirstOrDefault();
-            if(GothicArchTracerMetaDataService.GetInitialOcclusalRimMidline(splinePart) is { } rimMidline)
+            if(GothicArchTracerMetaDataService.GetInitialOcclusalRimMidline(splinePart, true) is { } rimMidline)
                 foreach (var p in rimMidline)
                 {
                     var sphere = MeshFactoryDotNet.CreateSphere(Scene as Scene, 0.5f);
@@ -81,7 +81,7 @@ namespace DentalProcessorControls.GothicArchTracer.ViewModels
                     sphere.ColorDiffuse = System.Drawing.Color.Black;
                     sphere.SerializationDisabled = true;
                 }
-            if(GothicArchTracerMetaDataService.GetInitialOcclusalRimInner(splinePart) is { } rimInner)
+            if(GothicArchTracerMetaDataService.GetInitialOcclusalRimInner(splinePart, true) is { } rimInner)
                 foreach (var p in rimInner)
                 {
                     var sphere = MeshFactoryDotNet.CreateSphere(Scene as Scene, 0.5f);
@@ -89,7 +89,7 @@ namespace DentalProcessorControls.GothicArchTracer.ViewModels
                     sphere.ColorDiffuse = System.Drawing.Color.Orange;
                     sphere.SerializationDisabled = true;
                 }
-            if (GothicArchTracerMetaDataService.GetInitialOcclusalRimOuter(splinePart) is { } rimOuter)
+            if (GothicArchTracerMetaDataService.GetInitialOcclusalRimOuter(splinePart, true) is { } rimOuter)
                 foreach (var p in rimOuter)
                 {
                     var sphere = MeshFactoryDotNet.CreateSphere(Scene as Scene, 0.5f);

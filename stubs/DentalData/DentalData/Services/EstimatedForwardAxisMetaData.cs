@@ -3,4 +3,7 @@ using DentalBaseDotNet;
 
 namespace DentalData.Services;
 
-public record EstimatedForwardAxisMetaData(Vec3 UpAxis);
+public record EstimatedForwardAxisMetaData(Vec3 UpAxis)
+{
+    public Vec3 ForwardAxis { get; init; }
+}
