@@ -67,6 +67,12 @@ namespace DentalBaseDotNet
             this = this * (1 / Length);
         }
 
+        // The host's in-place form of *=.
+        public void op_MultiplicationAssignment(double s)
+        {
+            this = this * s;
+        }
+
         public Vec3 GetNormalized() => this * (1 / Length);
 
         /// <summary>This vector without its part along the given direction.</summary>

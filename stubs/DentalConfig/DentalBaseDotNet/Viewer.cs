@@ -107,6 +107,8 @@ public class Viewer : IDisposable
         return marker;
     }
 
+    public ViewerObject AddArrowMarker(Vec3 from, Vec3 to, System.Drawing.Color color, bool lighting) => AddArrowMarker(from, to, color);
+
     /// <summary>Adds a sphere marker object at a point.</summary>
     public virtual ViewerObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool addToViewer = true)
     {

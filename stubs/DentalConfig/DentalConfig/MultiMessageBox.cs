@@ -28,6 +28,8 @@ namespace DentalConfig
 
         public static int Show(string message, List<MultiMessageBoxItemData> options) => ChosenOption;
 
+        public static int Show(string title, string description, List<MultiMessageBoxItemData> parameters, MessageBoxImage icon) => ChosenOption;
+
         // A question with the given option texts; answers the index of the chosen option.
         public static int Show(string message, string option0, string option1, string option2) => ChosenOption;
 

@@ -223,5 +223,7 @@ namespace DentalData
         RegistrationSelection = -164,
         GothicArchTracerSpline = -165,
         LOWER = -166,
+        LowerJaw = -167,
+        JawRelationScan = -168,
     }
 }

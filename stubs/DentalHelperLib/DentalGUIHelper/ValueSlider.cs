@@ -13,12 +13,29 @@ namespace DentalGUIHelper
             _slider.ValueChanged += (s, e) =>
             {
                 _empty = false;
-                ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double?>(e.OldValue, e.NewValue));
+                if (_valueChangedLocks == 0)
+                    ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double?>(e.OldValue, e.NewValue));
             };
             _slider.AddHandler(System.Windows.Controls.Primitives.Thumb.DragStartedEvent, new RoutedEventHandler((s, e) => SliderDragStarted?.Invoke(this, e)));
             _slider.AddHandler(System.Windows.Controls.Primitives.Thumb.DragStartedEvent, new RoutedEventHandler((s, e) => ThumbIsDragging = true));
             _slider.AddHandler(System.Windows.Controls.Primitives.Thumb.DragCompletedEvent, new RoutedEventHandler((s, e) => ThumbIsDragging = false));
             _slider.AddHandler(System.Windows.Controls.Primitives.Thumb.DragCompletedEvent, new RoutedEventHandler((s, e) => SliderDragCompleted?.Invoke(this, e)));
+        }
+
+        private int _valueChangedLocks;
+
+        // While a token lives, value changes of the slider raise no ValueChanged.
+        public sealed class ValueChangedEventTemporaryLockToken : IDisposable
+        {
+            private readonly ValueSlider _slider;
+
+            public ValueChangedEventTemporaryLockToken(ValueSlider slider)
+            {
+                _slider = slider;
+                _slider._valueChangedLocks++;
+            }
+
+            public void Dispose() => _slider._valueChangedLocks--;
         }
 
         public event RoutedEventHandler SliderDragStarted;

@@ -22,8 +22,15 @@ public class UndoRedoControlInformation : IUndoRedoControlInformationDotNet, IDi
             Parts.Add(part);
     }
 
+    // Whether the not yet stored state of the parts is stored as a step before undoing.
+    public enum UndoActionStoreExistingNonSavedStateMode
+    {
+        DoNotStore,
+    }
+
     // The host keeps mesh backups of the parts; the stand-in holds none, so there is nothing to undo or redo.
     public bool Undo() => false;
+    public bool UndoAction_AllSteps(UndoActionStoreExistingNonSavedStateMode mode, bool raiseEvents) => false;
     public bool Redo() => false;
 
     public void Dispose() => Parts.Clear();

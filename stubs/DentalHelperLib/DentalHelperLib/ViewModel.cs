@@ -43,4 +43,9 @@ public class ViewModel : INotifyPropertyChanged, IViewModel
     protected virtual void OnUnload()
     {
     }
+
+    // Lets go of messenger registrations; the stand-in registers none.
+    public virtual void Cleanup()
+    {
+    }
 }

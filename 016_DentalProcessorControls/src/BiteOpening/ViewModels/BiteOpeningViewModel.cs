@@ -18,12 +18,9 @@ using System.IO;
 using System.Text.Json.Serialization;
 using System.Text.Json;
 using DentalData.Config;
-using DentalData.SceneControl;
 using Color = System.Drawing.Color;
-using Welnodor.Data;
 using Point = System.Windows.Point;
 using System.Linq;
-using static DentalBaseDotNet.Vec3Exts;
 using DentalConfig;
 using DentalBaseDotNet;
 using Viewer = DentalBaseDotNet.Viewer;
@@ -216,7 +213,7 @@ namespace DentalProcessorControls.BiteOpening.ViewModels
         /// </summary>
         public BiteOpeningViewModel(ToothPartTypeCollection modifiedParts, IBiteOpeningModelFactoryService? biteOpeningModelFactory = null, IBiteOpeningService? biteOpeningService = null, IDenturePlacementCoordinatesMetaDataService? coordinatesMetaDataService = null, IDefineOcclusalPlaneToolAverageHeightService? showDistancesService = null, IBiteOpeningMetaDataService? biteOpeningMetaDataService = null)
         {
-            BiteOpeningModelFactory = biteOpeningModelFactory ?? new BiteOpeningModelFactoryService(curvatureService: null, segmentationController: null, serilogManager: null);
+            BiteOpeningModelFactory = biteOpeningModelFactory ?? new BiteOpeningModelFactoryService();
             BiteOpeningService = biteOpeningService ?? new BiteOpeningService();
             CoordinatesMetaDataService = coordinatesMetaDataService ?? DenturePlacementCoordinatesMetaDataService.DefaultInstance;
             ShowDistancesService = showDistancesService ?? DefineOcclusalPlaneToolAverageHeightService.DefaultInstance;
@@ -420,12 +417,12 @@ namespace DentalProcessorControls.BiteOpening.ViewModels
             // Parts are picked by IsLower over all modified parts, not by the part-type filter
             // used for the spheres. The service's return value becomes the new rotation value.
             CurrentRotationLowerJawValue = BiteOpeningService.OpenBiteWithRotation(
-                lowerjaws: ModifiedToothParts.Where(tp => tp.IsLower == true).ToList(),
+                parts: ModifiedToothParts.Where(tp => tp.IsLower == true).ToList(),
                 occlusalPlaneNormal: _model!.TargetOcclusalPlaneCoordinates.OcclusalPlaneNormal,
-                axisInformation: _model.RotationAxis, angleInDegOffset,
-                valueBeforeChanges: CurrentRotationLowerJawValue,
-                currentValueToSave: CurrentTranslationLowerJawValue,
-                isUpper: false);
+                rotationAxis: _model.RotationAxis, angleInDegOffset,
+                currentRotationValue: CurrentRotationLowerJawValue,
+                translationValue: CurrentTranslationLowerJawValue,
+                upperElseLower: false);
             // After a move, the helpers are recomputed from stored positions and the spheres are
             // re-added to their interfaces.
             UpdateArrowsAndSphereObjectsForDistanceMeasuring();
@@ -433,15 +430,14 @@ namespace DentalProcessorControls.BiteOpening.ViewModels
 
         public void RotateUpperJaw(double angleInDegOffset)
         {
-            // Parts are picked by IsUpper; the argument name lowerjaws is only the service's
-            // parameter name.
+            // Parts are picked by IsUpper.
             CurrentRotationUpperJawValue = BiteOpeningService.OpenBiteWithRotation(
-                lowerjaws: ModifiedToothParts.Where(tp => tp.IsUpper == true).ToList(),
+                parts: ModifiedToothParts.Where(tp => tp.IsUpper == true).ToList(),
                 occlusalPlaneNormal: _model!.TargetOcclusalPlaneCoordinates.OcclusalPlaneNormal,
-                axisInformation: _model.RotationAxis, angleInDegOffset,
-                valueBeforeChanges: CurrentRotationUpperJawValue,
-                currentValueToSave: CurrentTranslationUpperJawValue,
-                isUpper: true);
+                rotationAxis: _model.RotationAxis, angleInDegOffset,
+                currentRotationValue: CurrentRotationUpperJawValue,
+                translationValue: CurrentTranslationUpperJawValue,
+                upperElseLower: true);
             UpdateArrowsAndSphereObjectsForDistanceMeasuring();
         }
 
@@ -449,13 +445,13 @@ namespace DentalProcessorControls.BiteOpening.ViewModels
 
         public void TranslateLowerJaw(double transOffset)
         {
-            CurrentTranslationLowerJawValue = BiteOpeningService.OpenBiteWithTranslation(ModifiedToothParts.Where(tp => tp.IsLower == true).ToList(), normalDirection: OcclusalPlaneNormal, transOffset, CurrentTranslationLowerJawValue, false);
+            CurrentTranslationLowerJawValue = BiteOpeningService.OpenBiteWithTranslation(ModifiedToothParts.Where(tp => tp.IsLower == true).ToList(), occlusalPlaneNormal: OcclusalPlaneNormal, transOffset, CurrentTranslationLowerJawValue, false);
             UpdateArrowsAndSphereObjectsForDistanceMeasuring();
         }
 
         public void TranslateUpperJaw(double transOffset)
         {
-            CurrentTranslationUpperJawValue = BiteOpeningService.OpenBiteWithTranslation(ModifiedToothParts.Where(tp => tp.IsUpper == true).ToList(), normalDirection: OcclusalPlaneNormal, transOffset, CurrentTranslationUpperJawValue, true);
+            CurrentTranslationUpperJawValue = BiteOpeningService.OpenBiteWithTranslation(ModifiedToothParts.Where(tp => tp.IsUpper == true).ToList(), occlusalPlaneNormal: OcclusalPlaneNormal, transOffset, CurrentTranslationUpperJawValue, true);
             UpdateArrowsAndSphereObjectsForDistanceMeasuring();
         }
         #endregion

@@ -12,7 +12,7 @@ using DentalBaseDotNet;
 using DentalGUIHelper;
 using DentalConfig;
 using EnumerableExtensions;
-using static DentalData.Config;
+using DentalData.Config;
 
 namespace DentalProcessorControls.BiteOpening.Views
 {
@@ -55,6 +55,40 @@ namespace DentalProcessorControls.BiteOpening.Views
         internal IScene Scene { get; set; }
 
         private BiteOpeningViewModel DataContextAsBiteOpeningViewModel => DataContext.As<BiteOpeningViewModel>();
+
+        /// <summary>
+        /// Builds the bite opening model of the jaw and loads it into a new view model. The sliders
+        /// follow the view model's values, and the view model's accept and reject go through this
+        /// control's events.
+        /// </summary>
+        public BiteOpeningControl(IJaw jaw, IScene scene, ToothPartTypeCollection modifiedParts, IBiteOpeningModelFactoryService biteOpeningModelFactory = null)
+        {
+            InitializeComponent();
+
+            Jaw = jaw;
+            Scene = scene;
+            BiteOpeningModelFactory = biteOpeningModelFactory ?? new BiteOpeningModelFactoryService();
+
+            BiteOpeningModel model = BiteOpeningModelFactory.Create(jaw);
+            var viewModel = new BiteOpeningViewModel(modifiedParts, BiteOpeningModelFactory);
+            viewModel.Load(model);
+            DataContext = viewModel;
+
+            viewModel.PropertyChanged += OnValuePropertyChanged;
+            viewModel.Accept += OnAcceptOfViewModelDelegate;
+            viewModel.Reject += OnRejectOfViewModelDelegate;
+            viewModel.AcceptSuccess += OnAcceptSuccessOfViewModelDelegate;
+            viewModel.RejectSuccess += OnRejectSuccessOfViewModelDelegate;
+            IsVisibleChanged += OnIsVisibleChanged;
+
+            ModifiedParts = modifiedParts;
+            AddRotationAxisViewerObjectToScene(model);
+
+            // The sliders start at the loaded values without moving the jaws again.
+            foreach (string name in new[] { nameof(BiteOpeningViewModel.CurrentTranslationLowerJawValue), nameof(BiteOpeningViewModel.CurrentTranslationUpperJawValue),
+                                            nameof(BiteOpeningViewModel.CurrentRotationLowerJawValue), nameof(BiteOpeningViewModel.CurrentRotationUpperJawValue) })
+                OnValuePropertyChanged(viewModel, new PropertyChangedEventArgs(name));
+        }
 
         private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {

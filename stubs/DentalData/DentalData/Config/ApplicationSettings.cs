@@ -18,6 +18,8 @@ public static class ApplicationSettings
     public static double GothicArchTracerRegistration3DSettingsOverlapFactor { get; set; }
     public static string GothicArchTracerIDIV { get; set; }
     public static bool LoadToothPartSaveHash { get; set; }
+    public static double SpheresOnMeshEditInterfaceRadius { get; set; }
+    public static bool BiteOpeningVisualizeRotationAxis { get; set; }
     public static string DefaultToothLibrary { get; set; }
     public static string VendorProductName => Provider.VendorProductName;
     public static string VendorProductVersion => Provider.VendorProductVersion;
