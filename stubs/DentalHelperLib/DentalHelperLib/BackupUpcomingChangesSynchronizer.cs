@@ -6,8 +6,6 @@ namespace DentalHelperLib;
 
 public sealed class BackupUpcomingChangesSynchronizer(List<ViewerObject> parts) : IDisposable
 {
-    public BackupUpcomingChangesSynchronizer(List<DentalData.ToothPart> parts) : this(parts?.Cast<ViewerObject>().ToList() ?? new()) { }
-
     public List<ViewerObject> Parts { get; } = parts;
 
     public BackupUpcomingChangesSynchronizer(List<DentalData.ToothPart> parts) : this(parts.Cast<ViewerObject>().ToList()) { }
