@@ -12,6 +12,9 @@ namespace DentalProcessorControls
 	/// </summary>
 	public class ProstheticModelAnalysisData : IDisposable
 	{
+		// The style values under the name their callers use (ProstheticModelAnalysisData.Style.X).
+		public class Style : ProstheticModelAnalysisStyle { }
+
 		DentalBaseDotNet.Viewer m_viewer;
 		Jaw m_jaw;
 		ToothPart m_lowerJaw, m_upperJaw;

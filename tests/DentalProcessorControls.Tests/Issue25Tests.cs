@@ -395,3 +395,29 @@ namespace DentalProcessorControls.Tests
         }
     }
 }
+
+namespace DentalProcessorControls.Tests
+{
+    using DentalProcessorControls.ProstheticPlaneRegistrationDevice.ProstheticPlaneRegistrationDevice;
+
+    public class Issue25OcclusalPlaneVisualizationTests
+    {
+        [Fact]
+        public void OcclusalPlaneObjectsAreHiddenAndRemovedByNameOnly()
+        {
+            var service = DefineOcclusalPlaneToolVisualizeOcclusalPlaneService.DefaultInstance;
+            var viewer = new Viewer();
+            var jaw = new ViewerObject(viewer) { NameShort = "jaw" };
+            var unnamed = new ViewerObject(viewer);
+            viewer.ViewerObjects.AddRange(new[] { jaw, unnamed,
+                new ViewerObject(viewer) { NameShort = "ProstheticPlaneRegistrationDeviceModel-OcclusalPlane" },
+                new ViewerObject(viewer) { NameShort = "ProstheticPlaneRegistrationDeviceModel-OcclusalPlaneBorder" } });
+
+            service.HideOcclusalPlaneViewerObject(viewer);
+            Assert.Equal(new[] { true, true, false, false }, viewer.ViewerObjects.Select(o => o.Visible));
+
+            service.RemoveOcclusalPlaneViewerObjectFromViewer(viewer);
+            Assert.Equal(new[] { jaw, unnamed }, viewer.ViewerObjects);
+        }
+    }
+}

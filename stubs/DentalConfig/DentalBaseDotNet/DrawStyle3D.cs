@@ -5,4 +5,5 @@ public enum DrawStyle3D
 {
     Default,
     Nothing,
+    Wires,
 }

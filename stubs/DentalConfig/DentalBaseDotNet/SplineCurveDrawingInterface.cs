@@ -26,7 +26,6 @@ public class SplineCurveDrawingInterface : ViewerObject
     public List<ViewerObject> ClickTargetObjects { get; private set; } = new();
     public ViewerObject CurrentClickTargetObjectSingle { get; set; }
     public bool CurrentClickTargetObjectDoNotProjectRenderPoints { get; set; }
-    public double LineThickness { get; set; }
 
     // The centre of the control points.
     public override Vec3 Location => ControlPoints.Count == 0 ? Vec3.NaN : ControlPoints.Aggregate(Vec3.Zero, (sum, p) => sum + p) * (1.0 / ControlPoints.Count);

@@ -70,6 +70,7 @@ public class Viewer : IDisposable
     }
 
     public List<ViewerObject> Objects { get; } = new();
+    public List<ViewerObject> ViewerObjects => Objects;
     public FreeformSettings FreeformSettings { get; set; }
     public ViewerMouseButtons FreeformButtons { get; set; }
     public bool ShowFreeformBrushOnMesh { get; set; }
@@ -108,6 +109,14 @@ public class Viewer : IDisposable
     }
 
     public ViewerObject AddArrowMarker(Vec3 from, Vec3 to, System.Drawing.Color color, bool lighting) => AddArrowMarker(from, to, color);
+
+    /// <summary>Adds a cylinder marker (a disk for height 0) centred at a point, along the normal.</summary>
+    public ViewerObject AddCylinderMarker(Vec3 center, double radius, Vec3 normal, double height, System.Drawing.Color color, bool lighting)
+    {
+        var marker = new ViewerObject(this) { MatrixToWorld = Matrix4.Translation(center), Lighting = lighting };
+        Objects.Add(marker);
+        return marker;
+    }
 
     /// <summary>Adds a sphere marker object at a point.</summary>
     public virtual ViewerObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool addToViewer = true)

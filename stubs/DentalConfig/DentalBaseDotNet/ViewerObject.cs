@@ -107,6 +107,7 @@ public class ViewerObject : IDisposable
     }
 
     public bool Lighting { get; set; }
+    public double LineThickness { get; set; }
     public Dictionary<string, object> RenderEffectParameters { get; } = new();
     public void SetRenderEffectParameter(string name, object value) => RenderEffectParameters[name] = value;
     public int NumberOfMillisecondsUntilObjectIsRemovedFromViewer { get; set; }

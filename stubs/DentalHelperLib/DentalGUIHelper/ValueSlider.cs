@@ -74,6 +74,9 @@ namespace DentalGUIHelper
         // Raised when the user has finished changing the value.
         public event RoutedEventHandler ValueChangeCompleted;
 
+        // The value before the host rounds it to the slider's steps; the stand-in does not round.
+        public double? ValueInternalNotRounded => Value;
+
         public double? Value
         {
             get { return _empty ? null : _slider.Value; }

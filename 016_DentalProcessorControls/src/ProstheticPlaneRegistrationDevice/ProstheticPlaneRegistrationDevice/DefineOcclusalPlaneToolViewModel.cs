@@ -296,7 +296,7 @@ namespace DentalProcessorControls.ProstheticPlaneRegistrationDevice.ProstheticPl
         /// <summary>
         /// returns a list of upper jaw toothparts
         /// </summary>
-        public List<ToothPart> UpperJaws => Processor?.GetJaw()?.AllPartsOfType(new()
+        public List<ToothPart> UpperJaws => Processor?.GetJaw()?.AllPartsOfType(new ToothPartTypeCollection()
         {
             ToothPartType.Jaw,
             ToothPartType.AntagonistJaw,
@@ -307,7 +307,7 @@ namespace DentalProcessorControls.ProstheticPlaneRegistrationDevice.ProstheticPl
         /// <summary>
         /// returns a list of lower jaw toothparts
         /// </summary>
-        public List<ToothPart> LowerJaws => Processor?.GetJaw()?.AllPartsOfType(new()
+        public List<ToothPart> LowerJaws => Processor?.GetJaw()?.AllPartsOfType(new ToothPartTypeCollection()
         {
             ToothPartType.Jaw,
             ToothPartType.AntagonistJaw,
