@@ -9,7 +9,6 @@ using DentalData;
 using DentalGUIHelper;
 using DentalHelperLib;
 using DentalProcessorControls.Utility;
-using MaterialDesignThemes.Wpf;
 using System.Windows.Forms;
 using Cursors = System.Windows.Input.Cursors;
 using MessageBox = System.Windows.MessageBox;
