@@ -14,6 +14,9 @@ public class Viewer : IDisposable
 
     public void EnforceDrawNow() { }
 
+    // No renderer: the viewer adds no context menu entries for the object.
+    public void CreateContextMenuContent(System.Windows.Forms.ToolStripItemCollection items, ObjectPartInfo objectPartInfo) { }
+
     // The ray under the mouse; null while the mouse is over no view.
     public Ray MouseRay { get; set; }
 
@@ -79,6 +82,15 @@ public class Viewer : IDisposable
     public System.Windows.FrameworkElement MouseWheelControlSlider { get; set; }
     public Vec3 ViewDirection { get; set; }
 
+    // Scales control point sizes to the viewer (the host's zoom and screen resolution); 1 here.
+    public double SuggestedControlPointSizeFactor { get; set; } = 1;
+
+    // The point the camera looks at.
+    public Vec3 ViewPosition { get; set; }
+
+    // Raised when the user turns, moves or zooms the view; the host's camera raises it (nothing moves it here).
+    public event OnViewerCameraChangedByUserInputEvent OnViewerCameraChangedByUserInput;
+
     public ViewDefinition ViewDefinition { get; set; }
     public Vec3 RotationCenter { get; private set; }
     public ABox3 ZoomBox { get; private set; }
@@ -87,6 +99,7 @@ public class Viewer : IDisposable
 
     public void SetRotationCenter(Vec3 center) => RotationCenter = center;
     public void ZoomToBox(ABox3 box) => ZoomBox = box;
+    public void ZoomToScene(ABox3 sceneBox) => ZoomToBox(sceneBox);
 
     // The drawing area on screen; nothing is drawn here, so it stays empty unless a caller sets it.
     public System.Drawing.Rectangle Viewport { get; set; }

@@ -6,6 +6,12 @@ namespace DentalConfig
 {
     public static class MultiMessageBox
     {
+        public enum MessageResult
+        {
+            ButtonOKFineTuningAvailable,
+            ButtonOKFineTuningUnavailable,
+        }
+
         public class AdditionalOptions
         {
             public object DetailsContent { get; set; }
@@ -29,6 +35,10 @@ namespace DentalConfig
         public static int Show(string message, List<MultiMessageBoxItemData> options) => ChosenOption;
 
         public static int Show(string title, string description, List<MultiMessageBoxItemData> parameters, MessageBoxImage icon) => ChosenOption;
+
+        public static int Show(string title, string description, List<MultiMessageBoxItemData> options) => ChosenOption;
+
+        public static int Show(string title, string description, Window owner, List<MultiMessageBoxItemData> options) => ChosenOption;
 
         // A question with the given option texts; answers the index of the chosen option.
         public static int Show(string message, string option0, string option1, string option2) => ChosenOption;

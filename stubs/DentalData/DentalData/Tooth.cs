@@ -83,9 +83,16 @@ public class Tooth
     public List<ToothPart> GetAllPartsByType(IEnumerable<ToothPartType> types) => Parts.Where(p => types.Contains(p.PartType)).ToList();
     public List<ToothPart> GetAllPartsByType(ToothPartType type) => GetAllPartsByType(new[] { type });
     public List<ToothPart> GetPartsOfTypes(IEnumerable<ToothPartType> types) => GetAllPartsByType(types);
+    public List<ToothPart> GetPartsOfTypes(params ToothPartType[] types) => GetAllPartsByType(types);
     public List<ToothPart> GetPartsOfTypesAnyOrder(IEnumerable<ToothPartType> types) => GetPartsOfTypes(types);
     public List<ToothPart> GetAllPartsByTypeOrderedByTypeList(IEnumerable<ToothPartType> types)
         => types.SelectMany(t => Parts.Where(p => p.PartType == t)).ToList();
+
+    // The parameter's value on this tooth, or null when it is not set here.
+    public double? GetConstructionParamIfSet(ConstructionParam param) => ConstructionParams.TryGetValue(param, out var v) ? v : null;
+
+    // Whether the other tooth is the mesial or distal neighbour of this one.
+    public bool IsNeighbor(Tooth other, bool sameJawOnly) => other != null && (other == MesialNeighbor || other == DistalNeighbor);
 
     public double GetConstructionParam(ConstructionParam param, bool useDefault = true) => ConstructionParams.TryGetValue(param, out var v) ? v : double.NaN;
 
@@ -94,6 +101,14 @@ public class Tooth
     public Dictionary<ConstructionParam, double> ConstructionParamMinimums { get; } = new();
     public Dictionary<ConstructionParam, double> ConstructionParamMaximums { get; } = new();
     public void SetConstructionParamMinimum(ConstructionParam param, double value) => ConstructionParamMinimums[param] = value;
+    // A null minimum removes it.
+    public void SetConstructionParamMinimum(ConstructionParam param, double? value)
+    {
+        if (value.HasValue)
+            ConstructionParamMinimums[param] = value.Value;
+        else
+            ConstructionParamMinimums.Remove(param);
+    }
     public void SetConstructionParamMaximum(ConstructionParam param, double value) => ConstructionParamMaximums[param] = value;
     public double GetConstructionParamMinimum(ConstructionParam param) => ConstructionParamMinimums.TryGetValue(param, out var v) ? v : double.NaN;
     public double GetConstructionParamMaximum(ConstructionParam param) => ConstructionParamMaximums.TryGetValue(param, out var v) ? v : double.NaN;

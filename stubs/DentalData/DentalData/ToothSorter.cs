@@ -21,6 +21,25 @@ public static class ToothSorter
         => tooth.Parts.Where(p => p.Teeth.Count > 1).Select(p => GetSortedTeethAlongJaw(p.Teeth)).FirstOrDefault();
 
     // From the patient's right (quadrants 1 and 4) to the left (quadrants 2 and 3); upper before lower at one position.
+    public static void SortTeethAlongJaw(List<Tooth> teeth) => teeth.Sort(SortTeethAlongJawCompare);
+
+    // The runs of neighbouring teeth among the given ones (sorted along the jaw), leaving out teeth of the given
+    // reconstruction types; connector flags and other reconstruction types do not split a run.
+    public static List<List<Tooth>> FindPossibleBridgesIgnoringAnyConnectorFlagsOrReconstructionTypes(List<Tooth> teeth, bool sameJawOnly, ReconstructionTypeCollection excludedTypes)
+    {
+        var sorted = teeth.Where(t => excludedTypes == null || !excludedTypes.Contains(t.ReconstructionType)).ToList();
+        SortTeethAlongJaw(sorted);
+        var bridges = new List<List<Tooth>>();
+        foreach (var tooth in sorted)
+        {
+            if (bridges.Count > 0 && bridges[^1][^1].IsNeighbor(tooth, sameJawOnly))
+                bridges[^1].Add(tooth);
+            else
+                bridges.Add(new List<Tooth> { tooth });
+        }
+        return bridges;
+    }
+
     public static void SortTeethAlongJaw(List<int> teeth) =>
         teeth.Sort((a, b) => (Position(a), a / 10 > 2).CompareTo((Position(b), b / 10 > 2)));
 

@@ -5,13 +5,18 @@ namespace DentalHelperLib
     {
         private readonly ControlHostClosedHandler _onClosed;
 
-        public ControlHostDialog(IProcessorControl control, bool showAcceptRejectButtons, ControlHostClosedHandler onClosed = null)
+        // parentControl: the control that opened this one (it stays open beside it).
+        public ControlHostDialog(IProcessorControl control, bool showAcceptRejectButtons, ControlHostClosedHandler onClosed = null, IProcessorControl parentControl = null)
         {
             Control = control;
             control.IProcessorControlHostExternal = this;
             Content = control;
             _onClosed = onClosed;
+            buttonOK.Click += async (s, e) => await Accept(true);
         }
+
+        // The OK button of the host dialog: it accepts the control and closes the host.
+        public System.Windows.Controls.Button buttonOK { get; } = new System.Windows.Controls.Button();
 
         public IProcessorControl Control { get; }
 

@@ -15,6 +15,34 @@ namespace DentalHelperLib
 
         public Scene Scene { get; }
 
+        // The control the window shows.
+        public System.Windows.UIElement Control => Content as System.Windows.UIElement;
+
+        public System.Windows.UIElement ControlContent => Control;
+
+        // The key under which the window's position is remembered.
+        public string KeywordWindowPosition { get; set; }
+
+        // Positions remembered per key in this session.
+        private static readonly Dictionary<string, System.Windows.Rect> RememberedPositions = new();
+
+        public void PositionRememberingWindow_ReloadFromFile()
+        {
+            if (KeywordWindowPosition != null && RememberedPositions.TryGetValue(KeywordWindowPosition, out var r))
+            {
+                Left = r.Left;
+                Top = r.Top;
+            }
+        }
+
+        // Closes the window and remembers its position.
+        public void Dispose()
+        {
+            if (KeywordWindowPosition != null)
+                RememberedPositions[KeywordWindowPosition] = new System.Windows.Rect(Left, Top, Width, Height);
+            Close();
+        }
+
         public bool DisableCloseButton { get; set; }
         public DentalConfig.AnchorPositon AnchorPositon { get; set; }
 
@@ -23,6 +51,15 @@ namespace DentalHelperLib
         public bool PositionRememberingWindow_AutoReloadOnInitialize { get; set; }
 
         public bool DockingAllowed { get; set; }
+
+        // True once the window is closed.
+        public bool IsDisposed { get; private set; }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            IsDisposed = true;
+            base.OnClosed(e);
+        }
 
         // The offset of this window from its owner, kept while the owner moves.
         public double XOffset { get; set; }

@@ -6,5 +6,9 @@ namespace DentalHelperLib
         public StopProcessorControlWithoutErrorException(string message) : base(message)
         {
         }
+
+        public StopProcessorControlWithoutErrorException()
+        {
+        }
     }
 }

@@ -86,6 +86,8 @@ public static class ApplicationSettings
     public static string MicrosoftStoreLinkForVideoExtensionMpeg2 { get; set; }
     public static string SmileDesign2DColorBarCustomPresets { get; set; } = string.Empty;
     public static string SmileDesign2DGingivaColorBarCustomPresets { get; set; } = string.Empty;
+    public static bool SmileDesign2DColorBarIsRotated { get; set; }
+    public static bool SmileDesign2DColorBarAllowResize { get; set; }
     public static DentalConfig.DentalNotation DentalNotation { get; set; }
     public static float GroupSelectorMouseOverColorScaling { get; set; }
     public static float? GroupSelectorPartSaturationFactor { get; set; }
@@ -125,6 +127,7 @@ public static class ApplicationSettings
     public static string ImplantLibDir { get => Provider.ImplantLibDir; set => Provider.ImplantLibDir = value; }
     public static bool ImplantLibrarySortEntriesBasedOnDirectoryNameForCADProsthetic => Provider.ImplantLibrarySortEntriesBasedOnDirectoryNameForCADProsthetic;
     public static bool ImplantPlanningMode { get => Provider.ImplantPlanningMode; set => Provider.ImplantPlanningMode = value; }
+    public static bool DicomDevelopmentMode => Provider.DicomDevelopmentMode;
     public static string LibDir { get => Provider.LibDir; set => Provider.LibDir = value; }
     public static bool ModelCreatorMode => Provider.ModelCreatorMode;
     public static bool NestingAlwaysEnqueueOnMergeParts => Provider.NestingAlwaysEnqueueOnMergeParts;
@@ -230,8 +233,32 @@ public static class ApplicationSettings
     public static double ArticulatorSupportRemoveIntersectionsMaxDistanceVisualization { get; set; }
     public static double ArticulatorRemoveIntersectionsFromJawsIgnoreFailedProblemsValue { get; set; }
     public static List<string> ToothReductionPlanToolbarDefaultColumns { get; set; }
-    public static int MenuIconFrameColorCount { get; set; }
+    public static uint MenuIconFrameColorCount { get; set; }
     public static double MenuColorsDarkThemeTargetContrast { get; set; }
+    public static bool NestingShowVisualizeUndercutsByAngles { get; set; }
+    public static bool ForceNesting { get; set; }
+    public static bool UseD3DInteropForMainViewer { get; set; }
+    public static bool NestingHideImportButton { get; set; }
+    public static bool NestingFilterMaterialBlocksByMachine { get; set; }
+    public static bool NestingLimit4AxisManualRotationsByDefault { get; set; }
+    public static bool NestingShowDefaultViews { get; set; }
+    public static bool NestingShowSaveButtonAsCAM { get; set; }
+    public static bool NestingShowCloseButton { get; set; }
+    public static bool NestingShowVisualizeUndercuts { get; set; }
+    public static bool NestingShowLoadedDesigns { get; set; }
+    public static bool? NestingMachineCardExpandedOnStartup { get; set; }
+    public static bool NestingCardsExpandedOnStartup { get; set; }
+    public static bool ShowHelpButtonInNestingWindow { get; set; }
+    public static string ShowHelpButtonInNestingWindowURL { get; set; }
+    public static string MaterialBlockLibraryDir { get; set; }
+    public static string MaterialBlockLibraryPrototypeDir { get; set; }
+    public static bool NestingMaterialBlockCreateBlankFromFileCreatePrototypesIfRequired { get; set; }
+    public static bool NestingMaterialBlockCreateBlankFromFileAndExit { get; set; }
+    public static bool NestingCAMSoftwareExecutableRunOnStartAllowedAtCurrentProcessStage { get; set; }
+    public static bool AutoDownloadExocamAllowedAtCurrentProcessStage { get; set; }
+    public static bool TiltProjectNextTriggersSetCurrentView { get; set; }
+    public static bool TiltProjectResetButtonAsLinkButton { get; set; }
+    public static bool TiltProjectSetCurrentViewTriggersNext { get; set; }
     public static bool AbutmentDesignMultithreadingPerTooth { get; set; }
     public static string AbutmentV2DesignLibraryDefault { get; set; }
     public static bool AbutmentEditScrewChannelsWithArrows { get; set; }
@@ -248,4 +275,51 @@ public static class ApplicationSettings
     public static bool AbutmentEditScrewChannelsSnapToInteger { get; set; }
     public static int AbutmentEditScrewChannelsAngleDisplayDigits { get; set; }
     public static int? AbutmentDesignImplementationVersionMaxSupported { get; set; }
+    public static bool ColorizeMenuIconFrames { get; set; }
+    public static bool ColorizeMenuIcons { get; set; }
+    public static bool RecolorMenuIcons { get; set; }
+    public static bool InvertIconsInMenu { get; set; }
+    public static double MenuIconFrameWidth { get; set; }
+    public static bool MenuItemImageUseCache { get; set; }
+    public static bool MenuItemDropdownPostponeTranslationAndStyle { get; set; }
+    public static string SolverenSearchItemAndSubItemCharacterSeparator { get; set; }
+    public static int SolverenSearchWindowClickInteractionCloseWindowDelay { get; set; }
+    public static bool DistanceToAntagonistVisualizeAnglesToAxisAllowed { get; set; }
+    public static bool DistanceToAntagonistVisualizeAnglesToAxisIsValueChangedRaisedByTimerToAvoidInputLag { get; set; }
+    public static bool DistanceToAntagonistsIfValueChangedRaisedByTimerToAvoidInputLagThenDoNotEvenUpdateValueUntilRaised { get; set; }
+    public static bool DistanceToAntagonistsIfValueChangedRaisedByTimerForceUsingInterval { get; set; }
+    public static int DistanceToAntagonistsIfValueChangedRaisedByTimerToAvoidInputLagInterval { get; set; }
+    public static bool DistanceToAntagonistsIfValueChangedRaisedUseWaitCursor { get; set; }
+    public static bool DistanceToAntagonistVisualizeBarDistanceToAnatomicIsValueChangedRaisedByTimerToAvoidInputLag { get; set; }
+    public static bool DistanceToAntagonistsBarDistanceToAnatomicIfValueChangedRaisedByTimerToAvoidInputLagThenDoNotEvenUpdateValueUntilRaised { get; set; }
+    public static bool DistanceToAntagonistsBarDistanceToAnatomicIfValueChangedRaisedByTimerForceUsingInterval { get; set; }
+    public static int DistanceToAntagonistsBarDistanceToAnatomicIfValueChangedRaisedByTimerToAvoidInputLagInterval { get; set; }
+    public static bool DistanceToAntagonistsBarDistanceToAnatomicIfValueChangedRaisedUseWaitCursor { get; set; }
+    public static bool DistanceToAntagonistPreferInside { get; set; }
+    public static bool DistanceToAntagonistsBarToAnatomicAllowUnsignedDistance { get; set; }
+    public static bool DistanceToAntagonistAngleMeasureToPlaneOfAxisByDefault { get; set; }
+    public static bool AutoArticulatorOnlyStoreCombinedArticulatorResultToJaw { get; set; }
+    public static bool DistanceToAntagonistShowOnlyOneDynamicCheckbox { get; set; }
+    public static bool DistanceToAntagonistShowDynamicCheckbox { get; set; }
+    public static bool DistanceToAntagonistVisualizePreOpOrSituAllowed { get; set; }
+    public static bool DistanceToAntagonistVisualizeBarToAnatomicAllowed { get; set; }
+    public static bool DistanceToAntagonistVisualizeDistanceToScanDataAllowed { get; set; }
+    public static bool DistanceToAntagonistVisualizeDistanceToAbutmentAllowed { get; set; }
+    public static bool DistanceToAntagonistVisualizeReductionAllowed { get; set; }
+    public static bool DistanceToAntagonistVisualizeThicknessAllowed { get; set; }
+    public static VisualizeDistanceModeComboBox DefaultShowDistanceModeComboBox { get; set; }
+    public static IDistanceToAntagonistVisualizationMode AutoShowDistanceToAntagonistsInitialMode { get; set; }
+    public static bool OrthoVirtualPreparationToothReductionVisualizationPossible { get; set; }
+    public static bool OrthoMode { get; set; }
+    public static bool OrthoModeAllowForRestorative { get; set; }
+    public static bool VirtualPreparationToothReductionVisualizationPossible { get; set; }
+    public static bool PartialFrameworkVirtualGingivaAllowOverdentureWorkflowWithoutFullDentureModuleWarnUser { get; set; }
+    public static bool PartialFrameworkVirtualGingivaAutoCombineBridges { get; set; }
+    public static bool ThimbleConsiderForVirtualGingivaGeneration { get; set; }
+    public static bool VirtualGingivaAskToJoinManySeparatedTeeth { get; set; }
+    public static bool VirtualGingivaAskToJoinManySeparatedTeethAlwaysForPartialFramework { get; set; }
+    public static bool VirtualGingivaAskToJoinManySeparatedTeethAlwaysForPartialFrameworkAndPontics { get; set; }
+    public static bool VirtualGingivaAskToJoinManySeparatedTeethAlwaysForPartialFrameworkButNotWithConstructionParamVirtualGingivaConnectToNextBridgeUsage { get; set; }
+    public static bool VirtualGingivaConnectToNextBridgeModeConsiderations { get; set; }
+    public static bool VirtualGingivaShowDebugCervBoderSpline { get; set; }
 }

@@ -7,7 +7,7 @@ namespace DentalData.Config
     public static class ColorParams
     {
         // The recoloured menu icon colour is worked out by the host's icon library, absent here: none.
-        public static System.Drawing.Color? GetIconColor(string iconName, int frameColorCount, double targetContrast, System.Drawing.Color backgroundDrawingColor) => null;
+        public static System.Drawing.Color? GetIconColor(string iconName, uint frameColorCount, double targetContrast, System.Drawing.Color backgroundDrawingColor) => null;
 
         public static System.Drawing.Color GetColor(string key)
         {
@@ -17,6 +17,15 @@ namespace DentalData.Config
 
         // The configured colour of the key, else the given default.
         public static System.Drawing.Color GetColor(string key, System.Drawing.Color defaultColor) => ColorAvailable(key) ? GetColor(key) : defaultColor;
+
+        // A stable hash of the text (the same on every run), to pick one of several colours for it.
+        public static ulong GetStringHashForColorIndices(string text)
+        {
+            ulong hash = 17;
+            foreach (char c in text ?? "")
+                hash = unchecked(hash * 31 + c);
+            return hash;
+        }
 
         public static ColorDefinition GetColorDefinition(string key) => new ColorDefinition { TypeColor = GetColor(key) };
 
@@ -54,6 +63,15 @@ namespace DentalData.Config
                 return false;
             color = System.Drawing.Color.FromArgb(configured.A, configured.R, configured.G, configured.B);
             return true;
+        }
+
+        // A brush of the application's XAML resources under the key, else one of the configured colour; false when neither has it.
+        public static bool TryGetBrushFromXamlOrConfig(string key, out System.Windows.Media.Brush brush)
+        {
+            brush = System.Windows.Application.Current?.TryFindResource(key) as System.Windows.Media.Brush;
+            if (brush == null && ConfigBase.ColorParams.ConfiguredColors.TryGetValue(key, out var configured))
+                brush = new System.Windows.Media.SolidColorBrush(configured);
+            return brush != null;
         }
     }
 }
