@@ -227,6 +227,18 @@ public class ViewerObject : IDisposable
     public bool FlatShadingOnly { get; set; }
     public bool PointCloud { get; set; }
     public List<ViewerObject> ChildObjects { get; } = new();
+    public void ChildObjectAdd(ViewerObject child, bool keepWorldPosition)
+    {
+        ChildObjects.Add(child);
+        child.ChildObjectParent = this;
+    }
+    public void ChildObjectRemove(ViewerObject child)
+    {
+        ChildObjects.Remove(child);
+        if (child.ChildObjectParent == this) child.ChildObjectParent = null;
+    }
+    // Whether the object is a mesh (not a marker, text or line).
+    public bool IsMeshObject { get; set; }
     // No mesh kernel: a mesh change only records what the mesh was made from.
     public void ApplyThisTransformationDirectlyToMeshIgnoringMatrixToWorld(Matrix4 matrix) { }
     public void SetMeshFrom(ViewerObject other, bool copyMatrix, bool copyMeshData)

@@ -53,6 +53,8 @@ namespace DentalConfig
             {
                 return ConfiguredColors.GetValueOrDefault(configKey);
             }
+
+            public static Color GetWindowsMediaColor(string configKey) => ConfiguredColors.GetValueOrDefault(configKey);
         }
     }
 }

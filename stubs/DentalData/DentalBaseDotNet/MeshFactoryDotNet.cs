@@ -12,6 +12,14 @@ namespace DentalBaseDotNet
         public static ViewerObject CreateDisk(Viewer viewer, double radius, int segments, double thickness)
             => new ViewerObject(viewer) { BoundingBox = new OBox3(Vec3.Zero, Vec3.AxisX * radius, Vec3.AxisY * radius, Vec3.AxisZ * thickness / 2) };
 
+        // A mesh sharing the part's mesh data: the given target, or a new object in the part's viewer; only the mesh counts and bounds are copied.
+        public static ViewerObject CreateSharedMesh(ToothPart source, ViewerObject target)
+        {
+            target ??= new ViewerObject(source.Viewer);
+            target.CopyMeshFrom(source);
+            target.IsMeshObject = true;
+            return target;
+        }
         public static ViewerObject CreateSphere(Viewer viewer, double radius)
             => new ViewerObject(viewer) { BoundingBox = new OBox3(Vec3.Zero, Vec3.AxisX * radius, Vec3.AxisY * radius, Vec3.AxisZ * radius) };
 

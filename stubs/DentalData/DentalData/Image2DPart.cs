@@ -6,6 +6,7 @@ namespace DentalData;
 public class Image2DPart : ToothPart
 {
     public Image2DPart() : base(ToothPartType.Image2D) { }
+    public Image2DPart(ToothPartType partType, Scene scene) : base(partType, scene) { }
 
     public bool? AlignedToGeometry { get; set; }
     public Image2DPart ParentImage { get; set; }

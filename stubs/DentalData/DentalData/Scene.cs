@@ -104,6 +104,9 @@ public class Scene : Viewer, IScene, IDisposable
     }
     public System.Drawing.Color BrushColorOnMeshes { get; set; }
     public int Input3DMouseEnabled { get; set; }
+    public int TouchPadEnabled { get; set; }
+    public string Name { get; set; }
+    public bool ViewRotationByUserDisabled { get; set; }
     public bool IsSingleObjectModeViewer { get; set; }
     public bool IsInitialized { get; private set; }
     public event EventHandler MouseEnter;

@@ -130,6 +130,12 @@ public class ToothPart : ViewerObject
 
     public MeshPointInfo findRayIntersection(Ray ray, double minDistance, double maxDistance) => null;
 
+    // Takes over the other part's texture switches.
+    public void SetTextureConfigurationFrom(ToothPart other)
+    {
+        foreach (var texture in other.Textures) Textures[texture.Key] = texture.Value;
+    }
+
     // The render offset by part type is the host renderer's; nothing is rendered here.
     public void SetRenderOffsetByType() { }
 

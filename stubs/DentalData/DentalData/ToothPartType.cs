@@ -229,6 +229,7 @@ namespace DentalData
         ProstheticPlaneregistrationDevice = -170,
         Jaw = -171,
         AntagonistJaw = -172,
+        Image2DPart = -173,
         DentureScan = -2102,
         Plan = -2104,
         PreparationGumMask = -2105,
