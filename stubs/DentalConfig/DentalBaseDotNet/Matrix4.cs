@@ -58,6 +58,10 @@ namespace DentalBaseDotNet
             return m;
         }
 
+        /// <summary>Scaling by s about a point.</summary>
+        public static Matrix4 Scaling(double s, Vec3 center)
+            => Translation(center) * Scaling(s) * Translation(-center);
+
         // Rotation by angle (radians) about an axis through the origin.
         public static Matrix4 Rotation(Vec3 axis, double angle)
         {
@@ -115,6 +119,8 @@ namespace DentalBaseDotNet
             M[0, 0] * v.X + M[0, 1] * v.Y + M[0, 2] * v.Z,
             M[1, 0] * v.X + M[1, 1] * v.Y + M[1, 2] * v.Z,
             M[2, 0] * v.X + M[2, 1] * v.Y + M[2, 2] * v.Z);
+
+        public Vec3 Mult(Vec3 v) => this * v;
 
         public static Vec3 operator *(Matrix4 m, Vec3 v) => m.MultDirMatrix(v) + new Vec3(m.M[0, 3], m.M[1, 3], m.M[2, 3]);
 

@@ -16,5 +16,7 @@ namespace DentalBaseDotNet
         On,
         OnTransparent90Percent,
         Active,
+        Yes,
+        Nope,
     }
 }

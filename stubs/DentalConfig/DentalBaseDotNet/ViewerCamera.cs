@@ -6,7 +6,8 @@ namespace DentalBaseDotNet
         public enum ViewMode
         {
             Buccal,
-            Orthographic
+            Orthographic,
+            Default
         }
 
         // The direction the camera looks from (the host moves the camera; nothing is rendered here).
@@ -15,5 +16,10 @@ namespace DentalBaseDotNet
         public void SetViewMode(ViewMode viewMode) => CurrentViewMode = viewMode;
 
         public ViewMode? GetViewMode() => CurrentViewMode;
+
+        // The plane the camera looks at (set by the host's renderer from the camera's axes).
+        public CPlane PrincipalPlane { get; set; }
+
+        public CPlane GetPrincipalPlane() => PrincipalPlane;
     }
 }

@@ -55,6 +55,8 @@ public class ToothPart : ViewerObject
     public bool? IsLower => IsUpper.HasValue ? !IsUpper.Value : null;
     public bool IsUpperElseLower => IsUpper ?? false;
     public JawType JawType { get; set; }
+    // Shown highlighted as chosen by the user.
+    public bool IsSelected { get; set; }
 
     // The part's name for lists: its file name, or its type when it has none.
     public string GetPartDescription(bool withFileName) => withFileName && !string.IsNullOrEmpty(FileName) ? System.IO.Path.GetFileName(FileName) : PartType.ToString();
@@ -113,7 +115,6 @@ public class ToothPart : ViewerObject
     public void SetProcessorsUsed(Type processorType) => SetProcessorsUsed(processorType.FullName);
     public void SetProcessorsUsed(string processorTypeName) => processorsUsed.Add(processorTypeName);
 
-    public Vec3 GetCenter() => BoundingBox.Center;
     public Vec3 GetCenterOfTriangleGravity(bool findDeep) => GetCenter();
     public Vec3 GetVertexAt(int index) => Vertices[index];
     /// <summary>No mesh: the part's occlusal axis stands for the surface normal.</summary>
@@ -128,7 +129,9 @@ public class ToothPart : ViewerObject
         return new MeshPointInfo { VertexID = best, LocationGlobal = MatrixToWorld * Vertices[best] };
     }
 
-    public MeshPointInfo findRayIntersection(Ray ray, double minDistance, double maxDistance) => null;
+    public ObjectPartInfo findRayIntersection(Ray ray, double minDistance, double maxDistance) => null;
+    // All hits of the ray, nearest first; no geometry kernel, so none.
+    public List<ObjectPartInfo> findRayIntersections(Ray ray, double minDistance, double maxDistance) => new();
 
     // Takes over the other part's texture switches.
     public void SetTextureConfigurationFrom(ToothPart other)
@@ -200,4 +203,10 @@ public class ToothPart : ViewerObject
     public string MaterialName { get; set; }
     public List<string> ScanPlugins { get; } = new();
     public JawMovementFileFormats.MovementRegisterInfo MovementRegisterInfo { get; set; }
+    // The opacity with the visibility as its sign: negative while the part is hidden.
+    public double OpacitySignedWithVisibility
+    {
+        get => Visible ? Opacity : -Opacity;
+        set { Visible = value >= 0; Opacity = Math.Abs(value); }
+    }
 }

@@ -52,6 +52,8 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection BiteRegisterParts => new();
     public static ToothPartTypeCollection ModelBuilderAndStudyModelResults => new();
     public static List<ToothPartTypeCollection> ToothPartCollectionsWhereOnlyOnePerToothShouldBeShownWhenUserClicksItInGroupSelectorAndHoldsCtrl { get; } = new();
+    // The waxup types whose reduced part is built first: the host's list is not known here, so a new empty list.
+    public static ToothPartTypeCollection WaxupsReducedFirst => new();
     public static ToothPartTypeCollection JawRegisterObject => new(ToothPartType.JawRegisterObject);
     // The parts of a gothic arch tracer model the callers name: the tracer parts, its registration selection and its spline.
     public static ToothPartTypeCollection ProstheticGothicArchTracerParts => new(ToothPartType.ProstheticGothicArchTracerParts, ToothPartType.RegistrationSelection, ToothPartType.GothicArchTracerSpline);
