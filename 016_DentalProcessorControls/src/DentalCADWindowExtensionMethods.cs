@@ -25,5 +25,20 @@ namespace DentalProcessorControls
 
       return null;
     }
+
+    /// <summary>
+    /// The open tool window of the type (null if none), brought to the front if asked.
+    /// </summary>
+    public static System.Windows.Window IsToolWindowOpen (this DentalCADWindow window, System.Type type, bool activateIfAvailableAndOpen)
+    {
+      var toolWindow = window.IsToolWindowOpen(type);
+
+      if (toolWindow != null && activateIfAvailableAndOpen)
+      {
+        toolWindow.Activate();
+      }
+
+      return toolWindow;
+    }
   }
 }

@@ -7,8 +7,6 @@ using System.Windows;
 using System.Windows.Forms;
 using DentalConfig;
 using DentalHelperLib;
-using DentalHelperLib.Miscellaneous;
-using DentalProcessors.Miscellaneous;
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 using System.Windows.Input;
 using DentalBaseDotNet;
@@ -143,6 +141,16 @@ namespace DentalProcessorControls
                         p.ApplyTransformationToMeshUsingJawMatrix();
                         p.FreeformingAllowed = true;
                         p.Opacity = 0.6;
+
+                        // Dispose removes these handlers again.
+                        p.OnMeshChanged -= _OnMeshChanged;
+                        p.OnMeshChanged += _OnMeshChanged;
+                        p.OnMouseDownObject -= toothpart_OnMouseDownObject;
+                        p.OnMouseDownObject += toothpart_OnMouseDownObject;
+                        p.OnMouseUpObject -= toothpart_OnMouseUpObject;
+                        p.OnMouseUpObject += toothpart_OnMouseUpObject;
+                        t.OnChanged -= t_OnChanged;
+                        t.OnChanged += t_OnChanged;
 
                     }
                 }

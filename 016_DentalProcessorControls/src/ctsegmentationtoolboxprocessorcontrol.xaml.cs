@@ -202,7 +202,7 @@ namespace DentalProcessorControls
             }
         }
 
-        public void Setup(IProcessorControl control, DicomSegmentationProcessorBase processor, ToothPartType tptToSegment, bool brushUpToAscending, bool debugMode = false)
+        public void Setup(IProcessorControl control, DicomSegmentationProcessorBase processor, ToothPartType tptToSegment, bool brushUpToAscending = false, bool debugMode = false)
         {
             IsInternalBuild = debugMode;
 

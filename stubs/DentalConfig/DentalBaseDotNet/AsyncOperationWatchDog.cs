@@ -5,6 +5,8 @@ namespace DentalBaseDotNet
     {
         public bool CancellationPending { get; set; }
 
+        public CancellationToken CancellationToken => Token;
+
         public int MainStepCount { get; set; }
 
         public string MainStepLabel { get; set; }

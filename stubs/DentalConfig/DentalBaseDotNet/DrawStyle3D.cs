@@ -6,4 +6,5 @@ public enum DrawStyle3D
     Default,
     Nothing,
     Wires,
+    Filled,
 }

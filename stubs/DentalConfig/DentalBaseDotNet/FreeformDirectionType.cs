@@ -7,6 +7,10 @@ namespace DentalBaseDotNet
         NoRestriction,
         Incremental,
         Direct,
+        Any,
+        Axial,
+        AxialOnlyUpperLower,
+        OnlyUpperLower,
         PrincipalAxis,
         None
     }

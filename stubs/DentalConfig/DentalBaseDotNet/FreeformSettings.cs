@@ -18,6 +18,7 @@ namespace DentalBaseDotNet
         public bool UseFreeformMovementGroupIds;
         // The point a rotation turns about (CenterPointType Point).
         public Vec3 CenterPoint;
+        // Moves, rotates or scales all freeformable objects together.
         public bool MoveRotateScaleAll;
         public bool DisableFreeformAutoBackup;
 

@@ -10,7 +10,10 @@ namespace DentalBaseDotNet
         Translate,
         FreeformRelativeToMovementGroup,
         JustMove,
+        Any,
         Rotate,
+        Scale,
+        ScaleAxial,
         RotateAroundPoint
     }
 }

@@ -15,6 +15,7 @@ namespace DentalBaseDotNet
         Off,
         On,
         OnTransparent90Percent,
+        Transparent,
         Active,
         Yes,
         Nope,

@@ -4,6 +4,7 @@ namespace DentalBaseDotNet;
 public class Viewer : IDisposable
 {
     public static bool CustomerDisableOutputWriting { get; set; }
+    public static bool CustomerDisableOutputWritingScenes { get; set; }
 
     public bool IsDisposed { get; set; }
 
@@ -75,7 +76,9 @@ public class Viewer : IDisposable
     public SuppressDrawLock GetSuppressDrawLock() => new SuppressDrawLock();
 
     public List<ViewerObject> Objects { get; } = new();
-    public List<ViewerObject> ViewerObjects => Objects;
+    // The objects added to the viewer.
+    public List<ViewerObject> ViewerObjects { get; } = new();
+    public virtual void AddObject(ViewerObject o) => ViewerObjects.Add(o);
     public FreeformSettings FreeformSettings { get; set; }
     public ViewerMouseButtons FreeformButtons { get; set; }
     public bool ShowFreeformBrushOnMesh { get; set; }
@@ -112,7 +115,11 @@ public class Viewer : IDisposable
     public System.Drawing.Rectangle GetViewport() => Viewport;
     // Millimetres per pixel at a point; without a renderer the scale is 1.
     public double GetZoomFactor(Vec3 position) => 1;
-    public void RemoveObject(ViewerObject obj, bool removeFromParent = false) => Objects.Remove(obj);
+    public void RemoveObject(ViewerObject obj, bool removeFromParent = false)
+    {
+        Objects.Remove(obj);
+        ViewerObjects.Remove(obj);
+    }
     // Freeform strokes belong to the host's renderer.
     public void FreeformRestartNow() { }
 
@@ -133,7 +140,7 @@ public class Viewer : IDisposable
     public ViewerObject AddCylinderMarker(Vec3 center, double radius, Vec3 normal, double height, System.Drawing.Color color, bool lighting)
     {
         var marker = new ViewerObject(this) { MatrixToWorld = Matrix4.Translation(center), Lighting = lighting };
-        Objects.Add(marker);
+        ViewerObjects.Add(marker);
         return marker;
     }
 

@@ -5,6 +5,9 @@ namespace DentalBaseDotNet
     {
         public System.Windows.Forms.MouseButtons Button { get; set; }
 
+        // The viewer's mouse event behind this one.
+        public System.Windows.Forms.MouseEventArgs MouseEventArgs { get; set; }
+
         public ObjectPartInfo ObjectPartInfo { get; set; }
 
         public KeyModifiers ModifierKeys { get; set; }

@@ -27,6 +27,9 @@ public class ViewerObject : IDisposable
     // How far towards the camera the object is drawn.
     public double RenderDepthOffsetInWorldUnits { get; set; }
     public void SetColorDiffuseAndSpecular(System.Drawing.Color color) => ColorDiffuse = ColorSpecular = color;
+    public double ColorShininess { get; set; }
+    // The host renderer queues mesh changes and raises their events here; the stand-in queues none.
+    public void ProcessMeshChangedEvents(bool processChildren, bool force) { }
     public event ViewerMouseEventHandler OnMouseUpObject;
     public event ViewerMouseEventHandler OnMouseDownObject;
     // The plane that cuts the object when drawn; null draws it whole.

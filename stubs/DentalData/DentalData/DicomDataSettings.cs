@@ -4,4 +4,5 @@ namespace DentalData;
 public class DicomDataSettings
 {
     public double CurrentXRayThreshold { get; set; }
+    public double? CurrentIsoSurfaceThresholdValue { get; set; }
 }

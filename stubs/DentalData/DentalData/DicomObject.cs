@@ -3,8 +3,23 @@ using DentalBaseDotNet;
 
 namespace DentalData
 {
-    public class DicomObject : ViewerObject
+    public class DicomObject : VoxelationObject
     {
         public bool UseStippleAlpha { get; set; }
+
+        // The density above which the volume is drawn as solid.
+        private float isoInnerThreshold;
+
+        public float IsoInnerThreshold
+        {
+            get => isoInnerThreshold;
+            set
+            {
+                isoInnerThreshold = value;
+                VisualizationParameterChangedEvent?.Invoke();
+            }
+        }
+
+        public event Action VisualizationParameterChangedEvent;
     }
 }

@@ -3,7 +3,7 @@ using DentalBaseDotNet;
 
 namespace DentalData;
 
-public class DicomScan : ViewerObject
+public class DicomScan : DicomObject
 {
     public class Window
     {
@@ -35,10 +35,6 @@ public class DicomScan : ViewerObject
     public VoxelationObject.VisualizationMode VisualizationType { get; set; }
     // No voxels are loaded, so there is no gradient map to build.
     public void InitGradientMap(bool force, object progress) { }
-    private readonly Dictionary<VoxelationObject.density_t, float> _densityReferenceValues = new();
-    // Only references set by a caller are known (no voxels are loaded to measure one).
-    public float? GetDensityReferenceValue(VoxelationObject.density_t referenceType) => _densityReferenceValues.TryGetValue(referenceType, out var value) ? value : null;
-    public void SetDensityReferenceValue(VoxelationObject.density_t referenceType, float value) => _densityReferenceValues[referenceType] = value;
     // No voxels are loaded, so no surface is extracted.
     public ToothPart ExtractIsoSurface(double threshold) => null;
 

@@ -10,6 +10,11 @@ public class ImplantPlanningData
     public Vec3 JawAxisLeft { get; set; }
     public Vec3 JawAxisFront { get; set; }
     public Vec3 JawAxisTop { get; set; }
+    // The jaw or jaws the implants are planned in.
+    public JawType SelectedJawForPlanning { get; set; }
+    public bool IsDualJawPlanning { get; set; }
+    public bool UpperJawBoneSegmentationWasSkippedByUser { get; set; }
+    public bool LowerJawBoneSegmentationWasSkippedByUser { get; set; }
     public DicomRegistrationInformation RegistrationInformation { get; set; }
     public object RegistrationInformationForMovingJaw { get; set; }
     public List<DentalData.ImplantPlanning.ImplantPlanningGeneralReferencePlane> GeneralReferencePlaneObjects { get; } = new();

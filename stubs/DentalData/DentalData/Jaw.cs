@@ -8,6 +8,8 @@ public class Jaw : IJaw
     public List<Tooth> Teeth { get; set; } = new();
     public List<Tooth> SelectedTeeth { get; set; } = new();
     public bool IsUpperJaw { get; set; }
+    // Set while the jaw has changes that are not saved in the scene.
+    public bool NeedSaveScene { get; set; }
 
     // The scan data's up direction as loaded; onUpperJaw tells whether it was given on the upper jaw.
     public Vec3 DefaultScanDataOrientationAxis { get; set; } = Vec3.AxisZ;
@@ -34,6 +36,7 @@ public class Jaw : IJaw
     public Scene SceneOfFirstPart => AllParts.FirstOrDefault()?.Scene ?? Scene;
     public List<DicomScan> DicomHeadScans { get; } = new();
     public ImplantPlanningData ImplantPlanningData { get; set; } = new();
+    public DicomDataSettings DicomDataSettings { get; set; }
     public ModelBuilderSettings ModelBuilderSettings { get; set; }
     // Whether reconstructions are modelled on the lower or upper jaw.
     public bool LowerModeling { get; set; }

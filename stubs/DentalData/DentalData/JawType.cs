@@ -9,6 +9,9 @@ namespace DentalData
         LOWER_JAW,
         Upper,
         Lower,
-        Both
+        Both,
+        UpperJawOnly,
+        LowerJawOnly,
+        Invalid
     }
 }

@@ -16,6 +16,8 @@ namespace DentalData
         public static ReconstructionTypeCollection TeethWithoutReconstruction => new(ReconstructionType.None, ReconstructionType.Tooth, ReconstructionType.RemainingDentition);
         // The reconstructions whose preparation is kept as a die: crowns and inlays.
         public static ReconstructionTypeCollection SaveCeramicPrep => new(ReconstructionType.AnatomicCrown, ReconstructionType.Coping, ReconstructionType.OverpressCrown, ReconstructionType.AnatomicInlay);
+        // Premanufactured teeth: no reconstruction type of the stand-in's enum is one.
+        public static ReconstructionTypeCollection PreManufactured => new();
         public static ReconstructionTypeCollection PonticsOrWaxupPontic => new ReconstructionTypeCollection(ReconstructionType.Pontic_Waxup);
     }
 }

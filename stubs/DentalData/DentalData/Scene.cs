@@ -31,8 +31,6 @@ public class Scene : Viewer, IScene, IDisposable
     public void ShowFreeformBrushOnMesh_SetBrushColors(System.Drawing.Color erase, params System.Drawing.Color[] brush)
         => FreeformBrushColors = new[] { erase }.Concat(brush).ToArray();
 
-    public new List<ViewerObject> ViewerObjects { get; } = new();
-
     public event System.Windows.Forms.MouseEventHandler MouseDoubleClick;
     public event System.Windows.Forms.MouseEventHandler MouseMove;
     public event ViewerMouseEventHandler OnMouseDownObject, OnMouseUpObject, OnMouseMoveOverObject, OnMouseLeaveObject;
@@ -51,7 +49,7 @@ public class Scene : Viewer, IScene, IDisposable
     public int IsObjectUnderCursor(ViewerObject obj) => -1;
     public event System.Windows.Forms.MouseEventHandler MouseWheel;
     // Raised for each step an object is moved by a freeform drag (object, relative matrix, object the mouse moved if different).
-    public event Action<ViewerObject, Matrix4, ViewerObject> OnViewerFreeformMovement;
+    public event OnViewerFreeformMovementEventHandler OnViewerFreeformMovement;
     public (TouchScreenButtonActivationStates First, TouchScreenButtonActivationStates Second) TouchScreenButtonStates { get; private set; }
     public void SetTouchScreenButtonActivationStates(TouchScreenButtonActivationStates first, TouchScreenButtonActivationStates second) => TouchScreenButtonStates = (first, second);
     // Set while the touch screen button description follows the freeform settings.
@@ -82,9 +80,9 @@ public class Scene : Viewer, IScene, IDisposable
     public void AnimateFrom() { }
     public void AnimateTo(bool wait) { }
 
-    public void AddObject(ViewerObject o)
+    public override void AddObject(ViewerObject o)
     {
-        ViewerObjects.Add(o);
+        base.AddObject(o);
         OnAddObject?.Invoke(o);
     }
     public void RemoveObject(ViewerObject o, bool dispose = false)
@@ -154,6 +152,7 @@ public class Scene : Viewer, IScene, IDisposable
     public void FreeformSettingsResetAll() => FreeformSettings = FreeformSettings.GetDefaultSettings();
 
     public void EnforceDrawSoon() { }
+    public void EnforceDrawLater() { }
     public void ZoomToObjects(IEnumerable<ViewerObject> objects) { }
     // The host redraws; here the request is only announced.
     public void Invalidate() => Invalidated?.Invoke(this, new System.Windows.Forms.InvalidateEventArgs(System.Drawing.Rectangle.Empty));

@@ -22,6 +22,7 @@ public class Tooth
     public IEnumerable<ToothPartType> ToothPartTypes => Parts.Select(p => p.PartType);
     public Vec3? Center { get; set; }
     public Vec3 AxisMesial { get; set; }
+    public Vec3 AxisBuccal { get; set; }
     public Vec3 AxisOcclusal { get; set; }
     public Vec3 AxisImplant { get; set; }
     public Vec3 AxisInsertion { get; set; }
@@ -65,16 +66,21 @@ public class Tooth
 
     public ToothPart this[ToothPartType type] => GetPartByType(type);
 
+    // Raised when a part is added to or removed from the tooth.
+    public event EventHandler<ChangedEventArgs> OnChanged;
+
     public void AddPart(ToothPart part)
     {
         Parts.Add(part);
         if (!part.Teeth.Contains(this)) part.Teeth.Add(this);
+        OnChanged?.Invoke(this, new ChangedEventArgs(part) { WasAdded = true });
     }
 
     public void RemovePart(ToothPart part)
     {
         Parts.Remove(part);
         part.Teeth.Remove(this);
+        OnChanged?.Invoke(this, new ChangedEventArgs(part) { WasAdded = false });
     }
 
     public void RemovePartByType(ToothPartType type) => GetAllPartsByType(new[] { type }).ToList().ForEach(RemovePart);

@@ -10,6 +10,7 @@ public class ToothPart : ViewerObject
     private readonly HashSet<string> processorsUsed = new();
 
     public ToothPart() { }
+    public ToothPart(Scene scene) : base(scene) { Scene = scene; }
     // The stand-in holds no triangles, so there are no normals to flip.
     public void FlipNormals() { }
     public ToothPart(ToothPartType partType) => PartType = partType;

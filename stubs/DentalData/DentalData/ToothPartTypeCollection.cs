@@ -41,6 +41,10 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection MergedParts => new(ToothPartType.WaxupMerged, ToothPartType.WaxupBaseMerged, ToothPartType.USER_MERGE);
     public static ToothPartTypeCollection MoveableObjects => new(ToothPartType.ImportedModel, ToothPartType.ToothLibraryModel);
     public static ToothPartTypeCollection ModelBuilderHelperParts => new(ToothPartType.WaxKey);
+    // No merged part type above is an abutment.
+    public static ToothPartTypeCollection MergedPartsExcludingAbutments => MergedParts;
+    // The host's model builder result types; none of the stand-in's part types is known to be one.
+    public static ToothPartTypeCollection ModelBuilderResults => new();
     public static ToothPartTypeCollection ImportedMarginsOfAllTypes => new(ToothPartType.MarginLineAndPointsImportedOrthoAnalyzerAll, ToothPartType.MarginLineAndPointsImportedOrthoAnalyzerLower, ToothPartType.MarginLineAndPointsImportedOrthoAnalyzerUpper, ToothPartType.MarginLineAndPointsImportedOrthoAnalyzerOfTooth);
     public static ToothPartTypeCollection ExcludedFromUndoRedo => new(ToothPartType.Image2D, ToothPartType.SmileDesignPhoto);
     public static ToothPartTypeCollection SmileDesignHelperRelatedParts => new(ToothPartType.SmileDesignPhoto, ToothPartType.Image2D);

@@ -9,6 +9,9 @@ namespace DentalGUIHelper
 
         public double AbsoluteMax { get; set; }
 
+        // Whether the thumbs move together when the range between them is dragged.
+        public bool DifferenceMode { get; set; }
+
         public double MinSlider { get; set; }
 
         public double MaxSlider { get; set; }

@@ -258,6 +258,19 @@ namespace DentalHelperLib
             return results;
         }
 
+        public async Task<T> AddExternalTaskAndAwait<T>(Task<T> task)
+        {
+            IsRunning = true;
+            try
+            {
+                return await task;
+            }
+            finally
+            {
+                IsRunning = false;
+            }
+        }
+
         public async Task AddExternalTaskAndAwait(Task task)
         {
             IsRunning = true;

@@ -8,6 +8,12 @@ namespace DentalHelperLib
             Control = control;
         }
 
+        public DentalToolWindowParameters(System.Windows.Controls.UserControl control, string title, bool rememberPosition) : this(control)
+        {
+            Title = title;
+            RememberPosition = rememberPosition;
+        }
+
         public DentalToolWindowParameters(System.Windows.Controls.UserControl control, string title, bool rememberPosition,
             bool showTitleBar, System.Windows.Style style, bool disableCloseButton)
         {

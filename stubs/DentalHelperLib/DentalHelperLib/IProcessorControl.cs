@@ -10,7 +10,7 @@ namespace DentalHelperLib
     {
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
-        protected void RaisePropertyChanged(string propertyName)
+        protected void RaisePropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         }
@@ -32,6 +32,26 @@ namespace DentalHelperLib
 
         // The host asks whether to reject; no dialog can be shown here, so the reject goes ahead.
         public bool ShowAskForRejectQuestionNow() => true;
+
+        public bool AskForReject() => true;
+
+        // Whether the host skips its save-scene prompt after this step.
+        public virtual bool DisableSaveScenePrompt { get; protected set; }
+
+        // What the host does once this step is accepted: close the program, or leave the wizard.
+        public bool CloseSoftwareAfterThisProcessor { get; set; }
+        public bool AbortWizardAfterThisProcessor { get; set; }
+
+        // Set where the host needs blocking calls instead of awaiting (its plug-in threads).
+        public bool AvoidUsingAwait { get; set; }
+
+        public static ITranslationProvider Translation => ConfigBase.Translation;
+
+        // The translation key of the wizard's Next button text while the control customizes it; null for the default.
+        public string WizardNextLabelIsCustomizedWithKey { get; set; }
+
+        // The factory that created the control; it creates the processors and controls the control embeds.
+        public DentalProcessors.ProcessorFactory ProcessorFactory { get; set; }
 
         public virtual string OnlineHelpKeyword { get; set; }
 
@@ -181,6 +201,7 @@ namespace DentalHelperLib
         public virtual Dictionary<ToothPartType, double> DefaultOpacitiesToothParts => new Dictionary<ToothPartType, double>();
 
         public virtual List<Type> DefaultInvisibleViewerObjects => new List<Type>();
+        public virtual List<Type> DefaultVisibleViewerObjects => new List<Type>();
 
         public virtual bool AllowSaveSceneInCurrentState => true;
 
@@ -250,9 +271,6 @@ namespace DentalHelperLib
         }
 
         public void SaveUseVertexColoringFlag(ToothPart part) => _savedVertexColoring[part] = part.UseVertexColoring;
-
-        // The translation key of the text the host wizard shows on its Next button; null shows the default text.
-        public string WizardNextLabelIsCustomizedWithKey { get; set; }
 
         public void RestoreUseVertexColoringFlags()
         {

@@ -64,5 +64,33 @@ namespace DentalHelperLib
         {
             return jaw.IsUpperJaw;
         }
+
+        // The scale of the DICOM object's box that the scene zooms to when a step starts.
+        public const double DEFAULT_ZOOM_FACTOR_FOR_DICOM_OBJECT_AT_PROCESSOR_START = 1.0;
+
+        // While set, the user may move only parts of these types (set by the open step; null allows all).
+        public static ToothPartTypeCollection AllowMovementOnlyOfThesePartsByUserFromOpenProcessor { get; set; }
+
+        public static bool ObjectIsAllowedToBeMovedByUserInImplantPlanningMode(ToothPart part)
+        {
+            return part != null && (AllowMovementOnlyOfThesePartsByUserFromOpenProcessor == null || AllowMovementOnlyOfThesePartsByUserFromOpenProcessor.Contains(part.PartType));
+        }
+
+        // A checksum of the part's vertices (hex SHA-256), so a later change of the mesh can be told.
+        public static string GetChecksumOfMesh(ToothPart part)
+        {
+            var bytes = part.Vertices.SelectMany(v => BitConverter.GetBytes(v.x).Concat(BitConverter.GetBytes(v.y)).Concat(BitConverter.GetBytes(v.z))).ToArray();
+            return Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(bytes));
+        }
+
+        // The secondary views redraw from the scene; there is no renderer here.
+        public static void UpdateOpenImplantPlanningViews() { }
+
+        // Loading a mesh file needs the host's mesh reader, which is not here: no part is loaded.
+        public static Task<ToothPart> LoadToothPartByDialogAsync(Jaw jaw, Scene scene, string title, ToothPartType type, List<Tooth> teeth,
+            bool addIfNotPresent = false, bool applySceneTransformation = false, bool fixSegmentationObjectNormals = false)
+        {
+            return Task.FromResult<ToothPart>(null);
+        }
     }
 }

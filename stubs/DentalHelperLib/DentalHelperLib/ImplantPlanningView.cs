@@ -41,6 +41,12 @@ namespace DentalHelperLib
 
         public ViewerCanvas SceneSecondaryCanvas { get; set; } = new ViewerCanvas();
 
+        // The DICOM data shown in the view.
+        public DicomObject DicomObject { get; set; }
+
+        // Sizes the cut texture to the DICOM object; there is no renderer here.
+        public void AdjustCutTextureSizeToCoverDicomObject() { }
+
         public bool DisableMouseWheelBrigthnessContrastModification { get; set; }
 
         public ViewerObject AddObject(ViewerObject obj)

@@ -3,10 +3,22 @@ namespace DentalHelperLib
 {
     public class ImplantPlanningVisualizationPreset
     {
+        public ImplantPlanningVisualizationPreset()
+        {
+        }
+
+        public ImplantPlanningVisualizationPreset(ImplantPlanningViewTypeCollection openedViews)
+        {
+            OpenedViews.AddRange(openedViews);
+        }
+
         public bool IsMainViewerOpened { get; set; } = true;
 
         public ImplantPlanningViewType ViewToSetFocusOn { get; set; }
 
         public List<ImplantPlanningViewType> OpenedViews { get; } = new List<ImplantPlanningViewType>();
+
+        // The host's preset of the jaw bone segmentation step; its view list is the host's, none is known here.
+        public static ImplantPlanningVisualizationPreset JawBoneSegmentationPreset { get; } = new ImplantPlanningVisualizationPreset(new ImplantPlanningViewTypeCollection());
     }
 }

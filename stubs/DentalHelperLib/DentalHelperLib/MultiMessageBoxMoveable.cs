@@ -19,6 +19,8 @@ namespace DentalHelperLib
 
         public static int Show(string title, string description, List<DentalConfig.MultiMessageBoxItemData> items) => ChosenOption;
 
+        public static int Show(string title, string description, List<DentalConfig.MultiMessageBoxItemData> items, MessageBoxImage image) => ChosenOption;
+
         public static int Show(string description, List<string> answers) => ChosenOption;
     }
 }

@@ -10,9 +10,10 @@ namespace DentalProcessors
     {
         public enum Result
         {
-            Ok,
+            OK,
             ToSmall,
-            Failed
+            Failed,
+            CancelledByUser
         }
 
         public CTSegmentationToolBoxProcessor(DicomSegmentationProcessorBase processor, ToothPartType partTypeToSegment, bool brushUpToAscending)

@@ -1,5 +1,6 @@
 // Stand-in for the CAD host's DentalProcessors.JawModelingProcessor, the jaw modeling engine (tooth chains, reference lines, jaw alignment).
 using System.Xml.Linq;
+using DentalBaseDotNet;
 using DentalData;
 using DentalHelperLib;
 
@@ -11,6 +12,12 @@ namespace DentalProcessors
         public HashSet<string> ShownLines { get; } = new HashSet<string>();
 
         public bool ChainIsActive { get; private set; }
+
+        // Preparing the jaw model is the engine's work; the stand-in has no engine, so nothing is prepared.
+        public bool PrepareJawModel() => false;
+
+        // The engine moves the chain with a dragged tooth; the stand-in has no engine.
+        public void ReactToViewerFreeformMovement(ViewerObject vobj, Matrix4 relativeMatrix, ViewerObject vobjThatWasOriginallyMovedByMouseIfDifferent) { }
 
         public int ChainInitialization { get; private set; }
 

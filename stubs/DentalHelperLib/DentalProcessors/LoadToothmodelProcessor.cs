@@ -5,6 +5,10 @@ namespace DentalProcessors
 {
     public class LoadToothmodelProcessor
     {
+        // Fitting a premanufactured tooth to its library tooth (and back) is the host's geometry work; the stand-in leaves the tooth as it is.
+        public static void UpdatePreManufacturedToothFromLibraryTooth(Tooth tooth, bool force) { }
+        public static void UpdatePreManufacturedToothToLibraryTooth(Tooth tooth, bool force) { }
+
         // The pre-reduced thimble crown model loaded for the tooth, if any (the library loading is the host's: registered
         // per tooth here).
         public static Dictionary<Tooth, ToothPart> PrereducedThimbleCrowns { get; } = new();

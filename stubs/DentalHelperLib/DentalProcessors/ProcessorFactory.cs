@@ -35,6 +35,7 @@ namespace DentalProcessors
                 return null;
             var control = (IProcessorControl)Activator.CreateInstance(controlType);
             control.DentalCADWindow = _window as IDentalCADWindow;
+            control.ProcessorFactory = this;
             control.IsInsideWizard = isInsideWizard;
             processor.AsyncSettings = control.ProcessorAsyncSettings;
             processor.AsyncAwaitHelperThatIsResponsibleForCurrentProcessorRun = control.AsyncAwaitHelper;

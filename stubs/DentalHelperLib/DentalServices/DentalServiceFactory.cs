@@ -9,7 +9,26 @@ public static class DentalServiceFactory
         public HashSet<OperationIds> AvailableOperations { get; } = new();
 
         public bool IsOperationAvailable(OperationIds operation) => AvailableOperations.Contains(operation);
+
+        // There is no backend to ask here: the available operations stay as set.
+        public Task GetFeatures(bool forceRefresh) => Task.CompletedTask;
     }
 
     public static IMonitoringService MonitoringServiceInstance { get; set; } = new MonitoringService();
+
+    // No cloud backend is reachable here unless a caller says so; setting it raises ConnectivityChanged.
+    private static bool isBackendOnline;
+
+    public static bool IsBackendOnline
+    {
+        get => isBackendOnline;
+        set
+        {
+            if (isBackendOnline == value) return;
+            isBackendOnline = value;
+            ConnectivityChanged?.Invoke(null, new ConnectivityChangedEventArgs(value));
+        }
+    }
+
+    public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
 }

@@ -4,4 +4,7 @@ namespace DentalServices;
 public interface IMonitoringService
 {
     bool IsOperationAvailable(OperationIds operation);
+
+    // Asks the backend again which features it offers.
+    Task GetFeatures(bool forceRefresh);
 }

@@ -6,6 +6,10 @@ public static class ApplicationSettings
     public static ApplicationSettingsProviderCAD Provider { get; set; } = new();
 
     public static bool ForceGroupSelectorSingleColor { get; set; }
+    public static bool Premanufactured_AlwaysSnapModelsToScale { get; set; }
+    public static bool ModelCreatorModeFinishedExitByDefault { get; set; }
+    public static bool ModelCreatorModeFinishedDesignRestorationsByDefault { get; set; }
+    public static bool AddRemoveMeshApplySceneMatrixFromConstructionInfo { get; set; }
     public static bool OutlineMeasurementLabels { get; set; }
     public static bool GothicArchTracerRegistrationApproximateAdditionalReferencePointByDefault { get; set; }
     public static bool GothicArchTracerAutoRegistrationUpdateViewEnabled { get; set; }

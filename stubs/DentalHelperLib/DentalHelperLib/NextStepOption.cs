@@ -1,0 +1,10 @@
+// Stand-in for the CAD host's DentalHelperLib.NextStepOption: what the wizard does after a step that offers a choice.
+namespace DentalHelperLib
+{
+    public enum NextStepOption
+    {
+        DesignRestorations,
+        DoneAbortAfterMe,
+        Expert
+    }
+}
