@@ -421,3 +421,38 @@ namespace DentalProcessorControls.Tests
         }
     }
 }
+
+namespace DentalProcessorControls.Tests
+{
+    using DentalProcessorControls.MidasProcessorControl.Services;
+
+    public class Issue25SanitizationTests
+    {
+        static ToothPart Part(ToothPartType type, Vec3 center) => new(type)
+        {
+            IsUpper = true,
+            BoundingBox = new OBox3(center, new Vec3(1, 0, 0), new Vec3(0, 1, 0), new Vec3(0, 0, 1)),
+        };
+
+        [Fact]
+        public void SegmentedGingivaIsAddedToTheTeethWhosePartsItTouches()
+        {
+            var gingiva = Part(ToothPartType.Gingiva, new Vec3(0, 0, 0));
+            var segmented = new Tooth(11);
+            segmented.AddPart(Part(ToothPartType.Tooth, new Vec3(0, 0, 0)));
+            segmented.AddPart(gingiva);
+            var near = new Tooth(12);
+            var nearPart = Part(ToothPartType.Tooth, new Vec3(2.1, 0, 0));
+            near.AddPart(nearPart);
+            var far = new Tooth(13);
+            var farPart = Part(ToothPartType.Tooth, new Vec3(5, 0, 0));
+            far.AddPart(farPart);
+            var jaw = new Jaw { Teeth = new List<Tooth> { segmented, near, far } };
+
+            new SanitizationService().EnsureThatAllSegmentedAndOrthoGingivaPartsAreAssignedToAllToothInTheJaw(jaw, new[] { nearPart, farPart });
+
+            Assert.True(near.IsPart(gingiva));
+            Assert.False(far.IsPart(gingiva));
+        }
+    }
+}

@@ -5,4 +5,7 @@ public enum FeatureLabel
 {
     None,
     NONE = None,
+    InnerCervicalFaceSpline = 1 << 0,
+    OuterCervicalFaceSpline = 1 << 1,
+    InnerCervicalFaceSplineAutomaticCervicalTrackingMode = 1 << 2,
 }

@@ -27,6 +27,23 @@ public class OBox3
 
     public OBox3 GetScaled(double factor) => new(Center, axes[0] * factor, axes[1] * factor, axes[2] * factor);
 
+    /// <summary>Whether the two boxes overlap: no separating axis among the faces of both and their edge crossings.</summary>
+    public bool Intersect(OBox3 other)
+    {
+        if (IsEmpty || other.IsEmpty) return false;
+        var candidates = axes.Concat(other.axes).ToList();
+        foreach (var a in axes)
+            foreach (var b in other.axes)
+                candidates.Add(a.Cross(b));
+        var d = other.Center - Center;
+        foreach (var n in candidates.Where(c => c.Length > 1e-12))
+        {
+            double radius = axes.Sum(a => Math.Abs(a.Dot(n))) + other.axes.Sum(b => Math.Abs(b.Dot(n)));
+            if (Math.Abs(d.Dot(n)) > radius) return false;
+        }
+        return true;
+    }
+
     // Inside when the offset from the centre projects within each half-axis.
     public bool Contains(Vec3 p)
     {

@@ -17,4 +17,7 @@ public enum RetVal
     USER_CANCELED,
     INVALID_INPUT_COULD_NOT_GET_PRESET_NAME,
     ERROR,
+    Success,
+    noGingivaFound,
+    ToothInitializationExceptionOccured,
 }

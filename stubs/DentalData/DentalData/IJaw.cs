@@ -8,6 +8,7 @@ public interface IJaw
     List<Tooth> Teeth { get; }
     List<Tooth> UpperTeeth { get; }
     List<Tooth> LowerTeeth { get; }
+    List<Tooth> TeethOfSameJaw(bool upper);
     Scene SceneOfFirstPart { get; }
     List<DicomScan> DicomHeadScans { get; }
     ImplantPlanningData ImplantPlanningData { get; }

@@ -65,6 +65,7 @@ public class Tooth
     public AxisVisualizationType AxisVisualization { get; set; }
 
     public ToothPart this[ToothPartType type] => GetPartByType(type);
+    public bool IsPart(ToothPart part) => Parts.Contains(part);
 
     // Raised when a part is added to or removed from the tooth.
     public event EventHandler<ChangedEventArgs> OnChanged;

@@ -63,5 +63,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection ProstheticGothicArchTracerParts => new(ToothPartType.ProstheticGothicArchTracerParts, ToothPartType.RegistrationSelection, ToothPartType.GothicArchTracerSpline);
     // The part tree of the lower jaw: the host's list is not known here, so a new empty list.
     public static ToothPartTypeCollection LOWERALLPTREE => new();
+    // The gingiva parts (segmented, ortho plan segmented, gingiva design): the stand-in knows the one gingiva type.
+    public static ToothPartTypeCollection GingivasSegmentedOrOrthoPlanSegmentedOrGingivaDesign => new(ToothPartType.Gingiva);
     public static ToothPartTypeCollection JawRegisterdObjects => new(ToothPartType.JawScan);
 }

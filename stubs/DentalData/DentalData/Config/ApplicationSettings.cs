@@ -23,6 +23,7 @@ public static class ApplicationSettings
     public static string GothicArchTracerIDIV { get; set; }
     public static bool LoadToothPartSaveHash { get; set; }
     public static double SpheresOnMeshEditInterfaceRadius { get; set; }
+    public static bool CloudBackendMidasUseSetGingivaMarginFeatureLabelByGingivaMeshIntersectionAlways { get; set; }
     public static bool BiteOpeningVisualizeRotationAxis { get; set; }
     public static string DefaultToothLibrary { get; set; }
     public static string VendorProductName => Provider.VendorProductName;
