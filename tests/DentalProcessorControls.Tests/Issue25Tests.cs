@@ -363,3 +363,96 @@ namespace DentalProcessorControls.Tests
         }
     }
 }
+
+namespace DentalProcessorControls.Tests
+{
+    using DentalProcessorControls.GothicArchTracer.Models;
+    using DentalProcessorControls.GothicArchTracer.Services;
+
+    public class Issue25GothicArchTracerRegistrationTests
+    {
+        [Fact]
+        public void InitialRegistrationMovesTheUserPicksOntoTheTemplatePoints()
+        {
+            DentalData.Config.ApplicationSettings.GothicArchTracerRegistrationApproximateAdditionalReferencePointByDefault = false;
+            var scene = new Scene();
+            var shift = new Vec3(2, 3, 5);
+            var points = new GothicArchTracerRegistrationModel { Left = new Vec3(-1, 0, 0), Right = new Vec3(1, 0, 0), Additional = new Vec3(0, 1, 0) };
+            var tracer = new GothicArchTracerModel { RegistrationPoints = points };
+            var service = new IVGothicArchTracerRegistrationService();
+            Assert.Equal(GothicArchTracer.ViewModels.GothicArchTracerRegistrationSelectionMode.Left, service.GetNextCorrespondenceToSet(tracer));
+
+            points.LeftUserSelected = new PointSelection(scene, points.Left + shift);
+            points.RightUserSelected = new PointSelection(scene, points.Right + shift);
+            Assert.Equal(GothicArchTracer.ViewModels.GothicArchTracerRegistrationSelectionMode.Middle, service.GetNextCorrespondenceToSet(tracer));
+            points.AdditionalUserSelected = new PointSelection(scene, points.Additional + shift);
+
+            service.PerformInitialRegistration(new GothicArchTracerAutoRegistrationModel(new DentalProcessors.GothicArchTracerRegistrationProcessor(), tracer));
+
+            Assert.True(points.LeftUserSelected.Position.distanceTo(points.Left) < 1e-9);
+            Assert.True(points.RightUserSelected.Position.distanceTo(points.Right) < 1e-9);
+            Assert.True(points.AdditionalUserSelected.Position.distanceTo(points.Additional) < 1e-9);
+        }
+    }
+}
+
+namespace DentalProcessorControls.Tests
+{
+    using DentalProcessorControls.ProstheticPlaneRegistrationDevice.ProstheticPlaneRegistrationDevice;
+
+    public class Issue25OcclusalPlaneVisualizationTests
+    {
+        [Fact]
+        public void OcclusalPlaneObjectsAreHiddenAndRemovedByNameOnly()
+        {
+            var service = DefineOcclusalPlaneToolVisualizeOcclusalPlaneService.DefaultInstance;
+            var viewer = new Viewer();
+            var jaw = new ViewerObject(viewer) { NameShort = "jaw" };
+            var unnamed = new ViewerObject(viewer);
+            viewer.ViewerObjects.AddRange(new[] { jaw, unnamed,
+                new ViewerObject(viewer) { NameShort = "ProstheticPlaneRegistrationDeviceModel-OcclusalPlane" },
+                new ViewerObject(viewer) { NameShort = "ProstheticPlaneRegistrationDeviceModel-OcclusalPlaneBorder" } });
+
+            service.HideOcclusalPlaneViewerObject(viewer);
+            Assert.Equal(new[] { true, true, false, false }, viewer.ViewerObjects.Select(o => o.Visible));
+
+            service.RemoveOcclusalPlaneViewerObjectFromViewer(viewer);
+            Assert.Equal(new[] { jaw, unnamed }, viewer.ViewerObjects);
+        }
+    }
+}
+
+namespace DentalProcessorControls.Tests
+{
+    using DentalProcessorControls.MidasProcessorControl.Services;
+
+    public class Issue25SanitizationTests
+    {
+        static ToothPart Part(ToothPartType type, Vec3 center) => new(type)
+        {
+            IsUpper = true,
+            BoundingBox = new OBox3(center, new Vec3(1, 0, 0), new Vec3(0, 1, 0), new Vec3(0, 0, 1)),
+        };
+
+        [Fact]
+        public void SegmentedGingivaIsAddedToTheTeethWhosePartsItTouches()
+        {
+            var gingiva = Part(ToothPartType.Gingiva, new Vec3(0, 0, 0));
+            var segmented = new Tooth(11);
+            segmented.AddPart(Part(ToothPartType.Tooth, new Vec3(0, 0, 0)));
+            segmented.AddPart(gingiva);
+            var near = new Tooth(12);
+            var nearPart = Part(ToothPartType.Tooth, new Vec3(2.1, 0, 0));
+            near.AddPart(nearPart);
+            var far = new Tooth(13);
+            var farPart = Part(ToothPartType.Tooth, new Vec3(5, 0, 0));
+            far.AddPart(farPart);
+            var jaw = new Jaw { Teeth = new List<Tooth> { segmented, near, far } };
+
+            new SanitizationService().EnsureThatAllSegmentedAndOrthoGingivaPartsAreAssignedToAllToothInTheJaw(jaw, new[] { nearPart, farPart });
+
+            Assert.True(near.IsPart(gingiva));
+            Assert.False(far.IsPart(gingiva));
+        }
+    }
+}

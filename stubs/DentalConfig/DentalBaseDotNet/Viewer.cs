@@ -115,7 +115,11 @@ public class Viewer : IDisposable
     public System.Drawing.Rectangle GetViewport() => Viewport;
     // Millimetres per pixel at a point; without a renderer the scale is 1.
     public double GetZoomFactor(Vec3 position) => 1;
-    public void RemoveObject(ViewerObject obj, bool removeFromParent = false) => Objects.Remove(obj);
+    public void RemoveObject(ViewerObject obj, bool removeFromParent = false)
+    {
+        Objects.Remove(obj);
+        ViewerObjects.Remove(obj);
+    }
     // Freeform strokes belong to the host's renderer.
     public void FreeformRestartNow() { }
 
@@ -127,6 +131,16 @@ public class Viewer : IDisposable
     {
         var marker = new ViewerObject(this) { MatrixToWorld = Matrix4.Translation(from) };
         Markers.Add(marker);
+        return marker;
+    }
+
+    public ViewerObject AddArrowMarker(Vec3 from, Vec3 to, System.Drawing.Color color, bool lighting) => AddArrowMarker(from, to, color);
+
+    /// <summary>Adds a cylinder marker (a disk for height 0) centred at a point, along the normal.</summary>
+    public ViewerObject AddCylinderMarker(Vec3 center, double radius, Vec3 normal, double height, System.Drawing.Color color, bool lighting)
+    {
+        var marker = new ViewerObject(this) { MatrixToWorld = Matrix4.Translation(center), Lighting = lighting };
+        ViewerObjects.Add(marker);
         return marker;
     }
 

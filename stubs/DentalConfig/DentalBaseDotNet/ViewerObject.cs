@@ -88,6 +88,9 @@ public class ViewerObject : IDisposable
     // The vertex with the given id; its position is mesh data of the host's kernel.
     public MeshPointInfo GetVertexAt(int vertexID) => new MeshPointInfo { VertexID = vertexID };
 
+    // Where the ray meets the mesh: the mesh is the host kernel's, so there is no hit here.
+    public MeshPointInfo findRayIntersection(Ray ray) => null;
+
     public List<string> GetMeshDataKeys() => meshData.Keys.ToList();
     public void ClearMeshData(string key) => meshData.Remove(key);
     public Dictionary<string, string> GetMeshDataAsStrings() => meshData.ToDictionary(p => p.Key, p => p.Value?.ToString());
@@ -129,6 +132,7 @@ public class ViewerObject : IDisposable
     }
 
     public bool Lighting { get; set; }
+    public double LineThickness { get; set; }
     public Dictionary<string, object> RenderEffectParameters { get; } = new();
     public void SetRenderEffectParameter(string name, object value) => RenderEffectParameters[name] = value;
     public int NumberOfMillisecondsUntilObjectIsRemovedFromViewer { get; set; }
@@ -236,6 +240,18 @@ public class ViewerObject : IDisposable
     public bool FlatShadingOnly { get; set; }
     public bool PointCloud { get; set; }
     public List<ViewerObject> ChildObjects { get; } = new();
+    public void ChildObjectAdd(ViewerObject child, bool keepWorldPosition)
+    {
+        ChildObjects.Add(child);
+        child.ChildObjectParent = this;
+    }
+    public void ChildObjectRemove(ViewerObject child)
+    {
+        ChildObjects.Remove(child);
+        if (child.ChildObjectParent == this) child.ChildObjectParent = null;
+    }
+    // Whether the object is a mesh (not a marker, text or line).
+    public bool IsMeshObject { get; set; }
     // No mesh kernel: a mesh change only records what the mesh was made from.
     public void ApplyThisTransformationDirectlyToMeshIgnoringMatrixToWorld(Matrix4 matrix) { }
     public void SetMeshFrom(ViewerObject other, bool copyMatrix, bool copyMeshData)

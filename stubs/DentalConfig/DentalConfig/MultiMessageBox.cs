@@ -34,6 +34,8 @@ namespace DentalConfig
 
         public static int Show(string message, List<MultiMessageBoxItemData> options) => ChosenOption;
 
+        public static int Show(string title, string description, List<MultiMessageBoxItemData> parameters, MessageBoxImage icon) => ChosenOption;
+
         public static int Show(string title, string description, List<MultiMessageBoxItemData> options) => ChosenOption;
 
         public static int Show(string title, string description, Window owner, List<MultiMessageBoxItemData> options) => ChosenOption;

@@ -8,6 +8,7 @@ public interface IJaw
     List<Tooth> Teeth { get; }
     List<Tooth> UpperTeeth { get; }
     List<Tooth> LowerTeeth { get; }
+    List<Tooth> TeethOfSameJaw(bool upper);
     Scene SceneOfFirstPart { get; }
     List<DicomScan> DicomHeadScans { get; }
     ImplantPlanningData ImplantPlanningData { get; }
@@ -16,6 +17,7 @@ public interface IJaw
     void RemovePart(ToothPart part);
     List<ToothPart> AllPartsOfType(ToothPartType type);
     List<ToothPart> AllPartsOfType(IEnumerable<ToothPartType> types);
+    List<ToothPart> AllPartsOfType(IEnumerable<ToothPartType> types, bool flags);
     List<ToothPart> AllPartsOfTypes(params ToothPartType[] types);
     List<ToothPart> AllPartsOfTypes(IEnumerable<ToothPartType> types);
     List<ToothPart> AllPartsOfOneJaw(bool lower);

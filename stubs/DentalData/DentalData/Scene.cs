@@ -57,6 +57,10 @@ public class Scene : Viewer, IScene, IDisposable
     // The stand-in holds no touch screen button description, so there is nothing to clear.
     public void ClearTouchScreenButtonDescription(bool update) { }
     public void SetViewAxes(Vec3 left, Vec3 front, Vec3 up) => ViewAxes = (left, front, up);
+    public Vec3[] GetViewAxes() => new[] { ViewAxes.Left, ViewAxes.Front, ViewAxes.Up };
+    // The default view the host returns to: looking from 'from' towards 'eye' with 'up' upwards.
+    public (Vec3 Eye, Vec3 Up, Vec3 From) DefaultViewAxes { get; private set; }
+    public void SetDefaultViewByAxes(Vec3 eye, Vec3 up, Vec3 from) => DefaultViewAxes = (eye, up, from);
     public void SetRotationCenter(Vec3 center, bool animate = false) => base.SetRotationCenter(center);
     public void ZoomToBox(OBox3 box) => ZoomBox = box;
     public void ZoomToBox(ABox3 box) => ZoomBox = new OBox3(box);
@@ -109,6 +113,9 @@ public class Scene : Viewer, IScene, IDisposable
     }
     public System.Drawing.Color BrushColorOnMeshes { get; set; }
     public int Input3DMouseEnabled { get; set; }
+    public int TouchPadEnabled { get; set; }
+    public string Name { get; set; }
+    public bool ViewRotationByUserDisabled { get; set; }
     public bool IsSingleObjectModeViewer { get; set; }
     public bool IsInitialized { get; private set; }
     public event EventHandler MouseEnter;

@@ -271,6 +271,8 @@ namespace DentalHelperLib
                 _savedVertexColoring[part] = part.UseVertexColoring;
         }
 
+        public void SaveUseVertexColoringFlag(ToothPart part) => _savedVertexColoring[part] = part.UseVertexColoring;
+
         public void RestoreUseVertexColoringFlags()
         {
             foreach (var saved in _savedVertexColoring)

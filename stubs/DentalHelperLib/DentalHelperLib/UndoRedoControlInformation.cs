@@ -9,7 +9,7 @@ public class UndoRedoControlInformation : IUndoRedoControlInformationDotNet, IDi
 
     public event UndoRedoActionEventHandler OnUndoRedoActionStart;
     public event UndoRedoActionEventHandler OnUndoRedoActionEnd;
-    // Raised after an undo or redo step succeeded.
+    // Raised after an undo or redo step succeeded; the stand-in's Undo and Redo never succeed.
     public event UndoRedoActionEventHandler OnUndoRedoActionSuccessEvent;
 
     public void AddPart(ViewerObject part) => Parts.Add(part);
@@ -22,8 +22,15 @@ public class UndoRedoControlInformation : IUndoRedoControlInformationDotNet, IDi
             Parts.Add(part);
     }
 
+    // Whether the not yet stored state of the parts is stored as a step before undoing.
+    public enum UndoActionStoreExistingNonSavedStateMode
+    {
+        DoNotStore,
+    }
+
     // The host keeps mesh backups of the parts; the stand-in holds none, so there is nothing to undo or redo.
     public bool Undo() => false;
+    public bool UndoAction_AllSteps(UndoActionStoreExistingNonSavedStateMode mode, bool raiseEvents) => false;
     public bool Redo() => false;
 
     public void Dispose() => Parts.Clear();
