@@ -122,9 +122,9 @@ namespace DentalProcessorControls.Ortho
             if (rxFormValidityChange.AreTeethInRxFormButNotInJaw(rxForm, out var unknownTeeth))
             {
                 ErrorReporting.AddSessionEvent($"DentalProcessorControls.Ortho.RxFormAdapter.TryLoadDataIntoRxForm.TeethInRxFormButNotInJaw({string.Join<int>(", ", unknownTeeth)})");
-                // MessageBoxResult.None counts as abort. Any other result hands the unknown teeth
+                // CancelImport counts as abort. Any other result hands the unknown teeth
                 // to the view model for deletion.
-                if (rxFormValidityChange.ResolveTeethInRxFormButNotInJaw(unknownTeeth) == System.Windows.MessageBoxResult.None)
+                if (rxFormValidityChange.ResolveTeethInRxFormButNotInJaw(unknownTeeth) == IRxFormValidityCheck.SelectedResolution.CancelImport)
                 {
                     // Aborting. We leave.
                     return false;

@@ -37,6 +37,8 @@ namespace DentalConfig
 
         public string OnlineHelpURLPrefix { get; set; }
 
+        public string OrthoRxFormExtension { get; set; }
+
         public string VendorProductVersionAboutBoxExtended { get; set; }
 
         public bool ShowFullVersionNumber { get; set; }

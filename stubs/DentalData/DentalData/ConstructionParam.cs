@@ -18,6 +18,8 @@ public enum ConstructionParam
     ADAPT_MARGIN_MANUAL_CHANGE_RADIUS,
     MARKINGLINE_OFFSET,
     ORTHO_MOVEABLE_TOOTH_MODE,
+    // The same tooth parameter under the name the Rx form writes it with.
+    AlignerOrthoMovableTeethMode = ORTHO_MOVEABLE_TOOTH_MODE,
     BIAS_SPECIFIC_POINT_A,
     SECONDS_PER_LAYER,
     LAYER_PITCH,
@@ -68,4 +70,5 @@ public enum ConstructionParam
     VirtualGingivaThicknessCervical,
     VirtualGingivaThickness_ThimbleCrown_Horizontal,
     VirtualGingivaThickness_ThimbleCrown_Vertical,
+    AlignerOrthoToothAllowAlignmentAttachments,
 }

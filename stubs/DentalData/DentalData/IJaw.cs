@@ -22,4 +22,7 @@ public interface IJaw
     void TiltProject(Matrix4 matrix, string reason);
     void SmileDesignHelpersTransformAllToothRelated(Matrix4 matrix, bool includeImages);
     bool ProjectDirSetCurrentDirectoryToCheckWriteAccess(bool showMessage);
+    string ProjectDir { get; }
+    Tooth this[int toothNumber] { get; }
+    DentalData.SolverenOrtho.RxFormDataModel RxFormDataModel { get; set; }
 }

@@ -80,6 +80,8 @@ public class Jaw : IJaw
     public bool? SmileDesignWasStartedOnce { get; set; }
     public string ScanInfoFile { get; set; }
     public string ProjectDir { get; set; }
+
+    public DentalData.SolverenOrtho.RxFormDataModel RxFormDataModel { get; set; }
     public Matrix4 TiltProjectMatrix { get; set; } = Matrix4.Identity;
     public bool? TiltProjectRequired { get; set; }
     public CutViewController CutViewController { get; set; }

@@ -41,5 +41,10 @@ namespace DentalData
         BiteSplint_ToothMockup,
         Pontic,
         VMK,
+        NoReconstruction,
+        NewManufactured,
+        NewManufacturedWithImplant,
+        NewManufacturedWithPostAndCore,
+        RetainDistalAndMesialContact,
     }
 }

@@ -122,6 +122,7 @@ public class Tooth
 
     // Quadrants 1 and 2 are upper, 3 and 4 lower; other numbers have no side.
     public static bool? IsUpperNumber(int toothNumber) => (toothNumber / 10) switch { 1 or 2 => true, 3 or 4 => false, _ => null };
+    public static bool? IsLowerNumber(int toothNumber) => !IsUpperNumber(toothNumber);
 
     // The nearest tooth of the same jaw on that side in the order of ToothSorter; null when there is none.
     public Tooth GetNeighbor(bool toTheLeft)
@@ -139,6 +140,8 @@ public class Tooth
         if (value.HasValue)
             ConstructionParams[param] = value.Value;
     }
+
+    public void SetConstructionParamAsEnum<T>(ConstructionParam param, T value) where T : struct, Enum => ConstructionParams[param] = Convert.ToInt32(value);
 
     public T GetConstructionParamAsEnum<T>(ConstructionParam param, T defaultValue) where T : struct, Enum
         => ConstructionParams.TryGetValue(param, out var v) && !double.IsNaN(v) ? (T)Enum.ToObject(typeof(T), (int)v) : defaultValue;

@@ -13,8 +13,6 @@ using DentalData.SolverenOrtho.Model;
 using DentalData;
 using DentalGUIHelper;
 using DentalProcessorControls.Ortho.Utils;
-using DentalProcessorControls.Ortho.ViewModel;
-using DentalProcessors.Ortho;
 using DentalServices.Application;
 using ToothIntegrity = DentalData.SolverenOrtho.Model.ToothIntegrity;
 using RxFormDataModel = DentalData.SolverenOrtho.RxFormDataModel;
@@ -271,9 +269,9 @@ namespace DentalProcessorControls.Ortho.RxForm
                 if (_rxFormValidityCheck.AreTeethInRxFormButNotInJaw(importedRxForm, out var teethInRxFormButNotInJaw))
                 {
                     ErrorReporting.AddSessionEvent($"DentalProcessorControls.Ortho.CaseDescriptionViewModel.TryLoadDataIntoRxForm.TeethInRxFormButNotInJaw({string.Join(", ", teethInRxFormButNotInJaw)})");
-                    // A None answer abandons the import without loading anything and skips the
+                    // A CancelImport answer abandons the import without loading anything and skips the
                     // engine re-apply.
-                    if (_rxFormValidityCheck.ResolveTeethInRxFormButNotInJaw(teethInRxFormButNotInJaw) == DialogResult.None)
+                    if (_rxFormValidityCheck.ResolveTeethInRxFormButNotInJaw(teethInRxFormButNotInJaw) == IRxFormValidityCheck.SelectedResolution.CancelImport)
                         return;
                     // Teeth in the file but not in the jaw keep their current values instead of
                     // the imported ones.

@@ -4,4 +4,6 @@ namespace DentalData.SolverenOrtho.Model;
 public class SolverenArtRx
 {
     public RxJaw Jaw { get; set; } = new RxJaw();
+
+    public RxGeneral General { get; set; } = new RxGeneral();
 }

@@ -8,4 +8,9 @@ public enum ToothIntegrity
     MissingOmit,
     ReplacementPlanned,
     RestorativePlanned,
+    Sound,
+    CrownMissing,
+    CrownAndRootMissing,
+    RootMissing,
+    Missing,
 }
