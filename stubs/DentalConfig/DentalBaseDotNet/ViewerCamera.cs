@@ -15,5 +15,10 @@ namespace DentalBaseDotNet
         public void SetViewMode(ViewMode viewMode) => CurrentViewMode = viewMode;
 
         public ViewMode? GetViewMode() => CurrentViewMode;
+
+        // The plane the camera looks at (set by the host's renderer from the camera's axes).
+        public CPlane PrincipalPlane { get; set; }
+
+        public CPlane GetPrincipalPlane() => PrincipalPlane;
     }
 }

@@ -129,5 +129,11 @@ namespace DentalGUIHelper
                 ValueChanged = handlers;
             }
         }
+
+        // Sets range and value together.
+        public void ConfigureSlider(double min, double max, double value)
+        {
+            ConfigureSlider(min, max, value, true);
+        }
     }
 }
