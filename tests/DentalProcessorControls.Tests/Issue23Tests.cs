@@ -7,6 +7,9 @@ using DentalData.SolverenOrtho.Model;
 using DentalProcessorControls.Ortho.RxForm;
 using DentalProcessorControls.Ortho.Utils;
 using DentalProcessorControls.Utility.Scheduler;
+using DentalProcessorControls.Ortho.IntermediateStepDetails;
+using DentalHelperLib.Ortho;
+using System.Globalization;
 
 namespace DentalProcessorControls.Tests
 {
@@ -156,6 +159,49 @@ namespace DentalProcessorControls.Tests
             Assert.False(wrapper.IsOpenGapModeAutomaticSelected);
             wrapper.UserDefinedGapSize = 4;
             Assert.Equal(4, rxTooth.GapModeSettings.GapSize);
+        }
+
+        private static string ExportConstraints(CultureInfo culture, params ConstraintInfo[] constraints)
+        {
+            var previous = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = culture;
+            try
+            {
+                var text = new StringWriter();
+                IntermediateStepDetailsViewModel.WriteConstraintsCsv(text, constraints);
+                return text.ToString();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = previous;
+            }
+        }
+
+        [Fact]
+        public void ConstraintsCsv_HasSeparatorHintHeaderAndOneRowPerConstraint()
+        {
+            string csv = ExportConstraints(CultureInfo.InvariantCulture,
+                new ConstraintInfo { ConstraintId = 4, ConstraintName = "Overjet", Value = 2.5, Bounds = (1, 3), TeethFdi = { 11, 41 } },
+                new ConstraintInfo { ConstraintId = 7, ConstraintName = "Midline", Value = 0, Bounds = (-0.5, 0.5) });
+
+            Assert.Equal(new[]
+            {
+                "sep=;",
+                "Ortho.Constraints.ConstraintId.TableHeader;Ortho.Constraints.ConstraintName.TableHeader;Ortho.Constraints.Value.TableHeader;" +
+                "Ortho.Constraints.MinBound.TableHeader;Ortho.Constraints.MaxBound.TableHeader;Ortho.Constraints.TeethFdi.TableHeader",
+                "4;Overjet;2.5;1;3;11,41",
+                "7;Midline;0;-0.5;0.5;",
+                "",
+            }, csv.Split(Environment.NewLine));
+        }
+
+        [Fact]
+        public void ConstraintsCsv_DecimalCommaOfTheCultureStaysInsideItsField()
+        {
+            string row = ExportConstraints(new CultureInfo("de-DE"), new ConstraintInfo { ConstraintId = 1, ConstraintName = "Torque", Value = 1.25, Bounds = (0.5, 2), TeethFdi = { 13, 12 } })
+                .Split(Environment.NewLine)[2];
+
+            Assert.Equal("1;Torque;1,25;0,5;2;13,12", row);
         }
     }
 }

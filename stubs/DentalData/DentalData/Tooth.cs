@@ -119,6 +119,13 @@ public class Tooth
     public static string ConvertToothNumberForDisplay(int toothNumber) => DentalConfig.I18nProvider.GetToothNumberForDisplay(toothNumber);
     public static List<int> AllToothNumbers => ToothSorter.AllToothNumbers;
     public static int TOOTH_NUMBER_TO_EXTENDED(int toothNumber) => ToothExtensions.TOOTH_NUMBER_TO_EXTENDED(toothNumber);
+    public static int TOOTH_NUMBER_FROM_EXTENDED(int extended) => ToothSorter.AllToothNumbers[extended];
+    // The next tooth number along the jaw order.
+    public static int TOOTH_NUMBER_NEXT(int toothNumber) => ToothSorter.AllToothNumbers[TOOTH_NUMBER_TO_EXTENDED(toothNumber) + 1];
+    // Whether the two teeth stand next to each other in the same jaw.
+    public static bool TOOTH_NUMBERS_ARE_NEIGHBORS(int a, int b) =>
+        IsUpperNumber(a) == IsUpperNumber(b) && Math.Abs(TOOTH_NUMBER_TO_EXTENDED(a) - TOOTH_NUMBER_TO_EXTENDED(b)) == 1;
+    public static int GetPositionInQuadrant(int toothNumber) => toothNumber % 10;
 
     // Quadrants 1 and 2 are upper, 3 and 4 lower; other numbers have no side.
     public static bool? IsUpperNumber(int toothNumber) => (toothNumber / 10) switch { 1 or 2 => true, 3 or 4 => false, _ => null };

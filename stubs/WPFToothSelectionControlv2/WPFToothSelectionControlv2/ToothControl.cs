@@ -16,6 +16,14 @@ namespace WPFToothSelectionControlv2
 
         public bool ConnectorEnabled { get; set; }
 
+        public bool ConnectorSelected { get; set; }
+
+        public Color ConnectorSelectedColor { get; set; }
+
+        public Color ConnectorNotSelectedColor { get; set; }
+
+        public System.Windows.Visibility Visibility { get; set; }
+
         public bool IsEnabled { get; set; } = true;
 
         // The tooth number the chart entry stands for.

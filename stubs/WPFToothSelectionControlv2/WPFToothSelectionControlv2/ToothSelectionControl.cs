@@ -88,5 +88,24 @@ namespace WPFToothSelectionControlv2
         {
             Legends.Remove(text);
         }
+
+        public event ConnectorClickedEventHandler ConnectorClicked;
+
+        public bool ConnectorsEnabled { get; set; }
+
+        // Takes every connector off the chart.
+        public void HideAllConnectors()
+        {
+            foreach (var tooth in _teeth.Values)
+            {
+                tooth.ConnectorEnabled = false;
+                tooth.ConnectorSelected = false;
+            }
+        }
+
+        public void Dispose()
+        {
+            _teeth.Clear();
+        }
     }
 }

@@ -7,6 +7,7 @@ using DentalGUIHelper;
 using DentalConfig;
 using DentalServices;
 using DentalConfig.Extensions;
+using DentalConfig.Utility;
 using DentalData;
 using DentalProcessorControls.Ortho.Utils;
 using DentalHelperLib.Ortho;
@@ -97,32 +98,7 @@ public class IntermediateStepDetailsViewModel : NotifyProperty, IDisposable {
         // shown to the user and logged, and any partly written file stays in place.
         try {
             using StreamWriter sw = File.CreateText(selectedPath);
-            // Fix Excel not opening the csv
-            sw.WriteLine("sep=;");
-
-            List<string> headers = [
-                ConfigBase.Translation["Ortho.Constraints.ConstraintId.TableHeader"],
-                ConfigBase.Translation["Ortho.Constraints.ConstraintName.TableHeader"],
-                ConfigBase.Translation["Ortho.Constraints.Value.TableHeader"],
-                ConfigBase.Translation["Ortho.Constraints.MinBound.TableHeader"],
-                ConfigBase.Translation["Ortho.Constraints.MaxBound.TableHeader"],
-                ConfigBase.Translation["Ortho.Constraints.TeethFdi.TableHeader"]
-            ];
-            // Fields are separated by ';' because values formatted with the current culture may
-            // contain ','. The tooth list inside one field is also joined with ','.
-            sw.WriteLine(string.Join(";", headers));
-            foreach (ConstraintInfo constraintInfo in _currentlyLoadedStep.Constraints) {
-                // Column order must match the headers above.
-                List<string> line = [
-                    constraintInfo.ConstraintId.ToString(CultureInfo.CurrentCulture),
-                    constraintInfo.ConstraintName,
-                    constraintInfo.Value.ToString(CultureInfo.CurrentCulture),
-                    constraintInfo.Bounds.Min.ToString(CultureInfo.CurrentCulture),
-                    constraintInfo.Bounds.Max.ToString(CultureInfo.CurrentCulture),
-                    string.Join(",", constraintInfo.TeethFdi.Select(tooth => tooth.ToString(CultureInfo.CurrentCulture))),
-                ];
-                sw.WriteLine(string.Join(";", line));
-            }
+            WriteConstraintsCsv(sw, _currentlyLoadedStep.Constraints);
         }
         catch (Exception e) {
             SolverenNotification.Show(
@@ -138,6 +114,39 @@ public class IntermediateStepDetailsViewModel : NotifyProperty, IDisposable {
                                            $"(selectedPath={selectedPath}," +
                                            $"exceptionType={e.GetType()}," +
                                            $"exceptionMessage={e.Message})");
+        }
+    }
+
+    /// <summary>
+    /// Writes the constraints as the exported CSV text: a separator hint line, the header row and
+    /// one row per constraint.
+    /// </summary>
+    internal static void WriteConstraintsCsv(TextWriter sw, IEnumerable<ConstraintInfo> constraints) {
+        // Fix Excel not opening the csv
+        sw.WriteLine("sep=;");
+
+        List<string> headers = [
+            ConfigBase.Translation["Ortho.Constraints.ConstraintId.TableHeader"],
+            ConfigBase.Translation["Ortho.Constraints.ConstraintName.TableHeader"],
+            ConfigBase.Translation["Ortho.Constraints.Value.TableHeader"],
+            ConfigBase.Translation["Ortho.Constraints.MinBound.TableHeader"],
+            ConfigBase.Translation["Ortho.Constraints.MaxBound.TableHeader"],
+            ConfigBase.Translation["Ortho.Constraints.TeethFdi.TableHeader"]
+        ];
+        // Fields are separated by ';' because values formatted with the current culture may
+        // contain ','. The tooth list inside one field is also joined with ','.
+        sw.WriteLine(string.Join(";", headers));
+        foreach (ConstraintInfo constraintInfo in constraints) {
+            // Column order must match the headers above.
+            List<string> line = [
+                constraintInfo.ConstraintId.ToString(CultureInfo.CurrentCulture),
+                constraintInfo.ConstraintName,
+                constraintInfo.Value.ToString(CultureInfo.CurrentCulture),
+                constraintInfo.Bounds.Min.ToString(CultureInfo.CurrentCulture),
+                constraintInfo.Bounds.Max.ToString(CultureInfo.CurrentCulture),
+                string.Join(",", constraintInfo.TeethFdi.Select(tooth => tooth.ToString(CultureInfo.CurrentCulture))),
+            ];
+            sw.WriteLine(string.Join(";", line));
         }
     }
 

@@ -11,4 +11,8 @@ internal static class Helper
     // The tooth numbers the jaw has no segmented tooth for.
     public static IReadOnlyList<int> GetMissingTeeth(IJaw jaw) =>
         Tooth.AllToothNumbers.Except(GetSegmentedTeeth(jaw)).ToList();
+
+    // The tooth placement of one jaw in the given setup step.
+    public static ToothDisplacementInfoInLayer CreateDisplacementInfo(IntermediateStep step, JawType jawType) =>
+        new ToothDisplacementInfoInLayer(step, jawType);
 }

@@ -17,6 +17,10 @@ namespace DentalConfig.Utility
 
         public bool OverwritePrompt { get => _dialog.OverwritePrompt; set => _dialog.OverwritePrompt = value; }
 
+        public bool RestoreDirectory { get => _dialog.RestoreDirectory; set => _dialog.RestoreDirectory = value; }
+
+        public string InitialDirectory { get => _dialog.InitialDirectory; set => _dialog.InitialDirectory = value; }
+
         public bool ShowDialog()
         {
             return _dialog.ShowDialog() == true;

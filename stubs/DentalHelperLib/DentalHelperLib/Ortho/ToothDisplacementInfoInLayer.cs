@@ -3,4 +3,13 @@ namespace DentalHelperLib.Ortho;
 
 public class ToothDisplacementInfoInLayer
 {
+    public ToothDisplacementInfoInLayer(IntermediateStep step, DentalData.JawType jawType)
+    {
+        Step = step;
+        JawType = jawType;
+    }
+
+    public IntermediateStep Step { get; }
+
+    public DentalData.JawType JawType { get; }
 }
