@@ -45,7 +45,7 @@ namespace DentalProcessorControls
                             {
                                 ResetSelected();
                                 tabDefault.IsSelected = false;
-                                tabControl.IsSelected = true;
+                                System.Windows.Controls.Primitives.Selector.SetIsSelected(tabControl, true);
                                 tabFree.IsSelected = false;
                             }), System.Windows.Threading.DispatcherPriority.ContextIdle);
                             return;
@@ -196,19 +196,7 @@ namespace DentalProcessorControls
 
             m_processor = copiedProcessor;
 
-            await PrepareControlActionAsync();
-        }
-
-        async void HandlebuttonConnectorResetPlacementButton_Click(object sender, RoutedEventArgs e)
-        {
-            try {
-                // A slider update in progress sets the placement values itself, so a reset now
-                // would act on values that are still changing.
-                if (!m_isPrepared || !AllowAutoApplyOnAnyInputChangeSliderChange || _UpdateSlidersFromConnectorsIsRunning > 0) {
-                    return;
-                }
-                await HandlebuttonConnectorResetPlacementButton_Click(null, true);
-            } catch (UserBreakException) { }
+            await PrepareControlAction();
         }
 
         async void HandlebuttonApplyConnectorShape_Click(object sender, RoutedEventArgs e)
@@ -284,7 +272,7 @@ namespace DentalProcessorControls
                     return;
                 }
 
-                Task task = applyConnectorShapeInternalDoNotCallDirectly(resetCenterPositions, keepInteractiveControlWithCancel, callNumber);
+                Task task = applyConnectorShapeInternalDoNotCallDirectly(callNumber, resetCenterPositions, keepInteractiveControlWithCancel);
                 _applyConnectorShapeLastTask = task;
                 await task;
 
