@@ -9,6 +9,9 @@ public class Jaw : IJaw
     public List<Tooth> SelectedTeeth { get; set; } = new();
     public bool IsUpperJaw { get; set; }
 
+    // Whether the scene has changes the host asks to save.
+    public bool NeedSaveScene { get; set; }
+
     // The scan data's up direction as loaded; onUpperJaw tells whether it was given on the upper jaw.
     public Vec3 DefaultScanDataOrientationAxis { get; set; } = Vec3.AxisZ;
     public Vec3 GetDefaultScanDataOrientationAxis(out bool onUpperJaw)

@@ -6,6 +6,7 @@ public static class ApplicationSettings
     public static ApplicationSettingsProviderCAD Provider { get; set; } = new();
 
     public static bool ForceGroupSelectorSingleColor { get; set; }
+    public static bool StudyModelMode { get; set; }
     public static bool OutlineMeasurementLabels { get; set; }
     public static bool GothicArchTracerRegistrationApproximateAdditionalReferencePointByDefault { get; set; }
     public static bool GothicArchTracerAutoRegistrationUpdateViewEnabled { get; set; }
