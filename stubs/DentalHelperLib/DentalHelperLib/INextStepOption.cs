@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's DentalHelperLib.INextStepOption: a processor control whose user chooses the next step.
+// Stand-in for the CAD host's DentalHelperLib.INextStepOption: a step control that lets the user choose the next step.
 namespace DentalHelperLib
 {
     public interface INextStepOption

@@ -1,9 +1,11 @@
-// Stand-in for the CAD host's DentalHelperLib.NextStepOption: the choices a processor control offers for the step after it.
+// Stand-in for the CAD host's DentalHelperLib.NextStepOption: what the wizard does after a step that offers a choice.
 namespace DentalHelperLib
 {
     public enum NextStepOption
     {
-        Operator,
+        DesignRestorations,
+        DoneAbortAfterMe,
         Expert,
+        Operator,
     }
 }
