@@ -11,9 +11,6 @@ public class Jaw : IJaw
     // Set while the jaw has changes that are not saved in the scene.
     public bool NeedSaveScene { get; set; }
 
-    // Whether the scene has changes the host asks to save.
-    public bool NeedSaveScene { get; set; }
-
     // The scan data's up direction as loaded; onUpperJaw tells whether it was given on the upper jaw.
     public Vec3 DefaultScanDataOrientationAxis { get; set; } = Vec3.AxisZ;
     public Vec3 GetDefaultScanDataOrientationAxis(out bool onUpperJaw)

@@ -18,13 +18,6 @@ namespace DentalHelperLib
         // Whether closing the host accepts (true) or rejects (false) this step.
         public bool DefautAcceptOrRejectActionOnClose { get; set; }
 
-        // Whether the host closes after this step, asks to save the scene first, or ends the wizard after it.
-        public bool CloseSoftwareAfterThisProcessor { get; set; }
-
-        public bool DisableSaveScenePrompt { get; set; }
-
-        public bool AbortWizardAfterThisProcessor { get; set; }
-
         public bool DistanceToAntagonistTemporarilyDisabled { get; private set; }
 
         public void TemporaryDisableDistanceToAntagonist(bool disable)
