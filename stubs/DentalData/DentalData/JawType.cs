@@ -12,6 +12,11 @@ namespace DentalData
         Both,
         UpperJawOnly,
         LowerJawOnly,
-        Invalid
+        Invalid,
+        // The names the bone reduction control gives the same jaw choices.
+        UpperAndLower = Both,
+        OnlyUpper = Upper,
+        OnlyLower = Lower,
+        Unknown
     }
 }

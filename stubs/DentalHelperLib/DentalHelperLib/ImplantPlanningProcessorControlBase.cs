@@ -1,4 +1,5 @@
 // Stand-in for the CAD host's DentalHelperLib.ImplantPlanningProcessorControlBase, the base of the implant planning processor controls.
+using DentalData;
 namespace DentalHelperLib
 {
     public abstract class ImplantPlanningProcessorControlBase : IProcessorControl
