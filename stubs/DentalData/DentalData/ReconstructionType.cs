@@ -42,5 +42,10 @@ namespace DentalData
         BiteSplint_ToothMockup,
         Pontic,
         VMK,
+        NoReconstruction,
+        NewManufactured,
+        NewManufacturedWithImplant,
+        NewManufacturedWithPostAndCore,
+        RetainDistalAndMesialContact,
     }
 }

@@ -126,9 +126,17 @@ public class Tooth
     public static string ConvertToothNumberForDisplay(int toothNumber) => DentalConfig.I18nProvider.GetToothNumberForDisplay(toothNumber);
     public static List<int> AllToothNumbers => ToothSorter.AllToothNumbers;
     public static int TOOTH_NUMBER_TO_EXTENDED(int toothNumber) => ToothExtensions.TOOTH_NUMBER_TO_EXTENDED(toothNumber);
+    public static int TOOTH_NUMBER_FROM_EXTENDED(int extended) => ToothSorter.AllToothNumbers[extended];
+    // The next tooth number along the jaw order.
+    public static int TOOTH_NUMBER_NEXT(int toothNumber) => ToothSorter.AllToothNumbers[TOOTH_NUMBER_TO_EXTENDED(toothNumber) + 1];
+    // Whether the two teeth stand next to each other in the same jaw.
+    public static bool TOOTH_NUMBERS_ARE_NEIGHBORS(int a, int b) =>
+        IsUpperNumber(a) == IsUpperNumber(b) && Math.Abs(TOOTH_NUMBER_TO_EXTENDED(a) - TOOTH_NUMBER_TO_EXTENDED(b)) == 1;
+    public static int GetPositionInQuadrant(int toothNumber) => toothNumber % 10;
 
     // Quadrants 1 and 2 are upper, 3 and 4 lower; other numbers have no side.
     public static bool? IsUpperNumber(int toothNumber) => (toothNumber / 10) switch { 1 or 2 => true, 3 or 4 => false, _ => null };
+    public static bool? IsLowerNumber(int toothNumber) => !IsUpperNumber(toothNumber);
 
     // The nearest tooth of the same jaw on that side in the order of ToothSorter; null when there is none.
     public Tooth GetNeighbor(bool toTheLeft)
@@ -146,6 +154,8 @@ public class Tooth
         if (value.HasValue)
             ConstructionParams[param] = value.Value;
     }
+
+    public void SetConstructionParamAsEnum<T>(ConstructionParam param, T value) where T : struct, Enum => ConstructionParams[param] = Convert.ToInt32(value);
 
     public T GetConstructionParamAsEnum<T>(ConstructionParam param, T defaultValue) where T : struct, Enum
         => ConstructionParams.TryGetValue(param, out var v) && !double.IsNaN(v) ? (T)Enum.ToObject(typeof(T), (int)v) : defaultValue;
