@@ -19,6 +19,7 @@ namespace DentalProcessorControls.NestingControls
 
         private MachineDescriptor _selectedMachine;
         private MachineDescriptor _machineDescriptorsDisplayOnlyThis;
+        private MachineDescriptor _machineDescriptorsDisplayOnlyCompatibleTo;
         private bool _showApplyButton = true;
         private bool _updatingComboBox;
 
@@ -40,6 +41,19 @@ namespace DentalProcessorControls.NestingControls
             set
             {
                 _machineDescriptorsDisplayOnlyThis = value;
+                UpdateMachineDescriptorsForDisplay();
+            }
+        }
+
+        /// <summary>
+        /// When set, only the machines compatible to this one are offered.
+        /// </summary>
+        public MachineDescriptor MachineDescriptorsDisplayOnlyCompatibleTo
+        {
+            get { return _machineDescriptorsDisplayOnlyCompatibleTo; }
+            set
+            {
+                _machineDescriptorsDisplayOnlyCompatibleTo = value;
                 UpdateMachineDescriptorsForDisplay();
             }
         }
@@ -83,7 +97,7 @@ namespace DentalProcessorControls.NestingControls
         {
             MachineDescriptorsForDisplay = _machineDescriptorsDisplayOnlyThis != null
                 ? new List<MachineDescriptor> { _machineDescriptorsDisplayOnlyThis }
-                : RunCNCProcess.MachineDescriptorsWithToolPathCalculationPossibleAndUnlocked.ToList();
+                : RunCNCProcess.MachineDescriptorsWithToolPathCalculationPossibleAndUnlocked.Where(m => _machineDescriptorsDisplayOnlyCompatibleTo == null || m.IsCompatibleTo(_machineDescriptorsDisplayOnlyCompatibleTo)).ToList();
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(MachineDescriptorsForDisplay)));
             _updatingComboBox = true;
             comboBoxMachines.ItemsSource = MachineDescriptorsForDisplay;

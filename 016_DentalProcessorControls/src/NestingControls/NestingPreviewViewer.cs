@@ -3,7 +3,6 @@ using DentalData.Config;
 using DentalNesting;
 using DentalBaseDotNet;
 using System;
-using MaterialDesignThemes.Wpf;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

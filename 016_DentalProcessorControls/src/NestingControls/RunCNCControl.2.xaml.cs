@@ -1,4 +1,5 @@
 using DentalConfig.Utils;
+using DentalConfig.Utils.FileUtils;
 using DentalNesting;
 using DentalGUIHelper;
 using System;
@@ -338,12 +339,4 @@ namespace DentalProcessorControls.NestingControls
         #endregion
     }
 
-    #region class ProductionBlankCommands
-
-    public class ProductionBlankCommands
-    {
-        
-        public static readonly RoutedUICommand SelectBlankColorCommand = new RoutedUICommand("SelectBlankColorCommand", "SelectBlankColorCommand", typeof(ProductionBlankCommands));
-    }
-    #endregion
 }

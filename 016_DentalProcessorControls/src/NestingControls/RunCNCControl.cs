@@ -1,6 +1,5 @@
 using DentalBaseDotNet;
 using DentalConfig;
-using DentalConfig.CAM;
 using DentalData.Config;
 using DentalGUIHelper;
 using DentalHelperLib;

@@ -16,10 +16,7 @@ using DentalData;
 using DentalData.Config;
 using DentalHelperLib;
 using DentalNesting;
-using DentalNesting.Nesting;
-using Welnodor.Models.Data.MaterialBlockCodings;
 using Microsoft.Win32;
-using WPFToothSelectionControl;
 using Application = System.Windows.Application;
 using ComboBox = System.Windows.Controls.ComboBox;
 using Cursors = System.Windows.Input.Cursors;
@@ -32,12 +29,8 @@ using TextBox = System.Windows.Controls.TextBox;
 using UserControl = System.Windows.Controls.UserControl;
 using DentalBaseDotNet;
 using DentalGUIHelper;
-using MaterialDesignThemes.Wpf;
-using static DentalNesting.NCIInformationExtensionMethods;
-using Controls.ExceptionCulture;
-using Controls.Implants;
 using static DentalConfig.ConfigBase;
-using GrabCutter;
+using ApplicationSettings = DentalData.Config.ApplicationSettings;
 
 namespace DentalProcessorControls.NestingControls
 {

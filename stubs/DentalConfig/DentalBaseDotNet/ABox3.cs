@@ -1,7 +1,7 @@
 // Stand-in for the CAD host's DentalBaseDotNet.ABox3, an axis aligned box.
 namespace DentalBaseDotNet;
 
-public class ABox3
+public struct ABox3
 {
     public ABox3() { }
     public ABox3(Vec3 min, Vec3 max) { Min = min; Max = max; }
@@ -12,6 +12,15 @@ public class ABox3
     public static ABox3 EmptyBox => new(new Vec3(double.MaxValue, double.MaxValue, double.MaxValue), new Vec3(double.MinValue, double.MinValue, double.MinValue));
     public bool IsEmpty => Min.x > Max.x || Min.y > Max.y || Min.z > Max.z;
     public Vec3 Center => (Min + Max) * 0.5;
+    public Vec3 Extends => Max - Min;
+
+    /// <summary>The axis aligned box around the oriented box.</summary>
+    public static implicit operator ABox3(OBox3 box)
+    {
+        ABox3 a = EmptyBox;
+        a.ExtendBy(box);
+        return a;
+    }
 
     public void MakeEmpty()
     {

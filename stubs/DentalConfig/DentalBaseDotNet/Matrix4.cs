@@ -50,6 +50,16 @@ namespace DentalBaseDotNet
             return m;
         }
 
+        public static Matrix4 Scaling(Vec3 s)
+        {
+            var m = new Matrix4();
+            m.M[0, 0] = s.X;
+            m.M[1, 1] = s.Y;
+            m.M[2, 2] = s.Z;
+            m.M[3, 3] = 1;
+            return m;
+        }
+
         public static Matrix4 Scaling(double s)
         {
             var m = new Matrix4();

@@ -90,6 +90,8 @@ public class ViewerObject : IDisposable
     private T? Get<T>(string key) where T : struct => meshData.TryGetValue(key, out var v) && v is T t ? t : null;
 
     public int? GetMeshData_Int(string key) => Get<int>(key);
+
+    public ABox3? GetMeshData_ABox3(string key) => Get<ABox3>(key);
     /// <summary>Stores the value; null removes the key.</summary>
     public void SetMeshData_Int(string key, int? value) { if (value is int v) meshData[key] = v; else meshData.Remove(key); }
     public double? GetMeshData_Double(string key) => Get<double>(key);

@@ -16,6 +16,18 @@ namespace DentalConfig
 
         public static ITranslationProvider Translation { get; set; } = new I18nProvider();
 
+        // Makes path relative to relativeTo when it lies below it; true when it was changed.
+        public static bool MakePathRelativeTo(ref string path, string relativeTo)
+        {
+            if (string.IsNullOrEmpty(path) || string.IsNullOrEmpty(relativeTo))
+                return false;
+            string rel = System.IO.Path.GetRelativePath(relativeTo, path);
+            if (rel.StartsWith("..") || System.IO.Path.IsPathRooted(rel))
+                return false;
+            path = rel;
+            return true;
+        }
+
         public static System.Xml.Serialization.XmlSerializer GetXmlSerializer(Type type) => new System.Xml.Serialization.XmlSerializer(type);
 
         private static IIconProvider _icon;
@@ -34,6 +46,8 @@ namespace DentalConfig
         public static class ColorParams
         {
             public static Dictionary<string, Color> ConfiguredColors { get; } = new Dictionary<string, Color>();
+
+            public static bool ColorAvailable(string configKey) => ConfiguredColors.ContainsKey(configKey);
 
             public static System.Drawing.Color GetColor(string configKey)
             {

@@ -4,5 +4,18 @@ namespace DentalNesting
     public class MachineDescriptor
     {
         public RunCNCSettings RunCNCSettings { get; set; } = new RunCNCSettings();
+
+        public string MachineNameForDisplay { get; set; }
+
+        public double ViewRotationAngle { get; set; }
+
+        public bool ToolPathCalculationWithMultipleStrategiesPossible { get; set; }
+
+        public NestingInteropInterface NestingInteropInterface { get; set; }
+
+        // The host compares machine families; the stand-in knows none, so a machine is compatible only to itself.
+        public bool IsCompatibleTo(MachineDescriptor other) => other == this;
+
+        public override string ToString() => MachineNameForDisplay;
     }
 }

@@ -5,6 +5,17 @@ namespace DentalNesting
 {
     public class MaterialBlock : ViewerObject
     {
+        public MaterialBlock()
+        {
+        }
+
+        public MaterialBlock(Nesting nesting, ViewerObject metaData, bool loadMesh, bool addToScene, bool readOnly)
+        {
+            Nesting = nesting;
+        }
+
+        public string MaterialDescriptor { get; set; }
+        public string MachineLongDescriptorNameOnWrite { get; set; }
         public MaterialBlockTypeDescriptor MaterialDescriptorInstance { get; set; }
         public Nesting Nesting { get; set; }
         public bool HasWidthAndLength { get; set; }

@@ -10,5 +10,10 @@ namespace DentalNesting
         {
             return MaterialBlockList?.Find(d => d.MaterialDescriptor == materialDescriptor);
         }
+
+        public MaterialBlockTypeDescriptor CreateMaterialDescriptorInstance(MachineDescriptor machine, string materialDescriptor, string holderConfigurationName, bool throwIfMissing, bool includeDisabled, bool useCache)
+        {
+            return CreateMaterialDescriptorInstance(machine, materialDescriptor);
+        }
     }
 }

@@ -16,6 +16,8 @@ namespace DentalNesting
 
         public static bool HideScaleFactors { get; set; }
 
+        public static bool ArePathsEqual(string a, string b) => a != null && b != null && string.Equals(System.IO.Path.GetFullPath(a), System.IO.Path.GetFullPath(b), System.StringComparison.OrdinalIgnoreCase);
+
         public static string TranslateScaleFactorForDisplay(NestingScaleFactorDisplayType type) => DentalConfig.ConfigBase.Translation[type.ToString()];
 
         public static string ConvertScaleFactorForDisplayString(MaterialBlock materialBlock) => materialBlock.ScaleFactor.ToString();
@@ -23,6 +25,10 @@ namespace DentalNesting
         public List<Reconstruction> Reconstructions { get; set; } = new List<Reconstruction>();
 
         public MaterialBlock MaterialBlock { get; set; }
+
+        public DentalData.Scene Scene { get; set; }
+
+        public List<Reconstruction> ReconstructionsWhichArePartOfLastWrittenNestingFile { get; set; } = new List<Reconstruction>();
 
         // Reads the host's blank library and machine descriptors; there are none here.
         public static void InitBlankLibraryAndMachineDescriptors()

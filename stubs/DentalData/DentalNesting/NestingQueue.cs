@@ -4,5 +4,9 @@ namespace DentalNesting
     public class NestingQueue
     {
         public static System.Windows.Media.ImageSource CreateThumbnailForReconstruction(Reconstruction reconstruction) => null;
+
+        public List<NestingQueueEntry> Entries { get; set; } = new List<NestingQueueEntry>();
+
+        public NestingQueueEntry FindEntry(string fileName) => Entries.Find(e => e.FileName == fileName);
     }
 }

@@ -3,6 +3,8 @@ namespace DentalNesting
 {
     public class NestingQueueEntry
     {
+        public string FileName { get; set; }
+
         public NestingQueueEntryStatus Status { get; set; }
 
         public bool IsCurrentlyUsed { get; set; }

@@ -1,9 +1,21 @@
 // Stand-in for the CAD host's DentalNesting.Reconstruction: one restoration placed in a nesting.
+using System.Collections.Generic;
 using DentalBaseDotNet;
 
 namespace DentalNesting
 {
     public class Reconstruction : ViewerObject
     {
+        public Nesting Nesting { get; set; }
+
+        public string FileName { get; set; }
+
+        public string FileNamesForDisplayInReports { get; set; }
+
+        public string MergedAttachmentsGlobalAdditionalText { get; set; }
+
+        public List<string> SaveFileNamesInProjectDir { get; set; } = new List<string>();
+
+        public List<ReconstructionPart> PartsInGlobalCS { get; set; } = new List<ReconstructionPart>();
     }
 }

@@ -1,14 +1,29 @@
-// Stand-in for the CAD host's DentalNesting.RunCNCProcess: the host's known milling machines.
+// Stand-in for the CAD host's DentalNesting.RunCNCProcess: the host's known milling machines and CAM strategies.
+using System;
 using System.Collections.Generic;
 
 namespace DentalNesting
 {
-    public static class RunCNCProcess
+    public class RunCNCProcess
     {
         public static System.Windows.Threading.Dispatcher Dispatcher { get; set; }
 
         public static List<MachineDescriptor> MachineDescriptors { get; set; } = new List<MachineDescriptor>();
 
         public static List<MachineDescriptor> MachineDescriptorsWithToolPathCalculationPossibleAndUnlocked { get; set; } = new List<MachineDescriptor>();
+
+        public static event EventHandler OnCAMStarted;
+
+        public static event EventHandler OnCAMFinished;
+
+        public static List<CNCStrategyDescriptor> FindPossibleStrategies(MachineDescriptor machine, MaterialBlockTypeDescriptor materialBlockType, bool filterMaterials, List<RunCNCConstruction> constructions)
+        {
+            return new List<CNCStrategyDescriptor>();
+        }
+
+        public static List<CNCStrategyParameter> FindPossibleStrategyParameters(CNCStrategyDescriptor strategy, CNCStrategyParameterSelection selection, MachineDescriptor machine, MaterialBlockTypeDescriptor materialBlockType, List<RunCNCConstruction> constructions)
+        {
+            return new List<CNCStrategyParameter>(selection.StrategyParameters ?? new List<CNCStrategyParameter>());
+        }
     }
 }

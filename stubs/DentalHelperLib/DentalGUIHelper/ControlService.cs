@@ -12,5 +12,13 @@ namespace DentalGUIHelper
         public static void SetLastMouseDownPosition(DependencyObject element, Point value) => element.SetValue(LastMouseDownPositionProperty, value);
 
         public static Point GetLastMouseDownPosition(DependencyObject element) => (Point)element.GetValue(LastMouseDownPositionProperty);
+
+        public static readonly DependencyProperty UpdateBindableScreenSizeProperty =
+            DependencyProperty.RegisterAttached("UpdateBindableScreenSize", typeof(bool), typeof(ControlService), new PropertyMetadata(false));
+
+        public static void SetUpdateBindableScreenSize(DependencyObject element, bool value) => element.SetValue(UpdateBindableScreenSizeProperty, value);
+
+        public static readonly DependencyProperty ScreenHeightDpiScaledProperty =
+            DependencyProperty.RegisterAttached("ScreenHeightDpiScaled", typeof(double), typeof(ControlService), new PropertyMetadata(SystemParameters.PrimaryScreenHeight));
     }
 }

@@ -19,6 +19,8 @@ namespace DentalGUIHelper
             Show(textOrKeyword, null, MessageBoxImage.Information, autoHide);
         }
 
+        public static void Show(string textOrKeyword, string titleKeyword, bool autoHide) => Show(textOrKeyword, titleKeyword, MessageBoxImage.Information, autoHide);
+
         public static void Show(string textOrKeyword, string titleKeyword, MessageBoxImage image = MessageBoxImage.Information, bool autoHide = false)
         {
             string text = ConfigBase.Translation[textOrKeyword];

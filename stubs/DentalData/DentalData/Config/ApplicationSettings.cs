@@ -164,6 +164,30 @@ public static class ApplicationSettings
     public static bool NestingSTLImportAllowAngulatedScrewChannels { get; set; }
     public static int NestingSupportPremillAbutmentAlwaysDisplayImplantLibraryDisplayInformation { get; set; }
     public static bool NestingShowBlockDiameters { get; set; }
+    public static bool NestingContentDocumentationIncludeQueueFiles { get; set; }
+    public static bool NestingContentDocumentationShowFileNames { get; set; }
+    public static int NestingContentDocumentationShowFileNamesKeepFolderLevels { get; set; }
+    public static bool UseTransparentAsBGColorForNestingPreview { get; set; }
+    public static bool NestingShowMachineSelector { get; set; }
+    public static bool NestingRunCNCControlMachineSelectorDisabledInsteadOfCollapsed { get; set; }
+    public static bool NestingCNCControlOnlyStartsSelectedReco { get; set; }
+    public static bool NestingCNCControlExpertModeEnabled { get; set; }
+    public static bool NestingAllowChangeMachineInCAMWindow { get; set; }
+    public static bool NestingShowCNCButtonsHiddenInGUI { get; set; }
+    public static bool NestingShowCNCButtonsHiddenInGUIEverywhere { get; set; }
+    public static bool? NestingRunCNCControlShowHolder { get; set; }
+    public static bool NestingRunCNCControlAllowChangeMachine { get; set; }
+    public static bool NestingRunCNCCompactModeShowTools { get; set; }
+    public static bool NestingRunCNCCompactModeShowStrategySelector { get; set; }
+    public static bool NestingRunCNCCompactMode { get; set; }
+    public static bool NestingRememberSaveStrategyParameters { get; set; }
+    public static bool NestingInterop3SupportMultiPartConfigurablePerStrategy { get; set; }
+    public static bool NestingInterop3SupportMultiPart { get; set; }
+    public static bool NestingInterop3SupportMultiPartPerStrategyDefault { get; set; }
+    public static bool NestingInterop2SupportMultiPartConfigurablePerStrategy { get; set; }
+    public static bool NestingInterop2SupportMultiPart { get; set; }
+    public static bool NestingInterop2SupportMultiPartPerStrategyDefault { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementBlankCreationAutoAcceptAutoRunToolPathRunCNCCompactMode { get; set; }
     public static bool? NestingShowMachineShowHolder { get; set; }
     public static bool NestingMaterialBlockCreatorAllowMaterialFreeTextField { get; set; }
     public static bool NestingMaterialBlockCreatorAllowMaterialFreeTextFieldShowInMaterialControl { get; set; }

@@ -1,0 +1,19 @@
+// Stand-in for the CAD host's DentalHelperLib.Printer: prints a visual with the print dialog.
+using System.Windows;
+using PrintDialog = System.Windows.Controls.PrintDialog;
+using System.Windows.Media;
+
+namespace DentalHelperLib
+{
+    public static class Printer
+    {
+        public static void Print(Visual visual)
+        {
+            PrintDialog dialog = new PrintDialog();
+            if (dialog.ShowDialog() == true)
+            {
+                dialog.PrintVisual(visual, null);
+            }
+        }
+    }
+}
