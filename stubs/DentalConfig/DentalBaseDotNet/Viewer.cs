@@ -4,6 +4,7 @@ namespace DentalBaseDotNet;
 public class Viewer : IDisposable
 {
     public static bool CustomerDisableOutputWriting { get; set; }
+    public static bool CustomerDisableOutputWritingScenes { get; set; }
 
     public bool IsDisposed { get; set; }
 
@@ -75,6 +76,9 @@ public class Viewer : IDisposable
     public SuppressDrawLock GetSuppressDrawLock() => new SuppressDrawLock();
 
     public List<ViewerObject> Objects { get; } = new();
+    // The objects added to the viewer.
+    public List<ViewerObject> ViewerObjects { get; } = new();
+    public virtual void AddObject(ViewerObject o) => ViewerObjects.Add(o);
     public FreeformSettings FreeformSettings { get; set; }
     public ViewerMouseButtons FreeformButtons { get; set; }
     public bool ShowFreeformBrushOnMesh { get; set; }

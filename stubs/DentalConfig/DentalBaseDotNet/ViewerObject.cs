@@ -27,6 +27,9 @@ public class ViewerObject : IDisposable
     // How far towards the camera the object is drawn.
     public double RenderDepthOffsetInWorldUnits { get; set; }
     public void SetColorDiffuseAndSpecular(System.Drawing.Color color) => ColorDiffuse = ColorSpecular = color;
+    public double ColorShininess { get; set; }
+    // The host renderer queues mesh changes and raises their events here; the stand-in queues none.
+    public void ProcessMeshChangedEvents(bool processChildren, bool force) { }
     public event ViewerMouseEventHandler OnMouseUpObject;
     public event ViewerMouseEventHandler OnMouseDownObject;
     // The plane that cuts the object when drawn; null draws it whole.
@@ -76,6 +79,8 @@ public class ViewerObject : IDisposable
     public bool IsDisposedViewerObject { get; set; }
     public bool SerializationDisabled { get; set; }
     public int TriangleCount { get; set; }
+    // Whether the object (a range image) holds a mesh.
+    public bool HasImage => TriangleCount > 0;
     public int VertexCount { get; set; }
     // The number of points (vertices in use) of the mesh.
     public int PointCount { get; set; }

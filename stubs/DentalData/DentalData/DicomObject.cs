@@ -3,8 +3,31 @@ using DentalBaseDotNet;
 
 namespace DentalData
 {
-    public class DicomObject : ViewerObject
+    public class DicomObject : VoxelationObject
     {
         public bool UseStippleAlpha { get; set; }
+
+        // The density above which the volume is drawn as solid.
+        private float isoInnerThreshold;
+
+        public float IsoInnerThreshold
+        {
+            get => isoInnerThreshold;
+            set
+            {
+                isoInnerThreshold = value;
+                VisualizationParameterChangedEvent?.Invoke();
+            }
+        }
+
+        public event Action VisualizationParameterChangedEvent;
+
+        // How many times each processor type has used the DICOM data.
+        public static Dictionary<Type, int> ProcessorUseCounts { get; } = new Dictionary<Type, int>();
+
+        public static void SetProcessorUseCount(Type processorType, int count)
+        {
+            ProcessorUseCounts[processorType] = count;
+        }
     }
 }

@@ -10,7 +10,16 @@ public class ImplantPlanningData
     public Vec3 JawAxisLeft { get; set; }
     public Vec3 JawAxisFront { get; set; }
     public Vec3 JawAxisTop { get; set; }
+    // The jaw or jaws the implants are planned in.
+    public JawType SelectedJawForPlanning { get; set; }
+    public bool IsDualJawPlanning { get; set; }
+    public bool UpperJawBoneSegmentationWasSkippedByUser { get; set; }
+    public bool LowerJawBoneSegmentationWasSkippedByUser { get; set; }
     public DicomRegistrationInformation RegistrationInformation { get; set; }
     public object RegistrationInformationForMovingJaw { get; set; }
+    public IEnumerable<DentalHelperLib.BoneReductionMask> LowerJawBoneReductionMasks { get; set; }
+    public IEnumerable<DentalHelperLib.BoneReductionMask> UpperJawBoneReductionMasks { get; set; }
+    public bool LowerJawBoneReductionWasSkippedByUser { get; set; }
+    public bool UpperJawBoneReductionWasSkippedByUser { get; set; }
     public List<DentalData.ImplantPlanning.ImplantPlanningGeneralReferencePlane> GeneralReferencePlaneObjects { get; } = new();
 }

@@ -8,6 +8,8 @@ public class Jaw : IJaw
     public List<Tooth> Teeth { get; set; } = new();
     public List<Tooth> SelectedTeeth { get; set; } = new();
     public bool IsUpperJaw { get; set; }
+    // Set while the jaw has changes that are not saved in the scene.
+    public bool NeedSaveScene { get; set; }
 
     // The scan data's up direction as loaded; onUpperJaw tells whether it was given on the upper jaw.
     public Vec3 DefaultScanDataOrientationAxis { get; set; } = Vec3.AxisZ;
@@ -34,6 +36,7 @@ public class Jaw : IJaw
     public Scene SceneOfFirstPart => AllParts.FirstOrDefault()?.Scene ?? Scene;
     public List<DicomScan> DicomHeadScans { get; } = new();
     public ImplantPlanningData ImplantPlanningData { get; set; } = new();
+    public DicomDataSettings DicomDataSettings { get; set; }
     public ModelBuilderSettings ModelBuilderSettings { get; set; }
     // Whether reconstructions are modelled on the lower or upper jaw.
     public bool LowerModeling { get; set; }
@@ -101,6 +104,8 @@ public class Jaw : IJaw
             RemovePart(part);
     }
 
+    public void RemoveParts(IEnumerable<ToothPartType> types) => RemoveParts(AllPartsOfType(types));
+
     public void RemovePart(ToothPart part)
     {
         foreach (var tooth in Teeth.Where(t => t.Parts.Contains(part)))
@@ -110,6 +115,7 @@ public class Jaw : IJaw
     // With flags, every part whose type has one of the given flag bits.
     public List<ToothPart> AllPartsOfType(ToothPartType type, bool flags) => flags ? AllParts.Where(p => (p.PartType & type) != 0).ToList() : AllPartsOfType(type);
     public List<ToothPart> AllPartsOfType(IEnumerable<ToothPartType> types) => AllParts.Where(p => types.Contains(p.PartType)).ToList();
+    public List<ToothPart> AllPartsOfType(IEnumerable<ToothPartType> types, bool isUpper) => AllPartsOfType(types).Where(p => p.IsUpper == isUpper).ToList();
     public List<ToothPart> AllPartsOfTypes(params ToothPartType[] types) => AllPartsOfType(types);
     public List<ToothPart> AllPartsOfTypes(IEnumerable<ToothPartType> types) => AllPartsOfType(types);
     /// <summary>The parts of the teeth of one jaw side: lower when true, upper when false.</summary>

@@ -9,6 +9,14 @@ namespace DentalData
         LOWER_JAW,
         Upper,
         Lower,
-        Both
+        Both,
+        UpperJawOnly,
+        LowerJawOnly,
+        Invalid,
+        // The names the bone reduction control gives the same jaw choices.
+        UpperAndLower = Both,
+        OnlyUpper = Upper,
+        OnlyLower = Lower,
+        Unknown
     }
 }
