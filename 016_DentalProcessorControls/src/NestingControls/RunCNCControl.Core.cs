@@ -306,6 +306,11 @@ namespace DentalProcessorControls.NestingControls
             {
                 return;
             }
+            // The host's CAM process reports start and end; TryChangeFileName detaches these again.
+            RunCNCProcess.OnCAMStarted -= RunCNCProcess_OnCAMStarted;
+            RunCNCProcess.OnCAMFinished -= RunCNCProcess_OnCAMFinished;
+            RunCNCProcess.OnCAMStarted += RunCNCProcess_OnCAMStarted;
+            RunCNCProcess.OnCAMFinished += RunCNCProcess_OnCAMFinished;
             string cncFileNameInProductionQueue = null;
             string cncFileNameInProductionQueueCNCInfo = null;
             if (InvokeProduction != null)
