@@ -21,5 +21,13 @@ namespace DentalData
         }
 
         public event Action VisualizationParameterChangedEvent;
+
+        // How many times each processor type has used the DICOM data.
+        public static Dictionary<Type, int> ProcessorUseCounts { get; } = new Dictionary<Type, int>();
+
+        public static void SetProcessorUseCount(Type processorType, int count)
+        {
+            ProcessorUseCounts[processorType] = count;
+        }
     }
 }

@@ -20,5 +20,8 @@ namespace DentalHelperLib
 
         // The host's preset of the jaw bone segmentation step; its view list is the host's, none is known here.
         public static ImplantPlanningVisualizationPreset JawBoneSegmentationPreset { get; } = new ImplantPlanningVisualizationPreset(new ImplantPlanningViewTypeCollection());
+
+        // The preset of the bone reduction profile step; its views are the host's defaults.
+        public static ImplantPlanningVisualizationPreset BoneReductionProfilePreset { get; } = new ImplantPlanningVisualizationPreset();
     }
 }
