@@ -34,6 +34,7 @@ public struct CPlane
     /// <summary>A unit vector lying in the plane.</summary>
     public Vec3 BasisVector0 => projectVector(Math.Abs(Normal.x) < 0.9 ? Vec3.AxisX : Vec3.AxisY).GetNormalized();
 
+    public Vec3 BasisVector1 => Normal.Cross(BasisVector0).GetNormalized();
     public double SignedDistance(Vec3 p) => Normal.Dot(p) - DistanceToOrigin;
     public Vec3 projectPoint(Vec3 p) => p - Normal * SignedDistance(p);
     public Vec3 projectVector(Vec3 v) => v - Normal * Normal.Dot(v);

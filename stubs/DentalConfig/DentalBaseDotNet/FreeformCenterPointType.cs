@@ -3,6 +3,7 @@ namespace DentalBaseDotNet
 {
     public enum FreeformCenterPointType
     {
-        MousePosition
+        MousePosition,
+        Point
     }
 }

@@ -6,6 +6,8 @@ namespace DentalBaseDotNet
         SurfaceNormal,
         NoRestriction,
         Incremental,
-        Direct
+        Direct,
+        PrincipalAxis,
+        None
     }
 }

@@ -16,6 +16,9 @@ namespace DentalBaseDotNet
         // The direction a translating stroke moves along.
         public Vec3 Direction;
         public bool UseFreeformMovementGroupIds;
+        public Vec3 CenterPoint;
+        public bool MoveRotateScaleAll;
+        public bool DisableFreeformAutoBackup;
 
         public static FreeformSettings GetDefaultSettings()
         {

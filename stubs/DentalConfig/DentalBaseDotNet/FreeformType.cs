@@ -9,6 +9,8 @@ namespace DentalBaseDotNet
         AdaptivMinErrorErrorFunction,
         Translate,
         FreeformRelativeToMovementGroup,
-        JustMove
+        JustMove,
+        RotateAroundPoint,
+        Rotate
     }
 }

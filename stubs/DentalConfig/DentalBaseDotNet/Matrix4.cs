@@ -50,6 +50,9 @@ namespace DentalBaseDotNet
             return m;
         }
 
+        // Scaling by s about the given centre.
+        public static Matrix4 Scaling(double s, Vec3 center) => Translation(center) * Scaling(s) * Translation(Vec3.Zero - center);
+
         public static Matrix4 Scaling(double s)
         {
             var m = new Matrix4();

@@ -5,7 +5,7 @@ namespace DentalBaseDotNet
     {
         public SphereObject(object viewerOrScene) : base(viewerOrScene) { }
 
-        public SphereObject(Viewer viewer, Vec3 location, double radius, bool lighting) : base(viewer)
+        public SphereObject(Viewer viewer, Vec3 location, double radius, bool lighting = true) : base(viewer)
         {
             Location = location;
             Radius = radius;

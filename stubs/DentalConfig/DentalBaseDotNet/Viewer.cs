@@ -22,6 +22,10 @@ public class Viewer : IDisposable
 
     // The objects the ray hits, nearest first. There is no geometry kernel here, so the ray hits nothing.
     public List<ObjectPartInfo> castRay(Ray ray) => new List<ObjectPartInfo>();
+    // The hits are the host's ray casting; none here.
+    public List<ObjectPartInfo> castRay(Ray ray, bool flag1, bool flag2, bool flag3, double minDistance, double maxDistance) => castRay(ray);
+    // Whether a freeform stroke is running; the host runs strokes, none here.
+    public bool IsFreeformingGoingOnRightNow(bool flag) => false;
 
     // The size of the viewer's drawing area in pixels.
     public System.Drawing.Size ClientSize { get; set; }
@@ -97,6 +101,8 @@ public class Viewer : IDisposable
     public event System.Windows.Forms.MouseEventHandler MouseUp;
 
     public void SetRotationCenter(Vec3 center) => RotationCenter = center;
+
+    public Vec3 GetRotationCenter() => RotationCenter;
     public void ZoomToBox(ABox3 box) => ZoomBox = box;
     public void ZoomToScene(ABox3 sceneBox) => ZoomToBox(sceneBox);
 

@@ -15,5 +15,10 @@ namespace DentalBaseDotNet
         public void SetViewMode(ViewMode viewMode) => CurrentViewMode = viewMode;
 
         public ViewMode? GetViewMode() => CurrentViewMode;
+
+        // The plane facing the camera; the host sets it as the camera moves.
+        public CPlane PrincipalPlane { get; set; }
+
+        public CPlane GetPrincipalPlane() => PrincipalPlane;
     }
 }

@@ -9,6 +9,7 @@ namespace DentalBaseDotNet
         RIGHT = 2,
         MIDDLE = 4,
         Left = LEFT,
+        Right = RIGHT,
         None = NONE
     }
 }

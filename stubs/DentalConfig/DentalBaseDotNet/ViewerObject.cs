@@ -17,11 +17,12 @@ public class ViewerObject : IDisposable
     public int ViewerObjectID { get; set; }
     // No renderer: there is no camera to move.
     public void ZoomToObject() { }
+    public System.Drawing.Color ColorAmbient { get; set; }
     public System.Drawing.Color ColorDiffuse { get; set; }
     public System.Drawing.Color ColorSpecular { get; set; }
     public void SetColorDiffuseAndSpecular(System.Drawing.Color color) => ColorDiffuse = ColorSpecular = color;
     public event ViewerMouseEventHandler OnMouseUpObject;
-    public event ViewerMouseEventHandler OnMouseDownObject;
+    public event OnMouseDownObjectEvent OnMouseDownObject;
     // The plane that cuts the object when drawn; null draws it whole.
     public CPlane? ClipPlane { get; set; }
     private readonly Dictionary<Type, int> processorsUsedCount = new();
@@ -128,6 +129,11 @@ public class ViewerObject : IDisposable
 
     public OBox3 GetBoundingBoxO_XY(Vec3 axisZ) => BoundingBox;
     public OBox3 GetBoundingBoxO_XY(Vec3 axisZ, Vec3 axisX) => BoundingBox;
+    // The centre of the object's bounds in world coordinates.
+    public Vec3 GetCenter() => MatrixToWorld * BoundingBox.Center;
+    public double RenderDepthOffsetInWorldUnits { get; set; }
+    // The mesh file is read by the host's kernel; here only the viewer is kept.
+    public ViewerObject(object viewerOrScene, string meshFileName, bool flag1, bool flag2) : this(viewerOrScene) { }
     public void CopyMeshFrom(ViewerObject other) { TriangleCount = other.TriangleCount; VertexCount = other.VertexCount; BoundingBox = other.BoundingBox; }
     public void CopyIntoMesh(ViewerObject other, bool global, FeatureLabel from, FeatureLabel to) { TriangleCount += other.TriangleCount; VertexCount += other.VertexCount; }
     public void Refresh(bool geometry, bool normals, bool colors, bool redraw) { }

@@ -24,6 +24,10 @@ namespace DentalBaseDotNet
             return new ViewerObject { BoundingBoxO = new OBox3(Vec3.AxisX, Vec3.AxisY, Vec3.Zero) };
         }
 
+        // A patch of the given resolution from -1 to 1 in the XY plane.
+        public static ViewerObject CreatePlanePatch(Scene scene, int resolutionX, int resolutionY, bool withTexCoords)
+            => CreatePlanePatch(scene, withTexCoords);
+
         public static ViewerObject CreateTriangleSubdivision(Scene scene, Vec3 p1, Vec3 p2, Vec3 p3, int subdivisions, Vec3 tex1, Vec3 tex2, Vec3 tex3)
         {
             return new ViewerObject { BoundingBoxO = new OBox3((p2 - p1) * 0.5, (p3 - p1) * 0.5, Vec3.Zero) };

@@ -12,4 +12,6 @@ public class ImplantPlanningData
     public Vec3 JawAxisTop { get; set; }
     public DicomRegistrationInformation RegistrationInformation { get; set; }
     public object RegistrationInformationForMovingJaw { get; set; }
+    public List<DentalData.ImplantPlanning.ImplantPlanningReferenceDirectionObject> ReferenceDirectionObjects { get; set; } = new();
+    public List<DentalData.ImplantPlanning.ImplantPlanningGeneralReferencePlane> GeneralReferencePlaneObjects { get; set; } = new();
 }

@@ -35,7 +35,8 @@ public class Scene : Viewer, IScene, IDisposable
 
     public event System.Windows.Forms.MouseEventHandler MouseDoubleClick;
     public event System.Windows.Forms.MouseEventHandler MouseMove;
-    public event ViewerMouseEventHandler OnMouseDownObject, OnMouseUpObject, OnMouseMoveOverObject, OnMouseLeaveObject;
+    public event OnMouseDownObjectEvent OnMouseDownObject;
+    public event ViewerMouseEventHandler OnMouseUpObject, OnMouseMoveOverObject, OnMouseLeaveObject;
     public event System.Windows.Forms.KeyEventHandler OnViewerKeyDown, OnViewerKeyUp;
 
     // The slider that shift + mouse wheel moves.

@@ -101,7 +101,7 @@ public class ToothPart : ViewerObject
     public string GetToothColorSelectionOrPredefinition() => ToothColorSelection;
 
     public event Action<ViewerObject> OnRenderEffectChanged;
-    public event ViewerMouseEventHandler OnMouseDownObject;
+    public event OnMouseDownObjectEvent OnMouseDownObject;
     public event MeshChangedHandler OnMeshChanged;
 
     // The freeform state belongs to the host's geometry kernel.

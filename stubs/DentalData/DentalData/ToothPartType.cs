@@ -250,5 +250,8 @@ namespace DentalData
         LongitudinalAttachment = -2103,
         SoftwareCreatedVirtualGingivaPart = -2106,
         VirtualGingivaConnectToNextBridge = -2108,
+        GeneralPlane = -2200,
+        REFERENCE_OBJECT_DIRECTION = -2201,
+        REFERENCE_OBJECT_PLANE = -2202,
     }
 }

@@ -14,6 +14,12 @@ namespace DentalGUIHelper
         public static void SetDisableUnselectLast(DependencyObject element, bool value) => element.SetValue(DisableUnselectLast, value);
 
         // Scrolls the items before and after the selected one into view, then the selected one.
+        public static void OnAutoScrollToCurrentItem(ListBox listBox, int index)
+        {
+            if (index >= 0 && index < listBox.Items.Count)
+                listBox.ScrollIntoView(listBox.Items[index]);
+        }
+
         public static void BringCurrentPreviousAndNextIntoView(ListBox listBox)
         {
             int index = listBox.SelectedIndex;

@@ -110,7 +110,7 @@ namespace DentalGUIHelper
         }
 
         // Sets range, value and step together; with notify false, ValueChanged is not raised for the new value.
-        public void ConfigureSlider(double min, double max, double? value, bool notify, double smallChange = 0)
+        public void ConfigureSlider(double min, double max, double? value, bool notify = true, double smallChange = 0)
         {
             MinSlider = min;
             MaxSlider = max;

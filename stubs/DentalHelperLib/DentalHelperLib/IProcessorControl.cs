@@ -133,6 +133,8 @@ namespace DentalHelperLib
 
         public virtual Dictionary<ToothPartType, double> DefaultOpacitiesToothParts => new Dictionary<ToothPartType, double>();
 
+        public virtual List<Type> DefaultVisibleViewerObjects => new List<Type>();
+
         public virtual List<Type> DefaultInvisibleViewerObjects => new List<Type>();
 
         public virtual bool AllowSaveSceneInCurrentState => true;

@@ -14,6 +14,17 @@ namespace DentalHelperLib
 
         public static List<ImplantPlanningView> OpenedImplantPlanningViews { get; } = new List<ImplantPlanningView>();
 
+        public static ImplantPlanningVisualizationPreset CurrentImplantPlanningVisualizationPreset { get; set; } = new ImplantPlanningVisualizationPreset();
+
+        public static List<Tooth> TeethOfJawThatIsCurrentlyPlannedOn { get; set; } = new List<Tooth>();
+
+        // The opened view whose secondary scene is the given scene; null for the primary scene.
+        public static ImplantPlanningView GetImplantPlanningView(Scene scene)
+            => OpenedImplantPlanningViews.FirstOrDefault(v => v.SceneSecondary == scene);
+
+        public static ImplantPlanningView GetImplantPlanningViewOfSecondaryViewerObject(DentalBaseDotNet.ViewerObject secondary)
+            => OpenedImplantPlanningViews.FirstOrDefault(v => v.SecondaryObjects.ContainsValue(secondary));
+
         public static event EventHandler<ImplantPlanningEventArgs> OpenImplantPlanningViewEvent, CloseImplantPlanningViewEvent;
 
         // The angle between the axes of two planned implants. The implant axes are the host's scene geometry, absent

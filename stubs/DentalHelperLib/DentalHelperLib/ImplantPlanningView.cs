@@ -18,6 +18,22 @@ namespace DentalHelperLib
 
         public Vec3 SecondaryCenter { get; set; }
 
+        public Vec3 SecondaryDirectionRight { get; set; }
+
+        public Vec3 SecondaryDirectionUp { get; set; }
+
+        // The copies of primary scene objects shown in this view (primary to secondary).
+        public Dictionary<ViewerObject, ViewerObject> SecondaryObjects { get; } = new Dictionary<ViewerObject, ViewerObject>();
+
+        // Maps coordinates of this view's scene to the primary scene.
+        public Matrix4 SecondaryToPrimary { get; set; } = Matrix4.Identity;
+
+        public Vec3 GetPrimaryCoordinate(Vec3 secondaryCoordinate) => SecondaryToPrimary * secondaryCoordinate;
+
+        public ViewerObject GetSecondary(ViewerObject primary) => primary != null && SecondaryObjects.TryGetValue(primary, out var s) ? s : null;
+
+        public ViewerObject GetPrimary(ViewerObject secondary) => SecondaryObjects.FirstOrDefault(p => p.Value == secondary).Key;
+
         public ImplantPlanningViewType ImplantPlanningViewType { get; set; }
 
         public ViewerObject CutTextureObject { get; set; }

@@ -3,5 +3,6 @@ namespace DentalHelperLib
 {
     public enum ImplantPlanningViewType
     {
+        Undefined
     }
 }

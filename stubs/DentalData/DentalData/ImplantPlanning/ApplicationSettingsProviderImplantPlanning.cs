@@ -6,5 +6,7 @@ namespace DentalData.ImplantPlanning
         public static ApplicationSettingsProviderImplantPlanning Instance { get; } = new ApplicationSettingsProviderImplantPlanning();
 
         public bool ExtractSurgicalGuideBottomProcessorUseAutoDetection { get; set; }
+
+        public double DefineReferenceObjectsSphereControlPointsOpacity { get; set; }
     }
 }

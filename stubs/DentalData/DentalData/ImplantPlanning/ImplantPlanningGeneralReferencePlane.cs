@@ -3,7 +3,18 @@ namespace DentalData.ImplantPlanning
 {
     public class ImplantPlanningGeneralReferencePlane : ToothPart
     {
+        public ImplantPlanningGeneralReferencePlane() { }
+
+        // A general plane part made from the given plane mesh.
+        public ImplantPlanningGeneralReferencePlane(DentalBaseDotNet.ViewerObject mesh, Scene scene) : base(ToothPartType.GeneralPlane, scene)
+        {
+            CopyMeshFrom(mesh);
+        }
+
         public string ReferencePlaneName { get; set; }
+
+        // The scaling applied to the plane patch.
+        public double scale { get; set; }
 
         // Whether the plane is the bone reduction plane of the upper jaw (true) or the lower jaw (false); null for another plane.
         public bool? boneReductionPlaneUpper { get; set; }
