@@ -10,7 +10,7 @@ namespace DentalBaseDotNet
         Translate,
         FreeformRelativeToMovementGroup,
         JustMove,
-        RotateAroundPoint,
-        Rotate
+        Rotate,
+        RotateAroundPoint
     }
 }

@@ -50,9 +50,6 @@ namespace DentalBaseDotNet
             return m;
         }
 
-        // Scaling by s about the given centre.
-        public static Matrix4 Scaling(double s, Vec3 center) => Translation(center) * Scaling(s) * Translation(Vec3.Zero - center);
-
         public static Matrix4 Scaling(double s)
         {
             var m = new Matrix4();
@@ -60,6 +57,10 @@ namespace DentalBaseDotNet
             m.M[3, 3] = 1;
             return m;
         }
+
+        /// <summary>Scaling by s about a point.</summary>
+        public static Matrix4 Scaling(double s, Vec3 center)
+            => Translation(center) * Scaling(s) * Translation(-center);
 
         // Rotation by angle (radians) about an axis through the origin.
         public static Matrix4 Rotation(Vec3 axis, double angle)

@@ -24,8 +24,6 @@ public class Viewer : IDisposable
     public List<ObjectPartInfo> castRay(Ray ray) => new List<ObjectPartInfo>();
     // The hits are the host's ray casting; none here.
     public List<ObjectPartInfo> castRay(Ray ray, bool flag1, bool flag2, bool flag3, double minDistance, double maxDistance) => castRay(ray);
-    // Whether a freeform stroke is running; the host runs strokes, none here.
-    public bool IsFreeformingGoingOnRightNow(bool flag) => false;
 
     // The size of the viewer's drawing area in pixels.
     public System.Drawing.Size ClientSize { get; set; }
@@ -101,8 +99,10 @@ public class Viewer : IDisposable
     public event System.Windows.Forms.MouseEventHandler MouseUp;
 
     public void SetRotationCenter(Vec3 center) => RotationCenter = center;
-
     public Vec3 GetRotationCenter() => RotationCenter;
+    // Set while the user drags an object (freeform).
+    public bool FreeformingGoingOn { get; set; }
+    public bool IsFreeformingGoingOnRightNow(bool includePreview) => FreeformingGoingOn;
     public void ZoomToBox(ABox3 box) => ZoomBox = box;
     public void ZoomToScene(ABox3 sceneBox) => ZoomToBox(sceneBox);
 

@@ -16,7 +16,7 @@ namespace DentalBaseDotNet
 
         public ViewMode? GetViewMode() => CurrentViewMode;
 
-        // The plane facing the camera; the host sets it as the camera moves.
+        // The plane the camera looks at (set by the host's renderer from the camera's axes).
         public CPlane PrincipalPlane { get; set; }
 
         public CPlane GetPrincipalPlane() => PrincipalPlane;

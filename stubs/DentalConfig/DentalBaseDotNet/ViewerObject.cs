@@ -11,18 +11,24 @@ public class ViewerObject : IDisposable
 
     public ViewerObject() { }
     public ViewerObject(object viewerOrScene) => Viewer = viewerOrScene as Viewer;
+    // An object with the mesh of the given file; there is no mesh kernel, so only the viewer is kept.
+    public ViewerObject(Viewer viewer, string meshFileName, bool a, bool b) : this(viewer) { }
 
     public string Name { get; set; }
     public string NameShort { get; set; }
+    // Any value a caller keeps with the object.
+    public object Tag { get; set; }
     public int ViewerObjectID { get; set; }
     // No renderer: there is no camera to move.
     public void ZoomToObject() { }
-    public System.Drawing.Color ColorAmbient { get; set; }
     public System.Drawing.Color ColorDiffuse { get; set; }
     public System.Drawing.Color ColorSpecular { get; set; }
+    public System.Drawing.Color ColorAmbient { get; set; }
+    // How far towards the camera the object is drawn.
+    public double RenderDepthOffsetInWorldUnits { get; set; }
     public void SetColorDiffuseAndSpecular(System.Drawing.Color color) => ColorDiffuse = ColorSpecular = color;
     public event ViewerMouseEventHandler OnMouseUpObject;
-    public event OnMouseDownObjectEvent OnMouseDownObject;
+    public event ViewerMouseEventHandler OnMouseDownObject;
     // The plane that cuts the object when drawn; null draws it whole.
     public CPlane? ClipPlane { get; set; }
     private readonly Dictionary<Type, int> processorsUsedCount = new();
@@ -124,16 +130,12 @@ public class ViewerObject : IDisposable
     /// <summary>The object's bounding box in world coordinates (no mesh is modelled, so it is set by whoever builds the object).</summary>
     public OBox3 BoundingBox { get; set; } = OBox3.EmptyBox;
     public OBox3 BoundingBoxO { get => BoundingBox; set => BoundingBox = value; }
+    public Vec3 GetCenter() => BoundingBox.Center;
     public Dictionary<int, bool> Textures { get; } = new();
     public List<DateTime> BackupSteps { get; } = new();
 
     public OBox3 GetBoundingBoxO_XY(Vec3 axisZ) => BoundingBox;
     public OBox3 GetBoundingBoxO_XY(Vec3 axisZ, Vec3 axisX) => BoundingBox;
-    // The centre of the object's bounds in world coordinates.
-    public Vec3 GetCenter() => MatrixToWorld * BoundingBox.Center;
-    public double RenderDepthOffsetInWorldUnits { get; set; }
-    // The mesh file is read by the host's kernel; here only the viewer is kept.
-    public ViewerObject(object viewerOrScene, string meshFileName, bool flag1, bool flag2) : this(viewerOrScene) { }
     public void CopyMeshFrom(ViewerObject other) { TriangleCount = other.TriangleCount; VertexCount = other.VertexCount; BoundingBox = other.BoundingBox; }
     public void CopyIntoMesh(ViewerObject other, bool global, FeatureLabel from, FeatureLabel to) { TriangleCount += other.TriangleCount; VertexCount += other.VertexCount; }
     public void Refresh(bool geometry, bool normals, bool colors, bool redraw) { }

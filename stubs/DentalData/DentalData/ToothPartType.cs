@@ -250,7 +250,9 @@ namespace DentalData
         LongitudinalAttachment = -2103,
         SoftwareCreatedVirtualGingivaPart = -2106,
         VirtualGingivaConnectToNextBridge = -2108,
-        GeneralPlane = -2200,
+        ImplantMount = -163,
+        AnchorPin = -164,
+        GeneralPlane = -165,
         REFERENCE_OBJECT_DIRECTION = -2201,
         REFERENCE_OBJECT_PLANE = -2202,
     }

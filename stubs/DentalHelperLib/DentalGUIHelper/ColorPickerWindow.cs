@@ -1,18 +1,18 @@
-// Stand-in for the CAD host's DentalGUIHelper.ColorPickerWindow (a dialog that picks a colour and reports each change).
+// Stand-in for the CAD host's DentalGUIHelper.ColorPickerWindow: a dialog choosing a colour; each change of Color is reported.
 namespace DentalGUIHelper
 {
     public class ColorPickerWindow : System.Windows.Window
     {
-        private System.Windows.Media.Color color;
+        private System.Windows.Media.Color _color;
 
         public event Action<System.Windows.Media.Color> OnColorChanged;
 
         public System.Windows.Media.Color Color
         {
-            get => color;
+            get { return _color; }
             set
             {
-                color = value;
+                _color = value;
                 OnColorChanged?.Invoke(value);
             }
         }

@@ -12,18 +12,29 @@ namespace DentalHelperLib
 
         public static List<DentalData.ImplantPlanning.PlanningImplant> PlanningImplants { get; } = new List<DentalData.ImplantPlanning.PlanningImplant>();
 
+        public static List<DentalData.ImplantPlanning.AnchorPin> AnchorPins { get; } = new List<DentalData.ImplantPlanning.AnchorPin>();
+
+        // The host redraws every implant planning view; nothing is drawn here.
+        public static void EnforceDrawSoonAll()
+        {
+        }
+
         public static List<ImplantPlanningView> OpenedImplantPlanningViews { get; } = new List<ImplantPlanningView>();
 
+        // The views shown and the one focused.
         public static ImplantPlanningVisualizationPreset CurrentImplantPlanningVisualizationPreset { get; set; } = new ImplantPlanningVisualizationPreset();
 
-        public static List<Tooth> TeethOfJawThatIsCurrentlyPlannedOn { get; set; } = new List<Tooth>();
+        public static List<Tooth> TeethOfJawThatIsCurrentlyPlannedOn => Jaw?.Teeth ?? new List<Tooth>();
 
+        // The open view that shows the object as the copy of a primary object.
         // The opened view whose secondary scene is the given scene; null for the primary scene.
         public static ImplantPlanningView GetImplantPlanningView(Scene scene)
             => OpenedImplantPlanningViews.FirstOrDefault(v => v.SceneSecondary == scene);
 
-        public static ImplantPlanningView GetImplantPlanningViewOfSecondaryViewerObject(DentalBaseDotNet.ViewerObject secondary)
-            => OpenedImplantPlanningViews.FirstOrDefault(v => v.SecondaryObjects.ContainsValue(secondary));
+        public static ImplantPlanningView GetImplantPlanningViewOfSecondaryViewerObject(DentalBaseDotNet.ViewerObject obj)
+        {
+            return OpenedImplantPlanningViews.FirstOrDefault(v => v.SecondaryObjects.ContainsValue(obj));
+        }
 
         public static event EventHandler<ImplantPlanningEventArgs> OpenImplantPlanningViewEvent, CloseImplantPlanningViewEvent;
 

@@ -18,21 +18,22 @@ namespace DentalHelperLib
 
         public Vec3 SecondaryCenter { get; set; }
 
+        // The in-plane axes of the section.
         public Vec3 SecondaryDirectionRight { get; set; }
 
         public Vec3 SecondaryDirectionUp { get; set; }
 
-        // The copies of primary scene objects shown in this view (primary to secondary).
+        // The copy shown in this view of each object of the primary scene.
         public Dictionary<ViewerObject, ViewerObject> SecondaryObjects { get; } = new Dictionary<ViewerObject, ViewerObject>();
 
-        // Maps coordinates of this view's scene to the primary scene.
-        public Matrix4 SecondaryToPrimary { get; set; } = Matrix4.Identity;
+        // The transformation from this view's scene into the primary scene.
+        public Matrix4 MatrixSecondaryToPrimary { get; set; } = Matrix4.Identity;
 
-        public Vec3 GetPrimaryCoordinate(Vec3 secondaryCoordinate) => SecondaryToPrimary * secondaryCoordinate;
-
-        public ViewerObject GetSecondary(ViewerObject primary) => primary != null && SecondaryObjects.TryGetValue(primary, out var s) ? s : null;
+        public Vec3 GetPrimaryCoordinate(Vec3 secondary) => MatrixSecondaryToPrimary * secondary;
 
         public ViewerObject GetPrimary(ViewerObject secondary) => SecondaryObjects.FirstOrDefault(p => p.Value == secondary).Key;
+
+        public ViewerObject GetSecondary(ViewerObject primary) => SecondaryObjects.TryGetValue(primary, out var secondary) ? secondary : null;
 
         public ImplantPlanningViewType ImplantPlanningViewType { get; set; }
 

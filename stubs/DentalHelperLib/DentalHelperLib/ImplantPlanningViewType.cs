@@ -3,6 +3,6 @@ namespace DentalHelperLib
 {
     public enum ImplantPlanningViewType
     {
-        Undefined
+        Undefined,
     }
 }

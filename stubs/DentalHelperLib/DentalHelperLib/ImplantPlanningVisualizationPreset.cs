@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's DentalHelperLib.ImplantPlanningVisualizationPreset (which implant planning views are opened).
+// Stand-in for the CAD host's implant planning visualization preset: which views are open and which one has the focus.
 namespace DentalHelperLib
 {
     public class ImplantPlanningVisualizationPreset
@@ -7,6 +7,6 @@ namespace DentalHelperLib
 
         public ImplantPlanningViewType ViewToSetFocusOn { get; set; }
 
-        public List<ImplantPlanningViewType> OpenedViews { get; set; } = new List<ImplantPlanningViewType>();
+        public List<ImplantPlanningViewType> OpenedViews { get; } = new List<ImplantPlanningViewType>();
     }
 }

@@ -7,6 +7,10 @@ namespace DentalData.ImplantPlanning
 
         public bool ExtractSurgicalGuideBottomProcessorUseAutoDetection { get; set; }
 
+        // Degrees a structure turns per arrow key press.
+        public double SurgicalGuideAddRemoveStructureManualRotationValue { get; set; }
+
+        // Opacity of the spheres that mark the points of a reference object.
         public double DefineReferenceObjectsSphereControlPointsOpacity { get; set; }
     }
 }

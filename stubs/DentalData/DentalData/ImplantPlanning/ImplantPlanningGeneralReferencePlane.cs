@@ -3,17 +3,20 @@ namespace DentalData.ImplantPlanning
 {
     public class ImplantPlanningGeneralReferencePlane : ToothPart
     {
-        public ImplantPlanningGeneralReferencePlane() { }
+        public ImplantPlanningGeneralReferencePlane()
+        {
+        }
 
-        // A general plane part made from the given plane mesh.
-        public ImplantPlanningGeneralReferencePlane(DentalBaseDotNet.ViewerObject mesh, Scene scene) : base(ToothPartType.GeneralPlane, scene)
+        // A plane part with the mesh of the given object, in the scene.
+        public ImplantPlanningGeneralReferencePlane(DentalBaseDotNet.ViewerObject mesh, Scene scene)
+            : base(ToothPartType.GeneralPlane, scene)
         {
             CopyMeshFrom(mesh);
         }
 
         public string ReferencePlaneName { get; set; }
 
-        // The scaling applied to the plane patch.
+        // The size factor the plane's matrix was scaled by.
         public double scale { get; set; }
 
         // Whether the plane is the bone reduction plane of the upper jaw (true) or the lower jaw (false); null for another plane.
