@@ -15,7 +15,9 @@ namespace DentalBaseDotNet
         Off,
         On,
         OnTransparent90Percent,
+        Transparent,
         Active,
-        Yes
+        Yes,
+        Nope,
     }
 }

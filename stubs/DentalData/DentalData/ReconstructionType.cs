@@ -38,6 +38,7 @@ namespace DentalData
         Implant,
         AnatomicalCrown,
         Bridge,
+        ProstheticTooth,
         BiteSplint_ToothMockup,
         Pontic,
         VMK,

@@ -22,6 +22,7 @@ public class Tooth
     public IEnumerable<ToothPartType> ToothPartTypes => Parts.Select(p => p.PartType);
     public Vec3? Center { get; set; }
     public Vec3 AxisMesial { get; set; }
+    public Vec3 AxisBuccal { get; set; }
     public Vec3 AxisOcclusal { get; set; }
     public Vec3 AxisImplant { get; set; }
     public Vec3 AxisInsertion { get; set; }
@@ -65,16 +66,21 @@ public class Tooth
 
     public ToothPart this[ToothPartType type] => GetPartByType(type);
 
+    // Raised when a part is added to or removed from the tooth.
+    public event EventHandler<ChangedEventArgs> OnChanged;
+
     public void AddPart(ToothPart part)
     {
         Parts.Add(part);
         if (!part.Teeth.Contains(this)) part.Teeth.Add(this);
+        OnChanged?.Invoke(this, new ChangedEventArgs(part) { WasAdded = true });
     }
 
     public void RemovePart(ToothPart part)
     {
         Parts.Remove(part);
         part.Teeth.Remove(this);
+        OnChanged?.Invoke(this, new ChangedEventArgs(part) { WasAdded = false });
     }
 
     public void RemovePartByType(ToothPartType type) => GetAllPartsByType(new[] { type }).ToList().ForEach(RemovePart);
@@ -171,4 +177,18 @@ public class Tooth
     public string MaterialName { get; set; }
     public bool Selected { get; set; }
     public string ToothColor { get; set; }
+    // Connector data of the tooth: whether it is joined to its mesial neighbour, the connector to it, and where the
+    // connector is placed (values in the scene's units).
+    public bool ConnectToMesialNeighbor { get; set; }
+    public ToothPart MesialConnector => Parts.FirstOrDefault(p => p.PartType == ToothPartType.Connector && MesialNeighbor != null && p.Teeth.Contains(MesialNeighbor));
+    public ToothPart ConnectedToMesialNeighborByExistingConstruction { get; set; }
+    public ToothPart ConnectedToDistalNeighborByExistingConstruction { get; set; }
+    public double ConnectorInterSectionBelowContact { get; set; }
+    public double ConnectorInterSectionLingualOfContactAnterior { get; set; }
+    public double ConnectorInterSectionPullDownToVirtualGingivaFarBuccal { get; set; }
+    public ToothPart GetPart(ToothPartType type) => GetPartByType(type);
+    public bool IsAbutmentTooth { get; set; }
+    public bool IsSplined { get; set; }
+    public bool LastEdge { get; set; }
+    public bool VirtualGingiva { get; set; }
 }

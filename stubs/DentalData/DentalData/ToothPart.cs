@@ -10,6 +10,7 @@ public class ToothPart : ViewerObject
     private readonly HashSet<string> processorsUsed = new();
 
     public ToothPart() { }
+    public ToothPart(Scene scene) : base(scene) { Scene = scene; }
     // The stand-in holds no triangles, so there are no normals to flip.
     public void FlipNormals() { }
     public ToothPart(ToothPartType partType) => PartType = partType;
@@ -172,4 +173,10 @@ public class ToothPart : ViewerObject
     public string MaterialName { get; set; }
     public List<string> ScanPlugins { get; } = new();
     public JawMovementFileFormats.MovementRegisterInfo MovementRegisterInfo { get; set; }
+    // The opacity with the visibility as its sign: negative while the part is hidden.
+    public double OpacitySignedWithVisibility
+    {
+        get => Visible ? Opacity : -Opacity;
+        set { Visible = value >= 0; Opacity = Math.Abs(value); }
+    }
 }

@@ -10,7 +10,7 @@ namespace DentalHelperLib
     {
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
-        protected void RaisePropertyChanged(string propertyName)
+        protected void RaisePropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         }
@@ -32,6 +32,33 @@ namespace DentalHelperLib
 
         // The host asks whether to reject; no dialog can be shown here, so the reject goes ahead.
         public bool ShowAskForRejectQuestionNow() => true;
+
+        public bool AskForReject() => true;
+
+        // Whether the host skips its save-scene prompt after this step.
+        public virtual bool DisableSaveScenePrompt { get; protected set; }
+
+        // What the host does once this step is accepted: close the program, or leave the wizard.
+        public bool CloseSoftwareAfterThisProcessor { get; set; }
+        public bool AbortWizardAfterThisProcessor { get; set; }
+
+        // Set where the host needs blocking calls instead of awaiting (its plug-in threads).
+        public bool AvoidUsingAwait { get; set; }
+
+        public static ITranslationProvider Translation => ConfigBase.Translation;
+
+        // The translation key of the wizard's Next button text while the control customizes it; null for the default.
+        public string WizardNextLabelIsCustomizedWithKey { get; set; }
+
+        // The factory that created the control; it creates the processors and controls the control embeds.
+        public DentalProcessors.ProcessorFactory ProcessorFactory { get; set; }
+
+        // Parts of the type take no mouse hits until the saved flags are restored.
+        public void DisableMouseColliderForType(ToothPartType type)
+        {
+            foreach (var part in JawParts().Where(p => p.PartType == type))
+                part.IsMouseCollider = MouseColliderState.Disabled;
+        }
 
         public virtual string OnlineHelpKeyword { get; set; }
 
@@ -77,6 +104,53 @@ namespace DentalHelperLib
         public virtual bool RejectEnabled { get; set; } = true;
 
         public bool IsInsideWizard { get; set; }
+
+        // While set, the user cannot change the tooth selection of the jaw.
+        public bool ToothSelectionDisabled
+        {
+            get => GetJaw()?.ToothSelectionDisabled ?? false;
+            set
+            {
+                var jaw = GetJaw();
+                if (jaw != null)
+                    jaw.ToothSelectionDisabled = value;
+            }
+        }
+
+        // Whether the host shows the tool tip of the control's header and its hot keys button.
+        public bool HeaderToolTipEnabled { get; set; }
+
+        public bool HotKeysButtonEnabled { get; set; }
+
+        // Parts of the type stop taking mouse hits; their state is saved first so that it can be restored.
+        public void DisableMouseColliderForType(ToothPartType type)
+        {
+            foreach (var part in JawParts().Where(p => p.PartType == type).ToList())
+            {
+                SaveTransparencyAndMouseColliderFlag(part, false);
+                part.IsMouseCollider = MouseColliderState.Disabled;
+            }
+        }
+
+        // Before an existing processor is attached again; the host's hooks of the old one are not kept here.
+        public void PrepareReattach(IProcessor processor)
+        {
+        }
+
+        // The stand-in scene works in millimetres, so no conversion is made.
+        public static double Mm2Pix(double mm) => mm;
+
+        // The host's selection state of the control; none is kept here.
+        public void ResetSelected()
+        {
+        }
+
+        // Puts back the transparency, mouse collider and visibility states the control saved.
+        public virtual void Cleanup()
+        {
+            RestoreTransparencyAndMouseColliderFlag();
+            RestoreVisibilityFlags();
+        }
 
         // Whether the host passes no mouse clicks in the scene to this control.
         public virtual bool IgnoreMouseClicks { get; set; }
@@ -136,6 +210,7 @@ namespace DentalHelperLib
         public virtual List<Type> DefaultVisibleViewerObjects => new List<Type>();
 
         public virtual List<Type> DefaultInvisibleViewerObjects => new List<Type>();
+        public virtual List<Type> DefaultVisibleViewerObjects => new List<Type>();
 
         public virtual bool AllowSaveSceneInCurrentState => true;
 
