@@ -53,13 +53,6 @@ namespace DentalHelperLib
         // The factory that created the control; it creates the processors and controls the control embeds.
         public DentalProcessors.ProcessorFactory ProcessorFactory { get; set; }
 
-        // Parts of the type take no mouse hits until the saved flags are restored.
-        public void DisableMouseColliderForType(ToothPartType type)
-        {
-            foreach (var part in JawParts().Where(p => p.PartType == type))
-                part.IsMouseCollider = MouseColliderState.Disabled;
-        }
-
         public virtual string OnlineHelpKeyword { get; set; }
 
         // Whether the host hides the control's window while the step runs.
@@ -210,7 +203,6 @@ namespace DentalHelperLib
         public virtual List<Type> DefaultVisibleViewerObjects => new List<Type>();
 
         public virtual List<Type> DefaultInvisibleViewerObjects => new List<Type>();
-        public virtual List<Type> DefaultVisibleViewerObjects => new List<Type>();
 
         public virtual bool AllowSaveSceneInCurrentState => true;
 
