@@ -58,7 +58,7 @@ namespace DentalProcessorControls
 
     public abstract T FindControlHost<T>(DependencyObject hostedObject) where T : DependencyObject;
     public abstract void ShowSettingsBox(object sender, EventArgs args);
-    public abstract DicomViewControl ShowDicomViewer(object sender, EventArgs args);
+    public abstract DicomViewControl ShowDicomViewer(object sender, EventArgs args = null);
     public abstract bool CloseDicomViewer();
     public abstract void ShowDensityReferenceDefinitionControl(object sender);
     public abstract DicomDataLocationDialog OpenDataLocationDialog(string usedDicomSeriesUIDToCheck, IEnumerable<string> usedDicomSeriesImageUIDsToCheck,

@@ -807,5 +807,13 @@ namespace DentalProcessorControls
             _extractedDICOMParts.Clear();
             _functionDictionary.Clear();
         }
+
+        /// <summary>
+        /// Shows (expands) or hides the clip plane sliders of the left panel; the density threshold step shows them while it runs.
+        /// </summary>
+        public void ShowHideClippingSliders(bool show)
+        {
+            ClipExpander.IsExpanded = show;
+        }
     }
 }

@@ -12,6 +12,7 @@ namespace DentalBaseDotNet
             MEDIA_CUSTOM,
             SOLID,
             SOLID_FALSECOLOR,
+            SolidCritical,
         }
 
         public enum density_t

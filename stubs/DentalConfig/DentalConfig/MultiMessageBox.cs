@@ -54,5 +54,8 @@ namespace DentalConfig
         }
 
         public static int Show(string title, string description, Window owner, MessageBoxImage image, params string[] buttonKeywords) => ChosenOption;
+
+        // The owner may be the host's main window given through its contract.
+        public static int Show(string title, string description, object owner, params string[] buttonKeywords) => ChosenOption;
     }
 }

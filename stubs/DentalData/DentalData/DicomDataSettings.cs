@@ -5,4 +5,8 @@ public class DicomDataSettings
 {
     public double CurrentXRayThreshold { get; set; }
     public double? CurrentIsoSurfaceThresholdValue { get; set; }
+
+    // The density references of tissue and tooth found in the data; null while unknown.
+    public float? ReferenceForTissue { get; set; }
+    public float? ReferenceForTooth { get; set; }
 }

@@ -60,5 +60,13 @@ public class DicomScan : DicomObject
     public double SolidFalseColorGradientContrast { get; set; }
     public MinMaxDouble XRayRange { get; set; } = new();
     public double XRayBlacklevel { get; set; }
+    // Modes the loaded data cannot show; the host decides, none are disabled here.
+    public bool IsModeDisabled(VoxelationObject.VisualizationMode mode) => false;
+
+    // Raised when visualization parameters (mode, bounds) were changed, so the host redraws.
+    public event Action ParametersChanged;
+
+    public void NotifyParametersChanged() => ParametersChanged?.Invoke();
+
     public Tuple<double, double> SmallestIntervalContainingAllWindows => Tuple.Create(LoadedSeries.FullRangeWindow.Min, LoadedSeries.FullRangeWindow.Max);
 }

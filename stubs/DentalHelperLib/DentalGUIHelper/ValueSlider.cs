@@ -58,6 +58,9 @@ namespace DentalGUIHelper
 
         public event ValueSliderChangedEventHandler ValueChanged;
 
+        // Raised when the user widens or narrows the slider's range (done in the host's slider UI).
+        public event Action<object> OnUserChangedExpansion;
+
         // Raised when the user has finished changing the value.
         public event RoutedEventHandler ValueChangeCompleted;
 

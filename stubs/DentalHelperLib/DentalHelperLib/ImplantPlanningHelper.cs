@@ -21,6 +21,19 @@ namespace DentalHelperLib
 
         public static List<ImplantPlanningView> OpenedImplantPlanningViews { get; } = new List<ImplantPlanningView>();
 
+        // Whether the debug elements of the implant planning controls are shown.
+        public static bool DebugMode { get; set; }
+
+        public static void ApplyDebugModeVisibility(System.Windows.UIElement element)
+        {
+            element.Visibility = DebugMode ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+        }
+
+        // The host derives the slider step from the data's window levels; the slider keeps its step here.
+        public static void RecalculateSmallChangeForSlider(DentalGUIHelper.ValueSlider slider)
+        {
+        }
+
         // The views shown and the one focused.
         public static ImplantPlanningVisualizationPreset CurrentImplantPlanningVisualizationPreset { get; set; } = new ImplantPlanningVisualizationPreset();
 

@@ -8,7 +8,7 @@ namespace DentalHelperLib
         public DentalData.Jaw Jaw => GetJaw();
 
         // The jaw's (first) DICOM scan.
-        public DentalData.DicomObject DicomObject => GetJaw()?.DicomHeadScans.FirstOrDefault();
+        public DentalData.DicomScan DicomObject => GetJaw()?.DicomHeadScans.FirstOrDefault();
 
         // Restores the visibility the control changed.
         protected virtual void ShutDownImplantProcessorControl()
