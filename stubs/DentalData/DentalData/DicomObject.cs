@@ -21,5 +21,13 @@ namespace DentalData
         }
 
         public event Action VisualizationParameterChangedEvent;
+
+        // How many times each processor type has used this DICOM data.
+        public Dictionary<Type, int> ProcessorUseCounts { get; } = new Dictionary<Type, int>();
+
+        public void SetProcessorUseCount(Type processorType, int count)
+        {
+            ProcessorUseCounts[processorType] = count;
+        }
     }
 }
