@@ -23,6 +23,8 @@ public class Viewer : IDisposable
 
     // The objects the ray hits, nearest first. There is no geometry kernel here, so the ray hits nothing.
     public List<ObjectPartInfo> castRay(Ray ray) => new List<ObjectPartInfo>();
+    // The hits are the host's ray casting; none here.
+    public List<ObjectPartInfo> castRay(Ray ray, bool flag1, bool flag2, bool flag3, double minDistance, double maxDistance) => castRay(ray);
 
     // The size of the viewer's drawing area in pixels.
     public System.Drawing.Size ClientSize { get; set; }

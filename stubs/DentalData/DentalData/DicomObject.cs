@@ -22,10 +22,10 @@ namespace DentalData
 
         public event Action VisualizationParameterChangedEvent;
 
-        // How many times each processor type has used the DICOM data.
-        public static Dictionary<Type, int> ProcessorUseCounts { get; } = new Dictionary<Type, int>();
+        // How many times each processor type has used this DICOM data.
+        public Dictionary<Type, int> ProcessorUseCounts { get; } = new Dictionary<Type, int>();
 
-        public static void SetProcessorUseCount(Type processorType, int count)
+        public void SetProcessorUseCount(Type processorType, int count)
         {
             ProcessorUseCounts[processorType] = count;
         }

@@ -22,4 +22,5 @@ public class ImplantPlanningData
     public bool LowerJawBoneReductionWasSkippedByUser { get; set; }
     public bool UpperJawBoneReductionWasSkippedByUser { get; set; }
     public List<DentalData.ImplantPlanning.ImplantPlanningGeneralReferencePlane> GeneralReferencePlaneObjects { get; } = new();
+    public List<DentalData.ImplantPlanning.ImplantPlanningReferenceDirectionObject> ReferenceDirectionObjects { get; } = new();
 }

@@ -268,6 +268,8 @@ namespace DentalData
         ImplantMount = -2601,
         AnchorPin = -2602,
         GeneralPlane = -2603,
+        REFERENCE_OBJECT_DIRECTION = -2201,
+        REFERENCE_OBJECT_PLANE = -2202,
         MaxillaJoinedIgnoredParts = -2150,
         MandibulaJoinedIgnoredParts = -2151,
         MaxillaVestibularNerveCanal = -2152,

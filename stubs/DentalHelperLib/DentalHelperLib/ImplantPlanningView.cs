@@ -31,6 +31,8 @@ namespace DentalHelperLib
 
         public Vec3 GetPrimaryCoordinate(Vec3 secondary) => MatrixSecondaryToPrimary * secondary;
 
+        public ViewerObject GetPrimary(ViewerObject secondary) => SecondaryObjects.FirstOrDefault(p => p.Value == secondary).Key;
+
         public ViewerObject GetSecondary(ViewerObject primary) => SecondaryObjects.TryGetValue(primary, out var secondary) ? secondary : null;
 
         public ImplantPlanningViewType ImplantPlanningViewType { get; set; }
