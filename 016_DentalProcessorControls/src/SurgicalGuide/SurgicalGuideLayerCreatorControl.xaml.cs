@@ -1,17 +1,12 @@
 using DentalBaseDotNet;
 using DentalConfig;
-using DentalConfig.RenderEffectSettings;
 using DentalData;
 using DentalGUIHelper;
-using DentalHelper;
 using DentalHelperLib;
-using DentalHelperLib.RenderEffectSettings;
 using DentalProcessors;
 using DentalProcessors.Models.Interface;
 using DentalProcessors.ViewModels.Interface;
 using EnumerableExtensions;
-using ModelAttachmentsDotNet;
-using ModelBaseDotNet;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

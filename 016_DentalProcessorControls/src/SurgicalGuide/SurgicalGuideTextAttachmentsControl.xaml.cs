@@ -4,7 +4,6 @@ using DentalData;
 using DentalGUIHelper;
 using DentalHelperLib;
 using DentalProcessors;
-using MaterialDesignThemes.Wpf.Transitions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -14,6 +14,14 @@ namespace DentalHelperLib
 
         public static string UserLibraryFullDirectoryName { get; set; } = Path.Combine(AppContext.BaseDirectory, "PrinterPresets", "User") + Path.DirectorySeparatorChar;
 
+        // The construction parameters a preset has just set.
+        public class ConstructionParamSettingChangedArguments
+        {
+            public List<DentalData.ConstructionParam> constructionParams { get; set; } = new List<DentalData.ConstructionParam>();
+        }
+
+        public event Action<ConstructionParamSettingChangedArguments> ConstructionParamSettingChanged;
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         public List<PrinterPreset> PrinterPresets { get; } = new List<PrinterPreset>();

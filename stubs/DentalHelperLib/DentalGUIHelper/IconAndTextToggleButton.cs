@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalGUIHelper.IconAndTextToggleButton: a toggle button showing an icon beside its text (here a plain toggle button).
+namespace DentalGUIHelper
+{
+    public class IconAndTextToggleButton : System.Windows.Controls.Primitives.ToggleButton
+    {
+    }
+}

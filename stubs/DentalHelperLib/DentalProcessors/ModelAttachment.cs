@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalProcessors.ModelAttachment: an attachment placed on a model.
+namespace DentalProcessors;
+
+public class ModelAttachment
+{
+}
