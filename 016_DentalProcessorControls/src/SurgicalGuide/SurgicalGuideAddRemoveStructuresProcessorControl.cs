@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using DentalBaseDotNet;
 using DentalData;
+using DentalData.SurgicalGuideData;
 using DentalGUIHelper;
 using DentalHelperLib;
 using DentalProcessors;
@@ -71,6 +73,115 @@ namespace DentalProcessorControls.SurgicalGuide
 		/// The configurator of the text label structures; created when a text label is first chosen.
 		/// </summary>
 		public TextAttachmentConfiguratorControl TextLabelStructureConfiguratorControl { get; private set; }
+
+		/// <summary>
+		/// The guide layer attachments are placed on (the processor's).
+		/// </summary>
+		public SurgicalGuideLayerInformation ActiveGuideLayer
+		{
+			get { return m_processor?.ActiveGuideLayer; }
+		}
+
+		/// <summary>
+		/// The guide layers of both jaws.
+		/// </summary>
+		public List<SurgicalGuideLayerInformation> AllGuideLayers
+		{
+			get { return m_processor?.AllSurgicalGuideLayers ?? new List<SurgicalGuideLayerInformation>(); }
+		}
+
+		/// <summary>
+		/// The base layer of the working jaw, null while none is defined.
+		/// </summary>
+		public SurgicalGuideLayerInformation ActiveBaseGuideLayer
+		{
+			get { return m_processor?.AllSurgicalGuideLayersForCurrentWorkingJaw.FirstOrDefault(layer => layer.IsBaseLayer); }
+		}
+
+		public bool IsAnyBaseLayerDefined
+		{
+			get { return ActiveBaseGuideLayer != null; }
+		}
+
+		/// <summary>
+		/// Set while the attachment expander of the layer creator is open.
+		/// </summary>
+		public bool IsAttachmentExpanded { get; set; }
+
+		public bool PreviewModeIsRunning
+		{
+			get { return m_processor?.PreviewModeIsRunning == true; }
+		}
+
+		/// <summary>
+		/// The attachment selected when the merged guide preview was started; shown again when the preview ends.
+		/// </summary>
+		public ViewerObject ViewerObjectOfLastSelectedAttachmentBeforeMergePreview { get; set; }
+
+		public void SetTouchScreenButtonActivationStates(TouchScreenButtonActivationStates first, TouchScreenButtonActivationStates second)
+		{
+			GetScene()?.SetTouchScreenButtonActivationStates(first, second);
+		}
+
+		/// <summary>
+		/// The helper the attachment steps (merged guide preview) run through.
+		/// </summary>
+		public void SetupAsyncAwaitHelper()
+		{
+			if (AsyncAwaitHelper == null)
+				AsyncAwaitHelper = new AsyncAwaitHelper(Dispatcher);
+		}
+
+		/// <summary>
+		/// True shows the layers of the working jaw other than the active one transparent; false restores them.
+		/// </summary>
+		public void ShowHideLayersWithAttachments(bool show)
+		{
+			if (m_processor == null)
+				return;
+
+			foreach (SurgicalGuideLayerInformation layer in m_processor.AllSurgicalGuideLayersForCurrentWorkingJaw)
+			{
+				foreach (ToothPart part in layer.GetContainedParts())
+					part.Opacity = show && layer != ActiveGuideLayer ? InactiveStrutureOpacity : 1.0;
+			}
+		}
+
+		/// <summary>
+		/// True shows the merged guides of the preview in place of their layers' parts; false shows the layers again,
+		/// drops the previews and shows the attachment selected before the preview.
+		/// </summary>
+		public void UpdateViewsWithMergedGuidePreview(bool showPreview)
+		{
+			if (m_processor == null)
+				return;
+
+			foreach (var layerAndMergedGuide in m_processor.SurgicalGuideLayersToMergedGuidePreviews)
+			{
+				layerAndMergedGuide.Value.Visible = showPreview;
+				foreach (ToothPart part in layerAndMergedGuide.Key.GetContainedParts())
+					part.Visible = !showPreview;
+			}
+
+			if (!showPreview)
+			{
+				m_processor.DeleteAllMergedGuidesForPreview();
+				if (ViewerObjectOfLastSelectedAttachmentBeforeMergePreview != null)
+					ViewerObjectOfLastSelectedAttachmentBeforeMergePreview.Visible = true;
+			}
+		}
+
+		/// <summary>
+		/// Shows the parts of the working jaw and hides those of the other jaw.
+		/// </summary>
+		public void UpdateVisibilityOfDefaultObjectsForWorkingJaw()
+		{
+			if (m_processor == null || GetJaw() == null)
+				return;
+
+			foreach (ToothPart part in GetJaw().AllParts)
+				part.Visible = part.JawType == m_processor.CurrentWorkingJaw;
+		}
 
 		public bool IsProcessorRunningForFixationGuide
 		{

@@ -14,6 +14,30 @@ namespace DentalProcessors
 
         public DentalData.SurgicalGuideData.SurgicalGuideData.SurgicalGuideWorkflows SurgicalGuideWorkflow { get; set; }
 
+        // The jaw whose guide layers are being edited.
+        public JawType CurrentWorkingJaw { get; set; }
+
+        // The guide layers of both jaws.
+        public List<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation> AllSurgicalGuideLayers { get; } = new List<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation>();
+
+        public List<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation> AllSurgicalGuideLayersForCurrentWorkingJaw => AllSurgicalGuideLayers.Where(layer => layer.JawType == CurrentWorkingJaw).ToList();
+
+        // The layer that attachments are placed on.
+        public DentalData.SurgicalGuideData.SurgicalGuideLayerInformation ActiveGuideLayer { get; set; }
+
+        // Set while the merged guide preview is shown.
+        public bool PreviewModeIsRunning { get; set; }
+
+        // The merged guide of each layer while the preview is shown; the host's geometry kernel merges them.
+        public Dictionary<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation, ToothPart> SurgicalGuideLayersToMergedGuidePreviews { get; } = new Dictionary<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation, ToothPart>();
+
+        public void DeleteAllMergedGuidesForPreview()
+        {
+            foreach (ToothPart mergedGuide in SurgicalGuideLayersToMergedGuidePreviews.Values)
+                GetScene()?.RemoveObject(mergedGuide);
+            SurgicalGuideLayersToMergedGuidePreviews.Clear();
+        }
+
         // The guide's top and bottom parts the structures are placed on.
         public ToothPart SurgicalGuideTop { get; set; }
 
