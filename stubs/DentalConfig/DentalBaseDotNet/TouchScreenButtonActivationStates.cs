@@ -6,6 +6,8 @@ namespace DentalBaseDotNet
     {
         None = 0,
         Adapt = 0x1,
-        Antagonist = 0x2
+        Antagonist = 0x2,
+        Disabled = 0x4,
+        ApplyButton = 0x8
     }
 }

@@ -107,4 +107,5 @@ public enum ConstructionParam
     WALL_PULLED_DOWN_TO_VIRTUAL_GINGIVA = ConnectorPullDownToVirtualGingiva,
     BASE_MIN_THICKNESS_MED = ProstheticBaseMinThicknessUnderTeeth,
     SURFACE_OFFSET = MinimalThickness,
+    SurgicalGuide_UserDefined_ModelAttachment_Parametric,
 }

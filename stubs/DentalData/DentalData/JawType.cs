@@ -12,6 +12,7 @@ namespace DentalData
         Both,
         UpperJawOnly,
         LowerJawOnly,
-        Invalid
+        Invalid,
+        Unknown
     }
 }

@@ -1,6 +1,6 @@
-// Stand-in for the CAD host's DentalData.ModelAttachmentLibrary: the library of model attachments.
+// Stand-in for the CAD host's DentalData.ModelAttachmentLibrary: the entries of the model attachment library by name.
 namespace DentalData;
 
-public class ModelAttachmentLibrary
+public class ModelAttachmentLibrary : Dictionary<string, ModelAttachmentLibraryEntry>
 {
 }

@@ -272,5 +272,8 @@ namespace DentalData
         VirtualGingivaFreeForm = -1636,
         WaxupWelnodor = -1637,
         AntagonistScan = -1638,
+        FullJaw = -1639,
+        LabialSide = -1640,
+        VestibularSide = -1641,
     }
 }

@@ -54,6 +54,14 @@ namespace DentalGUIHelper
 
         public string Description { get; set; }
 
+        // The unit shown after the value.
+        public string Unit { get; set; }
+
+        // The value the slider is compared against to mark a changed value.
+        public double DefaultValue { get; set; }
+
+        public bool ChangeColorWhenNonDefaultValue { get; set; }
+
         public bool ButtonsVisible { get; set; } = true;
 
         public event ValueSliderChangedEventHandler ValueChanged;

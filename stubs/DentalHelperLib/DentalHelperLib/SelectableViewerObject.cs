@@ -22,6 +22,8 @@ public class SelectableViewerObject
 
     public ToothPart Part => SelectedObject as ToothPart;
 
+    public string DisplayName => SelectedObject.Name;
+
     public bool IsToothPart => SelectedObject is ToothPart;
 
     public HighlightModeForSelectedObject HighlightMode { get; set; }

@@ -6,6 +6,11 @@ public static class ApplicationSettings
     public static ApplicationSettingsProviderCAD Provider { get; set; } = new();
 
     public static bool ForceGroupSelectorSingleColor { get; set; }
+    public static bool AvoidLossOfUndoButtonRecordedChanges { get; set; }
+    public static double ModelBuilderTextAttachmentDefaultSize { get; set; }
+    public static double ModelBuilderTextAttachmentDefaultThickness { get; set; }
+    public static double ModelBuilderTextAttachmentDefaultBackplateOutwardExtension { get; set; }
+    public static bool ModelBuilderTextAttachmentUseTextboxForEditing { get; set; }
     public static bool Premanufactured_AlwaysSnapModelsToScale { get; set; }
     public static bool ModelCreatorModeFinishedExitByDefault { get; set; }
     public static bool ModelCreatorModeFinishedDesignRestorationsByDefault { get; set; }

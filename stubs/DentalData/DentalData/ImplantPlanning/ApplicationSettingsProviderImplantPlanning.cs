@@ -6,6 +6,8 @@ namespace DentalData.ImplantPlanning
         public static ApplicationSettingsProviderImplantPlanning Instance { get; } = new ApplicationSettingsProviderImplantPlanning();
 
         public bool ExtractSurgicalGuideBottomProcessorUseAutoDetection { get; set; }
+        public bool SurgicalGuideAddRemoveStructuresProcessorShowPrinterPresetsTab { get; set; }
+        public double SurgicalGuideModelAttachmentMinimumWallThicknessForSocketComponent { get; set; }
         public int JawBoneSegmentationMinimumTriangleCount { get; set; }
         public double DefaultSuggestionDensityBone { get; set; }
 
