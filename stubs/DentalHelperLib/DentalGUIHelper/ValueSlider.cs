@@ -67,7 +67,7 @@ namespace DentalGUIHelper
         public event ValueSliderChangedEventHandler ValueChanged;
 
         // Raised when the user has finished changing the value.
-        public event RoutedEventHandler ValueChangeCompleted;
+        public event ValueSliderChangeCompletedEventHandler ValueChangeCompleted;
 
         public double? Value
         {

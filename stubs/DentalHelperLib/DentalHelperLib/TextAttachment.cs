@@ -5,6 +5,15 @@ namespace DentalHelperLib
 {
     public class TextAttachment
     {
+        // How the backplate of the text follows the surface under it.
+        public enum SnapMode
+        {
+            FullSnap,
+            FlatSurfaceSnap,
+            HalfSnap,
+            NoSnap,
+        }
+
         public string Text { get; set; } = string.Empty;
 
         public bool IsVisible { get; private set; }
