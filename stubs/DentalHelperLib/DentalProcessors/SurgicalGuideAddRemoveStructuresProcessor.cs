@@ -38,6 +38,89 @@ namespace DentalProcessors
             SurgicalGuideLayersToMergedGuidePreviews.Clear();
         }
 
+        // The name new guide layers are numbered from.
+        public string DefaultLayerName { get; set; }
+
+        public List<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation> GetAllSurgicalGuideLayerInformation(JawType jawType) => AllSurgicalGuideLayers.Where(layer => layer.JawType == jawType).ToList();
+
+        public void AddSurgicalGuideLayer(DentalData.SurgicalGuideData.SurgicalGuideLayerInformation layer) => AllSurgicalGuideLayers.Add(layer);
+
+        public void RemoveSurgicalGuideLayer(DentalData.SurgicalGuideData.SurgicalGuideLayerInformation layer) => AllSurgicalGuideLayers.Remove(layer);
+
+        // The parts of the jaw that can be put into a guide layer.
+        public List<ToothPart> GetSelectableToothPartsForGuideLayer(JawType jawType) => GetJaw()?.AllParts.Where(part => part.JawType == jawType).ToList() ?? new List<ToothPart>();
+
+        public bool IsViewerObjectPartOfLayer(DentalData.SurgicalGuideData.SurgicalGuideLayerInformation layer, ViewerObject viewerObject) => viewerObject is ToothPart part && layer != null && layer.GetContainedParts().Contains(part);
+
+        // Set while a click places a model attachment.
+        public bool IsAttachmentPlacementActive { get; set; }
+
+        // Raised with true when an attachment was added, false when one was removed.
+        public event Action<bool> OnAddRemoveAttachmentEvent;
+
+        public List<ModelAttachment> AllModelAttachments => GuideLayersToTheirModelAttachments.Values.SelectMany(attachments => attachments).ToList();
+
+        public Dictionary<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation, List<ModelAttachment>> GuideLayersToTheirModelAttachments { get; } = new Dictionary<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation, List<ModelAttachment>>();
+
+        public Dictionary<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation, List<SurgicalGuideTextAttachment>> GuideLayersToTheirTextAttachments { get; } = new Dictionary<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation, List<SurgicalGuideTextAttachment>>();
+
+        public bool HasTextAttachmentsForGuideLayersForCurrentWorkingJaw => AllSurgicalGuideLayersForCurrentWorkingJaw.Any(layer => GuideLayersToTheirTextAttachments.TryGetValue(layer, out var textAttachments) && textAttachments.Count > 0);
+
+        public bool IsAnyAttachmentsForCurrentWorkingJaw => HasTextAttachmentsForGuideLayersForCurrentWorkingJaw
+            || AllSurgicalGuideLayersForCurrentWorkingJaw.Any(layer => GuideLayersToTheirModelAttachments.TryGetValue(layer, out var attachments) && attachments.Count > 0);
+
+        public ModelAttachment FindModelAttachmentByViewerObject(ViewerObject viewerObject) => AllModelAttachments.FirstOrDefault(attachment => attachment.Components.Any(component => component.Object == viewerObject));
+
+        public SurgicalGuideTextAttachment FindTextAttachmentByViewerObject(ViewerObject viewerObject) => GuideLayersToTheirTextAttachments.Values.SelectMany(textAttachments => textAttachments).FirstOrDefault(textAttachment => textAttachment.AdaptedMesh == viewerObject);
+
+        // The layer holding the model attachment the viewer object belongs to.
+        public DentalData.SurgicalGuideData.SurgicalGuideLayerInformation GetLayerForComponent(ViewerObject viewerObject) => GuideLayersToTheirModelAttachments.FirstOrDefault(layerAndAttachments => layerAndAttachments.Value.Any(attachment => attachment.Components.Any(component => component.Object == viewerObject))).Key;
+
+        public void RemoveModelAttachmentFromLayer(DentalData.SurgicalGuideData.SurgicalGuideLayerInformation layer, ModelAttachment attachment)
+        {
+            if (layer != null && GuideLayersToTheirModelAttachments.TryGetValue(layer, out var attachments) && attachments.Remove(attachment))
+                OnAddRemoveAttachmentEvent?.Invoke(false);
+        }
+
+        public void RemoveTextAttachment(SurgicalGuideTextAttachment textAttachment)
+        {
+            if (GuideLayersToTheirTextAttachments.Values.Any(textAttachments => textAttachments.Remove(textAttachment)))
+                OnAddRemoveAttachmentEvent?.Invoke(false);
+        }
+
+        public void RemoveAllAttachments(List<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation> layers)
+        {
+            foreach (DentalData.SurgicalGuideData.SurgicalGuideLayerInformation layer in layers)
+            {
+                GuideLayersToTheirModelAttachments.Remove(layer);
+                GuideLayersToTheirTextAttachments.Remove(layer);
+            }
+            OnAddRemoveAttachmentEvent?.Invoke(false);
+        }
+
+        public void RemoveLayerAndItsAttachments(DentalData.SurgicalGuideData.SurgicalGuideLayerInformation layer)
+        {
+            RemoveAllAttachments(new List<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation> { layer });
+            RemoveSurgicalGuideLayer(layer);
+        }
+
+        public void ShowHideAttachmentsForLayer(DentalData.SurgicalGuideData.SurgicalGuideLayerInformation layer, bool show)
+        {
+            if (layer != null && GuideLayersToTheirModelAttachments.TryGetValue(layer, out var attachments))
+                foreach (ModelAttachment attachment in attachments)
+                    foreach (ModelAttachment.Component component in attachment.Components)
+                        component.Object.Visible = show;
+            if (layer != null && GuideLayersToTheirTextAttachments.TryGetValue(layer, out var textAttachments))
+                foreach (SurgicalGuideTextAttachment textAttachment in textAttachments)
+                    textAttachment.SetVisible(show);
+        }
+
+        public void ShowHideAllAttachments(bool show)
+        {
+            foreach (DentalData.SurgicalGuideData.SurgicalGuideLayerInformation layer in AllSurgicalGuideLayers)
+                ShowHideAttachmentsForLayer(layer, show);
+        }
+
         // The guide's top and bottom parts the structures are placed on.
         public ToothPart SurgicalGuideTop { get; set; }
 
