@@ -72,6 +72,9 @@ public class Scene : Viewer, IScene, IDisposable
     public System.Drawing.Point GetMousePositionInScreenCoordinates() => MousePositionInScreenCoordinates;
     // The hits of the objects under the cursor; no cursor moves over the stand-in's view, so none.
     public List<ObjectPartInfo> ObjectsUnderCursor { get; } = new();
+    public int ObjectsUnderCursorCount => ObjectsUnderCursor.Count;
+    public bool ContextMenuDisabledForNextMouseUpEvent { get; set; }
+    public void SetContextMenuDisabledForNextMouseUpEvent() => ContextMenuDisabledForNextMouseUpEvent = true;
     // The camera animation between two views is the host's renderer; the view is set at once here.
     public void AnimateFrom() { }
     public void AnimateTo(bool wait) { }

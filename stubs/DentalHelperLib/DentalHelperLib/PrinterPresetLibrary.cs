@@ -37,6 +37,17 @@ namespace DentalHelperLib
         // The processor whose teeth hold the construction parameters.
         public IProcessor Processor { get; set; }
 
+        public void InitializePrinterPresetControl(IProcessor processor, bool isActive)
+        {
+            Processor = processor;
+            IsActive = isActive;
+        }
+
+        public void ReleaseProcessor()
+        {
+            Processor = null;
+        }
+
         // Manufacturer presets first; a user preset of the same name replaces it.
         public void FindPresets()
         {

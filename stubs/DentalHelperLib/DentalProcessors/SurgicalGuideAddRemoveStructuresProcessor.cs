@@ -41,6 +41,11 @@ namespace DentalProcessors
         // The name new guide layers are numbered from.
         public string DefaultLayerName { get; set; }
 
+        // The folder of the model attachment library, relative to the library root.
+        public static string ModelAttachmentLibDirRelative { get; set; }
+
+        public ModelAttachmentLibrary ModelAttachmentLib { get; set; }
+
         public List<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation> GetAllSurgicalGuideLayerInformation(JawType jawType) => AllSurgicalGuideLayers.Where(layer => layer.JawType == jawType).ToList();
 
         public void AddSurgicalGuideLayer(DentalData.SurgicalGuideData.SurgicalGuideLayerInformation layer) => AllSurgicalGuideLayers.Add(layer);
