@@ -87,11 +87,18 @@ namespace DentalProcessors
                 OnAddRemoveAttachmentEvent?.Invoke(false);
         }
 
-        public void RemoveTextAttachment(SurgicalGuideTextAttachment textAttachment)
+        // True when the text attachment was found and removed.
+        public bool RemoveTextAttachment(SurgicalGuideTextAttachment textAttachment)
         {
-            if (GuideLayersToTheirTextAttachments.Values.Any(textAttachments => textAttachments.Remove(textAttachment)))
+            bool removed = GuideLayersToTheirTextAttachments.Values.Any(textAttachments => textAttachments.Remove(textAttachment));
+            if (removed)
                 OnAddRemoveAttachmentEvent?.Invoke(false);
+            return removed;
         }
+
+        public bool RemoveTextAttachment(ViewerObject viewerObject) => RemoveTextAttachment(FindTextAttachmentByViewerObject(viewerObject));
+
+        public void RemoveAllAttachments() => RemoveAllAttachments(AllSurgicalGuideLayers);
 
         public void RemoveAllAttachments(List<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation> layers)
         {
