@@ -24,6 +24,9 @@ namespace DentalProcessorControls
 
         public UndoRedoControlInformation UndoRedoControlInformation { get; set; }
 
+        // The information belongs to the control that set it and is disposed there; this only lets go of it.
+        public void Dispose() => UndoRedoControlInformation = null;
+
         // The buttons are usable while there are parts whose backups they step through.
         public void EnableOrDisableButtonsDependingOnAvailableBackups()
         {

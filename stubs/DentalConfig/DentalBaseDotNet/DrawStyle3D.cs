@@ -5,5 +5,6 @@ public enum DrawStyle3D
 {
     Default,
     Nothing,
+    Wires,
     Filled,
 }

@@ -26,7 +26,6 @@ public class SplineCurveDrawingInterface : ViewerObject
     public List<ViewerObject> ClickTargetObjects { get; private set; } = new();
     public ViewerObject CurrentClickTargetObjectSingle { get; set; }
     public bool CurrentClickTargetObjectDoNotProjectRenderPoints { get; set; }
-    public double LineThickness { get; set; }
     // Removing a point needs the mouse over it (not just both buttons pressed anywhere).
     public bool DisallowRemovingPointsByClickingBothButtonsWithoutHoveringOverAControlPoint { get; set; }
     // When the control points last changed (ms; the host's editing updates it too).

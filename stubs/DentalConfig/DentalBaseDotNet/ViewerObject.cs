@@ -79,12 +79,17 @@ public class ViewerObject : IDisposable
     public bool IsDisposedViewerObject { get; set; }
     public bool SerializationDisabled { get; set; }
     public int TriangleCount { get; set; }
+    // Whether the object (a range image) holds a mesh.
+    public bool HasImage => TriangleCount > 0;
     public int VertexCount { get; set; }
     // The number of points (vertices in use) of the mesh.
     public int PointCount { get; set; }
 
     // The vertex with the given id; its position is mesh data of the host's kernel.
     public MeshPointInfo GetVertexAt(int vertexID) => new MeshPointInfo { VertexID = vertexID };
+
+    // Where the ray meets the mesh: the mesh is the host kernel's, so there is no hit here.
+    public MeshPointInfo findRayIntersection(Ray ray) => null;
 
     public List<string> GetMeshDataKeys() => meshData.Keys.ToList();
     public void ClearMeshData(string key) => meshData.Remove(key);
@@ -93,6 +98,8 @@ public class ViewerObject : IDisposable
     private T? Get<T>(string key) where T : struct => meshData.TryGetValue(key, out var v) && v is T t ? t : null;
 
     public int? GetMeshData_Int(string key) => Get<int>(key);
+
+    public ABox3? GetMeshData_ABox3(string key) => Get<ABox3>(key);
     /// <summary>Stores the value; null removes the key.</summary>
     public void SetMeshData_Int(string key, int? value) { if (value is int v) meshData[key] = v; else meshData.Remove(key); }
     public double? GetMeshData_Double(string key) => Get<double>(key);
@@ -127,6 +134,7 @@ public class ViewerObject : IDisposable
     }
 
     public bool Lighting { get; set; }
+    public double LineThickness { get; set; }
     public Dictionary<string, object> RenderEffectParameters { get; } = new();
     public void SetRenderEffectParameter(string name, object value) => RenderEffectParameters[name] = value;
     public int NumberOfMillisecondsUntilObjectIsRemovedFromViewer { get; set; }
@@ -234,6 +242,18 @@ public class ViewerObject : IDisposable
     public bool FlatShadingOnly { get; set; }
     public bool PointCloud { get; set; }
     public List<ViewerObject> ChildObjects { get; } = new();
+    public void ChildObjectAdd(ViewerObject child, bool keepWorldPosition)
+    {
+        ChildObjects.Add(child);
+        child.ChildObjectParent = this;
+    }
+    public void ChildObjectRemove(ViewerObject child)
+    {
+        ChildObjects.Remove(child);
+        if (child.ChildObjectParent == this) child.ChildObjectParent = null;
+    }
+    // Whether the object is a mesh (not a marker, text or line).
+    public bool IsMeshObject { get; set; }
     // No mesh kernel: a mesh change only records what the mesh was made from.
     public void ApplyThisTransformationDirectlyToMeshIgnoringMatrixToWorld(Matrix4 matrix) { }
     public void SetMeshFrom(ViewerObject other, bool copyMatrix, bool copyMeshData)

@@ -17,5 +17,9 @@ public class ImplantPlanningData
     public bool LowerJawBoneSegmentationWasSkippedByUser { get; set; }
     public DicomRegistrationInformation RegistrationInformation { get; set; }
     public object RegistrationInformationForMovingJaw { get; set; }
+    public IEnumerable<DentalHelperLib.BoneReductionMask> LowerJawBoneReductionMasks { get; set; }
+    public IEnumerable<DentalHelperLib.BoneReductionMask> UpperJawBoneReductionMasks { get; set; }
+    public bool LowerJawBoneReductionWasSkippedByUser { get; set; }
+    public bool UpperJawBoneReductionWasSkippedByUser { get; set; }
     public List<DentalData.ImplantPlanning.ImplantPlanningGeneralReferencePlane> GeneralReferencePlaneObjects { get; } = new();
 }

@@ -13,6 +13,10 @@ namespace DentalData
         UpperJawOnly,
         LowerJawOnly,
         Invalid,
+        // The names the bone reduction control gives the same jaw choices.
+        UpperAndLower = Both,
+        OnlyUpper = Upper,
+        OnlyLower = Lower,
         Unknown
     }
 }

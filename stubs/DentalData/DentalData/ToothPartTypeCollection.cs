@@ -15,6 +15,8 @@ public class ToothPartTypeCollection : List<ToothPartType>
     // The part types of the tooth models and the abutment part types: the host's lists are not known here, so new empty lists.
     public static ToothPartTypeCollection ToothModelToothPartTypes => new();
     public static ToothPartTypeCollection AbutmentParts => new();
+    public static ToothPartTypeCollection BaseMeshPartTypesForBoneSupportedSurgicalGuides => new();
+    public static ToothPartTypeCollection BlockingPartsForBoneReduction => new();
     public static ToothPartTypeCollection Pontics => new(ToothPartType.Pontic);
     public static ToothPartTypeCollection SegmentedToothPartTypes => new(ToothPartType.SegmentedTooth);
     // The stand-in knows no separate ortho plan types, so the initial type is kept.
@@ -59,5 +61,11 @@ public class ToothPartTypeCollection : List<ToothPartType>
     // The waxup types whose reduced part is built first: the host's list is not known here, so a new empty list.
     public static ToothPartTypeCollection WaxupsReducedFirst => new();
     public static ToothPartTypeCollection JawRegisterObject => new(ToothPartType.JawRegisterObject);
+    // The parts of a gothic arch tracer model the callers name: the tracer parts, its registration selection and its spline.
+    public static ToothPartTypeCollection ProstheticGothicArchTracerParts => new(ToothPartType.ProstheticGothicArchTracerParts, ToothPartType.RegistrationSelection, ToothPartType.GothicArchTracerSpline);
+    // The part tree of the lower jaw: the host's list is not known here, so a new empty list.
+    public static ToothPartTypeCollection LOWERALLPTREE => new();
+    // The gingiva parts (segmented, ortho plan segmented, gingiva design): the stand-in knows the one gingiva type.
+    public static ToothPartTypeCollection GingivasSegmentedOrOrthoPlanSegmentedOrGingivaDesign => new(ToothPartType.Gingiva);
     public static ToothPartTypeCollection JawRegisterdObjects => new(ToothPartType.JawScan);
 }

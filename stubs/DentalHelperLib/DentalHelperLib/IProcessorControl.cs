@@ -200,8 +200,9 @@ namespace DentalHelperLib
 
         public virtual Dictionary<ToothPartType, double> DefaultOpacitiesToothParts => new Dictionary<ToothPartType, double>();
 
-        public virtual List<Type> DefaultInvisibleViewerObjects => new List<Type>();
         public virtual List<Type> DefaultVisibleViewerObjects => new List<Type>();
+
+        public virtual List<Type> DefaultInvisibleViewerObjects => new List<Type>();
 
         public virtual bool AllowSaveSceneInCurrentState => true;
 
@@ -269,6 +270,8 @@ namespace DentalHelperLib
             foreach (var part in GetJaw()?.Teeth.SelectMany(t => t.Parts) ?? Enumerable.Empty<ToothPart>())
                 _savedVertexColoring[part] = part.UseVertexColoring;
         }
+
+        public void SaveUseVertexColoringFlag(ToothPart part) => _savedVertexColoring[part] = part.UseVertexColoring;
 
         public void RestoreUseVertexColoringFlags()
         {

@@ -5,6 +5,7 @@ namespace DentalHelperLib
     {
         DesignRestorations,
         DoneAbortAfterMe,
-        Expert
+        Expert,
+        Operator,
     }
 }

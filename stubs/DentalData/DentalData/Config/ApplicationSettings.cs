@@ -11,6 +11,7 @@ public static class ApplicationSettings
     public static double ModelBuilderTextAttachmentDefaultThickness { get; set; }
     public static double ModelBuilderTextAttachmentDefaultBackplateOutwardExtension { get; set; }
     public static bool ModelBuilderTextAttachmentUseTextboxForEditing { get; set; }
+    public static bool StudyModelMode { get; set; }
     public static bool Premanufactured_AlwaysSnapModelsToScale { get; set; }
     public static bool ModelCreatorModeFinishedExitByDefault { get; set; }
     public static bool ModelCreatorModeFinishedDesignRestorationsByDefault { get; set; }
@@ -25,6 +26,11 @@ public static class ApplicationSettings
     public static double GothicArchTracerRegistration3DSettingsStopError { get; set; }
     public static double GothicArchTracerRegistration3DSettingsMaxDistance { get; set; }
     public static double GothicArchTracerRegistration3DSettingsOverlapFactor { get; set; }
+    public static string GothicArchTracerIDIV { get; set; }
+    public static bool LoadToothPartSaveHash { get; set; }
+    public static double SpheresOnMeshEditInterfaceRadius { get; set; }
+    public static bool CloudBackendMidasUseSetGingivaMarginFeatureLabelByGingivaMeshIntersectionAlways { get; set; }
+    public static bool BiteOpeningVisualizeRotationAxis { get; set; }
     public static string DefaultToothLibrary { get; set; }
     public static string VendorProductName => Provider.VendorProductName;
     public static string VendorProductVersion => Provider.VendorProductVersion;
@@ -57,6 +63,8 @@ public static class ApplicationSettings
     public static bool ProvisionalPonticExtractInWizard { get; set; }
     public static bool ProvisionalPonticExtractInWizardRightAfterCopy { get; set; }
     public static bool AutoRun { get; set; }
+    public static bool? AutoRunAdjustingOcclusionsAndContactPoints { get; set; }
+    public static bool ChairsideMode { get; set; }
     public static string DefaultAttachmentLibrary { get; set; }
     public static string DefaultBoltLibrary { get; set; }
     public static string DefaultVisualizerLibrary { get; set; }
@@ -173,6 +181,30 @@ public static class ApplicationSettings
     public static bool NestingSTLImportAllowAngulatedScrewChannels { get; set; }
     public static int NestingSupportPremillAbutmentAlwaysDisplayImplantLibraryDisplayInformation { get; set; }
     public static bool NestingShowBlockDiameters { get; set; }
+    public static bool NestingContentDocumentationIncludeQueueFiles { get; set; }
+    public static bool NestingContentDocumentationShowFileNames { get; set; }
+    public static int NestingContentDocumentationShowFileNamesKeepFolderLevels { get; set; }
+    public static bool UseTransparentAsBGColorForNestingPreview { get; set; }
+    public static bool NestingShowMachineSelector { get; set; }
+    public static bool NestingRunCNCControlMachineSelectorDisabledInsteadOfCollapsed { get; set; }
+    public static bool NestingCNCControlOnlyStartsSelectedReco { get; set; }
+    public static bool NestingCNCControlExpertModeEnabled { get; set; }
+    public static bool NestingAllowChangeMachineInCAMWindow { get; set; }
+    public static bool NestingShowCNCButtonsHiddenInGUI { get; set; }
+    public static bool NestingShowCNCButtonsHiddenInGUIEverywhere { get; set; }
+    public static bool? NestingRunCNCControlShowHolder { get; set; }
+    public static bool NestingRunCNCControlAllowChangeMachine { get; set; }
+    public static bool NestingRunCNCCompactModeShowTools { get; set; }
+    public static bool NestingRunCNCCompactModeShowStrategySelector { get; set; }
+    public static bool NestingRunCNCCompactMode { get; set; }
+    public static bool NestingRememberSaveStrategyParameters { get; set; }
+    public static bool NestingInterop3SupportMultiPartConfigurablePerStrategy { get; set; }
+    public static bool NestingInterop3SupportMultiPart { get; set; }
+    public static bool NestingInterop3SupportMultiPartPerStrategyDefault { get; set; }
+    public static bool NestingInterop2SupportMultiPartConfigurablePerStrategy { get; set; }
+    public static bool NestingInterop2SupportMultiPart { get; set; }
+    public static bool NestingInterop2SupportMultiPartPerStrategyDefault { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementBlankCreationAutoAcceptAutoRunToolPathRunCNCCompactMode { get; set; }
     public static bool? NestingShowMachineShowHolder { get; set; }
     public static bool NestingMaterialBlockCreatorAllowMaterialFreeTextField { get; set; }
     public static bool NestingMaterialBlockCreatorAllowMaterialFreeTextFieldShowInMaterialControl { get; set; }
