@@ -10,6 +10,9 @@ namespace DentalHelperLib
 
         public static Scene ScenePrimary { get; set; }
 
+        // The first hit of the objects under the cursor, null when there is none.
+        public static DentalBaseDotNet.ObjectPartInfo GetFirstPartInList(List<DentalBaseDotNet.ObjectPartInfo> objectPartInfos) => objectPartInfos?.FirstOrDefault();
+
         public static List<DentalData.ImplantPlanning.PlanningImplant> PlanningImplants { get; } = new List<DentalData.ImplantPlanning.PlanningImplant>();
 
         public static List<DentalData.ImplantPlanning.AnchorPin> AnchorPins { get; } = new List<DentalData.ImplantPlanning.AnchorPin>();
