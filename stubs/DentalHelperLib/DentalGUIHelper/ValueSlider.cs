@@ -71,6 +71,14 @@ namespace DentalGUIHelper
 
         public string Description { get; set; }
 
+        // The unit shown after the value.
+        public string Unit { get; set; }
+
+        // The value the slider is compared against to mark a changed value.
+        public double DefaultValue { get; set; }
+
+        public bool ChangeColorWhenNonDefaultValue { get; set; }
+
         public bool ButtonsVisible { get; set; } = true;
 
         public event ValueSliderChangedEventHandler ValueChanged;
@@ -79,7 +87,7 @@ namespace DentalGUIHelper
         public event Action<object> OnUserChangedExpansion;
 
         // Raised when the user has finished changing the value.
-        public event RoutedEventHandler ValueChangeCompleted;
+        public event ValueSliderChangeCompletedEventHandler ValueChangeCompleted;
 
         // The value before the host rounds it to the slider's steps; the stand-in does not round.
         public double? ValueInternalNotRounded => Value;

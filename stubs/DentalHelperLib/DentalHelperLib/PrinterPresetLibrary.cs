@@ -14,6 +14,14 @@ namespace DentalHelperLib
 
         public static string UserLibraryFullDirectoryName { get; set; } = Path.Combine(AppContext.BaseDirectory, "PrinterPresets", "User") + Path.DirectorySeparatorChar;
 
+        // The construction parameters a preset has just set.
+        public class ConstructionParamSettingChangedArguments
+        {
+            public List<DentalData.ConstructionParam> constructionParams { get; set; } = new List<DentalData.ConstructionParam>();
+        }
+
+        public event Action<ConstructionParamSettingChangedArguments> ConstructionParamSettingChanged;
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         public List<PrinterPreset> PrinterPresets { get; } = new List<PrinterPreset>();
@@ -28,6 +36,17 @@ namespace DentalHelperLib
 
         // The processor whose teeth hold the construction parameters.
         public IProcessor Processor { get; set; }
+
+        public void InitializePrinterPresetControl(IProcessor processor, bool isActive)
+        {
+            Processor = processor;
+            IsActive = isActive;
+        }
+
+        public void ReleaseProcessor()
+        {
+            Processor = null;
+        }
 
         // Manufacturer presets first; a user preset of the same name replaces it.
         public void FindPresets()
