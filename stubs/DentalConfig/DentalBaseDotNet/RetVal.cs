@@ -20,4 +20,5 @@ public enum RetVal
     Success,
     noGingivaFound,
     ToothInitializationExceptionOccured,
+    SUCCESS,
 }

@@ -137,6 +137,8 @@ public class ViewerObject : IDisposable
     public double LineThickness { get; set; }
     public Dictionary<string, object> RenderEffectParameters { get; } = new();
     public void SetRenderEffectParameter(string name, object value) => RenderEffectParameters[name] = value;
+    public string RenderEffectName { get; private set; }
+    public void SetRenderEffect(string renderEffectName) => RenderEffectName = renderEffectName;
     public int NumberOfMillisecondsUntilObjectIsRemovedFromViewer { get; set; }
     /// <summary>The object's bounding box in world coordinates (no mesh is modelled, so it is set by whoever builds the object).</summary>
     public OBox3 BoundingBox { get; set; } = OBox3.EmptyBox;
@@ -149,6 +151,7 @@ public class ViewerObject : IDisposable
     public OBox3 GetBoundingBoxO_XY(Vec3 axisZ, Vec3 axisX) => BoundingBox;
     public void CopyMeshFrom(ViewerObject other) { TriangleCount = other.TriangleCount; VertexCount = other.VertexCount; BoundingBox = other.BoundingBox; }
     public void CopyIntoMesh(ViewerObject other, bool global, FeatureLabel from, FeatureLabel to) { TriangleCount += other.TriangleCount; VertexCount += other.VertexCount; }
+    public void CopyIntoMesh(ViewerObject other, bool global) => CopyIntoMesh(other);
     public void Refresh(bool geometry, bool normals, bool colors, bool redraw) { }
     public void SetTexture(int index, bool enabled) => Textures[index] = enabled;
     // Raised before a backup step is stored; a handler may cancel it.

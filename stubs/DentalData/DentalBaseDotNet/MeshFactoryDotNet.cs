@@ -5,6 +5,9 @@ namespace DentalBaseDotNet
 {
     public static class MeshFactoryDotNet
     {
+        // Joins or cuts the second mesh into the first: the kernel is absent, so nothing is changed and no result is given.
+        public static RetVal BooleanOperationOnMesh(BooleanOperationType operation, ViewerObject target, ViewerObject other, object options) => RetVal.NOT_INITIALIZED;
+
         public static ViewerObject CreateSphere(Viewer viewer, double radius, int subdivisions)
             => CreateSphere(viewer, radius);
 

@@ -61,6 +61,9 @@ public class Scene : Viewer, IScene, IDisposable
     // The default view the host returns to: looking from 'from' towards 'eye' with 'up' upwards.
     public (Vec3 Eye, Vec3 Up, Vec3 From) DefaultViewAxes { get; private set; }
     public void SetDefaultViewByAxes(Vec3 eye, Vec3 up, Vec3 from) => DefaultViewAxes = (eye, up, from);
+    // The default view given as an angle around the jaw.
+    public double DefaultViewAngle { get; private set; }
+    public void SetDefaultViewByAngleValue(double angle, bool zoomToFullScene) => DefaultViewAngle = angle;
     public void SetRotationCenter(Vec3 center, bool animate = false) => base.SetRotationCenter(center);
     public void ZoomToBox(OBox3 box) => ZoomBox = box;
     public void ZoomToBox(ABox3 box) => ZoomBox = new OBox3(box);

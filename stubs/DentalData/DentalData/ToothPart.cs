@@ -200,6 +200,8 @@ public class ToothPart : ViewerObject
         SaveFileName = fileName;
         return RetVal.OK;
     }
+    /// <summary>Writes the part's mesh in the given format: no mesh writer here, so nothing is written and no result is given.</summary>
+    public RetVal SaveToFile(MeshFileFormat format, string fileName) => RetVal.NOT_INITIALIZED;
     public string Material { get; set; }
     public string MaterialName { get; set; }
     public List<string> ScanPlugins { get; } = new();

@@ -295,5 +295,7 @@ namespace DentalData
         FullJaw = -1639,
         LabialSide = -1640,
         VestibularSide = -1641,
+        WaxUpUnmatched = -1642,
+        BracketOrig = -1643,
     }
 }

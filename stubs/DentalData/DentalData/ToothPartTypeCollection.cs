@@ -57,6 +57,9 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection AttachedToImplants => new();
     public static ToothPartTypeCollection BiteRegisterParts => new();
     public static ToothPartTypeCollection ModelBuilderAndStudyModelResults => new();
+    // The host's unsegmented (whole jaw) and bracket part types: not known here beyond the types below.
+    public static ToothPartTypeCollection Unsegmented => new();
+    public static ToothPartTypeCollection Bracket => new(ToothPartType.BracketOrig);
     public static List<ToothPartTypeCollection> ToothPartCollectionsWhereOnlyOnePerToothShouldBeShownWhenUserClicksItInGroupSelectorAndHoldsCtrl { get; } = new();
     // The waxup types whose reduced part is built first: the host's list is not known here, so a new empty list.
     public static ToothPartTypeCollection WaxupsReducedFirst => new();

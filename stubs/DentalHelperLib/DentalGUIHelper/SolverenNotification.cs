@@ -14,6 +14,8 @@ namespace DentalGUIHelper
                 Shown.Add(caption == null ? text : caption + ": " + text);
         }
 
+        public static void Show(string textOrKeyword) => Show(textOrKeyword, null);
+
         public static void Show(string textOrKeyword, bool autoHide)
         {
             Show(textOrKeyword, null, MessageBoxImage.Information, autoHide);

@@ -3,8 +3,11 @@ using DentalData;
 
 namespace DentalHelperLib.Ortho;
 
-public static class DataManager
+public class DataManager
 {
+    // The steps the host keeps in the mesh data of the given parts; the stand-in's parts carry no mesh data, so none.
+    public List<IntermediateStep> RestoreStepsFromMeshData(IEnumerable<ToothPart> parts) => new();
+
     public static bool HasNonMovableToothMode(Tooth tooth) => Mode(tooth) == OrthoMoveableToothMode.NotMoveable;
 
     public static bool HasMovableToothMode(Tooth tooth) => Mode(tooth) == OrthoMoveableToothMode.Moveable;

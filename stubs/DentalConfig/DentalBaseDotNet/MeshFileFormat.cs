@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalBaseDotNet.MeshFileFormat (host mesh file formats).
+namespace DentalBaseDotNet;
+
+public enum MeshFileFormat
+{
+    STL_Binary,
+}
