@@ -27,6 +27,34 @@ public class OBox3
 
     public OBox3 GetScaled(double factor) => new(Center, axes[0] * factor, axes[1] * factor, axes[2] * factor);
 
+    /// <summary>Whether the ray meets the box; near and far are the ray parameters where it enters and leaves (slabs of the three axes).</summary>
+    public bool IntersectRay(Ray ray, ref double near, ref double far)
+    {
+        double tMin = double.NegativeInfinity, tMax = double.PositiveInfinity;
+        for (int i = 0; i < 3; i++)
+        {
+            double e = axes[i].Length;
+            if (e == 0)
+                return false;
+            Vec3 u = axes[i] * (1 / e);
+            double p = u.Dot(Center - ray.Origin), f = u.Dot(ray.Direction);
+            if (Math.Abs(f) < 1e-12)
+            {
+                if (Math.Abs(p) > e)
+                    return false;
+                continue;
+            }
+            double t1 = (p - e) / f, t2 = (p + e) / f;
+            tMin = Math.Max(tMin, Math.Min(t1, t2));
+            tMax = Math.Min(tMax, Math.Max(t1, t2));
+            if (tMin > tMax)
+                return false;
+        }
+        near = tMin;
+        far = tMax;
+        return true;
+    }
+
     /// <summary>Whether the two boxes overlap: no separating axis among the faces of both and their edge crossings.</summary>
     public bool Intersect(OBox3 other)
     {

@@ -242,6 +242,8 @@ public class ViewerObject : IDisposable
     public bool FlatShadingOnly { get; set; }
     public bool PointCloud { get; set; }
     public List<ViewerObject> ChildObjects { get; } = new();
+    // The children, their children and so on.
+    public IEnumerable<ViewerObject> ChildObjectsRecursiveInAnyViewer => ChildObjects.SelectMany(c => c.ChildObjectsRecursiveInAnyViewer.Prepend(c));
     public void ChildObjectAdd(ViewerObject child, bool keepWorldPosition)
     {
         ChildObjects.Add(child);

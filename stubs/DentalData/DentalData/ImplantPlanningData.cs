@@ -15,6 +15,10 @@ public class ImplantPlanningData
     public bool IsDualJawPlanning { get; set; }
     public bool UpperJawBoneSegmentationWasSkippedByUser { get; set; }
     public bool LowerJawBoneSegmentationWasSkippedByUser { get; set; }
+    public bool SinusCavityDefinitionWasSkippedByUser { get; set; }
+    // The spline along the jaw ridge that the implants are planned on.
+    public ViewerObject ImplantJawRidgeSplineCurve { get; set; }
+    public bool JawRidgeSplineCurveAvailable => ImplantJawRidgeSplineCurve != null;
     public DicomRegistrationInformation RegistrationInformation { get; set; }
     public object RegistrationInformationForMovingJaw { get; set; }
     public IEnumerable<DentalHelperLib.BoneReductionMask> LowerJawBoneReductionMasks { get; set; }

@@ -295,5 +295,6 @@ namespace DentalData
         FullJaw = -1639,
         LabialSide = -1640,
         VestibularSide = -1641,
+        Sinus = -1642,
     }
 }

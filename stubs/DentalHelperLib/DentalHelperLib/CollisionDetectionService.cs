@@ -1,4 +1,5 @@
 // Stand-in for the CAD host's DentalHelperLib.CollisionDetectionService: the collision test of implant planning parts and its colouring (host geometry).
+using DentalData;
 using DentalData.ImplantPlanning;
 
 namespace DentalHelperLib
@@ -6,6 +7,10 @@ namespace DentalHelperLib
     public static class CollisionDetectionService
     {
         public static void ApplyAcceptedCollisionValue(ImplantPlanningToothPart part, bool accepted, bool updateColor)
+        {
+        }
+
+        public static void RunCollisionDetectionAndColorToothPartsAccordingly(ToothPartTypeCollection parts, Jaw jaw, Scene scene)
         {
         }
     }

@@ -109,6 +109,33 @@ namespace DentalHelperLib
             return Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(bytes));
         }
 
+        public static bool DisallowOpeningOfSecondaryViews { get; set; }
+
+        public static ImplantPlanningViewUserArrangements ImplantPlanningViewUserArrangements { get; } = new ImplantPlanningViewUserArrangements();
+
+        // Whether the jaw ridge may be modified (set by the open step; null leaves it to the default).
+        public static bool? AllowJawRidgeModification { get; set; }
+
+        // The host's controller of the jaw ridge spline curve (interaction in the scene); not here.
+        public static void InitImplantJawRidgeSplineCurveControllerIfRequired() { }
+
+        // The preset a step restores when it closes outside the wizard.
+        public static ImplantPlanningVisualizationPreset RecoveryPreset { get; set; }
+
+        public static bool IsInspectionModeRunning { get; set; }
+
+        public static void AddObjectToSecondaryViews(DentalBaseDotNet.ViewerObject obj, ImplantPlanningViewTypeCollection types)
+        {
+            foreach (var view in OpenedImplantPlanningViews.Where(v => types.Contains(v.ImplantPlanningViewType)))
+                view.AddObject(obj);
+        }
+
+        public static void RemoveObjectFromViews(DentalBaseDotNet.ViewerObject obj, ImplantPlanningViewTypeCollection types)
+        {
+            foreach (var view in OpenedImplantPlanningViews.Where(v => types.Contains(v.ImplantPlanningViewType)))
+                view.RemoveObject(obj);
+        }
+
         // The secondary views redraw from the scene; there is no renderer here.
         public static void UpdateOpenImplantPlanningViews() { }
 

@@ -31,6 +31,18 @@ namespace DentalHelperLib
 
         public Vec3 GetPrimaryCoordinate(Vec3 secondary) => MatrixSecondaryToPrimary * secondary;
 
+        public enum ProjectionOption
+        {
+            Oblique,
+        }
+
+        public Vec3 GetPrimaryCoordinate(Vec3 secondary, ProjectionOption option) => GetPrimaryCoordinate(secondary);
+
+        // Centers the view's section on the position.
+        public void SetFocusToPosition(Vec3 position) => SecondaryCenter = position;
+
+        public void RemoveObject(ViewerObject obj) => SceneSecondary.RemoveObject(obj);
+
         public ViewerObject GetPrimary(ViewerObject secondary) => SecondaryObjects.FirstOrDefault(p => p.Value == secondary).Key;
 
         public ViewerObject GetSecondary(ViewerObject primary) => SecondaryObjects.TryGetValue(primary, out var secondary) ? secondary : null;

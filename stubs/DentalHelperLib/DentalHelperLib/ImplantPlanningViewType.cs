@@ -4,5 +4,7 @@ namespace DentalHelperLib
     public enum ImplantPlanningViewType
     {
         Undefined,
+        Axial,
+        JawAxis,
     }
 }

@@ -6,5 +6,11 @@ namespace DentalHelperLib
         public ImplantPlanningViewTypeCollection(params ImplantPlanningViewType[] types) : base(types)
         {
         }
+
+        // The kinds of the views now open.
+        public static ImplantPlanningViewTypeCollection CurrentlyOpen => new(ImplantPlanningHelper.OpenedImplantPlanningViews.Select(v => v.ImplantPlanningViewType).ToArray());
+
+        // The views whose section follows a direction (the jaw axis or a custom one); of those, only JawAxis is named by callers.
+        public static ImplantPlanningViewTypeCollection DirectionAlignedWithCustom => new(ImplantPlanningViewType.JawAxis);
     }
 }

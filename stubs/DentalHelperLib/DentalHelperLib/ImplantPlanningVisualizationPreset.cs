@@ -23,5 +23,8 @@ namespace DentalHelperLib
 
         // The preset of the bone reduction profile step; its views are the host's defaults.
         public static ImplantPlanningVisualizationPreset BoneReductionProfilePreset { get; } = new ImplantPlanningVisualizationPreset();
+
+        // The preset of the sinus segmentation step; its views are the host's defaults.
+        public static ImplantPlanningVisualizationPreset SinusSegmentation { get; } = new ImplantPlanningVisualizationPreset();
     }
 }

@@ -7,6 +7,19 @@ namespace DentalHelperLib
 {
     public class ReductionProfileController
     {
+        public ReductionProfileController()
+        {
+        }
+
+        public ReductionProfileController(IProcessor processor)
+        {
+            Processor = processor;
+        }
+
+        public IProcessor Processor { get; }
+
+        public void Dispose() => ReductionMasks.Clear();
+
         public List<ReductionMaskCube> ReductionMasks { get; } = new List<ReductionMaskCube>();
 
         public UndoRedoControlInformation m_maskUndoRedoControlInformation { get; set; } = new UndoRedoControlInformation();

@@ -20,5 +20,8 @@ namespace DentalProcessors
         public void UpdateSinusSegmentationAndInvasivePartsCollisions(Jaw jaw, Scene scene)
         {
         }
+
+        // No collision test here: none is found, so there is nothing to tell the user and the caller may go on.
+        public bool RunCollisionDetectionAndInformUserAboutResult(Jaw jaw, Scene scene, ToothPartTypeCollection parts, bool askUser) => true;
     }
 }

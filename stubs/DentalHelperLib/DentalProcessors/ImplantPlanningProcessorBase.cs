@@ -10,5 +10,8 @@ namespace DentalProcessors
         {
             ImplantPlanningHelper.CurrentImplantPlanningVisualizationPreset = preset;
         }
+
+        // The output of the planning steps (implants, guides) is the host's; none is kept here, so there is nothing to delete.
+        public static bool DeleteImplantPlanningOutputData(DentalData.Jaw jaw, bool askUser) => true;
     }
 }

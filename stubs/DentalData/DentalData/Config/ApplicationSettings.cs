@@ -6,6 +6,10 @@ public static class ApplicationSettings
     public static ApplicationSettingsProviderCAD Provider { get; set; } = new();
 
     public static bool ForceGroupSelectorSingleColor { get; set; }
+    public static bool DicomSegmentationProcessorExpertsMode { get; set; }
+    public static bool ImplantPlanningWizardAutoTestSystemMode { get; set; }
+    public static double DicomSegmentationProcessorSafetyDistanceToDicomObjectBorder { get; set; }
+    public static double DicomSegmentationProcessorJawRidgeToSinusCavitiesJumpDistance { get; set; }
     public static bool AvoidLossOfUndoButtonRecordedChanges { get; set; }
     public static double ModelBuilderTextAttachmentDefaultSize { get; set; }
     public static double ModelBuilderTextAttachmentDefaultThickness { get; set; }

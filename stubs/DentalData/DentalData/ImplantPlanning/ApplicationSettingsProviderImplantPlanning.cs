@@ -10,6 +10,9 @@ namespace DentalData.ImplantPlanning
         public double SurgicalGuideModelAttachmentMinimumWallThicknessForSocketComponent { get; set; }
         public int JawBoneSegmentationMinimumTriangleCount { get; set; }
         public double DefaultSuggestionDensityBone { get; set; }
+        public double DefaultSuggestionDensityTissue { get; set; }
+        public int SinusSegmentationMinimumTriangleCount { get; set; }
+        public bool SaveImplantPlanningViewUserArrangement { get; set; }
 
         // Degrees a structure turns per arrow key press.
         public double SurgicalGuideAddRemoveStructureManualRotationValue { get; set; }
