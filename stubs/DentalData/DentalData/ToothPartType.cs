@@ -295,6 +295,8 @@ namespace DentalData
         FullJaw = -1639,
         LabialSide = -1640,
         VestibularSide = -1641,
-        Sinus = -1642,
+        WaxUpUnmatched = -1642,
+        BracketOrig = -1643,
+        Sinus = -1644,
     }
 }
