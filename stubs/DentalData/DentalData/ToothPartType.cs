@@ -297,5 +297,6 @@ namespace DentalData
         VestibularSide = -1641,
         WaxUpUnmatched = -1642,
         BracketOrig = -1643,
+        Sinus = -1644,
     }
 }
