@@ -526,6 +526,14 @@ namespace DentalProcessorControls
 		}
 
 		/// <summary>
+		/// The storage part of the jaw when no jaw is selected (the lower jaw, as ToothPartForStorage).
+		/// </summary>
+		public static ToothPart GetToothPartForStorage(Jaw jaw)
+		{
+			return new ProstheticModelAnalysisData(null, jaw, null).ToothPartForStorage;
+		}
+
+		/// <summary>
 		/// The occlusal axis is always taken from the lower jaw part, even for upper-jaw landmarks.
 		/// Without a lower jaw it is NaN, and every derived plane then returns null.
 		/// </summary>

@@ -278,7 +278,7 @@ namespace DentalProcessorControls
             {
                 return m_processor
                     .GetCombinedParameterForApplicableTeeth((ConstructionParam) 636).GetValueOrDefault(Config
-                        .DefaultParameters[(ConstructionParam) 636]); // user configurable height offset
+                        .ConstructionParamDefaults.DefaultParameters[(ConstructionParam) 636]); // user configurable height offset
             }
         }
 
@@ -303,7 +303,7 @@ namespace DentalProcessorControls
             ConfigureValueSliderFromParam(m_processor.ApplicableTeeth, (ConstructionParam)710, occlusalRimHeightFactorSlider);
             
             // When no default exists, 1 is assumed, so the checkbox starts checked.
-            bool invertedDefaultParamValue = Config.DefaultParameters.GetIfExists((ConstructionParam)709).GetValueOrDefault(1) >= 0;
+            bool invertedDefaultParamValue = Config.ConstructionParamDefaults.DefaultParameters.GetIfExists((ConstructionParam)709).GetValueOrDefault(1) >= 0;
             CheckBoxAdaptWallAngleChecked = CombinedEnabledParameterForAnyTeeth(m_processor.ApplicableTeeth, (ConstructionParam)709, invertedDefaultParamValue);
 
             // in arch tracer mode: static offset (prescription) should be used as minimum for user configurable offset 

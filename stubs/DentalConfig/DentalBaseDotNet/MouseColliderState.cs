@@ -19,5 +19,7 @@ namespace DentalBaseDotNet
         Active,
         Yes,
         Nope,
+        Full,
+        Outline,
     }
 }

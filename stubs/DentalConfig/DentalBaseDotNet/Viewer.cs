@@ -8,6 +8,10 @@ public class Viewer : IDisposable
 
     public bool IsDisposed { get; set; }
 
+    // The host's log: written to the trace here.
+    public static void LogPrintf(string message) => System.Diagnostics.Trace.WriteLine(message);
+    public static void Error(string message) => System.Diagnostics.Trace.WriteLine(message);
+
     public Matrix4 ViewMatrix { get; set; } = Matrix4.Identity;
 
     // No renderer: there is no viewer window to show a context menu in.

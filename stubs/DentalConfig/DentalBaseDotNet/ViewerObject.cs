@@ -21,11 +21,14 @@ public class ViewerObject : IDisposable
     public int ViewerObjectID { get; set; }
     // No renderer: there is no camera to move.
     public void ZoomToObject() { }
+    public void ZoomToObject(bool smooth) { }
     public System.Drawing.Color ColorDiffuse { get; set; }
     public System.Drawing.Color ColorSpecular { get; set; }
     public System.Drawing.Color ColorAmbient { get; set; }
     // How far towards the camera the object is drawn.
     public double RenderDepthOffsetInWorldUnits { get; set; }
+    public int RenderDepthOffset { get; set; }
+    public System.Drawing.Color ColorEmissive { get; set; }
     public void SetColorDiffuseAndSpecular(System.Drawing.Color color) => ColorDiffuse = ColorSpecular = color;
     public double ColorShininess { get; set; }
     // The host renderer queues mesh changes and raises their events here; the stand-in queues none.
@@ -252,10 +255,16 @@ public class ViewerObject : IDisposable
         ChildObjects.Remove(child);
         if (child.ChildObjectParent == this) child.ChildObjectParent = null;
     }
+    public void ChildObjectRemoveAll()
+    {
+        foreach (var child in ChildObjects.ToList()) ChildObjectRemove(child);
+    }
     // Whether the object is a mesh (not a marker, text or line).
     public bool IsMeshObject { get; set; }
     // No mesh kernel: a mesh change only records what the mesh was made from.
     public void ApplyThisTransformationDirectlyToMeshIgnoringMatrixToWorld(Matrix4 matrix) { }
+    public void ApplyTransformationToMeshRelative(Matrix4 matrix) { }
+    public void CopyMeshAndAllDataAndAllMetaDataAndRenderPropertiesFrom(ViewerObject other) => SetMeshFrom(other, true, true);
     public void SetMeshFrom(ViewerObject other, bool copyMatrix, bool copyMeshData)
     {
         CopyMeshFrom(other);

@@ -21,6 +21,7 @@ namespace DentalConfig
             public string DoItForAllCheckBoxDisplayStringOrNulForDefault { get; set; }
             public string DoItForAllCheckBoxDisplayStringOrNulForDefaultToolTip { get; set; }
             public bool? DoItForAllCheckBoxResult { get; set; }
+            public bool UseMultiMessageBoxMovable { get; set; }
         }
 
         public static MessageBoxResult Answer { get; set; } = MessageBoxResult.None;
@@ -48,6 +49,11 @@ namespace DentalConfig
             if (additionalOptions != null)
                 additionalOptions.DoItForAllCheckBoxResult = additionalOptions.DoItForAllCheckBox;
             return ChosenOption;
+        }
+
+        public static int Show(string title, string description, Window owner, List<MultiMessageBoxItemData> options, string details, MessageBoxImage image, AdditionalOptions additionalOptions)
+        {
+            return Show(title, description, details, owner, options, image, additionalOptions);
         }
 
         public static int Show(string title, string description, Window owner, List<string> buttons, MessageBoxImage image, AdditionalOptions additionalOptions)

@@ -5,9 +5,9 @@ namespace DentalConfig
 {
     public class MultiMessageBoxItemData
     {
-        public MultiMessageBoxItemData(string text, string description, ImageSource icon = null)
+        public MultiMessageBoxItemData(string caption, string description, ImageSource icon = null)
         {
-            Text = text;
+            Text = caption;
             Description = description;
             Icon = icon;
         }
@@ -28,5 +28,8 @@ namespace DentalConfig
 
         // The option that is preselected.
         public bool IsDefault { get; set; }
+
+        // The option that answers as cancel.
+        public bool IsCancel { get; set; }
     }
 }

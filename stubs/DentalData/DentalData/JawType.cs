@@ -17,6 +17,8 @@ namespace DentalData
         UpperAndLower = Both,
         OnlyUpper = Upper,
         OnlyLower = Lower,
-        Unknown
+        Unknown,
+        UpperJaw,
+        LowerJaw
     }
 }

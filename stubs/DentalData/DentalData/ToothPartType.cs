@@ -295,5 +295,11 @@ namespace DentalData
         FullJaw = -1639,
         LabialSide = -1640,
         VestibularSide = -1641,
+        ProstheticOcclusalRim = -1642,
+        BasePlateTop = -1643,
+        ProstheticBiteTemplateTop = -1644,
+        ProstheticBiteRimSupport = -1645,
+        ProstheticGothicArchTracerOpaqueBiteTemplateLayer = -1646,
+        ProstheticGothicArchTracerJawGuideComputationMesh = -1647,
     }
 }

@@ -33,6 +33,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection BarAttachedParts => new(ToothPartType.BarAttachment, ToothPartType.BarLocking, ToothPartType.BarRetentionElement);
     public static ToothPartTypeCollection MeasuringPoints => new(ToothPartType.MeasuringPoints);
     public static ToothPartTypeCollection PrefabricatedParts => new(ToothPartType.ModelWelnodor);
+    public static ToothPartTypeCollection ProstheticBiteTemplateParts => new(ToothPartType.ProstheticBiteTemplateTop);
     public static ToothPartTypeCollection ScanDataOfJaw => new(ToothPartType.JawScan, ToothPartType.ScanData);
     public static ToothPartTypeCollection AbutmentSupports => new(ToothPartType.ABUTMENTSUPPORT, ToothPartType.ImplantAbutmentSupport);
     public static ToothPartTypeCollection ImplantPartsToLoadFromLibrary => new(ToothPartType.ImplantAbutment, ToothPartType.ImplantAbutment2ndPart, ToothPartType.ImplantAbutmentBlank, ToothPartType.ImplantAbutmentBlank2ndPart, ToothPartType.ImplantScanAbutment, ToothPartType.ImplantRotationalLock, ToothPartType.AbutmentAnalogModel, ToothPartType.ConnectionCylinder, ToothPartType.ConnectionCylinder2ndPart);

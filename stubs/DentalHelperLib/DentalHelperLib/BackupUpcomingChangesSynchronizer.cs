@@ -12,6 +12,8 @@ public sealed class BackupUpcomingChangesSynchronizer(List<ViewerObject> parts) 
 
     public BackupUpcomingChangesSynchronizer(List<DentalData.ToothPart> parts, bool synchronize) : this(parts) { }
 
+    public BackupUpcomingChangesSynchronizer(List<ViewerObject> parts, bool synchronize) : this(parts) { }
+
     public BackupUpcomingChangesSynchronizer(List<DentalData.ToothPart> parts, bool synchronize, AsyncOperationWatchDog watchDog, bool storeOnDispose, object arg5, object arg6) : this(parts) { }
 
     public BackupUpcomingChangesSynchronizer(List<DentalData.ToothPart> parts, bool synchronize, AsyncOperationWatchDog watchDog, bool storeOnDispose, object arg5) : this(parts) { }

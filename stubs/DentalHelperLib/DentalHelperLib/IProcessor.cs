@@ -196,6 +196,8 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual double? GetCombinedParameterForApplicableTeeth(ConstructionParam param) { return default; }
     public virtual double? GetCombinedParameterForApplicableTeeth(ConstructionParam param, bool assumeDefaultValueForEachToothWhereParamIsNotDefinedInDentalProject) { return default; }
     public virtual double GetCombinedParameterForTeethOrDefaultValue(ConstructionParam param) { return default; }
+    public static double GetCombinedParameterForTeethOrDefaultValue(List<Tooth> teeth, ConstructionParam param)
+        => GetCombinedParameterForTeeth(teeth, param) ?? DentalData.Config.ConstructionParamDefaults.DefaultParameters[param];
     public virtual double GetConstructionParam(Tooth t, ConstructionParam param) { return default; }
     public virtual double? GetConstructionParamIfSet(Tooth t, ConstructionParam param) { return default; }
     public virtual double GetConstructionParamMaximum(Tooth t, ConstructionParam param) { return default; }
@@ -234,7 +236,8 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual void UndoAction(ToothPartTypeCollection partTypes) { }
     public virtual void UndoActionStoreBackup(bool persistent) { }
     public virtual void UndoActionStoreBackup(Tooth tooth, bool overWriteExistingBackup) { }
-    public virtual bool UndoActionStoreBackupForAdditionalPartInExistingToothBackup(Tooth tooth, ToothPart tp, bool overWriteExistingBackupOfrPart) { return default; }
+    public virtual void UndoActionStoreBackup(Tooth tooth, bool overWriteExistingBackup = false, bool storeAdditionalPartBackups = true) { }
+    public virtual bool UndoActionStoreBackupForAdditionalPartInExistingToothBackup(Tooth tooth, ToothPart tp, bool overWriteExistingBackupOfrPart = false) { return default; }
     public virtual List<ToothPart> BackupFindNewOrChangedPartsSinceProcessor(List<ToothPart> parts) { return default; }
     public virtual void BackupSelectedPrinterPreset() { }
     public virtual void RestoreSelectedPrinterPreset() { }

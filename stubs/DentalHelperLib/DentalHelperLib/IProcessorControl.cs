@@ -198,6 +198,9 @@ namespace DentalHelperLib
 
         public virtual ToothPartTypeCollection DefaultInvisibleToothParts => new ToothPartTypeCollection();
 
+        // The jaw whose parts are shown while this control is open.
+        public virtual JawType DefaultJawTypeForVisibleToothParts => JawType.Both;
+
         public virtual Dictionary<ToothPartType, double> DefaultOpacitiesToothParts => new Dictionary<ToothPartType, double>();
 
         public virtual List<Type> DefaultVisibleViewerObjects => new List<Type>();

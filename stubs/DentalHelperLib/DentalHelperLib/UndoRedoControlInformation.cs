@@ -16,6 +16,8 @@ public class UndoRedoControlInformation : IUndoRedoControlInformationDotNet, IDi
     public void RemovePart(ViewerObject part) => Parts.Remove(part);
     public void RemovePart(ViewerObject part, bool removeFromToothBackup) => Parts.Remove(part);
 
+    public void AddPart(ViewerObject part, bool makeBackupNow, bool arg3) => AddPart(part, makeBackupNow);
+
     public void AddPart(ViewerObject part, bool makeBackupNow)
     {
         if (!Parts.Contains(part))

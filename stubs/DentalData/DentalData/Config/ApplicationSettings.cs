@@ -390,5 +390,13 @@ public static class ApplicationSettings
     public static bool TotalProsthesisBridgeConnectorPullDownToGingiva { get; set; }
     public static double BridgeConnectorAllowResetPlacementAutoApplyTimeDelay { get; set; }
     public static double TotalProsthesisBridgeConnectorPullDownToGingivaSetGingivaOpacityMax { get; set; } = double.NaN;
+    public static bool ProstheticOcclusalRimEditingAdaptOcclusalRimWhenLinkToGothicArchTracerIsActivated { get; set; }
+    public static double GothicArchTracerRelativeTranslationLimitDefault { get; set; }
+    public static double GothicArchTracerAbsoluteRotationAngleLimitDefault { get; set; }
+    public static double ProstheticOcclusalRimEditingDefaultOpacity { get; set; }
+    public static double ProstheticOcclusalRimEditingInactiveOpacity { get; set; }
+    public static double ProstheticOcclusalRimEditingOpacityForAllObjectsDuringIssueVisualizationDialog { get; set; }
+    public static double ProstheticGothicArchTracerEditingDefaultOpacity { get; set; }
+    public static double ProstheticGothicArchTracerEditingInactiveOpacity { get; set; }
     public static List<BridgeConnectorShape> BridgeConnectorShapes { get; set; } = new();
 }

@@ -15,6 +15,9 @@ namespace DentalData.Config
                 get => _values.TryGetValue(param, out var value) ? value : double.NaN;
                 set => _values[param] = value;
             }
+
+            // The configured default, or null when none is configured.
+            public double? GetIfExists(ConstructionParam param) => _values.TryGetValue(param, out var value) ? value : null;
         }
     }
 }
