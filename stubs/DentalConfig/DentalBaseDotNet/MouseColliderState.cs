@@ -21,5 +21,7 @@ namespace DentalBaseDotNet
         Nope,
         MousePointer,
         MeshObserver,
+        Full,
+        Outline,
     }
 }

@@ -297,6 +297,12 @@ namespace DentalData
         VestibularSide = -1641,
         WaxUpUnmatched = -1642,
         BracketOrig = -1643,
-        Sinus = -1644,
+        Sinus = -1650,
+        ProstheticOcclusalRim = -1644,
+        BasePlateTop = -1645,
+        ProstheticBiteTemplateTop = -1646,
+        ProstheticBiteRimSupport = -1647,
+        ProstheticGothicArchTracerOpaqueBiteTemplateLayer = -1648,
+        ProstheticGothicArchTracerJawGuideComputationMesh = -1649,
     }
 }
