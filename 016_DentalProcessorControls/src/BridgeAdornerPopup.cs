@@ -24,6 +24,29 @@ namespace DentalProcessorControls
 
         public FrameworkElement PopupPlacementTarget { get; }
 
+        /// <summary>
+        /// Puts a bridge adorner on the target element's adorner layer, bridging to the popup placement target. Nothing is
+        /// added when the element has no adorner layer.
+        /// </summary>
+        public static void AddAdorner(UIElement targetElement, FrameworkElement popupPlacementTarget, double offset, bool trueIfLeftFalseRight, Thickness targetMargin,
+            Thickness bridgeMargin, Brush brush, double bridgeWidth, double cornerRadiusX, double cornerRadiusY, SolverenPopupBridgeType bridgeType)
+        {
+            AdornerLayer.GetAdornerLayer(targetElement)?.Add(new BridgeAdornerPopup(targetElement, popupPlacementTarget, offset, trueIfLeftFalseRight));
+        }
+
+        /// <summary>Removes the bridge adorners of the element; its other adorners stay.</summary>
+        public static void RemoveAdorner(UIElement targetElement)
+        {
+            var layer = targetElement == null ? null : AdornerLayer.GetAdornerLayer(targetElement);
+            foreach (var adorner in layer?.GetAdorners(targetElement) ?? new Adorner[0])
+            {
+                if (adorner is BridgeAdornerPopup)
+                {
+                    layer.Remove(adorner);
+                }
+            }
+        }
+
         protected override void OnRender(DrawingContext drawingContext)
         {
             // Popup and target sit in different visual trees, so the target's corners are mapped through the screen.

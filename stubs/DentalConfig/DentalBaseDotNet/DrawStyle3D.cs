@@ -7,4 +7,5 @@ public enum DrawStyle3D
     Nothing,
     Wires,
     Filled,
+    Surface,
 }

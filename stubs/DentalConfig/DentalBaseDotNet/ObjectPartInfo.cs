@@ -39,6 +39,11 @@ namespace DentalBaseDotNet
 
         public int VertexID { get; set; } = -1;
 
+        // The hit's distance from the origin of the ray that found it.
+        public double DistanceToRayOrigin { get; set; }
+
+        public static int CompareObjectPartInfoByDistanceToRayOrigin(ObjectPartInfo a, ObjectPartInfo b) => a.DistanceToRayOrigin.CompareTo(b.DistanceToRayOrigin);
+
         // The viewer the object was hit in.
         public Viewer Viewer { get; set; }
     }

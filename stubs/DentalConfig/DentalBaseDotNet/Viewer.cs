@@ -15,6 +15,11 @@ public class Viewer : IDisposable
 
     public void EnforceDrawNow() { }
 
+    public void EnforceDrawSoon() { }
+
+    // The hits of the objects under the cursor; no cursor moves over the stand-in's view, so none.
+    public List<ObjectPartInfo> ObjectsUnderCursor { get; } = new List<ObjectPartInfo>();
+
     // No renderer: the viewer adds no context menu entries for the object.
     public void CreateContextMenuContent(System.Windows.Forms.ToolStripItemCollection items, ObjectPartInfo objectPartInfo) { }
 

@@ -3,6 +3,15 @@ namespace EnumerableExtensions
 {
     public static class EnumerableExtensions
     {
+        // The first item matching the predicate, or null when none does.
+        public static T? FirstOrNull<T>(this IEnumerable<T> source, Func<T, bool> predicate) where T : struct
+        {
+            foreach (var item in source)
+                if (predicate(item))
+                    return item;
+            return null;
+        }
+
         public static bool IsNullOrEmpty<T>(this IEnumerable<T> source) => source == null || !source.Any();
 
         // The items, or none for null.

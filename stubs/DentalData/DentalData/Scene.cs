@@ -74,8 +74,8 @@ public class Scene : Viewer, IScene, IDisposable
     // The mouse position in the view's pixels.
     public System.Drawing.Point MousePositionInScreenCoordinates { get; set; }
     public System.Drawing.Point GetMousePositionInScreenCoordinates() => MousePositionInScreenCoordinates;
-    // The hits of the objects under the cursor; no cursor moves over the stand-in's view, so none.
-    public List<ObjectPartInfo> ObjectsUnderCursor { get; } = new();
+    // The hits under the cursor are the host's ray cast; no cursor moves over the stand-in's view, so the list stays as it is.
+    public void UpdateObjectsUnderMouseCursor(bool force) { }
     public int ObjectsUnderCursorCount => ObjectsUnderCursor.Count;
     public bool ContextMenuDisabledForNextMouseUpEvent { get; set; }
     public void SetContextMenuDisabledForNextMouseUpEvent() => ContextMenuDisabledForNextMouseUpEvent = true;
@@ -154,7 +154,6 @@ public class Scene : Viewer, IScene, IDisposable
     // The freeform brush settings go back to their defaults.
     public void FreeformSettingsResetAll() => FreeformSettings = FreeformSettings.GetDefaultSettings();
 
-    public void EnforceDrawSoon() { }
     public void EnforceDrawLater() { }
     public void ZoomToObjects(IEnumerable<ViewerObject> objects) { }
     // The host redraws; here the request is only announced.

@@ -101,6 +101,9 @@ public class ToothPart : ViewerObject
     // The name of the render effect that shows the tooth colour; the colour selection as stored in the project.
     public string ToothColorRenderEffectName { get; set; }
     public string ToothColorSelection { get; set; }
+    // The kind of guide layer a surgical guide model base is made for.
+    public SurgicalGuideData.Layer LayerType { get; set; }
+    public void SetLayerType(SurgicalGuideData.Layer layerType) => LayerType = layerType;
     public string GetToothColorSelectionOrPredefinition() => ToothColorSelection;
 
     public event Action<ViewerObject> OnRenderEffectChanged;

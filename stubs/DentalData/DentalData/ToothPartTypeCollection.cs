@@ -16,6 +16,8 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection ToothModelToothPartTypes => new();
     public static ToothPartTypeCollection AbutmentParts => new();
     public static ToothPartTypeCollection BaseMeshPartTypesForBoneSupportedSurgicalGuides => new();
+    // The parts the attachment placement ignores for collision: the host's list is not known here, so a new empty list.
+    public static ToothPartTypeCollection SurgicalGuideAddRemoveStructuresProcessorToothPartsForCollisionDetection => new();
     public static ToothPartTypeCollection BlockingPartsForBoneReduction => new();
     public static ToothPartTypeCollection Pontics => new(ToothPartType.Pontic);
     public static ToothPartTypeCollection SegmentedToothPartTypes => new(ToothPartType.SegmentedTooth);

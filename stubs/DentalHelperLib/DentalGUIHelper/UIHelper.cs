@@ -7,7 +7,7 @@ namespace DentalGUIHelper
     public static class UIHelper
     {
         /// <summary>The nearest ancestor of type T in the visual or logical tree, or null.</summary>
-        public static T FindParent<T>(DependencyObject child) where T : DependencyObject
+        public static T FindParent<T>(this DependencyObject child) where T : DependencyObject
         {
             for (var parent = GetParent(child); parent != null; parent = GetParent(parent))
                 if (parent is T found)

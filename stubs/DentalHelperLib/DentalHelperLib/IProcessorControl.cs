@@ -82,6 +82,13 @@ namespace DentalHelperLib
             slider.Value = IProcessor.GetCombinedParameterForTeeth(teeth, param);
         }
 
+        // With applyValueFromConstructionParameter the slider takes the parameter's value; the range is the host's.
+        public void ConfigureValueSliderFromParam(List<Tooth> teeth, ConstructionParam param, DentalGUIHelper.ValueSlider slider, bool applyValueFromConstructionParameter = true, bool notify = true)
+        {
+            if (applyValueFromConstructionParameter)
+                slider.Value = IProcessor.GetCombinedParameterForTeeth(teeth, param);
+        }
+
         public static void ConfigureValueSliderFromParam(List<Tooth> teeth, ConstructionParam param, DentalGUIHelper.ValueSlider slider, IProcessor processor, bool notify)
         {
             slider.Value = IProcessor.GetCombinedParameterForTeeth(teeth, param);

@@ -22,5 +22,7 @@ namespace DentalHelperLib
         public static int Show(string title, string description, List<DentalConfig.MultiMessageBoxItemData> items, MessageBoxImage image) => ChosenOption;
 
         public static int Show(string description, List<string> answers) => ChosenOption;
+
+        public static int Show(string title, string description, IDentalCADWindow owner, List<DentalConfig.MultiMessageBoxItemData> items, MessageBoxImage image) => ChosenOption;
     }
 }

@@ -92,6 +92,13 @@ namespace DentalHelperLib
                 UpdateProperties();
         }
 
+        // The selected preset counts as modified when a parameter of the teeth differs from the active material preset's value.
+        public void ReevaluateIsSelectedPresetModified()
+        {
+            IsSelectedPresetModified = Processor != null && ActiveMaterialPreset != null
+                && ActiveMaterialPreset.ConstructionParams.Any(setting => Processor.GetCommonParameterForApplicableTeeth(setting.Param) is { } value && !value.Equals(setting.Value));
+        }
+
         // Reads the selected preset back from its file, dropping unsaved changes.
         public void resetPresetButton()
         {

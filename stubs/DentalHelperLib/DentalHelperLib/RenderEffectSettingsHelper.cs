@@ -5,6 +5,9 @@ namespace DentalHelperLib;
 
 public static class RenderEffectSettingsHelper
 {
+    // The settings of the part's current render effect; the effect's parameters are the host's, only its name is known here.
+    public static RenderEffectSettings.RenderEffectSettings GetRenderEffectSettings(DentalData.ToothPart part) => new RenderEffectSettings.RenderEffectSettings { RenderEffectName = part?.ToothColorRenderEffectName };
+
     public static void SetRenderEffectSettings(ViewerObject viewerObject, RenderEffectSettings.RenderEffectSettings settings, bool setEffectName)
     {
         foreach (var parameter in settings.ColorParameters)

@@ -21,7 +21,16 @@ namespace DentalHelperLib
         // The text mesh adapted to the part under it; the host builds it.
         public ViewerObject AdaptedMesh { get; set; }
 
-        public void SetVisible(bool visible)
+        // Takes the text mesh out of the scene and drops it.
+        public void Remove()
+        {
+            if (AdaptedMesh?.Viewer is DentalData.Scene scene)
+                scene.RemoveObject(AdaptedMesh);
+            AdaptedMesh?.Dispose();
+            AdaptedMesh = null;
+        }
+
+                public void SetVisible(bool visible)
         {
             IsVisible = visible;
             if (AdaptedMesh != null)

@@ -215,6 +215,91 @@ namespace DentalProcessors
             return null;
         }
 
+        // The model base part made for each guide layer.
+        public Dictionary<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation, ToothPart> SurgicalGuideLayersToModelBases { get; } = new Dictionary<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation, ToothPart>();
+
+        // The parts taken out of each stacked layer, put back when it is unstacked.
+        private readonly Dictionary<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation, List<ToothPart>> _partsRemovedFromStackedLayers = new Dictionary<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation, List<ToothPart>>();
+
+        // Takes the parts of the given types out of the stacked layer; rebuilding the model base mesh is the host's geometry kernel.
+        public void RemovePartsFromStackedLayerAndUpdateModelBase(DentalData.SurgicalGuideData.SurgicalGuideLayerInformation layer, List<ToothPartType> partTypes)
+        {
+            List<ToothPart> removed = layer.GetContainedParts().Where(part => partTypes.Contains(part.PartType)).ToList();
+            foreach (ToothPart part in removed)
+                layer.RemovePart(part);
+            if (!_partsRemovedFromStackedLayers.TryGetValue(layer, out List<ToothPart> earlier))
+                _partsRemovedFromStackedLayers[layer] = earlier = new List<ToothPart>();
+            earlier.AddRange(removed);
+        }
+
+        public void RestorePartsOfUnstackedLayerAndUpdateModelBase(DentalData.SurgicalGuideData.SurgicalGuideLayerInformation layer)
+        {
+            if (!_partsRemovedFromStackedLayers.Remove(layer, out List<ToothPart> removed))
+                return;
+            layer.SetContainedParts(layer.GetContainedParts().Concat(removed).ToList());
+        }
+
+        // The kind of attachment (connector, tube, prism) a library entry makes is in the host's library files; the stand-in knows none,
+        // so no entry or attachment is of these kinds.
+        public static bool IsConnectorAttachmentLibrary(ModelAttachmentLibraryEntry entry) => false;
+
+        public bool IsActiveTubeAttachment(ModelAttachment attachment) => false;
+
+        public bool IsActivePrismAttachment(ModelAttachment attachment) => false;
+
+        public bool IsConnectorAttachmentWithActiveTubeAttachment(ModelAttachment attachment) => attachment != null && IsConnectorAttachmentLibrary(attachment.LibraryEntry);
+
+        public bool IsConnectorAttachmentWithActiveTubeAttachment(ViewerObject viewerObject) => IsConnectorAttachmentWithActiveTubeAttachment(FindModelAttachmentByViewerObject(viewerObject));
+
+        // Which entries suit which layer is the host's library rule; the stand-in offers every entry.
+        public bool IsApplicableAttachmentEntry(ModelAttachmentLibraryEntry entry, DentalData.SurgicalGuideData.SurgicalGuideLayerInformation layer, bool isBaseOrStackableLayer) => true;
+
+        public bool HasLayerAnyConnectorAttachments(DentalData.SurgicalGuideData.SurgicalGuideLayerInformation layer) =>
+            layer != null && GuideLayersToTheirModelAttachments.TryGetValue(layer, out var attachments) && attachments.Any(attachment => IsConnectorAttachmentLibrary(attachment.LibraryEntry));
+
+        public void RemoveAllConnectorAttachments(JawType jawType)
+        {
+            foreach (DentalData.SurgicalGuideData.SurgicalGuideLayerInformation layer in GetAllSurgicalGuideLayerInformation(jawType))
+                if (GuideLayersToTheirModelAttachments.TryGetValue(layer, out var attachments))
+                    foreach (ModelAttachment attachment in attachments.Where(attachment => IsConnectorAttachmentLibrary(attachment.LibraryEntry)).ToList())
+                        RemoveModelAttachmentFromLayer(layer, attachment);
+        }
+
+        // Carrying connector attachments onto a stacked layer reshapes their meshes: the host's geometry kernel.
+        public void UpdateStackedLayerWithExistingConnectorAttachments(DentalData.SurgicalGuideData.SurgicalGuideLayerInformation layer, bool trueAddFalseRemoveAttachments) { }
+
+        // The parts colliding with attachments are found by the host's collision check; none are shown here, so none are hidden.
+        public void HideAllCollidingParts() { }
+
+        // Whether attachments collide or leave their layer is the host's collision check.
+        public void UpdateAttachmentValidity() { }
+
+        // The mesh controllers (handles to move and size an attachment) are the host's; none here.
+        public ModelAttachmentsDotNet.AttachmentControllerManager AttachmentControllerManager { get; set; }
+
+        public void RequestControllerFocusForMesh(ViewerObject mesh) { }
+
+        public void ActivateDeactiveModelAttachment(ModelAttachment attachment, bool isActive)
+        {
+            if (attachment != null)
+                attachment.Selected = isActive;
+        }
+
+        public FreeformSettingsChanger FFSettingsChanger { get; set; } = new FreeformSettingsChanger();
+
+        // The attachment's mesh placed at the hit is the host's geometry kernel; none is made here.
+        public ModelAttachment Attach(ModelAttachmentLibraryEntry entry, ObjectPartInfo hit) => null;
+
+        // The text mesh on the layer's surface is the host's mesh kernel; none is made here.
+        public SurgicalGuideTextAttachment AttachText(DentalData.SurgicalGuideData.SurgicalGuideLayerInformation layer, ObjectPartInfo hit, string text, string fontName, double size, double thickness,
+            bool isSubtractive, bool isBold, bool isItalic, bool backplateEnabled, TextAttachment.SnapMode backplateSnapMode, double backplateOutwardExtension) => null;
+
+        // Moving the text onto the hit reshapes its mesh: the host's mesh kernel.
+        public void UpdateTextPosition(DentalData.SurgicalGuideData.SurgicalGuideLayerInformation layer, ObjectPartInfo hit, SurgicalGuideTextAttachment textAttachment) { }
+
+        // The layer's parts merged into one guide is the host's geometry kernel; none is made here.
+        public ToothPart CreateMergedGuideForPreview(DentalData.SurgicalGuideData.SurgicalGuideLayerInformation layer, AsyncOperationWatchDog watchDog) => null;
+
         // The parts a text attachment can be placed on: the parts of the processor's teeth.
         public List<ToothPart> GetAllApplicableToothPartsForTextAttachments()
         {

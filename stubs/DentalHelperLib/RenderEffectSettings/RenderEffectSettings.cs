@@ -3,6 +3,8 @@ namespace RenderEffectSettings
 {
     public class RenderEffectSettings
     {
+        public string RenderEffectName { get; set; }
+
         public List<ColorParameter> ColorParameters { get; } = new List<ColorParameter>();
 
         // The effect file format is the host's; the stand-in reads none.

@@ -3,13 +3,19 @@ namespace DentalData.SurgicalGuideData;
 
 public class SurgicalGuideData
 {
-    public List<SurgicalGuideLayerInfo> Layers { get; } = new();
+    public List<SurgicalGuideLayerInformation> Layers { get; } = new();
+
+    // The design choices made for each jaw.
+    public SurgicalGuideDesignInformationOfJaws SurgicalGuideDesignInformation { get; } = new();
 
     // Set while a fixation guide is to be made from the surgical guide.
     public bool FixationGuideCreationIsPending { get; set; }
 
-    public SurgicalGuideLayerInfo GetSurgicalGuideLayerByItsMergedGuideIfExisting(ToothPart mergedGuide) =>
+    public SurgicalGuideLayerInformation GetSurgicalGuideLayerByItsMergedGuideIfExisting(ToothPart mergedGuide) =>
         Layers.FirstOrDefault(layer => layer.MergedGuide == mergedGuide);
+
+    public SurgicalGuideLayerInformation GetBaseLayerByJawTypeIfExisting(JawType jawType) =>
+        Layers.FirstOrDefault(layer => layer.IsBaseLayer && layer.JawType == jawType);
 
     // The design-mode list shows the first two workflows in this order.
     public enum SurgicalGuideWorkflows

@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's persisted surgical guide layer (DentalData.SurgicalGuideData): its name, jaw, parts and stacking state.
+// Stand-in for the CAD host's persisted surgical guide layer (DentalData.SurgicalGuideData): its name, jaw, parts, stacking state and merged guide.
 namespace DentalData.SurgicalGuideData;
 
 public class SurgicalGuideLayerInformation
@@ -16,6 +16,12 @@ public class SurgicalGuideLayerInformation
     public bool IsVisible { get; set; }
 
     public bool MasterGuideWasUnsetAsBaseLayer { get; set; }
+
+    public Layer LayerType { get; set; }
+
+    public ToothPart MergedGuide { get; set; }
+
+    public bool IsMergedGuideIntersectingWithStackedGuide { get; set; }
 
     public List<ToothPart> GetContainedParts() => _containedParts;
 

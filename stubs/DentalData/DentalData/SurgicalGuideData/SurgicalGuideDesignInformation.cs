@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalData.SurgicalGuideData.SurgicalGuideDesignInformation: the design choices of a jaw's surgical guide.
+namespace DentalData.SurgicalGuideData;
+
+public class SurgicalGuideDesignInformation
+{
+    public bool EnableStackableGuideDesign { get; set; }
+}
