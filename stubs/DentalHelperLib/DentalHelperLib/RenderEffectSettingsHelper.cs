@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's RenderEffectSettingsHelper: puts the colour parameters of render effect settings onto an object.
+// Stand-in for the CAD host's RenderEffectSettingsHelper: reads a part's render effect and puts the colour parameters of render effect settings onto an object.
 using DentalBaseDotNet;
 
 namespace DentalHelperLib;
