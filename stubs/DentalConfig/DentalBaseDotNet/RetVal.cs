@@ -5,6 +5,7 @@ public enum RetVal
 {
     NOT_INITIALIZED,
     OK,
+    STATUS_OK,
     UNKNOWN_ERROR,
     ERR_PARAMETER,
     ERR_USER_BREAK,

@@ -171,6 +171,19 @@ public class ViewerObject : IDisposable
     // The index of the current backup step; -1 without one.
     public int BackupCurrentID => BackupSteps.Count - 1;
 
+    public int BackupCount => BackupSteps.Count;
+
+    public int Backup_GetCount() => BackupSteps.Count;
+
+    public void Backup_RemoveAll() => BackupSteps.Clear();
+
+    // Removes the backups stored after the given one.
+    public void Backup_RemoveAllAfterID(int backupId)
+    {
+        if (backupId + 1 < BackupSteps.Count)
+            BackupSteps.RemoveRange(Math.Max(0, backupId + 1), BackupSteps.Count - Math.Max(0, backupId + 1));
+    }
+
     // The stand-in keeps no mesh data in its steps, so there is nothing to put back.
     public void Backup_RestoreData(int backupId)
     {

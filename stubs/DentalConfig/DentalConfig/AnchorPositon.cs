@@ -6,5 +6,6 @@ namespace DentalConfig
         Flexible,
         RightBottom,
         Bottom_Right,
+        CenterCenter,
     }
 }

@@ -4,4 +4,12 @@ namespace DentalData;
 public class DicomRegistrationInformation
 {
     public ToothPart DicomRegistrationMesh { get; set; }
+
+    public DentalBaseDotNet.OBox3 DicomRegistrationMeshROI { get; set; }
+
+    public float DicomRegistrationMeshIsoThreshold { get; set; }
+
+    public bool MarkedRegionsOnRegistrationObjectExist { get; set; }
+
+    public ToothPart SelectedRegistrationObject { get; set; }
 }

@@ -24,6 +24,9 @@ public class Scene : Viewer, IScene, IDisposable
 
     public Scene() => FreeformSettings = FreeformSettings.GetDefaultSettings();
 
+    // The host's viewer takes the keyboard focus; there is no viewer here.
+    public void Focus() { }
+
     public bool ShowBrushOnMeshes { get; set; }
     public float BrushClipValue { get; set; }
     public System.Drawing.Color[] FreeformBrushColors { get; private set; }

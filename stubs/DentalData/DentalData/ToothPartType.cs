@@ -35,6 +35,8 @@ namespace DentalData
         CrownBottom = 1L << 24,
         PreparationLine = 1L << 27,
         RestoreLine = 1L << 28,
+        Mesh = 1L << 29,
+        Modifier = 1L << 30,
         ABUTMENTBAR = -1,
         ABUTMENTBARSUPPORT = -2,
         ABUTMENTBARSUPPORT_NONSLM = -3,

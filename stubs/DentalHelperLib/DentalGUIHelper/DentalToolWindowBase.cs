@@ -12,6 +12,27 @@ namespace DentalGUIHelper
             Title = title;
         }
 
+        protected DentalToolWindowBase()
+        {
+        }
+
+        public DentalConfig.AnchorPositon AnchorPositon { get; set; }
+
+        public bool DockingAllowed { get; set; }
+
+        // The offset of this window from its owner, kept while the owner moves.
+        public double XOffset { get; set; }
+
+        public double YOffset { get; set; }
+
+        public void UpdateAnchorFromWindowPosition(bool onlyImportant = true)
+        {
+            if (Owner == null)
+                return;
+            XOffset = Left - Owner.Left;
+            YOffset = Top - Owner.Top;
+        }
+
         // Whether the window shows its title bar.
         public bool ShowTitleBar
         {

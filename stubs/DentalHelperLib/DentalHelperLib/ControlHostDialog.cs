@@ -15,6 +15,21 @@ namespace DentalHelperLib
             buttonOK.Click += async (s, e) => await Accept(true);
         }
 
+        // An empty host: the caller puts its own content into grid1 and handles the buttons.
+        public ControlHostDialog()
+        {
+            Content = grid1;
+        }
+
+        public System.Windows.Controls.Grid grid1 { get; } = new System.Windows.Controls.Grid();
+
+        public System.Windows.Controls.Button buttonCancel { get; } = new System.Windows.Controls.Button();
+
+        public void Dispose()
+        {
+            Control?.Dispose();
+        }
+
         // The OK button of the host dialog: it accepts the control and closes the host.
         public System.Windows.Controls.Button buttonOK { get; } = new System.Windows.Controls.Button();
 

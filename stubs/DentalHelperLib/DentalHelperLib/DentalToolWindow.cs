@@ -3,7 +3,7 @@ using DentalData;
 
 namespace DentalHelperLib
 {
-    public class DentalToolWindow : System.Windows.Window
+    public class DentalToolWindow : DentalGUIHelper.DentalToolWindowBase
     {
         public DentalToolWindow(System.Windows.Window owner, Scene scene, System.Windows.UIElement content, string title, string positionKey = null, bool rememberPosition = false)
         {
@@ -14,9 +14,6 @@ namespace DentalHelperLib
         }
 
         public Scene Scene { get; }
-
-        // The control the window shows.
-        public System.Windows.UIElement Control => Content as System.Windows.UIElement;
 
         public System.Windows.UIElement ControlContent => Control;
 
@@ -44,13 +41,8 @@ namespace DentalHelperLib
         }
 
         public bool DisableCloseButton { get; set; }
-        public DentalConfig.AnchorPositon AnchorPositon { get; set; }
-
-        public bool ShowTitleBar { get; set; }
 
         public bool PositionRememberingWindow_AutoReloadOnInitialize { get; set; }
-
-        public bool DockingAllowed { get; set; }
 
         // True once the window is closed.
         public bool IsDisposed { get; private set; }
@@ -59,19 +51,6 @@ namespace DentalHelperLib
         {
             IsDisposed = true;
             base.OnClosed(e);
-        }
-
-        // The offset of this window from its owner, kept while the owner moves.
-        public double XOffset { get; set; }
-
-        public double YOffset { get; set; }
-
-        public void UpdateAnchorFromWindowPosition(bool onlyImportant = true)
-        {
-            if (Owner == null)
-                return;
-            XOffset = Left - Owner.Left;
-            YOffset = Top - Owner.Top;
         }
 
         public void CalculateAndPositionAsStickyChildWindow()

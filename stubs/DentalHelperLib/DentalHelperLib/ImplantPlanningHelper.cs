@@ -111,6 +111,19 @@ namespace DentalHelperLib
 
         public static bool DisallowOpeningOfSecondaryViews { get; set; }
 
+        // The borders of the primary viewer and of the secondary viewer of the CT to mesh alignment (set by the host's layout).
+        public static System.Windows.Controls.Border PrimaryViewerBorder { get; set; }
+
+        public static System.Windows.Controls.Border SecondaryViewerForCTtoMeshAlignmentObjectBorder { get; set; }
+
+        // The colors of the split view arrangement (the host's settings).
+        public static System.Windows.Media.Color SplitViewArrangementBorderHighlightColor { get; set; }
+
+        public static System.Windows.Media.Color SplitViewArrangementSeparationLineColor { get; set; }
+
+        // Whether box A lies inside box B: oriented box geometry is the host's kernel, so no containment is found here.
+        public static bool IsOBoxAContainedInOBoxB(DentalBaseDotNet.OBox3 a, DentalBaseDotNet.OBox3 b) => false;
+
         public static ImplantPlanningViewUserArrangements ImplantPlanningViewUserArrangements { get; } = new ImplantPlanningViewUserArrangements();
 
         // Whether the jaw ridge may be modified (set by the open step; null leaves it to the default).

@@ -1,0 +1,10 @@
+// Stand-in for the CAD host's DentalProcessors.RegisterDicomProcessorState: the state of a DICOM registration step.
+namespace DentalProcessors
+{
+    public enum RegisterDicomProcessorState
+    {
+        RefinementInProgress,
+        RefinementSuccessful,
+        Finished,
+    }
+}
