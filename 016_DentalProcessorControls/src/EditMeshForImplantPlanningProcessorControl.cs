@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Controls;
 using DentalBaseDotNet;
 using DentalData;
 using DentalHelperLib;
@@ -34,6 +35,19 @@ namespace DentalProcessorControls
         }
 
         public FreeFormControl ImplantPlanningFreeFormControl { get; } = new FreeFormControl();
+
+        /// <summary>
+        /// The editor's list of mesh editing tools; the cropping tool is one of its entries (a step may preselect it).
+        /// </summary>
+        public readonly ListBox EditMeshSelection = new ListBox();
+
+        public readonly ListBoxItem buttonCropping = new ListBoxItem();
+
+        public EditMeshForImplantPlanningProcessorControl()
+        {
+            EditMeshSelection.Items.Add(buttonCropping);
+            Content = EditMeshSelection;
+        }
 
         List<ToothPart> GetEditableParts()
         {
