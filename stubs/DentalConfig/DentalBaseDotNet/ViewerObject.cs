@@ -73,6 +73,9 @@ public class ViewerObject : IDisposable
     }
     // Where the object sits in the world: the origin of its own frame.
     // Setting it moves the object so that its origin lands there.
+    // Moves the object by the translation (world coordinates).
+    public void Move(Vec3 translation, bool redraw) => MatrixToWorld = Matrix4.Translation(translation) * MatrixToWorld;
+
     public virtual Vec3 Location
     {
         get => MatrixToWorld * Vec3.Zero;

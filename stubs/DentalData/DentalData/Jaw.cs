@@ -57,6 +57,8 @@ public class Jaw : IJaw
     // The articulator results saved to the jaw, by movement.
     public Dictionary<ArticulatorMovementType, ArticulatorResult> ArticulatorResults { get; } = new();
     public event EventHandler OnArticulatorSaveResultsToJawCompleted;
+    // Raised by the host before it saves the scene; a handler that sets the message refuses the save.
+    public event CheckSaveScenePossibilityEventHandler OnCheckSaveScenePossibility;
     public bool CheckScandataIntersectionsInEditMeshs { get; set; }
     public bool? AutoArticulatorWasUsed { get; set; }
 

@@ -24,6 +24,7 @@ public class Tooth
     public Vec3 AxisMesial { get; set; }
     public Vec3 AxisBuccal { get; set; }
     public Vec3 AxisOcclusal { get; set; }
+    public Vec3 AxisOcclusalForSegmentation { get; set; }
     public Vec3 AxisImplant { get; set; }
     public Vec3 AxisInsertion { get; set; }
     public bool AxisInsertionDefined { get; set; }

@@ -306,5 +306,12 @@ namespace DentalData
         ProstheticBiteRimSupport = -1647,
         ProstheticGothicArchTracerOpaqueBiteTemplateLayer = -1648,
         ProstheticGothicArchTracerJawGuideComputationMesh = -1649,
+        Bite = -3901,
+        ManipulationObject = -3902,
+        PreparationLimit = -3903,
+        OriginalPreparationLimit = -3904,
+        TissueLevel = -3905,
+        CancellousOcclusion = -3906,
+        CancellousIntact = -3907,
     }
 }

@@ -5,6 +5,11 @@ public class DispatcherTimer
 {
     public bool IsEnabled { get; set; }
 
+    public TimeSpan Interval { get; set; }
+
+    // Raised by the dispatcher loop, which tests don't run.
+    public event EventHandler Tick;
+
     public void Start()
     {
         IsEnabled = true;
