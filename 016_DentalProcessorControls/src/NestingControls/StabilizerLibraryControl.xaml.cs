@@ -1,13 +1,10 @@
 using DentalBaseDotNet;
-using DentalBaseDotNet.BaseServices;
 using DentalConfig;
 using DentalConfig.ComponentModel;
-using DentalConfigControl.NestingControls.ViewModel;
 using DentalData;
 using DentalData.Config;
 using DentalHelperLib;
 using DentalNesting;
-using DentalProcessorControls.Common;
 using Microsoft.Xaml.Behaviors;
 using System;
 using System.Collections.Generic;

@@ -4,6 +4,7 @@ namespace DentalBaseDotNet
     public enum FreeformCenterPointType
     {
         MousePosition,
-        Point
+        Point,
+        ObjectLocation
     }
 }

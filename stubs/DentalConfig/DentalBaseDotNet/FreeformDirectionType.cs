@@ -12,6 +12,7 @@ namespace DentalBaseDotNet
         AxialOnlyUpperLower,
         OnlyUpperLower,
         PrincipalAxis,
-        None
+        None,
+        FixedAxis
     }
 }

@@ -89,6 +89,9 @@ namespace DentalBaseDotNet
         public static Matrix4 Rotation(Vec3 axis, double angle, Vec3 center)
             => Translation(center) * Rotation(axis, angle) * Translation(-center);
 
+        /// <summary>The rotation that turns direction 'from' into 'to', about the origin.</summary>
+        public static Matrix4 Rotation(Vec3 from, Vec3 to) => Rotation(from, to, Vec3.Zero);
+
         /// <summary>The rotation that turns direction 'from' into 'to', about the given center.</summary>
         public static Matrix4 Rotation(Vec3 from, Vec3 to, Vec3 center)
             => Translation(center) * RotationWithPreferredAxis(from, to, from.Cross(Vec3.AxisX).Length < 1e-12 ? Vec3.AxisY : from.Cross(Vec3.AxisX)) * Translation(-center);

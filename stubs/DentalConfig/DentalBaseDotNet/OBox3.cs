@@ -22,6 +22,9 @@ public class OBox3
 
     public bool IsEmpty => axes.All(a => a.Length == 0);
 
+    // The largest corner coordinates of the box in each world direction.
+    public Vec3 Max => Center + new Vec3(axes.Sum(a => Math.Abs(a.x)), axes.Sum(a => Math.Abs(a.y)), axes.Sum(a => Math.Abs(a.z)));
+
     // The half lengths of the box along its three axes.
     public Vec3 Extends => new(axes[0].Length, axes[1].Length, axes[2].Length);
 

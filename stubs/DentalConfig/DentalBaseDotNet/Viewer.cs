@@ -112,6 +112,7 @@ public class Viewer : IDisposable
     public ABox3 ZoomBox { get; private set; }
 
     public event System.Windows.Forms.MouseEventHandler MouseUp;
+    public event System.Windows.Forms.KeyEventHandler OnViewerKeyDown, OnViewerKeyUp;
 
     public void SetRotationCenter(Vec3 center) => RotationCenter = center;
     public Vec3 GetRotationCenter() => RotationCenter;

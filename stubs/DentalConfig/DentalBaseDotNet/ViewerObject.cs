@@ -13,6 +13,11 @@ public class ViewerObject : IDisposable
     public ViewerObject(object viewerOrScene) => Viewer = viewerOrScene as Viewer;
     // An object with the mesh of the given file; there is no mesh kernel, so only the viewer is kept.
     public ViewerObject(Viewer viewer, string meshFileName, bool a, bool b) : this(viewer) { }
+    // An object with the mesh of the given file; there is no mesh kernel, so only the viewer and the file name are kept.
+    public ViewerObject(Viewer viewer, string meshFileName) : this(viewer) => FileName = meshFileName;
+
+    // The mesh file the object was loaded from.
+    public string FileName { get; set; }
 
     public string Name { get; set; }
     public string NameShort { get; set; }
@@ -262,6 +267,21 @@ public class ViewerObject : IDisposable
     public bool Wireframe { get; set; }
     public bool Outline { get; set; }
     public bool FlatShadingOnly { get; set; }
+    public enum FlatShadingParameter { FlatShading }
+    public FlatShadingParameter FlatShadingOnlyParameter { get; set; }
+    // Takes the render effect of the other object.
+    public void SetRenderEffectFrom(ViewerObject other, bool includeParameters = false)
+    {
+        RenderEffectName = other.RenderEffectName;
+        if (includeParameters)
+            foreach (var p in other.RenderEffectParameters) RenderEffectParameters[p.Key] = p.Value;
+    }
+    // No mesh kernel: the placement stays in MatrixToWorld.
+    public void ApplyTransformationToMesh() { }
+    // No renderer: there is no camera to move.
+    public void ZoomOutUntilCompletelyVisible() { }
+    public SurfaceType SurfaceLabel { get; private set; }
+    public void SetSurfaceLabelToMesh(SurfaceType surfaceType) => SurfaceLabel = surfaceType;
     public bool PointCloud { get; set; }
     public List<ViewerObject> ChildObjects { get; } = new();
     // The children, their children and so on.
@@ -285,6 +305,8 @@ public class ViewerObject : IDisposable
     // No mesh kernel: a mesh change only records what the mesh was made from.
     public void ApplyThisTransformationDirectlyToMeshIgnoringMatrixToWorld(Matrix4 matrix) { }
     public void ApplyTransformationToMeshRelative(Matrix4 matrix) { }
+    public void SetMeshFrom(ViewerObject other) => CopyMeshFrom(other);
+    public void SetMeshData_FromMesh(ViewerObject other) => SetMeshData_FromMesh(other, true);
     public void CopyMeshAndAllDataAndAllMetaDataAndRenderPropertiesFrom(ViewerObject other) => SetMeshFrom(other, true, true);
     public void SetMeshFrom(ViewerObject other, bool copyMatrix, bool copyMeshData)
     {

@@ -37,8 +37,6 @@ public class Scene : Viewer, IScene, IDisposable
     public event System.Windows.Forms.MouseEventHandler MouseDoubleClick;
     public event System.Windows.Forms.MouseEventHandler MouseMove;
     public event ViewerMouseEventHandler OnMouseDownObject, OnMouseUpObject, OnMouseMoveOverObject, OnMouseLeaveObject;
-    public event System.Windows.Forms.KeyEventHandler OnViewerKeyDown, OnViewerKeyUp;
-
     // The slider that shift + mouse wheel moves.
     public new System.Windows.Controls.UserControl MouseWheelShiftSlider { get; set; }
     public (Vec3 Left, Vec3 Front, Vec3 Up) ViewAxes { get; private set; }

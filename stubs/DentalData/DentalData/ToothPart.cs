@@ -62,7 +62,6 @@ public class ToothPart : ViewerObject
     // The part's name for lists: its file name, or its type when it has none.
     public string GetPartDescription(bool withFileName) => withFileName && !string.IsNullOrEmpty(FileName) ? System.IO.Path.GetFileName(FileName) : PartType.ToString();
     public bool? IsUnregistered { get; set; }
-    public string FileName { get; set; }
     public string SaveFileName { get; set; }
     public bool SaveFileForProductionDisabledForThisPart { get; set; }
     public Vec3 Location { get; set; }

@@ -30,7 +30,6 @@ namespace DentalNesting
         public string MaterialBlockLabelSN { get; set; }
         public string MaterialBlockCustomUserInformation { get; set; }
         public string MaterialDescriptorForDisplay { get; set; }
-        public string FileName { get; set; }
         public string MaterialBlockLotNr { get; set; }
         public string MaterialColor { get; set; }
         public string CNCFileNameIfExists { get; set; }

@@ -59,6 +59,15 @@ namespace DentalNesting
 
         public bool DisconnectParamsWhereDefinedByUserReset { get; set; }
 
+        public List<Stabilizer> Stabilizers { get; } = new List<Stabilizer>();
+
+        // Adds the stabilizer to the nesting for the given reconstruction.
+        public void AddStabilizer(Stabilizer stabilizer, Reconstruction forReconstruction)
+        {
+            stabilizer.Nesting = this;
+            Stabilizers.Add(stabilizer);
+        }
+
         public double GetNestingParameterOrDefault(NestingParam param) => NestingParameters.TryGetValue(param, out var value) ? value : double.NaN;
 
         public bool? DisconnectParamsWhereDefinedByUserResetIsActive() => _disconnectParamsWhereDefinedByUserResetOverride;

@@ -7,5 +7,6 @@ namespace DentalNesting
         DisconnectAfterMillingType,
         MaterialBlockDisconnectAfterMillingPercentageBlock,
         MaterialBlockDisconnectAfterMillingType,
+        MinimumToothDistance,
     }
 }

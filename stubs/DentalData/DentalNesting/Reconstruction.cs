@@ -8,7 +8,8 @@ namespace DentalNesting
     {
         public Nesting Nesting { get; set; }
 
-        public string FileName { get; set; }
+        public DentalData.Scene Scene { get; set; }
+
 
         public string FileNamesForDisplayInReports { get; set; }
 

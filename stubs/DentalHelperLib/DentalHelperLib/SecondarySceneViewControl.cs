@@ -8,6 +8,14 @@ public class SecondarySceneViewControl : IDisposable
 {
     private readonly Dictionary<ViewerObject, ViewerObject> secondaryOfPrimary = new();
 
+    // The form the XAML creates; InitializeSceneViewControl gives it its primary scene.
+    public SecondarySceneViewControl()
+    {
+        var viewer = new WPFViewer();
+        viewer.SetScene(SceneSecondary, true);
+        SceneContainer = viewer;
+    }
+
     public SecondarySceneViewControl(Scene scene, Jaw jaw, bool useD3D)
     {
         ScenePrimary = scene;
@@ -18,11 +26,29 @@ public class SecondarySceneViewControl : IDisposable
         SceneContainer = viewer;
     }
 
-    public Scene ScenePrimary { get; }
+    public Scene ScenePrimary { get; private set; }
     public Scene SceneSecondary { get; } = new Scene();
-    public Jaw Jaw { get; }
+    public Jaw Jaw { get; private set; }
     public bool UseD3D { get; }
     public System.Windows.FrameworkElement SceneContainer { get; }
+
+    public bool UseExternalAllocation { get; private set; }
+
+    public void InitializeSceneViewControl(Scene scene, Jaw jaw, bool useExternalAllocation)
+    {
+        ScenePrimary = scene;
+        Jaw = jaw;
+        UseExternalAllocation = useExternalAllocation;
+    }
+
+    // Shows a copy of the primary object in the secondary scene and returns the copy.
+    public ViewerObject AddObject(ViewerObject primary)
+    {
+        var secondary = new ViewerObject(SceneSecondary);
+        secondary.CopyMeshAndAllDataAndAllMetaDataAndRenderPropertiesFrom(primary);
+        secondaryOfPrimary[primary] = secondary;
+        return secondary;
+    }
 
     public void AddObjectManualCreatedSecondary(ViewerObject primary, ViewerObject secondary) => secondaryOfPrimary[primary] = secondary;
 

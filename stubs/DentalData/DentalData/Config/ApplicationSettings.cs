@@ -403,4 +403,6 @@ public static class ApplicationSettings
     public static double ProstheticGothicArchTracerEditingDefaultOpacity { get; set; }
     public static double ProstheticGothicArchTracerEditingInactiveOpacity { get; set; }
     public static List<BridgeConnectorShape> BridgeConnectorShapes { get; set; } = new();
+    public static string NestingStabilizerLibraryDir { get; set; }
+    public static double NestingStabilizerLibraryImageRotation { get; set; }
 }

@@ -1,0 +1,8 @@
+// Stand-in for the CAD host's DentalBaseDotNet.SurfaceType: the label a mesh surface carries.
+namespace DentalBaseDotNet
+{
+    public enum SurfaceType
+    {
+        Dynamic
+    }
+}
