@@ -37,6 +37,8 @@ namespace DentalNesting
 
         public bool InPremillAbutmentMode { get; set; }
 
+        public bool PreformPlacementUsed { get; set; }
+
         public Dictionary<NestingParam, double> NestingParameters { get; } = new Dictionary<NestingParam, double>();
 
         public List<Support> Supports { get; set; } = new List<Support>();

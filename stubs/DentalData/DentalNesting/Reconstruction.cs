@@ -17,6 +17,22 @@ namespace DentalNesting
 
         public List<string> SaveFileNamesInProjectDir { get; set; } = new List<string>();
 
-        public List<ReconstructionPart> PartsInGlobalCS { get; set; } = new List<ReconstructionPart>();
+        public List<Part> PartsInGlobalCS { get; set; } = new List<Part>();
+
+        public List<string> SaveFileNames { get; set; } = new List<string>();
+
+        // One part of a reconstruction with its tooth and save file.
+        public class Part
+        {
+            public Vec3 centerOfGravity;
+
+            public Vec3 centerOfBottom;
+
+            public int ToothNumber;
+
+            public string saveFileName;
+
+            public string NestingQueueFileName;
+        }
     }
 }

@@ -6,6 +6,19 @@ namespace DentalGUIHelper
 {
     public static class UIHelper
     {
+        /// <summary>Renders the element at the given size into a PNG file, also when it is not shown.</summary>
+        public static void GenerateImageAlsoUnshown(FrameworkElement element, string fileName, double width, double height)
+        {
+            element.Measure(new System.Windows.Size(width, height));
+            element.Arrange(new Rect(0, 0, width, height));
+            var bitmap = new System.Windows.Media.Imaging.RenderTargetBitmap((int)Math.Ceiling(width), (int)Math.Ceiling(height), 96, 96, PixelFormats.Pbgra32);
+            bitmap.Render(element);
+            var encoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
+            encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(bitmap));
+            using var stream = System.IO.File.Create(fileName);
+            encoder.Save(stream);
+        }
+
         /// <summary>The nearest ancestor of type T in the visual or logical tree, or null.</summary>
         public static T FindParent<T>(this DependencyObject child) where T : DependencyObject
         {
