@@ -7,14 +7,10 @@ using System.Threading.Tasks;
 using System.Windows;
 
 using DentalBaseDotNet;
-using DentalBaseDotNet.SolverenMath;
-using DentalBaseDotNet.JSONWrappers;
 using DentalConfig;
-using DentalConfig.Utils.Benchmarks;
 using DentalData;
 using DentalData.Config;
 using DentalGUIHelper;
-using DentalGUIHelper.AsyncAwaitHelper;
 using DentalHelperLib;
 using DentalProcessors;
 
@@ -199,7 +195,7 @@ namespace DentalProcessorControls
             m_ModelanAlysisVisualization.CreateOrUpdateLingualFrenulumVisualization();
 
             // The upper jaw is only left visible in SagittalMidlinesFromTheMiddle mode.
-            if (ModelAnalysis.UpperJaw != null && ModelAnalysis.Mode != ProstheticModelAnalysisData.ModelAnalyseType.SagittalMidlinesFromTheMiddle)
+            if (ModelAnalysis.UpperJaw != null && ModelAnalysis.Mode != ProstheticModelAnalysisProcessor.ModelAnalyseType.SagittalMidlinesFromTheMiddle)
                 ModelAnalysis.UpperJaw.Visible = false;
 
             // Applies the current jaw visibility once before the handlers are attached, so the

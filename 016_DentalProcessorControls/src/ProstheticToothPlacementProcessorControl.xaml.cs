@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using DentalBaseDotNet;
 using DentalConfig;
-using DentalConfig.Utils.Benchmarks;
 using DentalData;
 using DentalData.Config;
 using DentalGUIHelper;

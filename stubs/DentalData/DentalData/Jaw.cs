@@ -146,5 +146,9 @@ public class Jaw : IJaw
     public TreatmentPlanOptions TreatmentPlanOptions { get; set; }
     public JawMovementData JawMovementData { get; set; }
     public bool IsFullDentureOrSingleArchDentureCase { get; set; }
+    // A denture case on one arch only, and which arches carry a denture.
+    public bool IsSingleArchDentureCase { get; set; }
+    public bool IsFullDentureOrSingleArchDentureCaseOnUpperJaw { get; set; }
+    public bool IsFullDentureOrSingleArchDentureCaseOnLowerJaw { get; set; }
     public int NumberOfScanObjectsOrConnectionObject { get; set; }
 }

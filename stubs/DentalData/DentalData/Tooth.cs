@@ -194,6 +194,7 @@ public class Tooth
     // Connector data of the tooth: whether it is joined to its mesial neighbour, the connector to it, and where the
     // connector is placed (values in the scene's units).
     public bool ConnectToMesialNeighbor { get; set; }
+    public bool ConnectToDistalNeighbor { get; set; }
     public ToothPart MesialConnector => Parts.FirstOrDefault(p => p.PartType == ToothPartType.Connector && MesialNeighbor != null && p.Teeth.Contains(MesialNeighbor));
     public ToothPart ConnectedToMesialNeighborByExistingConstruction { get; set; }
     public ToothPart ConnectedToDistalNeighborByExistingConstruction { get; set; }

@@ -313,5 +313,8 @@ namespace DentalData
         TissueLevel = -3905,
         CancellousOcclusion = -3906,
         CancellousIntact = -3907,
+        ToBeRemovedEditMode = -3450,
+        ToothToBeRestored = -3451,
+        NewVestibulum = -3452,
     }
 }

@@ -15,6 +15,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     // The part types of the tooth models and the abutment part types: the host's lists are not known here, so new empty lists.
     public static ToothPartTypeCollection ToothModelToothPartTypes => new();
     public static ToothPartTypeCollection AbutmentParts => new();
+    public static ToothPartTypeCollection ProstheticProductionBlankAlignmentParts => new();
     public static ToothPartTypeCollection BaseMeshPartTypesForBoneSupportedSurgicalGuides => new();
     // The parts the attachment placement ignores for collision: the host's list is not known here, so a new empty list.
     public static ToothPartTypeCollection SurgicalGuideAddRemoveStructuresProcessorToothPartsForCollisionDetection => new();

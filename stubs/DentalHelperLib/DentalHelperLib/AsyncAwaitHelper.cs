@@ -296,6 +296,12 @@ namespace DentalHelperLib
             return IsRunning || createIfNotRunning ? WatchDog.Token : null;
         }
 
+        // The token of the task started last (the watchdog's).
+        public CancellationToken? GetCancellationTokenOfLastTask()
+        {
+            return WatchDog.Token;
+        }
+
         public Task callFuncAsync(Action action)
         {
             return callFuncAsync(() => { action(); return true; });

@@ -13,6 +13,7 @@ namespace DentalProcessors
             Undefined,
             HardPalate,
             OrthognathicModels,
+            SagittalMidlinesFromTheMiddle,
         }
 
         // The control point of the spline farthest out along the plane's normal.

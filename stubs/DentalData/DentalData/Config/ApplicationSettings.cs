@@ -403,4 +403,23 @@ public static class ApplicationSettings
     public static double ProstheticGothicArchTracerEditingDefaultOpacity { get; set; }
     public static double ProstheticGothicArchTracerEditingInactiveOpacity { get; set; }
     public static List<BridgeConnectorShape> BridgeConnectorShapes { get; set; } = new();
+    public static bool ProstheticToothDownloadTriggerLocalCacheRefreshAfterwards { get; set; }
+    public static bool ProstheticToothLibraryManagerAllowStartExe { get; set; }
+    public static bool TotalProsthesisBridgeConnectorsAllowed { get; set; }
+    public static bool TotalProsthesisForceReloadAllLibrariesOnToothPlacementStart { get; set; }
+    public static bool TotalProsthesisPresetsEnabled { get; set; }
+    public static bool TotalProsthesisPresetsEnforceUseAndDisallowCustom { get; set; }
+    public static bool TotalProsthesisPresetsUseByDefault { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementAutomaticInitialPlacement { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementEnableFilterableComboBox { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementShowFilters { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementUncheckCheckboxIfAtLeastOneOptionallyScalableToothIsNotConnected { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementUncheckCheckboxIfThereAreOptionallyScalableTeethWithBridgeConnectors { get; set; }
+    public static bool TotalProsthesisProstheticToothScalingDetectionOnToothPlacementStart { get; set; }
+    public static string ProstheticToothDownloadURLScalablePostfix { get; set; }
+    public static string ProstheticToothDownloadURLNonScalablePostfix { get; set; }
+    public static int? TotalProsthesisPresetsEnabledLibraryScalingFilterWPFChildrenIndex { get; set; }
+    public static double TotalProsthesisPresetsEnabledLibraryScalingFilterWPFChildrenIndexMarginOfControlBelowIfZero { get; set; } = double.NaN;
+    public static string ProstheticToothDownloadURL { get; set; }
+    public static string ProstheticToothLibraryRestrictionRegEx { get; set; }
 }

@@ -5,4 +5,7 @@ public interface IDownloadLibrariesService
 {
     // True when a download was started, false or null when not.
     Task<bool?> ShowDownloadManagerOrWebsite(string url, string actionKey, IDentalCADWindow owner, AsyncAwaitHelper asyncAwaitHelper, bool showMessageIfNotModal);
+
+    // appendParamsForShowOnlyCategories: the categories the download manager shows only (';'-separated), null for all.
+    Task<bool?> ShowDownloadManagerOrWebsite(string url, string actionKey, IDentalCADWindow owner, AsyncAwaitHelper asyncAwaitHelper, bool showMessageIfNotModal, string appendParamsForShowOnlyCategories);
 }

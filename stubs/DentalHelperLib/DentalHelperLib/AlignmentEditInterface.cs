@@ -1,0 +1,15 @@
+// Stand-in for the CAD host's DentalHelperLib.AlignmentEditInterface: the mouse edit interface (arrows) that moves and turns a group
+// of parts. No mouse handling here: it keeps its children and its placement.
+using DentalBaseDotNet;
+using DentalData;
+
+namespace DentalHelperLib;
+
+public class AlignmentEditInterface : BasicEditInterface
+{
+    public AlignmentEditInterface(Scene scene, float arrowSize, float arrowThickness, float arrowDistance) : base(scene) { }
+
+    public bool TranslationArrowsVisible { get; set; }
+    public bool RotationArrowsVisible { get; set; }
+    public bool SerializationDisabled { get; set; }
+}
