@@ -29,7 +29,7 @@ using System.Windows.Threading;
 
 namespace DentalProcessorControls
 {
-    public class CloudBackendCrownGenerationEulaHandling
+    public partial class CloudBackendCrownGenerationEulaHandling
     {
         /// <summary>
         /// Tri-state per process: null means not asked yet, true means accepted, false means

@@ -1,5 +1,5 @@
 using DentalConfig;
-using DentalServices.CrownGeneration;
+using DentalServices;
 using DentalGUIHelper;
 using DentalData;
 using DentalNesting;
@@ -7,9 +7,6 @@ using DentalHelperLib;
 using DentalProcessors;
 using DentalProcessors.ViewModels.Interface.ToothPlacement;
 using DentalProcessors.Views;
-using welnodor.WebPortalClient.Controller;
-using welnodor.WebPortalClient.Model;
-using welnodor.WebPortalClient;
 using GalaSoft.MvvmLight;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -31,12 +28,8 @@ using System.Windows.Threading;
 using System.Windows;
 using WPFToothSelectionControlv2;
 using static DentalProcessorControls.CloudBackendCrownGenerationProcessorControl.CrownGenerationResultsForToothViewModel;
-using static DentalProcessorControls.SkyFallImportSettingsControl.SkyFallImportSettingsCache;
 using static DentalServices.CrownGeneration.CrownGenerationIniHandler;
 using DentalBaseDotNet;
-using DentalServices.AntagonistBooster;
-using LogicNP.FolderView.WPF;
-using Domain = welnodor.WebPortalClient.Domain;
 
 namespace DentalProcessorControls
 {
@@ -266,7 +259,7 @@ namespace DentalProcessorControls
                                     // The default AcceptanceType means no choice was made. Such
                                     // parts keep their skip flag and have no acceptance type
                                     // stored.
-                                    if (result.CurrentUserAcceptedSelection != default(DentalData.AcceptanceType))
+                                    if (result.CurrentUserAcceptedSelection != default(UserAcceptedSelection))
                                     {
                                         m_processor.SetCloudCrownGenerationSkipCrownGenerationProcessor(toothPart, tooth, false);
                                     }
@@ -281,9 +274,9 @@ namespace DentalProcessorControls
                                     }
                                     if (CrownGenerationFinishedToothPartInformationToParts.TryGetValue(toothPart, out var crownInformation) && crownInformation != null)
                                     {
-                                        if (result.CurrentUserAcceptedSelection != default(DentalData.AcceptanceType))
+                                        if (result.CurrentUserAcceptedSelection != default(UserAcceptedSelection))
                                         {
-                                            CrownGenerationToothPartInformation.StoreUserAcceptanceType(toothPart, result.CurrentUserAcceptedSelection);
+                                            CrownGenerationToothPartInformation.StoreUserAcceptanceType(toothPart, (DentalData.AcceptanceType)result.CurrentUserAcceptedSelection);
                                         }
                                         if (crownInformation.UserRating != null && !double.IsNaN(crownInformation.UserRating.Value))
                                         {

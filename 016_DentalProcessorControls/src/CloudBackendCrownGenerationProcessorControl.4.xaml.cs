@@ -7,13 +7,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Media3D;
-using DentalBaseDotNet.Services;
 using DentalConfig;
-using DentalConfig.Utils.Benchmarks;
 using DentalHelperLib;
-using DentalHelperLib.PermissionService;
-using DentalProcessorControls.Interface;
-using DentalProcessorControls.Utils;
 using DentalProcessors;
 using DentalProcessors.Models;
 using DentalProcessors.Models.Interface;
@@ -22,19 +17,11 @@ using DentalServices;
 using DentalBaseDotNet;
 using DentalGUIHelper;
 using DentalData;
-using DentalData.RestorationObject;
-using DentalConfigControl.Utils;
-using DentalProcessors.Models.CrownGeneration;
-using static DentalConfigControl.UI.SolverenToggleSwitch;
-using DentalProcessorControls.ViewModels;
-using DentalServices.CrownGeneration;
+using static DentalServices.CrownGeneration;
 using EnumerableExtensions;
 using welnodor.Maintenance;
-using Utils = DentalConfig.Utils.Utils;
 using Path = System.IO.Path;
 using System.Windows.Media.Animation;
-using DentalConfigControl.Styles;
-using RestorationSystemInformation = DentalProcessors.Models.RestorationSystemInformation;
 
 namespace DentalProcessorControls
 {
@@ -77,10 +64,10 @@ namespace DentalProcessorControls
                     ErrorReporting.AddSessionEvent(
                         $"{logPrefix}(Teeth={ToothList.ToothNumbersForFileNames(teeth)}, Reason={requestReason}, Status=StartupCheckAskToEnableCloud)");
                     var enableCloudTask = dentalCADWindow.AskToEnableCloudBackendWhenMakesSenseAndNotAskedBefore(this,
-                        showIfDesiredAndNotFirstRun: true, includeSubscriptionQuestion: false,
-                        feature: "CrownGenerationService",
-                        title: Title,
-                        explanationHeadlineTranslation: "CloudBackendAskToEnable.CrownGeneration.Explanation");
+                        forceAskAgain: false, showSeparateNoButton: false,
+                        FeatureNameShort: "CrownGenerationService",
+                        ExplanationTitle: Title,
+                        Explanation: "CloudBackendAskToEnable.CrownGeneration.Explanation");
                     // ConfigureAwait(true) resumes on the UI thread. A null processor means the
                     // control was detached while the dialog was open.
                     await AsyncAwaitHelper.AddExternalTaskAndAwait(enableCloudTask).ConfigureAwait(true);

@@ -350,7 +350,7 @@ public partial class CloudBackendCrownGenerationProcessorControl : IProcessorCon
             
             //Find existing cloud generation jobs/results as soon as possible (when the processor gets activated)
             if (ApplicationSettings.CloudBackendCrownGenerationFindExistingJobResults
-                && ((ApplicationSettingsProviderBase)ApplicationSettings).CloudBackendEnabled
+                && ApplicationSettings.CloudBackendEnabled
                 && CrownGeneration.Instance != null
                 && DentalServiceFactory.MonitoringServiceInstance?.IsBackendReachable == true)
             {
@@ -383,7 +383,7 @@ public partial class CloudBackendCrownGenerationProcessorControl : IProcessorCon
             // CloudBackendEnabled and the instance are checked again here because this branch also
             // runs in a wizard when the search above did not run.
             if (hasLoadedFoundCandidateResults &&
-                ((ApplicationSettingsProviderBase)ApplicationSettings).CloudBackendEnabled &&
+                ApplicationSettings.CloudBackendEnabled &&
                 CrownGeneration.Instance != null && autoGenForTeeth.Count > 0)
             {
                 _ = await StartCrownGeneration(autoGenForTeeth, startCrownGenerationFlags, "CloudBackendCrownGenerationProcessorPrepareAction", true, false);

@@ -17,15 +17,11 @@ using DentalProcessors.Models.Interface.ToothPlacement;
 using DentalProcessors.ViewModels.Interface;
 using DentalServices;
 using DentalBaseDotNet;
-using DentalData.UniqueId;
 using DentalGUIHelper;
 using System.Diagnostics.CodeAnalysis;
-using DentalServices.UniqueId;
-using DentalProcessors.ViewModels.UserControls;
 using EnumerableExtensions;
 using static DentalServices.CrownGeneration;
 using static DentalServices.CrownGeneration.CreatedResultInformation;
-using MaterialDesignThemes.Wpf;
 
 namespace DentalProcessorControls
 {
@@ -316,7 +312,7 @@ namespace DentalProcessorControls
                    ConfigBase.Translation["DentalServices.CrownGeneration.ConfirmedOrTimeoutButStyleNotSelected.SelectStyleOrSkip"];
                 ShowInfoBalloon(ToolTipImageType.Information_16x16, "DentalServices.CrownGeneration.ConfirmedOrTimeoutButStyleNotSelected.ShortMessage", $"DentalServices.CrownGeneration.ConfirmedOrTimeoutButStyleNotSelected.FullMessage", addEvenIfAlreadyInfoBalloons: true);
 
-                PopupStyleConfigControl popUp = new PopupStyleConfigControl((Config.IsMouseOnlyOperation || Config.UseTouchUI) ? "CloudBackendCrownGenerationProcessor.CurrentStyle" : null);
+                PopupStyleConfigControl popUp = new PopupStyleConfigControl((Config.ApplicationSettings.IsMouseOnlyOperation || Config.ApplicationSettings.UseTouchUI) ? "CloudBackendCrownGenerationProcessor.CurrentStyle" : null);
                 popUp.cLocalStyleConfig.ContextMenu = null;
                 popUp.cLocalStyleConfig.DataContext = DataContext;
                 MessageBoxResult answer = MessageBoxResult.None;
@@ -332,7 +328,7 @@ namespace DentalProcessorControls
                     m_processor.SubmitStyle = DefaultSubmitTagValue;
                     // With server resources off, an own-server proxy is switched to the cloud
                     // backend proxy together with the default style.
-                    if (!Config.UseServerResources && m_processor.CloudBasedCrownGenerationProxy?.ProxyType.IsOwnServerProxyType() == true)
+                    if (!Config.ApplicationSettings.UseServerResources && m_processor.CloudBasedCrownGenerationProxy?.ProxyType.IsOwnServerProxyType() == true)
                     {
                         m_processor.CloudBasedCrownGenerationProxy = CloudBasedCrownGenerationProxy.GetCloudBasedCrownGenerationProxyByProxyType(CloudBasedCrownGenerationProxyType.WelnodorDiskCloudBackend);
                     }

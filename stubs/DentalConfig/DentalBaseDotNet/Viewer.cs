@@ -4,6 +4,7 @@ namespace DentalBaseDotNet;
 public class Viewer : IDisposable
 {
     public static bool CustomerDisableOutputWriting { get; set; }
+    public static bool CustomerOutputEncrypted { get; set; }
     public static bool CustomerDisableOutputWritingScenes { get; set; }
 
     public bool IsDisposed { get; set; }

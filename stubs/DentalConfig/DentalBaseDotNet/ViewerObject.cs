@@ -229,7 +229,7 @@ public class ViewerObject : IDisposable
 
     public virtual void Dispose() => IsDisposedViewerObject = true;
 
-    public enum IlluminationAcquirationType { MOUSE_MOVE }
+    public enum IlluminationAcquirationType { MOUSE_MOVE, Standard }
 
     // A highlight held on the object until it is disposed.
     public class IlluminationAcquiration : IDisposable

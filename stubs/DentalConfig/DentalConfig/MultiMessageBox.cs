@@ -31,6 +31,9 @@ namespace DentalConfig
         // The index of the chosen option; -1 (closed) unless the caller sets ChosenOption.
         public static int ChosenOption { get; set; } = -1;
 
+        // A box with the buttons of one keyword, a large image and details content.
+        public static MessageBoxResult Show(string title, string description, Window owner, string buttonsKeyword, DentalGUIHelper.ToolTipImage bigImage, object detailsContent = null) => Answer;
+
         public static int Show(string message, string button0, string button1) => ChosenOption;
 
         public static int Show(string message, List<MultiMessageBoxItemData> options) => ChosenOption;

@@ -16,6 +16,10 @@ namespace DentalConfig
             Shown.Enqueue(new Notification(message, title, image, source, exception, actions ?? []));
         }
 
+        // The compact form, with the reason of the request as its source.
+        public static void Show(string message, string title, MessageBoxImage image, bool compactMode, string reason)
+            => Show(message, title, image, compactMode, reason, null);
+
         // Returns whether a notification was shown for the failure (always, here).
         public static bool ShowForDentalServiceRelatedTaskException(Exception exception, string message, string title, string reason)
         {

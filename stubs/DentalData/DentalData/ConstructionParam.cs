@@ -4,6 +4,8 @@ namespace DentalData;
 public enum ConstructionParam
 {
     PartCantBeSplit,
+    CROWN_GEN_STYLE_INDEX,
+    CrownGenerationActivationMode,
     TOTAL_PROSTHESIS_BASE_BOTTOM_OFFSET,
     TOTAL_PROSTHESIS_BASE_BOTTOM_OFFSET_HORIZONTAL,
     TOTAL_PROSTHESIS_BASE_BOTTOM_OFFSET_TO_SCANDATA,

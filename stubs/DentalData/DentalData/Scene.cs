@@ -8,6 +8,9 @@ public class Scene : Viewer, IScene, IDisposable
 {
     public List<Jaw> Jaws { get; } = new();
 
+    // Raised when an object of the scene is shown or hidden (the object and its new visibility).
+    public event Action<ViewerObject, bool> OnVisibilityOfObjectChanged;
+
     // Whether the host has put the scene's viewer to rest.
     public bool ViewerHibernation { get; set; }
 

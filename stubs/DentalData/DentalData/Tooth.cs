@@ -9,12 +9,33 @@ public class Tooth
     public Tooth(int toothNumber) => ToothNumber = toothNumber;
 
     public int ToothNumber { get; set; }
+
+    // Crown generation options of the tooth, sent with its next crown generation job.
+    public double CrownGenDistanceToAntagonist { get; set; }
+    public double CrownGenDistanceToNeighbor { get; set; }
+    public double CrownGenStyleTransferStrength { get; set; }
+    public double CrownGenDoArealInterproximalContacts { get; set; }
+    public double CrownGenStyleRequestedSurfaceDetails { get; set; }
+    public bool CrownGenDoMaxDepth { get; set; }
+    public bool CrownGenDoTransferHighResStyle { get; set; }
+    public bool CrownGenEnforceInterproximalContacts { get; set; }
+
+    public CrownGenActivationMode GetCrownGenActivationMode()
+        => GetConstructionParamAsEnum(ConstructionParam.CrownGenerationActivationMode, CrownGenActivationMode.NotSet);
+
+    // Whether the tooth carries the named shape marker; no tooth carries shape markers here.
+    public bool IsShapesSpellingWrapped(string shapeName) => false;
     public string ToothNumberForDisplay => DentalConfig.I18nProvider.GetToothNumberForDisplay(ToothNumber);
     public string Name => ToothNumberForDisplay;
     public bool HasValidToothNumber => ToothNumber / 10 is >= 1 and <= 4 && ToothNumber % 10 is >= 1 and <= 8;
     public int Quadrant => ToothNumber / 10;
     public bool? IsLower => HasValidToothNumber ? Quadrant is 3 or 4 : null;
     public bool? IsUpper => IsLower.HasValue ? !IsLower.Value : null;
+    public bool Upper => IsUpper == true;
+
+    // The tooth's antagonist in the lower and in the upper jaw.
+    public Antagonist Antagonist { get; } = new();
+    public Antagonist UpperAntagonist { get; } = new();
     public bool IsMultidie { get; set; }
     public bool? IsArticulated { get; set; }
     public Jaw Jaw { get; set; }

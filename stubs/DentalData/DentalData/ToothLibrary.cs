@@ -18,6 +18,11 @@ namespace DentalData
 
         public static bool? IsCopiedToothModel(ToothPart toothPart) => null;
 
+        // Turning a tooth model into a pontic and back changes its library shape; there is no library data here.
+        public static void ToothModelToPontic(ToothPart toothPart) { }
+
+        public static void PonticToToothModel(ToothPart toothPart) { }
+
         public static ToothPartType? IsCopiedFromToothPartType(ToothPart toothPart) => null;
     }
 }

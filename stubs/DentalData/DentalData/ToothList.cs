@@ -14,9 +14,13 @@ namespace DentalData
         // The tooth numbers as shown to the user, e.g. "11, 12".
         public static string ToothNumbersForDisplay(IEnumerable<Tooth> teeth) => string.Join(", ", teeth.Select(t => t.ToothNumberForDisplay));
 
+        // The tooth numbers as shown to the user, sorted along the jaw when asked.
+        public static string ToothNumbersForDisplay(IEnumerable<Tooth> teeth, bool sorted)
+            => ToothNumbersForDisplay(sorted ? ToothSorter.GetSortedTeethAlongJaw(teeth) : teeth);
+
         /// <summary>Whether both lists hold the same teeth (in any order).</summary>
         // The tooth numbers joined for a file name, e.g. "11_12", sorted when asked.
-        public static string ToothNumbersForFileNames(List<Tooth> teeth, bool sorted)
+        public static string ToothNumbersForFileNames(IEnumerable<Tooth> teeth, bool sorted = false)
         {
             var numbers = teeth.Select(t => t.ToothNumber);
             return string.Join("_", sorted ? numbers.OrderBy(n => n) : numbers);

@@ -118,6 +118,10 @@ public class ToothPart : ViewerObject
     public bool GetProcessorsUsed(string processorTypeName) => processorsUsed.Contains(processorTypeName);
     public void SetProcessorsUsed(Type processorType) => SetProcessorsUsed(processorType.FullName);
     public void SetProcessorsUsed(string processorTypeName) => processorsUsed.Add(processorTypeName);
+    public void ClearProcessorsUsed(Type processorType) => processorsUsed.Remove(processorType.FullName);
+
+    // Whether the part's mesh may only be written encrypted.
+    public bool SaveMeshToFileAllowCryptoOnly { get; set; }
 
     public Vec3 GetCenterOfTriangleGravity(bool findDeep) => GetCenter();
     public Vec3 GetVertexAt(int index) => Vertices[index];

@@ -306,5 +306,10 @@ namespace DentalData
         ProstheticBiteRimSupport = -1647,
         ProstheticGothicArchTracerOpaqueBiteTemplateLayer = -1648,
         ProstheticGothicArchTracerJawGuideComputationMesh = -1649,
+        ToothModel = -3700,
+        PonticModel = -3701,
+        ToothModelAlternative = -3702,
+        IgnoredLaterReplaceMeWithAnEarlier = -3703,
+        CrownGenerationEstimateBorder = -3704,
     }
 }

@@ -8,6 +8,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public ToothPartTypeCollection(IEnumerable<ToothPartType> types) : base(types) { }
 
     public ToothPartTypeCollection Join(ToothPartTypeCollection other) => new(this.Union(other).ToArray());
+    public ToothPartTypeCollection CreateListWithDuplicatesRemoved() => new(this.Distinct().ToArray());
     public ToothPartTypeCollection Minus(ToothPartTypeCollection other) => new(this.Except(other).ToArray());
 
     // The parts built with the radial manufacturing offset: the host's list is not known here, so a new empty list on each call.

@@ -30,6 +30,10 @@ namespace DentalGUIHelper
                 Shown.Add(titleKeyword == null ? text : ConfigBase.Translation[titleKeyword] + ": " + text);
         }
 
+        // The compact form shows the same text.
+        public static void Show(string textOrKeyword, string titleKeyword, MessageBoxImage image, bool compactMode, bool autoHide = false)
+            => Show(textOrKeyword, titleKeyword, image, autoHide);
+
         /// <summary>A notification with action buttons; the id names it for the host's settings.</summary>
         public static void Show(string text, string title, string notificationId, bool autoHide, List<SolverenNotificationAction> actions = null)
         {

@@ -15,6 +15,17 @@ namespace DentalHelperLib
             HourGlassText = show ? text : null;
         }
 
+        // The hour glass with a status text and a cancel button that cancels the given source.
+        public void ShowHourGlass(System.Windows.Window taskbarOwner, bool checkCanceled, string statusText, bool noProgress, bool hideDetailText, bool showCancelButtonIfCancelIsSupported, CancellationTokenSource cancellationTokenSource)
+        {
+            HourGlassText = statusText;
+        }
+
+        public void HideHourGlass()
+        {
+            HourGlassText = null;
+        }
+
         public void Dispose()
         {
             HourGlassText = null;
@@ -257,6 +268,9 @@ namespace DentalHelperLib
                 results.Add(await callFuncAsync(func));
             return results;
         }
+
+        // A task the user may cancel through the given source.
+        public Task<T> AddExternalTaskAndAwait<T>(Task<T> task, bool cancelable, CancellationTokenSource cancellationTokenSource) => AddExternalTaskAndAwait(task);
 
         public async Task<T> AddExternalTaskAndAwait<T>(Task<T> task)
         {

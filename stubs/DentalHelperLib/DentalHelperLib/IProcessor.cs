@@ -166,7 +166,7 @@ public abstract class IProcessor : IIProcessor, IDisposable
     // The parts of the applicable teeth.
     public virtual List<ToothPart> GetAllPartsForInput(bool keepOnlyToothPartsIfAvailable = true) => ApplicableTeeth.SelectMany(t => t.Parts).Distinct().ToList();
     public virtual List<ToothPart> GetAllPartsForInput(Tooth t, bool getOnlyFirstPartOfTooth) { return default; }
-    public virtual List<ToothPart> GetAllPartsToModify(Tooth t, bool getOnlyFirstPartOfTooth)
+    public virtual List<ToothPart> GetAllPartsToModify(Tooth t, bool getOnlyFirstPartOfTooth = false)
     {
         var parts = t.GetAllPartsByType(GetModifiedParts() ?? new());
         return getOnlyFirstPartOfTooth ? parts.Take(1).ToList() : parts;
@@ -244,6 +244,8 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual void Backup_TrimAllAfterUndoAction(ToothPart part) { }
     public virtual bool? WouldReattachExistingProcessorCallUndoAction() { return default; }
     public virtual void PrepareAction() { }
+    // Shows the distances to the antagonists where the settings ask for it; nothing is drawn here.
+    public virtual void AutoShowDistanceToAntagonistsIfRequired() { }
     public virtual void FinalizeAction() { }
     public virtual void UpdateAction() { }
     public virtual void UpdateActionForTeeth(List<Tooth> teeth) { }

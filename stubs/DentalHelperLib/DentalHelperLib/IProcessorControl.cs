@@ -15,6 +15,42 @@ namespace DentalHelperLib
             PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         }
 
+        protected void RaisePropertyChanged<T>(System.Linq.Expressions.Expression<Func<T>> property)
+        {
+            RaisePropertyChanged((property.Body as System.Linq.Expressions.MemberExpression)?.Member.Name);
+        }
+
+        // Whether the control runs without being shown (another control drives it).
+        public bool IsHiddenProcessorControlMode { get; set; }
+
+        // Whether the host shows a Skip button instead of Next for this step.
+        public bool SkipButtonIsVisibleInsteadOfNextButton { get; set; }
+
+        // Whether the host ends the step because the user clicked Accept or Next (null: not known).
+        public bool? TerminationBecauseUserClickedAcceptOrNext { get; set; }
+
+        // Set once Cleanup has run.
+        public bool CleanupDidRunSoNeverReuseThisProcessorControl { get; private set; }
+
+        // Set once the control was disposed.
+        public bool BaseWasDisposed { get; protected set; }
+
+        protected override void Dispose(bool disposing)
+        {
+            BaseWasDisposed = true;
+            base.Dispose(disposing);
+        }
+
+        // An info balloon of the control: the host shows the short text with the full one; kept with the notifications here.
+        public void ShowInfoBalloon(DentalGUIHelper.ToolTipImageType image, string shortMessage, string fullMessage, bool addEvenIfAlreadyInfoBalloons = false)
+        {
+            DentalGUIHelper.SolverenNotification.Show(fullMessage, shortMessage, System.Windows.MessageBoxImage.Information, false);
+        }
+
+        // Whether the cloud backend may be used now for the teeth: enabled, not forbidden and online.
+        public Task<bool?> PrepareCloudConnection(string requestReason, IEnumerable<Tooth> teeth, bool forceCheckConnection, bool declineShallSetCloudBackendCrownGenerationProcessorForbiddenInWizard, System.Windows.Window dentalCADWindow, AsyncAwaitHelper asyncAwaitHelper)
+            => Task.FromResult<bool?>(DentalData.Config.ApplicationSettings.CloudBackendEnabled && !DentalData.Config.ApplicationSettings.CloudBackendForbidden && DentalServices.DentalServiceFactory.IsBackendOnline);
+
         // Whether closing the host accepts (true) or rejects (false) this step.
         public bool DefautAcceptOrRejectActionOnClose { get; set; }
 
@@ -148,6 +184,7 @@ namespace DentalHelperLib
         // Puts back the transparency, mouse collider and visibility states the control saved.
         public virtual void Cleanup()
         {
+            CleanupDidRunSoNeverReuseThisProcessorControl = true;
             RestoreTransparencyAndMouseColliderFlag();
             RestoreVisibilityFlags();
         }

@@ -12,6 +12,17 @@ public static class DentalServiceFactory
 
         // There is no backend to ask here: the available operations stay as set.
         public Task GetFeatures(bool forceRefresh) => Task.CompletedTask;
+
+        // Reachable as far as the factory's online state says.
+        public bool? IsBackendReachable => IsBackendOnline;
+
+        // There is no backend to check here: the state stays as set.
+        public Task ForceConnectivityCheckAsync() => Task.CompletedTask;
+
+        public ThroughputMeasurement LastThroughputMeasurement { get; set; }
+
+        // Nothing to measure against here: no measurement is made.
+        public Task MeasureThroughput(bool force) => Task.CompletedTask;
     }
 
     public static IMonitoringService MonitoringServiceInstance { get; set; } = new MonitoringService();
@@ -31,4 +42,10 @@ public static class DentalServiceFactory
     }
 
     public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
+
+    // Starts a connectivity check without waiting for it.
+    public static void ForceConnectivityCheckAsyncFireAndForget(System.Windows.Threading.Dispatcher dispatcher, object sender, bool showErrors)
+    {
+        _ = MonitoringServiceInstance?.ForceConnectivityCheckAsync();
+    }
 }

@@ -7,4 +7,14 @@ public interface IMonitoringService
 
     // Asks the backend again which features it offers.
     Task GetFeatures(bool forceRefresh);
+
+    // Whether the cloud backend answered the last connectivity check (null: not checked).
+    bool? IsBackendReachable { get; }
+
+    Task ForceConnectivityCheckAsync();
+
+    // The last measured upload and download rates (null: not measured).
+    ThroughputMeasurement LastThroughputMeasurement { get; }
+
+    Task MeasureThroughput(bool force);
 }

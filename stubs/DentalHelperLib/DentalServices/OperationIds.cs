@@ -4,5 +4,6 @@ namespace DentalServices;
 public enum OperationIds
 {
     SmileVidUploadVideo,
-    SmileVidGenerateVideo
+    SmileVidGenerateVideo,
+    CrownGenerationGenerateCrown
 }

@@ -8,6 +8,14 @@ namespace DentalServices
             Reason = reason;
         }
 
+        // A follow-up request: the earlier reason extended by a detail.
+        public ServiceRequestReason(ServiceRequestReason reason, string detail)
+        {
+            Reason = reason?.Reason + "-" + detail;
+        }
+
         public string Reason { get; }
+
+        public string ToSessionEventString() => Reason;
     }
 }

@@ -403,4 +403,41 @@ public static class ApplicationSettings
     public static double ProstheticGothicArchTracerEditingDefaultOpacity { get; set; }
     public static double ProstheticGothicArchTracerEditingInactiveOpacity { get; set; }
     public static List<BridgeConnectorShape> BridgeConnectorShapes { get; set; } = new();
+
+    // Crown generation settings (AI cloud backend).
+    public static bool AllowSaveFileForProductionForToothModelsAllowCryptoOnly { get; set; }
+    public static bool AutoSaveSceneOnImportantSteps_AlsoAfterCloudCrownGeneration { get; set; }
+    public static bool CloudBackendAllowAskUserToEnable { get; set; }
+    public static bool? CloudBackendCrownGenerationAllTeethInJaw { get; set; }
+    public static bool CloudBackendCrownGenerationAllowed { get; set; }
+    public static bool? CloudBackendCrownGenerationAllowedForThisUserSession { get; set; }
+    public static bool CloudBackendCrownGenerationAskToEnableCloudBackend { get; set; }
+    public static bool CloudBackendCrownGenerationAutoShowDistanceToAntagonist { get; set; }
+    public static bool CloudBackendCrownGenerationAutoSwitchToNewCloudResults { get; set; }
+    public static bool CloudBackendCrownGenerationBackCancelKeepsNewToothParts { get; set; }
+    public static bool CloudBackendCrownGenerationContinueWithSingleToothPlacementIfSingleAcceptedTooth { get; set; }
+    public static bool CloudBackendCrownGenerationFindExistingJobResults { get; set; }
+    public static bool CloudBackendCrownGenerationFindExistingJobResultsWaitCycleWhileCalculating { get; set; }
+    public static int CloudBackendCrownGenerationFindExistingJobResultsWaitCycleWhileCalculatingDelay { get; set; }
+    public static int CloudBackendCrownGenerationFindExistingJobResultsWaitCycleWhileCalculatingTestDebugCount { get; set; }
+    public static bool CloudBackendCrownGenerationInstantAnatomicToothMorphingActive { get; set; }
+    public static bool CloudBackendCrownGenerationInstantAnatomicToothMorphingUIVisible { get; set; }
+    public static bool CloudBackendCrownGenerationLockedCrownWorkflow { get; set; }
+    public static bool CloudBackendCrownGenerationLockedCrownWorkflowShowUnlockErrors { get; set; }
+    public static bool CloudBackendCrownGenerationMultiRequireAllTeethMetaData { get; set; }
+    public static bool CloudBackendCrownGenerationOnLoadFindExistingJobResultsSkipEULADialogWhenOnlySearching { get; set; }
+    public static bool CloudBackendCrownGenerationProcessorProbeBackendCapabilitiesForScene { get; set; }
+    public static string CloudBackendCrownGenerationStyleListForConstructionParam { get; set; }
+    public static bool CloudBackendCrownGenerationSwitchToMyResultForAllTeethWhenItGetsAvailable { get; set; }
+    public static bool CloudBackendProbeCapabilitiesForScene { get; set; }
+    public static int CloudBackendProbeCapabilitiesForSceneTimeOutMSFrontEndBlocking { get; set; }
+    public static int CloudBackendShowMeshReductionMode { get; set; }
+    public static int CrownGenActivationMode { get; set; }
+    public static bool CrownGenStyleTransferStrengthVisible { get; set; }
+    public static bool CryptoMeshOutputEnforce { get; set; }
+    public static bool SaveToothModelsAutomaticallyAlsoAfterCrownGeneration { get; set; }
+    public static bool SaveToothModelsAutomaticallyForAllWorkflows { get; set; }
+    public static bool IsMouseOnlyOperation { get; set; }
+    public static bool UseTouchUI { get; set; }
+    public static bool UseServerResources { get; set; }
 }

@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalGUIHelper.ToolTipImage: the large icons of message boxes.
+namespace DentalGUIHelper;
+
+public enum ToolTipImage
+{
+    Information_32x32,
+}
