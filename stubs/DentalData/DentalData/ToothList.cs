@@ -14,7 +14,7 @@ namespace DentalData
         // The tooth numbers as shown to the user, e.g. "11, 12".
         public static string ToothNumbersForDisplay(IEnumerable<Tooth> teeth) => string.Join(", ", teeth.Select(t => t.ToothNumberForDisplay));
 
-        // The tooth numbers as shown to the user, sorted along the jaw when asked.
+        // The numbers of the teeth as shown to the user, sorted along the jaw when asked.
         public static string ToothNumbersForDisplay(IEnumerable<Tooth> teeth, bool sorted)
             => ToothNumbersForDisplay(sorted ? ToothSorter.GetSortedTeethAlongJaw(teeth) : teeth);
 

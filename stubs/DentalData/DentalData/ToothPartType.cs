@@ -311,5 +311,12 @@ namespace DentalData
         ToothModelAlternative = -3702,
         IgnoredLaterReplaceMeWithAnEarlier = -3703,
         CrownGenerationEstimateBorder = -3704,
+        Bite = -3901,
+        ManipulationObject = -3902,
+        PreparationLimit = -3903,
+        OriginalPreparationLimit = -3904,
+        TissueLevel = -3905,
+        CancellousOcclusion = -3906,
+        CancellousIntact = -3907,
     }
 }
