@@ -19,7 +19,7 @@ public static class DentalServiceFactory
         // There is no backend to check here: the state stays as set.
         public Task ForceConnectivityCheckAsync() => Task.CompletedTask;
 
-        public ThroughputMeasurement LastThroughputMeasurement { get; set; }
+        public IMonitoringService.ThroughputMeasurement LastThroughputMeasurement { get; set; }
 
         // Nothing to measure against here: no measurement is made.
         public Task MeasureThroughput(bool force) => Task.CompletedTask;

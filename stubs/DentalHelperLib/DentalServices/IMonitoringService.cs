@@ -14,7 +14,13 @@ public interface IMonitoringService
     Task ForceConnectivityCheckAsync();
 
     // The last measured upload and download rates (null: not measured).
-    ThroughputMeasurement LastThroughputMeasurement { get; }
+    IMonitoringService.ThroughputMeasurement LastThroughputMeasurement { get; }
 
     Task MeasureThroughput(bool force);
+
+    // A measured transfer rate to the cloud backend.
+    public class ThroughputMeasurement
+    {
+        public double UploadBytesPerSecond { get; set; }
+    }
 }
