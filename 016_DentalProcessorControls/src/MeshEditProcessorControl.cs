@@ -30,7 +30,7 @@ namespace DentalProcessorControls
 				return null;
 			}
 			// Auto-run never shows dialogs.
-			if (((ApplicationSettingsProviderBase)DentalData.Config.ApplicationSettings).AutoRun)
+			if (DentalData.Config.ApplicationSettings.AutoRun)
 			{
 				askToDoIt = false;
 			}

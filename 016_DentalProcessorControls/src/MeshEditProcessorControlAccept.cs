@@ -1,20 +1,15 @@
-using libAutoOcclusionE_Here_BE;
 using DentalBaseDotNet;
 using DentalConfig;
 using DentalConfigControl;
 using DentalData;
-using static DentalData.Config;
-using DentalSolverenCore;
+using DentalData.Config;
 using DentalHelperLib;
 using DentalHelperLib.Service;
-using DentalInterfaces;
 using DentalNesting;
-using DentalNestingInterface;
 using DentalProcessorControls.Properties;
 using DentalProcessors;
 using DentalProcessors.ViewModels.Interface;
 using DentalProcessors.Views;
-using DentalProcessors_Here_BE;
 using WPFToothSelectionControlv2;
 using System;
 using System.Collections.Concurrent;
@@ -187,7 +182,7 @@ namespace DentalProcessorControls
 						modifiedSavedParts.RemoveAll((ToothPart tp) => tp.PartType == ToothPartType.ProstheticBase && tp.GetMeshData_String("SubObject_TypeString_0") != tp.PartType.ToString());
 					}
 					bool abutmentLimitsViolated = false;
-					SelectToothPartFunctor selectToothPartFunctor = new SelectToothPartFunctor(GetJaw);
+					SelectToothPartFunctor selectToothPartFunctor = new SelectToothPartFunctor(t => t.Parts.FirstOrDefault(modifiedSavedParts.Contains));
 					// Errors are shown either way. They block saving only when the setting forbids
 					// saving past abutment limits.
 					if (AbutmentDesignLimitValidator.ValidateAbutmentDesignLimitsAndShowErrorsDirectly(((IProcessor)m_processor).ApplicableTeeth, selectToothPartFunctor, Title).Count > 0 && ApplicationSettings.AbutmentDesignLimitsForbidsSaveInFreeformMerged)

@@ -109,6 +109,9 @@ namespace DentalBaseDotNet
 
         public Vec3 MultiplyComponents(Vec3 o) => new Vec3(X * o.X, Y * o.Y, Z * o.Z);
 
+        // The point the fraction t of the way from this point to the other.
+        public Vec3 Lerp(Vec3 other, double t) => this + (other - this) * t;
+
         public static Vec3 operator +(Vec3 a, Vec3 b) => new Vec3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
 
         public static Vec3 operator -(Vec3 a, Vec3 b) => new Vec3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);

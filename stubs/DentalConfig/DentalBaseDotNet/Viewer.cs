@@ -5,6 +5,10 @@ public class Viewer : IDisposable
 {
     public static bool CustomerDisableOutputWriting { get; set; }
     public static bool CustomerDisableOutputWritingScenes { get; set; }
+    // The jaw the host's viewer shows, as the host passes it to its construction info export.
+    public static object Jaw { get; set; }
+    // The camera's z axis in world coordinates.
+    public Vec3 ViewAxisZ { get; set; }
 
     public bool IsDisposed { get; set; }
 

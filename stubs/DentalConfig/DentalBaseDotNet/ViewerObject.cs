@@ -85,6 +85,8 @@ public class ViewerObject : IDisposable
     // Whether the object (a range image) holds a mesh.
     public bool HasImage => TriangleCount > 0;
     public int VertexCount { get; set; }
+    // The number of vertices the user has marked (the editor's selection).
+    public int MarkedVertexCount { get; set; }
     // The number of points (vertices in use) of the mesh.
     public int PointCount { get; set; }
 
@@ -157,6 +159,10 @@ public class ViewerObject : IDisposable
     public void CopyIntoMesh(ViewerObject other, bool global) => CopyIntoMesh(other);
     public void Refresh(bool geometry, bool normals, bool colors, bool redraw) { }
     public void SetTexture(int index, bool enabled) => Textures[index] = enabled;
+    private readonly Dictionary<int, Texture> textureImages = new();
+    public void SetTexture(int index, bool enabled, Texture texture) { Textures[index] = enabled; textureImages[index] = texture; }
+    // The texture image in the channel, or null without one.
+    public Texture GetTexture(int index) => textureImages.TryGetValue(index, out var texture) ? texture : null;
     // Raised before a backup step is stored; a handler may cancel it.
     public event BackupStoreDataBeforeEventHandler Backup_OnBackupStoreDataBeforeEvent;
 

@@ -33,6 +33,9 @@ namespace DentalConfig
 
         public static void HandleException(Exception ex, bool showMessageBox, string additionalInfo, bool silent) => HandleException(ex, showMessageBox, additionalInfo);
 
+        // exceptionIfApproriate: whether the host may rethrow it (in its debug builds); the stand-in records it as the others.
+        public static void HandleException(Exception ex, bool exceptionIfApproriate) => HandleException(ex, showMessageBox: true);
+
         public static void AddSessionEvent(string sessionEvent)
         {
             lock (SessionEvents)

@@ -80,6 +80,12 @@ public class Jaw : IJaw
     public bool BiteRegistrationRequired { get; set; }
     public bool BiteRegistrationRequiredBothOfLowerJawAndOfUpperJaw { get; set; }
     public bool HasArticulatorDataAlignmentAssumed { get; set; }
+    // Whether the scans carry the articulator's orientation (true), are known to lack it (false), or nobody knows (null).
+    public bool? HasArticulatorOrientation { get; set; }
+    // Whether the automatic articulator has to run again after the scan data changed.
+    public bool AutoArticulatorRerunRequired { get; set; }
+    // An intersection removal result another step left for the mesh editor to take over.
+    public object TmpRemoveIntersectionsResults { get; set; }
     public bool? SmileDesignWasStartedOnce { get; set; }
     public string ScanInfoFile { get; set; }
     public string ProjectDir { get; set; }
@@ -136,6 +142,7 @@ public class Jaw : IJaw
     public void TransformDicomHeadScans(Matrix4 matrix) => DicomHeadScans.ForEach(d => d.MatrixToWorld = matrix * d.MatrixToWorld);
     public void TransformAxisNasalIfStored(Matrix4 matrix) { }
     /// <summary>True when the project folder can be written to.</summary>
+    public bool ProjectDirSetCurrentDirectoryToCheckWriteAccess() => ProjectDirSetCurrentDirectoryToCheckWriteAccess(true);
     public bool ProjectDirSetCurrentDirectoryToCheckWriteAccess(bool showMessage) => ProjectDir != null && System.IO.Directory.Exists(ProjectDir);
     public bool ToothSelectionDisabled { get; set; }
     // Raised from any thread when a part of the jaw changes, is added or removed.

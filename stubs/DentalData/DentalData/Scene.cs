@@ -155,6 +155,14 @@ public class Scene : Viewer, IScene, IDisposable
     public Viewer Viewer => this;
     public bool HasShaderSupport { get; set; }
     public event System.Windows.Forms.MouseEventHandler MouseDown;
+    public event System.Windows.Forms.MouseEventHandler MouseUp;
+    public event System.Windows.Forms.MouseEventHandler MouseClick;
+    // Raised when the user closes a selection polygon, and while the polygon is drawn.
+    public event PolygonSelectionModeDoneEventHandler OnPolygonSelectionModeDone;
+    public event PolygonSelectionModeDoneEventHandler OnPolygonSelectionPolygonDrawingChanged;
+    public event Action<ViewerObject> OnVisibilityOfObjectChanged;
+    // The polygon selection's accelerators belong to the renderer.
+    public void PolygonSelectonPrepareAcceleration() { }
     public event GetContextMenuStripContentEvent GetContextMenuStripContent;
 
     // The freeform brush settings go back to their defaults.

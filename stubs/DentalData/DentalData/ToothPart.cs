@@ -205,6 +205,13 @@ public class ToothPart : ViewerObject
     }
     /// <summary>Writes the part's mesh in the given format: no mesh writer here, so nothing is written and no result is given.</summary>
     public RetVal SaveToFile(MeshFileFormat format, string fileName) => RetVal.NOT_INITIALIZED;
+    /// <summary>Writes the part to its (save) file name if it has one: no mesh writer here, so nothing is written and no result is given.</summary>
+    public RetVal SaveFileNameIfNotEmpty(bool useSaveFileName) => RetVal.NOT_INITIALIZED;
+    // The freeform deformation weights of the vertices are the kernel's; the stand-in holds none.
+    public void ResetMeshDeformationWeights(double weight) { }
+    /// <summary>A hash of the mesh (its vertex and triangle counts) and, unless left out, of its placement.</summary>
+    public MeshGeometryHashWithMatrix GetMeshGeometryHashWithMatrix(bool ignoreMatrix)
+        => new MeshGeometryHashWithMatrix(HashCode.Combine(VertexCount, TriangleCount), ignoreMatrix ? null : MatrixToWorld);
     public string Material { get; set; }
     public string MaterialName { get; set; }
     public List<string> ScanPlugins { get; } = new();

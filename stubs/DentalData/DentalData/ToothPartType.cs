@@ -306,5 +306,9 @@ namespace DentalData
         ProstheticBiteRimSupport = -1647,
         ProstheticGothicArchTracerOpaqueBiteTemplateLayer = -1648,
         ProstheticGothicArchTracerJawGuideComputationMesh = -1649,
+        ProstheticBase = -3600,
+        GeneratedAntagonistForInitialAlignment = -3601,
+        FaceScan = -3602,
+        WaxupSituScan = -3603,
     }
 }

@@ -43,6 +43,9 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection Reconstructions => new(ToothPartType.Waxup, ToothPartType.WaxupMerged, ToothPartType.WaxupBase, ToothPartType.WaxupBaseMerged);
     public static ToothPartTypeCollection Preparations => new(ToothPartType.Preparation, ToothPartType.Support, ToothPartType.ABUTMENTSUPPORT);
     public static ToothPartTypeCollection Bottoms => new(ToothPartType.CrownBottom, ToothPartType.WaxupBottom, ToothPartType.AbutmentBottom);
+    public static ToothPartTypeCollection MergedPartsAndPartsThatAreSavedWithoutMerging => MergedParts;
+    public static ToothPartTypeCollection FaceScans => new(ToothPartType.FaceScan);
+    public static ToothPartTypeCollection WaxupSituScans => new(ToothPartType.WaxupSituScan);
     public static ToothPartTypeCollection MergedParts => new(ToothPartType.WaxupMerged, ToothPartType.WaxupBaseMerged, ToothPartType.USER_MERGE);
     public static ToothPartTypeCollection MoveableObjects => new(ToothPartType.ImportedModel, ToothPartType.ToothLibraryModel);
     public static ToothPartTypeCollection ModelBuilderHelperParts => new(ToothPartType.WaxKey);

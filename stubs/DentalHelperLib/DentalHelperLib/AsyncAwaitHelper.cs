@@ -271,6 +271,21 @@ namespace DentalHelperLib
             }
         }
 
+        // endIndicator: whether the helper shows the run as ended afterwards; tokenSource is cancelled when the user cancels the run.
+        public async Task<T> AddExternalTaskAndAwait<T>(Task<T> task, bool endIndicator, CancellationTokenSource tokenSource)
+        {
+            System.Windows.RoutedEventHandler cancel = (s, e) => tokenSource?.Cancel();
+            CancelButtonClickedByInHelperControlUser += cancel;
+            try
+            {
+                return await AddExternalTaskAndAwait(task);
+            }
+            finally
+            {
+                CancelButtonClickedByInHelperControlUser -= cancel;
+            }
+        }
+
         public async Task AddExternalTaskAndAwait(Task task)
         {
             IsRunning = true;

@@ -19,6 +19,19 @@ public static class ConstructionInfoFileWriter
         return new() { file };
     }
 
+    // The kind of construction info a caller asks for.
+    public enum InfoType
+    {
+        Undefined
+    }
+
+    /// <summary>Writes the info files of the saved parts; returns the files written.</summary>
+    public static List<string> WriteConstructionInfoFiles(bool showErrorMessages, Jaw jaw, InfoType infoType, object viewerJaw, List<ToothPart> savedParts)
+        => ExportConstructionInfoFiles(jaw, savedParts.Select(p => p.PartType).ToList(), savedParts, null, null);
+
+    public static List<ToothPart> FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(Jaw jaw, InfoType infoType, List<ToothPart> exclude)
+        => FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(jaw, ConstructionInfoType.Construction, exclude, false);
+
     /// <summary>With includeSavedButMissing: the production parts (those with a save file name) whose file is gone.</summary>
     public static List<ToothPart> FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(Jaw jaw, ConstructionInfoType infoType, List<ToothPart> exclude, bool includeSavedButMissing)
         => !includeSavedButMissing || infoType == ConstructionInfoType.Disabled || jaw is null ? new()

@@ -3,6 +3,14 @@ namespace DentalHelperLib;
 
 public class DistanceToAntagonistVisualizationLock : IDisposable
 {
+    public DistanceToAntagonistVisualizationLock()
+    {
+    }
+
+    public DistanceToAntagonistVisualizationLock(bool disable)
+    {
+    }
+
     public void Dispose()
     {
     }

@@ -177,6 +177,12 @@ namespace DentalHelperLib
         // The opacity of the parts a control edits.
         public virtual double OpacityForEditing { get; set; } = 1.0;
 
+        // The parts the processor works on, hidden ones included.
+        public List<ViewerObject> CurrentlyAffectedPartsIncludingInvisible => Processor?.GetAllPartsToModify(false).Cast<ViewerObject>().ToList() ?? new List<ViewerObject>();
+
+        // Set while preparing: the host goes on to the next step as soon as the control is prepared.
+        public bool AutoNextAfterPrepare { get; set; }
+
         // Shows the error the processor reported, if any; true when an error was shown.
         public bool? ShowProcessorExceptionErrors()
         {
@@ -294,6 +300,10 @@ namespace DentalHelperLib
         public virtual string AutoSaveScenePostFix => string.Empty;
 
         // Saving scenes to the project folder is the host's; nothing is saved here.
+        // sceneChanged: whether the scene changed since the last save (the host then also stores the changed parts).
+        public Task<bool> AutoSaveSceneToProjectDirForProcessorAsync(bool sceneChanged, bool waitForCompletion, bool showErrors = true)
+            => AutoSaveSceneToProjectDirForProcessorAsync(waitForCompletion, showErrors);
+
         public Task<bool> AutoSaveSceneToProjectDirForProcessorAsync(bool waitForCompletion = true, bool showErrors = true)
         {
             return Task.FromResult(false);

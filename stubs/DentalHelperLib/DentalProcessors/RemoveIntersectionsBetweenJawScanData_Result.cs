@@ -10,7 +10,7 @@ namespace DentalProcessors
         public bool? IntersectionRemovalSuccess { get; set; }
         public double? IntersectionMaxDeformation { get; set; }
         public double? IntersectionRemovalFailedRemainingDistance { get; set; }
-        public List<ViewerObject> IntersectionMarkersCreated { get; } = new();
+        public ViewerObject[] IntersectionMarkersCreated { get; private set; } = Array.Empty<ViewerObject>();
         public bool DeformationsUndone { get; private set; }
 
         // No mesh kernel: there are no intersection regions to mark, so no marker is made.
@@ -21,7 +21,7 @@ namespace DentalProcessors
         public void Dispose()
         {
             foreach (var marker in IntersectionMarkersCreated) marker.Dispose();
-            IntersectionMarkersCreated.Clear();
+            IntersectionMarkersCreated = Array.Empty<ViewerObject>();
         }
     }
 }

@@ -1,4 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using DentalBaseDotNet;
+using DentalConfig;
+using DentalData;
 
 namespace DentalProcessorControls.SmileDesign.Utils
 {
@@ -15,6 +22,218 @@ namespace DentalProcessorControls.SmileDesign.Utils
             public Vec3 LeftMouthCorner { get; set; }
 
             public Vec3 RightMouthCorner { get; set; }
+
+            /// <summary>
+            /// The outline of the lips in world coordinates, closed: the left corner, three points along the upper lip, the
+            /// right corner and three points back along the lower lip.
+            /// </summary>
+            public List<Vec3> Vertices { get; set; }
+        }
+
+        private Image2DPart _smileImage;
+
+        /// <summary>
+        /// Creates the detector in the background.
+        /// </summary>
+        public static Task<DetectionContext> CreateDetector()
+        {
+            return Task.Run(() => new DetectionContext());
+        }
+
+        /// <summary>
+        /// Sets the smile photo the mouth is looked for on. The reason names the caller in the session log.
+        /// </summary>
+        public Task SetSmile(Image2DPart image, CancellationToken token, string reason)
+        {
+            token.ThrowIfCancellationRequested();
+            ErrorReporting.AddSessionEvent("DetectionContext.SetSmile(" + reason + ")");
+            _smileImage = image;
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Finds the lips on the smile photo: the pixels redder than the skin around them (by the share of red in red and
+        /// green, split from the rest with Otsu's threshold), of which the largest connected region is taken. Throws when no
+        /// smile photo with a texture is set or no lips are found.
+        /// </summary>
+        public Task<Mouth> GetMouth(CancellationToken token, string reason)
+        {
+            ErrorReporting.AddSessionEvent("DetectionContext.GetMouth(" + reason + ")");
+            Image2DPart image = _smileImage;
+            return Task.Run(() => DetectMouth(image, token), token);
+        }
+
+        private static Mouth DetectMouth(Image2DPart image, CancellationToken token)
+        {
+            Texture texture = image?.GetTexture(0);
+            if (texture == null || texture.Width == 0 || texture.Height == 0)
+            {
+                throw new InvalidOperationException("No smile image to detect the mouth on.");
+            }
+            int width = texture.Width;
+            int height = texture.Height;
+
+            // Red share of red and green in 0..255; -1 for pixels too dark to tell.
+            int[] redShare = new int[width * height];
+            int[] histogram = new int[256];
+            int counted = 0;
+            for (int y = 0; y < height; y++)
+            {
+                token.ThrowIfCancellationRequested();
+                for (int x = 0; x < width; x++)
+                {
+                    uint argb = texture.GetPixel(x, y);
+                    int r = (int)((argb >> 16) & 0xFF);
+                    int g = (int)((argb >> 8) & 0xFF);
+                    int b = (int)(argb & 0xFF);
+                    int share = -1;
+                    if (r + g + b >= 60)
+                    {
+                        share = r * 255 / (r + g);
+                        histogram[share]++;
+                        counted++;
+                    }
+                    redShare[y * width + x] = share;
+                }
+            }
+            int threshold = OtsuThreshold(histogram, counted);
+
+            // Largest 4-connected region of lip pixels.
+            bool[] visited = new bool[width * height];
+            List<int> largest = new List<int>();
+            Queue<int> queue = new Queue<int>();
+            for (int start = 0; start < redShare.Length; start++)
+            {
+                if (visited[start] || redShare[start] <= threshold)
+                {
+                    continue;
+                }
+                token.ThrowIfCancellationRequested();
+                List<int> region = new List<int>();
+                visited[start] = true;
+                queue.Enqueue(start);
+                while (queue.Count > 0)
+                {
+                    int i = queue.Dequeue();
+                    region.Add(i);
+                    int x = i % width;
+                    int y = i / width;
+                    foreach (int n in new[] { x > 0 ? i - 1 : -1, x < width - 1 ? i + 1 : -1, y > 0 ? i - width : -1, y < height - 1 ? i + width : -1 })
+                    {
+                        if (n >= 0 && !visited[n] && redShare[n] > threshold)
+                        {
+                            visited[n] = true;
+                            queue.Enqueue(n);
+                        }
+                    }
+                }
+                if (region.Count > largest.Count)
+                {
+                    largest = region;
+                }
+            }
+            if (largest.Count == 0)
+            {
+                throw new InvalidOperationException("No lips found on the smile image.");
+            }
+
+            // Top and bottom row of the region in each column.
+            int minX = largest.Min(i => i % width);
+            int maxX = largest.Max(i => i % width);
+            int[] top = Enumerable.Repeat(int.MaxValue, width).ToArray();
+            int[] bottom = Enumerable.Repeat(-1, width).ToArray();
+            foreach (int i in largest)
+            {
+                int x = i % width;
+                int y = i / width;
+                top[x] = Math.Min(top[x], y);
+                bottom[x] = Math.Max(bottom[x], y);
+            }
+
+            Vec3 left = ToWorld(image, texture, minX, (top[minX] + bottom[minX]) * 0.5);
+            Vec3 right = ToWorld(image, texture, maxX, (top[maxX] + bottom[maxX]) * 0.5);
+            List<Vec3> upper = new List<Vec3>();
+            List<Vec3> lower = new List<Vec3>();
+            for (int k = 1; k <= 3; k++)
+            {
+                int x = NearestColumnWithLip(bottom, minX + (maxX - minX) * k / 4, minX, maxX);
+                upper.Add(ToWorld(image, texture, x, top[x]));
+                lower.Add(ToWorld(image, texture, x, bottom[x]));
+            }
+            List<Vec3> vertices = new List<Vec3> { left };
+            vertices.AddRange(upper);
+            vertices.Add(right);
+            lower.Reverse();
+            vertices.AddRange(lower);
+            return new Mouth { LeftMouthCorner = left, RightMouthCorner = right, Vertices = vertices };
+        }
+
+        /// <summary>
+        /// The threshold that best splits the histogram into two classes (the largest variance between them); the values
+        /// above it form the upper class.
+        /// </summary>
+        private static int OtsuThreshold(int[] histogram, int total)
+        {
+            double sum = 0;
+            for (int i = 0; i < histogram.Length; i++)
+            {
+                sum += i * (double)histogram[i];
+            }
+            double sumBelow = 0;
+            int countBelow = 0;
+            // Without two classes (one colour only) nothing lies above the threshold.
+            double bestVariance = 0;
+            int best = histogram.Length - 1;
+            for (int t = 0; t < histogram.Length; t++)
+            {
+                countBelow += histogram[t];
+                if (countBelow == 0)
+                {
+                    continue;
+                }
+                int countAbove = total - countBelow;
+                if (countAbove == 0)
+                {
+                    break;
+                }
+                sumBelow += t * (double)histogram[t];
+                double meanBelow = sumBelow / countBelow;
+                double meanAbove = (sum - sumBelow) / countAbove;
+                double variance = (double)countBelow * countAbove * (meanBelow - meanAbove) * (meanBelow - meanAbove);
+                if (variance > bestVariance)
+                {
+                    bestVariance = variance;
+                    best = t;
+                }
+            }
+            return best;
+        }
+
+        private static int NearestColumnWithLip(int[] bottom, int x, int minX, int maxX)
+        {
+            for (int d = 0; d <= maxX - minX; d++)
+            {
+                if (x - d >= minX && bottom[x - d] >= 0)
+                {
+                    return x - d;
+                }
+                if (x + d <= maxX && bottom[x + d] >= 0)
+                {
+                    return x + d;
+                }
+            }
+            return minX;
+        }
+
+        /// <summary>
+        /// The world point of a pixel centre: the image covers its bounding box, row 0 at the top.
+        /// </summary>
+        private static Vec3 ToWorld(Image2DPart image, Texture texture, double x, double y)
+        {
+            OBox3 box = image.BoundingBox;
+            double u = 2.0 * (x + 0.5) / texture.Width - 1.0;
+            double v = 1.0 - 2.0 * (y + 0.5) / texture.Height;
+            return box.Center + box.GetAxis(0) * u + box.GetAxis(1) * v;
         }
     }
 }

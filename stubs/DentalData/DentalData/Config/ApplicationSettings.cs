@@ -403,4 +403,40 @@ public static class ApplicationSettings
     public static double ProstheticGothicArchTracerEditingDefaultOpacity { get; set; }
     public static double ProstheticGothicArchTracerEditingInactiveOpacity { get; set; }
     public static List<BridgeConnectorShape> BridgeConnectorShapes { get; set; } = new();
+
+    public static bool SmileDesignUseFeatureDetector { get; set; }
+    // Mesh editor settings.
+    public static bool AbutmentDesignLimitsForbidsSaveInFreeformMerged { get; set; }
+    public static bool AbutmentMatchingCutoutScandataCanBeRestoredInEditMeshs { get; set; }
+    public static bool ArticulatorAutoRun { get; set; }
+    public static double ArticulatorRemoveIntersectionsFromJawsCancelBecauseTooHighValue { get; set; }
+    public static bool AutoRunBenchmark { get; set; }
+    public static bool CancelAutoDisplayOfGenericMeshesInItGeneratingProcessors { get; set; }
+    public static bool FreeformAndEditScandataResaveToFile { get; set; }
+    public static bool MeshEditAlwaysSelectThrough { get; set; }
+    public static bool MeshEditKeepPartsVisibilityPreserved { get; set; }
+    public static bool MeshEditorAllowCutAlongPolygon { get; set; }
+    public static bool MeshEditorAllowResaveMergedParts { get; set; }
+    public static bool MeshEditorAutoSaveSceneAfterSaveAfterChangesInWizard { get; set; }
+    public static bool? MeshEditorAutoSaveSceneAfterSaveAlways { get; set; }
+    public static double MeshEditorCloseHoleMaxDiameter { get; set; }
+    public static bool MeshEditorPreselectCleanEdgeMode { get; set; }
+    public static double PerformWaxupScanRegistrationCutDistance { get; set; }
+    public static bool SaveFileToProductionDisabled { get; set; }
+    public static bool ScanDataEditorExpandEditOptionsExpanderPerDefault { get; set; }
+    public static bool ScanDataEditorExpandersMutuallyExclusiveInModelCreatorMode { get; set; }
+    public static bool ScanDataEditorLayoutWithExpanders { get; set; }
+    public static bool ScanDataEditorRemoveIntersectionsFromJaws { get; set; }
+    public static double ScanDataEditorRemoveIntersectionsFromJawsAutoRemoveThresholdDistanceBetweenJaws { get; set; }
+    public static bool? ScanDataEditorRemoveIntersectionsFromJawsAutomatic { get; set; }
+    public static bool ScanDataEditorRemoveIntersectionsFromJawsAutomatic_ShowNotification { get; set; }
+    public static double ScanDataEditorRemoveIntersectionsFromJawsIgnoreOnTrieButFailedValue { get; set; }
+    public static double ScanDataEditorRemoveIntersectionsFromJawsIgnoreTooHighValue { get; set; }
+    public static double ScanDataEditorRemoveIntersectionsFromJawsIgnoreTooLowValue { get; set; }
+    public static bool ScanDataEditorShowCutDivideCropButtons { get; set; }
+    public static bool ScanDataEditorShowNoIntersectionsRemovedNotification { get; set; }
+    public static bool TotalProsthesisDisableProstheticBaseProductionWhenMergedMetaDataDoesNotExist { get; set; }
+    public static bool WaxupEditorAutoSelectOverlapping { get; set; }
+    public static bool WaxupEditorAutoSelectSurfaceClickMode { get; set; }
+    public static double WaxupOverlappWarning_IslandAreaThreshold { get; set; }
 }

@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalProcessors.StockAbutmentEditProcessor, the mesh editor on a stock abutment.
+namespace DentalProcessors
+{
+    public class StockAbutmentEditProcessor : MeshEditProcessor
+    {
+    }
+}
