@@ -310,5 +310,12 @@ namespace DentalData
         GeneratedAntagonistForInitialAlignment = -3601,
         FaceScan = -3602,
         WaxupSituScan = -3603,
+        Bite = -3901,
+        ManipulationObject = -3902,
+        PreparationLimit = -3903,
+        OriginalPreparationLimit = -3904,
+        TissueLevel = -3905,
+        CancellousOcclusion = -3906,
+        CancellousIntact = -3907,
     }
 }
