@@ -495,4 +495,6 @@ public static class ApplicationSettings
     public static bool WaxupEditorAutoSelectOverlapping { get; set; }
     public static bool WaxupEditorAutoSelectSurfaceClickMode { get; set; }
     public static double WaxupOverlappWarning_IslandAreaThreshold { get; set; }
+    public static string NestingStabilizerLibraryDir { get; set; }
+    public static double NestingStabilizerLibraryImageRotation { get; set; }
 }
