@@ -11,13 +11,10 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Threading.Tasks;
 using System.Windows.Controls.Primitives;
-using LogicNP.FolderView.WPF;
 using DentalHelperLib;
 using System.Collections.Concurrent;
-using DentalGUIHelper.Visualization2D;
 using DentalBaseDotNet;
 using System.Windows.Input;
-using MaterialDesignThemes.Wpf;
 
 namespace DentalProcessorControls
 {
@@ -637,7 +634,7 @@ namespace DentalProcessorControls
 							selectableItem.TriggerCheckedChanged = triggerChecked;
 			
 							selectableItem.ToothPartSelected += new ToothPartSelectedHandler(stp_ToothPartSelected);
-							(rmsw.ControlContent as RemoveMeshesSelectionWindow).AddItem(selectableItem);
+							(rmsw.ControlContent as RemoveMeshesSelectionWindow).AddSelectableToothPart(selectableItem);
 						}
 
 						buttonRemove.IsEnabled = PartsToModifyCurrentlySelected.Count > 0;

@@ -4,12 +4,9 @@ using DentalConfig;
 using DentalData;
 using DentalHelperLib;
 using DentalProcessors;
-using DentalProcessors.DragDropProvider;
 using DentalProcessors.ViewModels;
-using DentalProcessors.Views.MainWindow.RightPanel;
 using Welnodor.WebPortalClient;
 using Grpc.Core;
-using LogicNP.FolderView.WPF;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
@@ -124,7 +121,7 @@ namespace DentalProcessorControls
             }
           }
           var title = ConfigBase.Translation.StringFormat("AddRemoveMeshLoadMesh", ConfigBase.Translation[loadAsPartType.ToString()]);
-          var loadedParts = await scene.LoadToothPartsByFileNamesAsync(title, loadAsPartType, filenames.ToArray(), useAwait: true
+          var loadedParts = await scene.LoadToothPartsByFileNamesAsync(title, loadAsPartType, filenames.ToArray(), true
               , AsyncAwaitHelper);
           await Load(new LoadParams { in_out_alreadyLoadedParts = loadedParts });
         }

@@ -7,21 +7,16 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using DentalBaseDotNet;
-using DentalBaseDotNet.Render3D;
 using DentalConfig;
 using DentalConfig.Utils;
 using DentalConfigControl;
 using DentalData;
 using DentalGUIHelper;
-using MaterialDesignThemes.Wpf;
-using LibSolverenMediaFormatSharp;
 using Newtonsoft.Json;
 using Color = System.Windows.Media.Color;
-using DentalGUIHelper.Extensions;
 using DentalHelperLib;
 using DentalProcessors;
 using static DentalConfig.Utils.ColorUtil;
-using static DentalData.Info;
 using ObservableObject = GalaSoft.MvvmLight.ObservableObject;
 using Vector3D = DentalBaseDotNet.Vec3;
 using System.Windows.Threading;
@@ -167,8 +162,8 @@ public partial class AddRemoveMeshProcessorControl : IProcessorControl, ICanDrop
                     if (!(alreadySmallToothParts.Count == 0 || ImplantPlanningHelper.FilterOutToothPartsNotAllowedToBeMovedInImplantPlanningMode(alreadySmallToothParts).Count > 0))
                     {
                         buttonLoad.IsEnabled = false;
-                        SolverenNotification.Show(Config.Translation.StringFormat("AddRemoveMesh.PreventExchangeOfRegistrationMesh.Message", Config.Translation[previousPartType.ToString()].ToLower()),
-                            Config.Translation.StringFormat("AddRemoveMesh.PreventExchangeOfRegistrationMesh.Title", Config.Translation[previousPartType.ToString()]), MessageBoxImage.Information);
+                        SolverenNotification.Show(ConfigBase.Translation.StringFormat("AddRemoveMesh.PreventExchangeOfRegistrationMesh.Message", ConfigBase.Translation[previousPartType.ToString()].ToLower()),
+                            ConfigBase.Translation.StringFormat("AddRemoveMesh.PreventExchangeOfRegistrationMesh.Title", ConfigBase.Translation[previousPartType.ToString()]), MessageBoxImage.Information);
                     }
                 }
                 break;
@@ -436,7 +431,7 @@ public partial class AddRemoveMeshProcessorControl : IProcessorControl, ICanDrop
         {
             if (PartsToModifyCurrentlySelected.Count > 1)
             {
-                SolverenNotification.Show(Config.Translation["AddRemoveMesh.PartClickInvitation"], base.Title, MessageBoxImage.Asterisk);
+                SolverenNotification.Show(ConfigBase.Translation["AddRemoveMesh.PartClickInvitation"], base.Title, MessageBoxImage.Asterisk);
             }
         }
     }

@@ -2,9 +2,7 @@ using DentalBaseDotNet;
 using DentalConfig;
 using DentalData;
 using DentalHelperLib;
-using DentalHelperLib.Logic;
 using DentalProcessors;
-using DentalProcessors.DataFormats;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Ioc;
 using DentalNesting;
@@ -122,54 +120,6 @@ namespace DentalProcessorControls
 
                     await Load(null, loadedParts);
                 }
-            }
-        }
-
-        public async void Load<T>(IList<T> loadableFiles)
-        {
-            // Only ViewerObject and FileInfo are handled; any other T is silently ignored.
-            if (typeof(T) == typeof(ViewerObject))
-            {
-                var loadables = new List<ToothPart>();
-                var selType = this.SelectedPartType;
-                // Cast throws InvalidCastException if an element is not a ToothPart, even though T
-                // is ViewerObject.
-                var toothParts = loadableFiles.Cast<ToothPart>().ToList();
-
-                foreach (var toothPart in toothParts)
-                {
-                    // Each source part is copied into a new part of the currently selected type,
-                    // so the dropped originals are never added to the scene themselves.
-                    var copiedPart = new ToothPart(selType, this.GetScene());
-                    copiedPart.CopyMeshFrom(toothPart);
-                    copiedPart.SetMeshData_FromMesh(toothPart, false);
-                    copiedPart.FileName = toothPart.FileName;
-                    // The source name is shown while loading; once Load has finished, the display
-                    // name is reset to the copy's own Name.
-                    copiedPart.NameOverrideForDisplay = toothPart.Name;
-                    loadables.Add(copiedPart);
-                }
-
-                await Load(null, loadables);
-
-                foreach (var loadedPart in loadables)
-                {
-                    loadedPart.NameOverrideForDisplay = loadedPart.Name;
-                }
-            }
-            else if (typeof(T) == typeof(FileInfo))
-            {
-                var scene = this.GetScene();
-
-                var pathnames = loadableFiles
-                    .Cast<FileInfo>()
-                    .Select(fileInfo => fileInfo.FullName);
-
-                string progressText = ConfigBase.Translation.StringFormat("AddRemoveMeshLoadMesh", ConfigBase.Translation[this.SelectedPartType.ToString()]);
-                var loadedParts = await scene.LoadToothPartsByFileNamesAsync(
-                    progressText, this.SelectedPartType, pathnames.ToArray(), useParallelFor: true, awaitHelperToUse: AsyncAwaitHelper);
-
-                await Load(null, loadedParts);
             }
         }
 

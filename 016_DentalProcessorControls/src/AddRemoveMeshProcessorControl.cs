@@ -433,7 +433,7 @@ namespace DentalProcessorControls
 									{
 								        // The spline only serves to produce polygon clicks for the
 								        // clip and is removed after clipping.
-								        using(var spline = new SplineCurveDrawingInterface(s, editable: true, randomcolor: false, step: 4)) {
+								        using(var spline = new SplineCurveDrawingInterface(s, true, false, 4)) {
 									        ErrorReporting.AddSessionEvent($"ProcessTreatmentImagesFile_ImportImageClippingBoundary(FileName=\"{k.Filename}\", ImageType=\"{k.ImageType}\", ImageDisplayName=\"{k.DisplayName}\", BoundaryType=\"{boundarycurves.BoundaryType}\")");
 							
 									        spline.ClosedSpline = true;

@@ -69,6 +69,9 @@ namespace DentalBaseDotNet
         }
 
         /// <summary>Scaling by s about a point.</summary>
+        public static Matrix4 Scaling(Vec3 s, Vec3 center)
+            => Translation(center) * Scaling(s) * Translation(-center);
+
         public static Matrix4 Scaling(double s, Vec3 center)
             => Translation(center) * Scaling(s) * Translation(-center);
 
@@ -242,5 +245,29 @@ namespace DentalBaseDotNet
         }
 
         public override int GetHashCode() => M.Cast<double>().Aggregate(0, (h, v) => HashCode.Combine(h, v));
+
+        // The rotation part alone (no translation).
+        public Matrix4 GetRotationMatrix3()
+        {
+            var r = Identity;
+            for (int i = 0; i < 3; i++)
+                for (int j = 0; j < 3; j++)
+                    r.M[i, j] = M[i, j];
+            return r;
+        }
+
+        public void SetColumn(int column, Vec3 v)
+        {
+            M[0, column] = v.x;
+            M[1, column] = v.y;
+            M[2, column] = v.z;
+        }
+
+        // Transforms every point of the list in place.
+        public void TransformPoints(List<Vec3> points)
+        {
+            for (int i = 0; i < points.Count; i++)
+                points[i] = this * points[i];
+        }
     }
 }

@@ -82,7 +82,7 @@ public class OBox3
     public Vec3 Center { get; set; }
 
     /// <summary>Grows the box along its own axes until it holds the corners of the other box; an empty box takes the other one.</summary>
-    public void ExtendBy(OBox3 other, bool keepCenter)
+    public void ExtendBy(OBox3 other, bool keepCenter = false)
     {
         if (other == null || other.IsEmpty) return;
         if (IsEmpty)

@@ -6,4 +6,7 @@ public static class Registration3D
 {
     public static double BestFitRegistration(ViewerObject target, ViewerObject moving, ref Matrix4 matrix, Registration3DSettings settings, AsyncOperationWatchDog watchDog)
         => double.NaN;
+
+    // Fits a rigid matrix through point pairs and returns its error; the host's registration kernel fits it, so none here (NaN).
+    public static double PointToPointRegistration(List<KeyValuePair<Vec3, Vec3>> pointPairs, ref Matrix4 matrix, bool allowScaling) => double.NaN;
 }

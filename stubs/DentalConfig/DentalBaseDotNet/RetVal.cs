@@ -22,4 +22,5 @@ public enum RetVal
     noGingivaFound,
     ToothInitializationExceptionOccured,
     SUCCESS,
+    RETVAL_ERR_CANT_INIT_MESH,
 }

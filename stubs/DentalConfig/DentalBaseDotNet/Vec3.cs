@@ -135,5 +135,8 @@ namespace DentalBaseDotNet
                     return fallback;
             return new Vec3(d[0], d[1], d[2]);
         }
+
+        // A unit vector at right angles to this one.
+        public Vec3 GetOrthogonalVector() => (Math.Abs(x) < 0.9 ? Cross(AxisX) : Cross(AxisY)).GetNormalized();
     }
 }

@@ -138,9 +138,9 @@ public class Viewer : IDisposable
     public List<ViewerObject> Markers { get; } = new();
 
     /// <summary>Adds an arrow marker from one point to another.</summary>
-    public ViewerObject AddArrowMarker(Vec3 from, Vec3 to, System.Drawing.Color color)
+    public ArrowObject AddArrowMarker(Vec3 from, Vec3 to, System.Drawing.Color color)
     {
-        var marker = new ViewerObject(this) { MatrixToWorld = Matrix4.Translation(from) };
+        var marker = new ArrowObject { Viewer = this, MatrixToWorld = Matrix4.Translation(from) };
         Markers.Add(marker);
         return marker;
     }
@@ -178,4 +178,7 @@ public class Viewer : IDisposable
     // Without a window of its own the viewer is always on the calling thread.
     public bool InvokeRequired => false;
     public bool RangeImageGPURendererSupported { get; set; }
+
+    // The viewing direction of the camera (held; the host's renderer moves it).
+    public Vec3 ViewAxisZ { get; set; } = Vec3.AxisZ;
 }

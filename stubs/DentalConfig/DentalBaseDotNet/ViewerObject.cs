@@ -101,6 +101,8 @@ public class ViewerObject : IDisposable
     private T? Get<T>(string key) where T : struct => meshData.TryGetValue(key, out var v) && v is T t ? t : null;
 
     public int? GetMeshData_Int(string key) => Get<int>(key);
+    public List<int> GetMeshData_IntArray(string key) => meshData.TryGetValue(key, out var v) ? v as List<int> : null;
+    public void SetMeshData_IntArray(string key, List<int> value) { if (value is null) meshData.Remove(key); else meshData[key] = value.ToList(); }
 
     public ABox3? GetMeshData_ABox3(string key) => Get<ABox3>(key);
     /// <summary>Stores the value; null removes the key.</summary>
@@ -130,7 +132,7 @@ public class ViewerObject : IDisposable
     public void SetMeshData_OBox3(string key, OBox3 value) => meshData[key] = value;
 
     /// <summary>Copies the meta data of another object into this one.</summary>
-    public void SetMeshData_FromMesh(ViewerObject other, bool overwrite)
+    public void SetMeshData_FromMesh(ViewerObject other, bool overwrite = false)
     {
         foreach (var p in other.meshData)
             if (overwrite || !meshData.ContainsKey(p.Key)) meshData[p.Key] = p.Value;
@@ -282,6 +284,13 @@ public class ViewerObject : IDisposable
     // No mesh kernel: a mesh change only records what the mesh was made from.
     public void ApplyThisTransformationDirectlyToMeshIgnoringMatrixToWorld(Matrix4 matrix) { }
     public void ApplyTransformationToMeshRelative(Matrix4 matrix) { }
+
+    /// <summary>Takes the object's matrix into its mesh: the box moves with it and the matrix becomes the identity.</summary>
+    public virtual void ApplyTransformationToMesh()
+    {
+        BoundingBox = BoundingBox.GetTransformed(MatrixToWorld);
+        MatrixToWorld = Matrix4.Identity;
+    }
     public void CopyMeshAndAllDataAndAllMetaDataAndRenderPropertiesFrom(ViewerObject other) => SetMeshFrom(other, true, true);
     public void SetMeshFrom(ViewerObject other, bool copyMatrix, bool copyMeshData)
     {
@@ -315,4 +324,15 @@ public class ViewerObject : IDisposable
             owner = null;
         }
     }
+
+    // The texture images of the object by index; the host's renderer keeps the pixels.
+    public Dictionary<int, object> TextureImages { get; } = new();
+
+    public void SetTexture(int index, bool enabled, object texture)
+    {
+        SetTexture(index, enabled);
+        TextureImages[index] = texture;
+    }
+
+    public object GetTexture() => TextureImages.TryGetValue(0, out var texture) ? texture : null;
 }

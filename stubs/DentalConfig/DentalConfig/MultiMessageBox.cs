@@ -56,14 +56,16 @@ namespace DentalConfig
             return Show(title, description, details, owner, options, image, additionalOptions);
         }
 
-        public static int Show(string title, string description, Window owner, List<string> buttons, MessageBoxImage image, AdditionalOptions additionalOptions)
+        public static int Show(string title, string description, Window owner, List<string> buttons, MessageBoxImage image = MessageBoxImage.None, AdditionalOptions options = null)
         {
-            return Show(title, description, null, owner, null, image, additionalOptions);
+            return Show(title, description, null, owner, null, image, options);
         }
 
         public static int Show(string title, string description, Window owner, MessageBoxImage image, params string[] buttonKeywords) => ChosenOption;
 
         // The owner may be the host's main window given through its contract.
         public static int Show(string title, string description, object owner, params string[] buttonKeywords) => ChosenOption;
+
+        public static int Show(string message, Window owner, params string[] buttonKeywords) => ChosenOption;
     }
 }

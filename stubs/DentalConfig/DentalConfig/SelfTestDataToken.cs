@@ -9,5 +9,14 @@ namespace DentalConfig
         }
 
         public int Id { get; }
+
+        public SelfTestDataToken()
+        {
+        }
+
+        public int TestScenarioID { get; set; }
+
+        // Whether the log entry of the test records a failure.
+        public bool LogEntryFailureCondition { get; set; }
     }
 }

@@ -77,4 +77,7 @@ public class ImplantConfig
     public void AdjustLoadedPartDefaultVisibilityIfNeccessary(ToothPart toothPart, bool forceVisible)
     {
     }
+
+    // The point of the implant the abutment limits are measured from; the host's implant kernel computes it, so none here (NaN).
+    public DentalBaseDotNet.Vec3 CalculateReferencePointForAbutmentLimits(ToothPart implant) => DentalBaseDotNet.Vec3.NaN;
 }

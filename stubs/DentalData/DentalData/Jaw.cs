@@ -145,4 +145,48 @@ public class Jaw : IJaw
     public JawMovementData JawMovementData { get; set; }
     public bool IsFullDentureOrSingleArchDentureCase { get; set; }
     public int NumberOfScanObjectsOrConnectionObject { get; set; }
+
+    // The teeth of the other jaw at the place of the given tooth.
+    public List<Tooth> AntagonistsOf(Tooth tooth) => Teeth.Where(t => t.ToothNumber == tooth.ToothNumberInAntagonistJaw).ToList();
+
+    // The smile design settings read from a treatment image set (colours, field of view, mouth shading).
+    public SmileDesignSettings smileDesignSettings;
+
+    public class SmileDesignSettings
+    {
+        public Dictionary<string, System.Drawing.Color> colors;
+        public FovSettings fovSettings;
+        public MouthShadingSettings mouthShadingSettings;
+        public double? Shininess;
+
+        public class FovSettings
+        {
+            public FovSettings(double? distanceToCamera, double? fovFrontDepth, double? fovReferenceValue, double? fovReferenceWidth, DentalBaseDotNet.Vec3? fovFocalPoint, DentalBaseDotNet.Vec3? rotationCenter)
+            {
+                DistanceToCamera = distanceToCamera;
+                FovFrontDepth = fovFrontDepth;
+                FovReferenceValue = fovReferenceValue;
+                FovReferenceWidth = fovReferenceWidth;
+                FovFocalPoint = fovFocalPoint;
+                RotationCenter = rotationCenter;
+            }
+
+            public double? DistanceToCamera { get; }
+            public double? FovFrontDepth { get; }
+            public double? FovReferenceValue { get; }
+            public double? FovReferenceWidth { get; }
+            public DentalBaseDotNet.Vec3? FovFocalPoint { get; }
+            public DentalBaseDotNet.Vec3? RotationCenter { get; }
+        }
+
+        public class MouthShadingSettings
+        {
+            public double FalloffDistance { get; set; }
+            public double StartOffset { get; set; }
+            public double MaxDarkening { get; set; }
+            public double GingivaSpecular { get; set; }
+            public bool? CompensateFovOffset { get; set; }
+            public System.Drawing.Color AmbientColor { get; set; }
+        }
+    }
 }

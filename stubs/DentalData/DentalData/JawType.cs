@@ -19,6 +19,7 @@ namespace DentalData
         OnlyLower = Lower,
         Unknown,
         UpperJaw,
-        LowerJaw
+        LowerJaw,
+        BOTH,
     }
 }

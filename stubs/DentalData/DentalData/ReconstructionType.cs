@@ -47,5 +47,6 @@ namespace DentalData
         NewManufacturedWithImplant,
         NewManufacturedWithPostAndCore,
         RetainDistalAndMesialContact,
+        PartlyUnrecognizedTooth,
     }
 }

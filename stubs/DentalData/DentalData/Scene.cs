@@ -183,4 +183,39 @@ public class Scene : Viewer, IScene, IDisposable
         AddObject(marker);
         return marker;
     }
+
+    // The folders offered as places in the file dialogs (the last ones used).
+    public static List<string> LastKnownCustomPlaceDirs { get; } = new();
+
+    // The view animation: the host's renderer animates, so there is nothing to stop or finish here.
+    public void AnimateStop()
+    {
+    }
+
+    public void AnimateFinishNow()
+    {
+    }
+
+    // The axes of a view matrix: its X, Y and Z directions.
+    public Vec3[] GetViewAxesForViewMatrix(Matrix4 viewMatrix) => new[] { viewMatrix.MultDirMatrix(Vec3.AxisX), viewMatrix.MultDirMatrix(Vec3.AxisY), viewMatrix.MultDirMatrix(Vec3.AxisZ) };
+
+    // Asks for mesh files; null when the dialog is cancelled.
+    public static List<string> GetMeshFilenamesFromDialog(string title, bool multiselect, bool addCustomPlaces, string initialDirectory, string filter)
+    {
+        var dialog = new Microsoft.Win32.OpenFileDialog { Title = title, Multiselect = multiselect, Filter = filter ?? string.Empty };
+        if (initialDirectory != null)
+            dialog.InitialDirectory = initialDirectory;
+        return dialog.ShowDialog() == true ? dialog.FileNames.ToList() : null;
+    }
+
+    // A 2D image part for an image file (the host's image kernel reads the pixels).
+    public Image2DPart LoadImage2DByFilename(string filename, ToothPartType partType) => new Image2DPart(partType, this) { FileName = filename };
+
+    // A part of the given type for each mesh file (the host's mesh kernel reads the meshes).
+    public Task<List<ToothPart>> LoadToothPartsByFileNamesAsync(string title, ToothPartType partType, string[] filenames, bool useParallelFor, DentalConfig.AsyncAwaitHelperBase awaitHelperToUse)
+        => Task.FromResult(filenames.Select(f => new ToothPart(partType, this) { FileName = f }).ToList());
+
+    // Cuts the pieces inside the clicked polygon out of the objects; the host's mesh kernel cuts, so nothing is cut here.
+    public Dictionary<ViewerObject, List<ViewerObject>> PolygonSelectionCutOutPieces(List<ViewerObject> objects, List<PolygonSelectionClick> clicks, bool keepInside, int textureCoordIndex, bool a, bool b, bool c, bool d, Vec3 direction, Vec3 directionDown)
+        => new Dictionary<ViewerObject, List<ViewerObject>>();
 }

@@ -204,4 +204,13 @@ public class Tooth
     public bool IsSplined { get; set; }
     public bool LastEdge { get; set; }
     public bool VirtualGingiva { get; set; }
+
+    public void RemoveParts(ToothPartType type) => RemovePartByType(type);
+
+    public void RemoveParts(IEnumerable<ToothPartType> types) => GetAllPartsByType(types).ForEach(RemovePart);
+
+    // The FDI number of the tooth at the same place in the other jaw (quadrant 1 faces 4, 2 faces 3), 0 for an invalid number.
+    public int ToothNumberInAntagonistJaw => HasValidToothNumber ? (5 - Quadrant) * 10 + ToothNumber % 10 : 0;
+
+    public static bool ValidToothNumber(int toothNumber) => new Tooth(toothNumber).HasValidToothNumber;
 }

@@ -16,11 +16,15 @@ namespace DentalData
 
         /// <summary>Whether both lists hold the same teeth (in any order).</summary>
         // The tooth numbers joined for a file name, e.g. "11_12", sorted when asked.
-        public static string ToothNumbersForFileNames(List<Tooth> teeth, bool sorted)
+        public static string ToothNumbersForFileNames(IEnumerable<Tooth> teeth, bool sorted = true)
         {
             var numbers = teeth.Select(t => t.ToothNumber);
             return string.Join("_", sorted ? numbers.OrderBy(n => n) : numbers);
         }
+
+        // The tooth numbers as shown to the user, sorted along the jaw when asked.
+        public static string ToothNumbersForDisplay(IEnumerable<Tooth> teeth, bool sorted)
+            => string.Join(", ", (sorted ? ToothSorter.GetSortedTeethAlongJaw(teeth) : teeth).Select(t => t.ToothNumberForDisplay));
 
         // The numbers of the parts' teeth as shown to the user, each once, sorted along the jaw when asked.
         public static string ToothNumbersForDisplay(IEnumerable<ToothPart> parts, bool sorted)

@@ -60,7 +60,7 @@ public class ToothPart : ViewerObject
     public bool IsSelected { get; set; }
 
     // The part's name for lists: its file name, or its type when it has none.
-    public string GetPartDescription(bool withFileName) => withFileName && !string.IsNullOrEmpty(FileName) ? System.IO.Path.GetFileName(FileName) : PartType.ToString();
+    public string GetPartDescription(bool withFileName = false) => withFileName && !string.IsNullOrEmpty(FileName) ? System.IO.Path.GetFileName(FileName) : PartType.ToString();
     public bool? IsUnregistered { get; set; }
     public string FileName { get; set; }
     public string SaveFileName { get; set; }
@@ -179,7 +179,7 @@ public class ToothPart : ViewerObject
     }
 
     public void ApplyTransformationToMeshUsingJawMatrix() => ApplyTransformationToMeshAndToothPartAxes();
-    public void ApplyTransformationToMesh() => ApplyTransformationToMeshAndToothPartAxes();
+    public override void ApplyTransformationToMesh() => ApplyTransformationToMeshAndToothPartAxes();
     public void InitMeshAccelerators() { }
     public void SetColorAndOpacityByType()
     {
@@ -215,4 +215,13 @@ public class ToothPart : ViewerObject
         get => Visible ? Opacity : -Opacity;
         set { Visible = value >= 0; Opacity = Math.Abs(value); }
     }
+
+    // The name shown for the part instead of its own (e.g. the loaded file's name).
+    public string NameOverrideForDisplay { get; set; }
+
+    public ToothPartType Type => PartType;
+
+    // The connected pieces of the mesh as separate objects; the host's mesh kernel splits them, so none here.
+    public List<ViewerObject> GetMeshComponents(bool copyMatrix) => new List<ViewerObject>();
+
 }

@@ -36,5 +36,21 @@ namespace DentalGUIHelper
             lock (Shown)
                 Shown.Add(title + ": " + text);
         }
+
+        private static readonly HashSet<string> consolidatedIds = new HashSet<string>();
+
+        // When notifications with the same id are joined into one.
+        public enum ConsolidationMode
+        {
+            UserRequest,
+        }
+
+        // Shows the notification; one with the same id already shown is not shown again.
+        public static void ShowOrConsolidate(string text, string caption, MessageBoxImage image, string consolidationId, ConsolidationMode mode)
+        {
+            if (!consolidatedIds.Add(consolidationId))
+                return;
+            Show(text, caption, image);
+        }
     }
 }

@@ -55,5 +55,7 @@ namespace DentalGUIHelper
 
         private static DependencyObject GetParent(DependencyObject child) =>
             child is Visual ? VisualTreeHelper.GetParent(child) ?? LogicalTreeHelper.GetParent(child) : LogicalTreeHelper.GetParent(child);
+
+        public static bool IsUIElementVisibleAndEnabled(UIElement element) => element != null && element.IsVisible && element.IsEnabled;
     }
 }

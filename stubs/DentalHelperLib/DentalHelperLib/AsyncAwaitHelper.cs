@@ -300,5 +300,7 @@ namespace DentalHelperLib
         {
             return callFuncAsync(() => { action(); return true; });
         }
+
+        public void HideHourGlass() => ShowHourGlass(null, false, null);
     }
 }

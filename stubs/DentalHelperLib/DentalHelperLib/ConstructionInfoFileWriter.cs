@@ -23,4 +23,17 @@ public static class ConstructionInfoFileWriter
     public static List<ToothPart> FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(Jaw jaw, ConstructionInfoType infoType, List<ToothPart> exclude, bool includeSavedButMissing)
         => !includeSavedButMissing || infoType == ConstructionInfoType.Disabled || jaw is null ? new()
          : jaw.AllParts.Where(p => !exclude.Contains(p) && p.SaveFileName != null && !File.Exists(p.SaveFileName)).ToList();
+
+    // How a construction info file is looked for beside a loaded file.
+    public enum InfoType
+    {
+        TRY_MATCH_WITH_CARIES_REMOVAL_FILE_NAME,
+        WHEN_LOADING_FILES_SYSTEM_TRIES__TRY_MATCH_WITH_CONSTRUCTION_FILE_NAME,
+        WHEN_LOADING_FILES_SYSTEM_TRIES__TRY_READ_PARTIAL_FRAMEWORK_INFORMATION_FROM_XML_FILE_AS_TEXT,
+        WHEN_LOADING_FILES_SYSTEM_TRIES__TRY_OBTAIN_FRAMEWORK_INFORMATION_FROM_NESTING_FILE,
+        WHEN_LOADING_FILES_SYSTEM_TRIES__ALL_AVAILABLE_INFO_WITH_LESS_PRIO_ON_NOT_MATCHING_NAMES,
+    }
+
+    // The construction info of a saved file; the host reads its info files, none are read here (null, nothing applied).
+    public static ConstructionInfoFileXML.ConstuctionInfo FindConstructionInfoFileForSavedFile(string filename, ref string constructionInfoFileApplied, InfoType infoType, bool strict) => null;
 }

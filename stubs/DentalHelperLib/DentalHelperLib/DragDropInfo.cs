@@ -8,5 +8,8 @@ namespace DentalHelperLib
         public FileInfo FileInfo { get; set; }
 
         public Type DropTarget { get; set; }
+
+        // The part type the file is to be loaded as.
+        public DentalData.ToothPartType LoadAsPartType { get; set; }
     }
 }

@@ -47,6 +47,9 @@ namespace DentalHelperLib
 
         public static ITranslationProvider Translation => ConfigBase.Translation;
 
+        // Whether the application runs as the CAM product (set by the host).
+        public static bool IsCAMSoftware { get; set; }
+
         // The translation key of the wizard's Next button text while the control customizes it; null for the default.
         public string WizardNextLabelIsCustomizedWithKey { get; set; }
 

@@ -158,5 +158,13 @@ namespace DentalHelperLib
         {
             return Task.FromResult<ToothPart>(null);
         }
+
+        // The jaw the implants were planned on (set by the planning).
+        public static DentalData.JawType JawUsedForPlanning { get; set; } = DentalData.JawType.BOTH;
+
+        public static DentalData.JawType GetJawThatWasUsedForPlanning(Jaw jaw) => JawUsedForPlanning;
+
+        // The parts that may be moved while planning implants; the host holds back none of them here.
+        public static List<ToothPart> FilterOutToothPartsNotAllowedToBeMovedInImplantPlanningMode(List<ToothPart> parts) => parts.ToList();
     }
 }

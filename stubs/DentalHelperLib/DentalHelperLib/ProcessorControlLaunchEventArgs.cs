@@ -3,5 +3,7 @@ namespace DentalHelperLib
 {
     public class ProcessorControlLaunchEventArgs : System.EventArgs
     {
+        // The window the launched control is hosted in.
+        public System.Windows.Window HostingWindow { get; set; }
     }
 }

@@ -10,7 +10,7 @@ namespace DentalConfig.Utils
 
         public static Color ToWPFColor(this System.Drawing.Color c) => Color.FromArgb(c.A, c.R, c.G, c.B);
 
-        public static System.Drawing.Color ToWinformsColor(Color c) => System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
+        public static System.Drawing.Color ToWinformsColor(this Color c) => System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
 
         public static System.Windows.Media.SolidColorBrush ToBrush(this System.Drawing.Color c) => new(c.ToWPFColor());
 

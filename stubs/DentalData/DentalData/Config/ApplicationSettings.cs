@@ -403,4 +403,36 @@ public static class ApplicationSettings
     public static double ProstheticGothicArchTracerEditingDefaultOpacity { get; set; }
     public static double ProstheticGothicArchTracerEditingInactiveOpacity { get; set; }
     public static List<BridgeConnectorShape> BridgeConnectorShapes { get; set; } = new();
+    public static bool AddRemoveMeshApplyAllowMatchingByImplants { get; set; }
+    public static double AddRemoveMeshApplyAllowMatchingByImplantsAxisWeight { get; set; }
+    public static bool? AddRemoveMeshApplySceneMatrix { get; set; }
+    public static bool AddRemoveMeshApplySceneMatrixAutoDetectByFileNames { get; set; }
+    public static bool AddRemoveMeshApplySceneMatrixFromPartialInfo { get; set; }
+    public static bool AddRemoveMeshRegistrationMoveAllPartsTogether { get; set; }
+    public static double? CorrectJawMovementKeepToothPlacementFixedGingivaOpacity { get; set; }
+    public static bool CorrectJawRelationAllowToKeepRelativeToothPlacementFixed { get; set; }
+    public static bool CorrectJawRelationKeepOcclusionPlacementFixedExceptDesignedIfIsFullDentureOrSingleArchDentureCase { get; set; }
+    public static double? CorrectJawRelationUnsegmentedJawOpacity { get; set; }
+    public static bool Image2DAllowLoadingTreatmentImagesHideAllButSmileImages { get; set; }
+    public static double Image2DOffsetForMultipleTreatmentImagesWithUnknownYCoordinate { get; set; }
+    public static DentalBaseDotNet.Vec3 Image2DToArticulatorCoordinateSystem { get; set; }
+    public static bool Image2DToArticulatorCoordinateSystemApplyInTreatmentImageDefault { get; set; }
+    public static DentalBaseDotNet.Vec3 Image2DTopLeftDefault { get; set; }
+    public static DentalBaseDotNet.Vec3 Image2DTopRightDefault { get; set; }
+    public static bool? LoadTreatmentImages_AutoDisplaceMouthCutOut { get; set; }
+    public static bool LoadTreatmentImages_AutoDisplaceMouthCutOutProjectOnRetracted { get; set; }
+    public static double LoadTreatmentImages_AutoDisplaceMouthCutOutProjectOnRetracted_FurtherDisplacement { get; set; }
+    public static bool LoadTreatmentImages_LoadDisplacementVectors { get; set; }
+    public static bool LoadTreatmentImages_LoadDisplacementVectorsForceOntoImageAxis { get; set; }
+    public static double LoadTreatmentImages_LoadDisplacementVectorsMinThreshold { get; set; }
+    public static bool LoadTreatmentImages_LoadMouthShadingSettings { get; set; }
+    public static bool LoadTreatmentImages_LoadSmileDesignColorDefinition { get; set; }
+    public static bool LoadTreatmentImages_LoadSmileDesignColorDefinitionOnlyIfNoColorsDefinedYet { get; set; }
+    public static bool LoadTreatmentImages_LoadSmileDesignFOVParameters { get; set; }
+    public static double SmileDesignGingivaSpecularDefault { get; set; }
+    public static string SmileDesignMouthShadingAmbientColorNameDefaultValue { get; set; }
+    public static double SmileDesignMouthShadingFalloffDistanceDefaultValue { get; set; }
+    public static double SmileDesignMouthShadingMaxDarkeningDefaultValue { get; set; }
+    public static double SmileDesignMouthShadingStartOffsetDefaultValue { get; set; }
+    public static double SmileDesignRetractedImageDepthRelativeToBackDepth { get; set; }
 }

@@ -1,0 +1,32 @@
+using System.Reflection.Metadata;
+using System.Reflection.PortableExecutable;
+using DentalProcessorControls.NestingControls;
+using DentalProcessors;
+
+namespace DentalProcessorControls.Tests
+{
+    public class Issue15AddRemoveMeshTests
+    {
+        // The full names of the types the DentalProcessorControls assembly declares, read from its metadata (the control
+        // types themselves cannot be loaded without WPF).
+        private static HashSet<string> ControlAssemblyTypeNames()
+        {
+            using var stream = File.OpenRead(typeof(NestingAddRemoveMeshProcessor).Assembly.Location);
+            using var pe = new PEReader(stream);
+            var reader = pe.GetMetadataReader();
+            return reader.TypeDefinitions.Select(h => reader.GetTypeDefinition(h))
+                .Select(t => reader.GetString(t.Namespace) + "." + reader.GetString(t.Name)).ToHashSet();
+        }
+
+        [Fact]
+        public void TheHostCreatesTheAddRemoveMeshControlForTheMeshStepsItHosts()
+        {
+            var names = ControlAssemblyTypeNames();
+            foreach (var processor in new AddRemoveMeshProcessor[] { new AddRemoveMeshProcessor(), new CorrectJawRelationProcessor(), new NestingAddRemoveMeshProcessor() })
+            {
+                Assert.Equal("DentalProcessorControls.AddRemoveMeshProcessorControl", processor.ControlTypeName);
+                Assert.Contains(processor.ControlTypeName, names);
+            }
+        }
+    }
+}
