@@ -359,5 +359,12 @@ namespace DentalData
         UPPERJAWSCAN = -3350,
         WAXUP_SCAN = -3351,
         unsegmentedJaw = -3352,
+        Bite = -3901,
+        ManipulationObject = -3902,
+        PreparationLimit = -3903,
+        OriginalPreparationLimit = -3904,
+        TissueLevel = -3905,
+        CancellousOcclusion = -3906,
+        CancellousIntact = -3907,
     }
 }
