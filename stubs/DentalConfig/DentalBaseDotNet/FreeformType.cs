@@ -16,5 +16,6 @@ namespace DentalBaseDotNet
         ScaleAxial,
         RotateAroundPoint,
         RotateTranslate
+        NORMAL,
     }
 }

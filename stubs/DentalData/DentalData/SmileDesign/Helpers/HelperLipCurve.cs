@@ -18,3 +18,20 @@ public class HelperLipCurve : ToothPart
 
     public SplineCurveDrawingInterface GetSpline() => spline;
 }
+// Stand-in for the CAD host's DentalData.SmileDesign.Helpers.HelperLipCurve, the lip outline drawn on a smile image.
+
+
+
+    public HelperLipCurve(Scene scene, Image2DPart image, Vec3 center, Vec3 orientation, double width, Matrix4 viewRotation, List<Vec3> controlPoints, List<Vec3> lipPoints) : base(scene)
+        Center = center;
+        Orientation = orientation;
+        Width = width;
+        ViewRotation = viewRotation;
+        spline = new SplineCurveDrawingInterface(scene, true, false, 0);
+        controlPoints?.ForEach(p => spline.AddControlPoint(p, viewRotation.MultDirMatrix(Vec3.AxisZ)));
+
+    public Vec3 Center { get; set; }
+    public Vec3 Orientation { get; set; }
+    public double Width { get; set; }
+    public Matrix4 ViewRotation { get; set; }
+
