@@ -18,9 +18,10 @@ namespace DentalProcessorControls
     using Color = System.Drawing.Color;
     using Matrix4 = DentalBaseDotNet.Matrix4;
     using Point = System.Windows.Point;
-    using Point3 = DentalBaseDotNet.Point3;
     using Scene = DentalData.Scene;
     using Viewer = DentalBaseDotNet.Viewer;
+    using config = DentalData.Config.ApplicationSettings;
+    using LineSegment = DentalBaseDotNet.LineSegment;
 
     /// <summary>
     ///   Interaction logic for ToothCutView.xaml.
@@ -29,7 +30,7 @@ namespace DentalProcessorControls
     {
         #region Methods
 
-        private void UpdateOrientationMarker()
+        protected void UpdateOrientationMarker()
         {
             if (this._cutRectangle == null || this._orientationMarker == null)
             {
@@ -356,8 +357,8 @@ namespace DentalProcessorControls
 
             // The click rectangle is at least the cut rectangle size in each direction, so it
             // covers the whole visible section even when zoomed in.
-            double width = Math.Max(cutViewScene.ViewWidth, this._rectSize);
-            double height = Math.Max(cutViewScene.ViewHeight, this._rectSize);
+            double width = Math.Max(cutViewScene.ViewWidth, _rectSize);
+            double height = Math.Max(cutViewScene.ViewHeight, _rectSize);
 
             CPlane plane = this._cutRectangle.GetPlane();
             // The view centre is projected onto the cut plane so the click rectangle lies in that
@@ -634,7 +635,6 @@ namespace DentalProcessorControls
 
         private void StoreCutViewDimensionsToApplicationSettings()
         {
-            var config = DentalData.Config.ApplicationSettings;
             config.ToothCutViewWidth = this.ActualWidth;
             config.ToothCutViewHeight = this.ActualHeight;
         }
@@ -645,7 +645,6 @@ namespace DentalProcessorControls
         /// <param name="cutView">The cut view to set.</param>
         public static void SetCutViewDimensionsFromApplicationSetting(ToothCutView cutView)
         {
-            var config = DentalData.Config.ApplicationSettings;
             cutView.SetCutViewDimensions(
                 width: config.ToothCutViewWidth,
                 height: config.ToothCutViewHeight);
@@ -667,7 +666,7 @@ namespace DentalProcessorControls
             this.UpdateCutRectangleFromCutView();
         }
 
-        private void UpdateCutRectangleFromCutView()
+        protected void UpdateCutRectangleFromCutView()
         {
             if (this._cutRectangle == null || this._cutView == null || this._cutView.SceneSecondary == null || this._alignmentEditInterface == null)
             {
@@ -732,7 +731,7 @@ namespace DentalProcessorControls
 
             if (cutMesh == null)
             {
-                this.OnMainSceneViewerObjectRemoved(parent: vobjInMainScene);
+                this.OnMainSceneViewerObjectRemoved(vobj: vobjInMainScene);
                 return false;
             }
 

@@ -12,7 +12,6 @@ using DentalGUIHelper;
 using DentalBaseDotNet;
 using DentalProcessors;
 using DentalHelperLib;
-using Config = DentalData.Config;
 
 // ReSharper disable RedundantArgumentDefaultValue
 
@@ -407,8 +406,6 @@ namespace DentalProcessorControls
 			private GetPartsOfInterestDelegate _getPartsOfInterest;
 			private bool snapRequired;
 			List<IDisposable> _theDisposables = new List<IDisposable>();
-
-			public delegate bool GetPartsOfInterestDelegate(out List<ToothPart> parts);
 
 			private CutViewControl _cutView;
 			private CutViewRectangleObject _cutRectangle;

@@ -15,4 +15,12 @@ public class ArrowObject : ViewerObject
 
     public double FixedBodyRadius { get; set; }
 
+    public Vec3 Start { get; set; }
+    public Vec3 End { get; set; }
+    public double BodyHeadLengthRatio { get; set; }
+    public double BodyRadiusToLengthRatio { get; set; }
+    public double HeadRadiusToBodyRadiusRatio { get; set; }
+    // Heads at both ends.
+    public bool Bidirectional { get; set; }
+
 }

@@ -3,7 +3,7 @@ namespace DentalBaseDotNet;
 
 public struct CPlane
 {
-    public CPlane(Vec3 normal, Vec3 point) : this(normal, normal.GetNormalized().Dot(point)) { }
+    public CPlane(Vec3 pNormal, Vec3 pPoint) : this(pNormal, pNormal.GetNormalized().Dot(pPoint)) { }
 
     public CPlane(Vec3 p1, Vec3 p2, Vec3 p3) : this((p2 - p1).Cross(p3 - p1), p1) { }
 
@@ -39,6 +39,12 @@ public struct CPlane
     public double SignedDistance(Vec3 p) => Normal.Dot(p) - DistanceToOrigin;
     public Vec3 projectPoint(Vec3 p) => p - Normal * SignedDistance(p);
     public Vec3 projectVector(Vec3 v) => v - Normal * Normal.Dot(v);
+
+    // The signed distance of a point from the plane.
+    public double GetDistance(Vec3 p) => SignedDistance(p);
+
+    // The (unsigned) distance of a point from the plane.
+    public double distanceTo(Vec3 p) => Math.Abs(SignedDistance(p));
 
     public CPlane GetTransformed(Matrix4 m) => new(m.MultDirMatrix(Normal), m * (Normal * DistanceToOrigin));
 }

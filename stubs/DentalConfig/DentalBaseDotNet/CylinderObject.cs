@@ -17,6 +17,7 @@ namespace DentalBaseDotNet
 
         public double Radius { get; set; }
         public Vec3 Axis { get; set; }
+        public Vec3 AxisDirection { get => Axis; set => Axis = value; }
         public double HalfLength { get; set; }
     }
 }

@@ -8,4 +8,8 @@ public enum DrawStyle3D
     Wires,
     Filled,
     Surface,
+    Points,
+    Lines,
+    Wireframe,
+    WireframeAndSolid,
 }

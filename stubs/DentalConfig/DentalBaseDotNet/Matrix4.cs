@@ -39,31 +39,31 @@ namespace DentalBaseDotNet
         // The XML form of the matrix, row by row, so that XML-serialised models keep it.
         public double[] Values { get => M.Cast<double>().ToArray(); set { for (int i = 0; i < 16; i++) M[i / 4, i % 4] = value[i]; } }
 
-        public static Matrix4 Translation(Vec3 v)
+        public static Matrix4 Translation(Vec3 offset)
         {
             var m = new Matrix4();
             for (int i = 0; i < 4; i++)
                 m.M[i, i] = 1;
-            m.M[0, 3] = v.X;
-            m.M[1, 3] = v.Y;
-            m.M[2, 3] = v.Z;
+            m.M[0, 3] = offset.X;
+            m.M[1, 3] = offset.Y;
+            m.M[2, 3] = offset.Z;
             return m;
         }
 
-        public static Matrix4 Scaling(Vec3 s)
+        public static Matrix4 Scaling(Vec3 factor)
         {
             var m = new Matrix4();
-            m.M[0, 0] = s.X;
-            m.M[1, 1] = s.Y;
-            m.M[2, 2] = s.Z;
+            m.M[0, 0] = factor.X;
+            m.M[1, 1] = factor.Y;
+            m.M[2, 2] = factor.Z;
             m.M[3, 3] = 1;
             return m;
         }
 
-        public static Matrix4 Scaling(double s)
+        public static Matrix4 Scaling(double factor)
         {
             var m = new Matrix4();
-            m.M[0, 0] = m.M[1, 1] = m.M[2, 2] = s;
+            m.M[0, 0] = m.M[1, 1] = m.M[2, 2] = factor;
             m.M[3, 3] = 1;
             return m;
         }
@@ -90,8 +90,8 @@ namespace DentalBaseDotNet
             => Translation(center) * Rotation(axis, angle) * Translation(-center);
 
         /// <summary>The rotation that turns direction 'from' into 'to', about the given center.</summary>
-        public static Matrix4 Rotation(Vec3 from, Vec3 to, Vec3 center)
-            => Translation(center) * RotationWithPreferredAxis(from, to, from.Cross(Vec3.AxisX).Length < 1e-12 ? Vec3.AxisY : from.Cross(Vec3.AxisX)) * Translation(-center);
+        public static Matrix4 Rotation(Vec3 axisFrom, Vec3 axisTo, Vec3 rotationCenter)
+            => Translation(rotationCenter) * RotationWithPreferredAxis(axisFrom, axisTo, axisFrom.Cross(Vec3.AxisX).Length < 1e-12 ? Vec3.AxisY : axisFrom.Cross(Vec3.AxisX)) * Translation(-rotationCenter);
 
         /// <summary>The same rotation about the given center.</summary>
         public static Matrix4 RotationWithPreferredAxis(Vec3 from, Vec3 to, Vec3 preferredAxis, Vec3 center)
@@ -109,10 +109,10 @@ namespace DentalBaseDotNet
         }
 
         // Maps local coordinates along the given axes to world coordinates around origin.
-        public static Matrix4 TransformationToCoordinateSystem(Vec3 axis1, Vec3 axis2, Vec3 axis3, Vec3 origin)
+        public static Matrix4 TransformationToCoordinateSystem(Vec3 axisX, Vec3 axisY, Vec3 axisZ, Vec3 origin)
         {
             var m = Translation(origin);
-            var axes = new[] { axis1, axis2, axis3 };
+            var axes = new[] { axisX, axisY, axisZ };
             for (int col = 0; col < 3; col++)
             {
                 m.M[0, col] = axes[col].X;

@@ -12,10 +12,84 @@ public class OBox3
 
     public OBox3(Vec3 axis0, Vec3 axis1, Vec3 axis2) : this(Vec3.Zero, axis0, axis1, axis2) { }
 
-    public OBox3(Vec3 center, Vec3 axis0, Vec3 axis1, Vec3 axis2)
+    public OBox3(Vec3 center, Vec3 axisX, Vec3 axisY, Vec3 axisZ)
     {
         Center = center;
-        axes[0] = axis0; axes[1] = axis1; axes[2] = axis2;
+        axes[0] = axisX; axes[1] = axisY; axes[2] = axisZ;
+    }
+
+    /// <summary>The axis aligned box around the points; empty for no points.</summary>
+    public OBox3(List<Vec3> points)
+    {
+        if (points == null || points.Count == 0) return;
+        var min = new Vec3(points.Min(p => p.X), points.Min(p => p.Y), points.Min(p => p.Z));
+        var max = new Vec3(points.Max(p => p.X), points.Max(p => p.Y), points.Max(p => p.Z));
+        var half = (max - min) * 0.5;
+        Center = min + half;
+        axes[0] = new Vec3(half.X, 0, 0); axes[1] = new Vec3(0, half.Y, 0); axes[2] = new Vec3(0, 0, half.Z);
+    }
+
+    // The twelve edges between the corners (corner i and i with one axis bit flipped).
+    public List<LineSegment> Edges
+    {
+        get
+        {
+            var edges = new List<LineSegment>();
+            for (int i = 0; i < 8; i++)
+                for (int bit = 1; bit < 8; bit <<= 1)
+                    if ((i & bit) == 0)
+                        edges.Add(new LineSegment(GetCorner(i), GetCorner(i | bit)));
+            return edges;
+        }
+    }
+
+    // The length of the box's diagonal.
+    public double DiagonalLength => (AxisLengths * 2).Length;
+
+    /// <summary>The point of the box nearest to p (p itself when inside, unless only the surface counts).</summary>
+    public Vec3 GetNearestPoint(Vec3 p, bool onSurfaceOnly)
+    {
+        var d = p - Center;
+        var result = Center;
+        bool inside = true;
+        double nearestFace = double.MaxValue;
+        int nearestAxis = 0;
+        double nearestSign = 1;
+        for (int i = 0; i < 3; i++)
+        {
+            double len = axes[i].Length;
+            if (len == 0) continue;
+            var dir = axes[i] * (1 / len);
+            double t = d.Dot(dir);
+            if (Math.Abs(t) > len) inside = false;
+            if (len - Math.Abs(t) < nearestFace)
+            {
+                nearestFace = len - Math.Abs(t);
+                nearestAxis = i;
+                nearestSign = t < 0 ? -1 : 1;
+            }
+            result += dir * Math.Clamp(t, -len, len);
+        }
+        if (inside && onSurfaceOnly)
+        {
+            var dir = axes[nearestAxis].GetNormalized();
+            result += dir * (nearestSign * nearestFace);
+        }
+        return result;
+    }
+
+    /// <summary>Whether the plane cuts the box (corners on both sides or on it).</summary>
+    public bool Intersect(CPlane plane)
+    {
+        if (IsEmpty) return false;
+        bool below = false, above = false;
+        for (int i = 0; i < 8; i++)
+        {
+            double d = plane.SignedDistance(GetCorner(i));
+            if (d <= 0) below = true;
+            if (d >= 0) above = true;
+        }
+        return below && above;
     }
 
     public static OBox3 EmptyBox => new();
@@ -81,9 +155,14 @@ public class OBox3
 
     public Vec3 Center { get; set; }
 
+    // The host's box is a value type that callers read from a nullable result; the box itself here.
+    public OBox3 Value => this;
+
     /// <summary>Grows the box along its own axes until it holds the corners of the other box; an empty box takes the other one.</summary>
-    public void ExtendBy(OBox3 other, bool keepCenter)
+    public void ExtendBy(OBox3 pOBox, bool removeExtendedFlag)
     {
+        var other = pOBox;
+        bool keepCenter = removeExtendedFlag;
         if (other == null || other.IsEmpty) return;
         if (IsEmpty)
         {

@@ -30,6 +30,9 @@ namespace DentalBaseDotNet
         }
 
         public Vec3 LocationGlobal { get; set; }
+
+        // The (mouse) ray that hit the object.
+        public Ray RayGlobal { get; set; }
         public Vec3 NormalGlobal { get; set; }
 
         // The object that was hit.

@@ -4,4 +4,7 @@ namespace DentalBaseDotNet;
 public record Ray(Vec3 Origin, Vec3 Direction)
 {
     public static Ray operator -(Ray r) => new(r.Origin, -r.Direction);
+
+    // A ray with a finite origin and a direction.
+    public bool isValid => !Origin.isNaN_Or_Infinity && !Direction.isNaN_Or_Infinity && !Direction.isZeroVector;
 }

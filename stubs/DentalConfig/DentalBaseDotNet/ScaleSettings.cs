@@ -3,5 +3,8 @@ namespace DentalBaseDotNet
 {
     public class ScaleSettings
     {
+        public bool DrawInForeground { get; set; }
+        // Whether the grid (scale) is drawn.
+        public bool Visible { get; set; } = true;
     }
 }

@@ -4,11 +4,11 @@ namespace DentalBaseDotNet;
 
 public class SplineCurveDrawingInterface : ViewerObject
 {
-    public SplineCurveDrawingInterface(object scene, bool closed, bool active, int curveType)
+    public SplineCurveDrawingInterface(object viewer, bool allowInserting, bool loop, int degree)
     {
-        ClosedSpline = closed;
-        IsActive = active;
-        CurveType = curveType;
+        ClosedSpline = loop;
+        IsActive = allowInserting;
+        CurveType = degree;
     }
 
     public int CurveType { get; }
@@ -45,6 +45,58 @@ public class SplineCurveDrawingInterface : ViewerObject
     // The normal of a control point is the host's rendering matter; the point is kept.
     public void AddControlPoint(Vec3 point, Vec3 normal) => ControlPoints.Add(point);
     public Vec3 GetCenter() => Location;
+
+    // The curve is drawn through its control points (the host's render points are the smoothed curve; the control
+    // polygon here): the point at parameter u (0..1 by arc length) and the polygon's normal there.
+    public Vec3 RenderPointByParameterBetween0And1(double u, bool skipDoublePoints, out Vec3 normal)
+    {
+        normal = Vec3.Zero;
+        if (ControlPoints.Count == 0) return Vec3.NaN;
+        if (ControlPoints.Count == 1) return ControlPoints[0];
+        double total = 0;
+        for (int i = 1; i < ControlPoints.Count; i++) total += ControlPoints[i].distanceTo(ControlPoints[i - 1]);
+        double target = Math.Clamp(u, 0, 1) * total;
+        for (int i = 1; i < ControlPoints.Count; i++)
+        {
+            var segment = ControlPoints[i] - ControlPoints[i - 1];
+            double length = segment.Length;
+            if (target <= length || i == ControlPoints.Count - 1)
+            {
+                normal = length == 0 ? Vec3.Zero : segment * (1 / length);
+                return ControlPoints[i - 1] + (length == 0 ? Vec3.Zero : segment * (Math.Min(target, length) / length));
+            }
+            target -= length;
+        }
+        return ControlPoints[^1];
+    }
+
+    // The two neighbouring control points nearest to the reference point.
+    public void GetNearestRenderPoint(Vec3 referencePoint, ref int index1, ref int index2)
+    {
+        if (ControlPoints.Count == 0) return;
+        int nearest = 0;
+        for (int i = 1; i < ControlPoints.Count; i++)
+            if (ControlPoints[i].distanceTo(referencePoint) < ControlPoints[nearest].distanceTo(referencePoint)) nearest = i;
+        index1 = nearest;
+        if (ControlPoints.Count == 1) { index2 = nearest; return; }
+        if (nearest == 0) index2 = 1;
+        else if (nearest == ControlPoints.Count - 1) index2 = nearest - 1;
+        else index2 = ControlPoints[nearest - 1].distanceTo(referencePoint) < ControlPoints[nearest + 1].distanceTo(referencePoint) ? nearest - 1 : nearest + 1;
+    }
+
+    // The curve parameter (0..1 by arc length) midway between two control points.
+    public double GetPointParameterBetween0And1(int index1, int index2)
+    {
+        if (ControlPoints.Count < 2) return 0;
+        double total = 0, atIndex1 = 0, atIndex2 = 0;
+        for (int i = 1; i < ControlPoints.Count; i++)
+        {
+            total += ControlPoints[i].distanceTo(ControlPoints[i - 1]);
+            if (i == index1) atIndex1 = total;
+            if (i == index2) atIndex2 = total;
+        }
+        return total == 0 ? 0 : (atIndex1 + atIndex2) * 0.5 / total;
+    }
 
     /// <summary>The length of the curve through its control points (closing segment included when closed).</summary>
     public double GetRenderPointArcLength()

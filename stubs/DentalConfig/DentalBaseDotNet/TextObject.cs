@@ -13,6 +13,9 @@ namespace DentalBaseDotNet
 
         public string Text { get; set; }
 
+        // Where the text sits vertically relative to its location (0 top, 0.5 centre, 1 bottom).
+        public double VerticalAlignment { get; set; }
+
         public double FontSize { get; set; }
 
         public System.Drawing.Color ColorAmbient { get; set; }

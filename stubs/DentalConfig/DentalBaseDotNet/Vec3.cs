@@ -58,7 +58,7 @@ namespace DentalBaseDotNet
 
         public double Dot(Vec3 v) => X * v.X + Y * v.Y + Z * v.Z;
 
-        public Vec3 Cross(Vec3 v) => new Vec3(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
+        public Vec3 Cross(Vec3 vec) => new Vec3(Y * vec.Z - Z * vec.Y, Z * vec.X - X * vec.Z, X * vec.Y - Y * vec.X);
 
         public double distanceTo(Vec3 o) => (this - o).Length;
 
@@ -74,6 +74,9 @@ namespace DentalBaseDotNet
         }
 
         public Vec3 GetNormalized() => this * (1 / Length);
+
+        // The normalized vector, or the given default for a zero, NaN or infinite vector.
+        public Vec3 GetNormalizedOrDefault(Vec3 defaultValue) => isZeroVector || isNaN_Or_Infinity ? defaultValue : GetNormalized();
 
         /// <summary>This vector without its part along the given direction.</summary>
         public Vec3 GetOrthogonalized(Vec3 direction)

@@ -86,6 +86,31 @@ public class Viewer : IDisposable
 
     public SuppressDrawLock GetSuppressDrawLock() => new SuppressDrawLock();
 
+    public class SuppressUserInputLock : IDisposable
+    {
+        public void Dispose() { }
+    }
+
+    // Disables the viewer's polygon selection until disposed.
+    public class PolygonSelectionDisabledLock : IDisposable
+    {
+        private readonly Viewer viewer;
+
+        public PolygonSelectionDisabledLock(Viewer viewer)
+        {
+            this.viewer = viewer;
+            viewer.PolygonSelectionDisabledCount++;
+        }
+
+        public void Dispose() => viewer.PolygonSelectionDisabledCount--;
+    }
+
+    public int PolygonSelectionDisabledCount { get; private set; }
+
+    public PolygonSelectionDisabledLock GetPolygonSelectionDisabledLock() => new PolygonSelectionDisabledLock(this);
+
+
+
     public List<ViewerObject> Objects { get; } = new();
     // The objects added to the viewer.
     public List<ViewerObject> ViewerObjects { get; } = new();
@@ -138,19 +163,19 @@ public class Viewer : IDisposable
     public List<ViewerObject> Markers { get; } = new();
 
     /// <summary>Adds an arrow marker from one point to another.</summary>
-    public ViewerObject AddArrowMarker(Vec3 from, Vec3 to, System.Drawing.Color color)
+    public ArrowObject AddArrowMarker(Vec3 from, Vec3 to, System.Drawing.Color color)
     {
-        var marker = new ViewerObject(this) { MatrixToWorld = Matrix4.Translation(from) };
+        var marker = new ArrowObject(this, new LineSegment(from, to)) { Start = from, End = to, MatrixToWorld = Matrix4.Translation(from) };
         Markers.Add(marker);
         return marker;
     }
 
-    public ViewerObject AddArrowMarker(Vec3 from, Vec3 to, System.Drawing.Color color, bool lighting) => AddArrowMarker(from, to, color);
+    public ArrowObject AddArrowMarker(Vec3 from, Vec3 to, System.Drawing.Color color, bool lighting) => AddArrowMarker(from, to, color);
 
     /// <summary>Adds a cylinder marker (a disk for height 0) centred at a point, along the normal.</summary>
-    public ViewerObject AddCylinderMarker(Vec3 center, double radius, Vec3 normal, double height, System.Drawing.Color color, bool lighting)
+    public CylinderObject AddCylinderMarker(Vec3 center, double radius, Vec3 normal, double height, System.Drawing.Color color, bool lighting)
     {
-        var marker = new ViewerObject(this) { MatrixToWorld = Matrix4.Translation(center), Lighting = lighting };
+        var marker = new CylinderObject(this) { MatrixToWorld = Matrix4.Translation(center), Lighting = lighting };
         ViewerObjects.Add(marker);
         return marker;
     }
@@ -178,4 +203,67 @@ public class Viewer : IDisposable
     // Without a window of its own the viewer is always on the calling thread.
     public bool InvokeRequired => false;
     public bool RangeImageGPURendererSupported { get; set; }
+
+    // The view (camera) the host's renderer draws: axes, centre, visible size and zoom are held here, nothing is drawn.
+    public (Vec3 Left, Vec3 Front, Vec3 Up) ViewAxes { get; private set; }
+    public Vec3 ViewAxisRight => -ViewAxes.Left;
+    public Vec3 ViewAxisUp => ViewAxes.Up;
+    public Vec3 ViewAxisZ => ViewAxes.Front;
+    public void SetViewAxes(Vec3 axisX, Vec3 axisY, Vec3 axisZ) => ViewAxes = (axisX, axisY, axisZ);
+    public Vec3[] GetViewAxes() => new[] { ViewAxes.Left, ViewAxes.Front, ViewAxes.Up };
+    public Vec3 ViewCenter { get; private set; }
+    public void SetViewCenter(Vec3 pos) => ViewCenter = pos;
+    public double ViewWidth { get; set; }
+    public double ViewHeight { get; set; }
+    public double ZoomFactor { get; set; } = 1;
+    public OBox3 ZoomBoxO { get; protected set; }
+    public void ZoomToBox(OBox3 box) => ZoomBoxO = box;
+    public bool Enabled { get; set; } = true;
+    public bool Visible { get; set; } = true;
+    public bool VisualizeSelectedDisabled { get; set; }
+    // Whether a context menu request raises the viewer's event instead of showing the menu.
+    public static bool ViewerShowContextMenuUseEventHandler { get; set; }
+
+    // The transparency modes of the renderer (order dependent ones from WBOI to peeling).
+    public const int modeTransparencyWBOI = 3;
+    public const int modeTransparencyPeelingEVR = 6;
+    public int TransparencyMode { get; set; }
+
+    // The clip planes of the view by id, whether each is on, and how its intersection line is drawn.
+    public Dictionary<int, CPlane> ViewClipPlanes { get; } = new();
+    public Dictionary<int, bool> ViewClipPlanesEnabled { get; } = new();
+    public Dictionary<int, bool> ViewClipPlaneDrawIntersectionLine { get; } = new();
+    public Dictionary<int, double> ViewClipPlaneIntersectionLineWidth { get; } = new();
+    public Dictionary<int, System.Drawing.Color> ViewClipPlaneIntersectionLineColor { get; } = new();
+    public void set_ViewClipPlanes(int cpID, CPlane cp) => ViewClipPlanes[cpID] = cp;
+    public void set_ViewClipPlanesEnabled(int cpID, bool b) => ViewClipPlanesEnabled[cpID] = b;
+    public void set_ViewClipPlaneDrawIntersectionLine(int clipPlaneID, bool draw) => ViewClipPlaneDrawIntersectionLine[clipPlaneID] = draw;
+    public void set_ViewClipPlaneIntersectionLineWidth(int clipPlaneID, double lineWidth) => ViewClipPlaneIntersectionLineWidth[clipPlaneID] = lineWidth;
+    public void set_ViewClipPlaneIntersectionLineColor(int clipPlaneID, System.Drawing.Color color) => ViewClipPlaneIntersectionLineColor[clipPlaneID] = color;
+
+    public ScaleSettings ScaleSettings { get; set; } = new ScaleSettings();
+
+    // Set by the host while the scene is written to a file.
+    public bool IsSerializingRightNow { get; set; }
+    // Set by the host while the mouse is over this viewer's window or it has the input focus.
+    public bool IsMouseDirectlyAboveThisViewerRightNow { get; set; }
+    public bool ViewerInputFocus { get; set; }
+
+    // The mouse ray through a screen point; without a renderer there is no camera to cast it, so it is invalid.
+    public Ray MouseRayAtMousePositionOnScreen(int x, int y) => new Ray(Vec3.NaN, Vec3.Zero);
+
+    // The view goes back to the default view.
+    public void ResetView() => ViewMatrix = Matrix4.Identity;
+
+    public event OnFinishedFrameEvent OnFinishedFrame;
+    public event OnViewerDrawingViewChangedEvent OnViewerDrawingViewChanged;
+    public event GetContextMenuStripContentEvent OnCreateContextMenu;
+    // Asks for the tooth cut view's entries of the viewer's context menu.
+    public event GetContextMenuStripContentEvent OnCreateCutViewContextMenu;
+    public event OnContextMenuImmediatlyBeforeShowEvent OnContextMenuImmediatlyBeforeShow;
+    public event EventHandler BackColorChanged;
+    public event EventHandler LostFocus;
+    public event ViewerMouseEventHandler OnMouseDownObjectBeforeProcessingObjects, OnMouseUpObjectBeforeProcessingObjects, OnMouseMoveOverObjectBeforeProcessingObjects;
+    public event Action<ViewerObject> OnRemoveObject;
+    protected void RaiseOnRemoveObject(ViewerObject o) => OnRemoveObject?.Invoke(o);
 }

@@ -53,7 +53,12 @@ public class ViewerObject : IDisposable
     public ViewerObject ChildObjectParent { get; set; }
     public Matrix4 MatrixToWorld { get; set; } = Matrix4.Identity;
     public Matrix4 MatrixFromWorld { get => MatrixToWorld.Inverse(); set => MatrixToWorld = value.Inverse(); }
-    public double Opacity { get; set; } = 1;
+    private double opacity = 1;
+    public double Opacity
+    {
+        get => opacity;
+        set { if (opacity == value) return; opacity = value; OnOpacityChanged?.Invoke(this); }
+    }
 
     // The opacity, negative while the object is hidden.
     public double OpacitySignedWithVisibility
@@ -250,6 +255,7 @@ public class ViewerObject : IDisposable
 
     // Raised when Visible changes.
     public event Action<ViewerObject> OnVisibilityChanged;
+    public event Action<ViewerObject> OnOpacityChanged;
     public event ViewerMouseEventHandler OnMouseEnterObject;
     public event ViewerMouseEventHandler OnMouseLeaveObject;
     public event ViewerMouseEventHandler OnMouseMoveOverObject;
@@ -263,10 +269,10 @@ public class ViewerObject : IDisposable
     public List<ViewerObject> ChildObjects { get; } = new();
     // The children, their children and so on.
     public IEnumerable<ViewerObject> ChildObjectsRecursiveInAnyViewer => ChildObjects.SelectMany(c => c.ChildObjectsRecursiveInAnyViewer.Prepend(c));
-    public void ChildObjectAdd(ViewerObject child, bool keepWorldPosition)
+    public void ChildObjectAdd(ViewerObject childObject, bool inheritAllParentProperties)
     {
-        ChildObjects.Add(child);
-        child.ChildObjectParent = this;
+        ChildObjects.Add(childObject);
+        childObject.ChildObjectParent = this;
     }
     public void ChildObjectRemove(ViewerObject child)
     {
@@ -315,4 +321,46 @@ public class ViewerObject : IDisposable
             owner = null;
         }
     }
+
+    // Drawn without the viewer's clip planes.
+    public bool AlwaysDrawUnclipped { get; set; }
+    public bool IsSelected { get; set; }
+    public bool IsDisposedViewerObjectOrIsDisposalInProgress => IsDisposedViewerObject;
+    // The render locks that currently hold the object (set by the host while it renders or changes the mesh).
+    public RenderLockType IsRenderLockActive { get; set; }
+    public bool UseVertexColoring { get; set; }
+    public bool TransparencySortingMeshTriangles { get; set; }
+    public RenderMaterial LightingOverrideLightColorSettingsMaterial { get; set; }
+    public bool LightingOverrideLightColorSettingsMaterialEnabled { get; set; }
+    // The materials drawn while the object may be freeformed and while it is selected.
+    public object RenderMaterial_FreeformingAllowed { get; set; }
+    public object RenderMaterial_IsSelected { get; set; }
+    // A shared mesh copy: the object whose mesh it shows, and whether it ignores that object's matrix.
+    public ViewerObject SharedMeshSource { get; set; }
+    public bool SharedMeshDoesntTransformParent { get; set; }
+    public bool IsSharedMeshOf(ViewerObject other) => other != null && SharedMeshSource == other;
+    // The parents of the object, nearest first.
+    public IEnumerable<ViewerObject> ChildObjectsParentsRecursiveInAnyViewer
+    {
+        get
+        {
+            for (var parent = ChildObjectParent; parent != null; parent = parent.ChildObjectParent)
+                yield return parent;
+        }
+    }
+    public bool IsTextureEnabled(int index) => Textures.TryGetValue(index, out bool enabled) && enabled;
+    public void SetTexture(int index, bool enabled, System.Drawing.Image texture) => Textures[index] = enabled;
+    public void SetTextureConfigurationFrom(ViewerObject other, bool copyTextures)
+    {
+        Textures.Clear();
+        foreach (var texture in other.Textures) Textures[texture.Key] = texture.Value;
+    }
+    public void SetRenderEffectFrom(ViewerObject otherViewerObject, bool copyOnlyOnDifference)
+    {
+        SetRenderEffect(otherViewerObject.RenderEffectName);
+        foreach (var parameter in otherViewerObject.RenderEffectParameters) RenderEffectParameters[parameter.Key] = parameter.Value;
+    }
+    public OBox3 TryGetBoundingBoxOSwallowingAllExceptions() => BoundingBoxO;
+    // The nearest point of the mesh on the plane is the host's geometry kernel; none here.
+    public ObjectPartInfo findNearestPointInPlane(Vec3 point, CPlane plane, double maxDistance, bool global) => null;
 }

@@ -7,5 +7,6 @@ namespace DentalConfig
         RightBottom,
         Bottom_Right,
         CenterCenter,
+        TopLeft,
     }
 }

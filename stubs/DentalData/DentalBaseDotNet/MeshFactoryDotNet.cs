@@ -16,11 +16,13 @@ namespace DentalBaseDotNet
             => new ViewerObject(viewer) { BoundingBox = new OBox3(Vec3.Zero, Vec3.AxisX * radius, Vec3.AxisY * radius, Vec3.AxisZ * thickness / 2) };
 
         // A mesh sharing the part's mesh data: the given target, or a new object in the part's viewer; only the mesh counts and bounds are copied.
-        public static ViewerObject CreateSharedMesh(ToothPart source, ViewerObject target)
+        public static ViewerObject CreateSharedMesh(ViewerObject vObjToMirrorShared, ViewerObject meshToHarden)
         {
-            target ??= new ViewerObject(source.Viewer);
+            var source = vObjToMirrorShared;
+            var target = meshToHarden ?? new ViewerObject(source.Viewer);
             target.CopyMeshFrom(source);
             target.IsMeshObject = true;
+            target.SharedMeshSource = source;
             return target;
         }
         public static ViewerObject CreateSphere(Viewer viewer, double radius)

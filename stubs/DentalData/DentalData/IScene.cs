@@ -17,5 +17,5 @@ public interface IScene
     event System.Windows.Forms.MouseEventHandler MouseUp;
     event ViewerMouseEventHandler OnMouseDownObject, OnMouseUpObject, OnMouseMoveOverObject;
     void SetDefaultViewByAxes(Vec3 eye, Vec3 up, Vec3 from);
-    ViewerObject AddArrowMarker(Vec3 from, Vec3 to, System.Drawing.Color color, bool lighting);
+    ArrowObject AddArrowMarker(Vec3 from, Vec3 to, System.Drawing.Color color, bool lighting);
 }

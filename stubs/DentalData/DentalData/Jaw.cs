@@ -90,6 +90,7 @@ public class Jaw : IJaw
     public CutViewController CutViewController { get; set; }
 
     public event ToothPartChangedEventHandler OnToothPartChanged;
+    public event ToothChangedEventHandler OnToothChanged;
 
     // Called by whoever adds or changes a part of this jaw.
     public void RaiseToothPartChanged(ToothPart part) => OnToothPartChanged?.Invoke(this, new ChangedEventArgs(part));

@@ -41,10 +41,7 @@ public class Scene : Viewer, IScene, IDisposable
 
     // The slider that shift + mouse wheel moves.
     public new System.Windows.Controls.UserControl MouseWheelShiftSlider { get; set; }
-    public (Vec3 Left, Vec3 Front, Vec3 Up) ViewAxes { get; private set; }
-    public Vec3 ViewAxisRight => -ViewAxes.Left;
-    public Vec3 ViewAxisUp => ViewAxes.Up;
-    public new OBox3 ZoomBox { get; private set; }
+    public new OBox3 ZoomBox { get => ZoomBoxO; private set => ZoomBoxO = value; }
 
     // No cursor moves over the stand-in's view, so no object is under it.
     public ObjectPartInfo FindObjectUnderCursor(ViewerObject obj) => null;
@@ -59,16 +56,13 @@ public class Scene : Viewer, IScene, IDisposable
     public bool SetTouchScreenButtonDescriptionFromFreeformSettingsAutomatically { get; set; }
     // The stand-in holds no touch screen button description, so there is nothing to clear.
     public void ClearTouchScreenButtonDescription(bool update) { }
-    public void SetViewAxes(Vec3 left, Vec3 front, Vec3 up) => ViewAxes = (left, front, up);
-    public Vec3[] GetViewAxes() => new[] { ViewAxes.Left, ViewAxes.Front, ViewAxes.Up };
     // The default view the host returns to: looking from 'from' towards 'eye' with 'up' upwards.
     public (Vec3 Eye, Vec3 Up, Vec3 From) DefaultViewAxes { get; private set; }
     public void SetDefaultViewByAxes(Vec3 eye, Vec3 up, Vec3 from) => DefaultViewAxes = (eye, up, from);
     // The default view given as an angle around the jaw.
     public double DefaultViewAngle { get; private set; }
     public void SetDefaultViewByAngleValue(double angle, bool zoomToFullScene) => DefaultViewAngle = angle;
-    public void SetRotationCenter(Vec3 center, bool animate = false) => base.SetRotationCenter(center);
-    public void ZoomToBox(OBox3 box) => ZoomBox = box;
+    public void SetRotationCenter(Vec3 location, bool synchronizeViews = false) => base.SetRotationCenter(location);
     public void ZoomToBox(ABox3 box) => ZoomBox = new OBox3(box);
     public void ZoomOutUntilFullyVisible(OBox3 box) => ZoomBox = box;
 
@@ -97,6 +91,7 @@ public class Scene : Viewer, IScene, IDisposable
     public void RemoveObject(ViewerObject o, bool dispose = false)
     {
         ViewerObjects.Remove(o);
+        RaiseOnRemoveObject(o);
         if (dispose) o.Dispose();
     }
 
@@ -150,7 +145,10 @@ public class Scene : Viewer, IScene, IDisposable
     // Ray accelerators and redraws belong to the renderer.
     public void InitMeshAcceleratorsForRays() { }
     public void Refresh() { }
-    public IDisposable GetSuppressUserInputLock() => new DisposableAction(null);
+    public Viewer.SuppressUserInputLock GetSuppressUserInputLock() => new Viewer.SuppressUserInputLock();
+
+    // Nothing is rendered here, so the screenshot holds no image.
+    public ScreenshotItemInformation GenerateScreenshotPersistent(Jaw jaw, ScreenshotsSettings settings, bool persistent) => new ScreenshotItemInformation();
     public void EnforceDrawNow() { }
     public Viewer Viewer => this;
     public bool HasShaderSupport { get; set; }
@@ -170,7 +168,7 @@ public class Scene : Viewer, IScene, IDisposable
     // Raised with the changed object, or with the scene when every object's visibility group may have changed.
     public event EventHandler OnVisibilityGroupNameChanged;
     public void RaiseVisibilityGroupNameChanged(object sender) => OnVisibilityGroupNameChanged?.Invoke(sender, EventArgs.Empty);
-    public TextObject AddTextMarker(Vec3 location, string text, int size, System.Drawing.Color color)
+    public TextObject AddTextMarker(Vec3 location, string text, double size, System.Drawing.Color color)
     {
         var marker = new TextObject(this) { Name = text, MatrixToWorld = Matrix4.Translation(location), IsAddedToViewer = true };
         AddObject(marker);

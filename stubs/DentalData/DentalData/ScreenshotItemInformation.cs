@@ -11,5 +11,10 @@ namespace DentalData
         }
 
         public byte[] ScreenshotData { get; set; }
+
+        // False while no image was taken.
+        public bool IsValid => ScreenshotData != null;
+
+        public string UserDefinedCommentForCaption { get; set; }
     }
 }

@@ -306,5 +306,7 @@ namespace DentalData
         ProstheticBiteRimSupport = -1647,
         ProstheticGothicArchTracerOpaqueBiteTemplateLayer = -1648,
         ProstheticGothicArchTracerJawGuideComputationMesh = -1649,
+        Attachment = -3100,
+        Butt = -3101,
     }
 }

@@ -3,5 +3,6 @@ namespace DentalGUIHelper
 {
     public class ImageAndTextToggleButton : System.Windows.Controls.Primitives.ToggleButton
     {
+        public string KeywordIcon { get; set; }
     }
 }

@@ -30,6 +30,13 @@ namespace DentalGUIHelper
                 Shown.Add(titleKeyword == null ? text : ConfigBase.Translation[titleKeyword] + ": " + text);
         }
 
+        /// <summary>A notification with an icon and action buttons; the id names it for the host's settings.</summary>
+        public static void Show(string text, string title, System.Windows.Media.ImageSource icon, bool autoHide, string notificationId, List<SolverenNotificationAction> actions)
+        {
+            lock (Shown)
+                Shown.Add(title + ": " + text);
+        }
+
         /// <summary>A notification with action buttons; the id names it for the host's settings.</summary>
         public static void Show(string text, string title, string notificationId, bool autoHide, List<SolverenNotificationAction> actions = null)
         {

@@ -16,7 +16,7 @@ public class GothicArchTracerAlignmentEditInterface : BasicEditInterface
     public bool RestrictedTranslation { get; private set; }
     public bool RestrictedRotation { get; private set; }
 
-    public void ChildObjectAdd(ViewerObject child, bool storeBackupData) => ChildObjectAdd(child, keepWorldPosition: true);
+    public void ChildObjectAdd(ViewerObject child, bool storeBackupData) => ChildObjectAdd(child, inheritAllParentProperties: true);
 
     public void SetRotationCenter(Vec3 center) => RotationCenter = center;
 

@@ -18,6 +18,8 @@ public class SecondarySceneViewControl : IDisposable
         SceneContainer = viewer;
     }
 
+    public SecondarySceneViewControl() : this(null, null, false) { }
+
     public Scene ScenePrimary { get; }
     public Scene SceneSecondary { get; } = new Scene();
     public Jaw Jaw { get; }
@@ -26,9 +28,15 @@ public class SecondarySceneViewControl : IDisposable
 
     public void AddObjectManualCreatedSecondary(ViewerObject primary, ViewerObject secondary) => secondaryOfPrimary[primary] = secondary;
 
-    public ViewerObject GetSecondary(ViewerObject primary) => secondaryOfPrimary.GetValueOrDefault(primary);
+    public ViewerObject GetSecondary(ViewerObject primaryObject) => primaryObject == null ? null : secondaryOfPrimary.GetValueOrDefault(primaryObject);
 
-    public ViewerObject GetPrimary(ViewerObject secondary) => secondaryOfPrimary.FirstOrDefault(p => p.Value == secondary).Key;
+    // The primary objects that have a copy in the secondary scene.
+    public IEnumerable<ViewerObject> PrimaryViewObjects => secondaryOfPrimary.Keys;
+
+    // Drops the copy of a primary object.
+    public void RemovePrimary(ViewerObject primary) => secondaryOfPrimary.Remove(primary);
+
+    public ViewerObject GetPrimary(ViewerObject secondaryObject) => secondaryOfPrimary.FirstOrDefault(p => p.Value == secondaryObject).Key;
 
     public void Dispose()
     {

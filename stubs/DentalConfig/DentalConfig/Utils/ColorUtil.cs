@@ -10,6 +10,17 @@ namespace DentalConfig.Utils
 
         public static Color ToWPFColor(this System.Drawing.Color c) => Color.FromArgb(c.A, c.R, c.G, c.B);
 
+        // Moves a colour towards another by the factor (0 keeps a, 1 gives b), channel by channel.
+        public static System.Drawing.Color Mix(System.Drawing.Color a, System.Drawing.Color b, double factor)
+        {
+            int Channel(byte x, byte y) => (int)Math.Round(x + (y - x) * factor);
+            return System.Drawing.Color.FromArgb(Channel(a.A, b.A), Channel(a.R, b.R), Channel(a.G, b.G), Channel(a.B, b.B));
+        }
+
+        // The host shifts the colour until it stands out against the background by the contrast value; the colour
+        // is kept here.
+        public static System.Drawing.Color CalculateContrastingColor(System.Drawing.Color color, System.Drawing.Color background, double contrast) => color;
+
         public static System.Drawing.Color ToWinformsColor(Color c) => System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
 
         public static System.Windows.Media.SolidColorBrush ToBrush(this System.Drawing.Color c) => new(c.ToWPFColor());

@@ -403,4 +403,24 @@ public static class ApplicationSettings
     public static double ProstheticGothicArchTracerEditingDefaultOpacity { get; set; }
     public static double ProstheticGothicArchTracerEditingInactiveOpacity { get; set; }
     public static List<BridgeConnectorShape> BridgeConnectorShapes { get; set; } = new();
+    public static double ToothCutViewWidth { get; set; }
+    public static double ToothCutViewHeight { get; set; }
+    // 0 none, 1 discrete, 2 smooth.
+    public static int ToothCutViewDefaultAutoRotationMode { get; set; }
+    public static int ToothCutViewDigitsAfterDecimalPoint { get; set; }
+    public static bool ToothCutViewAllowExternalCutViewManipulation { get; set; }
+    public static bool ToothCutViewHideRectangleInLockedFollowMouseMode { get; set; }
+    public static bool ToothCutViewHideRectangleInterior { get; set; }
+    public static bool ToothCutViewHideRectangleInteriorInLockedFollowMouseMode { get; set; }
+    public static bool ToothCutViewIntersectionLinesAlwaysOpaque { get; set; }
+    public static bool ToothCutViewRotationOnArrowDoubleClickEnabled { get; set; }
+    public static bool ToothCutViewShowIntersectionLineInMainViewer { get; set; }
+    public static bool ToothCutViewRenderIntersectionLinesWithBorder { get; set; }
+    public static bool ToothCutViewRenderIntersectionLinesWithAutoAdaptBorder { get; set; }
+    public static double ToothCutViewIntersectionLineBorderWidth { get; set; }
+    public static bool ToothCutViewAddAdditionalViewerObjects { get; set; }
+    public static bool DrawViewerGridInForeground { get; set; }
+    public static bool ShowHideObjectsWithMouseButtonClicksUseMiddle { get; set; }
+    public static bool ShowSolverenSearchWindowInsteadOfContextMenuIn3DViewer { get; set; }
+    public static bool ViewerAnimateViewChanges { get; set; }
 }

@@ -18,6 +18,9 @@ namespace DentalData.Config
         // The configured colour of the key, else the given default.
         public static System.Drawing.Color GetColor(string key, System.Drawing.Color defaultColor) => ColorAvailable(key) ? GetColor(key) : defaultColor;
 
+        // The host prefers the colour of the XAML theme resource; there are no theme resources here, so the configured one.
+        public static System.Drawing.Color GetColorFromXamlOrConfig(string xamlKey, string configKey) => GetColor(configKey);
+
         // A stable hash of the text (the same on every run), to pick one of several colours for it.
         public static ulong GetStringHashForColorIndices(string text)
         {
