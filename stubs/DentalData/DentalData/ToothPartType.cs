@@ -308,5 +308,12 @@ namespace DentalData
         ProstheticGothicArchTracerJawGuideComputationMesh = -1649,
         Attachment = -3100,
         Butt = -3101,
+        Bite = -3901,
+        ManipulationObject = -3902,
+        PreparationLimit = -3903,
+        OriginalPreparationLimit = -3904,
+        TissueLevel = -3905,
+        CancellousOcclusion = -3906,
+        CancellousIntact = -3907,
     }
 }
