@@ -17,5 +17,6 @@ namespace DentalBaseDotNet
         RotateAroundPoint,
         RotateTranslate
         NORMAL,
+        TryNone
     }
 }

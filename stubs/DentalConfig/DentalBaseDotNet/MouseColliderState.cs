@@ -24,5 +24,6 @@ namespace DentalBaseDotNet
         Full,
         Outline,
         CollideAlways,
+        NoMouseCollider,
     }
 }

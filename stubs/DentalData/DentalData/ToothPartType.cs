@@ -368,6 +368,8 @@ namespace DentalData
         UPPERJAWSCAN = -3350,
         WAXUP_SCAN = -3351,
         unsegmentedJaw = -3352,
+        Attachment = -3100,
+        Butt = -3101,
         Bite = -3901,
         ManipulationObject = -3902,
         PreparationLimit = -3903,
