@@ -13,10 +13,11 @@ using DentalBaseDotNet;
 using DentalConfig;
 using DentalData;
 using DentalGUIHelper;
-using static DentalData.Config;
 using DentalData.SmileDesign;
 using DentalData.SmileDesign.Helpers;
+using DentalData.SmileDesign.FeatureDetection;
 using DentalData.SmileDesign.ProportionGuideLibrary;
+using DentalProcessorControls.SmileDesign.Utils;
 
 namespace DentalProcessorControls.SmileDesign
 {
@@ -107,7 +108,7 @@ namespace DentalProcessorControls.SmileDesign
                 ViewerObject argsViewerObject = argsMayBeNull.ViewerObject;
                 if (_scheme.GetScene() == null) return;
                 Vec3 point = argsMayBeNull.ObjectPartInfo.LocationGlobal;
-                System.Drawing.Color color = ((global::DentalConfig.ColorProvider) ColorParams).GetColorDefinition(Color).TypeColor;
+                System.Drawing.Color color = ColorParams.GetColorDefinition(Color).TypeColor;
 
                 Marker refPoint = new SphereMarker(_scheme.GetScene(), point, color,
                     null,
@@ -134,14 +135,14 @@ namespace DentalProcessorControls.SmileDesign
                     try
                     {
                         Marker marker = new SphereMarker(scheme.GetScene(), scheme._detectionContext.GetLeftEye(),
-                            ((global::DentalConfig.ColorProvider) ColorParams).GetColorDefinition(LeftEyeColor).TypeColor,
+                            ColorParams.GetColorDefinition(LeftEyeColor).TypeColor,
                             null,
                             null, null, null);
                         marker.SetMarkerHover(MarkerHovered);
                         marker.SetMarkerMoved(MarkerMoved);
                         scheme.AddReferencePoint("Left Eye", marker);
                         marker = new SphereMarker(scheme.GetScene(), scheme._detectionContext.GetRightEye(),
-                            ((global::DentalConfig.ColorProvider) ColorParams).GetColorDefinition(RightEyeColor).TypeColor,
+                            ColorParams.GetColorDefinition(RightEyeColor).TypeColor,
                             null,
                             null, null, null);
                         marker.SetMarkerHover(MarkerHovered);

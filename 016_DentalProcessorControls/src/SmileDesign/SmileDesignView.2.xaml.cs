@@ -6,31 +6,26 @@ using System.Windows;
 using DentalData;
 using DentalData.SmileDesign;
 using DentalData.SmileDesign.Helpers;
+using DentalData.SmileDesign.FeatureDetection;
+using static DentalHelperLib.SmileDesignInterface;
 using DentalBaseDotNet;
-using DentalProcessors.SmileDesign;
 using System.Drawing;
-using Config = DentalData.Config;
-using WPFToothSelection.Controls;
 using System.Windows.Markup;
-using WPFToothSelection;
 using System.ComponentModel;
 using System.Windows.Media.Animation;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using DentalConfig;
-using DentalProcessorControls.Interaction;
 using DentalHelperLib;
 using DentalProcessors;
+using DentalProcessorControls.SmileDesign.Utils;
 using System.Windows.Controls.Primitives;
 using DentalProcessorControls.SecondaryViews;
-using static DentalHelperLib.SmileDesignInterface;
 using System.Diagnostics.Eventing.Reader;
 using System.Collections.Concurrent;
 using System.Windows.Media.Imaging;
-using Image = DentalData.Image;
 using Color = System.Drawing.Color;
-using DentalProcessorControls.UtilityControls;
 
 namespace DentalProcessorControls.SmileDesign
 {

@@ -1,25 +1,15 @@
 using GalaSoft.MvvmLight.Helpers;
 
 using DentalBaseDotNet;
-using DentalCAD.ExpressViews;
 using DentalConfig;
 using DentalData;
 using DentalData.SmileDesign;
-using DentalData.SmileDesign.FakeContours;
-using DentalData.SmileDesign.FeatureDetection;
 using DentalData.SmileDesign.Helpers;
-using DentalData.SmileDesign.Helpers.FeatureLines;
-using DentalData.SmileDesign.IrregularContacts;
+using DentalData.SmileDesign.FeatureDetection;
 using DentalData.SmileDesign.VisualSetupLibrary;
-using DentalDataHelpers;
-using DentalDataHelpers.Helpers;
-using DentalDataHelpers.SmileDesign;
-using DentalProcessorControls.ModelFittingAdjustmentControl;
 using DentalProcessorControls.SecondaryViews;
-using DentalProcessorControls.SmileDesign.ViewSetups;
 using DentalProcessors;
 using DentalHelperLib;
-using Nesting;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -28,18 +18,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Mat = DentalData.SmileDesign.MatrixVariable;
-using Vec = DentalData.SmileDesign.VectorVariable;
 using Math = System.Math;
 using Stackpanel = System.Windows.Controls.StackPanel;
-using DentalData.SmileDesign.TransparentTeethCase;
 using System.Windows.Media;
-using DentalProcessorControls.SmileDesign.SmileDesignProportionOptimization;
 using Point = DentalBaseDotNet.Vec3;
 using FrameworkElement = System.Windows.FrameworkElement;
-using AbstractActionHandler = DentalHelperLib.AbstractActionHandler;
 using ApplicationSettings = DentalData.Config.ApplicationSettings;
-using static DentalData.SmileDesign.Helpers.FeatureLines.ExampleLines;
 using System.Windows.Controls.Primitives;
 
 namespace DentalProcessorControls.SmileDesign

@@ -4,27 +4,12 @@ using DentalData;
 using DentalData.SmileDesign;
 using DentalData.SmileDesign.Helpers;
 using DentalData.SmileDesign.VisualSetupLibrary;
-using DentalData.Tools.Undo;
-using DentalDataExport;
-using DentalFileImportExport;
 using DentalGUIHelper;
 using DentalHelperLib;
 using DentalProcessors;
-using DentalTaskProcessor;
-using ProcessorFreeform;
-using ProcessorToothPlacement;
 using AForge.Video.DirectShow;
-using ExportAndOutput.Video;
-using ExternalDevices.ColorCheker;
 using GalaSoft.MvvmLight;
-using ImageHelper;
-using ImageHelper.ColorDetection;
-using LogicNP.FolderView.WPF;
-using MaterialDesignThemes.Wpf;
 using Microsoft.Win32;
-using SharpVec;
-using StepMill;
-using Standard;
 using System;
 using System.Drawing;
 using System.Collections.Concurrent;
@@ -45,8 +30,6 @@ using System.Windows.Media.Animation;
 using System.Drawing.Imaging;
 using System.Windows.Documents;
 using System.Windows.Media.Media3D;
-using DentalGUIHelper.Helpers;
-using ExportImportImplementations;
 
 namespace DentalProcessorControls.SmileDesign
 {

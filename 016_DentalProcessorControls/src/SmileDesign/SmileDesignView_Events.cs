@@ -9,12 +9,8 @@ using Media = System.Windows.Media;
 
 using DentalData;
 using DentalData.SmileDesign;
-using DentalData.SmileDesign.VisualSetupLibrary;
-using static DentalData.Config;
 using DentalConfig;
 using DentalConfig.Utils;
-using DentalConfig.Forms.Controls;
-using DentalConfig.Forms.Helpers;
 using DentalBaseDotNet;
 using DentalHelperLib;
 using Button = DentalHelperLib.FormsControls.Button;

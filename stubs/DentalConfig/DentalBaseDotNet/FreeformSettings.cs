@@ -22,6 +22,8 @@ namespace DentalBaseDotNet
         public bool MoveRotateScaleAll;
         public bool DisableFreeformAutoBackup;
 
+        public bool FixedToFirstObject { get; set; }
+
         public static FreeformSettings GetDefaultSettings()
         {
             return new FreeformSettings();

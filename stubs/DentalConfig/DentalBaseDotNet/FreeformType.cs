@@ -14,6 +14,7 @@ namespace DentalBaseDotNet
         Rotate,
         Scale,
         ScaleAxial,
-        RotateAroundPoint
+        RotateAroundPoint,
+        ImageMove
     }
 }

@@ -153,6 +153,14 @@ namespace DentalBaseDotNet
 
         // Row i of the host's row-vector layout (axes 0..2, translation 3): column i of this stand-in's layout.
         public Vec3 GetRow3(int i) => new Vec3(M[0, i], M[1, i], M[2, i]);
+        // The rotation (3x3) part of the matrix, without its translation.
+        public Matrix4 GetRotationMatrix3() => GetDirMatrix();
+
+        public void SetRow(int i, Vec3 v) { M[0, i] = v.x; M[1, i] = v.y; M[2, i] = v.z; }
+
+        // The translation of the host's row-vector layout (row 3, columns 0 and 1).
+        public double _30 { get => M[0, 3]; set => M[0, 3] = value; }
+        public double _31 { get => M[1, 3]; set => M[1, 3] = value; }
 
         /// <summary>This matrix without its translation.</summary>
         public Matrix4 GetDirMatrix()

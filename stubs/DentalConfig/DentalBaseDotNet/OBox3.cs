@@ -12,6 +12,11 @@ public class OBox3
 
     public OBox3(Vec3 axis0, Vec3 axis1, Vec3 axis2) : this(Vec3.Zero, axis0, axis1, axis2) { }
 
+    /// <summary>The axis aligned box around the points.</summary>
+    public OBox3(List<Vec3> points) : this(new ABox3(
+        new Vec3(points.Min(p => p.x), points.Min(p => p.y), points.Min(p => p.z)),
+        new Vec3(points.Max(p => p.x), points.Max(p => p.y), points.Max(p => p.z)))) { }
+
     public OBox3(Vec3 center, Vec3 axis0, Vec3 axis1, Vec3 axis2)
     {
         Center = center;
@@ -24,6 +29,18 @@ public class OBox3
 
     // The half lengths of the box along its three axes.
     public Vec3 Extends => new(axes[0].Length, axes[1].Length, axes[2].Length);
+
+    // The eight corners: the center plus or minus each half axis.
+    public List<Vec3> Corners
+    {
+        get
+        {
+            var corners = new List<Vec3>();
+            for (int i = 0; i < 8; i++)
+                corners.Add(Center + axes[0] * ((i & 1) == 0 ? -1 : 1) + axes[1] * ((i & 2) == 0 ? -1 : 1) + axes[2] * ((i & 4) == 0 ? -1 : 1));
+            return corners;
+        }
+    }
 
     public OBox3 GetScaled(double factor) => new(Center, axes[0] * factor, axes[1] * factor, axes[2] * factor);
 

@@ -5,20 +5,21 @@ namespace DentalBaseDotNet
 {
     public struct Vec3 : IEquatable<Vec3>
     {
-        public double X, Y, Z;
+        // Fields as in the host's Vec3, so that setting x, y and z assigns the whole vector.
+        public double x, y, z;
 
         public Vec3(double x, double y, double z)
         {
-            X = x;
-            Y = y;
-            Z = z;
+            this.x = x;
+            this.y = y;
+            this.z = z;
         }
 
-        public double x { get => X; set => X = value; }
+        public double X { get => x; set => x = value; }
 
-        public double y { get => Y; set => Y = value; }
+        public double Y { get => y; set => y = value; }
 
-        public double z { get => Z; set => Z = value; }
+        public double Z { get => z; set => z = value; }
 
         public double this[int i] => i switch { 0 => X, 1 => Y, _ => Z };
 
@@ -74,6 +75,7 @@ namespace DentalBaseDotNet
         }
 
         public Vec3 GetNormalized() => this * (1 / Length);
+        public Vec3 GetNormalizedOrDefault(Vec3 fallback) => Length == 0 || double.IsNaN(Length) ? fallback : GetNormalized();
 
         /// <summary>This vector without its part along the given direction.</summary>
         public Vec3 GetOrthogonalized(Vec3 direction)

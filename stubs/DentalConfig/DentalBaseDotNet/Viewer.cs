@@ -14,6 +14,28 @@ public class Viewer : IDisposable
 
     public Matrix4 ViewMatrix { get; set; } = Matrix4.Identity;
 
+    // The view's axes in world space, set by the host's camera.
+    public (Vec3 Left, Vec3 Front, Vec3 Up) ViewAxes { get; private set; }
+    // Setting the right axis turns the view about its viewing direction.
+    public Vec3 ViewAxisRight { get => -ViewAxes.Left; set => ViewAxes = (-value, ViewAxes.Front, ViewAxes.Up); }
+    public Vec3 ViewAxisUp => ViewAxes.Up;
+    public Vec3 ViewAxisZ => ViewAxes.Front;
+    public void SetViewAxes(Vec3 left, Vec3 front, Vec3 up) => ViewAxes = (left, front, up);
+    public Vec3[] GetViewAxes() => new[] { ViewAxes.Left, ViewAxes.Front, ViewAxes.Up };
+    // The matrix from world to screen pixels (set by the host's renderer).
+    public Matrix4 ScreenMatrix { get; set; } = Matrix4.Identity;
+    // The point the camera looks at and its zoom.
+    public Vec3 ViewCenter { get; set; }
+    public double ZoomFactor { get; set; } = 1;
+    public bool IsInitialized { get; protected set; }
+    // Raised for each step an object is moved by a freeform drag (object, relative matrix, object the mouse moved if different).
+    public event OnViewerFreeformMovementEventHandler OnViewerFreeformMovement;
+    // The colour drawn at a pixel of the view; nothing is drawn here, so none.
+    public System.Drawing.Color? GetColorAtScreenPosition(System.Drawing.Point position) => null;
+    // The camera animation between two views is the host's renderer; the view is set at once here.
+    public void AnimateFrom() { }
+    public void AnimateTo(bool wait) { }
+
     // No renderer: there is no viewer window to show a context menu in.
     public void ShowContextMenu(ViewerObject viewerObject) { }
 
@@ -32,6 +54,7 @@ public class Viewer : IDisposable
 
     // The objects the ray hits, nearest first. There is no geometry kernel here, so the ray hits nothing.
     public List<ObjectPartInfo> castRay(Ray ray) => new List<ObjectPartInfo>();
+    public List<ObjectPartInfo> castRay(Ray ray, bool flag1, bool flag2) => castRay(ray);
     // The hits are the host's ray casting; none here.
     public List<ObjectPartInfo> castRay(Ray ray, bool flag1, bool flag2, bool flag3, double minDistance, double maxDistance) => castRay(ray);
 

@@ -9,6 +9,8 @@ namespace DentalBaseDotNet
         RIGHT = 2,
         MIDDLE = 4,
         Left = LEFT,
+        ButtonLeft = LEFT,
+        ButtonNothing = NONE,
         Right = RIGHT,
         None = NONE
     }

@@ -54,6 +54,13 @@ public class ViewerObject : IDisposable
     public Matrix4 MatrixToWorld { get; set; } = Matrix4.Identity;
     public Matrix4 MatrixFromWorld { get => MatrixToWorld.Inverse(); set => MatrixToWorld = value.Inverse(); }
     public double Opacity { get; set; } = 1;
+    // Sets the opacity, with includeChildren of the child objects too.
+    public void SetOpacity(double opacity, bool includeChildren = false)
+    {
+        Opacity = opacity;
+        if (includeChildren)
+            ChildObjects.ForEach(c => c.SetOpacity(opacity, true));
+    }
 
     // The opacity, negative while the object is hidden.
     public double OpacitySignedWithVisibility
@@ -145,6 +152,8 @@ public class ViewerObject : IDisposable
     public int NumberOfMillisecondsUntilObjectIsRemovedFromViewer { get; set; }
     /// <summary>The object's bounding box in world coordinates (no mesh is modelled, so it is set by whoever builds the object).</summary>
     public OBox3 BoundingBox { get; set; } = OBox3.EmptyBox;
+    // The box in the object's own coordinates.
+    public OBox3 BoundingBoxLocal { get; set; } = OBox3.EmptyBox;
     public OBox3 BoundingBoxO { get => BoundingBox; set => BoundingBox = value; }
     public Vec3 GetCenter() => BoundingBox.Center;
     public Dictionary<int, bool> Textures { get; } = new();

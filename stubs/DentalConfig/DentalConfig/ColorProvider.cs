@@ -5,5 +5,8 @@ namespace DentalConfig
     {
         public static System.Windows.Media.Color GetWindowsMediaColor(System.Drawing.Color color)
             => System.Windows.Media.Color.FromArgb(color.A, color.R, color.G, color.B);
+
+        public static System.Drawing.Color GetColorSystemDrawing(System.Windows.Media.Color color)
+            => System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
     }
 }

@@ -81,8 +81,11 @@ public class Jaw : IJaw
     public bool BiteRegistrationRequiredBothOfLowerJawAndOfUpperJaw { get; set; }
     public bool HasArticulatorDataAlignmentAssumed { get; set; }
     public bool? SmileDesignWasStartedOnce { get; set; }
+    // The smile design colours of the jaw by name (picked tooth colours, standard colours), read by the render effects.
+    public Dictionary<string, System.Drawing.Color> SmileColors { get; } = new();
     public string ScanInfoFile { get; set; }
     public string ProjectDir { get; set; }
+    public string ProjectName { get; set; }
 
     public DentalData.SolverenOrtho.RxFormDataModel RxFormDataModel { get; set; }
     public Matrix4 TiltProjectMatrix { get; set; } = Matrix4.Identity;

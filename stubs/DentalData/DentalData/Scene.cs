@@ -41,9 +41,6 @@ public class Scene : Viewer, IScene, IDisposable
 
     // The slider that shift + mouse wheel moves.
     public new System.Windows.Controls.UserControl MouseWheelShiftSlider { get; set; }
-    public (Vec3 Left, Vec3 Front, Vec3 Up) ViewAxes { get; private set; }
-    public Vec3 ViewAxisRight => -ViewAxes.Left;
-    public Vec3 ViewAxisUp => ViewAxes.Up;
     public new OBox3 ZoomBox { get; private set; }
 
     // No cursor moves over the stand-in's view, so no object is under it.
@@ -51,16 +48,12 @@ public class Scene : Viewer, IScene, IDisposable
     // The index of the object's part under the cursor, -1 when it is not under the cursor (no picking here).
     public int IsObjectUnderCursor(ViewerObject obj) => -1;
     public event System.Windows.Forms.MouseEventHandler MouseWheel;
-    // Raised for each step an object is moved by a freeform drag (object, relative matrix, object the mouse moved if different).
-    public event OnViewerFreeformMovementEventHandler OnViewerFreeformMovement;
     public (TouchScreenButtonActivationStates First, TouchScreenButtonActivationStates Second) TouchScreenButtonStates { get; private set; }
     public void SetTouchScreenButtonActivationStates(TouchScreenButtonActivationStates first, TouchScreenButtonActivationStates second) => TouchScreenButtonStates = (first, second);
     // Set while the touch screen button description follows the freeform settings.
     public bool SetTouchScreenButtonDescriptionFromFreeformSettingsAutomatically { get; set; }
     // The stand-in holds no touch screen button description, so there is nothing to clear.
     public void ClearTouchScreenButtonDescription(bool update) { }
-    public void SetViewAxes(Vec3 left, Vec3 front, Vec3 up) => ViewAxes = (left, front, up);
-    public Vec3[] GetViewAxes() => new[] { ViewAxes.Left, ViewAxes.Front, ViewAxes.Up };
     // The default view the host returns to: looking from 'from' towards 'eye' with 'up' upwards.
     public (Vec3 Eye, Vec3 Up, Vec3 From) DefaultViewAxes { get; private set; }
     public void SetDefaultViewByAxes(Vec3 eye, Vec3 up, Vec3 from) => DefaultViewAxes = (eye, up, from);
@@ -71,12 +64,21 @@ public class Scene : Viewer, IScene, IDisposable
     public void ZoomToBox(OBox3 box) => ZoomBox = box;
     public void ZoomToBox(ABox3 box) => ZoomBox = new OBox3(box);
     public void ZoomOutUntilFullyVisible(OBox3 box) => ZoomBox = box;
+    // The box around all objects of the scene (set by the host's renderer).
+    public ABox3 SceneBox { get; set; }
+    // The width of the view frustum at the view centre (set by the host's camera).
+    public float ViewFrustumWidth { get; set; }
+    public float GetViewFrustumWidth() => ViewFrustumWidth;
+    public event EventHandler Resize;
+    public ScaleSettings ScaleSettings { get; set; }
+    // The artificial lip is an effect of the host's smile design shader; the stand-in only keeps the switch.
+    public bool ArtificialLipSubtracted { get; private set; }
+    public void SubtractArtificialLip() => ArtificialLipSubtracted = true;
+    public void ReStoreArtificialLip() => ArtificialLipSubtracted = false;
 
     public event Action<ViewerObject> OnAddObject;
     public event Action<Viewer> OnBeginFrame;
 
-    // The matrix from world to screen pixels (set by the host's renderer).
-    public Matrix4 ScreenMatrix { get; set; } = Matrix4.Identity;
     // The mouse position in the view's pixels.
     public System.Drawing.Point MousePositionInScreenCoordinates { get; set; }
     public System.Drawing.Point GetMousePositionInScreenCoordinates() => MousePositionInScreenCoordinates;
@@ -85,9 +87,6 @@ public class Scene : Viewer, IScene, IDisposable
     public int ObjectsUnderCursorCount => ObjectsUnderCursor.Count;
     public bool ContextMenuDisabledForNextMouseUpEvent { get; set; }
     public void SetContextMenuDisabledForNextMouseUpEvent() => ContextMenuDisabledForNextMouseUpEvent = true;
-    // The camera animation between two views is the host's renderer; the view is set at once here.
-    public void AnimateFrom() { }
-    public void AnimateTo(bool wait) { }
 
     public override void AddObject(ViewerObject o)
     {
@@ -126,7 +125,6 @@ public class Scene : Viewer, IScene, IDisposable
     public string Name { get; set; }
     public bool ViewRotationByUserDisabled { get; set; }
     public bool IsSingleObjectModeViewer { get; set; }
-    public bool IsInitialized { get; private set; }
     public event EventHandler MouseEnter;
 
     public void Initialize()

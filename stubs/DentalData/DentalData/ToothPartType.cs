@@ -306,5 +306,9 @@ namespace DentalData
         ProstheticBiteRimSupport = -1647,
         ProstheticGothicArchTracerOpaqueBiteTemplateLayer = -1648,
         ProstheticGothicArchTracerJawGuideComputationMesh = -1649,
+        Helper = -3500,
+        ToothPartArticulator_Articulator_Model = -3501,
+        ToothPartArticulator_Frame = -3502,
+        ToothPartArticulator_Upper_Jaw = -3503,
     }
 }

@@ -28,6 +28,23 @@ namespace DentalHelperLib
         // Raised when the draw mode is switched.
         public static event EventHandler RenderEffectDrawModeChanged;
 
+        // The scenes drawn with an outline effect.
+        public static HashSet<Scene> OutlinedScenes { get; } = new HashSet<Scene>();
+
+        public static void SetOutline(Scene scene, bool enabled)
+        {
+            if (enabled)
+                OutlinedScenes.Add(scene);
+            else
+                OutlinedScenes.Remove(scene);
+        }
+
+        // The smile design colours of the jaw feed the host's tooth shader; no shader here.
+        public static void UpdateSmileDesignColors(Jaw jaw) { }
+
+        // Sets the smile design draw mode again, e.g. after the parts were rebuilt.
+        public static void ReapplySmileDesignDrawMode() => SetDrawModes(DrawMode, SmileDesignDrawMode);
+
         public static void SetDrawModes(RenderEffectDrawMode drawMode, SmileDesignDrawMode smileDesignDrawMode)
         {
             DrawMode = drawMode;

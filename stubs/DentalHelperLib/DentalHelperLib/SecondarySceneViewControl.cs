@@ -23,6 +23,8 @@ public class SecondarySceneViewControl : IDisposable
     public Jaw Jaw { get; }
     public bool UseD3D { get; }
     public System.Windows.FrameworkElement SceneContainer { get; }
+    public string DisplayTitle { get; private set; }
+    public void SetDisplayTitle(string title) => DisplayTitle = title;
 
     public void AddObjectManualCreatedSecondary(ViewerObject primary, ViewerObject secondary) => secondaryOfPrimary[primary] = secondary;
 

@@ -1,7 +1,9 @@
-// Stand-in for the CAD host's DentalProcessors.FreeformProcessor (named by type only here).
+// Stand-in for the CAD host's DentalProcessors.FreeformProcessor: the freeform editing processor (its teeth only here).
+using DentalHelperLib;
+
 namespace DentalProcessors
 {
-    public class FreeformProcessor : IFreeformProcessor
+    public class FreeformProcessor : IProcessor, IFreeformProcessor
     {
     }
 }

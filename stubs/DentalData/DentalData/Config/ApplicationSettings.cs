@@ -88,6 +88,14 @@ public static class ApplicationSettings
     public static string CloudLegalDocumentEnvironment { get; set; }
     public static double SmileDesignCloudFeaturesEulaMaxHeight { get; set; }
     public static bool SmileDesignCloudFeaturesEulaExpanded { get; set; }
+    public static bool SmileDesignAutoCopyColorSettingsToClipboardOnSliderChange { get; set; }
+    public static bool SmileDesignBeforeAfterSliderEnabled { get; set; }
+    public static bool SmileDesignEnterHelperScheme { get; set; }
+    public static bool SmileDesignOpenHelperToolsIfLinesPresent { get; set; }
+    public static bool SmileDesignShowAngleToReference { get; set; }
+    public static bool SmileDesignSupportSmileDesignToothEffect { get; set; }
+    public static bool SmileDesignUseFallbackBridgePoints { get; set; }
+    public static bool SmileDesignUseFeatureDetector { get; set; }
     public static bool SmileVideoAdvancedToothSetup { get; set; }
     public static bool SmileVideoAllowOrtho { get; set; }
     public static bool SmileVideoShowProcessingParameters { get; set; }

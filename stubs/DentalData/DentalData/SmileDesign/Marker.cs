@@ -12,6 +12,12 @@ namespace DentalData.SmileDesign
         private MarkerMoved _markerMoved;
         private MarkerHover _markerHover;
 
+        // A marker in no scene (as the XML serializer makes it).
+        public Marker()
+        {
+            MarkerObject = new ViewerObject();
+        }
+
         public Marker(Scene scene, Vec3 location, System.Drawing.Color color)
         {
             Scene = scene;

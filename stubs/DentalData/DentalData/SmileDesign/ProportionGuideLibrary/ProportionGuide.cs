@@ -1,0 +1,6 @@
+// Stand-in for the CAD host's DentalData.SmileDesign.ProportionGuideLibrary.ProportionGuide: a tooth width proportion guide of the library.
+namespace DentalData.SmileDesign.ProportionGuideLibrary;
+
+public class ProportionGuide
+{
+}
