@@ -310,5 +310,12 @@ namespace DentalData
         ToothPartArticulator_Articulator_Model = -3501,
         ToothPartArticulator_Frame = -3502,
         ToothPartArticulator_Upper_Jaw = -3503,
+        Bite = -3901,
+        ManipulationObject = -3902,
+        PreparationLimit = -3903,
+        OriginalPreparationLimit = -3904,
+        TissueLevel = -3905,
+        CancellousOcclusion = -3906,
+        CancellousIntact = -3907,
     }
 }
