@@ -74,9 +74,10 @@ namespace DentalProcessorControls
 			{
 				rect = _cutRectangle
 			};
-			// The screenshot button takes the shown cut view.
+			// The screenshot button takes the shown cut view; its viewer is shown inside this control (its WpfControl is
+			// this control itself).
 			cutViewControl = _cutView;
-			viewerContentControl.Content = _cutView.WpfControl;
+			viewerContentControl.Content = _cutView.SceneContainer;
 
 			_clickRectangle = new RectangleObject(_cutView.SceneSecondary, Vec3.Zero, Vec3.AxisX, Vec3.AxisY)
 			{
