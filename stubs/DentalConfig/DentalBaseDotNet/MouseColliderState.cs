@@ -23,6 +23,7 @@ namespace DentalBaseDotNet
         MeshObserver,
         Full,
         Outline,
+        CollideAlways,
         NoMouseCollider,
     }
 }

@@ -96,6 +96,9 @@ public class OBox3
 
     public bool IsEmpty => axes.All(a => a.Length == 0);
 
+    // The largest corner coordinates of the box in each world direction.
+    public Vec3 Max => Center + new Vec3(axes.Sum(a => Math.Abs(a.x)), axes.Sum(a => Math.Abs(a.y)), axes.Sum(a => Math.Abs(a.z)));
+
     // The half lengths of the box along its three axes.
     public Vec3 Extends => new(axes[0].Length, axes[1].Length, axes[2].Length);
 
@@ -159,7 +162,7 @@ public class OBox3
     public OBox3 Value => this;
 
     /// <summary>Grows the box along its own axes until it holds the corners of the other box; an empty box takes the other one.</summary>
-    public void ExtendBy(OBox3 pOBox, bool removeExtendedFlag)
+    public void ExtendBy(OBox3 pOBox, bool removeExtendedFlag = false)
     {
         var other = pOBox;
         bool keepCenter = removeExtendedFlag;

@@ -112,6 +112,9 @@ namespace DentalBaseDotNet
 
         public Vec3 MultiplyComponents(Vec3 o) => new Vec3(X * o.X, Y * o.Y, Z * o.Z);
 
+        // The point the fraction t of the way from this point to the other.
+        public Vec3 Lerp(Vec3 other, double t) => this + (other - this) * t;
+
         public static Vec3 operator +(Vec3 a, Vec3 b) => new Vec3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
 
         public static Vec3 operator -(Vec3 a, Vec3 b) => new Vec3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
@@ -138,5 +141,8 @@ namespace DentalBaseDotNet
                     return fallback;
             return new Vec3(d[0], d[1], d[2]);
         }
+
+        // A unit vector at right angles to this one.
+        public Vec3 GetOrthogonalVector() => (Math.Abs(x) < 0.9 ? Cross(AxisX) : Cross(AxisY)).GetNormalized();
     }
 }

@@ -4,8 +4,10 @@ namespace DentalBaseDotNet;
 public class Viewer : IDisposable
 {
     public static bool CustomerDisableOutputWriting { get; set; }
+    public static bool CustomerOutputEncrypted { get; set; }
     public static bool CustomerDisableOutputWritingScenes { get; set; }
-
+    // The jaw the host's viewer shows, as the host passes it to its construction info export.
+    public static object Jaw { get; set; }
     public bool IsDisposed { get; set; }
 
     // The host's log: written to the trace here.
@@ -137,6 +139,7 @@ public class Viewer : IDisposable
     public ABox3 ZoomBox { get; private set; }
 
     public event System.Windows.Forms.MouseEventHandler MouseUp;
+    public event System.Windows.Forms.KeyEventHandler OnViewerKeyDown, OnViewerKeyUp;
 
     public void SetRotationCenter(Vec3 center) => RotationCenter = center;
     public Vec3 GetRotationCenter() => RotationCenter;

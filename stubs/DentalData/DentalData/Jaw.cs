@@ -82,6 +82,12 @@ public class Jaw : IJaw
     public bool BiteRegistrationRequired { get; set; }
     public bool BiteRegistrationRequiredBothOfLowerJawAndOfUpperJaw { get; set; }
     public bool HasArticulatorDataAlignmentAssumed { get; set; }
+    // Whether the scans carry the articulator's orientation (true), are known to lack it (false), or nobody knows (null).
+    public bool? HasArticulatorOrientation { get; set; }
+    // Whether the automatic articulator has to run again after the scan data changed.
+    public bool AutoArticulatorRerunRequired { get; set; }
+    // An intersection removal result another step left for the mesh editor to take over.
+    public object TmpRemoveIntersectionsResults { get; set; }
     public bool? SmileDesignWasStartedOnce { get; set; }
     public string ScanInfoFile { get; set; }
     public string ProjectDir { get; set; }
@@ -139,6 +145,7 @@ public class Jaw : IJaw
     public void TransformDicomHeadScans(Matrix4 matrix) => DicomHeadScans.ForEach(d => d.MatrixToWorld = matrix * d.MatrixToWorld);
     public void TransformAxisNasalIfStored(Matrix4 matrix) { }
     /// <summary>True when the project folder can be written to.</summary>
+    public bool ProjectDirSetCurrentDirectoryToCheckWriteAccess() => ProjectDirSetCurrentDirectoryToCheckWriteAccess(true);
     public bool ProjectDirSetCurrentDirectoryToCheckWriteAccess(bool showMessage) => ProjectDir != null && System.IO.Directory.Exists(ProjectDir);
     public bool ToothSelectionDisabled { get; set; }
     // Raised from any thread when a part of the jaw changes, is added or removed.
@@ -147,5 +154,53 @@ public class Jaw : IJaw
     public TreatmentPlanOptions TreatmentPlanOptions { get; set; }
     public JawMovementData JawMovementData { get; set; }
     public bool IsFullDentureOrSingleArchDentureCase { get; set; }
+    // A denture case on one arch only, and which arches carry a denture.
+    public bool IsSingleArchDentureCase { get; set; }
+    public bool IsFullDentureOrSingleArchDentureCaseOnUpperJaw { get; set; }
+    public bool IsFullDentureOrSingleArchDentureCaseOnLowerJaw { get; set; }
     public int NumberOfScanObjectsOrConnectionObject { get; set; }
+
+    // The teeth of the other jaw at the place of the given tooth.
+    public List<Tooth> AntagonistsOf(Tooth tooth) => Teeth.Where(t => t.ToothNumber == tooth.ToothNumberInAntagonistJaw).ToList();
+
+    // The smile design settings read from a treatment image set (colours, field of view, mouth shading).
+    public SmileDesignSettings smileDesignSettings;
+
+    public class SmileDesignSettings
+    {
+        public Dictionary<string, System.Drawing.Color> colors;
+        public FovSettings fovSettings;
+        public MouthShadingSettings mouthShadingSettings;
+        public double? Shininess;
+
+        public class FovSettings
+        {
+            public FovSettings(double? distanceToCamera, double? fovFrontDepth, double? fovReferenceValue, double? fovReferenceWidth, DentalBaseDotNet.Vec3? fovFocalPoint, DentalBaseDotNet.Vec3? rotationCenter)
+            {
+                DistanceToCamera = distanceToCamera;
+                FovFrontDepth = fovFrontDepth;
+                FovReferenceValue = fovReferenceValue;
+                FovReferenceWidth = fovReferenceWidth;
+                FovFocalPoint = fovFocalPoint;
+                RotationCenter = rotationCenter;
+            }
+
+            public double? DistanceToCamera { get; }
+            public double? FovFrontDepth { get; }
+            public double? FovReferenceValue { get; }
+            public double? FovReferenceWidth { get; }
+            public DentalBaseDotNet.Vec3? FovFocalPoint { get; }
+            public DentalBaseDotNet.Vec3? RotationCenter { get; }
+        }
+
+        public class MouthShadingSettings
+        {
+            public double FalloffDistance { get; set; }
+            public double StartOffset { get; set; }
+            public double MaxDarkening { get; set; }
+            public double GingivaSpecular { get; set; }
+            public bool? CompensateFovOffset { get; set; }
+            public System.Drawing.Color AmbientColor { get; set; }
+        }
+    }
 }

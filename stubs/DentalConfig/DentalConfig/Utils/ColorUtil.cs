@@ -10,6 +10,7 @@ namespace DentalConfig.Utils
 
         public static Color ToWPFColor(this System.Drawing.Color c) => Color.FromArgb(c.A, c.R, c.G, c.B);
 
+        public static System.Drawing.Color ToWinformsColor(this Color c) => System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
         // Moves a colour towards another by the factor (0 keeps a, 1 gives b), channel by channel.
         public static System.Drawing.Color Mix(System.Drawing.Color a, System.Drawing.Color b, double factor)
         {
@@ -21,7 +22,6 @@ namespace DentalConfig.Utils
         // is kept here.
         public static System.Drawing.Color CalculateContrastingColor(System.Drawing.Color color, System.Drawing.Color background, double contrast) => color;
 
-        public static System.Drawing.Color ToWinformsColor(Color c) => System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
 
         public static System.Windows.Media.SolidColorBrush ToBrush(this System.Drawing.Color c) => new(c.ToWPFColor());
 
