@@ -1,6 +1,6 @@
 // Stand-in for the CAD host's DentalServices.CrownGeneration, the service that sends crown generation jobs to the AI cloud
 // backend and stores their results on the teeth. No cloud backend is reached from it here: no job is started, found or
-// running, no result arrives unless a caller raises the events, and a probe answers "unknown" (null). What it reads from
+// running, so no result event is raised, and a probe answers "unknown" (null). What it reads from
 // the scene (parts made by crown generation before) comes from the parts' stored information.
 using DentalData;
 
@@ -61,10 +61,6 @@ public class CrownGeneration
     public event CalculationStartedEventHandler OnCalculationStartedEvent;
     public event CalculationEndedEventHandler OnCalculationEndedEvent;
     public event CalculationProgressEventHandler OnCalculationProgress;
-
-    public void RaiseCalculationStarted(RunningTaskInformation taskInformation) => OnCalculationStartedEvent?.Invoke(taskInformation);
-    public void RaiseCalculationEnded(RunningTaskInformation taskInformation, CreatedResultInformation result) => OnCalculationEndedEvent?.Invoke(taskInformation, result);
-    public void RaiseCalculationProgress(RunningTaskInformation taskInformation, int percentage) => OnCalculationProgress?.Invoke(taskInformation, percentage, CrownGenerationProgress.None, null);
 
     private readonly object _processResultLock = new();
 
