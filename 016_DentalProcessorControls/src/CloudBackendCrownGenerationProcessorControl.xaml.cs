@@ -374,7 +374,7 @@ namespace DentalProcessorControls
                 SW.Stop();
             }
 
-            return true;
+            return await Accept();
         }
 
         [SuppressMessage("Maintainability", "CA1506:Avoid excessive class coupling", Justification = "Nothing I can do here, yet")]
