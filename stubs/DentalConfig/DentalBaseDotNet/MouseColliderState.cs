@@ -23,5 +23,7 @@ namespace DentalBaseDotNet
         MeshObserver,
         Full,
         Outline,
+        CollideAlways,
+        NoMouseCollider,
     }
 }

@@ -40,14 +40,9 @@ public class Scene : Viewer, IScene, IDisposable
     public event System.Windows.Forms.MouseEventHandler MouseDoubleClick;
     public event System.Windows.Forms.MouseEventHandler MouseMove;
     public event ViewerMouseEventHandler OnMouseDownObject, OnMouseUpObject, OnMouseMoveOverObject, OnMouseLeaveObject;
-    public event System.Windows.Forms.KeyEventHandler OnViewerKeyDown, OnViewerKeyUp;
-
     // The slider that shift + mouse wheel moves.
     public new System.Windows.Controls.UserControl MouseWheelShiftSlider { get; set; }
-    public (Vec3 Left, Vec3 Front, Vec3 Up) ViewAxes { get; private set; }
-    public Vec3 ViewAxisRight => -ViewAxes.Left;
-    public Vec3 ViewAxisUp => ViewAxes.Up;
-    public new OBox3 ZoomBox { get; private set; }
+    public new OBox3 ZoomBox { get => ZoomBoxO; private set => ZoomBoxO = value; }
 
     // No cursor moves over the stand-in's view, so no object is under it.
     public ObjectPartInfo FindObjectUnderCursor(ViewerObject obj) => null;
@@ -62,16 +57,13 @@ public class Scene : Viewer, IScene, IDisposable
     public bool SetTouchScreenButtonDescriptionFromFreeformSettingsAutomatically { get; set; }
     // The stand-in holds no touch screen button description, so there is nothing to clear.
     public void ClearTouchScreenButtonDescription(bool update) { }
-    public void SetViewAxes(Vec3 left, Vec3 front, Vec3 up) => ViewAxes = (left, front, up);
-    public Vec3[] GetViewAxes() => new[] { ViewAxes.Left, ViewAxes.Front, ViewAxes.Up };
     // The default view the host returns to: looking from 'from' towards 'eye' with 'up' upwards.
     public (Vec3 Eye, Vec3 Up, Vec3 From) DefaultViewAxes { get; private set; }
     public void SetDefaultViewByAxes(Vec3 eye, Vec3 up, Vec3 from) => DefaultViewAxes = (eye, up, from);
     // The default view given as an angle around the jaw.
     public double DefaultViewAngle { get; private set; }
     public void SetDefaultViewByAngleValue(double angle, bool zoomToFullScene) => DefaultViewAngle = angle;
-    public void SetRotationCenter(Vec3 center, bool animate = false) => base.SetRotationCenter(center);
-    public void ZoomToBox(OBox3 box) => ZoomBox = box;
+    public void SetRotationCenter(Vec3 location, bool synchronizeViews = false) => base.SetRotationCenter(location);
     public void ZoomToBox(ABox3 box) => ZoomBox = new OBox3(box);
     public void ZoomOutUntilFullyVisible(OBox3 box) => ZoomBox = box;
 
@@ -100,6 +92,7 @@ public class Scene : Viewer, IScene, IDisposable
     public void RemoveObject(ViewerObject o, bool dispose = false)
     {
         ViewerObjects.Remove(o);
+        RaiseOnRemoveObject(o);
         if (dispose) o.Dispose();
     }
 
@@ -153,11 +146,22 @@ public class Scene : Viewer, IScene, IDisposable
     // Ray accelerators and redraws belong to the renderer.
     public void InitMeshAcceleratorsForRays() { }
     public void Refresh() { }
-    public IDisposable GetSuppressUserInputLock() => new DisposableAction(null);
+    public Viewer.SuppressUserInputLock GetSuppressUserInputLock() => new Viewer.SuppressUserInputLock();
+
+    // Nothing is rendered here, so the screenshot holds no image.
+    public ScreenshotItemInformation GenerateScreenshotPersistent(Jaw jaw, ScreenshotsSettings settings, bool persistent) => new ScreenshotItemInformation();
     public void EnforceDrawNow() { }
     public Viewer Viewer => this;
     public bool HasShaderSupport { get; set; }
     public event System.Windows.Forms.MouseEventHandler MouseDown;
+    public event System.Windows.Forms.MouseEventHandler MouseUp;
+    public event System.Windows.Forms.MouseEventHandler MouseClick;
+    // Raised when the user closes a selection polygon, and while the polygon is drawn.
+    public event PolygonSelectionModeDoneEventHandler OnPolygonSelectionModeDone;
+    public event PolygonSelectionModeDoneEventHandler OnPolygonSelectionPolygonDrawingChanged;
+    public event Action<ViewerObject> OnVisibilityOfObjectChanged;
+    // The polygon selection's accelerators belong to the renderer.
+    public void PolygonSelectonPrepareAcceleration() { }
     public event GetContextMenuStripContentEvent GetContextMenuStripContent;
 
     // The freeform brush settings go back to their defaults.
@@ -173,7 +177,7 @@ public class Scene : Viewer, IScene, IDisposable
     // Raised with the changed object, or with the scene when every object's visibility group may have changed.
     public event EventHandler OnVisibilityGroupNameChanged;
     public void RaiseVisibilityGroupNameChanged(object sender) => OnVisibilityGroupNameChanged?.Invoke(sender, EventArgs.Empty);
-    public TextObject AddTextMarker(Vec3 location, string text, int size, System.Drawing.Color color)
+    public TextObject AddTextMarker(Vec3 location, string text, double size, System.Drawing.Color color)
     {
         var marker = new TextObject(this) { Name = text, MatrixToWorld = Matrix4.Translation(location), IsAddedToViewer = true };
         AddObject(marker);
@@ -186,4 +190,39 @@ public class Scene : Viewer, IScene, IDisposable
         AddObject(marker);
         return marker;
     }
+
+    // The folders offered as places in the file dialogs (the last ones used).
+    public static List<string> LastKnownCustomPlaceDirs { get; } = new();
+
+    // The view animation: the host's renderer animates, so there is nothing to stop or finish here.
+    public void AnimateStop()
+    {
+    }
+
+    public void AnimateFinishNow()
+    {
+    }
+
+    // The axes of a view matrix: its X, Y and Z directions.
+    public Vec3[] GetViewAxesForViewMatrix(Matrix4 viewMatrix) => new[] { viewMatrix.MultDirMatrix(Vec3.AxisX), viewMatrix.MultDirMatrix(Vec3.AxisY), viewMatrix.MultDirMatrix(Vec3.AxisZ) };
+
+    // Asks for mesh files; null when the dialog is cancelled.
+    public static List<string> GetMeshFilenamesFromDialog(string title, bool multiselect, bool addCustomPlaces, string initialDirectory, string filter)
+    {
+        var dialog = new Microsoft.Win32.OpenFileDialog { Title = title, Multiselect = multiselect, Filter = filter ?? string.Empty };
+        if (initialDirectory != null)
+            dialog.InitialDirectory = initialDirectory;
+        return dialog.ShowDialog() == true ? dialog.FileNames.ToList() : null;
+    }
+
+    // A 2D image part for an image file (the host's image kernel reads the pixels).
+    public Image2DPart LoadImage2DByFilename(string filename, ToothPartType partType) => new Image2DPart(partType, this) { FileName = filename };
+
+    // A part of the given type for each mesh file (the host's mesh kernel reads the meshes).
+    public Task<List<ToothPart>> LoadToothPartsByFileNamesAsync(string title, ToothPartType partType, string[] filenames, bool useParallelFor, DentalConfig.AsyncAwaitHelperBase awaitHelperToUse)
+        => Task.FromResult(filenames.Select(f => new ToothPart(partType, this) { FileName = f }).ToList());
+
+    // Cuts the pieces inside the clicked polygon out of the objects; the host's mesh kernel cuts, so nothing is cut here.
+    public Dictionary<ViewerObject, List<ViewerObject>> PolygonSelectionCutOutPieces(List<ViewerObject> objects, List<PolygonSelectionClick> clicks, bool keepInside, int textureCoordIndex, bool a, bool b, bool c, bool d, Vec3 direction, Vec3 directionDown)
+        => new Dictionary<ViewerObject, List<ViewerObject>>();
 }

@@ -60,9 +60,8 @@ public class ToothPart : ViewerObject
     public bool IsSelected { get; set; }
 
     // The part's name for lists: its file name, or its type when it has none.
-    public string GetPartDescription(bool withFileName) => withFileName && !string.IsNullOrEmpty(FileName) ? System.IO.Path.GetFileName(FileName) : PartType.ToString();
+    public string GetPartDescription(bool withFileName = false) => withFileName && !string.IsNullOrEmpty(FileName) ? System.IO.Path.GetFileName(FileName) : PartType.ToString();
     public bool? IsUnregistered { get; set; }
-    public string FileName { get; set; }
     public string SaveFileName { get; set; }
     public bool SaveFileForProductionDisabledForThisPart { get; set; }
     public Vec3 Location { get; set; }
@@ -183,7 +182,7 @@ public class ToothPart : ViewerObject
     }
 
     public void ApplyTransformationToMeshUsingJawMatrix() => ApplyTransformationToMeshAndToothPartAxes();
-    public void ApplyTransformationToMesh() => ApplyTransformationToMeshAndToothPartAxes();
+    public override void ApplyTransformationToMesh() => ApplyTransformationToMeshAndToothPartAxes();
     public void InitMeshAccelerators() { }
     public void SetColorAndOpacityByType()
     {
@@ -209,6 +208,13 @@ public class ToothPart : ViewerObject
     }
     /// <summary>Writes the part's mesh in the given format: no mesh writer here, so nothing is written and no result is given.</summary>
     public RetVal SaveToFile(MeshFileFormat format, string fileName) => RetVal.NOT_INITIALIZED;
+    /// <summary>Writes the part to its (save) file name if it has one: no mesh writer here, so nothing is written and no result is given.</summary>
+    public RetVal SaveFileNameIfNotEmpty(bool useSaveFileName) => RetVal.NOT_INITIALIZED;
+    // The freeform deformation weights of the vertices are the kernel's; the stand-in holds none.
+    public void ResetMeshDeformationWeights(double weight) { }
+    /// <summary>A hash of the mesh (its vertex and triangle counts) and, unless left out, of its placement.</summary>
+    public MeshGeometryHashWithMatrix GetMeshGeometryHashWithMatrix(bool ignoreMatrix)
+        => new MeshGeometryHashWithMatrix(HashCode.Combine(VertexCount, TriangleCount), ignoreMatrix ? null : MatrixToWorld);
     public string Material { get; set; }
     public string MaterialName { get; set; }
     public List<string> ScanPlugins { get; } = new();
@@ -219,4 +225,13 @@ public class ToothPart : ViewerObject
         get => Visible ? Opacity : -Opacity;
         set { Visible = value >= 0; Opacity = Math.Abs(value); }
     }
+
+    // The name shown for the part instead of its own (e.g. the loaded file's name).
+    public string NameOverrideForDisplay { get; set; }
+
+    public ToothPartType Type => PartType;
+
+    // The connected pieces of the mesh as separate objects; the host's mesh kernel splits them, so none here.
+    public List<ViewerObject> GetMeshComponents(bool copyMatrix) => new List<ViewerObject>();
+
 }

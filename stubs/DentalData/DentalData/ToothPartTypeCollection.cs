@@ -16,6 +16,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     // The part types of the tooth models and the abutment part types: the host's lists are not known here, so new empty lists.
     public static ToothPartTypeCollection ToothModelToothPartTypes => new();
     public static ToothPartTypeCollection AbutmentParts => new();
+    public static ToothPartTypeCollection ProstheticProductionBlankAlignmentParts => new();
     public static ToothPartTypeCollection BaseMeshPartTypesForBoneSupportedSurgicalGuides => new();
     // The parts the attachment placement ignores for collision: the host's list is not known here, so a new empty list.
     public static ToothPartTypeCollection SurgicalGuideAddRemoveStructuresProcessorToothPartsForCollisionDetection => new();
@@ -44,6 +45,9 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection Reconstructions => new(ToothPartType.Waxup, ToothPartType.WaxupMerged, ToothPartType.WaxupBase, ToothPartType.WaxupBaseMerged);
     public static ToothPartTypeCollection Preparations => new(ToothPartType.Preparation, ToothPartType.Support, ToothPartType.ABUTMENTSUPPORT);
     public static ToothPartTypeCollection Bottoms => new(ToothPartType.CrownBottom, ToothPartType.WaxupBottom, ToothPartType.AbutmentBottom);
+    public static ToothPartTypeCollection MergedPartsAndPartsThatAreSavedWithoutMerging => MergedParts;
+    public static ToothPartTypeCollection FaceScans => new(ToothPartType.FaceScan);
+    public static ToothPartTypeCollection WaxupSituScans => new(ToothPartType.WaxupSituScan);
     public static ToothPartTypeCollection MergedParts => new(ToothPartType.WaxupMerged, ToothPartType.WaxupBaseMerged, ToothPartType.USER_MERGE);
     public static ToothPartTypeCollection MoveableObjects => new(ToothPartType.ImportedModel, ToothPartType.ToothLibraryModel);
     public static ToothPartTypeCollection ModelBuilderHelperParts => new(ToothPartType.WaxKey);
@@ -75,4 +79,6 @@ public class ToothPartTypeCollection : List<ToothPartType>
     // The gingiva parts (segmented, ortho plan segmented, gingiva design): the stand-in knows the one gingiva type.
     public static ToothPartTypeCollection GingivasSegmentedOrOrthoPlanSegmentedOrGingivaDesign => new(ToothPartType.Gingiva);
     public static ToothPartTypeCollection JawRegisterdObjects => new(ToothPartType.JawScan);
+
+    public static ToothPartTypeCollection ScanDataAll => new(ToothPartType.ScanData);
 }

@@ -34,11 +34,34 @@ namespace DentalGUIHelper
         public static void Show(string textOrKeyword, string titleKeyword, MessageBoxImage image, bool compactMode, bool autoHide = false)
             => Show(textOrKeyword, titleKeyword, image, autoHide);
 
+        /// <summary>A notification with an icon and action buttons; the id names it for the host's settings.</summary>
+        public static void Show(string text, string title, System.Windows.Media.ImageSource icon, bool autoHide, string notificationId, List<SolverenNotificationAction> actions)
+        {
+            lock (Shown)
+                Shown.Add(title + ": " + text);
+        }
+
         /// <summary>A notification with action buttons; the id names it for the host's settings.</summary>
         public static void Show(string text, string title, string notificationId, bool autoHide, List<SolverenNotificationAction> actions = null)
         {
             lock (Shown)
                 Shown.Add(title + ": " + text);
+        }
+
+        private static readonly HashSet<string> consolidatedIds = new HashSet<string>();
+
+        // When notifications with the same id are joined into one.
+        public enum ConsolidationMode
+        {
+            UserRequest,
+        }
+
+        // Shows the notification; one with the same id already shown is not shown again.
+        public static void ShowOrConsolidate(string text, string caption, MessageBoxImage image, string consolidationId, ConsolidationMode mode)
+        {
+            if (!consolidatedIds.Add(consolidationId))
+                return;
+            Show(text, caption, image);
         }
     }
 }

@@ -285,6 +285,21 @@ namespace DentalHelperLib
             }
         }
 
+        // endIndicator: whether the helper shows the run as ended afterwards; tokenSource is cancelled when the user cancels the run.
+        public async Task<T> AddExternalTaskAndAwait<T>(Task<T> task, bool endIndicator, CancellationTokenSource tokenSource)
+        {
+            System.Windows.RoutedEventHandler cancel = (s, e) => tokenSource?.Cancel();
+            CancelButtonClickedByInHelperControlUser += cancel;
+            try
+            {
+                return await AddExternalTaskAndAwait(task);
+            }
+            finally
+            {
+                CancelButtonClickedByInHelperControlUser -= cancel;
+            }
+        }
+
         public async Task AddExternalTaskAndAwait(Task task)
         {
             IsRunning = true;
@@ -310,9 +325,17 @@ namespace DentalHelperLib
             return IsRunning || createIfNotRunning ? WatchDog.Token : null;
         }
 
+        // The token of the task started last (the watchdog's).
+        public CancellationToken? GetCancellationTokenOfLastTask()
+        {
+            return WatchDog.Token;
+        }
+
         public Task callFuncAsync(Action action)
         {
             return callFuncAsync(() => { action(); return true; });
         }
+
+        public void HideHourGlass() => ShowHourGlass(null, false, null);
     }
 }

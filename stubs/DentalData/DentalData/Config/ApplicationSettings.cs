@@ -403,6 +403,25 @@ public static class ApplicationSettings
     public static double ProstheticGothicArchTracerEditingDefaultOpacity { get; set; }
     public static double ProstheticGothicArchTracerEditingInactiveOpacity { get; set; }
     public static List<BridgeConnectorShape> BridgeConnectorShapes { get; set; } = new();
+    public static bool ProstheticToothDownloadTriggerLocalCacheRefreshAfterwards { get; set; }
+    public static bool ProstheticToothLibraryManagerAllowStartExe { get; set; }
+    public static bool TotalProsthesisBridgeConnectorsAllowed { get; set; }
+    public static bool TotalProsthesisForceReloadAllLibrariesOnToothPlacementStart { get; set; }
+    public static bool TotalProsthesisPresetsEnabled { get; set; }
+    public static bool TotalProsthesisPresetsEnforceUseAndDisallowCustom { get; set; }
+    public static bool TotalProsthesisPresetsUseByDefault { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementAutomaticInitialPlacement { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementEnableFilterableComboBox { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementShowFilters { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementUncheckCheckboxIfAtLeastOneOptionallyScalableToothIsNotConnected { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementUncheckCheckboxIfThereAreOptionallyScalableTeethWithBridgeConnectors { get; set; }
+    public static bool TotalProsthesisProstheticToothScalingDetectionOnToothPlacementStart { get; set; }
+    public static string ProstheticToothDownloadURLScalablePostfix { get; set; }
+    public static string ProstheticToothDownloadURLNonScalablePostfix { get; set; }
+    public static int? TotalProsthesisPresetsEnabledLibraryScalingFilterWPFChildrenIndex { get; set; }
+    public static double TotalProsthesisPresetsEnabledLibraryScalingFilterWPFChildrenIndexMarginOfControlBelowIfZero { get; set; } = double.NaN;
+    public static string ProstheticToothDownloadURL { get; set; }
+    public static string ProstheticToothLibraryRestrictionRegEx { get; set; }
 
     // Crown generation settings (AI cloud backend).
     public static bool AllowSaveFileForProductionForToothModelsAllowCryptoOnly { get; set; }
@@ -440,4 +459,94 @@ public static class ApplicationSettings
     public static bool IsMouseOnlyOperation { get; set; }
     public static bool UseTouchUI { get; set; }
     public static bool UseServerResources { get; set; }
+
+    public static bool SmileDesignUseFeatureDetector { get; set; }
+    // Mesh editor settings.
+    public static bool AbutmentDesignLimitsForbidsSaveInFreeformMerged { get; set; }
+    public static bool AbutmentMatchingCutoutScandataCanBeRestoredInEditMeshs { get; set; }
+    public static bool ArticulatorAutoRun { get; set; }
+    public static double ArticulatorRemoveIntersectionsFromJawsCancelBecauseTooHighValue { get; set; }
+    public static bool AutoRunBenchmark { get; set; }
+    public static bool CancelAutoDisplayOfGenericMeshesInItGeneratingProcessors { get; set; }
+    public static bool FreeformAndEditScandataResaveToFile { get; set; }
+    public static bool MeshEditAlwaysSelectThrough { get; set; }
+    public static bool MeshEditKeepPartsVisibilityPreserved { get; set; }
+    public static bool MeshEditorAllowCutAlongPolygon { get; set; }
+    public static bool MeshEditorAllowResaveMergedParts { get; set; }
+    public static bool MeshEditorAutoSaveSceneAfterSaveAfterChangesInWizard { get; set; }
+    public static bool? MeshEditorAutoSaveSceneAfterSaveAlways { get; set; }
+    public static double MeshEditorCloseHoleMaxDiameter { get; set; }
+    public static bool MeshEditorPreselectCleanEdgeMode { get; set; }
+    public static double PerformWaxupScanRegistrationCutDistance { get; set; }
+    public static bool SaveFileToProductionDisabled { get; set; }
+    public static bool ScanDataEditorExpandEditOptionsExpanderPerDefault { get; set; }
+    public static bool ScanDataEditorExpandersMutuallyExclusiveInModelCreatorMode { get; set; }
+    public static bool ScanDataEditorLayoutWithExpanders { get; set; }
+    public static bool ScanDataEditorRemoveIntersectionsFromJaws { get; set; }
+    public static double ScanDataEditorRemoveIntersectionsFromJawsAutoRemoveThresholdDistanceBetweenJaws { get; set; }
+    public static bool? ScanDataEditorRemoveIntersectionsFromJawsAutomatic { get; set; }
+    public static bool ScanDataEditorRemoveIntersectionsFromJawsAutomatic_ShowNotification { get; set; }
+    public static double ScanDataEditorRemoveIntersectionsFromJawsIgnoreOnTrieButFailedValue { get; set; }
+    public static double ScanDataEditorRemoveIntersectionsFromJawsIgnoreTooHighValue { get; set; }
+    public static double ScanDataEditorRemoveIntersectionsFromJawsIgnoreTooLowValue { get; set; }
+    public static bool ScanDataEditorShowCutDivideCropButtons { get; set; }
+    public static bool ScanDataEditorShowNoIntersectionsRemovedNotification { get; set; }
+    public static bool TotalProsthesisDisableProstheticBaseProductionWhenMergedMetaDataDoesNotExist { get; set; }
+    public static bool WaxupEditorAutoSelectOverlapping { get; set; }
+    public static bool WaxupEditorAutoSelectSurfaceClickMode { get; set; }
+    public static double WaxupOverlappWarning_IslandAreaThreshold { get; set; }
+    public static string NestingStabilizerLibraryDir { get; set; }
+    public static double NestingStabilizerLibraryImageRotation { get; set; }
+    public static bool AddRemoveMeshApplyAllowMatchingByImplants { get; set; }
+    public static double AddRemoveMeshApplyAllowMatchingByImplantsAxisWeight { get; set; }
+    public static bool? AddRemoveMeshApplySceneMatrix { get; set; }
+    public static bool AddRemoveMeshApplySceneMatrixAutoDetectByFileNames { get; set; }
+    public static bool AddRemoveMeshApplySceneMatrixFromPartialInfo { get; set; }
+    public static bool AddRemoveMeshRegistrationMoveAllPartsTogether { get; set; }
+    public static double? CorrectJawMovementKeepToothPlacementFixedGingivaOpacity { get; set; }
+    public static bool CorrectJawRelationAllowToKeepRelativeToothPlacementFixed { get; set; }
+    public static bool CorrectJawRelationKeepOcclusionPlacementFixedExceptDesignedIfIsFullDentureOrSingleArchDentureCase { get; set; }
+    public static double? CorrectJawRelationUnsegmentedJawOpacity { get; set; }
+    public static bool Image2DAllowLoadingTreatmentImagesHideAllButSmileImages { get; set; }
+    public static double Image2DOffsetForMultipleTreatmentImagesWithUnknownYCoordinate { get; set; }
+    public static DentalBaseDotNet.Vec3 Image2DToArticulatorCoordinateSystem { get; set; }
+    public static bool Image2DToArticulatorCoordinateSystemApplyInTreatmentImageDefault { get; set; }
+    public static DentalBaseDotNet.Vec3 Image2DTopLeftDefault { get; set; }
+    public static DentalBaseDotNet.Vec3 Image2DTopRightDefault { get; set; }
+    public static bool? LoadTreatmentImages_AutoDisplaceMouthCutOut { get; set; }
+    public static bool LoadTreatmentImages_AutoDisplaceMouthCutOutProjectOnRetracted { get; set; }
+    public static double LoadTreatmentImages_AutoDisplaceMouthCutOutProjectOnRetracted_FurtherDisplacement { get; set; }
+    public static bool LoadTreatmentImages_LoadDisplacementVectors { get; set; }
+    public static bool LoadTreatmentImages_LoadDisplacementVectorsForceOntoImageAxis { get; set; }
+    public static double LoadTreatmentImages_LoadDisplacementVectorsMinThreshold { get; set; }
+    public static bool LoadTreatmentImages_LoadMouthShadingSettings { get; set; }
+    public static bool LoadTreatmentImages_LoadSmileDesignColorDefinition { get; set; }
+    public static bool LoadTreatmentImages_LoadSmileDesignColorDefinitionOnlyIfNoColorsDefinedYet { get; set; }
+    public static bool LoadTreatmentImages_LoadSmileDesignFOVParameters { get; set; }
+    public static double SmileDesignGingivaSpecularDefault { get; set; }
+    public static string SmileDesignMouthShadingAmbientColorNameDefaultValue { get; set; }
+    public static double SmileDesignMouthShadingFalloffDistanceDefaultValue { get; set; }
+    public static double SmileDesignMouthShadingMaxDarkeningDefaultValue { get; set; }
+    public static double SmileDesignMouthShadingStartOffsetDefaultValue { get; set; }
+    public static double SmileDesignRetractedImageDepthRelativeToBackDepth { get; set; }
+    public static double ToothCutViewWidth { get; set; }
+    public static double ToothCutViewHeight { get; set; }
+    // 0 none, 1 discrete, 2 smooth.
+    public static int ToothCutViewDefaultAutoRotationMode { get; set; }
+    public static int ToothCutViewDigitsAfterDecimalPoint { get; set; }
+    public static bool ToothCutViewAllowExternalCutViewManipulation { get; set; }
+    public static bool ToothCutViewHideRectangleInLockedFollowMouseMode { get; set; }
+    public static bool ToothCutViewHideRectangleInterior { get; set; }
+    public static bool ToothCutViewHideRectangleInteriorInLockedFollowMouseMode { get; set; }
+    public static bool ToothCutViewIntersectionLinesAlwaysOpaque { get; set; }
+    public static bool ToothCutViewRotationOnArrowDoubleClickEnabled { get; set; }
+    public static bool ToothCutViewShowIntersectionLineInMainViewer { get; set; }
+    public static bool ToothCutViewRenderIntersectionLinesWithBorder { get; set; }
+    public static bool ToothCutViewRenderIntersectionLinesWithAutoAdaptBorder { get; set; }
+    public static double ToothCutViewIntersectionLineBorderWidth { get; set; }
+    public static bool ToothCutViewAddAdditionalViewerObjects { get; set; }
+    public static bool DrawViewerGridInForeground { get; set; }
+    public static bool ShowHideObjectsWithMouseButtonClicksUseMiddle { get; set; }
+    public static bool ShowSolverenSearchWindowInsteadOfContextMenuIn3DViewer { get; set; }
+    public static bool ViewerAnimateViewChanges { get; set; }
 }
