@@ -338,7 +338,7 @@ namespace DentalProcessorControls
 		/// <summary>
 		/// A part the editor works on that the user hides or shows keeps its selection display in step.
 		/// </summary>
-		private void scene_OnVisibilityOfObjectChanged(ViewerObject obj)
+		private void scene_OnVisibilityOfObjectChanged(ViewerObject obj, bool visible)
 		{
 			if (m_Prepared && CurrentlyAffectedPartsIncludingInvisible.Contains(obj))
 			{

@@ -15,7 +15,7 @@ namespace DentalBaseDotNet
         Scale,
         ScaleAxial,
         RotateAroundPoint,
-        RotateTranslate
+        RotateTranslate,
         NORMAL,
         TryNone
     }

@@ -162,8 +162,7 @@ public class OBox3
     public OBox3 Value => this;
 
     /// <summary>Grows the box along its own axes until it holds the corners of the other box; an empty box takes the other one.</summary>
-    public void ExtendBy(OBox3 other, bool keepCenter = false)
-    public void ExtendBy(OBox3 pOBox, bool removeExtendedFlag)
+    public void ExtendBy(OBox3 pOBox, bool removeExtendedFlag = false)
     {
         var other = pOBox;
         bool keepCenter = removeExtendedFlag;

@@ -8,9 +8,6 @@ public class Viewer : IDisposable
     public static bool CustomerDisableOutputWritingScenes { get; set; }
     // The jaw the host's viewer shows, as the host passes it to its construction info export.
     public static object Jaw { get; set; }
-    // The camera's z axis in world coordinates.
-    public Vec3 ViewAxisZ { get; set; }
-
     public bool IsDisposed { get; set; }
 
     // The host's log: written to the trace here.
@@ -171,7 +168,6 @@ public class Viewer : IDisposable
     /// <summary>Adds an arrow marker from one point to another.</summary>
     public ArrowObject AddArrowMarker(Vec3 from, Vec3 to, System.Drawing.Color color)
     {
-        var marker = new ArrowObject { Viewer = this, MatrixToWorld = Matrix4.Translation(from) };
         var marker = new ArrowObject(this, new LineSegment(from, to)) { Start = from, End = to, MatrixToWorld = Matrix4.Translation(from) };
         Markers.Add(marker);
         return marker;
@@ -210,9 +206,6 @@ public class Viewer : IDisposable
     // Without a window of its own the viewer is always on the calling thread.
     public bool InvokeRequired => false;
     public bool RangeImageGPURendererSupported { get; set; }
-
-    // The viewing direction of the camera (held; the host's renderer moves it).
-    public Vec3 ViewAxisZ { get; set; } = Vec3.AxisZ;
 
     // The view (camera) the host's renderer draws: axes, centre, visible size and zoom are held here, nothing is drawn.
     public (Vec3 Left, Vec3 Front, Vec3 Up) ViewAxes { get; private set; }

@@ -284,14 +284,12 @@ public class ViewerObject : IDisposable
     public enum FlatShadingParameter { FlatShading }
     public FlatShadingParameter FlatShadingOnlyParameter { get; set; }
     // Takes the render effect of the other object.
-    public void SetRenderEffectFrom(ViewerObject other, bool includeParameters = false)
+    public void SetRenderEffectFrom(ViewerObject otherViewerObject, bool copyOnlyOnDifference = false)
     {
-        RenderEffectName = other.RenderEffectName;
-        if (includeParameters)
-            foreach (var p in other.RenderEffectParameters) RenderEffectParameters[p.Key] = p.Value;
+        SetRenderEffect(otherViewerObject.RenderEffectName);
+        foreach (var parameter in otherViewerObject.RenderEffectParameters) RenderEffectParameters[parameter.Key] = parameter.Value;
     }
     // No mesh kernel: the placement stays in MatrixToWorld.
-    public void ApplyTransformationToMesh() { }
     // No renderer: there is no camera to move.
     public void ZoomOutUntilCompletelyVisible() { }
     public SurfaceType SurfaceLabel { get; private set; }
@@ -362,16 +360,7 @@ public class ViewerObject : IDisposable
         }
     }
 
-    // The texture images of the object by index; the host's renderer keeps the pixels.
-    public Dictionary<int, object> TextureImages { get; } = new();
-
-    public void SetTexture(int index, bool enabled, object texture)
-    {
-        SetTexture(index, enabled);
-        TextureImages[index] = texture;
-    }
-
-    public object GetTexture() => TextureImages.TryGetValue(0, out var texture) ? texture : null;
+    public Texture GetTexture() => GetTexture(0);
 
     // Drawn without the viewer's clip planes.
     public bool AlwaysDrawUnclipped { get; set; }
@@ -392,17 +381,19 @@ public class ViewerObject : IDisposable
     public bool IsSharedMeshOf(ViewerObject other) => other != null && SharedMeshSource == other;
     // The parents of the object, nearest first.
     public IEnumerable<ViewerObject> ChildObjectsParentsRecursiveInAnyViewer
+    {
         get
+        {
             for (var parent = ChildObjectParent; parent != null; parent = parent.ChildObjectParent)
                 yield return parent;
+        }
+    }
     public bool IsTextureEnabled(int index) => Textures.TryGetValue(index, out bool enabled) && enabled;
-    public void SetTexture(int index, bool enabled, System.Drawing.Image texture) => Textures[index] = enabled;
     public void SetTextureConfigurationFrom(ViewerObject other, bool copyTextures)
+    {
         Textures.Clear();
         foreach (var texture in other.Textures) Textures[texture.Key] = texture.Value;
-    public void SetRenderEffectFrom(ViewerObject otherViewerObject, bool copyOnlyOnDifference)
-        SetRenderEffect(otherViewerObject.RenderEffectName);
-        foreach (var parameter in otherViewerObject.RenderEffectParameters) RenderEffectParameters[parameter.Key] = parameter.Value;
+    }
     public OBox3 TryGetBoundingBoxOSwallowingAllExceptions() => BoundingBoxO;
     // The nearest point of the mesh on the plane is the host's geometry kernel; none here.
     public ObjectPartInfo findNearestPointInPlane(Vec3 point, CPlane plane, double maxDistance, bool global) => null;

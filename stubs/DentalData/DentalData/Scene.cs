@@ -159,7 +159,6 @@ public class Scene : Viewer, IScene, IDisposable
     // Raised when the user closes a selection polygon, and while the polygon is drawn.
     public event PolygonSelectionModeDoneEventHandler OnPolygonSelectionModeDone;
     public event PolygonSelectionModeDoneEventHandler OnPolygonSelectionPolygonDrawingChanged;
-    public event Action<ViewerObject> OnVisibilityOfObjectChanged;
     // The polygon selection's accelerators belong to the renderer.
     public void PolygonSelectonPrepareAcceleration() { }
     public event GetContextMenuStripContentEvent GetContextMenuStripContent;

@@ -21,7 +21,6 @@ namespace DentalData
         /// <summary>Whether both lists hold the same teeth (in any order).</summary>
         // The tooth numbers joined for a file name, e.g. "11_12", sorted when asked.
         public static string ToothNumbersForFileNames(IEnumerable<Tooth> teeth, bool sorted = false)
-        public static string ToothNumbersForFileNames(IEnumerable<Tooth> teeth, bool sorted = true)
         {
             var numbers = teeth.Select(t => t.ToothNumber);
             return string.Join("_", sorted ? numbers.OrderBy(n => n) : numbers);

@@ -269,9 +269,6 @@ namespace DentalHelperLib
             return results;
         }
 
-        // A task the user may cancel through the given source.
-        public Task<T> AddExternalTaskAndAwait<T>(Task<T> task, bool cancelable, CancellationTokenSource cancellationTokenSource) => AddExternalTaskAndAwait(task);
-
         public async Task<T> AddExternalTaskAndAwait<T>(Task<T> task)
         {
             IsRunning = true;
@@ -335,7 +332,5 @@ namespace DentalHelperLib
         {
             return callFuncAsync(() => { action(); return true; });
         }
-
-        public void HideHourGlass() => ShowHourGlass(null, false, null);
     }
 }

@@ -19,12 +19,6 @@ public static class ConstructionInfoFileWriter
         return new() { file };
     }
 
-    // The kind of construction info a caller asks for.
-    public enum InfoType
-    {
-        Undefined
-    }
-
     /// <summary>Writes the info files of the saved parts; returns the files written.</summary>
     public static List<string> WriteConstructionInfoFiles(bool showErrorMessages, Jaw jaw, InfoType infoType, object viewerJaw, List<ToothPart> savedParts)
         => ExportConstructionInfoFiles(jaw, savedParts.Select(p => p.PartType).ToList(), savedParts, null, null);
@@ -40,6 +34,7 @@ public static class ConstructionInfoFileWriter
     // How a construction info file is looked for beside a loaded file.
     public enum InfoType
     {
+        Undefined,
         TRY_MATCH_WITH_CARIES_REMOVAL_FILE_NAME,
         WHEN_LOADING_FILES_SYSTEM_TRIES__TRY_MATCH_WITH_CONSTRUCTION_FILE_NAME,
         WHEN_LOADING_FILES_SYSTEM_TRIES__TRY_READ_PARTIAL_FRAMEWORK_INFORMATION_FROM_XML_FILE_AS_TEXT,

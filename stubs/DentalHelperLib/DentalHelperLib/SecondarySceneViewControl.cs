@@ -27,9 +27,6 @@ public class SecondarySceneViewControl : IDisposable
     }
 
     public Scene ScenePrimary { get; private set; }
-    public SecondarySceneViewControl() : this(null, null, false) { }
-
-    public Scene ScenePrimary { get; }
     public Scene SceneSecondary { get; } = new Scene();
     public Jaw Jaw { get; private set; }
     public bool UseD3D { get; }

@@ -22,7 +22,6 @@ namespace DentalConfig.Utils
         // is kept here.
         public static System.Drawing.Color CalculateContrastingColor(System.Drawing.Color color, System.Drawing.Color background, double contrast) => color;
 
-        public static System.Drawing.Color ToWinformsColor(Color c) => System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
 
         public static System.Windows.Media.SolidColorBrush ToBrush(this System.Drawing.Color c) => new(c.ToWPFColor());
 
