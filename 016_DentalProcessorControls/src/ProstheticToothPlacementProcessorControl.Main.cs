@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using DentalBaseDotNet;
 using DentalConfig.Ioc;
@@ -56,6 +57,9 @@ namespace DentalProcessorControls
 		public ProstheticToothPlacementProcessorControl()
 		{
 			InitializeComponent();
+			// Both check boxes show and set TeethScalable (Initialize makes the control their data context).
+			checkBoxTeethScalable.SetBinding(ToggleButton.IsCheckedProperty, new Binding(nameof(TeethScalable)) { Mode = BindingMode.TwoWay });
+			checkBoxTeethScalableForPresets.SetBinding(ToggleButton.IsCheckedProperty, new Binding(nameof(TeethScalable)) { Mode = BindingMode.TwoWay });
 		}
 
 		public override IProcessor Processor
