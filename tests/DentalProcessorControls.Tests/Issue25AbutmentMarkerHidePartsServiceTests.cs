@@ -1,6 +1,6 @@
 using DentalData;
 using DentalProcessorControls.Services;
-using DentalProcessors;
+using DentalProcessors.Models;
 
 namespace DentalProcessorControls.Tests
 {

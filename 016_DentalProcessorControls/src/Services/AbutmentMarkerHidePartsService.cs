@@ -1,4 +1,5 @@
 using DentalProcessors;
+using DentalProcessors.Models;
 using DentalProcessors.Models.Interface.Services;
 using DentalHelperLib;
 using DentalBaseDotNet;

@@ -1,5 +1,5 @@
 using DentalData;
-using DentalProcessors;
+using DentalProcessors.Models;
 
 namespace DentalProcessors.Models.Interface.Services
 {
