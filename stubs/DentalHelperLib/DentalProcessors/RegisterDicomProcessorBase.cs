@@ -34,6 +34,12 @@ namespace DentalProcessors
 
         public bool RegistrationHasChangedSinceProcessorStart { get; set; }
 
+        // Where the selected registration object stood before the manual alignment, and whether it was moved by hand since the
+        // processor started.
+        public Matrix4 MatrixToWorldOfSelectedRegistrationObjectBeforeManualAlignment { get; set; } = Matrix4.Identity;
+
+        public bool IsRegistrationInfluencedManuallySinceProcessorStart { get; set; }
+
         // The scaling of the box is the host's: no box here.
         public OBox3 GetScaledOBoxOfSelectedRegistrationObject() => OBox3.EmptyBox;
 
