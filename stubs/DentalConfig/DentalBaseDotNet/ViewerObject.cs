@@ -13,6 +13,11 @@ public class ViewerObject : IDisposable
     public ViewerObject(object viewerOrScene) => Viewer = viewerOrScene as Viewer;
     // An object with the mesh of the given file; there is no mesh kernel, so only the viewer is kept.
     public ViewerObject(Viewer viewer, string meshFileName, bool a, bool b) : this(viewer) { }
+    // An object with the mesh of the given file; there is no mesh kernel, so only the viewer and the file name are kept.
+    public ViewerObject(Viewer viewer, string meshFileName) : this(viewer) => FileName = meshFileName;
+
+    // The mesh file the object was loaded from.
+    public string FileName { get; set; }
 
     public string Name { get; set; }
     public string NameShort { get; set; }
@@ -53,7 +58,12 @@ public class ViewerObject : IDisposable
     public ViewerObject ChildObjectParent { get; set; }
     public Matrix4 MatrixToWorld { get; set; } = Matrix4.Identity;
     public Matrix4 MatrixFromWorld { get => MatrixToWorld.Inverse(); set => MatrixToWorld = value.Inverse(); }
-    public double Opacity { get; set; } = 1;
+    private double opacity = 1;
+    public double Opacity
+    {
+        get => opacity;
+        set { if (opacity == value) return; opacity = value; OnOpacityChanged?.Invoke(this); }
+    }
 
     // The opacity, negative while the object is hidden.
     public double OpacitySignedWithVisibility
@@ -88,6 +98,8 @@ public class ViewerObject : IDisposable
     // Whether the object (a range image) holds a mesh.
     public bool HasImage => TriangleCount > 0;
     public int VertexCount { get; set; }
+    // The number of vertices the user has marked (the editor's selection).
+    public int MarkedVertexCount { get; set; }
     // The number of points (vertices in use) of the mesh.
     public int PointCount { get; set; }
 
@@ -104,6 +116,8 @@ public class ViewerObject : IDisposable
     private T? Get<T>(string key) where T : struct => meshData.TryGetValue(key, out var v) && v is T t ? t : null;
 
     public int? GetMeshData_Int(string key) => Get<int>(key);
+    public List<int> GetMeshData_IntArray(string key) => meshData.TryGetValue(key, out var v) ? v as List<int> : null;
+    public void SetMeshData_IntArray(string key, List<int> value) { if (value is null) meshData.Remove(key); else meshData[key] = value.ToList(); }
 
     public ABox3? GetMeshData_ABox3(string key) => Get<ABox3>(key);
     /// <summary>Stores the value; null removes the key.</summary>
@@ -133,7 +147,7 @@ public class ViewerObject : IDisposable
     public void SetMeshData_OBox3(string key, OBox3 value) => meshData[key] = value;
 
     /// <summary>Copies the meta data of another object into this one.</summary>
-    public void SetMeshData_FromMesh(ViewerObject other, bool overwrite)
+    public void SetMeshData_FromMesh(ViewerObject other, bool overwrite = false)
     {
         foreach (var p in other.meshData)
             if (overwrite || !meshData.ContainsKey(p.Key)) meshData[p.Key] = p.Value;
@@ -160,6 +174,10 @@ public class ViewerObject : IDisposable
     public void CopyIntoMesh(ViewerObject other, bool global) => CopyIntoMesh(other);
     public void Refresh(bool geometry, bool normals, bool colors, bool redraw) { }
     public void SetTexture(int index, bool enabled) => Textures[index] = enabled;
+    private readonly Dictionary<int, Texture> textureImages = new();
+    public void SetTexture(int index, bool enabled, Texture texture) { Textures[index] = enabled; textureImages[index] = texture; }
+    // The texture image in the channel, or null without one.
+    public Texture GetTexture(int index) => textureImages.TryGetValue(index, out var texture) ? texture : null;
     // Raised before a backup step is stored; a handler may cancel it.
     public event BackupStoreDataBeforeEventHandler Backup_OnBackupStoreDataBeforeEvent;
 
@@ -232,7 +250,7 @@ public class ViewerObject : IDisposable
 
     public virtual void Dispose() => IsDisposedViewerObject = true;
 
-    public enum IlluminationAcquirationType { MOUSE_MOVE }
+    public enum IlluminationAcquirationType { MOUSE_MOVE, Standard }
 
     // A highlight held on the object until it is disposed.
     public class IlluminationAcquiration : IDisposable
@@ -253,6 +271,7 @@ public class ViewerObject : IDisposable
 
     // Raised when Visible changes.
     public event Action<ViewerObject> OnVisibilityChanged;
+    public event Action<ViewerObject> OnOpacityChanged;
     public event ViewerMouseEventHandler OnMouseEnterObject;
     public event ViewerMouseEventHandler OnMouseLeaveObject;
     public event ViewerMouseEventHandler OnMouseMoveOverObject;
@@ -262,14 +281,27 @@ public class ViewerObject : IDisposable
     public bool Wireframe { get; set; }
     public bool Outline { get; set; }
     public bool FlatShadingOnly { get; set; }
+    public enum FlatShadingParameter { FlatShading }
+    public FlatShadingParameter FlatShadingOnlyParameter { get; set; }
+    // Takes the render effect of the other object.
+    public void SetRenderEffectFrom(ViewerObject otherViewerObject, bool copyOnlyOnDifference = false)
+    {
+        SetRenderEffect(otherViewerObject.RenderEffectName);
+        foreach (var parameter in otherViewerObject.RenderEffectParameters) RenderEffectParameters[parameter.Key] = parameter.Value;
+    }
+    // No mesh kernel: the placement stays in MatrixToWorld.
+    // No renderer: there is no camera to move.
+    public void ZoomOutUntilCompletelyVisible() { }
+    public SurfaceType SurfaceLabel { get; private set; }
+    public void SetSurfaceLabelToMesh(SurfaceType surfaceType) => SurfaceLabel = surfaceType;
     public bool PointCloud { get; set; }
     public List<ViewerObject> ChildObjects { get; } = new();
     // The children, their children and so on.
     public IEnumerable<ViewerObject> ChildObjectsRecursiveInAnyViewer => ChildObjects.SelectMany(c => c.ChildObjectsRecursiveInAnyViewer.Prepend(c));
-    public void ChildObjectAdd(ViewerObject child, bool keepWorldPosition)
+    public void ChildObjectAdd(ViewerObject childObject, bool inheritAllParentProperties)
     {
-        ChildObjects.Add(child);
-        child.ChildObjectParent = this;
+        ChildObjects.Add(childObject);
+        childObject.ChildObjectParent = this;
     }
     public void ChildObjectRemove(ViewerObject child)
     {
@@ -285,6 +317,15 @@ public class ViewerObject : IDisposable
     // No mesh kernel: a mesh change only records what the mesh was made from.
     public void ApplyThisTransformationDirectlyToMeshIgnoringMatrixToWorld(Matrix4 matrix) { }
     public void ApplyTransformationToMeshRelative(Matrix4 matrix) { }
+    public void SetMeshFrom(ViewerObject other) => CopyMeshFrom(other);
+    public void SetMeshData_FromMesh(ViewerObject other) => SetMeshData_FromMesh(other, true);
+
+    /// <summary>Takes the object's matrix into its mesh: the box moves with it and the matrix becomes the identity.</summary>
+    public virtual void ApplyTransformationToMesh()
+    {
+        BoundingBox = BoundingBox.GetTransformed(MatrixToWorld);
+        MatrixToWorld = Matrix4.Identity;
+    }
     public void CopyMeshAndAllDataAndAllMetaDataAndRenderPropertiesFrom(ViewerObject other) => SetMeshFrom(other, true, true);
     public void SetMeshFrom(ViewerObject other, bool copyMatrix, bool copyMeshData)
     {
@@ -318,4 +359,42 @@ public class ViewerObject : IDisposable
             owner = null;
         }
     }
+
+    public Texture GetTexture() => GetTexture(0);
+
+    // Drawn without the viewer's clip planes.
+    public bool AlwaysDrawUnclipped { get; set; }
+    public bool IsSelected { get; set; }
+    public bool IsDisposedViewerObjectOrIsDisposalInProgress => IsDisposedViewerObject;
+    // The render locks that currently hold the object (set by the host while it renders or changes the mesh).
+    public RenderLockType IsRenderLockActive { get; set; }
+    public bool UseVertexColoring { get; set; }
+    public bool TransparencySortingMeshTriangles { get; set; }
+    public RenderMaterial LightingOverrideLightColorSettingsMaterial { get; set; }
+    public bool LightingOverrideLightColorSettingsMaterialEnabled { get; set; }
+    // The materials drawn while the object may be freeformed and while it is selected.
+    public object RenderMaterial_FreeformingAllowed { get; set; }
+    public object RenderMaterial_IsSelected { get; set; }
+    // A shared mesh copy: the object whose mesh it shows, and whether it ignores that object's matrix.
+    public ViewerObject SharedMeshSource { get; set; }
+    public bool SharedMeshDoesntTransformParent { get; set; }
+    public bool IsSharedMeshOf(ViewerObject other) => other != null && SharedMeshSource == other;
+    // The parents of the object, nearest first.
+    public IEnumerable<ViewerObject> ChildObjectsParentsRecursiveInAnyViewer
+    {
+        get
+        {
+            for (var parent = ChildObjectParent; parent != null; parent = parent.ChildObjectParent)
+                yield return parent;
+        }
+    }
+    public bool IsTextureEnabled(int index) => Textures.TryGetValue(index, out bool enabled) && enabled;
+    public void SetTextureConfigurationFrom(ViewerObject other, bool copyTextures)
+    {
+        Textures.Clear();
+        foreach (var texture in other.Textures) Textures[texture.Key] = texture.Value;
+    }
+    public OBox3 TryGetBoundingBoxOSwallowingAllExceptions() => BoundingBoxO;
+    // The nearest point of the mesh on the plane is the host's geometry kernel; none here.
+    public ObjectPartInfo findNearestPointInPlane(Vec3 point, CPlane plane, double maxDistance, bool global) => null;
 }

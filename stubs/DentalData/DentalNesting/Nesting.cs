@@ -37,6 +37,8 @@ namespace DentalNesting
 
         public bool InPremillAbutmentMode { get; set; }
 
+        public bool PreformPlacementUsed { get; set; }
+
         public Dictionary<NestingParam, double> NestingParameters { get; } = new Dictionary<NestingParam, double>();
 
         public List<Support> Supports { get; set; } = new List<Support>();
@@ -58,6 +60,15 @@ namespace DentalNesting
         public bool DisconnectAfterMillingPercentageSupported => CurrentMachineDescriptor?.RunCNCSettings?.DisconnectAfterMillingPercentageSupported == true;
 
         public bool DisconnectParamsWhereDefinedByUserReset { get; set; }
+
+        public List<Stabilizer> Stabilizers { get; } = new List<Stabilizer>();
+
+        // Adds the stabilizer to the nesting for the given reconstruction.
+        public void AddStabilizer(Stabilizer stabilizer, Reconstruction forReconstruction)
+        {
+            stabilizer.Nesting = this;
+            Stabilizers.Add(stabilizer);
+        }
 
         public double GetNestingParameterOrDefault(NestingParam param) => NestingParameters.TryGetValue(param, out var value) ? value : double.NaN;
 
