@@ -17,6 +17,7 @@ namespace DentalBaseDotNet
         RotateAroundPoint,
         RotateTranslate,
         NORMAL,
-        TryNone
+        TryNone,
+        ImageMove
     }
 }

@@ -25,5 +25,6 @@ namespace DentalBaseDotNet
         Outline,
         CollideAlways,
         NoMouseCollider,
+        MouseColliderManual
     }
 }
