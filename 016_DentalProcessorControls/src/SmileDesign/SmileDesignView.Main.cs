@@ -278,7 +278,7 @@ namespace DentalProcessorControls.SmileDesign
                 string path = file is FileInfo fi ? fi.FullName : file as string;
                 if (path == null || !IsPictureFile(path))
                     continue;
-                Image2DPart image = Image2DManager.AddImage2DToScene(_scene, _jaw, Image2DManager.LoadImage2DByFilename(_scene, path), true);
+                Image2DPart image = DentalHelperLib.Image2DManager.AddImage2DToScene(_scene, _jaw, DentalData.SmileDesign.FeatureDetection.Image2DManager.LoadImage2DByFilename(_scene, path), true);
                 EnqueueImage(image);
             }
             ProcessEnqueuedImages();
@@ -928,9 +928,9 @@ namespace DentalProcessorControls.SmileDesign
         private bool UpdateToothLibraryFromProportionGuide()
         {
             HelperProportionGuide guide = Helpers.OfType<HelperProportionGuide>().FirstOrDefault();
-            if (guide?.ProportionGuide == null)
+            if (guide?.Guide == null)
                 return false;
-            _proportionGuide = guide.ProportionGuide;
+            _proportionGuide = guide.Guide;
             return true;
         }
 

@@ -15,6 +15,9 @@ namespace DentalBaseDotNet
         Scale,
         ScaleAxial,
         RotateAroundPoint,
-        ImageMove
+        ImageMove,
+        RotateTranslate,
+        NORMAL,
+        TryNone
     }
 }

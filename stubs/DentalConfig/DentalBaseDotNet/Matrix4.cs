@@ -39,36 +39,39 @@ namespace DentalBaseDotNet
         // The XML form of the matrix, row by row, so that XML-serialised models keep it.
         public double[] Values { get => M.Cast<double>().ToArray(); set { for (int i = 0; i < 16; i++) M[i / 4, i % 4] = value[i]; } }
 
-        public static Matrix4 Translation(Vec3 v)
+        public static Matrix4 Translation(Vec3 offset)
         {
             var m = new Matrix4();
             for (int i = 0; i < 4; i++)
                 m.M[i, i] = 1;
-            m.M[0, 3] = v.X;
-            m.M[1, 3] = v.Y;
-            m.M[2, 3] = v.Z;
+            m.M[0, 3] = offset.X;
+            m.M[1, 3] = offset.Y;
+            m.M[2, 3] = offset.Z;
             return m;
         }
 
-        public static Matrix4 Scaling(Vec3 s)
+        public static Matrix4 Scaling(Vec3 factor)
         {
             var m = new Matrix4();
-            m.M[0, 0] = s.X;
-            m.M[1, 1] = s.Y;
-            m.M[2, 2] = s.Z;
+            m.M[0, 0] = factor.X;
+            m.M[1, 1] = factor.Y;
+            m.M[2, 2] = factor.Z;
             m.M[3, 3] = 1;
             return m;
         }
 
-        public static Matrix4 Scaling(double s)
+        public static Matrix4 Scaling(double factor)
         {
             var m = new Matrix4();
-            m.M[0, 0] = m.M[1, 1] = m.M[2, 2] = s;
+            m.M[0, 0] = m.M[1, 1] = m.M[2, 2] = factor;
             m.M[3, 3] = 1;
             return m;
         }
 
         /// <summary>Scaling by s about a point.</summary>
+        public static Matrix4 Scaling(Vec3 s, Vec3 center)
+            => Translation(center) * Scaling(s) * Translation(-center);
+
         public static Matrix4 Scaling(double s, Vec3 center)
             => Translation(center) * Scaling(s) * Translation(-center);
 
@@ -89,9 +92,12 @@ namespace DentalBaseDotNet
         public static Matrix4 Rotation(Vec3 axis, double angle, Vec3 center)
             => Translation(center) * Rotation(axis, angle) * Translation(-center);
 
+        /// <summary>The rotation that turns direction 'from' into 'to', about the origin.</summary>
+        public static Matrix4 Rotation(Vec3 from, Vec3 to) => Rotation(from, to, Vec3.Zero);
+
         /// <summary>The rotation that turns direction 'from' into 'to', about the given center.</summary>
-        public static Matrix4 Rotation(Vec3 from, Vec3 to, Vec3 center)
-            => Translation(center) * RotationWithPreferredAxis(from, to, from.Cross(Vec3.AxisX).Length < 1e-12 ? Vec3.AxisY : from.Cross(Vec3.AxisX)) * Translation(-center);
+        public static Matrix4 Rotation(Vec3 axisFrom, Vec3 axisTo, Vec3 rotationCenter)
+            => Translation(rotationCenter) * RotationWithPreferredAxis(axisFrom, axisTo, axisFrom.Cross(Vec3.AxisX).Length < 1e-12 ? Vec3.AxisY : axisFrom.Cross(Vec3.AxisX)) * Translation(-rotationCenter);
 
         /// <summary>The same rotation about the given center.</summary>
         public static Matrix4 RotationWithPreferredAxis(Vec3 from, Vec3 to, Vec3 preferredAxis, Vec3 center)
@@ -109,10 +115,10 @@ namespace DentalBaseDotNet
         }
 
         // Maps local coordinates along the given axes to world coordinates around origin.
-        public static Matrix4 TransformationToCoordinateSystem(Vec3 axis1, Vec3 axis2, Vec3 axis3, Vec3 origin)
+        public static Matrix4 TransformationToCoordinateSystem(Vec3 axisX, Vec3 axisY, Vec3 axisZ, Vec3 origin)
         {
             var m = Translation(origin);
-            var axes = new[] { axis1, axis2, axis3 };
+            var axes = new[] { axisX, axisY, axisZ };
             for (int col = 0; col < 3; col++)
             {
                 m.M[0, col] = axes[col].X;
@@ -153,9 +159,6 @@ namespace DentalBaseDotNet
 
         // Row i of the host's row-vector layout (axes 0..2, translation 3): column i of this stand-in's layout.
         public Vec3 GetRow3(int i) => new Vec3(M[0, i], M[1, i], M[2, i]);
-        // The rotation (3x3) part of the matrix, without its translation.
-        public Matrix4 GetRotationMatrix3() => GetDirMatrix();
-
         public void SetRow(int i, Vec3 v) { M[0, i] = v.x; M[1, i] = v.y; M[2, i] = v.z; }
 
         // The translation of the host's row-vector layout (row 3, columns 0 and 1).
@@ -250,5 +253,29 @@ namespace DentalBaseDotNet
         }
 
         public override int GetHashCode() => M.Cast<double>().Aggregate(0, (h, v) => HashCode.Combine(h, v));
+
+        // The rotation part alone (no translation).
+        public Matrix4 GetRotationMatrix3()
+        {
+            var r = Identity;
+            for (int i = 0; i < 3; i++)
+                for (int j = 0; j < 3; j++)
+                    r.M[i, j] = M[i, j];
+            return r;
+        }
+
+        public void SetColumn(int column, Vec3 v)
+        {
+            M[0, column] = v.x;
+            M[1, column] = v.y;
+            M[2, column] = v.z;
+        }
+
+        // Transforms every point of the list in place.
+        public void TransformPoints(List<Vec3> points)
+        {
+            for (int i = 0; i < points.Count; i++)
+                points[i] = this * points[i];
+        }
     }
 }

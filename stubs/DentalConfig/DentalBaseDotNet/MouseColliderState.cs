@@ -23,6 +23,8 @@ namespace DentalBaseDotNet
         MeshObserver,
         Full,
         Outline,
+        CollideAlways,
+        NoMouseCollider,
         MouseColliderManual
     }
 }

@@ -31,6 +31,9 @@ namespace DentalConfig
         // The index of the chosen option; -1 (closed) unless the caller sets ChosenOption.
         public static int ChosenOption { get; set; } = -1;
 
+        // A box with the buttons of one keyword, a large image and details content.
+        public static MessageBoxResult Show(string title, string description, Window owner, string buttonsKeyword, DentalGUIHelper.ToolTipImage bigImage, object detailsContent = null) => Answer;
+
         public static int Show(string message, string button0, string button1) => ChosenOption;
 
         public static int Show(string message, List<MultiMessageBoxItemData> options) => ChosenOption;
@@ -56,14 +59,16 @@ namespace DentalConfig
             return Show(title, description, details, owner, options, image, additionalOptions);
         }
 
-        public static int Show(string title, string description, Window owner, List<string> buttons, MessageBoxImage image, AdditionalOptions additionalOptions)
+        public static int Show(string title, string description, Window owner, List<string> buttons, MessageBoxImage image = MessageBoxImage.None, AdditionalOptions options = null)
         {
-            return Show(title, description, null, owner, null, image, additionalOptions);
+            return Show(title, description, null, owner, null, image, options);
         }
 
         public static int Show(string title, string description, Window owner, MessageBoxImage image, params string[] buttonKeywords) => ChosenOption;
 
         // The owner may be the host's main window given through its contract.
         public static int Show(string title, string description, object owner, params string[] buttonKeywords) => ChosenOption;
+
+        public static int Show(string message, Window owner, params string[] buttonKeywords) => ChosenOption;
     }
 }

@@ -47,5 +47,7 @@ namespace DentalData
         NewManufacturedWithImplant,
         NewManufacturedWithPostAndCore,
         RetainDistalAndMesialContact,
+        TemporaryBridge,
+        PartlyUnrecognizedTooth,
     }
 }

@@ -9,12 +9,33 @@ public class Tooth
     public Tooth(int toothNumber) => ToothNumber = toothNumber;
 
     public int ToothNumber { get; set; }
+
+    // Crown generation options of the tooth, sent with its next crown generation job.
+    public double CrownGenDistanceToAntagonist { get; set; }
+    public double CrownGenDistanceToNeighbor { get; set; }
+    public double CrownGenStyleTransferStrength { get; set; }
+    public double CrownGenDoArealInterproximalContacts { get; set; }
+    public double CrownGenStyleRequestedSurfaceDetails { get; set; }
+    public bool CrownGenDoMaxDepth { get; set; }
+    public bool CrownGenDoTransferHighResStyle { get; set; }
+    public bool CrownGenEnforceInterproximalContacts { get; set; }
+
+    public CrownGenActivationMode GetCrownGenActivationMode()
+        => GetConstructionParamAsEnum(ConstructionParam.CrownGenerationActivationMode, CrownGenActivationMode.NotSet);
+
+    // Whether the tooth carries the named shape marker; no tooth carries shape markers here.
+    public bool IsShapesSpellingWrapped(string shapeName) => false;
     public string ToothNumberForDisplay => DentalConfig.I18nProvider.GetToothNumberForDisplay(ToothNumber);
     public string Name => ToothNumberForDisplay;
     public bool HasValidToothNumber => ToothNumber / 10 is >= 1 and <= 4 && ToothNumber % 10 is >= 1 and <= 8;
     public int Quadrant => ToothNumber / 10;
     public bool? IsLower => HasValidToothNumber ? Quadrant is 3 or 4 : null;
     public bool? IsUpper => IsLower.HasValue ? !IsLower.Value : null;
+    public bool Upper => IsUpper == true;
+
+    // The tooth's antagonist in the lower and in the upper jaw.
+    public Antagonist Antagonist { get; } = new();
+    public Antagonist UpperAntagonist { get; } = new();
     public bool IsMultidie { get; set; }
     public bool? IsArticulated { get; set; }
     public Jaw Jaw { get; set; }
@@ -194,6 +215,7 @@ public class Tooth
     // Connector data of the tooth: whether it is joined to its mesial neighbour, the connector to it, and where the
     // connector is placed (values in the scene's units).
     public bool ConnectToMesialNeighbor { get; set; }
+    public bool ConnectToDistalNeighbor { get; set; }
     public ToothPart MesialConnector => Parts.FirstOrDefault(p => p.PartType == ToothPartType.Connector && MesialNeighbor != null && p.Teeth.Contains(MesialNeighbor));
     public ToothPart ConnectedToMesialNeighborByExistingConstruction { get; set; }
     public ToothPart ConnectedToDistalNeighborByExistingConstruction { get; set; }
@@ -205,4 +227,13 @@ public class Tooth
     public bool IsSplined { get; set; }
     public bool LastEdge { get; set; }
     public bool VirtualGingiva { get; set; }
+
+    public void RemoveParts(ToothPartType type) => RemovePartByType(type);
+
+    public void RemoveParts(IEnumerable<ToothPartType> types) => GetAllPartsByType(types).ForEach(RemovePart);
+
+    // The FDI number of the tooth at the same place in the other jaw (quadrant 1 faces 4, 2 faces 3), 0 for an invalid number.
+    public int ToothNumberInAntagonistJaw => HasValidToothNumber ? (5 - Quadrant) * 10 + ToothNumber % 10 : 0;
+
+    public static bool ValidToothNumber(int toothNumber) => new Tooth(toothNumber).HasValidToothNumber;
 }

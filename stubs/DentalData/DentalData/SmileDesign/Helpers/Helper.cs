@@ -14,10 +14,12 @@ public class Helper : ToothPart
 
     public Helper() : base(ToothPartType.Helper) { }
 
+    public Helper(Scene scene) : base(ToothPartType.Helper, scene) { }
+
     public Helper(Scene scene, Vec3 origin, Matrix4 orientation, HelperDeleted deleted, SyncOrientationMethod syncOrientation) : base(ToothPartType.Helper, scene)
     {
         Center = origin;
-        Orientation = orientation;
+        OrientationMatrix = orientation;
         _deleted = deleted;
         _syncOrientation = syncOrientation;
         scene?.AddObject(this);
@@ -25,7 +27,7 @@ public class Helper : ToothPart
 
     public Vec3 Center { get; set; }
 
-    public Matrix4 Orientation { get; set; } = Matrix4.Identity;
+    public Matrix4 OrientationMatrix { get; set; } = Matrix4.Identity;
 
     // The point of the rotation handle; set by the host's handle drag or by the caller.
     public Vec3 RotationControl { get; set; } = Vec3.NaN;
@@ -37,14 +39,14 @@ public class Helper : ToothPart
 
     public Vec3 CenterControlLocation() => Center;
 
-    public Vec3 OrientationControlLocation() => RotationControl.isNaN ? Center + Orientation.GetDirMatrix() * Vec3.AxisX : RotationControl;
+    public Vec3 OrientationControlLocation() => RotationControl.isNaN ? Center + OrientationMatrix.GetDirMatrix() * Vec3.AxisX : RotationControl;
 
     // Turns this helper by the relative orientation another helper was turned by.
     public void SyncOrientation(Helper source, Matrix4 orientationRelative)
     {
         if (source == this)
             return;
-        Orientation *= orientationRelative;
+        OrientationMatrix *= orientationRelative;
     }
 
     public void Delete() => _deleted?.Invoke(this);

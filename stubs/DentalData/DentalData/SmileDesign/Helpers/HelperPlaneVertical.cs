@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's DentalData.SmileDesign.Helpers.HelperPlaneVertical: a smile design helper plane.
+// Stand-in for the CAD host's DentalData.SmileDesign.Helpers.HelperPlaneVertical, a smile design helper plane.
 using DentalBaseDotNet;
 
 namespace DentalData.SmileDesign.Helpers;
@@ -6,4 +6,17 @@ namespace DentalData.SmileDesign.Helpers;
 public class HelperPlaneVertical : Helper
 {
     public HelperPlaneVertical(Scene scene, Vec3 origin, Matrix4 orientation, HelperDeleted deleted, SyncOrientationMethod syncOrientation) : base(scene, origin, orientation, deleted, syncOrientation) { }
+
+    public HelperPlaneVertical(Scene scene, Vec3 center, Vec3 orientation, Matrix4 viewOrientation) : base(scene)
+    {
+        Center = center;
+        Orientation = orientation;
+        ViewOrientation = viewOrientation;
+    }
+
+    public Vec3 Orientation { get; set; }
+    public Matrix4 ViewOrientation { get; set; }
+    public double Scale { get; private set; } = 1;
+
+    public void SetScale(double scale) => Scale = scale;
 }
