@@ -5,6 +5,7 @@ using DentalConfig;
 using DentalData;
 using DentalData.SmileDesign;
 using DentalData.SmileDesign.Helpers;
+using DentalData.SmileDesign.FeatureDetection;
 using DentalData.SmileDesign.VisualSetupLibrary;
 using DentalProcessorControls.SecondaryViews;
 using DentalProcessors;

@@ -15,9 +15,9 @@ namespace DentalBaseDotNet
         Scale,
         ScaleAxial,
         RotateAroundPoint,
-        ImageMove,
         RotateTranslate,
         NORMAL,
-        TryNone
+        TryNone,
+        ImageMove
     }
 }

@@ -75,9 +75,9 @@ namespace DentalBaseDotNet
         }
 
         public Vec3 GetNormalized() => this * (1 / Length);
+        public Vec3 GetNormalizedOrDefault(Vec3 fallback) => Length == 0 || double.IsNaN(Length) ? fallback : GetNormalized();
 
         // The normalized vector, or the given default for a zero, NaN or infinite vector.
-        public Vec3 GetNormalizedOrDefault(Vec3 defaultValue) => isZeroVector || isNaN_Or_Infinity ? defaultValue : GetNormalized();
 
         /// <summary>This vector without its part along the given direction.</summary>
         public Vec3 GetOrthogonalized(Vec3 direction)

@@ -15,6 +15,7 @@ public class Image2DPart : ToothPart
         MatrixToWorld = source.MatrixToWorld;
         Image2DMatrix = source.Image2DMatrix;
         Tint = source.Tint;
+        SetTexture(0, true, source.GetTexture(0));
         scene?.AddObject(this);
     }
 

@@ -31,36 +31,30 @@ namespace DentalProcessorControls.SmileDesign.Utils
             public List<Vec3> Vertices { get; set; }
         }
 
-        private Image2DPart _smileImage;
-
         private readonly FaceFeatureDetector _detector;
-        private readonly Func<Image2DPart> _smileImageOf;
-        private readonly Func<Image2DPart> _retractedImageOf;
+        private Func<Image2DPart> _smileImage;
+        private readonly Func<Image2DPart> _retractedImage;
         private FaceFeatures _smileFeatures;
         private FaceFeatures _retractedFeatures;
 
-        public DetectionContext()
-        {
-        }
-
         /// <summary>
-        /// The context of the smile and retracted photos a view currently holds; their face features come from the
-        /// host's detector, once per photo, and are kept until the photo is rotated.
+        /// The context of the smile and retracted photos the view currently holds; features are
+        /// detected once per photo and kept until the photo is rotated.
         /// </summary>
         public DetectionContext(FaceFeatureDetector detector, Func<Image2DPart> smileImage, Func<Image2DPart> retractedImage)
         {
             _detector = detector;
-            _smileImageOf = smileImage;
-            _retractedImageOf = retractedImage;
+            _smileImage = smileImage;
+            _retractedImage = retractedImage;
         }
 
-        private FaceFeatures SmileFeatures => _smileFeatures ??= Detect(_smileImageOf?.Invoke());
+        private FaceFeatures SmileFeatures => _smileFeatures ??= Detect(_smileImage());
 
-        private FaceFeatures RetractedFeatures => _retractedFeatures ??= Detect(_retractedImageOf?.Invoke());
+        private FaceFeatures RetractedFeatures => _retractedFeatures ??= Detect(_retractedImage());
 
         private FaceFeatures Detect(Image2DPart image)
         {
-            if (image == null || _detector == null)
+            if (image == null)
                 throw new ImageFeatureException("No image to detect features on.");
             return _detector.Detect(image);
         }
@@ -77,9 +71,9 @@ namespace DentalProcessorControls.SmileDesign.Utils
         }
 
         /// <summary>
-        /// The matrix that maps the retracted photo's pixels onto the smile photo's, taken from the two mouth corners of
-        /// each: a rotation and uniform scale in the image plane followed by a translation (in pixels, row 3 as in the
-        /// host's layout).
+        /// The matrix that maps the retracted photo's pixels onto the smile photo's, taken from the
+        /// two mouth corners of each: a rotation and uniform scale in the image plane followed by a
+        /// translation (in pixels, row 3 as in the host's layout).
         /// </summary>
         public Matrix4 GetAlignmentMatrix()
         {
@@ -104,7 +98,7 @@ namespace DentalProcessorControls.SmileDesign.Utils
         /// </summary>
         public Mouth GetMouth()
         {
-            Image2DPart image = _smileImageOf?.Invoke();
+            Image2DPart image = _smileImage();
             return new Mouth
             {
                 LeftMouthCorner = PixelToWorld(image, SmileFeatures.LeftMouthCorner),
@@ -114,20 +108,24 @@ namespace DentalProcessorControls.SmileDesign.Utils
 
         public Vec3 GetLeftEye()
         {
-            return PixelToWorld(_smileImageOf?.Invoke(), SmileFeatures.LeftEye);
+            return PixelToWorld(_smileImage(), SmileFeatures.LeftEye);
         }
 
         public Vec3 GetRightEye()
         {
-            return PixelToWorld(_smileImageOf?.Invoke(), SmileFeatures.RightEye);
+            return PixelToWorld(_smileImage(), SmileFeatures.RightEye);
         }
 
-        private static Vec3 PixelToWorld(Image2DPart image, Vec3 pixel)
+        /// <summary>
+        /// A pixel of the photo on the photo's plane in the scene: pixels are scaled by the photo's
+        /// extent over its pixel size, as the registration scales the detected translation.
+        /// </summary>
+        internal static Vec3 PixelToWorld(Image2DPart image, Vec3 pixel)
         {
-            Texture texture = image.GetTexture(0);
-            if (texture == null)
-                throw new ImageFeatureException("The image has no pixels.");
-            return ToWorld(image, texture, pixel.x, pixel.y);
+            var texture = image.GetTexture(0);
+            Vec3 extends = image.BoundingBoxLocal.Extends;
+            Vec3 local = new Vec3(pixel.x * extends.x / texture.Width, pixel.y * extends.y / texture.Height, 0);
+            return image.MatrixToWorld * local;
         }
 
         /// <summary>
@@ -135,7 +133,7 @@ namespace DentalProcessorControls.SmileDesign.Utils
         /// </summary>
         public static Task<DetectionContext> CreateDetector()
         {
-            return Task.Run(() => new DetectionContext());
+            return Task.Run(() => new DetectionContext(new FaceFeatureDetector(), null, null));
         }
 
         /// <summary>
@@ -145,7 +143,8 @@ namespace DentalProcessorControls.SmileDesign.Utils
         {
             token.ThrowIfCancellationRequested();
             ErrorReporting.AddSessionEvent("DetectionContext.SetSmile(" + reason + ")");
-            _smileImage = image;
+            _smileImage = () => image;
+            _smileFeatures = null;
             return Task.CompletedTask;
         }
 
@@ -157,7 +156,7 @@ namespace DentalProcessorControls.SmileDesign.Utils
         public Task<Mouth> GetMouth(CancellationToken token, string reason)
         {
             ErrorReporting.AddSessionEvent("DetectionContext.GetMouth(" + reason + ")");
-            Image2DPart image = _smileImage;
+            Image2DPart image = _smileImage?.Invoke();
             return Task.Run(() => DetectMouth(image, token), token);
         }
 

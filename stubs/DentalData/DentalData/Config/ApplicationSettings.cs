@@ -95,6 +95,7 @@ public static class ApplicationSettings
     public static bool SmileDesignShowAngleToReference { get; set; }
     public static bool SmileDesignSupportSmileDesignToothEffect { get; set; }
     public static bool SmileDesignUseFallbackBridgePoints { get; set; }
+    public static bool SmileDesignUseFeatureDetector { get; set; }
     public static bool SmileVideoAdvancedToothSetup { get; set; }
     public static bool SmileVideoAllowOrtho { get; set; }
     public static bool SmileVideoShowProcessingParameters { get; set; }
@@ -467,7 +468,6 @@ public static class ApplicationSettings
     public static bool UseTouchUI { get; set; }
     public static bool UseServerResources { get; set; }
 
-    public static bool SmileDesignUseFeatureDetector { get; set; }
     // Mesh editor settings.
     public static bool AbutmentDesignLimitsForbidsSaveInFreeformMerged { get; set; }
     public static bool AbutmentMatchingCutoutScandataCanBeRestoredInEditMeshs { get; set; }

@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's DentalData.SmileDesign.Helpers.HelperPlaneFree, a smile design helper plane.
+// Stand-in for the CAD host's DentalData.SmileDesign.Helpers.HelperPlaneFree: a smile design helper plane.
 using DentalBaseDotNet;
 
 namespace DentalData.SmileDesign.Helpers;
@@ -7,13 +7,6 @@ public class HelperPlaneFree : Helper
 {
     public HelperPlaneFree(Scene scene, Vec3 origin, Matrix4 orientation, HelperDeleted deleted, SyncOrientationMethod syncOrientation) : base(scene, origin, orientation, deleted, syncOrientation) { }
 
-    public HelperPlaneFree(Scene scene, Vec3 center, Vec3 orientation, Matrix4 viewOrientation) : base(scene)
-    {
-        Center = center;
-        Orientation = orientation;
-        ViewOrientation = viewOrientation;
-    }
-
-    public Vec3 Orientation { get; set; }
-    public Matrix4 ViewOrientation { get; set; }
+    // The form the treatment images file restores (the saved helper's centre, direction and view orientation).
+    public HelperPlaneFree(Scene scene, Vec3 center, Vec3 orientation, Matrix4 viewOrientation) : base(scene, center, viewOrientation, null, null) { }
 }

@@ -3,4 +3,6 @@ namespace DentalData.SmileDesign.ProportionGuideLibrary;
 
 public class ProportionGuide
 {
+    // The guide's name in the library.
+    public string Name { get; set; }
 }
