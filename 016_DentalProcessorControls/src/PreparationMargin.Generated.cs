@@ -7,13 +7,9 @@ using DentalConfig.Utils;
 using DentalData;
 using DentalHelperLib;
 using DentalProcessors;
-using DentalProcessors.Data;
-using DentalHelperLib.DentalViewModel.MarginLine;
-using DentalHelperLib.CollisionDetection;
 using DentalProcessors.ViewModels.Interface;
-using DentalProcessors.ViewModels.Interface.MarginLine.MarginLine;
 using DentalServices;
-using DentalServices.CrownGeneration;
+using static DentalServices.CrownGeneration;
 using welnodor.Maintenance;
 
 namespace DentalProcessorControls;

@@ -9,13 +9,9 @@ using System.ComponentModel;
 using DentalConfig;
 using DentalData;
 using DentalProcessors;
-using DentalProcessors.Processors.ComponentPipeline.Utils;
 using DentalGUIHelper;
 using DentalHelperLib;
 using DentalBaseDotNet;
-using DentalHelperLib.GUILibAdapters;
-using DentalProcessors.Processors.Core.Jaw;
-using DentalProcessors.EventArguments;
 using SolverenLibShared.Diagnostics;
 
 namespace DentalProcessorControls

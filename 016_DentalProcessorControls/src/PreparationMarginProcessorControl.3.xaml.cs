@@ -1,60 +1,21 @@
-using ApplicationUnlock;
 using DentalBaseDotNet;
 using DentalConfig;
 using DentalData;
-using DentalData.ISO4958;
-using DentalGeometry;
-using DentalGeometry.GeomMeshData;
-using DentalGeometry.MeshData;
-using DentalGeometryTools;
-using DentalGeometryTools.MarginLineExtractor;
 
 using DentalGUIHelper;
-using DentalGUIHelper.Views;
 using DentalHelperLib;
-using DentalHelperLib.Cuda;
-using DentalHelperLib.Views;
 using DentalProcessors;
-using DentalProcessors.DrawLine;
-using DentalProcessors.DrawLine.Editor;
-using DentalProcessors.MarginLine;
-using DentalProcessors.Utils.EmergenceProfileDetector;
 using DentalProcessors.ViewModels;
-using DentalProcessors.ViewModels.AnatomyMapping;
-using DentalProcessors.ViewModels.MarginLine;
-using DentalProcessors.ViewModels.PreGeneratedTooth;
-using DentalProcessorControls.MarginLine;
 using DentalServices;
 
-using DentalServices.CheckAndLock;
 
 using welnodor;
-using welnodor.Configuration;
-using welnodor.DentalServices.Resultfiles;
-using welnodor.Document;
-using welnodor.Framework;
 using welnodor.Maintenance;
-using welnodor.Mesh;
-using welnodor.Parametrics;
-using welnodor.Picking;
-using welnodor.Refiner;
-using welnodor.Utils;
-using welnodor.WPF;
-using SolverenWeb.Server.BusinessLogicCore.BusinessLogic;
 
-using LogicNP.FolderView.WPF;
-using LogicNP.WPF.Controls;
 
-using MvvmHelperLib;
-using MvvmHelperLib.Command;
-using MvvmHelperLib.Messenger;
 
-using Nelibur.ServiceModel.Services;
 
-using References;
 
-using StandAloneDentalDrawTool.Views;
-using StandAloneDentalDrawTool.Views.Handles;
 
 using System;
 using System.Collections.Generic;
@@ -69,7 +30,6 @@ using System.Windows.Threading;
 
 using WPFToothSelectionControlv2;
 
-using Xceed.Wpf.AvalonDock.Controls;
 
 #nullable disable
 namespace DentalProcessorControls;

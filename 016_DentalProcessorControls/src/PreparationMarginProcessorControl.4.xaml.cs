@@ -15,7 +15,6 @@ using DentalGUIHelper;
 using DentalHelperLib;
 using DentalProcessors;
 using DentalServices;
-using DentalView;
 using EnumerableExtensions;
 using welnodor.Maintenance;
 

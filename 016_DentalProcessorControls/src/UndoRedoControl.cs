@@ -22,7 +22,21 @@ namespace DentalProcessorControls
 
         public event UndoRedoControlAfterEventHandler OnUndoRedoAfter;
 
-        public UndoRedoControlInformation UndoRedoControlInformation { get; set; }
+        private UndoRedoControlInformation undoRedoControlInformation;
+
+        public UndoRedoControlInformation UndoRedoControlInformation
+        {
+            get => undoRedoControlInformation;
+            set
+            {
+                // Set to null, the information is disposed here only when the control that set it asked for that.
+                if (value == null && AutoDisposeUndoRedoControlInformationIfSetToNull == true)
+                    undoRedoControlInformation?.Dispose();
+                undoRedoControlInformation = value;
+            }
+        }
+
+        public bool? AutoDisposeUndoRedoControlInformationIfSetToNull { get; set; }
 
         // The information belongs to the control that set it and is disposed there; this only lets go of it.
         public void Dispose() => UndoRedoControlInformation = null;

@@ -8,4 +8,5 @@ public enum FeatureLabel
     InnerCervicalFaceSpline = 1 << 0,
     OuterCervicalFaceSpline = 1 << 1,
     InnerCervicalFaceSplineAutomaticCervicalTrackingMode = 1 << 2,
+    ImportedMarginLabelPointOutsideToothTop = 1 << 3,
 }

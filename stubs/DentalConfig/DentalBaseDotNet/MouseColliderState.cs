@@ -23,5 +23,10 @@ namespace DentalBaseDotNet
         MeshObserver,
         Full,
         Outline,
-    }
+        DisableCompletely,
+        IsCollider,
+        NativeTriangleMesh,
+        NotAColliderForCollection,
+        No_Mouse_Collider,
+}
 }

@@ -46,5 +46,7 @@ namespace DentalBaseDotNet
 
         // The viewer the object was hit in.
         public Viewer Viewer { get; set; }
-    }
+
+        public object Tag { get; set; }
+}
 }

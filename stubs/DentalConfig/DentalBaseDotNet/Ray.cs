@@ -4,4 +4,9 @@ namespace DentalBaseDotNet;
 public record Ray(Vec3 Origin, Vec3 Direction)
 {
     public static Ray operator -(Ray r) => new(r.Origin, -r.Direction);
+
+    public Vec3 GetPoint(double distance) => Origin + Direction * distance;
+
+    // The point of the ray nearest to p (the origin for points behind it).
+    public Vec3 GetNearestPoint(Vec3 p) => GetPoint(Math.Max(0.0, (p - Origin).Dot(Direction) / Direction.Dot(Direction)));
 }

@@ -22,4 +22,6 @@ public enum RetVal
     noGingivaFound,
     ToothInitializationExceptionOccured,
     SUCCESS,
+    NoError,
+    CODE_BUSY,
 }

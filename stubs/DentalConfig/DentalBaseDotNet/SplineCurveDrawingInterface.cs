@@ -70,4 +70,34 @@ public class SplineCurveDrawingInterface : ViewerObject
         for (int i = 0; i < count; i++) curve.ControlPoints.Add(source.GetMeshData_Point($"{key}_{i}") ?? Vec3.NaN);
         return curve;
     }
+
+    public Vec3 GetControlPoint(int index) => ControlPoints[index];
+    // The index of the control point nearest to position; -1 without control points.
+    public int GetNearestControlPointID(Vec3 position)
+    {
+        int best = -1;
+        double bestDistance = double.MaxValue;
+        for (int i = 0; i < ControlPoints.Count; i++)
+        {
+            double d = (ControlPoints[i] - position).Length;
+            if (d < bestDistance)
+            {
+                bestDistance = d;
+                best = i;
+            }
+        }
+        return best;
+    }
+    // The points of the drawn curve; without a renderer the control points stand for them.
+    public List<Vec3> RenderPoints => ControlPoints;
+    public bool PreparationMarginUserIgnoredToothInconsistensyAlongJaw { get; set; }
+    // The margin detector that forecasts the next segment while drawing; none here.
+    public void SetPreparationMarginDetectorNone()
+    {
+    }
+    public DateTime Backup_GetTimeOfCurrentStep() => DateTime.Now;
+    // Moves the selected control point along its normal (up for a positive direction); nothing is selected here.
+    public void MoveSelectedControlPointAlongNormal(int direction)
+    {
+    }
 }

@@ -97,6 +97,11 @@ public class Viewer : IDisposable
     public System.Windows.FrameworkElement MouseWheelShiftSlider { get; set; }
     public System.Windows.FrameworkElement MouseWheelControlSlider { get; set; }
     public Vec3 ViewDirection { get; set; }
+    public (Vec3 Left, Vec3 Front, Vec3 Up) ViewAxes { get; private set; }
+    public Vec3 ViewAxisRight => -ViewAxes.Left;
+    public Vec3 ViewAxisUp => ViewAxes.Up;
+    public void SetViewAxes(Vec3 left, Vec3 front, Vec3 up) => ViewAxes = (left, front, up);
+    public Vec3[] GetViewAxes() => new[] { ViewAxes.Left, ViewAxes.Front, ViewAxes.Up };
 
     // Scales control point sizes to the viewer (the host's zoom and screen resolution); 1 here.
     public double SuggestedControlPointSizeFactor { get; set; } = 1;

@@ -318,4 +318,20 @@ public class ViewerObject : IDisposable
             owner = null;
         }
     }
+
+    // 1 while the object is shown as a control point being dragged.
+    public int IsControlPoint { get; set; }
+    public string Label { get; set; }
+
+    public bool TriangleBackfaceCulling { get; set; }
+    // Takes over the render effect (and, if asked, its parameters) of the other object.
+    public void SetRenderEffectFrom(ViewerObject other, bool withParameters)
+    {
+        RenderEffectName = other.RenderEffectName;
+        if (withParameters)
+        {
+            foreach (var entry in other.RenderEffectParameters)
+                RenderEffectParameters[entry.Key] = entry.Value;
+        }
+    }
 }

@@ -29,6 +29,10 @@ namespace DentalConfig
 
         public static void AddSessionEventForDentalCADRPC(string sessionEvent) => AddSessionEvent(sessionEvent);
 
+        // The session event with the reason of the online request it belongs to.
+        public static void AddSessionEventForDentalCADRPC(string sessionEvent, bool sendNow = false, string a = null, string b = null, string c = null, string mServiceRequestReasonText = null)
+            => AddSessionEvent(mServiceRequestReasonText == null ? sessionEvent : sessionEvent + " [" + mServiceRequestReasonText + "]");
+
         public static string GetMetaData(string key) => MetaData.GetValueOrDefault(key);
 
         public static void HandleException(Exception ex, bool showMessageBox, string additionalInfo, bool silent) => HandleException(ex, showMessageBox, additionalInfo);

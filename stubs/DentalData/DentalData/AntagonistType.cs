@@ -6,5 +6,6 @@ public enum AntagonistType
     None,
     LowerJawAntagonist,
     UpperJawAntagonist,
-    Invalid
+    Invalid,
+    TemporaryCrown,
 }

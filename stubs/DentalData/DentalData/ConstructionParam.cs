@@ -114,4 +114,10 @@ public enum ConstructionParam
     BASE_MIN_THICKNESS_MED = ProstheticBaseMinThicknessUnderTeeth,
     SURFACE_OFFSET = MinimalThickness,
     SurgicalGuide_UserDefined_ModelAttachment_Parametric,
+    PreparationMarginRepairAllowSmoothing,
+    PreparationMarginRepairDisplayThreshold,
+    PreparationMarginRepairDragRadius,
+    PreparationMarginRepairMeshCuttingDistance,
+    PreparationMarginRepairSnapDistance,
+    PreparationMarginSubgingivaDetectorUsed,
 }

@@ -147,4 +147,7 @@ public class Jaw : IJaw
     public JawMovementData JawMovementData { get; set; }
     public bool IsFullDentureOrSingleArchDentureCase { get; set; }
     public int NumberOfScanObjectsOrConnectionObject { get; set; }
+
+    public bool DigitalImpressionScan { get; set; }
+    public bool? HasImportedImplantPlanningInformationWithPreciseRegistration { get; set; }
 }

@@ -41,9 +41,6 @@ public class Scene : Viewer, IScene, IDisposable
 
     // The slider that shift + mouse wheel moves.
     public new System.Windows.Controls.UserControl MouseWheelShiftSlider { get; set; }
-    public (Vec3 Left, Vec3 Front, Vec3 Up) ViewAxes { get; private set; }
-    public Vec3 ViewAxisRight => -ViewAxes.Left;
-    public Vec3 ViewAxisUp => ViewAxes.Up;
     public new OBox3 ZoomBox { get; private set; }
 
     // No cursor moves over the stand-in's view, so no object is under it.
@@ -59,8 +56,6 @@ public class Scene : Viewer, IScene, IDisposable
     public bool SetTouchScreenButtonDescriptionFromFreeformSettingsAutomatically { get; set; }
     // The stand-in holds no touch screen button description, so there is nothing to clear.
     public void ClearTouchScreenButtonDescription(bool update) { }
-    public void SetViewAxes(Vec3 left, Vec3 front, Vec3 up) => ViewAxes = (left, front, up);
-    public Vec3[] GetViewAxes() => new[] { ViewAxes.Left, ViewAxes.Front, ViewAxes.Up };
     // The default view the host returns to: looking from 'from' towards 'eye' with 'up' upwards.
     public (Vec3 Eye, Vec3 Up, Vec3 From) DefaultViewAxes { get; private set; }
     public void SetDefaultViewByAxes(Vec3 eye, Vec3 up, Vec3 from) => DefaultViewAxes = (eye, up, from);
@@ -88,6 +83,7 @@ public class Scene : Viewer, IScene, IDisposable
     // The camera animation between two views is the host's renderer; the view is set at once here.
     public void AnimateFrom() { }
     public void AnimateTo(bool wait) { }
+    public void AnimateTo(double duration, bool wait) { }
 
     public override void AddObject(ViewerObject o)
     {
@@ -183,4 +179,25 @@ public class Scene : Viewer, IScene, IDisposable
         AddObject(marker);
         return marker;
     }
+
+    // An offset the mouse or touch ray is moved by while a point is dragged.
+    public Vec3 AdditionalMouseOrTouchRayDisplacement { get; set; }
+    // Touch screen widget mode: no touch screen here, so it is off.
+    public bool TouchScreenWidgetModeEnabledNow { get; set; }
+    public int TouchScreenWidgetMode { get; set; }
+    public double TouchScreenWidgetModePixelSize { get; set; }
+    public int TouchScreenFingersOnScreenCountRightNow { get; set; }
+    // The world size of the touch widget at a point; 0 while the mode is off.
+    public double GetTouchScreenWidgetModeWorldSize(Vec3 position) => TouchScreenWidgetModeEnabledNow ? TouchScreenWidgetModePixelSize : 0;
+    public Vec3 ViewCenter { get; private set; }
+    public void SetViewCenter(Vec3 center) => ViewCenter = center;
+    public Dictionary<int, CPlane> ViewClipPlanes { get; } = new();
+    public void set_ViewClipPlanes(int index, CPlane plane) => ViewClipPlanes[index] = plane;
+
+    // The dental models of the teeth and the margins the scene exports.
+    public Dictionary<Tooth, DentalModelBase> DentalModels { get; } = new();
+    public DentalModelBase GetDentalModelOrNull(Tooth tooth) => tooth != null && DentalModels.TryGetValue(tooth, out var model) ? model : null;
+    public DentalModelBase GetDentalModelData(Tooth tooth) => GetDentalModelOrNull(tooth);
+    public List<PreparationMarginExport> PreparationMargins { get; } = new();
+    public Guid SceneIdentifier { get; set; } = Guid.NewGuid();
 }

@@ -205,4 +205,11 @@ public class Tooth
     public bool IsSplined { get; set; }
     public bool LastEdge { get; set; }
     public bool VirtualGingiva { get; set; }
+
+    public int ID { get; set; }
+    // The transformation of the tooth's jaw at present.
+    public Matrix4 CurrentJawTransformation { get; set; } = Matrix4.Identity;
+
+    // Whether the gingiva around the implant was preconditioned (shaped by a temporary).
+    public bool PreconditionedGingiva { get; set; }
 }

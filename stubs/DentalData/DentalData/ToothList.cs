@@ -20,7 +20,7 @@ namespace DentalData
 
         /// <summary>Whether both lists hold the same teeth (in any order).</summary>
         // The tooth numbers joined for a file name, e.g. "11_12", sorted when asked.
-        public static string ToothNumbersForFileNames(List<Tooth> teeth, bool sorted)
+        public static string ToothNumbersForFileNames(List<Tooth> teeth, bool sorted = false)
         {
             var numbers = teeth.Select(t => t.ToothNumber);
             return string.Join("_", sorted ? numbers.OrderBy(n => n) : numbers);

@@ -120,7 +120,7 @@ public class ToothPart : ViewerObject
     public void SetProcessorsUsed(string processorTypeName) => processorsUsed.Add(processorTypeName);
 
     public Vec3 GetCenterOfTriangleGravity(bool findDeep) => GetCenter();
-    public Vec3 GetVertexAt(int index) => Vertices[index];
+    public Vertex GetVertexAt(int index) => new Vertex(index, Vertices[index]);
     /// <summary>No mesh: the part's occlusal axis stands for the surface normal.</summary>
     public Vec3 CalculateSmoothedNormal(Vec3 vertex) => AxisOcclusal;
     public Vec3 CalculateSmoothedNormal(Vec3 vertex, int neighbourhood, double weight) => AxisOcclusal;
@@ -179,6 +179,7 @@ public class ToothPart : ViewerObject
     }
 
     public void ApplyTransformationToMeshUsingJawMatrix() => ApplyTransformationToMeshAndToothPartAxes();
+    public void ApplyTransformationToMeshUsingJawMatrix(Matrix4 jawTransformation) => ApplyTransformationToMeshAndToothPartAxes();
     public void ApplyTransformationToMesh() => ApplyTransformationToMeshAndToothPartAxes();
     public void InitMeshAccelerators() { }
     public void SetColorAndOpacityByType()
@@ -215,4 +216,9 @@ public class ToothPart : ViewerObject
         get => Visible ? Opacity : -Opacity;
         set { Visible = value >= 0; Opacity = Math.Abs(value); }
     }
+
+    // The label a new model of the given type gets for a tooth.
+    public static string CreateNewModelLabel(int toothId, ToothPartType partType) => partType + "." + toothId;
+    // The part takes over the mesh of the given object.
+    public void SetObject3D(ViewerObject mesh) => CopyMeshFrom(mesh);
 }

@@ -313,5 +313,16 @@ namespace DentalData
         TissueLevel = -3905,
         CancellousOcclusion = -3906,
         CancellousIntact = -3907,
-    }
+        BottomOfModel = -3200,
+        BottomTooth = -3201,
+        DesignFinishLines = -3202,
+        DesignFinishLinesFromAI = -3203,
+        ImportedMarginFromAI = -3204,
+        MarginLines = -3205,
+        OpposingTooth = -3206,
+        PreparationExtended = -3207,
+        PreparationMargin = -3208,
+        ScannedNeighbor = -3209,
+        ImplantGeometry = -3210,
+}
 }

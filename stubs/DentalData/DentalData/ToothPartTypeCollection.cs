@@ -74,4 +74,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     // The gingiva parts (segmented, ortho plan segmented, gingiva design): the stand-in knows the one gingiva type.
     public static ToothPartTypeCollection GingivasSegmentedOrOrthoPlanSegmentedOrGingivaDesign => new(ToothPartType.Gingiva);
     public static ToothPartTypeCollection JawRegisterdObjects => new(ToothPartType.JawScan);
+
+    public static ToothPartTypeCollection OrthoPartsForAnOrthoRestorativePlanIncludingEstimatedToothMassLossOrthoParts => new();
+    public static ToothPartTypeCollection AnyPartTypesThatContain_Veneer => new();
 }

@@ -296,7 +296,7 @@ namespace DentalHelperLib
             return IsRunning || createIfNotRunning ? WatchDog.Token : null;
         }
 
-        public Task callFuncAsync(Action action)
+        public override Task callFuncAsync(Action action)
         {
             return callFuncAsync(() => { action(); return true; });
         }

@@ -165,7 +165,7 @@ namespace DentalHelperLib
         public object IProcessorControlHostExternal { get; set; }
 
         // The host's touch screen buttons; none are shown here.
-        public void UpdateTouchScreenButtonToCustomStates(bool visible, string acceptText, string rejectText, bool acceptHidden, bool rejectHidden)
+        public void UpdateTouchScreenButtonToCustomStates(bool visible, string acceptText, string rejectText = null, bool acceptHidden = false, bool rejectHidden = false)
         {
         }
 
@@ -303,5 +303,18 @@ namespace DentalHelperLib
         {
             return AutoSaveSceneToProjectDirForProcessorAsync(waitForCompletion, showErrors);
         }
-    }
+
+        // Reports the exception and shows it to the user.
+        public void ShowAndHandleException(Exception ex) => ErrorReporting.HandleException(ex, true);
+
+        // Called by the host's scene saving around writing the scene file.
+        protected virtual void OnSaveSceneStart(object sender, EventArgs e) { }
+
+        protected virtual void OnSaveSceneEnd(object sender, EventArgs e) { }
+
+        // The processor the wizard goes on with after this one; null for its default next step.
+        public Type NextProcessorOverride { get; set; }
+        // Whether the control has its own RejectAsync (the host's controls that do override this).
+        public virtual bool ImplementsRejectAsync => false;
+}
 }

@@ -28,6 +28,9 @@ namespace DentalHelperLib
         // Raised when the draw mode is switched.
         public static event EventHandler RenderEffectDrawModeChanged;
 
+        // Raised when the effect of a part was updated.
+        public static event Action<ToothPart> OnRenderEffectProviderUpdatedPart;
+
         public static void SetDrawModes(RenderEffectDrawMode drawMode, SmileDesignDrawMode smileDesignDrawMode)
         {
             DrawMode = drawMode;

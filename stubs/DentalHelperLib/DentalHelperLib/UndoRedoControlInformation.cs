@@ -11,6 +11,7 @@ public class UndoRedoControlInformation : IUndoRedoControlInformationDotNet, IDi
     public event UndoRedoActionEventHandler OnUndoRedoActionEnd;
     // Raised after an undo or redo step succeeded; the stand-in's Undo and Redo never succeed.
     public event UndoRedoActionEventHandler OnUndoRedoActionSuccessEvent;
+    public event UndoRedoActionEventHandler OnUndoRedoActionFailedEvent;
 
     public void AddPart(ViewerObject part) => Parts.Add(part);
     public void RemovePart(ViewerObject part) => Parts.Remove(part);

@@ -16,5 +16,10 @@ namespace DentalProcessors
         }
 
         public static double GetMaxAngulationAbutment(Tooth tooth, bool withAdditionalLimit) => double.NaN;
-    }
+
+        // Marks the borders of the support segment on the implant geometry; the segmentation is the host's geometry kernel.
+        public static void AbutmentSupportSegmentBorders(ToothPart implantGeometry)
+        {
+        }
+}
 }

@@ -13,5 +13,8 @@ namespace DentalProcessors
 
         // The full denture module is a licensed module; it is not licensed here.
         public static bool FullDentureAllowed => false;
-    }
+
+        // Whether the SollaDor render effects are supported; they are the host's renderer.
+        public static bool SollaDorSupported { get; set; }
+}
 }

@@ -12,6 +12,9 @@ public static class DentalServiceFactory
 
         // There is no backend to ask here: the available operations stay as set.
         public Task GetFeatures(bool forceRefresh) => Task.CompletedTask;
+
+        // No backend here unless a caller says it is online.
+        public bool IsBackendReachable => IsBackendOnline;
     }
 
     public static IMonitoringService MonitoringServiceInstance { get; set; } = new MonitoringService();

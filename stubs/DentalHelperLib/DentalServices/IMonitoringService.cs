@@ -7,4 +7,7 @@ public interface IMonitoringService
 
     // Asks the backend again which features it offers.
     Task GetFeatures(bool forceRefresh);
+
+    // Whether the backend answered the last probe.
+    bool IsBackendReachable { get; }
 }

@@ -9,5 +9,8 @@ namespace DentalServices
         }
 
         public string Reason { get; }
+
+        // The reason as it is written into a session event.
+        public string ToSessionEventString() => "Reason=" + Reason;
     }
 }

@@ -403,4 +403,57 @@ public static class ApplicationSettings
     public static double ProstheticGothicArchTracerEditingDefaultOpacity { get; set; }
     public static double ProstheticGothicArchTracerEditingInactiveOpacity { get; set; }
     public static List<BridgeConnectorShape> BridgeConnectorShapes { get; set; } = new();
+
+    public static bool CloudBackendCrownGenerationAllowTriggerFromMarginDetection { get; set; }
+    public static bool CloudBackendCrownGenerationAllowTriggerFromMarginDetectionEvenWhenCrownGenDisabled { get; set; }
+    public static bool CloudBackendCrownGenerationAllowTriggerFromMarginDetectionEvenWhenOffline { get; set; }
+    public static bool CloudBackendCrownGenerationAllowTriggerFromMarginDetectionWhenAnatomicPartsExist { get; set; }
+    public static bool CloudBackendCrownGenerationAllowTriggerFromMarginProbeCapabilitiesForScene { get; set; }
+    public static bool CloudBackendCrownGenerationAllowed { get; set; }
+    public static bool CloudBackendCrownGenerationFindExistingJobResults { get; set; }
+    public static bool CloudBackendProbeCapabilitiesForScene { get; set; }
+    public static bool DuplicateDentureApplyMarginButtonEnabled { get; set; }
+    public static bool PreparationMarginAllowUseImportedMarginFromAI { get; set; }
+    public static bool PreparationMarginAllowUseImportedMarginFromAIAsSpline { get; set; }
+    public static bool PreparationMarginAllowUseImportedMarginFromAIAsSplineAlsoAsDetect { get; set; }
+    public static bool PreparationMarginAllowUseImportedMarginFromAIAsSplineAlsoAsDetectButSwitchToCorrectByDefault { get; set; }
+    public static bool PreparationMarginAllowUseImportedMarginFromAIWarnUser { get; set; }
+    public static bool PreparationMarginAllowUseImportedMarginFromAIWhileInMarginDetection { get; set; }
+    public static bool PreparationMarginAutoHideAllOtherParts { get; set; }
+    public static bool PreparationMarginColorBacksides { get; set; }
+    public static bool PreparationMarginDefaultTabDetectForInlaysEvenInDigitalImpressionScans { get; set; }
+    public static bool PreparationMarginDefaultToDrawTabForDigitalImpressionScans { get; set; }
+    public static bool PreparationMarginDefaultToDrawTabForVeneers { get; set; }
+    public static bool PreparationMarginDetectionUserHasToClickActionButtonToEnableAction { get; set; }
+    public static bool PreparationMarginDetectorAutoStart { get; set; }
+    public static bool PreparationMarginDigitalImpressionFreedrawUseCurvature { get; set; }
+    public static bool PreparationMarginHideBackfaces { get; set; }
+    public static bool PreparationMarginHideUpDown { get; set; }
+    public static bool PreparationMarginImportedMarginAlwaysInDetectTab { get; set; }
+    public static bool PreparationMarginNonDigitalImpressionFreedrawUseCurvature { get; set; }
+    public static bool PreparationMarginProcessorShowToothNumbers { get; set; }
+    public static bool PreparationMarginRememberMagnetic { get; set; }
+    public static bool PreparationMarginRememberTab { get; set; }
+    public static bool PreparationMarginRepairAutoSaveToToothScanFile { get; set; }
+    public static bool PreparationMarginRepairAutoSaveToToothScanFileAlwaysIntoProjectDir { get; set; }
+    public static bool PreparationMarginRepairAutoSaveToToothScanFileEvenIfOriginalScanDoesNotExist { get; set; }
+    public static bool PreparationMarginSegmentAndHideNeighbors { get; set; }
+    public static bool PreparationMarginSetViewFromTop { get; set; }
+    public static bool PreparationMarginZoomToPreparation { get; set; }
+    public static bool PreparationMargingDetectorSpecialLighting { get; set; }
+    public static bool PreparationMargingDetectorSpecialLightingWithInsertionAxis { get; set; }
+    public static bool TouchScreenOneFingerRotationModeShowButton { get; set; }
+    public static bool ViewerAnimateViewChanges { get; set; }
+    public static int PreparationMarginAcceptImportedMarginsAutomaticallyInWizardMode { get; set; }
+    public static int PreparationMarginDefaultTab { get; set; }
+    public static bool? PreparationMarginDetectorForceShowDrawPanel { get; set; }
+    public static int PreparationMarginHeuristicToothNumberCheck { get; set; }
+    public static double PreparationMarginControlPointMovePointByUserDistanceRange { get; set; }
+    public static double PreparationMarginControlPointRemovePointByUserDistanceRange { get; set; }
+    public static double PreparationMarginDetectorMouseClickMaxError { get; set; }
+    public static double PreparationMarginDetectorMouseClickReferenceAngleDeg { get; set; }
+    public static double PreparationMarginRepairColorMapInterval { get; set; }
+    public static int CloudBackendProbeCapabilitiesForSceneTimeOutMSFrontEndBlocking { get; set; }
+    public static double AnimateViewTransitionDuration { get; set; }
+    public static ScanDataAdditionalImageHelper.ShowMode ScanDataAdditionalImageViewerShowMode { get; set; }
 }
