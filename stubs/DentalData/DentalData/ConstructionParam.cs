@@ -4,6 +4,8 @@ namespace DentalData;
 public enum ConstructionParam
 {
     PartCantBeSplit,
+    CROWN_GEN_STYLE_INDEX,
+    CrownGenerationActivationMode,
     TOTAL_PROSTHESIS_BASE_BOTTOM_OFFSET,
     TOTAL_PROSTHESIS_BASE_BOTTOM_OFFSET_HORIZONTAL,
     TOTAL_PROSTHESIS_BASE_BOTTOM_OFFSET_TO_SCANDATA,
@@ -114,6 +116,8 @@ public enum ConstructionParam
     BASE_MIN_THICKNESS_MED = ProstheticBaseMinThicknessUnderTeeth,
     SURFACE_OFFSET = MinimalThickness,
     SurgicalGuide_UserDefined_ModelAttachment_Parametric,
+    ProstheticToothScalingMode,
+    WelnodorToothLibraryPresetUsed,
     PreparationMarginRepairAllowSmoothing,
     PreparationMarginRepairDisplayThreshold,
     PreparationMarginRepairDragRadius,

@@ -306,6 +306,11 @@ namespace DentalData
         ProstheticBiteRimSupport = -1647,
         ProstheticGothicArchTracerOpaqueBiteTemplateLayer = -1648,
         ProstheticGothicArchTracerJawGuideComputationMesh = -1649,
+        ToothModel = -3700,
+        PonticModel = -3701,
+        ToothModelAlternative = -3702,
+        IgnoredLaterReplaceMeWithAnEarlier = -3703,
+        CrownGenerationEstimateBorder = -3704,
         Bite = -3901,
         ManipulationObject = -3902,
         PreparationLimit = -3903,
@@ -313,6 +318,9 @@ namespace DentalData
         TissueLevel = -3905,
         CancellousOcclusion = -3906,
         CancellousIntact = -3907,
+        ToBeRemovedEditMode = -3450,
+        ToothToBeRestored = -3451,
+        NewVestibulum = -3452,
         BottomOfModel = -3200,
         BottomTooth = -3201,
         DesignFinishLines = -3202,
@@ -324,5 +332,5 @@ namespace DentalData
         PreparationMargin = -3208,
         ScannedNeighbor = -3209,
         ImplantGeometry = -3210,
-}
+    }
 }

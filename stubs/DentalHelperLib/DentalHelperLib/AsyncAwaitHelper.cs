@@ -15,6 +15,17 @@ namespace DentalHelperLib
             HourGlassText = show ? text : null;
         }
 
+        // The hour glass with a status text and a cancel button that cancels the given source.
+        public void ShowHourGlass(System.Windows.Window taskbarOwner, bool checkCanceled, string statusText, bool noProgress, bool hideDetailText, bool showCancelButtonIfCancelIsSupported, CancellationTokenSource cancellationTokenSource)
+        {
+            HourGlassText = statusText;
+        }
+
+        public void HideHourGlass()
+        {
+            HourGlassText = null;
+        }
+
         public void Dispose()
         {
             HourGlassText = null;
@@ -258,6 +269,9 @@ namespace DentalHelperLib
             return results;
         }
 
+        // A task the user may cancel through the given source.
+        public Task<T> AddExternalTaskAndAwait<T>(Task<T> task, bool cancelable, CancellationTokenSource cancellationTokenSource) => AddExternalTaskAndAwait(task);
+
         public async Task<T> AddExternalTaskAndAwait<T>(Task<T> task)
         {
             IsRunning = true;
@@ -294,6 +308,12 @@ namespace DentalHelperLib
         public CancellationToken? GetCancellationTokenOfExecutingTask(bool createIfNotRunning)
         {
             return IsRunning || createIfNotRunning ? WatchDog.Token : null;
+        }
+
+        // The token of the task started last (the watchdog's).
+        public CancellationToken? GetCancellationTokenOfLastTask()
+        {
+            return WatchDog.Token;
         }
 
         public override Task callFuncAsync(Action action)

@@ -8,9 +8,14 @@ namespace DentalServices
             Reason = reason;
         }
 
+        // A follow-up request: the earlier reason extended by a detail.
+        public ServiceRequestReason(ServiceRequestReason reason, string detail)
+        {
+            Reason = reason?.Reason + "-" + detail;
+        }
+
         public string Reason { get; }
 
-        // The reason as it is written into a session event.
-        public string ToSessionEventString() => "Reason=" + Reason;
+        public string ToSessionEventString() => Reason;
     }
 }
