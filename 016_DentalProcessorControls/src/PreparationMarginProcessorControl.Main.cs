@@ -602,7 +602,7 @@ namespace DentalProcessorControls
             RestoreTransparencyAndMouseColliderFlag();
             TemporaryDisableDistanceToAntagonist(false);
             DestroyDrawInterfaces(false, true, false);
-            return true;
+            return await base.AcceptAsync();
         }
 
         // Set-up and handlers that InitializeProcessor wires ---------------------------------------------------------------
