@@ -14,6 +14,9 @@ namespace DentalBaseDotNet
         Rotate,
         Scale,
         ScaleAxial,
-        RotateAroundPoint
+        RotateAroundPoint,
+        RotateTranslate,
+        NORMAL,
+        TryNone
     }
 }

@@ -23,10 +23,12 @@ namespace DentalBaseDotNet
         MeshObserver,
         Full,
         Outline,
+        CollideAlways,
+        NoMouseCollider,
         DisableCompletely,
         IsCollider,
         NativeTriangleMesh,
         NotAColliderForCollection,
         No_Mouse_Collider,
-}
+    }
 }

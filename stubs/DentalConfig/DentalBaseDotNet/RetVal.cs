@@ -22,6 +22,7 @@ public enum RetVal
     noGingivaFound,
     ToothInitializationExceptionOccured,
     SUCCESS,
+    RETVAL_ERR_CANT_INIT_MESH,
     NoError,
     CODE_BUSY,
 }

@@ -48,5 +48,6 @@ namespace DentalData
         NewManufacturedWithPostAndCore,
         RetainDistalAndMesialContact,
         TemporaryBridge,
+        PartlyUnrecognizedTooth,
     }
 }

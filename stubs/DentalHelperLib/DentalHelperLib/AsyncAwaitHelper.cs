@@ -269,9 +269,6 @@ namespace DentalHelperLib
             return results;
         }
 
-        // A task the user may cancel through the given source.
-        public Task<T> AddExternalTaskAndAwait<T>(Task<T> task, bool cancelable, CancellationTokenSource cancellationTokenSource) => AddExternalTaskAndAwait(task);
-
         public async Task<T> AddExternalTaskAndAwait<T>(Task<T> task)
         {
             IsRunning = true;
@@ -282,6 +279,21 @@ namespace DentalHelperLib
             finally
             {
                 IsRunning = false;
+            }
+        }
+
+        // endIndicator: whether the helper shows the run as ended afterwards; tokenSource is cancelled when the user cancels the run.
+        public async Task<T> AddExternalTaskAndAwait<T>(Task<T> task, bool endIndicator, CancellationTokenSource tokenSource)
+        {
+            System.Windows.RoutedEventHandler cancel = (s, e) => tokenSource?.Cancel();
+            CancelButtonClickedByInHelperControlUser += cancel;
+            try
+            {
+                return await AddExternalTaskAndAwait(task);
+            }
+            finally
+            {
+                CancelButtonClickedByInHelperControlUser -= cancel;
             }
         }
 
