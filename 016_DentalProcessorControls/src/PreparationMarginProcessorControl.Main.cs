@@ -520,6 +520,8 @@ namespace DentalProcessorControls
 
         private void buttonFreeDraw_CheckedUnchecked(object sender, RoutedEventArgs e)
         {
+            if (FreeDrawActivated)
+                CreateDrawInterfaceFreeIfNeeded();
             UpdateAcceptDrawingChangeVisibility();
             UpdateAcceptEnabled();
         }
@@ -527,8 +529,23 @@ namespace DentalProcessorControls
         private void PreparationMarginDrawMode_Changed(object sender, RoutedEventArgs e)
         {
             _PreparationMarginLastUsedMagnetic = buttonFreedrawByFeatureLine.IsChecked == true;
+            if (FreeDrawActivated)
+                CreateDrawInterfaceFreeIfNeeded();
             UpdateAcceptDrawingChangeVisibility();
             Button_Status();
+        }
+
+        /// <summary>Creates the open drawing on the part drawn on (the marker while neighbours are hidden) when free drawing starts.</summary>
+        private void CreateDrawInterfaceFreeIfNeeded()
+        {
+            if (m_DrawInterfaceFree != null || Part == null)
+                return;
+            ViewerObject target = MarkerPart ?? Part;
+            m_DrawInterfaceFree = new SplineCurveDrawingInterface(GetScene(), true, false, 3);
+            InitializeDrawInterfaceParameters(m_DrawInterfaceFree, false);
+            m_DrawInterfaceFree.SetCurrentClickTargetObjects(new List<ViewerObject> { target });
+            m_DrawInterfaceFree.CurrentClickTargetObjectSingle = target;
+            m_UndoRedoControlInformationForFreeDrawOpen?.AddPart(m_DrawInterfaceFree);
         }
 
         private void ExecuteSwitchTo3FingerMode()
