@@ -25,6 +25,7 @@ namespace DentalBaseDotNet
         Outline,
         CollideAlways,
         NoMouseCollider,
+        MouseColliderManual,
         DisableCompletely,
         IsCollider,
         NativeTriangleMesh,

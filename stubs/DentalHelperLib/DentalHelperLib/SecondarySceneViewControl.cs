@@ -31,6 +31,8 @@ public class SecondarySceneViewControl : IDisposable
     public Jaw Jaw { get; private set; }
     public bool UseD3D { get; }
     public System.Windows.FrameworkElement SceneContainer { get; }
+    public string DisplayTitle { get; private set; }
+    public void SetDisplayTitle(string title) => DisplayTitle = title;
 
     public bool UseExternalAllocation { get; private set; }
 
