@@ -25,6 +25,11 @@ namespace DentalBaseDotNet
         Outline,
         CollideAlways,
         NoMouseCollider,
-        MouseColliderManual
+        MouseColliderManual,
+        DisableCompletely,
+        IsCollider,
+        NativeTriangleMesh,
+        NotAColliderForCollection,
+        No_Mouse_Collider,
     }
 }

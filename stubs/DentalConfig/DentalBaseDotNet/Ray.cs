@@ -7,4 +7,9 @@ public record Ray(Vec3 Origin, Vec3 Direction)
 
     // A ray with a finite origin and a direction.
     public bool isValid => !Origin.isNaN_Or_Infinity && !Direction.isNaN_Or_Infinity && !Direction.isZeroVector;
+
+    public Vec3 GetPoint(double distance) => Origin + Direction * distance;
+
+    // The point of the ray nearest to p (the origin for points behind it).
+    public Vec3 GetNearestPoint(Vec3 p) => GetPoint(Math.Max(0.0, (p - Origin).Dot(Direction) / Direction.Dot(Direction)));
 }

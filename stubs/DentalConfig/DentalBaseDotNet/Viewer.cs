@@ -37,6 +37,7 @@ public class Viewer : IDisposable
     // The camera animation between two views is the host's renderer; the view is set at once here.
     public void AnimateFrom() { }
     public void AnimateTo(bool wait) { }
+    public void AnimateTo(double duration, bool wait) { }
 
     // No renderer: there is no viewer window to show a context menu in.
     public void ShowContextMenu(ViewerObject viewerObject) { }

@@ -406,4 +406,10 @@ public class ViewerObject : IDisposable
     public OBox3 TryGetBoundingBoxOSwallowingAllExceptions() => BoundingBoxO;
     // The nearest point of the mesh on the plane is the host's geometry kernel; none here.
     public ObjectPartInfo findNearestPointInPlane(Vec3 point, CPlane plane, double maxDistance, bool global) => null;
+
+    // 1 while the object is shown as a control point being dragged.
+    public int IsControlPoint { get; set; }
+    public string Label { get; set; }
+
+    public bool TriangleBackfaceCulling { get; set; }
 }

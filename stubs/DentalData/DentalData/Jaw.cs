@@ -206,4 +206,7 @@ public class Jaw : IJaw
             public System.Drawing.Color AmbientColor { get; set; }
         }
     }
+
+    public bool DigitalImpressionScan { get; set; }
+    public bool? HasImportedImplantPlanningInformationWithPreciseRegistration { get; set; }
 }

@@ -227,4 +227,23 @@ public class Scene : Viewer, IScene, IDisposable
     // Cuts the pieces inside the clicked polygon out of the objects; the host's mesh kernel cuts, so nothing is cut here.
     public Dictionary<ViewerObject, List<ViewerObject>> PolygonSelectionCutOutPieces(List<ViewerObject> objects, List<PolygonSelectionClick> clicks, bool keepInside, int textureCoordIndex, bool a, bool b, bool c, bool d, Vec3 direction, Vec3 directionDown)
         => new Dictionary<ViewerObject, List<ViewerObject>>();
+
+    // An offset the mouse or touch ray is moved by while a point is dragged.
+    public Vec3 AdditionalMouseOrTouchRayDisplacement { get; set; }
+    // Touch screen widget mode: no touch screen here, so it is off.
+    public bool TouchScreenWidgetModeEnabledNow { get; set; }
+    public int TouchScreenWidgetMode { get; set; }
+    public double TouchScreenWidgetModePixelSize { get; set; }
+    public int TouchScreenFingersOnScreenCountRightNow { get; set; }
+    // The world size of the touch widget at a point; 0 while the mode is off.
+    public double GetTouchScreenWidgetModeWorldSize(Vec3 position) => TouchScreenWidgetModeEnabledNow ? TouchScreenWidgetModePixelSize : 0;
+    public Dictionary<int, CPlane> ViewClipPlanes { get; } = new();
+    public void set_ViewClipPlanes(int index, CPlane plane) => ViewClipPlanes[index] = plane;
+
+    // The dental models of the teeth and the margins the scene exports.
+    public Dictionary<Tooth, DentalModelBase> DentalModels { get; } = new();
+    public DentalModelBase GetDentalModelOrNull(Tooth tooth) => tooth != null && DentalModels.TryGetValue(tooth, out var model) ? model : null;
+    public DentalModelBase GetDentalModelData(Tooth tooth) => GetDentalModelOrNull(tooth);
+    public List<PreparationMarginExport> PreparationMargins { get; } = new();
+    public Guid SceneIdentifier { get; set; } = Guid.NewGuid();
 }

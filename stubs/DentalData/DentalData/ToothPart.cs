@@ -123,7 +123,7 @@ public class ToothPart : ViewerObject
     public bool SaveMeshToFileAllowCryptoOnly { get; set; }
 
     public Vec3 GetCenterOfTriangleGravity(bool findDeep) => GetCenter();
-    public Vec3 GetVertexAt(int index) => Vertices[index];
+    public Vertex GetVertexAt(int index) => new Vertex(index, Vertices[index]);
     /// <summary>No mesh: the part's occlusal axis stands for the surface normal.</summary>
     public Vec3 CalculateSmoothedNormal(Vec3 vertex) => AxisOcclusal;
     public Vec3 CalculateSmoothedNormal(Vec3 vertex, int neighbourhood, double weight) => AxisOcclusal;
@@ -182,6 +182,7 @@ public class ToothPart : ViewerObject
     }
 
     public void ApplyTransformationToMeshUsingJawMatrix() => ApplyTransformationToMeshAndToothPartAxes();
+    public void ApplyTransformationToMeshUsingJawMatrix(Matrix4 jawTransformation) => ApplyTransformationToMeshAndToothPartAxes();
     public override void ApplyTransformationToMesh() => ApplyTransformationToMeshAndToothPartAxes();
     public void InitMeshAccelerators() { }
     public void SetColorAndOpacityByType()
@@ -234,4 +235,8 @@ public class ToothPart : ViewerObject
     // The connected pieces of the mesh as separate objects; the host's mesh kernel splits them, so none here.
     public List<ViewerObject> GetMeshComponents(bool copyMatrix) => new List<ViewerObject>();
 
+    // The label a new model of the given type gets for a tooth.
+    public static string CreateNewModelLabel(int toothId, ToothPartType partType) => partType + "." + toothId;
+    // The part takes over the mesh of the given object.
+    public void SetObject3D(ViewerObject mesh) => CopyMeshFrom(mesh);
 }

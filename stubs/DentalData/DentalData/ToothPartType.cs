@@ -384,5 +384,16 @@ namespace DentalData
         ToBeRemovedEditMode = -3450,
         ToothToBeRestored = -3451,
         NewVestibulum = -3452,
+        BottomOfModel = -3200,
+        BottomTooth = -3201,
+        DesignFinishLines = -3202,
+        DesignFinishLinesFromAI = -3203,
+        ImportedMarginFromAI = -3204,
+        MarginLines = -3205,
+        OpposingTooth = -3206,
+        PreparationExtended = -3207,
+        PreparationMargin = -3208,
+        ScannedNeighbor = -3209,
+        ImplantGeometry = -3210,
     }
 }

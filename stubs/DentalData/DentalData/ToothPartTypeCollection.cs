@@ -81,4 +81,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection JawRegisterdObjects => new(ToothPartType.JawScan);
 
     public static ToothPartTypeCollection ScanDataAll => new(ToothPartType.ScanData);
+
+    public static ToothPartTypeCollection OrthoPartsForAnOrthoRestorativePlanIncludingEstimatedToothMassLossOrthoParts => new();
+    public static ToothPartTypeCollection AnyPartTypesThatContain_Veneer => new();
 }

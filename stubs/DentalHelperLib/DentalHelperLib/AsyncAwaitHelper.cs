@@ -328,7 +328,7 @@ namespace DentalHelperLib
             return WatchDog.Token;
         }
 
-        public Task callFuncAsync(Action action)
+        public override Task callFuncAsync(Action action)
         {
             return callFuncAsync(() => { action(); return true; });
         }

@@ -44,6 +44,8 @@ namespace DentalHelperLib
 
         // Sets the smile design draw mode again, e.g. after the parts were rebuilt.
         public static void ReapplySmileDesignDrawMode() => SetDrawModes(DrawMode, SmileDesignDrawMode);
+        // Raised when the effect of a part was updated.
+        public static event Action<ToothPart> OnRenderEffectProviderUpdatedPart;
 
         public static void SetDrawModes(RenderEffectDrawMode drawMode, SmileDesignDrawMode smileDesignDrawMode)
         {

@@ -37,5 +37,11 @@ namespace DentalProcessors
 
         // Unlocking a locked AI crown needs the host's licence: refused.
         public RetVal UnlockAICrownDueToAccept(ToothPart part) => RetVal.NOT_INITIALIZED;
-    }
+
+        // Set when the caller already checked the cloud backend and the crown generation instance.
+        public bool IgnoreCloudBackendAndInstanceChecks { get; set; }
+
+        // Whether crowns may be generated (the cloud backend is not forbidden and is online; with strict, also enabled); the licence-bound part is the host's and refuses here.
+        public static bool IsCrownGenAllowedAndPossible(bool strict) => false;
+}
 }

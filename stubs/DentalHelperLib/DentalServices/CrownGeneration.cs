@@ -54,12 +54,12 @@ public class CrownGeneration
     {
     }
 
-    public delegate void CalculationStartedEventHandler(RunningTaskInformation taskInformation);
-    public delegate void CalculationEndedEventHandler(RunningTaskInformation taskInformation, CreatedResultInformation finishedWithThisResult);
+    public delegate void OnCalculationStartedEventHandler(RunningTaskInformation taskInformation);
+    public delegate void OnCalculationEndedEventHandler(RunningTaskInformation taskInformation, CreatedResultInformation finishedWithThisResult);
     public delegate void CalculationProgressEventHandler(RunningTaskInformation taskInformation, int percentage, CrownGenerationProgress progressName, DateTime? estimatedTimeOfArrival);
 
-    public event CalculationStartedEventHandler OnCalculationStartedEvent;
-    public event CalculationEndedEventHandler OnCalculationEndedEvent;
+    public event OnCalculationStartedEventHandler OnCalculationStartedEvent;
+    public event OnCalculationEndedEventHandler OnCalculationEndedEvent;
     public event CalculationProgressEventHandler OnCalculationProgress;
 
     private readonly object _processResultLock = new();
