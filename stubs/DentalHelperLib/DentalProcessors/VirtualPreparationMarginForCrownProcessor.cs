@@ -3,6 +3,6 @@ namespace DentalProcessors
 {
     public class VirtualPreparationMarginForCrownProcessor : PreparationMarginProcessor
     {
-        public override string ControlTypeName => "DentalProcessorControls.VirtualPreparationMarginProcessorControl";
+        public override string ControlTypeName => "DentalProcessorControls.VirtualPreparation.VirtualPreparationMarginProcessorControl";
     }
 }
