@@ -143,7 +143,7 @@ namespace DentalProcessorControls
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/DentalProcessorControls;component/multitoothsegmentationprocessorcontrol.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/DentalProcessorControls;component/src/multitoothsegmentationprocessorcontrol.xaml", System.UriKind.Relative);
 
 #line 1 "..\..\..\..\UserControls\ProcessorControls\MultiToothSegmentationProcessorControl.xaml"
             System.Windows.Application.LoadComponent(this, resourceLocater);

@@ -10,24 +10,14 @@ using System.Collections.Immutable;
 using System.Threading;
 using System.Threading.Tasks;
 using DentalBaseDotNet;
-using DentalBaseDotNet.Handlers;
 using DentalConfig;
 using DentalData.Config;
 using DentalData;
 using DentalHelperLib;
-using DentalProcessor.Services;
-using DentalProcessor.Services.Interface;
-using DentalProcessor.ViewModels;
-using DentalProcessor.ViewModels.Interface;
+using welnoDor;
 using DentalProcessors;
 using DentalProcessors.Models.Interface;
 using DentalProcessors.Views;
-using welnoDor.GUI.SegmentationAIWPFControl;
-using welnoDor.GUI.SegmentationAIWPFControl.ViewModels;
-using welnoDor.GUI.SegmentationAIWPFControl.ViewModels.SegmentationEx;
-using welnoDor;
-using welnoDor.Geo;
-using welnoDor.GUI;
 
 namespace DentalProcessorControls
 {
@@ -181,18 +171,18 @@ namespace DentalProcessorControls
             // Statistik, AcceptedSegmentedTeethWithCorrectionCount
             if (_processor != null && _processor.GetAllSegmentedTeeth().Count > 0)
             {
-                _ = StatisticsLogUsage("AcceptedSegmentedTeeth");
+                StatisticsLogUsage("AcceptedSegmentedTeeth");
                 if (CorrectedTeethApplied.Count > 0)
-                    _ = StatisticsLogUsage("AcceptedSegmentedTeethWithCorrections");
+                    StatisticsLogUsage("AcceptedSegmentedTeethWithCorrections");
                 else
-                    _ = StatisticsLogUsage("AcceptedSegmentedTeethWithoutCorrections");
+                    StatisticsLogUsage("AcceptedSegmentedTeethWithoutCorrections");
                 // The count goes into the key, e.g. 3 applied corrections log
                 // "AcceptedSegmentedTeethWithCorrectionsCount_3".
-                _ = StatisticsLogUsage("AcceptedSegmentedTeethWithCorrectionsCount_" + CorrectedTeethApplied.Count);
+                StatisticsLogUsage("AcceptedSegmentedTeethWithCorrectionsCount_" + CorrectedTeethApplied.Count);
             }
             else
             {
-                _ = StatisticsLogUsage("AcceptedWithoutAnySegmentedTeeth");
+                StatisticsLogUsage("AcceptedWithoutAnySegmentedTeeth");
             }
 
             // Asked only once per processor. After a choice,
@@ -369,7 +359,7 @@ namespace DentalProcessorControls
             // finish callback still runs, possibly with a null part.
             if (_processor != null && _processor.ProcessorException != null && _processor.ProcessorException.Error)
             {
-                _ = StatisticsLogUsage("ToothMeshGenerationFailed");
+                StatisticsLogUsage("ToothMeshGenerationFailed");
                 _processor.ProcessorException.ShowToothProcessorErrorToUser(false, "MultiToothSegmentation.ToothMeshGenerationFailed.Error", Title);
                 _processor.ProcessorExceptionReset();
             }

@@ -5,12 +5,10 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using DentalBase;
 using DentalBaseDotNet;
 using DentalConfig;
 using DentalData;
 using DentalHelperLib;
-using DentalInterfaces;
 using DentalNesting;
 using DentalProcessors;
 using DentalProcessors.ViewModels.Interface;
@@ -130,17 +128,7 @@ namespace DentalProcessorControls
 				AsyncAwaitHelper.ResetWatchDogNowAfterEverythingStoppedAfterCancellation();
 			}
 		}
-		public async ValueTask DisposeAsync()
-		{
-			if ( _processor != null )
-			{
-				_closing = true;
-				await CancelBackgroundTasks( AvoidUsingAwait );//blocking the main UI thread while waiting for background thread to complete not an option, when mainui thread is waiting for bg thr to complete this would deadlock
-				// Dispose runs only after cancellation has finished or timed out.
-				Dispose( true );
-			}
-		}
-		async void OcclusalAxisChangedByUserAsync( DentalBaseDotNet.BasicEditInterface sender )
+		async void OcclusalAxisChangedByUserAsync( BasicEditInterface sender )
 		{
 			//only called by user when he moves the widget!
 
@@ -154,7 +142,7 @@ namespace DentalProcessorControls
 				return;
 			}
 
-			if ( !( sender is DentalBaseDotNet.DirectionEditInterface dei ) )
+			if ( !( sender is DirectionEditInterface dei ) )
 			{
 				return;
 			}

@@ -4,22 +4,15 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using DentalBaseDotNet;
-using DentalBaseDotNet.Extensions;
 using DentalConfig;
 using DentalConfigControl;
 using DentalData;
 using DentalData.Config;
 using DentalGUIHelper;
 using DentalHelperLib;
-using DentalPacsLib;
 using DentalProcessors;
-using DentalGUI;
 using DentalServices;
-using DentalWebPortalApiClient.Requests;
-using DentalWebPortalClient;
-using MaterialDesignThemes.Wpf;
 using static DentalHelperLib.IProcessor;
-using DentalColorSetProcessor;
 
 namespace DentalProcessorControls
 {

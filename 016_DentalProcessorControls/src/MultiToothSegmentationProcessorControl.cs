@@ -18,8 +18,7 @@ using DentalProcessors;
 using DentalServices;
 using Welnodor.WebPortalClient;
 using GalaSoft.MvvmLight.Messaging;
-using LogicNP.FolderView.WPF;
-using static DentalData.Config;
+using DentalData.Config;
 
 
 namespace DentalProcessorControls
@@ -61,7 +60,7 @@ namespace DentalProcessorControls
             SwitchToTexture();
 
             // Captured because CurrentTooth can change while the segmentation is awaited.
-            ToothPart tempCurrentToothWhenButtonWasPressed = CurrentTooth;
+            Tooth tempCurrentToothWhenButtonWasPressed = CurrentTooth;
             // Disposed in the finally block, so the async settings changed below are restored on
             // every path, including the early returns and exceptions.
             IProcessor.ProcessorAsyncSettings.ProcessorSettingsBackup processorSettingsBackup = new IProcessor.ProcessorAsyncSettings.ProcessorSettingsBackup(this._processor);

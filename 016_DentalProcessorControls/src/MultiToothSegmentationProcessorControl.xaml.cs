@@ -1,5 +1,4 @@
 using DentalBaseDotNet;
-using DentalBaseDotNet.Services.OS;
 using DentalConfig;
 using DentalData;
 using DentalGUIHelper;
@@ -19,7 +18,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using static WriteableBitmapHelper.WriteableBitmapOverlayHelper;
 
 namespace DentalProcessorControls
 {
@@ -960,8 +958,8 @@ namespace DentalProcessorControls
         private bool _isCleanupRunning = false;
         private DentalData.Scene _scene;
         private FreeformState _freeformState;
-        protected Dictionary<Tooth, DentalBaseDotNet.DirectionEditInterface> _occlusalAxisEditInterfaces = new Dictionary<Tooth, DentalBaseDotNet.DirectionEditInterface>();
-        public DentalBaseDotNet.DirectionEditInterface _frontalAxisEditInterface;
+        protected Dictionary<Tooth, DirectionEditInterface> _occlusalAxisEditInterfaces = new Dictionary<Tooth, DirectionEditInterface>();
+        public DirectionEditInterface _frontalAxisEditInterface;
         private bool _isOcclusalAxisEditing = false;
         private object _lastSelectedTab;
         Dictionary<DentalData.ToothPart, double> CorrectionTabOpacityBackup = new Dictionary<ToothPart, double>();

@@ -14,6 +14,8 @@ public struct CPlane
     }
 
     public static CPlane NaN => new(Vec3.NaN, double.NaN);
+    // The plane z = 0.
+    public static CPlane ZPlane => new(Vec3.AxisZ, 0.0);
 
     public Vec3 Normal { get; }
     public double DistanceToOrigin { get; }

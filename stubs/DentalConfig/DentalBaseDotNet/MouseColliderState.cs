@@ -23,5 +23,6 @@ namespace DentalBaseDotNet
         MeshObserver,
         Full,
         Outline,
+        Always,
     }
 }

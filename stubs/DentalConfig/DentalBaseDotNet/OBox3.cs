@@ -18,6 +18,38 @@ public class OBox3
         axes[0] = axis0; axes[1] = axis1; axes[2] = axis2;
     }
 
+    /// <summary>The box around the objects' bounding boxes with its first axis along the direction.</summary>
+    public OBox3(List<ViewerObject> objects, Vec3 direction)
+    {
+        Vec3 d = direction.GetNormalized();
+        Vec3 u = d.Cross(Math.Abs(d.X) < 0.9 ? AxisXUnit : AxisYUnit).GetNormalized();
+        Vec3 w = d.Cross(u);
+        Vec3[] frame = { d, u, w };
+        var corners = objects.Where(o => o.BoundingBox != null && !o.BoundingBox.IsEmpty).SelectMany(o => Enumerable.Range(0, 8).Select(o.BoundingBox.GetCorner)).ToList();
+        if (corners.Count == 0) { Center = Vec3.Zero; axes[0] = axes[1] = axes[2] = Vec3.Zero; return; }
+        Vec3 center = Vec3.Zero;
+        for (int i = 0; i < 3; i++)
+        {
+            double lo = corners.Min(c => c.Dot(frame[i])), hi = corners.Max(c => c.Dot(frame[i]));
+            center = center + frame[i] * ((lo + hi) / 2);
+            axes[i] = frame[i] * ((hi - lo) / 2);
+        }
+        Center = center;
+    }
+
+    private static Vec3 AxisXUnit => new(1, 0, 0);
+    private static Vec3 AxisYUnit => new(0, 1, 0);
+
+    // The index of the axis most nearly parallel to the direction.
+    public int GetAxisId(Vec3 direction)
+    {
+        Vec3 d = direction.GetNormalized();
+        int best = 0;
+        for (int i = 1; i < 3; i++)
+            if (Math.Abs(axes[i].GetNormalized().Dot(d)) > Math.Abs(axes[best].GetNormalized().Dot(d))) best = i;
+        return best;
+    }
+
     public static OBox3 EmptyBox => new();
 
     public bool IsEmpty => axes.All(a => a.Length == 0);

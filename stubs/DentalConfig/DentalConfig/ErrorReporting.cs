@@ -36,6 +36,9 @@ namespace DentalConfig
         // exceptionIfApproriate: whether the host may rethrow it (in its debug builds); the stand-in records it as the others.
         public static void HandleException(Exception ex, bool exceptionIfApproriate) => HandleException(ex, showMessageBox: true);
 
+        // shutDownApplicationOtherWiseOnlyWarning: whether the host ends the program after reporting; the stand-in only records it.
+        public static void HandleException(Exception ex, bool shutDownApplicationOtherWiseOnlyWarning, params object[] context) => HandleException(ex, showMessageBox: true);
+
         public static void AddSessionEvent(string sessionEvent)
         {
             lock (SessionEvents)

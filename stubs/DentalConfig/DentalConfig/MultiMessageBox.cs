@@ -41,6 +41,8 @@ namespace DentalConfig
 
         public static int Show(string title, string description, Window owner, List<MultiMessageBoxItemData> options) => ChosenOption;
 
+        public static int Show(string title, string description, Window owner, List<MultiMessageBoxItemData> options, MessageBoxImage image) => ChosenOption;
+
         // A question with the given option texts; answers the index of the chosen option.
         public static int Show(string message, string option0, string option1, string option2) => ChosenOption;
 

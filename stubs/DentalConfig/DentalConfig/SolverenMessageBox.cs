@@ -24,6 +24,10 @@ namespace DentalConfig
             return System.Windows.MessageBox.Show(messageBoxText, caption, button, icon);
         }
 
+        // A long text given in pieces, shown as one.
+        public static MessageBoxResult Show(string[] messageBoxTextParts, string caption, MessageBoxButton button, MessageBoxImage icon = MessageBoxImage.None)
+            => Show(string.Concat(messageBoxTextParts), caption, button, icon);
+
         public static MessageBoxResult Show(Window owner, string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon = MessageBoxImage.None)
         {
             return owner == null ? Show(messageBoxText, caption, button, icon) : System.Windows.MessageBox.Show(owner, messageBoxText, caption, button, icon);

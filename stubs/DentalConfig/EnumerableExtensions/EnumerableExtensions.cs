@@ -14,6 +14,13 @@ namespace EnumerableExtensions
 
         public static bool IsNullOrEmpty<T>(this IEnumerable<T> source) => source == null || !source.Any();
 
+        // Awaits the action for each item of a copy of the source, so the action may change the source.
+        public static async Task ForeachSafeAsync<T>(this IEnumerable<T> source, Func<T, Task> action)
+        {
+            foreach (var item in source.ToList())
+                await action(item);
+        }
+
         // The items, or none for null.
         public static IEnumerable<T> GetOrDefault<T>(this IEnumerable<T> source) => source ?? Enumerable.Empty<T>();
 

@@ -114,4 +114,6 @@ public enum ConstructionParam
     BASE_MIN_THICKNESS_MED = ProstheticBaseMinThicknessUnderTeeth,
     SURFACE_OFFSET = MinimalThickness,
     SurgicalGuide_UserDefined_ModelAttachment_Parametric,
+    CopyInWizardModeInMultiToothSegmentation,
+    CopyInWizardMode,
 }

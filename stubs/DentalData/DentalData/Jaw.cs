@@ -84,6 +84,8 @@ public class Jaw : IJaw
     public bool HasArticulatorDataAlignmentAssumed { get; set; }
     // Whether the scans carry the articulator's orientation (true), are known to lack it (false), or nobody knows (null).
     public bool? HasArticulatorOrientation { get; set; }
+    // The jaw's frontal (nasal) direction, once known.
+    public Vec3? AxisNasal { get; set; }
     // Whether the automatic articulator has to run again after the scan data changed.
     public bool AutoArticulatorRerunRequired { get; set; }
     // An intersection removal result another step left for the mesh editor to take over.

@@ -47,5 +47,9 @@ namespace DentalData
         NewManufacturedWithImplant,
         NewManufacturedWithPostAndCore,
         RetainDistalAndMesialContact,
+        BiteSplintGap,
+        Missing,
+        egdXt,
+        egdHt,
     }
 }

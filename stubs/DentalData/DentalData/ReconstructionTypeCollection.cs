@@ -18,6 +18,11 @@ namespace DentalData
         public static ReconstructionTypeCollection SaveCeramicPrep => new(ReconstructionType.AnatomicCrown, ReconstructionType.Coping, ReconstructionType.OverpressCrown, ReconstructionType.AnatomicInlay);
         // Premanufactured teeth: no reconstruction type of the stand-in's enum is one.
         public static ReconstructionTypeCollection PreManufactured => new();
+        public static ReconstructionTypeCollection BiteSplints => new(ReconstructionType.BiteSplintGap);
+
+        // The collection without the type.
+        public ReconstructionTypeCollection Minus(ReconstructionType type) => new(this.Where(t => t != type).ToArray());
+
         public static ReconstructionTypeCollection PonticsOrWaxupPontic => new ReconstructionTypeCollection(ReconstructionType.Pontic_Waxup);
     }
 }

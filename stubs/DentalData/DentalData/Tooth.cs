@@ -87,6 +87,7 @@ public class Tooth
 
     public void RemovePartByType(ToothPartType type) => GetAllPartsByType(new[] { type }).ToList().ForEach(RemovePart);
     // Whether the tooth has a part of every given type.
+    public bool ContainsPartType(ToothPartType type) => ToothPartTypes.Contains(type);
     public bool ContainsPartTypes(IEnumerable<ToothPartType> types) => types.All(t => ToothPartTypes.Contains(t));
     public ToothPart GetPartByType(ToothPartType type) => Parts.FirstOrDefault(p => p.PartType == type);
     public ToothPart GetPartByType(IEnumerable<ToothPartType> types) => Parts.FirstOrDefault(p => types.Contains(p.PartType));

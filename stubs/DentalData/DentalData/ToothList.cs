@@ -20,14 +20,14 @@ namespace DentalData
 
         /// <summary>Whether both lists hold the same teeth (in any order).</summary>
         // The tooth numbers joined for a file name, e.g. "11_12", sorted when asked.
-        public static string ToothNumbersForFileNames(List<Tooth> teeth, bool sorted)
+        public static string ToothNumbersForFileNames(List<Tooth> teeth, bool sorted = false)
         {
             var numbers = teeth.Select(t => t.ToothNumber);
             return string.Join("_", sorted ? numbers.OrderBy(n => n) : numbers);
         }
 
         // The numbers of the parts' teeth as shown to the user, each once, sorted along the jaw when asked.
-        public static string ToothNumbersForDisplay(IEnumerable<ToothPart> parts, bool sorted)
+        public static string ToothNumbersForDisplay(IEnumerable<ToothPart> parts, bool sorted = false)
         {
             var teeth = parts.SelectMany(p => p.Teeth).Distinct();
             return string.Join(", ", (sorted ? ToothSorter.GetSortedTeethAlongJaw(teeth) : teeth).Select(t => t.ToothNumberForDisplay));

@@ -310,6 +310,7 @@ namespace DentalData
         GeneratedAntagonistForInitialAlignment = -3601,
         FaceScan = -3602,
         WaxupSituScan = -3603,
+        Reconstruction = -3604,
         Bite = -3901,
         ManipulationObject = -3902,
         PreparationLimit = -3903,

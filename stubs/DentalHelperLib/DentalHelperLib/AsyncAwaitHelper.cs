@@ -114,6 +114,19 @@ namespace DentalHelperLib
 
         public bool CancellationPending => WatchDog.IsCancellationRequested;
 
+        public bool IsAnyTaskRunningOrAboutToRunOrInAWaitingState => IsRunning;
+
+        // After a cancelled run has stopped, a fresh watchdog takes the place of the cancelled one.
+        public void ResetWatchDogNowAfterEverythingStoppedAfterCancellation() => WatchDog = new DentalBaseDotNet.AsyncOperationWatchDog();
+
+        // Cancels the running work; the task ends once it has stopped (or at once when nothing runs).
+        public async Task cancelWaitInternal(bool waitForShutdown, bool showWaitCursor, bool forceShowNow, bool showWaitCursorAfter500ms)
+        {
+            WatchDog.CancelAsync();
+            while (waitForShutdown && IsRunning)
+                await Task.Delay(50);
+        }
+
         // A pending cancellation is taken (a new watchdog follows) and reported as a user break.
         public void CheckCancellationPending()
         {

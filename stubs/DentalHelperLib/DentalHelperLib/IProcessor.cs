@@ -45,6 +45,8 @@ public abstract class IProcessor : IIProcessor, IDisposable
         // Render copies are made only of parts that contain all of these teeth.
         public List<Tooth> RenderCopiesRestrictToPartsThatContainAllOfTheseTeeth { get; set; }
         public bool EnableCancel { get; set; }
+        // The wizard's accept button cancels the run too.
+        public bool EnableCancelOnAccept { get; set; }
         public bool EnableJawMovement { get; set; } = true;
         public bool CancelButtonUsesAsyncAwait { get; set; }
         public bool ShowBusyControlWhileRunning { get; set; }

@@ -180,6 +180,24 @@ namespace DentalHelperLib
         // The parts the processor works on, hidden ones included.
         public List<ViewerObject> CurrentlyAffectedPartsIncludingInvisible => Processor?.GetAllPartsToModify(false).Cast<ViewerObject>().ToList() ?? new List<ViewerObject>();
 
+        public Scene Scene => GetScene();
+
+        // The host that shows the control (a dialog, a tool window or the wizard).
+        public object ProcessorControlHost { get; set; }
+
+        // Set by the host when it is about to end the step.
+        public bool TerminationPending { get; set; }
+
+        // Keeps the parts' opacities before the step changes them.
+        public void SaveCurrentTransluencyForPrepareProcessorWhereNeeded() => SaveTransparencyAndMouseColliderFlag();
+
+        // Hides the helper objects of other processors while this one runs and returns them; the stand-in tracks none.
+        public List<ViewerObject> HideAllProcessorRelatedVisObjects() => new List<ViewerObject>();
+
+        // forceAutoSave: saved even without changes; the file name starts with the prefix.
+        public Task<bool> AutoSaveSceneToProjectDirForProcessorAsync(bool forceAutoSave, bool saveToothFacesAfterSceneToProjectDirEvenIfHasNoChanges, string fileNamePrefix, bool showErrors = true)
+            => AutoSaveSceneToProjectDirForProcessorAsync(true, showErrors, fileNamePrefix);
+
         // Set while preparing: the host goes on to the next step as soon as the control is prepared.
         public bool AutoNextAfterPrepare { get; set; }
 
@@ -225,6 +243,12 @@ namespace DentalHelperLib
         public virtual void PrepareControlAction()
         {
         }
+
+        // Older hosts prepared the control with callbacks for OK and abort.
+        protected virtual Task PrepareControlAction(Action<object> onOK, Action<object> onAbort) => Task.CompletedTask;
+
+        // Older hosts asked the control to accept through this.
+        protected virtual Task<bool> OnAcceptAsync() => Task.FromResult(true);
 
         public virtual Task PrepareControlActionAsync()
         {

@@ -3,5 +3,7 @@ namespace DentalHelperLib
 {
     public interface IWizardControls
     {
+        // The tool tip of the wizard's Next button.
+        string NextLabelToolTip { set; }
     }
 }

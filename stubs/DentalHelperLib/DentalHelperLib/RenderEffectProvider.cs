@@ -8,10 +8,21 @@ namespace DentalHelperLib
         // Keeps the SollaDor effects off while held; disposing it ends the hold.
         public class SollaDorTemporaryDisabledLock : IDisposable
         {
+            public SollaDorTemporaryDisabledLock()
+            {
+            }
+
+            public SollaDorTemporaryDisabledLock(Jaw jaw, Scene scene)
+            {
+            }
+
             public void Dispose()
             {
             }
         }
+
+        // Keeps the SollaDor effects off for the named caller until the lock is disposed.
+        public static SollaDorTemporaryDisabledLock SollaDorTemporaryDisabled(string caller) => new SollaDorTemporaryDisabledLock();
 
         // The file name postfix of the lite variant of an effect; the host sets it with its effects.
         public static string litePostfix { get; set; }

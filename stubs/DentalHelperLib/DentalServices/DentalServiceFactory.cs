@@ -12,6 +12,13 @@ public static class DentalServiceFactory
 
         // There is no backend to ask here: the available operations stay as set.
         public Task GetFeatures(bool forceRefresh) => Task.CompletedTask;
+
+        // No backend here: it is never reached and nothing is measured.
+        public bool? IsBackendReachable => false;
+
+        public Monitoring.ThroughputMeasurement LastThroughputMeasurement => null;
+
+        public Task MeasureThroughput(bool force) => Task.CompletedTask;
     }
 
     public static IMonitoringService MonitoringServiceInstance { get; set; } = new MonitoringService();

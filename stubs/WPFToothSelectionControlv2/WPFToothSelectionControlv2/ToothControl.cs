@@ -14,6 +14,8 @@ namespace WPFToothSelectionControlv2
         // The legend entry whose colour the tooth shows; empty for none.
         public string ColorKey { get; set; }
 
+        public bool IsSelected { get; set; }
+
         public bool ConnectorEnabled { get; set; }
 
         public bool ConnectorSelected { get; set; }

@@ -36,6 +36,24 @@ namespace WPFToothSelectionControlv2
             }
         }
 
+        public void UnselectAll()
+        {
+            foreach (var tooth in _teeth.Values)
+                tooth.IsSelected = false;
+        }
+
+        // Every tooth shows no legend colour again.
+        public void InitializeToothBackgroundColors()
+        {
+            foreach (var tooth in _teeth.Values)
+                tooth.ColorKey = string.Empty;
+        }
+
+        // The legend entry that marks teeth with an unplausible result.
+        public string UnplausibleColorKey { get; private set; }
+
+        public void SetUnplaublibleColors(string colorKey) => UnplausibleColorKey = colorKey;
+
         public void AddLegend(string text, Color color)
         {
             Legends[text] = color;

@@ -439,4 +439,29 @@ public static class ApplicationSettings
     public static bool WaxupEditorAutoSelectOverlapping { get; set; }
     public static bool WaxupEditorAutoSelectSurfaceClickMode { get; set; }
     public static double WaxupOverlappWarning_IslandAreaThreshold { get; set; }
+
+    // Multi-tooth segmentation settings.
+    public static bool AreOcclusalAxisEditingPointsShowUp { get; set; }
+    public static int AutoSegmentationRepeatIntervalMilliseconds { get; set; }
+    public static bool CloudBackendAllowAskUserToEnable { get; set; }
+    public static bool CloudBackendMultiToothSegmentationPerformAutoDetectionAllowedRPC { get; set; }
+    public static bool CloudBackendMultiToothSegmentationPerformAutoDetectionAllowedRPCCheckMonitorMustBeAvailableOnStart { get; set; }
+    public static int CloudBackendMultiToothSegmentationScanReductionTriangleCountForSlowInternet { get; set; }
+    public static int CloudBackendShowMeshReductionMode { get; set; }
+    public static bool MultiToothSegmentationAllowCopyInWizard { get; set; }
+    public static bool? MultiToothSegmentationAllowCopyInWizardEnabledByDefault { get; set; }
+    public static bool MultiToothSegmentationAskToEnableCloudBackend { get; set; }
+    public static bool MultiToothSegmentationAutoDetectionContinueSegmentationOndemand { get; set; }
+    public static TeethNumberer.AutoDetectionType MultiToothSegmentationAutoDetectionType { get; set; }
+    public static bool MultiToothSegmentationAutoStart { get; set; }
+    public static bool MultiToothSegmentationAutoStartAllowUseScanInfo { get; set; }
+    public static bool MultiToothSegmentationDisableSollaDor { get; set; }
+    public static bool MultiToothSegmentationFrontalAxisVisualization { get; set; }
+    public static bool MultiToothSegmentationFrontalAxisVisualizationAllowUserCorrection { get; set; }
+    public static bool MultiToothSegmentationPerformAutoDetectionAllowed { get; set; }
+    public static bool MultiToothSegmentationPerformAutoDetectionShowProgress { get; set; }
+    public static bool MultiToothSegmentationShowAdvancedBottomGenerationParameters { get; set; }
+    public static bool MultiToothSegmentationShowSkipWizardButton { get; set; }
+    public static bool MultiToothSegmentationShowSkipWizardButtonThenDontAskWithMessageBox { get; set; }
+    public static SequentialStepsMode MultiToothSegmentationUseSequentialCorrectionSteps_EntryMode { get; set; }
 }
