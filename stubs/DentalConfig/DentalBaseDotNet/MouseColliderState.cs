@@ -24,5 +24,7 @@ namespace DentalBaseDotNet
         Full,
         Outline,
         Always,
+        CollideAlways,
+        NoMouseCollider,
     }
 }

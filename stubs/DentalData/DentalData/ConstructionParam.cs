@@ -4,6 +4,8 @@ namespace DentalData;
 public enum ConstructionParam
 {
     PartCantBeSplit,
+    CROWN_GEN_STYLE_INDEX,
+    CrownGenerationActivationMode,
     TOTAL_PROSTHESIS_BASE_BOTTOM_OFFSET,
     TOTAL_PROSTHESIS_BASE_BOTTOM_OFFSET_HORIZONTAL,
     TOTAL_PROSTHESIS_BASE_BOTTOM_OFFSET_TO_SCANDATA,
@@ -116,4 +118,6 @@ public enum ConstructionParam
     SurgicalGuide_UserDefined_ModelAttachment_Parametric,
     CopyInWizardModeInMultiToothSegmentation,
     CopyInWizardMode,
+    ProstheticToothScalingMode,
+    WelnodorToothLibraryPresetUsed,
 }

@@ -100,6 +100,7 @@ public class Jaw : IJaw
     public CutViewController CutViewController { get; set; }
 
     public event ToothPartChangedEventHandler OnToothPartChanged;
+    public event ToothChangedEventHandler OnToothChanged;
 
     // Called by whoever adds or changes a part of this jaw.
     public void RaiseToothPartChanged(ToothPart part) => OnToothPartChanged?.Invoke(this, new ChangedEventArgs(part));
@@ -155,5 +156,53 @@ public class Jaw : IJaw
     public TreatmentPlanOptions TreatmentPlanOptions { get; set; }
     public JawMovementData JawMovementData { get; set; }
     public bool IsFullDentureOrSingleArchDentureCase { get; set; }
+    // A denture case on one arch only, and which arches carry a denture.
+    public bool IsSingleArchDentureCase { get; set; }
+    public bool IsFullDentureOrSingleArchDentureCaseOnUpperJaw { get; set; }
+    public bool IsFullDentureOrSingleArchDentureCaseOnLowerJaw { get; set; }
     public int NumberOfScanObjectsOrConnectionObject { get; set; }
+
+    // The teeth of the other jaw at the place of the given tooth.
+    public List<Tooth> AntagonistsOf(Tooth tooth) => Teeth.Where(t => t.ToothNumber == tooth.ToothNumberInAntagonistJaw).ToList();
+
+    // The smile design settings read from a treatment image set (colours, field of view, mouth shading).
+    public SmileDesignSettings smileDesignSettings;
+
+    public class SmileDesignSettings
+    {
+        public Dictionary<string, System.Drawing.Color> colors;
+        public FovSettings fovSettings;
+        public MouthShadingSettings mouthShadingSettings;
+        public double? Shininess;
+
+        public class FovSettings
+        {
+            public FovSettings(double? distanceToCamera, double? fovFrontDepth, double? fovReferenceValue, double? fovReferenceWidth, DentalBaseDotNet.Vec3? fovFocalPoint, DentalBaseDotNet.Vec3? rotationCenter)
+            {
+                DistanceToCamera = distanceToCamera;
+                FovFrontDepth = fovFrontDepth;
+                FovReferenceValue = fovReferenceValue;
+                FovReferenceWidth = fovReferenceWidth;
+                FovFocalPoint = fovFocalPoint;
+                RotationCenter = rotationCenter;
+            }
+
+            public double? DistanceToCamera { get; }
+            public double? FovFrontDepth { get; }
+            public double? FovReferenceValue { get; }
+            public double? FovReferenceWidth { get; }
+            public DentalBaseDotNet.Vec3? FovFocalPoint { get; }
+            public DentalBaseDotNet.Vec3? RotationCenter { get; }
+        }
+
+        public class MouthShadingSettings
+        {
+            public double FalloffDistance { get; set; }
+            public double StartOffset { get; set; }
+            public double MaxDarkening { get; set; }
+            public double GingivaSpecular { get; set; }
+            public bool? CompensateFovOffset { get; set; }
+            public System.Drawing.Color AmbientColor { get; set; }
+        }
+    }
 }

@@ -51,5 +51,7 @@ namespace DentalData
         Missing,
         egdXt,
         egdHt,
+        TemporaryBridge,
+        PartlyUnrecognizedTooth,
     }
 }

@@ -15,6 +15,17 @@ namespace DentalHelperLib
             HourGlassText = show ? text : null;
         }
 
+        // The hour glass with a status text and a cancel button that cancels the given source.
+        public void ShowHourGlass(System.Windows.Window taskbarOwner, bool checkCanceled, string statusText, bool noProgress, bool hideDetailText, bool showCancelButtonIfCancelIsSupported, CancellationTokenSource cancellationTokenSource)
+        {
+            HourGlassText = statusText;
+        }
+
+        public void HideHourGlass()
+        {
+            HourGlassText = null;
+        }
+
         public void Dispose()
         {
             HourGlassText = null;
@@ -322,6 +333,12 @@ namespace DentalHelperLib
         public CancellationToken? GetCancellationTokenOfExecutingTask(bool createIfNotRunning)
         {
             return IsRunning || createIfNotRunning ? WatchDog.Token : null;
+        }
+
+        // The token of the task started last (the watchdog's).
+        public CancellationToken? GetCancellationTokenOfLastTask()
+        {
+            return WatchDog.Token;
         }
 
         public Task callFuncAsync(Action action)

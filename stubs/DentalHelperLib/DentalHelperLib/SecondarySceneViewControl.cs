@@ -8,6 +8,14 @@ public class SecondarySceneViewControl : IDisposable
 {
     private readonly Dictionary<ViewerObject, ViewerObject> secondaryOfPrimary = new();
 
+    // The form the XAML creates; InitializeSceneViewControl gives it its primary scene.
+    public SecondarySceneViewControl()
+    {
+        var viewer = new WPFViewer();
+        viewer.SetScene(SceneSecondary, true);
+        SceneContainer = viewer;
+    }
+
     public SecondarySceneViewControl(Scene scene, Jaw jaw, bool useD3D)
     {
         ScenePrimary = scene;
@@ -18,17 +26,41 @@ public class SecondarySceneViewControl : IDisposable
         SceneContainer = viewer;
     }
 
-    public Scene ScenePrimary { get; }
+    public Scene ScenePrimary { get; private set; }
     public Scene SceneSecondary { get; } = new Scene();
-    public Jaw Jaw { get; }
+    public Jaw Jaw { get; private set; }
     public bool UseD3D { get; }
     public System.Windows.FrameworkElement SceneContainer { get; }
 
+    public bool UseExternalAllocation { get; private set; }
+
+    public void InitializeSceneViewControl(Scene scene, Jaw jaw, bool useExternalAllocation)
+    {
+        ScenePrimary = scene;
+        Jaw = jaw;
+        UseExternalAllocation = useExternalAllocation;
+    }
+
+    // Shows a copy of the primary object in the secondary scene and returns the copy.
+    public ViewerObject AddObject(ViewerObject primary)
+    {
+        var secondary = new ViewerObject(SceneSecondary);
+        secondary.CopyMeshAndAllDataAndAllMetaDataAndRenderPropertiesFrom(primary);
+        secondaryOfPrimary[primary] = secondary;
+        return secondary;
+    }
+
     public void AddObjectManualCreatedSecondary(ViewerObject primary, ViewerObject secondary) => secondaryOfPrimary[primary] = secondary;
 
-    public ViewerObject GetSecondary(ViewerObject primary) => secondaryOfPrimary.GetValueOrDefault(primary);
+    public ViewerObject GetSecondary(ViewerObject primaryObject) => primaryObject == null ? null : secondaryOfPrimary.GetValueOrDefault(primaryObject);
 
-    public ViewerObject GetPrimary(ViewerObject secondary) => secondaryOfPrimary.FirstOrDefault(p => p.Value == secondary).Key;
+    // The primary objects that have a copy in the secondary scene.
+    public IEnumerable<ViewerObject> PrimaryViewObjects => secondaryOfPrimary.Keys;
+
+    // Drops the copy of a primary object.
+    public void RemovePrimary(ViewerObject primary) => secondaryOfPrimary.Remove(primary);
+
+    public ViewerObject GetPrimary(ViewerObject secondaryObject) => secondaryOfPrimary.FirstOrDefault(p => p.Value == secondaryObject).Key;
 
     public void Dispose()
     {

@@ -8,11 +8,19 @@ public interface IMonitoringService
     // Asks the backend again which features it offers.
     Task GetFeatures(bool forceRefresh);
 
-    // Whether the backend answered the last check; null before the first.
+    // Whether the cloud backend answered the last connectivity check (null: not checked).
     bool? IsBackendReachable { get; }
 
-    // The last measured connection speed, or null before the first measurement.
-    Monitoring.ThroughputMeasurement LastThroughputMeasurement { get; }
+    Task ForceConnectivityCheckAsync();
+
+    // The last measured upload and download rates (null: not measured).
+    IMonitoringService.ThroughputMeasurement LastThroughputMeasurement { get; }
 
     Task MeasureThroughput(bool force);
+
+    // A measured transfer rate to the cloud backend.
+    public class ThroughputMeasurement
+    {
+        public double UploadBytesPerSecond { get; set; }
+    }
 }

@@ -403,6 +403,62 @@ public static class ApplicationSettings
     public static double ProstheticGothicArchTracerEditingDefaultOpacity { get; set; }
     public static double ProstheticGothicArchTracerEditingInactiveOpacity { get; set; }
     public static List<BridgeConnectorShape> BridgeConnectorShapes { get; set; } = new();
+    public static bool ProstheticToothDownloadTriggerLocalCacheRefreshAfterwards { get; set; }
+    public static bool ProstheticToothLibraryManagerAllowStartExe { get; set; }
+    public static bool TotalProsthesisBridgeConnectorsAllowed { get; set; }
+    public static bool TotalProsthesisForceReloadAllLibrariesOnToothPlacementStart { get; set; }
+    public static bool TotalProsthesisPresetsEnabled { get; set; }
+    public static bool TotalProsthesisPresetsEnforceUseAndDisallowCustom { get; set; }
+    public static bool TotalProsthesisPresetsUseByDefault { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementAutomaticInitialPlacement { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementEnableFilterableComboBox { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementShowFilters { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementUncheckCheckboxIfAtLeastOneOptionallyScalableToothIsNotConnected { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementUncheckCheckboxIfThereAreOptionallyScalableTeethWithBridgeConnectors { get; set; }
+    public static bool TotalProsthesisProstheticToothScalingDetectionOnToothPlacementStart { get; set; }
+    public static string ProstheticToothDownloadURLScalablePostfix { get; set; }
+    public static string ProstheticToothDownloadURLNonScalablePostfix { get; set; }
+    public static int? TotalProsthesisPresetsEnabledLibraryScalingFilterWPFChildrenIndex { get; set; }
+    public static double TotalProsthesisPresetsEnabledLibraryScalingFilterWPFChildrenIndexMarginOfControlBelowIfZero { get; set; } = double.NaN;
+    public static string ProstheticToothDownloadURL { get; set; }
+    public static string ProstheticToothLibraryRestrictionRegEx { get; set; }
+
+    // Crown generation settings (AI cloud backend).
+    public static bool AllowSaveFileForProductionForToothModelsAllowCryptoOnly { get; set; }
+    public static bool AutoSaveSceneOnImportantSteps_AlsoAfterCloudCrownGeneration { get; set; }
+    public static bool CloudBackendAllowAskUserToEnable { get; set; }
+    public static bool? CloudBackendCrownGenerationAllTeethInJaw { get; set; }
+    public static bool CloudBackendCrownGenerationAllowed { get; set; }
+    public static bool? CloudBackendCrownGenerationAllowedForThisUserSession { get; set; }
+    public static bool CloudBackendCrownGenerationAskToEnableCloudBackend { get; set; }
+    public static bool CloudBackendCrownGenerationAutoShowDistanceToAntagonist { get; set; }
+    public static bool CloudBackendCrownGenerationAutoSwitchToNewCloudResults { get; set; }
+    public static bool CloudBackendCrownGenerationBackCancelKeepsNewToothParts { get; set; }
+    public static bool CloudBackendCrownGenerationContinueWithSingleToothPlacementIfSingleAcceptedTooth { get; set; }
+    public static bool CloudBackendCrownGenerationFindExistingJobResults { get; set; }
+    public static bool CloudBackendCrownGenerationFindExistingJobResultsWaitCycleWhileCalculating { get; set; }
+    public static int CloudBackendCrownGenerationFindExistingJobResultsWaitCycleWhileCalculatingDelay { get; set; }
+    public static int CloudBackendCrownGenerationFindExistingJobResultsWaitCycleWhileCalculatingTestDebugCount { get; set; }
+    public static bool CloudBackendCrownGenerationInstantAnatomicToothMorphingActive { get; set; }
+    public static bool CloudBackendCrownGenerationInstantAnatomicToothMorphingUIVisible { get; set; }
+    public static bool CloudBackendCrownGenerationLockedCrownWorkflow { get; set; }
+    public static bool CloudBackendCrownGenerationLockedCrownWorkflowShowUnlockErrors { get; set; }
+    public static bool CloudBackendCrownGenerationMultiRequireAllTeethMetaData { get; set; }
+    public static bool CloudBackendCrownGenerationOnLoadFindExistingJobResultsSkipEULADialogWhenOnlySearching { get; set; }
+    public static bool CloudBackendCrownGenerationProcessorProbeBackendCapabilitiesForScene { get; set; }
+    public static string CloudBackendCrownGenerationStyleListForConstructionParam { get; set; }
+    public static bool CloudBackendCrownGenerationSwitchToMyResultForAllTeethWhenItGetsAvailable { get; set; }
+    public static bool CloudBackendProbeCapabilitiesForScene { get; set; }
+    public static int CloudBackendProbeCapabilitiesForSceneTimeOutMSFrontEndBlocking { get; set; }
+    public static int CloudBackendShowMeshReductionMode { get; set; }
+    public static int CrownGenActivationMode { get; set; }
+    public static bool CrownGenStyleTransferStrengthVisible { get; set; }
+    public static bool CryptoMeshOutputEnforce { get; set; }
+    public static bool SaveToothModelsAutomaticallyAlsoAfterCrownGeneration { get; set; }
+    public static bool SaveToothModelsAutomaticallyForAllWorkflows { get; set; }
+    public static bool IsMouseOnlyOperation { get; set; }
+    public static bool UseTouchUI { get; set; }
+    public static bool UseServerResources { get; set; }
 
     public static bool SmileDesignUseFeatureDetector { get; set; }
     // Mesh editor settings.
@@ -443,11 +499,9 @@ public static class ApplicationSettings
     // Multi-tooth segmentation settings.
     public static bool AreOcclusalAxisEditingPointsShowUp { get; set; }
     public static int AutoSegmentationRepeatIntervalMilliseconds { get; set; }
-    public static bool CloudBackendAllowAskUserToEnable { get; set; }
     public static bool CloudBackendMultiToothSegmentationPerformAutoDetectionAllowedRPC { get; set; }
     public static bool CloudBackendMultiToothSegmentationPerformAutoDetectionAllowedRPCCheckMonitorMustBeAvailableOnStart { get; set; }
     public static int CloudBackendMultiToothSegmentationScanReductionTriangleCountForSlowInternet { get; set; }
-    public static int CloudBackendShowMeshReductionMode { get; set; }
     public static bool MultiToothSegmentationAllowCopyInWizard { get; set; }
     public static bool? MultiToothSegmentationAllowCopyInWizardEnabledByDefault { get; set; }
     public static bool MultiToothSegmentationAskToEnableCloudBackend { get; set; }
@@ -464,4 +518,58 @@ public static class ApplicationSettings
     public static bool MultiToothSegmentationShowSkipWizardButton { get; set; }
     public static bool MultiToothSegmentationShowSkipWizardButtonThenDontAskWithMessageBox { get; set; }
     public static SequentialStepsMode MultiToothSegmentationUseSequentialCorrectionSteps_EntryMode { get; set; }
+    public static string NestingStabilizerLibraryDir { get; set; }
+    public static double NestingStabilizerLibraryImageRotation { get; set; }
+    public static bool AddRemoveMeshApplyAllowMatchingByImplants { get; set; }
+    public static double AddRemoveMeshApplyAllowMatchingByImplantsAxisWeight { get; set; }
+    public static bool? AddRemoveMeshApplySceneMatrix { get; set; }
+    public static bool AddRemoveMeshApplySceneMatrixAutoDetectByFileNames { get; set; }
+    public static bool AddRemoveMeshApplySceneMatrixFromPartialInfo { get; set; }
+    public static bool AddRemoveMeshRegistrationMoveAllPartsTogether { get; set; }
+    public static double? CorrectJawMovementKeepToothPlacementFixedGingivaOpacity { get; set; }
+    public static bool CorrectJawRelationAllowToKeepRelativeToothPlacementFixed { get; set; }
+    public static bool CorrectJawRelationKeepOcclusionPlacementFixedExceptDesignedIfIsFullDentureOrSingleArchDentureCase { get; set; }
+    public static double? CorrectJawRelationUnsegmentedJawOpacity { get; set; }
+    public static bool Image2DAllowLoadingTreatmentImagesHideAllButSmileImages { get; set; }
+    public static double Image2DOffsetForMultipleTreatmentImagesWithUnknownYCoordinate { get; set; }
+    public static DentalBaseDotNet.Vec3 Image2DToArticulatorCoordinateSystem { get; set; }
+    public static bool Image2DToArticulatorCoordinateSystemApplyInTreatmentImageDefault { get; set; }
+    public static DentalBaseDotNet.Vec3 Image2DTopLeftDefault { get; set; }
+    public static DentalBaseDotNet.Vec3 Image2DTopRightDefault { get; set; }
+    public static bool? LoadTreatmentImages_AutoDisplaceMouthCutOut { get; set; }
+    public static bool LoadTreatmentImages_AutoDisplaceMouthCutOutProjectOnRetracted { get; set; }
+    public static double LoadTreatmentImages_AutoDisplaceMouthCutOutProjectOnRetracted_FurtherDisplacement { get; set; }
+    public static bool LoadTreatmentImages_LoadDisplacementVectors { get; set; }
+    public static bool LoadTreatmentImages_LoadDisplacementVectorsForceOntoImageAxis { get; set; }
+    public static double LoadTreatmentImages_LoadDisplacementVectorsMinThreshold { get; set; }
+    public static bool LoadTreatmentImages_LoadMouthShadingSettings { get; set; }
+    public static bool LoadTreatmentImages_LoadSmileDesignColorDefinition { get; set; }
+    public static bool LoadTreatmentImages_LoadSmileDesignColorDefinitionOnlyIfNoColorsDefinedYet { get; set; }
+    public static bool LoadTreatmentImages_LoadSmileDesignFOVParameters { get; set; }
+    public static double SmileDesignGingivaSpecularDefault { get; set; }
+    public static string SmileDesignMouthShadingAmbientColorNameDefaultValue { get; set; }
+    public static double SmileDesignMouthShadingFalloffDistanceDefaultValue { get; set; }
+    public static double SmileDesignMouthShadingMaxDarkeningDefaultValue { get; set; }
+    public static double SmileDesignMouthShadingStartOffsetDefaultValue { get; set; }
+    public static double SmileDesignRetractedImageDepthRelativeToBackDepth { get; set; }
+    public static double ToothCutViewWidth { get; set; }
+    public static double ToothCutViewHeight { get; set; }
+    // 0 none, 1 discrete, 2 smooth.
+    public static int ToothCutViewDefaultAutoRotationMode { get; set; }
+    public static int ToothCutViewDigitsAfterDecimalPoint { get; set; }
+    public static bool ToothCutViewAllowExternalCutViewManipulation { get; set; }
+    public static bool ToothCutViewHideRectangleInLockedFollowMouseMode { get; set; }
+    public static bool ToothCutViewHideRectangleInterior { get; set; }
+    public static bool ToothCutViewHideRectangleInteriorInLockedFollowMouseMode { get; set; }
+    public static bool ToothCutViewIntersectionLinesAlwaysOpaque { get; set; }
+    public static bool ToothCutViewRotationOnArrowDoubleClickEnabled { get; set; }
+    public static bool ToothCutViewShowIntersectionLineInMainViewer { get; set; }
+    public static bool ToothCutViewRenderIntersectionLinesWithBorder { get; set; }
+    public static bool ToothCutViewRenderIntersectionLinesWithAutoAdaptBorder { get; set; }
+    public static double ToothCutViewIntersectionLineBorderWidth { get; set; }
+    public static bool ToothCutViewAddAdditionalViewerObjects { get; set; }
+    public static bool DrawViewerGridInForeground { get; set; }
+    public static bool ShowHideObjectsWithMouseButtonClicksUseMiddle { get; set; }
+    public static bool ShowSolverenSearchWindowInsteadOfContextMenuIn3DViewer { get; set; }
+    public static bool ViewerAnimateViewChanges { get; set; }
 }
