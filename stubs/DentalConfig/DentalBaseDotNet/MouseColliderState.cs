@@ -26,5 +26,6 @@ namespace DentalBaseDotNet
         Always,
         CollideAlways,
         NoMouseCollider,
+        MouseColliderManual
     }
 }

@@ -134,6 +134,18 @@ public class OBox3
     // The half lengths of the box along its three axes.
     public Vec3 Extends => new(axes[0].Length, axes[1].Length, axes[2].Length);
 
+    // The eight corners: the center plus or minus each half axis.
+    public List<Vec3> Corners
+    {
+        get
+        {
+            var corners = new List<Vec3>();
+            for (int i = 0; i < 8; i++)
+                corners.Add(Center + axes[0] * ((i & 1) == 0 ? -1 : 1) + axes[1] * ((i & 2) == 0 ? -1 : 1) + axes[2] * ((i & 4) == 0 ? -1 : 1));
+            return corners;
+        }
+    }
+
     public OBox3 GetScaled(double factor) => new(Center, axes[0] * factor, axes[1] * factor, axes[2] * factor);
 
     /// <summary>Whether the ray meets the box; near and far are the ray parameters where it enters and leaves (slabs of the three axes).</summary>
