@@ -23,6 +23,7 @@ namespace DentalBaseDotNet
         MeshObserver,
         Full,
         Outline,
+        Always,
         CollideAlways,
         NoMouseCollider,
         MouseColliderManual,

@@ -116,6 +116,8 @@ public enum ConstructionParam
     BASE_MIN_THICKNESS_MED = ProstheticBaseMinThicknessUnderTeeth,
     SURFACE_OFFSET = MinimalThickness,
     SurgicalGuide_UserDefined_ModelAttachment_Parametric,
+    CopyInWizardModeInMultiToothSegmentation,
+    CopyInWizardMode,
     ProstheticToothScalingMode,
     WelnodorToothLibraryPresetUsed,
     PreparationMarginRepairAllowSmoothing,

@@ -47,6 +47,10 @@ namespace DentalData
         NewManufacturedWithImplant,
         NewManufacturedWithPostAndCore,
         RetainDistalAndMesialContact,
+        BiteSplintGap,
+        Missing,
+        egdXt,
+        egdHt,
         TemporaryBridge,
         PartlyUnrecognizedTooth,
     }

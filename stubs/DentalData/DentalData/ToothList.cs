@@ -27,7 +27,7 @@ namespace DentalData
         }
 
         // The numbers of the parts' teeth as shown to the user, each once, sorted along the jaw when asked.
-        public static string ToothNumbersForDisplay(IEnumerable<ToothPart> parts, bool sorted)
+        public static string ToothNumbersForDisplay(IEnumerable<ToothPart> parts, bool sorted = false)
         {
             var teeth = parts.SelectMany(p => p.Teeth).Distinct();
             return string.Join(", ", (sorted ? ToothSorter.GetSortedTeethAlongJaw(teeth) : teeth).Select(t => t.ToothNumberForDisplay));

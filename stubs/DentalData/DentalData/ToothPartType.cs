@@ -315,6 +315,7 @@ namespace DentalData
         GeneratedAntagonistForInitialAlignment = -3601,
         FaceScan = -3602,
         WaxupSituScan = -3603,
+        Reconstruction = -3604,
         AESTHETIC_PLATE = -3300,
         ALIGNERTEMPLATE = -3301,
         ANTAGONIST = -3302,
