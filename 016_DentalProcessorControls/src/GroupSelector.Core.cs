@@ -48,11 +48,18 @@ namespace DentalProcessorControls
         private readonly Brush _GroupSelectorForegroundBrush = SystemColors.ControlTextBrush;
         private readonly Brush _GroupSelectorHighlightedForegroundBrush = Brushes.OrangeRed;
 
-        public GroupSelector(Scene scene)
+        public GroupSelector(Scene scene) : this(scene, scene?.Jaw)
+        {
+        }
+
+        /// <summary>
+        /// The selector of a scene whose jaw is not the scene's own (a scene file shown beside the main scene).
+        /// </summary>
+        public GroupSelector(Scene scene, Jaw jaw)
         {
             InitializeComponent();
             Scene = scene;
-            Jaw = scene?.Jaw;
+            Jaw = jaw;
 
             m_UpdateTimer = new DispatcherTimer(DispatcherPriority.Background) { Interval = TimeSpan.FromMilliseconds(100) };
             m_UpdateTimer.Tick += OnUpdateTimer;
@@ -80,6 +87,17 @@ namespace DentalProcessorControls
         public Scene Scene { get; }
 
         public Jaw Jaw { get; }
+
+        /// <summary>
+        /// The selector is never taller than its owner window and follows the window's height.
+        /// </summary>
+        public void InitializeDynamicHeight(Window owner)
+        {
+            if (owner == null)
+                return;
+            MaxHeight = owner.ActualHeight;
+            owner.SizeChanged += (s, e) => MaxHeight = owner.ActualHeight;
+        }
 
         public bool TouchScreenButtonVisibilityButtonIsChecked
         {

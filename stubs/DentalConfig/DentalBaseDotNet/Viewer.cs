@@ -181,4 +181,13 @@ public class Viewer : IDisposable
 
     // The viewing direction of the camera (held; the host's renderer moves it).
     public Vec3 ViewAxisZ { get; set; } = Vec3.AxisZ;
+
+    public event EventHandler BackColorChanged;
+
+    // Frees the memory of disposed viewer objects.
+    public static void GarbageCollector()
+    {
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+    }
 }

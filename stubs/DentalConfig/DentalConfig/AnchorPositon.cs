@@ -7,5 +7,7 @@ namespace DentalConfig
         RightBottom,
         Bottom_Right,
         CenterCenter,
+        LeftTop,
+        RightTop,
     }
 }

@@ -18,5 +18,11 @@ namespace DentalConfig
 
         // Whether the log entry of the test records a failure.
         public bool LogEntryFailureCondition { get; set; }
+
+        // A token for another control's part of the same test run: the same scenario.
+        public SelfTestDataToken(SelfTestDataToken other) : this(other.Id)
+        {
+            TestScenarioID = other.TestScenarioID;
+        }
     }
 }

@@ -191,4 +191,41 @@ public class Jaw : IJaw
             public System.Drawing.Color AmbientColor { get; set; }
         }
     }
+
+    public Jaw()
+    {
+    }
+
+    public Jaw(System.Windows.Threading.Dispatcher dispatcher) => Dispatcher = dispatcher;
+
+    // The project file the jaw is saved to.
+    public string ProjectFile { get; set; }
+
+    public void Clear() => Teeth.Clear();
+
+    private int toothSelectionDisabledLocks;
+
+    // Tooth selection stays disabled until every lock taken is disposed.
+    public IDisposable ToothSelectionDisabledLock()
+    {
+        toothSelectionDisabledLocks++;
+        ToothSelectionDisabled = true;
+        return new ToothSelectionDisabledLockHolder(this);
+    }
+
+    private sealed class ToothSelectionDisabledLockHolder : IDisposable
+    {
+        private Jaw jaw;
+
+        public ToothSelectionDisabledLockHolder(Jaw jaw) => this.jaw = jaw;
+
+        public void Dispose()
+        {
+            if (jaw == null)
+                return;
+            if (--jaw.toothSelectionDisabledLocks == 0)
+                jaw.ToothSelectionDisabled = false;
+            jaw = null;
+        }
+    }
 }

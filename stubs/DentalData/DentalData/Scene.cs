@@ -218,4 +218,13 @@ public class Scene : Viewer, IScene, IDisposable
     // Cuts the pieces inside the clicked polygon out of the objects; the host's mesh kernel cuts, so nothing is cut here.
     public Dictionary<ViewerObject, List<ViewerObject>> PolygonSelectionCutOutPieces(List<ViewerObject> objects, List<PolygonSelectionClick> clicks, bool keepInside, int textureCoordIndex, bool a, bool b, bool c, bool d, Vec3 direction, Vec3 directionDown)
         => new Dictionary<ViewerObject, List<ViewerObject>>();
+
+    public BackgroundGradient BackgroundGradient { get; set; } = new BackgroundGradient();
+
+    // Removes every object from the scene.
+    public void ClearScene()
+    {
+        foreach (var o in ViewerObjects.ToList())
+            RemoveObject(o);
+    }
 }

@@ -3,8 +3,17 @@ namespace DentalData;
 
 public class SceneFile
 {
-    // The jaw the scene holds.
+    // The scene and the jaw it holds.
+    public Scene _scene;
     public Jaw _jaw;
+
+    // Drops the scene and jaw read from the file.
+    public void DisposeAndDiscardEverythingIncludingLoadedData()
+    {
+        _scene?.Dispose();
+        _scene = null;
+        _jaw = null;
+    }
 
     // The host reads its scene file format; nothing is read here (null: could not load).
     public static SceneFile Deserialize(string filename) => null;

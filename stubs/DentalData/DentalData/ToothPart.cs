@@ -224,4 +224,9 @@ public class ToothPart : ViewerObject
     // The connected pieces of the mesh as separate objects; the host's mesh kernel splits them, so none here.
     public List<ViewerObject> GetMeshComponents(bool copyMatrix) => new List<ViewerObject>();
 
+
+    // The short name shown for the part, taken from its description.
+    public string ShortName { get; private set; }
+
+    public void UpdateShortName() => ShortName = GetPartDescription();
 }

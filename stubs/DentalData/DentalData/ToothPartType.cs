@@ -359,6 +359,8 @@ namespace DentalData
         UPPERJAWSCAN = -3350,
         WAXUP_SCAN = -3351,
         unsegmentedJaw = -3352,
+        Registration3D = -3353,
+        TwoDImageAligned = -3354,
         Bite = -3901,
         ManipulationObject = -3902,
         PreparationLimit = -3903,

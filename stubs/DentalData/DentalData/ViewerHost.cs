@@ -17,6 +17,14 @@ namespace DentalData
         public System.Windows.FrameworkElement SceneContainer { get; set; }
         public bool IsUsingD3D { get; set; }
 
+        // Shows another scene (a null scene only when checkForNullViewer is off).
+        public void ChangeScene(DentalBaseDotNet.Viewer scene, bool checkForNullViewer)
+        {
+            if (checkForNullViewer && scene == null)
+                throw new ArgumentNullException(nameof(scene));
+            Scene = scene;
+        }
+
         // The renderer's set-up on the window handle is the host's.
         public void InitializeWPFScene(IntPtr windowHandle) { }
 

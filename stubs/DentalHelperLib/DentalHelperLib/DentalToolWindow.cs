@@ -5,7 +5,7 @@ namespace DentalHelperLib
 {
     public class DentalToolWindow : DentalGUIHelper.DentalToolWindowBase
     {
-        public DentalToolWindow(System.Windows.Window owner, Scene scene, System.Windows.UIElement content, string title, string positionKey = null, bool rememberPosition = false)
+        public DentalToolWindow(System.Windows.Window owner, Scene scene, System.Windows.UIElement content, string title, string positionKey = null, bool rememberPosition = false, bool ownModalLock = false)
         {
             Owner = owner;
             Scene = scene;

@@ -18,6 +18,14 @@ public class SecondarySceneViewControl : IDisposable
         SceneContainer = viewer;
     }
 
+    // A second viewer beside the given scene, for its jaw.
+    public SecondarySceneViewControl(Scene scene) : this(scene, scene?.Jaw, false)
+    {
+    }
+
+    // The window the viewer is shown in.
+    public System.Windows.FrameworkElement WpfControl { get; set; }
+
     public Scene ScenePrimary { get; }
     public Scene SceneSecondary { get; } = new Scene();
     public Jaw Jaw { get; }

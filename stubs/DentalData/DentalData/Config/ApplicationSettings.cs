@@ -435,4 +435,11 @@ public static class ApplicationSettings
     public static double SmileDesignMouthShadingMaxDarkeningDefaultValue { get; set; }
     public static double SmileDesignMouthShadingStartOffsetDefaultValue { get; set; }
     public static double SmileDesignRetractedImageDepthRelativeToBackDepth { get; set; }
+    public static bool AddRemoveMeshScenesRegistrationAllowVirtualJawImprint { get; set; }
+    // The folder for temporary files.
+    public static string TEMP { get; set; } = System.IO.Path.GetTempPath();
+    // The default background colours of a viewer (top and bottom).
+    public static System.Windows.Media.Color ViewerDefaultBackgroundColorTop { get; set; }
+    public static System.Windows.Media.Color ViewerDefaultBackgroundColorBottom { get; set; }
+    public static (System.Windows.Media.Color, System.Windows.Media.Color) GetViewerDefaultBackgroundColor() => (ViewerDefaultBackgroundColorTop, ViewerDefaultBackgroundColorBottom);
 }
