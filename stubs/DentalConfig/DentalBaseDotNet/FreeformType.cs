@@ -15,6 +15,8 @@ namespace DentalBaseDotNet
         Scale,
         ScaleAxial,
         RotateAroundPoint,
+        RotateTranslate,
         NORMAL,
+        TryNone
     }
 }

@@ -58,7 +58,7 @@ namespace DentalBaseDotNet
 
         public double Dot(Vec3 v) => X * v.X + Y * v.Y + Z * v.Z;
 
-        public Vec3 Cross(Vec3 v) => new Vec3(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
+        public Vec3 Cross(Vec3 vec) => new Vec3(Y * vec.Z - Z * vec.Y, Z * vec.X - X * vec.Z, X * vec.Y - Y * vec.X);
 
         public double distanceTo(Vec3 o) => (this - o).Length;
 
@@ -74,6 +74,9 @@ namespace DentalBaseDotNet
         }
 
         public Vec3 GetNormalized() => this * (1 / Length);
+
+        // The normalized vector, or the given default for a zero, NaN or infinite vector.
+        public Vec3 GetNormalizedOrDefault(Vec3 defaultValue) => isZeroVector || isNaN_Or_Infinity ? defaultValue : GetNormalized();
 
         /// <summary>This vector without its part along the given direction.</summary>
         public Vec3 GetOrthogonalized(Vec3 direction)
@@ -108,6 +111,9 @@ namespace DentalBaseDotNet
         public bool isAlmostEqual_SinglePrecision(Vec3 v) => isAlmostEqual(v, 1e-5);
 
         public Vec3 MultiplyComponents(Vec3 o) => new Vec3(X * o.X, Y * o.Y, Z * o.Z);
+
+        // The point the fraction t of the way from this point to the other.
+        public Vec3 Lerp(Vec3 other, double t) => this + (other - this) * t;
 
         public static Vec3 operator +(Vec3 a, Vec3 b) => new Vec3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
 

@@ -7,6 +7,7 @@ namespace DentalConfig
         RightBottom,
         Bottom_Right,
         CenterCenter,
+        TopLeft,
         LeftTop,
         RightTop,
     }

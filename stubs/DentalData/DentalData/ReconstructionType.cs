@@ -47,6 +47,7 @@ namespace DentalData
         NewManufacturedWithImplant,
         NewManufacturedWithPostAndCore,
         RetainDistalAndMesialContact,
+        TemporaryBridge,
         PartlyUnrecognizedTooth,
     }
 }

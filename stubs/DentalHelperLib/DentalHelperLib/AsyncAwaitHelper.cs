@@ -15,6 +15,17 @@ namespace DentalHelperLib
             HourGlassText = show ? text : null;
         }
 
+        // The hour glass with a status text and a cancel button that cancels the given source.
+        public void ShowHourGlass(System.Windows.Window taskbarOwner, bool checkCanceled, string statusText, bool noProgress, bool hideDetailText, bool showCancelButtonIfCancelIsSupported, CancellationTokenSource cancellationTokenSource)
+        {
+            HourGlassText = statusText;
+        }
+
+        public void HideHourGlass()
+        {
+            HourGlassText = null;
+        }
+
         public void Dispose()
         {
             HourGlassText = null;
@@ -271,6 +282,21 @@ namespace DentalHelperLib
             }
         }
 
+        // endIndicator: whether the helper shows the run as ended afterwards; tokenSource is cancelled when the user cancels the run.
+        public async Task<T> AddExternalTaskAndAwait<T>(Task<T> task, bool endIndicator, CancellationTokenSource tokenSource)
+        {
+            System.Windows.RoutedEventHandler cancel = (s, e) => tokenSource?.Cancel();
+            CancelButtonClickedByInHelperControlUser += cancel;
+            try
+            {
+                return await AddExternalTaskAndAwait(task);
+            }
+            finally
+            {
+                CancelButtonClickedByInHelperControlUser -= cancel;
+            }
+        }
+
         public async Task AddExternalTaskAndAwait(Task task)
         {
             IsRunning = true;
@@ -296,11 +322,15 @@ namespace DentalHelperLib
             return IsRunning || createIfNotRunning ? WatchDog.Token : null;
         }
 
+        // The token of the task started last (the watchdog's).
+        public CancellationToken? GetCancellationTokenOfLastTask()
+        {
+            return WatchDog.Token;
+        }
+
         public Task callFuncAsync(Action action)
         {
             return callFuncAsync(() => { action(); return true; });
         }
-
-        public void HideHourGlass() => ShowHourGlass(null, false, null);
     }
 }

@@ -403,6 +403,100 @@ public static class ApplicationSettings
     public static double ProstheticGothicArchTracerEditingDefaultOpacity { get; set; }
     public static double ProstheticGothicArchTracerEditingInactiveOpacity { get; set; }
     public static List<BridgeConnectorShape> BridgeConnectorShapes { get; set; } = new();
+    public static bool ProstheticToothDownloadTriggerLocalCacheRefreshAfterwards { get; set; }
+    public static bool ProstheticToothLibraryManagerAllowStartExe { get; set; }
+    public static bool TotalProsthesisBridgeConnectorsAllowed { get; set; }
+    public static bool TotalProsthesisForceReloadAllLibrariesOnToothPlacementStart { get; set; }
+    public static bool TotalProsthesisPresetsEnabled { get; set; }
+    public static bool TotalProsthesisPresetsEnforceUseAndDisallowCustom { get; set; }
+    public static bool TotalProsthesisPresetsUseByDefault { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementAutomaticInitialPlacement { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementEnableFilterableComboBox { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementShowFilters { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementUncheckCheckboxIfAtLeastOneOptionallyScalableToothIsNotConnected { get; set; }
+    public static bool TotalProsthesisProstheticToothPlacementUncheckCheckboxIfThereAreOptionallyScalableTeethWithBridgeConnectors { get; set; }
+    public static bool TotalProsthesisProstheticToothScalingDetectionOnToothPlacementStart { get; set; }
+    public static string ProstheticToothDownloadURLScalablePostfix { get; set; }
+    public static string ProstheticToothDownloadURLNonScalablePostfix { get; set; }
+    public static int? TotalProsthesisPresetsEnabledLibraryScalingFilterWPFChildrenIndex { get; set; }
+    public static double TotalProsthesisPresetsEnabledLibraryScalingFilterWPFChildrenIndexMarginOfControlBelowIfZero { get; set; } = double.NaN;
+    public static string ProstheticToothDownloadURL { get; set; }
+    public static string ProstheticToothLibraryRestrictionRegEx { get; set; }
+
+    // Crown generation settings (AI cloud backend).
+    public static bool AllowSaveFileForProductionForToothModelsAllowCryptoOnly { get; set; }
+    public static bool AutoSaveSceneOnImportantSteps_AlsoAfterCloudCrownGeneration { get; set; }
+    public static bool CloudBackendAllowAskUserToEnable { get; set; }
+    public static bool? CloudBackendCrownGenerationAllTeethInJaw { get; set; }
+    public static bool CloudBackendCrownGenerationAllowed { get; set; }
+    public static bool? CloudBackendCrownGenerationAllowedForThisUserSession { get; set; }
+    public static bool CloudBackendCrownGenerationAskToEnableCloudBackend { get; set; }
+    public static bool CloudBackendCrownGenerationAutoShowDistanceToAntagonist { get; set; }
+    public static bool CloudBackendCrownGenerationAutoSwitchToNewCloudResults { get; set; }
+    public static bool CloudBackendCrownGenerationBackCancelKeepsNewToothParts { get; set; }
+    public static bool CloudBackendCrownGenerationContinueWithSingleToothPlacementIfSingleAcceptedTooth { get; set; }
+    public static bool CloudBackendCrownGenerationFindExistingJobResults { get; set; }
+    public static bool CloudBackendCrownGenerationFindExistingJobResultsWaitCycleWhileCalculating { get; set; }
+    public static int CloudBackendCrownGenerationFindExistingJobResultsWaitCycleWhileCalculatingDelay { get; set; }
+    public static int CloudBackendCrownGenerationFindExistingJobResultsWaitCycleWhileCalculatingTestDebugCount { get; set; }
+    public static bool CloudBackendCrownGenerationInstantAnatomicToothMorphingActive { get; set; }
+    public static bool CloudBackendCrownGenerationInstantAnatomicToothMorphingUIVisible { get; set; }
+    public static bool CloudBackendCrownGenerationLockedCrownWorkflow { get; set; }
+    public static bool CloudBackendCrownGenerationLockedCrownWorkflowShowUnlockErrors { get; set; }
+    public static bool CloudBackendCrownGenerationMultiRequireAllTeethMetaData { get; set; }
+    public static bool CloudBackendCrownGenerationOnLoadFindExistingJobResultsSkipEULADialogWhenOnlySearching { get; set; }
+    public static bool CloudBackendCrownGenerationProcessorProbeBackendCapabilitiesForScene { get; set; }
+    public static string CloudBackendCrownGenerationStyleListForConstructionParam { get; set; }
+    public static bool CloudBackendCrownGenerationSwitchToMyResultForAllTeethWhenItGetsAvailable { get; set; }
+    public static bool CloudBackendProbeCapabilitiesForScene { get; set; }
+    public static int CloudBackendProbeCapabilitiesForSceneTimeOutMSFrontEndBlocking { get; set; }
+    public static int CloudBackendShowMeshReductionMode { get; set; }
+    public static int CrownGenActivationMode { get; set; }
+    public static bool CrownGenStyleTransferStrengthVisible { get; set; }
+    public static bool CryptoMeshOutputEnforce { get; set; }
+    public static bool SaveToothModelsAutomaticallyAlsoAfterCrownGeneration { get; set; }
+    public static bool SaveToothModelsAutomaticallyForAllWorkflows { get; set; }
+    public static bool IsMouseOnlyOperation { get; set; }
+    public static bool UseTouchUI { get; set; }
+    public static bool UseServerResources { get; set; }
+
+    public static bool SmileDesignUseFeatureDetector { get; set; }
+    // Mesh editor settings.
+    public static bool AbutmentDesignLimitsForbidsSaveInFreeformMerged { get; set; }
+    public static bool AbutmentMatchingCutoutScandataCanBeRestoredInEditMeshs { get; set; }
+    public static bool ArticulatorAutoRun { get; set; }
+    public static double ArticulatorRemoveIntersectionsFromJawsCancelBecauseTooHighValue { get; set; }
+    public static bool AutoRunBenchmark { get; set; }
+    public static bool CancelAutoDisplayOfGenericMeshesInItGeneratingProcessors { get; set; }
+    public static bool FreeformAndEditScandataResaveToFile { get; set; }
+    public static bool MeshEditAlwaysSelectThrough { get; set; }
+    public static bool MeshEditKeepPartsVisibilityPreserved { get; set; }
+    public static bool MeshEditorAllowCutAlongPolygon { get; set; }
+    public static bool MeshEditorAllowResaveMergedParts { get; set; }
+    public static bool MeshEditorAutoSaveSceneAfterSaveAfterChangesInWizard { get; set; }
+    public static bool? MeshEditorAutoSaveSceneAfterSaveAlways { get; set; }
+    public static double MeshEditorCloseHoleMaxDiameter { get; set; }
+    public static bool MeshEditorPreselectCleanEdgeMode { get; set; }
+    public static double PerformWaxupScanRegistrationCutDistance { get; set; }
+    public static bool SaveFileToProductionDisabled { get; set; }
+    public static bool ScanDataEditorExpandEditOptionsExpanderPerDefault { get; set; }
+    public static bool ScanDataEditorExpandersMutuallyExclusiveInModelCreatorMode { get; set; }
+    public static bool ScanDataEditorLayoutWithExpanders { get; set; }
+    public static bool ScanDataEditorRemoveIntersectionsFromJaws { get; set; }
+    public static double ScanDataEditorRemoveIntersectionsFromJawsAutoRemoveThresholdDistanceBetweenJaws { get; set; }
+    public static bool? ScanDataEditorRemoveIntersectionsFromJawsAutomatic { get; set; }
+    public static bool ScanDataEditorRemoveIntersectionsFromJawsAutomatic_ShowNotification { get; set; }
+    public static double ScanDataEditorRemoveIntersectionsFromJawsIgnoreOnTrieButFailedValue { get; set; }
+    public static double ScanDataEditorRemoveIntersectionsFromJawsIgnoreTooHighValue { get; set; }
+    public static double ScanDataEditorRemoveIntersectionsFromJawsIgnoreTooLowValue { get; set; }
+    public static bool ScanDataEditorShowCutDivideCropButtons { get; set; }
+    public static bool ScanDataEditorShowNoIntersectionsRemovedNotification { get; set; }
+    public static bool TotalProsthesisDisableProstheticBaseProductionWhenMergedMetaDataDoesNotExist { get; set; }
+    public static bool WaxupEditorAutoSelectOverlapping { get; set; }
+    public static bool WaxupEditorAutoSelectSurfaceClickMode { get; set; }
+    public static double WaxupOverlappWarning_IslandAreaThreshold { get; set; }
+    public static string NestingStabilizerLibraryDir { get; set; }
+    public static double NestingStabilizerLibraryImageRotation { get; set; }
     public static bool AddRemoveMeshApplyAllowMatchingByImplants { get; set; }
     public static double AddRemoveMeshApplyAllowMatchingByImplantsAxisWeight { get; set; }
     public static bool? AddRemoveMeshApplySceneMatrix { get; set; }
@@ -442,4 +536,24 @@ public static class ApplicationSettings
     public static System.Windows.Media.Color ViewerDefaultBackgroundColorTop { get; set; }
     public static System.Windows.Media.Color ViewerDefaultBackgroundColorBottom { get; set; }
     public static (System.Windows.Media.Color, System.Windows.Media.Color) GetViewerDefaultBackgroundColor() => (ViewerDefaultBackgroundColorTop, ViewerDefaultBackgroundColorBottom);
+    public static double ToothCutViewWidth { get; set; }
+    public static double ToothCutViewHeight { get; set; }
+    // 0 none, 1 discrete, 2 smooth.
+    public static int ToothCutViewDefaultAutoRotationMode { get; set; }
+    public static int ToothCutViewDigitsAfterDecimalPoint { get; set; }
+    public static bool ToothCutViewAllowExternalCutViewManipulation { get; set; }
+    public static bool ToothCutViewHideRectangleInLockedFollowMouseMode { get; set; }
+    public static bool ToothCutViewHideRectangleInterior { get; set; }
+    public static bool ToothCutViewHideRectangleInteriorInLockedFollowMouseMode { get; set; }
+    public static bool ToothCutViewIntersectionLinesAlwaysOpaque { get; set; }
+    public static bool ToothCutViewRotationOnArrowDoubleClickEnabled { get; set; }
+    public static bool ToothCutViewShowIntersectionLineInMainViewer { get; set; }
+    public static bool ToothCutViewRenderIntersectionLinesWithBorder { get; set; }
+    public static bool ToothCutViewRenderIntersectionLinesWithAutoAdaptBorder { get; set; }
+    public static double ToothCutViewIntersectionLineBorderWidth { get; set; }
+    public static bool ToothCutViewAddAdditionalViewerObjects { get; set; }
+    public static bool DrawViewerGridInForeground { get; set; }
+    public static bool ShowHideObjectsWithMouseButtonClicksUseMiddle { get; set; }
+    public static bool ShowSolverenSearchWindowInsteadOfContextMenuIn3DViewer { get; set; }
+    public static bool ViewerAnimateViewChanges { get; set; }
 }
