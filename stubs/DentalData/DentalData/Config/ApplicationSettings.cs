@@ -533,9 +533,11 @@ public static class ApplicationSettings
     // The folder for temporary files.
     public static string TEMP { get; set; } = System.IO.Path.GetTempPath();
     // The default background colours of a viewer (top and bottom).
-    public static System.Windows.Media.Color ViewerDefaultBackgroundColorTop { get; set; }
-    public static System.Windows.Media.Color ViewerDefaultBackgroundColorBottom { get; set; }
-    public static (System.Windows.Media.Color, System.Windows.Media.Color) GetViewerDefaultBackgroundColor() => (ViewerDefaultBackgroundColorTop, ViewerDefaultBackgroundColorBottom);
+    public static System.Drawing.Color ViewerDefaultBackgroundColorTop { get; set; }
+    public static System.Drawing.Color ViewerDefaultBackgroundColorBottom { get; set; }
+    public static (System.Windows.Media.Color, System.Windows.Media.Color) GetViewerDefaultBackgroundColor()
+        => (System.Windows.Media.Color.FromArgb(ViewerDefaultBackgroundColorTop.A, ViewerDefaultBackgroundColorTop.R, ViewerDefaultBackgroundColorTop.G, ViewerDefaultBackgroundColorTop.B),
+            System.Windows.Media.Color.FromArgb(ViewerDefaultBackgroundColorBottom.A, ViewerDefaultBackgroundColorBottom.R, ViewerDefaultBackgroundColorBottom.G, ViewerDefaultBackgroundColorBottom.B));
     public static double ToothCutViewWidth { get; set; }
     public static double ToothCutViewHeight { get; set; }
     // 0 none, 1 discrete, 2 smooth.
