@@ -535,6 +535,12 @@ namespace DentalProcessorControls
             return StartCrownGeneration(teeth, null, null, requestReason, startCrownGenerationFlags, isPrepareAction, declineShallSetCloudBackendCrownGenerationProcessorForbiddenInWizard, null);
         }
 
+        // The form the preparation margin control calls, with the window and helper of its own step.
+        public Task<List<RunningTaskInformation>> StartCrownGeneration(IEnumerable<Tooth> teeth, StartCrownGenerationFlags startCrownGenerationFlags, string requestReason, bool isPrepareAction, bool declineShallSetCloudBackendCrownGenerationProcessorForbiddenInWizard, DentalCADWindow dentalCADWindow, AsyncAwaitHelper asyncAwaitHelper)
+        {
+            return StartCrownGeneration(teeth, asyncAwaitHelper, dentalCADWindow, requestReason, startCrownGenerationFlags, isPrepareAction, declineShallSetCloudBackendCrownGenerationProcessorForbiddenInWizard, null);
+        }
+
         /// <summary>
         /// Looks for earlier jobs of the teeth; with <paramref name="onlyPeekInsteadOfWaiting"/> it does not wait for
         /// running ones and tells the user they are still calculating.

@@ -25,5 +25,11 @@ namespace DentalBaseDotNet
         Outline,
         CollideAlways,
         NoMouseCollider,
+        MouseColliderManual,
+        DisableCompletely,
+        IsCollider,
+        NativeTriangleMesh,
+        NotAColliderForCollection,
+        No_Mouse_Collider,
     }
 }

@@ -23,4 +23,6 @@ public enum RetVal
     ToothInitializationExceptionOccured,
     SUCCESS,
     RETVAL_ERR_CANT_INIT_MESH,
+    NoError,
+    CODE_BUSY,
 }

@@ -4,12 +4,28 @@ namespace DentalConfig;
 public class ScopedCounter
 {
     private int _counter;
+    private readonly Action _onFirst;
+    private readonly Action _onLast;
+
+    public ScopedCounter()
+    {
+    }
+
+    // onFirst runs when the first scope opens, onLast when the last one closes.
+    public ScopedCounter(Action onFirst, Action onLast)
+    {
+        _onFirst = onFirst;
+        _onLast = onLast;
+    }
 
     public int Counter => _counter;
 
+    public bool HasHandles => _counter > 0;
+
     public IDisposable Increment()
     {
-        Interlocked.Increment(ref _counter);
+        if (Interlocked.Increment(ref _counter) == 1)
+            _onFirst?.Invoke();
         return new Scope(this);
     }
 
@@ -20,7 +36,8 @@ public class ScopedCounter
         public void Dispose()
         {
             var o = Interlocked.Exchange(ref _owner, null);
-            if (o != null) Interlocked.Decrement(ref o._counter);
+            if (o != null && Interlocked.Decrement(ref o._counter) == 0)
+                o._onLast?.Invoke();
         }
     }
 }

@@ -118,4 +118,10 @@ public enum ConstructionParam
     SurgicalGuide_UserDefined_ModelAttachment_Parametric,
     ProstheticToothScalingMode,
     WelnodorToothLibraryPresetUsed,
+    PreparationMarginRepairAllowSmoothing,
+    PreparationMarginRepairDisplayThreshold,
+    PreparationMarginRepairDragRadius,
+    PreparationMarginRepairMeshCuttingDistance,
+    PreparationMarginRepairSnapDistance,
+    PreparationMarginSubgingivaDetectorUsed,
 }

@@ -49,8 +49,6 @@ public class Scene : Viewer, IScene, IDisposable
     // The index of the object's part under the cursor, -1 when it is not under the cursor (no picking here).
     public int IsObjectUnderCursor(ViewerObject obj) => -1;
     public event System.Windows.Forms.MouseEventHandler MouseWheel;
-    // Raised for each step an object is moved by a freeform drag (object, relative matrix, object the mouse moved if different).
-    public event OnViewerFreeformMovementEventHandler OnViewerFreeformMovement;
     public (TouchScreenButtonActivationStates First, TouchScreenButtonActivationStates Second) TouchScreenButtonStates { get; private set; }
     public void SetTouchScreenButtonActivationStates(TouchScreenButtonActivationStates first, TouchScreenButtonActivationStates second) => TouchScreenButtonStates = (first, second);
     // Set while the touch screen button description follows the freeform settings.
@@ -66,12 +64,21 @@ public class Scene : Viewer, IScene, IDisposable
     public void SetRotationCenter(Vec3 location, bool synchronizeViews = false) => base.SetRotationCenter(location);
     public void ZoomToBox(ABox3 box) => ZoomBox = new OBox3(box);
     public void ZoomOutUntilFullyVisible(OBox3 box) => ZoomBox = box;
+    // The box around all objects of the scene (set by the host's renderer).
+    public ABox3 SceneBox { get; set; }
+    // The width of the view frustum at the view centre (set by the host's camera).
+    public float ViewFrustumWidth { get; set; }
+    public float GetViewFrustumWidth() => ViewFrustumWidth;
+    public event EventHandler Resize;
+    public ScaleSettings ScaleSettings { get; set; }
+    // The artificial lip is an effect of the host's smile design shader; the stand-in only keeps the switch.
+    public bool ArtificialLipSubtracted { get; private set; }
+    public void SubtractArtificialLip() => ArtificialLipSubtracted = true;
+    public void ReStoreArtificialLip() => ArtificialLipSubtracted = false;
 
     public event Action<ViewerObject> OnAddObject;
     public event Action<Viewer> OnBeginFrame;
 
-    // The matrix from world to screen pixels (set by the host's renderer).
-    public Matrix4 ScreenMatrix { get; set; } = Matrix4.Identity;
     // The mouse position in the view's pixels.
     public System.Drawing.Point MousePositionInScreenCoordinates { get; set; }
     public System.Drawing.Point GetMousePositionInScreenCoordinates() => MousePositionInScreenCoordinates;
@@ -80,9 +87,6 @@ public class Scene : Viewer, IScene, IDisposable
     public int ObjectsUnderCursorCount => ObjectsUnderCursor.Count;
     public bool ContextMenuDisabledForNextMouseUpEvent { get; set; }
     public void SetContextMenuDisabledForNextMouseUpEvent() => ContextMenuDisabledForNextMouseUpEvent = true;
-    // The camera animation between two views is the host's renderer; the view is set at once here.
-    public void AnimateFrom() { }
-    public void AnimateTo(bool wait) { }
 
     public override void AddObject(ViewerObject o)
     {
@@ -122,7 +126,6 @@ public class Scene : Viewer, IScene, IDisposable
     public string Name { get; set; }
     public bool ViewRotationByUserDisabled { get; set; }
     public bool IsSingleObjectModeViewer { get; set; }
-    public bool IsInitialized { get; private set; }
     public event EventHandler MouseEnter;
 
     public void Initialize()
@@ -233,4 +236,23 @@ public class Scene : Viewer, IScene, IDisposable
         foreach (var o in ViewerObjects.ToList())
             RemoveObject(o);
     }
+
+    // An offset the mouse or touch ray is moved by while a point is dragged.
+    public Vec3 AdditionalMouseOrTouchRayDisplacement { get; set; }
+    // Touch screen widget mode: no touch screen here, so it is off.
+    public bool TouchScreenWidgetModeEnabledNow { get; set; }
+    public int TouchScreenWidgetMode { get; set; }
+    public double TouchScreenWidgetModePixelSize { get; set; }
+    public int TouchScreenFingersOnScreenCountRightNow { get; set; }
+    // The world size of the touch widget at a point; 0 while the mode is off.
+    public double GetTouchScreenWidgetModeWorldSize(Vec3 position) => TouchScreenWidgetModeEnabledNow ? TouchScreenWidgetModePixelSize : 0;
+    public Dictionary<int, CPlane> ViewClipPlanes { get; } = new();
+    public void set_ViewClipPlanes(int index, CPlane plane) => ViewClipPlanes[index] = plane;
+
+    // The dental models of the teeth and the margins the scene exports.
+    public Dictionary<Tooth, DentalModelBase> DentalModels { get; } = new();
+    public DentalModelBase GetDentalModelOrNull(Tooth tooth) => tooth != null && DentalModels.TryGetValue(tooth, out var model) ? model : null;
+    public DentalModelBase GetDentalModelData(Tooth tooth) => GetDentalModelOrNull(tooth);
+    public List<PreparationMarginExport> PreparationMargins { get; } = new();
+    public Guid SceneIdentifier { get; set; } = Guid.NewGuid();
 }

@@ -236,4 +236,11 @@ public class Tooth
     public int ToothNumberInAntagonistJaw => HasValidToothNumber ? (5 - Quadrant) * 10 + ToothNumber % 10 : 0;
 
     public static bool ValidToothNumber(int toothNumber) => new Tooth(toothNumber).HasValidToothNumber;
+
+    public int ID { get; set; }
+    // The transformation of the tooth's jaw at present.
+    public Matrix4 CurrentJawTransformation { get; set; } = Matrix4.Identity;
+
+    // Whether the gingiva around the implant was preconditioned (shaped by a temporary).
+    public bool PreconditionedGingiva { get; set; }
 }
