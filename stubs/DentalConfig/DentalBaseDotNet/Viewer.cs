@@ -285,4 +285,11 @@ public class Viewer : IDisposable
     public event ViewerMouseEventHandler OnMouseDownObjectBeforeProcessingObjects, OnMouseUpObjectBeforeProcessingObjects, OnMouseMoveOverObjectBeforeProcessingObjects;
     public event Action<ViewerObject> OnRemoveObject;
     protected void RaiseOnRemoveObject(ViewerObject o) => OnRemoveObject?.Invoke(o);
+
+    // Frees the memory of disposed viewer objects.
+    public static void GarbageCollector()
+    {
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+    }
 }

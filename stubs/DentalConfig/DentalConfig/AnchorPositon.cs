@@ -8,5 +8,7 @@ namespace DentalConfig
         Bottom_Right,
         CenterCenter,
         TopLeft,
+        LeftTop,
+        RightTop,
     }
 }

@@ -228,6 +228,15 @@ public class Scene : Viewer, IScene, IDisposable
     public Dictionary<ViewerObject, List<ViewerObject>> PolygonSelectionCutOutPieces(List<ViewerObject> objects, List<PolygonSelectionClick> clicks, bool keepInside, int textureCoordIndex, bool a, bool b, bool c, bool d, Vec3 direction, Vec3 directionDown)
         => new Dictionary<ViewerObject, List<ViewerObject>>();
 
+    public BackgroundGradient BackgroundGradient { get; set; } = new BackgroundGradient();
+
+    // Removes every object from the scene.
+    public void ClearScene()
+    {
+        foreach (var o in ViewerObjects.ToList())
+            RemoveObject(o);
+    }
+
     // An offset the mouse or touch ray is moved by while a point is dragged.
     public Vec3 AdditionalMouseOrTouchRayDisplacement { get; set; }
     // Touch screen widget mode: no touch screen here, so it is off.

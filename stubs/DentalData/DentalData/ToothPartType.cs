@@ -369,6 +369,8 @@ namespace DentalData
         UPPERJAWSCAN = -3350,
         WAXUP_SCAN = -3351,
         unsegmentedJaw = -3352,
+        Registration3D = -3353,
+        TwoDImageAligned = -3354,
         Attachment = -3100,
         Butt = -3101,
         Helper = -3500,

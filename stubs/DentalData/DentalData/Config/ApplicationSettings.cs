@@ -559,6 +559,15 @@ public static class ApplicationSettings
     public static double SmileDesignMouthShadingMaxDarkeningDefaultValue { get; set; }
     public static double SmileDesignMouthShadingStartOffsetDefaultValue { get; set; }
     public static double SmileDesignRetractedImageDepthRelativeToBackDepth { get; set; }
+    public static bool AddRemoveMeshScenesRegistrationAllowVirtualJawImprint { get; set; }
+    // The folder for temporary files.
+    public static string TEMP { get; set; } = System.IO.Path.GetTempPath();
+    // The default background colours of a viewer (top and bottom).
+    public static System.Drawing.Color ViewerDefaultBackgroundColorTop { get; set; }
+    public static System.Drawing.Color ViewerDefaultBackgroundColorBottom { get; set; }
+    public static (System.Windows.Media.Color, System.Windows.Media.Color) GetViewerDefaultBackgroundColor()
+        => (System.Windows.Media.Color.FromArgb(ViewerDefaultBackgroundColorTop.A, ViewerDefaultBackgroundColorTop.R, ViewerDefaultBackgroundColorTop.G, ViewerDefaultBackgroundColorTop.B),
+            System.Windows.Media.Color.FromArgb(ViewerDefaultBackgroundColorBottom.A, ViewerDefaultBackgroundColorBottom.R, ViewerDefaultBackgroundColorBottom.G, ViewerDefaultBackgroundColorBottom.B));
     public static double ToothCutViewWidth { get; set; }
     public static double ToothCutViewHeight { get; set; }
     // 0 none, 1 discrete, 2 smooth.
