@@ -28,5 +28,23 @@ namespace DentalProcessorControls.Tests
                 Assert.Contains(processor.ControlTypeName, names);
             }
         }
-    }
+    
+        [Fact]
+        public void EveryControlAHostProcessorNamesExplicitlyIsDeclaredInThePart()
+        {
+            var names = ControlAssemblyTypeNames();
+            Type[] types;
+            try { types = typeof(AddRemoveMeshProcessor).Assembly.GetTypes(); }
+            catch (System.Reflection.ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            var processors = types
+                .Where(t => typeof(DentalHelperLib.IProcessor).IsAssignableFrom(t) && !t.IsAbstract
+                    && t.GetProperty(nameof(DentalHelperLib.IProcessor.ControlTypeName))?.GetMethod?.DeclaringType == t);
+            var named = processors
+                .Select(t => ((DentalHelperLib.IProcessor)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t)).ControlTypeName)
+                .Where(n => n != null && n.StartsWith("DentalProcessorControls.") && !n.Contains(','))
+                .ToList();
+            Assert.NotEmpty(named);
+            Assert.All(named, n => Assert.Contains(n, names));
+        }
+}
 }
