@@ -58,7 +58,7 @@ namespace DentalProcessorControls
 			}
 
 			// Check if additional click mode should be activated.
-			var additionalMode              = ((argsMayBeNull.ModifierKeys & System.Windows.Forms.Keys.Control) > 0) && ((SelectedTargetType.TargetType != ToothPartType.Lib) || ApplicationSettings.CopyAndPasteLibraryModelSTRGClickEnabled);
+			var additionalMode              = (((System.Windows.Forms.Keys)argsMayBeNull.ModifierKeys & System.Windows.Forms.Keys.Control) > 0) && ((SelectedTargetType.TargetType != ToothPartType.LibraryToothModel) || ApplicationSettings.CopyAndPasteLibraryModelSTRGClickEnabled);
 			// Detached on every click path that gets this far, so a key release during or after
 			// this click is not handled by this control.
 			GetScene().OnViewerKeyUp -= CopyAndPasteToothProcessorControl_OnViewerKeyUp;
@@ -131,7 +131,7 @@ namespace DentalProcessorControls
 					runningOnPart = clickPart;
 					// Raw mode is on when Shift is the only modifier or when additional click mode
 					// applies.
-					RawMode       = ((argsMayBeNull.ModifierKeys == System.Windows.Forms.Keys.Shift) || additionalMode);
+					RawMode       = (((System.Windows.Forms.Keys)argsMayBeNull.ModifierKeys == System.Windows.Forms.Keys.Shift) || additionalMode);
 
 					CurrentSegmentIsMultiple = additionalMode;
 					GetScene().OnViewerKeyUp -= CopyAndPasteToothProcessorControl_OnViewerKeyUp;
@@ -378,7 +378,7 @@ namespace DentalProcessorControls
 				}
 
 				//update more modes
-				UpdateModes();
+				UpdateEnabledModes();
 
 				//if auto-mode is active
 				if (ExtractionModeSelected == true)
@@ -518,7 +518,7 @@ namespace DentalProcessorControls
 		{
 			try
 			{
-				_ = await ApplyMargin();
+				_ = await ApplyChangesAsync();
 			}
 			catch (UserBreakException)
 			{ }

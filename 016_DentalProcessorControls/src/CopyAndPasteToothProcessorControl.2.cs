@@ -19,7 +19,7 @@ using MouseButtons = System.Windows.Forms.MouseButtons;
 
 namespace DentalProcessorControls
 {
-	public partial class CopyAndPasteToothProcessorControl : ProcessorViewBase, IProcessorControl, IUndoRedo, ICorrectPlacementInfoBoxViewModel, IComponentConnector, IStyleConnector
+	public partial class CopyAndPasteToothProcessorControl : IProcessorControl, IUndoRedo, ICorrectPlacementInfoBoxViewModel
 	{
 		/// <summary>
 		/// Handles a left-button release in the viewer. It picks the source part, places the
@@ -51,7 +51,7 @@ namespace DentalProcessorControls
 			}
 			// Ctrl adds a further segment. For library tooth model targets this applies only when
 			// the application setting allows it.
-			bool additionalMode = (argsMayBeNull.ModifierKeys & Keys.Control) > Keys.None && (this.SelectedTargetType.TargetType != ToothPartType.LibraryToothModel || ApplicationSettings.CopyAndPasteLibraryModelSTRGClickEnabled);
+			bool additionalMode = ((Keys)argsMayBeNull.ModifierKeys & Keys.Control) > Keys.None && (this.SelectedTargetType.TargetType != ToothPartType.LibraryToothModel || ApplicationSettings.CopyAndPasteLibraryModelSTRGClickEnabled);
 			Viewer viewer = base.GetScene();
 			viewer.OnViewerKeyUp -= this.CopyAndPasteToothProcessorControl_OnViewerKeyUp;
 			ToothPart clickPart = argsMayBeNull.ViewerObject as ToothPart;
@@ -145,7 +145,7 @@ namespace DentalProcessorControls
 				{
 					this.runningOnPart = clickPart;
 					// Raw mode is set by Shift alone (exact match) or by Ctrl additional mode.
-					this.RawMode = (argsMayBeNull.ModifierKeys == Keys.Shift || additionalMode);
+					this.RawMode = ((Keys)argsMayBeNull.ModifierKeys == Keys.Shift || additionalMode);
 					this.CurrentSegmentIsMultiple = additionalMode;
 					Viewer viewer2 = base.GetScene();
 					viewer2.OnViewerKeyUp -= this.CopyAndPasteToothProcessorControl_OnViewerKeyUp;
@@ -350,7 +350,7 @@ namespace DentalProcessorControls
 				this.progressBarMargin,
 				this.progressBarCorrection
 			};
-			base.AsyncAwaitHelper.OnIsRunningChanged += this.AsyncAwaitHelper_OnIsRunningChanged;
+			base.AsyncAwaitHelper.OnIsRunningChanged += this.callAsync_AsyncToggled;
 			this.UpdateTouchScreenButtonToCustomStates(true, "", "", null, false);
 			base.GetScene().SetTouchScreenButtonActivationStates(TouchScreenButtonActivationStates.Down, TouchScreenButtonActivationStates.Manual);
 			// Each handler is removed before it is added, so starting the step again does not

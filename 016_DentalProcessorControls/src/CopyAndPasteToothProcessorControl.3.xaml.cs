@@ -1,9 +1,7 @@
-using DentalProcessorControls.ViewModel;
 using DentalConfig;
 using DentalData;
 using DentalHelperLib;
 using DentalProcessors;
-using DentalProcessors.CircularSegmentation;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -11,13 +9,8 @@ using System.Windows;
 using System.Windows.Controls;
 using DentalNesting;
 using System.Windows.Media.Effects;
-using RenderEffect = DentalData.RenderEffect;
-using WPFToothSelectionControl;
-using DentalProcessorControls.Common;
 using System.Windows.Markup;
 using System.Windows.Shapes;
-using ImageFeatureDetectionDotNet;
-using DentalHelperLib.ControlHelpers;
 using DentalBaseDotNet;
 using Path = System.IO.Path;
 

@@ -18,8 +18,6 @@ using DentalHelperLib;
 using DentalHelperLib.Service;
 using DentalProcessors;
 using DentalProcessors.Models.Interface;
-using DentalProcessors.Service;
-using DentalProcessors.Service.Renderer;
 using DentalProcessors.ViewModels.Interface;
 using DentalServices;
 using GalaSoft.MvvmLight.CommandWpf;
@@ -418,7 +416,7 @@ namespace DentalProcessorControls
             {
                 if (ExtractionModeChanged)
                 {
-                    await UpdateExtractionMode();
+                    await UpdateExtractionModeAsync();
                 }
             }
             catch (UserBreakException)

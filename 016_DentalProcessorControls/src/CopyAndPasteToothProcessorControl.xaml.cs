@@ -38,7 +38,7 @@ namespace DentalProcessorControls
             }
             RaisePropertyChanged("IsCalculationNotRunning");
             AcceptEnabled = switchToTrue && !MouseFollow;
-            UpdateModes();
+            UpdateEnabledModes();
         }
 
         public class Mode : INotifyPropertyChanged

@@ -32,5 +32,7 @@ namespace DentalBaseDotNet
         NativeTriangleMesh,
         NotAColliderForCollection,
         No_Mouse_Collider,
+        Visual,
+        Never,
     }
 }

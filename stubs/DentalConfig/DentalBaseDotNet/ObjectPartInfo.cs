@@ -21,6 +21,13 @@ namespace DentalBaseDotNet
             LocationGlobal = point.LocationGlobal;
         }
 
+        // The given global location on the object.
+        public ObjectPartInfo(ViewerObject obj, bool locationIsGlobal, Vec3 location)
+        {
+            ViewerObject = obj;
+            LocationGlobal = location;
+        }
+
         // The hit of other carried over onto obj; with sameMesh, obj is a copy of the hit mesh and the vertex is kept.
         public ObjectPartInfo(ObjectPartInfo other, ViewerObject obj, bool sameMesh)
         {

@@ -8,6 +8,8 @@ namespace DentalBaseDotNet
         Adapt = 0x1,
         Antagonist = 0x2,
         Disabled = 0x4,
-        ApplyButton = 0x8
+        ApplyButton = 0x8,
+        Down = 0x10,
+        Manual = 0x20
     }
 }

@@ -126,4 +126,8 @@ public enum ConstructionParam
     PreparationMarginRepairMeshCuttingDistance,
     PreparationMarginRepairSnapDistance,
     PreparationMarginSubgingivaDetectorUsed,
+    VIS3D_MESHTFORM_SURFACE_AVERAGE_NUM_ITERATIONS,
+    Vis3DExtractNeighbourMaterial,
+    MAX_COLLAPSE_GINGIVA_DISTANCE,
+    MARGIN_LINE_POINTBASED_INFLUENCE_DISTANCE,
 }

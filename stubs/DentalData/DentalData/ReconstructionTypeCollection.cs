@@ -10,6 +10,8 @@ namespace DentalData
         public static ReconstructionTypeCollection None => new(ReconstructionType.None);
         public static ReconstructionTypeCollection Pontics => new(ReconstructionType.Ovate);
         public static ReconstructionTypeCollection Waxups => new(ReconstructionType.Final, ReconstructionType.Temporary);
+        // The host's list of reconstructions on prepared teeth; its members are not known here.
+        public static ReconstructionTypeCollection PreparedTeeth => new();
         public static ReconstructionTypeCollection TeethWithReconstructions => new(ReconstructionType.Final, ReconstructionType.Temporary);
         public static ReconstructionTypeCollection Crowns => new(ReconstructionType.AnatomicCrown, ReconstructionType.Coping, ReconstructionType.OverpressCrown);
         public static ReconstructionTypeCollection Inlays => new(ReconstructionType.AnatomicInlay);

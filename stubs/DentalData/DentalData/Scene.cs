@@ -38,6 +38,8 @@ public class Scene : Viewer, IScene, IDisposable
         => FreeformBrushColors = new[] { erase }.Concat(brush).ToArray();
 
     public event System.Windows.Forms.MouseEventHandler MouseDoubleClick;
+    // Raised when the user touches the viewer's screen.
+    public event EventHandler OnTouchScreenInput;
     public event System.Windows.Forms.MouseEventHandler MouseMove;
     public event ViewerMouseEventHandler OnMouseDownObject, OnMouseUpObject, OnMouseMoveOverObject, OnMouseLeaveObject;
     // The slider that shift + mouse wheel moves.

@@ -185,6 +185,11 @@ public class ToothPart : ViewerObject
     public void ApplyTransformationToMeshUsingJawMatrix(Matrix4 jawTransformation) => ApplyTransformationToMeshAndToothPartAxes();
     public override void ApplyTransformationToMesh() => ApplyTransformationToMeshAndToothPartAxes();
     public void InitMeshAccelerators() { }
+    // The host renders the part again with its render effect; nothing is rendered here.
+    public void ReapplyRenderEffect()
+    {
+    }
+
     public void SetColorAndOpacityByType()
     {
         RenderMaterial = Config.ColorParams.GetRenderMaterial(PartType.ToString());

@@ -398,5 +398,18 @@ namespace DentalData
         PreparationMargin = -3208,
         ScannedNeighbor = -3209,
         ImplantGeometry = -3210,
+        SimpleTeethModel = -3970,
+        Inlay = -3971,
+        InlayLibraryModel = -3972,
+        VirtualExtracted = -3973,
+        ProvisionalToothModel = -3974,
+        NotSet = -3975,
+        IOSScan = -3976,
+        GingivaMask = -3977,
+        Sprue = -3978,
+        ProvisionalPonticConnectorAxis = -3979,
+        LibraryToothModel = -3980,
+        LibraryPonticModel = -3981,
+        CopiedPonticModel = -3982,
     }
 }

@@ -10,6 +10,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public ToothPartTypeCollection Join(ToothPartTypeCollection other) => new(this.Union(other).ToArray());
     public ToothPartTypeCollection CreateListWithDuplicatesRemoved() => new(this.Distinct().ToArray());
     public ToothPartTypeCollection Minus(ToothPartTypeCollection other) => new(this.Except(other).ToArray());
+    public void RemoveCollection(ToothPartTypeCollection other) => RemoveAll(other.Contains);
 
     // The parts built with the radial manufacturing offset: the host's list is not known here, so a new empty list on each call.
     public static ToothPartTypeCollection SurgicalGuideManufacturingParametersProcessorRadialOffsetDependantParts => new();

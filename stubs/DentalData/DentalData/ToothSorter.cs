@@ -20,6 +20,13 @@ public static class ToothSorter
     public static List<Tooth> FindBridge(Tooth tooth, bool includePontics)
         => tooth.Parts.Where(p => p.Teeth.Count > 1).Select(p => GetSortedTeethAlongJaw(p.Teeth)).FirstOrDefault();
 
+    // A tooth number of the tooth scheme.
+    public static bool VALID_TOOTH_NUMBER(int toothNumber) => AllToothNumbers.Contains(toothNumber);
+
+    // The bridges the teeth belong to.
+    public static List<List<Tooth>> FindBridges(List<Tooth> teeth, bool includePontics)
+        => teeth.Select(t => FindBridge(t, includePontics)).Where(b => b != null).ToList();
+
     // From the patient's right (quadrants 1 and 4) to the left (quadrants 2 and 3); upper before lower at one position.
     public static void SortTeethAlongJaw(List<Tooth> teeth) => teeth.Sort(SortTeethAlongJawCompare);
 

@@ -12,6 +12,9 @@ public class ToothProcessorException : Exception
     // The reasons the step gives, one message each.
     public List<string> Reasons { get; set; } = new List<string>();
 
+    // What went wrong, as the step's message.
+    public string WhatWentWrong => Message;
+
     public string TranslateError() => DentalConfig.ConfigBase.Translation[Message];
 
     // Asks the user to accept a prototype feature; no dialog can be shown here, so it is not accepted.

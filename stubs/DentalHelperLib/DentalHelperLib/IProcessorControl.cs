@@ -212,6 +212,11 @@ namespace DentalHelperLib
         {
         }
 
+        // With a third button's text.
+        public void UpdateTouchScreenButtonToCustomStates(bool visible, string acceptText, string rejectText, string thirdText, bool thirdHidden)
+        {
+        }
+
         public bool IsInControlHostDialog => IProcessorControlHostExternal is ControlHostDialog;
 
         // The watchdog of the running step, through which it can be cancelled.
@@ -280,6 +285,13 @@ namespace DentalHelperLib
         public virtual List<Type> DefaultVisibleViewerObjects => new List<Type>();
 
         public virtual List<Type> DefaultInvisibleViewerObjects => new List<Type>();
+
+        // The host moves the hint box to its place in the window; nothing is laid out here.
+        public void SetHintPosition()
+        {
+        }
+
+        public virtual Dictionary<ToothPartType, MouseColliderState> DefaultMouseColliderStatesToothParts => new Dictionary<ToothPartType, MouseColliderState>();
 
         public virtual bool AllowSaveSceneInCurrentState => true;
 

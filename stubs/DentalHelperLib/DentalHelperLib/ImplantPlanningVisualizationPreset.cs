@@ -26,5 +26,8 @@ namespace DentalHelperLib
 
         // The preset of the sinus segmentation step; its views are the host's defaults.
         public static ImplantPlanningVisualizationPreset SinusSegmentation { get; } = new ImplantPlanningVisualizationPreset();
+
+        // The preset of the plain CAD steps; its views are the host's defaults.
+        public static ImplantPlanningVisualizationPreset StandardCAD { get; } = new ImplantPlanningVisualizationPreset();
     }
 }

@@ -5,5 +5,7 @@ namespace DentalProcessors
 {
     public class VirtualToothExtractionProcessor : IProcessor
     {
+        // Cutting the tooth out of the scan is geometry work: nothing is extracted, so it fails.
+        public static bool Extract(DentalData.ToothPart sourceScan, int arg2, int arg3, CopyAndPasteToothProcessor.Segment segment) => false;
     }
 }

@@ -635,4 +635,22 @@ public static class ApplicationSettings
     public static double PreparationMarginRepairColorMapInterval { get; set; }
     public static double AnimateViewTransitionDuration { get; set; }
     public static ScanDataAdditionalImageHelper.ShowMode ScanDataAdditionalImageViewerShowMode { get; set; }
+    public static bool CopyAndPasteExtractionModesEnabled { get; set; }
+    public static bool CopyAndPasteExtractionModesEnabled_OnlyInExpert { get; set; }
+    public static bool CopyAndPasteLibraryModelEnabled { get; set; }
+    public static bool CopyAndPasteInlayModelEnabled { get; set; }
+    public static bool CopyAndPasteWaxupEnabled { get; set; }
+    public static bool CopyAndPasteLibraryModelSTRGClickEnabled { get; set; }
+    public static bool CopyAndPasteDontShowBridgeHintWithoutBridgesInProject { get; set; }
+    public static bool CopyAndPasteNoMarginTab { get; set; }
+    public static bool CopyAndPasteInstantSegmentationRakes { get; set; }
+    // Above 0 copying reconstructions is forced on, 0 lets the user choose, below 0 it is off.
+    public static int CopyAndPasteToothCanCopyReconstructions { get; set; }
+    // -1 for none, else the index of the target type; the control reads it at index + 1.
+    public static int CopyAndPasteDefaultTargetType { get; set; }
+    public static bool DebugCopyAndPasteShowRedoButton { get; set; }
+    public static bool VirtualToothExtractionAllowChangeCollapseGingivaDirection { get; set; }
+    public static bool AlwaysShowExtendedPlacementDialog { get; set; }
+    public static bool UnitTestMode { get; set; }
+    public static bool IsInSelfTest { get; set; }
 }
