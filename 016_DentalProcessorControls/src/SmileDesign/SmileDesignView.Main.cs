@@ -116,7 +116,7 @@ namespace DentalProcessorControls.SmileDesign
 
             InitializeComponent();
 
-            List<Image2DPart> images = GetJawImagesSmileDesignFirstThenRetractedThenAllOthers(jaw);
+            List<Image2DPart> images = SmileDesignUtils.GetJawImagesSmileDesignFirstThenRetractedThenAllOthers(jaw);
             _smileImage = images.FirstOrDefault(i => i.GetMeshData_Int("SmileDesign.ImageType") == (int)RegistrationModes.SmileImage);
             _retractedImage = images.FirstOrDefault(i => i.GetMeshData_Int("SmileDesign.ImageType") == (int)RegistrationModes.Retracted);
             _lipCurve = jaw.AllPartsOfType(ToothPartType.Helper).OfType<HelperCurve>().FirstOrDefault();
@@ -197,24 +197,6 @@ namespace DentalProcessorControls.SmileDesign
         /// The helpers of the jaw (planes, curves, proportion guides, the lip curve).
         /// </summary>
         private List<Helper> Helpers => _jaw.AllPartsOfType(ToothPartType.Helper).OfType<Helper>().ToList();
-
-        /// <summary>
-        /// The jaw's photos: the smile photo first, then the retracted one, then all others.
-        /// </summary>
-        public static List<Image2DPart> GetJawImagesSmileDesignFirstThenRetractedThenAllOthers(Jaw jaw)
-        {
-            List<Image2DPart> images = jaw.AllParts.OfType<Image2DPart>().ToList();
-            return images.OrderBy(i => ImageOrder(i.GetMeshData_Int("SmileDesign.ImageType"))).ToList();
-        }
-
-        internal static int ImageOrder(int? imageType)
-        {
-            if (imageType == (int)RegistrationModes.SmileImage)
-                return 0;
-            if (imageType == (int)RegistrationModes.Retracted)
-                return 1;
-            return 2;
-        }
 
         private void ExitWizard()
         {
@@ -376,7 +358,7 @@ namespace DentalProcessorControls.SmileDesign
             if (ImageList == null)
                 return;
             object selected = ImageList.SelectedItem;
-            ImageList.ItemsSource = GetJawImagesSmileDesignFirstThenRetractedThenAllOthers(_jaw);
+            ImageList.ItemsSource = SmileDesignUtils.GetJawImagesSmileDesignFirstThenRetractedThenAllOthers(_jaw);
             ImageList.SelectedItem = selected;
             SmileImageToggleButton.IsChecked = _smileImage != null && _smileImage == ImageList.SelectedItem;
         }

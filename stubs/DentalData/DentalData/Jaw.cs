@@ -91,6 +91,7 @@ public class Jaw : IJaw
     // An intersection removal result another step left for the mesh editor to take over.
     public object TmpRemoveIntersectionsResults { get; set; }
     public bool? SmileDesignWasStartedOnce { get; set; }
+    public bool? SmileDesignForceShowInWizard { get; set; }
     // The smile design colours of the jaw by name (picked tooth colours, standard colours), read by the render effects.
     public Dictionary<string, System.Drawing.Color> SmileColors { get; } = new();
     public string ScanInfoFile { get; set; }

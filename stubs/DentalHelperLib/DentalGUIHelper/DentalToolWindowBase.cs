@@ -55,7 +55,7 @@ namespace DentalGUIHelper
         }
 
         // Closes the window from code; the flag tells whether the close counts as accepted.
-        public void CloseFromOutsideCodeBehind(bool accepted)
+        public void CloseFromOutsideCodeBehind(bool? accepted)
         {
             Close();
         }

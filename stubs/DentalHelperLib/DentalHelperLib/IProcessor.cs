@@ -319,6 +319,9 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual bool IsActiveProcessor { get; set; }
     public virtual bool IsLastSceneOpenedWizardProcessor { get; set; }
     public virtual bool ProcessorMustRunInWizard { get; set; }
+    public virtual bool ForceContinueWithOtherJawInWizardIfNotDoneYetAndApplicable { get; set; }
+    // What this step stored on the tooth is left to the host's processors; nothing is stored here.
+    public virtual void SkippingWizardStep_RemoveInformation(Tooth tooth) { }
     public virtual ToothPartType? StartInfoLocationPartType { get; set; }
     public virtual ToothPart StartInfoLocationToothPart { get; set; }
     public virtual ObjectPartInfo StartLocationInfo { get; set; }

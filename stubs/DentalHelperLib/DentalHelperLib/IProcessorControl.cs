@@ -147,6 +147,9 @@ namespace DentalHelperLib
 
         public bool IsInsideWizard { get; set; }
 
+        // The processor of the wizard step that ran before this one.
+        public IProcessor WizardPreviouslyExecutedProcessor { get; set; }
+
         // While set, the user cannot change the tooth selection of the jaw.
         public bool ToothSelectionDisabled
         {

@@ -7,5 +7,6 @@ namespace DentalHelperLib
         DoneAbortAfterMe,
         Expert,
         Operator,
+        SmileDesign,
     }
 }

@@ -5,5 +5,8 @@ namespace DentalHelperLib
     {
         // The window the launched control is hosted in.
         public System.Windows.Window HostingWindow { get; set; }
+
+        // The launched control.
+        public IProcessorViewModel Control { get; set; }
     }
 }

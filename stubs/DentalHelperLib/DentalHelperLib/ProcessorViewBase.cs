@@ -4,7 +4,7 @@ using DentalData;
 
 namespace DentalHelperLib
 {
-    public class ProcessorViewBase : System.Windows.Controls.UserControl, IDisposable
+    public class ProcessorViewBase : System.Windows.Controls.UserControl, IDisposable, IProcessorViewModel
     {
         // The host redraws the parts with their current flags; nothing is drawn here.
         public void UpdateTransparencyAndVisibilityFlag()

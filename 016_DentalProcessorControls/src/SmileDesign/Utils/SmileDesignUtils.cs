@@ -1,3 +1,4 @@
+using System.IO;
 using DentalData.Utils;
 using Welnodor.WebPortalClient;
 
@@ -12,5 +13,35 @@ namespace DentalProcessorControls.SmileDesign.Utils
         public static string GetLegalDocumentTermsAndConditionsLink() => LanguageLink(WebPortalService.Current?.GetLegalDocumentLinks()?.SmilePhotoTermsAndConditions);
 
         private static string LanguageLink(Uri link) => link == null ? null : UriHelper.CreateLanguageUri(link.ToString());
+
+        /// <summary>
+        /// The jaw's photos: the smile photo first, then the retracted one, then all others.
+        /// </summary>
+        public static List<Image2DPart> GetJawImagesSmileDesignFirstThenRetractedThenAllOthers(Jaw jaw)
+        {
+            List<Image2DPart> images = jaw.AllParts.OfType<Image2DPart>().ToList();
+            return images.OrderBy(i => ImageOrder(i.GetMeshData_Int("SmileDesign.ImageType"))).ToList();
+        }
+
+        internal static int ImageOrder(int? imageType)
+        {
+            if (imageType == (int)RegistrationModes.SmileImage)
+                return 0;
+            if (imageType == (int)RegistrationModes.Retracted)
+                return 1;
+            return 2;
+        }
+
+        /// <summary>
+        /// Whether the files hold a photo the smile design takes (the files SmileDesignView.DropFiles loads).
+        /// </summary>
+        public static bool ContainsDropableData<T>(IList<T> loadableFiles)
+        {
+            return loadableFiles.Any(file =>
+            {
+                string path = file is FileInfo fi ? fi.FullName : file as string;
+                return path != null && ExtensionManager.GetExtensionsForPictures().Contains(Path.GetExtension(path).ToLowerInvariant());
+            });
+        }
     }
 }

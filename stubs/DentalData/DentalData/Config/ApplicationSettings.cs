@@ -96,6 +96,11 @@ public static class ApplicationSettings
     public static bool SmileDesignSupportSmileDesignToothEffect { get; set; }
     public static bool SmileDesignUseFallbackBridgePoints { get; set; }
     public static bool SmileDesignUseFeatureDetector { get; set; }
+    public static bool SmileDesignShowInWizardShowSmileSegmentation { get; set; }
+    public static bool SmileDesignMultiToothSegmentationAllowed { get; set; }
+    public static bool SmileDesignShowInWizardShowSmileSegmentationButOnlyIfNotAppliedYet { get; set; }
+    public static bool SmileDesignShowInWizardAutoExecuteAfterProceedFromSelectNextStepOrMergeParts { get; set; }
+    public static bool SmileDesignShowInWizardShowSmileSegmentationInWizardWindow { get; set; }
     public static bool SmileVideoAdvancedToothSetup { get; set; }
     public static bool SmileVideoAllowOrtho { get; set; }
     public static bool SmileVideoShowProcessingParameters { get; set; }
