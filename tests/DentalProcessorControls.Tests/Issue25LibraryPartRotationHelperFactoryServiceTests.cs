@@ -1,15 +1,18 @@
 using DentalBaseDotNet;
-using DentalProcessorControls.Services;
 using DentalProcessorControls.Utility;
+using DentalProcessors.Models.Interface.Services;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace DentalProcessorControls.Tests
 {
     public class Issue25LibraryPartRotationHelperFactoryServiceTests
     {
         [Fact]
-        public void CreateBuildsANewRotationHelperOnEveryCall()
+        public void TheHostContainerGivesTheMarkerMatchingANewRotationHelperOnEveryCall()
         {
-            var factory = new LibraryPartRotationHelperFactoryService();
+            var services = new ServiceCollection();
+            new DentalProcessorControls.Bootstrap.BootstrapModule().Bootstrap(services);
+            var factory = services.BuildServiceProvider().GetRequiredService<ILibraryPartRotationHelperFactoryService>();
             var viewer = new Viewer();
 
             var first = factory.Create(viewer);

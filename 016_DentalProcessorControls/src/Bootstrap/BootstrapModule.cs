@@ -1,0 +1,19 @@
+using DentalConfig.Bootstrap;
+using DentalProcessorControls.Services;
+using DentalProcessors.Models.Interface.Services;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace DentalProcessorControls.Bootstrap
+{
+    /// <summary>
+    /// The part's registrations into the host container: the rotation widget helpers that the marker matching view model
+    /// (part 015) asks for.
+    /// </summary>
+    public class BootstrapModule : IBootstrapModule
+    {
+        public void Bootstrap(IServiceCollection serviceRegistry)
+        {
+            _ = serviceRegistry.AddSingleton<ILibraryPartRotationHelperFactoryService, LibraryPartRotationHelperFactoryService>();
+        }
+    }
+}
