@@ -1,6 +1,5 @@
 using DentalBaseDotNet;
 using DentalConfig;
-using DentalData.Database;
 using DentalData.ImplantPlanning;
 using DentalHelperLib;
 using DentalProcessors;

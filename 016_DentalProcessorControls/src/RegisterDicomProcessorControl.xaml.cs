@@ -16,11 +16,9 @@ using DentalProcessors;
 using DentalNesting;
 using DentalBaseDotNet;
 using System.Numerics;
-using DentalData.CBCT;
 using DentalProcessorControls;
 using System.Threading.Tasks;
 using DentalProcessorControls.ImplantPlanning.UtilityTools;
-using static DentalProcessors.DualScanDentalRegistrationHelper;
 using System.Diagnostics.Eventing.Reader;
 using DentalProcessorControls.ImplantPlanning;
 

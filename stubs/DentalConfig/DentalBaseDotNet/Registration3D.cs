@@ -8,5 +8,5 @@ public static class Registration3D
         => double.NaN;
 
     // Fits a rigid matrix through point pairs and returns its error; the host's registration kernel fits it, so none here (NaN).
-    public static double PointToPointRegistration(List<KeyValuePair<Vec3, Vec3>> pointPairs, ref Matrix4 matrix, bool allowScaling) => double.NaN;
+    public static double PointToPointRegistration(List<KeyValuePair<Vec3, Vec3>> pointPairs, ref Matrix4 matrix, bool allowScaling = false) => double.NaN;
 }

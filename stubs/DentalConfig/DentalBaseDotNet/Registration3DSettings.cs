@@ -14,6 +14,18 @@ public class Registration3DSettings
         MaximalOverlap = maximalOverlap;
     }
 
+    public Registration3DSettings(int iterations, double stopError, double maximalSearchRange, double maximalOverlap)
+    {
+        Iterations = iterations;
+        Tolerance = stopError;
+        MaximalSearchRange = maximalSearchRange;
+        MaximalOverlap = maximalOverlap;
+    }
+
+    // Whether the iterations are shown while the fit runs, and the feature label the moving model is restricted to.
+    public int visualizationType { get; set; }
+    public int restrict_to_these_feature_labels_in_moving_model { get; set; }
+
     public int Iterations { get; }
     public double Tolerance { get; }
     public OBox3 SearchBox { get; }

@@ -45,6 +45,7 @@ public class Viewer : IDisposable
     public void EnforceDrawNow() { }
 
     public void EnforceDrawSoon() { }
+    public void EnforceDraw() { }
 
     // The hits of the objects under the cursor; no cursor moves over the stand-in's view, so none.
     public List<ObjectPartInfo> ObjectsUnderCursor { get; } = new List<ObjectPartInfo>();

@@ -13,6 +13,7 @@ namespace DentalBaseDotNet
             SOLID,
             SOLID_FALSECOLOR,
             SolidCritical,
+            PanoramicRegistration,
         }
 
         public enum density_t

@@ -11,5 +11,23 @@ public class DicomRegistrationInformation
 
     public bool MarkedRegionsOnRegistrationObjectExist { get; set; }
 
-    public ToothPart SelectedRegistrationObject { get; set; }
+    public DentalData.ImplantPlanning.RegisterDicomProcessorRegistrationObject SelectedRegistrationObject { get; set; }
+
+    public string ChecksumOfRegistrationObject { get; set; }
+
+    public bool RegistrationWasPerformedAndWasPrecise { get; set; }
+
+    public bool DicomRegistrationWasPerformedOnExternalLoadedProsthesisMeshForEdentulousCase { get; set; }
+
+    public bool RegistrationInfluencedManually { get; set; }
+
+    public double BFRError { get; set; }
+
+    public DentalBaseDotNet.Matrix4 ThreePointRegistrationMatrix { get; set; } = DentalBaseDotNet.Matrix4.Identity;
+
+    public DentalBaseDotNet.Matrix4 BestFitRegistrationMatrix { get; set; } = DentalBaseDotNet.Matrix4.Identity;
+
+    public DentalBaseDotNet.Matrix4 ManualRegistrationMatrix { get; set; } = DentalBaseDotNet.Matrix4.Identity;
+
+    public bool IsBestFitRegistrationMatrixZero => BestFitRegistrationMatrix.isZero;
 }

@@ -18,6 +18,9 @@ public class DicomScan : DicomObject
     }
 
     public Series LoadedSeries { get; set; } = new();
+
+    // Writes the corners of the scan's box to the log (world or local coordinates).
+    public void PrintOBox3CornersOnConsole(bool local) => Viewer.LogPrintf(string.Join(" ", BoundingBoxO.Corners));
     public string LoadedSeriesUID { get; set; }
 
     // The voxels are not loaded by the stand-in, so no density is known.

@@ -384,6 +384,7 @@ namespace DentalData
         TissueLevel = -3905,
         CancellousOcclusion = -3906,
         CancellousIntact = -3907,
+        ch_DualScanExtractedProsthesisMesh = -3990,
         ToBeRemovedEditMode = -3450,
         ToothToBeRestored = -3451,
         NewVestibulum = -3452,

@@ -15,6 +15,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection SurgicalGuideManufacturingParametersProcessorRadialOffsetDependantParts => new();
     // The part types of the tooth models and the abutment part types: the host's lists are not known here, so new empty lists.
     public static ToothPartTypeCollection ToothModelToothPartTypes => new();
+    public static ToothPartTypeCollection TestForCollisionsInImplantPlanning => new();
     public static ToothPartTypeCollection AbutmentParts => new();
     public static ToothPartTypeCollection ProstheticProductionBlankAlignmentParts => new();
     public static ToothPartTypeCollection BaseMeshPartTypesForBoneSupportedSurgicalGuides => new();

@@ -216,7 +216,7 @@ namespace DentalHelperLib
         public bool IsRunning
         {
             get { return _isRunning; }
-            private set
+            set
             {
                 _isRunning = value;
                 if (value && WatchDog.IsCancellationRequested)

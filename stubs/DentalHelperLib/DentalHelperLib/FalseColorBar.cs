@@ -4,5 +4,9 @@ namespace DentalHelperLib
     public class FalseColorBar : System.Windows.Controls.UserControl
     {
         public double MaxValue { get; set; }
+
+        public float[] ColorScale { get; set; }
+
+        public string[] LabelDescriptions { get; set; }
     }
 }

@@ -10,6 +10,8 @@ namespace DentalHelperLib
 
         bool CloseAlignMeshesTool();
 
+        bool IsEnabled { get; set; }
+
         void ShowScreenshotImageEditor(object sender, EventArgs e);
 
         public struct ColorScanButtonEventArgs

@@ -111,6 +111,15 @@ namespace DentalHelperLib
 
         public static bool DisallowOpeningOfSecondaryViews { get; set; }
 
+        // The host lists the colliding objects to the user; the stand-in shows nothing.
+        public static void ShowInformationAboutCollidingObjectsInRegisterDicomProcessors(List<DentalBaseDotNet.ViewerObject> collidingObjects) { }
+
+        public static void FocusViewerObject(DentalBaseDotNet.ViewerObject viewerObject, Jaw jaw, Scene scene, double zoomBoxScaleFactor)
+        {
+            if (viewerObject != null && scene != null)
+                scene.ZoomToBox(viewerObject.BoundingBoxO.GetScaled(zoomBoxScaleFactor));
+        }
+
         // The borders of the primary viewer and of the secondary viewer of the CT to mesh alignment (set by the host's layout).
         public static System.Windows.Controls.Border PrimaryViewerBorder { get; set; }
 

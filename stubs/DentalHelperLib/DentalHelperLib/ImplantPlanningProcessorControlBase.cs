@@ -11,6 +11,14 @@ namespace DentalHelperLib
         // The jaw's (first) DICOM scan.
         public DentalData.DicomScan DicomObject => GetJaw()?.DicomHeadScans.FirstOrDefault();
 
+        // Opens the control in a host; the host window places it in a panel of its own.
+        protected ControlHost AddControlHost(System.Windows.FrameworkElement control)
+        {
+            var host = new ControlHost(control);
+            new System.Windows.Controls.Grid().Children.Add(host);
+            return host;
+        }
+
         // Restores the visibility the control changed.
         protected virtual void ShutDownImplantProcessorControl()
         {

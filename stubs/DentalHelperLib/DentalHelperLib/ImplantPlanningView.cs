@@ -10,6 +10,11 @@ namespace DentalHelperLib
 
         public bool IsPanoramic { get; set; }
 
+        public VoxelationObject.VisualizationMode DicomVisualizationMode { get; set; }
+
+        // The host moves the view's section with the transformed DICOM object; the stand-in draws no section.
+        public void UpdateViewAfterPrimaryDicomObjectWasTransformed(Matrix4 transformation) { }
+
         // Whether the view follows an implant (its section moves with the implant).
         public bool IsImplantDependent { get; set; }
 

@@ -9,16 +9,72 @@ namespace DentalProcessors
     public class RegisterDicomProcessorBase : IProcessor
     {
         // The registration object of the step: its copy shown in the helping view.
-        public class RegistrationObject
+        public class RegistrationObject : DentalData.ImplantPlanning.RegisterDicomProcessorRegistrationObject
         {
-            public ToothPart RegistrationObjectInHelpingView { get; set; }
         }
+
+        // The scale of the box a view zooms to around the registration object, and the wait (ms) between checks of a pause.
+        public const double ZoomBoxScaleFactor = 1.2;
+        public const int TASK_TIME_DELAY_UNIT_NEXT_PAUSE_CHECK = 50;
+
+        public bool FalseColorModeEnabled { get; set; }
+        public bool IsDistanceColoringUpdateRequired { get; set; }
+        public int DistanceVisualizationMethod { get; set; }
+        public bool HasDicomRegistrationMeshAtProcessorStart { get; set; }
+
+        // The host's registration snapshots: the stand-in keeps none, so there is nothing to back up, restore or discard.
+        public void BackupRegistrationInformation() { }
+        public void DiscardRegistrationInformation() { }
+        public void RestoreProcessorFromLastSnapshotUntilState(RegisterDicomProcessorState state) => CurrentProcessorState = state;
+
+        public Task EnterState(RegisterDicomProcessorState state)
+        {
+            CurrentProcessorState = state;
+            return Task.CompletedTask;
+        }
+
+        public Task PrepareProcessorAction() => Task.CompletedTask;
+
+        public void AcceptOrRejectCurrentSubprocessorAction(bool accept) { }
+
+        public void FinalizeAction() { }
+
+        // Moving the other parts along with the DICOM scan is the geometry kernel's: nothing is moved here.
+        public void ApplyDicomTransformationToOtherParts(Matrix4 transformation, DicomRegistrationInformation regInfo, Jaw jaw, List<ViewerObject> viewerObjects, Scene scene) { }
+        public void CheckAndRequestTransformationOfViewerObjectsOnDemand(Scene scene, List<ViewerObject> viewerObjects) { }
+
+        public void InitializeDistanceColoringOfSelectedRegistrationObject() { }
+        public void TurnOnFreeformingForSelectedRegistrationObject() { }
+        public void TurnOffFreeformingForSelectedRegistrationObject() { }
+
+        public void RestoreToNonRegistrationState(Jaw jaw, Scene scene, DicomScan dicomObject, DicomRegistrationInformation regInfo) { }
+        public void RestoreToThreePointRegistrationState(DicomScan dicomObject, DicomRegistrationInformation regInfo, Jaw jaw, Scene scene, bool resetMarkers) { }
 
         public DicomRegistrationInformation RegInfo { get; set; }
 
         public DicomScan DicomObject { get; set; }
 
-        public RegisterDicomProcessorState CurrentProcessorState { get; set; }
+        private RegisterDicomProcessorState _currentProcessorState;
+
+        // A change of the state is reported to the control.
+        public RegisterDicomProcessorState CurrentProcessorState
+        {
+            get => _currentProcessorState;
+            set
+            {
+                bool changed = _currentProcessorState != value;
+                _currentProcessorState = value;
+                if (changed)
+                    OnRegistrationStateChangedEvent?.Invoke(new RegistrationStateChangedArguments { NewRegistrationState = value });
+            }
+        }
+
+        public event Action<RegistrationStateChangedArguments> OnRegistrationStateChangedEvent;
+
+        // Raised with true when the user is to choose further objects the registration moves, with false when that ends.
+        public event Action<bool> OnAdditionalObjectsToApplyRegistrationStartEndEvent;
+
+        public event Action OnUndoManulAlignmentEvent;
 
         public RegistrationObject SelectedRegistrationObject { get; set; }
 

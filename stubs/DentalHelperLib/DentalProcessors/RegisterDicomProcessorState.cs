@@ -6,5 +6,17 @@ namespace DentalProcessors
         RefinementInProgress,
         RefinementSuccessful,
         Finished,
+        NotStarted,
+        SetMarkers,
+        Registration,
+        ApplyingBestFitRegistration,
+        ExtractedDicomRegistrationMesh,
+        BestFitRegistrationDone,
+        BestFitEvaluation,
+        EvaluationWasAccepted,
+        Manual,
+        ManualRegistrationState,
+        BestFitRegistrationState,
+        ImproveRegistration,
     }
 }

@@ -5,6 +5,8 @@ namespace DentalData.ImplantPlanning
     {
         public static ApplicationSettingsProviderImplantPlanning Instance { get; } = new ApplicationSettingsProviderImplantPlanning();
 
+        public int BestFitIterations { get; set; }
+
         public bool ExtractSurgicalGuideBottomProcessorUseAutoDetection { get; set; }
         public bool SurgicalGuideAddRemoveStructuresProcessorShowPrinterPresetsTab { get; set; }
         public double SurgicalGuideModelAttachmentMinimumWallThicknessForSocketComponent { get; set; }
