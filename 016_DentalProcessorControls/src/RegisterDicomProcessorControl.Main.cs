@@ -95,6 +95,12 @@ namespace DentalProcessorControls
 
         private bool HasAnyRegistrationObjects => m_processor != null && m_processor.SelectedRegistrationToothPart != null;
 
+        // Goes on only when no choice of further objects to transform is open.
+        public bool ProceedInCaseUserIgnoresCriticalAdditionalPartsToTransformOnDemand()
+        {
+            return m_processor != null && !PauseAsyncOperation;
+        }
+
         // A registration was started and can be rolled back to an earlier step.
         private bool IsRestorePossible => m_processor != null && m_processor.CurrentProcessorState != RegisterDicomProcessorState.NotStarted;
 

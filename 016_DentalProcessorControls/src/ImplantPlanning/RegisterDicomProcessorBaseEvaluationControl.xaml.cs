@@ -17,7 +17,6 @@ using DentalHelperLib;
 using DentalConfig;
 using DentalBaseDotNet;
 using DentalConfigControl;
-using LogicNP.FolderView.WPF;
 
 namespace DentalProcessorControls.ImplantPlanning
 {

@@ -30,4 +30,22 @@ public class DicomRegistrationInformation
     public DentalBaseDotNet.Matrix4 ManualRegistrationMatrix { get; set; } = DentalBaseDotNet.Matrix4.Identity;
 
     public bool IsBestFitRegistrationMatrixZero => BestFitRegistrationMatrix.isZero;
+
+    public bool HasBestFitRegistration => !BestFitRegistrationMatrix.isIdentity && !BestFitRegistrationMatrix.isZero;
+
+    // How an alignment step was made.
+    public enum AlignmentType
+    {
+        MANUALLY,
+    }
+
+    // Stores the matrix of an alignment step under its type.
+    public void UpdateAlignmentByType(AlignmentType type, DentalBaseDotNet.Matrix4 matrix)
+    {
+        if (type == AlignmentType.MANUALLY)
+        {
+            ManualRegistrationMatrix = matrix;
+            RegistrationInfluencedManually = true;
+        }
+    }
 }

@@ -147,6 +147,9 @@ namespace DentalHelperLib
 
         public bool IsInsideWizard { get; set; }
 
+        // Set while the main window closes.
+        public bool IsMainWindowClosingGoingOn { get; set; }
+
         // The processor of the wizard step that ran before this one.
         public IProcessor WizardPreviouslyExecutedProcessor { get; set; }
 

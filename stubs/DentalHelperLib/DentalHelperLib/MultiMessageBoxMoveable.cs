@@ -26,5 +26,7 @@ namespace DentalHelperLib
         public static int Show(string title, string description, IDentalCADWindow owner, MessageBoxImage image, string[] answers) => ChosenOption;
 
         public static int Show(string title, string description, IDentalCADWindow owner, List<DentalConfig.MultiMessageBoxItemData> items, MessageBoxImage image) => ChosenOption;
+
+        public static int Show(string title, string description, IDentalCADWindow owner, List<DentalConfig.MultiMessageBoxItemData> items) => ChosenOption;
     }
 }

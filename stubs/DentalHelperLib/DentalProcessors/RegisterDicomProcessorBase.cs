@@ -22,6 +22,12 @@ namespace DentalProcessors
         public int DistanceVisualizationMethod { get; set; }
         public bool HasDicomRegistrationMeshAtProcessorStart { get; set; }
 
+        // The distance (mm) the false colouring reaches its last colour at.
+        public double FalseColorMaxDistance { get; set; }
+
+        // Whether the patient's DICOM scan is the one moved (aligned) in every registration.
+        public bool? PatientDicomScanWillAlwaysBeAligned { get; set; }
+
         // The host's registration snapshots: the stand-in keeps none, so there is nothing to back up, restore or discard.
         public void BackupRegistrationInformation() { }
         public void DiscardRegistrationInformation() { }
@@ -41,6 +47,7 @@ namespace DentalProcessors
 
         // Moving the other parts along with the DICOM scan is the geometry kernel's: nothing is moved here.
         public void ApplyDicomTransformationToOtherParts(Matrix4 transformation, DicomRegistrationInformation regInfo, Jaw jaw, List<ViewerObject> viewerObjects, Scene scene) { }
+        public void ApplyDicomTransformationToOtherParts(Matrix4 transformation, DicomRegistrationInformation regInfo, Jaw jaw, Scene scene) { }
         public void CheckAndRequestTransformationOfViewerObjectsOnDemand(Scene scene, List<ViewerObject> viewerObjects) { }
 
         public void InitializeDistanceColoringOfSelectedRegistrationObject() { }
@@ -48,6 +55,7 @@ namespace DentalProcessors
         public void TurnOffFreeformingForSelectedRegistrationObject() { }
 
         public void RestoreToNonRegistrationState(Jaw jaw, Scene scene, DicomScan dicomObject, DicomRegistrationInformation regInfo) { }
+        public void RestoreToThreePointRegistrationState(DicomRegistrationInformation regInfo, Jaw jaw, Scene scene) { }
         public void RestoreToThreePointRegistrationState(DicomScan dicomObject, DicomRegistrationInformation regInfo, Jaw jaw, Scene scene, bool resetMarkers) { }
 
         public DicomRegistrationInformation RegInfo { get; set; }

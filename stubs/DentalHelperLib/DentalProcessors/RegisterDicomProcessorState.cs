@@ -18,5 +18,7 @@ namespace DentalProcessors
         ManualRegistrationState,
         BestFitRegistrationState,
         ImproveRegistration,
+        AUTOMATIC_ALIGNMENT_WITH_BFR_READY_TO_START,
+        AUTOMATIC_ALIGNMENT_AFTER_BFR,
     }
 }
