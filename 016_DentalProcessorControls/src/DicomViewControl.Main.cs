@@ -349,13 +349,9 @@ namespace DentalProcessorControls
             ignore_slider_changed_events = true;
             ABox3 cp = DicomDisplaySettingsModel.GetBounds();
 
-            // The clipping bounds are fractions of the scan box, mapped onto each slider's absolute range and clamped to it.
-            rsClipPlaneX.LowerValue = Math.Max(Math.Min((cp.Min.x * (rsClipPlaneX.AbsoluteMax - rsClipPlaneX.AbsoluteMin) + rsClipPlaneX.AbsoluteMin), rsClipPlaneX.MaxSlider), rsClipPlaneX.MinSlider);
-            rsClipPlaneX.UpperValue = Math.Max(Math.Min((cp.Max.x * (rsClipPlaneX.AbsoluteMax - rsClipPlaneX.AbsoluteMin) + rsClipPlaneX.AbsoluteMin), rsClipPlaneX.MaxSlider), rsClipPlaneX.MinSlider);
-            rsClipPlaneY.LowerValue = Math.Max(Math.Min((cp.Min.y * (rsClipPlaneY.AbsoluteMax - rsClipPlaneY.AbsoluteMin) + rsClipPlaneY.AbsoluteMin), rsClipPlaneY.MaxSlider), rsClipPlaneY.MinSlider);
-            rsClipPlaneY.UpperValue = Math.Max(Math.Min((cp.Max.y * (rsClipPlaneY.AbsoluteMax - rsClipPlaneY.AbsoluteMin) + rsClipPlaneY.AbsoluteMin), rsClipPlaneY.MaxSlider), rsClipPlaneY.MinSlider);
-            rsClipPlaneZ.LowerValue = Math.Max(Math.Min((cp.Min.z * (rsClipPlaneZ.AbsoluteMax - rsClipPlaneZ.AbsoluteMin) + rsClipPlaneZ.AbsoluteMin), rsClipPlaneZ.MaxSlider), rsClipPlaneZ.MinSlider);
-            rsClipPlaneZ.UpperValue = Math.Max(Math.Min((cp.Max.z * (rsClipPlaneZ.AbsoluteMax - rsClipPlaneZ.AbsoluteMin) + rsClipPlaneZ.AbsoluteMin), rsClipPlaneZ.MaxSlider), rsClipPlaneZ.MinSlider);
+            rsClipPlaneX.SetClippingFractions(cp.Min.x, cp.Max.x);
+            rsClipPlaneY.SetClippingFractions(cp.Min.y, cp.Max.y);
+            rsClipPlaneZ.SetClippingFractions(cp.Min.z, cp.Max.z);
 
             ignore_slider_changed_events = false;
         }

@@ -1,3 +1,4 @@
+using DentalProcessorControls.Helpers;
 using DentalBaseDotNet;
 using DentalConfig;
 using DentalConfig.ComponentModel;
@@ -903,14 +904,9 @@ namespace DentalProcessorControls
 			// onto the slider's absolute range and clamped to it. Example: AbsoluteMin -50,
 			// AbsoluteMax 50 and cp.Min.x 0.25 give -50 + 0.25 * 100 = -25. A fraction of 1.2
 			// would give 70 and is clamped to 50.
-			rsClipPlaneX.LowerValue = Math.Max(Math.Min((cp.Min.x * (rsClipPlaneX.AbsoluteMax - rsClipPlaneX.AbsoluteMin) + rsClipPlaneX.AbsoluteMin), rsClipPlaneX.MaxSlider), rsClipPlaneX.MinSlider);
-			rsClipPlaneX.UpperValue = Math.Max(Math.Min((cp.Max.x * (rsClipPlaneX.AbsoluteMax - rsClipPlaneX.AbsoluteMin) + rsClipPlaneX.AbsoluteMin), rsClipPlaneX.MaxSlider), rsClipPlaneX.MinSlider);
-
-			rsClipPlaneY.LowerValue = Math.Max(Math.Min((cp.Min.y * (rsClipPlaneY.AbsoluteMax - rsClipPlaneY.AbsoluteMin) + rsClipPlaneY.AbsoluteMin), rsClipPlaneY.MaxSlider), rsClipPlaneY.MinSlider);
-			rsClipPlaneY.UpperValue = Math.Max(Math.Min((cp.Max.y * (rsClipPlaneY.AbsoluteMax - rsClipPlaneY.AbsoluteMin) + rsClipPlaneY.AbsoluteMin), rsClipPlaneY.MaxSlider), rsClipPlaneY.MinSlider);
-
-			rsClipPlaneZ.LowerValue = Math.Max(Math.Min((cp.Min.z * (rsClipPlaneZ.AbsoluteMax - rsClipPlaneZ.AbsoluteMin) + rsClipPlaneZ.AbsoluteMin), rsClipPlaneZ.MaxSlider), rsClipPlaneZ.MinSlider);
-			rsClipPlaneZ.UpperValue = Math.Max(Math.Min((cp.Max.z * (rsClipPlaneZ.AbsoluteMax - rsClipPlaneZ.AbsoluteMin) + rsClipPlaneZ.AbsoluteMin), rsClipPlaneZ.MaxSlider), rsClipPlaneZ.MinSlider);
+			rsClipPlaneX.SetClippingFractions(cp.Min.x, cp.Max.x);
+			rsClipPlaneY.SetClippingFractions(cp.Min.y, cp.Max.y);
+			rsClipPlaneZ.SetClippingFractions(cp.Min.z, cp.Max.z);
 
 			ignore_slider_changed_events = false;
 		}
