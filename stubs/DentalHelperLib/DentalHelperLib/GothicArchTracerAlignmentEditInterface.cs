@@ -5,13 +5,11 @@ using DentalData;
 
 namespace DentalHelperLib;
 
-public class GothicArchTracerAlignmentEditInterface : BasicEditInterface
+public class GothicArchTracerAlignmentEditInterface : AlignmentEditInterface
 {
-    public GothicArchTracerAlignmentEditInterface(Scene scene, float arrowSize, float arrowThickness, float arrowDistance) : base(scene) { }
+    public GothicArchTracerAlignmentEditInterface(Scene scene, float arrowSize, float arrowThickness, float arrowDistance) : base(scene, arrowSize, arrowThickness, arrowDistance) { }
 
     public bool LimitToZPlane { get; set; }
-    public bool TranslationArrowsVisible { get; set; }
-    public bool RotationArrowsVisible { get; set; }
     public Vec3 RotationCenter { get; private set; }
     public bool RestrictedTranslation { get; private set; }
     public bool RestrictedRotation { get; private set; }
