@@ -1,3 +1,13 @@
+using System.Diagnostics;
+using System.Windows;
+using System.Windows.Markup;
+using DentalGUIHelper;
+using DentalNesting;
+using DentalProcessors;
+using DentalProcessorControls.NestingControls;
+using static DentalProcessorControls.NestingControls.SetProductionBlankMaterialBlockLibraryView;
+using Control = System.Windows.Forms.Control;
+using Keys = System.Windows.Forms.Keys;
 #pragma warning disable IDE0130 // Namespace does not match folder structure
 namespace DentalProcessorControls;
 #pragma warning restore IDE0130 // Namespace does not match folder structure

@@ -6,18 +6,12 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 
-using DentalProcessorControls.Common;
 using DentalHelperLib;
 using DentalBaseDotNet;
 using DentalData;
 using DentalConfig;
 using DentalData.Config;
-using DentalProcessors.Nesting;
 using Microsoft.Win32;
-using WMIInterface;
-using FFU_Management;
-using DentalData.ComponentModel;
-using DentalData.ProductionMessaging;
 
 namespace DentalProcessorControls
     {

@@ -117,7 +117,7 @@ namespace DentalProcessorControls
             try
             {
                 // Ensure all async generation tasks for support creation are finished before continuing dispose
-                CreateSupportTasksRunningFinishAll(forceFinishAll: true);
+                CreateSupportTasksRunningFinishAll(cancel: true);
                 // Nulled only after all support tasks have finished, so no task can still be
                 // registered in it.
                 _createSupportTasksRunning = null;

@@ -1,16 +1,13 @@
 using DentalBaseDotNet;
-using DentalBaseDotNet.Dispatching;
 using DentalData;
 using DentalGUIHelper;
 using DentalHelperLib;
 using DentalNesting;
 using DentalNesting;
 using DentalProcessorControls.NestingControls;
-using DentalProcessorControls.NestingControls.Dialogs;
 using DentalProcessors;
 using DentalProcessors;
 using DentalServices;
-using MaterialDesignColors;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
@@ -24,6 +21,7 @@ using System.Windows.Media.Converters;
 using System.Xml.Serialization;
 using static DentalConfig.ConfigBase;
 using static DentalProcessors.ProductionBlankProcessor;
+using ApplicationSettings = DentalData.Config.ApplicationSettings;
 
 namespace DentalProcessorControls
 {

@@ -5,6 +5,7 @@ public struct CPlane
 {
     public CPlane(Vec3 pNormal, Vec3 pPoint) : this(pNormal, pNormal.GetNormalized().Dot(pPoint)) { }
 
+    public CPlane(Vec3 pNormal) : this(pNormal, 0d) { }
     public CPlane(Vec3 p1, Vec3 p2, Vec3 p3) : this((p2 - p1).Cross(p3 - p1), p1) { }
 
     public CPlane(Vec3 normal, double distanceToOrigin)

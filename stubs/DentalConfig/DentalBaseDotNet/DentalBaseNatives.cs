@@ -10,5 +10,7 @@ namespace DentalBaseDotNet
             double t = max > min ? Math.Clamp((value - min) / (max - min), 0, 1) : 0;
             return Color.FromArgb((int)(255 * t), 0, (int)(255 * (1 - t)));
         }
+        // The native clock in milliseconds.
+        public static long GetCurrentTimeValue() => Environment.TickCount64;
     }
 }

@@ -9,4 +9,8 @@ public enum FeatureLabel
     OuterCervicalFaceSpline = 1 << 1,
     InnerCervicalFaceSplineAutomaticCervicalTrackingMode = 1 << 2,
     ImportedMarginLabelPointOutsideToothTop = 1 << 3,
+    Unknown = 1 << 4,
+    MarginLine = 1 << 5,
+    AlignedMargin = 1 << 6,
+    MarginLinePreferredEnabled = 1 << 7,
 }

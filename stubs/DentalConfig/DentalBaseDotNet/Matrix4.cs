@@ -135,6 +135,10 @@ namespace DentalBaseDotNet
         public static Matrix4 TransformationFromCoordinateSystem(Vec3 origin, Vec3 axisX, Vec3 axisY, Vec3 axisZ)
             => TransformationToCoordinateSystem(axisX, axisY, axisZ, origin);
 
+        /// <summary>The frame with the given origin, x and z axes (y completes it).</summary>
+        public static Matrix4 TransformationFromCoordinateSystem(Vec3 origin, Vec3 axisX, Vec3 axisZ)
+            => TransformationFromCoordinateSystem(origin, axisX, axisZ.Cross(axisX), axisZ);
+
         public Vec3 MultDirMatrix(Vec3 v) => new Vec3(
             M[0, 0] * v.X + M[0, 1] * v.Y + M[0, 2] * v.Z,
             M[1, 0] * v.X + M[1, 1] * v.Y + M[1, 2] * v.Z,
@@ -278,6 +282,33 @@ namespace DentalBaseDotNet
         {
             for (int i = 0; i < points.Count; i++)
                 points[i] = this * points[i];
+        }
+        // The largest length of the three axis columns (the largest scale the matrix applies).
+        public double MaximumScaleFactor
+        {
+            get
+            {
+                var m = M;
+                return Enumerable.Range(0, 3).Max(c => Math.Sqrt(m[0, c] * m[0, c] + m[1, c] * m[1, c] + m[2, c] * m[2, c]));
+            }
+        }
+
+        // The largest cosine between two of the three axis columns (0 for an orthogonal matrix); normalized asks for unit axes first.
+        public double EstimateNonOrthogonality3(bool normalized)
+        {
+            var m = M;
+            var axes = Enumerable.Range(0, 3).Select(c => new Vec3(m[0, c], m[1, c], m[2, c])).Select(a => normalized ? a.GetNormalized() : a).ToArray();
+            return new[] { axes[0].Dot(axes[1]), axes[1].Dot(axes[2]), axes[0].Dot(axes[2]) }.Max(Math.Abs);
+        }
+
+        // Every element times the factor.
+        public static Matrix4 operator *(Matrix4 a, double f)
+        {
+            var r = new Matrix4();
+            for (int i = 0; i < 4; i++)
+                for (int j = 0; j < 4; j++)
+                    r.M[i, j] = a.M[i, j] * f;
+            return r;
         }
     }
 }

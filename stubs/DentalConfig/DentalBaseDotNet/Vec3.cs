@@ -145,5 +145,7 @@ namespace DentalBaseDotNet
 
         // A unit vector at right angles to this one.
         public Vec3 GetOrthogonalVector() => (Math.Abs(x) < 0.9 ? Cross(AxisX) : Cross(AxisY)).GetNormalized();
+        // The single-precision epsilon the host compares against.
+        public const float FEpsilon = 1.1920929E-07f;
     }
 }

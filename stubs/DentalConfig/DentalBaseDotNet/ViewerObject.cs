@@ -37,7 +37,7 @@ public class ViewerObject : IDisposable
     public void SetColorDiffuseAndSpecular(System.Drawing.Color color) => ColorDiffuse = ColorSpecular = color;
     public double ColorShininess { get; set; }
     // The host renderer queues mesh changes and raises their events here; the stand-in queues none.
-    public void ProcessMeshChangedEvents(bool processChildren, bool force) { }
+    public void ProcessMeshChangedEvents(bool processChildren, bool force = false) { }
     public event ViewerMouseEventHandler OnMouseUpObject;
     public event ViewerMouseEventHandler OnMouseDownObject;
     // The plane that cuts the object when drawn; null draws it whole.
@@ -118,6 +118,7 @@ public class ViewerObject : IDisposable
 
     public List<string> GetMeshDataKeys() => meshData.Keys.ToList();
     public void ClearMeshData(string key) => meshData.Remove(key);
+    public void ClearMeshData() => meshData.Clear();
     public Dictionary<string, string> GetMeshDataAsStrings() => meshData.ToDictionary(p => p.Key, p => p.Value?.ToString());
 
     private T? Get<T>(string key) where T : struct => meshData.TryGetValue(key, out var v) && v is T t ? t : null;
@@ -139,7 +140,7 @@ public class ViewerObject : IDisposable
 
     /// <summary>With global true the stored point is given in world coordinates, else in object coordinates.</summary>
     public Vec3? GetMeshData_Point(string key, bool global = false) => Get<Vec3>(key) is Vec3 p ? (global ? MatrixToWorld * p : p) : null;
-    public void SetMeshData_Point(string key, Vec3 value, bool global = false) => meshData[key] = global ? MatrixFromWorld * value : value;
+    public void SetMeshData_Point(string key, Vec3 value, bool global = false, bool createNewByClone = false) => meshData[key] = global ? MatrixFromWorld * value : value;
     public List<Vec3> GetMeshData_PointArray(string key, bool global = false)
         => meshData.TryGetValue(key, out var v) && v is List<Vec3> points ? points.Select(p => global ? MatrixToWorld * p : p).ToList() : null;
     public void SetMeshData_PointArray(string key, List<Vec3> value, bool global = false)
@@ -148,7 +149,7 @@ public class ViewerObject : IDisposable
         else meshData[key] = value.Select(p => global ? MatrixFromWorld * p : p).ToList();
     }
     public Vec3? GetMeshData_Direction(string key, bool global = false) => Get<Vec3>(key) is Vec3 d ? (global ? MatrixToWorld.MultDirMatrix(d) : d) : null;
-    public void SetMeshData_Direction(string key, Vec3 value, bool global = false, bool normalize = false)
+    public void SetMeshData_Direction(string key, Vec3 value, bool global = false, bool normalize = false, bool createNewByClone = false)
         => meshData[key] = (global ? MatrixFromWorld.MultDirMatrix(value) : value) is var d && normalize ? d.GetNormalized() : d;
     public OBox3 GetMeshData_OBox3(string key) => meshData.TryGetValue(key, out var v) ? v as OBox3 : null;
     public void SetMeshData_OBox3(string key, OBox3 value) => meshData[key] = value;
@@ -412,4 +413,12 @@ public class ViewerObject : IDisposable
     public string Label { get; set; }
 
     public bool TriangleBackfaceCulling { get; set; }
+    // Copies the named mesh data entry of the other object (removes it when the other has none).
+    public void SetMeshData_FromMesh_For_Name(ViewerObject other, string key)
+    {
+    if (other != null && other.meshData.TryGetValue(key, out var v))
+        meshData[key] = v;
+    else
+        meshData.Remove(key);
+    }
 }

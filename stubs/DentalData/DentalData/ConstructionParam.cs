@@ -130,4 +130,12 @@ public enum ConstructionParam
     Vis3DExtractNeighbourMaterial,
     MAX_COLLAPSE_GINGIVA_DISTANCE,
     MARGIN_LINE_POINTBASED_INFLUENCE_DISTANCE,
+    ProductionBlankRestrictionType,
+    ProductionBlankRestrictionType_Abutment,
+    ProductionBlankRestrictionLength,
+    ProductionBlankRestrictionLength_Abutment,
+    ProductionBlankRestrictionWidth,
+    ProductionBlankRestrictionWidth_Abutment,
+    ProductionBlankRestrictionHeight,
+    ProductionBlankRestrictionHeight_Abutment,
 }

@@ -17,5 +17,6 @@ namespace DentalData
         RBType_Implant,
         RBType_ImplantCroAda,
         RBType_NonFunctional,
+        Analog,
     }
 }

@@ -249,4 +249,5 @@ public class Jaw : IJaw
 
     public bool DigitalImpressionScan { get; set; }
     public bool? HasImportedImplantPlanningInformationWithPreciseRegistration { get; set; }
+    public event Action<Tooth> ToothColorChanged;
 }

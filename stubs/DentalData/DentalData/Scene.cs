@@ -257,4 +257,6 @@ public class Scene : Viewer, IScene, IDisposable
     public DentalModelBase GetDentalModelData(Tooth tooth) => GetDentalModelOrNull(tooth);
     public List<PreparationMarginExport> PreparationMargins { get; } = new();
     public Guid SceneIdentifier { get; set; } = Guid.NewGuid();
+    public bool AllowDrop { get; set; }
+    public event System.Windows.Forms.DragEventHandler DragEnter, DragOver, DragDrop;
 }

@@ -35,5 +35,13 @@ namespace DentalData
 
         public static bool AreEqual(List<Tooth> a, List<Tooth> b)
             => a != null && b != null && a.Count == b.Count && a.All(b.Contains) && b.All(a.Contains);
+        // The teeth of the parts, each once.
+        public ToothList(IEnumerable<ToothPart> parts) : base(parts.SelectMany(p => p.Teeth).Distinct())
+        {
+        }
+
+        // The tooth numbers joined with commas, e.g. "11,12", sorted along the jaw when asked.
+        public static string ToothNumbersCommaseparated(IEnumerable<Tooth> teeth, bool sorted) => string.Join(",", (sorted ? ToothSorter.GetSortedTeethAlongJaw(teeth) : teeth).Select(t => t.ToothNumber));
+        public string ToothNumbersForFileNames(bool sorted) => ToothNumbersForFileNames(this, sorted);
     }
 }

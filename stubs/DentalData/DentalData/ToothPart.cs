@@ -249,4 +249,26 @@ public class ToothPart : ViewerObject
     public static string CreateNewModelLabel(int toothId, ToothPartType partType) => partType + "." + toothId;
     // The part takes over the mesh of the given object.
     public void SetObject3D(ViewerObject mesh) => CopyMeshFrom(mesh);
+    // Adds the parts to the merged part's sources, each once.
+    public void MergedPartSourceToothPartsAddList(IEnumerable<ToothPart> parts)
+    {
+    foreach (var part in parts)
+        if (!MergedPartSourceToothParts.Contains(part))
+            MergedPartSourceToothParts.Add(part);
+    }
+
+    // Adds the parts and, of the given types, their sources to the merged part's sources.
+    public void MergedPartSourceToothPartsAddListRecursive(IEnumerable<ToothPart> parts, ToothPartTypeCollection types)
+    {
+    foreach (var part in parts)
+    {
+        MergedPartSourceToothPartsAddList(new[] { part });
+        MergedPartSourceToothPartsAddList(part.MergedPartSourceToothPartsGetByType(types, true));
+    }
+    }
+
+    // The host writes the part to a debug file; nothing is written here.
+    public void __SaveToDebugFile(string fileName)
+    {
+    }
 }

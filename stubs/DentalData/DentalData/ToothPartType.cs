@@ -412,5 +412,11 @@ namespace DentalData
         LibraryToothModel = -3980,
         LibraryPonticModel = -3981,
         CopiedPonticModel = -3982,
+        FullProductionBuildupStructure = -4101,
+        ProductionBaseBuildupStructure = -4102,
+        ProductionBlank = -4103,
+        ProductionBlankDecoration = -4104,
+        ProductionBlankAllowedAreaMarker = -4105,
+        ProductionBlankSupport = -4106,
     }
 }

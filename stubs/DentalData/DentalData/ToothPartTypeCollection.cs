@@ -86,4 +86,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
 
     public static ToothPartTypeCollection OrthoPartsForAnOrthoRestorativePlanIncludingEstimatedToothMassLossOrthoParts => new();
     public static ToothPartTypeCollection AnyPartTypesThatContain_Veneer => new();
+    // The production blank part types (the blank, its decoration and its allowed area marker).
+    public static ToothPartTypeCollection ProductionBlankTypes => new(ToothPartType.ProductionBlank);
+    public static ToothPartTypeCollection ProductionBlankMarkerTypes => new(ToothPartType.ProductionBlankDecoration, ToothPartType.ProductionBlankAllowedAreaMarker);
 }

@@ -57,4 +57,10 @@ public static class ToothSorter
         parts.Sort((a, b) => SortTeethAlongJawCompare(a.Tooth?.ToothNumber ?? 0, b.Tooth?.ToothNumber ?? 0));
 
     private static int Position(int tooth) => tooth / 10 is 1 or 4 ? -(tooth % 10) : tooth % 10;
+    // The index of each part in its bridge, counted along the jaw by the part's first tooth.
+    public static Dictionary<ToothPart, int> GetElementIndicesInBridge(List<ToothPart> parts)
+    {
+    var sorted = parts.OrderBy(p => p.Tooth == null ? int.MaxValue : Position(p.Tooth)).ToList();
+    return parts.ToDictionary(p => p, p => sorted.IndexOf(p));
+    }
 }

@@ -17,5 +17,13 @@ namespace DentalNesting
         public bool IsCompatibleTo(MachineDescriptor other) => other == this;
 
         public override string ToString() => MachineNameForDisplay;
+        public string LongDescriptorName { get; set; }
+        public string MachineNameGeneric { get; set; }
+        public string MachineNameInterop { get; set; }
+        public string MachineNameTranslated { get; set; }
+        public double MachineAngleA { get; set; }
+        public double MachineAngleB { get; set; }
+        public double MaxUserManualRotationAngleA { get; set; }
+        public double MaxUserManualRotationAngleB { get; set; }
     }
 }

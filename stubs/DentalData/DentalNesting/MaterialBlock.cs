@@ -37,5 +37,27 @@ namespace DentalNesting
         public MachineDescriptor MachineDescriptorOnWrite { get; set; }
         public NestingScaleFactorDisplayType ScaleFactorDisplayType { get; set; }
         public double ScaleFactor { get; set; } = 1;
+        public MaterialBlock(Nesting nesting, double width, double height, double length, bool addToScene, MaterialBlockGeometryType geometryType)
+        {
+            Nesting = nesting;
+            Width = width;
+            Height = height;
+            Length = length;
+            GeometryType = geometryType;
+        }
+
+        public MaterialBlockGeometryType GeometryType { get; set; }
+        public MaterialBlockSlot MaterialBlockSlot { get; set; }
+        public MaterialBlockColorType MaterialColorType { get; set; }
+        public DentalBaseDotNet.Matrix4? MatrixGenericMaterialBlankToMachineCoordinateSystem { get; set; }
+        public double ScaleFactorCurrently => ScaleFactor;
+        public double MaterialEmptySpace { get; private set; } = double.NaN;
+        public double MaterialEmptySpaceBottom { get; private set; }
+
+        public void SetMaterialEmptySpace(double distance, double bottomDistance)
+        {
+            MaterialEmptySpace = distance;
+            MaterialEmptySpaceBottom = bottomDistance;
+        }
     }
 }

@@ -24,5 +24,12 @@ namespace DentalNesting
         public void Dispose()
         {
         }
+        public List<MaterialBlockLibraryEntry> Entries { get; } = new List<MaterialBlockLibraryEntry>();
+
+        public MaterialBlockLibraryEntry FindEntryByFullPath(string fullPath) => Entries.Find(e => Nesting.ArePathsEqual(e.FullPath, fullPath));
+
+        // The host builds the blank from the entry's prototype file on the nesting; there are no prototypes here, so no block.
+        public static MaterialBlock CreateBlockFromPrototypeOnTemporaryNesting(Nesting nesting, MachineDescriptor machine, MaterialBlockLibraryEntry entry, string autoSaveFileName, string autoSaveLongExtension,
+            object arg5, double scaleFactor, MaterialBlockSlot slot, string colorName, object arg9, object arg10, int arg11, object arg12, object arg13, NestingScaleFactorDisplayType scaleFactorDisplayType) => null;
     }
 }

@@ -26,5 +26,15 @@ namespace DentalNesting
         public static string CreateThumbnail(bool withMarkers, bool withMachineRotation, string fileName, bool overwrite) => null;
 
         public static System.Windows.Media.ImageSource LoadThumbnail(string thumbnailFileName) => null;
+        public string FullPath { get; set; }
+
+        public string MaterialDescriptor { get; set; }
+
+        public string MaterialType { get; set; }
+
+        // The names of the construction materials the block may be used for; null allows every material.
+        public List<string> AllowedConstructionMaterialNames { get; set; }
+
+        public bool IsConstructionMaterialAllowed(DentalData.ConstructionMaterial material) => AllowedConstructionMaterialNames == null || AllowedConstructionMaterialNames.Contains(material.Name);
     }
 }

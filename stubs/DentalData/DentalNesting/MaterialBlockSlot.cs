@@ -6,5 +6,6 @@ namespace DentalNesting
         public string ID { get; set; }
 
         public string DisplayIDLongTranslation { get; set; }
+        public string HolderName { get; set; }
     }
 }

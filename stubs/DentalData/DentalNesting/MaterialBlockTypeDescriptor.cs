@@ -17,8 +17,30 @@ namespace DentalNesting
 
         public string HolderConfigurationNameForDisplay { get; set; }
 
-        public List<string> OtherPossibleHolderConfigurations { get; set; }
+        public List<MaterialBlockTypeDescriptor> OtherPossibleHolderConfigurations { get; set; }
 
         public MaterialBlockSlot GetSlotByName(string id) => Slots?.Find(s => s.ID == id);
+        public string MaterialType { get; set; }
+        public MaterialBlockGeometryType GeometryType { get; set; }
+        public double Width { get; set; } = double.NaN;
+        public double Length { get; set; } = double.NaN;
+        public double Height { get; set; } = double.NaN;
+        public double MaterialBlockRenderEffectOpacity { get; set; } = double.NaN;
+        public List<MaterialBlockColorType> MaterialColorList { get; set; }
+        public double? ProductionBlankOverrideAllowedBlankDistance { get; set; }
+        public double SupportHolderReconstructionRotationAngleBridges { get; set; } = double.NaN;
+        public double SupportHolderReconstructionRotationAngleSingleCrowns { get; set; } = double.NaN;
+        public double SupportHolderReconstructionRotationAngleSingleVeneers { get; set; } = double.NaN;
+        public string SupportConnector { get; set; }
+        public double SupportConnectorSize { get; set; } = double.NaN;
+        public bool IsPremillAbutment { get; set; }
+
+        // The color of that name; null when the descriptor has none of that name.
+        public MaterialBlockColorType GetMaterialColorType(string colorName, bool ignoreCase) =>
+            MaterialColorList?.Find(c => string.Equals(c.ColorName, colorName, ignoreCase ? System.StringComparison.OrdinalIgnoreCase : System.StringComparison.Ordinal));
+        public double ScaleFactorDefault { get; set; } = double.NaN;
+
+        // The slot of that id, else the first slot.
+        public MaterialBlockSlot GetDefaultSlot(string preferredSlotId) => Slots?.Find(s => s.ID == preferredSlotId) ?? Slots?.FirstOrDefault();
     }
 }

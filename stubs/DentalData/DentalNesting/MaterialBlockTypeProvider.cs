@@ -15,5 +15,10 @@ namespace DentalNesting
         {
             return CreateMaterialDescriptorInstance(machine, materialDescriptor);
         }
+        public MaterialBlockTypeDescriptor GetMaterialDescriptorByName(string materialDescriptor) => MaterialBlockList?.Find(d => d.MaterialDescriptor == materialDescriptor);
+        public MaterialBlockTypeDescriptor CreateMaterialDescriptorInstance(MachineDescriptor machine, string materialDescriptor, string holderConfigurationName, bool throwIfMissing, bool includeDisabled, bool useCache, List<MaterialBlockSlot> slots)
+        {
+            return CreateMaterialDescriptorInstance(machine, materialDescriptor);
+        }
     }
 }

@@ -45,7 +45,7 @@ namespace DentalNesting
 
         public MachineDescriptor CurrentMachineDescriptor { get; set; }
 
-        public object MaterialBlockSupportHolderArea { get; set; }
+        public DentalBaseDotNet.ViewerObject MaterialBlockSupportHolderArea { get; set; }
 
         public double DisconnectAfterMillingPercentage { get; set; } = double.NaN;
 
@@ -75,5 +75,59 @@ namespace DentalNesting
         public bool? DisconnectParamsWhereDefinedByUserResetIsActive() => _disconnectParamsWhereDefinedByUserResetOverride;
 
         public void DisconnectParamsWhereDefinedByUserResetOverride(bool? value) => _disconnectParamsWhereDefinedByUserResetOverride = value;
+        public Nesting()
+        {
+        }
+
+        public Nesting(bool ForNesting)
+        {
+        }
+
+        public bool IsTemporaryHiddenNestingButForRemoteControl { get; set; }
+
+        public DentalBaseDotNet.Vec3 MachineAxisX { get; set; } = DentalBaseDotNet.Vec3.AxisX;
+
+        public DentalBaseDotNet.Vec3 MachineAxisY { get; set; } = DentalBaseDotNet.Vec3.AxisY;
+
+        public DentalBaseDotNet.Vec3 MaterialBlockSupportHolderAreaAxis { get; set; }
+
+        public DentalBaseDotNet.ViewerObject MachineOrbitDecorator { get; set; }
+
+        public DentalBaseDotNet.ViewerObject MaterialBlockAllowedNonCollisionAreaWhereMaterialSpaceDistanceWasTrimmedAway { get; set; }
+
+        // Empties the nesting (its block and reconstructions).
+        public void Clear(bool removeFromScene = true)
+        {
+            MaterialBlock = null;
+            Reconstructions.Clear();
+        }
+
+        public void Dispose() => Clear();
+
+        // The host reloads the machine's collision objects; there are none here.
+        public void ReloadCollisionObjects(bool force)
+        {
+        }
+
+        public void SetCurrentMachineDescriptor(MachineDescriptor machine, bool allowNestingReferences) => CurrentMachineDescriptor = machine;
+
+        public void SetMaterialBlock(MaterialBlock block, bool addToScene, MachineDescriptor machine)
+        {
+            MaterialBlock = block;
+            if (block != null)
+                block.Nesting = this;
+            CurrentMachineDescriptor = machine ?? CurrentMachineDescriptor;
+        }
+
+        // The host places the block in the machine's coordinate system; the block stays as it is here.
+        public void UpdateMaterialBlockCoordinateSystemForMachine(bool force)
+        {
+        }
+
+        // The host takes back the render effects it gave the objects for the blank; none are given here.
+        public static void RemoveRenderEffectsForViewerObjects(List<DentalBaseDotNet.ViewerObject> objects, DentalBaseDotNet.ViewerObject blank, string materialDescriptor, double opacity)
+        {
+        }
+        public static string ConvertScaleFactorForDisplayString(MaterialBlockTypeDescriptor descriptor, NestingScaleFactorDisplayType displayType, double scaleFactor) => scaleFactor.ToString();
     }
 }

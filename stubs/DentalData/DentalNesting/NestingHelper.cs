@@ -22,5 +22,15 @@ namespace DentalNesting
             if (!string.IsNullOrEmpty(fileName))
                 DentalConfig.Utils.FileUtils.FileUtil.OpenInExplorer(fileName);
         }
+        // Whether the lot number can be exported: the lot field is on, and a required lot number is given.
+        public static bool IsInputValidLotNo(bool isLotNoEnabled, bool isLotNoRequired, string lotNo) => isLotNoEnabled && (!isLotNoRequired || !string.IsNullOrWhiteSpace(lotNo));
+
+        public class ProductionReportResult
+        {
+            public bool Success { get; set; }
+        }
+
+        // The host writes the production report of the jaw; no report is written here.
+        public static ProductionReportResult GenerateProductionReport(DentalData.Jaw jaw, ProductionBlankTypeMode mode) => new ProductionReportResult { Success = false };
     }
 }

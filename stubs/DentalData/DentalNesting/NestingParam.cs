@@ -8,5 +8,6 @@ namespace DentalNesting
         MaterialBlockDisconnectAfterMillingPercentageBlock,
         MaterialBlockDisconnectAfterMillingType,
         MinimumToothDistance,
+        AllowedDistance,
     }
 }

@@ -34,5 +34,16 @@ namespace DentalNesting
 
             public string NestingQueueFileName;
         }
+
+        public double MaterialEmptySpace { get; private set; } = double.NaN;
+
+        public double MaterialEmptySpaceBottom { get; private set; }
+
+        // The distance the block keeps around the reconstruction, and at its bottom.
+        public void SetMaterialEmptySpace(double distance, double bottomDistance)
+        {
+            MaterialEmptySpace = distance;
+            MaterialEmptySpaceBottom = bottomDistance;
+        }
     }
 }

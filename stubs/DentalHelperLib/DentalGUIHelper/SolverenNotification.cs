@@ -23,11 +23,22 @@ namespace DentalGUIHelper
 
         public static void Show(string textOrKeyword, string titleKeyword, bool autoHide) => Show(textOrKeyword, titleKeyword, MessageBoxImage.Information, autoHide);
 
-        public static void Show(string textOrKeyword, string titleKeyword, MessageBoxImage image = MessageBoxImage.Information, bool autoHide = false)
+        // Returns the entry shown, which Hide takes back.
+        public static string Show(string textOrKeyword, string titleKeyword, MessageBoxImage image = MessageBoxImage.Information, bool autoHide = false)
+        {
+            string text = ConfigBase.Translation[textOrKeyword];
+            string entry = titleKeyword == null ? text : ConfigBase.Translation[titleKeyword] + ": " + text;
+            lock (Shown)
+                Shown.Add(entry);
+            return entry;
+        }
+
+        // Hides the notification Show showed with this text and title.
+        public static void Hide(string textOrKeyword, string titleKeyword)
         {
             string text = ConfigBase.Translation[textOrKeyword];
             lock (Shown)
-                Shown.Add(titleKeyword == null ? text : ConfigBase.Translation[titleKeyword] + ": " + text);
+                Shown.Remove(titleKeyword == null ? text : ConfigBase.Translation[titleKeyword] + ": " + text);
         }
 
         // The compact form shows the same text.

@@ -101,5 +101,7 @@ namespace DentalHelperLib
 
             public string ToothColorName { get; }
         }
+        // Lets a control give its own render effect to a part.
+        public static event Action<ToothPart> OnCustomRenderEffectHandler;
     }
 }

@@ -16,5 +16,8 @@ namespace DentalProcessors
 
         // Whether the SollaDor render effects are supported; they are the host's renderer.
         public static bool SollaDorSupported { get; set; }
+
+        // Whether the native library supports nesting inside the CAD.
+        public static bool NestingInCADSupported { get; set; }
 }
 }

@@ -9,5 +9,17 @@ namespace DentalProcessors
         public void UndoNestingPageCADMeshesToIncreaseRAM()
         {
         }
+        // The nesting the processor works on.
+        public DentalNesting.Nesting m_NestingObject;
+
+        // Merges the parts into one nestable part on the nesting; the host's mesh merge is absent, so nothing is merged here.
+        public List<DentalNesting.Reconstruction> AddReconstructionsAsOneSingleMergedPart(List<DentalData.ToothPart> parts, bool addToScene) => new List<DentalNesting.Reconstruction>();
+
+        // Writes the value to the part's mesh data for each of its sub-objects (the part itself here).
+        public static void AppendMeshDataIntToAllSubObjects(DentalData.ToothPart part, string key, int value) => part.SetMeshData_Int(key, value);
+
+        public static void AppendMeshDataStringToAllSubObjects(DentalData.ToothPart part, string key, string value) => part.SetMeshData_String(key, value);
+
+        public static void AppendMeshDataDirectionToAllSubObjects(DentalData.ToothPart part, string key, DentalBaseDotNet.Vec3 value) => part.SetMeshData_Direction(key, value);
     }
 }

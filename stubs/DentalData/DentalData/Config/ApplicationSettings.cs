@@ -658,4 +658,24 @@ public static class ApplicationSettings
     public static bool AlwaysShowExtendedPlacementDialog { get; set; }
     public static bool UnitTestMode { get; set; }
     public static bool IsInSelfTest { get; set; }
+    public static bool ProductionBlankAddAllowedAreaToViewer { get; set; }
+    public static bool ProductionBlankAllowForBlankSizeCheckingWorkflowAllowOthers { get; set; }
+    public static bool ProductionBlankAllowedBlankDistanceEnforceAfterUserChanges { get; set; }
+    public static bool? ProductionBlankCreateSupport { get; set; }
+    public static bool ProductionBlankCreateSupportAsyncDebug { get; set; }
+    public static bool ProductionBlankCreateSupportUpdateDuringMeshChange { get; set; }
+    public static bool ProductionBlankDefaultMaterialFilterPrefersExistingSelection { get; set; }
+    public static bool ProductionBlankIgnoreMachineCollidersWhenItsNotASlotHolder { get; set; }
+    public static bool ProductionBlankInitialPositioningAlwaysPreferDistalAxis { get; set; }
+    public static double ProductionBlankOverrideAllowedBlankDistance { get; set; } = double.NaN;
+    public static bool ProductionBlankProcessorExportBlanksToDebugFile { get; set; }
+    public static bool ProductionBlankProcessorNestingLibraryDisabled { get; set; }
+    public static bool ProductionBlankProcessorShowHolders { get; set; }
+    public static bool ProductionBlankVisualizeInvalidPlacementOnBlank { get; set; }
+    public static bool ProductionBlankWarnUserIfProductionBlankWasNotDefined { get; set; }
+    public static bool ProductionBlankCreateSupportShowSprueEditor { get; set; }
+    public static bool ProductionBlankCreateSupportShowSprueEditorOnAcceptWithInvalidOrMissingSupports { get; set; }
+    public static bool ProductionBlankShowWarningsForIncompatibleMaterialColors { get; set; }
+    public static bool ProductionBlankAllowToSelectBlankThatDoesNotMatchMaterialNameFilter { get; set; }
+    public static bool ProductionBlankAllowToSelectBlankThatDoesNotMatchMaterialNameFilterIsHardBlock { get; set; }
 }
