@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
+using System.Windows.Media.Media3D;
 
 using DentalConfig;
 
@@ -15,16 +16,11 @@ using DentalJaw;
 
 using DentalHelperLib;
 using System.ComponentModel;
-using WPFToothSelectionControl;
 
 using DentalData;
+using DentalGUIHelper;
 
-using DentalData.CameraData;
 
-using DentalGUIHelper.Windows;
-using DentalLibrary;
-using PerformanceMeasurement = DentalServices.PerformanceMeasurement;
-using DentalLaunchTest;
 using DentalProcessors.Models.Interface;
 using DentalProcessors.ViewModels.Interface;
 
@@ -619,9 +615,11 @@ namespace DentalProcessorControls
             abrasionPanel.Children.Add(abrasionListBox);
 
             ListBoxItemToothAbrasionRatioFront = new ListBoxItem();
+            ListBoxItemToothAbrasionRatioFront.Selected += ListBoxItemToothAbrasionRatioFront_Selected;
             abrasionListBox.Items.Add(ListBoxItemToothAbrasionRatioFront);
 
             ListBoxItemToothAbrasionRatioPosterior = new ListBoxItem();
+            ListBoxItemToothAbrasionRatioPosterior.Selected += ListBoxItemToothAbrasionRatioPosterior_Selected;
             abrasionListBox.Items.Add(ListBoxItemToothAbrasionRatioPosterior);
 
             PanelToothAbrasionRatioFront = new StackPanel();
@@ -753,6 +751,8 @@ namespace DentalProcessorControls
 
             undoRedoControlChainMode = new UndoRedoControl();
             chainModePanel.Children.Add(undoRedoControlChainMode);
+
+            Content = tabControl;
         }
         #endregion
         // -----------------------------------------------------------
@@ -812,7 +812,7 @@ namespace DentalProcessorControls
         /// <summary>
         /// The steps run in a different order from the parameterless constructor: the tab is
         /// restored from settings before the library switch. checkAllowance runs only when
-        /// Config.DC_STUDIENVERSION is set, and the chain-mode tab keeps its visibility.
+        /// Config.ApplicationSettings.DC_STUDIENVERSION is set, and the chain-mode tab keeps its visibility.
         /// </summary>
         public CorrectPlacementProcessorControlNew(IProcessorViewModel iprovM, IModelCPP iModCP, ServiceControl.ServiceControlModel referencedModel)
         {
@@ -835,7 +835,7 @@ namespace DentalProcessorControls
             version = ServiceControl.ServiceControlModel.referencedModel.DentalToothLibraryKey.SinglesUseV1ConstructionLib;
 
             ToothLibraryModeSwitch();
-            if (Config.DC_STUDIENVERSION) EventControl.EventControlModel.checkAllowance();
+            if (Config.ApplicationSettings.DC_STUDIENVERSION) EventControl.EventControlModel.checkAllowance();
         }
 
         #region Multi-Threading supporting functions
@@ -1314,14 +1314,6 @@ namespace DentalProcessorControls
         }
 
         #region SyncroComplex
-        private void buttonOnTheFlySymmetryOneSymmetryPlaneProJaw_Checked(object sender, RoutedEventArgs e)
-        {
-            // The pro-jaw option calls checkActionButtons directly rather than going through the
-            // view-model guards of ExecuteViewModelUpdate.
-            this.ensurePerfectBilateralSymmetry_OneSymmetryPlane_ProJaw = true;
-            this.checkActionButtons();
-        }
-
         private void checkBoxOnTheFlySymmetryMirrorDuringScalingOnly_Checked(object sender, RoutedEventArgs e)
         {
             UpdateTransferBasedOnAction(x => x.MirrorDuringScalingOnly = true);
@@ -1330,14 +1322,6 @@ namespace DentalProcessorControls
         private void checkBoxOnTheFlySymmetryMirrorDuringScalingOnly_Unchecked(object sender, RoutedEventArgs e)
         {
             UpdateTransferBasedOnAction(x => x.MirrorDuringScalingOnly = false);
-        }
-
-        private void buttonOnTheFlySymmetryOneSymmetryPlaneForBothJaws_Checked(object sender, RoutedEventArgs e)
-        {
-            // The flag is set either way, but the symmetry planes update only when
-            // NeedsViewModelAccess holds and a focused view model exists.
-            this.ensurePerfectBilateralSymmetry_OneSymmetryPlane_BothJaws = true;
-            ExecuteViewModelUpdate(() => UpdateSymmetryPlanesGeneral());
         }
 
         private void checkBoxOnTheFlySymmetryKeepRelativeScale_Checked(object sender, RoutedEventArgs e)
@@ -1380,56 +1364,11 @@ namespace DentalProcessorControls
             UpdateTransferBasedOnAction(x => x.EnforceFrontSymmetry = false);
         }
 
-        private void checkBoxOnTheFlySymmetryKeepExactPlaneSymmetry_Checked(object sender, RoutedEventArgs e)
-        {
-            UpdateTransferBasedOnAction(x => x.KeepExactSymmetryPlane = true);
-        }
 
-        private void checkBoxOnTheFlySymmetryKeepExactPlaneSymmetry_Unchecked(object sender, RoutedEventArgs e)
-        {
-            UpdateTransferBasedOnAction(x => x.KeepExactSymmetryPlane = false);
-        }
-
-        private void buttonOnTheFlySymmetryOneSymmetryPlaneProJaw_Unchecked(object sender, RoutedEventArgs e)
-        {
-            this.ensurePerfectBilateralSymmetry_OneSymmetryPlane_ProJaw = false;
-            checkActionButtons();
-        }
-
-        private void buttonOnTheFlySymmetryOneSymmetryPlaneForBothJaws_Unchecked(object sender, RoutedEventArgs e)
-        {
-            this.ensurePerfectBilateralSymmetry_OneSymmetryPlane_BothJaws = false;
-            ExecuteViewModelUpdate(() => UpdateSymmetryPlanesGeneral());
-        }
-
-
-
-        private void checkBoxOnTheFlySymmetryKeepExactShape_Checked(object sender, RoutedEventArgs e)
-        {
-            UpdateTransferBasedOnAction(x => x.KeepExactFeatureStructure = true);
-        }
 
         private void checkBoxOnTheFlySymmetryKeepExactShape_Unchecked(object sender, RoutedEventArgs e)
         {
             UpdateTransferBasedOnAction(x => x.KeepExactFeatureStructure = false);
-        }
-        private void buttonOnTheFlySymmetryOneSymmetryPlaneForUpperJawOnly_Checked(object sender, RoutedEventArgs e)
-        {
-            this.ensureSymmetrcGingivalFadeOutLine = true;
-            // Because the update runs synchronously, it sees ensureSymmetrcGingivalFadeOutLine
-            // already changed but ensureFadeOutPlaneTranslateGingivalFadeOutCurveCenter still
-            // holding its previous value. When the guards fail, both flags change with no update.
-            ExecuteViewModelUpdate(() => UpdateSymmetryPlanesGeneral());
-
-            this.ensureFadeOutPlaneTranslateGingivalFadeOutCurveCenter = true;
-        }
-
-        private void buttonOnTheFlySymmetryOneSymmetryPlaneForUpperJawOnly_Unchecked(object sender, RoutedEventArgs e)
-        {
-            this.ensureSymmetrcGingivalFadeOutLine = false;
-            ExecuteViewModelUpdate(() => UpdateSymmetryPlanesGeneral());
-
-            this.ensureFadeOutPlaneTranslateGingivalFadeOutCurveCenter = false;
         }
         #endregion
 

@@ -15,7 +15,7 @@ using System.Windows.Markup;
 
 namespace DentalProcessorControls;
 
-public partial class CorrectPlacementProcessorControlNew : IProcessorControl, IUserControlRegistrationObserver, IComponentConnector
+public partial class CorrectPlacementProcessorControlNew : IProcessorControl, IUserControlRegistrationObserver
 {
 	private enum AdaptationOptions
 	{
@@ -200,7 +200,7 @@ public partial class CorrectPlacementProcessorControlNew : IProcessorControl, IU
 		{
 			ErrorReporting.AddSessionEvent("ToothPlacementIATMOffsetToSegmentedToothApply");
 			SolverenAppInfo.StatisticsLogUsage("ToothPlacementIATMOffsetToSegmentedToothApply");
-			using (new DentalGUIHelper.HourGlassHolder())
+			using (new DentalBaseDotNet.HourGlassHolder())
 			{
 				foreach (Tooth item in m_processor.ApplicableTeeth)
 				{

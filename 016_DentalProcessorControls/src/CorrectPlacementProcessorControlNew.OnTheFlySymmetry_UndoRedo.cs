@@ -9,7 +9,6 @@ using System.Windows.Media.TextFormatting;
 using System.Windows.Threading;
 using DentalBaseDotNet;
 using DentalConfig;
-using DentalConfig.Interfaces;
 using DentalData;
 using DentalHelperLib;
 using DentalProcessors;

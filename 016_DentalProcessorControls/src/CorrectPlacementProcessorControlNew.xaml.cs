@@ -5,18 +5,12 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using DentalData;
 using DentalData.Config;
-using ProcessorWPFControls;
 using DentalGUIHelper;
 using System.Windows.Controls.Primitives;
 using DentalConfig;
 using DentalProcessors;
 using System.Xml.Serialization;
 using System.Linq;
-using DentalReadWriteScan.FileStorages;
-using DS.Configuration;
-using DentalGUIHelper.ToolTipHelper;
-using ImageFeatureDetectionDotNet;
-using ImageFeatureDetectionDotNet.ORB;
 
 namespace DentalProcessorControls
 {

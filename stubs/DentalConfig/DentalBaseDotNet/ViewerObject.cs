@@ -182,6 +182,7 @@ public class ViewerObject : IDisposable
     public void CopyIntoMesh(ViewerObject other, bool global, FeatureLabel from, FeatureLabel to) { TriangleCount += other.TriangleCount; VertexCount += other.VertexCount; }
     public void CopyIntoMesh(ViewerObject other, bool global) => CopyIntoMesh(other);
     public void Refresh(bool geometry, bool normals, bool colors, bool redraw) { }
+    public void Refresh() => Refresh(true, true, true, true);
     public void SetTexture(int index, bool enabled) => Textures[index] = enabled;
     private readonly Dictionary<int, Texture> textureImages = new();
     public void SetTexture(int index, bool enabled, Texture texture) { Textures[index] = enabled; textureImages[index] = texture; }
@@ -224,6 +225,14 @@ public class ViewerObject : IDisposable
         if (BackupSteps.Count > 0)
             BackupSteps.RemoveAt(BackupSteps.Count - 1);
     }
+
+    // Removes the backups after the current one (the last one here).
+    public void Backup_RemoveAllAfterCurrent(bool alsoFromTooth) => Backup_RemoveAllAfterID(BackupCurrentID);
+
+    // Marks the current backup id as no longer matching the object's data.
+    public void Backup_InvalidateCurrentId() => BackupCurrentIdIsValid = false;
+
+    public bool BackupCurrentIdIsValid { get; private set; } = true;
 
     public void Backup_RemoveLast()
     {

@@ -64,6 +64,9 @@ namespace DentalConfig
         }
 
         // The stand-in shows no dialog; showMessageBox is accepted as the host's callers pass it.
+        // An exception expected now and then: recorded without a message.
+        public static void FilterException(Exception ex, string additionalInfo) => HandleException(ex, false, additionalInfo);
+
         public static void HandleException(Exception ex, bool showMessageBox = true, string additionalInfo = null)
         {
             lock (HandledExceptions)

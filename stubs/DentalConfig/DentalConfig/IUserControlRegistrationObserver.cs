@@ -4,5 +4,10 @@ namespace DentalConfig
     public interface IUserControlRegistrationObserver
     {
         Task<bool> AcceptAsync();
+
+        // Key presses the host passes on for debugging; ignored unless the control handles them.
+        void DebugHandle_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        {
+        }
     }
 }

@@ -8,6 +8,19 @@ namespace DentalData
             Part = part;
         }
 
+        // With the reason and the teeth whose parts changed.
+        public ChangedEventArgs(bool notify, ToothPart part, ToothChangedReason reasons, List<Tooth> teeth)
+        {
+            Notify = notify;
+            Part = part;
+            Reasons = reasons;
+            Teeth = teeth;
+        }
+
+        public bool Notify { get; }
+
+        public List<Tooth> Teeth { get; }
+
         public ToothPart Part { get; }
 
         public ToothChangedReason Reasons { get; set; }

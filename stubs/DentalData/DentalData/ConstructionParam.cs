@@ -130,4 +130,8 @@ public enum ConstructionParam
     Vis3DExtractNeighbourMaterial,
     MAX_COLLAPSE_GINGIVA_DISTANCE,
     MARGIN_LINE_POINTBASED_INFLUENCE_DISTANCE,
+    OnTheFlyFreeforming_Offset_SegmentedTeeth,
+    OnTheFlyFreeforming_Offset_SegmentedMolars,
+    SlidingDistance_VPMarginLine_LibraryModelSegmented,
+    SlidingDistance_VPMarginLine_LibraryModelSegmented_Molars,
 }

@@ -21,5 +21,8 @@ namespace DentalData
         UpperJaw,
         LowerJaw,
         BOTH,
+        // The names the on-the-fly freeforming of the placement control gives the jaws.
+        upper = Upper,
+        lower = Lower,
     }
 }

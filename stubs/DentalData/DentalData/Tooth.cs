@@ -9,6 +9,8 @@ public class Tooth
     public Tooth(int toothNumber) => ToothNumber = toothNumber;
 
     public int ToothNumber { get; set; }
+    // Premolars and molars are positions 4 to 8 of a quadrant (FDI numbering).
+    public bool ToothNumberIsMolarOrPremolar => ToothNumber % 10 >= 4;
 
     // Crown generation options of the tooth, sent with its next crown generation job.
     public double CrownGenDistanceToAntagonist { get; set; }

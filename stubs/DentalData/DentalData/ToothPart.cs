@@ -27,6 +27,9 @@ public class ToothPart : ViewerObject
     // The stand-in keeps no backups, so there is nothing to store or synchronize.
     public static void Backup_StoreData_And_Synchronize_With_New_Backup_For_All_If_Required(List<ToothPart> toothParts) { }
     // The parts for the session log, e.g. "11:Waxup,12:Waxup".
+    // The parts' tooth numbers and types for the user, one part after the other.
+    public static string GenerateUserConsolidatedReadableStringForListOfToothParts(List<ToothPart> parts, string separator, string prefix, bool withPartType, bool sorted)
+        => string.Join(separator, parts.Select(part => prefix + part.ToothNumberStringForDisplay + (withPartType ? " " + part.PartType : "")));
     public static string GenerateSessionInfoConsolidatedStringForListOfToothParts(List<ToothPart> parts)
         => string.Join(",", parts.Select(part => $"{part.Tooth?.ToothNumber}:{part.PartType}"));
     public List<Tooth> Teeth { get; set; } = new();

@@ -412,5 +412,8 @@ namespace DentalData
         LibraryToothModel = -3980,
         LibraryPonticModel = -3981,
         CopiedPonticModel = -3982,
+        // The restorative tooth models of an ortho plan, and those placed before their adaptation.
+        OrthoPlanRestorativeToothModel = -4401,
+        RestorativeToothModelBeforeAdaptation = -4402,
     }
 }

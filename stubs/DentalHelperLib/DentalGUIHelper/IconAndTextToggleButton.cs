@@ -3,5 +3,7 @@ namespace DentalGUIHelper
 {
     public class IconAndTextToggleButton : System.Windows.Controls.Primitives.ToggleButton
     {
+        // The keyword of the icon shown (the host looks the image up by it).
+        public string KeywordIcon { get; set; }
     }
 }

@@ -102,6 +102,21 @@ namespace DentalGUIHelper
             }
         }
 
+        // The value, 0 while the slider is empty.
+        public double GetValue() => Value ?? 0;
+
+        public void SetValue(double value) => Value = value;
+
+        // Sets the value and raises ValueChanged for it.
+        public void SetValueComplete(double value) => Value = value;
+
+        // Rounds the value to the decimals.
+        public void RoundValue(int decimals)
+        {
+            if (Value.HasValue)
+                Value = Math.Round(Value.Value, decimals);
+        }
+
         public double Max
         {
             get { return _slider.Maximum; }

@@ -153,6 +153,9 @@ namespace DentalHelperLib
         // The size of the hourglass shown while running; null leaves the choice to the helper.
         public bool? UseSmallHourglass { get; set; }
 
+        // Completes once the tasks the helper runs have ended.
+        public Task AwaitForRunningTasks() => DelayUntilCompletion();
+
         // Completes once the helper is no longer running.
         public Task DelayUntilCompletion()
         {

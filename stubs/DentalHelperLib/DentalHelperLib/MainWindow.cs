@@ -5,5 +5,10 @@ namespace DentalHelperLib
     {
         // The tooth number the user set for a detected tooth index; none here.
         public int? GetToothOverrideFor(int toothIndex) => null;
+
+        // The tab control of the placement control's tool window.
+        public System.Windows.Controls.TabControl tabControlProcessorControlNew { get; set; }
+
+        public DentalConfig.DentalCommonSettings settings { get; set; }
     }
 }

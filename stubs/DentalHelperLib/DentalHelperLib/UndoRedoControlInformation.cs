@@ -7,6 +7,9 @@ public class UndoRedoControlInformation : IUndoRedoControlInformationDotNet, IDi
 {
     public List<ViewerObject> Parts { get; } = new();
 
+    // While set, one undo/redo request goes back or forth one step only, whatever the estimation of changes says.
+    public bool NeverDoMoreThanOneUndoRedoBasedOnChangedEstimation { get; set; }
+
     public event UndoRedoActionEventHandler OnUndoRedoActionStart;
     public event UndoRedoActionEventHandler OnUndoRedoActionEnd;
     // Raised after an undo or redo step succeeded; the stand-in's Undo and Redo never succeed.
@@ -15,6 +18,9 @@ public class UndoRedoControlInformation : IUndoRedoControlInformationDotNet, IDi
 
     public void AddPart(ViewerObject part) => Parts.Add(part);
     public void RemovePart(ViewerObject part) => Parts.Remove(part);
+
+    // The stand-in keeps no persistence flag of a part, so every part is removed.
+    public void RemoveParts(bool onlyNonPersistent) => Parts.Clear();
     public void RemovePart(ViewerObject part, bool removeFromToothBackup) => Parts.Remove(part);
 
     public void AddPart(ViewerObject part, bool makeBackupNow, bool arg3) => AddPart(part, makeBackupNow);

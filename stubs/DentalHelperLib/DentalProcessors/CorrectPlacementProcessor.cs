@@ -13,5 +13,11 @@ namespace DentalProcessors
         public static void UpdateAxisForTooth(Tooth tooth, ToothPart part)
         {
         }
+
+        // Whether the parts' tooth axes stay within the allowed angles (measuring them is geometry work: none is exceeded here).
+        public static bool CheckToothAngleLimits(List<ToothPart> parts, bool showMessage) => true;
+
+        // Whether a preform intrudes into the teeth (geometry work: none is found here).
+        public static bool FindBadPreformIntrusions(List<Tooth> teeth, bool showMessage) => false;
     }
 }

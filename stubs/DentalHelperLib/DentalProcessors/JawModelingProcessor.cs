@@ -13,6 +13,15 @@ namespace DentalProcessors
 
         public bool ChainIsActive { get; private set; }
 
+        // The on-the-fly freeforming of the placement controls; set by the control that starts it.
+        public global::HelperOnTheFlyFreeforming.HelperOnTheFlyFreeforming OnTheFlyFreeformingHelper { get; set; }
+
+        // The axes a part carries in its metadata are the engine's geometry; they are taken as valid here.
+        public static bool AreToothPartAxesInMetaDataValidUpdateIfRequired(ToothPart part) => part != null;
+
+        // A part the engine can work on has a mesh.
+        public static bool InputTPMeshIsValidAndHasEnoughElements(ToothPart part) => part != null && part.TriangleCount > 0;
+
         // Preparing the jaw model is the engine's work; the stand-in has no engine, so nothing is prepared.
         public bool PrepareJawModel() => false;
 

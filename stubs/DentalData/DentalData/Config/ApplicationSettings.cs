@@ -658,4 +658,36 @@ public static class ApplicationSettings
     public static bool AlwaysShowExtendedPlacementDialog { get; set; }
     public static bool UnitTestMode { get; set; }
     public static bool IsInSelfTest { get; set; }
+    // The placement control (CorrectPlacementProcessorControlNew): chain mode, on-the-fly freeforming and its symmetry options.
+    public static bool ChainModeResetUseBackupInfo { get; set; }
+    public static bool ChainModeWithOnTheFly_ApplyOnMouseUp_Allowed { get; set; }
+    public static bool IATM_IgnoreCopyAndPasteRestorations { get; set; }
+    public static bool IATM_Symmetry_Active { get; set; }
+    public static bool IATM_Symmetry_ApplicableToSegmentedTeeth { get; set; }
+    public static bool IATM_Symmetry_EnforceFrontSymmetryActive { get; set; }
+    public static bool IATM_Symmetry_EnforceFrontSymmetryActiveByDefault { get; set; }
+    public static bool IATM_Symmetry_KeepExactPlaneSymmetryActive { get; set; }
+    public static bool IATM_Symmetry_KeepExactPlaneSymmetryActiveByDefault { get; set; }
+    public static bool IATM_Symmetry_KeepExactScaleActive { get; set; }
+    public static bool IATM_Symmetry_KeepExactScaleActiveByDefault { get; set; }
+    public static bool IATM_Symmetry_KeepExactShapeActive { get; set; }
+    public static bool IATM_Symmetry_KeepExactShapeActiveByDefault { get; set; }
+    public static bool IATM_Symmetry_KeepRelativeScaleActive { get; set; }
+    public static bool IATM_Symmetry_KeepRelativeScaleActiveByDefault { get; set; }
+    public static bool IATM_Symmetry_MirrorDuringScalingOnlyActive { get; set; }
+    public static bool IATM_Symmetry_ShowPrototypeDevelopmentOptions { get; set; }
+    public static bool OnTheFlyCuttingWithAntagonistActive { get; set; }
+    public static bool OnTheFlyDeformationWithAntagonistActive { get; set; }
+    public static bool OnTheFlyUIActivateDeformationWithAntagonistByDefault { get; set; }
+    public static bool OnTheFlyUIActivateDeformationWithMinThicknessByDefault { get; set; }
+    public static bool OnTheFlyVirtualImprintsAllowUsingAsAntagonistsForPosteriorOnly { get; set; }
+    public static bool OrthoRestorativeCreateOrthoModelsShowButtonInCorrectPlacementUpdatesModifiedParts { get; set; }
+    public static bool VirtualPreparationAllowAutoGenerateMinThicknessMarkerForLibraryModelOrAnatomicPontic { get; set; }
+    public static bool VirtualPreparationAllowAutoGenerateMinThicknessMarkerForLibraryModelOrAnatomicPonticShowSlider { get; set; }
+    public static bool DC_STUDIENVERSION { get; set; }
+    public static int IATM_Symmetry_DefaultPlaneSymmetryMode { get; set; }
+    // The opacity of the symmetry controls hidden behind teeth, 0.0 to 1.0.
+    public static double IATM_Symmetry_OccludedControlsOpacity { get; set; }
+    // The tab of the placement control used last.
+    public static int CorrectPlacementProcessorControlNewLastTabIndex { get; set; }
 }
