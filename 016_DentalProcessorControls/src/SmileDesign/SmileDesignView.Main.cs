@@ -17,6 +17,7 @@ using DentalHelperLib;
 using DentalProcessors;
 using DentalProcessorControls.SecondaryViews;
 using DentalProcessorControls.SmileDesign.Messaging;
+using DentalProcessorControls.SmileDesign.Models;
 using DentalProcessorControls.SmileDesign.Utils;
 using GalaSoft.MvvmLight.Command;
 using VisualSetupLibrary = DentalData.SmileDesign.VisualSetupLibrary.VisualSetupLibrary;
@@ -113,6 +114,8 @@ namespace DentalProcessorControls.SmileDesign
             usebridgeModelsProcessor = m_bridgeModelsProcessor.ApplicableTeeth.Count > 0;
             DetectionContext = new DetectionContext(new FaceFeatureDetector(), () => _smileImage, () => _retractedImage);
             ExitWizardCommand = new RelayCommand(ExitWizard);
+            // The model of the smile design in progress, which its steps and the colour bar read.
+            SmileDesignModel.Instance = new SmileDesignModel(mainwindow, scene, jaw);
 
             InitializeComponent();
 
@@ -319,6 +322,7 @@ namespace DentalProcessorControls.SmileDesign
             m_bridgeModelsProcessor.Dispose();
             m_toothLibraryProcessor.Dispose();
             m_UndoRedoInformation?.Dispose();
+            SmileDesignModel.Instance?.Dispose();
         }
 
         /// <summary>

@@ -7,7 +7,9 @@ namespace DentalBaseDotNet
         {
             Buccal,
             Orthographic,
-            Default
+            Default,
+            perspective,
+            perspectiveImageViewer
         }
 
         // The direction the camera looks from (the host moves the camera; nothing is rendered here).

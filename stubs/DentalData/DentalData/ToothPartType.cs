@@ -412,5 +412,6 @@ namespace DentalData
         LibraryToothModel = -3980,
         LibraryPonticModel = -3981,
         CopiedPonticModel = -3982,
+        ImportedImage = -4801,
     }
 }

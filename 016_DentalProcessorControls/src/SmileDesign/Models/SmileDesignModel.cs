@@ -1,13 +1,308 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using DentalBaseDotNet;
+using DentalData;
+using DentalData.SmileDesign;
+using DentalHelperLib;
+
 namespace DentalProcessorControls.SmileDesign.Models
 {
     /// <summary>
-    /// The model of the open smile design: the main window it runs in. Instance is the one of the
+    /// The model of the open smile design: the main window, scene and jaw it runs in, its face parts
+    /// (photos and face scan) with their roles (smile photo, retracted photo, realistic previews, the
+    /// active part), the default view the photos are registered in, the view depths parts are placed
+    /// at, the detected face features, and the helpers. Instance is the one of the
     /// smile design in progress, null while none is.
     /// </summary>
-    public class SmileDesignModel
+    public class SmileDesignModel : INotifyPropertyChanged, IDisposable
     {
+        /// <summary>Mesh data key of a face part's role (a RegistrationModes value).</summary>
+        public const string DataKeyImageType = "SmileDesign.ImageType";
+
+        /// <summary>Mesh data key of the treatment a realistic preview image shows.</summary>
+        public const string DataKeyRealisticPreviewKey = "SmileDesign.RealisticPreviewKey";
+
+        /// <summary>Mesh data key of the default view saved with a photo.</summary>
+        public const string DataKeyDefaultView = "SmileDesign.DefaultView";
+
+        // The offsets of the view depths from the parts' box, as in the smile design view: in front
+        // the smile photo and (further) the helpers, behind the retracted photo.
+        internal const double SmileImageDepthOffset = 1.0;
+        internal const double HelperDepthOffset = 2.0;
+        internal const double RetractedImageDepthOffset = 1.0;
+        internal const double RealisticPreviewImageDepthOffset = 0.5;
+
         public static SmileDesignModel Instance { get; set; }
 
         public DentalCADWindow MainWindow { get; set; }
+
+        public Scene Scene { get; }
+
+        public Jaw Jaw { get; }
+
+        public FovSyncTool FovSyncTool { get; }
+
+        public SmileDesignHelpers Helpers { get; }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public SmileDesignModel()
+        {
+        }
+
+        public SmileDesignModel(DentalCADWindow mainWindow, Scene scene, Jaw jaw)
+        {
+            MainWindow = mainWindow;
+            Scene = scene;
+            Jaw = jaw;
+            FovSyncTool = new FovSyncTool(this);
+            Helpers = new SmileDesignHelpers(this);
+            _smileImage = FaceParts.OfType<Image2DPart>().FirstOrDefault(p => p.GetMeshData_Int(DataKeyImageType) == (int)RegistrationModes.SmileImage);
+            _retractedImage = FaceParts.OfType<Image2DPart>().FirstOrDefault(p => p.GetMeshData_Int(DataKeyImageType) == (int)RegistrationModes.Retracted);
+            ToothPart withView = (ToothPart)_smileImage ?? _retractedImage;
+            DefaultViewMatrix = withView?.GetMeshData_Matrix4(DataKeyDefaultView) ?? Matrix4.Zero;
+        }
+
+        #region face parts and their roles
+
+        private Image2DPart _smileImage;
+        private Image2DPart _retractedImage;
+        private ToothPart _activeFacePart;
+        private bool _isOrientationLocked;
+
+        /// <summary>
+        /// The jaw's photos and face scans.
+        /// </summary>
+        public List<ToothPart> FaceParts => Jaw == null ? new List<ToothPart>() : Jaw.AllParts.Where(IsFacePart).ToList();
+
+        private static bool IsFacePart(ToothPart part) => part is Image2DPart || part.PartType == ToothPartType.ImportedImage || part.PartType == ToothPartType.FaceScan;
+
+        public Image2DPart SmileImage
+        {
+            get => _smileImage;
+            private set { _smileImage = value; RaisePropertyChanged(nameof(SmileImage)); }
+        }
+
+        public Image2DPart RetractedImage
+        {
+            get => _retractedImage;
+            private set { _retractedImage = value; RaisePropertyChanged(nameof(RetractedImage)); }
+        }
+
+        public ToothPart FaceScan => FaceParts.FirstOrDefault(p => p.PartType == ToothPartType.FaceScan);
+
+        /// <summary>
+        /// The face part the user works on.
+        /// </summary>
+        public ToothPart ActiveFacePart
+        {
+            get => _activeFacePart;
+            private set { _activeFacePart = value; RaisePropertyChanged(nameof(ActiveFacePart)); }
+        }
+
+        public List<Image2DPart> RealisticPreviewImages => FaceParts.OfType<Image2DPart>().Where(p => p.GetMeshData_String(DataKeyRealisticPreviewKey) != null).ToList();
+
+        /// <summary>
+        /// The mouth clipped out of the smile photo (by the lip curve); null for none.
+        /// </summary>
+        public ToothPart MouthPart => SmileImage?.ClippedParts.FirstOrDefault(p => p is not DentalData.SmileDesign.Helpers.HelperLipCurve);
+
+        /// <summary>
+        /// The mouth part of the face scan; null for none.
+        /// </summary>
+        public ToothPart MouthPartFaceScan => FaceScan?.ChildObjects.OfType<ToothPart>().FirstOrDefault(p => p is not DentalData.SmileDesign.Helpers.HelperLipCurve);
+
+        public bool IsOrientationLocked
+        {
+            get => _isOrientationLocked;
+            set { _isOrientationLocked = value; RaisePropertyChanged(nameof(IsOrientationLocked)); }
+        }
+
+        public void AddFacePart(ToothPart part)
+        {
+            if (part == null || Jaw.AllParts.Contains(part))
+                return;
+            Jaw.AllParts.Add(part);
+            RaisePropertyChanged(nameof(FaceParts));
+        }
+
+        /// <summary>
+        /// Removes the part from the jaw and the scene, with any role it had.
+        /// </summary>
+        public void RemovePart(ToothPart part)
+        {
+            if (part == null)
+                return;
+            if (part == SmileImage)
+                SmileImage = null;
+            if (part == RetractedImage)
+                RetractedImage = null;
+            if (part == ActiveFacePart)
+                ActiveFacePart = null;
+            Jaw.AllParts.Remove(part);
+            Scene.RemoveObject(part);
+            RaisePropertyChanged(nameof(FaceParts));
+        }
+
+        public void MarkAsSmilePart(Image2DPart image)
+        {
+            if (SmileImage != null && SmileImage != image)
+                SmileImage.SetMeshData_Int(DataKeyImageType, null);
+            image?.SetMeshData_Int(DataKeyImageType, (int)RegistrationModes.SmileImage);
+            if (image != null && image == RetractedImage)
+                RetractedImage = null;
+            SmileImage = image;
+        }
+
+        public void MarkAsRectractedPart(Image2DPart image)
+        {
+            if (RetractedImage != null && RetractedImage != image)
+                RetractedImage.SetMeshData_Int(DataKeyImageType, null);
+            image?.SetMeshData_Int(DataKeyImageType, (int)RegistrationModes.Retracted);
+            if (image != null && image == SmileImage)
+                SmileImage = null;
+            RetractedImage = image;
+        }
+
+        public void MarkAsActivePart(ToothPart part)
+        {
+            ActiveFacePart = part;
+        }
+
+        public void MarkAsRealisticPreviewPart(Image2DPart image, string key)
+        {
+            image?.SetMeshData_String(DataKeyRealisticPreviewKey, key);
+            RaisePropertyChanged(nameof(RealisticPreviewImages));
+        }
+
+        /// <summary>
+        /// Takes the realistic preview image out of the jaw and the scene.
+        /// </summary>
+        public void UnmarkRealisticPreviewPart(Image2DPart image)
+        {
+            if (image == null)
+                return;
+            RemovePart(image);
+            RaisePropertyChanged(nameof(RealisticPreviewImages));
+        }
+
+        public Image2DPart GetRealisticPreviewImage(string key) => RealisticPreviewImages.FirstOrDefault(p => p.GetMeshData_String(DataKeyRealisticPreviewKey) == key);
+
+        public List<string> GetAllRealisticPreviewKeys() => RealisticPreviewImages.Select(p => p.GetMeshData_String(DataKeyRealisticPreviewKey)).Distinct().ToList();
+
+        #endregion
+
+        #region default view
+
+        /// <summary>
+        /// The view the photos are registered in; zero while none is set.
+        /// </summary>
+        public Matrix4 DefaultViewMatrix { get; set; } = Matrix4.Zero;
+
+        /// <summary>
+        /// Takes the view saved with the part as the default view (the scene's current view when the
+        /// part has none); an existing default view stays unless forced.
+        /// </summary>
+        public void SetDefaultViewByPart(ToothPart part, bool forceChange = false)
+        {
+            if (part == null || (!forceChange && !DefaultViewMatrix.isZero))
+                return;
+            DefaultViewMatrix = part.GetMeshData_Matrix4(DataKeyDefaultView) ?? Scene.ViewMatrix;
+            SaveCurrentViewAsDefaultToMeshData(part);
+        }
+
+        public void SaveCurrentViewAsDefaultToMeshData(ToothPart part)
+        {
+            part?.SetMeshData_Matrix4(DataKeyDefaultView, DefaultViewMatrix);
+        }
+
+        #endregion
+
+        #region depths
+
+        // The view depths (largest is nearest the viewer) of the jaw's parts, set by CalculateDepths.
+        private double _partsViewMinZ;
+        private double _partsViewMaxZ;
+
+        /// <summary>
+        /// Takes the view depths of the box of the jaw's parts other than the face parts and
+        /// helpers; photos and helpers are placed relative to them.
+        /// </summary>
+        public void CalculateDepths()
+        {
+            Matrix4 view = DefaultViewMatrix.isZero ? Scene.ViewMatrix : DefaultViewMatrix;
+            List<double> depths = Jaw.AllParts
+                .Where(p => !IsFacePart(p) && p.PartType != ToothPartType.Helper && p.BoundingBox != null && !p.BoundingBox.IsEmpty)
+                .SelectMany(p => Enumerable.Range(0, 8).Select(p.BoundingBox.GetCorner))
+                .Select(c => (view * c).z)
+                .ToList();
+            _partsViewMinZ = depths.Count == 0 ? 0 : depths.Min();
+            _partsViewMaxZ = depths.Count == 0 ? 0 : depths.Max();
+        }
+
+        public double SmileImageDepth => _partsViewMaxZ + SmileImageDepthOffset;
+
+        public double HelperDepth => _partsViewMaxZ + HelperDepthOffset;
+
+        public double RetractedImageDepth => _partsViewMinZ - RetractedImageDepthOffset;
+
+        public double RealisticPreviewImageDepth => _partsViewMaxZ + RealisticPreviewImageDepthOffset;
+
+        #endregion
+
+        #region face features
+
+        public Vec3 EyeLeftLocation { get; set; } = Vec3.NaN;
+
+        public Vec3 EyeRightLocation { get; set; } = Vec3.NaN;
+
+        public Vec3 MouthLocation { get; set; }
+
+        public Vec3 EyeLeftLocationFaceScan { get; set; } = Vec3.NaN;
+
+        public Vec3 EyeRightLocationFaceScan { get; set; } = Vec3.NaN;
+
+        public Vec3 MouthLocationFaceScan { get; set; }
+
+        /// <summary>
+        /// The photo the eyes are found on: the smile photo, else the retracted one.
+        /// </summary>
+        public Image2DPart GetImageUsedForEyeDetection() => SmileImage ?? RetractedImage;
+
+        #endregion
+
+        #region photo integration
+
+        private PhotoIntegrationData _automaticPhotoIntegrationData;
+        private SmileLines _smileLines;
+
+        public void StoreAutomaticPhotoIntegrationData(PhotoIntegrationData data)
+        {
+            _automaticPhotoIntegrationData = data;
+        }
+
+        public PhotoIntegrationData GetAutomaticPhotoIntegrationData() => _automaticPhotoIntegrationData;
+
+        public void StoreSmileLines(SmileLines smileLines)
+        {
+            _smileLines = smileLines;
+        }
+
+        /// <summary>
+        /// The smile lines found on the photo; null while none are.
+        /// </summary>
+        public SmileLines GetSmileLines() => _smileLines;
+
+        #endregion
+
+        private void RaisePropertyChanged(string name) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+
+        public void Dispose()
+        {
+            if (Instance == this)
+                Instance = null;
+        }
     }
 }
