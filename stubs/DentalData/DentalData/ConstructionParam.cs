@@ -138,4 +138,8 @@ public enum ConstructionParam
     ProductionBlankRestrictionWidth_Abutment,
     ProductionBlankRestrictionHeight,
     ProductionBlankRestrictionHeight_Abutment,
+    OnTheFlyFreeforming_Offset_SegmentedTeeth,
+    OnTheFlyFreeforming_Offset_SegmentedMolars,
+    SlidingDistance_VPMarginLine_LibraryModelSegmented,
+    SlidingDistance_VPMarginLine_LibraryModelSegmented_Molars,
 }

@@ -418,5 +418,9 @@ namespace DentalData
         ProductionBlankDecoration = -4104,
         ProductionBlankAllowedAreaMarker = -4105,
         ProductionBlankSupport = -4106,
+        // The restorative tooth models of an ortho plan, and those placed before their adaptation.
+        OrthoPlanRestorativeToothModel = -4401,
+        RestorativeToothModelBeforeAdaptation = -4402,
+        ImportedImage = -4801,
     }
 }
