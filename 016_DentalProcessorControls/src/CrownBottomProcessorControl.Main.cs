@@ -469,7 +469,7 @@ namespace DentalProcessorControls
             }
         }
 
-        private void CrownBottomProcessorControl_GetContextMenuStripContent(object sender, System.Windows.Forms.ToolStripItemCollection items)
+        private void CrownBottomProcessorControl_GetContextMenuStripContent(System.Windows.Forms.ToolStripItemCollection items, ObjectPartInfo objectPartInfo)
         {
             // While the insertion direction differs from the computed bottoms, the menu offers to apply it.
             if (this.ApplyButton.IsEnabled)

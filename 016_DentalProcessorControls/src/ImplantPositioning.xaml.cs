@@ -18,15 +18,10 @@ namespace DentalProcessorControls
     using DentalData.ImplantPlanning;
     using DentalGUIHelper;
     using DentalHelperLib;
-    using DentalHelperLib.ImplantPlanning;
-    using DentalProcessorControls.Resources.Languages;
     using DentalProcessorControls.Utility;
-    using DentalProcessorControls.Utility.ImplantLibrary;
     using DentalProcessors;
-    using DentalResources;
     using Keys = System.Windows.Forms.Keys;
     using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
-    using UserControl = DentalGUIHelper.UserControl;
 
     #endregion
 
@@ -84,9 +79,9 @@ namespace DentalProcessorControls
             // The freeform delta is not applied to the widgets while a rotation or a
             // prosthetic-widget drag is in progress. Otherwise the dragged widget would also be
             // shifted by the movement it is itself producing.
-            if (!RotationWidgetHelper.rotationongoing && !ProstheticTranslationWidgetHelper.prostheticWidgetMovementOngoing)
+            if (!RotationWidgetHelper.RotationOngoing && !ProstheticTranslationWidgetHelper.prostheticWidgetMovementOngoing)
             {
-                RotationWidgetHelper.MoveWidgets(transformationMatrixToPrimaryViewer, vobj.Viewer);
+                RotationWidgetHelper.MoveWidgets(transformationMatrixToPrimaryViewer);
 
                 if (ProstheticTranslationWidgetHelper.m_prostheticTranslationWidget != null)
                 {
@@ -95,7 +90,7 @@ namespace DentalProcessorControls
             }
 
             //Need the check to establish compatibility between tbase width feature and optimization after prosthetic re-design
-            if (RotationWidgetHelper != null && RotationWidgetHelper.rotationongoing == true && ProstheticTranslationWidgetHelper.prostheticWidgetMovementOngoing == false)
+            if (RotationWidgetHelper != null && RotationWidgetHelper.RotationOngoing == true && ProstheticTranslationWidgetHelper.prostheticWidgetMovementOngoing == false)
             {
                 // During a widget rotation the prosthetic translation widget is removed instead of
                 // moved. Viewer_MouseUp adds it back once no prosthetic movement is ongoing.
@@ -108,8 +103,8 @@ namespace DentalProcessorControls
             // Used by the filter below. While an axial 2D rotation runs, emergence profile views
             // are not refocused on every move.
             bool axial2DWidgetRotationOngoing =
-                RotationWidgetHelper != null && RotationWidgetHelper.rotationongoing &&
-                RotationWidgetHelper.currentRotationTooth.Value == LibraryPartRotationHelper.RotationMode.Axial2D;
+                RotationWidgetHelper != null && RotationWidgetHelper.RotationOngoing &&
+                RotationWidgetHelper.currentRotationTooth.Value == DentalProcessors.Models.Interface.Services.ILibraryPartRotationHelper.RotationMode.Axial2D;
 
             // The source secondary view is excluded because it already shows the moved object.
             // ToList() takes a snapshot before the ForEach runs.
@@ -221,7 +216,7 @@ namespace DentalProcessorControls
             if (!ImplantPlanningHelper.IsImplant(obj)) return;
 
             // No end change while a widget rotation runs, so the pivot stays fixed mid-rotation.
-            if (RotationWidgetHelper.rotationongoing)
+            if (RotationWidgetHelper.RotationOngoing)
                 return;
 
             ImplantPlanningView ipv = ImplantPlanningHelper.GetImplantPlanningViewOfSecondaryViewerObject(
@@ -377,7 +372,7 @@ namespace DentalProcessorControls
         private void Viewer_MouseWheel(object sender, MouseEventArgs e)
         {
             bool isTypeChange = _currentProcessorState == ImplantPositioningProcessorState.SetNewImplant;
-            if (RotationWidgetHelper != null && (RotationWidgetHelper.rotationongoing || ProstheticTranslationWidgetHelper.prostheticWidgetMovementOngoing))
+            if (RotationWidgetHelper != null && (RotationWidgetHelper.RotationOngoing || ProstheticTranslationWidgetHelper.prostheticWidgetMovementOngoing))
                 return;
 
             // The wheel acts only in two cases. Either the new-implant state shows a visible
@@ -590,7 +585,7 @@ namespace DentalProcessorControls
             SelectImplantTab();
             rbAbutments.IsChecked = false;
             rbTitanBase.IsChecked = false;
-            CurrentTooth = ImplantPlanningHelper.FocusedImplant.Tooth;
+            CurrentTooth = (ImplantPlanningHelper.FocusedImplant as ToothPart)?.Tooth;
 
             // Change current tooth selection only once to avoid stack overflow.
             if (SelectedToothFromComboBox != CurrentTooth)
@@ -723,7 +718,7 @@ namespace DentalProcessorControls
                     else
                     {
                         // Change the entry colors by creating a new object and replacing the old one.
-                        ToothEntries[ToothEntries.IndexOf(toothEntry)] = new ToothEntry(t, null, "", "", null, null, null, null);
+                        ToothEntries[ToothEntries.IndexOf(toothEntry)] = new ImplantPlanning.ImplantPositioningProcessorControlToothEntry(t);
                     }
                 }
                 else if (t.ImplantType != ImplantType.None) // Implant added
@@ -733,7 +728,7 @@ namespace DentalProcessorControls
                     // present, inserting 14 gives index 2.
                     int selectableTeethBeforeNewTooth =
                        ToothEntries.Where(e => t.ToothNumber > e.Tooth.ToothNumber).Count();
-                    ToothEntries.Insert(selectableTeethBeforeNewTooth, new ToothEntry(t, null, "", "", null, null, null, null));
+                    ToothEntries.Insert(selectableTeethBeforeNewTooth, new ImplantPlanning.ImplantPositioningProcessorControlToothEntry(t));
                 }
                 RaisePropertyChanged("ToothEntries");
             }

@@ -15,7 +15,6 @@ using DentalConfigControl;
 using DentalData.ImplantPlanning;
 using DentalProcessorControls.ImplantPlanning;
 using DentalProcessorControls.ImplantPlanning.UtilityTools;
-using DentalData.ImplantPlanning.ImplantMesh;
 using DentalProcessorControls.ImplantPlanning.LibraryViewPopup;
 using DentalProcessorControls.Utility;
 using DentalProcessors;

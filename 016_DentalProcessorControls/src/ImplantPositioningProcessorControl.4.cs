@@ -273,13 +273,7 @@ namespace DentalProcessorControls
                                 var implantype = implantconfig.SelectedType;
                                 var subtype = implantconfig.SelectedSubtype;
 
-                                toothentry.ImplantLibraryEntry = libraryentry;
-                                toothentry.ImplantTypeConfig = implantype;
-                                toothentry.ImplantSubtypeConfig = subtype;
-                                toothentry.Popupentry = _implantLibraryViewPopup.CreateLibraryViewPopupEntryItem(libraryentry, this.Dispatcher);
-                                toothentry.Typename = implantype.DisplayInformation;
-                                toothentry.Subtypename = subtype.DisplayInformation;
-                                toothentry.SetLibraryColor(libraryentry, implantype);
+                                toothentry.ImplantConfig = implantconfig;
                                 break;
                             }
 
@@ -449,7 +443,7 @@ namespace DentalProcessorControls
                 ImplantLengthManipulator = null;
 
                 // remove events.
-                ImplantPositioningMinDistanceValueSlider.ValueChanged -= ImplantPositioningSafetyDistanceValueSlider_Changed;
+                ImplantSafetyDistanceValueSlider.ValueChanged -= ImplantSafetyDistanceValueSlider_Changed;
 
                 GetJaw().OnToothPartChanged -= ImplantPositioningProcessorControl_OnToothPartChanged;
                 GetJaw().DicomDataSettings.DensityReferenceChanged -= DicomDataSettings_DensityReferenceChanged;

@@ -7,7 +7,6 @@ using DentalData.ImplantPlanning;
 using DentalData.SurgicalGuide;
 using DentalHelperLib;
 using DentalProcessorControls.ImplantPlanning;
-using static DentalProcessorControls.ImplantPlanning.UtilityTools.ImplantLinePathCoord;
 using DentalProcessors;
 using DentalProcessors.Models.Interface.Services;
 using static EnumerableExtensions.EnumerableExtensions;
@@ -311,7 +310,7 @@ namespace DentalProcessorControls
         {
             // During an axial widget rotation, 2D secondary and panoramic views are not refreshed.
             // Other implant-dependent views still are.
-            bool axial2DWidgetRotationOngoing = RotationWidgetHelper != null && RotationWidgetHelper.RotationOngoing && RotationWidgetHelper.currentRotationTooth.Value == DentalProcessors.Models.Interface.Services.ILibraryPartRotationHelper.RotationMode.axial;
+            bool axial2DWidgetRotationOngoing = RotationWidgetHelper != null && RotationWidgetHelper.RotationOngoing && RotationWidgetHelper.currentRotationTooth.Value == DentalProcessors.Models.Interface.Services.ILibraryPartRotationHelper.RotationMode.Axial2D;
 
             // The view where the move originated is never refreshed here.
             ImplantPlanningHelper.OpenedImplantPlanningViews.Where(view => view.IsImplantDependent && view != sourceIPV && !(axial2DWidgetRotationOngoing && (view.ImplantPlanningViewType == ImplantPlanningViewType.Secondary2D || view.ImplantPlanningViewType == ImplantPlanningViewType.AnyPanoramic))).ForEach(ipvToUpdate => { ipvToUpdate.UpdateImplantFocus(true, true); });

@@ -300,7 +300,7 @@ namespace DentalProcessorControls
 			helpText.Text = ConfigBase.Translation["MeshEditProcessor.Help." + mode + (SomethingMarked ? ".Marked" : string.Empty)];
 		}
 
-		private void scene_GetContextMenuStripContent(object sender, System.Windows.Forms.ToolStripItemCollection items)
+		private void scene_GetContextMenuStripContent(System.Windows.Forms.ToolStripItemCollection items, ObjectPartInfo objectPartInfo)
 		{
 			if (SomethingMarked)
 			{

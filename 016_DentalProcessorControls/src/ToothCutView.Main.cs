@@ -756,7 +756,7 @@ namespace DentalProcessorControls
 			}
 		}
 
-		private void OnCreateMainSceneCutViewContextMenu(object sender, ToolStripItemCollection items)
+		private void OnCreateMainSceneCutViewContextMenu(ToolStripItemCollection items, ObjectPartInfo objectPartInfo)
 		{
 			if (items == null || _cutRectangle == null)
 			{
@@ -904,14 +904,14 @@ namespace DentalProcessorControls
 			}
 		}
 
-		private void OnSceneSecondaryCreateContextMenu(object sender, ToolStripItemCollection items)
+		private void OnSceneSecondaryCreateContextMenu(ToolStripItemCollection items, ObjectPartInfo objectPartInfo)
 		{
 			if (items == null || _cutView == null)
 			{
 				return;
 			}
 			items.Add(new ToolStripMenuItem(ConfigBase.Translation["ToothCutView.ZoomToFullScene"], null, (s, args) => ZoomCutViewToFullScene()));
-			OnCreateMainSceneCutViewContextMenu(sender, items);
+			OnCreateMainSceneCutViewContextMenu(items, objectPartInfo);
 		}
 		#endregion
 

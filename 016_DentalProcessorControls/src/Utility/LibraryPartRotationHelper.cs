@@ -40,10 +40,17 @@ namespace DentalProcessorControls.Utility
 
         public bool RotationOngoing { get; private set; }
 
+        /// <summary>While set, moving another object does not hide the widgets.</summary>
+        public bool lockhide { get; set; }
+
+        /// <summary>The part the widgets were last added for, with the rotation mode they turn it in.</summary>
+        public KeyValuePair<ToothPart, ILibraryPartRotationHelper.RotationMode> currentRotationTooth { get; private set; }
+
         public void AddRotationWidget(ToothPart toothPart, ImplantConfig config, ILibraryPartRotationHelper.RotationMode rotationMode = ILibraryPartRotationHelper.RotationMode.Axial)
         {
             CurrentInvasivePart = toothPart;
             CurrentInvasivePartConfig = config;
+            currentRotationTooth = new KeyValuePair<ToothPart, ILibraryPartRotationHelper.RotationMode>(toothPart, rotationMode);
             if (!InvasiveParts.Contains(toothPart.PartType))
                 InvasiveParts.Add(toothPart.PartType);
 

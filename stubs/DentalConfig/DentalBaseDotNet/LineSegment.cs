@@ -3,6 +3,11 @@ namespace DentalBaseDotNet;
 
 public class LineSegment
 {
+    // An empty segment (both ends at the origin) whose ends are set later.
+    public LineSegment()
+    {
+    }
+
     public LineSegment(Vec3 start, Vec3 end)
     {
         Start = start;

@@ -293,4 +293,10 @@ public class Viewer : IDisposable
         GC.Collect();
         GC.WaitForPendingFinalizers();
     }
+
+    // Raised when a freeform move of an object starts.
+    public event OnViewerFreeformMovementBeginEventHandler OnViewerFreeformMovementBegin;
+
+    // The objects being moved by a freeform drag now.
+    public List<ViewerObject> FreeformObjectsCurrentlyActive { get; } = new List<ViewerObject>();
 }

@@ -50,4 +50,17 @@ public static class ImageHelper
         encoder.Save(stream);
         return stream.ToArray();
     }
+
+    // Converts a WPF bitmap into a GDI+ bitmap (through PNG); null stays null.
+    public static System.Drawing.Bitmap BitmapWPFToBitmap(BitmapSource source)
+    {
+        if (source == null)
+            return null;
+        var encoder = new PngBitmapEncoder();
+        encoder.Frames.Add(BitmapFrame.Create(source));
+        var stream = new System.IO.MemoryStream();
+        encoder.Save(stream);
+        stream.Position = 0;
+        return new System.Drawing.Bitmap(stream);
+    }
 }

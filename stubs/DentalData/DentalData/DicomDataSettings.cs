@@ -9,4 +9,7 @@ public class DicomDataSettings
     // The density references of tissue and tooth found in the data; null while unknown.
     public float? ReferenceForTissue { get; set; }
     public float? ReferenceForTooth { get; set; }
+
+    // Raised by the host when a density reference of the data changes.
+    public event EventHandler<DensityReferenceChangedEventArgs> DensityReferenceChanged;
 }

@@ -48,4 +48,12 @@ public class DicomRegistrationInformation
             RegistrationInfluencedManually = true;
         }
     }
+
+    // How the user chose to align the DICOM scan.
+    public enum DICOMAlignmentWorkflowOptions
+    {
+        DoNotPlaceAnyAnchorPinOrAlignToConstructApplyInsertionIntoFullArch
+    }
+
+    public DICOMAlignmentWorkflowOptions? SelectedDICOMAlignmentWorkflowByUser { get; set; }
 }

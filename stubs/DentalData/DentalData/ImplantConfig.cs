@@ -49,7 +49,7 @@ public class ImplantConfig
     public string GetFilenameOfTheMeshUsedFor(ToothPartType type) => MeshFileNames.TryGetValue(type, out var f) ? f : null;
     public bool IsSelectedAllowedForTooth(int toothNumber) => AllowedToothNumbers.Count == 0 || AllowedToothNumbers.Contains(toothNumber);
 
-    public bool ConfigurationEquals(ImplantConfig other, bool validateVersion)
+    public bool ConfigurationEquals(ImplantConfig other, bool validateVersion = true)
         => other != null && SelectedLibraryEntry?.Keyword == other.SelectedLibraryEntry?.Keyword
            && (!validateVersion || SelectedLibraryEntry?.Version == other.SelectedLibraryEntry?.Version);
 
@@ -80,4 +80,15 @@ public class ImplantConfig
 
     // The point of the implant the abutment limits are measured from; the host's implant kernel computes it, so none here (NaN).
     public DentalBaseDotNet.Vec3 CalculateReferencePointForAbutmentLimits(ToothPart implant) => DentalBaseDotNet.Vec3.NaN;
+
+    // The signature information the library entry requires, as cached from its last check; null while unknown.
+    public string RequiredInfoSignatureCached { get; set; }
+
+    // The ID drill protocols and sleeves name the implant by: its compatibility ID, else its CAM descriptor.
+    public string CompatibilityID { get; set; }
+
+    public string GetCompatibilityIDOrImplantID() => CompatibilityID ?? CAMDescriptorForSelected;
+
+    // A copy with the same selection (the lists and dictionaries are shared).
+    public ImplantConfig Clone() => (ImplantConfig)MemberwiseClone();
 }

@@ -13,4 +13,17 @@ public static class ImplantLibrary
 
     public static bool IsSigned(ImplantLibraryEntry entry, bool warnIfNot) => entry != null && SignedEntries.Contains(entry);
     public static void ResetUnsignedWarningMessages() => UnsignedWarningsShown.Clear();
+
+    // The configuration's selection as the loaded library has it (matched by the entry's keyword); null when the library no
+    // longer has the entry. With allowOtherVersion an entry of another version matches too.
+    public static ImplantConfig FindAvailableImplantConfig(ImplantConfig config, bool allowOtherVersion)
+    {
+        var entry = Entries?.FirstOrDefault(e => e.Keyword == config?.SelectedLibraryEntry?.Keyword
+                                                 && (allowOtherVersion || e.Version == config.SelectedLibraryEntry.Version));
+        if (entry == null)
+            return null;
+        var found = config.Clone();
+        found.SelectedLibraryEntry = entry;
+        return found;
+    }
 }

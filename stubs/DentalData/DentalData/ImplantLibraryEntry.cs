@@ -12,4 +12,10 @@ public class ImplantLibraryEntry : IImplantLibraryEntry
     public ImplantLibraryType LibraryType { get; set; }
     public string FullDirectoryName { get; set; }
     public System.Windows.Media.Imaging.BitmapSource SupplierIconSource { get; set; }
+
+    // The types of the entry.
+    public List<ImplantTypeConfig> TypeConfig { get; set; } = new List<ImplantTypeConfig>();
+
+    // Whether the entry's implants are zygomatic implants.
+    public bool IsZygomatic { get; set; }
 }

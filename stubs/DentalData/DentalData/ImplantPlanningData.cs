@@ -20,11 +20,21 @@ public class ImplantPlanningData
     public ViewerObject ImplantJawRidgeSplineCurve { get; set; }
     public bool JawRidgeSplineCurveAvailable => ImplantJawRidgeSplineCurve != null;
     public DicomRegistrationInformation RegistrationInformation { get; set; }
-    public object RegistrationInformationForMovingJaw { get; set; }
+    public DicomRegistrationInformation RegistrationInformationForMovingJaw { get; set; }
     public IEnumerable<DentalHelperLib.BoneReductionMask> LowerJawBoneReductionMasks { get; set; }
     public IEnumerable<DentalHelperLib.BoneReductionMask> UpperJawBoneReductionMasks { get; set; }
     public bool LowerJawBoneReductionWasSkippedByUser { get; set; }
     public bool UpperJawBoneReductionWasSkippedByUser { get; set; }
     public List<DentalData.ImplantPlanning.ImplantPlanningGeneralReferencePlane> GeneralReferencePlaneObjects { get; } = new();
     public List<DentalData.ImplantPlanning.ImplantPlanningReferenceDirectionObject> ReferenceDirectionObjects { get; } = new();
+
+    // The safety distances (mm) of the collision test around implants and around anchor pins.
+    public double SafetyDistanceInvasiveParts { get; set; }
+    public double SafetyDistanceAnchorPins { get; set; }
+
+    // Whether the user accepted invasive parts outside the DICOM scan.
+    public bool InvasivePartsOutsideOfDicomScanAcceptedByUser { get; set; }
+
+    // The sleeves (tooth numbers) whose collision with the base mesh the user accepted.
+    public List<string> SleeveHasCollisionWithPossibleBaseMeshButUserProceeds { get; set; } = new List<string>();
 }

@@ -7,4 +7,7 @@ public class ImplantTypeConfig : IImplantLibraryEntry
     public string Name { get; set; }
     public string DisplayInformation { get; set; }
     public System.Drawing.Color? ReferenceColor { get; set; }
+
+    // The subtypes of the type.
+    public List<ImplantSubtypeConfig> SubtypeConfig { get; set; } = new List<ImplantSubtypeConfig>();
 }

@@ -249,4 +249,10 @@ public class Jaw : IJaw
 
     public bool DigitalImpressionScan { get; set; }
     public bool? HasImportedImplantPlanningInformationWithPreciseRegistration { get; set; }
+
+    // The oldest record of the program build the jaw's scene was saved with.
+    public JawSceneHistoryToken JawSceneHistoryTokenOldest { get; set; } = new JawSceneHistoryToken();
+
+    // Tells the OnToothChanged handlers that the tooth (or its part) changed.
+    public void RaiseOnToothChanged(Tooth tooth, ToothPart part, ToothChangedReason reason) => OnToothChanged?.Invoke(this, new ChangedEventArgs(part));
 }

@@ -257,4 +257,7 @@ public class Scene : Viewer, IScene, IDisposable
     public DentalModelBase GetDentalModelData(Tooth tooth) => GetDentalModelOrNull(tooth);
     public List<PreparationMarginExport> PreparationMargins { get; } = new();
     public Guid SceneIdentifier { get; set; } = Guid.NewGuid();
+
+    // Raised when the mouse enters an object of the scene.
+    public event ViewerMouseEventHandler OnMouseEnterObject;
 }

@@ -244,4 +244,7 @@ public class Tooth
 
     // Whether the gingiva around the implant was preconditioned (shaped by a temporary).
     public bool PreconditionedGingiva { get; set; }
+
+    // The sleeve, kit and drill protocol of the tooth's surgical guide; null while none is set.
+    public DentalData.SurgicalGuide.SurgicalGuideConfiguration SurgicalGuideConfiguration { get; set; }
 }

@@ -10,5 +10,7 @@ namespace DentalData
         IsComparisonValueChangedComparing = 1 << 2,
         DataUnloadedReason = 1 << 3,
         MissingConnectionDataLoadedReason = 1 << 4,
+        ShowTeeth = 1 << 5,
+        ToothPositionChanged = 1 << 6,
     }
 }

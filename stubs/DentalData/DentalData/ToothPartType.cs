@@ -412,5 +412,11 @@ namespace DentalData
         LibraryToothModel = -3980,
         LibraryPonticModel = -3981,
         CopiedPonticModel = -3982,
+        AbutmentInterface = -4201,
+        DegenerationVisualization = -4202,
+        DrillProtocol = -4203,
+        ImplantPlanningGeneralReferencePlane = -4204,
+        ImplantShiftCenter = -4205,
+        PlanningImplant = -4206,
     }
 }

@@ -86,4 +86,10 @@ public class ToothPartTypeCollection : List<ToothPartType>
 
     public static ToothPartTypeCollection OrthoPartsForAnOrthoRestorativePlanIncludingEstimatedToothMassLossOrthoParts => new();
     public static ToothPartTypeCollection AnyPartTypesThatContain_Veneer => new();
+
+    // The implant planning groups of the implant positioning: parts other implants may be aligned to, parts whose context
+    // menu offers the parallelization, parts a click may place an implant on.
+    public static ToothPartTypeCollection AllowParallelizationOfImplantsToTheseObjects => new();
+    public static ToothPartTypeCollection ImplantPlanningPartsThatGetAParallelizationEntryInContextMenu => new();
+    public static ToothPartTypeCollection MayReceiveClicksForPlacingImplants => new();
 }

@@ -26,5 +26,14 @@ namespace DentalHelperLib
             m_prostheticTranslationWidgets = null;
             prostheticWidgetMovementOngoing = false;
         }
+
+        // The rotation widgets the translation widgets are shown with.
+        public DentalProcessors.Models.Interface.Services.ILibraryPartRotationHelper libraryPartRotationHelper;
+
+        // The widget of the one object moved (the first); null while no widget is shown.
+        public ViewerObject m_prostheticTranslationWidget => m_prostheticTranslationWidgets?.Values.FirstOrDefault();
+
+        // The widget of a part with the configuration it was loaded with (the widget mesh is the host's).
+        public void AddProstheticWidget(ViewerObject obj, DentalData.ImplantConfig config) => AddProstheticWidget(obj);
     }
 }

@@ -175,5 +175,91 @@ namespace DentalHelperLib
 
         // The parts that may be moved while planning implants; the host holds back none of them here.
         public static List<ToothPart> FilterOutToothPartsNotAllowedToBeMovedInImplantPlanningMode(List<ToothPart> parts) => parts.ToList();
+
+        // The implant (or anchor pin) the planning views focus on; setting another one raises FocusedImplantChangedEvent.
+        private static DentalBaseDotNet.ViewerObject _focusedImplant;
+
+        public static DentalBaseDotNet.ViewerObject FocusedImplant
+        {
+            get => _focusedImplant;
+            set
+            {
+                if (ReferenceEquals(_focusedImplant, value))
+                    return;
+                _focusedImplant = value;
+                FocusedImplantChangedEvent?.Invoke();
+            }
+        }
+
+        public static event Action FocusedImplantChangedEvent;
+
+        // Raised when the implant type of a tooth was changed (with the tooth), when a template placement was reset, and when a
+        // setting of the planning views changed.
+        public static event EventHandler<Tooth> ImplantTypeChangedEvent;
+        public static event Action OnTemplateResetEvent;
+        public static event Action OnImplantPlanningViewSettingChangedEvent;
+
+        // Raised by the planning steps when the implants or their surroundings changed.
+        public static event EventHandler ImplantPlanningConditionsChanged;
+
+        public static void OnImplantPlanningConditionsChanged(object sender) => ImplantPlanningConditionsChanged?.Invoke(sender, EventArgs.Empty);
+
+        public static bool HasImplant(Tooth tooth) => tooth?[ToothPartType.Implant] != null;
+
+        public static bool HasSleeve(Tooth tooth) => tooth?[ToothPartType.Sleeve] != null;
+
+        public static bool IsImplant(DentalBaseDotNet.ViewerObject obj) => obj is DentalData.ImplantPlanning.PlanningImplant;
+
+        // Whether the scene is the scene of an open planning view.
+        public static bool IsSecondaryViewScene(Scene scene) => scene != null && OpenedImplantPlanningViews.Any(v => ReferenceEquals(v.SceneSecondary, scene));
+
+        // The cut textures of the open views shown in the primary scene (a new list each time).
+        public static List<DentalBaseDotNet.ViewerObject> CutTexturesInScenePrimary => OpenedImplantPlanningViews.Where(v => v.CutTextureObjectPrimary != null).Select(v => v.CutTextureObjectPrimary).ToList();
+
+        // When the user was last warned about implants that were only placed initially.
+        public static DateTime? LastDateTimeOfWarningMessageAboutInitiallyPlacedImplantsInScene { get; set; }
+
+        // The teeth whose implants may get the focus; null for all.
+        public static List<Tooth> TeethThatMayBeFocused { get; set; }
+
+        public static void SetTeethThatMayBefocused(List<Tooth> teeth) => TeethThatMayBeFocused = teeth;
+
+        // The slice thickness (mm) of the open views of the kinds.
+        public static void SetSliceThickness(ImplantPlanningViewTypeCollection viewTypes, double thickness)
+        {
+            foreach (var view in OpenedImplantPlanningViews.Where(v => viewTypes.Contains(v.ImplantPlanningViewType)))
+                view.SecondaryViewSliceThickness = thickness;
+        }
+
+        // The DICOM preview (a coarse rendering while objects move) is the host's rendering.
+        public static void ActivateDicomPreviewMode(DicomScan dicomScan) { }
+
+        // The text and direction objects of the implants in the views are the host's rendering.
+        public static void UpdateImplantTextObject(DentalData.ImplantPlanning.PlanningImplant implant, bool updateSecondaryViews) { }
+
+        public static void UpdateImplantTextObjects() { }
+
+        public static void UpdateAnchorPinTextObject(DentalData.ImplantPlanning.AnchorPin pin, bool updateSecondaryViews) { }
+
+        public static void UpdateImplantDirectionObjectsInAllSecondaryViews() { }
+
+        // A drill of a drill protocol that does not fit its implant.
+        public class ImplantAndDrillProtocolDrillCheckResult
+        {
+            public Tooth Tooth { get; set; }
+
+            public string Issue { get; set; }
+        }
+
+        // Comparing the drills with the implants is the host's geometry: the stand-in finds no issues.
+        public static List<ImplantAndDrillProtocolDrillCheckResult> CheckImplantAndDrillProtocolDrillIssues(Jaw jaw) => new List<ImplantAndDrillProtocolDrillCheckResult>();
+
+        // Without issues the step goes on; with issues the user is asked (answer Ok, the first choice, goes on).
+        public static bool AskHowToProceedInCaseOfImplantAndDrillProtocolDrillIssues(Jaw jaw, List<ImplantAndDrillProtocolDrillCheckResult> issues, bool stayInStepIsDefault)
+        {
+            if (issues == null || issues.Count == 0)
+                return true;
+            return MultiMessageBoxMoveable.Show(string.Join(Environment.NewLine, issues.Select(i => i.Issue)), new List<string> { "Ok", "Cancel" }) == 0;
+        }
     }
 }

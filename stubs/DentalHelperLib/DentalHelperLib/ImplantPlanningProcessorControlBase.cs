@@ -24,5 +24,14 @@ namespace DentalHelperLib
         {
             RestoreVisibilityFlags();
         }
+
+        // Whether the libraries of the implants in the jaw fail their check: true (the step stops) when one of them is unsigned.
+        protected Task<bool> CheckUsedLibrariesOnStartup()
+        {
+            var entries = (GetJaw()?.Teeth ?? new List<Tooth>())
+                .Select(t => t.ImplantConfigs?.ImplantForImplantPlanningConfig?.SelectedLibraryEntry)
+                .Where(e => e != null);
+            return Task.FromResult(entries.Any(e => !ImplantLibrary.IsSigned(e, true)));
+        }
     }
 }

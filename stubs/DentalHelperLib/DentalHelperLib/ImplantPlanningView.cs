@@ -73,5 +73,26 @@ namespace DentalHelperLib
             SceneSecondary.AddObject(obj);
             return obj;
         }
+
+        // Hides the view's cursor indicator while an object is dragged in it.
+        public bool HideCursorIndicator { get; set; }
+
+        // The slice thickness (mm) of the view.
+        public double SecondaryViewSliceThickness { get; set; }
+
+        // The view's bone level indicator of the focused implant.
+        public ViewerObject boneLevelIndicator { get; set; }
+
+        // The manipulation hints and the outlining are the host's rendering.
+        public void UpdateManipulationHintsAndOrientationPreview(ManipulationHintType hintType) { }
+
+        public void UpdateOutliningRenderEffect() { }
+
+        // The view follows the focused implant: its section is centred on it (the re-slicing is the host's rendering).
+        public void UpdateImplantFocus(bool updateSlice = true, bool redraw = true)
+        {
+            if (ImplantPlanningHelper.FocusedImplant != null)
+                SetFocusToPosition(ImplantPlanningHelper.FocusedImplant.GetCenter());
+        }
     }
 }

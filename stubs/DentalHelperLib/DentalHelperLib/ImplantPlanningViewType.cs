@@ -6,5 +6,8 @@ namespace DentalHelperLib
         Undefined,
         Axial,
         JawAxis,
+        AnyPanoramic,
+        EmergenceProfile,
+        Secondary2D,
     }
 }

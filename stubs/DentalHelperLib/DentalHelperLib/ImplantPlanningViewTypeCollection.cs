@@ -12,5 +12,11 @@ namespace DentalHelperLib
 
         // The views whose section follows a direction (the jaw axis or a custom one); of those, only JawAxis is named by callers.
         public static ImplantPlanningViewTypeCollection DirectionAlignedWithCustom => new(ImplantPlanningViewType.JawAxis);
+
+        // The views the implant positioning opens by default: the host's preset (no views are named here).
+        public static ImplantPlanningViewTypeCollection ImplantPositioningProcessorDefaultPositioning => new();
+
+        // Every kind of view.
+        public static ImplantPlanningViewTypeCollection All => new(Enum.GetValues<ImplantPlanningViewType>());
     }
 }

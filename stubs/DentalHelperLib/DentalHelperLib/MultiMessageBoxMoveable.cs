@@ -28,5 +28,9 @@ namespace DentalHelperLib
         public static int Show(string title, string description, IDentalCADWindow owner, List<DentalConfig.MultiMessageBoxItemData> items, MessageBoxImage image) => ChosenOption;
 
         public static int Show(string title, string description, IDentalCADWindow owner, List<DentalConfig.MultiMessageBoxItemData> items) => ChosenOption;
+
+        public static int Show(string title, string description, Window owner, List<DentalConfig.MultiMessageBoxItemData> items) => ChosenOption;
+
+        public static int Show(string title, string description, Window owner, List<DentalConfig.MultiMessageBoxItemData> items, MessageBoxImage image) => ChosenOption;
     }
 }

@@ -98,5 +98,9 @@ namespace DentalHelperLib
         {
             AnythingChangedThatRequiresRecalculation?.Invoke();
         }
+
+        // The plane (normal, origin) of each bone reduction mask; making them is the host's geometry, so none is made here.
+        public static List<Tuple<DentalBaseDotNet.Vec3, DentalBaseDotNet.Vec3>> CreatePlaneInfosFromReductionMasks(DentalData.Scene scene, IEnumerable<BoneReductionMask> masks, bool lowerJaw)
+            => new List<Tuple<DentalBaseDotNet.Vec3, DentalBaseDotNet.Vec3>>();
     }
 }

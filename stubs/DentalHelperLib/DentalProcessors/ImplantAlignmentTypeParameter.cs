@@ -4,5 +4,6 @@ namespace DentalProcessors
     public enum ImplantAlignmentTypeParameter
     {
         ImplantAxis,
+        AlignToolOfExistingImplant,
     }
 }

@@ -22,6 +22,6 @@ namespace DentalProcessors
         }
 
         // No collision test here: none is found, so there is nothing to tell the user and the caller may go on.
-        public bool RunCollisionDetectionAndInformUserAboutResult(Jaw jaw, Scene scene, ToothPartTypeCollection parts, bool askUser) => true;
+        public bool RunCollisionDetectionAndInformUserAboutResult(Jaw jaw, Scene scene, ToothPartTypeCollection parts, bool askUser = true) => true;
     }
 }

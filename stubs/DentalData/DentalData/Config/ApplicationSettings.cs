@@ -658,4 +658,9 @@ public static class ApplicationSettings
     public static bool AlwaysShowExtendedPlacementDialog { get; set; }
     public static bool UnitTestMode { get; set; }
     public static bool IsInSelfTest { get; set; }
+
+    // Whether the implant planning shows its debug helpers.
+    public static bool ImplantPlanningDebugMode { get; set; }
+    // Where implant libraries are downloaded from.
+    public static string ImplantLibraryDownloadURL { get; set; }
 }

@@ -21,5 +21,12 @@ namespace DentalData.ImplantPlanning
 
         // Opacity of the spheres that mark the points of a reference object.
         public double DefineReferenceObjectsSphereControlPointsOpacity { get; set; }
+
+        // The implant positioning: parallelizing to implants of other teeth from the context menu, its widgets, choosing the
+        // implant in the popup dialog, and placing the first implants under model teeth.
+        public bool AllowParallelizationContextMenuForOtherApplicableImplants { get; set; }
+        public bool DisableImplantPositioningWidgets { get; set; }
+        public bool UseImplantSelectionDialogPopup { get; set; }
+        public bool UseInitialImplantPlacementUnderModelTeethByDefault { get; set; }
     }
 }

@@ -17,4 +17,9 @@ public class Kit : ILibraryGeneralData
     public bool IsGenericKit { get; set; }
 
     public bool IsSignedAndOfIntegrity { get; set; }
+
+    public string KitKeyword { get; set; }
+
+    // The library entry the kit was loaded from.
+    public ImplantConfig GenericLibraryEntrySource { get; set; }
 }

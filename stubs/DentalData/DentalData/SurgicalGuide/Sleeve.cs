@@ -19,4 +19,19 @@ public class Sleeve : ILibraryGeneralData
     public bool? HasDrillProtocol { get; set; }
 
     public bool IsSignedAndOfIntegrity { get; set; }
+
+    public string CAMDescriptorForSelected { get; set; }
+    public string DisplayInformationDescriptorForSelectedWithoutKeywords { get; set; }
+
+    // The library entry the sleeve was loaded from.
+    public ImplantConfig GenericLibraryEntrySource { get; set; }
+
+    // A universal sleeve fits every implant; PositionOffset is its offset (mm) along the implant axis.
+    public bool? IsUniversal { get; set; }
+    public double PositionOffset { get; set; }
+
+    // The implants (compatibility or implant IDs) the sleeve fits; compatible when the implant's ID is among them.
+    public List<string> CompatibleImplants { get; set; } = new List<string>();
+
+    public bool IsCompatiblToImplant(string kitKeyword, ImplantConfig implant) => implant != null && CompatibleImplants.Contains(implant.GetCompatibilityIDOrImplantID());
 }
