@@ -10,7 +10,9 @@ namespace DentalData
         IsComparisonValueChangedComparing = 1 << 2,
         DataUnloadedReason = 1 << 3,
         MissingConnectionDataLoadedReason = 1 << 4,
-        ShowTeeth = 1 << 5,
-        ToothPositionChanged = 1 << 6,
+        Visibility = 1 << 5,
+        Geometry = 1 << 6,
+        ShowTeeth = 1 << 7,
+        ToothPositionChanged = 1 << 8,
     }
 }
