@@ -259,4 +259,7 @@ public class Scene : Viewer, IScene, IDisposable
     public Guid SceneIdentifier { get; set; } = Guid.NewGuid();
     public bool AllowDrop { get; set; }
     public event System.Windows.Forms.DragEventHandler DragEnter, DragOver, DragDrop;
+
+    // Raised when the mouse enters an object of the scene.
+    public event ViewerMouseEventHandler OnMouseEnterObject;
 }

@@ -12,5 +12,7 @@ namespace DentalData
         MissingConnectionDataLoadedReason = 1 << 4,
         Visibility = 1 << 5,
         Geometry = 1 << 6,
+        ShowTeeth = 1 << 7,
+        ToothPositionChanged = 1 << 8,
     }
 }

@@ -422,5 +422,11 @@ namespace DentalData
         OrthoPlanRestorativeToothModel = -4401,
         RestorativeToothModelBeforeAdaptation = -4402,
         ImportedImage = -4801,
+        AbutmentInterface = -4201,
+        DegenerationVisualization = -4202,
+        DrillProtocol = -4203,
+        ImplantPlanningGeneralReferencePlane = -4204,
+        ImplantShiftCenter = -4205,
+        PlanningImplant = -4206,
     }
 }

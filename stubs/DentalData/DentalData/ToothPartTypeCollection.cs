@@ -89,4 +89,10 @@ public class ToothPartTypeCollection : List<ToothPartType>
     // The production blank part types (the blank, its decoration and its allowed area marker).
     public static ToothPartTypeCollection ProductionBlankTypes => new(ToothPartType.ProductionBlank);
     public static ToothPartTypeCollection ProductionBlankMarkerTypes => new(ToothPartType.ProductionBlankDecoration, ToothPartType.ProductionBlankAllowedAreaMarker);
+
+    // The implant planning groups of the implant positioning: parts other implants may be aligned to, parts whose context
+    // menu offers the parallelization, parts a click may place an implant on.
+    public static ToothPartTypeCollection AllowParallelizationOfImplantsToTheseObjects => new();
+    public static ToothPartTypeCollection ImplantPlanningPartsThatGetAParallelizationEntryInContextMenu => new();
+    public static ToothPartTypeCollection MayReceiveClicksForPlacingImplants => new();
 }

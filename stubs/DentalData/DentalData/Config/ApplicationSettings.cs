@@ -710,4 +710,9 @@ public static class ApplicationSettings
     public static double IATM_Symmetry_OccludedControlsOpacity { get; set; }
     // The tab of the placement control used last.
     public static int CorrectPlacementProcessorControlNewLastTabIndex { get; set; }
+
+    // Whether the implant planning shows its debug helpers.
+    public static bool ImplantPlanningDebugMode { get; set; }
+    // Where implant libraries are downloaded from.
+    public static string ImplantLibraryDownloadURL { get; set; }
 }
