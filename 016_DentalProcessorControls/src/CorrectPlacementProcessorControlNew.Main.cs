@@ -258,24 +258,13 @@ namespace DentalProcessorControls
             UpdateTPsAxes();
         }
 
-        // The ortho restorative tooth models of the parts to modify: a copy of each part as the tooth's restorative model
-        // (before adaptation in the initial mode, else the ortho plan's); parts whose tooth has one already get none.
+        // The ortho restorative tooth models of the applicable teeth (those before adaptation in the initial mode), created
+        // without asking: the button is the user's request.
         private Dictionary<ToothPart, ToothPart> CreateOrthoRestorativeToothModels(Window window, bool isInitialMode)
         {
-            var result = new Dictionary<ToothPart, ToothPart>();
             if (m_processor == null)
-                return result;
-            ToothPartType type = isInitialMode ? ToothPartType.RestorativeToothModelBeforeAdaptation : ToothPartType.OrthoPlanRestorativeToothModel;
-            foreach (ToothPart part in m_processor.GetAllPartsToModify(true))
-            {
-                if (part.Tooth == null || part.Tooth[type] != null)
-                    continue;
-                var restorative = new ToothPart(type, m_Viewer);
-                restorative.CopyMeshFrom(part);
-                part.Tooth.AddPart(restorative);
-                result[part] = restorative;
-            }
-            return result;
+                return new Dictionary<ToothPart, ToothPart>();
+            return Ortho.OrthoVirtualSetupProcessorControl.CreateOrthoRestorativePlanIfRequiredAndOptionallyAskDoIt(GetJaw(), m_processor.ApplicableTeeth, !isInitialMode, window, false);
         }
 
         private void buttonOrthoCreateRestorativeToothModels_UpdateVisibility()

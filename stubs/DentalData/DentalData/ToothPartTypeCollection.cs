@@ -24,6 +24,8 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection SurgicalGuideAddRemoveStructuresProcessorToothPartsForCollisionDetection => new();
     public static ToothPartTypeCollection BlockingPartsForBoneReduction => new();
     public static ToothPartTypeCollection Pontics => new(ToothPartType.Pontic);
+    public static ToothPartTypeCollection OrthoPlanRestorativeToothModels => new(ToothPartType.OrthoPlanRestorativeToothModel);
+    public static ToothPartTypeCollection RestorativeToothModelsBeforeAdaptation => new(ToothPartType.RestorativeToothModelBeforeAdaptation);
     public static ToothPartTypeCollection SegmentedToothPartTypes => new(ToothPartType.SegmentedTooth);
     // The stand-in knows no separate ortho plan types, so the initial type is kept.
     public static ToothPartType GetOrthoPlanRestorativeToothModelTypeFromInitialModelType(ToothPartType initialType) => initialType;

@@ -236,6 +236,7 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual void UndoAction(Tooth t, ToothPartTypeCollection partTypes) { }
     public virtual void UndoAction(ToothPart part) { }
     public virtual void UndoAction(ToothPartTypeCollection partTypes) { }
+    public virtual void UndoActionStoreBackup() { }
     public virtual void UndoActionStoreBackup(bool persistent) { }
     public virtual void UndoActionStoreBackup(Tooth tooth, bool overWriteExistingBackup) { }
     public virtual void UndoActionStoreBackup(Tooth tooth, bool overWriteExistingBackup = false, bool storeAdditionalPartBackups = true) { }

@@ -3,5 +3,9 @@ namespace DentalProcessors
 {
     public class OrthoRestorativesCorrectInitialToothPlacementProcessor : CorrectPlacementProcessorNew
     {
+        public override string ControlTypeName => "DentalProcessorControls.Ortho.OrthoRestorativesCorrectPlacementProcessorControl";
+
+        // Whether the applicable teeth need ortho restorative models; null until decided.
+        public bool? ApplicableTeethRequireOrthoRestoratives { get; set; }
     }
 }

@@ -690,4 +690,10 @@ public static class ApplicationSettings
     public static double IATM_Symmetry_OccludedControlsOpacity { get; set; }
     // The tab of the placement control used last.
     public static int CorrectPlacementProcessorControlNewLastTabIndex { get; set; }
+    // The ortho restorative placement (OrthoRestorativesCorrectPlacementProcessorControl): whether the user is asked before
+    // restorative models are created, and which steps follow it in the ortho wizard (gingiva design: 0 never, 1 after the ortho
+    // plan's placement only, above 1 also for teeth with a gingiva dentin wall).
+    public static bool OrthoRestorativeCreateOrthoModelsAskUser { get; set; }
+    public static bool SolverenOrthoModeShowFreeformToothAfterOrthoRestorativesCorrectPlacementProcessor { get; set; }
+    public static int SolverenOrthoModeShowOrthoGingivaDesignAfterOrthoRestorativesCorrectPlacementProcessor { get; set; }
 }
