@@ -138,6 +138,21 @@ namespace DentalProcessorControls
             tabItemOnTheFly.IsEnabled = m_processor?.OnTheFlyFreeformingHelper != null;
             checkBoxChainModeWithOnTheFly.IsEnabled = ChainModeWithOnTheFly_AnyOptionsActiveInAdvancedTabWhichCanActInChainMode();
             buttonOrthoCreateRestorativeToothModels_UpdateVisibility();
+            HelperOnTheFly_ShowDelayedNotifications();
+        }
+
+        // The on-the-fly notices the init deferred until the scene and all its parts are loaded, each once.
+        private void HelperOnTheFly_ShowDelayedNotifications()
+        {
+            if (OnTheFly_DelayedNotification_InitIssues)
+                DentalGUIHelper.SolverenNotification.Show(ConfigBase.Translation["OnTheFly.InitializationIssues"], ConfigBase.Translation["OnTheFly.Initialization"], true);
+            if (OnTheFly_DelayedNotification_AntagonistsMissing)
+                DentalGUIHelper.SolverenNotification.Show(ConfigBase.Translation["OnTheFly.DeformationWithAntagonist.ToolTip.NoAntagonistPresent"], ConfigBase.Translation["OnTheFly.Initialization"], true);
+            if (OnTheFly_DelayedNotification_MinThicknessMissing)
+                DentalGUIHelper.SolverenNotification.Show(ConfigBase.Translation["OnTheFly.DeformationWithMinThickness.ToolTip.NoMinThicknessPresent"], ConfigBase.Translation["OnTheFly.Initialization"], true);
+            OnTheFly_DelayedNotification_InitIssues = false;
+            OnTheFly_DelayedNotification_AntagonistsMissing = false;
+            OnTheFly_DelayedNotification_MinThicknessMissing = false;
         }
 
         public override async Task<bool> AcceptAsync()
