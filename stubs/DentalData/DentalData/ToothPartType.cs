@@ -417,5 +417,6 @@ namespace DentalData
         RestorativeToothModelBeforeAdaptation = -4402,
         RestorationGingivaDentinWall = -4403,
         OrthoMATVisual = -4404,
+        ImportedImage = -4801,
     }
 }
