@@ -138,6 +138,21 @@ namespace DentalProcessorControls
             tabItemOnTheFly.IsEnabled = m_processor?.OnTheFlyFreeformingHelper != null;
             checkBoxChainModeWithOnTheFly.IsEnabled = ChainModeWithOnTheFly_AnyOptionsActiveInAdvancedTabWhichCanActInChainMode();
             buttonOrthoCreateRestorativeToothModels_UpdateVisibility();
+            HelperOnTheFly_ShowDelayedNotifications();
+        }
+
+        // The on-the-fly notices the init deferred until the scene and all its parts are loaded, each once.
+        private void HelperOnTheFly_ShowDelayedNotifications()
+        {
+            if (OnTheFly_DelayedNotification_InitIssues)
+                DentalGUIHelper.SolverenNotification.Show(ConfigBase.Translation["OnTheFly.InitializationIssues"], ConfigBase.Translation["OnTheFly.Initialization"], true);
+            if (OnTheFly_DelayedNotification_AntagonistsMissing)
+                DentalGUIHelper.SolverenNotification.Show(ConfigBase.Translation["OnTheFly.DeformationWithAntagonist.ToolTip.NoAntagonistPresent"], ConfigBase.Translation["OnTheFly.Initialization"], true);
+            if (OnTheFly_DelayedNotification_MinThicknessMissing)
+                DentalGUIHelper.SolverenNotification.Show(ConfigBase.Translation["OnTheFly.DeformationWithMinThickness.ToolTip.NoMinThicknessPresent"], ConfigBase.Translation["OnTheFly.Initialization"], true);
+            OnTheFly_DelayedNotification_InitIssues = false;
+            OnTheFly_DelayedNotification_AntagonistsMissing = false;
+            OnTheFly_DelayedNotification_MinThicknessMissing = false;
         }
 
         public override async Task<bool> AcceptAsync()
@@ -258,24 +273,13 @@ namespace DentalProcessorControls
             UpdateTPsAxes();
         }
 
-        // The ortho restorative tooth models of the parts to modify: a copy of each part as the tooth's restorative model
-        // (before adaptation in the initial mode, else the ortho plan's); parts whose tooth has one already get none.
+        // The ortho restorative tooth models of the applicable teeth (those before adaptation in the initial mode), created
+        // without asking: the button is the user's request.
         private Dictionary<ToothPart, ToothPart> CreateOrthoRestorativeToothModels(Window window, bool isInitialMode)
         {
-            var result = new Dictionary<ToothPart, ToothPart>();
             if (m_processor == null)
-                return result;
-            ToothPartType type = isInitialMode ? ToothPartType.RestorativeToothModelBeforeAdaptation : ToothPartType.OrthoPlanRestorativeToothModel;
-            foreach (ToothPart part in m_processor.GetAllPartsToModify(true))
-            {
-                if (part.Tooth == null || part.Tooth[type] != null)
-                    continue;
-                var restorative = new ToothPart(type, m_Viewer);
-                restorative.CopyMeshFrom(part);
-                part.Tooth.AddPart(restorative);
-                result[part] = restorative;
-            }
-            return result;
+                return new Dictionary<ToothPart, ToothPart>();
+            return Ortho.OrthoVirtualSetupProcessorControl.CreateOrthoRestorativePlanIfRequiredAndOptionallyAskDoIt(GetJaw(), m_processor.ApplicableTeeth, !isInitialMode, window, false);
         }
 
         private void buttonOrthoCreateRestorativeToothModels_UpdateVisibility()

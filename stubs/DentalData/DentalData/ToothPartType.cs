@@ -421,6 +421,8 @@ namespace DentalData
         // The restorative tooth models of an ortho plan, and those placed before their adaptation.
         OrthoPlanRestorativeToothModel = -4401,
         RestorativeToothModelBeforeAdaptation = -4402,
+        RestorationGingivaDentinWall = -4403,
+        OrthoMATVisual = -4404,
         ImportedImage = -4801,
         AbutmentInterface = -4201,
         DegenerationVisualization = -4202,

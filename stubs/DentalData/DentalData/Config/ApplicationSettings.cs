@@ -715,4 +715,10 @@ public static class ApplicationSettings
     public static bool ImplantPlanningDebugMode { get; set; }
     // Where implant libraries are downloaded from.
     public static string ImplantLibraryDownloadURL { get; set; }
+    // The ortho restorative placement (OrthoRestorativesCorrectPlacementProcessorControl): whether the user is asked before
+    // restorative models are created, and which steps follow it in the ortho wizard (gingiva design: 0 never, 1 after the ortho
+    // plan's placement only, above 1 also for teeth with a gingiva dentin wall).
+    public static bool OrthoRestorativeCreateOrthoModelsAskUser { get; set; }
+    public static bool SolverenOrthoModeShowFreeformToothAfterOrthoRestorativesCorrectPlacementProcessor { get; set; }
+    public static int SolverenOrthoModeShowOrthoGingivaDesignAfterOrthoRestorativesCorrectPlacementProcessor { get; set; }
 }
