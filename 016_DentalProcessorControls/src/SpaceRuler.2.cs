@@ -1,12 +1,8 @@
 using DentalBaseDotNet;
-using DentalBaseDotNet.Logging;
 using DentalConfig;
 using DentalData;
-using DentalData.StatisticsManagement;
 using DentalHelperLib;
 using DentalProcessors;
-using DentalProcessors.BlipArMeasurementCreationHelpers;
-using LogicNP.FolderView.WPF;
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -26,7 +22,6 @@ using ToothPartTypeCollection = DentalData.ToothPartTypeCollection;
 using ToothPartType = DentalData.ToothPartType;
 using Control = System.Windows.Controls.Control;
 using LineSegment = DentalBaseDotNet.LineSegment;
-using DentalData.Tool;
 
 namespace DentalProcessorControls
 {

@@ -9,7 +9,6 @@ using DentalBaseDotNet;
 using DentalConfig;
 using DentalData;
 using DentalHelperLib;
-using DentalService;
 
 namespace DentalProcessorControls
 {

@@ -12,4 +12,5 @@ public enum DrawStyle3D
     Lines,
     Wireframe,
     WireframeAndSolid,
+    BackAndFrontFaceDifferentlyLightedDiffuseMaterial,
 }

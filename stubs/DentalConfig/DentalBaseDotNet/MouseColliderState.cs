@@ -34,5 +34,8 @@ namespace DentalBaseDotNet
         No_Mouse_Collider,
         Visual,
         Never,
+        RESPECT_VIEWER,
+        NoClicksAndNoOthers,
+        GeometryBVH,
     }
 }

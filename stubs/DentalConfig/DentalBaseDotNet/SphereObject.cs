@@ -14,6 +14,9 @@ namespace DentalBaseDotNet
 
         public double Radius { get; set; }
 
+        // The radius the sphere was last drawn with (0: not drawn).
+        public double LastDrawRadius { get; set; }
+
         public new Vec3 Location
         {
             get => base.Location;

@@ -293,4 +293,19 @@ public class Viewer : IDisposable
         GC.Collect();
         GC.WaitForPendingFinalizers();
     }
+
+    // Object and mouse events of the viewer window.
+    public event ViewerMouseEventHandler OnMouseDownObject, OnMouseMoveOverObject, OnMouseLeaveObject, OnMouseMoveOverObjectOverrideListenersAndIgnoreFurtherEvents;
+    public event System.Windows.Forms.MouseEventHandler MouseMove, MouseDown;
+
+    // Asked whether mouse events from outside (3D mouse) are blocked for now.
+    public event Func<bool> TemporaryExternal3DMouseEventBlockedChecker;
+
+    // Touch screen state of the viewer window; no touch screen here.
+    public bool TouchScreenWidgetModeEnabledNow { get; set; }
+    public int TouchScreenEnabled { get; set; }
+    public bool TouchScreenWM_MOUSEMOVE_IS_TOUCHSCREEN_EVENT() => false;
+
+    // The world size of the touch widget at the location (0: no touch widget).
+    public float GetTouchScreenWidgetModeWorldSize(Vec3 location) => 0F;
 }

@@ -412,4 +412,16 @@ public class ViewerObject : IDisposable
     public string Label { get; set; }
 
     public bool TriangleBackfaceCulling { get; set; }
+
+    // Never hidden when objects far from the view's focus are hidden.
+    public bool HideDistantObjects_NeverHideThis { get; set; }
+
+    // Builds the mesh's search structures; there is no mesh here.
+    public void InitMeshAccelerators(bool triangles, bool vertices) { }
+
+    // The change counters of the object's mesh and placement.
+    public ViewerObjectChangeNumbers ViewerObjectChangeNumbers { get; set; }
+
+    // The point of this object nearest to the other object (near the hint); there is no geometry kernel here, so none.
+    public ObjectPartInfo findNearestPoint(ViewerObject other, ObjectPartInfo hint) => null;
 }

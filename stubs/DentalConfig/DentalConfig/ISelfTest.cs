@@ -3,5 +3,7 @@ namespace DentalConfig
 {
     public interface ISelfTest
     {
+        // Runs the control's part of a self test run; a control with no scenario of its own passes none.
+        Task<bool> SelfTestRunScenario(SelfTestDataToken s) => Task.FromResult(false);
     }
 }

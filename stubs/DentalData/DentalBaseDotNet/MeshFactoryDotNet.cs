@@ -32,14 +32,18 @@ namespace DentalBaseDotNet
         public static void CutMeshByPlane(ViewerObject mesh, CPlane plane, bool keepBack) => mesh.BoundingBox.TrimByPlane(plane);
 
         // A square patch from -1 to 1 in the XY plane.
-        public static ViewerObject CreatePlanePatch(Scene scene, bool withTexCoords)
+        public static ViewerObject CreatePlanePatch(Viewer scene, bool withTexCoords)
         {
             return new ViewerObject { BoundingBoxO = new OBox3(Vec3.AxisX, Vec3.AxisY, Vec3.Zero) };
         }
 
         // The same patch, subdivided into the given grid (no mesh).
-        public static ViewerObject CreatePlanePatch(Scene scene, int subdivisionsX, int subdivisionsY, bool withTexCoords)
+        public static ViewerObject CreatePlanePatch(Viewer scene, int subdivisionsX, int subdivisionsY, bool withTexCoords)
             => CreatePlanePatch(scene, withTexCoords);
+
+        // The center of a sphere of the given radius touching the object at the point: the kernel is absent, so the sphere is
+        // centred at the point itself.
+        public static Vec3 FindBestCenterForContactSphere(ViewerObject obj, ViewerObject sphere, float radius, Vec3 point) => point;
 
         public static ViewerObject CreateTriangleSubdivision(Scene scene, Vec3 p1, Vec3 p2, Vec3 p3, int subdivisions, Vec3 tex1, Vec3 tex2, Vec3 tex3)
         {

@@ -207,6 +207,9 @@ public class Tooth
     public Vec3 GetPrimaryInsertionDirection(out ToothPart singlePart) => GetInsertionDirection(out singlePart, true);
 
     /// <summary>The common insertion axis of the teeth of a bridge: the normalized sum of their axes.</summary>
+    // The common insertion axis of the teeth of the part.
+    public static Vec3 AxisInsertionForBridge(ToothPart part) => AxisInsertionForBridge(part.Teeth);
+
     public static Vec3 AxisInsertionForBridge(IEnumerable<Tooth> teeth)
         => teeth.Select(t => t.GetInsertionDirection(out _, true)).Aggregate(Vec3.Zero, (a, b) => a + b).GetNormalized();
     public string Material { get; set; }

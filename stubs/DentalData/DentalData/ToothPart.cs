@@ -249,4 +249,12 @@ public class ToothPart : ViewerObject
     public static string CreateNewModelLabel(int toothId, ToothPartType partType) => partType + "." + toothId;
     // The part takes over the mesh of the given object.
     public void SetObject3D(ViewerObject mesh) => CopyMeshFrom(mesh);
+
+    // The extent of the part along the axis, taken from its bounding box.
+    public double EstimateHeight(Vec3 axis)
+    {
+        Vec3 a = axis.GetNormalized();
+        List<double> d = BoundingBoxO.Corners.Select(c => c.Dot(a)).ToList();
+        return d.Max() - d.Min();
+    }
 }

@@ -412,5 +412,11 @@ namespace DentalData
         LibraryToothModel = -3980,
         LibraryPonticModel = -3981,
         CopiedPonticModel = -3982,
+        toothLabial = -4501,
+        toothLingual = -4502,
+        InlayCavity_ToothSurface = -4503,
+        InlayCavity_ToothSurface_Elastic = -4504,
+        GingivaElastic = -4505,
+        SpaceRulerDensityMeasurement = -4506,
     }
 }

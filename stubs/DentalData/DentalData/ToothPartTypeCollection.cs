@@ -14,6 +14,11 @@ public class ToothPartTypeCollection : List<ToothPartType>
 
     // The parts built with the radial manufacturing offset: the host's list is not known here, so a new empty list on each call.
     public static ToothPartTypeCollection SurgicalGuideManufacturingParametersProcessorRadialOffsetDependantParts => new();
+
+    // The minimum thickness markers and the parts relevant to the segmentation preference: the host's lists are not known
+    // here, so a new empty list on each call.
+    public static ToothPartTypeCollection MinThicknessMarkers => new();
+    public static ToothPartTypeCollection SegmentationPreferenceRelevant => new();
     // The part types of the tooth models and the abutment part types: the host's lists are not known here, so new empty lists.
     public static ToothPartTypeCollection ToothModelToothPartTypes => new();
     public static ToothPartTypeCollection TestForCollisionsInImplantPlanning => new();

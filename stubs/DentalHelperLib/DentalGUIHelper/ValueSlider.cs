@@ -38,6 +38,8 @@ namespace DentalGUIHelper
             public void Dispose() => _slider._valueChangedLocks--;
         }
 
+        public ValueChangedEventTemporaryLockToken ValueChangedEventTemporaryLock() => new ValueChangedEventTemporaryLockToken(this);
+
         public event RoutedEventHandler SliderDragStarted;
 
         public event RoutedEventHandler SliderDragCompleted;

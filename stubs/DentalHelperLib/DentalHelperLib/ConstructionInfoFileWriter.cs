@@ -44,4 +44,7 @@ public static class ConstructionInfoFileWriter
 
     // The construction info of a saved file; the host reads its info files, none are read here (null, nothing applied).
     public static ConstructionInfoFileXML.ConstuctionInfo FindConstructionInfoFileForSavedFile(string filename, ref string constructionInfoFileApplied, InfoType infoType, bool strict) => null;
+
+    // The axis the height of a part is measured along: its tooth's insertion direction (NaN without a tooth).
+    public static Vec3 GetEstimatePartMeasurementHeightAxis(ToothPart part) => part.Tooth?.GetInsertionDirection(out _, true) ?? Vec3.NaN;
 }

@@ -6,5 +6,6 @@ namespace DentalHelperLib
         Undefined,
         Axial,
         JawAxis,
+        Panoramic,
     }
 }

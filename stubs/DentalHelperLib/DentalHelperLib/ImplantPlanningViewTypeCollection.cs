@@ -12,5 +12,8 @@ namespace DentalHelperLib
 
         // The views whose section follows a direction (the jaw axis or a custom one); of those, only JawAxis is named by callers.
         public static ImplantPlanningViewTypeCollection DirectionAlignedWithCustom => new(ImplantPlanningViewType.JawAxis);
+
+        // The panoramic views.
+        public static ImplantPlanningViewTypeCollection Panoramics => new(ImplantPlanningViewType.Panoramic);
     }
 }

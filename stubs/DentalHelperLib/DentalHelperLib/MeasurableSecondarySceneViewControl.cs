@@ -4,7 +4,7 @@ using DentalData;
 
 namespace DentalHelperLib;
 
-public class MeasurableSecondarySceneViewControl : SecondarySceneViewControl
+public class MeasurableSecondarySceneViewControl : SecondarySceneViewControl, IMeasurableSecondarySceneView
 {
     public MeasurableSecondarySceneViewControl() { }
 
@@ -23,6 +23,14 @@ public class MeasurableSecondarySceneViewControl : SecondarySceneViewControl
 
     // The main scene's markers changed: they are handed to PostMarkerUpdate.
     public void OnSpaceRulerMarkerUpdateNeeded() => PostMarkerUpdate(ScenePrimary?.Markers.ToList());
+
+    public event EventHandler SpaceRulerMarkerUpdateNeeded;
+
+    // Asks the space ruler to refresh its markers.
+    public void RaiseSpaceRulerMarkerUpdateNeeded() => SpaceRulerMarkerUpdateNeeded?.Invoke(this, EventArgs.Empty);
+
+    // The secondary scene shows the main scene's objects where they are.
+    public virtual Vec3 GetSecondaryCoordinate(Vec3 primary) => primary;
 
     public virtual void MakeScreenshot(ScreenshotsSettings settings = null)
     {

@@ -658,4 +658,12 @@ public static class ApplicationSettings
     public static bool AlwaysShowExtendedPlacementDialog { get; set; }
     public static bool UnitTestMode { get; set; }
     public static bool IsInSelfTest { get; set; }
+
+    public static int SpaceRulerDisplayDecimals2D { get; set; }
+    public static double SpaceRulerSurfaceAngleNormalRadius { get; set; }
+    public static bool SpaceRulerTouchScreenBehaviorFilterMouseEvents { get; set; }
+    public static bool SpaceRulerOnlyOnObjectsWithTriangles { get; set; }
+    public static bool SpaceRulerOnlyOnObjectsWithTriangles_AllowDicom { get; set; }
+    public static bool SpaceRulerNearestPointPairButton { get; set; }
+    public static bool SpaceRulerAllowMillingDiameter { get; set; }
 }
