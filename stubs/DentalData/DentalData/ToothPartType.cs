@@ -418,5 +418,9 @@ namespace DentalData
         InlayCavity_ToothSurface_Elastic = -4504,
         GingivaElastic = -4505,
         SpaceRulerDensityMeasurement = -4506,
+        // The restorative tooth models of an ortho plan, and those placed before their adaptation.
+        OrthoPlanRestorativeToothModel = -4401,
+        RestorativeToothModelBeforeAdaptation = -4402,
+        ImportedImage = -4801,
     }
 }
