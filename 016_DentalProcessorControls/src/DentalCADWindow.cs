@@ -532,7 +532,18 @@ namespace DentalProcessorControls
 
     public abstract bool ShowApprovedImplantPlanningWarningInToolbar { get; set; }
 
-    public abstract DentalToolWindow OpenCloseSpaceRuler(Viewer viewer);
+    /// <summary>
+    /// Closes the space ruler's tool window when it is open (null); otherwise opens one measuring in the viewer.
+    /// </summary>
+    public virtual DentalToolWindow OpenCloseSpaceRuler(Viewer viewer)
+    {
+      if (IsToolWindowOpen(typeof(SpaceRuler)) != null)
+      {
+        CloseToolWindow(typeof(SpaceRuler));
+        return null;
+      }
+      return OpenToolWindow(new SpaceRuler(viewer));
+    }
 
     public abstract ProcessorContextMenuManager CreateProcessorContextMenuManagerForSecondaryScene(DentalData.Scene secondaryScene);
     public abstract void RemoveProcessorContextMenuManagerForSecondaryScene(DentalData.Scene secondaryScene);
