@@ -51,7 +51,8 @@ namespace DentalProcessorControls
         private bool _mouseDownHitPointMarker;
 
         /// <summary>
-        /// The lock state at the press that hit a marker; null until a press hits one.
+        /// The lock state at the press that hit a marker (null until a press hits one): a marker grabbed in lock mode is
+        /// dragged, and the lock comes back when it is released.
         /// </summary>
         private bool? _pointsWereLockedAtMouseClick;
 
@@ -102,7 +103,6 @@ namespace DentalProcessorControls
 
             ShowArrowsCheckBox.IsChecked = true;
             DensityMeasurementDiameter.ConfigureSlider(0.5, 10, 2, false);
-            vsNormalRadius.ConfigureSlider(0.5, 10, Config.ApplicationSettings.SpaceRulerSurfaceAngleNormalRadius, false);
             DistanceIconToggleButton.IsChecked = true;
             SetStartToggleButton.IsChecked = true;
             UpdateButtonVisibility();
@@ -691,7 +691,6 @@ namespace DentalProcessorControls
         private void Viewer_OnMouseMoveOverObject(ViewerMouseEventArgs args)
         {
             if (_draggedMarker == null || args == null) return;
-            if (_pointsWereLockedAtMouseClick == true) return;
 
             ObjectPartInfo opi = GetFirstClickPartInList(new List<ObjectPartInfo> { args.ObjectPartInfo });
             if (opi == null) return;
@@ -711,18 +710,20 @@ namespace DentalProcessorControls
 
         private void Viewer_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
         {
+            EndMarkerDrag();
+        }
+
+        private void EndMarkerDrag()
+        {
             _draggedMarker = null;
+            if (_pointsWereLockedAtMouseClick == true) SelectedSetPointOption = SetPointOption.Lock;
             _pointsWereLockedAtMouseClick = null;
         }
 
         private void m_Viewer_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
         {
             // A release outside the viewer ends a drag as well.
-            if (_draggedMarker != null && e.Button == System.Windows.Forms.MouseButtons.None)
-            {
-                _draggedMarker = null;
-                _pointsWereLockedAtMouseClick = null;
-            }
+            if (_draggedMarker != null && e.Button == System.Windows.Forms.MouseButtons.None) EndMarkerDrag();
         }
 
         private void Viewer_OnMouseLeaveObject(ViewerMouseEventArgs args)
@@ -730,9 +731,12 @@ namespace DentalProcessorControls
             if (_draggedMarker != null && args != null) args.IgnoreFurtherEvents = true;
         }
 
+        /// <summary>
+        /// Another button pressed during a drag ends it.
+        /// </summary>
         private void Viewer_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
         {
-            _pointsWereLockedAtMouseClick = null;
+            if (_draggedMarker != null && e.Button != System.Windows.Forms.MouseButtons.Left) EndMarkerDrag();
         }
 
         private void ViewerFinishedFrame(Viewer viewer)

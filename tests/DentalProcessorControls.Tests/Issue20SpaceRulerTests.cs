@@ -68,7 +68,7 @@ namespace DentalProcessorControls.Tests
         {
             Assert.Equal(SetPointOption.End, SpaceRulerMeasurement.NextSetPointOption(SetPointOption.Start, SpaceRulerOption.Distance, false, false, false));
             Assert.Equal(SetPointOption.Start, SpaceRulerMeasurement.NextSetPointOption(SetPointOption.End, SpaceRulerOption.Distance, false, false, true));
-            // An angle needs its center after the end; once all are set a click starts anew.
+            // An angle needs its center after the end; once all are set the next click moves the start.
             Assert.Equal(SetPointOption.AngleCenter, SpaceRulerMeasurement.NextSetPointOption(SetPointOption.End, SpaceRulerOption.Angle, true, false, true));
             Assert.Equal(SetPointOption.Start, SpaceRulerMeasurement.NextSetPointOption(SetPointOption.End, SpaceRulerOption.Angle, true, true, true));
             Assert.Equal(SetPointOption.End, SpaceRulerMeasurement.NextSetPointOption(SetPointOption.AngleCenter, SpaceRulerOption.Angle, true, true, false));
