@@ -274,4 +274,12 @@ public class ToothPart : ViewerObject
     public void __SaveToDebugFile(string fileName)
     {
     }
+
+    // The extent of the part along the axis, taken from its bounding box.
+    public double EstimateHeight(Vec3 axis)
+    {
+        Vec3 a = axis.GetNormalized();
+        List<double> d = BoundingBoxO.Corners.Select(c => c.Dot(a)).ToList();
+        return d.Max() - d.Min();
+    }
 }

@@ -418,6 +418,12 @@ namespace DentalData
         ProductionBlankDecoration = -4104,
         ProductionBlankAllowedAreaMarker = -4105,
         ProductionBlankSupport = -4106,
+        toothLabial = -4501,
+        toothLingual = -4502,
+        InlayCavity_ToothSurface = -4503,
+        InlayCavity_ToothSurface_Elastic = -4504,
+        GingivaElastic = -4505,
+        SpaceRulerDensityMeasurement = -4506,
         // The restorative tooth models of an ortho plan, and those placed before their adaptation.
         OrthoPlanRestorativeToothModel = -4401,
         RestorativeToothModelBeforeAdaptation = -4402,

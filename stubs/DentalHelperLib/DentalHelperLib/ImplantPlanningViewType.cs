@@ -9,5 +9,6 @@ namespace DentalHelperLib
         AnyPanoramic,
         EmergenceProfile,
         Secondary2D,
+        Panoramic,
     }
 }

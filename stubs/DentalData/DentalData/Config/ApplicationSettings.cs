@@ -678,6 +678,14 @@ public static class ApplicationSettings
     public static bool ProductionBlankShowWarningsForIncompatibleMaterialColors { get; set; }
     public static bool ProductionBlankAllowToSelectBlankThatDoesNotMatchMaterialNameFilter { get; set; }
     public static bool ProductionBlankAllowToSelectBlankThatDoesNotMatchMaterialNameFilterIsHardBlock { get; set; }
+
+    public static int SpaceRulerDisplayDecimals2D { get; set; }
+    public static double SpaceRulerSurfaceAngleNormalRadius { get; set; }
+    public static bool SpaceRulerTouchScreenBehaviorFilterMouseEvents { get; set; }
+    public static bool SpaceRulerOnlyOnObjectsWithTriangles { get; set; }
+    public static bool SpaceRulerOnlyOnObjectsWithTriangles_AllowDicom { get; set; }
+    public static bool SpaceRulerNearestPointPairButton { get; set; }
+    public static bool SpaceRulerAllowMillingDiameter { get; set; }
     // The placement control (CorrectPlacementProcessorControlNew): chain mode, on-the-fly freeforming and its symmetry options.
     public static bool ChainModeResetUseBackupInfo { get; set; }
     public static bool ChainModeWithOnTheFly_ApplyOnMouseUp_Allowed { get; set; }
