@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DentalBaseDotNet;
 using DentalData;
 using DentalHelperLib;
@@ -14,6 +15,28 @@ namespace DentalProcessorControls
 	{
 		// The style values under the name their callers use (ProstheticModelAnalysisData.Style.X).
 		public class Style : ProstheticModelAnalysisStyle { }
+
+		/// <summary>
+		/// The kind of analysis (stored as its integer under "ModelAnalysis.Mode"); the members are the names the analysis,
+		/// the tooth placement and the model analysis control compare with. Undefined (0) is what a part without a stored
+		/// mode reads as.
+		/// </summary>
+		public enum ModelAnalyseType
+		{
+			Undefined,
+			HardPalate,
+			OrthognathicModels,
+			SagittalMidlinesFromTheMiddle,
+			SingleArch,
+			RestorationUpperJaw,
+			RestorationLowerJaw,
+			BothJaws,
+			CoulterDental,
+			ZirkonZahn,
+			Max,
+			Mand,
+			BiteTemplate,
+		}
 
 		DentalBaseDotNet.Viewer m_viewer;
 		Jaw m_jaw;
@@ -60,6 +83,15 @@ namespace DentalProcessorControls
 		public CPlane? CommonInnerCorrectionUpperLeft, CommonInnerCorrectionUpperRight;
 
 		public double? NoseWidth;
+
+		/// <summary>The papilla incisiva as a sphere marker (the model analysis moves it inside the papilla curve).</summary>
+		public ViewerObject PapillaIncisivaSphere;
+
+		/// <summary>The folder name of the articulator the analysis was made for (null: none chosen).</summary>
+		public string SelectedArticulator;
+
+		/// <summary>The viewer the markers are added to (null: none, e.g. when only the stored data is read).</summary>
+		public Viewer Viewer => m_viewer;
 
 		/// <summary>
 		/// Centre of the left tuber marker, or null when there is nothing to take it from. The
@@ -112,7 +144,7 @@ namespace DentalProcessorControls
 				// Orthognathic models have no tuberculum landmark to use, so the molar point
 				// stands in as the distal end of the segment. Every other mode uses the tuberculum
 				// centre, which is null while that marker is missing or is an empty spline.
-				var tuber = Mode == ProstheticModelAnalysisProcessor.ModelAnalyseType.OrthognathicModels ? MolarPointLowerLeft : TuberculumAlveolareMandibulaeLeftCenterOrNull;
+				var tuber = Mode == ModelAnalyseType.OrthognathicModels ? MolarPointLowerLeft : TuberculumAlveolareMandibulaeLeftCenterOrNull;
 				if (FirstPremolarPositionLowerLeft.HasValue && tuber.HasValue && OcclusalPlane.HasValue && AxisOcclusal != Vec3.NaN)
 				{
 					// The plane passes through the midpoint between the premolar and the distal
@@ -131,7 +163,7 @@ namespace DentalProcessorControls
 		{
 			get
 			{
-				var tuber = Mode == ProstheticModelAnalysisProcessor.ModelAnalyseType.OrthognathicModels ? MolarPointLowerRight : TuberculumAlveolareMandibulaeRightCenterOrNull;
+				var tuber = Mode == ModelAnalyseType.OrthognathicModels ? MolarPointLowerRight : TuberculumAlveolareMandibulaeRightCenterOrNull;
                 if (FirstPremolarPositionLowerRight.HasValue && tuber.HasValue && OcclusalPlane.HasValue && AxisOcclusal != Vec3.NaN)
 				{
 					var a = FirstPremolarPositionLowerRight.Value + (tuber.Value - FirstPremolarPositionLowerRight.Value) * 0.5;
@@ -145,7 +177,7 @@ namespace DentalProcessorControls
 		{
 			get
 			{
-				var tuber = Mode == ProstheticModelAnalysisProcessor.ModelAnalyseType.OrthognathicModels ? MolarPointUpperLeft : TuberLeftCenterOrNull;
+				var tuber = Mode == ModelAnalyseType.OrthognathicModels ? MolarPointUpperLeft : TuberLeftCenterOrNull;
 				if (FirstPremolarPositionUpperLeft.HasValue && tuber.HasValue && OcclusalPlane.HasValue && AxisOcclusal != Vec3.NaN)
 				{
 					var a = FirstPremolarPositionUpperLeft.Value + (tuber.Value - FirstPremolarPositionUpperLeft.Value) * 0.5;
@@ -159,7 +191,7 @@ namespace DentalProcessorControls
 		{
 			get
 			{
-				var tuber = Mode == ProstheticModelAnalysisProcessor.ModelAnalyseType.OrthognathicModels ? MolarPointUpperRight : TuberRightCenterOrNull;
+				var tuber = Mode == ModelAnalyseType.OrthognathicModels ? MolarPointUpperRight : TuberRightCenterOrNull;
 				if (FirstPremolarPositionUpperRight.HasValue && tuber.HasValue && OcclusalPlane.HasValue && AxisOcclusal != Vec3.NaN)
 				{
 					var a = FirstPremolarPositionUpperRight.Value + (tuber.Value - FirstPremolarPositionUpperRight.Value) * 0.5;
@@ -396,7 +428,7 @@ namespace DentalProcessorControls
 					return OcclusalPlane.Value.projectPoint(FinalSetupLineLowerLeft.Value.projectPoint(MolarPointLowerLeft.Value)).distanceTo(OcclusalPlane.Value.projectPoint(FinalSetupLineLowerLeft.Value.projectPoint(FirstPremolarPositionLowerLeft.Value)));
 				}
 
-				if (Mode == ProstheticModelAnalysisProcessor.ModelAnalyseType.OrthognathicModels && MolarPointUpperLeft.HasValue && !MolarPointUpperLeft.Value.isNaN_Or_Infinity && FirstPremolarPositionUpperLeft.HasValue && !FirstPremolarPositionUpperLeft.Value.isNaN_Or_Infinity && OcclusalPlane.HasValue && OcclusalPlane.Value.IsValid && FinalSetupLineUpperLeft.HasValue && FinalSetupLineUpperLeft.Value.IsValid)
+				if (Mode == ModelAnalyseType.OrthognathicModels && MolarPointUpperLeft.HasValue && !MolarPointUpperLeft.Value.isNaN_Or_Infinity && FirstPremolarPositionUpperLeft.HasValue && !FirstPremolarPositionUpperLeft.Value.isNaN_Or_Infinity && OcclusalPlane.HasValue && OcclusalPlane.Value.IsValid && FinalSetupLineUpperLeft.HasValue && FinalSetupLineUpperLeft.Value.IsValid)
 				{
 					return OcclusalPlane.Value.projectPoint(FinalSetupLineUpperLeft.Value.projectPoint(MolarPointUpperLeft.Value)).distanceTo(OcclusalPlane.Value.projectPoint(FinalSetupLineUpperLeft.Value.projectPoint(FirstPremolarPositionUpperLeft.Value)));
 				}
@@ -413,7 +445,7 @@ namespace DentalProcessorControls
 					return OcclusalPlane.Value.projectPoint(FinalSetupLineLowerRight.Value.projectPoint(MolarPointLowerRight.Value)).distanceTo(OcclusalPlane.Value.projectPoint(FinalSetupLineLowerRight.Value.projectPoint(FirstPremolarPositionLowerRight.Value)));
 				}
 
-				if (Mode == ProstheticModelAnalysisProcessor.ModelAnalyseType.OrthognathicModels && MolarPointUpperRight.HasValue && !MolarPointUpperRight.Value.isNaN_Or_Infinity && FirstPremolarPositionUpperRight.HasValue && !FirstPremolarPositionUpperRight.Value.isNaN_Or_Infinity && OcclusalPlane.HasValue && OcclusalPlane.Value.IsValid && FinalSetupLineUpperRight.HasValue && FinalSetupLineUpperRight.Value.IsValid)
+				if (Mode == ModelAnalyseType.OrthognathicModels && MolarPointUpperRight.HasValue && !MolarPointUpperRight.Value.isNaN_Or_Infinity && FirstPremolarPositionUpperRight.HasValue && !FirstPremolarPositionUpperRight.Value.isNaN_Or_Infinity && OcclusalPlane.HasValue && OcclusalPlane.Value.IsValid && FinalSetupLineUpperRight.HasValue && FinalSetupLineUpperRight.Value.IsValid)
 				{
 					return OcclusalPlane.Value.projectPoint(FinalSetupLineUpperRight.Value.projectPoint(MolarPointUpperRight.Value)).distanceTo(OcclusalPlane.Value.projectPoint(FinalSetupLineUpperRight.Value.projectPoint(FirstPremolarPositionUpperRight.Value)));
 				}
@@ -441,7 +473,7 @@ namespace DentalProcessorControls
 					return OcclusalPlane.Value.projectPoint(FirstRugaLateralLeft.Value).distanceTo(OcclusalPlane.Value.projectPoint(FirstRugaLateralRight.Value));
 				}
 
-                if (Mode == ProstheticModelAnalysisProcessor.ModelAnalyseType.OrthognathicModels && OcclusalPlane.HasValue && OcclusalPlane.Value.IsValid)
+                if (Mode == ModelAnalyseType.OrthognathicModels && OcclusalPlane.HasValue && OcclusalPlane.Value.IsValid)
 				{
 					if (FirstPremolarPositionUpperLeft.HasValue && !FirstPremolarPositionUpperLeft.Value.isNaN_Or_Infinity && FirstPremolarPositionUpperRight.HasValue && !FirstPremolarPositionUpperRight.Value.isNaN_Or_Infinity)
 					{
@@ -565,7 +597,7 @@ namespace DentalProcessorControls
 		/// Read on every access from the storage part's metadata. A missing part or a missing value
 		/// yields Undefined, which the restore code treats like the spline-based modes.
 		/// </summary>
-		public ProstheticModelAnalysisProcessor.ModelAnalyseType Mode
+		public ModelAnalyseType Mode
 		{
 			get
 			{
@@ -573,10 +605,10 @@ namespace DentalProcessorControls
 				if (tp != null)
 				{
 					var val = tp.GetMeshData_Int("ModelAnalysis.Mode");
-					return (ProstheticModelAnalysisProcessor.ModelAnalyseType)(val ?? (int)ProstheticModelAnalysisProcessor.ModelAnalyseType.Undefined);
+					return (ModelAnalyseType)(val ?? (int)ModelAnalyseType.Undefined);
 				}
 
-				return ProstheticModelAnalysisProcessor.ModelAnalyseType.Undefined;
+				return ModelAnalyseType.Undefined;
 			}
 		}
 
@@ -621,6 +653,7 @@ namespace DentalProcessorControls
 				{
 					if (RelievedPapillaeArea != null) { RelievedPapillaeArea.Dispose(); RelievedPapillaeArea = null; }
 					if (PapillaIncisiva != null) { PapillaIncisiva.Dispose(); PapillaIncisiva = null; }
+					if (PapillaIncisivaSphere != null) { PapillaIncisivaSphere.Dispose(); PapillaIncisivaSphere = null; }
 					if (TuberculumAlveolareMandibulaeLeft != null) { TuberculumAlveolareMandibulaeLeft.Dispose(); TuberculumAlveolareMandibulaeLeft = null; }
 					if (TuberculumAlveolareMandibulaeRight != null) { TuberculumAlveolareMandibulaeRight.Dispose(); TuberculumAlveolareMandibulaeRight = null; }
 					if (TuberLeft != null) { TuberLeft.Dispose(); TuberLeft = null; }
@@ -650,7 +683,7 @@ namespace DentalProcessorControls
 
             // In these modes point landmarks appear as spheres. A stored centre point is
             // preferred, and a spline saved in another mode is used only to derive that centre.
-            if (Mode == ProstheticModelAnalysisProcessor.ModelAnalyseType.HardPalate || Mode == ProstheticModelAnalysisProcessor.ModelAnalyseType.OrthognathicModels)
+            if (Mode == ModelAnalyseType.HardPalate || Mode == ModelAnalyseType.OrthognathicModels)
 			{
 				var cIcenter = jawPart.GetMeshData_Point("ModelAnalysis.PapillaIncisiva.Center", true);
 				if (cIcenter == null)
@@ -684,7 +717,7 @@ namespace DentalProcessorControls
 					var o = ((Viewer)jawPart.Scene).AddSphereMarker(cIcenter.Value, ProstheticModelAnalysisStyle.SphereMarkerRadius, ProstheticModelAnalysisStyle.SphereMarkerColorRed, true);
 					o.Lighting = ProstheticModelAnalysisStyle.SphereLighting;
 					o.Opacity = ProstheticModelAnalysisStyle.SphereMarkerPointOpacity;
-					if (Mode == ProstheticModelAnalysisProcessor.ModelAnalyseType.OrthognathicModels)
+					if (Mode == ModelAnalyseType.OrthognathicModels)
 					{
 						// In orthognathic mode this point marks the central incisors, so it is
 						// switched with that visibility group.
@@ -726,7 +759,7 @@ namespace DentalProcessorControls
 				RelievedPapillaeArea.HideControlPoints = true;
 			}
 
-			if (Mode == ProstheticModelAnalysisProcessor.ModelAnalyseType.HardPalate || Mode == ProstheticModelAnalysisProcessor.ModelAnalyseType.OrthognathicModels)
+			if (Mode == ModelAnalyseType.HardPalate || Mode == ModelAnalyseType.OrthognathicModels)
 			{
 				var cIcenter = jawPart.GetMeshData_Point("ModelAnalysis.Tuber_Left_Center", true);
 				if (cIcenter == null)
@@ -777,7 +810,7 @@ namespace DentalProcessorControls
 				}
 			}
 
-			if (Mode == ProstheticModelAnalysisProcessor.ModelAnalyseType.HardPalate || Mode == ProstheticModelAnalysisProcessor.ModelAnalyseType.OrthognathicModels)
+			if (Mode == ModelAnalyseType.HardPalate || Mode == ModelAnalyseType.OrthognathicModels)
 			{
 				var cIcenter = jawPart.GetMeshData_Point("ModelAnalysis.Tuber_Right_Center", true);
 				if (cIcenter == null)
@@ -826,7 +859,7 @@ namespace DentalProcessorControls
 				}
 			}
 
-			if (Mode == ProstheticModelAnalysisProcessor.ModelAnalyseType.HardPalate || Mode == ProstheticModelAnalysisProcessor.ModelAnalyseType.OrthognathicModels) {
+			if (Mode == ModelAnalyseType.HardPalate || Mode == ModelAnalyseType.OrthognathicModels) {
 				var cIcenter = jawPart.GetMeshData_Point("ModelAnalysis.TuberculumAlveolareMandibulae_Left_Center", true);
 				if (cIcenter == null) {
 					var o = SplineCurveDrawingInterface.RestoreSplineCurveFromMeshMetaData(jawPart, "ModelAnalysis.TuberculumAlveolareMandibulae_Left", false);
@@ -872,7 +905,7 @@ namespace DentalProcessorControls
 				}
 			}
 
-            if (Mode == ProstheticModelAnalysisProcessor.ModelAnalyseType.HardPalate || Mode == ProstheticModelAnalysisProcessor.ModelAnalyseType.OrthognathicModels) {
+            if (Mode == ModelAnalyseType.HardPalate || Mode == ModelAnalyseType.OrthognathicModels) {
 				var cIcenter = jawPart.GetMeshData_Point("ModelAnalysis.TuberculumAlveolareMandibulae_Right_Center", true);
 				if (cIcenter == null) {
 					var o = SplineCurveDrawingInterface.RestoreSplineCurveFromMeshMetaData(jawPart, "ModelAnalysis.TuberculumAlveolareMandibulae_Right", false);
@@ -1076,7 +1109,7 @@ namespace DentalProcessorControls
 		{
 			CommonOuterCorrectionLowerLeft = CommonOuterCorrectionLowerRight = CommonOuterCorrectionUpperLeft = CommonOuterCorrectionUpperRight = CommonInnerCorrectionLowerLeft = CommonInnerCorrectionLowerRight = CommonInnerCorrectionUpperLeft = CommonInnerCorrectionUpperRight = null;
 		}
-		void UpdateCommonCorrectionAreas()
+		public void UpdateCommonCorrectionAreas()
 		{
 			// Cleared first, so every early return and every exception leaves all common
 			// correction planes null rather than stale.
@@ -1126,6 +1159,195 @@ namespace DentalProcessorControls
 				// A failure is reported to the user, and the common correction planes stay null.
 				DentalConfig.SolverenMessageBox.Show(ex.Message);
 			}
+		}
+
+
+		/// <summary>
+		/// Writes the landmarks into the part's mesh metadata under the keys RestoreFromMeshMetaData reads: points and
+		/// plane centres globally, the median and labial planes as centre and normal, the final setup lines as normal and
+		/// distance to the origin, the curves as splines and the tuber and tuberculum markers also by their centres. A
+		/// landmark without a value writes nothing.
+		/// </summary>
+		public void StoreToMeshMetaData(ToothPart toothPart)
+		{
+			void Point(string key, Vec3? p) { if (p.HasValue && !p.Value.isNaN_Or_Infinity) toothPart.SetMeshData_Point(key, p.Value, true); }
+			void Plane(string key, CPlane? plane)
+			{
+				if (!plane.HasValue || !plane.Value.IsValid) return;
+				toothPart.SetMeshData_Point(key + ".Center", plane.Value.Point, true);
+				toothPart.SetMeshData_Direction(key + ".Normal", plane.Value.Normal, true, true);
+			}
+			void Line(string key, CPlane? plane)
+			{
+				if (!plane.HasValue || !plane.Value.IsValid) return;
+				toothPart.SetMeshData_Direction(key + "_Normal", plane.Value.Normal, false, true);
+				toothPart.SetMeshData_Double(key + "_DistanceToOrigin", plane.Value.DistanceToOrigin);
+			}
+			void Marker(string key, ViewerObject o, Vec3? center)
+			{
+				(o as SplineCurveDrawingInterface)?.StoreSplineCurveToMeshMetaData(toothPart, key);
+				Point(key + "_Center", center);
+			}
+
+			if (OcclusalPlane.HasValue && OcclusalPlane.Value.IsValid)
+				toothPart.SetMeshData_Point("ModelAnalysis.OcclusalPlane.PointOnPlane", OcclusalPlane.Value.Point, true);
+			(PapillaIncisiva as SplineCurveDrawingInterface)?.StoreSplineCurveToMeshMetaData(toothPart, "ModelAnalysis.PapillaIncisiva");
+			Point("ModelAnalysis.PapillaIncisiva.Center", PapillaIncisivaSphere?.Location ?? (PapillaIncisiva is SplineCurveDrawingInterface ? null : PapillaIncisiva?.Location));
+			RelievedPapillaeArea?.StoreSplineCurveToMeshMetaData(toothPart, "ModelAnalysis.RelievedPapillaeArea");
+			Marker("ModelAnalysis.Tuber_Left", TuberLeft, TuberLeftCenterOrNull);
+			Marker("ModelAnalysis.Tuber_Right", TuberRight, TuberRightCenterOrNull);
+			Marker("ModelAnalysis.TuberculumAlveolareMandibulae_Left", TuberculumAlveolareMandibulaeLeft, TuberculumAlveolareMandibulaeLeftCenterOrNull);
+			Marker("ModelAnalysis.TuberculumAlveolareMandibulae_Right", TuberculumAlveolareMandibulaeRight, TuberculumAlveolareMandibulaeRightCenterOrNull);
+			AlveolarRidgeLineLower?.StoreSplineCurveToMeshMetaData(toothPart, "ModelAnalysis.AlveolarRidgeLine_Lower");
+			AlveolarRidgeLineUpper?.StoreSplineCurveToMeshMetaData(toothPart, "ModelAnalysis.AlveolarRidgeLine_Upper");
+			Point("ModelAnalysis.FirstRugaLateral_Left", FirstRugaLateralLeft);
+			Point("ModelAnalysis.FirstRugaLateral_Right", FirstRugaLateralRight);
+			Point("ModelAnalysis.RaphePterygomandibularis_Left", RaphePterygomandibularisLeft);
+			Point("ModelAnalysis.RaphePterygomandibularis_Right", RaphePterygomandibularisRight);
+			Point("ModelAnalysis.FirstPremolarPosition_LeftUpper", FirstPremolarPositionUpperLeft);
+			Point("ModelAnalysis.FirstPremolarPosition_RightUpper", FirstPremolarPositionUpperRight);
+			Point("ModelAnalysis.FirstPremolarPosition_LeftLower", FirstPremolarPositionLowerLeft);
+			Point("ModelAnalysis.FirstPremolarPosition_RightLower", FirstPremolarPositionLowerRight);
+			Point("ModelAnalysis.CheekFraenum_Left", CheekFraenumLeft);
+			Point("ModelAnalysis.CheekFraenum_Right", CheekFraenumRight);
+			Point("ModelAnalysis.LingualFrenulum", LingualFrenulum);
+			Point("ModelAnalysis.FrontalRidgeLineCenter", FrontalRidgeLineCenter);
+			Point("ModelAnalysis.MolarPoint_UpperLeft", MolarPointUpperLeft);
+			Point("ModelAnalysis.MolarPoint_UpperRight", MolarPointUpperRight);
+			Point("ModelAnalysis.MolarPoint_LowerLeft", MolarPointLowerLeft);
+			Point("ModelAnalysis.MolarPoint_LowerRight", MolarPointLowerRight);
+			Point("ModelAnalysis.StopLine_Left", StopLineLeft);
+			Point("ModelAnalysis.StopLine_Right", StopLineRight);
+			Plane("ModelAnalysis.RapheMedianPlaneUpperJaw", RapheMedianPlaneUpperJaw);
+			Plane("ModelAnalysis.RapheMedianPlaneLowerJaw", RapheMedianPlaneLowerJaw);
+			Plane("ModelAnalysis.LabialSurfacesLimitUpperJaw", LabialSurfacesLimitUpperJaw);
+			Plane("ModelAnalysis.LabialSurfacesLimitLowerJaw", LabialSurfacesLimitLowerJaw);
+			Line("ModelAnalysis.FinalSetupLineLower_Left", FinalSetupLineLowerLeft);
+			Line("ModelAnalysis.FinalSetupLineLower_Right", FinalSetupLineLowerRight);
+			Line("ModelAnalysis.FinalSetupLineUpper_Left", FinalSetupLineUpperLeft);
+			Line("ModelAnalysis.FinalSetupLineUpper_Right", FinalSetupLineUpperRight);
+			if (NoseWidth.HasValue)
+				toothPart.SetMeshData_Double("ModelAnalysis.NoseWidth", NoseWidth);
+		}
+
+		/// <summary>
+		/// Whether a left/right pair lies the other way round: the left point on the other side of the median plane than
+		/// the reference point on the patient's left, and the right one on its side. Without any of them: no.
+		/// </summary>
+		public static bool LeftAndRightAreSwapped(CPlane? medianPlane, Vec3? left, Vec3? right, Vec3? leftReference)
+		{
+			if (medianPlane == null || !medianPlane.Value.IsValid || left == null || right == null || leftReference == null)
+				return false;
+			var side = Math.Sign(medianPlane.Value.SignedDistance(leftReference.Value));
+			return side != 0
+				&& Math.Sign(medianPlane.Value.SignedDistance(left.Value)) == -side
+				&& Math.Sign(medianPlane.Value.SignedDistance(right.Value)) == side;
+		}
+		/// <summary>
+		/// Removes every stored model analysis value ("ModelAnalysis.*") from the parts, so a new analysis starts empty.
+		/// </summary>
+		public static void DiscardPreviousAnalysis(IEnumerable<ToothPart> parts)
+		{
+			foreach (var part in parts ?? Enumerable.Empty<ToothPart>())
+			{
+				foreach (var key in part.GetMeshDataKeys().Where(k => k.StartsWith("ModelAnalysis.")))
+				{
+					part.ClearMeshData(key);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Computes the final setup lines together with the common correction areas from the planes of the analysis.
+		/// Without the planes and landmarks they need (those UpdateCommonCorrectionAreas needs), nothing changes.
+		/// </summary>
+		public void UpdateFinalSetupLineAndCommonCorrectionAreasInternal()
+		{
+			if (!OcclusalPlane.HasValue || AxisOcclusal.isNaN || !RapheMedianPlaneLowerJaw.HasValue || !RapheMedianPlaneUpperJaw.HasValue) return;
+			if (UpperJaw == null || LowerJaw == null || !FirstPremolarPositionLowerLeft.HasValue) return;
+			if (!(TuberculumAlveolareMandibulaeLeft is SplineCurveDrawingInterface) || !(TuberculumAlveolareMandibulaeRight is SplineCurveDrawingInterface)) return;
+			try
+			{
+				CPlane lowerLeft = CPlane.NaN, lowerRight = CPlane.NaN, upperLeft = CPlane.NaN, upperRight = CPlane.NaN;
+				CPlane outerLowerLeft = CPlane.NaN, outerLowerRight = CPlane.NaN, outerUpperLeft = CPlane.NaN, outerUpperRight = CPlane.NaN;
+				CPlane innerLowerLeft = CPlane.NaN, innerLowerRight = CPlane.NaN, innerUpperLeft = CPlane.NaN, innerUpperRight = CPlane.NaN;
+				ProstheticModelAnalysisProcessor.FindFinalSetupLines(OcclusalPlane.GetValueOrDefault(), RapheMedianPlaneLowerJaw.GetValueOrDefault(), RapheMedianPlaneUpperJaw.GetValueOrDefault(),
+					BasicStaticLowerLeft.GetValueOrDefault(), BasicStaticLowerRight.GetValueOrDefault(), BasicStaticUpperLeft.GetValueOrDefault(), BasicStaticUpperRight.GetValueOrDefault(),
+					OuterCorrectionLowerLeft.GetValueOrDefault(), OuterCorrectionLowerRight.GetValueOrDefault(), OuterCorrectionUpperLeft.GetValueOrDefault(), OuterCorrectionUpperRight.GetValueOrDefault(),
+					InnerCorrectionLowerLeft.GetValueOrDefault(), InnerCorrectionLowerRight.GetValueOrDefault(), InnerCorrectionUpperLeft.GetValueOrDefault(), InnerCorrectionUpperRight.GetValueOrDefault(),
+					LowerJaw, UpperJaw,
+					ref lowerLeft, ref lowerRight, ref upperLeft, ref upperRight,
+					ref outerLowerLeft, ref outerLowerRight, ref outerUpperLeft, ref outerUpperRight,
+					ref innerLowerLeft, ref innerLowerRight, ref innerUpperLeft, ref innerUpperRight);
+				FinalSetupLineLowerLeft = lowerLeft;
+				FinalSetupLineLowerRight = lowerRight;
+				FinalSetupLineUpperLeft = upperLeft;
+				FinalSetupLineUpperRight = upperRight;
+				CommonOuterCorrectionLowerLeft = outerLowerLeft;
+				CommonOuterCorrectionLowerRight = outerLowerRight;
+				CommonOuterCorrectionUpperLeft = outerUpperLeft;
+				CommonOuterCorrectionUpperRight = outerUpperRight;
+				CommonInnerCorrectionLowerLeft = innerLowerLeft;
+				CommonInnerCorrectionLowerRight = innerLowerRight;
+				CommonInnerCorrectionUpperLeft = innerUpperLeft;
+				CommonInnerCorrectionUpperRight = innerUpperRight;
+			}
+			catch (Exception ex)
+			{
+				DentalConfig.SolverenMessageBox.Show(ex.Message);
+			}
+		}
+
+		/// <summary>
+		/// Adds a sphere marker at the location into target (a left or right one, labelled so), or moves the one there.
+		/// Without a viewer none is added.
+		/// </summary>
+		public void CreateOrUpdateSphereVisualization(Vec3 location, ref ViewerObject target, System.Drawing.Color color, double radius, bool lighting, string visibilityGroupName, bool highlightable, bool isLeft)
+		{
+			if (target != null)
+			{
+				target.Location = location;
+				return;
+			}
+			if (m_viewer == null) return;
+			var sphere = m_viewer.AddSphereMarker(location, radius, color, highlightable);
+			sphere.Lighting = lighting;
+			sphere.Opacity = ProstheticModelAnalysisStyle.SphereMarkerPointOpacity;
+			sphere.VisibilityGroupName = visibilityGroupName;
+			if (sphere is SphereObject labelled)
+			{
+				labelled.FontSize = 0.05;
+				labelled.Text = DentalConfig.ConfigBase.Translation[isLeft ? "Left" : "Right"];
+			}
+			target = sphere;
+		}
+
+		/// <summary>The left or right tuber as a sphere marker at the location.</summary>
+		public void CreateTuberVisualization(bool isLeft, Vec3 location)
+		{
+			if (isLeft)
+				CreateOrUpdateSphereVisualization(location, ref TuberLeft, ProstheticModelAnalysisStyle.SphereMarkerColorRed, ProstheticModelAnalysisStyle.SphereMarkerRadius, ProstheticModelAnalysisStyle.SphereLighting, "TotalProsthesis.ModelAnalysis\\Tubers$", true, true);
+			else
+				CreateOrUpdateSphereVisualization(location, ref TuberRight, ProstheticModelAnalysisStyle.SphereMarkerColorRed, ProstheticModelAnalysisStyle.SphereMarkerRadius, ProstheticModelAnalysisStyle.SphereLighting, "TotalProsthesis.ModelAnalysis\\Tubers$", true, false);
+		}
+
+		/// <summary>
+		/// The papilla incisiva sphere at the location (moved there when it exists), in the visibility group of the
+		/// analysis type as RestoreFromMeshMetaData puts it.
+		/// </summary>
+		public void CreateOrUpdatePapillaIncisivaSphereVisualization(Vec3 location, ModelAnalyseType mode)
+		{
+			if (PapillaIncisivaSphere != null)
+			{
+				PapillaIncisivaSphere.Location = location;
+				return;
+			}
+			if (m_viewer == null) return;
+			var o = m_viewer.AddSphereMarker(location, ProstheticModelAnalysisStyle.SphereMarkerRadius, ProstheticModelAnalysisStyle.SphereMarkerColorRed, true);
+			o.Lighting = ProstheticModelAnalysisStyle.SphereLighting;
+			o.Opacity = ProstheticModelAnalysisStyle.SphereMarkerPointOpacity;
+			o.VisibilityGroupName = mode == ModelAnalyseType.OrthognathicModels ? "TotalProsthesis.ModelAnalysis\\CentralIncisors$" : "TotalProsthesis.ModelAnalysis\\PapillaIncisiva$";
+			PapillaIncisivaSphere = o;
 		}
 	}
 }

@@ -485,7 +485,7 @@ namespace DentalProcessorControls
 					return;
 				Ray cMouseRay = this.GetScene().MouseRay;
 				CylinderObject cLabialSurfaceLimit = (tabLabialSurfacesLimitUpperJaw.IsSelected) ? m_Visualization.LabialSurfaceLimitUpper as CylinderObject : m_Visualization.LabialSurfaceLimitLower as CylinderObject;
-				Vec3 labialSurfaceBorder = (tabLabialSurfacesLimitUpperJaw.IsSelected) ? m_Visualization.LabialSurfacesLimitUpperJawBorder : m_Visualization.LabialSurfacesLimitLowerJawBorder;
+				var labialSurfaceBorder = (tabLabialSurfacesLimitUpperJaw.IsSelected) ? m_Visualization.LabialSurfacesLimitUpperJawBorder : m_Visualization.LabialSurfacesLimitLowerJawBorder;
 				CylinderObject raphePlane = (tabLabialSurfacesLimitUpperJaw.IsSelected) ? m_Visualization.RapheMedianPlaneUpperJaw as CylinderObject : m_Visualization.RapheMedianPlaneLowerJaw as CylinderObject;
 				CylinderObject occlusalPlane = m_Visualization.OcclusalPlane as CylinderObject;
 

@@ -6,33 +6,23 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using DentalErrorLogger;
 using DentalHelperLib;
 using DentalBaseDotNet;
-using static DentalBaseDotNet.SharedConstsHelp;
 using DentalData;
 using DentalConfig;
 using DentalServices;
-using DentalResources;
 using DentalProcessors;
-using DentalProcessorControls.UserControls;
 using System.Windows.Threading;
 using DentalProcessors.Views;
-using DentalProcessors.Views.Tables;
 using DentalNesting;
-using DentalInterchange;
 using System.Net.Mail;
 using System.Windows.Media.Media3D;
 using Brushes = System.Windows.Media.Brushes;
-using DentalDialogs;
 using System.Windows.Media.Animation;
 using System.Windows.Ink;
 using GalaSoft.MvvmLight.Messaging;
-using DentalProcessors.Messenger;
 using WPFToothSelectionControlv2;
-using DentalConversions;
 using System.Runtime.InteropServices;
-using DentalProcessorControls.Converter;
 using System.Runtime.CompilerServices;
 using System.Drawing;
 
@@ -62,7 +52,7 @@ namespace DentalProcessorControls
 
 			// Only left presses that hit an object are handled, because every branch below reads
 			// ObjectPartInfo without further checks.
-			if (argsMayBeNull == null || argsMayBeNull.ObjectPartInfo == null || argsMayBeNull.Button != System.Windows.Input.MouseButton.Left)
+			if (argsMayBeNull == null || argsMayBeNull.ObjectPartInfo == null || argsMayBeNull.Button != System.Windows.Forms.MouseButtons.Left)
 			{
 				return;
 			}
@@ -74,7 +64,7 @@ namespace DentalProcessorControls
 			}
 
 			// A left press made while the right button is held is ignored as well.
-			if (IsRightMouseButtonPressed && argsMayBeNull.Button == System.Windows.Input.MouseButton.Left)
+			if (IsRightMouseButtonPressed && argsMayBeNull.Button == System.Windows.Forms.MouseButtons.Left)
 			{
 				return;
 			}
@@ -641,7 +631,7 @@ namespace DentalProcessorControls
 					// the pivot to the click projected onto a plane normal to the occlusal axis.
 					// The pivot is the rotation sphere when present and the plane's own location
 					// otherwise.
-					if (argsMayBeNull.ModifierKeys == System.Windows.Input.ModifierKeys.Alt)
+					if (argsMayBeNull.ModifierKeys == KeyModifiers.Alt)
 					{
 						// The plane and the occlusal plane are both read through CylinderObject
 						// casts and must be of that type.
@@ -668,7 +658,7 @@ namespace DentalProcessorControls
 							// exists, the lower molar point must.
 							Vec3 frigdePosLeft = TuberLeftCenterOrNull.HasValue ? TuberLeftCenterOrNull.Value : m_Visualization.MolarPointUpperLeft != null ? m_Visualization.MolarPointUpperLeft.Location : m_Visualization.MolarPointLowerLeft.Location;
 							Vec3 frigdePosRight = TuberRightCenterOrNull.HasValue ? TuberRightCenterOrNull.Value : m_Visualization.MolarPointUpperRight != null ? m_Visualization.MolarPointUpperRight.Location : m_Visualization.MolarPointLowerRight.Location;
-							if (argsMayBeNull.ModifierKeys == System.Windows.Input.ModifierKeys.Alt)
+							if (argsMayBeNull.ModifierKeys == KeyModifiers.Alt)
 							{
 								// Rotate Frigde Direction & Frigde position such that the distance is still the same
 								CylinderObject jawCone = v as CylinderObject;
@@ -769,7 +759,7 @@ namespace DentalProcessorControls
 					m_IsMouseDownOn = true;
 					m_CurrentlySelectedViewerObjectID = m_Visualization.RapheMedianPlaneLowerJaw.ViewerObjectID;
 					argsMayBeNull.IgnoreFurtherEvents = true;
-					if (argsMayBeNull.ModifierKeys == System.Windows.Input.ModifierKeys.Alt)
+					if (argsMayBeNull.ModifierKeys == KeyModifiers.Alt)
 					{
 						Vec3 cp = (m_Visualization.RapheMedianPlaneLowerJaw as CylinderObject).Location;
 						if (m_RapheMedianRotationSphere != null)
@@ -794,7 +784,7 @@ namespace DentalProcessorControls
 							// lower molar point, which must then exist.
 							Vec3 frigdePosLeft = m_Data.TuberculumAlveolareMandibulaeLeft != null ? m_Data.TuberculumAlveolareMandibulaeLeft.Location : m_Visualization.MolarPointLowerLeft.Location;
 							Vec3 frigdePosRight = m_Data.TuberculumAlveolareMandibulaeRight != null ? m_Data.TuberculumAlveolareMandibulaeRight.Location : m_Visualization.MolarPointLowerRight.Location;
-							if (argsMayBeNull.ModifierKeys == System.Windows.Input.ModifierKeys.Alt)
+							if (argsMayBeNull.ModifierKeys == KeyModifiers.Alt)
 							{
 								// Rotate Frigde Direction & Frigde position such that the distance is still the same
 								CylinderObject jawCone = v as CylinderObject;

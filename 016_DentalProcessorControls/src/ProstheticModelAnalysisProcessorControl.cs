@@ -6,8 +6,6 @@ using DentalProcessors;
 using DentalProcessors.Models.Interface;
 using DentalProcessors.ViewModels.Interface;
 using DentalProcessors.Views;
-using DentalProcessors.Views.Overlays;
-using DentalProcessors.Views.Overlays.Button;
 using DentalServices;
 using DentalGUIHelper;
 using Microsoft.Extensions.DependencyInjection;
@@ -105,7 +103,7 @@ namespace DentalProcessorControls
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/DentalProcessorControls;component/prostheticmodelanalysisprocessorcontrol.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/DentalProcessorControls;component/src/prostheticmodelanalysisprocessorcontrol.xaml", System.UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }
         

@@ -187,7 +187,7 @@ public partial class ProstheticModelAnalysisProcessorControl
                                             }
                                             return rs;
                                         },
-                                        RemoveData = RemoveRapheMedianPlaneUpperJaw,
+                                        RemoveData = RemoveRapheMedianPlaneUpperJawData,
                                                 }
                         },
                 {
@@ -585,7 +585,7 @@ public partial class ProstheticModelAnalysisProcessorControl
                                             }
                                             return rs;
                                         },
-                                        RemoveData = RemoveFrontalRidgeLineCenter,
+                                        RemoveData = RemoveFrontalRidgeLineCenterData,
                                     }
                                     
                 },
@@ -653,7 +653,7 @@ public partial class ProstheticModelAnalysisProcessorControl
                                             }
                                             return rs;
                                         },
-                                        RemoveData = RemoveAlveolarRidgeLine,
+                                        RemoveData = RemoveAlveolarRidgeLineData,
                                     }                                            
                                     
                         },
@@ -694,7 +694,7 @@ public partial class ProstheticModelAnalysisProcessorControl
                                             }
                                             return rs;
                                         },
-                                        RemoveData = RemoveMolarPoints,
+                                        RemoveData = RemoveMolarPointsData,
                                     }
                                               
                         },

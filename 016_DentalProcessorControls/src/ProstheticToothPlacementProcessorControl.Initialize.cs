@@ -195,7 +195,7 @@ namespace DentalProcessorControls
             m_ModelanAlysisVisualization.CreateOrUpdateLingualFrenulumVisualization();
 
             // The upper jaw is only left visible in SagittalMidlinesFromTheMiddle mode.
-            if (ModelAnalysis.UpperJaw != null && ModelAnalysis.Mode != ProstheticModelAnalysisProcessor.ModelAnalyseType.SagittalMidlinesFromTheMiddle)
+            if (ModelAnalysis.UpperJaw != null && ModelAnalysis.Mode != ProstheticModelAnalysisData.ModelAnalyseType.SagittalMidlinesFromTheMiddle)
                 ModelAnalysis.UpperJaw.Visible = false;
 
             // Applies the current jaw visibility once before the handlers are attached, so the

@@ -24,15 +24,15 @@ namespace DentalProcessorControls.Tests
         public void ModelAnalysisReadsModeFromTheLowerJawUnlessTheTeethAreUpper()
         {
             var (jaw, lower, upper) = JawWithScans(ToothPartType.PlannedTeethOrDenture);
-            upper.SetMeshData_Int("ModelAnalysis.Mode", (int)ProstheticModelAnalysisProcessor.ModelAnalyseType.HardPalate);
+            upper.SetMeshData_Int("ModelAnalysis.Mode", (int)ProstheticModelAnalysisData.ModelAnalyseType.HardPalate);
 
             // null and true both store on the lower jaw, which holds no mode yet
             Assert.Same(lower, new ProstheticModelAnalysisData(null, jaw, null).ToothPartForStorage);
-            Assert.Equal(ProstheticModelAnalysisProcessor.ModelAnalyseType.Undefined, new ProstheticModelAnalysisData(null, jaw, true).Mode);
+            Assert.Equal(ProstheticModelAnalysisData.ModelAnalyseType.Undefined, new ProstheticModelAnalysisData(null, jaw, true).Mode);
 
             var upperData = new ProstheticModelAnalysisData(null, jaw, false);
             Assert.Same(upper, upperData.ToothPartForStorage);
-            Assert.Equal(ProstheticModelAnalysisProcessor.ModelAnalyseType.HardPalate, upperData.Mode);
+            Assert.Equal(ProstheticModelAnalysisData.ModelAnalyseType.HardPalate, upperData.Mode);
             // the occlusal axis always comes from the lower jaw
             Assert.Equal(new Vec3(0, 0, 1), upperData.AxisOcclusal);
         }
@@ -41,7 +41,7 @@ namespace DentalProcessorControls.Tests
         public void ModelAnalysisBasicStaticPlaneRunsThroughPremolarAndMolarInOrthognathicMode()
         {
             var (jaw, lower, _) = JawWithScans(ToothPartType.UpperJaw);
-            lower.SetMeshData_Int("ModelAnalysis.Mode", (int)ProstheticModelAnalysisProcessor.ModelAnalyseType.OrthognathicModels);
+            lower.SetMeshData_Int("ModelAnalysis.Mode", (int)ProstheticModelAnalysisData.ModelAnalyseType.OrthognathicModels);
             var data = new ProstheticModelAnalysisData(null, jaw, true)
             {
                 FirstPremolarPositionLowerLeft = new Vec3(0, 0, 0),
@@ -56,7 +56,7 @@ namespace DentalProcessorControls.Tests
             Assert.Equal(new Vec3(0, -1, 0), plane.Normal);
             Assert.Equal(0, plane.SignedDistance(new Vec3(10, 0, 0)), 9);
             // other modes take the tuberculum marker, which is missing here
-            lower.SetMeshData_Int("ModelAnalysis.Mode", (int)ProstheticModelAnalysisProcessor.ModelAnalyseType.HardPalate);
+            lower.SetMeshData_Int("ModelAnalysis.Mode", (int)ProstheticModelAnalysisData.ModelAnalyseType.HardPalate);
             Assert.Null(data.BasicStaticLowerLeft);
         }
         [Fact]
@@ -72,7 +72,7 @@ namespace DentalProcessorControls.Tests
 
             // premolars count only for orthognathic models
             Assert.True(double.IsNaN(data.Distance1323));
-            lower.SetMeshData_Int("ModelAnalysis.Mode", (int)ProstheticModelAnalysisProcessor.ModelAnalyseType.OrthognathicModels);
+            lower.SetMeshData_Int("ModelAnalysis.Mode", (int)ProstheticModelAnalysisData.ModelAnalyseType.OrthognathicModels);
             Assert.Equal(40, data.Distance1323, 9);
 
             // the rugae are measured on the occlusal plane, so their height difference drops out

@@ -48,5 +48,19 @@ public struct CPlane
     // The (unsigned) distance of a point from the plane.
     public double distanceTo(Vec3 p) => Math.Abs(SignedDistance(p));
 
+    // Equal when normal and distance to the origin agree in single precision.
+    public bool IsEqual_SinglePrecision(CPlane o)
+        => (float)Normal.x == (float)o.Normal.x && (float)Normal.y == (float)o.Normal.y && (float)Normal.z == (float)o.Normal.z && (float)DistanceToOrigin == (float)o.DistanceToOrigin;
+
+    // The point this plane and the two others share; false when two of them run parallel.
+    public bool intersect(CPlane b, CPlane c, ref Vec3 point)
+    {
+        double det = Normal.Dot(b.Normal.Cross(c.Normal));
+        if (det == 0 || double.IsNaN(det))
+            return false;
+        point = (b.Normal.Cross(c.Normal) * DistanceToOrigin + c.Normal.Cross(Normal) * b.DistanceToOrigin + Normal.Cross(b.Normal) * c.DistanceToOrigin) / det;
+        return true;
+    }
+
     public CPlane GetTransformed(Matrix4 m) => new(m.MultDirMatrix(Normal), m * (Normal * DistanceToOrigin));
 }

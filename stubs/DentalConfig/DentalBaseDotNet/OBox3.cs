@@ -146,6 +146,17 @@ public class OBox3
         }
     }
 
+    // Lengthens each half axis, on both sides, by the part of the offset along it.
+    public void ExtendAxisLengthOffset(Vec3 offset)
+    {
+        for (int i = 0; i < 3; i++)
+        {
+            var dir = axes[i].GetNormalized();
+            if (!dir.isNaN_Or_Infinity && !dir.isZeroVector)
+                axes[i] = axes[i] + dir * Math.Abs(offset.Dot(dir));
+        }
+    }
+
     public OBox3 GetScaled(double factor) => new(Center, axes[0] * factor, axes[1] * factor, axes[2] * factor);
 
     /// <summary>Whether the ray meets the box; near and far are the ray parameters where it enters and leaves (slabs of the three axes).</summary>

@@ -51,6 +51,7 @@ namespace DentalBaseDotNet
 
         // The hit's distance from the origin of the ray that found it.
         public double DistanceToRayOrigin { get; set; }
+        public double DistanceToRayOriginIfApplicable => DistanceToRayOrigin;
 
         public static int CompareObjectPartInfoByDistanceToRayOrigin(ObjectPartInfo a, ObjectPartInfo b) => a.DistanceToRayOrigin.CompareTo(b.DistanceToRayOrigin);
 

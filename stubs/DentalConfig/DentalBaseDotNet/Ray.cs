@@ -1,7 +1,7 @@
 // Stand-in for the CAD host's DentalBaseDotNet.Ray.
 namespace DentalBaseDotNet;
 
-public record Ray(Vec3 Origin, Vec3 Direction)
+public record struct Ray(Vec3 Origin, Vec3 Direction)
 {
     public static Ray operator -(Ray r) => new(r.Origin, -r.Direction);
 
@@ -12,4 +12,14 @@ public record Ray(Vec3 Origin, Vec3 Direction)
 
     // The point of the ray nearest to p (the origin for points behind it).
     public Vec3 GetNearestPoint(Vec3 p) => GetPoint(Math.Max(0.0, (p - Origin).Dot(Direction) / Direction.Dot(Direction)));
+
+    // Where the ray (either way along its line) meets the plane; false when it runs parallel to it.
+    public bool Intersect(CPlane plane, ref Vec3 point)
+    {
+        double along = plane.Normal.Dot(Direction);
+        if (along == 0 || double.IsNaN(along))
+            return false;
+        point = GetPoint(-plane.SignedDistance(Origin) / along);
+        return true;
+    }
 }

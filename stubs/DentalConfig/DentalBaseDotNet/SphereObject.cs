@@ -14,6 +14,10 @@ namespace DentalBaseDotNet
 
         public double Radius { get; set; }
 
+        // The label shown beside the sphere and its size.
+        public string Text { get; set; }
+        public double FontSize { get; set; }
+
         public new Vec3 Location
         {
             get => base.Location;

@@ -92,6 +92,10 @@ namespace DentalBaseDotNet
 
         public bool isEqual(Vec3 o, double epsilon = 1e-9) => distanceTo(o) <= epsilon;
 
+        /// <summary>The angle from the other vector to this one, in radians, signed right-handed around the normal.</summary>
+        public double CalculateInnerAngleRightHandedSigned(Vec3 o, Vec3 normal)
+            => o.Cross(this).Dot(normal) < 0 ? -CalculateInnerAngle(o) : CalculateInnerAngle(o);
+
         /// <summary>Tilts axis towards reference so that the angle between them is at most maxAngle (radians); true when
         /// the axis was changed.</summary>
         public static bool ClampAxisToAngleLimit(ref Vec3 axis, Vec3 reference, double maxAngle)

@@ -56,6 +56,9 @@ public class Viewer : IDisposable
     // The ray under the mouse; null while the mouse is over no view.
     public Ray MouseRay { get; set; }
 
+    // The viewer the user works in (the host sets it when a viewer takes the input focus).
+    public static Viewer ViewerWithInputFocus { get; set; }
+
     // The objects the ray hits, nearest first. There is no geometry kernel here, so the ray hits nothing.
     public List<ObjectPartInfo> castRay(Ray ray) => new List<ObjectPartInfo>();
     public List<ObjectPartInfo> castRay(Ray ray, bool flag1, bool flag2) => castRay(ray);
@@ -203,15 +206,15 @@ public class Viewer : IDisposable
     /// <summary>Adds a cylinder marker (a disk for height 0) centred at a point, along the normal.</summary>
     public CylinderObject AddCylinderMarker(Vec3 center, double radius, Vec3 normal, double height, System.Drawing.Color color, bool lighting)
     {
-        var marker = new CylinderObject(this) { MatrixToWorld = Matrix4.Translation(center), Lighting = lighting };
+        var marker = new CylinderObject(this, center, radius, normal, height / 2, lighting);
         ViewerObjects.Add(marker);
         return marker;
     }
 
     /// <summary>Adds a sphere marker object at a point.</summary>
-    public virtual ViewerObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool addToViewer = true)
+    public virtual ViewerObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool highlightable = true)
     {
-        var marker = new ViewerObject(this) { MatrixToWorld = Matrix4.Translation(location), IsAddedToViewer = addToViewer };
+        var marker = new ViewerObject(this) { MatrixToWorld = Matrix4.Translation(location), IsAddedToViewer = highlightable };
         Markers.Add(marker);
         return marker;
     }
@@ -221,6 +224,8 @@ public class Viewer : IDisposable
     public bool ContextMenusDisabled { get; set; }
     // Set while the viewer's mouse view mode (rotating/panning with the mouse) is on.
     public bool IsMouseViewIsActivated { get; set; }
+    // Whether the graphics card runs the host's shaders (null: not known yet).
+    public bool? HasShaderSupport { get; set; }
     public bool SuppressUserZoom { get; set; }
     // No renderer: there is no viewer window to show a context menu in.
     public void ShowContextMenu(System.Windows.Forms.ContextMenuStrip menu) { }

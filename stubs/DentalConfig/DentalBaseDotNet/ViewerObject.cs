@@ -114,7 +114,7 @@ public class ViewerObject : IDisposable
     public MeshPointInfo GetVertexAt(int vertexID) => new MeshPointInfo { VertexID = vertexID };
 
     // Where the ray meets the mesh: the mesh is the host kernel's, so there is no hit here.
-    public MeshPointInfo findRayIntersection(Ray ray) => null;
+    public ObjectPartInfo findRayIntersection(Ray ray) => null;
 
     public List<string> GetMeshDataKeys() => meshData.Keys.ToList();
     public void ClearMeshData(string key) => meshData.Remove(key);
@@ -183,6 +183,7 @@ public class ViewerObject : IDisposable
     public void CopyIntoMesh(ViewerObject other, bool global) => CopyIntoMesh(other);
     public void Refresh(bool geometry, bool normals, bool colors, bool redraw) { }
     public void SetTexture(int index, bool enabled) => Textures[index] = enabled;
+    public void RemoveTexture(int index) { Textures.Remove(index); textureImages.Remove(index); }
     private readonly Dictionary<int, Texture> textureImages = new();
     public void SetTexture(int index, bool enabled, Texture texture) { Textures[index] = enabled; textureImages[index] = texture; }
     // The texture image in the channel, or null without one.

@@ -56,6 +56,12 @@ namespace DentalConfig
             return ChosenOption;
         }
 
+        // The owner may be the host's main window given through its contract.
+        public static int Show(string title, string description, object owner, List<MultiMessageBoxItemData> options, string details, MessageBoxImage image, AdditionalOptions additionalOptions)
+        {
+            return Show(title, description, details, owner as Window, options, image, additionalOptions);
+        }
+
         public static int Show(string title, string description, Window owner, List<MultiMessageBoxItemData> options, string details, MessageBoxImage image, AdditionalOptions additionalOptions)
         {
             return Show(title, description, details, owner, options, image, additionalOptions);

@@ -103,9 +103,9 @@ public class Scene : Viewer, IScene, IDisposable
     }
 
     /// <summary>Adds a sphere marker object at a point.</summary>
-    public override SphereObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool addToViewer = true)
+    public override SphereObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool highlightable = true)
     {
-        var marker = new SphereObject(this) { MatrixToWorld = Matrix4.Translation(location), IsAddedToViewer = addToViewer };
+        var marker = new SphereObject(this) { MatrixToWorld = Matrix4.Translation(location), IsAddedToViewer = highlightable };
         AddObject(marker);
         return marker;
     }
@@ -157,7 +157,6 @@ public class Scene : Viewer, IScene, IDisposable
     public ScreenshotItemInformation GenerateScreenshotPersistent(Jaw jaw, ScreenshotsSettings settings, bool persistent) => new ScreenshotItemInformation();
     public void EnforceDrawNow() { }
     public Viewer Viewer => this;
-    public bool HasShaderSupport { get; set; }
     public event System.Windows.Forms.MouseEventHandler MouseDown;
     public event System.Windows.Forms.MouseEventHandler MouseUp;
     public event System.Windows.Forms.MouseEventHandler MouseClick;

@@ -222,6 +222,11 @@ public class ToothPart : ViewerObject
     public MeshGeometryHashWithMatrix GetMeshGeometryHashWithMatrix(bool ignoreMatrix)
         => new MeshGeometryHashWithMatrix(HashCode.Combine(VertexCount, TriangleCount), ignoreMatrix ? null : MatrixToWorld);
     public string Material { get; set; }
+    // The material the part's render effect is chosen for (when it differs from Material), the part's tooth colour and
+    // the description of the effect settings applied to it.
+    public string RenderEffectMaterial { get; set; }
+    public string ToothColor { get; set; }
+    public string RenderEffect_ExternalDescription { get; set; }
     public string MaterialName { get; set; }
     public List<string> ScanPlugins { get; } = new();
     public JawMovementFileFormats.MovementRegisterInfo MovementRegisterInfo { get; set; }

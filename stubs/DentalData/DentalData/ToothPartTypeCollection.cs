@@ -16,6 +16,8 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection SurgicalGuideManufacturingParametersProcessorRadialOffsetDependantParts => new();
     // The part types of the tooth models and the abutment part types: the host's lists are not known here, so new empty lists.
     public static ToothPartTypeCollection ToothModelToothPartTypes => new();
+    // The bite template parts a changed occlusal plane or bite opening makes invalid (the base plates stay).
+    public static ToothPartTypeCollection ProstheticBiteTemplatePartsMinusBasePlates => new(ToothPartType.ProstheticBiteTemplateTop);
     public static ToothPartTypeCollection TestForCollisionsInImplantPlanning => new();
     public static ToothPartTypeCollection AbutmentParts => new();
     public static ToothPartTypeCollection ProstheticProductionBlankAlignmentParts => new();

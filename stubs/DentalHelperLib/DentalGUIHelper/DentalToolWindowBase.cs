@@ -61,6 +61,6 @@ namespace DentalGUIHelper
         }
 
         // The control the window shows.
-        public UIElement Control => Content as UIElement;
+        public FrameworkElement Control => Content as FrameworkElement;
     }
 }

@@ -92,6 +92,9 @@ namespace DentalGUIHelper
         // The value before the host rounds it to the slider's steps; the stand-in does not round.
         public double? ValueInternalNotRounded => Value;
 
+        // Whether an empty text box is taken (as no value) once a value was set.
+        public bool AcceptEmptyTextBoxAfterValueWasSet { get; set; }
+
         public double? Value
         {
             get { return _empty ? null : _slider.Value; }

@@ -58,6 +58,15 @@ namespace DentalHelperLib
         // Raised when the effect of a part was updated.
         public static event Action<ToothPart> OnRenderEffectProviderUpdatedPart;
 
+        // The settings of the SollaDor effect for the part's teeth, material and colour: the host reads them from its effect
+        // files; none here.
+        public static RenderEffectSettings.RenderEffectSettings GetRenderEffectSettings(ToothPart part, List<int> toothNumbers, string material, string toothColor) => null;
+
+        // Puts the part's SollaDor effect back on; the renderer does the work.
+        public static void ApplySollaDor(ToothPart part, bool force)
+        {
+        }
+
         public static void SetDrawModes(RenderEffectDrawMode drawMode, SmileDesignDrawMode smileDesignDrawMode)
         {
             DrawMode = drawMode;

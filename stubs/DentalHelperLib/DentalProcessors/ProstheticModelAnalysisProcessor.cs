@@ -8,13 +8,28 @@ namespace DentalProcessors
 {
     public class ProstheticModelAnalysisProcessor : IProcessor
     {
-        public enum ModelAnalyseType
+        // The texture channel in which the host shows the analysed areas on the jaws.
+        public static int TextureID { get; set; }
+
+        // The host cuts the jaw with the plane and draws the cut lines (within the box, when one is given) into the list;
+        // it holds no cut here, so the list stays as it is.
+        public static void CreateOrUpdatePlaneObjectIntersections(ref List<ViewerObject> lines, CPlane plane, ToothPart jaw, System.Drawing.Color color, double thickness, double opacity, OBox3 box = null)
         {
-            Undefined,
-            HardPalate,
-            OrthognathicModels,
-            SagittalMidlinesFromTheMiddle,
         }
+
+        // The host fits the molar points to the ridge line and the median plane and draws its helper lines; the points
+        // stay as given here.
+        public static void UpdateMolarPoints(List<ViewerObject> helperLines, ref Vec3 left, ref Vec3 right, ToothPart jaw, SplineCurveDrawingInterface alveolarRidgeLine, Vec3 medianPlaneNormal, Vec3 medianPlanePoint, CPlane occlusalPlane)
+        {
+        }
+
+        // The host fits the stop lines behind the molar points; the points stay as given here.
+        public static void UpdateStopLines(List<ViewerObject> helperLines, ref Vec3 left, ref Vec3 right, ToothPart jaw, SplineCurveDrawingInterface alveolarRidgeLine, Vec3 medianPlaneNormal, Vec3 medianPlanePoint, CPlane occlusalPlane, Vec3 molarPointLeft, Vec3 molarPointRight)
+        {
+        }
+
+        // Whether the point lies inside the closed curve (the host's test on the jaw surface): no curve is tested here.
+        public bool IsPointInsideOfClosedLinie(SplineCurveDrawingInterface curve, Vec3 point) => false;
 
         // The control point of the spline farthest out along the plane's normal.
         public static Vec3 FindTuberculumAlveolareMandibulaeOutmostPoint(SplineCurveDrawingInterface spline, CPlane plane)

@@ -17,5 +17,8 @@ namespace DentalProcessors
         }
 
         public DefinePlaneInSpaceInformation DefinePlaneInSpaceInformation { get; set; }
+
+        // The point the user placed with the given index, moved by the plane's offset; the user places none here.
+        public Vec3 GetPointWithOffset(int index) => Vec3.NaN;
     }
 }

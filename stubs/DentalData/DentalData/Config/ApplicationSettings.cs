@@ -58,6 +58,7 @@ public static class ApplicationSettings
     public static bool StudyModelHidePrototypeWarning { get; set; }
     public static double TotalProsthesisMaxProstheticBaseHeight { get; set; }
     public static bool TotalProsthesisShowMillingDiameter { get; set; }
+    public static bool TotalProsthesisDisableModelAnalysisStepRelievedPapillaeArea { get; set; }
     public static bool TotalProsthesisWriteOldVersionConstructionPramsForBackwardCompatibility { get; set; }
     public static bool TotalProsthesisShowBaseBottomMaxAllowedUndercut { get; set; }
     public static bool TotalProsthesisShowBaseBottomBlockOutOffset { get; set; }

@@ -15,4 +15,10 @@ public class DenturePlacementCoordinatesMetaDataService : IDenturePlacementCoord
 
     public void Save(ToothPart toothPart, Vec3 incisalPoint, CPlane occlusalPlane, CPlane medianPlane, string articulatorFolderName)
         => saved.AddOrUpdate(toothPart, new DenturePlacementCoordinatesMetaData(incisalPoint, occlusalPlane.Normal, medianPlane.Normal, articulatorFolderName));
+
+    public void RemoveMetaData(ToothPart toothPart)
+    {
+        if (toothPart != null)
+            saved.Remove(toothPart);
+    }
 }

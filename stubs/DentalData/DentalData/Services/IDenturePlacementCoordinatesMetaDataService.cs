@@ -7,4 +7,5 @@ public interface IDenturePlacementCoordinatesMetaDataService
 {
     DenturePlacementCoordinatesMetaData Load(ToothPart toothPart);
     void Save(ToothPart toothPart, Vec3 incisalPoint, CPlane occlusalPlane, CPlane medianPlane, string articulatorFolderName);
+    void RemoveMetaData(ToothPart toothPart);
 }
