@@ -230,8 +230,8 @@ namespace DentalProcessorControls
 
 		public void UpdateFinalSetupLineVisualization() => UpdateFinalSetupLineVisualization(Vec3.NaN);
 
-		/// <summary>The final setup lines; a point (e.g. where the mouse is on a jaw) moves the lines the processor
-		/// lets it (NaN: none).</summary>
+		/// <summary>The final setup lines, drawn from the data (the point where the mouse pressed on a jaw, NaN for
+		/// none, changes no plane of the data).</summary>
 		public void UpdateFinalSetupLineVisualization(Vec3 point)
 		{
 			var opacity = ProstheticModelAnalysisStyle.IntersectionLinesOpacity;

@@ -417,7 +417,7 @@ namespace DentalProcessorControls
 
         private void tabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (e.Source != tabControl || m_AnalysisStepPerTab == null)
+            if (e.Source != tabControl || m_AnalysisStepPerTab == null || m_Data == null)
                 return;
             m_IsMouseDownOn = false;
             m_CurrentlySelectedViewerObjectID = -1;
@@ -888,8 +888,8 @@ namespace DentalProcessorControls
         {
             if (m_processor == null || m_Data == null)
                 return false;
-            var closed = ManuallyCloseOpeningBiteWindow(true, true);
-            closed = ManuallyCloseDefineOcclusalPlaneTool(true, true);
+            ManuallyCloseOpeningBiteWindow(true, true);
+            ManuallyCloseDefineOcclusalPlaneTool(true, true);
             return await SetDataAndClose(ToothPartForStorage);
         }
 
