@@ -17,6 +17,10 @@ namespace DentalBaseDotNet
         // The radius the sphere was last drawn with (0: not drawn).
         public double LastDrawRadius { get; set; }
 
+        // The label shown beside the sphere and its size.
+        public string Text { get; set; }
+        public double FontSize { get; set; }
+
         public new Vec3 Location
         {
             get => base.Location;
