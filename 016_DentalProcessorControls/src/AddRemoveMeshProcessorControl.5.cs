@@ -20,6 +20,8 @@ namespace DentalProcessorControls
         protected virtual void buttonShowRegisrationTool_Click(object sender, RoutedEventArgs e)
         {
             if (GetScene() == null) return;
+            // A host that shows its own registration tool (the nesting window) is asked to instead.
+            if (OnShowRegisrationTool != null) { OnShowRegisrationTool(this); return; }
 
             //so freeforming can be done immediately
             var l_ffs = GetScene().FreeformSettings;

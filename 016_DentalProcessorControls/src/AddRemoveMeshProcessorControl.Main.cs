@@ -23,6 +23,11 @@ namespace DentalProcessorControls
     public partial class AddRemoveMeshProcessorControl
     {
         /// <summary>
+        /// Raised by the registration tool button when a host (the nesting window) shows its own registration tool.
+        /// </summary>
+        public event DentalProcessorControls.NestingControls.OnShowRegisrationToolEventHandler OnShowRegisrationTool;
+
+        /// <summary>
         /// What to do when several meshes are loaded at once and a part of their kind exists: ask for each, load all or skip all.
         /// </summary>
         private enum LoadMultipleMeshes

@@ -7,5 +7,12 @@ namespace DentalProcessorControls.NestingControls
     /// </summary>
     public class NestingAddRemoveMeshProcessor : AddRemoveMeshProcessor
     {
+        /// <summary>
+        /// The step works on the nesting window's scene.
+        /// </summary>
+        public void Init(DentalData.Scene scene)
+        {
+            SetScene(scene);
+        }
     }
 }

@@ -85,7 +85,7 @@ namespace DentalProcessorControls.NestingControls
                         return null;
                     }
 
-                    using (DentalGUIHelper.HourGlassHolder hourGlassHolder = new DentalGUIHelper.HourGlassHolder())
+                    using (DentalBaseDotNet.HourGlassHolder hourGlassHolder = new DentalBaseDotNet.HourGlassHolder())
                     {
                         // The reconstruction is removed before the block, so its stabilizer and
                         // collision objects go with it while the preform block still exists.
@@ -104,7 +104,7 @@ namespace DentalProcessorControls.NestingControls
                     out_LoadedQueueEntriesIfNotNull = new List<DentalNesting.NestingQueueEntry>();
                 }
 
-                using (DentalGUIHelper.HourGlassHolder hourGlassHolder = new DentalGUIHelper.HourGlassHolder())
+                using (DentalBaseDotNet.HourGlassHolder hourGlassHolder = new DentalBaseDotNet.HourGlassHolder())
                 {
                     try
                     {
@@ -206,7 +206,7 @@ namespace DentalProcessorControls.NestingControls
                 // The hourglass is a local rather than a using block because it is disposed and
                 // recreated around the modal edit wizard further down. The finally block disposes
                 // whatever instance is current.
-                DentalGUIHelper.HourGlassHolder importHourGlassHolder = new DentalGUIHelper.HourGlassHolder();
+                DentalBaseDotNet.HourGlassHolder importHourGlassHolder = new DentalBaseDotNet.HourGlassHolder();
                 try
                 {
                     _RefreshEntriesInCurrentNestingFromNestinQueueIgnore++;
@@ -225,14 +225,14 @@ namespace DentalProcessorControls.NestingControls
                     // An open CNC run control has to release reconstructions that the new files
                     // replace. A nest-now-only request is refused while one is open, because the
                     // placement is in use.
-                    System.Collections.Generic.List<DentalProcessorControls.RunCNCControl> runcnccontrols = FindRunCNCControls();
+                    System.Collections.Generic.List<RunCNCControl> runcnccontrols = FindRunCNCControls();
                     if (runcnccontrols.Count > 0)
                     {
                         if (_NestingQueue == null) return null;
                         if (add_to_queue_only_or_nest_now_only.HasValue && !add_to_queue_only_or_nest_now_only.Value) return null;
 
                         // remove old constructions which are in/over the inputs cnc data files
-                        foreach (DentalProcessorControls.RunCNCControl onerunccontrol in runcnccontrols)
+                        foreach (RunCNCControl onerunccontrol in runcnccontrols)
                         {
                             // Records whether this control was running or had finished before it
                             // handled the files. This later decides whether production may proceed
@@ -601,7 +601,7 @@ namespace DentalProcessorControls.NestingControls
                             // cursor is normal in the modal window, and it is restored afterwards.
                             if (importHourGlassHolder != null) { importHourGlassHolder.Dispose(); importHourGlassHolder = null; }
                             StartNestingShowEditReconstructionControlOnDataImportWizardIfRequired(loadedEntriesToPlace);
-                            if (importHourGlassHolder == null) importHourGlassHolder = new DentalGUIHelper.HourGlassHolder();
+                            if (importHourGlassHolder == null) importHourGlassHolder = new DentalBaseDotNet.HourGlassHolder();
 
                             UpdateMaterialTypeFilterByReconstructionIfNoBlockIsLoaded();
                         }
@@ -706,7 +706,7 @@ namespace DentalProcessorControls.NestingControls
                 return;
             }
 
-            using (DentalGUIHelper.HourGlassHolder hourGlassHolder = new DentalGUIHelper.HourGlassHolder())
+            using (DentalBaseDotNet.HourGlassHolder hourGlassHolder = new DentalBaseDotNet.HourGlassHolder())
             {
                 using (NestingQueueView.NestingAutoQueueLock queueRefreshLock = new NestingQueueView.NestingAutoQueueLock(_NestingQueueView))
                 {

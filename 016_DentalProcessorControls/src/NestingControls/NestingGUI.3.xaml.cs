@@ -11,16 +11,13 @@ using DentalData;
 using DentalData.Config;
 using DentalHelperLib;
 using DentalConfig;
-using DentalData.DataViewer3D;
 using DentalBaseDotNet;
 using DentalNesting;
-using DentalConfig.Base;
 using GalaSoft.MvvmLight.Command;
 using System.Windows.Input;
 using System.Windows.Threading;
 using DentalGUIHelper;
-using SolverenCAMWrapper;
-using DentalDataExport.Nesting;
+using DentalProcessors;
 
 namespace DentalProcessorControls.NestingControls
 {

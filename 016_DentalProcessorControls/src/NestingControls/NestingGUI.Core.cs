@@ -68,21 +68,6 @@ namespace DentalProcessorControls.NestingControls
         }
 
         /// <summary>
-        /// Closes the nesting screen as its close button does: the processor control showing it is told, without one
-        /// this screen is the whole application and it shuts down. (The close button handler with its save prompt is in
-        /// NestingGUI.2.2.cs, not yet in the build; when it comes in, this copy goes.)
-        /// </summary>
-        public void InvokeCloseNestingButton()
-        {
-            if (this.NestingProcessorControl == null)
-            {
-                System.Windows.Application.Current.Shutdown(0);
-                return;
-            }
-            this.NestingProcessorControl.NestingGUIClosed(true, true);
-        }
-
-        /// <summary>
         /// Frees the 3D viewer host the constructor made.
         /// </summary>
         public void Dispose()

@@ -8,7 +8,6 @@ using System.Windows.Threading;
 using DentalNesting;
 using DentalBaseDotNet;
 using DentalGUIHelper;
-using NestingIntegrationDotNet;
 using DentalProcessors;
 using DentalConfig;
 using System.Windows.Media.Animation;
@@ -513,7 +512,7 @@ namespace DentalProcessorControls.NestingControls
                                         // restored when allowed.
                                         if (nonGraphicalRecos.Count > 0)
                                         {
-                                            using (var hourGlass2 = new DentalGUIHelper.HourGlassHolder())
+                                            using (var hourGlass2 = new DentalBaseDotNet.HourGlassHolder())
                                             {
                                                 Nesting.PlaceReconstructions(nonGraphicalRecos);
 
@@ -618,7 +617,7 @@ namespace DentalProcessorControls.NestingControls
             if (_InitNestingQueueCalled) return;
             _InitNestingQueueCalled = true;
 
-            using (var hourGlass = new DentalGUIHelper.HourGlassHolder())
+            using (var hourGlass = new DentalBaseDotNet.HourGlassHolder())
             using (var bm1 = new BenchmarkToken("InitNestingQueue"))
             {
                 if (IsStandAloneNestingMode && DentalData.Config.ApplicationSettings.IsSingleInstanceModeActivated && DentalData.Config.ApplicationSettings.NestingQueueWatchFileSystemSingleInstanceMode)
@@ -693,7 +692,7 @@ namespace DentalProcessorControls.NestingControls
 
             if (_NestingQueueView == null)
             {
-                using (var hourGlass = new DentalGUIHelper.HourGlassHolder())
+                using (var hourGlass = new DentalBaseDotNet.HourGlassHolder())
                 using (var bm1 = new BenchmarkToken("InitNestingQueueView"))
                 {
                     _NestingQueueView = new NestingQueueView(NestingQueue);
@@ -730,7 +729,7 @@ namespace DentalProcessorControls.NestingControls
             // Setting -1 cancels any pending automatic showing of the queue.
             AutoShowNestingQueuePending = -1;
 
-            using (var hourGlass = new DentalGUIHelper.HourGlassHolder())
+            using (var hourGlass = new DentalBaseDotNet.HourGlassHolder())
             using (var bm1 = new BenchmarkToken("ShowNestingQueue"))
             {
                 // Entries are counted only when no async load is running, so a queue that is still

@@ -31,6 +31,9 @@ public struct ABox3
     /// <summary>The plane through the center with the given normal.</summary>
     public CPlane GetPlane(Vec3 normal) => new(normal, Center);
 
+    /// <summary>The box grown by the offset along each axis on both sides.</summary>
+    public ABox3 GetExtendedAxisLengthOffset(double offset) => new(Min - new Vec3(offset, offset, offset), Max + new Vec3(offset, offset, offset));
+
     /// <summary>The box scaled about its center.</summary>
     public ABox3 GetScaled(double factor) => new(Center + (Min - Center) * factor, Center + (Max - Center) * factor);
 

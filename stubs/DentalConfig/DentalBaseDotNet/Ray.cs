@@ -12,4 +12,15 @@ public record Ray(Vec3 Origin, Vec3 Direction)
 
     // The point of the ray nearest to p (the origin for points behind it).
     public Vec3 GetNearestPoint(Vec3 p) => GetPoint(Math.Max(0.0, (p - Origin).Dot(Direction) / Direction.Dot(Direction)));
+
+    // The point where the ray's line meets the plane; false for an invalid ray or one parallel to the plane.
+    public bool Intersect(CPlane plane, ref Vec3 point)
+    {
+        Vec3 n = plane.Normal.GetNormalized();
+        double denom = n.Dot(Direction);
+        if (!isValid || denom == 0 || double.IsNaN(denom))
+            return false;
+        point = GetPoint((plane.DistanceToOrigin - n.Dot(Origin)) / denom);
+        return true;
+    }
 }

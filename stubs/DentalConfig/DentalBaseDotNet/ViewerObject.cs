@@ -37,7 +37,7 @@ public class ViewerObject : IDisposable
     public void SetColorDiffuseAndSpecular(System.Drawing.Color color) => ColorDiffuse = ColorSpecular = color;
     public double ColorShininess { get; set; }
     // The host renderer queues mesh changes and raises their events here; the stand-in queues none.
-    public void ProcessMeshChangedEvents(bool processChildren, bool force) { }
+    public void ProcessMeshChangedEvents(bool processChildren, bool force = false) { }
     public event ViewerMouseEventHandler OnMouseUpObject;
     public event ViewerMouseEventHandler OnMouseDownObject;
     // The plane that cuts the object when drawn; null draws it whole.

@@ -26,7 +26,8 @@ namespace DentalConfig
 
         public static MessageBoxResult Answer { get; set; } = MessageBoxResult.None;
 
-        public static MessageBoxResult Show(string message, string[] buttons) => Answer;
+        // The index of the button chosen (ChosenOption).
+        public static int Show(string message, string[] buttons) => ChosenOption;
 
         // The index of the chosen option; -1 (closed) unless the caller sets ChosenOption.
         public static int ChosenOption { get; set; } = -1;

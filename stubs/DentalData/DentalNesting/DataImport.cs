@@ -6,5 +6,15 @@ namespace DentalNesting
     public static class DataImport
     {
         public static ReconstructionType AdditionalDrillHoleReconstructionType => ReconstructionType.AdditionalDrillHole;
+
+        // The files of the names given that exist (the host also expands its container formats).
+        public static List<string> FetchFilesToLoad(List<string> fileNames) => fileNames?.FindAll(System.IO.File.Exists) ?? new List<string>();
+
+        // The files dropped (readFiles: the names are taken; drag enter only asks whether there are any).
+        public static List<string> FetchFilesToLoad(System.Windows.Forms.DragEventArgs e, bool readFiles)
+        {
+            var names = e?.Data?.GetData(System.Windows.Forms.DataFormats.FileDrop) as string[];
+            return names == null ? new List<string>() : new List<string>(names);
+        }
     }
 }

@@ -17,5 +17,17 @@ namespace DentalNesting
         public bool IsCompatibleTo(MachineDescriptor other) => other == this;
 
         public override string ToString() => MachineNameForDisplay;
+
+        public bool IsDefaultMachine { get; set; }
+
+        public bool IsShowCNCSupported { get; set; }
+
+        public bool IsShowCNCSupportedWithAPTFileOnly { get; set; }
+
+        public string LongDescriptorName { get; set; }
+
+        public string MachineNameGeneric { get; set; }
+
+        public string MachineNameInterop { get; set; }
     }
 }

@@ -37,5 +37,28 @@ namespace DentalNesting
         public MachineDescriptor MachineDescriptorOnWrite { get; set; }
         public NestingScaleFactorDisplayType ScaleFactorDisplayType { get; set; }
         public double ScaleFactor { get; set; } = 1;
+
+        // A blank read from its file (the host reads the mesh and labels).
+        public MaterialBlock(Nesting nesting, string fileName, bool loadMesh, bool addToScene, object reserved)
+        {
+            Nesting = nesting;
+            FileName = fileName;
+        }
+
+        public string MaterialBlockProductCode { get; set; }
+
+        public bool MaterialColorTypeIsConfigurable { get; set; }
+
+        public bool PreformPlacementUsed { get; set; }
+
+        public DentalData.Scene Scene { get; set; }
+
+        // The host reads the blank file's header; without it no file is known as a blank file.
+        public static bool QueryMaterialBlockFile(string fileName, out bool preformNestingConfirmed, out bool isPreformNesting)
+        {
+            preformNestingConfirmed = false;
+            isPreformNesting = false;
+            return false;
+        }
     }
 }

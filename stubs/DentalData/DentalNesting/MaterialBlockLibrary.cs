@@ -24,5 +24,40 @@ namespace DentalNesting
         public void Dispose()
         {
         }
+
+        public static List<string> SupportedFileExtensionsLowerCase { get; } = new List<string>();
+
+        public System.Collections.ObjectModel.ObservableCollection<MaterialBlockLibraryEntry> MaterialEntries { get; } = new System.Collections.ObjectModel.ObservableCollection<MaterialBlockLibraryEntry>();
+
+        public IEnumerable<MaterialBlockLibraryEntry> Entries => MaterialEntries;
+
+        public bool IsLoadingAsync { get; set; }
+
+        public void WaitLoadingAsyncToFinishIfRunning() { }
+
+        public MaterialBlockLibraryEntry FindEntryByFullPath(string fullPath) => MaterialEntries.FirstOrDefault(e => Nesting.ArePathsEqual(e.FullPath, fullPath));
+
+        public List<MaterialBlockLibraryEntry> FindEntriesByMaterialBlockID(string materialBlockID) => MaterialEntries.Where(e => e.MaterialBlockID == materialBlockID).ToList();
+
+        public MaterialBlockLibraryEntry GetLatestBlockByMaterialBlockID(string materialBlockID) => MaterialEntries.Where(e => e.MaterialBlockID == materialBlockID).OrderByDescending(e => e.MaterialFileDateUTC).FirstOrDefault();
+
+        // The status of a queue entry: nested when a blank of the library holds it, else scanned.
+        public KeyValuePair<NestingQueueEntryStatus, object> NestingQueueEntryStatusQuery(NestingQueueEntry entry)
+        {
+            var holder = MaterialEntries.FirstOrDefault(e => e.ContainsNestingEntry(entry, false));
+            return new KeyValuePair<NestingQueueEntryStatus, object>(holder == null ? NestingQueueEntryStatus.Scanned : NestingQueueEntryStatus.Nested, holder);
+        }
+
+        // A new blank of the type in the library folder (the host writes its file); the entry made.
+        public MaterialBlockLibraryEntry CreateMaterialBlock(MaterialBlockTypeDescriptor type, string lotNr, double scaleFactor, string color, string holderName)
+        {
+            var entry = new MaterialBlockLibraryEntry { MaterialDescriptor = type.MaterialDescriptor, MaterialBlockID = lotNr, ScaleFactor = scaleFactor, Height = type.Height, MaterialFileDateUTC = System.DateTime.UtcNow };
+            entry.FullPath = System.IO.Path.Combine(Dir ?? "", (lotNr ?? type.MaterialDescriptor) + ".dentalnesting");
+            MaterialEntries.Add(entry);
+            return entry;
+        }
+
+        // The host marks the blanks whose production has finished; none are known here.
+        public void AutoProcessProducedBlocks() { }
     }
 }

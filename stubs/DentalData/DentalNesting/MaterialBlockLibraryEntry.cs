@@ -26,5 +26,35 @@ namespace DentalNesting
         public static string CreateThumbnail(bool withMarkers, bool withMachineRotation, string fileName, bool overwrite) => null;
 
         public static System.Windows.Media.ImageSource LoadThumbnail(string thumbnailFileName) => null;
+
+        public string FullPath { get; set; }
+
+        public string MaterialBlockID { get; set; }
+
+        public string MaterialDescriptor { get; set; }
+
+        public string DisplayBlockNameShort { get; set; }
+
+        public MachineDescriptor MachineDescriptorOnWrite { get; set; }
+
+        public List<string> CNCFileNames { get; set; } = new List<string>();
+
+        public double Height { get; set; } = double.NaN;
+
+        public double ScaleFactor { get; set; } = 1;
+
+        public System.DateTime MaterialFileDateUTC { get; set; }
+
+        public List<string> NestingQueueFileNames { get; set; } = new List<string>();
+
+        public List<string> SaveFileNamesOfParts { get; set; } = new List<string>();
+
+        public bool IsMarkedAsDone { get; set; }
+
+        public bool IsMarkedAsLegacy { get; set; }
+
+        public bool IsPrototype { get; set; }
+
+        public MaterialBlockTypeDescriptor MaterialDescriptorInstance { get; set; }
     }
 }

@@ -15,5 +15,18 @@ namespace DentalNesting
         {
             return CreateMaterialDescriptorInstance(machine, materialDescriptor);
         }
+
+        public MaterialBlockTypeDescriptor CreateMaterialDescriptorInstance(MachineDescriptor machine, string materialDescriptor, string slotId, bool expectedSlotIsMissingAllowMismatch = false)
+        {
+            return CreateMaterialDescriptorInstance(machine, materialDescriptor);
+        }
+
+        public MaterialBlockTypeDescriptor GetMaterialDescriptorByName(string materialDescriptor) => MaterialBlockList?.Find(d => d.MaterialDescriptor == materialDescriptor);
+
+        // The real blank type a CAD nesting proxy stands for, by its sizes (those not given match any).
+        public MaterialBlockTypeDescriptor GetMaterialDescriptorFromNestingInCADAsProxy(string proxyFor, double? height, double? width, double? length, MachineDescriptor machine)
+        {
+            return MaterialBlockList?.Find(d => d.MaterialDescriptor == proxyFor && (height == null || d.Height == height) && (width == null || d.Width == width) && (length == null || d.Length == length));
+        }
     }
 }

@@ -5,6 +5,15 @@ namespace DentalNesting
     {
         public class DisableRenderEffectsHolder : System.IDisposable
         {
+
+        public DisableRenderEffectsHolder()
+        {
+        }
+
+        // Held by the nesting GUI while the render effects are switched off.
+        public DisableRenderEffectsHolder(Nesting nesting)
+        {
+        }
             public void Dispose()
             {
             }
@@ -75,5 +84,194 @@ namespace DentalNesting
         public bool? DisconnectParamsWhereDefinedByUserResetIsActive() => _disconnectParamsWhereDefinedByUserResetOverride;
 
         public void DisconnectParamsWhereDefinedByUserResetOverride(bool? value) => _disconnectParamsWhereDefinedByUserResetOverride = value;
+
+        // While a lock lives, the nesting creates no supports by itself.
+        public class AutomaticSupportGenerationTemporarilyDisabledLock : System.IDisposable
+        {
+            public AutomaticSupportGenerationTemporarilyDisabledLock(Nesting nesting)
+            {
+            }
+
+            public void Dispose()
+            {
+            }
+        }
+
+        // While a blank loads, its visuals are updated once at the end (or not, see DisposeWithoutTriggeringUpdate).
+        public class LoadingMaterialBlockUpdateVisualsLock : System.IDisposable
+        {
+            public LoadingMaterialBlockUpdateVisualsLock(Nesting nesting)
+            {
+            }
+
+            public void DisposeWithoutTriggeringUpdate()
+            {
+            }
+
+            public void Dispose()
+            {
+            }
+        }
+
+        // While a holder lives, render effect updates wait; they run once on Dispose.
+        public class UpdateRendereEffectsHolder : System.IDisposable
+        {
+            public UpdateRendereEffectsHolder(Nesting nesting)
+            {
+            }
+
+            public void Dispose()
+            {
+            }
+        }
+
+        public string CNCFileObjectName { get; set; }
+
+        public bool Limit4AxisMachineMovement { get; set; }
+
+        public bool NestingRenderEffectsSupported { get; set; }
+
+        public bool NestingWasWritten { get; set; }
+
+        public bool NestingWasWrittenFlagOnly { get; set; }
+
+        public string NestingWrittenFileName { get; set; }
+
+        public bool TemporaryDisableSceneMouseDownMoveAndUpEvents { get; set; }
+
+        public bool RestrictMovementToZ { get; set; }
+
+        public bool ShowAxes { get; set; }
+
+        public bool ShowMachineParts { get; set; }
+
+        public bool ShowColliders { get; set; }
+
+        public bool ShowCNCSimulation { get; set; }
+
+        public NestingMode Mode { get; set; }
+
+        public bool DisconnectAfterMillingOnReconstruction { get; set; }
+
+        public int VisibleLayerCount { get; set; }
+
+        public bool VisualizeProductionBlankOnConstruction { get; set; }
+
+        public bool VisualizeUndercutsFromTop { get; set; }
+
+        public bool VisualizeUndercutsFromBottom { get; set; }
+
+        public bool HasData => MaterialBlock != null || Reconstructions.Count > 0;
+
+        public int ReconstructionCount => Reconstructions.Count;
+
+        public int ReconstructionsCountWithoutStabilizerAndCollisionObjects => Reconstructions.Count(r => !(r is Stabilizer) && !(r is ColliderReconstruction));
+
+        public IEnumerable<DentalBaseDotNet.ViewerObject> AllObjects => Reconstructions.Cast<DentalBaseDotNet.ViewerObject>().Concat(Supports);
+
+        public void AddReconstruction(Reconstruction rec, bool doABarcodeSearch = true, bool addToOtherNestingExecutionDependentLists = true, bool? alignToWorldXYAndMoveIntoBlank = null)
+        {
+            if (!Reconstructions.Contains(rec))
+                Reconstructions.Add(rec);
+            rec.Nesting = this;
+            rec.IsAddedToNesting = true;
+        }
+
+        public void RemoveReconstruction(Reconstruction rec)
+        {
+            Reconstructions.Remove(rec);
+            rec.IsAddedToNesting = false;
+        }
+
+        public void RemoveReconstructionAndItsStabilizerAndCollisionObjects(Reconstruction rec) => RemoveReconstruction(rec);
+
+        public void RemoveReconstructionFromBlockUnrevertable(Reconstruction rec, bool updateGUI = true) => RemoveReconstruction(rec);
+
+        public void RemoveReconstructionFromBlockUnrevertable(List<Reconstruction> recs, bool updateGUI = true)
+        {
+            foreach (var rec in recs.ToList())
+                RemoveReconstruction(rec);
+        }
+
+        public void AddSupport(Support support) => Supports.Add(support);
+
+        public void SetMaterialBlock(MaterialBlock materialBlock, bool updateGUI, object reserved)
+        {
+            MaterialBlock = materialBlock;
+            NestingWasWritten = false;
+        }
+
+        public void RemoveMaterialBlock()
+        {
+            MaterialBlock = null;
+            NestingWasWritten = false;
+        }
+
+        // Empties the nesting: reconstructions, supports and blank.
+        public void Clear(bool save = false)
+        {
+            foreach (var rec in Reconstructions)
+                rec.IsAddedToNesting = false;
+            Reconstructions.Clear();
+            Supports.Clear();
+            MaterialBlock = null;
+            NestingWasWritten = false;
+        }
+
+        // The written state: the nesting is as in the file it was written to.
+        public void NestingForceActivateWrittenStatus(string fileName)
+        {
+            NestingWrittenFileName = fileName;
+            NestingWasWritten = true;
+        }
+
+        public void NestingInvalidateWrittenStatus(bool keepFlag)
+        {
+            NestingWasWritten = false;
+            if (!keepFlag)
+                NestingWasWrittenFlagOnly = false;
+        }
+
+        // The host's nesting writer is absent: the state is marked as written to the file name given.
+        public bool Write(string fileName)
+        {
+            NestingForceActivateWrittenStatus(fileName);
+            NestingWasWrittenFlagOnly = true;
+            return true;
+        }
+
+        // The host's mesh readers are absent: no reconstruction is read.
+        public Reconstruction ImportReconstructionFromFile(string fileName, bool addToNesting) => null;
+
+        public List<Reconstruction> LoadSceneFile(string fileName, bool loadMaterialBlock) => null;
+
+        // The host's placement kernel is absent: no imported placement or preform placement is applied.
+        public bool? PlaceReconstructionAccordingToExternalImportedNestingInformation(Reconstruction rec, bool? updateGUI, bool forceAssignedBlank) => null;
+
+        public bool InitPreformPlacement(Reconstruction rec, bool askUser) => false;
+
+        public DentalBaseDotNet.Vec3? MoveReconstructionAwayFromMaterialBlockSupportHolderAreaIfRequired(Reconstruction rec, bool updateGUI, double distance) => null;
+
+        // The host's geometry and drawing are absent: these change nothing here.
+        public void PlaceReconstructions(List<Reconstruction> recs) { }
+        public void CreateSupports(Reconstruction rec = null) { }
+        public void CreateSupports(List<Reconstruction> recs, bool updateGUI, object reserved) { }
+        public void CreateSupports(Reconstruction rec, bool updateGUI, object reserved) { }
+        public void UpdateSupports(bool updateAll, bool createMissing, bool force, object reserved) { }
+        public void UpdateSupportsEnqueueRemove(Reconstruction rec) { }
+        public void RefreshIsInCNCFileFlags() { }
+        public void ReloadCollisionObjects(bool updateGUI) { }
+        public void SetDefaultView(bool zoomToFit) { }
+        public void SetStandardView(string viewName) { }
+        public void ShowHideAllParts() { }
+        public void UpdateDistanceMarkerState(bool visible) { }
+        public void UpdateRenderEffects() { }
+        public void UpdateVisualizers() { }
+        public void VisualizeCollisionMarkers() { }
+        public void ResetAxes() { }
+        public void Rotate4Axis() { }
+        public void MinimizeHeight() { }
+        public void Nesting_PreRegistrationEvent(object sender, List<DentalBaseDotNet.ViewerObject> movingParts) { }
+        public void Nesting_OnRegistrationEvent(object sender, List<DentalBaseDotNet.ViewerObject> movingParts) { }
     }
 }

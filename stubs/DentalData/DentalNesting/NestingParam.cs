@@ -8,5 +8,9 @@ namespace DentalNesting
         MaterialBlockDisconnectAfterMillingPercentageBlock,
         MaterialBlockDisconnectAfterMillingType,
         MinimumToothDistance,
+        MaterialBlockOpacity,
+        SupportDiameter,
+        SupportDiameterToTopOrBottom,
+        SupportDiameterStabilizerToBlank,
     }
 }

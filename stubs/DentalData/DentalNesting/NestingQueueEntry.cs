@@ -16,5 +16,9 @@ namespace DentalNesting
         public bool HasExternalNestingInformation { get; set; }
 
         public bool IsAutoNestingPossibleUsingExternalNestingInformation { get; set; }
+
+        public string MaterialBlockID { get; set; }
+
+        public string FullPath { get; set; }
     }
 }

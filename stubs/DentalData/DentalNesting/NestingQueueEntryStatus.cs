@@ -3,6 +3,7 @@ namespace DentalNesting
 {
     public enum NestingQueueEntryStatus
     {
+        None,
         Scanned,
         Nested,
         InCncFile,

@@ -34,5 +34,50 @@ namespace DentalNesting
 
             public string NestingQueueFileName;
         }
+
+        public bool IsAddedToNesting { get; set; }
+
+        public bool AllowSupportToPreparationArea { get; set; }
+
+        public double BlockMinmumDistance { get; set; }
+
+        public bool CreateSupportsRequired { get; set; }
+
+        public bool HasExternalNestingInformation { get; set; }
+
+        public bool IsConnectable { get; set; }
+
+        public bool IsInCNCFile { get; set; }
+
+        public bool IsPartOfLastWrittenNestingFile { get; set; }
+
+        public bool IsPositionFixed { get; set; }
+
+        public bool IsPreformBlankDenturePart { get; set; }
+
+        public string MaterialType { get; set; }
+
+        public double Height { get; set; } = double.NaN;
+
+        public string NestingConstructionGUID { get; set; }
+
+        public bool NestingDataImportIsFromWelnodor { get; set; }
+
+        public string NestingDataImportType { get; set; }
+
+        public Matrix4 NestingMatrix { get; set; }
+
+        public string NestingQueueFileNameFromMeshData { get; set; }
+
+        public int _UpdateMetaDataBeforeWriting_CurrentReconstructionIDInWrittenFile { get; set; }
+
+        public List<Support> Supports { get; set; } = new List<Support>();
+
+        public void DeleteSupports() => Supports.Clear();
+
+        // The host's support geometry is absent: nothing is moved or reset here.
+        public void UpdateSupportMovement() { }
+
+        public void ForceMaterialEmptySpaceToDefaultsButOnlyIfBlankSettingsParameterChanged(bool force) { }
     }
 }

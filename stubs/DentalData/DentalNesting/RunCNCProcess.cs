@@ -25,5 +25,13 @@ namespace DentalNesting
         {
             return new List<CNCStrategyParameter>(selection.StrategyParameters ?? new List<CNCStrategyParameter>());
         }
+
+        // The default machine (or, when defaultOnly is off, the first) among the machines that can calculate tool paths
+        // (or among all).
+        public static MachineDescriptor FindDefaultMachine(bool withToolPathCalculation, bool defaultOnly)
+        {
+            var machines = withToolPathCalculation ? MachineDescriptorsWithToolPathCalculationPossibleAndUnlocked : MachineDescriptors;
+            return defaultOnly ? machines.Find(m => m.IsDefaultMachine) : machines.Count > 0 ? machines[0] : null;
+        }
     }
 }

@@ -30,6 +30,10 @@ namespace DentalGUIHelper
                 Shown.Add(titleKeyword == null ? text : ConfigBase.Translation[titleKeyword] + ": " + text);
         }
 
+        // The form that hides the notification once the changes it tells of are done; the same text is shown.
+        public static void Show(string textOrKeyword, string titleKeyword, MessageBoxImage image, bool? autoHideNotificationWhenChangesFinished)
+            => Show(textOrKeyword, titleKeyword, image, autoHideNotificationWhenChangesFinished == true);
+
         // The compact form shows the same text.
         public static void Show(string textOrKeyword, string titleKeyword, MessageBoxImage image, bool compactMode, bool autoHide = false)
             => Show(textOrKeyword, titleKeyword, image, autoHide);

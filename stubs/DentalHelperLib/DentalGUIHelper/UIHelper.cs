@@ -70,5 +70,23 @@ namespace DentalGUIHelper
             child is Visual ? VisualTreeHelper.GetParent(child) ?? LogicalTreeHelper.GetParent(child) : LogicalTreeHelper.GetParent(child);
 
         public static bool IsUIElementVisibleAndEnabled(UIElement element) => element != null && element.IsVisible && element.IsEnabled;
+
+        // The tool window (of the owner's windows) whose control, or hosted processor control, is of the type; null when none.
+        public static Window FindWindowForControl(System.Type controlType, Window owner)
+        {
+            if (System.Windows.Application.Current == null)
+                return null;
+            foreach (Window w in System.Windows.Application.Current.Windows)
+            {
+                if (owner != null && w.Owner != owner)
+                    continue;
+                object content = w.Content;
+                if (content is DentalHelperLib.ControlHostDialog host)
+                    content = host.Control;
+                if (content != null && controlType.IsInstanceOfType(content))
+                    return w;
+            }
+            return null;
+        }
     }
 }

@@ -59,5 +59,7 @@ namespace DentalHelperLib
             Control.Dispose();
             System.Windows.Window.GetWindow(this)?.Close();
         }
+
+        public IProcessorControl HostedControl => Control;
     }
 }

@@ -60,5 +60,21 @@ namespace DentalHelperLib
             Left = Owner.Left + XOffset;
             Top = Owner.Top + YOffset;
         }
+
+        // True while the window's Closing handlers run.
+        public bool IsClosingEventRunning { get; private set; }
+
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+            IsClosingEventRunning = true;
+            try
+            {
+                base.OnClosing(e);
+            }
+            finally
+            {
+                IsClosingEventRunning = false;
+            }
+        }
     }
 }

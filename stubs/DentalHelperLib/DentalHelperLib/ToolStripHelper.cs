@@ -48,5 +48,17 @@ namespace DentalHelperLib
             if (key != null)
                 item.Header = ConfigBase.Translation[key];
         }
+
+        // Translates the menu's item texts (their names are translation keys); the host's icons and style are absent.
+        public static void ApplyStyleIconsAndTextTranslations(System.Windows.Forms.ToolStrip toolStrip, bool translate, System.Drawing.Point location)
+        {
+            if (!translate)
+                return;
+            foreach (ToolStripItem item in toolStrip.Items)
+            {
+                if (!string.IsNullOrEmpty(item.Text))
+                    item.Text = ConfigBase.Translation[item.Text];
+            }
+        }
     }
 }

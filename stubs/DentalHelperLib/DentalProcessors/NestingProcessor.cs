@@ -9,5 +9,8 @@ namespace DentalProcessors
         public void UndoNestingPageCADMeshesToIncreaseRAM()
         {
         }
+
+        // The queue the application may load before the nesting GUI starts (null until then).
+        public static DentalNesting.NestingQueue g_NestingQueue { get; set; }
     }
 }

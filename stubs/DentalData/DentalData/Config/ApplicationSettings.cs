@@ -658,4 +658,46 @@ public static class ApplicationSettings
     public static bool AlwaysShowExtendedPlacementDialog { get; set; }
     public static bool UnitTestMode { get; set; }
     public static bool IsInSelfTest { get; set; }
+    public static bool IsSingleInstanceModeActivated { get; set; }
+    public static bool NestingAllowImportOfExternalPlacement { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementAllowChangeMachineInFullNesting { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementAllowChangeMachineInFullNestingButOnlyIfNoBlankIsLoaded { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementAskUser { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementBlankCreationAutoAccept { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementBlankCreationAutoAcceptAutoRunToolPath { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementBlankCreationAutoAcceptAutoShowToolPath { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementBlankCreationAutoDisabledInFullNesting { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementBlankHideBlankLibrary { get; set; }
+    public static string NestingAllowImportOfExternalPlacementBlankOverrideMaterialBlockLotNrDefault { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementBlankOverrideMaterialBlockLotNrEnabledAndRequired { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementBlankScaleFactorMustBeConfirmedInStandardNesting { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementRequireAvailableMachineInFullNesting { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementSingleToothBlankSkipMultiToothImport { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementWhenLoadingToFullNesting { get; set; }
+    public static bool NestingAllowMultipleCAMWindows { get; set; }
+    public static bool NestingAllowPreformBlankDentureNesting { get; set; }
+    public static bool NestingAllowRestartToolCalculationAfterAutomaticCancel { get; set; }
+    public static bool NestingAlwaysCreateSupportsOnAddToNesting { get; set; }
+    public static bool NestingAlwaysPreselectAColorIfMaterialColorListIsPresent { get; set; }
+    public static bool NestingAlwaysPreselectAColorIfMaterialColorListIsPresentButNotWithExistingBlankThatHasColor { get; set; }
+    public static bool NestingAutoSaveOnClosing { get; set; }
+    public static bool NestingLoadCNC_APT_Temp_Files { get; set; }
+    public static bool NestingMaterialBlockCreatePrototypesOnLoadIfRequired { get; set; }
+    public static string NestingQueueDir { get; set; }
+    public static bool NestingQueueReflectChangesToNesting { get; set; }
+    public static bool NestingQueueWatchFileSystem { get; set; }
+    public static bool NestingQueueWatchFileSystemSingleInstanceMode { get; set; }
+    public static bool NestingShowAddRemoveMesh { get; set; }
+    public static bool NestingShowEditReconstructionControl { get; set; }
+    public static bool NestingShowEditReconstructionControlOnDataImport { get; set; }
+    public static bool NestingShowLoadImage2DTool { get; set; }
+    public static bool NestingShowMachineSelectorChangeWarnings { get; set; }
+    public static bool NestingShowMaterialBlockLibraryOnStartup { get; set; }
+    public static bool NestingShowNestingQueueOnStartup { get; set; }
+    public static bool NestingShowRegistrationTool { get; set; }
+    public static bool NestingShowSpaceRuler { get; set; }
+    public static bool NestingViewClipPlaneSelector { get; set; }
+    public static string ShowDentalRenderEffectControlKey { get; set; }
+    public static bool ShowViewerBackgroundSettingsControl { get; set; }
+    public static bool NestingAllowAutoDetectInCAM { get; set; }
 }

@@ -1,0 +1,8 @@
+// Stand-in for the CAD host's DentalNesting.MaterialBlockColorType: one colour a blank type comes in.
+namespace DentalNesting
+{
+    public class MaterialBlockColorType
+    {
+        public string ColorName { get; set; }
+    }
+}
