@@ -22,4 +22,15 @@ public record struct Ray(Vec3 Origin, Vec3 Direction)
         point = GetPoint(-plane.SignedDistance(Origin) / along);
         return true;
     }
+
+    // The point where the ray's line meets the plane; false for an invalid ray or one parallel to the plane.
+    public bool Intersect(CPlane plane, ref Vec3 point)
+    {
+        Vec3 n = plane.Normal.GetNormalized();
+        double denom = n.Dot(Direction);
+        if (!isValid || denom == 0 || double.IsNaN(denom))
+            return false;
+        point = GetPoint((plane.DistanceToOrigin - n.Dot(Origin)) / denom);
+        return true;
+    }
 }

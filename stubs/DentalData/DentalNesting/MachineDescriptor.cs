@@ -25,5 +25,14 @@ namespace DentalNesting
         public double MachineAngleB { get; set; }
         public double MaxUserManualRotationAngleA { get; set; }
         public double MaxUserManualRotationAngleB { get; set; }
+
+        public bool IsDefaultMachine { get; set; }
+
+        public bool IsShowCNCSupported { get; set; }
+
+        public bool IsShowCNCSupportedWithAPTFileOnly { get; set; }
+
+
+
     }
 }

@@ -9,5 +9,9 @@ namespace DentalNesting
         MaterialBlockDisconnectAfterMillingType,
         MinimumToothDistance,
         AllowedDistance,
+        MaterialBlockOpacity,
+        SupportDiameter,
+        SupportDiameterToTopOrBottom,
+        SupportDiameterStabilizerToBlank,
     }
 }

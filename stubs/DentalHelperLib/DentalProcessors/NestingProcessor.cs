@@ -21,5 +21,8 @@ namespace DentalProcessors
         public static void AppendMeshDataStringToAllSubObjects(DentalData.ToothPart part, string key, string value) => part.SetMeshData_String(key, value);
 
         public static void AppendMeshDataDirectionToAllSubObjects(DentalData.ToothPart part, string key, DentalBaseDotNet.Vec3 value) => part.SetMeshData_Direction(key, value);
+
+        // The queue the application may load before the nesting GUI starts (null until then).
+        public static DentalNesting.NestingQueue g_NestingQueue { get; set; }
     }
 }
