@@ -656,7 +656,7 @@ namespace DentalProcessorControls
 
         #region Viewer events
 
-        private Ray MouseRayOf(ViewerMouseEventArgs args) => args.ObjectPartInfo?.RayGlobal ?? (args.ObjectPartInfo?.Viewer ?? Viewer)?.MouseRay;
+        private Ray MouseRayOf(ViewerMouseEventArgs args) => args.ObjectPartInfo?.RayGlobal ?? (args.ObjectPartInfo?.Viewer ?? Viewer)?.MouseRay ?? default;
 
         private void Viewer_OnMouseDownObject(ViewerMouseEventArgs args)
         {

@@ -26,8 +26,9 @@ namespace DentalConfig
 
         public static MessageBoxResult Answer { get; set; } = MessageBoxResult.None;
 
-        // The index of the button chosen (ChosenOption).
-        public static int Show(string message, string[] buttons) => ChosenOption;
+        // The callers of this form come from two host versions: some read the chosen button's index (ChosenOption), others the
+        // answer (Answer); the result gives each what it reads.
+        public static MultiMessageBoxResult Show(string message, string[] buttons) => new MultiMessageBoxResult(ChosenOption, Answer);
 
         // The index of the chosen option; -1 (closed) unless the caller sets ChosenOption.
         public static int ChosenOption { get; set; } = -1;
