@@ -10,30 +10,18 @@ using System.Windows.Threading;
 
 using AForge.Video;
 using AForge.Video.DirectShow;
-using ImageFeatureDetectionDotNet;
 
 using DentalHelperLib;
-using DentalCommands;
-using DentalCommands.Controls;
 using DentalBaseDotNet;
-using DentalBaseDotNet.Localization.Files;
 using DentalConfig;
-using DentalConfig.Colors;
 using DentalData;
 using DentalProcessors;
-using DentalCommands.Tools;
 using System.Windows.Media.Media3D;
 using Vector3D = System.Windows.Media.Media3D.Vector3D;
-using DentalCommands.Rendering.Interfaces;
-using DentalCommands.Rendering.Objects;
-using DentalCommands.Rendering;
-using DentalCommands.Rendering.Repository;
-using DentalBaseDotNet.RealtimeRendering;
 using System.Windows.Input.StylusPlugIns;
 using GalaSoft.MvvmLight.Command;
 using System.Windows.Media.Converters;
 using System.Windows.Controls.Primitives;
-using FolderView;
 using Color = System.Windows.Media.Color;
 using Point = System.Windows.Point;
 

@@ -9,7 +9,7 @@ using DentalConfig;
 using DentalData;
 using DentalHelperLib;
 using DentalProcessors;
-using static DentalData.Config;
+using DentalData.Config;
 
 namespace DentalProcessorControls
 {

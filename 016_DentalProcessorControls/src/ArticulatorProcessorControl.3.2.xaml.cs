@@ -10,11 +10,9 @@ using System.Windows.Shapes;
 using DentalHelperLib;
 using DentalData;
 using DentalProcessors;
-using WPFToothSelectionControlv2.ViewModels;
 using DentalGUIHelper;
 using System.IO;
 using DentalConfig;
-using DentalConfig.ThemeDefinition;
 
 namespace DentalProcessorControls
 {
@@ -263,32 +261,32 @@ namespace DentalProcessorControls
                             (parameters.CollapseBennettAngle) ? (0)
                                 : parameters.BennettAngleLeftParam != null ? parameters.BennettAngleLeftParam.Value
                                     : (BennettLeftSlider.Value
-                                       ?? Config.DefaultParameters[ConstructionParam.BennettAngleLeft]),
+                                       ?? Config.ConstructionParamDefaults.DefaultParameters[ConstructionParam.BennettAngleLeft]),
                             (parameters.CollapseBennettAngle) ? (0)
                                 : parameters.BennettAngleRightParam != null ? parameters.BennettAngleRightParam.Value
                                     : (BennettRightSlider.Value
-                                       ?? Config.DefaultParameters[ConstructionParam.BennettAngleRight]),
+                                       ?? Config.ConstructionParamDefaults.DefaultParameters[ConstructionParam.BennettAngleRight]),
                             parameters.HeightIncisalNeedle,
                             (parameters.CollapseHeightIncisalNeedleOffset) ? (0)
                                 : (parameters.HeightIncisalNeedleOffsetParam != null ? parameters.HeightIncisalNeedleOffsetParam.Value
                                     : (HeightIncisNeedOffsetSlider.Value
-                                       ?? Config.DefaultParameters[ConstructionParam.HeightIncisalNeedleOffset])),
+                                       ?? Config.ConstructionParamDefaults.DefaultParameters[ConstructionParam.HeightIncisalNeedleOffset])),
                             (parameters.CollapseTiltCondylarGuide) ? (0)
                                 : (parameters.TiltCondylarGuideLeftParam != null ? parameters.TiltCondylarGuideLeftParam.Value
                                     : (TiltLeftSlider.Value
-                                       ?? Config.DefaultParameters[ConstructionParam.TiltCondylarGuideLeft])),
+                                       ?? Config.ConstructionParamDefaults.DefaultParameters[ConstructionParam.TiltCondylarGuideLeft])),
                             (parameters.CollapseTiltCondylarGuide) ? (0)
                                 : (parameters.TiltCondylarGuideRightParam != null ? parameters.TiltCondylarGuideRightParam.Value
                                     : (TiltRightSlider.Value
-                                       ?? Config.DefaultParameters[ConstructionParam.TiltCondylarGuideRight])),
+                                       ?? Config.ConstructionParamDefaults.DefaultParameters[ConstructionParam.TiltCondylarGuideRight])),
                             (parameters.CollapseRotationAxis) ? (0)
                                 : (parameters.RotationAxisLeftParam != null ? parameters.RotationAxisLeftParam.Value
                                     : (RotationAxisLeftSlider.Value
-                                       ?? Config.DefaultParameters[ConstructionParam.RotationAxisLeft])),
+                                       ?? Config.ConstructionParamDefaults.DefaultParameters[ConstructionParam.RotationAxisLeft])),
                             (parameters.CollapseRotationAxis) ? (0)
                                 : (parameters.RotationAxisRightParam != null ? parameters.RotationAxisRightParam.Value
                                     : (RotationAxisRightSlider.Value
-                                       ?? Config.DefaultParameters[ConstructionParam.RotationAxisRight])),
+                                       ?? Config.ConstructionParamDefaults.DefaultParameters[ConstructionParam.RotationAxisRight])),
                             parameters.HeightFrontPlate,
                             parameters.ArticulatorPosition,
                             parameters.FrontplateAdjustablePivotPoint,
@@ -301,30 +299,30 @@ namespace DentalProcessorControls
                             (parameters.CollapseRotationFrontplateY) ? (0)
                                 : (parameters.RotationFrontplateYLeftParam != null ? parameters.RotationFrontplateYLeftParam.Value
                                     : (RotateFrontplateYLeftSlider.Value
-                                       ?? Config.DefaultParameters[ConstructionParam.RotationFrontplateYLeft])),
+                                       ?? Config.ConstructionParamDefaults.DefaultParameters[ConstructionParam.RotationFrontplateYLeft])),
                             (parameters.CollapseRotationFrontplateY) ? (0)
                                 : (parameters.RotationFrontplateYRightParam != null ? parameters.RotationFrontplateYRightParam.Value 
                                     : (RotateFrontplateYRightSlider.Value
-                                       ?? Config.DefaultParameters[ConstructionParam.RotationFrontplateYRight])),
+                                       ?? Config.ConstructionParamDefaults.DefaultParameters[ConstructionParam.RotationFrontplateYRight])),
                             (parameters.CollapseRotationFrontplateZ) ? (0)
                                 : (parameters.RotationFrontplateZParam != null ? parameters.RotationFrontplateZParam.Value
                                 : (RotateFrontplateZSlider.Value
-                                   ?? Config.DefaultParameters[ConstructionParam.RotationFrontplateZ])),
+                                   ?? Config.ConstructionParamDefaults.DefaultParameters[ConstructionParam.RotationFrontplateZ])),
                             (parameters.CollapseTiltFrontplate) ? (0)
                             : (parameters.TiltFrontplateParam != null ? parameters.TiltFrontplateParam.Value
                                 : (TiltFrontplateSlider.Value
-                                   ?? Config.DefaultParameters[ConstructionParam.TiltFrontplate])),
+                                   ?? Config.ConstructionParamDefaults.DefaultParameters[ConstructionParam.TiltFrontplate])),
                             (parameters.CollapseImmediateSideshift) ? (0)
                             : (parameters.ImmediateSideshiftLeftParam != null ? parameters.ImmediateSideshiftLeftParam.Value
                                 : (ImmediateSideshiftLeftSlider.Value
-                                   ?? Config.DefaultParameters[ConstructionParam.ImmediateSideshiftLeft])),
+                                   ?? Config.ConstructionParamDefaults.DefaultParameters[ConstructionParam.ImmediateSideshiftLeft])),
                             (parameters.CollapseImmediateSideshift) ? (0)
                             : (parameters.ImmediateSideshiftRightParam != null ? parameters.ImmediateSideshiftRightParam.Value 
                                 : (ImmediateSideshiftRightSlider.Value
-                                   ?? Config.DefaultParameters[ConstructionParam.ImmediateSideshiftRight])),
+                                   ?? Config.ConstructionParamDefaults.DefaultParameters[ConstructionParam.ImmediateSideshiftRight])),
                             (parameters.RetrusionParam != null ? parameters.RetrusionParam.Value
                                 : (RetrusionRunLengthSlider.Value
-                                   ?? Config.DefaultParameters[ConstructionParam.RetrusionRunLength])),
+                                   ?? Config.ConstructionParamDefaults.DefaultParameters[ConstructionParam.RetrusionRunLength])),
                             parameters.IncisalNeedleRotation,
                             parameters.FrontplateAdjustable,
                             parameters.RotationPointShift,

@@ -21,7 +21,7 @@ using DentalProcessors.Models.Interface.Articulator;
 
 namespace DentalProcessorControls;
 
-public partial class ArticulatorProcessorControl : ProcessorViewBase, IProcessorControl, ISelfTest, IAcceptedOrRejected, IArticulatorProcessorControl, IDisposable
+public partial class ArticulatorProcessorControl : IProcessorControl, ISelfTest, IAcceptedOrRejected, IArticulatorProcessorControl, IDisposable
 {
     private async void ListBoxArtiModel_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
@@ -147,7 +147,7 @@ public partial class ArticulatorProcessorControl : ProcessorViewBase, IProcessor
         }
     }
 
-    public async Task PrepareControlActionAsync()
+    public override async Task PrepareControlActionAsync()
     {
         if (!m_processor.AutoArticulatorMode || m_processor.IsReAutoarticulatorMode)
         {
@@ -545,7 +545,7 @@ public partial class ArticulatorProcessorControl : ProcessorViewBase, IProcessor
 
             using (new AsyncOperationWatchDog.TemporarySetLabel(AsyncAwaitHelper.WatchDog, ConfigBase.Translation["Articulator.StatuslabelSaving"] + imprintGenerationHint))
             {
-                DentalBaseDotNet.BenchmarkToken benchmarkToken = new DentalBaseDotNet.BenchmarkToken("RunSaveTemporaryResultsThreadOnMovementTypes");
+                BenchmarkToken benchmarkToken = new BenchmarkToken("RunSaveTemporaryResultsThreadOnMovementTypes");
 
                 m_processor.RunSaveTemporaryResultsThreadOnMovementTypes(movementTypes);
                 // Scans are marked only after the save call has returned.

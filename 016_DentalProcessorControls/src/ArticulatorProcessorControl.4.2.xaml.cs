@@ -1,13 +1,10 @@
 using DentalConfig;
 using DentalData;
-using DentalData.JawMovementFileFormats.DentalMeasurement;
+using static DentalData.JawMovementFileFormats.DentalMeasurement;
 using DentalGUIHelper;
 using DentalHelperLib;
 using DentalProcessors;
-using DentalVIew;
 using GalaSoft.MvvmLight.CommandWpf;
-using LogicNP.CommonLibrary;
-using LogicNP.FolderView.WPF;
 using MaterialDesignThemes.Wpf;
 using System;
 using System.Collections.Generic;
@@ -22,7 +19,7 @@ using System.Windows.Media;
 
 namespace DentalProcessorControls
 {
-	public partial class ArticulatorProcessorControl : UserControl, IProcessorControl, IAcceptedOrRejected
+	public partial class ArticulatorProcessorControl : IProcessorControl, IAcceptedOrRejected
 	{
 		async void JawMotionModelArticulationButton_Click( object sender, RoutedEventArgs e )
 		{

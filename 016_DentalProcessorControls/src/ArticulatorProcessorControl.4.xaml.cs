@@ -1,22 +1,16 @@
 using DentalBaseDotNet;
-using DentalBaseDotNet.AsyncOperationWatchDog;
+using static DentalBaseDotNet.AsyncOperationWatchDog;
+using static DentalHelperLib.AsyncAwaitHelper;
 using DentalConfig;
 using DentalData;
 using DentalData.Config;
-using DentalData.InfluencingTeeth;
-using DentalDotNet;
 using DentalGUIHelper;
 using DentalHelperLib;
 using DentalProcessors;
 using DentalProcessors.Models.Articulator;
 using DentalProcessors.Models.Interface.Articulator;
-using DentalProcessors.Services;
 using DentalProcessors.ViewModels;
-using welnodor.Data;
-using welnodor.Jaws;
 using welnodor.Maintenance;
-using welnodor.Teeth;
-using welnodor.Undo;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,7 +18,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using static welnodor.XmdsSchemaPack.XmdsScanPartType;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace DentalProcessorControls
@@ -336,7 +329,7 @@ namespace DentalProcessorControls
       catch (Exception exc)
       {
         // Other errors are reported, and the method then returns null.
-        ErrorReporting.HandleException(new Exception("ArticulatorRemoveIntersections crash", exc), noAppCrashException: false);
+        ErrorReporting.HandleException(new Exception("ArticulatorRemoveIntersections crash", exc), false);
       }
       finally
       {
@@ -355,7 +348,7 @@ namespace DentalProcessorControls
     /// Runs the selected jaw movements. Throws if there is no processor or no loaded articulator.
     /// Afterwards, Accept is called only if AcceptPending is still set; every error path clears it.
     /// </summary>
-    private async Task Run()
+    public async Task Run()
     {
       if (m_processor == null)
       {

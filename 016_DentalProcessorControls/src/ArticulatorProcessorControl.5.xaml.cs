@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using DentalBaseDotNet;
-using DentalBaseDotNet.Viewer;
 using DentalConfig;
 using DentalData;
 using DentalData.Config;
@@ -66,7 +65,7 @@ public partial class ArticulatorProcessorControl :
                     bool onlyResetArticulatorToDefaultState =
                         in_OnlyResetArticulatorToDefaultStateWithoutStartingIt.GetValueOrDefault(
                             ReferenceEquals(sender, CorrectJawsButton));
-                    using (HourGlassHolder hourGlassHolder = new HourGlassHolder(showHourGlass: !m_processor.InvisibleMode))
+                    using (HourGlassHolder hourGlassHolder = new HourGlassHolder(!m_processor.InvisibleMode))
                     {
                         string currentArticulatorName;
                         currentArticulatorName = currentArticulatorName = m_processor.GetCurrentArticulatorName();
@@ -124,6 +123,7 @@ public partial class ArticulatorProcessorControl :
                             return;
                         }
 
+                        LoadArticulatorParameters(artiLibPath);
                         ArticulatorSettings artiSettings = ArticulatorParameters.getArticulatorSettings();
 
                         if (artiSettings == null)

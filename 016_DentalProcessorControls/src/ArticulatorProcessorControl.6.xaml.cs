@@ -1,9 +1,7 @@
 using DentalBaseDotNet;
-using DentalBaseDotNet.Models;
 using DentalConfig;
 using DentalData;
-using DentalData.JawMovementFileFormats.DentalMeasurement;
-using ImageFeatureDetectionDotNet.Services;
+using static DentalData.JawMovementFileFormats.DentalMeasurement;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -71,7 +69,7 @@ namespace DentalProcessorControls
                 if ("axis_orbital".Equals(dentalMeasurement.CoordinateSystem))
                     await LoadFacebowData(dentalMeasurement);
                 else if (!"upper_arch".Equals(dentalMeasurement.CoordinateSystem))
-                    DentalGUIHelper.SolverenNotification.Show("Articulator.Facebow.UnsupportedCoordinateSystem", "Articulator.Facebow.UnsupportedCoordinateSystem.Title", MessageBoxImage.Information, blocking: true);
+                    DentalGUIHelper.SolverenNotification.Show("Articulator.Facebow.UnsupportedCoordinateSystem", "Articulator.Facebow.UnsupportedCoordinateSystem.Title", MessageBoxImage.Information, true);
 
                 LoadArtiSettings(dentalMeasurement);
             }
@@ -133,7 +131,7 @@ namespace DentalProcessorControls
                     // A user break clears AcceptPending so Accept is skipped. The finally block
                     // still runs Accept for any other outcome while a pending accept remains.
                     if (!cancelled)
-                        await UpdateArticulatorFromSelection(sender, update: true);
+                        await UpdateArticulatorFromSelection(sender);
                 }
                 catch (DentalBaseDotNet.UserBreakException)
                 {

@@ -7,22 +7,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-using ImageFeatureDetectionDotNet;
 
 using DentalHelperLib;
-using DentalCommands;
-using DentalCommands.Controls;
 using DentalBaseDotNet;
-using DentalBaseDotNet.FileHandling;
 using DentalConfig;
-using DentalConfig.Colors;
 using DentalData;
 using DentalData.Config;
 using DentalProcessors;
-using DentalBaseDotNet.Localization;
-using DentalBaseDotNet.Localization.Files;
-using DentalCommands.Rendering.Interfaces;
-using DentalCommands.Rendering.Objects;
 using GalaSoft.MvvmLight.Command;
 using System.Windows.Media.Media3D;
 using System.Windows.Controls.Primitives;

@@ -242,7 +242,7 @@ namespace DentalProcessorControls
                                 false,
                                 Config.ApplicationSettings.ArticulatorSettingsLoadFromToothConstructionParamsAlwaysUseProjectOrDefault)
                             // use article parameter as default but not for example construction parameters specific default as would be used by GetDefaultParameterForTeeth
-                            .GetValueOrDefault(Config.DefaultParameters[modifiedConstructionParameter]);
+                            .GetValueOrDefault(Config.ConstructionParamDefaults.DefaultParameters[modifiedConstructionParameter]);
                     }
 
                     if (param == null)
@@ -263,12 +263,12 @@ namespace DentalProcessorControls
                         }
                         else
                         {
-                            param.MinValue = Config.DefaultParameters.GetMinimumOrNaN(modifiedConstructionParameter);
-                            param.MaxValue = Config.DefaultParameters.GetMaximumOrNaN(modifiedConstructionParameter);
+                            param.MinValue = Config.ConstructionParamDefaults.DefaultParameters.GetMinimumOrNaN(modifiedConstructionParameter);
+                            param.MaxValue = Config.ConstructionParamDefaults.DefaultParameters.GetMaximumOrNaN(modifiedConstructionParameter);
                             // On this path any value derived from the teeth above is replaced by
                             // the article default, so both the range and the value come from the
                             // same defaults.
-                            value = Config.DefaultParameters[modifiedConstructionParameter];
+                            value = Config.ConstructionParamDefaults.DefaultParameters[modifiedConstructionParameter];
                         }
                         // Collapsed parameters keep NaN here, so no value is written for them
                         // below and the new entry is left without an explicit value.
@@ -279,7 +279,7 @@ namespace DentalProcessorControls
                                 false,
                                 false)
                                 // use most probable default as fallback instead of leaving NaN
-                                .GetValueOrDefault(Config.DefaultParameters[modifiedConstructionParameter]);
+                                .GetValueOrDefault(Config.ConstructionParamDefaults.DefaultParameters[modifiedConstructionParameter]);
 
                             // last option if all other methods fail to derive a value, take the middle of min and max as default
                             if (double.IsNaN(value.GetValueOrDefault()))
@@ -495,8 +495,8 @@ namespace DentalProcessorControls
             // marked, and either the selected-parts texture channel is active or
             // re-autoarticulation is running. In every other case the labels are reset to 0.
             bool anySelectionBackupExists = DentalProcessors.ArticulatorToothSelectionWithBrush.IsBackupExists(m_processor.PossibleParts);
-            bool isAnyMarked = DentalProcessors.OcclusionsSelectionWithBrush.IsSomethingMarked(m_processor.PossibleParts);
-            bool isAnyTextureSet = DentalProcessors.OcclusionsSelectionWithBrush.AreHereActiveTextures(m_processor.PossibleParts, ArticulatorToothSelection.ArticulatorToothSelectionWithBrushSelectedPartsOnlyTextureChannel);
+            bool isAnyMarked = OcclusionsSelectionWithBrush.IsSomethingMarked(m_processor.PossibleParts);
+            bool isAnyTextureSet = OcclusionsSelectionWithBrush.AreHereActiveTextures(m_processor.PossibleParts, ArticulatorToothSelection.ArticulatorToothSelectionWithBrushSelectedPartsOnlyTextureChannel);
             if (anySelectionBackupExists && isAnyMarked && (isAnyTextureSet || m_processor.IsReAutoarticulatorMode))
             {
                 m_processor.IgnoredFeatureLabelsInSimulation = OcclusionsSelectionWithBrush.GetBrushSelectionFeatureLabelMarker();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using DentalData;
 
 namespace DentalProcessorControls
@@ -14,5 +15,24 @@ namespace DentalProcessorControls
         }
 
         public string SelectedTeethMessage { get; private set; }
+
+        /// <summary>
+        /// Carries the articulator's tooth lists after a selection change.
+        /// </summary>
+        public ArticulatorToothSelectionChangedEventArgs(List<Tooth> articulatorTeethAtTheBack, List<Tooth> articulatorTeethInTheFront, List<Tooth> articulatorOnlyFrontTeethMove, List<Tooth> articulatorOnlyBackTeethMove)
+        {
+            ArticulatorTeethAtTheBack = articulatorTeethAtTheBack;
+            ArticulatorTeethInTheFront = articulatorTeethInTheFront;
+            ArticulatorOnlyFrontTeethMove = articulatorOnlyFrontTeethMove;
+            ArticulatorOnlyBackTeethMove = articulatorOnlyBackTeethMove;
+        }
+
+        public List<Tooth> ArticulatorTeethAtTheBack { get; private set; }
+
+        public List<Tooth> ArticulatorTeethInTheFront { get; private set; }
+
+        public List<Tooth> ArticulatorOnlyFrontTeethMove { get; private set; }
+
+        public List<Tooth> ArticulatorOnlyBackTeethMove { get; private set; }
     }
 }

@@ -12,5 +12,26 @@ namespace DentalBaseDotNet
         public string MainStepLabel { get; set; }
 
         public int ProgressMainStep { get; set; }
+
+        // Shows the label as the main step while it lives; the label before comes back when it is disposed.
+        public sealed class TemporarySetLabel : IDisposable
+        {
+            private readonly AsyncOperationWatchDog _watchDog;
+            private readonly string _previous;
+
+            public TemporarySetLabel(AsyncOperationWatchDog watchDog, string label)
+            {
+                _watchDog = watchDog;
+                _previous = watchDog?.MainStepLabel;
+                if (watchDog != null)
+                    watchDog.MainStepLabel = label;
+            }
+
+            public void Dispose()
+            {
+                if (_watchDog != null)
+                    _watchDog.MainStepLabel = _previous;
+            }
+        }
     }
 }

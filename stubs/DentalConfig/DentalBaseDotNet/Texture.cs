@@ -5,6 +5,9 @@ public class Texture
 {
     private readonly uint[] pixels;
 
+    // A texture without pixels.
+    public bool IsNull => pixels == null || pixels.Length == 0;
+
     public Texture(int width, int height, int dimension, uint[] pixels)
     {
         Width = width;

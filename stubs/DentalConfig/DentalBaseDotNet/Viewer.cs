@@ -293,4 +293,7 @@ public class Viewer : IDisposable
         GC.Collect();
         GC.WaitForPendingFinalizers();
     }
+
+    // Whether the graphics card can render range images (set by the host's renderer).
+    public static bool RangeImageGPURendererSupportedGlobally { get; set; }
 }

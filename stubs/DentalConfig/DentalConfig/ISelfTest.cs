@@ -3,5 +3,7 @@ namespace DentalConfig
 {
     public interface ISelfTest
     {
+        // Runs the control's part of one self test scenario; controls without one do nothing.
+        System.Threading.Tasks.Task<object> SelfTestRunScenario(SelfTestDataToken selfTestDataToken) => System.Threading.Tasks.Task.FromResult<object>(null);
     }
 }

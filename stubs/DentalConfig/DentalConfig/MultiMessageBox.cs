@@ -26,7 +26,25 @@ namespace DentalConfig
 
         public static MessageBoxResult Answer { get; set; } = MessageBoxResult.None;
 
-        public static MessageBoxResult Show(string message, string[] buttons) => Answer;
+        // The answer of a box with button texts: the host's callers read it as the index of the chosen button or as a
+        // message box result (the host's versions differ).
+        public readonly struct ButtonResult
+        {
+            private readonly int _value;
+
+            public ButtonResult(int value) => _value = value;
+
+            public static implicit operator int(ButtonResult result) => result._value;
+
+            public static implicit operator MessageBoxResult(ButtonResult result) => (MessageBoxResult)result._value;
+        }
+
+        // The unit test handler answers when a test set it.
+        public static ButtonResult Show(string message, string[] customButtonTexts)
+            => new ButtonResult(CustomShowHandlerForUnitTests?.Invoke(null, message, null, customButtonTexts?.ToList()) ?? (int)Answer);
+
+        // Set by a test (or the self test) to answer the boxes: title, description, owner, button texts; returns the chosen index.
+        public static Func<string, string, Window, List<string>, int> CustomShowHandlerForUnitTests { get; set; }
 
         // The index of the chosen option; -1 (closed) unless the caller sets ChosenOption.
         public static int ChosenOption { get; set; } = -1;
@@ -36,7 +54,7 @@ namespace DentalConfig
 
         public static int Show(string message, string button0, string button1) => ChosenOption;
 
-        public static int Show(string message, List<MultiMessageBoxItemData> options) => ChosenOption;
+        public static int Show(string message, List<MultiMessageBoxItemData> customButtonTexts) => ChosenOption;
 
         public static int Show(string title, string description, List<MultiMessageBoxItemData> parameters, MessageBoxImage icon) => ChosenOption;
 

@@ -9,4 +9,8 @@ public enum ArticulatorMovementType
     VirtualDynamicImprint_VirtualAntagonist,
     LarsonsRuleHigherPoint,
     JawMovementPath,
+    Protrusion,
+    LaterotrusionRight,
+    LaterotrusionLeft,
+    Retrusion,
 }

@@ -249,4 +249,22 @@ public class Jaw : IJaw
 
     public bool DigitalImpressionScan { get; set; }
     public bool? HasImportedImplantPlanningInformationWithPreciseRegistration { get; set; }
+
+    // The articulator's scan flags of the jaw: whether situ and wax-up scans are left out and model or ortho planned parts used as scan data.
+    public bool ArticulatorIgnoreSituScans { get; set; }
+    public bool ArticulatorIgnoreWaxupScans { get; set; }
+    public bool ArticulatorUseModelPartsAsScanData { get; set; }
+    public bool ArticulatorUseOrthoPlannedToothAsScanData { get; set; }
+    // The articulator (library folder name) whose results the jaw keeps.
+    public string ArticulatorResults_ArticulatorName { get; set; }
+    // Whether the lower jaw moves in the articulator (null: not set for the jaw).
+    public bool? ArticulatorSettingsMoveLowerJawDefault { get; set; }
+    // The last set values of each articulator used on the jaw, by articulator name.
+    public Dictionary<string, ArticulatorSettingsXML.articulator> ArticulatorSettingsUsedByArticulatorName { get; set; } = new();
+    public bool IgnoreGenericVisualisationOnTiltProject { get; set; }
+    // Non-zero while an articulator is shown on the jaw.
+    public int IsArticulatorActive { get; set; }
+    public event EventHandler OnTreatmentPlanOptionsChanged;
+    public event EventHandler OnAntagonistTypeChanged;
+    public void RaiseOnAntagonistTypeChanged() => OnAntagonistTypeChanged?.Invoke(this, EventArgs.Empty);
 }

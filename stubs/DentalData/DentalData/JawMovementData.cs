@@ -8,6 +8,8 @@ namespace DentalData
         public List<JawMovementPath> Pathes { get; } = new();
         public bool HasData => Pathes.Count > 0;
         public bool RequiresRegistration { get; set; }
+        // The coordinate system the file's data is given in (for example "axis_orbital").
+        public string DataCoordinateSystem { get; set; }
         public Matrix4 RegistrationToScanMatrix { get; set; } = Matrix4.Identity;
         public List<Vec3> PlanePoints { get; set; }
         public Matrix4 MovementRegisterLibraryCoordinateSystem { get; set; }

@@ -11,5 +11,35 @@ namespace DentalData
             public List<Vec3> Plane { get; set; }
             public Matrix4 CoordinateSystem { get; set; }
         }
+
+        // The records of a dental measurement (jaw motion) file.
+        public static class DentalMeasurement
+        {
+            // The articulator values one jaw motion recording proposes.
+            public class JMArticulatorSettingsBase
+            {
+                public ConstructionParam Parameter { get; set; }
+                public double Value { get; set; }
+            }
+
+            // A recorded range of motion.
+            public class Rom
+            {
+            }
+
+            // A recorded position of the upper jaw: its marks.
+            public class Position
+            {
+                public List<Vec3> MarkData { get; set; }
+            }
+
+            public class dental_measurement : JawMovementData
+            {
+                public string CoordinateSystem { get; set; }
+                public List<JMArticulatorSettingsBase> ArticulatorSettings { get; set; }
+                public List<Rom> Roms { get; set; }
+                public Position UpperPosition { get; set; }
+            }
+        }
     }
 }

@@ -53,5 +53,6 @@ namespace DentalData
         egdHt,
         TemporaryBridge,
         PartlyUnrecognizedTooth,
+        MobileRemovableTotalProsthesis,
     }
 }

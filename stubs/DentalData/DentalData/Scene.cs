@@ -63,6 +63,8 @@ public class Scene : Viewer, IScene, IDisposable
     // The default view given as an angle around the jaw.
     public double DefaultViewAngle { get; private set; }
     public void SetDefaultViewByAngleValue(double angle, bool zoomToFullScene) => DefaultViewAngle = angle;
+    // With the host's animation, zoom and up/down angle; only the angle is kept here.
+    public void SetDefaultViewByAngleValue(double angle, bool zoomToFullScene, bool animate, bool keepZoom, double upDownAngle, Vec3? rotationCenter) => DefaultViewAngle = angle;
     public void SetRotationCenter(Vec3 location, bool synchronizeViews = false) => base.SetRotationCenter(location);
     public void ZoomToBox(ABox3 box) => ZoomBox = new OBox3(box);
     public void ZoomOutUntilFullyVisible(OBox3 box) => ZoomBox = box;

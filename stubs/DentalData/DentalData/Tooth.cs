@@ -244,4 +244,7 @@ public class Tooth
 
     // Whether the gingiva around the implant was preconditioned (shaped by a temporary).
     public bool PreconditionedGingiva { get; set; }
+
+    // Whether the tooth belongs to a prosthesis set up in the predefined prosthesis editor.
+    public bool ContainedInPredefinedProsthesEditor { get; set; }
 }

@@ -249,4 +249,7 @@ public class ToothPart : ViewerObject
     public static string CreateNewModelLabel(int toothId, ToothPartType partType) => partType + "." + toothId;
     // The part takes over the mesh of the given object.
     public void SetObject3D(ViewerObject mesh) => CopyMeshFrom(mesh);
+
+    // The part's axes (rotation and element axes) take the transformation; no axes are kept here, so the matrix is only applied to the part's placement.
+    public void ApplyTransformationToToothPartAxes(Matrix4 matrix) => MatrixToWorld *= matrix;
 }

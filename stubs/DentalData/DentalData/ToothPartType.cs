@@ -412,5 +412,14 @@ namespace DentalData
         LibraryToothModel = -3980,
         LibraryPonticModel = -3981,
         CopiedPonticModel = -3982,
+        MeshSiDentalsitu = -4301,
+        MeshSiWaxup = -4302,
+        OrthoPlannedTooth = -4303,
+        PreparationModel = -4304,
+        PreparationModelAntagonist = -4305,
+        SituToothPart = -4306,
+        WaxupToothPart = -4307,
+        TOOTH_PART_TYPE_ROTATION = 1L << 53,
+        TOOTH_PART_TYPE_ELEMENT_AXIS = 1L << 54,
     }
 }

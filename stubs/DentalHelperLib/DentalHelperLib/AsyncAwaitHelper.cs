@@ -58,7 +58,11 @@ namespace DentalHelperLib
                 IsRunning = isRunning;
             }
 
-            public bool IsRunning { get; }
+            public AsyncToggledEventArgs()
+            {
+            }
+
+            public bool IsRunning { get; set; }
         }
 
         public event EventHandler<AsyncToggledEventArgs> OnIsRunningChanged;

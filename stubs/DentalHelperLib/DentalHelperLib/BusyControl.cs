@@ -4,5 +4,8 @@ namespace DentalHelperLib
     public class BusyControl
     {
         public string Description { get; set; } = string.Empty;
+
+        // Whether the busy control offers its cancel button.
+        public bool CanBeCanceled { get; set; }
     }
 }

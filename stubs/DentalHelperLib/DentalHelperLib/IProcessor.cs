@@ -42,6 +42,8 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public class ProcessorAsyncSettings
     {
         public System.Windows.FrameworkElement ReplaceThisControlWithHelperControlWhileRunning { get; set; }
+        // Whether other processor controls stay usable while this one runs.
+        public bool EnableOtherProcessorControls { get; set; }
         // Render copies are made only of parts that contain all of these teeth.
         public List<Tooth> RenderCopiesRestrictToPartsThatContainAllOfTheseTeeth { get; set; }
         public bool EnableCancel { get; set; }
@@ -193,6 +195,8 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public static double GetLowestParameterMaximumForTeeth(List<Tooth> teeth, ConstructionParam param) => teeth.Select(t => t.GetConstructionParamMaximum(param)).DefaultIfEmpty(double.NaN).Min();
 
     public static double? GetCombinedParameterForTeeth(List<Tooth> teeth, ConstructionParam param) => GetCommonParameterForTeeth(teeth, param);
+    // The host may fall back to the project's or default value for teeth that have none; here it is the teeth's common value.
+    public static double? GetCombinedParameterForTeeth(List<Tooth> teeth, ConstructionParam param, bool ignoreCollapsed, bool alwaysUseProjectOrDefault) => GetCommonParameterForTeeth(teeth, param);
 
     public virtual double? GetCommonParameterForApplicableTeeth(ConstructionParam param) => GetCommonParameterForTeeth(ApplicableTeeth, param);
     public virtual double? GetCombinedParameterForApplicableTeeth(ConstructionParam param) { return default; }

@@ -16,6 +16,13 @@ namespace DentalHelperLib
 
         public static FeatureLabel GetBrushSelectionFeatureLabelMarker() => FeatureLabel.None;
 
+        // The marking is the host's kernel: no part is marked here.
+        public static bool IsSomethingMarked(List<ToothPart> parts) => false;
+
+        // Whether any part has a texture with pixels in the channel.
+        public static bool AreHereActiveTextures(List<ToothPart> parts, int textureChannel)
+            => parts != null && parts.Any(p => p.GetTexture(textureChannel) is Texture texture && !texture.IsNull);
+
         public void InitializeBrush(List<ToothPart> parts, Viewer viewer, DentalGUIHelper.ValueSlider radiusSlider)
         {
             BrushRadius = radiusSlider.Value ?? 0;

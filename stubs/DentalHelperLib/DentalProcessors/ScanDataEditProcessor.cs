@@ -3,5 +3,7 @@ namespace DentalProcessors
 {
     public class ScanDataEditProcessor : MeshEditProcessor
     {
+        // The scan data edit step the project uses; the host may choose a derived one, here it is this one.
+        public static Type GetBestScanDataEditProcessorTypeForCurrentProject(DentalData.Jaw jaw) => typeof(ScanDataEditProcessor);
     }
 }

@@ -6,6 +6,19 @@ namespace DentalProcessorControls.SmileDesign.Utils
 {
     public static class SmileDesignUtils
     {
+        /// <summary>
+        /// Closes the smile design window if it is open, since the articulator moves the jaws it shows, and tells the user so.
+        /// </summary>
+        public static void CloseSmileDesignSecondaryViewIfOpenAndSpawnArticulatorNotification()
+        {
+            var mainWindow = System.Windows.Application.Current?.MainWindow as DentalCADWindow;
+            var smileDesignWindow = mainWindow?.IsToolWindowOpen(typeof(SmileDesignView), true, int.MaxValue, false);
+            if (smileDesignWindow == null)
+                return;
+            smileDesignWindow.Close();
+            DentalGUIHelper.SolverenNotification.Show("SmileDesign.ClosedBecauseOfArticulator", "SmileDesign.ClosedBecauseOfArticulator.Title", System.Windows.MessageBoxImage.Information, true);
+        }
+
         /// <summary>The web portal's smile design privacy notice in the user's language; null when the portal gives none.</summary>
         public static string GetLegalDocumentPrivacyNoticeLink() => LanguageLink(WebPortalService.Current?.GetLegalDocumentLinks()?.SmilePhotoPrivacyNotice);
 

@@ -658,4 +658,36 @@ public static class ApplicationSettings
     public static bool AlwaysShowExtendedPlacementDialog { get; set; }
     public static bool UnitTestMode { get; set; }
     public static bool IsInSelfTest { get; set; }
+    public static bool AllowArticulatorPlanesTool { get; set; }
+    public static bool ArticulatorAllowMarkTeethBySituWaxupScans { get; set; }
+    public static bool ArticulatorIgnoreAttachmentsInSimulation { get; set; }
+    public static bool ArticulatorIgnoreSituScans { get; set; }
+    public static bool ArticulatorIgnoreWaxupScans { get; set; }
+    public static double ArticulatorRemoveIntersectionsFromJawsIgnoreFailedProblemsValueAutoArticulatorMode { get; set; }
+    public static bool ArticulatorRemoveIntersectionsFromJawsIgnoreFailedProblems_ResolveByMovingOtherJawPersistently { get; set; }
+    public static double ArticulatorRemoveIntersectionsFromJawsIgnoreTooLowValue { get; set; }
+    public static double ArticulatorResolveIntersectionsByMovingOtherJawPersistently_EnforceGap { get; set; }
+    public static bool ArticulatorRetrusionEnabledByDefault { get; set; }
+    public static bool ArticulatorRetrusionEnabledByDefaultForBiteSplints { get; set; }
+    public static bool ArticulatorSettingsLoadFromToothConstructionParams { get; set; }
+    public static bool ArticulatorSettingsLoadFromToothConstructionParamsAlwaysUseProjectOrDefault { get; set; }
+    public static bool ArticulatorSettingsLoadFromToothConstructionParamsOverrideArticulatorParameters { get; set; }
+    public static bool? ArticulatorSettingsMoveLowerJawByDefault { get; set; }
+    public static bool ArticulatorShowHelperPlanesCheckbox { get; set; }
+    public static bool ArticulatorSupportRemoveIntersections { get; set; }
+    public static double ArticulatorSupportRemoveIntersectionsIgnoreDistanceVisualizationThreshold { get; set; }
+    public static bool ArticulatorSupportTreatmentOptionFocusMode { get; set; }
+    public static bool ArticulatorUseModelPartsAsScanData { get; set; }
+    public static bool Articulator_ImprintGenerationOnGPU { get; set; }
+    // NaN: the articulator starts with the whole scene in view instead of a view angle.
+    public static double DefaultViewAngleOnStartArticulator { get; set; } = double.NaN;
+    public static double DefaultViewAngleOnStartArticulatorUpDownValue { get; set; }
+    public static bool? GroupSelectorSupportTreatmentOptionFocusMode { get; set; }
+    public static bool JawMovementDataLoadPossible { get; set; }
+    public static bool JawMovementIgnoreGenericVisualisationOnTiltProject { get; set; }
+    public static bool SelfTestRestartAfterEachSuccessfulTestedScene { get; set; }
+    public static bool SingleArchDentureArticulatorAlwaysDontRemoveGapBetweenTeeth { get; set; }
+    // The answer given instead of asking how to resolve intersections of total prostheses (null: ask).
+    public static int? TotalProsthesisAutoResolveArticulatorIntersections { get; set; }
+    public static bool TotalProsthesisPreferToAdaptUpperJawInArticulator { get; set; }
 }

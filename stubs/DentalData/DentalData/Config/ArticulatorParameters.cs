@@ -7,6 +7,9 @@ namespace DentalData.Config
 
         public static ArticulatorSettings getArticulatorSettings() => Settings;
 
+        // The same settings under the older name.
+        public static ArticulatorSettings atsettings => Settings;
+
         // The file format is the host's; the stand-in keeps the current settings and remembers what was loaded.
         public static string LoadedFile { get; private set; }
 
