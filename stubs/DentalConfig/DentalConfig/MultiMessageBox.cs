@@ -26,9 +26,6 @@ namespace DentalConfig
 
         public static MessageBoxResult Answer { get; set; } = MessageBoxResult.None;
 
-        // The callers of this form come from two host versions: some read the chosen button's index (ChosenOption), others the
-        // answer (Answer); the result gives each what it reads.
-        public static MultiMessageBoxResult Show(string message, string[] buttons) => new MultiMessageBoxResult(ChosenOption, Answer);
         // The answer of a box with button texts: the host's callers read it as the index of the chosen button or as a
         // message box result (the host's versions differ).
         public readonly struct ButtonResult
