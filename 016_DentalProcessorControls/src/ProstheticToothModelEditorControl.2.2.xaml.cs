@@ -2,7 +2,6 @@ using DentalBaseDotNet;
 using DentalConfig;
 using DentalData;
 using DentalGUIHelper;
-using DentalGUIViewerHelper;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -9,8 +9,6 @@ using DentalData;
 using DentalData.Config;
 using DentalHelperLib;
 using DentalProcessors;
-using DentalProcessors.DataSourcePlugins.DentalModels.GeneralDentalModelPreparationClasses;
-using ToothSelectionControl;
 
 namespace DentalProcessorControls
 {

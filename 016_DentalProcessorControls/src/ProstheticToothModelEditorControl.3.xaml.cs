@@ -13,13 +13,10 @@ using DentalConfig;
 using DentalData;
 using DentalData.Config;
 using DentalGUIHelper;
-using DentalGUILogic;
 using DentalHelperLib;
 using DentalNesting;
 using DentalProcessors;
-using ToothSelectionControl;
 using DentalProcessors.Views;
-using static DentalConfig.ArticulatorSimulator;
 using WPFToothSelectionControlv2;
 
 namespace DentalProcessorControls

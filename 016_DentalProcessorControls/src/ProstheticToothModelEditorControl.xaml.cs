@@ -4,7 +4,6 @@ using DentalData;
 using DentalHelperLib;
 using DentalProcessors;
 using DentalProcessors.Models.Interface;
-using DentalProcessors.Services;
 using DentalProcessors.ViewModels.Interface;
 using MaterialDesignThemes.Wpf;
 using Microsoft.Extensions.DependencyInjection;
@@ -18,8 +17,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using WPFToothSelectionControlv2;
-using static DentalConfig.ToothHashHelper;
-using ButtonHelper = DentalHelperLib.ButtonHelper;
+using static DentalHelperLib.RenderEffectProvider;
 
 
 namespace DentalProcessorControls

@@ -207,7 +207,7 @@ namespace DentalProcessorControls
 		/// </summary>
 		private bool FilterToothSetByScalingModeAndLibraryRestrictionRegEx(ProstheticToothSet set)
 		{
-			if (!MatchesScalableLibraryFilter(set.ScalingMode))
+			if (!MatchesScalableLibraryFilter((ProstheticToothScalingMode)set.ScalingMode.GetValueOrDefault()))
 				return false;
 			string restriction = ApplicationSettings.ProstheticToothLibraryRestrictionRegEx;
 			return string.IsNullOrEmpty(restriction) || Regex.IsMatch(set.Name ?? string.Empty, restriction);

@@ -30,6 +30,7 @@ public struct CPlane
         return t >= 0 ? t * direction.Length : double.NaN;
     }
 
+    public bool IsEqual(CPlane other) => Normal.Equals(other.Normal) && DistanceToOrigin == other.DistanceToOrigin;
     public bool IsValid => !Normal.isNaN_Or_Infinity && !Normal.isZeroVector;
     public bool isValid() => IsValid;
 

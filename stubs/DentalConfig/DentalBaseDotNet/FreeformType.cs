@@ -18,6 +18,10 @@ namespace DentalBaseDotNet
         RotateTranslate,
         NORMAL,
         TryNone,
-        ImageMove
+        ImageMove,
+        None = none,
+        // Moving and rotating a whole object; the tooth model editor combines them.
+        Movement = 1 << 8,
+        Rotation = 1 << 9,
     }
 }

@@ -176,6 +176,21 @@ namespace DentalBaseDotNet
             return r;
         }
 
+        public Matrix4 GetOrthonormalized3(bool keepTranslation) => GetNearestOrthogonalMatrix3(keepTranslation);
+
+        public static Matrix4 TransformationFromCoordinateSystem(Vec3 axisX, Vec3 axisY, Vec3 axisZ) => TransformationToCoordinateSystem(axisX, axisY, axisZ);
+
+        /// <summary>Splits the matrix into its translation, its 3x3 part, the scaling along the columns and the 3x3 part without that scaling.</summary>
+        public void GetTransform(ref Vec3 translation, ref Matrix4 rotation, ref Vec3 scaling, ref Matrix4 rotationWithoutScaling)
+        {
+            GetTransform(out translation, out _, out _, out scaling, out _, out _);
+            rotation = new Matrix4();
+            for (int i = 0; i < 4; i++)
+                for (int j = 0; j < 4; j++)
+                    rotation[i, j] = j == 3 && i < 3 ? 0 : M[i, j];
+            rotationWithoutScaling = rotation.GetNearestOrthogonalMatrix3(false);
+        }
+
         /// <summary>The matrix with its 3x3 part made orthonormal (Gram-Schmidt on the columns).</summary>
         public Matrix4 GetNearestOrthogonalMatrix3(bool keepTranslation = true)
         {

@@ -25,4 +25,5 @@ public enum RetVal
     RETVAL_ERR_CANT_INIT_MESH,
     NoError,
     CODE_BUSY,
+    CANCEL,
 }

@@ -9,6 +9,7 @@ namespace DentalBaseDotNet
         RIGHT = 2,
         MIDDLE = 4,
         Left = LEFT,
+        LeftButton = LEFT,
         ButtonLeft = LEFT,
         ButtonNothing = NONE,
         Right = RIGHT,

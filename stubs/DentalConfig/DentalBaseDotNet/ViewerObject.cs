@@ -6,6 +6,7 @@ public class ViewerObject : IDisposable
 {
     // Whether a freeform drag may move the object.
     public bool FreeformingAllowed { get; set; }
+    public bool Pickable { get; set; } = true;
 
     private readonly Dictionary<string, object> meshData = new();
 

@@ -130,4 +130,9 @@ public enum ConstructionParam
     Vis3DExtractNeighbourMaterial,
     MAX_COLLAPSE_GINGIVA_DISTANCE,
     MARGIN_LINE_POINTBASED_INFLUENCE_DISTANCE,
+    ProstheticToothMillingMargin,
+    ProstheticToothMinimumThickness,
+    ProstheticToothRotationLockDepth,
+    ProstheticToothRotationLockWidth,
+    ProstheticToothRotationLockRatio,
 }

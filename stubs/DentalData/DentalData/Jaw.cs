@@ -41,6 +41,8 @@ public class Jaw : IJaw
     // Whether reconstructions are modelled on the lower or upper jaw.
     public bool LowerModeling { get; set; }
 
+    public List<Tooth> AllTeethOfType(ReconstructionType type) => Teeth.Where(t => t.ReconstructionType == type).ToList();
+
     public List<Tooth> TeethOfSameJaw(bool upper) => Teeth.Where(t => Tooth.IsUpperNumber(t.ToothNumber) == upper).ToList();
 
     // The tooth with that number; a missing one is created and added.

@@ -39,6 +39,16 @@ public class Tooth
     public bool IsMultidie { get; set; }
     public bool? IsArticulated { get; set; }
     public Jaw Jaw { get; set; }
+
+    /// <summary>The tooth of the same position in the mirrored quadrant of the jaw (1 and 2, 3 and 4), null when the jaw has none.</summary>
+    public Tooth ToothInOpposedQuadrant => HasValidToothNumber ? Jaw?[(Quadrant % 2 == 1 ? Quadrant + 1 : Quadrant - 1) * 10 + ToothNumber % 10] : null;
+
+    /// <summary>The buccal axis of the tooth from its mesial and occlusal axes: their cross product, turned outwards on the quadrants 2 and 4.</summary>
+    public Vec3 CalculateAxisBuccal(Vec3 axisMesial, Vec3 axisOcclusal)
+    {
+        Vec3 buccal = axisMesial.Cross(axisOcclusal).GetNormalized();
+        return Quadrant == 2 || Quadrant == 4 ? buccal * -1 : buccal;
+    }
     public List<ToothPart> Parts { get; } = new();
     public IEnumerable<ToothPartType> ToothPartTypes => Parts.Select(p => p.PartType);
     public Vec3? Center { get; set; }

@@ -9,6 +9,9 @@ namespace DentalData
 
         public string Name { get; set; }
 
+        // Re-saving the pre-reduced libraries made from a tooth model is the host's; none are known here, so none are saved.
+        public static List<string> ResavePrereducedLibrariesForThisAnatomicPartAfterToothModelInitialMatrixSinceLastEditorChange(ToothPart part, string fileName) => new List<string>();
+
         public bool? IsUnlocked { get; set; }
 
         // The stand-in holds no library data, so no part is known to come from a library or a copy.

@@ -5,7 +5,7 @@ using DentalConfig;
 
 namespace DentalData;
 
-public class ToothPart : ViewerObject
+public class ToothPart : ViewerTooth
 {
     private readonly HashSet<string> processorsUsed = new();
 
@@ -162,6 +162,23 @@ public class ToothPart : ViewerObject
         AxisMesial = GetMeshData_Direction("AxisMesial", true) ?? AxisMesial;
         AxisOcclusal = GetMeshData_Direction("AxisOcclusal", true) ?? AxisOcclusal;
     }
+
+    public void UpdateMesialAndOcclusalAxisFromMetaData(Tooth tooth) => UpdateMesialAndOcclusalAxisFromMetaData();
+
+    /// <summary>Whether the file of the part still has the hash stored when it was loaded.</summary>
+    public bool HashFromFileOnLoad_IsStillEqualForLibraryFileName
+    {
+        get
+        {
+            string stored = GetMeshData_String("LoadToothPartFileHash");
+            if (string.IsNullOrEmpty(stored) || string.IsNullOrEmpty(FileName) || !System.IO.File.Exists(FileName))
+                return false;
+            using var stream = System.IO.File.OpenRead(FileName);
+            return stored == Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(stream));
+        }
+    }
+
+    public void HashFromFileOnLoad_StoreNow(string fileName) => SetMeshData_HashSHAFromFile_LoadToothPartFileHash(fileName);
 
     /// <summary>Stores the SHA-256 hash of the file in the meta data key "LoadToothPartFileHash".</summary>
     public bool SetMeshData_HashSHAFromFile_LoadToothPartFileHash(string fileName)

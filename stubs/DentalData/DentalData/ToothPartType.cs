@@ -412,5 +412,8 @@ namespace DentalData
         LibraryToothModel = -3980,
         LibraryPonticModel = -3981,
         CopiedPonticModel = -3982,
+        PROSTHETIC = -4901,
+        ProstheticToothConnectedToothFromLeft = -4902,
+        ProstheticToothConnectedToothFromRight = -4903,
     }
 }

@@ -9,6 +9,9 @@ namespace DentalNesting
         // The nesting blanks are loaded into when they are read outside a nesting.
         public static Nesting tempNesting { get; set; } = new Nesting();
 
+        // Drops the temporary nesting blanks were read into outside a nesting.
+        public static void clearTempViewersAndTempNestings() => tempNesting = new Nesting();
+
         public List<NestingQueueEntry> NestingEntries { get; set; } = new List<NestingQueueEntry>();
 
         public List<string> SaveFileNames { get; set; } = new List<string>();

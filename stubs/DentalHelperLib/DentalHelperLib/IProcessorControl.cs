@@ -405,6 +405,9 @@ namespace DentalHelperLib
         // Called by the host's scene saving around writing the scene file.
         protected virtual void OnSaveSceneStart(object sender, EventArgs e) { }
 
+        // Asked by the host before it saves the scene; false (with a reason) keeps it from saving.
+        protected virtual bool OnSaveSceneInvocation(ref string cancelReason) => true;
+
         protected virtual void OnSaveSceneEnd(object sender, EventArgs e) { }
 
         // The processor the wizard goes on with after this one; null for its default next step.

@@ -36,6 +36,9 @@ public class UndoRedoControlInformation : IUndoRedoControlInformationDotNet, IDi
     public bool UndoAction_AllSteps(UndoActionStoreExistingNonSavedStateMode mode, bool raiseEvents) => false;
     public bool Redo() => false;
 
+    // Drops the backups the steps kept once the control no longer uses them.
+    public void RemoveBackupsAfterUndoRedoControlInformationUsage() => Parts.Clear();
+
     public void Dispose() => Parts.Clear();
 
     /// <summary>Runs an undo (or redo) step, raising the start and end events around it.</summary>

@@ -5,6 +5,8 @@ namespace WPFToothSelectionControlv2
     {
         Both,
         UpperOnly,
-        LowerOnly
+        LowerOnly,
+        Upper = UpperOnly,
+        Lower = LowerOnly
     }
 }

@@ -16,6 +16,8 @@ namespace WPFToothSelectionControlv2
 
         public bool IsSelected { get; set; }
 
+        public double Opacity { get; set; } = 1;
+
         public bool ConnectorEnabled { get; set; }
 
         public bool ConnectorSelected { get; set; }

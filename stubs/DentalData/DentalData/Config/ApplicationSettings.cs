@@ -658,4 +658,41 @@ public static class ApplicationSettings
     public static bool AlwaysShowExtendedPlacementDialog { get; set; }
     public static bool UnitTestMode { get; set; }
     public static bool IsInSelfTest { get; set; }
+    public static double ProstheticToothModelEditorBrushSizeMinValue { get; set; }
+    public static float SmoothToothModelFinalPassSelfIntersectionTest_StrictnessGeometricalAlteration { get; set; }
+    public static float SmoothToothModelFinalPassSelfIntersectionTest_StrictnessMaximumCollapseCostRatio { get; set; }
+    public static float SmoothToothModelFinalPassSelfIntersectionTest_StrictnessMeshSymmetricalTopologyPreservation { get; set; }
+    public static float SmoothToothModelFinalPassSelfIntersectionTest_StrictnessMeshTopologicalAlteration { get; set; }
+    public static float SmoothToothModelFinalPassSelfIntersectionTest_StrictnessMinimumEdgeLengthRatio { get; set; }
+    public static float SmoothToothModelFirstPassEdgeCollapse_StrictnessGeometricalAlteration { get; set; }
+    public static float SmoothToothModelFirstPassEdgeCollapse_StrictnessMaximumCollapseCostRatio { get; set; }
+    public static float SmoothToothModelFirstPassEdgeCollapse_StrictnessMeshSymmetricalTopologyPreservation { get; set; }
+    public static float SmoothToothModelFirstPassEdgeCollapse_StrictnessMeshTopologicalAlteration { get; set; }
+    public static float SmoothToothModelFirstPassEdgeCollapse_StrictnessMinimumEdgeLengthRatio { get; set; }
+    public static double TotalProsthesisToothModelEditorAcceptableQualityLossAboveCervicalBorder { get; set; }
+    public static double TotalProsthesisToothModelEditorAcceptableQualityLossForAllOtherParts { get; set; }
+    public static double TotalProsthesisToothModelEditorAcceptableQualityLossForChewingSurface { get; set; }
+    public static double TotalProsthesisToothModelEditorAcceptableQualityLossForFissure { get; set; }
+    public static bool TotalProsthesisToothModelEditorEnableTriangulationTab { get; set; }
+    public static double TotalProsthesisToothModelEditorHighQualityAroundFissureUpToThisDistance { get; set; }
+    public static double TotalProsthesisToothModelEditorMaxEdgeCollapseLengthAboveCervicalBorder { get; set; }
+    public static double TotalProsthesisToothModelEditorMaxEdgeCollapseLengthForAllOtherParts { get; set; }
+    public static double TotalProsthesisToothModelEditorMaxEdgeCollapseLengthForChewingSurface { get; set; }
+    public static double TotalProsthesisToothModelEditorMaxEdgeCollapseLengthForFissure { get; set; }
+    public static double TotalProsthesisToothModelEditorMaxEdgeCollapseLengthIgnoringQualityLoss { get; set; }
+    public static bool TotalProsthesisToothModelEditorRepairTriggerVisualizationAfterwards { get; set; }
+    public static bool TotalProsthesisToothModelEditorResavePrereducedLibrariesForThisAnatomicPartAfterToothModelInitialMatrixSinceLastEditorChange { get; set; }
+    public static bool TotalProsthesisToothModelEditorShowAdvancedParametersOnOptimizeTriangulationButton { get; set; }
+    public static bool TotalProsthesisToothModelEditorShowFreeformMode { get; set; }
+    public static bool TotalProsthesisToothModelEditorShowScalingMode { get; set; }
+    public static bool TotalProsthesisToothModelEditorWarnAboutBlankHolderIdentifierOrSlotIdDefined { get; set; }
+    public static bool TotalProsthesisToothModelEditorWarnAboutBlankHolderIdentifierOrSlotIdNotDefined { get; set; }
+    public static bool TotalProsthesisToothModelEditorWarnAboutDefinedBlankHolderAlignmentMatrix { get; set; }
+    public static bool TotalProsthesisToothModelEditorWarnAboutMissingBlankHolderAlignmentMatrix { get; set; }
+    public static bool TotalProsthesisToothModelEditorWarnOnSaveAboutMeshProblems { get; set; }
+    public static bool TotalProsthesisToothModelEditorWarnOnSaveAboutMeshSelfIntersections { get; set; }
+
+    // Translating a library path of a scene made by another installation is the host's: a path that exists stays as it is.
+    public static bool LibDir_TryToTranslatePathInLibDirOfOldSceneToCurrentInstallation(ref string path, Jaw jaw, bool checkExists) =>
+        !string.IsNullOrEmpty(path) && (!checkExists || System.IO.File.Exists(path) || System.IO.Directory.Exists(path));
 }
