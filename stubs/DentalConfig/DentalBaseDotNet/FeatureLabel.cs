@@ -24,4 +24,8 @@ public enum FeatureLabel
     PontifierClearance = 1 << 16,
     FixedBlockGeometryExceedsMinimumRemainder = 1 << 17,
     TriangleNormals = 1 << 18,
+    Unknown = 1 << 19,
+    MarginLine = 1 << 20,
+    AlignedMargin = 1 << 21,
+    MarginLinePreferredEnabled = 1 << 22,
 }

@@ -27,6 +27,9 @@ public class ToothPart : ViewerTooth
     // The stand-in keeps no backups, so there is nothing to store or synchronize.
     public static void Backup_StoreData_And_Synchronize_With_New_Backup_For_All_If_Required(List<ToothPart> toothParts) { }
     // The parts for the session log, e.g. "11:Waxup,12:Waxup".
+    // The parts' tooth numbers and types for the user, one part after the other.
+    public static string GenerateUserConsolidatedReadableStringForListOfToothParts(List<ToothPart> parts, string separator, string prefix, bool withPartType, bool sorted)
+        => string.Join(separator, parts.Select(part => prefix + part.ToothNumberStringForDisplay + (withPartType ? " " + part.PartType : "")));
     public static string GenerateSessionInfoConsolidatedStringForListOfToothParts(List<ToothPart> parts)
         => string.Join(",", parts.Select(part => $"{part.Tooth?.ToothNumber}:{part.PartType}"));
     public List<Tooth> Teeth { get; set; } = new();
@@ -239,6 +242,11 @@ public class ToothPart : ViewerTooth
     public MeshGeometryHashWithMatrix GetMeshGeometryHashWithMatrix(bool ignoreMatrix)
         => new MeshGeometryHashWithMatrix(HashCode.Combine(VertexCount, TriangleCount), ignoreMatrix ? null : MatrixToWorld);
     public string Material { get; set; }
+    // The material the part's render effect is chosen for (when it differs from Material), the part's tooth colour and
+    // the description of the effect settings applied to it.
+    public string RenderEffectMaterial { get; set; }
+    public string ToothColor { get; set; }
+    public string RenderEffect_ExternalDescription { get; set; }
     public string MaterialName { get; set; }
     public List<string> ScanPlugins { get; } = new();
     public JawMovementFileFormats.MovementRegisterInfo MovementRegisterInfo { get; set; }
@@ -266,4 +274,34 @@ public class ToothPart : ViewerTooth
     public static string CreateNewModelLabel(int toothId, ToothPartType partType) => partType + "." + toothId;
     // The part takes over the mesh of the given object.
     public void SetObject3D(ViewerObject mesh) => CopyMeshFrom(mesh);
+    // Adds the parts to the merged part's sources, each once.
+    public void MergedPartSourceToothPartsAddList(IEnumerable<ToothPart> parts)
+    {
+    foreach (var part in parts)
+        if (!MergedPartSourceToothParts.Contains(part))
+            MergedPartSourceToothParts.Add(part);
+    }
+
+    // Adds the parts and, of the given types, their sources to the merged part's sources.
+    public void MergedPartSourceToothPartsAddListRecursive(IEnumerable<ToothPart> parts, ToothPartTypeCollection types)
+    {
+    foreach (var part in parts)
+    {
+        MergedPartSourceToothPartsAddList(new[] { part });
+        MergedPartSourceToothPartsAddList(part.MergedPartSourceToothPartsGetByType(types, true));
+    }
+    }
+
+    // The host writes the part to a debug file; nothing is written here.
+    public void __SaveToDebugFile(string fileName)
+    {
+    }
+
+    // The extent of the part along the axis, taken from its bounding box.
+    public double EstimateHeight(Vec3 axis)
+    {
+        Vec3 a = axis.GetNormalized();
+        List<double> d = BoundingBoxO.Corners.Select(c => c.Dot(a)).ToList();
+        return d.Max() - d.Min();
+    }
 }

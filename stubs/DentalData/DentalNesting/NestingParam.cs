@@ -8,5 +8,10 @@ namespace DentalNesting
         MaterialBlockDisconnectAfterMillingPercentageBlock,
         MaterialBlockDisconnectAfterMillingType,
         MinimumToothDistance,
+        AllowedDistance,
+        MaterialBlockOpacity,
+        SupportDiameter,
+        SupportDiameterToTopOrBottom,
+        SupportDiameterStabilizerToBlank,
     }
 }
