@@ -135,9 +135,11 @@ namespace DentalBaseDotNet
         public static Matrix4 TransformationFromCoordinateSystem(Vec3 origin, Vec3 axisX, Vec3 axisY, Vec3 axisZ)
             => TransformationToCoordinateSystem(axisX, axisY, axisZ, origin);
 
-        /// <summary>The frame with the given origin, x and z axes (y completes it).</summary>
-        public static Matrix4 TransformationFromCoordinateSystem(Vec3 origin, Vec3 axisX, Vec3 axisZ)
-            => TransformationFromCoordinateSystem(origin, axisX, axisZ.Cross(axisX), axisZ);
+        /// <summary>Callers of two host versions: (zero origin, x axis, z axis; y completes it) and (x axis, z axis, y axis).</summary>
+        public static Matrix4 TransformationFromCoordinateSystem(Vec3 originOrAxisX, Vec3 axisXOrZ, Vec3 axisZOrY)
+            => originOrAxisX.isZeroVector
+                ? TransformationFromCoordinateSystem(originOrAxisX, axisXOrZ, axisZOrY.Cross(axisXOrZ), axisZOrY)
+                : TransformationToCoordinateSystem(originOrAxisX, axisZOrY, axisXOrZ);
 
         public Vec3 MultDirMatrix(Vec3 v) => new Vec3(
             M[0, 0] * v.X + M[0, 1] * v.Y + M[0, 2] * v.Z,
@@ -181,8 +183,6 @@ namespace DentalBaseDotNet
         }
 
         public Matrix4 GetOrthonormalized3(bool keepTranslation) => GetNearestOrthogonalMatrix3(keepTranslation);
-
-        public static Matrix4 TransformationFromCoordinateSystem(Vec3 axisX, Vec3 axisY, Vec3 axisZ) => TransformationToCoordinateSystem(axisX, axisY, axisZ);
 
         /// <summary>Splits the matrix into its translation, its 3x3 part, the scaling along the columns and the 3x3 part without that scaling.</summary>
         public void GetTransform(ref Vec3 translation, ref Matrix4 rotation, ref Vec3 scaling, ref Matrix4 rotationWithoutScaling)
