@@ -162,6 +162,8 @@ namespace DentalProcessorControls
     public abstract void RefreshColorScanButton(object sender);
     public abstract bool? DoesControlWriteDataToHardDiscOnAccept_MessageBoxResultFromMainWindow { get; }
     public abstract bool IsMainWindowClosingGoingOn { get; }
+    // Brings the group selector up to date with the jaw now.
+    public abstract void GroupSelectorForceUpdateNow();
     
     /// <summary>
     /// Aborts wizard. Logically for wizard but allows to abort also different processors but only main window wizard type.

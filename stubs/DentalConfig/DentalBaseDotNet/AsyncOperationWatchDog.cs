@@ -12,5 +12,8 @@ namespace DentalBaseDotNet
         public string MainStepLabel { get; set; }
 
         public int ProgressMainStep { get; set; }
+        // The sub-steps of the current step (-1 while unknown) and the one reached.
+        public int SubStepCount { get; set; } = -1;
+        public int ProgressSubStep { get; set; }
     }
 }

@@ -25,4 +25,7 @@ public enum RetVal
     RETVAL_ERR_CANT_INIT_MESH,
     NoError,
     CODE_BUSY,
+    Cancel,
+    InvalidCall,
+    NothingFound,
 }

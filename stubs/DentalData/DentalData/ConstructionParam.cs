@@ -142,4 +142,5 @@ public enum ConstructionParam
     OnTheFlyFreeforming_Offset_SegmentedMolars,
     SlidingDistance_VPMarginLine_LibraryModelSegmented,
     SlidingDistance_VPMarginLine_LibraryModelSegmented_Molars,
+    MergePartsSuitableForPrinting,
 }

@@ -9,7 +9,7 @@ public class Jaw : IJaw
     public List<Tooth> SelectedTeeth { get; set; } = new();
     public bool IsUpperJaw { get; set; }
     // Set while the jaw has changes that are not saved in the scene.
-    public bool NeedSaveScene { get; set; }
+    public bool? NeedSaveScene { get; set; }
 
     // The scan data's up direction as loaded; onUpperJaw tells whether it was given on the upper jaw.
     public Vec3 DefaultScanDataOrientationAxis { get; set; } = Vec3.AxisZ;

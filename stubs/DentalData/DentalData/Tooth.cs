@@ -246,4 +246,7 @@ public class Tooth
 
     // Whether the gingiva around the implant was preconditioned (shaped by a temporary).
     public bool PreconditionedGingiva { get; set; }
+    public string FilenamePrefix { get; set; }
+    public string MaterialProstheticMonoblock { get; set; }
+    public string MaterialProstheticGingiva { get; set; }
 }

@@ -255,23 +255,46 @@ public class ToothPart : ViewerObject
     // Adds the parts to the merged part's sources, each once.
     public void MergedPartSourceToothPartsAddList(IEnumerable<ToothPart> parts)
     {
-    foreach (var part in parts)
-        if (!MergedPartSourceToothParts.Contains(part))
-            MergedPartSourceToothParts.Add(part);
+        foreach (var part in parts)
+            if (!MergedPartSourceToothParts.Contains(part))
+                MergedPartSourceToothParts.Add(part);
     }
 
     // Adds the parts and, of the given types, their sources to the merged part's sources.
     public void MergedPartSourceToothPartsAddListRecursive(IEnumerable<ToothPart> parts, ToothPartTypeCollection types)
     {
-    foreach (var part in parts)
-    {
-        MergedPartSourceToothPartsAddList(new[] { part });
-        MergedPartSourceToothPartsAddList(part.MergedPartSourceToothPartsGetByType(types, true));
-    }
+        foreach (var part in parts)
+        {
+            MergedPartSourceToothPartsAddList(new[] { part });
+            MergedPartSourceToothPartsAddList(part.MergedPartSourceToothPartsGetByType(types, true));
+        }
     }
 
     // The host writes the part to a debug file; nothing is written here.
     public void __SaveToDebugFile(string fileName)
     {
     }
+
+    // Whether the merged part was made for selective laser melting (null: not a merged part).
+    public bool? MergedPartIsSLMOptimized { get; set; }
+
+    // The host counts the mesh's bodies and holes by size; the mesh analysis is absent, so nothing is counted here.
+    public void AnalyzeMeshAndFindHoles(ref int bodyCount, ref int holesMedium, ref int holesVeryLarge, ref int holeCount, ref int holesLarge, object progress)
+    {
+    }
+
+    // The host marks the triangles that cut each other; the mesh analysis is absent, so none are found here.
+    public RetVal VisualizeSelfIntersectingTriangles(bool visualize) => RetVal.NothingFound;
+
+    // Runs the named context menu command of the part (the host's mesh commands); none runs here.
+    public void ContextMenu_OnMethod(ObjectPartInfo info, string method)
+    {
+    }
+
+    // Renders the part's colors again.
+    public void RefreshColors()
+    {
+    }
+
+    public RetVal SaveToFileForProduction(string fileName) => SaveToFileForProduction(fileName, null);
 }

@@ -422,5 +422,17 @@ namespace DentalData
         OrthoPlanRestorativeToothModel = -4401,
         RestorativeToothModelBeforeAdaptation = -4402,
         ImportedImage = -4801,
+        ProstheticMonoblock = -4107,
+        SetSuperstructure = -4108,
+        SetSuperstructureDetailedArea = -4109,
+        Backside = -4110,
+        ConnectorSpace = -4111,
+        ProductionModelBackside = -4112,
+        ProductionModelConnectorSpace = -4113,
+        SetVirtualGingiva = -4114,
+        SetConnector = -4115,
+        Situation = -4116,
+        SituationGingiva = -4117,
+        Model = -4118,
     }
 }

@@ -89,4 +89,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     // The production blank part types (the blank, its decoration and its allowed area marker).
     public static ToothPartTypeCollection ProductionBlankTypes => new(ToothPartType.ProductionBlank);
     public static ToothPartTypeCollection ProductionBlankMarkerTypes => new(ToothPartType.ProductionBlankDecoration, ToothPartType.ProductionBlankAllowedAreaMarker);
+    // The merged bridges or wax-ups, and the parts saved as they are, without merging: the host's lists are not known here.
+    public static ToothPartTypeCollection MergedBridgesOrWaxups => MergedParts;
+    public static ToothPartTypeCollection PartsThatAreSavedWithoutMerging => new();
 }

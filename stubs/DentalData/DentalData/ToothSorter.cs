@@ -27,6 +27,9 @@ public static class ToothSorter
     public static List<List<Tooth>> FindBridges(List<Tooth> teeth, bool includePontics)
         => teeth.Select(t => FindBridge(t, includePontics)).Where(b => b != null).ToList();
 
+    // The bridges the teeth belong to, with their pontics.
+    public static List<List<Tooth>> FindBridges(List<Tooth> teeth) => FindBridges(teeth, true);
+
     // From the patient's right (quadrants 1 and 4) to the left (quadrants 2 and 3); upper before lower at one position.
     public static void SortTeethAlongJaw(List<Tooth> teeth) => teeth.Sort(SortTeethAlongJawCompare);
 

@@ -19,4 +19,15 @@ public class ToothProcessorException : Exception
 
     // Asks the user to accept a prototype feature; no dialog can be shown here, so it is not accepted.
     public static bool ShowPrototypeWarningMessage(string descriptionKey, bool showCancel) => false;
+
+    public ToothProcessorException(string message, bool error) : base(message) => Error = error;
+
+    // The errors added to the exception, with the tooth each is about.
+    public List<KeyValuePair<string, DentalData.Tooth>> Errors { get; } = new();
+
+    public void AddError(string message, DentalData.Tooth tooth)
+    {
+        Errors.Add(new KeyValuePair<string, DentalData.Tooth>(message, tooth));
+        Error = true;
+    }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's DentalHelperLib.ConstructionInfoFileWriter: the construction info files of a project
+// Stand-in for the CAD host's DentalData.ConstructionInfoFileWriter (its callers name it in DentalData): the construction info files of a project
 // (one line per saved part file, written next to the project).
 using System.IO;
 using DentalBaseDotNet;
@@ -6,7 +6,7 @@ using DentalConfig;
 using DentalData;
 using DentalProcessors.Models.Interface.Services;
 
-namespace DentalHelperLib;
+namespace DentalData;
 
 public static class ConstructionInfoFileWriter
 {
@@ -26,6 +26,9 @@ public static class ConstructionInfoFileWriter
     public static List<ToothPart> FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(Jaw jaw, InfoType infoType, List<ToothPart> exclude)
         => FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(jaw, ConstructionInfoType.Construction, exclude, false);
 
+    public static List<ToothPart> FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(Jaw jaw, InfoType infoType, List<ToothPart> exclude, bool includeSavedButMissing)
+        => FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(jaw, ConstructionInfoType.Construction, exclude ?? new List<ToothPart>(), includeSavedButMissing);
+
     /// <summary>With includeSavedButMissing: the production parts (those with a save file name) whose file is gone.</summary>
     public static List<ToothPart> FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(Jaw jaw, ConstructionInfoType infoType, List<ToothPart> exclude, bool includeSavedButMissing)
         => !includeSavedButMissing || infoType == ConstructionInfoType.Disabled || jaw is null ? new()
@@ -35,6 +38,7 @@ public static class ConstructionInfoFileWriter
     public enum InfoType
     {
         Undefined,
+        Basic,
         TRY_MATCH_WITH_CARIES_REMOVAL_FILE_NAME,
         WHEN_LOADING_FILES_SYSTEM_TRIES__TRY_MATCH_WITH_CONSTRUCTION_FILE_NAME,
         WHEN_LOADING_FILES_SYSTEM_TRIES__TRY_READ_PARTIAL_FRAMEWORK_INFORMATION_FROM_XML_FILE_AS_TEXT,
@@ -44,4 +48,37 @@ public static class ConstructionInfoFileWriter
 
     // The construction info of a saved file; the host reads its info files, none are read here (null, nothing applied).
     public static ConstructionInfoFileXML.ConstuctionInfo FindConstructionInfoFileForSavedFile(string filename, ref string constructionInfoFileApplied, InfoType infoType, bool strict) => null;
+
+    /// <summary>Writes the basic construction info file of the jaw's saved parts; false with the reason when it cannot.</summary>
+    public static bool ExportConstructionInfo(Jaw jaw, out string errorMessage)
+    {
+        errorMessage = null;
+        if (jaw?.ProjectDir is null)
+        {
+            errorMessage = "NoProjectDir";
+            return false;
+        }
+        ExportConstructionInfoFiles(jaw, new List<ToothPartType>(), jaw.AllParts.Where(p => p.SaveFileName != null).ToList(), null, null);
+        return true;
+    }
+
+    /// <summary>The construction info file of the jaw (the one ExportConstructionInfoFiles writes).</summary>
+    public static string GetConstructionInfoFileNameByType(Jaw jaw, InfoType infoType) => jaw?.ProjectDir is null ? null : Path.Combine(jaw.ProjectDir, "ConstructionInfo.txt");
+
+    /// <summary>Copies the saved files of the parts into the external nesting queue folder; returns the files queued.</summary>
+    public static List<string> PopulateExternalNestingQueueDir(List<ToothPart> parts)
+    {
+        string dir = DentalData.Config.ApplicationSettings.ExternalNestingQueueDir;
+        var queued = new List<string>();
+        if (string.IsNullOrEmpty(dir) || parts == null)
+            return queued;
+        Directory.CreateDirectory(dir);
+        foreach (var file in parts.Select(p => p.SaveFileName).Where(f => f != null && File.Exists(f)))
+        {
+            string target = Path.Combine(dir, Path.GetFileName(file));
+            File.Copy(file, target, true);
+            queued.Add(target);
+        }
+        return queued;
+    }
 }

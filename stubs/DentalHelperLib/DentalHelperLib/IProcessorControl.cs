@@ -250,7 +250,7 @@ namespace DentalHelperLib
 
         // forceAutoSave: saved even without changes; the file name starts with the prefix.
         public Task<bool> AutoSaveSceneToProjectDirForProcessorAsync(bool forceAutoSave, bool saveToothFacesAfterSceneToProjectDirEvenIfHasNoChanges, string fileNamePrefix, bool showErrors = true)
-            => AutoSaveSceneToProjectDirForProcessorAsync(true, showErrors, fileNamePrefix);
+            => AutoSaveSceneToProjectDirForProcessorAsync(true, showErrors);
 
         // Set while preparing: the host goes on to the next step as soon as the control is prepared.
         public bool AutoNextAfterPrepare { get; set; }
@@ -394,9 +394,10 @@ namespace DentalHelperLib
             return Task.FromResult(false);
         }
 
-        public Task<bool> AutoSaveSceneToProjectDirForProcessorAsync(bool waitForCompletion, bool showErrors, string fileNameSuffix)
+        // Null when the host did not try to save.
+        public async Task<bool?> AutoSaveSceneToProjectDirForProcessorAsync(bool waitForCompletion, bool showErrors, string fileNameSuffix)
         {
-            return AutoSaveSceneToProjectDirForProcessorAsync(waitForCompletion, showErrors);
+            return await AutoSaveSceneToProjectDirForProcessorAsync(waitForCompletion, showErrors);
         }
 
         // Reports the exception and shows it to the user.
@@ -411,5 +412,11 @@ namespace DentalHelperLib
         public Type NextProcessorOverride { get; set; }
         // Whether the control has its own RejectAsync (the host's controls that do override this).
         public virtual bool ImplementsRejectAsync => false;
+
+        // Whether a scene saved while this control is open remembers the control, to open it again on loading.
+        public bool SaveSceneShallRememberWhenThisControlWasOpen { get; set; } = true;
+
+        // The older name of ApplyDefaultVisibilitiesOpacitiesAndMouseColliderStates.
+        public void ApplyDefaultVisibilites() => ApplyDefaultVisibilitiesOpacitiesAndMouseColliderStates();
 }
 }

@@ -8,5 +8,9 @@ namespace DentalHelperLib
         Expert,
         Operator,
         SmileDesign,
+        ContinueInWizard,
+        Done,
+        Production,
+        Continue,
     }
 }

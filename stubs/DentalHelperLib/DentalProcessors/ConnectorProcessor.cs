@@ -65,5 +65,7 @@ namespace DentalProcessors
 
         public static Dictionary<ToothPart, ConstructionParamCollection> CheckConnectorSizeConstraints(List<Tooth> teeth, bool showErrors)
             => new Dictionary<ToothPart, ConstructionParamCollection>();
+        // Checks the bridges' insertion directions for milling and shows what fails; the host's check is absent, so all pass here.
+        public static bool CheckBridgeInsertionDirectionForMillingAndShowError(List<List<Tooth>> bridges) => true;
     }
 }

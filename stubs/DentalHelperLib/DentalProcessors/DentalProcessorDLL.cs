@@ -19,5 +19,8 @@ namespace DentalProcessors
 
         // Whether the native library supports nesting inside the CAD.
         public static bool NestingInCADSupported { get; set; }
+
+        // Whether the native library supports the nesting.
+        public static bool NestingSupported { get; set; }
 }
 }

@@ -21,5 +21,8 @@ namespace DentalProcessors
         public static void AppendMeshDataStringToAllSubObjects(DentalData.ToothPart part, string key, string value) => part.SetMeshData_String(key, value);
 
         public static void AppendMeshDataDirectionToAllSubObjects(DentalData.ToothPart part, string key, DentalBaseDotNet.Vec3 value) => part.SetMeshData_Direction(key, value);
+        // The parts of the modified types on the teeth, which the nesting can take.
+        public static List<DentalData.ToothPart> FindPossiblePartsForNesting(List<DentalData.Tooth> teeth, DentalData.ToothPartTypeCollection modifiedParts) =>
+            teeth == null || modifiedParts == null ? new List<DentalData.ToothPart>() : teeth.SelectMany(t => t.GetAllPartsByType(modifiedParts)).Distinct().ToList();
     }
 }

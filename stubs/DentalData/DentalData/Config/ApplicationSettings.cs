@@ -710,4 +710,34 @@ public static class ApplicationSettings
     public static double IATM_Symmetry_OccludedControlsOpacity { get; set; }
     // The tab of the placement control used last.
     public static int CorrectPlacementProcessorControlNewLastTabIndex { get; set; }
+    public static bool MergePartsShowProceedToProductionRunStandAloneNesting { get; set; }
+    public static bool? MergePartsShowProceedToProduction { get; set; }
+    public static bool MergePartsProceedToProductionRunStandAloneNestingExecutableUsingProjectDirAsWorkingDirectory { get; set; }
+    public static bool MergePartsProceedToProductionRunStandAloneNestingExecutableRunMinimized { get; set; }
+    public static bool TotalProsthesisAllowMergeToMonoblockShowExpertModeButtonAbortResults { get; set; }
+    public static bool MergedPartsSaveSceneByDefault { get; set; }
+    public static bool TotalProsthesisAllowMergeToMonoblockShowProceedToProductionButton { get; set; }
+    public static bool TotalProsthesisAllowMergeToMonoblockShowDoneButton { get; set; }
+    public static bool TotalProsthesisAllowMergeToMonoblockShowExpertModeButton { get; set; }
+    public static bool TotalProsthesisAllowMergeToMonoblockInWizardHideSaveSceneForContinue { get; set; }
+    public static bool MergePartsLaserMeltingDisabledForDebugging { get; set; }
+    public static bool MergePartsLaserMeltingShowOpenEdgesWarning { get; set; }
+    public static bool MergePartsLaserMeltingShowOpenEdgesWarningSearchGeometryErrors { get; set; }
+    public static bool MergePartsShowErrorMessageAsNotification { get; set; }
+    public static bool MergePartsShowEnqueueMessageBoxForLocalProductionExternal { get; set; }
+    public static bool TotalProsthesisAllowMergeToMonoblockShowMessageBoxCSD { get; set; }
+    public static bool MinThicknessShowWarningOnRemainingError { get; set; }
+    public static bool AutoRunReportProcessorExceptionsAsCrashReports { get; set; }
+    public static bool MinThicknessShowWarningOnRemainingErrorIsHardBlock { get; set; }
+    public static bool BridgeConstraintsAlwaysUseSamplingCheckForMergedMeshes { get; set; }
+    public static bool TotalProsthesisAllowMergeToMonoblockAlwaysAllow3DPrintMode { get; set; }
+    public static bool? TotalProsthesisAllowMergeToMonoblockAlwaysPrefer3DPrintMode { get; set; }
+    public static bool TotalProsthesisAllowMergeToMonoblockInWizardAlwaysAutoStart { get; set; }
+    public static string MergePartsProceedToProductionRunStandAloneNestingExecutable { get; set; }
+    public static string MergePartsProceedToProductionRunStandAloneNestingExecutableArguments { get; set; }
+    public static string FilenameTemplate { get; set; }
+    public static string ReconstructionFilenameMarker { get; set; }
+    public static string OutputDisabledFileExtensionMarker { get; set; }
+    public static string ExternalNestingQueueDir { get; set; }
+    public static string TotalProsthesisAllowMergeToMonoblockAlwaysPrefer3DPrintModeMaterialRegex { get; set; }
 }

@@ -1,0 +1,9 @@
+// Stand-in for the CAD host's DentalProcessors.FreeformMergedProcessor: the freeforming of merged parts.
+using DentalHelperLib;
+
+namespace DentalProcessors
+{
+    public class FreeformMergedProcessor : IProcessor
+    {
+    }
+}
