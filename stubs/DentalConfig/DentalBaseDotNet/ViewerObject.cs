@@ -114,7 +114,7 @@ public class ViewerObject : IDisposable
     public MeshPointInfo GetVertexAt(int vertexID) => new MeshPointInfo { VertexID = vertexID };
 
     // Where the ray meets the mesh: the mesh is the host kernel's, so there is no hit here.
-    public MeshPointInfo findRayIntersection(Ray ray) => null;
+    public ObjectPartInfo findRayIntersection(Ray ray) => null;
 
     public List<string> GetMeshDataKeys() => meshData.Keys.ToList();
     public void ClearMeshData(string key) => meshData.Remove(key);
@@ -185,6 +185,7 @@ public class ViewerObject : IDisposable
     public void Refresh(bool geometry, bool normals, bool colors, bool redraw) { }
     public void Refresh() => Refresh(true, true, true, true);
     public void SetTexture(int index, bool enabled) => Textures[index] = enabled;
+    public void RemoveTexture(int index) { Textures.Remove(index); textureImages.Remove(index); }
     private readonly Dictionary<int, Texture> textureImages = new();
     public void SetTexture(int index, bool enabled, Texture texture) { Textures[index] = enabled; textureImages[index] = texture; }
     // The texture image in the channel, or null without one.
@@ -430,4 +431,16 @@ public class ViewerObject : IDisposable
     else
         meshData.Remove(key);
     }
+
+    // Never hidden when objects far from the view's focus are hidden.
+    public bool HideDistantObjects_NeverHideThis { get; set; }
+
+    // Builds the mesh's search structures; there is no mesh here.
+    public void InitMeshAccelerators(bool triangles, bool vertices) { }
+
+    // The change counters of the object's mesh and placement.
+    public ViewerObjectChangeNumbers ViewerObjectChangeNumbers { get; set; }
+
+    // The point of this object nearest to the other object (near the hint); there is no geometry kernel here, so none.
+    public ObjectPartInfo findNearestPoint(ViewerObject other, ObjectPartInfo hint) => null;
 }

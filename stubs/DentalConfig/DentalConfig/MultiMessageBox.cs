@@ -26,7 +26,8 @@ namespace DentalConfig
 
         public static MessageBoxResult Answer { get; set; } = MessageBoxResult.None;
 
-        public static MessageBoxResult Show(string message, string[] buttons) => Answer;
+        // The index of the button chosen (ChosenOption).
+        public static int Show(string message, string[] buttons) => ChosenOption;
 
         // The index of the chosen option; -1 (closed) unless the caller sets ChosenOption.
         public static int ChosenOption { get; set; } = -1;
@@ -54,6 +55,12 @@ namespace DentalConfig
             if (additionalOptions != null)
                 additionalOptions.DoItForAllCheckBoxResult = additionalOptions.DoItForAllCheckBox;
             return ChosenOption;
+        }
+
+        // The owner may be the host's main window given through its contract.
+        public static int Show(string title, string description, object owner, List<MultiMessageBoxItemData> options, string details, MessageBoxImage image, AdditionalOptions additionalOptions)
+        {
+            return Show(title, description, details, owner as Window, options, image, additionalOptions);
         }
 
         public static int Show(string title, string description, Window owner, List<MultiMessageBoxItemData> options, string details, MessageBoxImage image, AdditionalOptions additionalOptions)

@@ -42,5 +42,22 @@ namespace DentalNesting
 
         // The slot of that id, else the first slot.
         public MaterialBlockSlot GetDefaultSlot(string preferredSlotId) => Slots?.Find(s => s.ID == preferredSlotId) ?? Slots?.FirstOrDefault();
+
+
+
+
+        public bool IsSupportHolderMaterial { get; set; }
+
+        public string MaterialColor { get; set; }
+
+        public List<MaterialBlockColorType> MaterialColorList { get; set; } = new List<MaterialBlockColorType>();
+
+        // The first colour of the list is the main one.
+        public MaterialBlockColorType MaterialColorTypeMain => MaterialColorList.Count > 0 ? MaterialColorList[0] : null;
+
+        // The descriptor of the real blank this one stands for in a CAD nesting (null: none).
+        public string UseForNestingInCADAsProxyFor { get; set; }
+
+        public MaterialBlockColorType FindColorByColorName(string colorName) => string.IsNullOrEmpty(colorName) ? null : MaterialColorList.Find(c => c.ColorName == colorName);
     }
 }

@@ -81,4 +81,7 @@ public static class ConstructionInfoFileWriter
         }
         return queued;
     }
+
+    // The axis the height of a part is measured along: its tooth's insertion direction (NaN without a tooth).
+    public static Vec3 GetEstimatePartMeasurementHeightAxis(ToothPart part) => part.Tooth?.GetInsertionDirection(out _, true) ?? Vec3.NaN;
 }

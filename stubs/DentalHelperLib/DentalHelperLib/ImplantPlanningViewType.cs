@@ -6,5 +6,9 @@ namespace DentalHelperLib
         Undefined,
         Axial,
         JawAxis,
+        AnyPanoramic,
+        EmergenceProfile,
+        Secondary2D,
+        Panoramic,
     }
 }

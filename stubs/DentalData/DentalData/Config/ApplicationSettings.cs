@@ -58,6 +58,7 @@ public static class ApplicationSettings
     public static bool StudyModelHidePrototypeWarning { get; set; }
     public static double TotalProsthesisMaxProstheticBaseHeight { get; set; }
     public static bool TotalProsthesisShowMillingDiameter { get; set; }
+    public static bool TotalProsthesisDisableModelAnalysisStepRelievedPapillaeArea { get; set; }
     public static bool TotalProsthesisWriteOldVersionConstructionPramsForBackwardCompatibility { get; set; }
     public static bool TotalProsthesisShowBaseBottomMaxAllowedUndercut { get; set; }
     public static bool TotalProsthesisShowBaseBottomBlockOutOffset { get; set; }
@@ -678,6 +679,56 @@ public static class ApplicationSettings
     public static bool ProductionBlankShowWarningsForIncompatibleMaterialColors { get; set; }
     public static bool ProductionBlankAllowToSelectBlankThatDoesNotMatchMaterialNameFilter { get; set; }
     public static bool ProductionBlankAllowToSelectBlankThatDoesNotMatchMaterialNameFilterIsHardBlock { get; set; }
+
+    public static int SpaceRulerDisplayDecimals2D { get; set; }
+    public static double SpaceRulerSurfaceAngleNormalRadius { get; set; }
+    public static bool SpaceRulerTouchScreenBehaviorFilterMouseEvents { get; set; }
+    public static bool SpaceRulerOnlyOnObjectsWithTriangles { get; set; }
+    public static bool SpaceRulerOnlyOnObjectsWithTriangles_AllowDicom { get; set; }
+    public static bool SpaceRulerNearestPointPairButton { get; set; }
+    public static bool SpaceRulerAllowMillingDiameter { get; set; }
+    public static bool IsSingleInstanceModeActivated { get; set; }
+    public static bool NestingAllowImportOfExternalPlacement { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementAllowChangeMachineInFullNesting { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementAllowChangeMachineInFullNestingButOnlyIfNoBlankIsLoaded { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementAskUser { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementBlankCreationAutoAccept { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementBlankCreationAutoAcceptAutoRunToolPath { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementBlankCreationAutoAcceptAutoShowToolPath { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementBlankCreationAutoDisabledInFullNesting { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementBlankHideBlankLibrary { get; set; }
+    public static string NestingAllowImportOfExternalPlacementBlankOverrideMaterialBlockLotNrDefault { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementBlankOverrideMaterialBlockLotNrEnabledAndRequired { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementBlankScaleFactorMustBeConfirmedInStandardNesting { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementRequireAvailableMachineInFullNesting { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementSingleToothBlankSkipMultiToothImport { get; set; }
+    public static bool NestingAllowImportOfExternalPlacementWhenLoadingToFullNesting { get; set; }
+    public static bool NestingAllowMultipleCAMWindows { get; set; }
+    public static bool NestingAllowPreformBlankDentureNesting { get; set; }
+    public static bool NestingAllowRestartToolCalculationAfterAutomaticCancel { get; set; }
+    public static bool NestingAlwaysCreateSupportsOnAddToNesting { get; set; }
+    public static bool NestingAlwaysPreselectAColorIfMaterialColorListIsPresent { get; set; }
+    public static bool NestingAlwaysPreselectAColorIfMaterialColorListIsPresentButNotWithExistingBlankThatHasColor { get; set; }
+    public static bool NestingAutoSaveOnClosing { get; set; }
+    public static bool NestingLoadCNC_APT_Temp_Files { get; set; }
+    public static bool NestingMaterialBlockCreatePrototypesOnLoadIfRequired { get; set; }
+    public static string NestingQueueDir { get; set; }
+    public static bool NestingQueueReflectChangesToNesting { get; set; }
+    public static bool NestingQueueWatchFileSystem { get; set; }
+    public static bool NestingQueueWatchFileSystemSingleInstanceMode { get; set; }
+    public static bool NestingShowAddRemoveMesh { get; set; }
+    public static bool NestingShowEditReconstructionControl { get; set; }
+    public static bool NestingShowEditReconstructionControlOnDataImport { get; set; }
+    public static bool NestingShowLoadImage2DTool { get; set; }
+    public static bool NestingShowMachineSelectorChangeWarnings { get; set; }
+    public static bool NestingShowMaterialBlockLibraryOnStartup { get; set; }
+    public static bool NestingShowNestingQueueOnStartup { get; set; }
+    public static bool NestingShowRegistrationTool { get; set; }
+    public static bool NestingShowSpaceRuler { get; set; }
+    public static bool NestingViewClipPlaneSelector { get; set; }
+    public static string ShowDentalRenderEffectControlKey { get; set; }
+    public static bool ShowViewerBackgroundSettingsControl { get; set; }
+    public static bool NestingAllowAutoDetectInCAM { get; set; }
     // The placement control (CorrectPlacementProcessorControlNew): chain mode, on-the-fly freeforming and its symmetry options.
     public static bool ChainModeResetUseBackupInfo { get; set; }
     public static bool ChainModeWithOnTheFly_ApplyOnMouseUp_Allowed { get; set; }
@@ -740,4 +791,15 @@ public static class ApplicationSettings
     public static string OutputDisabledFileExtensionMarker { get; set; }
     public static string ExternalNestingQueueDir { get; set; }
     public static string TotalProsthesisAllowMergeToMonoblockAlwaysPrefer3DPrintModeMaterialRegex { get; set; }
+
+    // Whether the implant planning shows its debug helpers.
+    public static bool ImplantPlanningDebugMode { get; set; }
+    // Where implant libraries are downloaded from.
+    public static string ImplantLibraryDownloadURL { get; set; }
+    // The ortho restorative placement (OrthoRestorativesCorrectPlacementProcessorControl): whether the user is asked before
+    // restorative models are created, and which steps follow it in the ortho wizard (gingiva design: 0 never, 1 after the ortho
+    // plan's placement only, above 1 also for teeth with a gingiva dentin wall).
+    public static bool OrthoRestorativeCreateOrthoModelsAskUser { get; set; }
+    public static bool SolverenOrthoModeShowFreeformToothAfterOrthoRestorativesCorrectPlacementProcessor { get; set; }
+    public static int SolverenOrthoModeShowOrthoGingivaDesignAfterOrthoRestorativesCorrectPlacementProcessor { get; set; }
 }
