@@ -451,7 +451,7 @@ namespace DentalProcessorControls
         }
 
         /// <summary>Offers to delete the blank of the unit under the mouse.</summary>
-        private void Viewer_GetContextMenuStripContent(object sender, System.Windows.Forms.ToolStripItemCollection items)
+        private void Viewer_GetContextMenuStripContent(System.Windows.Forms.ToolStripItemCollection items, ObjectPartInfo objectPartInfo)
         {
             if (Processor == null || VisualizationOnlyModeNeverChangeBlanksOrData)
                 return;

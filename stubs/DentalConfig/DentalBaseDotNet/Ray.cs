@@ -13,16 +13,6 @@ public record struct Ray(Vec3 Origin, Vec3 Direction)
     // The point of the ray nearest to p (the origin for points behind it).
     public Vec3 GetNearestPoint(Vec3 p) => GetPoint(Math.Max(0.0, (p - Origin).Dot(Direction) / Direction.Dot(Direction)));
 
-    // Where the ray (either way along its line) meets the plane; false when it runs parallel to it.
-    public bool Intersect(CPlane plane, ref Vec3 point)
-    {
-        double along = plane.Normal.Dot(Direction);
-        if (along == 0 || double.IsNaN(along))
-            return false;
-        point = GetPoint(-plane.SignedDistance(Origin) / along);
-        return true;
-    }
-
     // The point where the ray's line meets the plane; false for an invalid ray or one parallel to the plane.
     public bool Intersect(CPlane plane, ref Vec3 point)
     {

@@ -81,6 +81,6 @@ namespace DentalConfig
         public static int Show(string message, Window owner, params string[] buttonKeywords) => ChosenOption;
 
         // The buttons named by their translation keywords; the index of the chosen one.
-        public static int Show(string title, string description, Window owner = null, string[] buttonsTags = null) => ChosenOption;
+        public static int Show(string title, string description, Window owner, string[] buttonsTags) => ChosenOption;
     }
 }

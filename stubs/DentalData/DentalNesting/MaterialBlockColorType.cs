@@ -6,10 +6,3 @@ namespace DentalNesting
         public string ColorName { get; set; }
     }
 }
-// Stand-in for the CAD host's DentalNesting.MaterialBlockColorType: one colour a blank type comes in.
-namespace DentalNesting
-{
-    public class MaterialBlockColorType
-    {
-    }
-}

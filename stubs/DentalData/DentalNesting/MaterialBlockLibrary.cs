@@ -24,9 +24,6 @@ namespace DentalNesting
         public void Dispose()
         {
         }
-        public List<MaterialBlockLibraryEntry> Entries { get; } = new List<MaterialBlockLibraryEntry>();
-
-        public MaterialBlockLibraryEntry FindEntryByFullPath(string fullPath) => Entries.Find(e => Nesting.ArePathsEqual(e.FullPath, fullPath));
 
         // The host builds the blank from the entry's prototype file on the nesting; there are no prototypes here, so no block.
         public static MaterialBlock CreateBlockFromPrototypeOnTemporaryNesting(Nesting nesting, MachineDescriptor machine, MaterialBlockLibraryEntry entry, string autoSaveFileName, string autoSaveLongExtension,
@@ -36,7 +33,7 @@ namespace DentalNesting
 
         public System.Collections.ObjectModel.ObservableCollection<MaterialBlockLibraryEntry> MaterialEntries { get; } = new System.Collections.ObjectModel.ObservableCollection<MaterialBlockLibraryEntry>();
 
-        public IEnumerable<MaterialBlockLibraryEntry> Entries => MaterialEntries;
+        public System.Collections.ObjectModel.ObservableCollection<MaterialBlockLibraryEntry> Entries => MaterialEntries;
 
         public bool IsLoadingAsync { get; set; }
 

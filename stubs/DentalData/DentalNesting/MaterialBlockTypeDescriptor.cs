@@ -26,7 +26,6 @@ namespace DentalNesting
         public double Length { get; set; } = double.NaN;
         public double Height { get; set; } = double.NaN;
         public double MaterialBlockRenderEffectOpacity { get; set; } = double.NaN;
-        public List<MaterialBlockColorType> MaterialColorList { get; set; }
         public double? ProductionBlankOverrideAllowedBlankDistance { get; set; }
         public double SupportHolderReconstructionRotationAngleBridges { get; set; } = double.NaN;
         public double SupportHolderReconstructionRotationAngleSingleCrowns { get; set; } = double.NaN;

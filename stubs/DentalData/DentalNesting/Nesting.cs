@@ -104,19 +104,7 @@ namespace DentalNesting
 
         public DentalBaseDotNet.ViewerObject MaterialBlockAllowedNonCollisionAreaWhereMaterialSpaceDistanceWasTrimmedAway { get; set; }
 
-        // Empties the nesting (its block and reconstructions).
-        public void Clear(bool removeFromScene = true)
-        {
-            MaterialBlock = null;
-            Reconstructions.Clear();
-        }
-
         public void Dispose() => Clear();
-
-        // The host reloads the machine's collision objects; there are none here.
-        public void ReloadCollisionObjects(bool force)
-        {
-        }
 
         public void SetCurrentMachineDescriptor(MachineDescriptor machine, bool allowNestingReferences) => CurrentMachineDescriptor = machine;
 
