@@ -255,4 +255,7 @@ public class Tooth
 
     // The sleeve, kit and drill protocol of the tooth's surgical guide; null while none is set.
     public DentalData.SurgicalGuide.SurgicalGuideConfiguration SurgicalGuideConfiguration { get; set; }
+
+    // Whether the tooth belongs to a prosthesis set up in the predefined prosthesis editor.
+    public bool ContainedInPredefinedProsthesEditor { get; set; }
 }

@@ -310,4 +310,7 @@ public class ToothPart : ViewerObject
         List<double> d = BoundingBoxO.Corners.Select(c => c.Dot(a)).ToList();
         return d.Max() - d.Min();
     }
+
+    // The part's axes (rotation and element axes) take the transformation; no axes are kept here, so the matrix is only applied to the part's placement.
+    public void ApplyTransformationToToothPartAxes(Matrix4 matrix) => MatrixToWorld *= matrix;
 }
