@@ -147,6 +147,7 @@ public enum ConstructionParam
     OnTheFlyFreeforming_Offset_SegmentedMolars,
     SlidingDistance_VPMarginLine_LibraryModelSegmented,
     SlidingDistance_VPMarginLine_LibraryModelSegmented_Molars,
+    MergePartsSuitableForPrinting,
     BennettLeftAngle,
     BennettRightAngle,
     CondylarTiltLeft,
