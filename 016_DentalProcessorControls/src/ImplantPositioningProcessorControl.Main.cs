@@ -1018,14 +1018,12 @@ namespace DentalProcessorControls
                 mesh.Visible = true;
         }
 
-        /// <summary>On the first start of the step (not when the processor was attached again) the group selector is shown.</summary>
+        /// <summary>On the first start of the step (not when the processor was attached again) the main window shows the group selector.</summary>
         private void SetVisibilityOfGroupSelectorOnFirstStartOfProcessor()
         {
             if (!_reattachedProcessor)
-                ShowGroupSelector = true;
+                (DentalCADWindow as DentalCADWindow)?.ShowGroupSelector();
         }
-
-        public bool ShowGroupSelector { get; set; }
 
         /// <summary>On the first start the iso surface threshold of the DICOM data starts at its X-ray threshold.</summary>
         private void SetBoneDensityThresholdOnFirstStartOfProcessor()
