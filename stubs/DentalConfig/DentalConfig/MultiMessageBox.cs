@@ -26,7 +26,9 @@ namespace DentalConfig
 
         public static MessageBoxResult Answer { get; set; } = MessageBoxResult.None;
 
-        public static MessageBoxResult Show(string message, string[] buttons) => Answer;
+        // The callers of this form come from two host versions: some read the chosen button's index (ChosenOption), others the
+        // answer (Answer); the result gives each what it reads.
+        public static MultiMessageBoxResult Show(string message, string[] buttons) => new MultiMessageBoxResult(ChosenOption, Answer);
 
         // The index of the chosen option; -1 (closed) unless the caller sets ChosenOption.
         public static int ChosenOption { get; set; } = -1;
@@ -56,6 +58,12 @@ namespace DentalConfig
             return ChosenOption;
         }
 
+        // The owner may be the host's main window given through its contract.
+        public static int Show(string title, string description, object owner, List<MultiMessageBoxItemData> options, string details, MessageBoxImage image, AdditionalOptions additionalOptions)
+        {
+            return Show(title, description, details, owner as Window, options, image, additionalOptions);
+        }
+
         public static int Show(string title, string description, Window owner, List<MultiMessageBoxItemData> options, string details, MessageBoxImage image, AdditionalOptions additionalOptions)
         {
             return Show(title, description, details, owner, options, image, additionalOptions);
@@ -72,5 +80,8 @@ namespace DentalConfig
         public static int Show(string title, string description, object owner, params string[] buttonKeywords) => ChosenOption;
 
         public static int Show(string message, Window owner, params string[] buttonKeywords) => ChosenOption;
+
+        // The buttons named by their translation keywords; the index of the chosen one.
+        public static int Show(string title, string description, Window owner = null, string[] buttonsTags = null) => ChosenOption;
     }
 }

@@ -249,6 +249,7 @@ public class Jaw : IJaw
 
     public bool DigitalImpressionScan { get; set; }
     public bool? HasImportedImplantPlanningInformationWithPreciseRegistration { get; set; }
+    public event Action<Tooth> ToothColorChanged;
 
     // The oldest record of the program build the jaw's scene was saved with.
     public JawSceneHistoryToken JawSceneHistoryTokenOldest { get; set; } = new JawSceneHistoryToken();

@@ -14,8 +14,15 @@ public class ToothPartTypeCollection : List<ToothPartType>
 
     // The parts built with the radial manufacturing offset: the host's list is not known here, so a new empty list on each call.
     public static ToothPartTypeCollection SurgicalGuideManufacturingParametersProcessorRadialOffsetDependantParts => new();
+
+    // The minimum thickness markers and the parts relevant to the segmentation preference: the host's lists are not known
+    // here, so a new empty list on each call.
+    public static ToothPartTypeCollection MinThicknessMarkers => new();
+    public static ToothPartTypeCollection SegmentationPreferenceRelevant => new();
     // The part types of the tooth models and the abutment part types: the host's lists are not known here, so new empty lists.
     public static ToothPartTypeCollection ToothModelToothPartTypes => new();
+    // The bite template parts a changed occlusal plane or bite opening makes invalid (the base plates stay).
+    public static ToothPartTypeCollection ProstheticBiteTemplatePartsMinusBasePlates => new(ToothPartType.ProstheticBiteTemplateTop);
     public static ToothPartTypeCollection TestForCollisionsInImplantPlanning => new();
     public static ToothPartTypeCollection AbutmentParts => new();
     public static ToothPartTypeCollection ProstheticProductionBlankAlignmentParts => new();
@@ -24,6 +31,8 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection SurgicalGuideAddRemoveStructuresProcessorToothPartsForCollisionDetection => new();
     public static ToothPartTypeCollection BlockingPartsForBoneReduction => new();
     public static ToothPartTypeCollection Pontics => new(ToothPartType.Pontic);
+    public static ToothPartTypeCollection OrthoPlanRestorativeToothModels => new(ToothPartType.OrthoPlanRestorativeToothModel);
+    public static ToothPartTypeCollection RestorativeToothModelsBeforeAdaptation => new(ToothPartType.RestorativeToothModelBeforeAdaptation);
     public static ToothPartTypeCollection SegmentedToothPartTypes => new(ToothPartType.SegmentedTooth);
     // The stand-in knows no separate ortho plan types, so the initial type is kept.
     public static ToothPartType GetOrthoPlanRestorativeToothModelTypeFromInitialModelType(ToothPartType initialType) => initialType;
@@ -86,6 +95,9 @@ public class ToothPartTypeCollection : List<ToothPartType>
 
     public static ToothPartTypeCollection OrthoPartsForAnOrthoRestorativePlanIncludingEstimatedToothMassLossOrthoParts => new();
     public static ToothPartTypeCollection AnyPartTypesThatContain_Veneer => new();
+    // The production blank part types (the blank, its decoration and its allowed area marker).
+    public static ToothPartTypeCollection ProductionBlankTypes => new(ToothPartType.ProductionBlank);
+    public static ToothPartTypeCollection ProductionBlankMarkerTypes => new(ToothPartType.ProductionBlankDecoration, ToothPartType.ProductionBlankAllowedAreaMarker);
 
     // The implant planning groups of the implant positioning: parts other implants may be aligned to, parts whose context
     // menu offers the parallelization, parts a click may place an implant on.

@@ -38,6 +38,8 @@ namespace DentalGUIHelper
             public void Dispose() => _slider._valueChangedLocks--;
         }
 
+        public ValueChangedEventTemporaryLockToken ValueChangedEventTemporaryLock() => new ValueChangedEventTemporaryLockToken(this);
+
         public event RoutedEventHandler SliderDragStarted;
 
         public event RoutedEventHandler SliderDragCompleted;
@@ -91,6 +93,9 @@ namespace DentalGUIHelper
 
         // The value before the host rounds it to the slider's steps; the stand-in does not round.
         public double? ValueInternalNotRounded => Value;
+
+        // Whether an empty text box is taken (as no value) once a value was set.
+        public bool AcceptEmptyTextBoxAfterValueWasSet { get; set; }
 
         public double? Value
         {

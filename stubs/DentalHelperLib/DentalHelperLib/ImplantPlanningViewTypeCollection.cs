@@ -18,5 +18,8 @@ namespace DentalHelperLib
 
         // Every kind of view.
         public static ImplantPlanningViewTypeCollection All => new(Enum.GetValues<ImplantPlanningViewType>());
+
+        // The panoramic views.
+        public static ImplantPlanningViewTypeCollection Panoramics => new(ImplantPlanningViewType.Panoramic);
     }
 }
