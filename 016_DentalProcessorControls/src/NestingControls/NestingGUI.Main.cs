@@ -200,6 +200,8 @@ namespace DentalProcessorControls.NestingControls
                 _isNestingQueueVisible = value;
                 if (!value)
                     nestingQueueContainer.Content = null;
+                else if (_NestingQueueView != null)
+                    _NestingQueueView.ProjectFilter = _projectFilter;
                 nestingQueueContainer.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
                 buttonShowNestingQueue.IsChecked = value;
                 buttonShowNestingQueue2.IsChecked = value;
@@ -314,6 +316,38 @@ namespace DentalProcessorControls.NestingControls
         {
             m_Nesting?.SetDefaultView(true);
         }
+
+        /// <summary>
+        /// Loads the blank file into the nesting: a blank of the library goes the way the library loads it, any other
+        /// file is set as the nesting's blank. False when the file is missing or the load was refused.
+        /// </summary>
+        public bool LoadMaterialBlock(string fileName)
+        {
+            if (m_Nesting == null || string.IsNullOrWhiteSpace(fileName) || !System.IO.File.Exists(fileName))
+                return false;
+            var mbe = MaterialBlockLibrary?.FindEntryByFullPath(fileName);
+            if (mbe != null)
+            {
+                bool cancel = false;
+                _NestingMaterialBlockLibraryView_NestingMaterialBlockLibraryViewOnLoadEvent(mbe, cncMachineSelector?.SelectedMachine, ref cancel);
+                return !cancel;
+            }
+            m_Nesting.SetMaterialBlock(new MaterialBlock(m_Nesting, fileName, true, true, null), true, null);
+            UpdateGUIFromNesting();
+            return true;
+        }
+
+        /// <summary>
+        /// The queue shows the entries of this project only (null: all).
+        /// </summary>
+        public void SetProjectFilter(string projectName)
+        {
+            _projectFilter = projectName;
+            if (_NestingQueueView != null)
+                _NestingQueueView.ProjectFilter = projectName;
+        }
+
+        private string _projectFilter;
 
         /// <summary>
         /// Sets the buttons, check boxes and sliders from the nesting's state.

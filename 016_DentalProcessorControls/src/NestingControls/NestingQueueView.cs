@@ -54,6 +54,32 @@ namespace DentalProcessorControls.NestingControls
 
         public NestingQueue NestingQueue { get; }
 
+        /// <summary>
+        /// Only the entries of this project are listed (null: all).
+        /// </summary>
+        public string ProjectFilter
+        {
+            get { return _projectFilter; }
+            set
+            {
+                _projectFilter = value;
+                if (!IgnoreVisualRefreshes)
+                    _entries.ItemsSource = VisibleEntries(NestingQueue?.Entries, value);
+            }
+        }
+
+        private string _projectFilter;
+
+        /// <summary>
+        /// The entries of the project (all when no project is given).
+        /// </summary>
+        public static List<NestingQueueEntry> VisibleEntries(IEnumerable<NestingQueueEntry> entries, string projectName)
+        {
+            if (entries == null)
+                return new List<NestingQueueEntry>();
+            return entries.Where(e => string.IsNullOrEmpty(projectName) || e.ProjectName == projectName).ToList();
+        }
+
         public bool CloseNestingButtonVisible { get; set; }
 
         public bool NestingAutoQueueModeAllowed { get; set; }
@@ -75,7 +101,7 @@ namespace DentalProcessorControls.NestingControls
             {
                 _ignoreVisualRefreshes = value;
                 if (!value)
-                    _entries.ItemsSource = NestingQueue?.Entries.ToList();
+                    _entries.ItemsSource = VisibleEntries(NestingQueue?.Entries, _projectFilter);
             }
         }
 

@@ -9,7 +9,7 @@ public class Jaw : IJaw
     public List<Tooth> SelectedTeeth { get; set; } = new();
     public bool IsUpperJaw { get; set; }
     // Set while the jaw has changes that are not saved in the scene.
-    public bool NeedSaveScene { get; set; }
+    public bool? NeedSaveScene { get; set; }
 
     // The scan data's up direction as loaded; onUpperJaw tells whether it was given on the upper jaw.
     public Vec3 DefaultScanDataOrientationAxis { get; set; } = Vec3.AxisZ;
@@ -167,6 +167,8 @@ public class Jaw : IJaw
     public int NumberOfScanObjectsOrConnectionObject { get; set; }
 
     // The teeth of the other jaw at the place of the given tooth.
+    public List<Tooth> AllTeethOfTypes(params ReconstructionType[] types) => Teeth.Where(t => types.Contains(t.ReconstructionType)).ToList();
+
     public List<Tooth> AntagonistsOf(Tooth tooth) => Teeth.Where(t => t.ToothNumber == tooth.ToothNumberInAntagonistJaw).ToList();
 
     // The smile design settings read from a treatment image set (colours, field of view, mouth shading).

@@ -4,6 +4,7 @@ namespace DentalData
     public enum ReconstructionType
     {
         None,
+        Hybrid,
         ProductionBlank,
         Prosthesis,
         Final,

@@ -156,6 +156,9 @@ public class Scene : Viewer, IScene, IDisposable
     // Nothing is rendered here, so the screenshot holds no image.
     public ScreenshotItemInformation GenerateScreenshotPersistent(Jaw jaw, ScreenshotsSettings settings, bool persistent) => new ScreenshotItemInformation();
     public void EnforceDrawNow() { }
+
+    // The host sets up the renderer of the scene; nothing is drawn here.
+    public void ConfigureScene() { }
     public Viewer Viewer => this;
     public bool HasShaderSupport { get; set; }
     public event System.Windows.Forms.MouseEventHandler MouseDown;

@@ -416,5 +416,12 @@ namespace DentalData
         OrthoPlanRestorativeToothModel = -4401,
         RestorativeToothModelBeforeAdaptation = -4402,
         ImportedImage = -4801,
+        // The retention parts of a reconstruction (combined with '|') and the imported, construction line and hole parts.
+        Retention = 1L << 47,
+        DiagnosticRetention = 1L << 48,
+        StlImported = -4701,
+        ConstructionLineOriginal = -4702,
+        Holes = -4703,
+        ConstructionLine = -4704,
     }
 }

@@ -273,5 +273,11 @@ namespace DentalNesting
         public void MinimizeHeight() { }
         public void Nesting_PreRegistrationEvent(object sender, List<DentalBaseDotNet.ViewerObject> movingParts) { }
         public void Nesting_OnRegistrationEvent(object sender, List<DentalBaseDotNet.ViewerObject> movingParts) { }
+
+        // The host's nesting engine starts its static parts; nothing to start here.
+        public static void InitStatic() { }
+
+        // The host places one reconstruction in the blank; its placement kernel is absent.
+        public void PlaceReconstruction(Reconstruction rec) { }
     }
 }

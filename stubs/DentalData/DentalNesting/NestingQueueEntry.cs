@@ -20,5 +20,7 @@ namespace DentalNesting
         public string MaterialBlockID { get; set; }
 
         public string FullPath { get; set; }
+
+        public string ProjectName { get; set; }
     }
 }

@@ -10,6 +10,11 @@ namespace DentalConfig
         {
         }
 
+        // A splash image from the resources of the given assembly.
+        public SolverenSplashScreen(System.Reflection.Assembly resourceAssembly, string imageName, bool FastMode)
+        {
+        }
+
         public IDentalCADWindow PlaceAboveThisWindowThatIsAlreadyLoadedAndDisplayed { get; set; }
 
         public void Show(bool topMost) { }

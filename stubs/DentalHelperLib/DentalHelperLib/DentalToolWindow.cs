@@ -76,5 +76,8 @@ namespace DentalHelperLib
                 IsClosingEventRunning = false;
             }
         }
+
+        // Hides the window (keepState: it is shown again as it was).
+        public void Hide(bool keepState) => Hide();
     }
 }

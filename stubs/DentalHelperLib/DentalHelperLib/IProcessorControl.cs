@@ -77,6 +77,12 @@ namespace DentalHelperLib
         // Whether the host skips its save-scene prompt after this step.
         public virtual bool DisableSaveScenePrompt { get; protected set; }
 
+        // Whether the wizard step before this one had the save scene prompt switched off.
+        public bool DisableSaveScenePromptWasEnabledInPreviousWizardStep { get; set; }
+
+        // Set by controls that show their own accept/cancel buttons.
+        protected bool m_HasOwnButtonGUI;
+
         // What the host does once this step is accepted: close the program, or leave the wizard.
         public bool CloseSoftwareAfterThisProcessor { get; set; }
         public bool AbortWizardAfterThisProcessor { get; set; }

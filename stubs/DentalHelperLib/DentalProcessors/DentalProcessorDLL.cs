@@ -16,5 +16,7 @@ namespace DentalProcessors
 
         // Whether the SollaDor render effects are supported; they are the host's renderer.
         public static bool SollaDorSupported { get; set; }
+
+        public static bool NestingFullUISupported { get; set; }
 }
 }

@@ -732,4 +732,10 @@ public static class ApplicationSettings
     public static double IATM_Symmetry_OccludedControlsOpacity { get; set; }
     // The tab of the placement control used last.
     public static int CorrectPlacementProcessorControlNewLastTabIndex { get; set; }
+    public static string NestingDefaultMaterialBlock { get; set; }
+    public static int NestingProcessorControlUseSplashScreenType { get; set; }
+    public static bool NestingProcessorFromCADAlwaysEnqueues { get; set; }
+    public static bool NestingPreloadLibraryOnStartOfNormalCADInBackground { get; set; }
+    public static bool NestingPageCADMeshesToIncreaseRAMTotalProsthesis { get; set; }
+    public static bool NestingPageCADMeshesToIncreaseRAM { get; set; }
 }
