@@ -637,12 +637,24 @@ namespace DentalProcessorControls.NestingControls
         }
 
         /// <summary>
-        /// Opens the reconstruction's editor; during the data import wizard one editor after the other (modal).
-        /// EditReconstructionControl (its constructor and layout) is not in the build yet, so no editor can be made.
+        /// Opens the reconstruction's editor; during the data import wizard one editor after the other (modal). A
+        /// reconstruction not yet in the nesting goes into it.
         /// </summary>
         private void ShowEditReconstructionControl(DentalNesting.Reconstruction reco, bool isAlreadyAdded, bool isDataImportWizard = false)
         {
-            throw new NotSupportedException("EditReconstructionControl is not in the build.");
+            var control = new EditReconstructionControl(reco, ApplicationSettings.NestingAllowAutoDetectInCAM);
+            control.OnEditReconstructionControlModifiedReconstructionEvent += (erc, rec) =>
+            {
+                nestingChanged = true;
+                UpdateGUIFromNesting();
+            };
+            var window = CreateOrActivateToolWindow(control, "Nesting.EditReconstruction.Title");
+            if (isDataImportWizard)
+                window.ShowDialog();
+            else
+                window.Show();
+            if (!isAlreadyAdded && m_Nesting != null && !reco.IsAddedToNesting && reco.TriangleCount > 0)
+                m_Nesting.AddReconstruction(reco);
         }
 
         /// <summary>

@@ -3,6 +3,10 @@ namespace DentalBaseDotNet
 {
     public enum SurfaceType
     {
-        Dynamic
+        Dynamic,
+        Unknown,
+        OtherPrepOrTransferCoping,
+        MilledOrPressedBarSurface,
+        BarBridgeSurface,
     }
 }

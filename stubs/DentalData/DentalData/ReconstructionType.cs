@@ -35,6 +35,7 @@ namespace DentalData
         PonticTooth,
         NoToothPart,
         Undefined,
+        Premill_NemoInlayInCrown,
         ImplantBar,
         Implant,
         AnatomicalCrown,

@@ -171,6 +171,9 @@ public class Scene : Viewer, IScene, IDisposable
     public void PolygonSelectonPrepareAcceleration() { }
     public event GetContextMenuStripContentEvent GetContextMenuStripContent;
 
+    // Raised when the scene's context menu has opened.
+    public event EventHandler OnContextMenuShown;
+
     // The freeform brush settings go back to their defaults.
     public void FreeformSettingsResetAll() => FreeformSettings = FreeformSettings.GetDefaultSettings();
 

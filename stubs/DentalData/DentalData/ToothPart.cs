@@ -17,6 +17,12 @@ public class ToothPart : ViewerObject
     public ToothPart(ToothPartType partType, Scene scene) : base(scene) { PartType = partType; Scene = scene; }
 
     public ToothPartType PartType { get; set; }
+
+    // The object whose display properties this one shares (null: its own).
+    public ViewerObject SharedPropertyReferenceObject { get; set; }
+
+    // Raised for the part's own context menu entries.
+    public event GetContextMenuStripContentEvent GetContextMenuStripContent;
     // The part type as shown to the user.
     public string PartTypeForDisplay => PartType.ToString();
     // Whether the part lies in the jaw of the given tooth.

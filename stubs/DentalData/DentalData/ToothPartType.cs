@@ -423,5 +423,6 @@ namespace DentalData
         ConstructionLineOriginal = -4702,
         Holes = -4703,
         ConstructionLine = -4704,
+        FromBridgeWithoutAntagonist = -4705,
     }
 }

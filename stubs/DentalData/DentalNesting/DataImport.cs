@@ -16,5 +16,8 @@ namespace DentalNesting
             var names = e?.Data?.GetData(System.Windows.Forms.DataFormats.FileDrop) as string[];
             return names == null ? new List<string>() : new List<string>(names);
         }
+
+        // The host readies an imported reconstruction's parts for editing (axes, margins); nothing to ready here.
+        public static void PrepareEditReconstruction(Reconstruction rec) { }
     }
 }

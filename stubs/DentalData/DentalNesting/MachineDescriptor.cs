@@ -20,6 +20,8 @@ namespace DentalNesting
 
         public bool IsDefaultMachine { get; set; }
 
+        public bool IsPremillAbutmentSupportInThisMachineOrAnyOfItsHolders { get; set; }
+
         public bool IsShowCNCSupported { get; set; }
 
         public bool IsShowCNCSupportedWithAPTFileOnly { get; set; }

@@ -33,6 +33,22 @@ namespace DentalNesting
             public string saveFileName;
 
             public string NestingQueueFileName;
+
+            public Vec3 axisInsertion;
+
+            public Vec3 axisInsertionForBridge;
+
+            public Vec3 axisSecondary;
+
+            public SurfaceType surfaceType;
+
+            public DentalData.ReconstructionType recoType;
+
+            public string recoTypeString;
+
+            public DentalData.ToothPartType ToothPartType;
+
+            public int ElementIndexInBridge;
         }
 
         public bool IsAddedToNesting { get; set; }

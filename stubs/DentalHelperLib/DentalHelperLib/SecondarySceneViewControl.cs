@@ -51,6 +51,12 @@ public class SecondarySceneViewControl : IDisposable
         UseExternalAllocation = useExternalAllocation;
     }
 
+    // The form with the view's display options (the host's renderer options; kept as given).
+    public void InitializeSceneViewControl(Scene scene, Jaw jaw, bool useExternalAllocation, bool allowInteraction, int viewIndex, bool synchronizeView)
+    {
+        InitializeSceneViewControl(scene, jaw, useExternalAllocation);
+    }
+
     // Shows a copy of the primary object in the secondary scene and returns the copy.
     public ViewerObject AddObject(ViewerObject primary)
     {

@@ -738,4 +738,9 @@ public static class ApplicationSettings
     public static bool NestingPreloadLibraryOnStartOfNormalCADInBackground { get; set; }
     public static bool NestingPageCADMeshesToIncreaseRAMTotalProsthesis { get; set; }
     public static bool NestingPageCADMeshesToIncreaseRAM { get; set; }
+    public static bool NestingEditReconstructionAllowAddPreparationMarginOnWelnodorConstructions { get; set; }
+    public static bool NestingSupportPremillAbutmentsSTLImport { get; set; }
+    public static bool NestingSupportPremillAbutments { get; set; }
+    public static bool NestingEditReconstructionAllowEditPreparationMarginOnWelnodorConstructions { get; set; }
+    public static bool NestingEditReconstructionAllowAddPreparationMargin { get; set; }
 }
