@@ -45,7 +45,7 @@ namespace DentalProcessorControls.NestingControls
           // A free-drawn closed line needs at least three points to enclose an area. It takes
           // priority over the preparation margin, but only when the auto-detect tab is not
           // selected.
-          if (!this.tabAutoDetect.IsSelected && (this.DrawInterfaceFreeClosed != null && this.DrawInterfaceFreeClosed.RenderPoints.Count > 2))
+          if (!(this.btnDetect.IsChecked == true) && (this.DrawInterfaceFreeClosed != null && this.DrawInterfaceFreeClosed.RenderPoints.Count > 2))
           {
             ToothPart tp = null;
             // The tooth is built through the async helper so this method does not block while it

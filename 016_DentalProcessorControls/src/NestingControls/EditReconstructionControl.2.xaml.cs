@@ -14,6 +14,7 @@ using System.Windows.Media.Media3D;
 using Vec3 = DentalBaseDotNet.Vec3;
 using System.Windows.Controls;
 using System.Drawing.Drawing2D;
+using DentalServices.Motorized3DScanner;
 
 namespace DentalProcessorControls.NestingControls
 {

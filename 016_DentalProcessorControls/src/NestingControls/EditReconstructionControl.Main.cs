@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using DentalBaseDotNet;
 using DentalData;
+using DentalHelperLib;
 
 namespace DentalProcessorControls.NestingControls
 {
@@ -67,6 +68,56 @@ namespace DentalProcessorControls.NestingControls
                 : DentalConfig.ConfigBase.Translation["Nesting.EditReconstruction.Margin"] + " " + (Index + 1);
 
             /// <summary>
+            /// The tooth the margin belongs to in the editor (its margin line and preparation are shown on it).
+            /// </summary>
+            public Tooth Tooth { get; set; }
+
+            /// <summary>
+            /// The margin line shown in the secondary scene (null while none is drawn).
+            /// </summary>
+            public MeshCurveObjectDotNet MeshCurveObject { get; set; }
+
+            /// <summary>
+            /// The preparation the margin lies on, shown in the secondary scene (null: none).
+            /// </summary>
+            public ViewerObject PreparationObject { get; set; }
+
+            /// <summary>
+            /// The insertion direction handles the axis mode shows for the margin (null outside it).
+            /// </summary>
+            public InsertionDirectionEditInterface m_AxisInsertionEditInterface;
+
+            /// <summary>
+            /// A preparation margin (on the occlusal side), not one of an abutment or bar surface.
+            /// </summary>
+            public bool IsPreparationMargin => MarginSurfaceType == SurfaceType.Occlusal;
+
+            public Vec3 AxisInsertion
+            {
+                get { return RecoPart.axisInsertion; }
+                set
+                {
+                    RecoPart.axisInsertion = value;
+                    HasUserModification = true;
+                }
+            }
+
+            internal ReconstructionSelectionFlags Flags =>
+                (IsScrewRetained ? ReconstructionSelectionFlags.IsScrewRetained : ReconstructionSelectionFlags.None) |
+                (IsPremillAbutment ? ReconstructionSelectionFlags.IsPremillAbutment : ReconstructionSelectionFlags.None);
+
+            /// <summary>
+            /// Shows the margin: its line, else its preparation.
+            /// </summary>
+            public void ZoomTo()
+            {
+                if (MeshCurveObject != null)
+                    MeshCurveObject.ZoomToObject();
+                else
+                    PreparationObject?.ZoomToObject();
+            }
+
+            /// <summary>
             /// Takes the choice of the reconstruction selection dialog.
             /// </summary>
             public void Apply(ReconstructionType type, ReconstructionSelectionScrewHoleType screwHole, bool isPremillAbutment)
@@ -79,6 +130,142 @@ namespace DentalProcessorControls.NestingControls
         }
 
         public DentalNesting.Reconstruction Reconstruction => _Reconstruction;
+
+        /// <summary>
+        /// The reconstruction's part as edited in the secondary scene.
+        /// </summary>
+        public ToothPart EditToothPart => SecondaryObject as ToothPart;
+
+        /// <summary>
+        /// The mode buttons give way to a sub-tool (the margin tool) while it runs.
+        /// </summary>
+        private void HideMenuButtons()
+        {
+            spButtons.Visibility = Visibility.Collapsed;
+        }
+
+        private void ShowMenuButtons()
+        {
+            spButtons.Visibility = Visibility.Visible;
+        }
+
+        /// <summary>
+        /// The form of the reconstruction selection with the choice as flags; the type chosen, null when cancelled.
+        /// </summary>
+        internal ReconstructionType? ShowReconstructionSelectionMessageBox(string toothDescription, ReconstructionType? preselectedReconstructionType, out ReconstructionSelectionFlags flags)
+        {
+            var (type, screwHole, isPremillAbutment) = ShowReconstructionSelectionMessageBox(toothDescription, preselectedReconstructionType, null, false);
+            flags = type == null ? ReconstructionSelectionFlags.None : ConvertScrewHoleTypeToReconstructionSelectionFlags(type.Value, screwHole, isPremillAbutment);
+            return type;
+        }
+
+        /// <summary>
+        /// The margin tool on an existing margin.
+        /// </summary>
+        private Task ShowEditMarginTool(EditMargin em)
+        {
+            return ShowEditMarginTool(em, null, null);
+        }
+
+        /// <summary>
+        /// The margin tool handed over a margin: an edited margin takes its points, a new one becomes a margin of the
+        /// reconstruction (of the surface type, reconstruction type and flags the tool was started with).
+        /// </summary>
+        private bool OnNestingPreparationMarginResult(List<Vec3> marginPoints)
+        {
+            if (_Reconstruction == null || marginPoints == null || marginPoints.Count < 3)
+                return false;
+            m_NestingPreparationMarginResultPoints = marginPoints;
+            EditMargin em = m_NestingPreparationMarginEditExistingEditMargin;
+            if (em == null)
+            {
+                var part = new DentalNesting.Reconstruction.Part
+                {
+                    surfaceType = m_NestingPreparationMarginSurfaceType ?? SurfaceType.Occlusal,
+                    axisInsertion = m_NestingPreparationMarginBaseMarginObject?.AxisInsertion ?? Vec3.AxisZ,
+                    ToothNumber = m_NestingPreparationMarginCurrentTooth?.ToothNumber ?? 0,
+                    ToothPartType = ToothPartType.PreparationLine,
+                };
+                _Reconstruction.PartsInGlobalCS.Add(part);
+                em = new EditMargin(part, EditMargins.Count) { Tooth = m_NestingPreparationMarginCurrentTooth };
+                EditMargins.Add(em);
+            }
+            var line = new MeshCurveObjectDotNet();
+            line.PointsGlobal.AddRange(marginPoints);
+            em.MeshCurveObject = line;
+            if (m_NestingPreparationMarginReconstructionType != null)
+            {
+                var flags = m_NestingPreparationMarginReconstructionSelectionFlags ?? ReconstructionSelectionFlags.None;
+                em.ReconstructionTypeKnown = m_NestingPreparationMarginReconstructionType.Value;
+                em.IsScrewRetained = flags.HasFlag(ReconstructionSelectionFlags.IsScrewRetained);
+                em.IsPremillAbutment = flags.HasFlag(ReconstructionSelectionFlags.IsPremillAbutment);
+            }
+            em.HasUserModification = true;
+            MayHaveMarginChanges = true;
+            return true;
+        }
+
+        /// <summary>
+        /// The margin tool ended (accepted or rejected): it leaves the editor, the mode buttons come back, and the next
+        /// margin still to draw (a screw retained one's) is started.
+        /// </summary>
+        private async void NestingPreparationMarginProcessorStatusChangedEvent(object sender, DentalHelperLib.ProcessorStatusChangedEventArgs e)
+        {
+            if (_control is System.Windows.UIElement tool)
+                controlHostGrid.Children.Remove(tool);
+            await CloseCurrentControl(true);
+            ShowMenuButtons();
+            helpText.Visibility = Visibility.Visible;
+            bool newMarginTaken = m_NestingPreparationMarginEditExistingEditMargin == null && m_NestingPreparationMarginResultPoints != null;
+            m_NestingPreparationMarginResultPoints = null;
+            if (newMarginTaken && m_NestingPreparationMarginBaseMarginObject != null && NextScrewRetainedMarginPendingForEdit(m_NestingPreparationMarginBaseMarginObject.Tooth) != null)
+                StartToolAddNextPendingMargin();
+            else
+                TransitionToFinalStep();
+        }
+
+        /// <summary>
+        /// An implant (abutment) goes on the preparation margin: the margin becomes screw retained and its abutment
+        /// margin is drawn next.
+        /// </summary>
+        private async Task Nesting_EditReconstruction_AddImplant(EditMargin em)
+        {
+            if (em == null)
+                return;
+            em.IsScrewRetained = true;
+            em.HasUserModification = true;
+            helpTextAbutment.Visibility = Visibility.Visible;
+            await StartToolAddPreparationMargin_Next(em);
+        }
+
+        /// <summary>
+        /// The surface a screw retained margin's tooth still lacks (the crown insertion of a premill abutment, else the
+        /// milled abutment's); null when it has it.
+        /// </summary>
+        private SurfaceType? NextScrewRetainedMarginPendingForEdit(Tooth tooth)
+        {
+            var margins = EditMargins.Where(m => ReferenceEquals(m.Tooth, tooth)).ToList();
+            var screwRetained = margins.FirstOrDefault(m => m.IsScrewRetained);
+            if (screwRetained == null)
+                return null;
+            SurfaceType required = screwRetained.IsPremillAbutment ? SurfaceType.CrownInsertion : SurfaceType.MillAbutmentPreie;
+            return margins.Any(m => m.MarginSurfaceType == required) ? null : required;
+        }
+
+        /// <summary>
+        /// The insertion direction set on the handles goes to the tooth's margins.
+        /// </summary>
+        private void ai_OnInsertionDirectionEditInterfaceModificationDone(InsertionDirectionEditInterface editInterface, Tooth tooth)
+        {
+            if (editInterface == null)
+                return;
+            Vec3 axis = editInterface.GetCurrentInsertionDirectionForTooth(tooth);
+            if (axis.isNaN_Or_Infinity || axis.isZeroVector)
+                return;
+            foreach (var em in EditMargins.Where(m => ReferenceEquals(m.Tooth, tooth)))
+                em.AxisInsertion = axis;
+            UpdateMayHaveChangedAxes();
+        }
 
         /// <summary>
         /// The scene of the secondary view the reconstruction is edited in.
@@ -267,7 +454,7 @@ namespace DentalProcessorControls.NestingControls
         }
 
         /// <summary>
-        /// The help texts and buttons of the mode whose button is checked.
+        /// The help texts and buttons of the mode whose button is checked; a margin mode the user picks starts its tool.
         /// </summary>
         private void buttonModeChanged(object sender, RoutedEventArgs e)
         {
@@ -279,8 +466,17 @@ namespace DentalProcessorControls.NestingControls
             buttonSetFromView.Visibility = axisMode ? Visibility.Visible : Visibility.Collapsed;
             buttonSetFromAxisZ.Visibility = axisMode ? Visibility.Visible : Visibility.Collapsed;
             ShowOcclusalDirections(Nesting_EditReconstruction_SetOcclusalDirectionButton.IsChecked == true, false);
-            if (sender != null)
-                _HasUserModificationManual = true;
+            if (sender == null || in_ShowEditMarginTool)
+                return;
+            _HasUserModificationManual = true;
+            // The margin modes start the margin tool: a new margin (the next one a screw retained margin lacks first),
+            // the first margin to modify, or the abutment of the preparation margin.
+            if (ReferenceEquals(sender, Nesting_EditReconstruction_AddPreparationMarginButton))
+                StartToolAddNextPendingMargin();
+            else if (ReferenceEquals(sender, Nesting_EditReconstruction_ModifyMarginsButton) && EditMargins.Count > 0)
+                _ = ShowEditMarginTool(EditMargins[0]);
+            else if (ReferenceEquals(sender, Nesting_EditReconstruction_AddImplantButton))
+                AddImplantWithConfigAsync();
         }
 
         /// <summary>

@@ -8,5 +8,10 @@ namespace DentalBaseDotNet
         OtherPrepOrTransferCoping,
         MilledOrPressedBarSurface,
         BarBridgeSurface,
+        Occlusal,
+        CrownInsertion,
+        MillAbutmentPreie,
+        LinvestSplintType2,
+        Error,
     }
 }

@@ -17,6 +17,15 @@ namespace DentalBaseDotNet
 
         public List<Vec3> GetAllPoints() => PointsGlobal;
 
+        // A new curve with the same points (the copy a margin tool edits).
+        public MeshCurveObjectDotNet CreateCopyOfPreparationMargin()
+        {
+            var copy = new MeshCurveObjectDotNet();
+            copy.PointsGlobal.AddRange(PointsGlobal);
+            copy.SubgingivaDetectorUsed = SubgingivaDetectorUsed;
+            return copy;
+        }
+
         // The curve along the way over the part's mesh.
         public MeshCurveObjectDotNet(DentalData.ToothPart part, DentalData.MeshWay way)
             : base(part?.Scene)

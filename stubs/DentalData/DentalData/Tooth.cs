@@ -94,6 +94,17 @@ public class Tooth
     // Raised when a part is added to or removed from the tooth.
     public event EventHandler<ChangedEventArgs> OnChanged;
 
+    // The part of the highest level the tooth has (the last added here); null without parts.
+    public ToothPart PartOfHighestLevel => Parts.Count > 0 ? Parts[Parts.Count - 1] : null;
+
+    // The occlusal axis of the tooth's scan data of the jaw.
+    public void SetAxisOcclusalOfJawScanData(Vec3 axis, bool alsoForSegmentation)
+    {
+        AxisOcclusal = axis;
+        if (alsoForSegmentation)
+            AxisOcclusalForSegmentation = axis;
+    }
+
     public void AddPart(ToothPart part)
     {
         Parts.Add(part);

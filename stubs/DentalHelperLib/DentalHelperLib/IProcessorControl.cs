@@ -341,7 +341,10 @@ namespace DentalHelperLib
 
         public virtual Task<bool> AcceptAsync()
         {
-            return Task.FromResult(Accept());
+            bool accepted = Accept();
+            if (accepted)
+                OnStatusChanged?.Invoke(this, new ProcessorStatusChangedEventArgs());
+            return Task.FromResult(accepted);
         }
 
         public virtual bool Reject()
@@ -351,8 +354,22 @@ namespace DentalHelperLib
 
         public virtual Task<bool> RejectAsync()
         {
-            return Task.FromResult(Reject());
+            bool rejected = Reject();
+            if (rejected)
+                OnStatusChanged?.Invoke(this, new ProcessorStatusChangedEventArgs());
+            return Task.FromResult(rejected);
         }
+
+        public delegate void StatusChangedEventHandler(object sender, ProcessorStatusChangedEventArgs e);
+
+        // Raised when the step ends (accepted or rejected) for a host that embeds the control itself.
+        public event StatusChangedEventHandler OnStatusChanged;
+
+        // The page shown while the step is busy.
+        public DentalServices.Motorized3DScanner.IBusyControl BusyControl { get; set; }
+
+        // The processor is disposed with the control.
+        public bool AutoDisposeProcessorOnControlDispose { get; set; }
 
 
         // The step's parts start with the default visibilities.
