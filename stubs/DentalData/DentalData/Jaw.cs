@@ -169,6 +169,8 @@ public class Jaw : IJaw
     public int NumberOfScanObjectsOrConnectionObject { get; set; }
 
     // The teeth of the other jaw at the place of the given tooth.
+    public List<Tooth> AllTeethOfTypes(params ReconstructionType[] types) => Teeth.Where(t => types.Contains(t.ReconstructionType)).ToList();
+
     public List<Tooth> AntagonistsOf(Tooth tooth) => Teeth.Where(t => t.ToothNumber == tooth.ToothNumberInAntagonistJaw).ToList();
 
     // The smile design settings read from a treatment image set (colours, field of view, mouth shading).

@@ -158,6 +158,9 @@ public class Scene : Viewer, IScene, IDisposable
     // Nothing is rendered here, so the screenshot holds no image.
     public ScreenshotItemInformation GenerateScreenshotPersistent(Jaw jaw, ScreenshotsSettings settings, bool persistent) => new ScreenshotItemInformation();
     public void EnforceDrawNow() { }
+
+    // The host sets up the renderer of the scene; nothing is drawn here.
+    public void ConfigureScene() { }
     public Viewer Viewer => this;
     public event System.Windows.Forms.MouseEventHandler MouseDown;
     public event System.Windows.Forms.MouseEventHandler MouseUp;
@@ -168,6 +171,9 @@ public class Scene : Viewer, IScene, IDisposable
     // The polygon selection's accelerators belong to the renderer.
     public void PolygonSelectonPrepareAcceleration() { }
     public event GetContextMenuStripContentEvent GetContextMenuStripContent;
+
+    // Raised when the scene's context menu has opened.
+    public event EventHandler OnContextMenuShown;
 
     // The freeform brush settings go back to their defaults.
     public void FreeformSettingsResetAll() => FreeformSettings = FreeformSettings.GetDefaultSettings();

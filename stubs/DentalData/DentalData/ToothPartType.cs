@@ -460,5 +460,13 @@ namespace DentalData
         WaxupToothPart = -4307,
         TOOTH_PART_TYPE_ROTATION = 1L << 53,
         TOOTH_PART_TYPE_ELEMENT_AXIS = 1L << 54,
+        // The retention parts of a reconstruction (combined with '|') and the imported, construction line and hole parts.
+        Retention = 1L << 47,
+        DiagnosticRetention = 1L << 48,
+        StlImported = -4701,
+        ConstructionLineOriginal = -4702,
+        Holes = -4703,
+        ConstructionLine = -4704,
+        FromBridgeWithoutAntagonist = -4705,
     }
 }

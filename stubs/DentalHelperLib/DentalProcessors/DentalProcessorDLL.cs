@@ -22,5 +22,7 @@ namespace DentalProcessors
 
         // Whether the native library supports the nesting.
         public static bool NestingSupported { get; set; }
+
+        public static bool NestingFullUISupported { get; set; }
 }
 }

@@ -871,4 +871,15 @@ public static class ApplicationSettings
     // The answer given instead of asking how to resolve intersections of total prostheses (null: ask).
     public static int? TotalProsthesisAutoResolveArticulatorIntersections { get; set; }
     public static bool TotalProsthesisPreferToAdaptUpperJawInArticulator { get; set; }
+    public static string NestingDefaultMaterialBlock { get; set; }
+    public static int NestingProcessorControlUseSplashScreenType { get; set; }
+    public static bool NestingProcessorFromCADAlwaysEnqueues { get; set; }
+    public static bool NestingPreloadLibraryOnStartOfNormalCADInBackground { get; set; }
+    public static bool NestingPageCADMeshesToIncreaseRAMTotalProsthesis { get; set; }
+    public static bool NestingPageCADMeshesToIncreaseRAM { get; set; }
+    public static bool NestingEditReconstructionAllowAddPreparationMarginOnWelnodorConstructions { get; set; }
+    public static bool NestingSupportPremillAbutmentsSTLImport { get; set; }
+    public static bool NestingSupportPremillAbutments { get; set; }
+    public static bool NestingEditReconstructionAllowEditPreparationMarginOnWelnodorConstructions { get; set; }
+    public static bool NestingEditReconstructionAllowAddPreparationMargin { get; set; }
 }
