@@ -1,4 +1,3 @@
-using System.Linq;
 using DentalData;
 using DentalProcessorControls.SmileDesign.VisualSetups;
 
@@ -6,19 +5,35 @@ namespace DentalProcessorControls.Tests
 {
     public class Issue21VisualSetupsTests
     {
+        private static PartSetup Setup(bool visible, double? opacity, ToothPartType target)
+            => new PartSetup { IsVisible = visible, Opacity = opacity, Targets = new[] { new SmileDesignObjectIdentifier(target) } };
+
         [Fact]
-        public void PartSetups_OfAPart_AreMergedInOrder_TheEarlierWinning()
+        public void IsVisibileInSetup_MergesThePartSetupsOfThePartInOrder_TheEarlierWinning()
         {
-            var part = new ToothPart(ToothPartType.UpperJaw);
-            var hidden = new PartSetup { IsVisible = false, Targets = new[] { new SmileDesignObjectIdentifier(ToothPartType.UpperJaw) } };
-            var halfVisible = new PartSetup { IsVisible = true, Opacity = 0.5, Targets = new[] { new SmileDesignObjectIdentifier(ToothPartType.UpperJaw) } };
-            var other = new PartSetup { IsVisible = true, Targets = new[] { new SmileDesignObjectIdentifier(ToothPartType.LowerJaw) } };
+            var setup = new VisualSetup
+            {
+                PartSetups = new[] { Setup(false, null, ToothPartType.UpperJaw), Setup(true, 0.5, ToothPartType.LowerJaw), Setup(true, 0.5, ToothPartType.UpperJaw) },
+            };
 
-            PartSetup merged = new[] { hidden, other, halfVisible }.Where(s => s.IsTarget(part)).Merge();
+            Assert.False(setup.IsVisibileInSetup(new ToothPart(ToothPartType.UpperJaw)));
+            Assert.True(setup.IsVisibileInSetup(new ToothPart(ToothPartType.LowerJaw)));
+            Assert.Null(setup.IsVisibileInSetup(new ToothPart(ToothPartType.FaceScan)));
+        }
 
-            Assert.False(merged.IsVisible);
-            Assert.Equal(0.5, merged.Opacity);
-            Assert.Null(new[] { other }.Where(s => s.IsTarget(part)).Merge());
+        [Fact]
+        public void Merge_TakesTheChildsValues_TheParentsWhereTheChildHasNone_AndBothPartSetups()
+        {
+            var parent = new VisualSetup { Name = "Parent", IsAnimationEnabled = true, AnimationDuration = 300, PartSetups = new[] { Setup(true, null, ToothPartType.LowerJaw) } };
+            var child = new VisualSetup { IsAnimationEnabled = false, PartSetups = new[] { Setup(false, null, ToothPartType.UpperJaw) } };
+
+            VisualSetup merged = child.Merge(parent);
+
+            Assert.Equal("Parent", merged.Name);
+            Assert.False(merged.IsAnimationEnabled);
+            Assert.Equal(300, merged.AnimationDuration);
+            Assert.False(merged.IsVisibileInSetup(new ToothPart(ToothPartType.UpperJaw)));
+            Assert.True(merged.IsVisibileInSetup(new ToothPart(ToothPartType.LowerJaw)));
         }
     }
 }

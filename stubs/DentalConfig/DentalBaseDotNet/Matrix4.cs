@@ -279,5 +279,20 @@ namespace DentalBaseDotNet
             for (int i = 0; i < points.Count; i++)
                 points[i] = this * points[i];
         }
+
+        // Column i of the rotation/scale part.
+        public Vec3 GetColumn3(int i) => new Vec3(M[0, i], M[1, i], M[2, i]);
+
+        // Scales the three columns of the rotation/scale part to unit length.
+        public void NormalizeColumns3()
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                Vec3 c = GetColumn3(i);
+                double l = c.Length;
+                if (l == 0) continue;
+                SetColumn(i, c * (1.0 / l));
+            }
+        }
     }
 }

@@ -277,4 +277,9 @@ public class OBox3
             return;
         }
     }
+
+    // The box of the objects' bounding boxes along the scene axes.
+    public OBox3(List<ViewerObject> objects) : this(objects.Where(o => o.BoundingBox != null && !o.BoundingBox.IsEmpty).SelectMany(o => Enumerable.Range(0, 8).Select(o.BoundingBox.GetCorner)).ToList()) { }
+
+    public OBox3 GetScaled(Vec3 factor) => new(Center, axes[0] * factor.X, axes[1] * factor.Y, axes[2] * factor.Z);
 }

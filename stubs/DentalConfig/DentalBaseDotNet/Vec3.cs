@@ -145,5 +145,13 @@ namespace DentalBaseDotNet
 
         // A unit vector at right angles to this one.
         public Vec3 GetOrthogonalVector() => (Math.Abs(x) < 0.9 ? Cross(AxisX) : Cross(AxisY)).GetNormalized();
+
+        /// <summary>The angle to the other vector in radians, positive when turning from this one to the other is
+        /// right-handed about the axis.</summary>
+        public double CalculateInnerAngleRightHandedSigned(Vec3 o, Vec3 axis)
+        {
+            double angle = CalculateInnerAngle(o);
+            return Cross(o).Dot(axis) < 0 ? -angle : angle;
+        }
     }
 }

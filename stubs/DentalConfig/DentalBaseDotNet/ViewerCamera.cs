@@ -8,8 +8,11 @@ namespace DentalBaseDotNet
             Buccal,
             Orthographic,
             Default,
-            perspective,
-            perspectiveImageViewer
+            Free,
+            Perspective,
+            perspectiveImageViewer,
+            // The same mode under the spelling other callers use.
+            PerspectiveImageViewer = perspectiveImageViewer
         }
 
         // The direction the camera looks from (the host moves the camera; nothing is rendered here).
@@ -17,7 +20,7 @@ namespace DentalBaseDotNet
 
         public void SetViewMode(ViewMode viewMode) => CurrentViewMode = viewMode;
 
-        public ViewMode? GetViewMode() => CurrentViewMode;
+        public ViewMode GetViewMode() => CurrentViewMode ?? ViewMode.Default;
 
         // The plane the camera looks at (set by the host's renderer from the camera's axes).
         public CPlane PrincipalPlane { get; set; }

@@ -30,7 +30,7 @@ namespace DentalConfig
         public static void AddSessionEventForDentalCADRPC(string sessionEvent) => AddSessionEvent(sessionEvent);
 
         // The session event with the reason of the online request it belongs to.
-        public static void AddSessionEventForDentalCADRPC(string sessionEvent, bool sendNow = false, string a = null, string b = null, string c = null, string mServiceRequestReasonText = null)
+        public static void AddSessionEventForDentalCADRPC(string sessionEvent, bool logToSessionEvent = false, string a = null, string b = null, string c = null, string mServiceRequestReasonText = null)
             => AddSessionEvent(mServiceRequestReasonText == null ? sessionEvent : sessionEvent + " [" + mServiceRequestReasonText + "]");
 
         // Runs the action; an exception is handled (reported under the name) instead of thrown.
@@ -49,7 +49,7 @@ namespace DentalConfig
 
         public static string GetMetaData(string key) => MetaData.GetValueOrDefault(key);
 
-        public static void HandleException(Exception ex, bool showMessageBox, string additionalInfo, bool silent) => HandleException(ex, showMessageBox, additionalInfo);
+        public static void HandleException(Exception ex, bool informAboutIssue, string additionalInfo, bool silent) => HandleException(ex, informAboutIssue, additionalInfo);
 
         // exceptionIfApproriate: whether the host may rethrow it (in its debug builds); the stand-in records it as the others.
         public static void HandleException(Exception ex, bool exceptionIfApproriate) => HandleException(ex, showMessageBox: true);
@@ -76,5 +76,17 @@ namespace DentalConfig
         {
             return string.Join(Environment.NewLine, MetaData.Select(m => m.Key + ": " + m.Value).Concat(arguments.Select(a => a.Key + ": " + a.Value)));
         }
+
+        // The session event of an online request, with the reason of the request; includeStackTrace asks the host to add the caller's stack.
+        public static void AddSessionEventForDentalCADRPC(string sessionEvent, bool includeStackTrace, string serviceRequestReason)
+            => AddSessionEvent(serviceRequestReason == null ? sessionEvent : sessionEvent + " [" + serviceRequestReason + "]");
+
+        // An online request that gave no result.
+        public static void AddSessionEventForDentalCADRPCMissingResultError(string sessionEvent, string operation, string details = null, string serviceRequestReason = null)
+            => AddSessionEvent(sessionEvent + " (" + operation + ")" + (serviceRequestReason == null ? "" : " [" + serviceRequestReason + "]"));
+
+        // An online request the user cancelled.
+        public static void AddSessionEventForDentalCADRPCCancellation(string sessionEvent, string serviceRequestReason = null)
+            => AddSessionEvent(serviceRequestReason == null ? sessionEvent : sessionEvent + " [" + serviceRequestReason + "]");
     }
 }

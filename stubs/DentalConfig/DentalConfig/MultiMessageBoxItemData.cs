@@ -18,6 +18,12 @@ namespace DentalConfig
             IsDefault = isDefault;
         }
 
+        // An option with a tool tip (its description) and an icon.
+        public MultiMessageBoxItemData(string caption, string tooltip, System.Windows.Media.Imaging.BitmapSource imageSource)
+            : this(caption, tooltip, (ImageSource)imageSource)
+        {
+        }
+
         public static MultiMessageBoxItemData FromKeyword(string keyword) => new(keyword, null, null);
 
         public string Text { get; set; }

@@ -26,5 +26,14 @@ namespace DentalConfig
             Show(message, title, MessageBoxImage.Error, false, reason, exception);
             return true;
         }
+
+        // The full form: with a source, help link, details, actions and the portal relation of the message.
+        public static void Show(string message, string title, MessageBoxImage image, bool persistent, string source, Exception exception, string helpLink, string details,
+            List<SolverenNotificationAction> actions, string operationId, bool compactMode, string relationToOnlinePortals)
+            => Show(message, title, image, persistent, source, exception, helpLink, details, actions);
+
+        // With an own title for the failure; null keeps the given one.
+        public static bool ShowForDentalServiceRelatedTaskException(Exception exception, string message, string title, string reason, string optionalTitle)
+            => ShowForDentalServiceRelatedTaskException(exception, message, optionalTitle ?? title, reason);
     }
 }

@@ -22,9 +22,6 @@ public class Image2DPart : ToothPart
     // The image's own placement matrix (from its pixels to its plane).
     public Matrix4 Image2DMatrix { get; set; } = Matrix4.Identity;
 
-    // The colour the image is multiplied with (1, 1, 1: unchanged).
-    public Vec3 Tint { get; set; } = new Vec3(1, 1, 1);
-
     public bool IlluminationEnabled { get; set; } = true;
 
     // The name shown for the part instead of its own.
@@ -71,4 +68,32 @@ public class Image2DPart : ToothPart
     public static void Position2DImageByThreePointsFromTreatmentImage(ToothPart image, Vec3 topLeft, Vec3 topRight, Vec3 bottomLeft)
     {
     }
+
+    // The image as loaded from its file (the host's decoded picture); null before the host loads it.
+    public System.Windows.Media.Imaging.BitmapImage BitmapImage { get; set; }
+
+    // Draws the image blended by its alpha channel.
+    public bool ForceAlphaBlending { get; set; }
+
+    // A new image part of the picture in the scene; addToScene adds it to the scene's objects.
+    public Image2DPart(Scene scene, System.Drawing.Image image, bool addToScene, string name) : base(ToothPartType.Image2D, scene)
+    {
+        Picture = image;
+        Name = name;
+        if (addToScene)
+            scene?.AddObject(this);
+    }
+
+    // The picture the part was made from.
+    public System.Drawing.Image Picture { get; }
+
+    // The distance of the point from the image's plane.
+    public double distanceTo(Vec3 point)
+    {
+        Vec3 normal = MatrixToWorld.MultDirMatrix(Vec3.AxisZ).GetNormalized();
+        return Math.Abs((point - MatrixToWorld * Vec3.Zero).Dot(normal));
+    }
+
+    // A direction of the image's own axes in the scene, normalized.
+    public Vec3 FromLocalCoordinateSystemDirectionNormalized(Vec3 direction) => MatrixToWorld.MultDirMatrix(direction).GetNormalized();
 }

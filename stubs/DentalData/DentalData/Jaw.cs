@@ -208,6 +208,9 @@ public class Jaw : IJaw
             public bool? CompensateFovOffset { get; set; }
             public System.Drawing.Color AmbientColor { get; set; }
         }
+
+        // Whether the mouth is shaded on the preview.
+        public bool IsMouthShadingEnabled;
     }
 
     public Jaw()
@@ -249,4 +252,8 @@ public class Jaw : IJaw
 
     public bool DigitalImpressionScan { get; set; }
     public bool? HasImportedImplantPlanningInformationWithPreciseRegistration { get; set; }
+
+    // The occlusal axes of the upper and lower jaw from all their parts (set by the host's jaw analysis).
+    public Vec3 AxisOcclusalFromAllPartsUpper { get; set; }
+    public Vec3 AxisOcclusalFromAllPartsLower { get; set; }
 }

@@ -257,4 +257,12 @@ public class Scene : Viewer, IScene, IDisposable
     public DentalModelBase GetDentalModelData(Tooth tooth) => GetDentalModelOrNull(tooth);
     public List<PreparationMarginExport> PreparationMargins { get; } = new();
     public Guid SceneIdentifier { get; set; } = Guid.NewGuid();
+
+    // Turns the view to the default angle; the flags and the extra angle are the host's animation and zoom options.
+    public void SetDefaultViewByAngleValue(double angle, bool zoomToFullScene, bool animate, bool keepZoom, double additionalAngle) => DefaultViewAngle = angle;
+
+    public void SetDefaultViewByAxes(Vec3 eye, Vec3 up, Vec3 from, bool zoomToFullScene) => DefaultViewAxes = (eye, up, from);
+
+    // Whether pictures drawn from the scene get a transparent background.
+    public bool DrawToImageEnforceClearColorAlphaToZero { get; set; }
 }

@@ -18,6 +18,10 @@ namespace DentalData
         public static string ToothNumbersForDisplay(IEnumerable<Tooth> teeth, bool sorted)
             => ToothNumbersForDisplay(sorted ? ToothSorter.GetSortedTeethAlongJaw(teeth) : teeth);
 
+        // The tooth numbers as shown to the user, sorted when asked.
+        public static string ToothNumbersForDisplay(IEnumerable<int> toothNumbers, bool sorted)
+            => string.Join(", ", (sorted ? toothNumbers.OrderBy(n => n) : toothNumbers).Select(n => DentalConfig.I18nProvider.GetToothNumberForDisplay(n)));
+
         /// <summary>Whether both lists hold the same teeth (in any order).</summary>
         // The tooth numbers joined for a file name, e.g. "11_12", sorted when asked.
         public static string ToothNumbersForFileNames(IEnumerable<Tooth> teeth, bool sorted = false)

@@ -249,4 +249,13 @@ public class ToothPart : ViewerObject
     public static string CreateNewModelLabel(int toothId, ToothPartType partType) => partType + "." + toothId;
     // The part takes over the mesh of the given object.
     public void SetObject3D(ViewerObject mesh) => CopyMeshFrom(mesh);
+
+    // The colour the part is multiplied with (1, 1, 1: unchanged).
+    public Vec3 Tint { get; set; } = new Vec3(1, 1, 1);
+
+    // The tooth number of the part's tooth as text; empty without a tooth.
+    public string ToothNumberString => Tooth?.ToothNumber.ToString() ?? "";
+
+    // Whether the part's tooth is a front tooth (incisors and canines: 1 to 3 in the quadrant).
+    public bool IsPartAnterior() => Tooth != null && Tooth.ToothNumber % 10 >= 1 && Tooth.ToothNumber % 10 <= 3;
 }

@@ -413,5 +413,10 @@ namespace DentalData
         LibraryPonticModel = -3981,
         CopiedPonticModel = -3982,
         ImportedImage = -4801,
+        UpperJawPart = -4802,
+        IMAGE = -4803,
+        FIRST_LEVEL_PART_UPDATED_IMAGE = -4804,
+        GINGIVADESIGN = -4805,
+        GINGIVADESIGN_POCKET = -4806,
     }
 }

@@ -86,4 +86,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
 
     public static ToothPartTypeCollection OrthoPartsForAnOrthoRestorativePlanIncludingEstimatedToothMassLossOrthoParts => new();
     public static ToothPartTypeCollection AnyPartTypesThatContain_Veneer => new();
+
+    // The ortho plan's parts of an ortho-restorative plan (the planned teeth).
+    public static ToothPartTypeCollection OrthoPartsForAnOrthoRestorativePlan => new(ToothPartType.OrthoplanTooth);
 }

@@ -7,5 +7,9 @@ namespace DentalData
         public bool? InteractiveSessionIncludeInitialSituation { get; set; }
         public bool? InteractiveSessionIncludeVeneer { get; set; }
         public bool? InteractiveSessionIncludeCrown { get; set; }
+
+        public TreatmentPlanOptions Clone() => (TreatmentPlanOptions)MemberwiseClone();
+
+        public bool? InteractiveSessionIncludeRestorations { get; set; }
     }
 }

@@ -21,6 +21,19 @@ namespace DentalHelperLib
             HourGlassText = statusText;
         }
 
+        // The hour glass with the cancel button shown by the host's default when not given.
+        public void ShowHourGlass(System.Windows.Window taskbarOwner, bool checkCanceled, string statusText, bool noProgress, bool hideDetailText, bool? showCancelButtonIfCancelIsSupported, CancellationTokenSource cancellationTokenSource)
+        {
+            HourGlassText = statusText;
+        }
+
+        // The text the hour glass shows.
+        public string DisplayString
+        {
+            get => HourGlassText;
+            set => HourGlassText = value;
+        }
+
         public void HideHourGlass()
         {
             HourGlassText = null;

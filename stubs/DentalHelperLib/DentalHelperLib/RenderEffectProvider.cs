@@ -101,5 +101,11 @@ namespace DentalHelperLib
 
             public string ToothColorName { get; }
         }
+
+        // Takes the jaw's smile design settings (colours, shading) into the effects; the renderer does the work.
+        public static void UpdateSmileDesignEffectSettings(Jaw jaw) { }
+
+        // Sets the smile design draw mode, keeping the render effect draw mode.
+        public static void SetSmileDesignDrawMode(SmileDesignDrawMode smileDesignDrawMode, bool forceUpdate) => SetDrawModes(DrawMode, smileDesignDrawMode);
     }
 }

@@ -4,5 +4,6 @@ namespace DentalHelperLib
     public enum SmileDesignDrawMode
     {
         Off,
+        Final,
     }
 }

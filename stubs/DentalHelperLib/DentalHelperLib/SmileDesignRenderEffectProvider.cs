@@ -14,5 +14,14 @@ namespace DentalHelperLib
         public static void RefreshSollaDor(ToothPart part, bool force, bool forceRedraw)
         {
         }
+
+        // The smile design draw mode set last.
+        public static SmileDesignDrawMode SmileDesignDrawMode { get; private set; }
+
+        // Sets the draw modes for one scene and jaw apart from the global ones (the scene manager's scenes); the renderer does the work.
+        public static void SetSmileDesignDrawModeDecoupled(SmileDesignDrawMode smileDesignDrawMode, RenderEffectDrawMode drawMode, SmileDesignDrawMode mergeMode, int priority, Scene scene, Jaw jaw, bool forceUpdateOfValueSettings)
+        {
+            SmileDesignDrawMode = smileDesignDrawMode;
+        }
     }
 }

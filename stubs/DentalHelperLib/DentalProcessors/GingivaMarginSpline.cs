@@ -13,5 +13,10 @@ namespace DentalProcessors
         // Labelling the margin where the gingiva mesh cuts the part is the host kernel's: nothing is labelled.
         public static RetVal SetGingivaMarginFeatureLabelByGingivaMeshIntersection(Tooth tooth, ToothPart toothPart, ToothPart gingiva, FeatureLabel inner, FeatureLabel outer)
             => RetVal.NOT_INITIALIZED;
+
+        // The gingiva parts of the teeth of the parts (from the segmentation or the design), one per gingiva mesh.
+        public static List<ToothPart> FindCorrespondingGingivaMeshForToothPartsForGingivaLine(IEnumerable<ToothPart> toothParts, bool isGingivaFromSegmentation)
+            => toothParts.Select(p => p.Tooth?.GetPartByType(isGingivaFromSegmentation ? ToothPartTypeCollection.GingivasSegmentedOrOrthoPlanSegmentedOrGingivaDesign : ToothPartTypeCollection.GingivasSegmentedOrOrthoPlanSegmentedOrGingivaDesign))
+                .Where(g => g != null).Distinct().ToList();
     }
 }

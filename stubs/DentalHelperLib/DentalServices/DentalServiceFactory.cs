@@ -48,4 +48,7 @@ public static class DentalServiceFactory
     {
         _ = MonitoringServiceInstance?.ForceConnectivityCheckAsync();
     }
+
+    // The check started with no dispatcher to report on.
+    public static void ForceConnectivityCheckAsyncFireAndForget(object sender) => ForceConnectivityCheckAsyncFireAndForget(null, sender, false);
 }

@@ -4,4 +4,7 @@ namespace DentalServices;
 public class DentalServiceNotAvailableException : Exception
 {
     public DentalServiceNotAvailableException(string message = null, Exception inner = null) : base(message, inner) { }
+
+    // The operation that was not available; null when the whole service is not.
+    public OperationIds? OperationId { get; set; }
 }

@@ -5,5 +5,6 @@ public enum OperationIds
 {
     SmileVidUploadVideo,
     SmileVidGenerateVideo,
-    CrownGenerationGenerateCrown
+    CrownGenerationGenerateCrown,
+    SmilePhotoCreateSmilePhoto
 }

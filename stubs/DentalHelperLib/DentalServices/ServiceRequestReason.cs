@@ -16,6 +16,9 @@ namespace DentalServices
 
         public string Reason { get; }
 
+        // When the request was made (UTC).
+        public DateTime TimeStampUtc { get; } = DateTime.UtcNow;
+
         public string ToSessionEventString() => Reason;
     }
 }

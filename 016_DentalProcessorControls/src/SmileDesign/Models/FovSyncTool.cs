@@ -36,7 +36,7 @@ namespace DentalProcessorControls.SmileDesign.Models
 
         public void SetPerspectiveMode(bool enabled)
         {
-            _model.Scene?.Camera.SetViewMode(enabled ? ViewerCamera.ViewMode.perspective : ViewerCamera.ViewMode.Orthographic);
+            _model.Scene?.Camera.SetViewMode(enabled ? ViewerCamera.ViewMode.Perspective : ViewerCamera.ViewMode.Orthographic);
         }
 
         /// <summary>

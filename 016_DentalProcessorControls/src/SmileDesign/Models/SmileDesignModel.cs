@@ -6,6 +6,7 @@ using DentalBaseDotNet;
 using DentalData;
 using DentalData.SmileDesign;
 using DentalHelperLib;
+using DentalProcessorControls.SmileDesign.Utils;
 
 namespace DentalProcessorControls.SmileDesign.Models
 {
@@ -13,7 +14,7 @@ namespace DentalProcessorControls.SmileDesign.Models
     /// The model of the open smile design: the main window, scene and jaw it runs in, its face parts
     /// (photos and face scan) with their roles (smile photo, retracted photo, realistic previews, the
     /// active part), the default view the photos are registered in, the view depths parts are placed
-    /// at, the detected face features, and the helpers. Instance is the one of the
+    /// at, the detected face features, the helpers and the photo service. Instance is the one of the
     /// smile design in progress, null while none is.
     /// </summary>
     public class SmileDesignModel : INotifyPropertyChanged, IDisposable
@@ -46,6 +47,8 @@ namespace DentalProcessorControls.SmileDesign.Models
 
         public SmileDesignHelpers Helpers { get; }
 
+        public SmileDesignSmilePhotoService SmilePhotoService { get; }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         public SmileDesignModel()
@@ -59,6 +62,7 @@ namespace DentalProcessorControls.SmileDesign.Models
             Jaw = jaw;
             FovSyncTool = new FovSyncTool(this);
             Helpers = new SmileDesignHelpers(this);
+            SmilePhotoService = new SmileDesignSmilePhotoService(this);
             _smileImage = FaceParts.OfType<Image2DPart>().FirstOrDefault(p => p.GetMeshData_Int(DataKeyImageType) == (int)RegistrationModes.SmileImage);
             _retractedImage = FaceParts.OfType<Image2DPart>().FirstOrDefault(p => p.GetMeshData_Int(DataKeyImageType) == (int)RegistrationModes.Retracted);
             ToothPart withView = (ToothPart)_smileImage ?? _retractedImage;
@@ -166,6 +170,17 @@ namespace DentalProcessorControls.SmileDesign.Models
             RetractedImage = image;
         }
 
+        /// <summary>
+        /// Takes the part as the face scan: a face scan the jaw held before is removed.
+        /// </summary>
+        public void MarkAsFaceScan(ToothPart part)
+        {
+            ToothPart previous = FaceScan;
+            if (previous != null && previous != part)
+                RemovePart(previous);
+            AddFacePart(part);
+        }
+
         public void MarkAsActivePart(ToothPart part)
         {
             ActiveFacePart = part;
@@ -216,6 +231,17 @@ namespace DentalProcessorControls.SmileDesign.Models
         public void SaveCurrentViewAsDefaultToMeshData(ToothPart part)
         {
             part?.SetMeshData_Matrix4(DataKeyDefaultView, DefaultViewMatrix);
+        }
+
+        /// <summary>
+        /// The rotation that turns the jaw's nasal axis into the y axis; null while the jaw has none.
+        /// </summary>
+        public Matrix4? GetRotationFromAxisNasalToAxisY()
+        {
+            Vec3? axisNasal = Jaw?.AxisNasal;
+            if (axisNasal == null || axisNasal.Value.isZeroVector || axisNasal.Value.isNaN_Or_Infinity)
+                return null;
+            return Matrix4.Rotation(axisNasal.Value.GetNormalized(), Vec3.AxisY);
         }
 
         #endregion
@@ -301,6 +327,7 @@ namespace DentalProcessorControls.SmileDesign.Models
 
         public void Dispose()
         {
+            SmilePhotoService?.Dispose();
             if (Instance == this)
                 Instance = null;
         }

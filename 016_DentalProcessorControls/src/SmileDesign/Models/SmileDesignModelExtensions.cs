@@ -8,10 +8,8 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Drawing;
 using DentalProcessorControls.SmileDesign.Utils;
-using Solveren.Mvvm;
 using System.Diagnostics;
 using DentalData.SmileDesign.ProportionGuideLibrary;
-using static DentalData.SmileDesign.Helpers.HelperLowerSmileCurveFaceScan;
 using System.IO;
 using System.Threading;
 using System.Windows;
@@ -21,14 +19,10 @@ using welnodor.Maintenance;
 using DentalData.Config;
 using System.Net.Http;
 using DentalConfig;
-using DentalConfig.Paths;
 using System.Linq.Expressions;
-using welnodor.WebPortalClient.Permissions;
-using DentalProcessorControls.JawRegistration;
 using Solveren.Rpc.Ai.Smilephoto.V1;
 using DentalServices;
 using DentalConfig.MathUtils;
-using DentalConfig.Drawing;
 
 namespace DentalProcessorControls.SmileDesign.Models
 {
@@ -1215,7 +1209,7 @@ namespace DentalProcessorControls.SmileDesign.Models
                             nameOverrideForDisplay = "SmileCreator.RealisticPreviewImageNameAlignmentOnly";
                             fileName = ApplicationSettings.SmileDesignRealisticPreviewFileNameAlignmentOnly;
                         }
-                        else if (before.GingivaShapesThatHaveBeenRenderedIntoTheImage is not null && before.GingivaShapesThatHaveBeenRenderedIntoTheImage.Any(x => (x.PartType == ToothPart.PartType.GINGIVADESIGN || x.PartType == ToothPart.PartType.GINGIVADESIGN_POCKET)))
+                        else if (before.GingivaShapesThatHaveBeenRenderedIntoTheImage is not null && before.GingivaShapesThatHaveBeenRenderedIntoTheImage.Any(x => (x.PartType == ToothPartType.GINGIVADESIGN || x.PartType == ToothPartType.GINGIVADESIGN_POCKET)))
                         {
                             nameOverrideForDisplay = "SmileCreator.RealisticPreviewImageNameGingivaDesign";
                             fileName = ApplicationSettings.RealisticPreviewImageNameGingivaDesign;

@@ -33,7 +33,7 @@ namespace DentalProcessorControls.SmileDesign.Utils
 
         private readonly FaceFeatureDetector _detector;
         private Func<Image2DPart> _smileImage;
-        private readonly Func<Image2DPart> _retractedImage;
+        private Func<Image2DPart> _retractedImage;
         private FaceFeatures _smileFeatures;
         private FaceFeatures _retractedFeatures;
 
@@ -134,6 +134,62 @@ namespace DentalProcessorControls.SmileDesign.Utils
         public static Task<DetectionContext> CreateDetector()
         {
             return Task.Run(() => new DetectionContext(new FaceFeatureDetector(), null, null));
+        }
+
+        private static Task<DetectionContext> _instance;
+
+        /// <summary>
+        /// The smile design's detection context once it is created; null before.
+        /// </summary>
+        public static DetectionContext InstanceIfCreated => _instance != null && _instance.IsCompletedSuccessfully ? _instance.Result : null;
+
+        /// <summary>
+        /// The smile design's one detection context, created in the background on the first call.
+        /// </summary>
+        public static Task<DetectionContext> GetOrCreateInstance()
+        {
+            return _instance ??= CreateDetector();
+        }
+
+        /// <summary>
+        /// Sets the retracted photo the features are detected on. The reason names the caller in the session log.
+        /// </summary>
+        public Task SetRetracted(Image2DPart image, CancellationToken token, string reason)
+        {
+            token.ThrowIfCancellationRequested();
+            ErrorReporting.AddSessionEvent("DetectionContext.SetRetracted(" + reason + ")");
+            _retractedImage = () => image;
+            _retractedFeatures = null;
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Forgets the photo and its features when it leaves the smile design.
+        /// </summary>
+        public void RemoveImage(ToothPart part)
+        {
+            if (part != null && part == _smileImage?.Invoke())
+            {
+                _smileImage = null;
+                _smileFeatures = null;
+            }
+            if (part != null && part == _retractedImage?.Invoke())
+            {
+                _retractedImage = null;
+                _retractedFeatures = null;
+            }
+        }
+
+        public Task<Vec3> GetLeftEye(CancellationToken token, string reason)
+        {
+            ErrorReporting.AddSessionEvent("DetectionContext.GetLeftEye(" + reason + ")");
+            return Task.Run(GetLeftEye, token);
+        }
+
+        public Task<Vec3> GetRightEye(CancellationToken token, string reason)
+        {
+            ErrorReporting.AddSessionEvent("DetectionContext.GetRightEye(" + reason + ")");
+            return Task.Run(GetRightEye, token);
         }
 
         /// <summary>

@@ -7,7 +7,9 @@ using DentalData;
 using DentalData.Config;
 using DentalData.SmileDesign;
 using DentalData.SmileDesign.Helpers;
+using DentalGUIHelper;
 using DentalHelperLib;
+using DentalProcessors;
 using DentalProcessorControls.SmileDesign.Models;
 using DentalServices;
 using DentalServices.LegalDoc;
@@ -28,7 +30,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
-using static DentalProcessorControls.SmileDesign.Controls.SmileDesignMainLetsTalkControl;
 using static DentalProcessorControls.SmileDesign.Utils.SmileDesignSmilePhotoService;
 
 namespace DentalProcessorControls.SmileDesign.Utils
@@ -234,7 +235,7 @@ namespace DentalProcessorControls.SmileDesign.Utils
                 using LegalDocumentServerMgr docServerManager = new LegalDocumentServerMgr(LegalDocUtils.StringToEnum(ApplicationSettings.CloudLegalDocumentEnvironment, LegalDocumentServerMgr.WebServiceEnvironment.REAL));
                 URL = docServerManager.LegalDocumentsUrl;
 
-                LegalDocumentRequestParams request = new LegalDocumentRequestParams(config: ApplicationSettings);
+                LegalDocumentRequestParams request = new LegalDocumentRequestParams(config: ConfigBase.ApplicationSettings);
                 request.Product = "DentalCAD-SmileDesignIfv";
                 request.RequestedDocuments = new List<LegalDocType>(1) { LegalDocType.LEGDOC_SMILE_PHOTO };
 
@@ -2051,7 +2052,7 @@ namespace DentalProcessorControls.SmileDesign.Utils
                     errorMessage = "SmileDesignSmilePhotoService.CloudNotAvailable";
                 }
 
-                return new SmileDesignSmilePhotoInfoData(errorMessage, title, MessageBoxImage.Warning, messageType, ex, true, serviceRequestReason, errorMessageId, dentalServiceNotAvailableException.OperationId.Value);
+                return new SmileDesignSmilePhotoInfoData(errorMessage, title, MessageBoxImage.Warning, messageType, ex, true, serviceRequestReason, errorMessageId, dentalServiceNotAvailableException.OperationId.Value.ToString());
             }
             else if (ex is DentalServiceException || ex is HttpRequestException)
             {

@@ -71,5 +71,13 @@ namespace Welnodor.WebPortalClient
         public void OpenAccountProfileInDefaultBrowser(string source, string reason, string page, string checkData, string query)
         {
         }
+
+        // The account last logged in; null for none.
+        public Models.IAccount ActiveAccount { get; set; }
+
+        public Models.IAccount GetActiveAccount() => ActiveAccount;
+
+        // A login as that user with that identity provider; the stand-in logs in no one and answers the current state.
+        public Task<bool> LoginUserAsync(string userId, string identityProvider, bool? silentOnly, bool interactiveOnly) => Task.FromResult(UserLoggedIn);
     }
 }

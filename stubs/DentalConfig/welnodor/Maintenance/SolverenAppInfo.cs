@@ -28,5 +28,10 @@ namespace welnodor.Maintenance
             lock (UsageCounts)
                 UsageCounts[keyword] = UsageCounts.GetValueOrDefault(keyword) + (int)count;
         }
+
+        // The stored answer under the hash alone (the hash already holds the user); 0 when none is stored.
+        public static int GetSoftwareEULAInformationMessageBoxPresented(string hash) => GetSoftwareEULAInformationMessageBoxPresented(null, hash) ?? 0;
+
+        public static void SetSoftwareEULAInformationMessageBoxPresented(string hash, int newState) => SetSoftwareEULAInformationMessageBoxPresented(null, newState, hash);
     }
 }

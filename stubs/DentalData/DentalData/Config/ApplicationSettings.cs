@@ -658,4 +658,30 @@ public static class ApplicationSettings
     public static bool AlwaysShowExtendedPlacementDialog { get; set; }
     public static bool UnitTestMode { get; set; }
     public static bool IsInSelfTest { get; set; }
+    public static double DefaultViewAngle1 { get; set; }
+    public static double DefaultViewAngle3 { get; set; }
+    public static double DefaultViewAngle4 { get; set; }
+    public static bool PortalClientEnabled { get; set; }
+    public static string RealisticPreviewImageNameGingivaDesign { get; set; }
+    public static bool SmileDesignAlwaysPlaceImagesOnStart { get; set; }
+    public static bool SmileDesignAlwaysPlaceImagesOnStartIfMouthIsTooClose { get; set; }
+    public static double SmileDesignAlwaysPlaceImagesOnStartIfMouthIsTooCloseDistance { get; set; }
+    public static bool SmileDesignApplyMouthShadingOnPreview { get; set; }
+    public static bool SmileDesignCloudFeaturesDontShowEULABoxAgain { get; set; }
+    public static bool SmileDesignEnableCloudFeatures { get; set; }
+    public static bool SmileDesignEnableCloudFeaturesAllowEnableInImageAlign { get; set; }
+    public static bool SmileDesignEnableCloudFeaturesAllowEnablePerCaseWithButton { get; set; }
+    public static bool? SmileDesignEnableCloudFeaturesAllowForThisUserSession { get; set; }
+    public static bool SmileDesignEnableFaceScan { get; set; }
+    public static string SmileDesignRealisticPreviewFileName { get; set; }
+    public static string SmileDesignRealisticPreviewFileNameAlignmentOnly { get; set; }
+    public static string SmileDesignRealisticPreviewFileNameInitialResto { get; set; }
+    public static string SmileDesignRealisticPreviewFileNameOrthoResto { get; set; }
+    public static double SmileDesignSmileImageOnlyUpperLowerOffset { get; set; }
+    public static double SmileDesignSmilePhotoServiceBaseLineHeight { get; set; }
+    public static double SmileDesignSmilePhotoServiceBaseLineWidth { get; set; }
+    public static double SmileDesignSmilePhotoServiceGingivaHighThickness { get; set; }
+    public static double SmileDesignSmilePhotoServiceGingivaLowThickness { get; set; }
+    public static int SmileDesignSmilePhotoServiceGingivaLatitudeResolution { get; set; }
+    public static int SmileDesignSmilePhotoServiceGingivaLongitudeResolution { get; set; }
 }

@@ -4,6 +4,8 @@ namespace DentalServices.LegalDoc
     public enum DocumentsResponseStatus
     {
         Success,
+        // The same status under the spelling other callers use.
+        SUCCESS = Success,
         ServerNotAvailable
     }
 }

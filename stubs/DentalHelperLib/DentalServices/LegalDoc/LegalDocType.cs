@@ -3,6 +3,7 @@ namespace DentalServices.LegalDoc
 {
     public enum LegalDocType
     {
-        Agreement
+        Agreement,
+        LEGDOC_SMILE_PHOTO
     }
 }

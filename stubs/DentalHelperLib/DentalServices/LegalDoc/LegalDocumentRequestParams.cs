@@ -3,9 +3,9 @@ namespace DentalServices.LegalDoc
 {
     public class LegalDocumentRequestParams
     {
-        public LegalDocumentRequestParams(object applicationSettings)
+        public LegalDocumentRequestParams(object config)
         {
-            ApplicationSettings = applicationSettings;
+            ApplicationSettings = config;
         }
 
         public object ApplicationSettings { get; }

@@ -6,7 +6,8 @@ namespace DentalServices.LegalDoc
     {
         public enum WebServiceEnvironment
         {
-            Production
+            Production,
+            REAL
         }
 
         public LegalDocumentServerMgr(WebServiceEnvironment environment)
@@ -18,7 +19,7 @@ namespace DentalServices.LegalDoc
 
         public string LegalDocumentsUrl { get; set; }
 
-        public Task<LegalDocumentResponse> RequestDocumentsFromServer(LegalDocumentRequestParams request)
+        public Task<LegalDocumentResponse> RequestDocumentsFromServer(LegalDocumentRequestParams request, IProgress<string> progress = null)
         {
             return Task.FromResult(new LegalDocumentResponse { Status = DocumentsResponseStatus.ServerNotAvailable });
         }

@@ -1,7 +1,6 @@
 using DentalBaseDotNet;
 using DentalConfig;
 using DentalConfig.Extensions;
-using DentalConfig.Extensions.ConfigExtension;
 using DentalData;
 using DentalData.Config;
 using DentalGUIHelper;
@@ -1074,12 +1073,12 @@ public class ImagesPageViewModel : WizardStepBase
 			return false;
 		}
 		ServiceRequestReason serviceRequestReason = new ServiceRequestReason("SmileCreator.PhotoIntegrationTasks");
-		if (await SmileDesignModel.Instance.SmilePhotoService.IsCloudFeaturesEnabledAndEulaAccepted(loaded, ignoreInCloudFeaturesCheck, showCloudFeaturesMessageIfDisabled: false, MessageType.Notification, serviceRequestReason?.ToSessionEventString()))
+		if (await SmileDesignModel.Instance.SmilePhotoService.IsCloudFeaturesEnabledAndEulaAccepted(loaded, ignoreInCloudFeaturesCheck, false, MessageType.Notification, serviceRequestReason?.ToSessionEventString()))
 		{
 			ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.PhotoIntegrationTasks", logToSessionEvent: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ImagesPageViewModel.cs", "SpawnPhotoIntegrationAndCheckPictureTask", null, serviceRequestReason?.ToSessionEventString());
 			SolverenAppInfo.StatisticsLogUsage("SmileCreator.PhotoIntegrationTasks");
 			bool isTriggeredFromEyeDetection = loaded == SmileDesignModel.Instance.GetImageUsedForEyeDetection();
-			await SmileDesignModel.Instance.SmilePhotoService?.SpawnPhotoIntegrationTask(loaded, rethrowOnException: true, showErrorMessage: true, isTriggeredFromEyeDetection, serviceRequestReason);
+			await SmileDesignModel.Instance.SmilePhotoService?.SpawnPhotoIntegrationTask(loaded, persist: true, spawnCheckPictureTask: true, spawnGenerateHelperLinesTask: isTriggeredFromEyeDetection, serviceRequestReason);
 		}
 		return true;
 	}
@@ -1094,11 +1093,11 @@ public class ImagesPageViewModel : WizardStepBase
 		ServiceRequestReason serviceRequestReason = new ServiceRequestReason("SmileCreator.GenerateSmileLines." + reason);
 		// Runs only for the image used for eye detection, and only with cloud features enabled and
 		// the EULA accepted.
-		if (loaded == instance.GetImageUsedForEyeDetection() && await instance.SmilePhotoService.IsCloudFeaturesEnabledAndEulaAccepted(loaded, null, showCloudFeaturesMessageIfDisabled: false, MessageType.Notification, serviceRequestReason?.ToSessionEventString()))
+		if (loaded == instance.GetImageUsedForEyeDetection() && await instance.SmilePhotoService.IsCloudFeaturesEnabledAndEulaAccepted(loaded, null, false, MessageType.Notification, serviceRequestReason?.ToSessionEventString()))
 		{
 			ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.GenerateSmileLines", logToSessionEvent: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ImagesPageViewModel.cs", "SpawnGenerateHelperLinesTask", null, serviceRequestReason?.ToSessionEventString());
 			SolverenAppInfo.StatisticsLogUsage("SmileCreator.GenerateSmileLines");
-			await instance.SmilePhotoService.SpawnGenerateHelperSmileLinesTask(loaded, serviceRequestReason);
+			await instance.SmilePhotoService.SpawnGenerateHelperSmileLinesTask(loaded, serviceRequestReason, spawnCheckPictureTask: false);
 		}
 	}
 
@@ -1374,7 +1373,7 @@ public class ImagesPageViewModel : WizardStepBase
 				DentalServices.ServiceRequestReason serviceRequestReason = new DentalServices.ServiceRequestReason("SmileCreator.SpawnPhotoIntegrationTaskForFiles");
 				// The flag is only ever ORed. Once one image passes the cloud check, every later
 				// image in the same call also spawns the task.
-				skipped |= await model.SmilePhotoService.IsCloudFeaturesEnabledAndEulaAccepted(image2DPart, null, showCloudFeaturesMessageIfDisabled: false, MessageType.Notification, serviceRequestReason?.ToSessionEventString());
+				skipped |= await model.SmilePhotoService.IsCloudFeaturesEnabledAndEulaAccepted(image2DPart, null, false, MessageType.Notification, serviceRequestReason?.ToSessionEventString());
 				if (model != null && skipped)
 				{
 					ErrorReporting.AddSessionEvent("SmileCreator.ImagesPagesViewModel.SpawnPhotoIntegrationTaskForFile");

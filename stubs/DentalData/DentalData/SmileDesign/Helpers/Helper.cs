@@ -48,4 +48,7 @@ public class Helper : ToothPart
     }
 
     public void Delete() => _deleted?.Invoke(this);
+
+    // Whether the helper's rotation handle is locked.
+    public bool OrientationLocked { get; set; }
 }

@@ -33,4 +33,16 @@ public class HelperLipCurve : ToothPart
     public Matrix4 ViewRotation { get; set; }
 
     public SplineCurveDrawingInterface GetSpline() => spline;
+
+    public List<Vec3> GetControlPoints() => spline.ControlPoints;
+
+    // The width (x) and height (y) of the upper or lower lip line in the curve's view: the spread of the control points
+    // above (upper) or below (lower) the curve's centre.
+    public Vec3 GetDimensions(bool upper)
+    {
+        List<Vec3> points = spline.ControlPoints.Select(p => ViewRotation.MultDirMatrix(p - Center)).Where(p => upper ? p.y >= 0 : p.y <= 0).ToList();
+        if (points.Count == 0)
+            return Vec3.Zero;
+        return new Vec3(points.Max(p => p.x) - points.Min(p => p.x), upper ? points.Max(p => p.y) : points.Min(p => p.y), 0);
+    }
 }

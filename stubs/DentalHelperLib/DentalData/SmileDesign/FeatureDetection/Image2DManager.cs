@@ -50,4 +50,10 @@ public class Image2DManager
         var direction = spline.Viewer?.ViewAxisZ ?? Vec3.AxisZ;
         return spline.ControlPoints.Select(p => new PolygonSelectionClick { ClickRay = new Ray(p, direction) }).ToList();
     }
+
+    // The same camera picture with a callback that takes the image only.
+    public void LoadImageFormCamera(System.Windows.Window owner, Scene scene, Jaw jaw, string projectDir, string projectName, Action<Image2DPart> imageTaken) { }
+
+    // A new part of the image's file in place of the image (its placement undone); the caller swaps the parts.
+    public static Image2DPart ResetImage(Scene scene, Jaw jaw, Image2DPart image) => LoadImage2DByFilename(scene, image.FileName);
 }
