@@ -18,6 +18,11 @@ using DentalProcessors;
 using DentalProcessorControls.SecondaryViews;
 using DentalProcessorControls.SmileDesign.Messaging;
 using DentalProcessorControls.SmileDesign.Models;
+using DentalProcessorControls.SmileDesign.ViewModels.InternalSteps;
+using DentalProcessorControls.SmileDesign.ViewModels.Shared;
+using DentalProcessorControls.SmileDesign.Views.DebugTool;
+using GalaSoft.MvvmLight.Messaging;
+using System.Threading.Tasks;
 using DentalProcessorControls.SmileDesign.Utils;
 using GalaSoft.MvvmLight.Command;
 using VisualSetupLibrary = DentalData.SmileDesign.VisualSetupLibrary.VisualSetupLibrary;
@@ -116,6 +121,14 @@ namespace DentalProcessorControls.SmileDesign
             ExitWizardCommand = new RelayCommand(ExitWizard);
             // The model of the smile design in progress, which its steps and the colour bar read.
             SmileDesignModel.Instance = new SmileDesignModel(mainwindow, scene, jaw);
+            _wizardSteps = new Dictionary<SmileDesignState, WizardStepInfo>
+            {
+                [SmileDesignState.Image] = new WizardStepInfo(typeof(ImagesPageViewModel).FullName, "SmileDesignView.ImageTab", null, true),
+                [SmileDesignState.Helper] = new WizardStepInfo(typeof(HelperPageViewModel).FullName, "SmileDesignView.HelperTab", null, true),
+                [SmileDesignState.Preview] = new WizardStepInfo(typeof(PreviewPageViewModel).FullName, "SmileDesignView.PreviewTab", typeof(PreviewPageDebugView).FullName, true),
+            };
+            Messenger.Default.Register<NextStepMessage>(this, MessageTokens.MainWizard, m => Tabs.SelectedIndex = Math.Min(Tabs.SelectedIndex + 1, Tabs.Items.Count - 1));
+            Messenger.Default.Register<PreviousStepMessage>(this, MessageTokens.MainWizard, m => Tabs.SelectedIndex = Math.Max(Tabs.SelectedIndex - 1, 0));
 
             InitializeComponent();
 
@@ -134,6 +147,32 @@ namespace DentalProcessorControls.SmileDesign
             Loaded += (s, e) => SelectTabOfState(initialState);
         }
 
+        #region wizard steps
+
+        // The main wizard's steps of the tabs that have one, created when their tab is first shown.
+        private readonly Dictionary<SmileDesignState, WizardStepInfo> _wizardSteps;
+
+        /// <summary>
+        /// Leaves the step of the tab left and enters the step of the tab shown, in the steps' order:
+        /// Deactivate, AfterDeactivated, then BeforeActivate, Activate, AfterActivated.
+        /// </summary>
+        private async Task ChangeWizardStep(SmileDesignState previous, SmileDesignState next)
+        {
+            if (_wizardSteps.TryGetValue(previous, out WizardStepInfo left) && left.GetInstance() is WizardStepBase leftStep && leftStep.IsActive)
+            {
+                leftStep.Deactivate();
+                leftStep.AfterDeactivated();
+            }
+            if (_wizardSteps.TryGetValue(next, out WizardStepInfo shown) && shown.GetInstance() is WizardStepBase shownStep)
+            {
+                shownStep.BeforeActivate();
+                await shownStep.Activate();
+                await shownStep.AfterActivated();
+            }
+        }
+
+        #endregion
+
         #region state seen by the host
 
         private SmileDesignState _currentSmileDesignState;
@@ -143,8 +182,11 @@ namespace DentalProcessorControls.SmileDesign
             get { return _currentSmileDesignState; }
             set
             {
+                SmileDesignState previous = _currentSmileDesignState;
                 _currentSmileDesignState = value;
                 RaisePropertyChanged(nameof(CurrentSmileDesignState));
+                if (previous != value)
+                    _ = ChangeWizardStep(previous, value);
             }
         }
 
@@ -322,6 +364,9 @@ namespace DentalProcessorControls.SmileDesign
             m_bridgeModelsProcessor.Dispose();
             m_toothLibraryProcessor.Dispose();
             m_UndoRedoInformation?.Dispose();
+            Messenger.Default.Unregister(this);
+            foreach (WizardStepInfo step in _wizardSteps.Values)
+                step.Dispose();
             SmileDesignModel.Instance?.Dispose();
         }
 

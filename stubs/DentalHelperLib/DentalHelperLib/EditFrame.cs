@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalHelperLib.EditFrame: the frame around parts the user drags to move and scale them.
+namespace DentalHelperLib
+{
+    public class EditFrame
+    {
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the CAD host's DentalProcessors.LoadBridgeModelsProcessor: places library bridge models on the teeth of scan cases.
+using DentalHelperLib;
+
+namespace DentalProcessors
+{
+    public class LoadBridgeModelsProcessor : IProcessor
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's DentalProcessors.SmileDesignLoadBridgeModelsProcessor: the bridge model placement the smile design uses.
+namespace DentalProcessors
+{
+    public class SmileDesignLoadBridgeModelsProcessor : LoadBridgeModelsProcessor
+    {
+    }
+}
