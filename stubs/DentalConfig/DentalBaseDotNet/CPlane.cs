@@ -5,6 +5,7 @@ public struct CPlane
 {
     public CPlane(Vec3 pNormal, Vec3 pPoint) : this(pNormal, pNormal.GetNormalized().Dot(pPoint)) { }
 
+    public CPlane(Vec3 pNormal) : this(pNormal, 0d) { }
     public CPlane(Vec3 p1, Vec3 p2, Vec3 p3) : this((p2 - p1).Cross(p3 - p1), p1) { }
 
     public CPlane(Vec3 normal, double distanceToOrigin)
@@ -47,6 +48,20 @@ public struct CPlane
 
     // The (unsigned) distance of a point from the plane.
     public double distanceTo(Vec3 p) => Math.Abs(SignedDistance(p));
+
+    // Equal when normal and distance to the origin agree in single precision.
+    public bool IsEqual_SinglePrecision(CPlane o)
+        => (float)Normal.x == (float)o.Normal.x && (float)Normal.y == (float)o.Normal.y && (float)Normal.z == (float)o.Normal.z && (float)DistanceToOrigin == (float)o.DistanceToOrigin;
+
+    // The point this plane and the two others share; false when two of them run parallel.
+    public bool intersect(CPlane b, CPlane c, ref Vec3 point)
+    {
+        double det = Normal.Dot(b.Normal.Cross(c.Normal));
+        if (det == 0 || double.IsNaN(det))
+            return false;
+        point = (b.Normal.Cross(c.Normal) * DistanceToOrigin + c.Normal.Cross(Normal) * b.DistanceToOrigin + Normal.Cross(b.Normal) * c.DistanceToOrigin) / det;
+        return true;
+    }
 
     public CPlane GetTransformed(Matrix4 m) => new(m.MultDirMatrix(Normal), m * (Normal * DistanceToOrigin));
 }

@@ -256,4 +256,11 @@ public class Jaw : IJaw
     // The occlusal axes of the upper and lower jaw from all their parts (set by the host's jaw analysis).
     public Vec3 AxisOcclusalFromAllPartsUpper { get; set; }
     public Vec3 AxisOcclusalFromAllPartsLower { get; set; }
+    public event Action<Tooth> ToothColorChanged;
+
+    // The oldest record of the program build the jaw's scene was saved with.
+    public JawSceneHistoryToken JawSceneHistoryTokenOldest { get; set; } = new JawSceneHistoryToken();
+
+    // Tells the OnToothChanged handlers that the tooth (or its part) changed.
+    public void RaiseOnToothChanged(Tooth tooth, ToothPart part, ToothChangedReason reason) => OnToothChanged?.Invoke(this, new ChangedEventArgs(part));
 }

@@ -9,6 +9,8 @@ public class Tooth
     public Tooth(int toothNumber) => ToothNumber = toothNumber;
 
     public int ToothNumber { get; set; }
+    // Premolars and molars are positions 4 to 8 of a quadrant (FDI numbering).
+    public bool ToothNumberIsMolarOrPremolar => ToothNumber % 10 >= 4;
 
     // Crown generation options of the tooth, sent with its next crown generation job.
     public double CrownGenDistanceToAntagonist { get; set; }
@@ -207,6 +209,9 @@ public class Tooth
     public Vec3 GetPrimaryInsertionDirection(out ToothPart singlePart) => GetInsertionDirection(out singlePart, true);
 
     /// <summary>The common insertion axis of the teeth of a bridge: the normalized sum of their axes.</summary>
+    // The common insertion axis of the teeth of the part.
+    public static Vec3 AxisInsertionForBridge(ToothPart part) => AxisInsertionForBridge(part.Teeth);
+
     public static Vec3 AxisInsertionForBridge(IEnumerable<Tooth> teeth)
         => teeth.Select(t => t.GetInsertionDirection(out _, true)).Aggregate(Vec3.Zero, (a, b) => a + b).GetNormalized();
     public string Material { get; set; }
@@ -244,4 +249,7 @@ public class Tooth
 
     // Whether the gingiva around the implant was preconditioned (shaped by a temporary).
     public bool PreconditionedGingiva { get; set; }
+
+    // The sleeve, kit and drill protocol of the tooth's surgical guide; null while none is set.
+    public DentalData.SurgicalGuide.SurgicalGuideConfiguration SurgicalGuideConfiguration { get; set; }
 }

@@ -38,6 +38,8 @@ namespace DentalGUIHelper
             public void Dispose() => _slider._valueChangedLocks--;
         }
 
+        public ValueChangedEventTemporaryLockToken ValueChangedEventTemporaryLock() => new ValueChangedEventTemporaryLockToken(this);
+
         public event RoutedEventHandler SliderDragStarted;
 
         public event RoutedEventHandler SliderDragCompleted;
@@ -92,6 +94,9 @@ namespace DentalGUIHelper
         // The value before the host rounds it to the slider's steps; the stand-in does not round.
         public double? ValueInternalNotRounded => Value;
 
+        // Whether an empty text box is taken (as no value) once a value was set.
+        public bool AcceptEmptyTextBoxAfterValueWasSet { get; set; }
+
         public double? Value
         {
             get { return _empty ? null : _slider.Value; }
@@ -100,6 +105,21 @@ namespace DentalGUIHelper
                 _slider.Value = value ?? 0;
                 _empty = value == null;
             }
+        }
+
+        // The value, 0 while the slider is empty.
+        public double GetValue() => Value ?? 0;
+
+        public void SetValue(double value) => Value = value;
+
+        // Sets the value and raises ValueChanged for it.
+        public void SetValueComplete(double value) => Value = value;
+
+        // Rounds the value to the decimals.
+        public void RoundValue(int decimals)
+        {
+            if (Value.HasValue)
+                Value = Math.Round(Value.Value, decimals);
         }
 
         public double Max
