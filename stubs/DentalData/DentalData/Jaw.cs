@@ -212,6 +212,9 @@ public class Jaw : IJaw
             public bool? CompensateFovOffset { get; set; }
             public System.Drawing.Color AmbientColor { get; set; }
         }
+
+        // Whether the mouth is shaded on the preview.
+        public bool IsMouthShadingEnabled;
     }
 
     public Jaw()
@@ -253,6 +256,10 @@ public class Jaw : IJaw
 
     public bool DigitalImpressionScan { get; set; }
     public bool? HasImportedImplantPlanningInformationWithPreciseRegistration { get; set; }
+
+    // The occlusal axes of the upper and lower jaw from all their parts (set by the host's jaw analysis).
+    public Vec3 AxisOcclusalFromAllPartsUpper { get; set; }
+    public Vec3 AxisOcclusalFromAllPartsLower { get; set; }
     public event Action<Tooth> ToothColorChanged;
 
     // The oldest record of the program build the jaw's scene was saved with.

@@ -95,6 +95,9 @@ public class ToothPartTypeCollection : List<ToothPartType>
 
     public static ToothPartTypeCollection OrthoPartsForAnOrthoRestorativePlanIncludingEstimatedToothMassLossOrthoParts => new();
     public static ToothPartTypeCollection AnyPartTypesThatContain_Veneer => new();
+
+    // The ortho plan's parts of an ortho-restorative plan (the planned teeth).
+    public static ToothPartTypeCollection OrthoPartsForAnOrthoRestorativePlan => new(ToothPartType.OrthoplanTooth);
     // The production blank part types (the blank, its decoration and its allowed area marker).
     public static ToothPartTypeCollection ProductionBlankTypes => new(ToothPartType.ProductionBlank);
     public static ToothPartTypeCollection ProductionBlankMarkerTypes => new(ToothPartType.ProductionBlankDecoration, ToothPartType.ProductionBlankAllowedAreaMarker);

@@ -696,6 +696,32 @@ public static class ApplicationSettings
     // Translating a library path of a scene made by another installation is the host's: a path that exists stays as it is.
     public static bool LibDir_TryToTranslatePathInLibDirOfOldSceneToCurrentInstallation(ref string path, Jaw jaw, bool checkExists) =>
         !string.IsNullOrEmpty(path) && (!checkExists || System.IO.File.Exists(path) || System.IO.Directory.Exists(path));
+    public static double DefaultViewAngle1 { get; set; }
+    public static double DefaultViewAngle3 { get; set; }
+    public static double DefaultViewAngle4 { get; set; }
+    public static bool PortalClientEnabled { get; set; }
+    public static string RealisticPreviewImageNameGingivaDesign { get; set; }
+    public static bool SmileDesignAlwaysPlaceImagesOnStart { get; set; }
+    public static bool SmileDesignAlwaysPlaceImagesOnStartIfMouthIsTooClose { get; set; }
+    public static double SmileDesignAlwaysPlaceImagesOnStartIfMouthIsTooCloseDistance { get; set; }
+    public static bool SmileDesignApplyMouthShadingOnPreview { get; set; }
+    public static bool SmileDesignCloudFeaturesDontShowEULABoxAgain { get; set; }
+    public static bool SmileDesignEnableCloudFeatures { get; set; }
+    public static bool SmileDesignEnableCloudFeaturesAllowEnableInImageAlign { get; set; }
+    public static bool SmileDesignEnableCloudFeaturesAllowEnablePerCaseWithButton { get; set; }
+    public static bool? SmileDesignEnableCloudFeaturesAllowForThisUserSession { get; set; }
+    public static bool SmileDesignEnableFaceScan { get; set; }
+    public static string SmileDesignRealisticPreviewFileName { get; set; }
+    public static string SmileDesignRealisticPreviewFileNameAlignmentOnly { get; set; }
+    public static string SmileDesignRealisticPreviewFileNameInitialResto { get; set; }
+    public static string SmileDesignRealisticPreviewFileNameOrthoResto { get; set; }
+    public static double SmileDesignSmileImageOnlyUpperLowerOffset { get; set; }
+    public static double SmileDesignSmilePhotoServiceBaseLineHeight { get; set; }
+    public static double SmileDesignSmilePhotoServiceBaseLineWidth { get; set; }
+    public static double SmileDesignSmilePhotoServiceGingivaHighThickness { get; set; }
+    public static double SmileDesignSmilePhotoServiceGingivaLowThickness { get; set; }
+    public static int SmileDesignSmilePhotoServiceGingivaLatitudeResolution { get; set; }
+    public static int SmileDesignSmilePhotoServiceGingivaLongitudeResolution { get; set; }
     public static bool ProductionBlankAddAllowedAreaToViewer { get; set; }
     public static bool ProductionBlankAllowForBlankSizeCheckingWorkflowAllowOthers { get; set; }
     public static bool ProductionBlankAllowedBlankDistanceEnforceAfterUserChanges { get; set; }
