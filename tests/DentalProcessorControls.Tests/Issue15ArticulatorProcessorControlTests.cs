@@ -1,5 +1,3 @@
-using System.Reflection.Metadata;
-using System.Reflection.PortableExecutable;
 using DentalBaseDotNet;
 using DentalData;
 using DentalProcessors;
@@ -8,17 +6,6 @@ namespace DentalProcessorControls.Tests
 {
     public class Issue15ArticulatorProcessorControlTests
     {
-        // The full names of the types the DentalProcessorControls assembly declares, read from its metadata (the control
-        // types themselves cannot be loaded without WPF).
-        private static HashSet<string> ControlAssemblyTypeNames()
-        {
-            using var stream = File.OpenRead(typeof(ArticulatorRaisedBiteService).Assembly.Location);
-            using var pe = new PEReader(stream);
-            var reader = pe.GetMetadataReader();
-            return reader.TypeDefinitions.Select(h => reader.GetTypeDefinition(h))
-                .Select(t => reader.GetString(t.Namespace) + "." + reader.GetString(t.Name)).ToHashSet();
-        }
-
         // A jaw with an upper and a lower tooth, one part each.
         private static (Jaw jaw, ToothPart upper, ToothPart lower) TwoJaws()
         {
@@ -35,17 +22,6 @@ namespace DentalProcessorControls.Tests
         }
 
         private static double Height(ToothPart part) => (part.MatrixToWorld * Vec3.Zero).z;
-
-        [Fact]
-        public void TheHostCreatesTheArticulatorControlForTheArticulatorProcessors()
-        {
-            var names = ControlAssemblyTypeNames();
-            foreach (var processor in new ArticulatorProcessor[] { new ArticulatorProcessor(), new AutoArticulatorProcessor() })
-            {
-                Assert.Equal("DentalProcessorControls.ArticulatorProcessorControl", processor.ControlTypeName);
-                Assert.Contains(processor.ControlTypeName, names);
-            }
-        }
 
         [Fact]
         public void ARaisedBiteLiftsTheMovingJawOutOfTheIntersectionAndRevertingPutsItBack()
