@@ -5,5 +5,9 @@ namespace DentalProcessors
 {
     public class OrthoVirtualPreparationForOrthoPlanCrownProcessor : IProcessor
     {
+        public OrthoVirtualPreparationForOrthoPlanCrownProcessor()
+        {
+            ControlTypeName = "DentalProcessorControls.Ortho.OrthoVirtualPreparationProcessorControl";
+        }
     }
 }

@@ -5,5 +5,9 @@ namespace DentalProcessors
 {
     public class OrthoVirtualPreparationForOrthoPlanVeneerProcessor : IProcessor
     {
+        public OrthoVirtualPreparationForOrthoPlanVeneerProcessor()
+        {
+            ControlTypeName = "DentalProcessorControls.Ortho.OrthoVirtualPreparationProcessorControl";
+        }
     }
 }

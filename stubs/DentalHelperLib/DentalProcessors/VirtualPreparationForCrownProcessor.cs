@@ -5,5 +5,9 @@ namespace DentalProcessors
 {
     public class VirtualPreparationForCrownProcessor : IProcessor
     {
+        public VirtualPreparationForCrownProcessor()
+        {
+            ControlTypeName = "DentalProcessorControls.VirtualPreparation.VirtualPreparationProcessorControl";
+        }
     }
 }

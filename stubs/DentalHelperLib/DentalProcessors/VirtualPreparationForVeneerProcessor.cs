@@ -5,5 +5,9 @@ namespace DentalProcessors
 {
     public class VirtualPreparationForVeneerProcessor : IProcessor
     {
+        public VirtualPreparationForVeneerProcessor()
+        {
+            ControlTypeName = "DentalProcessorControls.VirtualPreparation.VirtualPreparationProcessorControl";
+        }
     }
 }
