@@ -18,9 +18,10 @@ namespace DentalProcessorControls.SmileDesign.Models
         }
 
         /// <summary>
-        /// The distance of the camera in front of the photo in the perspective image viewer mode.
+        /// The distance of the camera in front of the photo in the perspective image viewer mode: the jaw's field of view
+        /// settings (read with the treatment images); 0 without them.
         /// </summary>
-        public double DistanceToCamera { get; set; }
+        public double DistanceToCamera => _model.Jaw?.smileDesignSettings?.fovSettings?.DistanceToCamera ?? 0;
 
         public bool IsPerspectiveImageViewerModeEnabled { get; private set; }
 

@@ -1475,7 +1475,7 @@ namespace DentalProcessorControls.SmileDesign.Utils
 
             var segmentedToothModels = segmentedParts.Count > 0 ? SmileDesignUtils.GetPartMeshesMappedByToothNumber(segmentedParts) : null;
 
-            if (segmentedToothModels.Count == 0)
+            if (segmentedToothModels == null || segmentedToothModels.Count == 0)
             {
                 ErrorReporting.AddSessionEventForDentalCADRPC(nameof(SmileDesignSmilePhotoService) + "." + nameof(GenerateRealisticPreviewImage) + ".FailedBecauseNoSegmentedToothModels", includeStackTrace: false, serviceRequestReason: serviceRequestReasonOrNull?.ToSessionEventString());
 
