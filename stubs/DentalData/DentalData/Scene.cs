@@ -63,6 +63,8 @@ public class Scene : Viewer, IScene, IDisposable
     // The default view given as an angle around the jaw.
     public double DefaultViewAngle { get; private set; }
     public void SetDefaultViewByAngleValue(double angle, bool zoomToFullScene) => DefaultViewAngle = angle;
+    // With the host's animation, zoom and up/down angle; only the angle is kept here.
+    public void SetDefaultViewByAngleValue(double angle, bool zoomToFullScene, bool animate, bool keepZoom, double upDownAngle, Vec3? rotationCenter) => DefaultViewAngle = angle;
     public void SetRotationCenter(Vec3 location, bool synchronizeViews = false) => base.SetRotationCenter(location);
     public void ZoomToBox(ABox3 box) => ZoomBox = new OBox3(box);
     public void ZoomOutUntilFullyVisible(OBox3 box) => ZoomBox = box;
@@ -156,6 +158,9 @@ public class Scene : Viewer, IScene, IDisposable
     // Nothing is rendered here, so the screenshot holds no image.
     public ScreenshotItemInformation GenerateScreenshotPersistent(Jaw jaw, ScreenshotsSettings settings, bool persistent) => new ScreenshotItemInformation();
     public void EnforceDrawNow() { }
+
+    // The host sets up the renderer of the scene; nothing is drawn here.
+    public void ConfigureScene() { }
     public Viewer Viewer => this;
     public event System.Windows.Forms.MouseEventHandler MouseDown;
     public event System.Windows.Forms.MouseEventHandler MouseUp;
@@ -166,6 +171,9 @@ public class Scene : Viewer, IScene, IDisposable
     // The polygon selection's accelerators belong to the renderer.
     public void PolygonSelectonPrepareAcceleration() { }
     public event GetContextMenuStripContentEvent GetContextMenuStripContent;
+
+    // Raised when the scene's context menu has opened.
+    public event EventHandler OnContextMenuShown;
 
     // The freeform brush settings go back to their defaults.
     public void FreeformSettingsResetAll() => FreeformSettings = FreeformSettings.GetDefaultSettings();

@@ -77,6 +77,12 @@ namespace DentalHelperLib
         // Whether the host skips its save-scene prompt after this step.
         public virtual bool DisableSaveScenePrompt { get; protected set; }
 
+        // Whether the wizard step before this one had the save scene prompt switched off.
+        public bool DisableSaveScenePromptWasEnabledInPreviousWizardStep { get; set; }
+
+        // Set by controls that show their own accept/cancel buttons.
+        protected bool m_HasOwnButtonGUI;
+
         // What the host does once this step is accepted: close the program, or leave the wizard.
         public bool CloseSoftwareAfterThisProcessor { get; set; }
         public bool AbortWizardAfterThisProcessor { get; set; }
@@ -250,7 +256,7 @@ namespace DentalHelperLib
 
         // forceAutoSave: saved even without changes; the file name starts with the prefix.
         public Task<bool> AutoSaveSceneToProjectDirForProcessorAsync(bool forceAutoSave, bool saveToothFacesAfterSceneToProjectDirEvenIfHasNoChanges, string fileNamePrefix, bool showErrors = true)
-            => AutoSaveSceneToProjectDirForProcessorAsync(true, showErrors, fileNamePrefix);
+            => AutoSaveSceneToProjectDirForProcessorAsync(true, showErrors);
 
         // Set while preparing: the host goes on to the next step as soon as the control is prepared.
         public bool AutoNextAfterPrepare { get; set; }
@@ -335,7 +341,10 @@ namespace DentalHelperLib
 
         public virtual Task<bool> AcceptAsync()
         {
-            return Task.FromResult(Accept());
+            bool accepted = Accept();
+            if (accepted)
+                OnStatusChanged?.Invoke(this, new ProcessorStatusChangedEventArgs());
+            return Task.FromResult(accepted);
         }
 
         public virtual bool Reject()
@@ -345,8 +354,22 @@ namespace DentalHelperLib
 
         public virtual Task<bool> RejectAsync()
         {
-            return Task.FromResult(Reject());
+            bool rejected = Reject();
+            if (rejected)
+                OnStatusChanged?.Invoke(this, new ProcessorStatusChangedEventArgs());
+            return Task.FromResult(rejected);
         }
+
+        public delegate void StatusChangedEventHandler(object sender, ProcessorStatusChangedEventArgs e);
+
+        // Raised when the step ends (accepted or rejected) for a host that embeds the control itself.
+        public event StatusChangedEventHandler OnStatusChanged;
+
+        // The page shown while the step is busy.
+        public DentalServices.Motorized3DScanner.IBusyControl BusyControl { get; set; }
+
+        // The processor is disposed with the control.
+        public bool AutoDisposeProcessorOnControlDispose { get; set; }
 
 
         // The step's parts start with the default visibilities.
@@ -394,9 +417,10 @@ namespace DentalHelperLib
             return Task.FromResult(false);
         }
 
-        public Task<bool> AutoSaveSceneToProjectDirForProcessorAsync(bool waitForCompletion, bool showErrors, string fileNameSuffix)
+        // Null when the host did not try to save.
+        public async Task<bool?> AutoSaveSceneToProjectDirForProcessorAsync(bool waitForCompletion, bool showErrors, string fileNameSuffix)
         {
-            return AutoSaveSceneToProjectDirForProcessorAsync(waitForCompletion, showErrors);
+            return await AutoSaveSceneToProjectDirForProcessorAsync(waitForCompletion, showErrors);
         }
 
         // Reports the exception and shows it to the user.
@@ -405,11 +429,20 @@ namespace DentalHelperLib
         // Called by the host's scene saving around writing the scene file.
         protected virtual void OnSaveSceneStart(object sender, EventArgs e) { }
 
+        // Asked by the host before it saves the scene; false (with a reason) keeps it from saving.
+        protected virtual bool OnSaveSceneInvocation(ref string cancelReason) => true;
+
         protected virtual void OnSaveSceneEnd(object sender, EventArgs e) { }
 
         // The processor the wizard goes on with after this one; null for its default next step.
         public Type NextProcessorOverride { get; set; }
         // Whether the control has its own RejectAsync (the host's controls that do override this).
         public virtual bool ImplementsRejectAsync => false;
+
+        // Whether a scene saved while this control is open remembers the control, to open it again on loading.
+        public bool SaveSceneShallRememberWhenThisControlWasOpen { get; set; } = true;
+
+        // The older name of ApplyDefaultVisibilitiesOpacitiesAndMouseColliderStates.
+        public void ApplyDefaultVisibilites() => ApplyDefaultVisibilitiesOpacitiesAndMouseColliderStates();
 }
 }

@@ -7,5 +7,8 @@ namespace DentalProcessors
     public class ProductionBlankProcessor : IProcessor
     {
         public ProductionBlankTypeMode ProductionBlankTypeMode { get; set; }
+
+        // The host loads the blank library in the background; nothing is loaded here.
+        public static void WaitForMaterialBlockLibraryInBackground() { }
     }
 }

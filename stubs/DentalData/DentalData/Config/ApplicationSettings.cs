@@ -659,6 +659,43 @@ public static class ApplicationSettings
     public static bool AlwaysShowExtendedPlacementDialog { get; set; }
     public static bool UnitTestMode { get; set; }
     public static bool IsInSelfTest { get; set; }
+    public static double ProstheticToothModelEditorBrushSizeMinValue { get; set; }
+    public static float SmoothToothModelFinalPassSelfIntersectionTest_StrictnessGeometricalAlteration { get; set; }
+    public static float SmoothToothModelFinalPassSelfIntersectionTest_StrictnessMaximumCollapseCostRatio { get; set; }
+    public static float SmoothToothModelFinalPassSelfIntersectionTest_StrictnessMeshSymmetricalTopologyPreservation { get; set; }
+    public static float SmoothToothModelFinalPassSelfIntersectionTest_StrictnessMeshTopologicalAlteration { get; set; }
+    public static float SmoothToothModelFinalPassSelfIntersectionTest_StrictnessMinimumEdgeLengthRatio { get; set; }
+    public static float SmoothToothModelFirstPassEdgeCollapse_StrictnessGeometricalAlteration { get; set; }
+    public static float SmoothToothModelFirstPassEdgeCollapse_StrictnessMaximumCollapseCostRatio { get; set; }
+    public static float SmoothToothModelFirstPassEdgeCollapse_StrictnessMeshSymmetricalTopologyPreservation { get; set; }
+    public static float SmoothToothModelFirstPassEdgeCollapse_StrictnessMeshTopologicalAlteration { get; set; }
+    public static float SmoothToothModelFirstPassEdgeCollapse_StrictnessMinimumEdgeLengthRatio { get; set; }
+    public static double TotalProsthesisToothModelEditorAcceptableQualityLossAboveCervicalBorder { get; set; }
+    public static double TotalProsthesisToothModelEditorAcceptableQualityLossForAllOtherParts { get; set; }
+    public static double TotalProsthesisToothModelEditorAcceptableQualityLossForChewingSurface { get; set; }
+    public static double TotalProsthesisToothModelEditorAcceptableQualityLossForFissure { get; set; }
+    public static bool TotalProsthesisToothModelEditorEnableTriangulationTab { get; set; }
+    public static double TotalProsthesisToothModelEditorHighQualityAroundFissureUpToThisDistance { get; set; }
+    public static double TotalProsthesisToothModelEditorMaxEdgeCollapseLengthAboveCervicalBorder { get; set; }
+    public static double TotalProsthesisToothModelEditorMaxEdgeCollapseLengthForAllOtherParts { get; set; }
+    public static double TotalProsthesisToothModelEditorMaxEdgeCollapseLengthForChewingSurface { get; set; }
+    public static double TotalProsthesisToothModelEditorMaxEdgeCollapseLengthForFissure { get; set; }
+    public static double TotalProsthesisToothModelEditorMaxEdgeCollapseLengthIgnoringQualityLoss { get; set; }
+    public static bool TotalProsthesisToothModelEditorRepairTriggerVisualizationAfterwards { get; set; }
+    public static bool TotalProsthesisToothModelEditorResavePrereducedLibrariesForThisAnatomicPartAfterToothModelInitialMatrixSinceLastEditorChange { get; set; }
+    public static bool TotalProsthesisToothModelEditorShowAdvancedParametersOnOptimizeTriangulationButton { get; set; }
+    public static bool TotalProsthesisToothModelEditorShowFreeformMode { get; set; }
+    public static bool TotalProsthesisToothModelEditorShowScalingMode { get; set; }
+    public static bool TotalProsthesisToothModelEditorWarnAboutBlankHolderIdentifierOrSlotIdDefined { get; set; }
+    public static bool TotalProsthesisToothModelEditorWarnAboutBlankHolderIdentifierOrSlotIdNotDefined { get; set; }
+    public static bool TotalProsthesisToothModelEditorWarnAboutDefinedBlankHolderAlignmentMatrix { get; set; }
+    public static bool TotalProsthesisToothModelEditorWarnAboutMissingBlankHolderAlignmentMatrix { get; set; }
+    public static bool TotalProsthesisToothModelEditorWarnOnSaveAboutMeshProblems { get; set; }
+    public static bool TotalProsthesisToothModelEditorWarnOnSaveAboutMeshSelfIntersections { get; set; }
+
+    // Translating a library path of a scene made by another installation is the host's: a path that exists stays as it is.
+    public static bool LibDir_TryToTranslatePathInLibDirOfOldSceneToCurrentInstallation(ref string path, Jaw jaw, bool checkExists) =>
+        !string.IsNullOrEmpty(path) && (!checkExists || System.IO.File.Exists(path) || System.IO.Directory.Exists(path));
     public static double DefaultViewAngle1 { get; set; }
     public static double DefaultViewAngle3 { get; set; }
     public static double DefaultViewAngle4 { get; set; }
@@ -787,6 +824,36 @@ public static class ApplicationSettings
     public static double IATM_Symmetry_OccludedControlsOpacity { get; set; }
     // The tab of the placement control used last.
     public static int CorrectPlacementProcessorControlNewLastTabIndex { get; set; }
+    public static bool MergePartsShowProceedToProductionRunStandAloneNesting { get; set; }
+    public static bool? MergePartsShowProceedToProduction { get; set; }
+    public static bool MergePartsProceedToProductionRunStandAloneNestingExecutableUsingProjectDirAsWorkingDirectory { get; set; }
+    public static bool MergePartsProceedToProductionRunStandAloneNestingExecutableRunMinimized { get; set; }
+    public static bool TotalProsthesisAllowMergeToMonoblockShowExpertModeButtonAbortResults { get; set; }
+    public static bool MergedPartsSaveSceneByDefault { get; set; }
+    public static bool TotalProsthesisAllowMergeToMonoblockShowProceedToProductionButton { get; set; }
+    public static bool TotalProsthesisAllowMergeToMonoblockShowDoneButton { get; set; }
+    public static bool TotalProsthesisAllowMergeToMonoblockShowExpertModeButton { get; set; }
+    public static bool TotalProsthesisAllowMergeToMonoblockInWizardHideSaveSceneForContinue { get; set; }
+    public static bool MergePartsLaserMeltingDisabledForDebugging { get; set; }
+    public static bool MergePartsLaserMeltingShowOpenEdgesWarning { get; set; }
+    public static bool MergePartsLaserMeltingShowOpenEdgesWarningSearchGeometryErrors { get; set; }
+    public static bool MergePartsShowErrorMessageAsNotification { get; set; }
+    public static bool MergePartsShowEnqueueMessageBoxForLocalProductionExternal { get; set; }
+    public static bool TotalProsthesisAllowMergeToMonoblockShowMessageBoxCSD { get; set; }
+    public static bool MinThicknessShowWarningOnRemainingError { get; set; }
+    public static bool AutoRunReportProcessorExceptionsAsCrashReports { get; set; }
+    public static bool MinThicknessShowWarningOnRemainingErrorIsHardBlock { get; set; }
+    public static bool BridgeConstraintsAlwaysUseSamplingCheckForMergedMeshes { get; set; }
+    public static bool TotalProsthesisAllowMergeToMonoblockAlwaysAllow3DPrintMode { get; set; }
+    public static bool? TotalProsthesisAllowMergeToMonoblockAlwaysPrefer3DPrintMode { get; set; }
+    public static bool TotalProsthesisAllowMergeToMonoblockInWizardAlwaysAutoStart { get; set; }
+    public static string MergePartsProceedToProductionRunStandAloneNestingExecutable { get; set; }
+    public static string MergePartsProceedToProductionRunStandAloneNestingExecutableArguments { get; set; }
+    public static string FilenameTemplate { get; set; }
+    public static string ReconstructionFilenameMarker { get; set; }
+    public static string OutputDisabledFileExtensionMarker { get; set; }
+    public static string ExternalNestingQueueDir { get; set; }
+    public static string TotalProsthesisAllowMergeToMonoblockAlwaysPrefer3DPrintModeMaterialRegex { get; set; }
 
     // Whether the implant planning shows its debug helpers.
     public static bool ImplantPlanningDebugMode { get; set; }
@@ -798,4 +865,47 @@ public static class ApplicationSettings
     public static bool OrthoRestorativeCreateOrthoModelsAskUser { get; set; }
     public static bool SolverenOrthoModeShowFreeformToothAfterOrthoRestorativesCorrectPlacementProcessor { get; set; }
     public static int SolverenOrthoModeShowOrthoGingivaDesignAfterOrthoRestorativesCorrectPlacementProcessor { get; set; }
+    public static bool AllowArticulatorPlanesTool { get; set; }
+    public static bool ArticulatorAllowMarkTeethBySituWaxupScans { get; set; }
+    public static bool ArticulatorIgnoreAttachmentsInSimulation { get; set; }
+    public static bool ArticulatorIgnoreSituScans { get; set; }
+    public static bool ArticulatorIgnoreWaxupScans { get; set; }
+    public static double ArticulatorRemoveIntersectionsFromJawsIgnoreFailedProblemsValueAutoArticulatorMode { get; set; }
+    public static bool ArticulatorRemoveIntersectionsFromJawsIgnoreFailedProblems_ResolveByMovingOtherJawPersistently { get; set; }
+    public static double ArticulatorRemoveIntersectionsFromJawsIgnoreTooLowValue { get; set; }
+    public static double ArticulatorResolveIntersectionsByMovingOtherJawPersistently_EnforceGap { get; set; }
+    public static bool ArticulatorRetrusionEnabledByDefault { get; set; }
+    public static bool ArticulatorRetrusionEnabledByDefaultForBiteSplints { get; set; }
+    public static bool ArticulatorSettingsLoadFromToothConstructionParams { get; set; }
+    public static bool ArticulatorSettingsLoadFromToothConstructionParamsAlwaysUseProjectOrDefault { get; set; }
+    public static bool ArticulatorSettingsLoadFromToothConstructionParamsOverrideArticulatorParameters { get; set; }
+    public static bool? ArticulatorSettingsMoveLowerJawByDefault { get; set; }
+    public static bool ArticulatorShowHelperPlanesCheckbox { get; set; }
+    public static bool ArticulatorSupportRemoveIntersections { get; set; }
+    public static double ArticulatorSupportRemoveIntersectionsIgnoreDistanceVisualizationThreshold { get; set; }
+    public static bool ArticulatorSupportTreatmentOptionFocusMode { get; set; }
+    public static bool ArticulatorUseModelPartsAsScanData { get; set; }
+    public static bool Articulator_ImprintGenerationOnGPU { get; set; }
+    // NaN: the articulator starts with the whole scene in view instead of a view angle.
+    public static double DefaultViewAngleOnStartArticulator { get; set; } = double.NaN;
+    public static double DefaultViewAngleOnStartArticulatorUpDownValue { get; set; }
+    public static bool? GroupSelectorSupportTreatmentOptionFocusMode { get; set; }
+    public static bool JawMovementDataLoadPossible { get; set; }
+    public static bool JawMovementIgnoreGenericVisualisationOnTiltProject { get; set; }
+    public static bool SelfTestRestartAfterEachSuccessfulTestedScene { get; set; }
+    public static bool SingleArchDentureArticulatorAlwaysDontRemoveGapBetweenTeeth { get; set; }
+    // The answer given instead of asking how to resolve intersections of total prostheses (null: ask).
+    public static int? TotalProsthesisAutoResolveArticulatorIntersections { get; set; }
+    public static bool TotalProsthesisPreferToAdaptUpperJawInArticulator { get; set; }
+    public static string NestingDefaultMaterialBlock { get; set; }
+    public static int NestingProcessorControlUseSplashScreenType { get; set; }
+    public static bool NestingProcessorFromCADAlwaysEnqueues { get; set; }
+    public static bool NestingPreloadLibraryOnStartOfNormalCADInBackground { get; set; }
+    public static bool NestingPageCADMeshesToIncreaseRAMTotalProsthesis { get; set; }
+    public static bool NestingPageCADMeshesToIncreaseRAM { get; set; }
+    public static bool NestingEditReconstructionAllowAddPreparationMarginOnWelnodorConstructions { get; set; }
+    public static bool NestingSupportPremillAbutmentsSTLImport { get; set; }
+    public static bool NestingSupportPremillAbutments { get; set; }
+    public static bool NestingEditReconstructionAllowEditPreparationMarginOnWelnodorConstructions { get; set; }
+    public static bool NestingEditReconstructionAllowAddPreparationMargin { get; set; }
 }
