@@ -65,6 +65,11 @@ namespace DentalProcessorControls
         public virtual bool AcceptAutoSaveToothModelsOnlyWhenCorrectionsWereApplied => false;
 
         /// <summary>
+        /// How the input part's texture is drawn while the teeth are segmented; a step chooses its own.
+        /// </summary>
+        protected virtual TextureMaterialMode SegmentationTextureMaterialMode => default;
+
+        /// <summary>
         /// Detection or segmentation runs in the background.
         /// </summary>
         private bool BackgroundTasksAreRunning => PerformAutoDetectionIsRunning == true || AutoSegmentationThread?.IsAlive == true;
@@ -400,6 +405,7 @@ namespace DentalProcessorControls
         private void SwitchToTexture()
         {
             CurrentInputPart?.SetTexture(0, true);
+            CurrentInputPart?.SetTextureMaterialMode(0, SegmentationTextureMaterialMode);
         }
 
         private void SwitchFromTexture()

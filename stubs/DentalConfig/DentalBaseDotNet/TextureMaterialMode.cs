@@ -6,4 +6,5 @@ public enum TextureMaterialMode
 {
     DiffuseBlue,
     SegmentedToothModel,
+    Smile,
 }

@@ -186,6 +186,9 @@ public class ViewerObject : IDisposable
     public void Refresh(bool geometry, bool normals, bool colors, bool redraw) { }
     public void Refresh() => Refresh(true, true, true, true);
     public void SetTexture(int index, bool enabled) => Textures[index] = enabled;
+    // How the texture of each channel is drawn.
+    public Dictionary<int, TextureMaterialMode> TextureMaterialModes { get; } = new();
+    public void SetTextureMaterialMode(int index, TextureMaterialMode mode) => TextureMaterialModes[index] = mode;
     public void RemoveTexture(int index) { Textures.Remove(index); textureImages.Remove(index); }
     private readonly Dictionary<int, Texture> textureImages = new();
     public void SetTexture(int index, bool enabled, Texture texture) { Textures[index] = enabled; textureImages[index] = texture; }

@@ -446,6 +446,7 @@ namespace DentalData
         PreparationModelAntagonist = -4305,
         SituToothPart = -4306,
         WaxupToothPart = -4307,
+        MouthPart = -5101,
         TOOTH_PART_TYPE_ROTATION = 1L << 53,
         TOOTH_PART_TYPE_ELEMENT_AXIS = 1L << 54,
     }

@@ -3,5 +3,6 @@ namespace DentalProcessors
 {
     public class SmileDesignMultiToothSegmentationProcessor : MultiToothSegmentationProcessor
     {
+        public override string ControlTypeName => "DentalProcessorControls.SmileDesign.SmileDesignMultiToothSegmentationProcessorControl";
     }
 }

@@ -470,6 +470,10 @@ public static class ApplicationSettings
     public static bool CryptoMeshOutputEnforce { get; set; }
     public static bool SaveToothModelsAutomaticallyAlsoAfterCrownGeneration { get; set; }
     public static bool SaveToothModelsAutomaticallyForAllWorkflows { get; set; }
+    public static bool SaveToothModelsAutomaticallyInSmileDesignWorkflows { get; set; }
+    public static bool SaveSegmentedToothModels { get; set; }
+    public static bool SaveSegmentedToothModelAutomatically { get; set; }
+    public static bool AutoSaveSceneOnImportantSteps_AlsoAfterSmileCreator { get; set; }
     public static bool IsMouseOnlyOperation { get; set; }
     public static bool UseTouchUI { get; set; }
     public static bool UseServerResources { get; set; }

@@ -76,7 +76,7 @@ namespace DentalProcessorControls.SmileDesign.Views.DebugTool
             ToggleMouthPartVisibilityCommand = new DentalGUIHelper.RelayCommand(o =>
             {
                 _secondaryView.SceneSecondray.ViewerObjects
-                    .Where(vobj => vobj is DentalData.ToothPart && ((DentalData.ToothPart)vobj).PartType == DentalData.ToothPart.ToothPartType.MouthPart)
+                    .Where(vobj => vobj is DentalData.ToothPart && ((DentalData.ToothPart)vobj).PartType == DentalData.ToothPartType.MouthPart)
                     .ForEach(mp => {
                         ((DentalData.MouthPart)mp).CastShadow = !mp.Visible;
                         mp.Visible = !mp.Visible;
@@ -86,7 +86,7 @@ namespace DentalProcessorControls.SmileDesign.Views.DebugTool
             ToggleMouthPartWireframeCommand = new DentalGUIHelper.RelayCommand(o =>
             {
                 _secondaryView.SceneSecondray.ViewerObjects
-                    .Where(vobj => vobj is DentalData.ToothPart && ((DentalData.ToothPart)vobj).PartType == DentalData.ToothPart.ToothPartType.MouthPart)
+                    .Where(vobj => vobj is DentalData.ToothPart && ((DentalData.ToothPart)vobj).PartType == DentalData.ToothPartType.MouthPart)
                     .ForEach(mp => mp.Wireframe = !mp.Wireframe);
             });
 
