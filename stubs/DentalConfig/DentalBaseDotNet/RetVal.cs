@@ -26,4 +26,7 @@ public enum RetVal
     NoError,
     CODE_BUSY,
     CANCEL,
+    Cancel,
+    InvalidCall,
+    NothingFound,
 }

@@ -104,6 +104,17 @@ public class Tooth
     // Raised when a part is added to or removed from the tooth.
     public event EventHandler<ChangedEventArgs> OnChanged;
 
+    // The part of the highest level the tooth has (the last added here); null without parts.
+    public ToothPart PartOfHighestLevel => Parts.Count > 0 ? Parts[Parts.Count - 1] : null;
+
+    // The occlusal axis of the tooth's scan data of the jaw.
+    public void SetAxisOcclusalOfJawScanData(Vec3 axis, bool alsoForSegmentation)
+    {
+        AxisOcclusal = axis;
+        if (alsoForSegmentation)
+            AxisOcclusalForSegmentation = axis;
+    }
+
     public void AddPart(ToothPart part)
     {
         Parts.Add(part);
@@ -259,6 +270,9 @@ public class Tooth
 
     // Whether the gingiva around the implant was preconditioned (shaped by a temporary).
     public bool PreconditionedGingiva { get; set; }
+    public string FilenamePrefix { get; set; }
+    public string MaterialProstheticMonoblock { get; set; }
+    public string MaterialProstheticGingiva { get; set; }
 
     // The sleeve, kit and drill protocol of the tooth's surgical guide; null while none is set.
     public DentalData.SurgicalGuide.SurgicalGuideConfiguration SurgicalGuideConfiguration { get; set; }

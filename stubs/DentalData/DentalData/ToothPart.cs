@@ -17,6 +17,12 @@ public class ToothPart : ViewerTooth
     public ToothPart(ToothPartType partType, Scene scene) : base(scene) { PartType = partType; Scene = scene; }
 
     public ToothPartType PartType { get; set; }
+
+    // The object whose display properties this one shares (null: its own).
+    public ViewerObject SharedPropertyReferenceObject { get; set; }
+
+    // Raised for the part's own context menu entries.
+    public event GetContextMenuStripContentEvent GetContextMenuStripContent;
     // The part type as shown to the user.
     public string PartTypeForDisplay => PartType.ToString();
     // Whether the part lies in the jaw of the given tooth.
@@ -274,28 +280,60 @@ public class ToothPart : ViewerTooth
     public static string CreateNewModelLabel(int toothId, ToothPartType partType) => partType + "." + toothId;
     // The part takes over the mesh of the given object.
     public void SetObject3D(ViewerObject mesh) => CopyMeshFrom(mesh);
+
+    // The colour the part is multiplied with (1, 1, 1: unchanged).
+    public Vec3 Tint { get; set; } = new Vec3(1, 1, 1);
+
+    // The tooth number of the part's tooth as text; empty without a tooth.
+    public string ToothNumberString => Tooth?.ToothNumber.ToString() ?? "";
+
+    // Whether the part's tooth is a front tooth (incisors and canines: 1 to 3 in the quadrant).
+    public bool IsPartAnterior() => Tooth != null && Tooth.ToothNumber % 10 >= 1 && Tooth.ToothNumber % 10 <= 3;
     // Adds the parts to the merged part's sources, each once.
     public void MergedPartSourceToothPartsAddList(IEnumerable<ToothPart> parts)
     {
-    foreach (var part in parts)
-        if (!MergedPartSourceToothParts.Contains(part))
-            MergedPartSourceToothParts.Add(part);
+        foreach (var part in parts)
+            if (!MergedPartSourceToothParts.Contains(part))
+                MergedPartSourceToothParts.Add(part);
     }
 
     // Adds the parts and, of the given types, their sources to the merged part's sources.
     public void MergedPartSourceToothPartsAddListRecursive(IEnumerable<ToothPart> parts, ToothPartTypeCollection types)
     {
-    foreach (var part in parts)
-    {
-        MergedPartSourceToothPartsAddList(new[] { part });
-        MergedPartSourceToothPartsAddList(part.MergedPartSourceToothPartsGetByType(types, true));
-    }
+        foreach (var part in parts)
+        {
+            MergedPartSourceToothPartsAddList(new[] { part });
+            MergedPartSourceToothPartsAddList(part.MergedPartSourceToothPartsGetByType(types, true));
+        }
     }
 
     // The host writes the part to a debug file; nothing is written here.
     public void __SaveToDebugFile(string fileName)
     {
     }
+
+    // Whether the merged part was made for selective laser melting (null: not a merged part).
+    public bool? MergedPartIsSLMOptimized { get; set; }
+
+    // The host counts the mesh's bodies and holes by size; the mesh analysis is absent, so nothing is counted here.
+    public void AnalyzeMeshAndFindHoles(ref int bodyCount, ref int holesMedium, ref int holesVeryLarge, ref int holeCount, ref int holesLarge, object progress)
+    {
+    }
+
+    // The host marks the triangles that cut each other; the mesh analysis is absent, so none are found here.
+    public RetVal VisualizeSelfIntersectingTriangles(bool visualize) => RetVal.NothingFound;
+
+    // Runs the named context menu command of the part (the host's mesh commands); none runs here.
+    public void ContextMenu_OnMethod(ObjectPartInfo info, string method)
+    {
+    }
+
+    // Renders the part's colors again.
+    public void RefreshColors()
+    {
+    }
+
+    public RetVal SaveToFileForProduction(string fileName) => SaveToFileForProduction(fileName, null);
 
     // The extent of the part along the axis, taken from its bounding box.
     public double EstimateHeight(Vec3 axis)

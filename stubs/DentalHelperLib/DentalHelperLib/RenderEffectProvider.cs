@@ -110,6 +110,12 @@ namespace DentalHelperLib
 
             public string ToothColorName { get; }
         }
+
+        // Takes the jaw's smile design settings (colours, shading) into the effects; the renderer does the work.
+        public static void UpdateSmileDesignEffectSettings(Jaw jaw) { }
+
+        // Sets the smile design draw mode, keeping the render effect draw mode.
+        public static void SetSmileDesignDrawMode(SmileDesignDrawMode smileDesignDrawMode, bool forceUpdate) => SetDrawModes(DrawMode, smileDesignDrawMode);
         // Lets a control give its own render effect to a part.
         public static event Action<ToothPart> OnCustomRenderEffectHandler;
     }

@@ -19,5 +19,10 @@ namespace DentalProcessors
 
         // Whether the native library supports nesting inside the CAD.
         public static bool NestingInCADSupported { get; set; }
+
+        // Whether the native library supports the nesting.
+        public static bool NestingSupported { get; set; }
+
+        public static bool NestingFullUISupported { get; set; }
 }
 }
