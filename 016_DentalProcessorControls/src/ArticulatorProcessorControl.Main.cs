@@ -934,6 +934,15 @@ namespace DentalProcessorControls
         }
 
         /// <summary>
+        /// The host's self test runs the control's scenario through ISelfTest.
+        /// </summary>
+        async Task<bool> ISelfTest.SelfTestRunScenario(SelfTestDataToken selfTestDataToken)
+        {
+            await SelfTestRunScenario(selfTestDataToken);
+            return true;
+        }
+
+        /// <summary>
         /// The data of one run of the host's self test of this control.
         /// </summary>
         public class SelfTestDataTokenArticulatorControl : SelfTestDataToken

@@ -89,14 +89,14 @@ namespace DentalProcessorControls
         /// <summary>
         /// Selects the token's parts with the brush and hands the lists to the processor.
         /// </summary>
-        public Task<object> SelfTestRunScenario(SelfTestDataToken selfTestDataToken)
+        public Task<bool> SelfTestRunScenario(SelfTestDataToken selfTestDataToken)
         {
             if (selfTestDataToken is SelfTestDataTokenArticulatorToothSelection token && token.PartsToModify != null)
             {
                 ArticulatorToothSelectionWithBrush.StoreOrRestoreTempValuesBackups(token.PartsToModify, true, ArticulatorToothSelectionWithBrushSelectedPartsOnlyTextureChannel);
                 ActualizeArticulationLists();
             }
-            return Task.FromResult<object>(true);
+            return Task.FromResult(true);
         }
     }
 }

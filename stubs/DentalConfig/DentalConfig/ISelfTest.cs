@@ -5,7 +5,5 @@ namespace DentalConfig
     {
         // Runs the control's part of a self test run; a control with no scenario of its own passes none.
         Task<bool> SelfTestRunScenario(SelfTestDataToken s) => Task.FromResult(false);
-        // Runs the control's part of one self test scenario; controls without one do nothing.
-        System.Threading.Tasks.Task<object> SelfTestRunScenario(SelfTestDataToken selfTestDataToken) => System.Threading.Tasks.Task.FromResult<object>(null);
     }
 }

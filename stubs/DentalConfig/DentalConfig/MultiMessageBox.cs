@@ -28,24 +28,7 @@ namespace DentalConfig
 
         // The callers of this form come from two host versions: some read the chosen button's index (ChosenOption), others the
         // answer (Answer); the result gives each what it reads.
-        public static MultiMessageBoxResult Show(string message, string[] buttons) => new MultiMessageBoxResult(ChosenOption, Answer);
-        // The answer of a box with button texts: the host's callers read it as the index of the chosen button or as a
-        // message box result (the host's versions differ).
-        public readonly struct ButtonResult
-        {
-            private readonly int _value;
-
-            public ButtonResult(int value) => _value = value;
-
-            public static implicit operator int(ButtonResult result) => result._value;
-
-            public static implicit operator MessageBoxResult(ButtonResult result) => (MessageBoxResult)result._value;
-        }
-
-        // The unit test handler answers when a test set it.
-        public static ButtonResult Show(string message, string[] customButtonTexts)
-            => new ButtonResult(CustomShowHandlerForUnitTests?.Invoke(null, message, null, customButtonTexts?.ToList()) ?? (int)Answer);
-
+        public static MultiMessageBoxResult Show(string message, string[] customButtonTexts) => new MultiMessageBoxResult(ChosenOption, Answer);
         // Set by a test (or the self test) to answer the boxes: title, description, owner, button texts; returns the chosen index.
         public static Func<string, string, Window, List<string>, int> CustomShowHandlerForUnitTests { get; set; }
 

@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's DentalData.ArticulatorSettingsXML, the articulator list and the last used settings of each articulator (read by the host from its settings files; empty here).
+// Stand-in for the CAD host's DentalData.ArticulatorSettingsXML, the articulators of the library's articulator settings file and the last used settings of each articulator (read by the host from its settings files; empty here).
 namespace DentalData
 {
     public class ArticulatorSettingsXML
