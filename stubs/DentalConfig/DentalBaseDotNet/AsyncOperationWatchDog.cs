@@ -12,6 +12,9 @@ namespace DentalBaseDotNet
         public string MainStepLabel { get; set; }
 
         public int ProgressMainStep { get; set; }
+        // The sub-steps of the current step (-1 while unknown) and the one reached.
+        public int SubStepCount { get; set; } = -1;
+        public int ProgressSubStep { get; set; }
 
         // Shows the label as the main step while it lives; the label before comes back when it is disposed.
         public sealed class TemporarySetLabel : IDisposable

@@ -135,9 +135,11 @@ namespace DentalBaseDotNet
         public static Matrix4 TransformationFromCoordinateSystem(Vec3 origin, Vec3 axisX, Vec3 axisY, Vec3 axisZ)
             => TransformationToCoordinateSystem(axisX, axisY, axisZ, origin);
 
-        /// <summary>The frame with the given origin, x and z axes (y completes it).</summary>
-        public static Matrix4 TransformationFromCoordinateSystem(Vec3 origin, Vec3 axisX, Vec3 axisZ)
-            => TransformationFromCoordinateSystem(origin, axisX, axisZ.Cross(axisX), axisZ);
+        /// <summary>Callers of two host versions: (zero origin, x axis, z axis; y completes it) and (x axis, z axis, y axis).</summary>
+        public static Matrix4 TransformationFromCoordinateSystem(Vec3 originOrAxisX, Vec3 axisXOrZ, Vec3 axisZOrY)
+            => originOrAxisX.isZeroVector
+                ? TransformationFromCoordinateSystem(originOrAxisX, axisXOrZ, axisZOrY.Cross(axisXOrZ), axisZOrY)
+                : TransformationToCoordinateSystem(originOrAxisX, axisZOrY, axisXOrZ);
 
         public Vec3 MultDirMatrix(Vec3 v) => new Vec3(
             M[0, 0] * v.X + M[0, 1] * v.Y + M[0, 2] * v.Z,
@@ -178,6 +180,19 @@ namespace DentalBaseDotNet
             Array.Copy(M, r.M, 16);
             r.M[0, 3] = r.M[1, 3] = r.M[2, 3] = 0;
             return r;
+        }
+
+        public Matrix4 GetOrthonormalized3(bool keepTranslation) => GetNearestOrthogonalMatrix3(keepTranslation);
+
+        /// <summary>Splits the matrix into its translation, its 3x3 part, the scaling along the columns and the 3x3 part without that scaling.</summary>
+        public void GetTransform(ref Vec3 translation, ref Matrix4 rotation, ref Vec3 scaling, ref Matrix4 rotationWithoutScaling)
+        {
+            GetTransform(out translation, out _, out _, out scaling, out _, out _);
+            rotation = new Matrix4();
+            for (int i = 0; i < 4; i++)
+                for (int j = 0; j < 4; j++)
+                    rotation[i, j] = j == 3 && i < 3 ? 0 : M[i, j];
+            rotationWithoutScaling = rotation.GetNearestOrthogonalMatrix3(false);
         }
 
         /// <summary>The matrix with its 3x3 part made orthonormal (Gram-Schmidt on the columns).</summary>
@@ -282,6 +297,21 @@ namespace DentalBaseDotNet
         {
             for (int i = 0; i < points.Count; i++)
                 points[i] = this * points[i];
+        }
+
+        // Column i of the rotation/scale part.
+        public Vec3 GetColumn3(int i) => new Vec3(M[0, i], M[1, i], M[2, i]);
+
+        // Scales the three columns of the rotation/scale part to unit length.
+        public void NormalizeColumns3()
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                Vec3 c = GetColumn3(i);
+                double l = c.Length;
+                if (l == 0) continue;
+                SetColumn(i, c * (1.0 / l));
+            }
         }
         // The largest length of the three axis columns (the largest scale the matrix applies).
         public double MaximumScaleFactor

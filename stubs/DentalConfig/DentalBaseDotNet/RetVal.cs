@@ -25,4 +25,8 @@ public enum RetVal
     RETVAL_ERR_CANT_INIT_MESH,
     NoError,
     CODE_BUSY,
+    CANCEL,
+    Cancel,
+    InvalidCall,
+    NothingFound,
 }

@@ -3,6 +3,15 @@ namespace DentalBaseDotNet
 {
     public enum SurfaceType
     {
-        Dynamic
+        Dynamic,
+        Unknown,
+        OtherPrepOrTransferCoping,
+        MilledOrPressedBarSurface,
+        BarBridgeSurface,
+        Occlusal,
+        CrownInsertion,
+        MillAbutmentPreie,
+        LinvestSplintType2,
+        Error,
     }
 }

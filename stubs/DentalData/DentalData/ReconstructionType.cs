@@ -4,6 +4,7 @@ namespace DentalData
     public enum ReconstructionType
     {
         None,
+        Hybrid,
         ProductionBlank,
         Prosthesis,
         Final,
@@ -34,6 +35,10 @@ namespace DentalData
         PonticTooth,
         NoToothPart,
         Undefined,
+        Premill_NemoInlayInCrown,
+        TemporaryCrown,
+        LinvestSplintType2,
+        EditPreparationMargin,
         ImplantBar,
         Implant,
         AnatomicalCrown,

@@ -95,9 +95,15 @@ public class ToothPartTypeCollection : List<ToothPartType>
 
     public static ToothPartTypeCollection OrthoPartsForAnOrthoRestorativePlanIncludingEstimatedToothMassLossOrthoParts => new();
     public static ToothPartTypeCollection AnyPartTypesThatContain_Veneer => new();
+
+    // The ortho plan's parts of an ortho-restorative plan (the planned teeth).
+    public static ToothPartTypeCollection OrthoPartsForAnOrthoRestorativePlan => new(ToothPartType.OrthoplanTooth);
     // The production blank part types (the blank, its decoration and its allowed area marker).
     public static ToothPartTypeCollection ProductionBlankTypes => new(ToothPartType.ProductionBlank);
     public static ToothPartTypeCollection ProductionBlankMarkerTypes => new(ToothPartType.ProductionBlankDecoration, ToothPartType.ProductionBlankAllowedAreaMarker);
+    // The merged bridges or wax-ups, and the parts saved as they are, without merging: the host's lists are not known here.
+    public static ToothPartTypeCollection MergedBridgesOrWaxups => MergedParts;
+    public static ToothPartTypeCollection PartsThatAreSavedWithoutMerging => new();
 
     // The implant planning groups of the implant positioning: parts other implants may be aligned to, parts whose context
     // menu offers the parallelization, parts a click may place an implant on.
