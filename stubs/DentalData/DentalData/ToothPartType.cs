@@ -463,6 +463,7 @@ namespace DentalData
         PreparationModelAntagonist = -4305,
         SituToothPart = -4306,
         WaxupToothPart = -4307,
+        MouthPart = -5101,
         TOOTH_PART_TYPE_ROTATION = 1L << 53,
         TOOTH_PART_TYPE_ELEMENT_AXIS = 1L << 54,
         // The retention parts of a reconstruction (combined with '|') and the imported, construction line and hole parts.
