@@ -41,6 +41,8 @@ public class Jaw : IJaw
     // Whether reconstructions are modelled on the lower or upper jaw.
     public bool LowerModeling { get; set; }
 
+    public List<Tooth> AllTeethOfType(ReconstructionType type) => Teeth.Where(t => t.ReconstructionType == type).ToList();
+
     public List<Tooth> TeethOfSameJaw(bool upper) => Teeth.Where(t => Tooth.IsUpperNumber(t.ToothNumber) == upper).ToList();
 
     // The tooth with that number; a missing one is created and added.
@@ -251,4 +253,29 @@ public class Jaw : IJaw
 
     public bool DigitalImpressionScan { get; set; }
     public bool? HasImportedImplantPlanningInformationWithPreciseRegistration { get; set; }
+    public event Action<Tooth> ToothColorChanged;
+
+    // The oldest record of the program build the jaw's scene was saved with.
+    public JawSceneHistoryToken JawSceneHistoryTokenOldest { get; set; } = new JawSceneHistoryToken();
+
+    // Tells the OnToothChanged handlers that the tooth (or its part) changed.
+    public void RaiseOnToothChanged(Tooth tooth, ToothPart part, ToothChangedReason reason) => OnToothChanged?.Invoke(this, new ChangedEventArgs(part));
+
+    // The articulator's scan flags of the jaw: whether situ and wax-up scans are left out and model or ortho planned parts used as scan data.
+    public bool ArticulatorIgnoreSituScans { get; set; }
+    public bool ArticulatorIgnoreWaxupScans { get; set; }
+    public bool ArticulatorUseModelPartsAsScanData { get; set; }
+    public bool ArticulatorUseOrthoPlannedToothAsScanData { get; set; }
+    // The articulator (library folder name) whose results the jaw keeps.
+    public string ArticulatorResults_ArticulatorName { get; set; }
+    // Whether the lower jaw moves in the articulator (null: not set for the jaw).
+    public bool? ArticulatorSettingsMoveLowerJawDefault { get; set; }
+    // The last set values of each articulator used on the jaw, by articulator name.
+    public Dictionary<string, ArticulatorSettingsXML.articulator> ArticulatorSettingsUsedByArticulatorName { get; set; } = new();
+    public bool IgnoreGenericVisualisationOnTiltProject { get; set; }
+    // Non-zero while an articulator is shown on the jaw.
+    public int IsArticulatorActive { get; set; }
+    public event EventHandler OnTreatmentPlanOptionsChanged;
+    public event EventHandler OnAntagonistTypeChanged;
+    public void RaiseOnAntagonistTypeChanged() => OnAntagonistTypeChanged?.Invoke(this, EventArgs.Empty);
 }

@@ -58,5 +58,6 @@ namespace DentalData
         egdHt,
         TemporaryBridge,
         PartlyUnrecognizedTooth,
+        MobileRemovableTotalProsthesis,
     }
 }

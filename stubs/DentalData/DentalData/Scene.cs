@@ -63,6 +63,8 @@ public class Scene : Viewer, IScene, IDisposable
     // The default view given as an angle around the jaw.
     public double DefaultViewAngle { get; private set; }
     public void SetDefaultViewByAngleValue(double angle, bool zoomToFullScene) => DefaultViewAngle = angle;
+    // With the host's animation, zoom and up/down angle; only the angle is kept here.
+    public void SetDefaultViewByAngleValue(double angle, bool zoomToFullScene, bool animate, bool keepZoom, double upDownAngle, Vec3? rotationCenter) => DefaultViewAngle = angle;
     public void SetRotationCenter(Vec3 location, bool synchronizeViews = false) => base.SetRotationCenter(location);
     public void ZoomToBox(ABox3 box) => ZoomBox = new OBox3(box);
     public void ZoomOutUntilFullyVisible(OBox3 box) => ZoomBox = box;
@@ -103,9 +105,9 @@ public class Scene : Viewer, IScene, IDisposable
     }
 
     /// <summary>Adds a sphere marker object at a point.</summary>
-    public override SphereObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool addToViewer = true)
+    public override SphereObject AddSphereMarker(Vec3 location, double radius, System.Drawing.Color color, bool highlightable = true)
     {
-        var marker = new SphereObject(this) { MatrixToWorld = Matrix4.Translation(location), IsAddedToViewer = addToViewer };
+        var marker = new SphereObject(this) { MatrixToWorld = Matrix4.Translation(location), IsAddedToViewer = highlightable };
         AddObject(marker);
         return marker;
     }
@@ -160,7 +162,6 @@ public class Scene : Viewer, IScene, IDisposable
     // The host sets up the renderer of the scene; nothing is drawn here.
     public void ConfigureScene() { }
     public Viewer Viewer => this;
-    public bool HasShaderSupport { get; set; }
     public event System.Windows.Forms.MouseEventHandler MouseDown;
     public event System.Windows.Forms.MouseEventHandler MouseUp;
     public event System.Windows.Forms.MouseEventHandler MouseClick;
@@ -263,4 +264,9 @@ public class Scene : Viewer, IScene, IDisposable
     public DentalModelBase GetDentalModelData(Tooth tooth) => GetDentalModelOrNull(tooth);
     public List<PreparationMarginExport> PreparationMargins { get; } = new();
     public Guid SceneIdentifier { get; set; } = Guid.NewGuid();
+    public bool AllowDrop { get; set; }
+    public event System.Windows.Forms.DragEventHandler DragEnter, DragOver, DragDrop;
+
+    // Raised when the mouse enters an object of the scene.
+    public event ViewerMouseEventHandler OnMouseEnterObject;
 }

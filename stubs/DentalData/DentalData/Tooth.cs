@@ -41,6 +41,16 @@ public class Tooth
     public bool IsMultidie { get; set; }
     public bool? IsArticulated { get; set; }
     public Jaw Jaw { get; set; }
+
+    /// <summary>The tooth of the same position in the mirrored quadrant of the jaw (1 and 2, 3 and 4), null when the jaw has none.</summary>
+    public Tooth ToothInOpposedQuadrant => HasValidToothNumber ? Jaw?[(Quadrant % 2 == 1 ? Quadrant + 1 : Quadrant - 1) * 10 + ToothNumber % 10] : null;
+
+    /// <summary>The buccal axis of the tooth from its mesial and occlusal axes: their cross product, turned outwards on the quadrants 2 and 4.</summary>
+    public Vec3 CalculateAxisBuccal(Vec3 axisMesial, Vec3 axisOcclusal)
+    {
+        Vec3 buccal = axisMesial.Cross(axisOcclusal).GetNormalized();
+        return Quadrant == 2 || Quadrant == 4 ? buccal * -1 : buccal;
+    }
     public List<ToothPart> Parts { get; } = new();
     public IEnumerable<ToothPartType> ToothPartTypes => Parts.Select(p => p.PartType);
     public Vec3? Center { get; set; }
@@ -220,6 +230,9 @@ public class Tooth
     public Vec3 GetPrimaryInsertionDirection(out ToothPart singlePart) => GetInsertionDirection(out singlePart, true);
 
     /// <summary>The common insertion axis of the teeth of a bridge: the normalized sum of their axes.</summary>
+    // The common insertion axis of the teeth of the part.
+    public static Vec3 AxisInsertionForBridge(ToothPart part) => AxisInsertionForBridge(part.Teeth);
+
     public static Vec3 AxisInsertionForBridge(IEnumerable<Tooth> teeth)
         => teeth.Select(t => t.GetInsertionDirection(out _, true)).Aggregate(Vec3.Zero, (a, b) => a + b).GetNormalized();
     public string Material { get; set; }
@@ -257,4 +270,10 @@ public class Tooth
 
     // Whether the gingiva around the implant was preconditioned (shaped by a temporary).
     public bool PreconditionedGingiva { get; set; }
+
+    // The sleeve, kit and drill protocol of the tooth's surgical guide; null while none is set.
+    public DentalData.SurgicalGuide.SurgicalGuideConfiguration SurgicalGuideConfiguration { get; set; }
+
+    // Whether the tooth belongs to a prosthesis set up in the predefined prosthesis editor.
+    public bool ContainedInPredefinedProsthesEditor { get; set; }
 }

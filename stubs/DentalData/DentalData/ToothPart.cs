@@ -5,7 +5,7 @@ using DentalConfig;
 
 namespace DentalData;
 
-public class ToothPart : ViewerObject
+public class ToothPart : ViewerTooth
 {
     private readonly HashSet<string> processorsUsed = new();
 
@@ -172,6 +172,23 @@ public class ToothPart : ViewerObject
         AxisOcclusal = GetMeshData_Direction("AxisOcclusal", true) ?? AxisOcclusal;
     }
 
+    public void UpdateMesialAndOcclusalAxisFromMetaData(Tooth tooth) => UpdateMesialAndOcclusalAxisFromMetaData();
+
+    /// <summary>Whether the file of the part still has the hash stored when it was loaded.</summary>
+    public bool HashFromFileOnLoad_IsStillEqualForLibraryFileName
+    {
+        get
+        {
+            string stored = GetMeshData_String("LoadToothPartFileHash");
+            if (string.IsNullOrEmpty(stored) || string.IsNullOrEmpty(FileName) || !System.IO.File.Exists(FileName))
+                return false;
+            using var stream = System.IO.File.OpenRead(FileName);
+            return stored == Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(stream));
+        }
+    }
+
+    public void HashFromFileOnLoad_StoreNow(string fileName) => SetMeshData_HashSHAFromFile_LoadToothPartFileHash(fileName);
+
     /// <summary>Stores the SHA-256 hash of the file in the meta data key "LoadToothPartFileHash".</summary>
     public bool SetMeshData_HashSHAFromFile_LoadToothPartFileHash(string fileName)
     {
@@ -231,6 +248,11 @@ public class ToothPart : ViewerObject
     public MeshGeometryHashWithMatrix GetMeshGeometryHashWithMatrix(bool ignoreMatrix)
         => new MeshGeometryHashWithMatrix(HashCode.Combine(VertexCount, TriangleCount), ignoreMatrix ? null : MatrixToWorld);
     public string Material { get; set; }
+    // The material the part's render effect is chosen for (when it differs from Material), the part's tooth colour and
+    // the description of the effect settings applied to it.
+    public string RenderEffectMaterial { get; set; }
+    public string ToothColor { get; set; }
+    public string RenderEffect_ExternalDescription { get; set; }
     public string MaterialName { get; set; }
     public List<string> ScanPlugins { get; } = new();
     public JawMovementFileFormats.MovementRegisterInfo MovementRegisterInfo { get; set; }
@@ -258,4 +280,37 @@ public class ToothPart : ViewerObject
     public static string CreateNewModelLabel(int toothId, ToothPartType partType) => partType + "." + toothId;
     // The part takes over the mesh of the given object.
     public void SetObject3D(ViewerObject mesh) => CopyMeshFrom(mesh);
+    // Adds the parts to the merged part's sources, each once.
+    public void MergedPartSourceToothPartsAddList(IEnumerable<ToothPart> parts)
+    {
+    foreach (var part in parts)
+        if (!MergedPartSourceToothParts.Contains(part))
+            MergedPartSourceToothParts.Add(part);
+    }
+
+    // Adds the parts and, of the given types, their sources to the merged part's sources.
+    public void MergedPartSourceToothPartsAddListRecursive(IEnumerable<ToothPart> parts, ToothPartTypeCollection types)
+    {
+    foreach (var part in parts)
+    {
+        MergedPartSourceToothPartsAddList(new[] { part });
+        MergedPartSourceToothPartsAddList(part.MergedPartSourceToothPartsGetByType(types, true));
+    }
+    }
+
+    // The host writes the part to a debug file; nothing is written here.
+    public void __SaveToDebugFile(string fileName)
+    {
+    }
+
+    // The extent of the part along the axis, taken from its bounding box.
+    public double EstimateHeight(Vec3 axis)
+    {
+        Vec3 a = axis.GetNormalized();
+        List<double> d = BoundingBoxO.Corners.Select(c => c.Dot(a)).ToList();
+        return d.Max() - d.Min();
+    }
+
+    // The part's axes (rotation and element axes) take the transformation; no axes are kept here, so the matrix is only applied to the part's placement.
+    public void ApplyTransformationToToothPartAxes(Matrix4 matrix) => MatrixToWorld *= matrix;
 }

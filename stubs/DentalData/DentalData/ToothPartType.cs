@@ -412,10 +412,28 @@ namespace DentalData
         LibraryToothModel = -3980,
         LibraryPonticModel = -3981,
         CopiedPonticModel = -3982,
+        PROSTHETIC = -4901,
+        ProstheticToothConnectedToothFromLeft = -4902,
+        ProstheticToothConnectedToothFromRight = -4903,
+        FullProductionBuildupStructure = -4101,
+        ProductionBaseBuildupStructure = -4102,
+        ProductionBlank = -4103,
+        ProductionBlankDecoration = -4104,
+        ProductionBlankAllowedAreaMarker = -4105,
+        ProductionBlankSupport = -4106,
+        toothLabial = -4501,
+        toothLingual = -4502,
+        InlayCavity_ToothSurface = -4503,
+        InlayCavity_ToothSurface_Elastic = -4504,
+        GingivaElastic = -4505,
+        SpaceRulerDensityMeasurement = -4506,
         // The restorative tooth models of an ortho plan, and those placed before their adaptation.
         OrthoPlanRestorativeToothModel = -4401,
         RestorativeToothModelBeforeAdaptation = -4402,
+        RestorationGingivaDentinWall = -4403,
+        OrthoMATVisual = -4404,
         ImportedImage = -4801,
+<<<<<<< HEAD
         // The retention parts of a reconstruction (combined with '|') and the imported, construction line and hole parts.
         Retention = 1L << 47,
         DiagnosticRetention = 1L << 48,
@@ -424,5 +442,23 @@ namespace DentalData
         Holes = -4703,
         ConstructionLine = -4704,
         FromBridgeWithoutAntagonist = -4705,
+||||||| 1752b22
+=======
+        AbutmentInterface = -4201,
+        DegenerationVisualization = -4202,
+        DrillProtocol = -4203,
+        ImplantPlanningGeneralReferencePlane = -4204,
+        ImplantShiftCenter = -4205,
+        PlanningImplant = -4206,
+        MeshSiDentalsitu = -4301,
+        MeshSiWaxup = -4302,
+        OrthoPlannedTooth = -4303,
+        PreparationModel = -4304,
+        PreparationModelAntagonist = -4305,
+        SituToothPart = -4306,
+        WaxupToothPart = -4307,
+        TOOTH_PART_TYPE_ROTATION = 1L << 53,
+        TOOTH_PART_TYPE_ELEMENT_AXIS = 1L << 54,
+>>>>>>> main
     }
 }

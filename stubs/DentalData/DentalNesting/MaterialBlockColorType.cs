@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's DentalNesting.MaterialBlockColorType: one colour a blank type comes in.
+// Stand-in for the CAD host's DentalNesting.MaterialBlockColorType: one color a material block is made in.
 namespace DentalNesting
 {
     public class MaterialBlockColorType

@@ -25,11 +25,15 @@ namespace DentalNesting
         {
         }
 
+        // The host builds the blank from the entry's prototype file on the nesting; there are no prototypes here, so no block.
+        public static MaterialBlock CreateBlockFromPrototypeOnTemporaryNesting(Nesting nesting, MachineDescriptor machine, MaterialBlockLibraryEntry entry, string autoSaveFileName, string autoSaveLongExtension,
+            object arg5, double scaleFactor, MaterialBlockSlot slot, string colorName, object arg9, object arg10, int arg11, object arg12, object arg13, NestingScaleFactorDisplayType scaleFactorDisplayType) => null;
+
         public static List<string> SupportedFileExtensionsLowerCase { get; } = new List<string>();
 
         public System.Collections.ObjectModel.ObservableCollection<MaterialBlockLibraryEntry> MaterialEntries { get; } = new System.Collections.ObjectModel.ObservableCollection<MaterialBlockLibraryEntry>();
 
-        public IEnumerable<MaterialBlockLibraryEntry> Entries => MaterialEntries;
+        public System.Collections.ObjectModel.ObservableCollection<MaterialBlockLibraryEntry> Entries => MaterialEntries;
 
         public bool IsLoadingAsync { get; set; }
 

@@ -9,6 +9,9 @@ namespace DentalNesting
         // The nesting blanks are loaded into when they are read outside a nesting.
         public static Nesting tempNesting { get; set; } = new Nesting();
 
+        // Drops the temporary nesting blanks were read into outside a nesting.
+        public static void clearTempViewersAndTempNestings() => tempNesting = new Nesting();
+
         public List<NestingQueueEntry> NestingEntries { get; set; } = new List<NestingQueueEntry>();
 
         public List<string> SaveFileNames { get; set; } = new List<string>();
@@ -26,12 +29,20 @@ namespace DentalNesting
         public static string CreateThumbnail(bool withMarkers, bool withMachineRotation, string fileName, bool overwrite) => null;
 
         public static System.Windows.Media.ImageSource LoadThumbnail(string thumbnailFileName) => null;
-
         public string FullPath { get; set; }
+
+        public string MaterialDescriptor { get; set; }
+
+        public string MaterialType { get; set; }
+
+        // The names of the construction materials the block may be used for; null allows every material.
+        public List<string> AllowedConstructionMaterialNames { get; set; }
+
+        public bool IsConstructionMaterialAllowed(DentalData.ConstructionMaterial material) => AllowedConstructionMaterialNames == null || AllowedConstructionMaterialNames.Contains(material.Name);
+
 
         public string MaterialBlockID { get; set; }
 
-        public string MaterialDescriptor { get; set; }
 
         public string DisplayBlockNameShort { get; set; }
 

@@ -8,6 +8,7 @@ namespace DentalNesting
         MaterialBlockDisconnectAfterMillingPercentageBlock,
         MaterialBlockDisconnectAfterMillingType,
         MinimumToothDistance,
+        AllowedDistance,
         MaterialBlockOpacity,
         SupportDiameter,
         SupportDiameterToTopOrBottom,

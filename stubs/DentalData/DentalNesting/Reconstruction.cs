@@ -51,6 +51,17 @@ namespace DentalNesting
             public int ElementIndexInBridge;
         }
 
+        public double MaterialEmptySpace { get; private set; } = double.NaN;
+
+        public double MaterialEmptySpaceBottom { get; private set; }
+
+        // The distance the block keeps around the reconstruction, and at its bottom.
+        public void SetMaterialEmptySpace(double distance, double bottomDistance)
+        {
+            MaterialEmptySpace = distance;
+            MaterialEmptySpaceBottom = bottomDistance;
+        }
+
         public bool IsAddedToNesting { get; set; }
 
         public bool AllowSupportToPreparationArea { get; set; }

@@ -58,6 +58,7 @@ public static class ApplicationSettings
     public static bool StudyModelHidePrototypeWarning { get; set; }
     public static double TotalProsthesisMaxProstheticBaseHeight { get; set; }
     public static bool TotalProsthesisShowMillingDiameter { get; set; }
+    public static bool TotalProsthesisDisableModelAnalysisStepRelievedPapillaeArea { get; set; }
     public static bool TotalProsthesisWriteOldVersionConstructionPramsForBackwardCompatibility { get; set; }
     public static bool TotalProsthesisShowBaseBottomMaxAllowedUndercut { get; set; }
     public static bool TotalProsthesisShowBaseBottomBlockOutOffset { get; set; }
@@ -658,6 +659,71 @@ public static class ApplicationSettings
     public static bool AlwaysShowExtendedPlacementDialog { get; set; }
     public static bool UnitTestMode { get; set; }
     public static bool IsInSelfTest { get; set; }
+    public static double ProstheticToothModelEditorBrushSizeMinValue { get; set; }
+    public static float SmoothToothModelFinalPassSelfIntersectionTest_StrictnessGeometricalAlteration { get; set; }
+    public static float SmoothToothModelFinalPassSelfIntersectionTest_StrictnessMaximumCollapseCostRatio { get; set; }
+    public static float SmoothToothModelFinalPassSelfIntersectionTest_StrictnessMeshSymmetricalTopologyPreservation { get; set; }
+    public static float SmoothToothModelFinalPassSelfIntersectionTest_StrictnessMeshTopologicalAlteration { get; set; }
+    public static float SmoothToothModelFinalPassSelfIntersectionTest_StrictnessMinimumEdgeLengthRatio { get; set; }
+    public static float SmoothToothModelFirstPassEdgeCollapse_StrictnessGeometricalAlteration { get; set; }
+    public static float SmoothToothModelFirstPassEdgeCollapse_StrictnessMaximumCollapseCostRatio { get; set; }
+    public static float SmoothToothModelFirstPassEdgeCollapse_StrictnessMeshSymmetricalTopologyPreservation { get; set; }
+    public static float SmoothToothModelFirstPassEdgeCollapse_StrictnessMeshTopologicalAlteration { get; set; }
+    public static float SmoothToothModelFirstPassEdgeCollapse_StrictnessMinimumEdgeLengthRatio { get; set; }
+    public static double TotalProsthesisToothModelEditorAcceptableQualityLossAboveCervicalBorder { get; set; }
+    public static double TotalProsthesisToothModelEditorAcceptableQualityLossForAllOtherParts { get; set; }
+    public static double TotalProsthesisToothModelEditorAcceptableQualityLossForChewingSurface { get; set; }
+    public static double TotalProsthesisToothModelEditorAcceptableQualityLossForFissure { get; set; }
+    public static bool TotalProsthesisToothModelEditorEnableTriangulationTab { get; set; }
+    public static double TotalProsthesisToothModelEditorHighQualityAroundFissureUpToThisDistance { get; set; }
+    public static double TotalProsthesisToothModelEditorMaxEdgeCollapseLengthAboveCervicalBorder { get; set; }
+    public static double TotalProsthesisToothModelEditorMaxEdgeCollapseLengthForAllOtherParts { get; set; }
+    public static double TotalProsthesisToothModelEditorMaxEdgeCollapseLengthForChewingSurface { get; set; }
+    public static double TotalProsthesisToothModelEditorMaxEdgeCollapseLengthForFissure { get; set; }
+    public static double TotalProsthesisToothModelEditorMaxEdgeCollapseLengthIgnoringQualityLoss { get; set; }
+    public static bool TotalProsthesisToothModelEditorRepairTriggerVisualizationAfterwards { get; set; }
+    public static bool TotalProsthesisToothModelEditorResavePrereducedLibrariesForThisAnatomicPartAfterToothModelInitialMatrixSinceLastEditorChange { get; set; }
+    public static bool TotalProsthesisToothModelEditorShowAdvancedParametersOnOptimizeTriangulationButton { get; set; }
+    public static bool TotalProsthesisToothModelEditorShowFreeformMode { get; set; }
+    public static bool TotalProsthesisToothModelEditorShowScalingMode { get; set; }
+    public static bool TotalProsthesisToothModelEditorWarnAboutBlankHolderIdentifierOrSlotIdDefined { get; set; }
+    public static bool TotalProsthesisToothModelEditorWarnAboutBlankHolderIdentifierOrSlotIdNotDefined { get; set; }
+    public static bool TotalProsthesisToothModelEditorWarnAboutDefinedBlankHolderAlignmentMatrix { get; set; }
+    public static bool TotalProsthesisToothModelEditorWarnAboutMissingBlankHolderAlignmentMatrix { get; set; }
+    public static bool TotalProsthesisToothModelEditorWarnOnSaveAboutMeshProblems { get; set; }
+    public static bool TotalProsthesisToothModelEditorWarnOnSaveAboutMeshSelfIntersections { get; set; }
+
+    // Translating a library path of a scene made by another installation is the host's: a path that exists stays as it is.
+    public static bool LibDir_TryToTranslatePathInLibDirOfOldSceneToCurrentInstallation(ref string path, Jaw jaw, bool checkExists) =>
+        !string.IsNullOrEmpty(path) && (!checkExists || System.IO.File.Exists(path) || System.IO.Directory.Exists(path));
+    public static bool ProductionBlankAddAllowedAreaToViewer { get; set; }
+    public static bool ProductionBlankAllowForBlankSizeCheckingWorkflowAllowOthers { get; set; }
+    public static bool ProductionBlankAllowedBlankDistanceEnforceAfterUserChanges { get; set; }
+    public static bool? ProductionBlankCreateSupport { get; set; }
+    public static bool ProductionBlankCreateSupportAsyncDebug { get; set; }
+    public static bool ProductionBlankCreateSupportUpdateDuringMeshChange { get; set; }
+    public static bool ProductionBlankDefaultMaterialFilterPrefersExistingSelection { get; set; }
+    public static bool ProductionBlankIgnoreMachineCollidersWhenItsNotASlotHolder { get; set; }
+    public static bool ProductionBlankInitialPositioningAlwaysPreferDistalAxis { get; set; }
+    public static double ProductionBlankOverrideAllowedBlankDistance { get; set; } = double.NaN;
+    public static bool ProductionBlankProcessorExportBlanksToDebugFile { get; set; }
+    public static bool ProductionBlankProcessorNestingLibraryDisabled { get; set; }
+    public static bool ProductionBlankProcessorShowHolders { get; set; }
+    public static bool ProductionBlankVisualizeInvalidPlacementOnBlank { get; set; }
+    public static bool ProductionBlankWarnUserIfProductionBlankWasNotDefined { get; set; }
+    public static bool ProductionBlankCreateSupportShowSprueEditor { get; set; }
+    public static bool ProductionBlankCreateSupportShowSprueEditorOnAcceptWithInvalidOrMissingSupports { get; set; }
+    public static bool ProductionBlankShowWarningsForIncompatibleMaterialColors { get; set; }
+    public static bool ProductionBlankAllowToSelectBlankThatDoesNotMatchMaterialNameFilter { get; set; }
+    public static bool ProductionBlankAllowToSelectBlankThatDoesNotMatchMaterialNameFilterIsHardBlock { get; set; }
+
+    public static int SpaceRulerDisplayDecimals2D { get; set; }
+    public static double SpaceRulerSurfaceAngleNormalRadius { get; set; }
+    public static bool SpaceRulerTouchScreenBehaviorFilterMouseEvents { get; set; }
+    public static bool SpaceRulerOnlyOnObjectsWithTriangles { get; set; }
+    public static bool SpaceRulerOnlyOnObjectsWithTriangles_AllowDicom { get; set; }
+    public static bool SpaceRulerNearestPointPairButton { get; set; }
+    public static bool SpaceRulerAllowMillingDiameter { get; set; }
     public static bool IsSingleInstanceModeActivated { get; set; }
     public static bool NestingAllowImportOfExternalPlacement { get; set; }
     public static bool NestingAllowImportOfExternalPlacementAllowChangeMachineInFullNesting { get; set; }
@@ -732,6 +798,7 @@ public static class ApplicationSettings
     public static double IATM_Symmetry_OccludedControlsOpacity { get; set; }
     // The tab of the placement control used last.
     public static int CorrectPlacementProcessorControlNewLastTabIndex { get; set; }
+<<<<<<< HEAD
     public static string NestingDefaultMaterialBlock { get; set; }
     public static int NestingProcessorControlUseSplashScreenType { get; set; }
     public static bool NestingProcessorFromCADAlwaysEnqueues { get; set; }
@@ -743,4 +810,50 @@ public static class ApplicationSettings
     public static bool NestingSupportPremillAbutments { get; set; }
     public static bool NestingEditReconstructionAllowEditPreparationMarginOnWelnodorConstructions { get; set; }
     public static bool NestingEditReconstructionAllowAddPreparationMargin { get; set; }
+||||||| 1752b22
+=======
+
+    // Whether the implant planning shows its debug helpers.
+    public static bool ImplantPlanningDebugMode { get; set; }
+    // Where implant libraries are downloaded from.
+    public static string ImplantLibraryDownloadURL { get; set; }
+    // The ortho restorative placement (OrthoRestorativesCorrectPlacementProcessorControl): whether the user is asked before
+    // restorative models are created, and which steps follow it in the ortho wizard (gingiva design: 0 never, 1 after the ortho
+    // plan's placement only, above 1 also for teeth with a gingiva dentin wall).
+    public static bool OrthoRestorativeCreateOrthoModelsAskUser { get; set; }
+    public static bool SolverenOrthoModeShowFreeformToothAfterOrthoRestorativesCorrectPlacementProcessor { get; set; }
+    public static int SolverenOrthoModeShowOrthoGingivaDesignAfterOrthoRestorativesCorrectPlacementProcessor { get; set; }
+    public static bool AllowArticulatorPlanesTool { get; set; }
+    public static bool ArticulatorAllowMarkTeethBySituWaxupScans { get; set; }
+    public static bool ArticulatorIgnoreAttachmentsInSimulation { get; set; }
+    public static bool ArticulatorIgnoreSituScans { get; set; }
+    public static bool ArticulatorIgnoreWaxupScans { get; set; }
+    public static double ArticulatorRemoveIntersectionsFromJawsIgnoreFailedProblemsValueAutoArticulatorMode { get; set; }
+    public static bool ArticulatorRemoveIntersectionsFromJawsIgnoreFailedProblems_ResolveByMovingOtherJawPersistently { get; set; }
+    public static double ArticulatorRemoveIntersectionsFromJawsIgnoreTooLowValue { get; set; }
+    public static double ArticulatorResolveIntersectionsByMovingOtherJawPersistently_EnforceGap { get; set; }
+    public static bool ArticulatorRetrusionEnabledByDefault { get; set; }
+    public static bool ArticulatorRetrusionEnabledByDefaultForBiteSplints { get; set; }
+    public static bool ArticulatorSettingsLoadFromToothConstructionParams { get; set; }
+    public static bool ArticulatorSettingsLoadFromToothConstructionParamsAlwaysUseProjectOrDefault { get; set; }
+    public static bool ArticulatorSettingsLoadFromToothConstructionParamsOverrideArticulatorParameters { get; set; }
+    public static bool? ArticulatorSettingsMoveLowerJawByDefault { get; set; }
+    public static bool ArticulatorShowHelperPlanesCheckbox { get; set; }
+    public static bool ArticulatorSupportRemoveIntersections { get; set; }
+    public static double ArticulatorSupportRemoveIntersectionsIgnoreDistanceVisualizationThreshold { get; set; }
+    public static bool ArticulatorSupportTreatmentOptionFocusMode { get; set; }
+    public static bool ArticulatorUseModelPartsAsScanData { get; set; }
+    public static bool Articulator_ImprintGenerationOnGPU { get; set; }
+    // NaN: the articulator starts with the whole scene in view instead of a view angle.
+    public static double DefaultViewAngleOnStartArticulator { get; set; } = double.NaN;
+    public static double DefaultViewAngleOnStartArticulatorUpDownValue { get; set; }
+    public static bool? GroupSelectorSupportTreatmentOptionFocusMode { get; set; }
+    public static bool JawMovementDataLoadPossible { get; set; }
+    public static bool JawMovementIgnoreGenericVisualisationOnTiltProject { get; set; }
+    public static bool SelfTestRestartAfterEachSuccessfulTestedScene { get; set; }
+    public static bool SingleArchDentureArticulatorAlwaysDontRemoveGapBetweenTeeth { get; set; }
+    // The answer given instead of asking how to resolve intersections of total prostheses (null: ask).
+    public static int? TotalProsthesisAutoResolveArticulatorIntersections { get; set; }
+    public static bool TotalProsthesisPreferToAdaptUpperJawInArticulator { get; set; }
+>>>>>>> main
 }
