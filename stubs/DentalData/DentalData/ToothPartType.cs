@@ -433,7 +433,6 @@ namespace DentalData
         RestorationGingivaDentinWall = -4403,
         OrthoMATVisual = -4404,
         ImportedImage = -4801,
-<<<<<<< HEAD
         // The retention parts of a reconstruction (combined with '|') and the imported, construction line and hole parts.
         Retention = 1L << 47,
         DiagnosticRetention = 1L << 48,
@@ -442,8 +441,6 @@ namespace DentalData
         Holes = -4703,
         ConstructionLine = -4704,
         FromBridgeWithoutAntagonist = -4705,
-||||||| 1752b22
-=======
         AbutmentInterface = -4201,
         DegenerationVisualization = -4202,
         DrillProtocol = -4203,
@@ -459,6 +456,5 @@ namespace DentalData
         WaxupToothPart = -4307,
         TOOTH_PART_TYPE_ROTATION = 1L << 53,
         TOOTH_PART_TYPE_ELEMENT_AXIS = 1L << 54,
->>>>>>> main
     }
 }

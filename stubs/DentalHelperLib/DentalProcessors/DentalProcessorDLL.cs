@@ -16,14 +16,10 @@ namespace DentalProcessors
 
         // Whether the SollaDor render effects are supported; they are the host's renderer.
         public static bool SollaDorSupported { get; set; }
-<<<<<<< HEAD
 
         public static bool NestingFullUISupported { get; set; }
-||||||| 1752b22
-=======
 
         // Whether the native library supports nesting inside the CAD.
         public static bool NestingInCADSupported { get; set; }
->>>>>>> main
-}
+    }
 }

@@ -798,7 +798,6 @@ public static class ApplicationSettings
     public static double IATM_Symmetry_OccludedControlsOpacity { get; set; }
     // The tab of the placement control used last.
     public static int CorrectPlacementProcessorControlNewLastTabIndex { get; set; }
-<<<<<<< HEAD
     public static string NestingDefaultMaterialBlock { get; set; }
     public static int NestingProcessorControlUseSplashScreenType { get; set; }
     public static bool NestingProcessorFromCADAlwaysEnqueues { get; set; }
@@ -810,8 +809,6 @@ public static class ApplicationSettings
     public static bool NestingSupportPremillAbutments { get; set; }
     public static bool NestingEditReconstructionAllowEditPreparationMarginOnWelnodorConstructions { get; set; }
     public static bool NestingEditReconstructionAllowAddPreparationMargin { get; set; }
-||||||| 1752b22
-=======
 
     // Whether the implant planning shows its debug helpers.
     public static bool ImplantPlanningDebugMode { get; set; }
@@ -855,5 +852,4 @@ public static class ApplicationSettings
     // The answer given instead of asking how to resolve intersections of total prostheses (null: ask).
     public static int? TotalProsthesisAutoResolveArticulatorIntersections { get; set; }
     public static bool TotalProsthesisPreferToAdaptUpperJawInArticulator { get; set; }
->>>>>>> main
 }
