@@ -9,6 +9,7 @@ namespace DentalProcessors
         public void UndoNestingPageCADMeshesToIncreaseRAM()
         {
         }
+
         // The nesting the processor works on.
         public DentalNesting.Nesting m_NestingObject;
 
@@ -33,8 +34,6 @@ namespace DentalProcessors
 
         // What the nesting step works on while it runs (the nesting screen is the part's NestingGUI).
         public System.Windows.Controls.UserControl m_NestingGUI;
-
-        public DentalNesting.Nesting m_NestingObject;
 
         public DentalNesting.MaterialBlockLibrary m_MaterialBlockLibrary;
 
