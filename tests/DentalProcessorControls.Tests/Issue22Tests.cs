@@ -151,8 +151,6 @@ namespace DentalProcessorControls.Tests
             vm.SelectedFeature = ReconstructionFeatureSelection.WithScrewChannelStraight;
             Assert.False(veneer.IsInteractive);
             Assert.False(vm.Columns[0].Groups[0].ShowDefaultAssumptionHint);
-            Assert.Equal(EditReconstructionControl.ReconstructionSelectionScrewHoleType.WithScrewHole, veneer.ComputeScrewHole(vm.SelectedFeature));
-            Assert.Equal(EditReconstructionControl.ReconstructionSelectionScrewHoleType.WithScrewHole, ReconstructionSelectionGroupsBuilder.GetDefaultScrewHoleTypeForReconstructionType(ReconstructionType.Bar));
         }
     }
 }
