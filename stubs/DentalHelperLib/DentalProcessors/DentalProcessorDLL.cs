@@ -17,9 +17,12 @@ namespace DentalProcessors
         // Whether the SollaDor render effects are supported; they are the host's renderer.
         public static bool SollaDorSupported { get; set; }
 
-        public static bool NestingFullUISupported { get; set; }
-
         // Whether the native library supports nesting inside the CAD.
         public static bool NestingInCADSupported { get; set; }
-    }
+
+        // Whether the native library supports the nesting.
+        public static bool NestingSupported { get; set; }
+
+        public static bool NestingFullUISupported { get; set; }
+}
 }
