@@ -9,6 +9,7 @@ namespace DentalProcessors
         public void UndoNestingPageCADMeshesToIncreaseRAM()
         {
         }
+
         // The nesting the processor works on.
         public DentalNesting.Nesting m_NestingObject;
 
