@@ -6,7 +6,6 @@ using DentalHelperLib;
 using DentalHelperLib.Ortho;
 using DentalProcessorControls.Ortho.Utils;
 using DentalProcessors;
-using Welnodor.Backend.Shared.SVTEngines.Fipos;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,11 +16,8 @@ using DentalBaseDotNet;
 using DentalGUIHelper;
 using DentalHelperLib.Ortho;
 using DentalProcessors.Models.Interface;
-using DentalServices.Ortho;
-using MaterialDesignThemes.Wpf.Transitions;
 using System.Diagnostics;
 
-using Color3f = DentalBaseDotNet.Color3f;
 using SolverenMessageBox = global::DentalConfig.SolverenMessageBox;
 
 namespace DentalProcessorControls.Ortho

@@ -13,7 +13,6 @@ using DentalBaseDotNet;
 using DentalConfig;
 
 using DentalData;
-using DentalData.Ortho;
 using DentalGUIHelper;
 using DentalHelperLib;
 using DentalHelperLib.Ortho;
@@ -23,11 +22,9 @@ using DentalProcessors.ViewModels.Interface;
 
 using DentalProcessors.Views;
 
-using DentalProcessors.Ortho;
 
 using DentalServices;
 using DentalServices.Application;
-using DentalServices.Shared;
 
 namespace DentalProcessorControls.Ortho
 {

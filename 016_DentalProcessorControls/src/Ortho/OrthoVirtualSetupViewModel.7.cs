@@ -9,21 +9,12 @@ using System.Linq;
 using System.Windows;
 using DentalData.Config;
 using System.Threading;
-using DentalData.DataAccessServices;
 using DentalServices;
-using DentalProcessors.Ortho;
-using DentalData.ConstructionServices;
-using DentalServices.Helpers.FiPOS;
 using Microsoft.Extensions.DependencyInjection;
 using System.ComponentModel.DataAnnotations;
-using DentalData.Ortho;
 using DentalGUIHelper;
-using DentalGUIHelper.Processors;
-using DentalGUIHelper.General.Primitives;
-using DentalGUIHelper.Helpers;
 using DentalHelperLib;
 using DentalHelperLib.Ortho;
-using DentalBaseDotNet.Serialization;
 
 
 namespace DentalProcessorControls.Ortho

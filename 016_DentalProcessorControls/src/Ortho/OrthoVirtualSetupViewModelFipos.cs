@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using DentalBaseDotNet;
-using DentalBaseDotNet.UIImageProviders;
 using DentalConfig;
 using DentalConfig.Extensions;
 using DentalData;

@@ -20,6 +20,10 @@ public enum ConstructionParam
     ADAPT_MARGIN_MANUAL_CHANGE_RADIUS,
     MARKINGLINE_OFFSET,
     ORTHO_MOVEABLE_TOOTH_MODE,
+    // The ortho path planning (tooth alignment) engine chosen for the tooth.
+    PathPlanningEngine,
+    OrthoMoveableToothMode = ORTHO_MOVEABLE_TOOTH_MODE,
+    OrthoMoveableTooth = ORTHO_MOVEABLE_TOOTH_MODE,
     // The same tooth parameter under the name the Rx form writes it with.
     AlignerOrthoMovableTeethMode = ORTHO_MOVEABLE_TOOTH_MODE,
     BIAS_SPECIFIC_POINT_A,

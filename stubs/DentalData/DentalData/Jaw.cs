@@ -97,6 +97,8 @@ public class Jaw : IJaw
     public string ScanInfoFile { get; set; }
     public string ProjectDir { get; set; }
     public string ProjectName { get; set; }
+    // The patient id the ortho cloud backend knows the jaw by.
+    public string PatientIdForSolverenOrthoBackend { get; set; }
 
     public DentalData.SolverenOrtho.RxFormDataModel RxFormDataModel { get; set; }
     public Matrix4 TiltProjectMatrix { get; set; } = Matrix4.Identity;

@@ -3,7 +3,11 @@ namespace DentalData;
 
 public enum ToothAlignmentEngine
 {
+    DEFAULT,
     ChairSide,
     Libra,
     Model,
+    GO,
+    GO_PLUS,
+    COMPREHENSIVE,
 }

@@ -772,4 +772,39 @@ public static class ApplicationSettings
     public static bool OrthoRestorativeCreateOrthoModelsAskUser { get; set; }
     public static bool SolverenOrthoModeShowFreeformToothAfterOrthoRestorativesCorrectPlacementProcessor { get; set; }
     public static int SolverenOrthoModeShowOrthoGingivaDesignAfterOrthoRestorativesCorrectPlacementProcessor { get; set; }
+
+    // The ortho virtual setup (OrthoVirtualSetupViewModel) and its FIPOS (cloud tooth alignment) flow.
+    public static bool OrthoRestorativeTriggerCorrectPlacementAfterVirtualSetup { get; set; }
+    public static bool OrthoRestorativeTriggerFreeformAfterVirtualSetup { get; set; }
+    public static bool OrthoSaveToothModels { get; set; }
+    public static bool OrthoSaveToothModelsAfterVirtualSetup { get; set; }
+    public static double OrthoVirtualToothSetupAnatomicTargetOpacity { get; set; } = double.NaN;
+    public static int OrthoVirtualToothSetupAutoRegisterUnknownPlanFilesIterationRotPhi { get; set; }
+    public static int OrthoVirtualToothSetupAutoRegisterUnknownPlanFilesIterationRotTheta { get; set; }
+    public static int OrthoVirtualToothSetupAutoRegisterUnknownPlanFilesIterations { get; set; }
+    public static double OrthoVirtualToothSetupAutoRegisterUnknownPlanFilesOverlapFactor { get; set; }
+    public static double OrthoVirtualToothSetupAutoRegisterUnknownPlanFilesStopError { get; set; }
+    public static bool OrthoVirtualToothSetupAutoRegisterUnknownPlanFilesUseNearestMeshComponent { get; set; }
+    public static int OrthoVirtualToothSetupAutoRegisterUnknownPlanFilesVisualizationType { get; set; }
+    public static bool OrthoVirtualToothSetupGenerateOrthoPlanRestorativeToothModels { get; set; }
+    public static bool OrthoVirtualToothSetupGenerateOrthoPlanRestorativeToothModelsAlsoAllPonticsInSameJaw { get; set; }
+    public static bool OrthoVirtualToothSetupGenerateOrthoReducedToothAutoDestroyWhenPlacementChanged { get; set; }
+    public static bool OrthoVirtualToothSetupGenerateVirtualPulpaProtectionZone { get; set; }
+    public static float OrthoVirtualToothSetupOpacityOfOtherJaw { get; set; }
+    public static float OrthoVirtualToothSetupSegmentedToothFadeOut { get; set; }
+    public static double OrthoVirtualToothSetupSegmentedToothOpacity { get; set; } = double.NaN;
+    public static bool OrthoVirtualToothSetupShowMovedTeethNotifications { get; set; }
+    public static bool OrthoVirtualToothSetupShowMovedTeethNotificationsIfMismatchToParameter { get; set; }
+    public static bool OrthoVirtualToothSetupWhenOnlyInitialToothSetupsAreThereDoNotGenerateOrthoRestos { get; set; }
+    public static bool OrthoVirtualToothSetupWhenOnlyInitialToothSetupsAreThereRemoveNewOrthoPlannedTooth { get; set; }
+    public static bool SolverenOrthoAllowSkipToothNumberMismatchSolving { get; set; }
+    public static bool SolverenOrthoAutomaticFiposExport { get; set; }
+    public static bool SolverenOrthoAutomaticFiposImport { get; set; }
+    public static bool SolverenOrthoFiposProcessorResultsAreReadOnly { get; set; }
+    public static bool SolverenOrthoModeAdvancedFunctionsAllowed { get; set; }
+    public static bool SolverenOrthoModeCloudIntegrationAllowed { get; set; }
+    public static int SolverenOrthoOverwriteFiposFlow { get; set; }
+    public static bool SolverenOrthoRotateJawOnSelection { get; set; }
+    public static bool SolverenOrthoSAFiposAlwaysSubmitRestos { get; set; }
+    public static bool ToolbarShowDefaultViewsZoomsToFullScene { get; set; }
 }

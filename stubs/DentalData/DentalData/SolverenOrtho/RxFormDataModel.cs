@@ -23,5 +23,10 @@ public class RxFormDataModel
 
     public void OverwriteFormByValueCompletely(Model.RxForm rxForm) => RxForm = JsonSerializer.Deserialize<Model.RxForm>(JsonSerializer.Serialize(rxForm));
 
+    // The engine the jaw's teeth name in their parameters (the first tooth that names one); DEFAULT when none does.
+    public static ToothAlignmentEngine GetSelectedFiposEngineFromToothParameters(IJaw jaw)
+        => jaw?.Teeth.Select(t => t.GetConstructionParamAsEnum(ConstructionParam.PathPlanningEngine, ToothAlignmentEngine.DEFAULT))
+            .FirstOrDefault(e => e != ToothAlignmentEngine.DEFAULT) ?? ToothAlignmentEngine.DEFAULT;
+
     public static Model.RxForm ImportFromJson(string fileName) => JsonSerializer.Deserialize<Model.RxForm>(System.IO.File.ReadAllText(fileName));
 }
