@@ -117,7 +117,7 @@ namespace DentalProcessorControls.Ortho
                 UpdateGingiva(false);
             }
 
-            using (new DentalGUIHelper.HourGlassHolder())
+            using (new DentalBaseDotNet.HourGlassHolder())
             {
                 // Runs only when the setting is on and only initial steps exist. On teeth that
                 // have an undo backup, ortho parts that are not themselves in that backup are
@@ -144,7 +144,7 @@ namespace DentalProcessorControls.Ortho
 
                 await AsyncAwaitHelper.callFuncAsync(() =>
                 {
-                    using (new DentalGUIHelper.HourGlassHolder())
+                    using (new DentalBaseDotNet.HourGlassHolder())
                     {
                         var doRestorativeStuff = HasNonInitialSteps || !ApplicationSettings.OrthoVirtualToothSetupWhenOnlyInitialToothSetupsAreThereDoNotGenerateOrthoRestos;
 

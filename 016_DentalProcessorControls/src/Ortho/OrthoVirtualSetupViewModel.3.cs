@@ -204,7 +204,7 @@ namespace DentalProcessorControls.Ortho
 
                 var selectionChanged = false;
 
-                var multiSelect = (argsMayBeNull.ModifierKeys & Keys.Control) == Keys.Control;
+                var multiSelect = ((Keys)argsMayBeNull.ModifierKeys & Keys.Control) == Keys.Control;
                 // In fast-click mode only one tooth is selected at a time. Clicking another tooth
                 // commits the old one's position and drops it, and Ctrl is ignored.
                 if (!AllowToothSelection)

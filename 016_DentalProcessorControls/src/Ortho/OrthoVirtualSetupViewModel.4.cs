@@ -11,6 +11,7 @@ using System.Windows.Threading;
 using DentalBaseDotNet;
 
 using DentalConfig;
+using DentalConfig.Extensions;
 
 using DentalData;
 using DentalGUIHelper;
@@ -654,7 +655,8 @@ namespace DentalProcessorControls.Ortho
 		public enum AcceptButtonState {
 			ForceAccessible = 0,
 			ForceAccessibleWithoutAcceptedAssumption = 2,
-			ForceInaccessible = 1
+			ForceInaccessible = 1,
+			OkAcceptNext = 3
 		}
 		public event EventHandler<AcceptButtonState> OnUpdateAcceptButtonState;
 		

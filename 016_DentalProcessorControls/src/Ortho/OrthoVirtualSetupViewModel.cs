@@ -17,6 +17,7 @@ using DentalData.Config;
 using DentalConfig;
 using DentalConfig.Extensions;
 using DentalConfig.Utils;
+using DentalConfig.Utility;
 using DentalGUIHelper;
 using DentalHelperLib;
 using DentalHelperLib.Ortho;

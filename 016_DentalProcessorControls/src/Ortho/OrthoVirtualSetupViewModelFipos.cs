@@ -8,6 +8,7 @@ using System.Windows;
 using DentalBaseDotNet;
 using DentalConfig;
 using DentalConfig.Extensions;
+using DentalConfig.Utility;
 using DentalData;
 using DentalData.Config;
 using DentalData.SolverenOrtho;
@@ -163,7 +164,7 @@ internal partial class OrthoVirtualSetupViewModel : ProcessorViewModelBase<Ortho
                         _fiposRxDataList.Add(new FiposRxData
                         {
                             FiposRequestId = result?.Item2?.RequestId ?? string.Empty,
-                            RxForm = arch?.RxFormDataModel?.DeepCopy() ?? new RxForm()
+                            RxForm = arch?.RxFormDataModel?.DeepCopy() ?? new DentalData.SolverenOrtho.Model.RxForm()
                         });
 
                         if (wasFiposSuccessful)

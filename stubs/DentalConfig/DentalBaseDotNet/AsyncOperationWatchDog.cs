@@ -5,6 +5,9 @@ namespace DentalBaseDotNet
     {
         public bool CancellationPending { get; set; }
 
+        // Whether the run is to stop now (cancelled or marked pending).
+        public bool CancelNow => CancellationPending || IsCancellationRequested;
+
         public CancellationToken CancellationToken => Token;
 
         public int MainStepCount { get; set; }

@@ -5,6 +5,7 @@ public enum FeatureLabel
 {
     None,
     NONE = None,
+    Gaps,
     InnerCervicalFaceSpline = 1 << 0,
     OuterCervicalFaceSpline = 1 << 1,
     InnerCervicalFaceSplineAutomaticCervicalTrackingMode = 1 << 2,

@@ -260,6 +260,19 @@ namespace DentalBaseDotNet
 
         public override int GetHashCode() => M.Cast<double>().Aggregate(0, (h, v) => HashCode.Combine(h, v));
 
+        // The matrix mirrored at its diagonal.
+        public Matrix4 Transposed
+        {
+            get
+            {
+                var t = Identity;
+                for (int i = 0; i < 4; i++)
+                    for (int j = 0; j < 4; j++)
+                        t.M[i, j] = M[j, i];
+                return t;
+            }
+        }
+
         // The rotation part alone (no translation).
         public Matrix4 GetRotationMatrix3()
         {

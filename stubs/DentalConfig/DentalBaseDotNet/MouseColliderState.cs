@@ -7,6 +7,7 @@ namespace DentalBaseDotNet
         Enabled,
         Disabled,
         DISABLED = Disabled,
+        No = Disabled,
         Visible_And_MouseColliderEnabled_And_NotPickable,
         Invisible_And_MouseColliderDisabled_And_NotPickable,
         None,

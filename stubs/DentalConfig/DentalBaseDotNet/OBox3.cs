@@ -45,6 +45,7 @@ public class OBox3
 
     // The length of the box's diagonal.
     public double DiagonalLength => (AxisLengths * 2).Length;
+    public Vec3 Diagonal => AxisLengths * 2;
 
     /// <summary>The point of the box nearest to p (p itself when inside, unless only the surface counts).</summary>
     public Vec3 GetNearestPoint(Vec3 p, bool onSurfaceOnly)

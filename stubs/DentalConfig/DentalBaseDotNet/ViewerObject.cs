@@ -102,6 +102,17 @@ public class ViewerObject : IDisposable
     public bool IsDisposedViewerObject { get; set; }
     public bool SerializationDisabled { get; set; }
     public int TriangleCount { get; set; }
+
+    // Holds other threads off the mesh until disposed; the stand-in's mesh is not shared, so nothing is held.
+    public IDisposable GetMultiThreadModificationLock() => new NoModificationLock();
+
+    private sealed class NoModificationLock : IDisposable
+    {
+        public void Dispose() { }
+    }
+
+    // The connected components of the mesh as objects of their own; splitting meshes is the host's geometry kernel, so none.
+    public List<ViewerObject> GetMeshComponents(bool includeFeatureLabels) => null;
     // Whether the object (a range image) holds a mesh.
     public bool HasImage => TriangleCount > 0;
     public int VertexCount { get; set; }
@@ -270,7 +281,7 @@ public class ViewerObject : IDisposable
 
     public virtual void Dispose() => IsDisposedViewerObject = true;
 
-    public enum IlluminationAcquirationType { MOUSE_MOVE, Standard }
+    public enum IlluminationAcquirationType { MOUSE_MOVE, Standard, InnerGlowDistanceDependant }
 
     // A highlight held on the object until it is disposed.
     public class IlluminationAcquiration : IDisposable

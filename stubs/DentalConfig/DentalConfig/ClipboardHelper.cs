@@ -8,5 +8,7 @@ namespace DentalConfig
             System.Windows.Clipboard.SetDataObject(text, copy);
             return true;
         }
+
+        public static bool SetClipboardText(string text, bool copy) => SetClipboardData(text, copy);
     }
 }

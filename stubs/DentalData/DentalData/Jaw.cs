@@ -43,6 +43,13 @@ public class Jaw : IJaw
 
     public List<Tooth> TeethOfSameJaw(bool upper) => Teeth.Where(t => Tooth.IsUpperNumber(t.ToothNumber) == upper).ToList();
 
+    // The teeth of the upper (true) or lower (false) jaw; all teeth for null.
+    public List<Tooth> TeethOfSameJaw(bool? upper) => upper.HasValue ? TeethOfSameJaw(upper.Value) : Teeth.ToList();
+
+    // The teeth of the upper or lower jaw; all teeth for both (or no) jaw.
+    public List<Tooth> TeethOfSameJaw(JawType jaw) => jaw is JawType.Upper or JawType.UPPER or JawType.UpperJaw or JawType.UPPER_JAW or JawType.UpperJawOnly ? TeethOfSameJaw(true)
+        : jaw is JawType.Lower or JawType.LOWER or JawType.LowerJaw or JawType.LOWER_JAW or JawType.LowerJawOnly ? TeethOfSameJaw(false) : Teeth.ToList();
+
     // The tooth with that number; a missing one is created and added.
     public Tooth GetOrCreateByNumber(int toothNumber)
     {

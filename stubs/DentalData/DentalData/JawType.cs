@@ -24,5 +24,8 @@ namespace DentalData
         // The names the on-the-fly freeforming of the placement control gives the jaws.
         upper = Upper,
         lower = Lower,
+        // No jaw (the ortho virtual setup before a jaw is chosen).
+        None,
+        NONE = None,
     }
 }

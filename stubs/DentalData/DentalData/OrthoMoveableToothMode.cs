@@ -6,4 +6,11 @@ public enum OrthoMoveableToothMode
     Default,
     NotMoveable,
     Moveable,
+    FixedToothRoot,
+    FixedToothCrown,
+    // The names the ortho virtual setup gives the same modes.
+    Auto = Default,
+    True = Moveable,
+    AllowMoving = Moveable,
+    False = NotMoveable,
 }

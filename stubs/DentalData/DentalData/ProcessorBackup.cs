@@ -9,4 +9,6 @@ public class ProcessorBackup
     public bool IsPartInBackupByReferenceCheckOnly(ToothPart part) => Backups.Values.Any(b => b.PartsInThisBackup.Any(p => ReferenceEquals(p, part)));
 
     public ToothBackup GetBackup(Tooth tooth) => Backups.TryGetValue(tooth, out var b) ? b : null;
+
+    public ToothBackup GetExistingBackupToothForNumber(int toothNumber) => Backups.FirstOrDefault(b => b.Key.ToothNumber == toothNumber).Value;
 }

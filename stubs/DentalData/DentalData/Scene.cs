@@ -63,6 +63,14 @@ public class Scene : Viewer, IScene, IDisposable
     // The default view given as an angle around the jaw.
     public double DefaultViewAngle { get; private set; }
     public void SetDefaultViewByAngleValue(double angle, bool zoomToFullScene) => DefaultViewAngle = angle;
+
+    public void SetDefaultViewByAngleValue(double angle, bool zoomToFullScene, bool forceZoom, bool forceRotation, double? elevation = null) => DefaultViewAngle = angle;
+
+    public void SetDefaultViewByAngleValue(double angle) => DefaultViewAngle = angle;
+
+    public bool VisualizeSelectedIsUsingFreeformAllowedColor { get; set; }
+
+    public bool VisualizeSelectedDisabled { get; set; }
     public void SetRotationCenter(Vec3 location, bool synchronizeViews = false) => base.SetRotationCenter(location);
     public void ZoomToBox(ABox3 box) => ZoomBox = new OBox3(box);
     public void ZoomOutUntilFullyVisible(OBox3 box) => ZoomBox = box;

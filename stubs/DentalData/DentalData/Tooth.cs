@@ -109,6 +109,8 @@ public class Tooth
     }
 
     public void RemovePartByType(ToothPartType type) => GetAllPartsByType(new[] { type }).ToList().ForEach(RemovePart);
+
+    public void RemovePartByType(ToothPartTypeCollection types) => GetAllPartsByType(types).ToList().ForEach(RemovePart);
     // Whether the tooth has a part of every given type.
     public bool ContainsPartType(ToothPartType type) => ToothPartTypes.Contains(type);
     public bool ContainsPartTypes(IEnumerable<ToothPartType> types) => types.All(t => ToothPartTypes.Contains(t));

@@ -9,6 +9,10 @@ namespace DentalData
 
         public string Name { get; set; }
 
+        // Labels the pontic bottom of the part up to its cervical border; returns the labelled triangles (mesh labelling
+        // is the host's, so none).
+        public static int MarkPonticBottomUntilCervicalBorderWithTemporaryFeatureLabel(ToothPart part, DentalBaseDotNet.FeatureLabel label) => 0;
+
         public bool? IsUnlocked { get; set; }
 
         // The stand-in holds no library data, so no part is known to come from a library or a copy.

@@ -15,6 +15,9 @@ namespace DentalData
         public static string ToothNumbersForDisplay(IEnumerable<Tooth> teeth) => string.Join(", ", teeth.Select(t => t.ToothNumberForDisplay));
 
         // The numbers of the teeth as shown to the user, sorted along the jaw when asked.
+        // The numbers of teeth that never moved in an ortho setup (the list the caller chose), in jaw order.
+        public static string ToothNumbersForDisplay(IEnumerable<Tooth> teeth, bool? neverMovedOnly) => ToothNumbersForDisplay(teeth, true);
+
         public static string ToothNumbersForDisplay(IEnumerable<Tooth> teeth, bool sorted)
             => ToothNumbersForDisplay(sorted ? ToothSorter.GetSortedTeethAlongJaw(teeth) : teeth);
 

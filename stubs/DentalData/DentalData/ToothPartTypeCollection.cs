@@ -18,6 +18,8 @@ public class ToothPartTypeCollection : List<ToothPartType>
     // The minimum thickness markers and the parts relevant to the segmentation preference: the host's lists are not known
     // here, so a new empty list on each call.
     public static ToothPartTypeCollection MinThicknessMarkers => new();
+    public static ToothPartTypeCollection OrthoPartsForAnOrthoRestorativePlan => new(ToothPartType.OrthoPlanRestorativeToothModel);
+    public static ToothPartTypeCollection ToothMassLossVisualizationHelperParts => new();
     public static ToothPartTypeCollection SegmentationPreferenceRelevant => new();
     // The part types of the tooth models and the abutment part types: the host's lists are not known here, so new empty lists.
     public static ToothPartTypeCollection ToothModelToothPartTypes => new();

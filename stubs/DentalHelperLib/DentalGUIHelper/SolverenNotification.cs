@@ -63,15 +63,28 @@ namespace DentalGUIHelper
                 Shown.Add(title + ": " + text);
         }
 
+        // The forms that name the document window the notification belongs to; the same text is shown.
+        public static void Show(string message, string title, bool onlyForCurrentDocumentWindow, string notificationId = null)
+            => Show(message, title, MessageBoxImage.Information, false);
+
+        public static void Show(string message, string title, MessageBoxImage messageBoxImage, bool onlyForCurrentDocumentWindow, string notificationId = null)
+            => Show(message, title, messageBoxImage, false);
+
         private static readonly HashSet<string> consolidatedIds = new HashSet<string>();
 
         // When notifications with the same id are joined into one.
         public enum ConsolidationMode
         {
             UserRequest,
+            ReplaceExistingNotification,
+            UpdateLastMessage,
         }
 
         // Shows the notification; one with the same id already shown is not shown again.
+        // The form that joins the notifications of one message id (as the user would).
+        public static void ShowOrConsolidate(string text, string caption, MessageBoxImage image, string messageGuid)
+            => ShowOrConsolidate(text, caption, image, messageGuid, ConsolidationMode.UserRequest);
+
         public static void ShowOrConsolidate(string text, string caption, MessageBoxImage image, string consolidationId, ConsolidationMode mode)
         {
             if (!consolidatedIds.Add(consolidationId))

@@ -313,6 +313,19 @@ namespace DentalHelperLib
             }
         }
 
+        // The same with the watchdog of the run (cancelled with it); enableAccept: whether accept stays enabled meanwhile.
+        public Task<T> AddExternalTaskAndAwait<T>(Task<T> task, bool enableAccept, CancellationTokenSource tokenSource, DentalBaseDotNet.AsyncOperationWatchDog watchDog)
+            => AddExternalTaskAndAwait(task, enableAccept, tokenSource);
+
+        public Task AddExternalTaskAndAwait(Task task, bool enableAccept, CancellationTokenSource tokenSource, DentalBaseDotNet.AsyncOperationWatchDog watchDog)
+            => AddExternalTaskAndAwait(WithResult(task), enableAccept, tokenSource);
+
+        private static async Task<bool> WithResult(Task task)
+        {
+            await task;
+            return true;
+        }
+
         public async Task AddExternalTaskAndAwait(Task task)
         {
             IsRunning = true;

@@ -45,6 +45,7 @@ public abstract class IProcessor : IIProcessor, IDisposable
         // Render copies are made only of parts that contain all of these teeth.
         public List<Tooth> RenderCopiesRestrictToPartsThatContainAllOfTheseTeeth { get; set; }
         public bool EnableCancel { get; set; }
+        public bool EnableAccept { get; set; } = true;
         // The wizard's accept button cancels the run too.
         public bool EnableCancelOnAccept { get; set; }
         public bool EnableJawMovement { get; set; } = true;

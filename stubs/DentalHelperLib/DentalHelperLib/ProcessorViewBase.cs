@@ -157,5 +157,8 @@ namespace DentalHelperLib
             if (overwrite || !SavedOpacities.ContainsKey(part))
                 SavedOpacities[part] = part.Opacity;
         }
+
+        // Keeps the part's mouse collider state (with its opacity), restored by RestoreTransparencyAndMouseColliderFlag.
+        public void SaveMouseColliderFlag(ToothPart part, bool overwrite) => SaveTransparencyAndMouseColliderFlag(part, overwrite);
     }
 }

@@ -57,9 +57,6 @@ public class ProcessorViewModelBase<T> : ViewModel, IDisposable where T : class,
         return true;
     }
 
-    // Ends the processor without applying its result, as the view's reject asks.
-    public virtual Task<bool> cancel() => Task.FromResult(true);
-
     public virtual Task<bool> AcceptAsync()
     {
         return Task.FromResult(Accept());

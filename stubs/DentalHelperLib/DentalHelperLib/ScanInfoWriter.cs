@@ -6,6 +6,9 @@ namespace DentalHelperLib;
 
 public static class ScanInfoWriter
 {
+    // Saves the tooth models into the project directory; writing meshes is the host's, so none is saved.
+    public static bool SaveToothModelsAutomaticallyToProjectDirIfPossible(Jaw jaw, List<ToothPart> parts, bool showMessages, ref bool cancel) => false;
+
     public static bool ExportScanInfo(Jaw jaw)
     {
         if (string.IsNullOrEmpty(jaw?.ScanInfoFile)) return false;

@@ -16,6 +16,8 @@ public class IntermediateStep
 
     public DateTime? CreationTime { get; set; }
 
+    public DateTime? LastModifiedTime { get; set; }
+
     public string DaliVersion { get; set; }
 
     public int? MinStageCount { get; set; }
