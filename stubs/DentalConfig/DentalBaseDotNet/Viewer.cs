@@ -319,4 +319,7 @@ public class Viewer : IDisposable
 
     // The world size of the touch widget at the location (0: no touch widget).
     public float GetTouchScreenWidgetModeWorldSize(Vec3 location) => 0F;
+
+    // Whether the graphics card can render range images (set by the host's renderer).
+    public static bool RangeImageGPURendererSupportedGlobally { get; set; }
 }

@@ -9,7 +9,7 @@ public class Jaw : IJaw
     public List<Tooth> SelectedTeeth { get; set; } = new();
     public bool IsUpperJaw { get; set; }
     // Set while the jaw has changes that are not saved in the scene.
-    public bool NeedSaveScene { get; set; }
+    public bool? NeedSaveScene { get; set; }
 
     // The scan data's up direction as loaded; onUpperJaw tells whether it was given on the upper jaw.
     public Vec3 DefaultScanDataOrientationAxis { get; set; } = Vec3.AxisZ;
@@ -40,6 +40,8 @@ public class Jaw : IJaw
     public ModelBuilderSettings ModelBuilderSettings { get; set; }
     // Whether reconstructions are modelled on the lower or upper jaw.
     public bool LowerModeling { get; set; }
+
+    public List<Tooth> AllTeethOfType(ReconstructionType type) => Teeth.Where(t => t.ReconstructionType == type).ToList();
 
     public List<Tooth> TeethOfSameJaw(bool upper) => Teeth.Where(t => Tooth.IsUpperNumber(t.ToothNumber) == upper).ToList();
 
@@ -176,6 +178,8 @@ public class Jaw : IJaw
     public int NumberOfScanObjectsOrConnectionObject { get; set; }
 
     // The teeth of the other jaw at the place of the given tooth.
+    public List<Tooth> AllTeethOfTypes(params ReconstructionType[] types) => Teeth.Where(t => types.Contains(t.ReconstructionType)).ToList();
+
     public List<Tooth> AntagonistsOf(Tooth tooth) => Teeth.Where(t => t.ToothNumber == tooth.ToothNumberInAntagonistJaw).ToList();
 
     // The smile design settings read from a treatment image set (colours, field of view, mouth shading).
@@ -217,6 +221,9 @@ public class Jaw : IJaw
             public bool? CompensateFovOffset { get; set; }
             public System.Drawing.Color AmbientColor { get; set; }
         }
+
+        // Whether the mouth is shaded on the preview.
+        public bool IsMouthShadingEnabled;
     }
 
     public Jaw()
@@ -258,6 +265,10 @@ public class Jaw : IJaw
 
     public bool DigitalImpressionScan { get; set; }
     public bool? HasImportedImplantPlanningInformationWithPreciseRegistration { get; set; }
+
+    // The occlusal axes of the upper and lower jaw from all their parts (set by the host's jaw analysis).
+    public Vec3 AxisOcclusalFromAllPartsUpper { get; set; }
+    public Vec3 AxisOcclusalFromAllPartsLower { get; set; }
     public event Action<Tooth> ToothColorChanged;
 
     // The oldest record of the program build the jaw's scene was saved with.
@@ -265,4 +276,22 @@ public class Jaw : IJaw
 
     // Tells the OnToothChanged handlers that the tooth (or its part) changed.
     public void RaiseOnToothChanged(Tooth tooth, ToothPart part, ToothChangedReason reason) => OnToothChanged?.Invoke(this, new ChangedEventArgs(part));
+
+    // The articulator's scan flags of the jaw: whether situ and wax-up scans are left out and model or ortho planned parts used as scan data.
+    public bool ArticulatorIgnoreSituScans { get; set; }
+    public bool ArticulatorIgnoreWaxupScans { get; set; }
+    public bool ArticulatorUseModelPartsAsScanData { get; set; }
+    public bool ArticulatorUseOrthoPlannedToothAsScanData { get; set; }
+    // The articulator (library folder name) whose results the jaw keeps.
+    public string ArticulatorResults_ArticulatorName { get; set; }
+    // Whether the lower jaw moves in the articulator (null: not set for the jaw).
+    public bool? ArticulatorSettingsMoveLowerJawDefault { get; set; }
+    // The last set values of each articulator used on the jaw, by articulator name.
+    public Dictionary<string, ArticulatorSettingsXML.articulator> ArticulatorSettingsUsedByArticulatorName { get; set; } = new();
+    public bool IgnoreGenericVisualisationOnTiltProject { get; set; }
+    // Non-zero while an articulator is shown on the jaw.
+    public int IsArticulatorActive { get; set; }
+    public event EventHandler OnTreatmentPlanOptionsChanged;
+    public event EventHandler OnAntagonistTypeChanged;
+    public void RaiseOnAntagonistTypeChanged() => OnAntagonistTypeChanged?.Invoke(this, EventArgs.Empty);
 }

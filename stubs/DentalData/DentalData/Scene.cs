@@ -71,6 +71,8 @@ public class Scene : Viewer, IScene, IDisposable
     public bool VisualizeSelectedIsUsingFreeformAllowedColor { get; set; }
 
     public bool VisualizeSelectedDisabled { get; set; }
+    // With the host's animation, zoom and up/down angle; only the angle is kept here.
+    public void SetDefaultViewByAngleValue(double angle, bool zoomToFullScene, bool animate, bool keepZoom, double upDownAngle, Vec3? rotationCenter) => DefaultViewAngle = angle;
     public void SetRotationCenter(Vec3 location, bool synchronizeViews = false) => base.SetRotationCenter(location);
     public void ZoomToBox(ABox3 box) => ZoomBox = new OBox3(box);
     public void ZoomOutUntilFullyVisible(OBox3 box) => ZoomBox = box;
@@ -164,6 +166,9 @@ public class Scene : Viewer, IScene, IDisposable
     // Nothing is rendered here, so the screenshot holds no image.
     public ScreenshotItemInformation GenerateScreenshotPersistent(Jaw jaw, ScreenshotsSettings settings, bool persistent) => new ScreenshotItemInformation();
     public void EnforceDrawNow() { }
+
+    // The host sets up the renderer of the scene; nothing is drawn here.
+    public void ConfigureScene() { }
     public Viewer Viewer => this;
     public event System.Windows.Forms.MouseEventHandler MouseDown;
     public event System.Windows.Forms.MouseEventHandler MouseUp;
@@ -174,6 +179,9 @@ public class Scene : Viewer, IScene, IDisposable
     // The polygon selection's accelerators belong to the renderer.
     public void PolygonSelectonPrepareAcceleration() { }
     public event GetContextMenuStripContentEvent GetContextMenuStripContent;
+
+    // Raised when the scene's context menu has opened.
+    public event EventHandler OnContextMenuShown;
 
     // The freeform brush settings go back to their defaults.
     public void FreeformSettingsResetAll() => FreeformSettings = FreeformSettings.GetDefaultSettings();
@@ -264,6 +272,14 @@ public class Scene : Viewer, IScene, IDisposable
     public DentalModelBase GetDentalModelData(Tooth tooth) => GetDentalModelOrNull(tooth);
     public List<PreparationMarginExport> PreparationMargins { get; } = new();
     public Guid SceneIdentifier { get; set; } = Guid.NewGuid();
+
+    // Turns the view to the default angle; the flags and the extra angle are the host's animation and zoom options.
+    public void SetDefaultViewByAngleValue(double angle, bool zoomToFullScene, bool animate, bool keepZoom, double additionalAngle) => DefaultViewAngle = angle;
+
+    public void SetDefaultViewByAxes(Vec3 eye, Vec3 up, Vec3 from, bool zoomToFullScene) => DefaultViewAxes = (eye, up, from);
+
+    // Whether pictures drawn from the scene get a transparent background.
+    public bool DrawToImageEnforceClearColorAlphaToZero { get; set; }
     public bool AllowDrop { get; set; }
     public event System.Windows.Forms.DragEventHandler DragEnter, DragOver, DragDrop;
 

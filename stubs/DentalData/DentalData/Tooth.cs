@@ -41,6 +41,16 @@ public class Tooth
     public bool IsMultidie { get; set; }
     public bool? IsArticulated { get; set; }
     public Jaw Jaw { get; set; }
+
+    /// <summary>The tooth of the same position in the mirrored quadrant of the jaw (1 and 2, 3 and 4), null when the jaw has none.</summary>
+    public Tooth ToothInOpposedQuadrant => HasValidToothNumber ? Jaw?[(Quadrant % 2 == 1 ? Quadrant + 1 : Quadrant - 1) * 10 + ToothNumber % 10] : null;
+
+    /// <summary>The buccal axis of the tooth from its mesial and occlusal axes: their cross product, turned outwards on the quadrants 2 and 4.</summary>
+    public Vec3 CalculateAxisBuccal(Vec3 axisMesial, Vec3 axisOcclusal)
+    {
+        Vec3 buccal = axisMesial.Cross(axisOcclusal).GetNormalized();
+        return Quadrant == 2 || Quadrant == 4 ? buccal * -1 : buccal;
+    }
     public List<ToothPart> Parts { get; } = new();
     public IEnumerable<ToothPartType> ToothPartTypes => Parts.Select(p => p.PartType);
     public Vec3? Center { get; set; }
@@ -93,6 +103,17 @@ public class Tooth
 
     // Raised when a part is added to or removed from the tooth.
     public event EventHandler<ChangedEventArgs> OnChanged;
+
+    // The part of the highest level the tooth has (the last added here); null without parts.
+    public ToothPart PartOfHighestLevel => Parts.Count > 0 ? Parts[Parts.Count - 1] : null;
+
+    // The occlusal axis of the tooth's scan data of the jaw.
+    public void SetAxisOcclusalOfJawScanData(Vec3 axis, bool alsoForSegmentation)
+    {
+        AxisOcclusal = axis;
+        if (alsoForSegmentation)
+            AxisOcclusalForSegmentation = axis;
+    }
 
     public void AddPart(ToothPart part)
     {
@@ -251,7 +272,13 @@ public class Tooth
 
     // Whether the gingiva around the implant was preconditioned (shaped by a temporary).
     public bool PreconditionedGingiva { get; set; }
+    public string FilenamePrefix { get; set; }
+    public string MaterialProstheticMonoblock { get; set; }
+    public string MaterialProstheticGingiva { get; set; }
 
     // The sleeve, kit and drill protocol of the tooth's surgical guide; null while none is set.
     public DentalData.SurgicalGuide.SurgicalGuideConfiguration SurgicalGuideConfiguration { get; set; }
+
+    // Whether the tooth belongs to a prosthesis set up in the predefined prosthesis editor.
+    public bool ContainedInPredefinedProsthesEditor { get; set; }
 }

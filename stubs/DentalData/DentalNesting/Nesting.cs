@@ -104,19 +104,7 @@ namespace DentalNesting
 
         public DentalBaseDotNet.ViewerObject MaterialBlockAllowedNonCollisionAreaWhereMaterialSpaceDistanceWasTrimmedAway { get; set; }
 
-        // Empties the nesting (its block and reconstructions).
-        public void Clear(bool removeFromScene = true)
-        {
-            MaterialBlock = null;
-            Reconstructions.Clear();
-        }
-
         public void Dispose() => Clear();
-
-        // The host reloads the machine's collision objects; there are none here.
-        public void ReloadCollisionObjects(bool force)
-        {
-        }
 
         public void SetCurrentMachineDescriptor(MachineDescriptor machine, bool allowNestingReferences) => CurrentMachineDescriptor = machine;
 
@@ -327,5 +315,11 @@ namespace DentalNesting
         public void MinimizeHeight() { }
         public void Nesting_PreRegistrationEvent(object sender, List<DentalBaseDotNet.ViewerObject> movingParts) { }
         public void Nesting_OnRegistrationEvent(object sender, List<DentalBaseDotNet.ViewerObject> movingParts) { }
+
+        // The host's nesting engine starts its static parts; nothing to start here.
+        public static void InitStatic() { }
+
+        // The host places one reconstruction in the blank; its placement kernel is absent.
+        public void PlaceReconstruction(Reconstruction rec) { }
     }
 }
