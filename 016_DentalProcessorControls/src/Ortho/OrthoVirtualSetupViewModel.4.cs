@@ -618,7 +618,7 @@ namespace DentalProcessorControls.Ortho
 				return new RelayCommandAsync(
 					async _ =>
 					{
-						await AddStepFromFiposGenerator();
+						await ExecuteGenerateOrthoFiposNowButton(false);
 					},
 					_ => true);
 			}
@@ -631,7 +631,7 @@ namespace DentalProcessorControls.Ortho
 				return new RelayCommandAsync(
 					async _ =>
 					{
-						await AddStepFromFiposGenerator(true);
+						await ExecuteGenerateOrthoFiposNowButton(true);
 					},
 					_ => true);
 			}

@@ -146,6 +146,7 @@ internal partial class OrthoVirtualSetupViewModel : ProcessorViewModelBase<Ortho
                             teethWithAvailableOrthoMovedToothParts, ForceReSegmentation,
                             isSegmentationBackupSearchStillAllowed: true,
                             watchDog, productType, isIgnoringRestoratives && !submitRestoratives, cancellationToken: cancellationToken, reason: reason);
+                        _FiposGeneratorTask = fiposGeneratorTask;
 
                         // The flag is cleared again in the cancel handlers and in the finally
                         // block, so a crash does not leave the buttons swapped.
