@@ -1,39 +1,15 @@
 using DentalBaseDotNet;
-using DentalBaseDotNet.Mathematics;
 using DentalConfig;
 using DentalData;
-using DentalData.AddingInfrastructure;
 using DentalData.Config;
 using DentalData.SolverenOrtho;
-using DentalData.Tools;
 using DentalGUIHelper;
 using DentalHelperLib;
-using DentalHelperLib.AnimationEngine;
-using DentalHelperLib.AnimationEngine.Easing;
-using DentalHelperLib.Config;
-using DentalHelperLib.Extension;
-using DentalHelperLib.FrameworkExtension;
-using DentalHelperLib.GUI;
-using DentalHelperLib.GUI.Helpers;
-using DentalHelperLib.ImageControls;
-using DentalHelperLib.LocalFiposDataProvider;
 using DentalHelperLib.Ortho;
-using DentalHelperLib.ProcessingFacades;
-using DentalHelperLib.Services.Ortho;
-using DentalHelperLib.Styling;
-using DentalHelperLib.ViewModel;
 using DentalProcessors;
-using DentalProcessors.Adapter;
 using DentalProcessors.Models.Interface;
-using DentalProcessors.PatientJourney;
 using DentalProcessors.ViewModels.Interface;
-using DentalProcessorsControls.Properties;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Xaml.Behaviors.Core;
-using ProfilerHelper;
-using ProfilerHelper.PerformanceMonitoring;
-using RenderController;
-using RenderControllerImpl;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -141,7 +117,7 @@ namespace DentalProcessorControls.Ortho
                 UpdateGingiva(false);
             }
 
-            using (new DentalGUIHelper.HourGlassHolder())
+            using (new DentalBaseDotNet.HourGlassHolder())
             {
                 // Runs only when the setting is on and only initial steps exist. On teeth that
                 // have an undo backup, ortho parts that are not themselves in that backup are
@@ -168,7 +144,7 @@ namespace DentalProcessorControls.Ortho
 
                 await AsyncAwaitHelper.callFuncAsync(() =>
                 {
-                    using (new DentalGUIHelper.HourGlassHolder())
+                    using (new DentalBaseDotNet.HourGlassHolder())
                     {
                         var doRestorativeStuff = HasNonInitialSteps || !ApplicationSettings.OrthoVirtualToothSetupWhenOnlyInitialToothSetupsAreThereDoNotGenerateOrthoRestos;
 

@@ -6,7 +6,6 @@ using DentalHelperLib;
 using DentalHelperLib.Ortho;
 using DentalProcessorControls.Ortho.Utils;
 using DentalProcessors;
-using Welnodor.Backend.Shared.SVTEngines.Fipos;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,11 +16,8 @@ using DentalBaseDotNet;
 using DentalGUIHelper;
 using DentalHelperLib.Ortho;
 using DentalProcessors.Models.Interface;
-using DentalServices.Ortho;
-using MaterialDesignThemes.Wpf.Transitions;
 using System.Diagnostics;
 
-using Color3f = DentalBaseDotNet.Color3f;
 using SolverenMessageBox = global::DentalConfig.SolverenMessageBox;
 
 namespace DentalProcessorControls.Ortho
@@ -208,7 +204,7 @@ namespace DentalProcessorControls.Ortho
 
                 var selectionChanged = false;
 
-                var multiSelect = (argsMayBeNull.ModifierKeys & Keys.Control) == Keys.Control;
+                var multiSelect = ((Keys)argsMayBeNull.ModifierKeys & Keys.Control) == Keys.Control;
                 // In fast-click mode only one tooth is selected at a time. Clicking another tooth
                 // commits the old one's position and drops it, and Ctrl is ignored.
                 if (!AllowToothSelection)

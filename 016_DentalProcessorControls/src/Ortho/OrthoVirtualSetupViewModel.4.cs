@@ -11,9 +11,9 @@ using System.Windows.Threading;
 using DentalBaseDotNet;
 
 using DentalConfig;
+using DentalConfig.Extensions;
 
 using DentalData;
-using DentalData.Ortho;
 using DentalGUIHelper;
 using DentalHelperLib;
 using DentalHelperLib.Ortho;
@@ -23,11 +23,9 @@ using DentalProcessors.ViewModels.Interface;
 
 using DentalProcessors.Views;
 
-using DentalProcessors.Ortho;
 
 using DentalServices;
 using DentalServices.Application;
-using DentalServices.Shared;
 
 namespace DentalProcessorControls.Ortho
 {
@@ -620,7 +618,7 @@ namespace DentalProcessorControls.Ortho
 				return new RelayCommandAsync(
 					async _ =>
 					{
-						await AddStepFromFiposGenerator();
+						await ExecuteGenerateOrthoFiposNowButton(false);
 					},
 					_ => true);
 			}
@@ -633,7 +631,7 @@ namespace DentalProcessorControls.Ortho
 				return new RelayCommandAsync(
 					async _ =>
 					{
-						await AddStepFromFiposGenerator(true);
+						await ExecuteGenerateOrthoFiposNowButton(true);
 					},
 					_ => true);
 			}
@@ -657,7 +655,8 @@ namespace DentalProcessorControls.Ortho
 		public enum AcceptButtonState {
 			ForceAccessible = 0,
 			ForceAccessibleWithoutAcceptedAssumption = 2,
-			ForceInaccessible = 1
+			ForceInaccessible = 1,
+			OkAcceptNext = 3
 		}
 		public event EventHandler<AcceptButtonState> OnUpdateAcceptButtonState;
 		

@@ -6,9 +6,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using DentalBaseDotNet;
-using DentalBaseDotNet.UIImageProviders;
 using DentalConfig;
 using DentalConfig.Extensions;
+using DentalConfig.Utility;
 using DentalData;
 using DentalData.Config;
 using DentalData.SolverenOrtho;
@@ -146,6 +146,7 @@ internal partial class OrthoVirtualSetupViewModel : ProcessorViewModelBase<Ortho
                             teethWithAvailableOrthoMovedToothParts, ForceReSegmentation,
                             isSegmentationBackupSearchStillAllowed: true,
                             watchDog, productType, isIgnoringRestoratives && !submitRestoratives, cancellationToken: cancellationToken, reason: reason);
+                        _FiposGeneratorTask = fiposGeneratorTask;
 
                         // The flag is cleared again in the cancel handlers and in the finally
                         // block, so a crash does not leave the buttons swapped.
@@ -164,7 +165,7 @@ internal partial class OrthoVirtualSetupViewModel : ProcessorViewModelBase<Ortho
                         _fiposRxDataList.Add(new FiposRxData
                         {
                             FiposRequestId = result?.Item2?.RequestId ?? string.Empty,
-                            RxForm = arch?.RxFormDataModel?.DeepCopy() ?? new RxForm()
+                            RxForm = arch?.RxFormDataModel?.DeepCopy() ?? new DentalData.SolverenOrtho.Model.RxForm()
                         });
 
                         if (wasFiposSuccessful)

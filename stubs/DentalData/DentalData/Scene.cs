@@ -63,6 +63,14 @@ public class Scene : Viewer, IScene, IDisposable
     // The default view given as an angle around the jaw.
     public double DefaultViewAngle { get; private set; }
     public void SetDefaultViewByAngleValue(double angle, bool zoomToFullScene) => DefaultViewAngle = angle;
+
+    public void SetDefaultViewByAngleValue(double angle, bool zoomToFullScene, bool forceZoom, bool forceRotation, double? elevation = null) => DefaultViewAngle = angle;
+
+    public void SetDefaultViewByAngleValue(double angle) => DefaultViewAngle = angle;
+
+    public bool VisualizeSelectedIsUsingFreeformAllowedColor { get; set; }
+
+    public bool VisualizeSelectedDisabled { get; set; }
     // With the host's animation, zoom and up/down angle; only the angle is kept here.
     public void SetDefaultViewByAngleValue(double angle, bool zoomToFullScene, bool animate, bool keepZoom, double upDownAngle, Vec3? rotationCenter) => DefaultViewAngle = angle;
     public void SetRotationCenter(Vec3 location, bool synchronizeViews = false) => base.SetRotationCenter(location);

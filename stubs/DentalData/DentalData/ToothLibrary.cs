@@ -9,6 +9,10 @@ namespace DentalData
 
         public string Name { get; set; }
 
+        // Labels the pontic bottom of the part up to its cervical border; returns the labelled triangles (mesh labelling
+        // is the host's, so none).
+        public static int MarkPonticBottomUntilCervicalBorderWithTemporaryFeatureLabel(ToothPart part, DentalBaseDotNet.FeatureLabel label) => 0;
+
         // Re-saving the pre-reduced libraries made from a tooth model is the host's; none are known here, so none are saved.
         public static List<string> ResavePrereducedLibrariesForThisAnatomicPartAfterToothModelInitialMatrixSinceLastEditorChange(ToothPart part, string fileName) => new List<string>();
 
