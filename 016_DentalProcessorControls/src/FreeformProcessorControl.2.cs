@@ -17,10 +17,7 @@ using DentalHelperLib;
 using DentalNesting;
 using DentalProcessorControls.Utility;
 using DentalProcessors;
-using DentalProcessors.Models.Interface.IndividualPartsMerge;
 using DentalProcessors.Models.Interface.MinThickness;
-using DentalProcessors.ViewModels.Implementation;
-using DentalProcessors.ViewModels.Implementation.IndividualPartMerge;
 
 namespace DentalProcessorControls
 {

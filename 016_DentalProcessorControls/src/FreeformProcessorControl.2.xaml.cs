@@ -1,29 +1,17 @@
 using AForge.Video.DirectShow;
 using DentalBaseDotNet;
-using DentalBrushSelectionControl;
 using DentalConfig;
 using DentalData;
-using DentalData.EventArgs;
 using DentalGUIHelper;
 using DentalHelperLib;
 using DentalProcessorControls;
 using DentalProcessorControls.Utility;
 using DentalProcessors;
 using DentalServices;
-using welnodor.ConfigManager;
-using welnodor.ConfigManager.ConfigCaches;
 using welnodor.Maintenance;
-using welnodor.Messenger.Messages;
-using welnodor.NamedPipes.Attributes;
-using welnodor.WpfToolkitModified;
-using SolverenStlMerge;
-using FaceModelProcessing;
 using GalaSoft.MvvmLight.CommandWpf;
-using ImageProcessing;
-using LogicNP.FolderView.WPF;
 using MaterialDesignThemes.Wpf;
 using Microsoft.Win32;
-using SimpleMessaging;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
@@ -47,13 +35,11 @@ using Color = System.Windows.Media.Color;
 using ComboBox = System.Windows.Controls.ComboBox;
 using Cursors = System.Windows.Input.Cursors;
 using Image = System.Windows.Controls.Image;
-using InteractionResult = DentalHelperLib.InteractionResult;
 using ListBox = System.Windows.Controls.ListBox;
 using MessageBox = System.Windows.MessageBox;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using MouseEventHandler = System.Windows.Input.MouseEventHandler;
 using Panel = System.Windows.Controls.Panel;
-using Point = DentalBaseDotNet.ViewerPoint;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using RenderOptions = System.Windows.Media.RenderOptions;
 using Size = System.Windows.Size;
@@ -75,7 +61,6 @@ namespace DentalProcessorControls
         /// Holds the part from the previous call of the hook, so repeated mouse-over or UI-change
         /// calls on the same part do not log a new freeform click.
         /// </summary>
-        private DentalData.ToothPart _p_OnMouseDownObject_LastPart;
 
         /// <summary>
         /// Mouse-down hook that starts a deformation. With

@@ -5,23 +5,16 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using DentalBaseDotNet;
-using DentalBaseDotNet.ObjStructure;
 using DentalConfig;
 using DentalData;
 using DentalData.Config;
 using DentalGUIHelper;
 using DentalHelperLib;
-using DentalHelperLib.MVVM;
-using DentalHelperLib.Utils.Guides;
 using DentalNesting;
-using DentalNesting.NestingModelNet;
 using DentalProcessorControls.AdjustingOcclusions;
 using DentalProcessors;
-using DentalProcessors.Utils;
 using DentalProcessors.ViewModels.Interface;
 using DentalProcessors.Views;
-using LogicNP.FolderView.WPF;
-using DentalServices.DesignReviewService.Common;
 using Newtonsoft.Json.Linq;
 
 namespace DentalProcessorControls

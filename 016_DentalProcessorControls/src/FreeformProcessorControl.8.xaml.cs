@@ -1,13 +1,11 @@
 using DentalBaseDotNet;
 using DentalConfig;
 using DentalData;
-using DentalDatabase;
 using DentalHelperLib;
 using DentalNesting;
 using DentalProcessors;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
-using LogicNP.FolderView.WPF;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -23,7 +21,7 @@ namespace DentalProcessorControls
     /// <summary>
     /// Lógica de interacción para FreeformProcessorControl.xaml
     /// </summary>
-    public partial class FreeformProcessorControl : UserControl, IProcessorControl, ICanDropFilesToMainWindow
+    public partial class FreeformProcessorControl : IProcessorControl, ICanDropFilesToMainWindow
     {
         /// <summary>
         /// Runs the gum adaptation to thimble crowns off the UI thread while the control is

@@ -12,7 +12,7 @@ using DentalProcessors;
 
 namespace DentalProcessorControls
 {
-	public partial class FreeformProcessorControl : System.Windows.Controls.UserControl, IProcessorControl, IFreeformProcessorControl, ICanDropFilesToMainWindow, IAllowArticulatorResimulate, ISupportAutoHideViewObstructions, IUserControlRegistrationObserver, ISelfTest
+	public partial class FreeformProcessorControl : IProcessorControl, IFreeformProcessorControl, ICanDropFilesToMainWindow, IAllowArticulatorResimulate, ISupportAutoHideViewObstructions, IUserControlRegistrationObserver, ISelfTest
 	{
 		private DentalProcessors.ViewModels.Interface.MinThickness.IMinThicknessSpecialHandlingViewModel  _minThicknessSpecialHandlingViewModel;
 		bool _pullToNeighbor;
@@ -27,7 +27,7 @@ namespace DentalProcessorControls
 
 		private DentalHelperLib.DistanceToAntagonistVisualizationLock _distanceToAntagonistVisualizationLock;
 
-		DentalData.TextStructureSettings _unfinishedTextStructureSettings;
+		DentalProcessors.TextStructureSettings _unfinishedTextStructureSettings;
 		bool _isAttachmentUndoRedoEnabled;
 
 		private FreeformProcessorControl.OnChangingTab  _isOnChangingTab;
@@ -468,7 +468,7 @@ namespace DentalProcessorControls
 		/// m_brushModifiedParts while the brush is in work
 		/// </summary>
 		private List<DentalData.ToothPart>  m_brushModifiedParts = new List<DentalData.ToothPart>();
-		private List<DentalHelperLib.RenderEffectDisabledLockWithRefreshSollaDorOnDispose>  renderEffectDisabledLocks = new List<DentalHelperLib.RenderEffectDisabledLockWithRefreshSollaDorOnDispose>();
+		private List<DentalProcessorControls.SmileDesign.Models.RenderEffectDisabledLockWithRefreshSollaDorOnDispose>  renderEffectDisabledLocks = new List<DentalProcessorControls.SmileDesign.Models.RenderEffectDisabledLockWithRefreshSollaDorOnDispose>();
 
 		/// <summary>
 		/// Add mode entry for the attachment mode list. Text, icon and tooltip come from the

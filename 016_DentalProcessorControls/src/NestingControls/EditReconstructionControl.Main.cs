@@ -495,7 +495,7 @@ namespace DentalProcessorControls.NestingControls
         /// <summary>
         /// The scene's context menu: back to the default view.
         /// </summary>
-        private void SecondaryScene_GetContextMenuStripContent(object sender, System.Windows.Forms.ToolStripItemCollection items)
+        private void SecondaryScene_GetContextMenuStripContent(System.Windows.Forms.ToolStripItemCollection items, DentalBaseDotNet.ObjectPartInfo objectPartInfo)
         {
             items.Add(DentalConfig.ConfigBase.Translation["DefaultView"], null, (s, args) => buttonDefaultViewGUI_Click(null, null));
         }
@@ -503,7 +503,7 @@ namespace DentalProcessorControls.NestingControls
         /// <summary>
         /// The reconstruction's context menu: the type of each margin can be chosen again.
         /// </summary>
-        private void RecoSecondary_GetContextMenuStripContentEvent(object sender, System.Windows.Forms.ToolStripItemCollection items)
+        private void RecoSecondary_GetContextMenuStripContentEvent(System.Windows.Forms.ToolStripItemCollection items, DentalBaseDotNet.ObjectPartInfo objectPartInfo)
         {
             foreach (var em in EditMargins)
             {

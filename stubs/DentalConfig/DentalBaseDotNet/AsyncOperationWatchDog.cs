@@ -36,5 +36,8 @@ namespace DentalBaseDotNet
                     _watchDog.MainStepLabel = _previous;
             }
         }
+        public Exception Exception { get; private set; }
+
+        public void SetException(Exception exception) => Exception = exception;
     }
 }

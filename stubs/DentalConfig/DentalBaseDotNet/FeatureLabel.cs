@@ -28,4 +28,12 @@ public enum FeatureLabel
     MarginLine = 1 << 20,
     AlignedMargin = 1 << 21,
     MarginLinePreferredEnabled = 1 << 22,
+    BrushDeformed = 1 << 20,
+    CompleteAnatomySplitLeftModel = 1 << 21,
+    CompleteAnatomySplitRightModel = 1 << 22,
+    IS_BOTTOM_AREA = 1 << 23,
+    IS_CENTER_LINE = 1 << 24,
+    IS_INNER_TOOTH = 1 << 25,
+    IS_PROXIMAL_CONTACT_LINE = 1 << 26,
+    IsVirtualWaxUpBasis = 1 << 27,
 }

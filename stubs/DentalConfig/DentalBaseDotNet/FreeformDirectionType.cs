@@ -13,6 +13,7 @@ namespace DentalBaseDotNet
         OnlyUpperLower,
         PrincipalAxis,
         None,
-        FixedAxis
+        FixedAxis,
+        FreeSpace_Default,
     }
 }

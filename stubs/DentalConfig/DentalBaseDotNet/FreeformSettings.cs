@@ -28,5 +28,11 @@ namespace DentalBaseDotNet
         {
             return new FreeformSettings();
         }
+        public FeatureLabel DoNotMoveTheseFeatureLabels;
+        public FeatureLabel DoNotMoveTheseFeatureLabelsActivlyButAllowToMoveThemIndirectlyOrPostProcessThem;
+        public double? EdgeLengthMaximum;
+        public double? EdgeLengthMinimum;
+        public double PassiveDeformationLowerWeightBound;
+        public double PassiveDeformationUpperWeightBound;
     }
 }

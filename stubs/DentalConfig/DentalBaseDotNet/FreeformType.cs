@@ -23,5 +23,7 @@ namespace DentalBaseDotNet
         // Moving and rotating a whole object; the tooth model editor combines them.
         Movement = 1 << 8,
         Rotation = 1 << 9,
+        Direct_NewLaplace_PassiveDeformationRebuildChanges_NoEnvelopeSpheres,
+        None_Default,
     }
 }

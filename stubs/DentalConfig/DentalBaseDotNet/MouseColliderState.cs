@@ -37,5 +37,6 @@ namespace DentalBaseDotNet
         RESPECT_VIEWER,
         NoClicksAndNoOthers,
         GeometryBVH,
+        NONE = None,
     }
 }

@@ -59,5 +59,7 @@ namespace DentalBaseDotNet
         public Viewer Viewer { get; set; }
 
         public object Tag { get; set; }
+        // The mesh vertex that was hit.
+        public Vertex Vertex { get; set; }
 }
 }

@@ -7,4 +7,7 @@ public static class Registration3DVertexPerfomanceFunctions
     public static void CopyDeformationsWeights(ViewerObject from, ViewerObject to)
     {
     }
+    public static void SetDeformationsWeightsBelowGivenValueToGivenValue(ViewerObject obj, double value)
+    {
+    }
 }

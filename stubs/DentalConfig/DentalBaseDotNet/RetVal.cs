@@ -29,4 +29,5 @@ public enum RetVal
     Cancel,
     InvalidCall,
     NothingFound,
+    Unsuccessful,
 }

@@ -13,5 +13,6 @@ namespace DentalBaseDotNet
         MillAbutmentPreie,
         LinvestSplintType2,
         Error,
+        Inner,
     }
 }

@@ -23,4 +23,8 @@ public class Vertex
     public List<Vertex> GetNeighborhood(int rings, double maxDistance) => new();
 
     public static implicit operator Vec3(Vertex vertex) => vertex.Position;
+    public double DeformationWeight { get; set; }
+    public SurfaceType SurfaceType { get; set; }
+    public FeatureLabel FeatureLabels { get; set; }
+    public bool FeatureLabelExists(FeatureLabel label) => (FeatureLabels & label) != 0;
 }

@@ -322,4 +322,5 @@ public class Viewer : IDisposable
 
     // Whether the graphics card can render range images (set by the host's renderer).
     public static bool RangeImageGPURendererSupportedGlobally { get; set; }
+    public bool ShowBrushOnMeshes { get; set; }
 }

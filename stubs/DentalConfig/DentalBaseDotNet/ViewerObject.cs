@@ -444,4 +444,15 @@ public class ViewerObject : IDisposable
 
     // The point of this object nearest to the other object (near the hint); there is no geometry kernel here, so none.
     public ObjectPartInfo findNearestPoint(ViewerObject other, ObjectPartInfo hint) => null;
+    public long? GetMeshData_Int64(string key) => Get<long>(key);
+    /// <summary>Stores the value; null removes the key.</summary>
+    public void SetMeshData_Int64(string key, long? value) { if (value is long v) meshData[key] = v; else meshData.Remove(key); }
+
+    // Whether the mesh came from an encrypted (confidential) file.
+    public bool IsConfidential { get; set; }
+
+    // Labels of the mesh's vertices are the host's; none is set here.
+    public void SetFeatureLabels(FeatureLabel remove, FeatureLabel add)
+    {
+    }
 }

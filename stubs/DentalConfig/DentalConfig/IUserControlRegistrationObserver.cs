@@ -9,5 +9,12 @@ namespace DentalConfig
         void DebugHandle_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
         }
+
+        // A control that watches other controls' registration is told of each; none by default.
+        void Update(object control, bool registeredElseUnregistered)
+        {
+        }
+
+        List<Type> ObservableTypes => new List<Type>();
     }
 }

@@ -175,4 +175,7 @@ public enum ConstructionParam
     RotationFrontplateYRight,
     RotationFrontplateZ,
     TiltFrontplate,
+    DCTYPE_FF_ANATOMIC_SPLIT_CROWN_MIN_THICKNESS,
+    DeepMarginLineRelativePartsAtBackMinimumThickness,
+    SplitCrownRimGap,
 }

@@ -145,5 +145,10 @@ namespace DentalData
         public static void CheckOrFixWrongToothScaling(List<DentalData.Tooth> teeth)
         {
         }
+        // Whether the part's shape must stay that of its library tooth; unknown (null) without the host's library.
+        public static bool? RequireEnforceShapeToProstheticToothLibraryModel(ToothPart part) => null;
+
+        // Whether the teeth follow the duplicate denture workflow; unknown (null) here.
+        public static bool? UseDuplicateDentureToothWorkflow(List<Tooth> teeth) => null;
     }
 }

@@ -59,5 +59,6 @@ namespace DentalData
         TemporaryBridge,
         PartlyUnrecognizedTooth,
         MobileRemovableTotalProsthesis,
+        Provisional,
     }
 }

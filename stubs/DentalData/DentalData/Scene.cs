@@ -277,4 +277,8 @@ public class Scene : Viewer, IScene, IDisposable
 
     // Raised when the mouse enters an object of the scene.
     public event ViewerMouseEventHandler OnMouseEnterObject;
+    // The host's freeforming ignores the mouse until the button is released; nothing freeforms here.
+    public void FreeformSetIgnoreEventsUntilNextMouseUp()
+    {
+    }
 }

@@ -279,4 +279,12 @@ public class Tooth
 
     // Whether the tooth belongs to a prosthesis set up in the predefined prosthesis editor.
     public bool ContainedInPredefinedProsthesEditor { get; set; }
+    public int GetConstructionParamAsInteger(ConstructionParam param, int defaultValue)
+    {
+        double value = GetConstructionParam(param, false);
+        return double.IsNaN(value) ? defaultValue : (int)value;
+    }
+
+    // What the total prosthesis abutment candidate search stored for the tooth, by key; null when it did not run.
+    public Dictionary<string, object> _WELNODOR_TotalProsthesis_AbutmentCandidateInformation { get; set; }
 }

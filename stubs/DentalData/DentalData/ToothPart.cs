@@ -345,4 +345,35 @@ public class ToothPart : ViewerTooth
 
     // The part's axes (rotation and element axes) take the transformation; no axes are kept here, so the matrix is only applied to the part's placement.
     public void ApplyTransformationToToothPartAxes(Matrix4 matrix) => MatrixToWorld *= matrix;
+    // The host's mesh backups; the stand-in keeps no backup ids (-1: none) and undoes nothing.
+    public long Backup_FindBackupID() => -1;
+
+    public void Backup_Undo()
+    {
+    }
+
+    // Feature labels that freeforming leaves in place.
+    public FeatureLabel FreeformStaticFeatureLabels { get; set; }
+
+    // The occlusal axis of the part's teeth (the host's geometry): unknown here.
+    public Vec3 GetAxisOcclusalOfTeeth(bool global) => Vec3.NaN;
+
+    public bool MakeFillingOnly { get; set; }
+
+    // The host recomputes the part's positions; nothing to do here.
+    public void RefreshPositions()
+    {
+    }
+
+    public bool SaveFileForProductionDisabledForThisPartBecauseOfCryptoOnly { get; set; }
+
+    // Part properties the processors store on a part by key.
+    public Dictionary<string, string> PartProperties { get; } = new Dictionary<string, string>();
+
+    public void SavePartProperty(string key, string value) => PartProperties[key] = value;
+
+    // Writing the part's file is the host's; nothing is written here.
+    public RetVal SaveU3mi() => RetVal.NOT_INITIALIZED;
+
+    public RetVal SaveU3miWithCarvingOutlineAndFreeform() => RetVal.NOT_INITIALIZED;
 }

@@ -110,4 +110,6 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection AllowParallelizationOfImplantsToTheseObjects => new();
     public static ToothPartTypeCollection ImplantPlanningPartsThatGetAParallelizationEntryInContextMenu => new();
     public static ToothPartTypeCollection MayReceiveClicksForPlacingImplants => new();
+    public static ToothPartTypeCollection SurgicalGuideMergedParts => new();
+    public static ToothPartTypeCollection VirtualGingivaFreeformableDesignParts => new();
 }

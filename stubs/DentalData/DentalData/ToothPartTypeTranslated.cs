@@ -9,4 +9,5 @@ public class ToothPartTypeTranslated
     }
 
     public ToothPartType ToothPartType { get; }
+    public static List<ToothPartTypeTranslated> FromList(IEnumerable<ToothPartType> toothPartTypes) => toothPartTypes.Select(t => new ToothPartTypeTranslated(t)).ToList();
 }

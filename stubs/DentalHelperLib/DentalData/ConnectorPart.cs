@@ -53,4 +53,7 @@ public class ConnectorPart : ToothPart
 
     // Whether the tooth's case rules out the minimum distance to the scan data on the bottom.
     public static bool IsMinimumDistanceToScanDataOnBottomNotPossibleAtAll(Tooth tooth) => false;
+    public static void CalculateToothToToothConnectorThicknessOnMergedMesh(ToothPart mergedMesh)
+    {
+    }
 }

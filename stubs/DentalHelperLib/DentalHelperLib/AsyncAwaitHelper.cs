@@ -365,5 +365,21 @@ namespace DentalHelperLib
         {
             return callFuncAsync(() => { action(); return true; });
         }
+        public bool IsCanceled => CancellationPending;
+
+        // Runs the action while the host shows an indeterminate hour glass with the text.
+        public async Task StartHourGlassIndeterminateAsyncAwait(string text, Func<Task> action)
+        {
+            HourGlassText = text;
+            await action();
+        }
+
+        public async Task StartHourGlassIndeterminateAsyncAwaitAndStopOnExit(string text, Action action)
+        {
+            HourGlassText = text;
+            await callFuncAsync(action);
+        }
+
+        public TimeStatisticsManager TimeStatisticsManager { get; } = new TimeStatisticsManager();
     }
 }

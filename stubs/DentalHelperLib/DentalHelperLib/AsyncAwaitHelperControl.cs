@@ -14,5 +14,6 @@ namespace DentalHelperLib
         }
 
         public event RoutedEventHandler Canceled;
+        public System.Windows.Controls.ProgressBar ProgressBar { get; } = new System.Windows.Controls.ProgressBar();
     }
 }

@@ -23,5 +23,7 @@ namespace DentalHelperLib
 
         // Whether the jaw's data asks for ortho or preparation planning parts; the host's planning modes are absent, so none is expected here.
         static bool SolverenOrthoOrPreparationPlanningPartsExpectedOrPossible(Jaw jaw) => false;
+        // Raised when the active distance-to-antagonists control or its mode changes.
+        static event Action<IDistanceToAntagonists, IDistanceToAntagonistVisualizationMode> OnDistanceToAntagonistsModeChanged;
     }
 }

@@ -348,4 +348,8 @@ public abstract class IProcessor : IIProcessor, IDisposable
     public virtual bool? GetAutoAcceptOnWizardClose() { return default; }
     public virtual void GetFavoredDisfavoredNextProcessors(out Type favoredProcessor, out Type disfavoredProcessor, List<IIProcessor> lastProcessors) { favoredProcessor = default; disfavoredProcessor = default; }
     public virtual bool ReferenceEqualsPartToModifyAny(ToothPart tp) { return default; }
+    public static bool PartLacksProperty(ToothPart part, string key) => !part.PartProperties.ContainsKey(key);
+
+    public static List<KeyValuePair<T, R>> RunFunctionOnObjectsPairedResult<T, R>(List<T> objects, Func<T, R> function)
+        => objects.Select(o => new KeyValuePair<T, R>(o, function(o))).ToList();
     public virtual bool ReferenceEqualsPartToModifyFirstOfTooth(ToothPart tp) { return default; }}

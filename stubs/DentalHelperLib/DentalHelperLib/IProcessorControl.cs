@@ -426,11 +426,18 @@ namespace DentalHelperLib
         // Reports the exception and shows it to the user.
         public void ShowAndHandleException(Exception ex) => ErrorReporting.HandleException(ex, true);
 
+        // Whether accepting writes files; null when the user cancels the question.
+        public virtual bool? DoesControlWriteDataToHardDiscOnAccept(bool askUserQuestion) => false;
+
+        // Called when the host saves the scene while this step is open; false refuses, with a reason.
+        protected virtual bool OnSaveSceneInvocation(ref string cancelReason) => true;
+
+        // Set while the host saves the scene of this step to the project folder; never here.
+        public bool AutoSaveSceneToProjectDirForProcessorIsCurrentlyRunning { get; protected set; }
+
         // Called by the host's scene saving around writing the scene file.
         protected virtual void OnSaveSceneStart(object sender, EventArgs e) { }
 
-        // Asked by the host before it saves the scene; false (with a reason) keeps it from saving.
-        protected virtual bool OnSaveSceneInvocation(ref string cancelReason) => true;
 
         protected virtual void OnSaveSceneEnd(object sender, EventArgs e) { }
 
@@ -444,5 +451,8 @@ namespace DentalHelperLib
 
         // The older name of ApplyDefaultVisibilitiesOpacitiesAndMouseColliderStates.
         public void ApplyDefaultVisibilites() => ApplyDefaultVisibilitiesOpacitiesAndMouseColliderStates();
+        // The question text listing the parts that would be saved again.
+        public static string SaveModifiedPartsToOutputFilesQuestion_GenerateMessageString(List<ToothPart> parts, string translationKey)
+            => DentalConfig.ConfigBase.Translation[translationKey] + Environment.NewLine + string.Join(Environment.NewLine, parts.Select(p => p.FileName));
 }
 }

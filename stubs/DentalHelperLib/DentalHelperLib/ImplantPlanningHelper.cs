@@ -261,5 +261,14 @@ namespace DentalHelperLib
                 return true;
             return MultiMessageBoxMoveable.Show(string.Join(Environment.NewLine, issues.Select(i => i.Issue)), new List<string> { "Ok", "Cancel" }) == 0;
         }
+        // The host asks the user how to go on; no question can be shown here, so the user does not proceed.
+        public static bool AskHowToProceedInCaseOfIntersectionBetweenFreeformedGuideAndBottom() => false;
+
+        public static bool AskHowToProceedInCaseOfIntersectionBetweenFreeformedGuideAndClearance() => false;
+
+        public static bool AskHowToProceedInCaseOfIntersectionBetweenSurgicalGuidePartsAndImplants(List<ToothPart> collidingParts, bool allowProceed) => false;
+
+        // -1: no answer.
+        public static int AskHowToProceedInCaseOfIntersectionBetweenStackedGuidesAndMasterGuide(List<DentalData.SurgicalGuideData.SurgicalGuideLayerInformation> layers) => -1;
     }
 }

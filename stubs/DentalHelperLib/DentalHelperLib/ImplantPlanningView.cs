@@ -94,5 +94,10 @@ namespace DentalHelperLib
             if (ImplantPlanningHelper.FocusedImplant != null)
                 SetFocusToPosition(ImplantPlanningHelper.FocusedImplant.GetCenter());
         }
+        // Set while the user freeforms in another view, so this view leaves the mouse alone.
+        public bool OtherFreeformingOngoing { get; set; }
+
+        // The rotation widget objects of the view; none without the host's widgets.
+        public List<DentalBaseDotNet.ViewerObject> customRotationWidget { get; } = new List<DentalBaseDotNet.ViewerObject>();
     }
 }

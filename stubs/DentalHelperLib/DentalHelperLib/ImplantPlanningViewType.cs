@@ -10,5 +10,6 @@ namespace DentalHelperLib
         EmergenceProfile,
         Secondary2D,
         Panoramic,
+        scanbodyview,
     }
 }

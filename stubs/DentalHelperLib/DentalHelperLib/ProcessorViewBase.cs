@@ -105,6 +105,9 @@ namespace DentalHelperLib
                 obj.Visible = visible;
         }
 
+        // Controls that restore more than the visibility (e.g. vertex colouring) override this form.
+        public virtual void RestoreVisibilityFlags() => RestoreVisibilityFlags(false);
+
         public void RestoreVisibilityFlags(bool keepSaved = false)
         {
             foreach (var obj in _savedVisibility.Keys.ToList())
@@ -157,5 +160,7 @@ namespace DentalHelperLib
             if (overwrite || !SavedOpacities.ContainsKey(part))
                 SavedOpacities[part] = part.Opacity;
         }
+        // The main window under its interface name.
+        public IDentalCADWindow IDentalCADWindow => DentalCADWindow;
     }
 }

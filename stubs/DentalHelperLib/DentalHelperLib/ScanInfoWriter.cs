@@ -12,4 +12,6 @@ public static class ScanInfoWriter
         File.WriteAllLines(jaw.ScanInfoFile, jaw.AllPartsOfType(ToothPartTypeCollection.ScanData).Select(p => p.FileName ?? string.Empty));
         return true;
     }
+    // Writing tooth models to the project folder is the host's; nothing is saved here.
+    public static bool SaveToothModelsAutomaticallyToProjectDirIfPossible(Jaw jaw, List<ToothPart> parts, bool showErrors, string folder, string postfix, bool? askUserToOverwrite, string fileNamePrefix, System.Windows.Window owner, ref bool cancel) => false;
 }

@@ -61,5 +61,9 @@ namespace DentalHelperLib
         {
             Attachement?.SetVisible(false);
         }
+        public bool PreviewMode { get; set; }
+
+        // Whether the configured text makes a valid attachment; the host's text geometry decides, none is made here.
+        public bool IsValid { get; set; }
     }
 }

@@ -29,6 +29,8 @@ public class UndoRedoControlInformation : IUndoRedoControlInformationDotNet, IDi
     {
         if (!Parts.Contains(part))
             Parts.Add(part);
+        if (makeBackupNow)
+            _backupTime++;
     }
 
     // Whether the not yet stored state of the parts is stored as a step before undoing.
@@ -53,5 +55,28 @@ public class UndoRedoControlInformation : IUndoRedoControlInformationDotNet, IDi
         OnUndoRedoActionStart?.Invoke(this, undo);
         step?.Invoke();
         OnUndoRedoActionEnd?.Invoke(this, undo);
+    }
+    // Whether the part changed since its backup; the stand-in keeps no mesh states, so it cannot tell (null).
+    public bool? PartChangedSinceBackup(ViewerObject part) => null;
+
+    // A stamp of the last backup step; changes since a stamp are the backups made after it.
+    private ulong _backupTime;
+
+    public ulong CurrentBackupTime() => _backupTime;
+
+    public bool AnyChangesSince(ulong backupTime) => _backupTime > backupTime;
+
+    // Whether a snapshot of the parts was stored.
+    public bool HasSnapshot { get; set; }
+
+    // The parts each undoable action changed, newest first.
+    public List<ChangedPartsOfAction> TotalToothPartsChangedPerAction { get; } = new();
+
+    public class ChangedPartsOfAction
+    {
+        public List<ViewerObject> Parts { get; } = new();
+
+        // Whether undoing the action warns that the parts were warped.
+        public bool ShowWarpingWarning { get; set; }
     }
 }

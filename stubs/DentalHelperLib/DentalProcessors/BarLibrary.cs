@@ -13,5 +13,11 @@ namespace DentalProcessors
             entry = null;
             return new ToothPart(type) { FileName = fileName, Scene = scene };
         }
+        // The library entry of an attachment file; the host's library is absent, so none is found and nothing asks to cancel.
+        public static BarProfileFileXML.AttachmentLibraryEntry GetAttachmentInfos(string fileName, bool showUnsignedWarnings, out bool askToCancel)
+        {
+            askToCancel = false;
+            return null;
+        }
     }
 }

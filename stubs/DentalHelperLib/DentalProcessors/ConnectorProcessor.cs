@@ -67,5 +67,11 @@ namespace DentalProcessors
             => new Dictionary<ToothPart, ConstructionParamCollection>();
         // Checks the bridges' insertion directions for milling and shows what fails; the host's check is absent, so all pass here.
         public static bool CheckBridgeInsertionDirectionForMillingAndShowError(List<List<Tooth>> bridges) => true;
+        // Bridge lengths and connector thickness measured on a merged mesh (geometry kernel): none here.
+        public static List<BridgeWithLength> CalculateBridgeLengthsOnMergedMesh(ToothPart mergedMesh) => new List<BridgeWithLength>();
+
+        public static void CalculateConnectorThicknessOfMergedpart(ToothPart mergedMesh)
+        {
+        }
     }
 }

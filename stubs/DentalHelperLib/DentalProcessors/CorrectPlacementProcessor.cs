@@ -19,5 +19,9 @@ namespace DentalProcessors
 
         // Whether a preform intrudes into the teeth (geometry work: none is found here).
         public static bool FindBadPreformIntrusions(List<Tooth> teeth, bool showMessage) => false;
+        // Shows or clears how far a preform intrudes; nothing is drawn here.
+        public static void SetPreformIntrusionVisualization(Tooth tooth, ToothPart part, bool show, bool redraw)
+        {
+        }
     }
 }

@@ -3,7 +3,7 @@ using DentalHelperLib;
 
 namespace DentalProcessors
 {
-    public class FreeformMergedProcessor : IProcessor
+    public class FreeformMergedProcessor : FreeformProcessor
     {
     }
 }

@@ -1,9 +1,61 @@
 // Stand-in for the CAD host's DentalProcessors.FreeformProcessor: the freeform editing processor (its teeth only here).
+using DentalBaseDotNet;
+using DentalData;
 using DentalHelperLib;
 
 namespace DentalProcessors
 {
     public class FreeformProcessor : IProcessor, IFreeformProcessor
     {
+        // What the freeform geometry kernel computes is the host's: nothing is computed here.
+        public static RetVal ApplyConstraintsForPremanufacturedTooth(Tooth tooth, ToothPart part) => RetVal.NOT_INITIALIZED;
+
+        public bool? _ApplyConstraintsForPremills;
+
+        public Dictionary<Tooth, bool> _ApplyConstraintsForProstheticTeeth;
+
+        public List<Tooth> CalibratedToothList { get; set; } = new List<Tooth>();
+
+        public bool? GingivaThicknessVisualizationEnabled { get; set; }
+
+        public List<ToothPart> InvasivePartsAffectingInvasiveArea { get; } = new List<ToothPart>();
+
+        public UndoRedoControlInformation m_UndoRedoControlInformation { get; set; }
+
+        public List<DentalData.SurgicalGuideData.SurgicalGuideData> m_allSurgicalGuidesData { get; } = new List<DentalData.SurgicalGuideData.SurgicalGuideData>();
+
+        public ToothViewManager m_toothViewManager { get; } = new ToothViewManager();
+
+        public ProcessorSettings ProcessorSettings { get; set; } = new ProcessorSettings();
+
+        // Raised when the host's processor wants the temporary feature labels of the surface types refreshed.
+        public event Action OnUpdateTemporaryFeatureLabelsFromSurfaceTypesIfRequired;
+
+        public void UpdateTemporaryFeatureLabelsFromSurfaceTypesIfRequired()
+        {
+        }
+
+        public void BackupOriginalOrNewSavedToothPartPropertiesAgainstChangesThroughProcessor(BackupOrRestoreDirection direction)
+        {
+        }
+
+        public bool DoesPartRequireFreeformFinalizationUpdate(ToothPart part) => false;
+
+        public bool FinalizeMergeTemporaryFeatureTeethIfPossible(Jaw jaw, bool simulationOnly) => false;
+
+        public bool HasVertexInNeighborhoodWithSpecifiedFeatureLabel(Vertex vertex, double maxDistance, FeatureLabel label) => false;
+
+        // A click the geometry kernel would start a deformation with; none is started here (0: rejected).
+        public int InitMouseClick(ViewerMouseEventArgs args, FeatureLabel holdFeatures, int clickType, int clickSubType, bool abutmentComponentMode, double maxDistance, bool calculateDeformWeightsOnly) => 0;
+
+        public Task ProcessPartsAsync(ProcessorSettings settings) => Task.CompletedTask;
+
+        public void SaveSnapshot()
+        {
+        }
+
+        public void SmoothOrFillPartBordersWithWatertightSurface(string openingPolyfaceExtensionDataKey, string additionalSampleExclusionPlanesKey, BorderHandlingSmoothParameterType smooth, BorderHandlingFillParameterType fill)
+        {
+        }
     }
 }

@@ -51,5 +51,8 @@ namespace DentalProcessors
 
         // Colors the mesh's separate components and returns their count; the host's mesh analysis is absent, so one here.
         public static int VertexColorsVisualizeMeshComponents(ToothPart part) => 1;
+        // Sampling a merged mesh against the bridge constraints is the host's geometry kernel: no sample errors here.
+        public static List<KeyValuePair<List<ConnectorProcessor.BridgeWithLength>, List<ConnectorProcessor.BridgeSampleError>>> CheckMergedMeshForBridgeConstraints(ToothPart mergedMesh, Jaw jaw)
+            => new List<KeyValuePair<List<ConnectorProcessor.BridgeWithLength>, List<ConnectorProcessor.BridgeSampleError>>>();
     }
 }

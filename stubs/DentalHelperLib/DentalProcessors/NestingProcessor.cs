@@ -37,7 +37,6 @@ namespace DentalProcessors
         // What the nesting step works on while it runs (the nesting screen is the part's NestingGUI).
         public System.Windows.Controls.UserControl m_NestingGUI;
 
-        public DentalNesting.Nesting m_NestingObject;
 
         public DentalNesting.MaterialBlockLibrary m_MaterialBlockLibrary;
 

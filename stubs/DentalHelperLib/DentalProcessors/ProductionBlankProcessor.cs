@@ -7,14 +7,7 @@ namespace DentalProcessors
     public class ProductionBlankProcessor : IProcessor
     {
         public ProductionBlankTypeMode ProductionBlankTypeMode { get; set; }
-    }
-}
-// Stand-in for the CAD host's DentalProcessors.ProductionBlankProcessor, the production blank step.
 
-namespace DentalProcessors
-{
-    public class ProductionBlankProcessor : IProcessor
-    {
         // The host loads the blank library in the background; nothing is loaded here.
         public static void WaitForMaterialBlockLibraryInBackground() { }
     }

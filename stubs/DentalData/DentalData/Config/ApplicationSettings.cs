@@ -908,4 +908,38 @@ public static class ApplicationSettings
     public static bool NestingSupportPremillAbutments { get; set; }
     public static bool NestingEditReconstructionAllowEditPreparationMarginOnWelnodorConstructions { get; set; }
     public static bool NestingEditReconstructionAllowAddPreparationMargin { get; set; }
+    public static bool AutoAdjustUseAnatomicDeformationApproximal { get; set; }
+    public static bool DuplicateDentureFreeFormProcessorSkipApproximalWarningOnConnectedTeeth { get; set; }
+    public static bool FreeFormPresetsAllowToChangeDeformationRegionsSize { get; set; }
+    public static bool FreeformAbutmentAlwaysRestrictMaximumHeight { get; set; }
+    public static double FreeformAdaptPonticsToGingivaMaxDistanceFromClickedPointToBottom { get; set; }
+    public static bool FreeformAdaptWarnIfWaxupUnadapted { get; set; }
+    public static bool FreeformCutAllIntersectionsAsLinkButton { get; set; }
+    public static bool FreeformGingivaPaintAndPullAutoDeactivateThicknessVisualization { get; set; }
+    public static bool FreeformGingivaVisualizeThicknessPerDefault { get; set; }
+    public static double FreeformPaintAndPullDeformWeightStatic { get; set; }
+    public static bool FreeformUseAbutmentImplantTransitionCollider { get; set; }
+    public static bool? FreeformWarnIfApproximalAdaptationMissing { get; set; }
+    public static bool? FreeformWarnIfBiteSplintTopAdaptationMissing { get; set; }
+    public static bool? FreeformWarnIfGingivaAdaptationMissing { get; set; }
+    public static bool? FreeformWarnIfStaticOcclusalAdaptationMissing { get; set; }
+    public static bool MinThicknessAllowSpecialHandling_CheckIntersectionsAfterFreeforming { get; set; }
+    public static bool MinThicknessAllowSpecialHandling_FreeformAutoAdjustAgain { get; set; }
+    public static bool MinThicknessShowWarningOnRemainingErrorIsHardBlockEvenInNormalFreeform { get; set; }
+    public static bool OverpressDesignModeDisabled { get; set; }
+    public static bool PremillAbutmentsUseCollidersDeformPossible { get; set; }
+    public static bool PremillAbutmentsUseCollidersDuringFreeform { get; set; }
+    public static bool PremillAbutmentsUseCollidersDuringFreeformOptional { get; set; }
+    public static bool SaveToothModelsAutomaticallyForbidden { get; set; }
+    public static string ShrinkProcessorDeformationWeightsBackupMetadataName { get; set; }
+    public static int ThimbleCrownAdaptGingivaAskUser { get; set; }
+    public static bool ThimbleCrownAdaptGingivaAskUserStopAfterDone { get; set; }
+    public static bool ThimbleCrownBottomTriggerFreeformVirtualGingivaAgain { get; set; }
+    public static bool TotalProsthesisFreeformProcessorSkipApproximalWarningOnConnectedTeeth { get; set; }
+    public static bool? TotalProsthesisProstheticToothFreeformAutoTrim { get; set; }
+    public static bool TotalProsthesisProstheticToothFreeformAutoTrimAllowNoAsAnswer { get; set; }
+    public static bool TotalProsthesisToothPocketConsiderConnectors { get; set; }
+    public static bool TotalProsthesisToothPocketConsiderConnectorsAlsoAfterMergingInParallel { get; set; }
+    public static bool TotalProsthesisToothPocketConsiderConnectorsAskAfterFreeformMerged { get; set; }
+    public static List<int> TotalProsthesisToothPocketConsiderConnectorsBridgeMeshInRunningFreeform { get; set; } = new();
 }

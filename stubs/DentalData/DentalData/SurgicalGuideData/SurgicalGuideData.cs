@@ -25,4 +25,11 @@ public class SurgicalGuideData
         AdjustingExistentTemplate,
         NOT_DEFINED = -1,
     }
+    public List<SurgicalGuideLayerInformation> AllSurgicalGuideLayers => Layers;
+    public bool CutIntersectingAreasForStackableGuidesDuringFreeForming { get; set; }
+    public int CutTargetForStackableGuideIntersectionsDuringFreeforming { get; set; }
+    public bool HasCollissionWithInvasivPartsButUserProceeds { get; set; }
+    public bool HasIntersectionsBetweenStackguideAndMasterGuide { get; set; }
+    public bool HasIntersectionsWithBottomAfterFreeformingButUserProceeds { get; set; }
+    public bool HasIntersectionsWithClearanceObjectsButUserProceeds { get; set; }
 }
