@@ -149,6 +149,6 @@ namespace DentalData
         public static bool? RequireEnforceShapeToProstheticToothLibraryModel(ToothPart part) => null;
 
         // Whether the teeth follow the duplicate denture workflow; unknown (null) here.
-        public static bool? UseDuplicateDentureToothWorkflow(List<Tooth> teeth) => null;
+        public static bool? UseDuplicateDentureToothWorkflow(List<DentalData.Tooth> teeth) => null;
     }
 }

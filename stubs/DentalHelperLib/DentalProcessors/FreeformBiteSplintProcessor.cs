@@ -3,5 +3,6 @@ namespace DentalProcessors
 {
     public class FreeformBiteSplintProcessor : FreeformProcessor
     {
+        public bool IgnoreCollisionDetection { get; set; }
     }
 }

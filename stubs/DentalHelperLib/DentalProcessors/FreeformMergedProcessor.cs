@@ -5,5 +5,7 @@ namespace DentalProcessors
 {
     public class FreeformMergedProcessor : FreeformProcessor
     {
+        // The merged parts the finalization updated besides the edited ones.
+        public List<DentalData.ToothPart> AdditionalMergedPartsThatWereUpdatedInFinalizeAction { get; } = new List<DentalData.ToothPart>();
     }
 }

@@ -57,5 +57,16 @@ namespace DentalProcessors
         public void SmoothOrFillPartBordersWithWatertightSurface(string openingPolyfaceExtensionDataKey, string additionalSampleExclusionPlanesKey, BorderHandlingSmoothParameterType smooth, BorderHandlingFillParameterType fill)
         {
         }
+        public static RetVal ApplyConstraintsForPremanufacturedTooth(Tooth tooth, ToothPart part, bool apply) => RetVal.NOT_INITIALIZED;
+
+        // The colliding parts the finalization of the merge would leave: none here.
+        public bool FinalizeMergeTemporaryFeatureTeethIfPossible(Jaw jaw, bool simulationOnly, out List<ToothPart> collidingToothParts)
+        {
+            collidingToothParts = new List<ToothPart>();
+            return false;
+        }
+
+        // Whether the processor only simulates (writes no result).
+        public bool SimulationOnly { get; set; }
     }
 }

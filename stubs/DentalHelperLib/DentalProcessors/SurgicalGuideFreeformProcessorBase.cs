@@ -3,5 +3,9 @@ namespace DentalProcessors
 {
     public class SurgicalGuideFreeformProcessorBase : FreeformProcessor
     {
+        // Intersection checks of the guide are the host's geometry kernel: none is found here.
+        public bool HasIntersectionWithClearance() => false;
+
+        public List<DentalData.ToothPart> CollidingToothPartsWithInvasiveParts() => new List<DentalData.ToothPart>();
     }
 }

@@ -3,5 +3,9 @@ namespace DentalProcessors
 {
     public class SurgicalGuideFreeformScanbasedProcessor : SurgicalGuideFreeformProcessorBase
     {
+        // Recalculating the scan-based guide's surface is the host's geometry kernel; nothing is recalculated here.
+        public void RecalculateSurface(DentalData.ToothPart part, DentalBaseDotNet.AsyncOperationWatchDog watchDog)
+        {
+        }
     }
 }
