@@ -105,6 +105,9 @@ namespace DentalHelperLib
                 obj.Visible = visible;
         }
 
+        // Controls that restore more than the visibility (e.g. vertex colouring) override this form.
+        public virtual void RestoreVisibilityFlags() => RestoreVisibilityFlags(false);
+
         public void RestoreVisibilityFlags(bool keepSaved = false)
         {
             foreach (var obj in _savedVisibility.Keys.ToList())
@@ -160,5 +163,7 @@ namespace DentalHelperLib
 
         // Keeps the part's mouse collider state (with its opacity), restored by RestoreTransparencyAndMouseColliderFlag.
         public void SaveMouseColliderFlag(ToothPart part, bool overwrite) => SaveTransparencyAndMouseColliderFlag(part, overwrite);
+        // The main window under its interface name.
+        public IDentalCADWindow IDentalCADWindow => DentalCADWindow;
     }
 }

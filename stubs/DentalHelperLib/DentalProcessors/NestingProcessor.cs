@@ -38,6 +38,7 @@ namespace DentalProcessors
         // What the nesting step works on while it runs (the nesting screen is the part's NestingGUI).
         public System.Windows.Controls.UserControl m_NestingGUI;
 
+
         public DentalNesting.MaterialBlockLibrary m_MaterialBlockLibrary;
 
         public DentalNesting.NestingQueue m_NestingQueue;
