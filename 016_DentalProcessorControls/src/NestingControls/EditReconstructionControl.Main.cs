@@ -441,13 +441,14 @@ namespace DentalProcessorControls.NestingControls
         }
 
         /// <summary>
-        /// Drops the edits: the reconstruction goes back to the state it was opened in.
+        /// Drops the edits: all steps the editor's undo information holds for the reconstruction (stored when it was
+        /// opened) are undone.
         /// </summary>
         private bool Reject()
         {
             if (_Reconstruction == null)
                 return true;
-            _Reconstruction.Backup_RestoreData(0);
+            _UndoRedoControlInformation?.UndoAction_AllSteps(UndoRedoControlInformation.UndoActionStoreExistingNonSavedStateMode.DoNotStore, true);
             ReloadDataFromReconstruction();
             _HasUserModificationManual = false;
             return true;
