@@ -305,6 +305,14 @@ namespace DentalNesting
         public void ReloadCollisionObjects(bool updateGUI) { }
         public void SetDefaultView(bool zoomToFit) { }
         public void SetStandardView(string viewName) { }
+
+        // Whether the scene shows the feature lines of the reconstructions.
+        public bool ShowFeatureLineVisualizer { get; set; }
+
+        // Cutting the reconstructions' material out of the blank is the host kernel's; the blank keeps its mesh here.
+        public void RemoveReconstructionMaterialFromBlock(bool externalReconstructionWithError, List<Reconstruction> reconstructions)
+        {
+        }
         public void ShowHideAllParts() { }
         public void UpdateDistanceMarkerState(bool visible) { }
         public void UpdateRenderEffects() { }

@@ -981,4 +981,5 @@ public static class ApplicationSettings
     public static bool TotalProsthesisToothPocketConsiderConnectorsAlsoAfterMergingInParallel { get; set; }
     public static bool TotalProsthesisToothPocketConsiderConnectorsAskAfterFreeformMerged { get; set; }
     public static List<int> TotalProsthesisToothPocketConsiderConnectorsBridgeMeshInRunningFreeform { get; set; } = new();
+    public static bool NestingStampOutReconstructionIrreversibleOnlyWhenInCNCFile { get; set; }
 }
