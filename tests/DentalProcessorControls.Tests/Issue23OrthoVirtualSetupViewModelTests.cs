@@ -69,7 +69,7 @@ namespace DentalProcessorControls.Tests
         }
 
         [Fact]
-        public void TheHostCreatesTheVirtualSetupControl()
+        public void TheHostCreatesTheVirtualSetupAndOrthoPlacementControls()
         {
             using var stream = File.OpenRead(typeof(OrthoVirtualSetupViewModel).Assembly.Location);
             using var pe = new PEReader(stream);
@@ -78,6 +78,7 @@ namespace DentalProcessorControls.Tests
                 .Select(t => reader.GetString(t.Namespace) + "." + reader.GetString(t.Name)).ToHashSet();
 
             Assert.Contains(new OrthoVirtualSetupProcessor().ControlTypeName, names);
+            Assert.Contains(new OrthoCorrectPlacementProcessor().ControlTypeName, names);
         }
 
         [Fact]
