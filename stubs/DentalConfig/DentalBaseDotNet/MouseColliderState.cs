@@ -38,5 +38,6 @@ namespace DentalBaseDotNet
         RESPECT_VIEWER,
         NoClicksAndNoOthers,
         GeometryBVH,
+        NONE = None,
     }
 }

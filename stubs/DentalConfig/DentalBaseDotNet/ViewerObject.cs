@@ -197,6 +197,9 @@ public class ViewerObject : IDisposable
     public void Refresh(bool geometry, bool normals, bool colors, bool redraw) { }
     public void Refresh() => Refresh(true, true, true, true);
     public void SetTexture(int index, bool enabled) => Textures[index] = enabled;
+    // How the texture of each channel is drawn.
+    public Dictionary<int, TextureMaterialMode> TextureMaterialModes { get; } = new();
+    public void SetTextureMaterialMode(int index, TextureMaterialMode mode) => TextureMaterialModes[index] = mode;
     public void RemoveTexture(int index) { Textures.Remove(index); textureImages.Remove(index); }
     private readonly Dictionary<int, Texture> textureImages = new();
     public void SetTexture(int index, bool enabled, Texture texture) { Textures[index] = enabled; textureImages[index] = texture; }
@@ -455,4 +458,15 @@ public class ViewerObject : IDisposable
 
     // The point of this object nearest to the other object (near the hint); there is no geometry kernel here, so none.
     public ObjectPartInfo findNearestPoint(ViewerObject other, ObjectPartInfo hint) => null;
+    public long? GetMeshData_Int64(string key) => Get<long>(key);
+    /// <summary>Stores the value; null removes the key.</summary>
+    public void SetMeshData_Int64(string key, long? value) { if (value is long v) meshData[key] = v; else meshData.Remove(key); }
+
+    // Whether the mesh came from an encrypted (confidential) file.
+    public bool IsConfidential { get; set; }
+
+    // Labels of the mesh's vertices are the host's; none is set here.
+    public void SetFeatureLabels(FeatureLabel remove, FeatureLabel add)
+    {
+    }
 }

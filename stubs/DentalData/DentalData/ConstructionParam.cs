@@ -179,4 +179,7 @@ public enum ConstructionParam
     RotationFrontplateYRight,
     RotationFrontplateZ,
     TiltFrontplate,
+    DCTYPE_FF_ANATOMIC_SPLIT_CROWN_MIN_THICKNESS,
+    DeepMarginLineRelativePartsAtBackMinimumThickness,
+    SplitCrownRimGap,
 }

@@ -3,7 +3,9 @@ using DentalHelperLib;
 
 namespace DentalProcessors
 {
-    public class FreeformMergedProcessor : IProcessor
+    public class FreeformMergedProcessor : FreeformProcessor
     {
+        // The merged parts the finalization updated besides the edited ones.
+        public List<DentalData.ToothPart> AdditionalMergedPartsThatWereUpdatedInFinalizeAction { get; } = new List<DentalData.ToothPart>();
     }
 }
