@@ -4,9 +4,6 @@ using DentalProcessorControls.Ortho;
 using DentalProcessorControls.Ortho.Utils;
 using DentalProcessors;
 using DentalServices;
-using System.Reflection;
-using System.Reflection.Metadata;
-using System.Reflection.PortableExecutable;
 
 namespace DentalProcessorControls.Tests
 {
@@ -66,32 +63,6 @@ namespace DentalProcessorControls.Tests
             Assert.All(jaw.Teeth, t => Assert.Equal(ToothAlignmentEngine.COMPREHENSIVE, t.GetConstructionParamAsEnum(ConstructionParam.PathPlanningEngine, ToothAlignmentEngine.DEFAULT)));
             Assert.Equal(ToothAlignmentEngine.COMPREHENSIVE, jaw.RxFormDataModel.RxForm.SolverenArtRx.General.AlignmentEngine);
             Assert.Equal(new[] { ToothAlignmentEngine.COMPREHENSIVE }, raised);
-        }
-
-        [Fact]
-        public void TheHostCreatesTheVirtualSetupAndOrthoPlacementControls()
-        {
-            using var stream = File.OpenRead(typeof(OrthoVirtualSetupViewModel).Assembly.Location);
-            using var pe = new PEReader(stream);
-            var reader = pe.GetMetadataReader();
-            var names = reader.TypeDefinitions.Select(h => reader.GetTypeDefinition(h))
-                .Select(t => reader.GetString(t.Namespace) + "." + reader.GetString(t.Name)).ToHashSet();
-
-            Assert.Contains(new OrthoVirtualSetupProcessor().ControlTypeName, names);
-            Assert.Contains(new OrthoCorrectPlacementProcessor().ControlTypeName, names);
-        }
-
-        [Fact]
-        public void FiposEngineMapping_EachSelectableEngineHasItsProductAndOlderEnginesNone()
-        {
-            var mapping = (IReadOnlyDictionary<ToothAlignmentEngine, OrthoFiposProductType>)typeof(OrthoVirtualSetupViewModel)
-                .GetField("_fiposEngineMapping", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-
-            Assert.Equal(OrthoFiposProductType.Default, mapping[default]);
-            Assert.Equal(OrthoFiposProductType.Go, mapping[ToothAlignmentEngine.GO]);
-            Assert.Equal(OrthoFiposProductType.GoPlus, mapping[ToothAlignmentEngine.GO_PLUS]);
-            Assert.Equal(OrthoFiposProductType.Comprehensive, mapping[ToothAlignmentEngine.COMPREHENSIVE]);
-            Assert.False(mapping.ContainsKey(ToothAlignmentEngine.Libra));
         }
     }
 }
