@@ -367,11 +367,6 @@ public class ToothPart : ViewerTooth
 
     public bool MakeFillingOnly { get; set; }
 
-    // The host recomputes the part's positions; nothing to do here.
-    public void RefreshPositions()
-    {
-    }
-
     public bool SaveFileForProductionDisabledForThisPartBecauseOfCryptoOnly { get; set; }
 
     // Part properties the processors store on a part by key.

@@ -510,7 +510,6 @@ namespace DentalData
         ModelBaseStructure = -5010,
         ModifiedBridge = -5011,
         ProstheticToothLibraryModel = -5012,
-        Restoration = -5013,
         ScanbodyAnalog = -5014,
         ScanbodyAnalogOrg = -5015,
         SubSurgicalGuideModel = -5016,

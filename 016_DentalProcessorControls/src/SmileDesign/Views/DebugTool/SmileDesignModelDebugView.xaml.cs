@@ -14,11 +14,9 @@ using DentalConfig;
 using DentalConfig.Extensions;
 using DentalData;
 using DentalData.SmileDesign.Helpers;
-using DentalData.ViewerObjectTables;
 using DentalGUIHelper;
 using DentalProcessorControls.SmileDesign.Models;
 using DentalProcessorControls.SmileDesign.Utils;
-using DentalProcessorControls.SmileDesign.Views.SavingsOverlay;
 using EnumerableExtensions;
 
 namespace DentalProcessorControls.SmileDesign.Views.DebugTool
