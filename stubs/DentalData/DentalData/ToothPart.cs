@@ -12,6 +12,9 @@ public class ToothPart : ViewerTooth
     public ToothPart() { }
     public ToothPart(Scene scene) : base(scene) { Scene = scene; }
 
+    // Re-reads the ortho step positions the host keeps in the part's mesh data; the stand-in keeps none.
+    public void RefreshPositions() { }
+
     // The best-fit registration of the part onto the target (error, move); the registration kernel is the host's, so no
     // move (the part's own placement) with an unknown error.
     public KeyValuePair<double, Matrix4> PossibleRegisterMoveTargetMatrix(ViewerObject target) => new(double.NaN, MatrixToWorld);
