@@ -21,6 +21,18 @@ namespace DentalProcessorControls
     // step, and the handlers and helpers its rests call.
     public partial class CorrectPlacementProcessorControlNew
     {
+        /// <summary>
+        /// A watched part of a tooth follows a move of another part of that tooth (the placement step moves a tooth's
+        /// parts together); a change of the watched part itself or of its mesh data needs nothing here.
+        /// </summary>
+        public static void _OnMeshChanged(ToothPart watchedPart, ViewerObject objThatChanged, bool meshCoordinateSystemTransformationChanged, bool vertexPositionDataChanged,
+            bool triangleIndexDataChanged, int meshChangeIdentifier, ref bool sendLaterAgainPlease)
+        {
+            if (watchedPart == null || objThatChanged == null || watchedPart == objThatChanged || !meshCoordinateSystemTransformationChanged)
+                return;
+            watchedPart.MatrixToWorld = objThatChanged.MatrixToWorld;
+        }
+
         CorrectPlacementProcessorNew m_processor;
         Scene m_Viewer;
 

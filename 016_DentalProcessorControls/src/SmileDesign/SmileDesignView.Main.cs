@@ -125,6 +125,7 @@ namespace DentalProcessorControls.SmileDesign
             {
                 [SmileDesignState.Image] = new WizardStepInfo(typeof(ImagesPageViewModel).FullName, "SmileDesignView.ImageTab", null, true),
                 [SmileDesignState.Helper] = new WizardStepInfo(typeof(HelperPageViewModel).FullName, "SmileDesignView.HelperTab", null, true),
+                [SmileDesignState.Modeling] = new WizardStepInfo(typeof(ModelingPageViewModel).FullName, "SmileDesignView.ModelingTab", null, true),
                 [SmileDesignState.Preview] = new WizardStepInfo(typeof(PreviewPageViewModel).FullName, "SmileDesignView.PreviewTab", typeof(PreviewPageDebugView).FullName, true),
             };
             Messenger.Default.Register<NextStepMessage>(this, MessageTokens.MainWizard, m => Tabs.SelectedIndex = Math.Min(Tabs.SelectedIndex + 1, Tabs.Items.Count - 1));

@@ -525,5 +525,7 @@ namespace DentalData
         _Pontic = -5026,
         _Virtual_BitePlate = -5027,
         _Virtual_Material = -5028,
+        _OSTeethAll = -5421,
+        ScannedJaw = -5422,
     }
 }

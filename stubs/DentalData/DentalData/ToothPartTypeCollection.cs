@@ -8,6 +8,8 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public ToothPartTypeCollection(IEnumerable<ToothPartType> types) : base(types) { }
 
     public ToothPartTypeCollection Join(ToothPartTypeCollection other) => new(this.Union(other).ToArray());
+    public ToothPartTypeCollection Intersection(ToothPartTypeCollection other) => new(this.Intersect(other).ToArray());
+    public static explicit operator ToothPartTypeCollection(ToothPartType type) => new(type);
     public ToothPartTypeCollection CreateListWithDuplicatesRemoved() => new(this.Distinct().ToArray());
     public ToothPartTypeCollection Minus(ToothPartTypeCollection other) => new(this.Except(other).ToArray());
     public void RemoveCollection(ToothPartTypeCollection other) => RemoveAll(other.Contains);
@@ -74,6 +76,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection PartsCreatedFromLibraryModelWithoutReduced => new(ToothPartType.ToothLibraryModel);
     public static ToothPartTypeCollection PartTypesToConsiderForArticulatorAutoAlignment => new(ToothPartType.Tooth, ToothPartType.ToothLibraryModel, ToothPartType.Waxup);
     public static ToothPartTypeCollection Adapted => new();
+    public static ToothPartTypeCollection AdaptedToothOnVirtualPreparations => new();
     public static ToothPartTypeCollection AttachedToImplants => new();
     public static ToothPartTypeCollection BiteRegisterParts => new();
     public static ToothPartTypeCollection ModelBuilderAndStudyModelResults => new();

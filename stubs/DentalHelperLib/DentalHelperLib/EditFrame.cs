@@ -3,5 +3,8 @@ namespace DentalHelperLib
 {
     public class EditFrame
     {
+        public int FrameIndex { get; set; }
+        public DentalBaseDotNet.Matrix4 EditableViewOrientation { get; set; }
+        public List<DentalData.ToothPart> Parts { get; set; } = new();
     }
 }

@@ -4,5 +4,7 @@ namespace DentalHelperLib
     public enum RenderEffectDrawMode
     {
         SollaDorDrawMode,
+        None,
+        Default,
     }
 }

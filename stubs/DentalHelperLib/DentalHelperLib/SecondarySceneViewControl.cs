@@ -37,6 +37,20 @@ public class SecondarySceneViewControl : IDisposable
     public Scene ScenePrimary { get; private set; }
     public Scene SceneSecondary { get; } = new Scene();
     public Jaw Jaw { get; private set; }
+    // The secondary scene's own jaw, holding the copies of the primary jaw's parts.
+    public Jaw JawSecondary { get; } = new Jaw();
+
+    public void RemoveObject(ViewerObject secondaryObject)
+    {
+        SceneSecondary.RemoveObject(secondaryObject);
+        foreach (var primary in secondaryOfPrimary.Where(kv => kv.Value == secondaryObject).Select(kv => kv.Key).ToList())
+            secondaryOfPrimary.Remove(primary);
+    }
+
+    // Copies the primary jaw's parts assigned to this view into the secondary jaw (the host's sync; no mesh copy here).
+    public void SynchronizePrimaryJawToSecondaryJawWithAllAssignedParts(IEnumerable<ToothPart> parts)
+    {
+    }
     public bool UseD3D { get; }
     public System.Windows.FrameworkElement SceneContainer { get; }
     public string DisplayTitle { get; private set; }

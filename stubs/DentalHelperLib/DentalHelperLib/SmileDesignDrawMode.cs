@@ -5,5 +5,6 @@ namespace DentalHelperLib
     {
         Off,
         Final,
+        None,
     }
 }

@@ -20,7 +20,7 @@ public class UndoRedoControlInformation : IUndoRedoControlInformationDotNet, IDi
     public void RemovePart(ViewerObject part) => Parts.Remove(part);
 
     // The stand-in keeps no persistence flag of a part, so every part is removed.
-    public void RemoveParts(bool onlyNonPersistent) => Parts.Clear();
+    public void RemoveParts(bool onlyNonPersistent = false) => Parts.Clear();
     public void RemovePart(ViewerObject part, bool removeFromToothBackup) => Parts.Remove(part);
 
     public void AddPart(ViewerObject part, bool makeBackupNow, bool arg3) => AddPart(part, makeBackupNow);

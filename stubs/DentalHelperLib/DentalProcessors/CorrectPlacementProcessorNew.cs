@@ -11,6 +11,9 @@ namespace DentalProcessors
         // The parts the chain mode added to the jaw model.
         public List<ToothPart> AddedToothParts { get; } = new List<ToothPart>();
 
+        // The part types the placement step modifies.
+        public static ToothPartTypeCollection GetModifiedPartsStatic() => new ToothPartTypeCollection();
+
         public bool JawModelInitialized { get; set; }
 
         // Whether the part was made by the copy-and-paste step.

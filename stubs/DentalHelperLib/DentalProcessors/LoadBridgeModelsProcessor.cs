@@ -5,5 +5,6 @@ namespace DentalProcessors
 {
     public class LoadBridgeModelsProcessor : IProcessor
     {
+        public bool? OrthoPlanningMode { get; set; }
     }
 }

@@ -5,5 +5,8 @@ namespace DentalProcessors
 {
     public class LoadCustomToothmodelProcessor : IProcessor
     {
+        public bool OverrideIsCompatibleWithSmileDesignOpenFlag { get; set; }
+        public bool ConsiderSegmentedTeethForPlacement { get; set; }
+        public bool? OrthoPlanningMode { get; set; }
     }
 }

@@ -3,5 +3,7 @@ namespace DentalProcessors
 {
     public class SmileDesignLoadBridgeModelsProcessor : LoadBridgeModelsProcessor
     {
+        public bool OverrideIsCompatibleWithSmileDesignOpenFlag { get; set; }
+        public bool AssumeAllTeethAsSelectedInApplicableTeeth { get; set; }
     }
 }

@@ -124,6 +124,32 @@ namespace DentalProcessorControls.SmileDesign.Models
             set { _isOrientationLocked = value; RaisePropertyChanged(nameof(IsOrientationLocked)); }
         }
 
+        /// <summary>
+        /// The jaw's mouth shading settings; a jaw without them gets the configured defaults.
+        /// </summary>
+        public void CalculateMouthShadingSettings()
+        {
+            if (Jaw == null)
+                return;
+            Jaw.smileDesignSettings ??= new Jaw.SmileDesignSettings();
+            if (Jaw.smileDesignSettings.mouthShadingSettings != null)
+                return;
+            Jaw.smileDesignSettings.mouthShadingSettings = new Jaw.SmileDesignSettings.MouthShadingSettings() {
+                FalloffDistance = DentalData.Config.ApplicationSettings.SmileDesignMouthShadingFalloffDistanceDefaultValue,
+                StartOffset = DentalData.Config.ApplicationSettings.SmileDesignMouthShadingStartOffsetDefaultValue,
+                MaxDarkening = DentalData.Config.ApplicationSettings.SmileDesignMouthShadingMaxDarkeningDefaultValue,
+                GingivaSpecular = DentalData.Config.ApplicationSettings.SmileDesignGingivaSpecularDefault,
+            };
+            try
+            {
+                Jaw.smileDesignSettings.mouthShadingSettings.AmbientColor = System.Drawing.ColorTranslator.FromHtml(DentalData.Config.ApplicationSettings.SmileDesignMouthShadingAmbientColorNameDefaultValue);
+            }
+            catch (Exception)
+            {
+                // An unreadable colour name keeps the default colour.
+            }
+        }
+
         public void AddFacePart(ToothPart part)
         {
             if (part == null || Jaw.AllParts.Contains(part))

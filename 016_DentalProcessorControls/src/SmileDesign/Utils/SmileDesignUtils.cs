@@ -280,5 +280,84 @@ namespace DentalProcessorControls.SmileDesign.Utils
                 return scene.ViewMatrix.Inverse() * Vec3.Zero;
             return new OBox3(corners).Center;
         }
-    }
+    
+        // The part types the user edits in the modeling step (tooth models, wax-ups, crowns).
+        private static readonly ToothPartType[] PartTypesOfInterestForEditing =
+        {
+            ToothPartType.Waxup, ToothPartType.ToothLibraryModel, ToothPartType.Crown
+        };
+
+        // The part types shown or measured besides them.
+        private static readonly ToothPartType[] PartTypesOfInterestForVisualizationOrMeasurement =
+        {
+            ToothPartType.Distance_Measurement_Bar
+        };
+
+        public static ToothPartTypeCollection GetPartTypesOfInterestForEditing(Jaw jaw) => new ToothPartTypeCollection(PartTypesOfInterestForEditing);
+
+        /// <summary>
+        /// The editing part types and, when asked, the measurement types; includePartTypesStoredInJaw adds the types of the
+        /// jaw's own parts that are not a tooth's.
+        /// </summary>
+        public static ToothPartTypeCollection GetPartTypesOfInterestForEditingOrVisualizationOrMeasurement(Jaw jaw, bool includePartTypesStoredInJaw = true, bool includeMeasurements = true)
+        {
+            var types = GetPartTypesOfInterestForEditing(jaw);
+            if (includeMeasurements)
+                types = types.Join(new ToothPartTypeCollection(PartTypesOfInterestForVisualizationOrMeasurement));
+            if (includePartTypesStoredInJaw && jaw != null)
+                types = types.Join(new ToothPartTypeCollection(jaw.AllParts.Where(p => p.Tooth == null).Select(p => p.PartType)));
+            return types;
+        }
+
+        /// <summary>
+        /// The tooth parts to edit; includeSmileDesignEditingPartsStoredInJaw also takes the jaw's parts of these types that
+        /// belong to no tooth.
+        /// </summary>
+        public static List<ToothPart> GetObjectsOfInterestForEditing(Jaw jaw, bool includeSmileDesignEditingPartsStoredInJaw = false)
+        {
+            if (jaw == null)
+                return new List<ToothPart>();
+            var types = GetPartTypesOfInterestForEditing(jaw);
+            return jaw.AllParts.Where(p => types.Contains(p.PartType) && (includeSmileDesignEditingPartsStoredInJaw || p.Tooth != null)).ToList();
+        }
+
+        public static List<ToothPart> GetObjectsOfInterestForEditingOrVisualizationOrMeasurement(Jaw jaw)
+        {
+            if (jaw == null)
+                return new List<ToothPart>();
+            var types = GetPartTypesOfInterestForEditingOrVisualizationOrMeasurement(jaw);
+            return jaw.AllParts.Where(p => types.Contains(p.PartType)).ToList();
+        }
+
+        /// <summary>
+        /// The parts to edit that a tooth library or bridge model loader placed (onlyParts: tooth parts only, no images).
+        /// </summary>
+        public static List<ToothPart> GetObjectsOfInterestModifiedByCorrectPlacementProcessor(Jaw jaw, bool onlyParts)
+        {
+            return GetObjectsOfInterestForEditing(jaw, includeSmileDesignEditingPartsStoredInJaw: true)
+                .Where(tp => !onlyParts || tp is not Image2DPart)
+                .Where(tp => tp.GetProcessorsUsed(typeof(LoadBridgeModelsProcessor)) || tp.GetProcessorsUsed(typeof(LoadCustomToothmodelProcessor)))
+                .ToList();
+        }
+
+        public static bool AreObjectsForEditingAvailable(Jaw jaw) => GetObjectsOfInterestForEditing(jaw, includeSmileDesignEditingPartsStoredInJaw: true).Count > 0;
+
+        /// <summary>
+        /// Shows or hides the teeth intended for restorations (the teeth that carry a part to edit) and, when asked, the
+        /// mouth; updateAllOtherViews redraws the jaw's scene.
+        /// </summary>
+        public static void UpdateVisibilitiesForTeethIntendedForRestorations(Jaw jaw, bool showTeethIntendedForRestorations, bool updateAllOtherViews, bool showOrHideMouth)
+        {
+            if (jaw == null)
+                return;
+            var editing = GetObjectsOfInterestForEditing(jaw);
+            var restoredTeeth = editing.Select(p => p.Tooth).Where(t => t != null).Distinct().ToList();
+            foreach (var part in restoredTeeth.SelectMany(t => t.Parts).Except(editing))
+                part.Visible = showTeethIntendedForRestorations;
+            if (showOrHideMouth && SmileDesignModel.Instance?.MouthPart != null)
+                SmileDesignModel.Instance.MouthPart.Visible = !showTeethIntendedForRestorations;
+            if (updateAllOtherViews)
+                jaw.Scene?.EnforceDrawSoon();
+        }
+}
 }

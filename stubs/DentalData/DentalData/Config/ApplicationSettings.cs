@@ -982,4 +982,14 @@ public static class ApplicationSettings
     public static bool TotalProsthesisToothPocketConsiderConnectorsAskAfterFreeformMerged { get; set; }
     public static List<int> TotalProsthesisToothPocketConsiderConnectorsBridgeMeshInRunningFreeform { get; set; } = new();
     public static bool NestingStampOutReconstructionIrreversibleOnlyWhenInCNCFile { get; set; }
+    public static bool SmileDesignLoadCustomToothModelConsiderSegmentedTeethForPlacement { get; set; }
+    public static bool SmileDesignLoadBridgeAllowLoadRemainingTeeth { get; set; }
+    public static bool SmileDesignModelLibraryShowCopySegmentedSelection { get; set; }
+    public static bool SmileDesignAllowToFixScanAxisOcclusal { get; set; }
+    public static bool SmileDesignAllowViewerGridInSecondaryViews { get; set; }
+    public static bool SmileDesignUndoRedoRestoreOldToothLibraryName { get; set; }
+    public static bool SmileDesignOutlineModePreferSmileImage { get; set; }
+    public static bool SmileDesignSyncSecondaryVisualOptionsVisible { get; set; }
+    public static bool SmileDesignOrientationLockCheckBoxVisible { get; set; }
+    public static bool SmileDesignSollaDorShowSituScanOutline { get; set; }
 }

@@ -264,7 +264,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                     {
                         // Existing parts that match no library still get a selectable entry. The
                         // unknown entry is added to the list if it is not there yet.
-                        var unknown = ToothLibraryComboBoxEntry.FindOrCreateTheUnknownLibraryEntry(ModelLibraries, addIfNotFound: true);
+                        var unknown = ToothLibraryComboBoxEntry.FindOrCreateTheUnknownLibraryEntry(ModelLibraries, insertIfNotExists: true);
                         if (unknown != null) index = ModelLibraries.IndexOf(unknown);
                     }
                 }
@@ -314,7 +314,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             if (ModelAnalysis == null && Jaw != null && Scene != null)
             {
                 if (!this.IsFullDentureOrSingleArchDentureCaseMovePosteriorsInGroups) return; // just fullarch and single arch
-                ModelAnalysis = new ProstheticModelAnalysisData(Scene, Jaw);
+                ModelAnalysis = new ProstheticModelAnalysisData(Scene, Jaw, null);
                 ModelAnalysis.RestoreFromMeshMetaData();
                 // Both groups are cleared first. A group is then created only for a side that
                 // actually has a molar or premolar, so a side without one stays null.
@@ -369,7 +369,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             Messenger.Default.Register<ScaleSettingsChangedMessage>(this, (ScaleSettingsChangedMessage msg) =>
             {
                 UpdateSecondaryViewsViewerGridSettings(msg.Settings);
-            }, makeMessagingThreadSafe: false);
+            });
 
         }
 

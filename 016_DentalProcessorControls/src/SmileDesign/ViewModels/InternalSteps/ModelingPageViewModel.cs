@@ -325,7 +325,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps {
                 // When no library matches the teeth, the unknown placeholder is found or added and
                 // selected instead.
                 if (selectedLibraryIndex < 0) {
-                    var unknownLibraryEntry = ToothLibraryComboBoxEntry.FindOrCreateTheUnknownLibraryEntry(ModelLibraries);
+                    var unknownLibraryEntry = ToothLibraryComboBoxEntry.FindOrCreateTheUnknownLibraryEntry(ModelLibraries, insertIfNotExists: true);
 
                     if (unknownLibraryEntry != null) {
                         selectedLibraryIndex = ModelLibraries.IndexOf(unknownLibraryEntry);
@@ -590,7 +590,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps {
             _model.MainWindow.OnColorScanButtonChanged += Mainwindow_OnColorScanButtonChanged;
             Scene.OnMouseDownObject += OnMouseDownObject;
 
-            using (new DentalGUIHelper.HourGlassHolder()) {
+            using (new DentalBaseDotNet.HourGlassHolder()) {
                 // Library teeth are placed only when the jaw has no objects available for editing,
                 // so teeth already present are kept.
                 if (!SmileDesignUtils.AreObjectsForEditingAvailable(Jaw)) {
