@@ -132,7 +132,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps {
         }
 
         private void MeasurePart(Scene scene, ToothPart tp) {
-            if (scene == null || tp == null || !IsShowMeasurement)
+            if (scene == null || tp == null)
                 return;
             _measurementTools ??= new List<MeasurementTool>();
             _measurementTools.Add(new MeasurementTool(scene, new List<ToothPart> { tp }));
