@@ -25,5 +25,6 @@ namespace DentalBaseDotNet
         Rotation = 1 << 9,
         Direct_NewLaplace_PassiveDeformationRebuildChanges_NoEnvelopeSpheres,
         None_Default,
+        ObjectLocal,
     }
 }

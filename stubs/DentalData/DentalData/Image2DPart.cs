@@ -72,6 +72,9 @@ public class Image2DPart : ToothPart
     // The image as loaded from its file (the host's decoded picture); null before the host loads it.
     public System.Windows.Media.Imaging.BitmapImage BitmapImage { get; set; }
 
+    // The name the image is shown under.
+    public string DisplayName { get; set; }
+
     // Draws the image blended by its alpha channel.
     public bool ForceAlphaBlending { get; set; }
 

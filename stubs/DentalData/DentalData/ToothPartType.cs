@@ -525,5 +525,6 @@ namespace DentalData
         _Pontic = -5026,
         _Virtual_BitePlate = -5027,
         _Virtual_Material = -5028,
+        SmileImage = -5401,
     }
 }

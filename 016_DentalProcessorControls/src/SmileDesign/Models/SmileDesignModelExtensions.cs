@@ -810,6 +810,16 @@ namespace DentalProcessorControls.SmileDesign.Models
             m.SmilePhotoService.GenerateHashStrs(false, "WriteHashesToConsole", realisticPreviewKeys, true);
         }
 
+        /// <summary>
+        /// The debug tool's form: the realistic previews of the photo for the keys, stored in the scene when save is set.
+        /// The derivative extensions, visibility, smile line, camera mode and free moving mode choices have no counterpart
+        /// here; the hashes are generated from the keys.
+        /// </summary>
+        public static Task<List<(Image2DPart image, bool priorImage)>> GenerateRealisticPreviewImages(this SmileDesignModel m, Image2DPart beforeImagePart, string beforeImagePartDescriptor, List<string> imageDerivativeExtensions, List<string> realisticPreviewKeys, MessageType messageType, bool save, bool ignoreVisibility, bool smileLines, bool perspectiveMode, bool imageViewerMode, object freeMovingModes, CancellationTokenSource cts = null, System.Progress<string> progress = null)
+        {
+            return m.GenerateRealisticPreviewImages(beforeImagePart, beforeImagePartDescriptor, null, realisticPreviewKeys, messageType, false, false, null, save, false, null, cts, progress);
+        }
+
         public static async Task<List<(Image2DPart, bool)>> GenerateRealisticPreviewImages(this SmileDesignModel m, Image2DPart beforeImagePart, string beforeImagePartDescriptor, List<string> realisticPreviewHashes, List<string> realisticPreviewKeys, MessageType messageType, bool notificationOnStart, bool withHourGlass, bool? isHideLowerJaw, bool updateSceneImage, bool setTransparencyMask, ServiceRequestReason serviceRequestReason, CancellationTokenSource cts = null, System.Progress<string> progress = null)
         {
             if (!m.CheckGenerateRealisticPreviewImageServiceAvailable(serviceRequestReason))

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
 using DentalBaseDotNet;
 using DentalData;
 using DentalData.SmileDesign;
@@ -44,6 +46,36 @@ namespace DentalProcessorControls.SmileDesign.Utils
                 LowerJawTransform = Matrix4.Identity,
                 FarClip = model.SmileImageDepth - model.RetractedImageDepth,
             };
+        }
+
+        /// <summary>
+        /// Applies the photo integration to the photo: its lower jaw transform is kept on the photo, and the data is stored
+        /// as the model's automatic photo integration.
+        /// </summary>
+        public static void ApplyPhotoIntegration(PhotoIntegrationData pid, SmileDesignModel model, Scene scene, Jaw jaw, Image2DPart image, bool applyLowerJawTransform, bool storeAsAutomaticData)
+        {
+            if (applyLowerJawTransform)
+                image.SetMeshData_Matrix4(SmileDesignSmilePhotoService.DataKeyLowerJawTransform, pid.LowerJawTransform);
+            if (storeAsAutomaticData)
+                model.StoreAutomaticPhotoIntegrationData(pid);
+        }
+
+        /// <summary>
+        /// The smile lines of the photo as JSON, angles in radians: those the smile photo service found on the photo,
+        /// else the model's; inside a SmileLinesRoot when smileLinesRoot is set. Null without smile lines.
+        /// </summary>
+        public static string ConvertSmileLinesToJson(SmileDesignModel model, Image2DPart image, bool smileLinesRoot)
+        {
+            Task<SmileLines> task = model.SmilePhotoService?.GetSmileLinesTask(image);
+            SmileLines smileLines = task != null && task.Status == TaskStatus.RanToCompletion ? task.Result : null;
+            smileLines ??= model.GetSmileLines();
+            if (smileLines == null)
+                return null;
+            smileLines = smileLines.CloneDeep();
+            smileLines.ConvertAnglesFromDegToRad();
+            return smileLinesRoot
+                ? JsonConvert.SerializeObject(new SmileLinesRoot { SmileLines = smileLines }, Formatting.Indented)
+                : JsonConvert.SerializeObject(smileLines, Formatting.Indented);
         }
 
         /// <summary>
