@@ -527,5 +527,6 @@ namespace DentalData
         _Virtual_Material = -5028,
         _OSTeethAll = -5421,
         ScannedJaw = -5422,
+        SmileImage = -5401,
     }
 }
