@@ -188,10 +188,7 @@ namespace DentalBaseDotNet
         public void GetTransform(ref Vec3 translation, ref Matrix4 rotation, ref Vec3 scaling, ref Matrix4 rotationWithoutScaling)
         {
             GetTransform(out translation, out _, out _, out scaling, out _, out _);
-            rotation = new Matrix4();
-            for (int i = 0; i < 4; i++)
-                for (int j = 0; j < 4; j++)
-                    rotation[i, j] = j == 3 && i < 3 ? 0 : M[i, j];
+            rotation = GetDirMatrix();
             rotationWithoutScaling = rotation.GetNearestOrthogonalMatrix3(false);
         }
 

@@ -76,8 +76,8 @@ namespace DentalData
         public int? AvailabilityRestriction { get; set; }
         public MinMaxDoubleNullable? ProstheticToothScalingMinMaxInitialScaleFactor { get; set; }
         public double? ToothPocketOffsetMinimum { get; set; }
-        public bool IsUpper => DefaultToothNumbers.Any(n => n / 10 == 1 || n / 10 == 2);
-        public bool IsLower => DefaultToothNumbers.Any(n => n / 10 == 3 || n / 10 == 4);
+        public bool IsUpper => DefaultToothNumbers.Any(n => DentalData.Tooth.IsUpperNumber(n) == true);
+        public bool IsLower => DefaultToothNumbers.Any(n => DentalData.Tooth.IsUpperNumber(n) == false);
 
         // Writing the set file is the host's (its library file format).
         public void SaveToFile(string fileName) => FileName = fileName;

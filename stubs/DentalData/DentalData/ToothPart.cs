@@ -189,8 +189,7 @@ public class ToothPart : ViewerTooth
             string stored = GetMeshData_String("LoadToothPartFileHash");
             if (string.IsNullOrEmpty(stored) || string.IsNullOrEmpty(FileName) || !System.IO.File.Exists(FileName))
                 return false;
-            using var stream = System.IO.File.OpenRead(FileName);
-            return stored == Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(stream));
+            return stored == FileHash(FileName);
         }
     }
 
@@ -199,9 +198,14 @@ public class ToothPart : ViewerTooth
     /// <summary>Stores the SHA-256 hash of the file in the meta data key "LoadToothPartFileHash".</summary>
     public bool SetMeshData_HashSHAFromFile_LoadToothPartFileHash(string fileName)
     {
-        using var stream = System.IO.File.OpenRead(fileName);
-        SetMeshData_String("LoadToothPartFileHash", Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(stream)));
+        SetMeshData_String("LoadToothPartFileHash", FileHash(fileName));
         return true;
+    }
+
+    private static string FileHash(string fileName)
+    {
+        using var stream = System.IO.File.OpenRead(fileName);
+        return Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(stream));
     }
 
     /// <summary>Moves the axes along with the part's matrix and makes the matrix the identity.</summary>
