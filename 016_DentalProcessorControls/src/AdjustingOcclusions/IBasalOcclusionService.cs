@@ -1,0 +1,11 @@
+namespace DentalProcessorControls.AdjustingOcclusions
+{
+    public interface IBasalOcclusionService
+    {
+        bool IsPonticAdaptationMissing();
+
+        bool IsWaxupAdaptationMissing();
+
+        bool IsMockupWaxupOrHardCutAdaptationMissing();
+    }
+}

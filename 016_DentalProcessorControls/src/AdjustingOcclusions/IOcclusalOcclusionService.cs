@@ -1,0 +1,7 @@
+namespace DentalProcessorControls.AdjustingOcclusions
+{
+    public interface IOcclusalOcclusionService
+    {
+        bool IsOcclusionAdaptationMissing(bool dynamic);
+    }
+}
