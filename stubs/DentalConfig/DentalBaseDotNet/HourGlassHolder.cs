@@ -7,6 +7,11 @@ namespace DentalBaseDotNet
     {
         private readonly System.Windows.Input.Cursor _previous;
 
+        // The host's hour glass shows the text; the wait cursor here shows none.
+        public HourGlassHolder(string text) : this(false)
+        {
+        }
+
         public HourGlassHolder(bool forceUpdate = false)
         {
             _previous = Mouse.OverrideCursor;

@@ -39,6 +39,7 @@ public class ViewerObject : IDisposable
     public double ColorShininess { get; set; }
     // The host renderer queues mesh changes and raises their events here; the stand-in queues none.
     public void ProcessMeshChangedEvents(bool processChildren, bool force = false) { }
+    public void ProcessMeshChangedEvents() { }
     public event ViewerMouseEventHandler OnMouseUpObject;
     public event ViewerMouseEventHandler OnMouseDownObject;
     // The plane that cuts the object when drawn; null draws it whole.
@@ -458,6 +459,8 @@ public class ViewerObject : IDisposable
 
     // The point of this object nearest to the other object (near the hint); there is no geometry kernel here, so none.
     public ObjectPartInfo findNearestPoint(ViewerObject other, ObjectPartInfo hint) => null;
+    // The point of this object nearest to the given point within the distance; none without a geometry kernel.
+    public ObjectPartInfo findNearestPoint(Vec3 point, double maxDistance) => null;
     public long? GetMeshData_Int64(string key) => Get<long>(key);
     /// <summary>Stores the value; null removes the key.</summary>
     public void SetMeshData_Int64(string key, long? value) { if (value is long v) meshData[key] = v; else meshData.Remove(key); }

@@ -11,6 +11,9 @@ namespace DentalData
         {
         }
 
+        // The teeth of the first list that are also in the second.
+        public static IEnumerable<Tooth> TeethSharedWith(IEnumerable<Tooth> teeth, IEnumerable<Tooth> other) => teeth.Intersect(other);
+
         // The tooth numbers as shown to the user, e.g. "11, 12".
         public static string ToothNumbersForDisplay(IEnumerable<Tooth> teeth) => string.Join(", ", teeth.Select(t => t.ToothNumberForDisplay));
 

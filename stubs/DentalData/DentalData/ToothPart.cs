@@ -127,6 +127,10 @@ public class ToothPart : ViewerTooth
 
     // The freeform state belongs to the host's geometry kernel.
     public void FreeformDestroyPassiveDeformationInformation(bool keepUndo) { }
+    public void FreeformDestroyPassiveDeformationInformation() { }
+
+    // The host prepares (or, with reset, drops) the cached data of the part's mesh; nothing is cached here.
+    public void DataCacheOrPrepare(bool reset = false) { }
 
     /// <summary>Whether the processor (by type or full type name) has worked on this part.</summary>
     public bool GetProcessorsUsed(Type processorType) => processorType != null && GetProcessorsUsed(processorType.FullName);
@@ -280,7 +284,7 @@ public class ToothPart : ViewerTooth
     public ToothPartType Type => PartType;
 
     // The connected pieces of the mesh as separate objects; the host's mesh kernel splits them, so none here.
-    public List<ViewerObject> GetMeshComponents(bool copyMatrix) => new List<ViewerObject>();
+    public List<ViewerObject> GetMeshComponents(bool copyMatrix = true) => new List<ViewerObject>();
 
 
     // The short name shown for the part, taken from its description.

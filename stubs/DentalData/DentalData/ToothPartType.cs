@@ -528,5 +528,6 @@ namespace DentalData
         _OSTeethAll = -5421,
         ScannedJaw = -5422,
         SmileImage = -5401,
+        ProistheticForAestheticAdjustment = -6100,
     }
 }

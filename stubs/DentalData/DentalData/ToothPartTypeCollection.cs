@@ -12,6 +12,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static explicit operator ToothPartTypeCollection(ToothPartType type) => new(type);
     public ToothPartTypeCollection CreateListWithDuplicatesRemoved() => new(this.Distinct().ToArray());
     public ToothPartTypeCollection Minus(ToothPartTypeCollection other) => new(this.Except(other).ToArray());
+    public ToothPartTypeCollection Minus(ToothPartType type) => new(this.Where(t => t != type).ToArray());
     public void RemoveCollection(ToothPartTypeCollection other) => RemoveAll(other.Contains);
 
     // The parts built with the radial manufacturing offset: the host's list is not known here, so a new empty list on each call.

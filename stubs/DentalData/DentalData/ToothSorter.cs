@@ -27,6 +27,21 @@ public static class ToothSorter
     public static List<List<Tooth>> FindBridges(List<Tooth> teeth, bool includePontics)
         => teeth.Select(t => FindBridge(t, includePontics)).Where(b => b != null).ToList();
 
+    // The bridges the teeth belong to, each once; parts of the ignored types (such as bone and gingiva, which span all
+    // teeth) join no bridge.
+    public static List<List<Tooth>> FindBridges(List<Tooth> teeth, bool includePontics, bool viaConnectors, IEnumerable<ToothPartType> ignoredPartTypes)
+    {
+        var ignored = ignoredPartTypes?.ToList() ?? new List<ToothPartType>();
+        var bridges = new List<List<Tooth>>();
+        foreach (var tooth in teeth)
+        {
+            var bridge = tooth.Parts.Where(p => p.Teeth.Count > 1 && !ignored.Contains(p.PartType)).Select(p => GetSortedTeethAlongJaw(p.Teeth)).FirstOrDefault();
+            if (bridge != null && !bridges.Any(b => b.SequenceEqual(bridge)))
+                bridges.Add(bridge);
+        }
+        return bridges;
+    }
+
     // The bridges the teeth belong to, with their pontics.
     public static List<List<Tooth>> FindBridges(List<Tooth> teeth) => FindBridges(teeth, true);
 

@@ -10,7 +10,7 @@ namespace DentalHelperLib
         // No hour glass window here: the text it would show is kept.
         public string HourGlassText { get; private set; }
 
-        public void ShowHourGlass(System.Windows.Window owner, bool show, string text, bool canCancel = false, bool showProgress = false, bool topmost = false)
+        public void ShowHourGlass(System.Windows.Window owner, bool show, string text, bool canCancel = false, bool showProgress = false, bool topmost = false, bool closePossible = false)
         {
             HourGlassText = show ? text : null;
         }

@@ -39,6 +39,8 @@ public static class ConstructionInfoFileWriter
     {
         Undefined,
         Basic,
+        ConstructionInfo,
+        Both,
         TRY_MATCH_WITH_CARIES_REMOVAL_FILE_NAME,
         WHEN_LOADING_FILES_SYSTEM_TRIES__TRY_MATCH_WITH_CONSTRUCTION_FILE_NAME,
         WHEN_LOADING_FILES_SYSTEM_TRIES__TRY_READ_PARTIAL_FRAMEWORK_INFORMATION_FROM_XML_FILE_AS_TEXT,

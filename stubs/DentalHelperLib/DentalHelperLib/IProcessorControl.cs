@@ -20,6 +20,13 @@ namespace DentalHelperLib
             RaisePropertyChanged((property.Body as System.Linq.Expressions.MemberExpression)?.Member.Name);
         }
 
+        // The host shows the text in the notification bar over the viewer; here it is a notification under its id.
+        public void Notify(INotificationOverViewerViewModelBar.NotificationOverViewerSeverity severity, string notificationId, string text)
+            => DentalGUIHelper.SolverenNotification.Show(text, null, notificationId, false);
+
+        // The resource of the control (or of its parents or the application) under the key, if it is a T.
+        public T Resource<T>(string key) where T : class => TryFindResource(key) as T;
+
         // Whether the control runs without being shown (another control drives it).
         public bool IsHiddenProcessorControlMode { get; set; }
 

@@ -7,5 +7,8 @@ namespace DentalProcessors
         public static void ClearCache()
         {
         }
+
+        // The part types the host lets the user adapt to the gingiva; the host fills it.
+        public static List<DentalData.ToothPartType> PossiblePartTypesForAdaptionToGingiva { get; } = new List<DentalData.ToothPartType>();
     }
 }

@@ -12,7 +12,7 @@ namespace DentalProcessors
 
         public bool? _ApplyConstraintsForPremills;
 
-        public Dictionary<Tooth, bool> _ApplyConstraintsForProstheticTeeth;
+        public Dictionary<Tooth, bool?> _ApplyConstraintsForProstheticTeeth;
 
         public List<Tooth> CalibratedToothList { get; set; } = new List<Tooth>();
 
@@ -68,5 +68,36 @@ namespace DentalProcessors
 
         // Whether the processor only simulates (writes no result).
         public bool SimulationOnly { get; set; }
+
+        public enum SimulationType
+        {
+            GingivaAdaptProfile,
+        }
+
+        // The settings a simulation of the freeform processor runs with.
+        public class SimulationSettings
+        {
+        }
+
+        public class FreeformSimulationSettings
+        {
+            public SimulationSettings FreeformGingivaAdaptSimulationSettings { get; } = new SimulationSettings();
+        }
+
+        public static FreeformSimulationSettings Settings { get; } = new FreeformSimulationSettings();
+
+        // Whether the part has what the simulation needs (the check is the host's geometry kernel): nothing is found here.
+        public static RetVal SimulationRequirements(ToothPart tp, SimulationType simulationType, SimulationSettings settings, out bool hasStackingBar, out bool hasFreeformStackingData, out bool needsPreparation, out bool needsAntagonist, out bool needsGingiva, bool stopAfterFirstDetectedSimulationRequirement = false, ToothPart onlyForTp = null, bool considerPrepAntagonistInsteadOfAllAntagonists = true)
+        {
+            hasStackingBar = hasFreeformStackingData = needsPreparation = needsAntagonist = needsGingiva = false;
+            return RetVal.NOT_INITIALIZED;
+        }
+
+        // Whether the part carries the stacking bar the simulation needs (the host's check): not found here.
+        public static RetVal StackingBarRequirements(ToothPart tp, out string errorPartTypeAsString)
+        {
+            errorPartTypeAsString = null;
+            return RetVal.NOT_INITIALIZED;
+        }
     }
 }
