@@ -23,6 +23,10 @@ public static class ConstructionInfoFileWriter
     public static List<string> WriteConstructionInfoFiles(bool showErrorMessages, Jaw jaw, InfoType infoType, object viewerJaw, List<ToothPart> savedParts)
         => ExportConstructionInfoFiles(jaw, savedParts.Select(p => p.PartType).ToList(), savedParts, null, null);
 
+    /// <summary>Writes the info files of the saved parts; returns the files written.</summary>
+    public static List<string> ExportConstructionInfoFiles(Jaw jaw, InfoType infoType, List<ToothPart> savedParts)
+        => ExportConstructionInfoFiles(jaw, savedParts.Select(p => p.PartType).ToList(), savedParts, null, null);
+
     public static List<ToothPart> FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(Jaw jaw, InfoType infoType, List<ToothPart> exclude)
         => FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(jaw, ConstructionInfoType.Construction, exclude, false);
 
