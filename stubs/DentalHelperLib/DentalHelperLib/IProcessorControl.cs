@@ -27,6 +27,9 @@ namespace DentalHelperLib
         // The resource of the control (or of its parents or the application) under the key, if it is a T.
         public T Resource<T>(string key) where T : class => TryFindResource(key) as T;
 
+        // Whether the host shows the control within its implant planning mode.
+        public bool IsImplantPlanningMode { get; set; }
+
         // Whether the control runs without being shown (another control drives it).
         public bool IsHiddenProcessorControlMode { get; set; }
 
