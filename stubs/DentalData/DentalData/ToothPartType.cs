@@ -529,5 +529,7 @@ namespace DentalData
         ScannedJaw = -5422,
         SmileImage = -5401,
         ProistheticForAestheticAdjustment = -6100,
+        AlignerPathPrep = -6101,
+        MainPrep = -6102,
     }
 }

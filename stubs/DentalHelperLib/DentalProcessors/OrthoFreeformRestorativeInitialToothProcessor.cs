@@ -3,5 +3,6 @@ namespace DentalProcessors
 {
     public class OrthoFreeformRestorativeInitialToothProcessor : FreeformProcessor
     {
+        public override string ControlTypeName => "DentalProcessorControls.Ortho.OrthoFreeformRestorativeToothProcessorControl";
     }
 }
