@@ -95,9 +95,16 @@ public class OBox3
 
     /// <summary>The box around the objects' bounding boxes with its first axis along the direction.</summary>
     public OBox3(List<ViewerObject> objects, Vec3 direction)
+        : this(objects, direction, direction.GetNormalized().Cross(Math.Abs(direction.GetNormalized().X) < 0.9 ? AxisXUnit : AxisYUnit))
+    {
+    }
+
+    /// <summary>The box around the objects' bounding boxes with its first axis along the direction and its second along
+    /// the second direction (made perpendicular to the first).</summary>
+    public OBox3(List<ViewerObject> objects, Vec3 direction, Vec3 secondDirection)
     {
         Vec3 d = direction.GetNormalized();
-        Vec3 u = d.Cross(Math.Abs(d.X) < 0.9 ? AxisXUnit : AxisYUnit).GetNormalized();
+        Vec3 u = (secondDirection - d * secondDirection.Dot(d)).GetNormalized();
         Vec3 w = d.Cross(u);
         Vec3[] frame = { d, u, w };
         var corners = objects.Where(o => o.BoundingBox != null && !o.BoundingBox.IsEmpty).SelectMany(o => Enumerable.Range(0, 8).Select(o.BoundingBox.GetCorner)).ToList();

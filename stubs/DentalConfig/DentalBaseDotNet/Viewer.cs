@@ -203,6 +203,17 @@ public class Viewer : IDisposable
 
     public ArrowObject AddArrowMarker(Vec3 from, Vec3 to, System.Drawing.Color color, bool lighting) => AddArrowMarker(from, to, color);
 
+    /// <summary>Adds an arrow marker for debugging (the host draws it on top); the same arrow here.</summary>
+    public ArrowObject AddDebugArrow(Vec3 from, Vec3 to, System.Drawing.Color color) => AddArrowMarker(from, to, color);
+
+    /// <summary>Adds a marker object with the box as its bounding box.</summary>
+    public ViewerObject AddBoxMarker(OBox3 box, System.Drawing.Color color)
+    {
+        var marker = new ViewerObject(this) { BoundingBoxO = box };
+        Markers.Add(marker);
+        return marker;
+    }
+
     /// <summary>Adds a cylinder marker (a disk for height 0) centred at a point, along the normal.</summary>
     public CylinderObject AddCylinderMarker(Vec3 center, double radius, Vec3 normal, double height, System.Drawing.Color color, bool lighting)
     {

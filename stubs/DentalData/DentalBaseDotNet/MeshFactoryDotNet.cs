@@ -37,8 +37,8 @@ namespace DentalBaseDotNet
             return new ViewerObject { BoundingBoxO = new OBox3(Vec3.AxisX, Vec3.AxisY, Vec3.Zero) };
         }
 
-        // The same patch, subdivided into the given grid (no mesh).
-        public static ViewerObject CreatePlanePatch(Viewer scene, int subdivisionsX, int subdivisionsY, bool withTexCoords)
+        // The same patch, subdivided into the given grid (no mesh), with flat normals if asked.
+        public static ViewerObject CreatePlanePatch(Viewer scene, int subdivisionsX, int subdivisionsY, bool withTexCoords = false, bool pFlatNormal = false)
             => CreatePlanePatch(scene, withTexCoords);
 
         // The center of a sphere of the given radius touching the object at the point: the kernel is absent, so the sphere is

@@ -36,6 +36,9 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection BlockingPartsForBoneReduction => new();
     public static ToothPartTypeCollection Pontics => new(ToothPartType.Pontic);
     public static ToothPartTypeCollection OrthoPlanRestorativeToothModels => new(ToothPartType.OrthoPlanRestorativeToothModel);
+    // The patient's segmented teeth the smile design's gingiva is generated around: as scanned and as the ortho plan places them.
+    public static ToothPartTypeCollection SmileDesignGingivaPatientInitialSegmentedTeeth => new(ToothPartType.SegmentedTooth);
+    public static ToothPartTypeCollection SmileDesignGingivaPatientOrthoPlannedTeeth => new(ToothPartType.OrthodonticPlanSegmentedModel);
     public static ToothPartTypeCollection RestorativeToothModelsBeforeAdaptation => new(ToothPartType.RestorativeToothModelBeforeAdaptation);
     public static ToothPartTypeCollection SegmentedToothPartTypes => new(ToothPartType.SegmentedTooth);
     // The stand-in knows no separate ortho plan types, so the initial type is kept.

@@ -147,7 +147,7 @@ namespace DentalHelperLib
                 slider.Value = IProcessor.GetCombinedParameterForTeeth(teeth, param);
         }
 
-        public static void ConfigureValueSliderFromParam(List<Tooth> teeth, ConstructionParam param, DentalGUIHelper.ValueSlider slider, IProcessor processor, bool notify)
+        public static void ConfigureValueSliderFromParam(List<Tooth> teeth, ConstructionParam param, DentalGUIHelper.ValueSlider slider, IProcessor processor = null, bool notify = true)
         {
             slider.Value = IProcessor.GetCombinedParameterForTeeth(teeth, param);
         }

@@ -16,6 +16,9 @@ namespace DentalHelperLib
 
         public ToothPartVisibilityView() { }
 
+        // The part types of the group of teeth where restorations are planned (the ortho plan's restorative tooth models).
+        public static ToothPartTypeCollection TeethWhereAreRestorationsPlanned => ToothPartTypeCollection.OrthoPlanRestorativeToothModels;
+
         public ToothPartVisibilityView(ViewerObject viewerObject)
         {
             this.viewerObject = viewerObject;

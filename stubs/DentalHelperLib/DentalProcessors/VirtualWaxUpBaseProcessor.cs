@@ -29,6 +29,15 @@ namespace DentalProcessors
             IsRunning = false;
         }
 
+        // Builds the base under the bridge down to the wax-up bottom around the parts of the given types; the geometry is the
+        // host's kernel, so the run ends at once without a result.
+        public void AsyncUpdateProstheticBase(Scene scene, Jaw jaw, List<Tooth> bridge, ToothPart waxupBottom, ToothPartTypeCollection partTypesConsidered, List<ToothPart> excludedParts, float thickness, float cervicalThickness, float morphologicalClosureRadius, AsyncOperationWatchDog watchDog)
+        {
+            WatchDog = watchDog;
+            IsSuccess = false;
+            IsRunning = false;
+        }
+
         public void Cancel()
         {
             WatchDog?.Cancel();

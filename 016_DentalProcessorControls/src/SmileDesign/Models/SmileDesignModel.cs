@@ -294,6 +294,15 @@ namespace DentalProcessorControls.SmileDesign.Models
             _partsViewMaxZ = depths.Count == 0 ? 0 : depths.Max();
         }
 
+        /// <summary>
+        /// The gingiva is freeformed in the preview: its parts change, so the photos and helpers are placed anew against
+        /// the parts' depths.
+        /// </summary>
+        public void FreeFormGingivaOnPreviewStarted()
+        {
+            CalculateDepths();
+        }
+
         public double SmileImageDepth => _partsViewMaxZ + SmileImageDepthOffset;
 
         public double HelperDepth => _partsViewMaxZ + HelperDepthOffset;

@@ -340,6 +340,40 @@ namespace DentalProcessorControls.SmileDesign.Utils
                 .ToList();
         }
 
+        /// <summary>
+        /// The tooth parts the smile design's virtual gingiva is generated around: the anatomic parts, the ortho plan's
+        /// restorative tooth models and the patient's segmented teeth (as scanned and as the ortho plan places them).
+        /// </summary>
+        public static List<ToothPart> GetGingivaRelevantToothParts(Jaw jaw)
+        {
+            if (jaw == null)
+                return new List<ToothPart>();
+            var types = ToothPartTypeCollection.AnatomicParts
+                .Join(ToothPartTypeCollection.OrthoPlanRestorativeToothModels)
+                .Join(ToothPartTypeCollection.SmileDesignGingivaPatientInitialSegmentedTeeth)
+                .Join(ToothPartTypeCollection.SmileDesignGingivaPatientOrthoPlannedTeeth);
+            return jaw.AllParts.Where(p => p.Tooth != null && types.Contains(p.PartType)).ToList();
+        }
+
+        /// <summary>
+        /// The common occlusal direction of the parts: their occlusal axes averaged, without the part along the right axis
+        /// of the view, normalized. Null when no part has an occlusal axis or they cancel out.
+        /// </summary>
+        public static Vec3? CalculateMinimumOcclusal(Scene scene, List<ToothPart> parts, Vec3 axisRight)
+        {
+            var axes = parts.Select(p => p.AxisOcclusal).Where(a => !a.isNaN_Or_Infinity && a.Length > 0).ToList();
+            if (axes.Count == 0)
+                return null;
+            Vec3 sum = Vec3.Zero;
+            foreach (var axis in axes)
+                sum = sum + axis.GetNormalized();
+            Vec3 right = axisRight.GetNormalized();
+            Vec3 occlusal = sum - right * sum.Dot(right);
+            if (occlusal.Length == 0)
+                return null;
+            return occlusal.GetNormalized();
+        }
+
         public static bool AreObjectsForEditingAvailable(Jaw jaw) => GetObjectsOfInterestForEditing(jaw, includeSmileDesignEditingPartsStoredInJaw: true).Count > 0;
 
         /// <summary>

@@ -354,14 +354,14 @@ public partial class SmileDesignVirtualGingivaGenerator : UserControl, INotifyPr
         List<Tooth> relevantTeeth = currentBridge.Where(t => ReconstructionTypeCollection.TeethWithReconstructions.Contains(t.ReconstructionType)).ToList();
         List<Tooth> teethForSliders = relevantTeeth.Any() ? relevantTeeth : currentBridge;
 
-        IProcessorControl.ConfigureValueSliderFromParam(teethForSliders, ConstructionParam.GingivaThickness, ThicknessSlider);
-        IProcessorControl.ConfigureValueSliderFromParam(teethForSliders, ConstructionParam.CervicalGingivaThickness, CervicalThicknessSlider);
+        IProcessorControl.ConfigureValueSliderFromParam(teethForSliders, ConstructionParam.VirtualGingivaThickness, ThicknessSlider);
+        IProcessorControl.ConfigureValueSliderFromParam(teethForSliders, ConstructionParam.VirtualGingivaThicknessCervical, CervicalThicknessSlider);
         // The checkbox is hidden and forced on. The handler is called directly because WPF raises
         // Checked only when the value actually changes.
         CervicalThicknessCheckbox.Visibility = Visibility.Collapsed;
         CervicalThicknessCheckbox.IsChecked = true;
         CervicalThicknessCheckbox_Checked(this, null);
-        IProcessorControl.ConfigureValueSliderFromParam(teethForSliders, ConstructionParam.MorphologicalClosureRadiusInMM, MorphologicalClosureRadiusSlider);
+        IProcessorControl.ConfigureValueSliderFromParam(teethForSliders, ConstructionParam.VirtualGingivaMorphologicalClosureRadius, MorphologicalClosureRadiusSlider);
 
         // sets the valueRange for CervicalThicknessSlider
         ThicknessSlider_ValueChanged(this, null);
@@ -645,11 +645,11 @@ public partial class SmileDesignVirtualGingivaGenerator : UserControl, INotifyPr
         }
 
         float thickness = (float)
-            IProcessor.GetCombinedParameterForTeethOrDefaultValue(currentBridge, ConstructionParam.GingivaThickness);
+            IProcessor.GetCombinedParameterForTeethOrDefaultValue(currentBridge, ConstructionParam.VirtualGingivaThickness);
         float cervicalThickness = (float)
-            IProcessor.GetCombinedParameterForTeethOrDefaultValue(currentBridge, ConstructionParam.CervicalGingivaThickness);
+            IProcessor.GetCombinedParameterForTeethOrDefaultValue(currentBridge, ConstructionParam.VirtualGingivaThicknessCervical);
         float morphologicalClosureRadius = (float)
-            IProcessor.GetCombinedParameterForTeethOrDefaultValue(currentBridge, ConstructionParam.MorphologicalClosureRadiusInMM);
+            IProcessor.GetCombinedParameterForTeethOrDefaultValue(currentBridge, ConstructionParam.VirtualGingivaMorphologicalClosureRadius);
 
         var toothPartTypesConsideredAsCheekLingualLips = ToothPartTypeCollection.AnatomicParts;
         var toothPartTypesConsideredAsCheekLingualLipsOrtho = ToothPartTypeCollection.OrthoPlanRestorativeToothModels;
@@ -959,9 +959,9 @@ public partial class SmileDesignVirtualGingivaGenerator : UserControl, INotifyPr
     void UpdateProcessorParameters(IProcessor processor, bool isUpper, VirtualGingivaGenerationArguments gingivaGenerationArguments)
     {
         List<Tooth> currentBridge = GetCurrentBridge(isUpper: isUpper).ToList();
-        processor.SetCommonParameterForTeeth(currentBridge, ConstructionParam.GingivaThickness, gingivaGenerationArguments.Thickness);
-        processor.SetCommonParameterForTeeth(currentBridge, ConstructionParam.CervicalGingivaThickness, gingivaGenerationArguments.CervicalThickness);
-        processor.SetCommonParameterForTeeth(currentBridge, ConstructionParam.MorphologicalClosureRadiusInMM, gingivaGenerationArguments.MorphologicalClosureRadius);
+        processor.SetCommonParameterForTeeth(currentBridge, ConstructionParam.VirtualGingivaThickness, gingivaGenerationArguments.Thickness);
+        processor.SetCommonParameterForTeeth(currentBridge, ConstructionParam.VirtualGingivaThicknessCervical, gingivaGenerationArguments.CervicalThickness);
+        processor.SetCommonParameterForTeeth(currentBridge, ConstructionParam.VirtualGingivaMorphologicalClosureRadius, gingivaGenerationArguments.MorphologicalClosureRadius);
     }
 
     private void CervicalThicknessCheckbox_Checked(object sender, RoutedEventArgs e)
@@ -973,9 +973,9 @@ public partial class SmileDesignVirtualGingivaGenerator : UserControl, INotifyPr
 
             // A null common value maps to 1.0, so only an explicit 0 resets the slider to the
             // default. Only the upper bridge is consulted. The event args may be null here.
-            if ((IProcessor.GetCommonParameterForTeeth(GetCurrentBridge(true).ToList(), ConstructionParam.CervicalGingivaThickness) ?? 1.0) == 0.0)
+            if ((IProcessor.GetCommonParameterForTeeth(GetCurrentBridge(true).ToList(), ConstructionParam.VirtualGingivaThicknessCervical) ?? 1.0) == 0.0)
             {
-                CervicalThicknessSlider.Value = DentalData.Config.DefaultParameters[ConstructionParam.CervicalGingivaThickness];
+                CervicalThicknessSlider.Value = DentalData.Config.ConstructionParamDefaults.DefaultParameters[ConstructionParam.VirtualGingivaThicknessCervical];
             }
         }
         else

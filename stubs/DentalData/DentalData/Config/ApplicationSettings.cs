@@ -870,6 +870,7 @@ public static class ApplicationSettings
     public static bool SolverenOrthoModeShowFreeformToothAfterOrthoRestorativesCorrectPlacementProcessor { get; set; }
     public static int SolverenOrthoModeShowOrthoGingivaDesignAfterOrthoRestorativesCorrectPlacementProcessor { get; set; }
     public static int SolverenOrthoModeShowOrthoGingivaDesignAfterFreeformOrthoRestoratives { get; set; }
+    public static bool SmileDesignEnableGingivaGenerationSliders { get; set; }
 
     // The ortho virtual setup (OrthoVirtualSetupViewModel) and its FIPOS (cloud tooth alignment) flow.
     public static bool OrthoRestorativeTriggerCorrectPlacementAfterVirtualSetup { get; set; }
