@@ -1,13 +1,11 @@
 using DentalBaseDotNet;
 using DentalConfig;
 using DentalData;
-using DentalDatabase;
 using DentalHelperLib;
 using DentalNesting;
 using DentalProcessors;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
-using LogicNP.FolderView.WPF;
 using System.Collections.Concurrent;
 using System.Media;
 using System.Windows;

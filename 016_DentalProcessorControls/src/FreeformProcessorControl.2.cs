@@ -40,7 +40,7 @@ namespace DentalProcessorControls
             {
                 if (!MinThicknessSpecialHandlingViewModel.Loaded)
                 {
-                    await MinThicknessSpecialHandlingViewModel.LoadAsync(new MinThicknessSpecialHandlingModel(m_processor.ApplicableTeeth, m_processor.ProcessorException, AsyncAwaitHelper));
+                    await MinThicknessSpecialHandlingViewModel.LoadAsync(new MinThicknessSpecialHandlingModel(m_processor.ApplicableTeeth, m_processor.ProcessorException, AsyncAwaitHelper, false));
                 }
                 (bool continueProcess, bool specialHandlingOptionChanged) checkResult = await MinThicknessSpecialHandlingViewModel.CheckAntagonistIntersectionsAndAskUserToCut();
                 // A changed thickness option is handled even when the user then declines to
@@ -545,7 +545,7 @@ namespace DentalProcessorControls
                     return false;
                 }
 
-                if (changedSomething && !DentalHelperLib.SurgicalGuide.SurgicalGuideOutputManager.Instance(this.GetJaw()).AskUserToDeleteSurgicalGuideOutputData())
+                if (changedSomething && !DentalHelperLib.SurgicalGuideOutputManager.Instance(this.GetJaw()).AskUserToDeleteSurgicalGuideOutputData())
                 {
                     return false;
                 }
@@ -832,16 +832,16 @@ namespace DentalProcessorControls
                     modifiedSavedParts.RemoveAll(tp => tp.PartType == ToothPartType.ProstheticBase && tp.GetMeshData_String("SubObject_TypeString_0") != tp.PartType.ToString());
                 }
 
-                // Returns true only for parts that would qualify for saving but are not in the
-                // save list.
-                SelectToothPartFunctor selectFunctor = new SelectToothPartFunctor((ToothPart tp) =>
+                // Selects the tooth's part that would qualify for saving but is not in the save
+                // list.
+                SelectToothPartFunctor selectFunctor = new SelectToothPartFunctor((Tooth t) => t.Parts.FirstOrDefault((ToothPart tp) =>
                 {
                     if (modifiedSavedParts.Contains(tp))
                         return false;
                     else if (FileNameOfPartIsDefinedAndNotOutputDisabledMarker(tp.FileName) || IsProstheticToothThatRequiresResaveOnAccept(tp) == true)
                         return true;
                     return false;
-                });
+                }));
                 var abutmentCandidatesDesignLimitErrors = DentalProcessors.AbutmentDesignLimitValidator.ValidateAbutmentDesignLimitsAndShowErrorsDirectly(this.Processor.ApplicableTeeth, selectFunctor, this.Title);
                 
                 // Design limit errors only block saving when the setting forbids saving. The whole
@@ -1045,7 +1045,7 @@ namespace DentalProcessorControls
 
             // On refusal the selection visibility is reset and the accept stops, even though parts
             // may already have been saved above.
-            if (IsSurgicalGuideFreeformMergedProcessor && changedSomething && !DentalHelperLib.SurgicalGuide.SurgicalGuideOutputManager.Instance(this.GetJaw()).AskUserToDeleteSurgicalGuideOutputData())
+            if (IsSurgicalGuideFreeformMergedProcessor && changedSomething && !DentalHelperLib.SurgicalGuideOutputManager.Instance(this.GetJaw()).AskUserToDeleteSurgicalGuideOutputData())
             {
                 this.surgicalGuideSelectionFreeform.ResetAllItemsVisibility();
                 this.surgicalGuideSelectionAnatomic.ResetAllItemsVisibility();

@@ -79,7 +79,7 @@ namespace DentalProcessorControls
             if (tabItemAnatomic == null || expanderCustom == null || expanderPresets == null)
                 return;
 
-            if ((argsMayBeNull.Button & ViewerMouseButtons.Left) == 0 && !calculateDeformWeightsOnlyWithoutDeformingMesh)
+            if ((argsMayBeNull.Button & System.Windows.Forms.MouseButtons.Left) == 0 && !calculateDeformWeightsOnlyWithoutDeformingMesh)
                 return;
             if (GetScene() == null || GetScene()!.IsMouseViewIsActivated)
                 return;
@@ -126,7 +126,7 @@ namespace DentalProcessorControls
             // UI-change call logs only when it lands on a different part than the previous call.
             // Two mouse-over events on the same crown therefore log once, but every real click
             // logs.
-            bool partIsToReportForIsPartFreeforming = p != null && (argsMayBeNull.Button & ViewerMouseButtons.Left) != 0 && (!isMouseOverEventOrUIChange || !ReferenceEquals(p, previousFreeformedPart));
+            bool partIsToReportForIsPartFreeforming = p != null && (argsMayBeNull.Button & System.Windows.Forms.MouseButtons.Left) != 0 && (!isMouseOverEventOrUIChange || !ReferenceEquals(p, previousFreeformedPart));
             if (!calculateDeformWeightsOnlyWithoutDeformingMesh && tabItemFreeform.IsSelected && p != null && p.FreeformingAllowed &&
                 m_Viewer != null && m_Viewer.FreeformButtons != 0)
             {

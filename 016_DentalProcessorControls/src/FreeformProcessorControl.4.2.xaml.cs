@@ -40,7 +40,7 @@ namespace DentalProcessorControls
         {
             HourGlassHolder hourGlassHolder = new HourGlassHolder("Warping...");
 
-            SurgicalGuideFreeformProcessorBase proc = m_processor;
+            SurgicalGuideFreeformProcessorBase proc = m_processor as SurgicalGuideFreeformProcessorBase;
 
             System.Func<bool> HasIntersectionsWithClearance = () => proc.HasIntersectionWithClearance();
 
@@ -261,7 +261,7 @@ namespace DentalProcessorControls
                 // The exception is stored on the processor instead of rethrown, so callers see
                 // only false and must read ProcessorException for the cause.
                 result = false;
-                m_processor.ProcessorException = ex;
+                m_processor.ProcessorException = ex as ToothProcessorException ?? new ToothProcessorException(ex.Message);
             }
 
             return result;

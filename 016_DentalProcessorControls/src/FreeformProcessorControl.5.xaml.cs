@@ -134,7 +134,7 @@ namespace DentalProcessorControls
 
                 /**** adapt prosthetic bases against the merged bridges ****/
 
-                var TeethWithMergedPartsForTotalProsthesisToothPocketConsiderConnectors = GetJaw().Teeth.Values
+                var TeethWithMergedPartsForTotalProsthesisToothPocketConsiderConnectors = GetJaw().Teeth
                     .Where(t => t[ToothPartType.TotalProsthesisToothPocketConsiderConnectors] != null
                              && ToothPartTypeCollection.MergedBridgesOrWaxups.Contains(Processor.GetPartToModify(t).PartType)
                              && modifiedSavedParts.Contains(Processor.GetPartToModify(t)))
@@ -215,7 +215,7 @@ namespace DentalProcessorControls
                         {
                             // Distinct() keeps this query deferred, so the ToList below runs the
                             // filter again after the surfaces have been recalculated.
-                            var modifiedSmartParts = GetJaw().Teeth.Values.SelectMany(t => t.Where(t => t?.PartType == ToothPartType.ProistheticForAestheticAdjustment)
+                            var modifiedSmartParts = GetJaw().Teeth.SelectMany(t => t.Parts.Where(t => t?.PartType == ToothPartType.ProistheticForAestheticAdjustment)
                                                                                   .Cast<SmartProstheticBase>()
                                                                                   .Where(t => t.asIgnored != SmartProstheticBase.IgnoredReason.Ignored
                                                                                               && t.GetSourceTissue(t.Owner, m_processor.ProcessorException) != null)).Distinct();
@@ -244,7 +244,7 @@ namespace DentalProcessorControls
                                 Title,
                                 AsyncAwaitHelper.WatchDog));
                             // One summary text is added for each exported file key.
-                            result.ForEach(t => WriterTexts.Add(TextLogic.FormatText(TextIDs.eExportedSummaryInJsonText, t.Key)));
+                            result.ForEach(t => WriterTexts.Add(TextLogic.FormatText(TextIDs.eExportedSummaryInJsonText, t)));
                         }
                     });
 

@@ -17,6 +17,7 @@ using DentalProcessorControls.Utility;
 using welnodor.Maintenance;
 using static DentalConfig.ConfigBase;
 using static DentalProcessors.FreeformProcessor;
+using ApplicationSettings = DentalData.Config.ApplicationSettings;
 
 namespace DentalProcessorControls
 {

@@ -31,7 +31,7 @@ public partial class FreeformProcessorControl
             // quietly.
             try
             {
-                ProcessorAsyncSettings.ReplaceThisControlWithHelperControlWhileRunning = sender;
+                ProcessorAsyncSettings.ReplaceThisControlWithHelperControlWhileRunning = sender as System.Windows.FrameworkElement;
                 ProcessorAsyncSettings.EnableCancel = true;
 
                 // The thickness goes onto every applicable tooth first, so the rebuild uses the

@@ -332,7 +332,7 @@ namespace DentalProcessorControls
 		{
 			// Resolved lazily from the dependency locator on first read and cached. A value set
 			// beforehand replaces that lookup, and setting null makes the next read resolve again.
-			get => _minThicknessSpecialHandlingViewModel ?? (_minThicknessSpecialHandlingViewModel = Ioc.DependencyLocator.GetDependency<DentalProcessors.ViewModels.Interface.MinThickness.IMinThicknessSpecialHandlingViewModel>());
+			get => _minThicknessSpecialHandlingViewModel ?? (_minThicknessSpecialHandlingViewModel = DentalConfig.Ioc.DependencyLocator.GetDependency<DentalProcessors.ViewModels.Interface.MinThickness.IMinThicknessSpecialHandlingViewModel>());
 			set => _minThicknessSpecialHandlingViewModel = value;
 		}
 
@@ -403,7 +403,7 @@ namespace DentalProcessorControls
 
 		#endregion
 
-		internal DentalData.ICrownGenerationToothPartInformationService  CrownGenerationToothPartInformationService { get; set; } = Ioc.DependencyLocator.GetDependency<ICrownGenerationToothPartInformationService>();
+		internal DentalData.ICrownGenerationToothPartInformationService  CrownGenerationToothPartInformationService { get; set; } = DentalConfig.Ioc.DependencyLocator.GetDependency<ICrownGenerationToothPartInformationService>();
 		/// <summary>
 		/// Defaults to "no lock" until a SpaceRuler registers and Update swaps in its delegate.
 		/// </summary>

@@ -75,6 +75,12 @@ namespace DentalProcessorControls
             SelectedParts.UnionWith(meshes.OfType<ToothPart>());
         }
 
+        /// <summary>Shows the part's marks again after its weights were changed outside the brush.</summary>
+        public void RefreshTexture(ToothPart part)
+        {
+            Scene?.EnforceDrawNow();
+        }
+
         public void SetInitialSelectionForAllParts(bool selected)
         {
             SelectedParts.Clear();

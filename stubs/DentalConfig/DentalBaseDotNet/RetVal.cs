@@ -30,4 +30,5 @@ public enum RetVal
     InvalidCall,
     NothingFound,
     Unsuccessful,
+    Unchanged,
 }

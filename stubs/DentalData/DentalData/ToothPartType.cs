@@ -529,5 +529,7 @@ namespace DentalData
         ScannedJaw = -5422,
         SmileImage = -5401,
         ProistheticForAestheticAdjustment = -6100,
+        GingivaPartLower = -6000,
+        GumPartUpper = -6001,
     }
 }

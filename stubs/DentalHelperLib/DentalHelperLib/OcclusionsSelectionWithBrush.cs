@@ -10,6 +10,23 @@ namespace DentalHelperLib
         {
         }
 
+        // The marks kept in the part's texture coordinates and its deformation weights are the host's mesh data: nothing is kept here.
+        public void RestoreDeformationWeightsFromTextureCoordinates(ToothPart part)
+        {
+        }
+
+        public void StoreDeformationWeightsToTextureCoordinates(ToothPart part)
+        {
+        }
+
+        public void RevisualizeAccordingDeformWeights(ToothPart part)
+        {
+        }
+
+        public void Deselect(ToothPart part)
+        {
+        }
+
         public double BrushRadius { get; private set; }
 
         public bool Enabled { get; private set; } = true;

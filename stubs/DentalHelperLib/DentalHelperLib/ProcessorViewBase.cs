@@ -6,6 +6,10 @@ namespace DentalHelperLib
 {
     public class ProcessorViewBase : System.Windows.Controls.UserControl, IDisposable, IProcessorViewModel
     {
+        // Backs up the processor's parts to modify for the undo of the changes that follow.
+        public BackupUpcomingChangesSynchronizer BackupUpcomingChangesSynchronizer(bool synchronize = true, DentalBaseDotNet.AsyncOperationWatchDog watchDog = null, bool storeOnDispose = true, object arg5 = null)
+            => new BackupUpcomingChangesSynchronizer(Processor?.GetAllPartsToModify(true) ?? new List<DentalData.ToothPart>(), synchronize, watchDog, storeOnDispose, arg5);
+
         // The host redraws the parts with their current flags; nothing is drawn here.
         public void UpdateTransparencyAndVisibilityFlag()
         {

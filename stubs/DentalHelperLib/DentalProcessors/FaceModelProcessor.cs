@@ -3,5 +3,6 @@ namespace DentalProcessors
 {
     public class FaceModelProcessor : FreeformProcessor
     {
+        public override string ControlTypeName => "DentalProcessorControls.FaceModelProcessorControl";
     }
 }

@@ -3,5 +3,9 @@ namespace DentalProcessors
 {
     public class FreeformAnatomicToothProcessor : FreeformProcessor
     {
+        // Fits the reduced part of the tooth into its anatomic shape; the geometry is the host's.
+        public static void DeformReducedPartToFitIntoAnatomicShape(DentalData.Tooth tooth, DentalData.ToothPart part)
+        {
+        }
     }
 }

@@ -7,6 +7,8 @@ namespace DentalProcessors
 {
     public class FreeformProcessor : IProcessor, IFreeformProcessor
     {
+        public override string ControlTypeName => "DentalProcessorControls.FreeformProcessorControl";
+
         // What the freeform geometry kernel computes is the host's: nothing is computed here.
         public static RetVal ApplyConstraintsForPremanufacturedTooth(Tooth tooth, ToothPart part) => RetVal.NOT_INITIALIZED;
 
@@ -92,6 +94,9 @@ namespace DentalProcessors
             hasStackingBar = hasFreeformStackingData = needsPreparation = needsAntagonist = needsGingiva = false;
             return RetVal.NOT_INITIALIZED;
         }
+
+        // Loads the external antagonist a simulation needs and shows it; the host loads it, none is loaded here.
+        public static bool BarNotLoadedAnimateExternalAntagonist(ToothPart tp, bool simulationOnly, bool animate, ExternalAntagonistLoadingSettings settings) => false;
 
         // Whether the part carries the stacking bar the simulation needs (the host's check): not found here.
         public static RetVal StackingBarRequirements(ToothPart tp, out string errorPartTypeAsString)

@@ -954,6 +954,8 @@ public static class ApplicationSettings
     public static double FreeformAdaptPonticsToGingivaMaxDistanceFromClickedPointToBottom { get; set; }
     public static bool FreeformAdaptWarnIfWaxupUnadapted { get; set; }
     public static bool FreeformCutAllIntersectionsAsLinkButton { get; set; }
+    public static bool? AttachmentInFreeformAllowFixTopology { get; set; }
+    public static bool AttachmentShowUnsignedAttachmentsWarnings { get; set; }
     public static bool FreeformGingivaPaintAndPullAutoDeactivateThicknessVisualization { get; set; }
     public static bool FreeformGingivaVisualizeThicknessPerDefault { get; set; }
     public static double FreeformPaintAndPullDeformWeightStatic { get; set; }
