@@ -466,15 +466,26 @@ namespace DentalProcessorControls
 			_blockoutVisualizer = null;
 		}
 
-		// Cusps, fissures and the equator are held on the anatomic presets and let go for custom deforming.
-		private void AddCuspFissureEquator() => FixOrUnfix(FeatureLabel.IS_CENTER_LINE, true);
+		// The anatomic presets show the cusps, fissures and equator of the parts (the host's viewer draws them); custom deforming hides them.
+		private bool _showCuspFissureEquator;
 
-		private void RemoveCuspFissureEquator() => FixOrUnfix(FeatureLabel.IS_CENTER_LINE, false);
+		private void AddCuspFissureEquator()
+		{
+			_showCuspFissureEquator = true;
+			GetScene()?.EnforceDrawNow();
+		}
 
-		// Fixing the bottom, top or preparation keeps those regions of the parts to modify in place while deforming.
+		private void RemoveCuspFissureEquator()
+		{
+			_showCuspFissureEquator = false;
+			GetScene()?.EnforceDrawNow();
+		}
+
+		// Fixing the bottom, top or preparation keeps those regions of the parts to modify in place while deforming (the
+		// stand-in feature labels have no top area, so fixing the top holds nothing more here).
 		private void FixOrUnfixBottom(bool fix) => FixOrUnfix(FeatureLabel.IS_BOTTOM_AREA, fix);
 
-		private void FixOrUnfixTop(bool fix) => FixOrUnfix(FeatureLabel.IS_INNER_TOOTH, fix);
+		private void FixOrUnfixTop(bool fix) => FixOrUnfix(FeatureLabel.None, fix);
 
 		private void FixOrUnfixOnPreparation(bool fix) => FixOrUnfix(FeatureLabel.MarginLine, fix);
 
