@@ -10,7 +10,6 @@ using DentalData;
 using DentalHelperLib;
 using DentalProcessorControls.AdjustingOcclusions;
 using DentalProcessors;
-using ApplicationSettings = DentalData.Config.ApplicationSettings;
 
 namespace DentalProcessorControls
 {
@@ -164,8 +163,17 @@ namespace DentalProcessorControls
 			undoRedoAttachmentChanges.OnUndoRedoBefore += attachment_undoRedoAttachmentChanges_UndoRedoBefore;
 			undoRedoAttachmentChanges.OnUndoRedoAfter += attachment_undoRedoAttachmentChanges_UndoRedoAfter;
 
+			// The adaptation panel works through an adjusting occlusions processor on the same teeth and offers what it can run.
 			if (AdjustingOcclusionsServices != null)
 				AdjustingOcclusionsServices.Processor = m_processor;
+			var adjustingOcclusionsProcessor = new AdjustingOcclusionsProcessor { ApplicableTeeth = m_processor.ApplicableTeeth };
+			if (_scene != null)
+				adjustingOcclusionsProcessor.SetScene(_scene);
+			AdjustingOcclusionsViewModel.Processor = adjustingOcclusionsProcessor;
+			AdjustingOcclusionsViewModel.StaticAdaptationPossible = adjustingOcclusionsProcessor.adjustingToOcclusionsIsExecutable;
+			AdjustingOcclusionsViewModel.DynamicAdaptationPossible = adjustingOcclusionsProcessor.adjustingToOcclusionsIsExecutable && AdjustingOcclusionsProcessor.DynamicOcclusionsSupported;
+			AdjustingOcclusionsViewModel.ApproximalAdaptationPossible = adjustingOcclusionsProcessor.adjustingToNeighborsIsExecutable;
+			AdjustingOcclusionsViewModel.PonticAdaptationPossible = m_processor.ApplicableTeeth.Any(t => t[ToothPartType._Pontic] != null);
 			adaptControl.ViewModel = AdjustingOcclusionsViewModel;
 			m_processor.OnUpdateTemporaryFeatureLabelsFromSurfaceTypesIfRequired += M_processor_OnUpdateTemporaryFeatureLabelsFromSurfaceTypesIfRequired;
 			surgicalGuideSelectionFreeform.SelectionChanged += OnSurgicalGuideSelectionChange;
