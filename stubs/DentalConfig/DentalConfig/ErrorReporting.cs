@@ -30,6 +30,10 @@ namespace DentalConfig
         public static void AddSessionEventForDentalCADRPC(string sessionEvent) => AddSessionEvent(sessionEvent);
 
         // The session event with the reason of the online request it belongs to.
+        public static void AddSessionEventForDentalCADRPC(string sessionEvent, string requestReason)
+            => AddSessionEvent(requestReason == null ? sessionEvent : sessionEvent + " [" + requestReason + "]");
+
+        // The session event with the reason of the online request it belongs to.
         public static void AddSessionEventForDentalCADRPC(string sessionEvent, bool logToSessionEvent = false, string a = null, string b = null, string c = null, string mServiceRequestReasonText = null)
             => AddSessionEvent(mServiceRequestReasonText == null ? sessionEvent : sessionEvent + " [" + mServiceRequestReasonText + "]");
 

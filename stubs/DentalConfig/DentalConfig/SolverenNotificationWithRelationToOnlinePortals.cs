@@ -35,5 +35,10 @@ namespace DentalConfig
         // With an own title for the failure; null keeps the given one.
         public static bool ShowForDentalServiceRelatedTaskException(Exception exception, string message, string title, string reason, string optionalTitle)
             => ShowForDentalServiceRelatedTaskException(exception, message, optionalTitle ?? title, reason);
+
+        // With the online operation the failure relates to (ISolverenNotificationManager.RelationToSolverenPortals) and the
+        // reason of the request.
+        public static bool ShowForDentalServiceRelatedTaskException(Exception exception, string relationToOnlinePortals, string title, string message, string reason, object requestReason = null)
+            => ShowForDentalServiceRelatedTaskException(exception, message, title, reason);
     }
 }

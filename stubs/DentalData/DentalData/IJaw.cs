@@ -27,4 +27,10 @@ public interface IJaw
     string ProjectDir { get; }
     Tooth this[int toothNumber] { get; }
     DentalData.SolverenOrtho.RxFormDataModel RxFormDataModel { get; set; }
+    ArticulatorMode IsArticulatorActive { get; }
+    string PatientIdForSolverenOrthoBackend { get; set; }
+    bool PatientIdForSolverenOrthoBackendOverwritten { get; set; }
+    DentalData.Midas.PlanningId PlanningId { get; }
+    List<DentalData.SmileDesign.Helpers.SmileVideoGeneratedVideoMetaData> SmileVideoGeneratedVideoData { get; set; }
+    void SmileVideoGeneratedVideoDataAdded();
 }

@@ -23,6 +23,9 @@ namespace DentalData
         // Set while some processor holds the jaw in place.
         public static bool IsJawMovementLocked { get; set; }
 
+        // The control that is moving the jaw now; null while none is.
+        public static IJawMovementControl JawMovementActive { get; set; }
+
         public int CurrentJawMovementStep { get; set; } = -1;
 
         public virtual JawMovementPath CurrentPath { get; set; }

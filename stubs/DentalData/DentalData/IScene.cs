@@ -18,4 +18,8 @@ public interface IScene
     event ViewerMouseEventHandler OnMouseDownObject, OnMouseUpObject, OnMouseMoveOverObject;
     void SetDefaultViewByAxes(Vec3 eye, Vec3 up, Vec3 from);
     ArrowObject AddArrowMarker(Vec3 from, Vec3 to, System.Drawing.Color color, bool lighting);
+    string ProductName { get; }
+    Viewer.SuppressUserInputLock GetSuppressUserInputLock();
+    Viewer.ContextMenusDisabledLock GetContextMenusDisabledLock();
+    void Dispose();
 }

@@ -108,6 +108,14 @@ public class Jaw : IJaw
     public string ProjectName { get; set; }
     // The patient id the ortho cloud backend knows the jaw by.
     public string PatientIdForSolverenOrthoBackend { get; set; }
+    // Set when the backend patient id was given explicitly rather than generated.
+    public bool PatientIdForSolverenOrthoBackendOverwritten { get; set; }
+    // The id of the jaw's planning in the cloud backend; null while there is none.
+    public DentalData.Midas.PlanningId PlanningId { get; set; }
+    // The smile videos generated for the case; SmileVideoGeneratedVideoDataAdded tells the host's views that one was
+    // added (none listen here).
+    public List<DentalData.SmileDesign.Helpers.SmileVideoGeneratedVideoMetaData> SmileVideoGeneratedVideoData { get; set; }
+    public void SmileVideoGeneratedVideoDataAdded() { }
 
     public DentalData.SolverenOrtho.RxFormDataModel RxFormDataModel { get; set; }
     public Matrix4 TiltProjectMatrix { get; set; } = Matrix4.Identity;
@@ -289,8 +297,8 @@ public class Jaw : IJaw
     // The last set values of each articulator used on the jaw, by articulator name.
     public Dictionary<string, ArticulatorSettingsXML.articulator> ArticulatorSettingsUsedByArticulatorName { get; set; } = new();
     public bool IgnoreGenericVisualisationOnTiltProject { get; set; }
-    // Non-zero while an articulator is shown on the jaw.
-    public int IsArticulatorActive { get; set; }
+    // Other than Off while an articulator is shown on the jaw.
+    public ArticulatorMode IsArticulatorActive { get; set; }
     public event EventHandler OnTreatmentPlanOptionsChanged;
     public event EventHandler OnAntagonistTypeChanged;
     public void RaiseOnAntagonistTypeChanged() => OnAntagonistTypeChanged?.Invoke(this, EventArgs.Empty);

@@ -8,6 +8,9 @@ public class Scene : Viewer, IScene, IDisposable
 {
     public List<Jaw> Jaws { get; } = new();
 
+    // The product the scene is made with (written to its scene file).
+    public string ProductName { get; set; }
+
     // Raised when an object of the scene is shown or hidden (the object and its new visibility).
     public event Action<ViewerObject, bool> OnVisibilityOfObjectChanged;
 

@@ -528,5 +528,8 @@ namespace DentalData
         _OSTeethAll = -5421,
         ScannedJaw = -5422,
         SmileImage = -5401,
+        ResultPlanned = -6400,
+        OrthoSegmented = -6401,
+        Curve = -6402,
     }
 }

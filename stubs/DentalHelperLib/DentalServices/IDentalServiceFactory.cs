@@ -4,4 +4,6 @@ namespace DentalServices;
 public interface IDentalServiceFactory
 {
     ISmilePhotoService CreateSmilePhotoService();
+
+    ISmileVidService CreateSmileVidService();
 }

@@ -2,8 +2,9 @@ namespace DentalProcessorControls.SmileDesign.ViewModels;
 
 /// <summary>
 /// The tooth setup a smile video is generated with: which treatment plan, gingiva and restoratives the uploaded
-/// setup shows. The settings view offers Initial/Alignment, designed or reduced gingiva and restoratives yes/no; the
-/// video generator reads restorative/orthodontic plans, shown or hidden gingiva and wax-up-only restoratives.
+/// setup shows. The settings view sets them as Initial/Alignment, designed or reduced gingiva and restoratives yes/no;
+/// the video generator reads the same values as restorative/orthodontic plans, shown or hidden gingiva and
+/// wax-up-only restoratives.
 /// </summary>
 public class SmileVidToothSetupParameter
 {
@@ -11,23 +12,23 @@ public class SmileVidToothSetupParameter
     {
         Initial,
         Alignment,
-        RestorativeTreatmentPlan,
-        OrthodonticTreatemntPlan
+        RestorativeTreatmentPlan = Initial,
+        OrthodonticTreatemntPlan = Alignment
     }
 
     public enum GingivaType
     {
         Original,
         Reduced,
-        Show,
-        Hide
+        Show = Original,
+        Hide = Reduced
     }
 
     public enum RestorativesType
     {
         Yes,
         No,
-        WaxupOnly
+        WaxupOnly = Yes
     }
 
     public enum TeethWithoutRestorativesType

@@ -11,4 +11,5 @@ public enum PromptImage
     PromptImageWarning = Warning,
     PromptImageInformation = Information,
     RotateRealRestore,
+    Success,
 }
