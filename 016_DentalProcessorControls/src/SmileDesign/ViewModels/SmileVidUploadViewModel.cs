@@ -279,7 +279,7 @@ internal class SmileVidUploadViewModel : NotifyProperty, IDisposable
 
         NotifyPropertyChanged(nameof(GeneratedVideos));
         StatusTextViewModel = new SmileVidUploadStatusTextViewModel(SmileVidUploadStatusType.Success,
-            _translationProvider["SmileDesign.SmileVid.VideoUpload.Success.Text"]);
+            _translationProvider.StringFormat("SmileDesign.SmileVid.VideoUpload.Success.Information", PatientIdForBackend));
         State = InternalState.LinkGenerated;
     }
 
