@@ -26,7 +26,6 @@ public class SmileVidGenerator
     public static SmileVidGenerator Instance { get; } = new();
 
     private IJaw _jaw;
-    private IScene _scene;
 
     /// <summary>
     /// The backend patient id the uploads and the generation are made for (set by Configure).
@@ -52,12 +51,11 @@ public class SmileVidGenerator
     }
 
     /// <summary>
-    /// Points the generator at the jaw and scene whose setup is uploaded, for the given backend patient.
+    /// Points the generator at the jaw (and scene) whose setup is uploaded, for the given backend patient.
     /// </summary>
     public void Configure(IJaw jaw, IScene scene, string patientId)
     {
         _jaw = jaw;
-        _scene = scene;
         PatientId = patientId;
     }
 
@@ -97,7 +95,7 @@ public class SmileVidGenerator
     public async Task<bool> UploadSmileVid(IJaw jaw, SmileVidRestorativesUploadData uploadData, Entities.OperationStep step,
         AsyncOperationWatchDog watchDog, AuthenticationContext authContext, CancellationToken cancellationToken, ServiceRequestReason requestReason)
     {
-        string patientId = PatientId ?? GetOrGenerateBackendPatientIdForJaw(jaw as Jaw);
+        string patientId = PatientId ?? GetOrGenerateBackendPatientIdForJaw((jaw ?? _jaw) as Jaw);
         await DentalService.Invoke(factory => factory.CreateSmileVidService(),
             async service =>
             {
