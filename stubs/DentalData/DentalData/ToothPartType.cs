@@ -531,5 +531,8 @@ namespace DentalData
         ProistheticForAestheticAdjustment = -6100,
         GingivaPartLower = -6000,
         GumPartUpper = -6001,
+        ResultPlanned = -6400,
+        OrthoSegmented = -6401,
+        Curve = -6402,
     }
 }
