@@ -249,6 +249,11 @@ namespace DentalProcessorControls.SmileDesign
             OnCancelButtonClicked(this, null);
         }
 
+        // The gingiva generator sits in the modeling tab: it works while the tab shows it.
+        private void VirtualGingivaGeneratorLoaded(object sender, RoutedEventArgs e) => VirtualGingivaGenerator.Activate();
+
+        private void VirtualGingivaGeneratorUnloaded(object sender, RoutedEventArgs e) => VirtualGingivaGenerator.Deactivate();
+
         private void SelectTabOfState(SmileDesignState state)
         {
             switch (state)
