@@ -27,7 +27,7 @@ namespace DentalProcessorControls
             }
             private static partial class Authenticode
             {
-                internal class Certificate
+                internal partial class Certificate
                 {
                     private MergePartsProcessorControl.MergePartsHelper1.Authenticode.Asn1Node root;
                     private byte[] rawData;

@@ -626,9 +626,9 @@ namespace DentalProcessorControls
 		}
 
     #region DentalCad main window dll modification check.
-    static class DentalCADWindowCheck
+    internal static class DentalCADWindowCheck
     {
-      static int ReadBytes(Stream s, byte[] buffer, int offset, int length)
+      internal static int ReadBytes(Stream s, byte[] buffer, int offset, int length)
       {
         return s.ReadAtLeast(new Span<byte>(buffer, offset, length), length, false);
       }
@@ -843,7 +843,7 @@ namespace DentalProcessorControls
         }
       }
 
-      private static bool MatchesIssuerAndSerial(string issuerName, byte[] serialNumber, Authenticode.Certificate certificate)
+      internal static bool MatchesIssuerAndSerial(string issuerName, byte[] serialNumber, Authenticode.Certificate certificate)
       {
         if (issuerName != certificate.IssuerName)
         {
@@ -1190,7 +1190,7 @@ namespace DentalProcessorControls
         }
       }
 
-      private static class Authenticode
+      internal static class Authenticode
       {
         internal class Certificate
         {

@@ -9,13 +9,10 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using DentalCAD;
 using DentalProcessors;
 using DentalHelperLib;
 using DentalData;
 using System.Reflection;
-using DentalConfig.TSCv2;
-using static DentalData.TreatmentSpecificConfig;
 using System.Windows.Forms;
 using MessageBox = System.Windows.MessageBox;
 using Application = System.Windows.Application;
@@ -24,12 +21,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Security.Cryptography;
 using Color = System.Windows.Media.Color;
-using ProcessorException = DentalHelperLib.ProcessorException;
 using DentalConfig;
 using static DentalData.ConstructionInfoFileWriter;
-using DentalProcessors.Extensions;
 using DentalData.Config;
-using DCQFC;
 using static DentalProcessors.ConnectorProcessor;
 
 namespace DentalProcessorControls
@@ -129,27 +123,6 @@ namespace DentalProcessorControls
                 {
                     return false;
                 }
-            }
-
-            private static string DecodeString(string encoded, int shift)
-            {
-                int offset = -shift;
-                byte[] bytes = Convert.FromBase64String(encoded);
-                char[] chars = new char[bytes.Length / 2];
-                for (int k = 0; k < chars.Length; k++)
-                    chars[k] = (char)(bytes[k * 2] | (ushort)(bytes[k * 2 + 1] << 8));
-                char[] decoded = new char[chars.Length];
-                int seed = 616764475;
-                for (int index = 0; index < chars.Length; index++)
-                {
-                    decoded[index] = Convert.ToChar((Convert.ToInt32(chars[index]) + offset + char.MaxValue + 1) % (char.MaxValue + 1) ^ (ushort)(char.MaxValue + 1 & seed));
-                    seed = seed * 1103515245 + 12345 & int.MaxValue;
-                }
-                string text = new string(decoded);
-                if (!text.StartsWith("BhaCl491") || !text.EndsWith("cHCTeX7694"))
-                    return null;
-
-                return text.Substring("BhaCl491".Length, text.Length - "BhaCl491".Length - "cHCTeX7694".Length);
             }
 
             internal sealed class ThreadSetup
@@ -285,15 +258,15 @@ namespace DentalProcessorControls
                             {
                                 m_errorOccured = true;
                                 List<FilenameWithDescription> errorList = new List<FilenameWithDescription>();
-                                errorList.Add(new FilenameWithDescription(Config.Translation["ErrorSavingFile"], ((IProcessor)m_processor).ProcessorException.ToString()));
+                                errorList.Add(new FilenameWithDescription(ConfigBase.Translation["ErrorSavingFile"], ((IProcessor)m_processor).ProcessorException.ToString()));
                                 if (((IProcessor)m_processor).ProcessorException.Reasons != null)
                                     foreach (string errorReason in ((IProcessor)m_processor).ProcessorException.Reasons)
-                                        errorList.Add(new FilenameWithDescription(null, Config.Translation[errorReason]));
+                                        errorList.Add(new FilenameWithDescription(null, ConfigBase.Translation[errorReason]));
                                 dragFileList.SetFileList(errorList);
 
                                 UpdateFileListGroupBoxVisibility(errorList != null && errorList.Count > 0);
 
-                                ((IProcessor)m_processor).ProcessorException.ShowToothProcessorErrorToUser(false, Config.Translation["MergePartsProcessorErrorOccured"], Title, ApplicationSettings.MergePartsShowErrorMessageAsNotification);
+                                ((IProcessor)m_processor).ProcessorException.ShowToothProcessorErrorToUser(false, ConfigBase.Translation["MergePartsProcessorErrorOccured"], Title, ApplicationSettings.MergePartsShowErrorMessageAsNotification);
                                 #region Select DONE page in Wizard when AutoFlow is enabled and an error occured.
                                 if (m_errorOccured.GetValueOrDefault(false) && IsInsideWizard && tiNextStep != null && tiNextStep.IsSelected)
                                 {
@@ -349,7 +322,7 @@ namespace DentalProcessorControls
                                     {
                                         RetVal ret = filetoSave.SaveToFileForProduction(filetoSave.SaveFileName);
                                         if (ret != RetVal.OK)
-                                            ((IProcessor)processor).ProcessorException.AddError(Config.Translation["ErrorSavingFile"] + " (" + ret + ") : " + filetoSave.SaveFileName, filetoSave.Tooth);
+                                            ((IProcessor)processor).ProcessorException.AddError(ConfigBase.Translation["ErrorSavingFile"] + " (" + ret + ") : " + filetoSave.SaveFileName, filetoSave.Tooth);
                                         else
                                             processor.currentResults.Add(filetoSave);
                                     }
@@ -382,7 +355,7 @@ namespace DentalProcessorControls
 
                             if (doSave && !Viewer.CustomerDisableOutputWriting && !ApplicationSettings.ImplantPlanningMode && !DentalData.ConstructionInfoFileWriter.ExportConstructionInfo(currentJaw, m_processor.ConstructionInfoType, m_processor.ConstructionInfoFileName))
                             {
-                                SolverenMessageBox.Show(Config.Translation["ErrorSavingFile"] + "\n" + m_processor.ConstructionInfoFileName, Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                                SolverenMessageBox.Show(ConfigBase.Translation["ErrorSavingFile"] + "\n" + m_processor.ConstructionInfoFileName, Title, MessageBoxButton.OK, MessageBoxImage.Error);
                             }
                             #endregion
                             buttonStart.IsEnabled = false;

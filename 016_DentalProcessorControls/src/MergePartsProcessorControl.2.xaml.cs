@@ -98,7 +98,7 @@ namespace DentalProcessorControls
             }
         }
 
-        private static class MergePartsHelper2
+        private static partial class MergePartsHelper2
         {
             private const string EncodedPrefix = "BhaCl491";
             private const string EncodedSuffix = "cHCTeX7694";

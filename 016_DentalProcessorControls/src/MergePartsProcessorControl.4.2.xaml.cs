@@ -104,7 +104,7 @@ namespace DentalProcessorControls
                 throw new StopProcessorControlWithoutErrorException();
             }
 
-            SelectToothPartFunctor callback = toothPart =>
+            Func<ToothPart, bool> callback = toothPart =>
             {
                 var toothPartToTest = toothPart;
                 // For a tooth with an antagonist, the opposite tooth's collision volume is tested
@@ -210,7 +210,7 @@ namespace DentalProcessorControls
                         var list = new List<ConnectorProcessor.BridgeWithLength>();
                         foreach (var group in found)
                             list.AddRange(ConnectorProcessor.CalculateBridgeLengths(group, false));
-                        ConnectorProcessorControl.FindBridgesWithInvalidConstraints(m_processor.ApplicableTeeth, list, true, DentalData.Config.ApplicationSettings.BridgeConnectorSizeAndArcLengthIsHardBlock);
+                        ConnectorProcessorControl.FindBridgesWithInvalidConstraints(m_processor.ApplicableTeeth, list, true, DentalData.Config.ApplicationSettings.BridgeConnectorSizeAndArcLengthIsHardBlock, false, false);
                     }
                 }
             }
@@ -307,7 +307,7 @@ namespace DentalProcessorControls
                         // null so the normal merge can still run.
                         if (m_processor.ApplicableTeeth.Count == 0)
                         {
-                            DentalConfig.ErrorReporting.HandleException(new Exception("MergePartsSubStructureLikeAbutmentsOnlyFirst lead to no applicable teeth"), hideGui: true); //should not happen, better report as crash incase the config value is an oversight
+                            DentalConfig.ErrorReporting.HandleException(new Exception("MergePartsSubStructureLikeAbutmentsOnlyFirst lead to no applicable teeth"), true); //should not happen, better report as crash incase the config value is an oversight
                             m_processor.MergeSubstructuresLikeAbutmentsOnlyCase = null;
                             m_processor.ApplicableTeethFlushCache();
                         }
@@ -433,7 +433,7 @@ namespace DentalProcessorControls
                         // stops checking the remaining teeth.
                         if (SLMRequired)
                         {
-                            DentalConfig.ErrorReporting.HandleException(new Exception("Error: Mismatch between ConstructionParam.MergePartsSuitableForPrinting.Forbidden ans SLMRequired"), hideGui: false); //better report as crash incase the config value is an oversight
+                            DentalConfig.ErrorReporting.HandleException(new Exception("Error: Mismatch between ConstructionParam.MergePartsSuitableForPrinting.Forbidden ans SLMRequired"), false); //better report as crash incase the config value is an oversight
                             break;
                         }
                         SLMimpossible = true;

@@ -12,15 +12,13 @@ namespace DentalProcessorControls
   using DentalBaseDotNet;
   using DentalConfig;
   using DentalData;
-  using static DentalData.Config;
+  using DentalData.Config;
   using DentalNesting;
   using DentalProcessors;
   using DentalServices;
   using EnumerableExtensions;
   using welnodor.Maintenance;
-  using HelpersExtensions;
   using DentalHelperLib;
-  using EventHandling;
 
   public partial class MergePartsProcessorControl : IProcessorControl, INextStepOption
   {
@@ -424,7 +422,7 @@ namespace DentalProcessorControls
         return;
       }
 
-      if ((ApplicationSettings as ApplicationSettingsProviderBase).CloudBackendEnabled
+      if (ApplicationSettings.CloudBackendEnabled
           && this.m_processor != null
           && !this.m_processor.currentResults.IsNullOrEmpty()
           && watchDogForCancellation != null

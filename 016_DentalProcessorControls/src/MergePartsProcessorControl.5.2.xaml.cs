@@ -1,12 +1,9 @@
 using DentalBaseDotNet;
-using DentalBaseDotNet.Base;
 using DentalConfig;
 using DentalData;
 using DentalGUIHelper;
 using DentalHelperLib;
 using DentalProcessors;
-using DentalWPF;
-using DentalWPF.ViewModelIE;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -17,7 +14,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using MaterialDesignThemes.Wpf;
-using DentalWPF.Helpers.Centralized;
 using System.Windows.Controls.Primitives;
 
 namespace DentalProcessorControls
@@ -463,7 +459,7 @@ namespace DentalProcessorControls
 			didAutoSaveSceneOnce = true;
 			// The postfix is passed only when it differs from the default, so a null value lets
 			// the save use its default name.
-			bool? saveResult = await AutoSaveSceneToProjectDirForProcessorAsync(saveAntagonist: false, autoBackup: true, overridePostFix: AutoSaveScenePostFix != GetDefaultAutoSaveScenePostFix() ? AutoSaveScenePostFix : null);
+			bool? saveResult = await AutoSaveSceneToProjectDirForProcessorAsync(false, true, AutoSaveScenePostFix != GetDefaultAutoSaveScenePostFix() ? AutoSaveScenePostFix : null);
 			if (saveResult == true)
 			{
 				DisableSaveScenePrompt = true;

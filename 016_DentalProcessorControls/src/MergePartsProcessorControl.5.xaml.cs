@@ -16,28 +16,14 @@ using System.Xml.Serialization;
 using GalaSoft.MvvmLight.Messaging;
 using DentalBaseDotNet;
 using DentalConfig;
-using DentalConfig.Properties;
 using DentalConfigControl;
 using DentalData;
-using DentalData.File;
-using DentalData.File.Welnodor;
-using DentalData.File.Welnodor.SolverenDB;
 using DentalHelperLib;
-using DentalProcessorControls.Configuration;
+using DentalGUIHelper;
 using DentalProcessors;
-using DentalProcessors.Features;
-using DentalProcessors.Log;
 using welnodor.Maintenance;
-using WelnodorToothFunctions;
-using DentalProcessors.Models.Implementation;
 using DentalProcessors.Models.Interface;
-using DentalConfig.Domain;
-using DentalGUIHelper.PerformanceLogging;
 using static DentalHelperLib.OutputForAutoTestSystemHelper;
-using DentalConfig.MessageBoxes;
-using DentalInterfaces;
-using DentalServices.Shared;
-using DentalConfig.UIComponents.GlassHolder;
 
 namespace DentalProcessorControls
 {
@@ -165,7 +151,7 @@ namespace DentalProcessorControls
             // Selects only the parts that will actually be merged and saved in this run. Null
             // parts, merged parts and parts saved without merging are excluded, so the design
             // limit check ignores them.
-            var checkValidityOfPartsThatWillBeMergedAndSavedNow = new SelectToothPartFunctor(p =>
+            var checkValidityOfPartsThatWillBeMergedAndSavedNow = new Func<ToothPart, bool>(p =>
             {
                 if (p == null)
                 {
@@ -920,7 +906,7 @@ namespace DentalProcessorControls
                 checkBoxForSLM.Unchecked -= checkBoxForSLM_changed;
 
                 checkBoxForSLM.IsChecked = true;
-                await HandleCheckBoxForSLM_changed(false, true); //await works, because we wait for the task to end and continue after awaiting.
+                await HandleCheckBoxForSLM_changed(); //await works, because we wait for the task to end and continue after awaiting.
                 checkBoxForSLM.Checked += checkBoxForSLM_changed;
                 checkBoxForSLM.Unchecked += checkBoxForSLM_changed;
 
@@ -953,7 +939,7 @@ namespace DentalProcessorControls
                         checkBoxForSLM.Unchecked -= checkBoxForSLM_changed;
 
                         checkBoxForSLM.IsChecked = false;
-                        await HandleCheckBoxForSLM_changed(false, true); //await works, because we wait for the task to end and continue after awaiting.
+                        await HandleCheckBoxForSLM_changed(); //await works, because we wait for the task to end and continue after awaiting.
                         checkBoxForSLM.Checked += checkBoxForSLM_changed;
                         checkBoxForSLM.Unchecked += checkBoxForSLM_changed;
                     }

@@ -59,7 +59,7 @@ namespace DentalProcessorControls
 					return RetVal.NOK;
 				}
 
-				DentalHelperLib.SurgicalGuide.SurgicalGuideOutputManager.Instance(GetJaw()).DeleteSurgicalGuideOutputDataFromProjectDir();
+				DentalHelperLib.SurgicalGuideOutputManager.Instance(GetJaw()).DeleteSurgicalGuideOutputDataFromProjectDir();
 			}
 
 			IsPrepareActionRun = null;

@@ -13,7 +13,6 @@ using DentalData;
 using DentalConfig;
 using DentalBaseDotNet;
 using DentalGUIHelper;
-using DentalData.ToothSelectionData;
 
 namespace DentalProcessorControls
 {
@@ -149,7 +148,7 @@ namespace DentalProcessorControls
 		/// is queued, so a second call returns at once; the worker sets it to false when any step
 		/// fails or throws.
 		/// </summary>
-		void MergePartsHelper12()
+		void IMergePartsHelper12.MergePartsHelper12()
 		{
 			if (MergePartsHelper12Done != null) return;
 

@@ -42,5 +42,8 @@ namespace DentalBaseDotNet
         public Exception Exception { get; private set; }
 
         public void SetException(Exception exception) => Exception = exception;
+
+        // Whether the work was cancelled.
+        public bool IsCanceled => CancelNow;
     }
 }

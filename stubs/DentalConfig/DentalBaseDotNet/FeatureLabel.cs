@@ -37,4 +37,7 @@ public enum FeatureLabel
     IS_INNER_TOOTH = 1 << 25,
     IS_PROXIMAL_CONTACT_LINE = 1 << 26,
     IsVirtualWaxUpBasis = 1 << 27,
+    NoLabel = None,
+    BoundaryPoint = 1 << 28,
+    RepairedBoundaryPoint = 1 << 29,
 }

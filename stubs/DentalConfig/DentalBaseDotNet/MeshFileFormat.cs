@@ -4,4 +4,6 @@ namespace DentalBaseDotNet;
 public enum MeshFileFormat
 {
     STL_Binary,
+    Eoff,
+    Solveren,
 }

@@ -30,4 +30,8 @@ public enum RetVal
     InvalidCall,
     NothingFound,
     Unsuccessful,
+    NOK,
+    RETRY,
+    UserBreak,
+    Valid,
 }

@@ -70,5 +70,8 @@ namespace DentalConfig
 
             public static Color GetWindowsMediaColor(string configKey) => ConfiguredColors.GetValueOrDefault(configKey);
         }
+
+        // The host's log.
+        public static log4net.ILog Log => log4net.LogManager.GetLogger(typeof(ConfigBase));
     }
 }

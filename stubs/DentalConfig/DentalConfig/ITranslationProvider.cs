@@ -15,5 +15,9 @@ namespace DentalConfig
 
         // Sets the text of a keyword (e.g. a description made at run time).
         void SetTranslationKeyword(string keyword, string text);
+
+        // Keywords the host's provider also has as properties: their texts.
+        string MergePartsSLMParameterConflictForbiddenByConstructionParam => this[nameof(MergePartsSLMParameterConflictForbiddenByConstructionParam)];
+        string FeatureDescriptionImplantTypeSubstructureScan => this[nameof(FeatureDescriptionImplantTypeSubstructureScan)];
     }
 }

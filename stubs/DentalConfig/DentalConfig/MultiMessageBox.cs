@@ -99,5 +99,8 @@ namespace DentalConfig
 
         // The buttons named by their translation keywords; the index of the chosen one.
         public static int Show(string title, string description, Window owner, string[] buttonsTags) => ChosenOption;
+
+        // The form with the message keyword, owner, icon and button keywords.
+        public static int Show(string message, Window owner, MessageBoxImage image, params string[] buttonKeywords) => ChosenOption;
     }
 }

@@ -18,5 +18,6 @@ namespace DentalData
         RBType_ImplantCroAda,
         RBType_NonFunctional,
         Analog,
+        SubstructureScan,
     }
 }

@@ -294,4 +294,11 @@ public class Jaw : IJaw
     public event EventHandler OnTreatmentPlanOptionsChanged;
     public event EventHandler OnAntagonistTypeChanged;
     public void RaiseOnAntagonistTypeChanged() => OnAntagonistTypeChanged?.Invoke(this, EventArgs.Empty);
+
+    // Tells the listeners that teeth of the jaw changed (no single tooth or part named).
+    public void RaiseOnToothChanged() => OnToothChanged?.Invoke(this, new ChangedEventArgs(null));
+
+    // Whether a model is to be built for the jaw, and whether the user started the overdenture workflow (held; null: not set).
+    public bool? ModelBuildingRequired { get; set; }
+    public bool? OverdentureWorkflowTriggeredByUser { get; set; }
 }

@@ -7,5 +7,12 @@ namespace DentalData
         Forbidden,
         RemainMonoblock,
         SLM,
+        Allowed,
+        DenyAutomaticPrintingOrCustomMilling,
+        NotExistedOrAutomatic,
+        Required,
+        RequiresAutomaticPrintingAllowedForCustomMilling,
+        RequiresAutomaticPrintingAlwaysAllowCustomBlockMilling,
+        Undefined,
     }
 }

@@ -141,9 +141,10 @@ namespace DentalData
 
         public static ProstheticToothScalingMode GetDefaultScalingModeForProstheticToothFromSettings() => ProstheticToothScalingMode.NotScalable;
 
-        // The host compares the placed teeth with their library models; nothing is compared here.
-        public static void CheckOrFixWrongToothScaling(List<DentalData.Tooth> teeth)
+        // The host compares the placed teeth with their library models; nothing is compared here, so no tooth is wrong.
+        public static List<DentalData.Tooth> CheckOrFixWrongToothScaling(List<DentalData.Tooth> teeth)
         {
+            return new List<DentalData.Tooth>();
         }
         // Whether the part's shape must stay that of its library tooth; unknown (null) without the host's library.
         public static bool? RequireEnforceShapeToProstheticToothLibraryModel(ToothPart part) => null;

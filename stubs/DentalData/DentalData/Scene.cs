@@ -289,4 +289,7 @@ public class Scene : Viewer, IScene, IDisposable
     public void FreeformSetIgnoreEventsUntilNextMouseUp()
     {
     }
+
+    // The data of the case shown in the scene (held).
+    public object DataContext { get; set; }
 }

@@ -289,4 +289,14 @@ public class Tooth
 
     // What the total prosthesis abutment candidate search stored for the tooth, by key; null when it did not run.
     public Dictionary<string, object> _WELNODOR_TotalProsthesis_AbutmentCandidateInformation { get; set; }
+
+    // The tooth of the other jaw at this one's place (held), and whether there is one.
+    public Tooth OppositeTooth { get; set; }
+    public bool HasOppositeTooth => OppositeTooth != null;
+
+    // Whether the tooth is joined to its mesial (distal) neighbour and that neighbour is a reconstruction.
+    public bool ConnectToMesialNeighborWhichIsReconstruction => ConnectToMesialNeighbor && MesialNeighbor != null && MesialNeighbor.ReconstructionType != ReconstructionType.None;
+    public bool ConnectToDistalNeighborWhichIsReconstruction => ConnectToDistalNeighbor && DistalNeighbor != null && DistalNeighbor.ReconstructionType != ReconstructionType.None;
+    // The tooth's first part of one of the types.
+    public ToothPart this[ToothPartTypeCollection types] => GetPartByType(types);
 }

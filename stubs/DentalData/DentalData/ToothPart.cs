@@ -327,7 +327,7 @@ public class ToothPart : ViewerTooth
     public bool? MergedPartIsSLMOptimized { get; set; }
 
     // The host counts the mesh's bodies and holes by size; the mesh analysis is absent, so nothing is counted here.
-    public void AnalyzeMeshAndFindHoles(ref int bodyCount, ref int holesMedium, ref int holesVeryLarge, ref int holeCount, ref int holesLarge, object progress)
+    public void AnalyzeMeshAndFindHoles(ref int bodyCount, ref int holesMedium, ref int holesVeryLarge, ref int holeCount, ref int holesLarge, object progress = null)
     {
     }
 
@@ -382,4 +382,23 @@ public class ToothPart : ViewerTooth
     public RetVal SaveU3mi() => RetVal.NOT_INITIALIZED;
 
     public RetVal SaveU3miWithCarvingOutlineAndFreeform() => RetVal.NOT_INITIALIZED;
+
+    // When the part last changed, in milliseconds (the time value as set).
+    public long LastChangedTimeInMs => LastChangedTIMEVALUE;
+
+    // Whether the part was taken out of its tooth (held).
+    public bool IsRemoved { get; set; }
+
+    // The part's info for its files: part type, material, and two free texts (held).
+    public void SetPartInfo(ToothPartType partType, string materialType, string info, string index)
+    {
+        PartInfo = new[] { partType.ToString(), materialType, info, index };
+    }
+    public string[] PartInfo { get; private set; }
+
+    // Vertex colours and feature labels of the mesh are the host's mesh kernel: nothing is changed here.
+    public void SetVertexColors(System.Drawing.Color color, bool overwrite) { }
+    public void SetVertexColors(System.Drawing.Color color, bool overwrite, FeatureLabel requiredLabel, FeatureLabel forbiddenLabel) { }
+    public void SetFeatureLabelsOnBoundaryPoints(FeatureLabel label, FeatureLabel removeLabel) { }
+    public void RegionGrowingOfFeatureLabels(FeatureLabel label, int steps, FeatureLabel requiredLabel, FeatureLabel forbiddenLabel, double maxDistance) { }
 }

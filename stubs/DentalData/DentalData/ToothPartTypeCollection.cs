@@ -116,4 +116,10 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection MayReceiveClicksForPlacingImplants => new();
     public static ToothPartTypeCollection SurgicalGuideMergedParts => new();
     public static ToothPartTypeCollection VirtualGingivaFreeformableDesignParts => new();
+
+    // Part type groups the host keeps; no members are known here.
+    public static ToothPartTypeCollection ConnectingParts => new();
+    public static ToothPartTypeCollection CollisionVolumes => new();
+    public static ToothPartTypeCollection ProductionBlankSupportTypes => new();
+    public static ToothPartTypeCollection NonInvasiveImplantPlanningParts => new();
 }

@@ -14,4 +14,7 @@ public static class VirtualGingivaDesignHelper
     public static void VirtualGingivaConnectToNextBridgeJoinOrCutToothListsDependingOn(List<ToothList> toothLists)
     {
     }
+
+    // Whether virtual gingiva steps may import partial framework files on their own (held).
+    public static bool PartialFrameworkImportAutomaticallyAllowed { get; set; }
 }

@@ -3,5 +3,7 @@ namespace DentalGUIHelper
 {
     public class ImageAndTextRadioButton : System.Windows.Controls.RadioButton
     {
+        // The keyword of the button's icon (held).
+        public string KeywordIcon { get; set; }
     }
 }

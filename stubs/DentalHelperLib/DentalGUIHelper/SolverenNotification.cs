@@ -78,6 +78,7 @@ namespace DentalGUIHelper
             UserRequest,
             ReplaceExistingNotification,
             UpdateLastMessage,
+            LastMessageHuman,
         }
 
         // Shows the notification; one with the same id already shown is not shown again.
@@ -91,5 +92,14 @@ namespace DentalGUIHelper
                 return;
             Show(text, caption, image);
         }
+
+        // The form that asks with buttons: the notification to show as a dialog.
+        public static SolverenNotificationDialog Show(string text, string title, MessageBoxImage image, bool onlyForCurrentDocumentWindow, ButtonConstants buttons, string[] buttonTexts)
+        {
+            Shown.Add(text);
+            return new SolverenNotificationDialog(text, title, buttonTexts);
+        }
+        // The form with an icon only.
+        public static void Show(string text, string title, System.Windows.Media.ImageSource icon) => Show(text, title, icon, false, null, null);
     }
 }

@@ -394,5 +394,21 @@ namespace DentalHelperLib
         }
 
         public TimeStatisticsManager TimeStatisticsManager { get; } = new TimeStatisticsManager();
+
+        // Whether the GUI is switched to busy also while async execution is off (held).
+        public bool ToggleGuiEvenIfAsyncDisabled { get; set; }
+        // A call run by callFuncAsync with a callback: its function's return value, handed to the callback when it is done.
+        public class AsyncCall<T>
+        {
+            public T ReturnValue { get; set; }
+        }
+
+        // Runs the function and hands its call to the callback when it is done (the watch dog and progress are the host's).
+        public async Task<AsyncCall<T>> callFuncAsync<T>(Func<T> func, Action<AsyncCall<T>> callback, DentalBaseDotNet.AsyncOperationWatchDog watchDogForCancellation = null, bool showProgress = true)
+        {
+            var call = new AsyncCall<T> { ReturnValue = await callFuncAsync(func) };
+            callback?.Invoke(call);
+            return call;
+        }
     }
 }

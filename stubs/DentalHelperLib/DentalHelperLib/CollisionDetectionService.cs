@@ -13,5 +13,9 @@ namespace DentalHelperLib
         public static void RunCollisionDetectionAndColorToothPartsAccordingly(ToothPartTypeCollection parts, Jaw jaw, Scene scene)
         {
         }
+
+        // Tells the user the collision results the parts hold and whether planning may go on; the host's collision results are
+        // absent, so no collision is found (true).
+        public static bool RunCollisionDetectionForNonInvasiveCollisionAndInformUserAboutResult(Jaw jaw, List<ToothPart> parts) => true;
     }
 }

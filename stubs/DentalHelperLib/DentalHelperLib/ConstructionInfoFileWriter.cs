@@ -44,6 +44,8 @@ public static class ConstructionInfoFileWriter
         WHEN_LOADING_FILES_SYSTEM_TRIES__TRY_READ_PARTIAL_FRAMEWORK_INFORMATION_FROM_XML_FILE_AS_TEXT,
         WHEN_LOADING_FILES_SYSTEM_TRIES__TRY_OBTAIN_FRAMEWORK_INFORMATION_FROM_NESTING_FILE,
         WHEN_LOADING_FILES_SYSTEM_TRIES__ALL_AVAILABLE_INFO_WITH_LESS_PRIO_ON_NOT_MATCHING_NAMES,
+        None,
+        RestorationBlock,
     }
 
     // The construction info of a saved file; the host reads its info files, none are read here (null, nothing applied).
@@ -84,4 +86,14 @@ public static class ConstructionInfoFileWriter
 
     // The axis the height of a part is measured along: its tooth's insertion direction (NaN without a tooth).
     public static Vec3 GetEstimatePartMeasurementHeightAxis(ToothPart part) => part.Tooth?.GetInsertionDirection(out _, true) ?? Vec3.NaN;
+
+    // Starts checking the signatures of the saved files ahead of an export; the host's check is absent, so at once.
+    public static Task PrefetchVerifySignatureToAllowFastExportConstructionInfoAsync(Jaw jaw, AsyncOperationWatchDog watchDog) => Task.CompletedTask;
+
+    // Writes the jaw's object files the construction info names, if required, and gives the files written; the host's
+    // writer is absent, none are written.
+    public static List<string> ExportJawObjectFilesForConstructionInfoFileWriterIfRequired(Jaw jaw, InfoType infoType) => new List<string>();
+
+    // The form with the info type and file name of the processor.
+    public static bool ExportConstructionInfo(Jaw jaw, ConstructionInfoType infoType, string fileName) => ExportConstructionInfo(jaw, out _);
 }

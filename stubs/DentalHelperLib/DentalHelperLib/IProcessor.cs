@@ -81,6 +81,9 @@ public abstract class IProcessor : IIProcessor, IDisposable
                         property.SetValue(_settings, property.GetValue(_saved));
             }
         }
+
+        // Whether the busy control stays shown after the run (held).
+        public bool KeepBusyControlActive { get; set; }
     }
 
     // The marker a toolbar button of this processor shows for the given teeth.

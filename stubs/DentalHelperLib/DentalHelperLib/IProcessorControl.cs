@@ -307,6 +307,24 @@ namespace DentalHelperLib
 
         public virtual bool AllowSaveSceneInCurrentState => true;
 
+        // Whether the wizard steps back by itself when the processor is attached again (held).
+        public bool AutoBackAfterReattach { get; set; }
+
+        // The state the wizard puts the step's processor in (held).
+        public DentalProcessors.ProcessorState State { get; private set; }
+
+        public void SetState(DentalProcessors.ProcessorState state, bool notify) => State = state;
+
+        // Lets the host's auto importer look for new files; the importer is the host's, nothing is looked for here.
+        public void AutoImporterTriggerChecks(bool showNotification = true)
+        {
+        }
+
+        // The host's auto importer hands the control the files that arrived for the project; the base does nothing with them.
+        public virtual void OnAutoImporterFilesArrived(List<AutoImporter.FoundFileInfo> files)
+        {
+        }
+
         public virtual void PrepareControlAction()
         {
         }

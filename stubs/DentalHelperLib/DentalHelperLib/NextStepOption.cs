@@ -12,5 +12,18 @@ namespace DentalHelperLib
         Done,
         Production,
         Continue,
+        DesignNow,
+        Editor,
+        ExecuteOverdentureOption,
+        ExecuteThimbleCrownScriptOption,
+        FreeformMerge,
+        LastScene,
+        MergePartsDesignImplantSuprastructure,
+        ModelBuilder,
+        NextProcessor,
+        NextStepForAfterPartialFrameworkToPartialCADOptimization,
+        NextStepForAfterPartialFrameworkToPartialGingivaLiveself,
+        RunPartialCADSoftware,
+        SuprastructureSelection,
     }
 }

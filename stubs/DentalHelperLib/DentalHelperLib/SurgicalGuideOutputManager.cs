@@ -21,5 +21,10 @@ namespace DentalHelperLib
         {
             return true;
         }
+
+        // Deletes the guide's output files in the project folder; the host writes none here, so there is nothing to delete.
+        public void DeleteSurgicalGuideOutputDataFromProjectDir()
+        {
+        }
     }
 }

@@ -11,5 +11,11 @@ namespace DentalProcessors
         {
             return new List<AbutmentDesignLimitValidatorResult>();
         }
+
+        // The form that selects the parts to check by a filter on the parts.
+        public static List<AbutmentDesignLimitValidatorResult> ValidateAbutmentDesignLimitsAndShowErrorsDirectly(List<Tooth> teeth, Func<ToothPart, bool> selectPart, string title)
+        {
+            return new List<AbutmentDesignLimitValidatorResult>();
+        }
     }
 }

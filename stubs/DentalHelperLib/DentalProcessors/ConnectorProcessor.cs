@@ -73,5 +73,8 @@ namespace DentalProcessors
         public static void CalculateConnectorThicknessOfMergedpart(ToothPart mergedMesh)
         {
         }
+
+        // The teeth joined to the given ones whose bridge has a unit count constraint; the host's constraint table is absent: none.
+        public static List<Tooth> FindTeethWithBridgeUnitConstraintsConnectedTo(List<Tooth> teeth) => new List<Tooth>();
     }
 }

@@ -24,5 +24,9 @@ namespace DentalProcessors
         public static bool NestingSupported { get; set; }
 
         public static bool NestingFullUISupported { get; set; }
+
+    // Licensed modules of the host: not granted here.
+    public static bool ModelCreatorAllowed => false;
+    public static bool DrillGuideSupported => false;
 }
 }

@@ -18,5 +18,8 @@ namespace DentalProcessors
         public static RetVal CheckAttachmentFileForWrongTopologyVertices(ViewerObject attachment, bool repair) => RetVal.NOT_INITIALIZED;
 
         public static string CheckAttachmentFileForWrongTopologyVertices_ThrowsException(ViewerObject attachment) => null;
+
+        // Whether the part is an attachment bolt.
+        public static bool IsAttachmentBoltType(ToothPart part) => part.PartType == ToothPartType.AttachmentBolt;
     }
 }

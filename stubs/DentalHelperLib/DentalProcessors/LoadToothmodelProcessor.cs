@@ -19,5 +19,8 @@ namespace DentalProcessors
         {
             return tooth[ToothPartType.Pontic] != null || (checkReconstructionType && ReconstructionTypeCollection.PonticsOrWaxupPontic.Contains(tooth.ReconstructionType));
         }
+
+        // Whether the part is a prereduced thimble crown loaded for its tooth.
+        public static bool? IsPrereducedThimbleCrown(ToothPart part) => PrereducedThimbleCrowns.ContainsValue(part);
     }
 }

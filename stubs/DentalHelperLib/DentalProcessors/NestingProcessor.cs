@@ -50,5 +50,11 @@ namespace DentalProcessors
         public List<DentalNesting.Reconstruction> AddReconstructions(bool? requestNestingGUIVisibility) => new List<DentalNesting.Reconstruction>();
 
         public override string ControlTypeName => "DentalProcessorControls.NestingProcessorControl";
+
+        // The material block library, loaded in the background by the host; none is loaded here.
+        public static object g_MaterialBlockLibrary { get; set; }
+        public static void InitMaterialBlockLibraryInBackground()
+        {
+        }
     }
 }

@@ -10,5 +10,8 @@ namespace DentalProcessors
         {
             return new List<Func<System.Drawing.Image>>();
         }
+
+        // The watch dog the report runs under (held).
+        public DentalBaseDotNet.AsyncOperationWatchDog WatchDog { get; set; }
     }
 }

@@ -11,5 +11,8 @@ namespace DentalProcessors
         public static Dictionary<ToothPart, ViewerObject> UndercutVisualizers { get; } = new();
 
         public static ViewerObject GetUndercutVisualizer(ToothPart bridgeBottom) => UndercutVisualizers.GetValueOrDefault(bridgeBottom);
+
+        // Whether partial framework files are imported even where the automatic import is off (held; null: the processor's default).
+        public bool? PartialFrameworkImportAutomaticallyForce { get; set; }
     }
 }

@@ -992,4 +992,53 @@ public static class ApplicationSettings
     public static bool SmileDesignSyncSecondaryVisualOptionsVisible { get; set; }
     public static bool SmileDesignOrientationLockCheckBoxVisible { get; set; }
     public static bool SmileDesignSollaDorShowSituScanOutline { get; set; }
+    public static bool AbutmentCutScrewChannelAlsoThroughSuperstructureAllowedAtAll { get; set; }
+    public static bool AbutmentCutScrewChannelAlsoThroughSuperstructurePreferSLM { get; set; }
+    public static bool AutoExit { get; set; }
+    public static bool AutoRunRespectAutoExitWhenWizardIsDone { get; set; }
+    public static bool AutoRunRespectAutoExitWhenWizardIsDoneStopAtMergeAndSelectNextStepAndKeepThemOpen { get; set; }
+    public static bool BiteSplintToothTrimBySplineCurveDefault { get; set; }
+    public static bool ConstructionInfoPrefetchVerifySignatureToAllowFastExportConstructionInfo { get; set; }
+    public static bool ImplantTypeSubstructurScanIsDisabled { get; set; }
+    public static bool ImplantTypeSubstructurScanIsPrototype { get; set; }
+    public static bool MergePartsAutoProceedToProductionBeforeSuprastructure { get; set; }
+    public static bool MergePartsDesignSuprastructureRequired { get; set; }
+    public static bool MergePartsDesignSuprastructureRequiredAutoNext { get; set; }
+    public static bool? MergePartsDistanceToAntagonistVisualizationLockForBiteSplintsAndOtherPartsThatIntentionallyIntersect { get; set; }
+    public static bool MergePartsJawMovementLockAllTime { get; set; }
+    public static bool MergePartsNextInFilesTabSwitchToNextStep { get; set; }
+    public static bool MergePartsPreferLaserMelting { get; set; }
+    public static bool MergePartsSubStructureLikeAbutmentsOnlyFirst { get; set; }
+    public static bool MergedPartsAutoProceedToProduction { get; set; }
+    public static bool MergedPartsAutoProceedToProductionBackButtonSkipToo { get; set; }
+    public static bool MergedPartsAutoProceedToProductionDisableSaveScene { get; set; }
+    public static bool MergedPartsAutoProceedToProductionNoProgressBars { get; set; }
+    public static bool MergedPartsAutoProceedToProductionSaveSceneAlwaysSaveSceneWithoutAskingAnyQuestions { get; set; }
+    public static bool NestingProductionProcessorInWizard { get; set; }
+    public static bool NestingProductionProcessorInWizardThenUseAsProductionInMergeParts { get; set; }
+    public static bool PartialFrameworkAllowStartExeDoNotPreselectAgainAfterFirstExecution { get; set; }
+    public static bool PartialFrameworkAskToDeleteMergePonticsOnOverdentureButtonAlways { get; set; }
+    public static bool PartialFrameworkAskToDeleteMergePonticsWhenBridgesArePlannedOnOverdentureButton { get; set; }
+    public static bool PartialFrameworkAskToDeleteMergePonticsWhenBridgesArePlannedOnOverdentureButtonDontAskWithoutReason { get; set; }
+    public static bool PartialFrameworkAskToDeleteMergedBridgeWithoutAdaptedGingivaOnOverdentureButton { get; set; }
+    public static bool PartialFrameworkAskToDeleteMergedBridgeWithoutAdaptedGingivaOnOverdentureButtonDontAskWithoutReason { get; set; }
+    public static bool PartialFrameworkExePathExists { get; set; }
+    public static bool PartialFrameworkImportAutomatically { get; set; }
+    public static bool? PartialFrameworkImportAutomaticallyDuringSelectNextStep { get; set; }
+    public static bool PartialFrameworkImportedTriggersVirtualWaxupShowInNextStep { get; set; }
+    public static bool PartialFrameworkMergePartsDoNotSuggestPartialCADAfterOverdentureWorkflow { get; set; }
+    public static int PartialFrameworkReconstructionTypeBridgeConnectorWizardModeDefault { get; set; }
+    public static bool PartialFrameworkVirtualGingivaAllowOverdentureWorkflowWithoutFullDentureModule { get; set; }
+    public static bool PartialFrameworkVirtualGingivaAlwaysAllowOverdenture { get; set; }
+    public static bool PremillAbutmentsUseColliderIgnorePonticToothModelsBeforeMerging { get; set; }
+    public static bool PremillAbutmentsUseColliderIgnoreToothModelsThatHaveVirtualWaxupInMerging { get; set; }
+    public static bool SaveAdditionalEnlargedPartScaleFactorAllowed { get; set; }
+    public static bool SaveAdditionalEnlargedPartShowInMergedParts { get; set; }
+    public static bool SaveAdditionalFullDentureOversizeSurfacesRequireSLMMerge { get; set; }
+    public static bool SaveDataForAbutmentTest { get; set; }
+    public static bool SaveDataForChairSideBridgeConstraintsTest { get; set; }
+    public static bool ThimbleCrownAdaptGingivaAskUserAlsoInMergeParts { get; set; }
+    public static bool TotalProsthesisAllowMergeToMonoblockAvoidDeleteAutomaticallyDuringMergeParts { get; set; }
+    public static bool TotalProsthesisProstheticReportingCreateReportAfterPartsHaveBeenMerged { get; set; }
+    public static bool TotalProsthesisProstheticToothScalingDetectionBeforeMerge { get; set; }
 }

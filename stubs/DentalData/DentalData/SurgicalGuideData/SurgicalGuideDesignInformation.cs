@@ -4,4 +4,8 @@ namespace DentalData.SurgicalGuideData;
 public class SurgicalGuideDesignInformation
 {
     public bool EnableStackableGuideDesign { get; set; }
+
+    // The parts the guide's bottom and the guide were designed on (held).
+    public ToothPart PartUsedForBottomDesign { get; set; }
+    public ToothPart PartUsedForGuideDesign { get; set; }
 }

@@ -9,4 +9,7 @@ public class SurgicalGuideDesignInformationOfJaws
     public SurgicalGuideDesignInformation GetForJaw(JawType jawType) => _byJaw.TryGetValue(jawType, out var information) ? information : null;
 
     public void SetForJaw(JawType jawType, SurgicalGuideDesignInformation information) => _byJaw[jawType] = information;
+
+    // The design information of every jaw it was set for.
+    public IEnumerable<SurgicalGuideDesignInformation> GetAll() => _byJaw.Values;
 }
