@@ -195,14 +195,14 @@ namespace DentalProcessorControls
             switch (connectionId)
             {
                 case 1: tiNextStep = (TabItem)target; return;
-                case 2: btnDone = (ImageAndTextRadioButton)target; return;
-                case 3: btnNesting = (ImageAndTextRadioButton)target; return;
-                case 4: btnSuprastructure = (ImageAndTextRadioButton)target; return;
-                case 5: btnFreeformMerge = (ImageAndTextRadioButton)target; return;
-                case 6: btnModelBuilder = (ImageAndTextRadioButton)target; btnModelBuilder.Checked += cbModelBuilder_Checked; btnModelBuilder.Unchecked += cbModelBuilder_Unchecked; return;
-                case 7: btnPartialFrameworkStart = (ImageAndTextRadioButton)target; return;
+                case 2: btnDone = (ImageAndTextRadioButton)target; btnDone.Checked += NextStepButton_Checked; return;
+                case 3: btnNesting = (ImageAndTextRadioButton)target; btnNesting.Checked += NextStepButton_Checked; return;
+                case 4: btnSuprastructure = (ImageAndTextRadioButton)target; btnSuprastructure.Checked += NextStepButton_Checked; return;
+                case 5: btnFreeformMerge = (ImageAndTextRadioButton)target; btnFreeformMerge.Checked += NextStepButton_Checked; return;
+                case 6: btnModelBuilder = (ImageAndTextRadioButton)target; btnModelBuilder.Checked += NextStepButton_Checked; btnModelBuilder.Checked += cbModelBuilder_Checked; btnModelBuilder.Unchecked += cbModelBuilder_Unchecked; return;
+                case 7: btnPartialFrameworkStart = (ImageAndTextRadioButton)target; btnPartialFrameworkStart.Checked += NextStepButton_Checked; return;
                 case 8: btnPartialFrameworkStartForSplitBar = (ImageAndTextRadioButton)target; return;
-                case 9: btnDesignOverdentureNow = (ImageAndTextRadioButton)target; return;
+                case 9: btnDesignOverdentureNow = (ImageAndTextRadioButton)target; btnDesignOverdentureNow.Checked += NextStepButton_Checked; return;
                 case 10: btnDesignOrthoRestorativeNow = (ImageAndTextRadioButton)target; return;
                 case 11: btnSmileCreator = (ImageAndTextRadioButton)target; return;
                 case 12: btnDesignVirtualPreparationsNow = (ImageAndTextRadioButton)target; return;
@@ -232,6 +232,12 @@ namespace DentalProcessorControls
                 case 36: dragFileList = (DragableFileList)target; return;
             }
             _contentLoaded = true;
+        }
+
+        // A next step button chosen: the step its Tag names.
+        private void NextStepButton_Checked(object sender, RoutedEventArgs e)
+        {
+            NextStep = (NextStepOption)((FrameworkElement)sender).Tag;
         }
 
         private bool IsSurgicalGuideMergePartsProcessor => m_processor is SurgicalGuideMergePartsProcessor;

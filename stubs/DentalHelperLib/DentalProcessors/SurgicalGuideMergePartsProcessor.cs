@@ -24,5 +24,8 @@ namespace DentalProcessors
         public void ShowSurgicalGuideBaseMesh(bool show)
         {
         }
+
+        // The merge control hosts the surgical guide merges too (it handles their guide-specific steps).
+        public override string ControlTypeName => "DentalProcessorControls.MergePartsProcessorControl";
     }
 }
