@@ -583,5 +583,8 @@ namespace DentalData
         VIRTUALWAXUP = -6252,
         VIRTUALWAXUPCUTBACK = -6253,
         PartialFrameworkMerge = -6254,
+        ResultPlanned = -6400,
+        OrthoSegmented = -6401,
+        Curve = -6402,
     }
 }
