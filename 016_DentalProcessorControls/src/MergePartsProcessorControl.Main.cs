@@ -153,10 +153,12 @@ namespace DentalProcessorControls
             UpdateTabControl();
         }
 
-        public override Task PrepareControlActionAsync()
+        // The processor's teeth, scene and events first (InitUIAsync, for the plain merge processor), then the preparation
+        // and the merge (OnPrepareControlActionAsync).
+        public override async Task PrepareControlActionAsync()
         {
+            await InitUIAsync();
             OnPrepareControlActionAsync();
-            return Task.CompletedTask;
         }
 
         public override Task ReattachExistingProcessorAsync(IProcessor processor) => Processor_Changed(processor);
