@@ -211,7 +211,7 @@ namespace DentalProcessorControls
                 case 13: cbSaveScene = (CheckBox)target; return;
                 case 14: infoBoxTop = (Label)target; return;
                 case 15: tiSavedFiles = (TabItem)target; return;
-                case 16: buttonStart = (Button)target; buttonStart.Click += Start; return;
+                case 16: buttonStart = (Button)target; buttonStart.Click += buttonStart_clicked; return;
                 case 17: buttonCancel = (Button)target; buttonCancel.Click += buttonCancel_Click; return;
                 case 18: buttonClearExisting = (Button)target; buttonClearExisting.Click += buttonClearExisting_Click; return;
                 case 19: buttonResaveExistingMergedPartsToFile = (Button)target; buttonResaveExistingMergedPartsToFile.Click += buttonResaveExistingMergedPartsToFile_Click; return;
