@@ -607,7 +607,7 @@ namespace DentalProcessorControls
 
         private void UpdateModelBuilderButton()
         {
-            btnModelBuilder.Visibility = DentalProcessorDLL.ModelCreatorAllowed && GetJaw().ModelBuildingRequired != true ? Visibility.Visible : Visibility.Collapsed;
+            btnModelBuilder.Visibility = DentalProcessorDLL.ModelCreatorAllowed ? Visibility.Visible : Visibility.Collapsed;
         }
 
         // The thimble crown step is chosen through the next step (ExecuteThimbleCrownScriptOption); this control has no
@@ -616,9 +616,9 @@ namespace DentalProcessorControls
         {
         }
 
+        // Bridges are split in the connector step; this control's layout has no button for it.
         private void UpdateBridgeSplitButton()
         {
-            btnPartialFrameworkStartForSplitBar.Visibility = Visibility.Collapsed;
         }
 
         // The ortho, smile creator and virtual preparation steps are offered by their own controls; here their buttons
