@@ -251,8 +251,10 @@ namespace DentalProcessorControls
         // A bite splint tooth case: a tooth of the processor is a bite splint milled with one flat side.
         private bool IsBiteSplintToothCase => m_processor != null && m_processor.ApplicableTeeth.Any(t => t.ReconstructionType == ReconstructionType.BiteSplintWithOneFlatSideForMilling);
 
-        // Gaps between the parts to merge are ignored in implant planning, where guides join parts that do not touch.
-        private bool IgnoreGapCriterion => IsImplantPlanningMode;
+        /// <summary>
+        /// Whether the gaps between the parts to merge are ignored (no limit on the distance to their neighbours).
+        /// </summary>
+        public bool IgnoreGapCriterion { get; set; }
 
         private void UpdateTabControl()
         {
