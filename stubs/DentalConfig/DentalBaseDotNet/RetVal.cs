@@ -34,4 +34,5 @@ public enum RetVal
     RETRY,
     UserBreak,
     Valid,
+    Unchanged,
 }

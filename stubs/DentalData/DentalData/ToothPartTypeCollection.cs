@@ -12,6 +12,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static explicit operator ToothPartTypeCollection(ToothPartType type) => new(type);
     public ToothPartTypeCollection CreateListWithDuplicatesRemoved() => new(this.Distinct().ToArray());
     public ToothPartTypeCollection Minus(ToothPartTypeCollection other) => new(this.Except(other).ToArray());
+    public ToothPartTypeCollection Minus(ToothPartType type) => new(this.Where(t => t != type).ToArray());
     public void RemoveCollection(ToothPartTypeCollection other) => RemoveAll(other.Contains);
 
     // The parts built with the radial manufacturing offset: the host's list is not known here, so a new empty list on each call.
@@ -35,6 +36,9 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection BlockingPartsForBoneReduction => new();
     public static ToothPartTypeCollection Pontics => new(ToothPartType.Pontic);
     public static ToothPartTypeCollection OrthoPlanRestorativeToothModels => new(ToothPartType.OrthoPlanRestorativeToothModel);
+    // The patient's segmented teeth the smile design's gingiva is generated around: as scanned and as the ortho plan places them.
+    public static ToothPartTypeCollection SmileDesignGingivaPatientInitialSegmentedTeeth => new(ToothPartType.SegmentedTooth);
+    public static ToothPartTypeCollection SmileDesignGingivaPatientOrthoPlannedTeeth => new(ToothPartType.OrthodonticPlanSegmentedModel);
     public static ToothPartTypeCollection RestorativeToothModelsBeforeAdaptation => new(ToothPartType.RestorativeToothModelBeforeAdaptation);
     public static ToothPartTypeCollection SegmentedToothPartTypes => new(ToothPartType.SegmentedTooth);
     // The stand-in knows no separate ortho plan types, so the initial type is kept.

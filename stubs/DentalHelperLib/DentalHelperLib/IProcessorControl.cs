@@ -20,6 +20,16 @@ namespace DentalHelperLib
             RaisePropertyChanged((property.Body as System.Linq.Expressions.MemberExpression)?.Member.Name);
         }
 
+        // The host shows the text in the notification bar over the viewer; here it is a notification under its id.
+        public void Notify(INotificationOverViewerViewModelBar.NotificationOverViewerSeverity severity, string notificationId, string text)
+            => DentalGUIHelper.SolverenNotification.Show(text, null, notificationId, false);
+
+        // The resource of the control (or of its parents or the application) under the key, if it is a T.
+        public T Resource<T>(string key) where T : class => TryFindResource(key) as T;
+
+        // Whether the host shows the control within its implant planning mode.
+        public bool IsImplantPlanningMode { get; set; }
+
         // Whether the control runs without being shown (another control drives it).
         public bool IsHiddenProcessorControlMode { get; set; }
 
@@ -137,7 +147,7 @@ namespace DentalHelperLib
                 slider.Value = IProcessor.GetCombinedParameterForTeeth(teeth, param);
         }
 
-        public static void ConfigureValueSliderFromParam(List<Tooth> teeth, ConstructionParam param, DentalGUIHelper.ValueSlider slider, IProcessor processor, bool notify)
+        public static void ConfigureValueSliderFromParam(List<Tooth> teeth, ConstructionParam param, DentalGUIHelper.ValueSlider slider, IProcessor processor = null, bool notify = true)
         {
             slider.Value = IProcessor.GetCombinedParameterForTeeth(teeth, param);
         }

@@ -869,6 +869,8 @@ public static class ApplicationSettings
     public static bool OrthoRestorativeCreateOrthoModelsAskUser { get; set; }
     public static bool SolverenOrthoModeShowFreeformToothAfterOrthoRestorativesCorrectPlacementProcessor { get; set; }
     public static int SolverenOrthoModeShowOrthoGingivaDesignAfterOrthoRestorativesCorrectPlacementProcessor { get; set; }
+    public static int SolverenOrthoModeShowOrthoGingivaDesignAfterFreeformOrthoRestoratives { get; set; }
+    public static bool SmileDesignEnableGingivaGenerationSliders { get; set; }
 
     // The ortho virtual setup (OrthoVirtualSetupViewModel) and its FIPOS (cloud tooth alignment) flow.
     public static bool OrthoRestorativeTriggerCorrectPlacementAfterVirtualSetup { get; set; }
@@ -954,6 +956,8 @@ public static class ApplicationSettings
     public static double FreeformAdaptPonticsToGingivaMaxDistanceFromClickedPointToBottom { get; set; }
     public static bool FreeformAdaptWarnIfWaxupUnadapted { get; set; }
     public static bool FreeformCutAllIntersectionsAsLinkButton { get; set; }
+    public static bool? AttachmentInFreeformAllowFixTopology { get; set; }
+    public static bool AttachmentShowUnsignedAttachmentsWarnings { get; set; }
     public static bool FreeformGingivaPaintAndPullAutoDeactivateThicknessVisualization { get; set; }
     public static bool FreeformGingivaVisualizeThicknessPerDefault { get; set; }
     public static double FreeformPaintAndPullDeformWeightStatic { get; set; }
