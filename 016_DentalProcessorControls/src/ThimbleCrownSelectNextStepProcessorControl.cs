@@ -1,4 +1,10 @@
+using System.Linq;
+using System.Windows;
+using DentalBaseDotNet;
+using DentalConfig;
+using DentalData;
 using DentalHelperLib;
+using DentalProcessors;
 
 namespace DentalProcessorControls
 {
@@ -8,11 +14,29 @@ namespace DentalProcessorControls
     public partial class ThimbleCrownSelectNextStepProcessorControl
     {
         /// <summary>
-        /// Whether the gingiva is adapted to the thimble crowns: asked where the thimble crown step runs; merging adapts
-        /// nothing.
+        /// Asks whether the gingiva is adapted so the thimble crowns can be inserted, as the freeform step asks before its
+        /// accept: only while a part to modify is still to be asked (its flag at or below the limit the setting gives);
+        /// every part is then marked asked, and on yes the thimble and gencontour parts are adapted and marked done.
         /// </summary>
         public static void AskThimbleCrownGingivaAdaptToCrownsQuestionAnswer(IProcessorControl ctrl)
         {
+            const string doneKey = "AdaptGingivaToAllowInsertionOfPossibleThimbleCrownPartsDone";
+            var parts = ctrl.Processor?.GetAllPartsToModify(true);
+            int limit = Config.ApplicationSettings.ThimbleCrownAdaptGingivaAskUser <= 1 ? -1 : 0;
+            if (parts == null || Config.ApplicationSettings.ThimbleCrownAdaptGingivaAskUser <= 0 || !parts.Any(tp => tp.GetMeshData_Int(doneKey).GetValueOrDefault(-1) <= limit))
+                return;
+            var answer = SolverenMessageBox.Show(ConfigBase.Translation["GingivaAdaptToThimbleCrownQuestion"], ctrl.Title, MessageBoxButton.YesNo, MessageBoxImage.Question);
+            parts.ForEach(tp => tp.SetMeshData_Int(doneKey, 0));
+            if (answer != MessageBoxResult.Yes)
+                return;
+            using var watchDog = new AsyncOperationWatchDog();
+            foreach (var p in parts.Where(p => p.PartType == ToothPartType.GencontourProsthesis || p.PartType == ToothPartType.ThimbleProsthesis))
+            {
+                p.Backup_StoreData(true);
+                FreeformVirtualWaxUpBaseProcessor.AdaptGingivaToAllowInsertionOfPossibleThimbleCrownParts(p, watchDog);
+                p.SetMeshData_Int(doneKey, 1);
+                p.Backup_StoreData(true);
+            }
         }
 
         /// <summary>
