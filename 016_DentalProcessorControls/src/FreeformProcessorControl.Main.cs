@@ -337,8 +337,11 @@ namespace DentalProcessorControls
 			GetScene()?.EnforceDrawNow();
 		}
 
+		// While an attachment is being placed, the menu offers to drop it.
 		private void FreeformFree_GetContextMenuStripContent(System.Windows.Forms.ToolStripItemCollection items, ObjectPartInfo objectPartInfo)
 		{
+			if (CurrentAttachment != null)
+				items.Add(ConfigBase.Translation["Cancel"], null, (s, e) => attachmentButtonCancel_Click(null, null));
 		}
 
 		private void btnShowDistanceToAntagonists_Checked(object sender, RoutedEventArgs e)
