@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using DentalConfig;
 using DentalData;
@@ -21,13 +23,7 @@ namespace DentalProcessorControls.Ortho
         {
             var result = new Dictionary<ToothPart, ToothPart>();
             ToothPartType type = forOrthoPlan ? ToothPartType.OrthoPlanRestorativeToothModel : ToothPartType.RestorativeToothModelBeforeAdaptation;
-            var required = new List<ToothPart>();
-            foreach (Tooth tooth in teeth ?? new List<Tooth>())
-            {
-                ToothPart model = tooth[ToothPartType.LibraryToothModel];
-                if (model != null && tooth[type] == null)
-                    required.Add(model);
-            }
+            List<ToothPart> required = AreCreateOrthoRestorativePlanToothModelCopiesRequired(jaw, teeth, false, forOrthoPlan);
             if (required.Count == 0)
                 return result;
             if (askUser && SolverenMessageBox.Show(ConfigBase.Translation.StringFormat("Ortho.GenerateOrthoRestorativeToothModelQuestion", ToothPart.GenerateUserConsolidatedReadableStringForListOfToothParts(required, "\n", null, true, false)),
@@ -42,5 +38,24 @@ namespace DentalProcessorControls.Ortho
             }
             return result;
         }
+
+        /// <summary>
+        /// The library tooth models of the teeth whose restorative tooth model (of the ortho plan with addOrtho, else the one
+        /// before adaptation) is still to be copied; addOccToServer changes nothing here.
+        /// </summary>
+        public static List<ToothPart> AreCreateOrthoRestorativePlanToothModelCopiesRequired(Jaw jaw, List<Tooth> teeth, bool addOccToServer, bool addOrtho)
+        {
+            ToothPartType type = addOrtho ? ToothPartType.OrthoPlanRestorativeToothModel : ToothPartType.RestorativeToothModelBeforeAdaptation;
+            return (teeth ?? new List<Tooth>()).Where(t => t[ToothPartType.LibraryToothModel] != null && t[type] == null).Select(t => t[ToothPartType.LibraryToothModel]).ToList();
+        }
+
+        /// <summary>
+        /// The report's form: creates the ortho plan's restorative tooth models of the teeth (of toothOfInterest only when given)
+        /// without asking; the plan id, the analysis and the other choices of the host's plan dialog are not part of it.
+        /// </summary>
+        public static Dictionary<ToothPart, ToothPart> CreateOrthoRestorativePlanIfRequiredAndOptionallyAskDoIt(Jaw jaw, List<Tooth> teeth, Tooth toothOfInterest, Window owner,
+            bool forceNewPlan = false, bool hideRapidCEDerivedFrom = false, bool allowEditingPlanId = false, Action<PlanningId> onPlanIdInput = null,
+            bool dontCreateNewPlanIfDerivedFromLocalIsCorrect = false, DentalServices.ServiceRequestReason serviceRequestReason = null, bool askIfAnalysisShouldBeRecalculated = true)
+            => CreateOrthoRestorativePlanIfRequiredAndOptionallyAskDoIt(jaw, toothOfInterest != null ? new List<Tooth> { toothOfInterest } : teeth, true, owner, false);
     }
 }

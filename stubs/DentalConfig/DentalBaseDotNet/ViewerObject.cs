@@ -103,6 +103,9 @@ public class ViewerObject : IDisposable
     public bool IsDisposedViewerObject { get; set; }
     public bool SerializationDisabled { get; set; }
     public int TriangleCount { get; set; }
+    // The mesh's volume as the host's kernel measured it (the stand-in keeps no triangles).
+    public double Volume { get; set; }
+    public double CalculateVolume(bool useSTLVolumeSigned) => Volume;
 
     // Holds other threads off the mesh until disposed; the stand-in's mesh is not shared, so nothing is held.
     public IDisposable GetMultiThreadModificationLock() => new NoModificationLock();
@@ -130,6 +133,7 @@ public class ViewerObject : IDisposable
 
     public List<string> GetMeshDataKeys() => meshData.Keys.ToList();
     public void ClearMeshData(string key) => meshData.Remove(key);
+    public void RemoveMeshData(string key) => meshData.Remove(key);
     public void ClearMeshData() => meshData.Clear();
     public Dictionary<string, string> GetMeshDataAsStrings() => meshData.ToDictionary(p => p.Key, p => p.Value?.ToString());
 

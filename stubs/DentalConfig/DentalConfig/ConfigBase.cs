@@ -69,6 +69,15 @@ namespace DentalConfig
             }
 
             public static Color GetWindowsMediaColor(string configKey) => ConfiguredColors.GetValueOrDefault(configKey);
+
+            // The brush of the XAML resource, else of the configured colour; false when neither is there.
+            public static bool TryGetBrushFromXamlOrConfig(string key, out System.Windows.Media.Brush brush)
+            {
+                brush = Application.Current?.TryFindResource(key) as System.Windows.Media.Brush;
+                if (brush == null && ConfiguredColors.TryGetValue(key, out Color color))
+                    brush = new System.Windows.Media.SolidColorBrush(color);
+                return brush != null;
+            }
         }
     }
 }

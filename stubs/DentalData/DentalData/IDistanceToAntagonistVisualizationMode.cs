@@ -16,4 +16,7 @@ public enum IDistanceToAntagonistVisualizationMode
     AnglesToAxis,
     BarDistanceToAnatomic,
     DistanceToAbutment,
+    Scale,
+    Veneers,
+    FractionToAntagonistAreaStatistics,
 }

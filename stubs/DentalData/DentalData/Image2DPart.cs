@@ -99,4 +99,9 @@ public class Image2DPart : ToothPart
 
     // A direction of the image's own axes in the scene, normalized.
     public Vec3 FromLocalCoordinateSystemDirectionNormalized(Vec3 direction) => MatrixToWorld.MultDirMatrix(direction).GetNormalized();
+    public System.Windows.Media.Color BackColor { get; set; }
+    public bool Gingiva { get; set; }
+    public bool IncludeGingiva { get; set; }
+    public bool IntersectsWithLowerJaw { get; set; }
+    public ScreenshotItemInformation ScreenshotItemInformation { get; set; }
 }

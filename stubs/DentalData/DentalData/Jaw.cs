@@ -184,6 +184,26 @@ public class Jaw : IJaw
 
     // The smile design settings read from a treatment image set (colours, field of view, mouth shading).
     public SmileDesignSettings smileDesignSettings;
+    public List<ToothPart> Parts => AllParts;
+    public List<ToothPart> ToothParts => AllParts;
+    public List<ToothPartType> AllPartTypes => AllParts.Select(p => p.PartType).Distinct().ToList();
+    // Parts without a tooth go to the jaw's first tooth, where the jaw keeps its parts.
+    public void AddParts(IEnumerable<ToothPart> parts)
+    {
+        foreach (ToothPart part in parts)
+            (part.Tooth ?? Teeth.FirstOrDefault())?.AddPart(part);
+    }
+    public string PatientId { get; set; }
+    public string PatientNameForDisplay { get; set; }
+    public string PracticeName { get; set; }
+    public PlanningId PlanningId { get; set; }
+    public ScreenshotsData ScreenshotsData { get; set; } = new();
+    public List<DentalData.SmileDesign.Helpers.SmileVideoGeneratedVideoMetaData> SmileVideoGeneratedVideoData { get; } = new();
+    public event EventHandler OnSmileVideoGeneratedVideoDataAdded;
+    public UserParameters UserParameters { get; } = new();
+    private readonly Dictionary<string, string> meshDataStrings = new();
+    public void SetMeshData_String(string key, string value) => meshDataStrings[key] = value;
+    public string GetMeshData_String(string key) => meshDataStrings.TryGetValue(key, out var v) ? v : null;
 
     public class SmileDesignSettings
     {
@@ -224,6 +244,8 @@ public class Jaw : IJaw
 
         // Whether the mouth is shaded on the preview.
         public bool IsMouthShadingEnabled;
+        public bool ForceSubmitObjectsToCloudBackend;
+        public List<KeyValuePair<ToothPart, MeshGeometryHashWithMatrix>> SolverenOrthoLastBackendUploadHash;
     }
 
     public Jaw()

@@ -8,6 +8,7 @@ public enum OrthoMoveableToothMode
     Moveable,
     FixedToothRoot,
     FixedToothCrown,
+    OVERLAY_MODE,
     // The names the ortho virtual setup gives the same modes.
     Auto = Default,
     True = Moveable,

@@ -11,7 +11,7 @@ public class PatientId
     public string Value { get; }
 
     // The jaw's id (the ortho backend id serves both purposes); a new one is stored when the jaw has none.
-    public static PatientId GetOrGenerate(Jaw jaw, PatientIdPurpose purpose)
+    public static PatientId GetOrGenerate(Jaw jaw, PatientIdPurpose purpose = default)
     {
         if (string.IsNullOrEmpty(jaw.PatientIdForSolverenOrthoBackend))
             jaw.PatientIdForSolverenOrthoBackend = Guid.NewGuid().ToString();

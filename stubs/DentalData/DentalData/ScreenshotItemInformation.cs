@@ -7,8 +7,10 @@ namespace DentalData
         public enum ScreenshotExportTargets
         {
             None = 0,
-            SmileDesignReport = 1,
+            SmileDesignReport = 8,
         }
+
+        public ScreenshotExportTargets ExportTargets { get; set; }
 
         public byte[] ScreenshotData { get; set; }
 

@@ -34,6 +34,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection SurgicalGuideAddRemoveStructuresProcessorToothPartsForCollisionDetection => new();
     public static ToothPartTypeCollection BlockingPartsForBoneReduction => new();
     public static ToothPartTypeCollection Pontics => new(ToothPartType.Pontic);
+    public static ToothPartTypeCollection RestorativePartsUsedForSmileCreatorReport => new(ToothPartType.Crown, ToothPartType.Veneer, ToothPartType.MasterCrown, ToothPartType.MasterVeneer);
     public static ToothPartTypeCollection OrthoPlanRestorativeToothModels => new(ToothPartType.OrthoPlanRestorativeToothModel);
     public static ToothPartTypeCollection RestorativeToothModelsBeforeAdaptation => new(ToothPartType.RestorativeToothModelBeforeAdaptation);
     public static ToothPartTypeCollection SegmentedToothPartTypes => new(ToothPartType.SegmentedTooth);

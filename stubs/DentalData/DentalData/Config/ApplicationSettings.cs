@@ -992,4 +992,21 @@ public static class ApplicationSettings
     public static bool SmileDesignSyncSecondaryVisualOptionsVisible { get; set; }
     public static bool SmileDesignOrientationLockCheckBoxVisible { get; set; }
     public static bool SmileDesignSollaDorShowSituScanOutline { get; set; }
+    public static string IconsDir { get; set; } = string.Empty;
+    public static string SmileDesignLogoDefaultFileNameDark { get; set; } = string.Empty;
+    public static string SmileDesignLogoDefaultFileNameLight { get; set; } = string.Empty;
+    public static bool SmileDesignGenerateReportAutomatically { get; set; }
+    public static int SmileDesignGenerateReportAutomaticallyDelayMS { get; set; }
+    public static bool SmileDesignAllowOrthoTreatmentReport { get; set; }
+    public static bool SmileDesignExportScreenshotsToSmileCreatorReport { get; set; }
+    public static bool OrthoCreateOrderButtonAlwaysClickable { get; set; }
+    public static System.Windows.Media.Color SmileDesignReportBackColorDark { get; set; }
+    public static System.Windows.Media.Color SmileDesignReportBackColorLight { get; set; }
+    public static string SmileDesignReportDraftTextDarkThemeColor { get; set; }
+    public static string SmileDesignReportDraftTextLightThemeColor { get; set; }
+    public static double SmileDesignRestoOrthoIdealToothMassLossRatio { get; set; }
+    public static bool SmileDesignSpawnDialogIfSollaDorPhotoNotPresentInReport { get; set; }
+    public static bool? SmileDesignWindowPDFAutoShowAfterExport { get; set; }
+    public static bool SolverenOrthoEnableAutomaticUploadOfRestorativeFeedback { get; set; }
+    public static bool UseRandomPatientId { get; set; }
 }

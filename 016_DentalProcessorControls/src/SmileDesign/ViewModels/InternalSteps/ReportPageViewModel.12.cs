@@ -9,7 +9,6 @@ using DentalConfig;
 using DentalConfig.Utils;
 using DentalData;
 using DentalData.Config;
-using DentalData.Jaw;
 using DentalGUIHelper;
 using DentalHelperLib;
 using DentalProcessorControls.Ortho;

@@ -1,17 +1,11 @@
 using DentalConfig;
 using DentalGUIHelper;
-using DentalProcessorControls.SmileDesign.DesignTool.ViewModel;
 using DentalProcessorControls.SmileDesign.Models;
-using DentalProcessorControls.SmileDesign.ViewModels.Agnostic;
 using DentalProcessorControls.SmileDesign.ViewModels.Report;
 using DentalProcessorControls.SmileDesign.ViewModels.Shared;
-using DentalProcessorControls.SmileDesign.Wizards;
 using DentalProcessorControls.Ortho;
 using DentalProcessors;
-using DentalProcessors.FaceImages;
 using DentalServices;
-using DentalServices.Hardware;
-using DentalServices.PlanningID.V1_5;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using System;
@@ -22,7 +16,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using ErrorReporting = DentalConfig.ErrorReporting;
 using DentalProcessors.ViewModels.Interface;
-using DentalProcessorControls.Views.Interface;
 
 namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 {
@@ -32,7 +25,8 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
         {
             SmileCreatorReport,
             OrthoPatientReport,
-            OrthoDoctorReport
+            OrthoDoctorReport,
+            SingleToothInspector
         }
 
         public enum SelectedContent
@@ -48,6 +42,9 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             Dark
         }
 
+        // Repeat of UpdateSelectedPreviewsAsync: the copy built is ReportPageViewModel.4.cs's, which also builds the content
+        // generator on first use.
+#if false
         /// <summary>
         /// Refreshes the selected report previews. On first use it also renders images, checks the
         /// plan and builds the content generator, which later calls reuse.
@@ -112,5 +109,6 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                 }
             }
         }
+#endif
     }
 }

@@ -7,34 +7,21 @@ using System.Printing;
 using System.Threading.Tasks;
 using System.Windows;
 using MaterialDesignThemes.Wpf;
-using ProgressIndicatorLibrary;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using DentalConfig;
 using DentalData;
 using DentalData.Config;
 using DentalGUIHelper;
-using DentalHelper;
-using DentalProcessorControls.SmileDesign.CommunicationClasses;
-using DentalProcessorControls.SmileDesign.Enums;
-using DentalProcessorControls.SmileDesign.ExtensionMethods;
-using DentalProcessorControls.SmileDesign.Main;
 using DentalProcessorControls.SmileDesign.Models;
 using DentalProcessorControls.SmileDesign.Utils;
-using DentalProcessorControls.SmileDesign.ViewModels.Config;
-using DentalProcessorControls.SmileDesign.ViewModels.HelperClasses;
 using DentalProcessorControls.SmileDesign.ViewModels.Report;
 using DentalProcessorControls.SmileDesign.ViewModels.Shared;
-using DentalProcessorControls.SmileDesign.ViewModels.SmileCreator;
-using DentalProcessorControls.SmileDesign.ViewModels.Text;
-using DentalProcessorControls.SmileDesign.Views.HelperWindows.GingivaEditor;
-using DentalProcessorControls.SmileDesign.Views.ObjectHandling.Shape2DForms.Shapes.Tooth;
 using DentalProcessorControls.SmileDesign.Views.Report;
+using Page = DentalProcessorControls.SmileDesign.Views.Report.Page;
 using DentalProcessorControls.SmileDesign.VisualSetups;
-using Vector = DentalData.Vector;
 using Point = System.Windows.Point;
 using Size = System.Windows.Size;
-using DentalProcessorControls.SmileDesign.Views.ObjectHandling.Card.Speech;
 
 namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 {

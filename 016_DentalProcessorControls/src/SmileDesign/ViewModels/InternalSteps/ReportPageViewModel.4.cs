@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using DentalConfig;
-using DentalConfig.Reporting.Printing;
 using DentalConfig.Utils;
 using DentalData;
 using DentalData.Config;
@@ -22,7 +21,6 @@ using DentalProcessorControls.SmileDesign.ViewModels.Report;
 using DentalProcessorControls.SmileDesign.ViewModels.Shared;
 using DentalProcessorControls.SmileDesign.Views.Report;
 using DentalProcessors;
-using DentalServices.VisualizationServices.Adapters;
 using Page = DentalProcessorControls.SmileDesign.Views.Report.Page;
 
 namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps

@@ -138,8 +138,8 @@ public partial class ReportPageViewModel : WizardStepBase
     DistanceToAntagonists control = new DistanceToAntagonists(this._model.Jaw);
     (new DentalToolWindowParameters((UserControl) control, "").Control as DistanceToAntagonists).CreateDistanceToAntagonist(false);
     control.Mode = visualizationMode;
-    ((Control) control).Background = (Brush) new SolidColorBrush(this.SelectedTheme == ReportTheme.Theme.Light ? ReportTheme.LightTheme(this.LightLogoPath).Background : ReportTheme.DarkTheme(this.DarkLogoPath).Background);
-    control.falseColors.ChangeTextBrushColor(this.SelectedTheme == ReportTheme.Theme.Light ? ReportTheme.LightTheme(this.LightLogoPath).Foreground : ReportTheme.DarkTheme(this.DarkLogoPath).Foreground);
+    ((Control) control).Background = (Brush) new SolidColorBrush(this.SelectedTheme == Theme.Light ? ReportTheme.LightTheme(this.LightLogoPath).Background : ReportTheme.DarkTheme(this.DarkLogoPath).Background);
+    control.falseColors.ChangeTextBrushColor(this.SelectedTheme == Theme.Light ? ReportTheme.LightTheme(this.LightLogoPath).Foreground : ReportTheme.DarkTheme(this.DarkLogoPath).Foreground);
     control.HideElementsForReportScreenshot();
     return control;
   }

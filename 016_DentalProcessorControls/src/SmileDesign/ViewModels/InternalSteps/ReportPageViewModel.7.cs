@@ -3,6 +3,7 @@ using DentalData;
 using DentalProcessorControls.SmileDesign.ViewModels.Report;
 using DentalProcessorControls.SmileDesign.ViewModels.Shared;
 using DentalProcessorControls.SmileDesign.Views.Report;
+using Page = DentalProcessorControls.SmileDesign.Views.Report.Page;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;

@@ -1,15 +1,12 @@
 using DentalBaseDotNet;
 using DentalConfig;
 using DentalData;
-using DentalHelperLib.Measurement;
 using DentalHelperLib.Ortho;
 using DentalProcessorControls.Ortho;
 using DentalProcessorControls.SmileDesign.Models;
-using DentalProcessorControls.SmileDesign.ViewModels.Commands;
 using DentalProcessorControls.SmileDesign.ViewModels.Report;
 using DentalProcessorControls.SmileDesign.ViewModels.Shared;
 using GalaSoft.MvvmLight;
-using LogicNP.FolderView.WPF.Components;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;

@@ -1,7 +1,6 @@
 using DentalConfig;
 using DentalData;
 using DentalProcessorControls.SmileDesign.ViewModels.Report;
-using DentalProcessorControls.SmileDesign.ViewModels.Report.TableContent;
 using DentalProcessorControls.SmileDesign.ViewModels.Shared;
 using DentalProcessorControls.SmileDesign.Views.Report;
 using System;
@@ -51,7 +50,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 
                 // Only the Light selection gets the light theme and logo. Any other value falls
                 // back to the dark theme.
-                var reportTheme = SelectedTheme == ReportThemeEnumeration.Light
+                var reportTheme = SelectedTheme == Theme.Light
                         ? ReportTheme.LightTheme(LightLogoPath)
                         : ReportTheme.DarkTheme(DarkLogoPath);
 

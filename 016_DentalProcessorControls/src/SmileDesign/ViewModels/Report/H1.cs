@@ -1,0 +1,9 @@
+namespace DentalProcessorControls.SmileDesign.ViewModels.Report
+{
+    /// <summary>
+    /// The text style of a report table cell (<see cref="TableContentViewModel.Cell.ViewModel"/>): a first-level heading.
+    /// </summary>
+    public class H1
+    {
+    }
+}

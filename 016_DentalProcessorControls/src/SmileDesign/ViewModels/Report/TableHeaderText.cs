@@ -1,0 +1,9 @@
+namespace DentalProcessorControls.SmileDesign.ViewModels.Report
+{
+    /// <summary>
+    /// The text style of a report table cell (<see cref="TableContentViewModel.Cell.ViewModel"/>): the header text of a table row.
+    /// </summary>
+    public class TableHeaderText
+    {
+    }
+}
