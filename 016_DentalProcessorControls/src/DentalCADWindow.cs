@@ -477,6 +477,11 @@ namespace DentalProcessorControls
     }
 
     public abstract List<FrameworkElement> AsyncAwaitHelperInMainWindowDisableTheseControlsWhileRunning { get; }
+
+    /// <summary>
+    /// Whether a step shows the window as busy (the smile design report while it builds its pages).
+    /// </summary>
+    public bool IsWaiting { get; set; }
     #endregion
 
     public abstract void MinimizeDicomViewer();

@@ -115,6 +115,28 @@ namespace DentalProcessorControls
 			RaisePropertyChanged(null);
 		}
 
+		/// <summary>
+		/// Sets the display up at once for a control that is never shown (the report draws it into its pages); without
+		/// showControls the mode controls are hidden.
+		/// </summary>
+		public void CreateDistanceToAntagonist(bool showControls)
+		{
+			DistanceToAntagonists_Loaded(this, null);
+			if (!showControls)
+				HideElementsForReportScreenshot();
+		}
+
+		/// <summary>
+		/// Leaves only the false colour legend visible, as the report shows it.
+		/// </summary>
+		public void HideElementsForReportScreenshot()
+		{
+			tbMiniMode.Visibility = Visibility.Collapsed;
+			comboType.Visibility = Visibility.Collapsed;
+			sliderMinMaxAngle.Visibility = Visibility.Collapsed;
+			visualizeSpecialModeSlider.Visibility = Visibility.Collapsed;
+		}
+
 		public void Dispose()
 		{
 			Loaded -= DistanceToAntagonists_Loaded;

@@ -9,6 +9,6 @@ namespace DentalConfig
             return true;
         }
 
-        public static bool SetClipboardText(string text, bool copy) => SetClipboardData(text, copy);
+        public static bool SetClipboardText(string text, bool copy = true) => SetClipboardData(text, copy);
     }
 }

@@ -49,6 +49,9 @@ namespace DentalConfig
 
         public static string GetMetaData(string key) => MetaData.GetValueOrDefault(key);
 
+        // Reports the error with the error report popup, without waiting for it.
+        public static void SendErrorReportWithPopupAllwaysFireAndForget(Exception ex) => HandleException(ex, showMessageBox: true);
+
         public static void HandleException(Exception ex, bool informAboutIssue, string additionalInfo, bool silent) => HandleException(ex, informAboutIssue, additionalInfo);
 
         // exceptionIfApproriate: whether the host may rethrow it (in its debug builds); the stand-in records it as the others.

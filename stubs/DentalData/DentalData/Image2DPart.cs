@@ -99,9 +99,23 @@ public class Image2DPart : ToothPart
 
     // A direction of the image's own axes in the scene, normalized.
     public Vec3 FromLocalCoordinateSystemDirectionNormalized(Vec3 direction) => MatrixToWorld.MultDirMatrix(direction).GetNormalized();
-    public System.Windows.Media.Color BackColor { get; set; }
+    public System.Drawing.Color BackColor { get; set; }
     public bool Gingiva { get; set; }
     public bool IncludeGingiva { get; set; }
     public bool IntersectsWithLowerJaw { get; set; }
     public ScreenshotItemInformation ScreenshotItemInformation { get; set; }
+
+    // The copy of the image the report shows (the image with its placement).
+    public Image2DPart CopyForSmileDesignReport() => new Image2DPart(Scene, this);
+
+    // The images that hang under this image, and the images under those.
+    public IEnumerable<T> GetDescendants<T>() where T : Image2DPart
+    {
+        foreach (T child in (Jaw?.AllParts ?? new List<ToothPart>()).OfType<T>().Where(i => i.ParentImage == this))
+        {
+            yield return child;
+            foreach (T descendant in child.GetDescendants<T>())
+                yield return descendant;
+        }
+    }
 }

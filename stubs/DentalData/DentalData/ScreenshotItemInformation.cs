@@ -18,5 +18,10 @@ namespace DentalData
         public bool IsValid => ScreenshotData != null;
 
         public string UserDefinedCommentForCaption { get; set; }
+
+        // The number the screenshot is shown under in the report's image layout.
+        public string ImageNumber { get; set; }
+
+        public System.Drawing.Image Screenshot { get; set; }
     }
 }

@@ -3,5 +3,7 @@ namespace DentalData
 {
     public class ScreenshotsSettings
     {
+        // The colour the screenshot's background is cleared with.
+        public System.Drawing.Color BackgroundColor { get; set; }
     }
 }

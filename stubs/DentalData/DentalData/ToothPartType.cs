@@ -546,5 +546,6 @@ namespace DentalData
         TOOTH_PART_TYPE_VENEER_TOOTH_FINISH_LINE = -6315,
         VeneerOrthoCutback = -6316,
         VeneerRestorativeCutback = -6317,
+        SceneImage = -6318,
     }
 }

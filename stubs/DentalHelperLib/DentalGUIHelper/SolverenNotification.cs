@@ -50,6 +50,9 @@ namespace DentalGUIHelper
             => Show(textOrKeyword, titleKeyword, image, autoHide);
 
         /// <summary>A notification with an icon and action buttons; the id names it for the host's settings.</summary>
+        public static void Show(string text, string title, System.Windows.Media.ImageSource icon, bool isCloseButtonVisible = true, bool reducedDuration = false)
+            => Show(text, title, icon, !isCloseButtonVisible || reducedDuration, null, null);
+
         public static void Show(string text, string title, System.Windows.Media.ImageSource icon, bool autoHide, string notificationId, List<SolverenNotificationAction> actions)
         {
             lock (Shown)

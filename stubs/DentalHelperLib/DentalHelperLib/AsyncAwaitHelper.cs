@@ -316,7 +316,7 @@ namespace DentalHelperLib
         }
 
         // endIndicator: whether the helper shows the run as ended afterwards; tokenSource is cancelled when the user cancels the run.
-        public async Task<T> AddExternalTaskAndAwait<T>(Task<T> task, bool endIndicator, CancellationTokenSource tokenSource)
+        public async Task<T> AddExternalTaskAndAwait<T>(Task<T> task, bool endIndicator, CancellationTokenSource tokenSource = null)
         {
             System.Windows.RoutedEventHandler cancel = (s, e) => tokenSource?.Cancel();
             CancelButtonClickedByInHelperControlUser += cancel;

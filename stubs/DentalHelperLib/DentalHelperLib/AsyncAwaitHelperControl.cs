@@ -14,6 +14,9 @@ namespace DentalHelperLib
         }
 
         public event RoutedEventHandler Canceled;
+
+        // Whether the control offers its cancel button.
+        public bool CanBeCanceled { get; set; }
         public System.Windows.Controls.ProgressBar ProgressBar { get; } = new System.Windows.Controls.ProgressBar();
     }
 }

@@ -8,5 +8,8 @@ namespace DentalHelperLib
         public float[] ColorScale { get; set; }
 
         public string[] LabelDescriptions { get; set; }
+
+        // The legend's texts are drawn in the colour.
+        public void ChangeTextBrushColor(System.Windows.Media.Color color) => Foreground = new System.Windows.Media.SolidColorBrush(color);
     }
 }

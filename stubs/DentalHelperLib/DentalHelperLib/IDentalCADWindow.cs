@@ -14,6 +14,12 @@ namespace DentalHelperLib
 
         void ShowScreenshotImageEditor(object sender, EventArgs e);
 
+        Task<KeyValuePair<SaveSceneResult, string>> SaveSceneToProjectDirAsync(bool askUserIfHeWantsToSave = false, bool askUserToContinueWithoutSavingIfProblemsOccur = true,
+            string useThisPostfixForFileName = null, SaveSceneFlags flags = SaveSceneFlags.None, bool useAwait = true, int? automaticallyOverwriteSceneMode = null);
+
+        // The open tool window of the control type (activated when asked), null when none is open.
+        object IsToolWindowOpen(Type type, bool activateIfAvailableAndOpen, int maxVisualTreeDepth) => null;
+
         public struct ColorScanButtonEventArgs
         {
         }

@@ -7,6 +7,9 @@ namespace DentalHelperLib
 {
     public static class Printer
     {
+        // The PDF printer of the machine; the stand-in has none that writes files.
+        public static PdfPrinter DefaultPdfPrinter { get; } = new PdfPrinter();
+
         public static void Print(Visual visual)
         {
             PrintDialog dialog = new PrintDialog();

@@ -6,5 +6,6 @@ namespace DentalHelperLib
         SollaDorDrawMode,
         None,
         Default,
+        NormalMode,
     }
 }

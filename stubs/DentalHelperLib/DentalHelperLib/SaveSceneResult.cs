@@ -3,6 +3,9 @@ namespace DentalHelperLib
 {
     public enum SaveSceneResult
     {
-        Ok
+        Ok,
+        Success = Ok,
+        Cancelled,
+        CanceledFitChecker,
     }
 }

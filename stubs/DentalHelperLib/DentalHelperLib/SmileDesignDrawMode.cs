@@ -6,5 +6,7 @@ namespace DentalHelperLib
         Off,
         Final,
         None,
+        Default,
+        NormalMode,
     }
 }

@@ -74,8 +74,9 @@ namespace DentalServices
             => Task.FromResult(Tuple.Create(_jaw, (FiposResult)null));
 
         // Sends the restorative parts of the case to the backend; not sent without it.
-        public Task<Tuple<bool, string>> UploadRestorativeFeedBackAsync(IJaw jaw, List<ToothPart> parts, string caseNo, AsyncOperationWatchDog watchDog, bool automatic,
-            CancellationToken cancellationToken, ServiceRequestReason reason)
-            => Task.FromResult(Tuple.Create(false, (string)null));
+        // The backend's answer is whether it took the parts and the simulation id it gave the plan.
+        public Task<(bool, DentalData.PlanningIdOrtho)> UploadRestorativeFeedBackAsync(IJaw jaw, List<ToothPart> parts, string caseName, AsyncOperationWatchDog operationWatchDog,
+            bool runWithoutUserInteraction, CancellationToken cancellationToken, ServiceRequestReason serviceRequestReason)
+            => Task.FromResult((false, (DentalData.PlanningIdOrtho)null));
     }
 }

@@ -5,6 +5,7 @@ namespace DentalServices
     public enum OrthoFiposGeneratorBackendState
     {
         None,
+        Initialized,
         CreatedSegmentedAlf,
         CreatedRestorativesAlf,
         CreatedOrthoFiposAlf,

@@ -20,5 +20,16 @@ namespace DentalServices
         public DateTime TimeStampUtc { get; } = DateTime.UtcNow;
 
         public string ToSessionEventString() => Reason;
+
+        // The status text shown for the request while it runs.
+        public string Message { get; set; }
+
+        // Raised when the status text is to be shown (UpdateTextBlock).
+        public event EventHandler MessageChanged;
+
+        public void UpdateTextBlock() => MessageChanged?.Invoke(this, EventArgs.Empty);
+
+        // The path of the lower jaw image the request made; the stand-in's requests make none.
+        public string GetLowerJawPath() => null;
     }
 }

@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading.Tasks;
 using DentalBaseDotNet;
 using DentalData;
 using DentalData.SmileDesign;
+using DentalData.SmileDesign.Helpers;
 using DentalHelperLib;
 using DentalProcessorControls.SmileDesign.Utils;
+using DentalProcessorControls.SmileDesign.VisualSetups;
 
 namespace DentalProcessorControls.SmileDesign.Models
 {
@@ -346,6 +349,45 @@ namespace DentalProcessorControls.SmileDesign.Models
         /// The smile lines found on the photo; null while none are.
         /// </summary>
         public SmileLines GetSmileLines() => _smileLines;
+
+        #endregion
+
+        #region report
+
+        /// <summary>
+        /// The camera, description and overview choice of each realistic preview image the report shows.
+        /// </summary>
+        public Dictionary<Image2DPart, CameraAssignment> CameraAssignments { get; } = new Dictionary<Image2DPart, CameraAssignment>();
+
+        public Dictionary<Image2DPart, string> DescriptionAssignments { get; } = new Dictionary<Image2DPart, string>();
+
+        public Dictionary<Image2DPart, bool> OnOverview { get; } = new Dictionary<Image2DPart, bool>();
+
+        /// <summary>
+        /// The smile curves among the helpers of the jaw.
+        /// </summary>
+        public List<ToothPart> SmileCurves => Helpers.All.OfType<HelperCurve>().Cast<ToothPart>().ToList();
+
+        /// <summary>
+        /// The background colour the scene is drawn with.
+        /// </summary>
+        public System.Drawing.Color CurrentScanBackColor => Scene?.BackColor ?? System.Drawing.Color.Empty;
+
+        /// <summary>
+        /// Restorations are submitted to the ortho backend as a plan (with a planning id) in the ortho mode only.
+        /// </summary>
+        public bool IsSubmitRestorationsEnabled => DentalData.Config.ApplicationSettings.SolverenOrthoMode;
+
+        /// <summary>
+        /// Shows the parts the report is made of (the "Report" visual setup); with redraw the scene is drawn at once.
+        /// </summary>
+        public Task SetupVisualization(bool redraw)
+        {
+            VisualSetupManager.Instance.ChangeSetup("Report");
+            if (redraw)
+                Scene?.EnforceDrawSoon();
+            return Task.CompletedTask;
+        }
 
         #endregion
 

@@ -16,7 +16,7 @@ namespace DentalProcessorControls.SmileDesign.Models
 
         public SmileDesignUserSettingsContext(string configFileName)
         {
-            string dir = DentalData.Config.ApplicationSettings.Provider.UserSettingsStorageDir;
+            string dir = DentalData.Config.ApplicationSettings.UserSettingsStorageDir;
             FileName = Path.Combine(string.IsNullOrEmpty(dir) ? DentalData.Config.ApplicationSettings.Provider.ConfigDir : dir, configFileName + ".xml");
         }
 

@@ -346,6 +346,22 @@ namespace DentalProcessorControls.SmileDesign.Utils
         /// Shows or hides the teeth intended for restorations (the teeth that carry a part to edit) and, when asked, the
         /// mouth; updateAllOtherViews redraws the jaw's scene.
         /// </summary>
+        /// <summary>
+        /// The parts submitted to the ortho backend as the restorations of a plan: the parts of interest for editing, those
+        /// stored in the jaw included.
+        /// </summary>
+        public static List<ToothPart> GetToothPartsForSubmitObjectsToCloudBackend(Jaw jaw)
+            => jaw == null ? new List<ToothPart>() : GetObjectsOfInterestForEditing(jaw, includeSmileDesignEditingPartsStoredInJaw: true);
+
+        /// <summary>
+        /// The name of the printer the user picks in the print dialog; empty when the dialog is cancelled.
+        /// </summary>
+        public static string GetPrinterNameWithDialog(System.Windows.Window owner)
+        {
+            var dialog = new System.Windows.Controls.PrintDialog();
+            return dialog.ShowDialog() == true ? dialog.PrintQueue?.FullName ?? string.Empty : string.Empty;
+        }
+
         public static void UpdateVisibilitiesForTeethIntendedForRestorations(Jaw jaw, bool showTeethIntendedForRestorations, bool updateAllOtherViews, bool showOrHideMouth)
         {
             if (jaw == null)

@@ -1000,8 +1000,8 @@ public static class ApplicationSettings
     public static bool SmileDesignAllowOrthoTreatmentReport { get; set; }
     public static bool SmileDesignExportScreenshotsToSmileCreatorReport { get; set; }
     public static bool OrthoCreateOrderButtonAlwaysClickable { get; set; }
-    public static System.Windows.Media.Color SmileDesignReportBackColorDark { get; set; }
-    public static System.Windows.Media.Color SmileDesignReportBackColorLight { get; set; }
+    public static System.Drawing.Color SmileDesignReportBackColorDark { get; set; }
+    public static System.Drawing.Color SmileDesignReportBackColorLight { get; set; }
     public static string SmileDesignReportDraftTextDarkThemeColor { get; set; }
     public static string SmileDesignReportDraftTextLightThemeColor { get; set; }
     public static double SmileDesignRestoOrthoIdealToothMassLossRatio { get; set; }

@@ -36,6 +36,9 @@ public class IntermediateStep
 
     public bool? IsReadOnly { get; set; }
 
+    // The step's alignment may be completed as the planning.
+    public bool IsReadyForPlanning { get; set; }
+
     public string FileOrigin { get; set; }
 
     public string FiPosRequestId { get; set; }

@@ -9,6 +9,7 @@ using DentalProcessorControls.SmileDesign.VisualSetups;
 using DentalProcessorControls.SmileDesign.Views.Report;
 using DentalProcessors;
 using DentalServices;
+using DentalServices.Orthodontics;
 using MaterialDesignThemes.Wpf;
 using GalaSoft.MvvmLight.Threading;
 using System;
@@ -31,9 +32,11 @@ public partial class ReportPageViewModel : WizardStepBase
     /// <summary>
     /// Builds the header and footer data for one report page. Both ortho report types force
     /// horizontal orientation over the user's choice. An unlisted report type keeps the selected
-    /// orientation and gets an empty name and empty logo paths.
+    /// orientation and gets an empty name and empty logo paths. The steps call it for an overview page also as hideHeaderFooter
+    /// or needsFullExaggerationIntro; hasHeader names a page without header, which the page view model has no switch for.
     /// </summary>
-    private PageViewModel CreatePageViewModel(int pageNumber, ReportType reportType, bool isOverviewPage = false)
+    private PageViewModel CreatePageViewModel(int pageNumber, ReportType reportType, bool isOverviewPage = false, bool hideHeaderFooter = false,
+        bool needsFullExaggerationIntro = false, bool hasHeader = true)
     {
         Orientation orientation = SelectedOrientation;
         string reportTypeName = string.Empty;
@@ -83,7 +86,7 @@ public partial class ReportPageViewModel : WizardStepBase
             Orientation = orientation,
             QRCode = QrCode?.ToBitmapSource(),
             ReportTypeName = reportTypeName,
-            IsOverviewPage = isOverviewPage,
+            IsOverviewPage = isOverviewPage || hideHeaderFooter || needsFullExaggerationIntro,
             PlanningIdExists = _model.Jaw.PlanningId is PlanningIdSmileDesign or PlanningIdOrtho,
             PlanningIdName = _model.Jaw.PlanningId is PlanningIdSmileDesign ? ConfigBase.Translation["SmileDesign.Report.Footer.PlanningId.InitialRestorations"] : ConfigBase.Translation["SmileDesign.Report.Footer.PlanningId.AlignedRestorations"],
             PlanningId = _model.Jaw.PlanningId != null ? _model.Jaw.PlanningId.ToString() : "",
@@ -335,7 +338,7 @@ public partial class ReportPageViewModel : WizardStepBase
             onOverview.TryGetValue(imagePart, out bool onOverview1);
 
             // Process images ImageNumber
-            var criticalMode = new CriticalModeLock(_model, _model.CurrentCriticalModeProperties);
+            var criticalMode = new CriticalModeLock(true);
 
             (bool failed, bool success) = await ProcessImageNumberForImagePartAndUploadScreenshot(imagePart, Description, onOverview1, _model.CurrentScanBackColor);
             if (failed)

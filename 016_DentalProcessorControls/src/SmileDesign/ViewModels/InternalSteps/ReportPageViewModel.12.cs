@@ -95,7 +95,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                 for (int runCounter = 0; repeat; runCounter++)
                 {
                     ErrorReporting.AddSessionEventForDentalCADRPC($"SmileCreator.ReportPageViewModel.Activate.GenerateRealisticPreviewImageWithErrorCheck(Run={runCounter + 1})", false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "GenerateRealisticPreviewImagesWithErrorCheck", null, serviceRequestReason?.ToSessionEventString());
-                    List<(Image2DPart, bool)> newRealistcPreviews = await _model.GenerateRealisticPreviewImages(null, null, hashStrs, previewKeys, messageType, false, addDefaultPreviews: true, hideLowerJaw, updateSceneImage, serviceRequestReason: serviceRequestReason, cts: cts);
+                    List<(Image2DPart, bool)> newRealistcPreviews = await _model.GenerateRealisticPreviewImages(null, null, hashStrs, previewKeys, messageType, false, true, hideLowerJaw, updateSceneImage, false, serviceRequestReason: serviceRequestReason, cts: cts);
                     bool messageFailed;
                     // If the number of previews differs from the number of keys, the run counts as
                     // failed whatever each entry reports.
@@ -241,12 +241,12 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                 // restore them.
                 List<KeyValuePair<ToothPart, MeshGeometryHashWithMatrix>> lastUploadHash = _model.Jaw.smileDesignSettings?.SolverenOrthoLastBackendUploadHash;
                 PlanningId oldPlanningIdBase = _model.Jaw.PlanningId;
-                List<KeyValuePair<ToothPart, MeshGeometryHashWithMatrix>> newUploadHash = SmileDesignUtils.GenerateMeshGeometryHashWithMatrixList("SubmitObjectsToCloudBackend", _model?.Jaw);
+                List<KeyValuePair<ToothPart, MeshGeometryHashWithMatrix>> newUploadHash = GenerateMeshGeometryHashWithMatrixList("SubmitObjectsToCloudBackend");
                 // The settings object is created here so the new upload hash has somewhere to be
                 // stored.
                 if (_model.Jaw.smileDesignSettings == null)
                 {
-                    _model.Jaw.smileDesignSettings = new SmileDesignSettings();
+                    _model.Jaw.smileDesignSettings = new Jaw.SmileDesignSettings();
                 }
                 _model.Jaw.smileDesignSettings.SolverenOrthoLastBackendUploadHash = newUploadHash;
                 _model.Jaw.smileDesignSettings.ForceSubmitObjectsToCloudBackend = false;
@@ -267,7 +267,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                 SmileDesignDrawMode smileDesignBeforeSave = RenderEffectProvider.SmileDesignDrawMode;
                 RenderEffectProvider.SetDrawModes(RenderEffectDrawMode.Default, SmileDesignDrawMode.Default);
                 // The saved project name gets "-PlanningID-" followed by the new planning id.
-                var saveResult = await (Application.Current.MainWindow as IDentalCADWindow).SaveSceneToProjectDirAsync(fadeOperation: false, updateLastProjectWindowToCurrent: true, "-PlanningID-" + _model.Jaw.PlanningId?.ToString());
+                var saveResult = await (Application.Current.MainWindow as IDentalCADWindow).SaveSceneToProjectDirAsync(false, true, "-PlanningID-" + _model.Jaw.PlanningId?.ToString());
                 RenderEffectProvider.SetDrawModes(renderModeBaseBeforeSave, smileDesignBeforeSave);
                 // On cancel, the planning id and upload hash go back to their earlier values, so
                 // the incremented number is not kept.

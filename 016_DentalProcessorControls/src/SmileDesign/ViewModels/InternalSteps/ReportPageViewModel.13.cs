@@ -41,7 +41,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 				SolverenAppInfo.StatisticsLogUsage("SmileCreator.SubmitObjectsToCloudBackendOrtho");
 				if (!CheckIfSubmitRestorativesCanBeExecuted(true))
 				{
-					ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend.SubmitRestorativesCannotBeExecuted", autoDisposeEvents: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
+					ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend.SubmitRestorativesCannotBeExecuted", logToSessionEvent: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
 				}
 				else
 				{
@@ -78,8 +78,8 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 						sanitizationService.EnsureThatAllSegmentedAndOrthoGingivaPartsAreAssignedToAllToothInTheJaw(_model.Jaw, toothParts);
 					}
 					sanitizationService.EstimateAxesIfNotSet(_model.Jaw, toothParts);
-					ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend", autoDisposeEvents: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
-					(bool success, PlanningIdOrtho resultPlanningId) = await orthoFiposGenerator.UploadRestorativeFeedBackAsync(_model.Jaw, toothParts, _currentStep.FiPosRequestId, new AsyncOperationWatchDog(), shouldAbort: true, CancellationToken.None, reason);
+					ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend", logToSessionEvent: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
+					(bool success, PlanningIdOrtho resultPlanningId) = await orthoFiposGenerator.UploadRestorativeFeedBackAsync(_model.Jaw, toothParts, _currentStep.FiPosRequestId, new AsyncOperationWatchDog(), true, CancellationToken.None, reason);
 					if (!success)
 					{
 						// The random patient id hint is shown only when that setting is on.
@@ -88,11 +88,11 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 						{
 							SolverenMessageBox.Show(ConfigBase.Translation["SmileDesign.Report.SubmitRestorativesToCloudBackendOrtho.RandomPatientIDActive.Message"], ConfigBase.Translation["SmileDesign.Report.SubmitRestorativesToCloudBackendOrtho.RandomPatientIDActive.Title"], MessageBoxButton.OK, MessageBoxImage.Hand);
 						}
-						ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend.UploadRestorativeFeedbackFailed", autoDisposeEvents: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
+						ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend.UploadRestorativeFeedbackFailed", logToSessionEvent: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
 					}
 					else
 					{
-						ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend.Ended", autoDisposeEvents: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
+						ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend.Ended", logToSessionEvent: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
 						SolverenAppInfo.StatisticsLogUsage("SmileCreator.SubmitObjectsToCloudBackend.Ended");
 						if (resultPlanningId != null)
 						{
@@ -104,7 +104,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 							// back after it. The file name gets the suffix "-SimulationID-" plus
 							// the id, so planning id 1234 gives "-SimulationID-1234". The call
 							// never overwrites an existing scene and asks the user.
-							KeyValuePair<SaveSceneResult, string> autoSaveSceneResult = await (Application.Current.MainWindow as IDentalCADWindow).SaveSceneToProjectDirAsync(overwriteExistingScene: false, askUser: true, "-SimulationID-" + $"{resultPlanningId}");
+							KeyValuePair<SaveSceneResult, string> autoSaveSceneResult = await (Application.Current.MainWindow as IDentalCADWindow).SaveSceneToProjectDirAsync(false, true, "-SimulationID-" + $"{resultPlanningId}");
 							RenderEffectProvider.SetDrawModes(currentRenderEffectDrawMode, currentSmileDesignDrawMode);
 							// Only a cancel from the fit checker rolls back the planning id and
 							// upload hashes captured before the upload. Any other save failure
@@ -131,7 +131,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 						}
 						else
 						{
-							ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend.PlanningID.NoValue", autoDisposeEvents: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
+							ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend.PlanningID.NoValue", logToSessionEvent: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
 							SolverenNotification.Show("SmileDesign.Report.SubmitObjectsToCloudBackend.PushFeedback.Failed.Message", "SmileDesign.Report.SubmitObjectsToCloudBackend.PushFeedback.Failed.Title", MessageBoxImage.Hand);
 						}
 					}

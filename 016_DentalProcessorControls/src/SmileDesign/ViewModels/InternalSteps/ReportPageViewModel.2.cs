@@ -270,7 +270,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             {
                 // The hash stored at the last upload is compared with one built from the current
                 // parts; any mismatched or changed part keeps the ID marked as not current.
-                var result = DentalData.Utils.MeshGeometryHashWithMatrixForToothPartList.CompareSortedMeshGeometryHashWithMatrixLists(_model.Jaw.smileDesignSettings.SolverenOrthoLastBackendUploadHash, SmileDesignUtils.GenerateMeshGeometryHashWithMatrixList("SubmitObjectsToCloudBackend", _model?.Jaw));
+                var result = DentalData.Utils.MeshGeometryHashWithMatrixForToothPartList.CompareSortedMeshGeometryHashWithMatrixLists(_model.Jaw.smileDesignSettings.SolverenOrthoLastBackendUploadHash, GenerateMeshGeometryHashWithMatrixList("SubmitObjectsToCloudBackend"));
                 if (result["MismatchedParts"].Count > 0 || result["ChangedParts"].Count > 0)
                 {
                     // One notification per part: mismatched parts are shown as they are, while
@@ -321,7 +321,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             // left.
             if (IsActive && SmileDesignGenerateReportAutomatically)
             {
-                UpdateSelectedPreviewFireAndForget_ScheduleUpdate();
+                UpdateSelectedPreviewFireAndForget_ScheduleUpdate(false);
             }
         }
 
@@ -329,7 +329,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
         {
             ServiceRequestReason serviceRequestReason = new ServiceRequestReason("SmileCreator.ReportPageViewModel.Activate.GenerateRealisticPreviewImageWithErrorCheck");
 
-            await GenerateRealisticPreviewImagesWithErrorCheck(true, serviceRequestReason, null);
+            await GenerateRealisticPreviewImagesWithErrorCheck(serviceRequestReason, true, null);
         }
 
         /// <summary>
@@ -345,7 +345,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             }
 
             var parts = SmileDesignUtils.GetToothPartsForSubmitObjectsToCloudBackend(jaw);
-            ConfigBase.ErrorReporting.AddSessionEvent($"SmileDesignPhotoService.GeneratingHashString(Reason=\"{reason}\", Parts=\"{ToothPart.GenerateSessionInfoConsolidatedStringForListOfToothParts(parts)}");
+            ErrorReporting.AddSessionEvent($"SmileDesignPhotoService.GeneratingHashString(Reason=\"{reason}\", Parts=\"{ToothPart.GenerateSessionInfoConsolidatedStringForListOfToothParts(parts)}");
 
             return MeshGeometryHashWithMatrixForToothPartList.GetSortedMeshGeometryHashWithMatrixListForToothPartList(parts);
         }
@@ -394,7 +394,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                     ConfigBase.Translation[problem],
                     ConfigBase.Translation[captionTranslationKey],
                     button: MessageBoxButton.OK,
-                    messageBoxImage: MessageBoxImage.Error);
+                    icon: MessageBoxImage.Error);
             }
 
             return false;
@@ -481,7 +481,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 
                 // A backend that has not reached Initialized stops the upload with only a session
                 // event and no user message.
-                if (backend.BackendState < OrthoFiposGenerator.State.Initialized)
+                if (backend.BackendState < OrthoFiposGeneratorBackendState.Initialized)
                 {
                     ErrorReporting.AddSessionEventForDentalCADRPC($"SmileCreator.ReportPageViewModel.Activate.SubmitRestorativesToCloudBackend.Failed.FiposStepNotDone", false, serviceRequestReason: serviceRequestReason.ToSessionEventString());
                     return;

@@ -424,7 +424,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             {
                 VisualSetupManager.Instance.ChangeSetup("Report");
                 SmileDesignUtils.UpdateVisibilitiesForTeethIntendedForRestorations(_model.Jaw,
-                        includeAttachments: false, includeHiddenElements: true, refreshStatistics: true);
+                        false, true, false);
             }
 
             // Clearing the pages makes generation available again and closes the print and export

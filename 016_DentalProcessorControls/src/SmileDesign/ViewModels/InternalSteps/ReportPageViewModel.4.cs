@@ -12,6 +12,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using DentalConfig;
 using DentalConfig.Utils;
+using DentalConfig.Utils.FileUtils;
 using DentalData;
 using DentalData.Config;
 using DentalGUIHelper;
@@ -21,6 +22,7 @@ using DentalProcessorControls.SmileDesign.ViewModels.Report;
 using DentalProcessorControls.SmileDesign.ViewModels.Shared;
 using DentalProcessorControls.SmileDesign.Views.Report;
 using DentalProcessors;
+using DentalServices.VisualizationServices.Adapters;
 using Page = DentalProcessorControls.SmileDesign.Views.Report.Page;
 
 namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
@@ -256,7 +258,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
         {
             // When the ortho report cannot be submitted, the attempt is only logged and no preview
             // is built.
-            if (IncludeOrthoReport && !CheckIfSubmitRestorativesCanBeExecuted(preventDialog: true))
+            if (IncludeOrthoReport && !CheckIfSubmitRestorativesCanBeExecuted(false))
             {
                 ErrorReporting.AddSessionEvent("SmileCreator.ReportPageViewModel.UpdateSelectedPreviewsAsync.ReportGenerationCannotBeExecuted");
             }
@@ -324,7 +326,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             await UpdateSelectedPreviewsAsync(updateVisualSetupIfSuccessful: true);
         }
 
-        public async Task UpdateSelectedPreviewsAsync(bool updateVisualSetupIfSuccessful)
+        public async Task UpdateSelectedPreviewsAsync(bool updateVisualSetupIfSuccessful = true)
         {
             // Each call takes a new id and snapshots the dirty counter. After every await, a call
             // whose id is no longer current stops, so only the newest update publishes pages.
@@ -363,6 +365,13 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                 // IsWaiting stay set for the newer call to clear.
                 if (currentEventId != _updateEventId)
                     return;
+
+                // The content generator is built on first use and reused by later updates.
+                if (_contentGenerator == null)
+                {
+                    _contentGenerator = new ContentGenerator(_model) { EnforceScreenshotClearColorAlphaToZero = !IsPlanningIDCurrent };
+                    _contentGenerator.DeepCopySmileDesign(_model);
+                }
 
                 if (updateVisualSetupIfSuccessful)
                 {

@@ -71,7 +71,7 @@ public partial class ReportPageViewModel : WizardStepBase
       return false;
     bool firstAvailable;
     bool secondAvailable;
-    List<List<int>> areaMappings;
+    List<int> areaMappings;
     List<int> usedIndicesInAreaMapping;
     SmileDesignUtils.CheckSegmentationAvailable(this._model.Jaw, out firstAvailable, out secondAvailable, out areaMappings, out usedIndicesInAreaMapping);
     // Both segmentation results must be available.

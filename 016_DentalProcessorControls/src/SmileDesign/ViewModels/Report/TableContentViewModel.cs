@@ -60,6 +60,8 @@ public class TableContentViewModel : PageContentViewModel
 
     public void AddColumn() => _columnDefinitions.Add(new GridLength());
     public void AddColumn(double value, GridUnitType type) => _columnDefinitions.Add(new GridLength(value, type));
+    // The steps give equal columns as AddColumn(1): a share of the width.
+    public void AddColumn(double value) => _columnDefinitions.Add(new GridLength(value, GridUnitType.Star));
 
 
     public class Cell
