@@ -54,7 +54,7 @@ namespace DentalProcessorControls.Ortho
         /// without asking; the plan id, the analysis and the other choices of the host's plan dialog are not part of it.
         /// </summary>
         public static Dictionary<ToothPart, ToothPart> CreateOrthoRestorativePlanIfRequiredAndOptionallyAskDoIt(Jaw jaw, List<Tooth> teeth, Tooth toothOfInterest, Window owner,
-            bool forceNewPlan = false, bool hideRapidCEDerivedFrom = false, bool allowEditingPlanId = false, Action<PlanningId> onPlanIdInput = null,
+            bool forceNewPlan = false, bool hideRapidCEDerivedFrom = false, bool allowEditingPlanId = false, Action<DentalData.Midas.PlanningId> onPlanIdInput = null,
             bool dontCreateNewPlanIfDerivedFromLocalIsCorrect = false, DentalServices.ServiceRequestReason serviceRequestReason = null, bool askIfAnalysisShouldBeRecalculated = true)
             => CreateOrthoRestorativePlanIfRequiredAndOptionallyAskDoIt(jaw, toothOfInterest != null ? new List<Tooth> { toothOfInterest } : teeth, true, owner, false);
     }

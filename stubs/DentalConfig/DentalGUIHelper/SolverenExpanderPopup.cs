@@ -1,7 +1,7 @@
-// Stand-in for the CAD host's DentalGUIHelper.SolverenExpanderPopup: a frame in the host's style around an expander (here a plain content control).
+// Stand-in for the CAD host's DentalGUIHelper.SolverenExpanderPopup: an expander in the host's style (a plain expander here; a frame around another expander, or the expander itself).
 namespace DentalGUIHelper
 {
-    public class SolverenExpanderPopup : System.Windows.Controls.ContentControl
+    public class SolverenExpanderPopup : System.Windows.Controls.Expander
     {
     }
 }

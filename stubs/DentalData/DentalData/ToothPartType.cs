@@ -547,5 +547,8 @@ namespace DentalData
         VeneerOrthoCutback = -6316,
         VeneerRestorativeCutback = -6317,
         SceneImage = -6318,
+        ResultPlanned = -6400,
+        OrthoSegmented = -6401,
+        Curve = -6402,
     }
 }

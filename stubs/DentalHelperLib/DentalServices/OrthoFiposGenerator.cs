@@ -75,8 +75,8 @@ namespace DentalServices
 
         // Sends the restorative parts of the case to the backend; not sent without it.
         // The backend's answer is whether it took the parts and the simulation id it gave the plan.
-        public Task<(bool, DentalData.PlanningIdOrtho)> UploadRestorativeFeedBackAsync(IJaw jaw, List<ToothPart> parts, string caseName, AsyncOperationWatchDog operationWatchDog,
+        public Task<(bool, DentalData.Midas.PlanningIdOrtho)> UploadRestorativeFeedBackAsync(IJaw jaw, List<ToothPart> parts, string caseName, AsyncOperationWatchDog operationWatchDog,
             bool runWithoutUserInteraction, CancellationToken cancellationToken, ServiceRequestReason serviceRequestReason)
-            => Task.FromResult((false, (DentalData.PlanningIdOrtho)null));
+            => Task.FromResult((false, (DentalData.Midas.PlanningIdOrtho)null));
     }
 }

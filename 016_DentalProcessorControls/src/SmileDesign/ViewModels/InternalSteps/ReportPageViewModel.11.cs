@@ -1,5 +1,6 @@
 using DentalData;
 using DentalData.Config;
+using DentalData.Midas;
 using DentalConfig;
 using DentalConfig.Extensions;
 using DentalProcessorControls.SmileDesign.Models;

@@ -13,6 +13,7 @@ using DentalConfig;
 using DentalConfig.Utils;
 using DentalData;
 using DentalData.Config;
+using DentalData.Midas;
 using DentalGUIHelper;
 using DentalHelperLib;
 using DentalProcessorControls.MidasProcessorControl.Services;

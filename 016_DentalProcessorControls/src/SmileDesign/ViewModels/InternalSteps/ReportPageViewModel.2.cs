@@ -19,6 +19,7 @@ using DentalConfig.Ioc;
 using DentalConfig.Utils;
 using DentalData;
 using DentalData.Config;
+using DentalData.Midas;
 using DentalData.Utils;
 using DentalProcessorControls.MidasProcessorControl.Services;
 using DentalProcessorControls.Ortho;

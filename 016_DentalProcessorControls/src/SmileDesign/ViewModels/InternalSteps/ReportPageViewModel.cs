@@ -1,6 +1,7 @@
 using DentalConfig.Extensions;
 using DentalData;
 using DentalData.Config;
+using DentalData.Midas;
 using DentalData.SmileDesign.Helpers;
 using DentalData.Utils;
 using DentalGUIHelper;

@@ -1,5 +1,6 @@
-// Stand-in for the CAD host's DentalData.PlanningId: the number of a submitted plan of a jaw.
-namespace DentalData;
+// Stand-in for the CAD host's DentalData.Midas.PlanningId: the id of a jaw's planning in the cloud backend (the number of a
+// submitted plan).
+namespace DentalData.Midas;
 
 public abstract class PlanningId
 {
