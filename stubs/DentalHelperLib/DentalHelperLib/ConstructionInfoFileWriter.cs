@@ -23,6 +23,10 @@ public static class ConstructionInfoFileWriter
     public static List<string> WriteConstructionInfoFiles(bool showErrorMessages, Jaw jaw, InfoType infoType, object viewerJaw, List<ToothPart> savedParts)
         => ExportConstructionInfoFiles(jaw, savedParts.Select(p => p.PartType).ToList(), savedParts, null, null);
 
+    /// <summary>Writes the info files of the saved parts; returns the files written.</summary>
+    public static List<string> ExportConstructionInfoFiles(Jaw jaw, InfoType infoType, List<ToothPart> savedParts)
+        => ExportConstructionInfoFiles(jaw, savedParts.Select(p => p.PartType).ToList(), savedParts, null, null);
+
     public static List<ToothPart> FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(Jaw jaw, InfoType infoType, List<ToothPart> exclude)
         => FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(jaw, ConstructionInfoType.Construction, exclude, false);
 
@@ -39,6 +43,8 @@ public static class ConstructionInfoFileWriter
     {
         Undefined,
         Basic,
+        ConstructionInfo,
+        Both,
         TRY_MATCH_WITH_CARIES_REMOVAL_FILE_NAME,
         WHEN_LOADING_FILES_SYSTEM_TRIES__TRY_MATCH_WITH_CONSTRUCTION_FILE_NAME,
         WHEN_LOADING_FILES_SYSTEM_TRIES__TRY_READ_PARTIAL_FRAMEWORK_INFORMATION_FROM_XML_FILE_AS_TEXT,

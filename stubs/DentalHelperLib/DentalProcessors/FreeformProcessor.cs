@@ -7,12 +7,14 @@ namespace DentalProcessors
 {
     public class FreeformProcessor : IProcessor, IFreeformProcessor
     {
+        public override string ControlTypeName => "DentalProcessorControls.FreeformProcessorControl";
+
         // What the freeform geometry kernel computes is the host's: nothing is computed here.
         public static RetVal ApplyConstraintsForPremanufacturedTooth(Tooth tooth, ToothPart part) => RetVal.NOT_INITIALIZED;
 
         public bool? _ApplyConstraintsForPremills;
 
-        public Dictionary<Tooth, bool> _ApplyConstraintsForProstheticTeeth;
+        public Dictionary<Tooth, bool?> _ApplyConstraintsForProstheticTeeth;
 
         public List<Tooth> CalibratedToothList { get; set; } = new List<Tooth>();
 
@@ -68,5 +70,39 @@ namespace DentalProcessors
 
         // Whether the processor only simulates (writes no result).
         public bool SimulationOnly { get; set; }
+
+        public enum SimulationType
+        {
+            GingivaAdaptProfile,
+        }
+
+        // The settings a simulation of the freeform processor runs with.
+        public class SimulationSettings
+        {
+        }
+
+        public class FreeformSimulationSettings
+        {
+            public SimulationSettings FreeformGingivaAdaptSimulationSettings { get; } = new SimulationSettings();
+        }
+
+        public static FreeformSimulationSettings Settings { get; } = new FreeformSimulationSettings();
+
+        // Whether the part has what the simulation needs (the check is the host's geometry kernel): nothing is found here.
+        public static RetVal SimulationRequirements(ToothPart tp, SimulationType simulationType, SimulationSettings settings, out bool hasStackingBar, out bool hasFreeformStackingData, out bool needsPreparation, out bool needsAntagonist, out bool needsGingiva, bool stopAfterFirstDetectedSimulationRequirement = false, ToothPart onlyForTp = null, bool considerPrepAntagonistInsteadOfAllAntagonists = true)
+        {
+            hasStackingBar = hasFreeformStackingData = needsPreparation = needsAntagonist = needsGingiva = false;
+            return RetVal.NOT_INITIALIZED;
+        }
+
+        // Loads the external antagonist a simulation needs and shows it; the host loads it, none is loaded here.
+        public static bool BarNotLoadedAnimateExternalAntagonist(ToothPart tp, bool simulationOnly, bool animate, ExternalAntagonistLoadingSettings settings) => false;
+
+        // Whether the part carries the stacking bar the simulation needs (the host's check): not found here.
+        public static RetVal StackingBarRequirements(ToothPart tp, out string errorPartTypeAsString)
+        {
+            errorPartTypeAsString = null;
+            return RetVal.NOT_INITIALIZED;
+        }
     }
 }
