@@ -318,7 +318,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 
         private async void UpdateDebounceTimer_Tick(object sender, EventArgs e)
         {
-            await RunDebouncedUpdateAsync();
+            await DebouncedUpdateSelectedPreviews();
         }
 
         private async Task RunDebouncedUpdateAsync()
@@ -328,10 +328,12 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 
         public async Task UpdateSelectedPreviewsAsync(bool updateVisualSetupIfSuccessful = true)
         {
-            // Each call takes a new id and snapshots the dirty counter. After every await, a call
-            // whose id is no longer current stops, so only the newest update publishes pages.
+            // Each call takes a new id and snapshots the dirty counter, which it marks as handled. After
+            // every await, a call whose id is no longer current stops, so only the newest update
+            // publishes pages.
             int currentEventId = ++_updateEventId;
             int reportUpdateDirtyNumber = _reportUpdateDirtyNumber;
+            _reportUpdateDirtyNumberDone = reportUpdateDirtyNumber;
 
             if (SmileDesignGenerateReportAutomatically && !IsActive)
             {
