@@ -24,10 +24,8 @@ namespace DentalServices
         // The status text shown for the request while it runs.
         public string Message { get; set; }
 
-        // Raised when the status text is to be shown (UpdateTextBlock).
-        public event EventHandler MessageChanged;
-
-        public void UpdateTextBlock() => MessageChanged?.Invoke(this, EventArgs.Empty);
+        // Shows Message in the host's status text block; the stand-in has none.
+        public void UpdateTextBlock() { }
 
         // The path of the lower jaw image the request made; the stand-in's requests make none.
         public string GetLowerJawPath() => null;
