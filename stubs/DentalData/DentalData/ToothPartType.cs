@@ -548,6 +548,8 @@ namespace DentalData
         VeneerRestorativeCutback = -6317,
         SceneImage = -6318,
         ProistheticForAestheticAdjustment = -6100,
+        AlignerPathPrep = -6101,
+        MainPrep = -6102,
         GingivaPartLower = -6000,
         GumPartUpper = -6001,
         ResultPlanned = -6400,
