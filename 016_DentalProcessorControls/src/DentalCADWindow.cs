@@ -631,9 +631,9 @@ namespace DentalProcessorControls
 		}
 
     #region DentalCad main window dll modification check.
-    static class DentalCADWindowCheck
+    internal static class DentalCADWindowCheck
     {
-      static int ReadBytes(Stream s, byte[] buffer, int offset, int length)
+      internal static int ReadBytes(Stream s, byte[] buffer, int offset, int length)
       {
         return s.ReadAtLeast(new Span<byte>(buffer, offset, length), length, false);
       }
@@ -848,7 +848,7 @@ namespace DentalProcessorControls
         }
       }
 
-      private static bool MatchesIssuerAndSerial(string issuerName, byte[] serialNumber, Authenticode.Certificate certificate)
+      internal static bool MatchesIssuerAndSerial(string issuerName, byte[] serialNumber, Authenticode.Certificate certificate)
       {
         if (issuerName != certificate.IssuerName)
         {
@@ -1195,7 +1195,7 @@ namespace DentalProcessorControls
         }
       }
 
-      private static class Authenticode
+      internal static class Authenticode
       {
         internal class Certificate
         {

@@ -30,5 +30,9 @@ public enum RetVal
     InvalidCall,
     NothingFound,
     Unsuccessful,
+    NOK,
+    RETRY,
+    UserBreak,
+    Valid,
     Unchanged,
 }

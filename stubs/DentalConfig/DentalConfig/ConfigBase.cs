@@ -79,5 +79,8 @@ namespace DentalConfig
                 return brush != null;
             }
         }
+
+        // The host's log.
+        public static log4net.ILog Log => log4net.LogManager.GetLogger(typeof(ConfigBase));
     }
 }
