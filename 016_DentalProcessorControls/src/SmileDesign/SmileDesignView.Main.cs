@@ -127,11 +127,13 @@ namespace DentalProcessorControls.SmileDesign
                 [SmileDesignState.Helper] = new WizardStepInfo(typeof(HelperPageViewModel).FullName, "SmileDesignView.HelperTab", null, true),
                 [SmileDesignState.Modeling] = new WizardStepInfo(typeof(ModelingPageViewModel).FullName, "SmileDesignView.ModelingTab", null, true),
                 [SmileDesignState.Preview] = new WizardStepInfo(typeof(PreviewPageViewModel).FullName, "SmileDesignView.PreviewTab", typeof(PreviewPageDebugView).FullName, true),
+                [SmileDesignState.Report] = new WizardStepInfo(typeof(ReportPageViewModel).FullName, "SmileDesignView.ReportTab", null, true),
             };
             Messenger.Default.Register<NextStepMessage>(this, MessageTokens.MainWizard, m => Tabs.SelectedIndex = Math.Min(Tabs.SelectedIndex + 1, Tabs.Items.Count - 1));
             Messenger.Default.Register<PreviousStepMessage>(this, MessageTokens.MainWizard, m => Tabs.SelectedIndex = Math.Max(Tabs.SelectedIndex - 1, 0));
 
             InitializeComponent();
+            Tabs.SelectionChanged += ReportTabSelected;
 
             List<Image2DPart> images = SmileDesignUtils.GetJawImagesSmileDesignFirstThenRetractedThenAllOthers(jaw);
             _smileImage = images.FirstOrDefault(i => i.GetMeshData_Int("SmileDesign.ImageType") == (int)RegistrationModes.SmileImage);
@@ -152,6 +154,36 @@ namespace DentalProcessorControls.SmileDesign
 
         // The main wizard's steps of the tabs that have one, created when their tab is first shown.
         private readonly Dictionary<SmileDesignState, WizardStepInfo> _wizardSteps;
+
+        // The change of step the last state change started.
+        private Task _wizardStepChange = Task.CompletedTask;
+
+        /// <summary>
+        /// The report tab shows the report step: it enters the step, then fills the content popups of the reports the step
+        /// offers (the smile creator report, or the two ortho reports when the ortho report is included).
+        /// </summary>
+        private async void ReportTabSelected(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.Source != Tabs || !ReportTab.IsSelected || !IsInitialized)
+                return;
+            var report = (ReportPageViewModel)_wizardSteps[SmileDesignState.Report].GetInstance();
+            ReportTab.DataContext = report;
+            AlternateTabHeading.Text = ReportTab.Header as string;
+            CurrentSmileDesignState = SmileDesignState.Report;
+            await _wizardStepChange;
+            SmileCreatorReportPopup.Configure(report, ReportPageViewModel.ReportType.SmileCreatorReport, ConfigBase.Translation["NewSmileDesignReport"], null,
+                report.ContentListSmileCreatorReport, report.IsSmileCreatorReportSelected);
+            SmileCreatorReportPopup.Visibility = report.IncludeOrthoReport ? Visibility.Collapsed : Visibility.Visible;
+            if (report.IncludeOrthoReport)
+            {
+                OrthoPatientReportPopup.Configure(report, ReportPageViewModel.ReportType.OrthoPatientReport, ConfigBase.Translation["SmileDesign.Report.OrthoPatientReport"], null,
+                    report.ContentListOrthoPatientReport, report.IsOrthoPatientReportSelected);
+                OrthoDoctorReportPopup.Configure(report, ReportPageViewModel.ReportType.OrthoDoctorReport, ConfigBase.Translation["SmileDesign.Report.OrthoDoctorReport"], null,
+                    report.ContentListOrthoDoctorReport, report.IsOrthoDoctorReportSelected);
+            }
+            OrthoPatientReportPopup.Visibility = report.IncludeOrthoReport ? Visibility.Visible : Visibility.Collapsed;
+            OrthoDoctorReportPopup.Visibility = report.IncludeOrthoReport ? Visibility.Visible : Visibility.Collapsed;
+        }
 
         /// <summary>
         /// Leaves the step of the tab left and enters the step of the tab shown, in the steps' order:
@@ -187,7 +219,7 @@ namespace DentalProcessorControls.SmileDesign
                 _currentSmileDesignState = value;
                 RaisePropertyChanged(nameof(CurrentSmileDesignState));
                 if (previous != value)
-                    _ = ChangeWizardStep(previous, value);
+                    _wizardStepChange = ChangeWizardStep(previous, value);
             }
         }
 
@@ -261,8 +293,8 @@ namespace DentalProcessorControls.SmileDesign
                 case SmileDesignState.Helper: HelperTab.IsSelected = true; break;
                 case SmileDesignState.Library: LibrarySelectionTab.IsSelected = true; break;
                 case SmileDesignState.Modeling: ModelingTab.IsSelected = true; break;
-                case SmileDesignState.Preview:
-                case SmileDesignState.Report: PreviewTab.IsSelected = true; break;
+                case SmileDesignState.Preview: PreviewTab.IsSelected = true; break;
+                case SmileDesignState.Report: ReportTab.IsSelected = true; break;
                 default: ImageTab.IsSelected = true; break;
             }
         }

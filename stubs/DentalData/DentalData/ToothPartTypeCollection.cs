@@ -35,6 +35,7 @@ public class ToothPartTypeCollection : List<ToothPartType>
     public static ToothPartTypeCollection SurgicalGuideAddRemoveStructuresProcessorToothPartsForCollisionDetection => new();
     public static ToothPartTypeCollection BlockingPartsForBoneReduction => new();
     public static ToothPartTypeCollection Pontics => new(ToothPartType.Pontic);
+    public static ToothPartTypeCollection RestorativePartsUsedForSmileCreatorReport => new(ToothPartType.Crown, ToothPartType.Veneer, ToothPartType.MasterCrown, ToothPartType.MasterVeneer);
     public static ToothPartTypeCollection OrthoPlanRestorativeToothModels => new(ToothPartType.OrthoPlanRestorativeToothModel);
     // The patient's segmented teeth the smile design's gingiva is generated around: as scanned and as the ortho plan places them.
     public static ToothPartTypeCollection SmileDesignGingivaPatientInitialSegmentedTeeth => new(ToothPartType.SegmentedTooth);

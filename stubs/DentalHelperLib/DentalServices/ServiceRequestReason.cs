@@ -20,5 +20,14 @@ namespace DentalServices
         public DateTime TimeStampUtc { get; } = DateTime.UtcNow;
 
         public string ToSessionEventString() => Reason;
+
+        // The status text shown for the request while it runs.
+        public string Message { get; set; }
+
+        // Shows Message in the host's status text block; the stand-in has none.
+        public void UpdateTextBlock() { }
+
+        // The path of the lower jaw image the request made; the stand-in's requests make none.
+        public string GetLowerJawPath() => null;
     }
 }

@@ -1,35 +1,18 @@
 using DentalData;
 using DentalData.Config;
+using DentalData.Midas;
 using DentalConfig;
 using DentalConfig.Extensions;
-using DentalConfigControl.ViewModels;
-using DentalHelperLib.Extensions;
-using DentalHelperLib.Utils;
-using DentalNesting.Rendering;
-using DentalProcessorControls.SmileDesign.DataModel;
-using DentalProcessorControls.SmileDesign.Extensions;
 using DentalProcessorControls.SmileDesign.Models;
-using DentalProcessorControls.SmileDesign.Rendering;
 using DentalProcessorControls.SmileDesign.ViewModels.Report;
 using DentalProcessorControls.SmileDesign.ViewModels.Shared;
 using DentalProcessorControls.SmileDesign.VisualSetups;
-using DentalProcessorControls.SmileDesign.Views.InternalSteps;
 using DentalProcessorControls.SmileDesign.Views.Report;
-using DentalProcessorControls.SmileDesign.Views.Shared.UserControls;
-using DentalProcessorControls.SmileDesign.Views.Ver2;
-using DentalProcessorControls.Views.Shared.UserControls;
 using DentalProcessors;
-using DentalServices.Connect.Servers.Backend;
-using DentalServices.WelnodorSamples;
-using DentalServices.ManualTreatmentPlanner;
+using DentalServices;
 using DentalServices.Orthodontics;
-using DentalServices.Orthodontics.InInside;
-using DentalServices.Orthodontics.Mandibular;
-using DentalServices.Shared.Interfaces;
-using DentalServices.Shared.Logging;
 using MaterialDesignThemes.Wpf;
 using GalaSoft.MvvmLight.Threading;
-using LogicNP.FolderView.WPF;
 using System;
 using System.Linq;
 using System.Windows;
@@ -50,9 +33,11 @@ public partial class ReportPageViewModel : WizardStepBase
     /// <summary>
     /// Builds the header and footer data for one report page. Both ortho report types force
     /// horizontal orientation over the user's choice. An unlisted report type keeps the selected
-    /// orientation and gets an empty name and empty logo paths.
+    /// orientation and gets an empty name and empty logo paths. The steps call it for an overview page also as hideHeaderFooter
+    /// or needsFullExaggerationIntro; hasHeader names a page without header, which the page view model has no switch for.
     /// </summary>
-    private PageViewModel CreatePageViewModel(int pageNumber, ReportType reportType, bool isOverviewPage = false)
+    private PageViewModel CreatePageViewModel(int pageNumber, ReportType reportType, bool isOverviewPage = false, bool hideHeaderFooter = false,
+        bool needsFullExaggerationIntro = false, bool hasHeader = true)
     {
         Orientation orientation = SelectedOrientation;
         string reportTypeName = string.Empty;
@@ -102,7 +87,7 @@ public partial class ReportPageViewModel : WizardStepBase
             Orientation = orientation,
             QRCode = QrCode?.ToBitmapSource(),
             ReportTypeName = reportTypeName,
-            IsOverviewPage = isOverviewPage,
+            IsOverviewPage = isOverviewPage || hideHeaderFooter || needsFullExaggerationIntro,
             PlanningIdExists = _model.Jaw.PlanningId is PlanningIdSmileDesign or PlanningIdOrtho,
             PlanningIdName = _model.Jaw.PlanningId is PlanningIdSmileDesign ? ConfigBase.Translation["SmileDesign.Report.Footer.PlanningId.InitialRestorations"] : ConfigBase.Translation["SmileDesign.Report.Footer.PlanningId.AlignedRestorations"],
             PlanningId = _model.Jaw.PlanningId != null ? _model.Jaw.PlanningId.ToString() : "",
@@ -354,7 +339,7 @@ public partial class ReportPageViewModel : WizardStepBase
             onOverview.TryGetValue(imagePart, out bool onOverview1);
 
             // Process images ImageNumber
-            var criticalMode = new CriticalModeLock(_model, _model.CurrentCriticalModeProperties);
+            var criticalMode = new CriticalModeLock(true);
 
             (bool failed, bool success) = await ProcessImageNumberForImagePartAndUploadScreenshot(imagePart, Description, onOverview1, _model.CurrentScanBackColor);
             if (failed)

@@ -10,74 +10,24 @@ using System.Windows.Shell;
 using System.Windows.Threading;
 using DentalBaseDotNet;
 using DentalConfig;
-using DentalConfig.Config;
-using DentalConfig.ErrorReporting;
-using DentalConfig.SmileDesign;
 using DentalConfig.Utils;
 using DentalData;
 using DentalData.Config;
-using DentalData.Config.SmileDesign;
-using DentalData.DentalDoctorsConfig;
-using DentalData.Jaw;
 using DentalData.Midas;
-using DentalData.Outlines;
-using DentalData.Restorative.Base;
 using DentalGUIHelper;
-using DentalGUIHelper.SolverenSelectMenu;
-using DentalGUIHelper.GuiTree;
 using DentalHelperLib;
-using DentalHelperLib.ActionQueue;
-using DentalHelperLib.Database;
-using DentalHelperLib.DllLoader;
 using DentalProcessorControls.MidasProcessorControl.Services;
 using DentalProcessorControls.Ortho;
 using DentalProcessorControls.Properties;
-using DentalProcessorControls.SmileDesign.AutoCropCollision;
-using DentalProcessorControls.SmileDesign.DcsMenues;
 using DentalProcessorControls.SmileDesign.Models;
 using DentalProcessorControls.SmileDesign.ViewModels.Report;
-using DentalProcessorControls.SmileDesign.ViewModels.Report.Pages;
-using DentalProcessorControls.SmileDesign.ViewModels.Report.Pages.Appendices;
-using DentalProcessorControls.SmileDesign.ViewModels.Report.Pages.DoctorPatient;
-using DentalProcessorControls.SmileDesign.ViewModels.Report.Pages.DoctorPatient.Comparison;
-using DentalProcessorControls.SmileDesign.ViewModels.Report.Pages.DoctorPatient.ComparisonToothAnatomie;
-using DentalProcessorControls.SmileDesign.ViewModels.Report.Pages.DoctorPatient.ComparisonToothAnatomieShadeShift;
-using DentalProcessorControls.SmileDesign.ViewModels.Report.Pages.DoctorPatient.Ortho;
-using DentalProcessorControls.SmileDesign.ViewModels.Report.Pages.DoctorPatient.Smile;
-using DentalProcessorControls.SmileDesign.ViewModels.Report.Pages.PatientBlocks;
-using DentalProcessorControls.SmileDesign.ViewModels.Report.Pages.Questionnaire;
-using DentalProcessorControls.SmileDesign.ViewModels.Report.Pages.Shared;
-using DentalProcessorControls.SmileDesign.ViewModels.Report.Pdf;
-using DentalProcessorControls.SmileDesign.ViewModels.Report.ReportPageElements;
-using DentalProcessorControls.SmileDesign.ViewModels.Report.Style;
 using DentalProcessorControls.SmileDesign.ViewModels.Shared;
 using DentalProcessorControls.SmileDesign.VisualSetups;
-using DentalProcessorControls.Utils;
-using DentalProcessorControls.VisualFeedback;
 using DentalProcessors;
-using DentalProcessors.Compatibility;
-using DentalProcessors.CopyDown;
-using DentalProcessors.IPosSubmission;
-using DentalProcessors.LiteIntegration.DcsMenu;
-using DentalProcessors.LiteIntegration.DsdDesigner;
-using DentalProcessors.LiteIntegration.DsdMenu;
-using DentalProcessors.LiteIntegration.PreferencesMenu;
-using DentalProcessors.LiteIntegration.Utils;
-using DentalProcessors.MTooth;
-using DentalProcessors.Occlusogram;
-using DentalProcessors.Services;
-using DentalProcessors.SmileCreator.Contour;
-using DentalProcessors.SmileCreator.PreviewInteraction;
-using DentalProcessors.Utils;
 using DentalProcessors.Views;
-using DentalProcessors.ViewsLib.SmileCreator;
 using DentalServices;
 using DentalServices.Application;
-using DentalServices.Exceptions;
-using Solveren2.Client.PreferencesServerFileAccess;
 using welnodor.Maintenance;
-using welnodor.Preferences;
-using ToothPosition = DentalData.Restorative.Implants.Planning.Implant.ToothPosition;
 
 namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 {
@@ -92,7 +42,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 				SolverenAppInfo.StatisticsLogUsage("SmileCreator.SubmitObjectsToCloudBackendOrtho");
 				if (!CheckIfSubmitRestorativesCanBeExecuted(true))
 				{
-					ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend.SubmitRestorativesCannotBeExecuted", autoDisposeEvents: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
+					ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend.SubmitRestorativesCannotBeExecuted", logToSessionEvent: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
 				}
 				else
 				{
@@ -129,8 +79,8 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 						sanitizationService.EnsureThatAllSegmentedAndOrthoGingivaPartsAreAssignedToAllToothInTheJaw(_model.Jaw, toothParts);
 					}
 					sanitizationService.EstimateAxesIfNotSet(_model.Jaw, toothParts);
-					ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend", autoDisposeEvents: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
-					(bool success, PlanningIdOrtho resultPlanningId) = await orthoFiposGenerator.UploadRestorativeFeedBackAsync(_model.Jaw, toothParts, _currentStep.FiPosRequestId, new AsyncOperationWatchDog(), shouldAbort: true, CancellationToken.None, reason);
+					ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend", logToSessionEvent: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
+					(bool success, PlanningIdOrtho resultPlanningId) = await orthoFiposGenerator.UploadRestorativeFeedBackAsync(_model.Jaw, toothParts, _currentStep.FiPosRequestId, new AsyncOperationWatchDog(), true, CancellationToken.None, reason);
 					if (!success)
 					{
 						// The random patient id hint is shown only when that setting is on.
@@ -139,11 +89,11 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 						{
 							SolverenMessageBox.Show(ConfigBase.Translation["SmileDesign.Report.SubmitRestorativesToCloudBackendOrtho.RandomPatientIDActive.Message"], ConfigBase.Translation["SmileDesign.Report.SubmitRestorativesToCloudBackendOrtho.RandomPatientIDActive.Title"], MessageBoxButton.OK, MessageBoxImage.Hand);
 						}
-						ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend.UploadRestorativeFeedbackFailed", autoDisposeEvents: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
+						ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend.UploadRestorativeFeedbackFailed", logToSessionEvent: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
 					}
 					else
 					{
-						ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend.Ended", autoDisposeEvents: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
+						ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend.Ended", logToSessionEvent: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
 						SolverenAppInfo.StatisticsLogUsage("SmileCreator.SubmitObjectsToCloudBackend.Ended");
 						if (resultPlanningId != null)
 						{
@@ -155,7 +105,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 							// back after it. The file name gets the suffix "-SimulationID-" plus
 							// the id, so planning id 1234 gives "-SimulationID-1234". The call
 							// never overwrites an existing scene and asks the user.
-							KeyValuePair<SaveSceneResult, string> autoSaveSceneResult = await (Application.Current.MainWindow as IDentalCADWindow).SaveSceneToProjectDirAsync(overwriteExistingScene: false, askUser: true, "-SimulationID-" + $"{resultPlanningId}");
+							KeyValuePair<SaveSceneResult, string> autoSaveSceneResult = await (Application.Current.MainWindow as IDentalCADWindow).SaveSceneToProjectDirAsync(false, true, "-SimulationID-" + $"{resultPlanningId}");
 							RenderEffectProvider.SetDrawModes(currentRenderEffectDrawMode, currentSmileDesignDrawMode);
 							// Only a cancel from the fit checker rolls back the planning id and
 							// upload hashes captured before the upload. Any other save failure
@@ -182,7 +132,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 						}
 						else
 						{
-							ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend.PlanningID.NoValue", autoDisposeEvents: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
+							ErrorReporting.AddSessionEventForDentalCADRPC("SmileCreator.ReportPageViewModel.Activate.SubmitObjectsToCloudBackend.PlanningID.NoValue", logToSessionEvent: false, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs", "SubmitObjectsToCloudBackendOrtho", null, reason.ToSessionEventString());
 							SolverenNotification.Show("SmileDesign.Report.SubmitObjectsToCloudBackend.PushFeedback.Failed.Message", "SmileDesign.Report.SubmitObjectsToCloudBackend.PushFeedback.Failed.Title", MessageBoxImage.Hand);
 						}
 					}

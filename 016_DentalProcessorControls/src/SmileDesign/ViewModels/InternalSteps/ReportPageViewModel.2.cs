@@ -19,13 +19,7 @@ using DentalConfig.Ioc;
 using DentalConfig.Utils;
 using DentalData;
 using DentalData.Config;
-using DentalData.Log;
 using DentalData.Midas;
-using DentalData.Model.Domain;
-using DentalData.Ortho;
-using DentalData.SmileDesign.API;
-using DentalData.SmileDesign.Models;
-using DentalData.SmileDesign.Programs;
 using DentalData.Utils;
 using DentalProcessorControls.MidasProcessorControl.Services;
 using DentalProcessorControls.Ortho;
@@ -36,8 +30,6 @@ using DentalProcessorControls.SmileDesign.ViewModels.Shared;
 using DentalProcessors.Models.Interface.SmileDesign;
 using DentalServices;
 using DentalServices.Application;
-using welnodor.Common.General;
-using welnodor.DesignAutomation;
 using welnodor.Maintenance;
 using GalaSoft.MvvmLight.Threading;
 using Microsoft.Extensions.DependencyInjection;
@@ -48,7 +40,6 @@ using DentalGUIHelper;
 using Newtonsoft.Json;
 using System.Windows.Controls.Primitives;
 using DentalBaseDotNet;
-using DentalBaseDotNet.Diagnostics;
 using static DentalConfig.SolverenMessageBox;
 
 
@@ -280,7 +271,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             {
                 // The hash stored at the last upload is compared with one built from the current
                 // parts; any mismatched or changed part keeps the ID marked as not current.
-                var result = DentalData.Utils.MeshGeometryHashWithMatrixForToothPartList.CompareSortedMeshGeometryHashWithMatrixLists(_model.Jaw.smileDesignSettings.SolverenOrthoLastBackendUploadHash, SmileDesignUtils.GenerateMeshGeometryHashWithMatrixList("SubmitObjectsToCloudBackend", _model?.Jaw));
+                var result = DentalData.Utils.MeshGeometryHashWithMatrixForToothPartList.CompareSortedMeshGeometryHashWithMatrixLists(_model.Jaw.smileDesignSettings.SolverenOrthoLastBackendUploadHash, GenerateMeshGeometryHashWithMatrixList("SubmitObjectsToCloudBackend"));
                 if (result["MismatchedParts"].Count > 0 || result["ChangedParts"].Count > 0)
                 {
                     // One notification per part: mismatched parts are shown as they are, while
@@ -331,7 +322,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             // left.
             if (IsActive && SmileDesignGenerateReportAutomatically)
             {
-                UpdateSelectedPreviewFireAndForget_ScheduleUpdate();
+                UpdateSelectedPreviewFireAndForget_ScheduleUpdate(false);
             }
         }
 
@@ -339,7 +330,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
         {
             ServiceRequestReason serviceRequestReason = new ServiceRequestReason("SmileCreator.ReportPageViewModel.Activate.GenerateRealisticPreviewImageWithErrorCheck");
 
-            await GenerateRealisticPreviewImagesWithErrorCheck(true, serviceRequestReason, null);
+            await GenerateRealisticPreviewImagesWithErrorCheck(serviceRequestReason, true, null);
         }
 
         /// <summary>
@@ -355,7 +346,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             }
 
             var parts = SmileDesignUtils.GetToothPartsForSubmitObjectsToCloudBackend(jaw);
-            ConfigBase.ErrorReporting.AddSessionEvent($"SmileDesignPhotoService.GeneratingHashString(Reason=\"{reason}\", Parts=\"{ToothPart.GenerateSessionInfoConsolidatedStringForListOfToothParts(parts)}");
+            ErrorReporting.AddSessionEvent($"SmileDesignPhotoService.GeneratingHashString(Reason=\"{reason}\", Parts=\"{ToothPart.GenerateSessionInfoConsolidatedStringForListOfToothParts(parts)}");
 
             return MeshGeometryHashWithMatrixForToothPartList.GetSortedMeshGeometryHashWithMatrixListForToothPartList(parts);
         }
@@ -404,7 +395,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                     ConfigBase.Translation[problem],
                     ConfigBase.Translation[captionTranslationKey],
                     button: MessageBoxButton.OK,
-                    messageBoxImage: MessageBoxImage.Error);
+                    icon: MessageBoxImage.Error);
             }
 
             return false;
@@ -491,7 +482,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 
                 // A backend that has not reached Initialized stops the upload with only a session
                 // event and no user message.
-                if (backend.BackendState < OrthoFiposGenerator.State.Initialized)
+                if (backend.BackendState < OrthoFiposGeneratorBackendState.Initialized)
                 {
                     ErrorReporting.AddSessionEventForDentalCADRPC($"SmileCreator.ReportPageViewModel.Activate.SubmitRestorativesToCloudBackend.Failed.FiposStepNotDone", false, serviceRequestReason: serviceRequestReason.ToSessionEventString());
                     return;

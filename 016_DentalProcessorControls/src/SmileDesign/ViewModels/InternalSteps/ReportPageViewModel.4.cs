@@ -11,8 +11,8 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using DentalConfig;
-using DentalConfig.Reporting.Printing;
 using DentalConfig.Utils;
+using DentalConfig.Utils.FileUtils;
 using DentalData;
 using DentalData.Config;
 using DentalGUIHelper;
@@ -258,7 +258,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
         {
             // When the ortho report cannot be submitted, the attempt is only logged and no preview
             // is built.
-            if (IncludeOrthoReport && !CheckIfSubmitRestorativesCanBeExecuted(preventDialog: true))
+            if (IncludeOrthoReport && !CheckIfSubmitRestorativesCanBeExecuted(false))
             {
                 ErrorReporting.AddSessionEvent("SmileCreator.ReportPageViewModel.UpdateSelectedPreviewsAsync.ReportGenerationCannotBeExecuted");
             }
@@ -318,7 +318,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 
         private async void UpdateDebounceTimer_Tick(object sender, EventArgs e)
         {
-            await RunDebouncedUpdateAsync();
+            await DebouncedUpdateSelectedPreviews();
         }
 
         private async Task RunDebouncedUpdateAsync()
@@ -326,12 +326,14 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             await UpdateSelectedPreviewsAsync(updateVisualSetupIfSuccessful: true);
         }
 
-        public async Task UpdateSelectedPreviewsAsync(bool updateVisualSetupIfSuccessful)
+        public async Task UpdateSelectedPreviewsAsync(bool updateVisualSetupIfSuccessful = true)
         {
-            // Each call takes a new id and snapshots the dirty counter. After every await, a call
-            // whose id is no longer current stops, so only the newest update publishes pages.
+            // Each call takes a new id and snapshots the dirty counter, which it marks as handled. After
+            // every await, a call whose id is no longer current stops, so only the newest update
+            // publishes pages.
             int currentEventId = ++_updateEventId;
             int reportUpdateDirtyNumber = _reportUpdateDirtyNumber;
+            _reportUpdateDirtyNumberDone = reportUpdateDirtyNumber;
 
             if (SmileDesignGenerateReportAutomatically && !IsActive)
             {
@@ -365,6 +367,13 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                 // IsWaiting stay set for the newer call to clear.
                 if (currentEventId != _updateEventId)
                     return;
+
+                // The content generator is built on first use and reused by later updates.
+                if (_contentGenerator == null)
+                {
+                    _contentGenerator = new ContentGenerator(_model) { EnforceScreenshotClearColorAlphaToZero = !IsPlanningIDCurrent };
+                    _contentGenerator.DeepCopySmileDesign(_model);
+                }
 
                 if (updateVisualSetupIfSuccessful)
                 {

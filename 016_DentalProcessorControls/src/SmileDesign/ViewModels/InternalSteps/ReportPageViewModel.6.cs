@@ -71,7 +71,7 @@ public partial class ReportPageViewModel : WizardStepBase
       return false;
     bool firstAvailable;
     bool secondAvailable;
-    List<List<int>> areaMappings;
+    List<int> areaMappings;
     List<int> usedIndicesInAreaMapping;
     SmileDesignUtils.CheckSegmentationAvailable(this._model.Jaw, out firstAvailable, out secondAvailable, out areaMappings, out usedIndicesInAreaMapping);
     // Both segmentation results must be available.
@@ -138,8 +138,8 @@ public partial class ReportPageViewModel : WizardStepBase
     DistanceToAntagonists control = new DistanceToAntagonists(this._model.Jaw);
     (new DentalToolWindowParameters((UserControl) control, "").Control as DistanceToAntagonists).CreateDistanceToAntagonist(false);
     control.Mode = visualizationMode;
-    ((Control) control).Background = (Brush) new SolidColorBrush(this.SelectedTheme == ReportTheme.Theme.Light ? ReportTheme.LightTheme(this.LightLogoPath).Background : ReportTheme.DarkTheme(this.DarkLogoPath).Background);
-    control.falseColors.ChangeTextBrushColor(this.SelectedTheme == ReportTheme.Theme.Light ? ReportTheme.LightTheme(this.LightLogoPath).Foreground : ReportTheme.DarkTheme(this.DarkLogoPath).Foreground);
+    ((Control) control).Background = (Brush) new SolidColorBrush(this.SelectedTheme == Theme.Light ? ReportTheme.LightTheme(this.LightLogoPath).Background : ReportTheme.DarkTheme(this.DarkLogoPath).Background);
+    control.falseColors.ChangeTextBrushColor(this.SelectedTheme == Theme.Light ? ReportTheme.LightTheme(this.LightLogoPath).Foreground : ReportTheme.DarkTheme(this.DarkLogoPath).Foreground);
     control.HideElementsForReportScreenshot();
     return control;
   }

@@ -1,19 +1,15 @@
 using DentalConfig.Extensions;
 using DentalData;
 using DentalData.Config;
+using DentalData.Midas;
 using DentalData.SmileDesign.Helpers;
 using DentalData.Utils;
 using DentalGUIHelper;
-using DentalGUIHelper.Helpers;
 using DentalHelperLib;
-using DentalHelperLib.Extensions;
 using DentalHelperLib.Ortho;
 using DentalServices;
-using DentalProcessorControls.SmileDesign.ButtonCommands;
-using DentalProcessorControls.SmileDesign.Helpers;
 using DentalProcessorControls.SmileDesign.Messaging;
 using DentalProcessorControls.SmileDesign.Models;
-using DentalProcessorControls.SmileDesign.SmileVidWizardHelper;
 using DentalProcessorControls.SmileDesign.ViewModels.Report;
 using DentalProcessorControls.SmileDesign.ViewModels.Shared;
 using DentalProcessorControls.SmileDesign.Views.Report;
@@ -32,7 +28,6 @@ using System.Windows.Input;
 using System.Windows.Media.TextFormatting;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using DentalProcessors.Ortho;
 using DentalProcessors.Helpers;
 using Page = DentalProcessorControls.SmileDesign.Views.Report.Page;
 
