@@ -13,50 +13,14 @@ using Solveren.Rpc.Smilevid.V1;
 using Entities = Solveren.Rpc.Restoplan;
 using TreatmentPlan = DentalProcessorControls.SmileDesign.ViewModels.SmileVidToothSetupParameter.TreatmentPlanType;
 
+using Messages = DentalProcessorControls.Tests.Issue21Tests.Messages;
+using Videos = DentalProcessorControls.Tests.Issue21Tests.Videos;
+using Generator = DentalProcessorControls.Tests.Issue21Tests.Generator;
+
 namespace DentalProcessorControls.Tests
 {
     public class Issue21SmileVidTests
     {
-        private class Messages : IUIMessagingService
-        {
-            public List<string> Shown { get; } = new();
-            public PromptOption ShowMessageBox(string message, string title = null, PromptOption option = PromptOption.OK, PromptImage image = PromptImage.Information) { Shown.Add(title); return option; }
-            public int MultiMessageBoxShow(string title, string message, List<MultiMessageBoxItemData> items) => 0;
-            public int MultiMessageBoxShow(string caption, string description, PromptImage image, IEnumerable<MultiMessageBoxItemData> multiMessageBoxElements, bool stretchButtons = true) => 0;
-            public void SolverenNotificationShow(string title, string message, PromptImage image, bool autoClose) => Shown.Add(title);
-            public void TraceAssert(string message) { }
-        }
-
-        private class Videos : ISmileVidUploadVideoProvider
-        {
-            public SmileVidUploadVideoProperties GetVideoProperties(string filePath) =>
-                new SmileVidUploadVideoProperties(filePath, new VideoProperties(10, 640, 480, "mp4", 30, "h.264", 12));
-        }
-
-        private class Generator : ISmileVidUploadVideoGenerator
-        {
-            public bool Disposed { get; private set; }
-            public string VideoFilePath { get; set; }
-            public SmileVideoGeneratedVideoMetaData ReturnedVideoMetaData { get; set; }
-            public event EventHandler<int> UploadProgressChanged;
-            public event EventHandler UploadAndGenerateCopyDataStarted;
-            public event EventHandler UploadAndGenerateStarted;
-            public event EventHandler UploadAndGenerateFinished;
-            public event EventHandler UploadAndGenerateFailed;
-            public event EventHandler UploadVideoFinished;
-            public event EventHandler UploadToothSetupFinished;
-            public Task UploadAndGenerateAsync(UploadAndGenerateParams uploadAndGenerateParams, ServiceRequestReason serviceRequestReason) => Task.CompletedTask;
-            public void Dispose() => Disposed = true;
-            public void Start(int progress)
-            {
-                UploadAndGenerateCopyDataStarted?.Invoke(this, EventArgs.Empty);
-                UploadAndGenerateStarted?.Invoke(this, EventArgs.Empty);
-                UploadProgressChanged?.Invoke(this, progress);
-            }
-            public void Fail() => UploadAndGenerateFailed?.Invoke(this, EventArgs.Empty);
-            public void Finish() => UploadAndGenerateFinished?.Invoke(this, EventArgs.Empty);
-        }
-
         private static Tooth ToothWith(int number, params ToothPartType[] types)
         {
             var tooth = new Tooth(number);

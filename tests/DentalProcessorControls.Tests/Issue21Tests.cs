@@ -157,7 +157,7 @@ namespace DentalProcessorControls.Tests
             Assert.Equal("2026-01-01-00:00:00", videos[1].Element("h2").Value);
         }
     
-        private class Messages : IUIMessagingService
+        internal class Messages : IUIMessagingService
         {
             public List<string> Shown { get; } = new();
             public PromptOption ShowMessageBox(string message, string title = null, PromptOption option = PromptOption.OK, PromptImage image = PromptImage.Information) { Shown.Add(title); return option; }
@@ -167,7 +167,7 @@ namespace DentalProcessorControls.Tests
             public void TraceAssert(string message) { }
         }
 
-        private class Videos : ISmileVidUploadVideoProvider
+        internal class Videos : ISmileVidUploadVideoProvider
         {
             public SmileVidUploadVideoProperties GetVideoProperties(string filePath) =>
                 filePath.Contains("broken") ? null : new SmileVidUploadVideoProperties(filePath, new VideoProperties(10, 640, 480, "mp4", 30, "h.264", 12));
@@ -190,7 +190,7 @@ namespace DentalProcessorControls.Tests
             Assert.Equal("SmileDesign.SmileVid.OpenVideo.Failed.Caption", messages.Shown[1]);
         }
 
-        private class Generator : ISmileVidUploadVideoGenerator
+        internal class Generator : ISmileVidUploadVideoGenerator
         {
             public UploadAndGenerateParams Sent { get; private set; }
             public bool Disposed { get; private set; }
@@ -209,6 +209,14 @@ namespace DentalProcessorControls.Tests
                 return Task.CompletedTask;
             }
             public void Dispose() => Disposed = true;
+            public void Start(int progress)
+            {
+                UploadAndGenerateCopyDataStarted?.Invoke(this, EventArgs.Empty);
+                UploadAndGenerateStarted?.Invoke(this, EventArgs.Empty);
+                UploadProgressChanged?.Invoke(this, progress);
+            }
+            public void Fail() => UploadAndGenerateFailed?.Invoke(this, EventArgs.Empty);
+            public void Finish() => UploadAndGenerateFinished?.Invoke(this, EventArgs.Empty);
         }
 
         private static string LanguageFolders(params string[] names)
