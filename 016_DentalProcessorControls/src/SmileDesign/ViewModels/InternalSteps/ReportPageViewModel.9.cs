@@ -108,8 +108,8 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                 ffTable.Cells.Add(new TableContentViewModel.Cell(0, 1, restorativesAvailable ? ConfigBase.Translation["SmileDesign.Report.OutlineWithMeasurement.InitialPlan"] : ConfigBase.Translation["SmileDesign.OrthoReport.InitialOnly.View"], 1, 1));
                 ffTable.Cells.Add(new TableContentViewModel.Cell(1, 1, restorativesAvailable ? ConfigBase.Translation["SmileDesign.Report.OutlineWithMeasurement.AlignmentPlan"] : ConfigBase.Translation["SmileDesign.OrthoReport.OrthoOnly.View"], 1, 1));
 
-                ffTable.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.FacialFeaturesInitial), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center));
-                ffTable.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.FacialFeaturesAligned), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center));
+                ffTable.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.FacialFeaturesInitial), 1, 1, null, alignment: HorizontalAlignment.Center));
+                ffTable.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.FacialFeaturesAligned), 1, 1, null, alignment: HorizontalAlignment.Center));
 
                 ffeatures.Content = ffTable;
                 pages.Add(new Views.Report.Page { DataContext = ffeatures });
@@ -133,13 +133,13 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 
                 scanTable.Cells.Add(new TableContentViewModel.Cell(0, 0, ConfigBase.Translation["SmileDesign.Report.ActualSituationScan.Header"], 3, 1, typeof(H1)));
 
-                scanTable.Cells.Add(new TableContentViewModel.Cell(0, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanLeft), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                scanTable.Cells.Add(new TableContentViewModel.Cell(1, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanFront), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                scanTable.Cells.Add(new TableContentViewModel.Cell(2, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanRight), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                scanTable.Cells.Add(new TableContentViewModel.Cell(0, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanLeft), 0, 0, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                scanTable.Cells.Add(new TableContentViewModel.Cell(1, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanFront), 0, 0, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                scanTable.Cells.Add(new TableContentViewModel.Cell(2, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanRight), 0, 0, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
 
-                scanTable.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanFrontTop), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                scanTable.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanFrontBottom), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                scanTable.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.UpperJaw), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                scanTable.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanFrontTop), 0, 0, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                scanTable.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanFrontBottom), 0, 0, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                scanTable.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.UpperJaw), 0, 0, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
 
                 scanimages.Content = scanTable;
                 pages.Add(new Views.Report.Page { DataContext = scanimages });
@@ -164,14 +164,14 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 
                 scanTableIM.Cells.Add(new TableContentViewModel.Cell(0, 0, restorativesAvailable ? ConfigBase.Translation["SmileDesign.Report.AfterTreatmentScan.Header"] : ConfigBase.Translation["SmileDesign.Report.NoRestorations.AfterTreatmentScan.Header"], 3, 1, typeof(H1)));
 
-                scanTableIM.Cells.Add(new TableContentViewModel.Cell(0, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelAllDistinguishedLeft), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                scanTableIM.Cells.Add(new TableContentViewModel.Cell(1, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelAllDistinguishedFront), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                scanTableIM.Cells.Add(new TableContentViewModel.Cell(2, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelAllDistinguishedRight), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                scanTableIM.Cells.Add(new TableContentViewModel.Cell(0, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelAllDistinguishedLeft), 0, 0, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                scanTableIM.Cells.Add(new TableContentViewModel.Cell(1, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelAllDistinguishedFront), 0, 0, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                scanTableIM.Cells.Add(new TableContentViewModel.Cell(2, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelAllDistinguishedRight), 0, 0, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
 
 
-                scanTableIM.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelAllDistinguishedFrontTop), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                scanTableIM.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelAllDistinguishedFrontBottom), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                scanTableIM.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.UpperJawWithInitialModelAllDistinguished), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                scanTableIM.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelAllDistinguishedFrontTop), 0, 0, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                scanTableIM.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelAllDistinguishedFrontBottom), 0, 0, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                scanTableIM.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.UpperJawWithInitialModelAllDistinguished), 0, 0, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
 
                 scanimagesIM.Content = scanTableIM;
                 pages.Add(new Views.Report.Page { DataContext = scanimagesIM });
@@ -193,15 +193,15 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 
                 scanTableAM.Cells.Add(new TableContentViewModel.Cell(0, 0, restorativesAvailable ? ConfigBase.Translation["SmileDesign.Report.AlignedRestorationsVariousViews.Header"] : ConfigBase.Translation["SmileDesign.Report.NoRestorations.AlignedRestorationsVariousViews.Header"], 3, 1, typeof(H1)));
 
-                scanTableAM.Cells.Add(new TableContentViewModel.Cell(0, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelAllDistinguishedLeft), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                scanTableAM.Cells.Add(new TableContentViewModel.Cell(1, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelAllDistinguishedFront), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                scanTableAM.Cells.Add(new TableContentViewModel.Cell(2, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelAllDistinguishedRight), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                scanTableAM.Cells.Add(new TableContentViewModel.Cell(0, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelAllDistinguishedLeft), 0, 0, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                scanTableAM.Cells.Add(new TableContentViewModel.Cell(1, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelAllDistinguishedFront), 0, 0, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                scanTableAM.Cells.Add(new TableContentViewModel.Cell(2, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelAllDistinguishedRight), 0, 0, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
 
-                scanTableAM.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelAllDistinguishedFrontTop), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                scanTableAM.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelAllDistinguishedFrontTop), 0, 0, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
 
-                scanTableAM.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelAllDistinguishedFrontBottom), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                scanTableAM.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelAllDistinguishedFrontBottom), 0, 0, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
 
-                scanTableAM.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.UpperJawWithAlignedModelAllDistinguished), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                scanTableAM.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.UpperJawWithAlignedModelAllDistinguished), 0, 0, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
 
                 scanimagesAM.Content = scanTableAM;
                 pages.Add(new Views.Report.Page { DataContext = scanimagesAM });
@@ -257,19 +257,19 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                 ooTable.Cells.Add(new TableContentViewModel.Cell(0, 1, ConfigBase.Translation["SmileDesign.OrthoReport.InitialOnly.View"], 4, 1));
 
                 //row 2 Initial situation (pre-treatment plan)
-                ooTable.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.OrthoInitialSituation), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                ooTable.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.OrthoInitialSituationUpperJawOcclusal), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                ooTable.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.OrthoInitialSituationLowerJawOcclusal), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                ooTable.Cells.Add(new TableContentViewModel.Cell(3, 2, _contentGenerator.GetImageSource(ReportResourceType.OrthoInitialSituationCloseUp), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                ooTable.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.OrthoInitialSituation), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                ooTable.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.OrthoInitialSituationUpperJawOcclusal), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                ooTable.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.OrthoInitialSituationLowerJawOcclusal), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                ooTable.Cells.Add(new TableContentViewModel.Cell(3, 2, _contentGenerator.GetImageSource(ReportResourceType.OrthoInitialSituationCloseUp), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
 
                 //row 3 Ortho Treatment
                 ooTable.Cells.Add(new TableContentViewModel.Cell(0, 3, ConfigBase.Translation["SmileDesign.OrthoReport.OrthoOnly.View"], 4, 1));
 
                 //row 4 Ortho Treatment
-                ooTable.Cells.Add(new TableContentViewModel.Cell(0, 4, _contentGenerator.GetImageSource(ReportResourceType.OrthoAfterTreatment), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                ooTable.Cells.Add(new TableContentViewModel.Cell(1, 4, _contentGenerator.GetImageSource(ReportResourceType.OrthoAfterTreatmentUpperJawOcclusal), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                ooTable.Cells.Add(new TableContentViewModel.Cell(2, 4, _contentGenerator.GetImageSource(ReportResourceType.OrthoAfterTreatmentLowerJawOcclusal), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                ooTable.Cells.Add(new TableContentViewModel.Cell(3, 4, _contentGenerator.GetImageSource(ReportResourceType.OrthoAfterTreatmentCloseUp), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                ooTable.Cells.Add(new TableContentViewModel.Cell(0, 4, _contentGenerator.GetImageSource(ReportResourceType.OrthoAfterTreatment), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                ooTable.Cells.Add(new TableContentViewModel.Cell(1, 4, _contentGenerator.GetImageSource(ReportResourceType.OrthoAfterTreatmentUpperJawOcclusal), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                ooTable.Cells.Add(new TableContentViewModel.Cell(2, 4, _contentGenerator.GetImageSource(ReportResourceType.OrthoAfterTreatmentLowerJawOcclusal), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                ooTable.Cells.Add(new TableContentViewModel.Cell(3, 4, _contentGenerator.GetImageSource(ReportResourceType.OrthoAfterTreatmentCloseUp), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
 
                 overviewOrthoOnly.Content = ooTable;
                 pages.Add(new Views.Report.Page { DataContext = overviewOrthoOnly });
@@ -302,19 +302,19 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                 orTable.Cells.Add(new TableContentViewModel.Cell(0, 1, ConfigBase.Translation["SmileDesign.Report.OutlineWithMeasurement.InitialPlan"], 4, 1));
 
                 //row 2 Initial situation (pre-treatment plan)
-                orTable.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.OrthoOnlyRestorative), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                orTable.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.OrthoOnlyRestorativeUpperJawOcclusal), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                orTable.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.OrthoOnlyRestorativeLowerJawOcclusal), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                orTable.Cells.Add(new TableContentViewModel.Cell(3, 2, _contentGenerator.GetImageSource(ReportResourceType.OrthoOnlyRestorativeCloseUp), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                orTable.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.OrthoOnlyRestorative), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                orTable.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.OrthoOnlyRestorativeUpperJawOcclusal), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                orTable.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.OrthoOnlyRestorativeLowerJawOcclusal), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                orTable.Cells.Add(new TableContentViewModel.Cell(3, 2, _contentGenerator.GetImageSource(ReportResourceType.OrthoOnlyRestorativeCloseUp), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
 
                 //row 3 Ortho Ortho & resto
                 orTable.Cells.Add(new TableContentViewModel.Cell(0, 3, ConfigBase.Translation["SmileDesign.Report.OutlineWithMeasurement.AlignmentPlan"], 4, 1));
 
                 //row 4 Ortho treatment
-                orTable.Cells.Add(new TableContentViewModel.Cell(0, 4, _contentGenerator.GetImageSource(ReportResourceType.OrthoBothOrthoResto), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                orTable.Cells.Add(new TableContentViewModel.Cell(1, 4, _contentGenerator.GetImageSource(ReportResourceType.OrthoBothOrthoRestoUpperJawOcclusal), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                orTable.Cells.Add(new TableContentViewModel.Cell(2, 4, _contentGenerator.GetImageSource(ReportResourceType.OrthoBothOrthoRestoLowerJawOcclusal), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                orTable.Cells.Add(new TableContentViewModel.Cell(3, 4, _contentGenerator.GetImageSource(ReportResourceType.OrthoBothOrthoRestoCloseUp), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                orTable.Cells.Add(new TableContentViewModel.Cell(0, 4, _contentGenerator.GetImageSource(ReportResourceType.OrthoBothOrthoResto), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                orTable.Cells.Add(new TableContentViewModel.Cell(1, 4, _contentGenerator.GetImageSource(ReportResourceType.OrthoBothOrthoRestoUpperJawOcclusal), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                orTable.Cells.Add(new TableContentViewModel.Cell(2, 4, _contentGenerator.GetImageSource(ReportResourceType.OrthoBothOrthoRestoLowerJawOcclusal), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                orTable.Cells.Add(new TableContentViewModel.Cell(3, 4, _contentGenerator.GetImageSource(ReportResourceType.OrthoBothOrthoRestoCloseUp), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
 
                 overviewOrthoResto.Content = orTable;
                 pages.Add(new Views.Report.Page { DataContext = overviewOrthoResto });
@@ -354,35 +354,35 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                 if (restorativesAvailable)
                 {
                     ocTable.Cells.Add(new TableContentViewModel.Cell(0, 1, ConfigBase.Translation["SmileDesign.Report.Before.View"], 2, 1));
-                    ocTable.Cells.Add(new TableContentViewModel.Cell(0, 2, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopInitialWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopInitial), 2, 1, null, horizontalAlignment: HorizontalAlignment.Center));
-                    ocTable.Cells.Add(new TableContentViewModel.Cell(0, 4, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomInitialWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomInitial), 2, 1, null, horizontalAlignment: HorizontalAlignment.Center));
+                    ocTable.Cells.Add(new TableContentViewModel.Cell(0, 2, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopInitialWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopInitial), 2, 1, null, alignment: HorizontalAlignment.Center));
+                    ocTable.Cells.Add(new TableContentViewModel.Cell(0, 4, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomInitialWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomInitial), 2, 1, null, alignment: HorizontalAlignment.Center));
 
                     ocTable.Cells.Add(new TableContentViewModel.Cell(2, 1, ConfigBase.Translation["SmileDesign.OrthoReport.RestoOnlyTreatment"], 2, 1));
-                    ocTable.Cells.Add(new TableContentViewModel.Cell(2, 2, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopRestorationsOnlyWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopRestorationsOnly), 2, 1, null, horizontalAlignment: HorizontalAlignment.Center));
-                    ocTable.Cells.Add(new TableContentViewModel.Cell(2, 4, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomRestorationsOnlyWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomRestorationsOnly), 2, 1, null, horizontalAlignment: HorizontalAlignment.Center));
+                    ocTable.Cells.Add(new TableContentViewModel.Cell(2, 2, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopRestorationsOnlyWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopRestorationsOnly), 2, 1, null, alignment: HorizontalAlignment.Center));
+                    ocTable.Cells.Add(new TableContentViewModel.Cell(2, 4, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomRestorationsOnlyWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomRestorationsOnly), 2, 1, null, alignment: HorizontalAlignment.Center));
 
                     ocTable.Cells.Add(new TableContentViewModel.Cell(4, 1, ConfigBase.Translation["SmileDesign.OrthoReport.OrthoResto.View"], 2, 1));
-                    ocTable.Cells.Add(new TableContentViewModel.Cell(4, 2, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopOrthoRestoWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopOrthoResto), 2, 1, null, horizontalAlignment: HorizontalAlignment.Center));
-                    ocTable.Cells.Add(new TableContentViewModel.Cell(4, 4, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomOrthoRestoWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomOrthoResto), 2, 1, null, horizontalAlignment: HorizontalAlignment.Center));
+                    ocTable.Cells.Add(new TableContentViewModel.Cell(4, 2, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopOrthoRestoWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopOrthoResto), 2, 1, null, alignment: HorizontalAlignment.Center));
+                    ocTable.Cells.Add(new TableContentViewModel.Cell(4, 4, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomOrthoRestoWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomOrthoResto), 2, 1, null, alignment: HorizontalAlignment.Center));
                 }
                 else
                 {
                     ocTable.Cells.Add(new TableContentViewModel.Cell(0, 1, ConfigBase.Translation["SmileDesign.Report.Before.View"], 3, 1));
-                    ocTable.Cells.Add(new TableContentViewModel.Cell(0, 2, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopInitialWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopInitial), 3, 1, null, horizontalAlignment: HorizontalAlignment.Center));
-                    ocTable.Cells.Add(new TableContentViewModel.Cell(0, 4, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomInitialWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomInitial), 3, 1, null, horizontalAlignment: HorizontalAlignment.Center));
+                    ocTable.Cells.Add(new TableContentViewModel.Cell(0, 2, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopInitialWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopInitial), 3, 1, null, alignment: HorizontalAlignment.Center));
+                    ocTable.Cells.Add(new TableContentViewModel.Cell(0, 4, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomInitialWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomInitial), 3, 1, null, alignment: HorizontalAlignment.Center));
 
                     // Without restorations, the second view still shows the OrthoResto images, but
                     // under the label for ortho with no restorations.
                     ocTable.Cells.Add(new TableContentViewModel.Cell(3, 1, ConfigBase.Translation["SmileDesign.OrthoReport.Ortho.NoRestorations.View"], 3, 1));
 
-                    ocTable.Cells.Add(new TableContentViewModel.Cell(3, 2, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopOrthoRestoWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopOrthoResto), 3, 1, null, horizontalAlignment: HorizontalAlignment.Center));
-                    ocTable.Cells.Add(new TableContentViewModel.Cell(3, 4, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomOrthoRestoWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomOrthoResto), 3, 1, null, horizontalAlignment: HorizontalAlignment.Center));
+                    ocTable.Cells.Add(new TableContentViewModel.Cell(3, 2, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopOrthoRestoWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedTopOrthoResto), 3, 1, null, alignment: HorizontalAlignment.Center));
+                    ocTable.Cells.Add(new TableContentViewModel.Cell(3, 4, ShowOcclusalColorMapDoctorReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomOrthoRestoWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsAllDistinguishedBottomOrthoResto), 3, 1, null, alignment: HorizontalAlignment.Center));
                 }
 
                 if (ShowOcclusalColorMapDoctorReport)
                 {
                     using var control = GetDistanceToAntagonistsControl(IDistanceToAntagonistVisualizationMode.FractionToAntagonistAreaStatistics);
-                    ocTable.Cells.Add(new TableContentViewModel.Cell(0, 5, control, 6, 1, horizontalAlignment: HorizontalAlignment.Center));
+                    ocTable.Cells.Add(new TableContentViewModel.Cell(0, 5, control, 6, 1, alignment: HorizontalAlignment.Center));
                 }
 
                 overviewOcclusions.Content = ocTable;
@@ -417,17 +417,17 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                 //Initial Veneer teeth
                 vpvTable.Cells.Add(new TableContentViewModel.Cell(0, 1, ConfigBase.Translation["SmileDesign.OrthoReport.VirtualPreparationCutAwayPartForResto.View"], 4, 1));
 
-                vpvTable.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedInitialVeneer), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                vpvTable.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedInitialVeneerUpperJawOcclusal), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                vpvTable.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedInitialVeneerCloseUp), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                vpvTable.Cells.Add(new TableContentViewModel.Cell(3, 2, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedInitialVeneerUpperJawOcclusalCloseUp), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                vpvTable.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedInitialVeneer), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                vpvTable.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedInitialVeneerUpperJawOcclusal), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                vpvTable.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedInitialVeneerCloseUp), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                vpvTable.Cells.Add(new TableContentViewModel.Cell(3, 2, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedInitialVeneerUpperJawOcclusalCloseUp), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
 
                 //Ortho Veneer teeth
                 vpvTable.Cells.Add(new TableContentViewModel.Cell(0, 3, ConfigBase.Translation["SmileDesign.OrthoReport.VirtualPreparationCutAwayPartForOrtho.View"], 4, 1));
-                vpvTable.Cells.Add(new TableContentViewModel.Cell(0, 4, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedOrthoVeneer), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                vpvTable.Cells.Add(new TableContentViewModel.Cell(1, 4, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedOrthoVeneerUpperJawOcclusal), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                vpvTable.Cells.Add(new TableContentViewModel.Cell(2, 4, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedOrthoVeneerCloseUp), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                vpvTable.Cells.Add(new TableContentViewModel.Cell(3, 4, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedOrthoVeneerUpperJawOcclusalCloseUp), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                vpvTable.Cells.Add(new TableContentViewModel.Cell(0, 4, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedOrthoVeneer), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                vpvTable.Cells.Add(new TableContentViewModel.Cell(1, 4, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedOrthoVeneerUpperJawOcclusal), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                vpvTable.Cells.Add(new TableContentViewModel.Cell(2, 4, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedOrthoVeneerCloseUp), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                vpvTable.Cells.Add(new TableContentViewModel.Cell(3, 4, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedOrthoVeneerUpperJawOcclusalCloseUp), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
 
                 if (ShowTMLStatisticsDoctorVeneers)
                 {
@@ -494,17 +494,17 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 
                 //Initial Crown teeth
                 vpcTable.Cells.Add(new TableContentViewModel.Cell(0, 1, ConfigBase.Translation["SmileDesign.OrthoReport.VirtualPreparationCutAwayPartForResto.View"], 4, 1));
-                vpcTable.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedInitialCrown), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                vpcTable.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedInitialCrownUpperJawOcclusal), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                vpcTable.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedInitialCrownCloseUp), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                vpcTable.Cells.Add(new TableContentViewModel.Cell(3, 2, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedInitialCrownUpperJawOcclusalCloseUp), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                vpcTable.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedInitialCrown), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                vpcTable.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedInitialCrownUpperJawOcclusal), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                vpcTable.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedInitialCrownCloseUp), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                vpcTable.Cells.Add(new TableContentViewModel.Cell(3, 2, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedInitialCrownUpperJawOcclusalCloseUp), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
 
                 //Ortho Crown teeth
                 vpcTable.Cells.Add(new TableContentViewModel.Cell(0, 3, ConfigBase.Translation["SmileDesign.OrthoReport.VirtualPreparationCutAwayPartForOrtho.View"], 4, 1));
-                vpcTable.Cells.Add(new TableContentViewModel.Cell(0, 4, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedOrthoCrown), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                vpcTable.Cells.Add(new TableContentViewModel.Cell(1, 4, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedOrthoCrownUpperJawOcclusal), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                vpcTable.Cells.Add(new TableContentViewModel.Cell(2, 4, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedOrthoCrownCloseUp), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
-                vpcTable.Cells.Add(new TableContentViewModel.Cell(3, 4, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedOrthoCrownUpperJawOcclusalCloseUp), 1, 1, null, horizontalAlignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                vpcTable.Cells.Add(new TableContentViewModel.Cell(0, 4, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedOrthoCrown), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                vpcTable.Cells.Add(new TableContentViewModel.Cell(1, 4, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedOrthoCrownUpperJawOcclusal), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                vpcTable.Cells.Add(new TableContentViewModel.Cell(2, 4, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedOrthoCrownCloseUp), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
+                vpcTable.Cells.Add(new TableContentViewModel.Cell(3, 4, _contentGenerator.GetImageSource(ReportResourceType.VirtuallyPreparedOrthoCrownUpperJawOcclusalCloseUp), 1, 1, null, alignment: HorizontalAlignment.Center, VerticalAlignment.Center));
 
                 if (ShowTMLStatisticsDoctorCrowns)
                 {
@@ -588,7 +588,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                     // The caption row shows the user's own comment on that screenshot.
                     screenTable.Cells.Add(new TableContentViewModel.Cell(0, 1, screenShot.UserDefinedCommentForCaption, 1, 1));
                     // The stored screenshot data is converted to a WPF image as the page is built.
-                    screenTable.Cells.Add(new TableContentViewModel.Cell(0, 2, ImageHelper.ConvertToWpfImage(screenShot.ScreenshotData), 0, 0, null, horizontalAlignment: HorizontalAlignment.Center));
+                    screenTable.Cells.Add(new TableContentViewModel.Cell(0, 2, ImageHelper.ConvertToWpfImage(screenShot.ScreenshotData), 0, 0, null, alignment: HorizontalAlignment.Center));
 
                     screenshotpage.Content = screenTable;
                     pages.Add(new Views.Report.Page { DataContext = screenshotpage });

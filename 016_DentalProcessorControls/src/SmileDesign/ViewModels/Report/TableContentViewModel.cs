@@ -117,7 +117,7 @@ public class TableContentViewModel : PageContentViewModel
             int columnSpan = 1,
             int rowSpan = 1,
             Type viewModel = null,
-            HorizontalAlignment horizontalAlignment = HorizontalAlignment.Left,
+            HorizontalAlignment alignment = HorizontalAlignment.Left,
             VerticalAlignment verticalAlignment = VerticalAlignment.Top
         ){
             X = x;
@@ -126,7 +126,7 @@ public class TableContentViewModel : PageContentViewModel
             ColumnSpan = columnSpan;
             RowSpan = rowSpan;
             ViewModel = viewModel;
-            HorizontalAlignment = horizontalAlignment;
+            HorizontalAlignment = alignment;
             VerticalAlignment = verticalAlignment;
         }
     }
