@@ -16,6 +16,229 @@ namespace DentalProcessorControls
     /// </summary>
     public partial class MergePartsProcessorControl : IProcessorControl, INextStepOption
     {
+#if false // Another version of UpdatePartialFrameworkAndDesignOverdentureButton; the copy in MergePartsProcessorControl.xaml.cs, whose caller reads its result, is built.
+        /// <summary>
+        /// Sets the visibility of both buttons and returns the step to preselect, or null to leave
+        /// the step unchanged. When no tooth uses the partial framework reconstruction type,
+        /// neither button is touched and null is returned.
+        /// </summary>
+        public static NextStepOption? UpdatePartialFrameworkAndDesignOverdentureButton(IProcessorControl ctrl, ImageAndTextRadioButton btnPartialFrameworkStart, ImageAndTextRadioButton btnDesignOverdentureNow)
+        {
+            Jaw jaw = ctrl.GetJaw();
+            bool partialFrameworkModeAny = jaw.Teeth.Any(t => t.ReconstructionType == ReconstructionType.PartialFramework);
+
+            NextStepOption? ret = null;
+
+            if (partialFrameworkModeAny)
+            {
+                // A merged framework part already exists in the jaw.
+                bool mergedMergedPartDetected = jaw.AllPartsOfTypes((ToothPartTypeCollection)ToothPartType.PartialFrameworkMerge).Count > 0;
+                bool importedMergedPartDetected = false;
+
+                if (partialFrameworkModeAny)
+                {
+                    if (ApplicationSettings.PartialFrameworkImportAutomatically)
+                    {
+                        // Import checks run before asking whether a part can be imported, so the
+                        // answer reflects the current files. A null answer counts as "not
+                        // importable".
+                        ctrl.AutoImporterTriggerChecks();
+                        importedMergedPartDetected = AutoImporter.ToothPartCanBeImportedForToothAny(jaw.Teeth, ToothPartType.PartialFrameworkMerge) ?? false;
+                    }
+                    // The hint only appears when an import is possible but nothing has been merged
+                    // yet.
+                    if (!mergedMergedPartDetected && importedMergedPartDetected)
+                    {
+                        SolverenNotification.Show("PartialFrameworkImportFilePossibilityDetected.Description", "PartialFrameworkImportFilePossibilityDetected.Title", MessageBoxImage.Information);
+                    }
+                }
+
+                if (ApplicationSettings.PartialFrameworkExePathExists)
+                {
+                    if (jaw.Teeth.Any(t => t.ReconstructionType == ReconstructionType.PartialFramework))
+                    {
+                        btnPartialFrameworkStart.Visibility = Visibility.Visible;
+
+                        // The external software is suggested only while neither a merged part
+                        // exists nor one can be imported.
+                        if (!mergedMergedPartDetected && !importedMergedPartDetected)
+                        {
+                            // Once the external software has been started for this same jaw
+                            // instance, it is not suggested again. The jaw is held by a weak
+                            // reference and compared by identity, so a reloaded or different jaw
+                            // gets the suggestion again.
+                            if (ApplicationSettings.PartialFrameworkAllowStartExeDoNotPreselectAgainAfterFirstExecution && _RunPartialCADSoftwareLast != null && _RunPartialCADSoftwareLastJawRef != null && ReferenceEquals(_RunPartialCADSoftwareLastJawRef.Target, ctrl.GetJaw()))
+                            {
+                                //Do not preselect if it was already started
+                            }
+                            else if (!(ApplicationSettings.PartialFrameworkMergePartsDoNotSuggestPartialCADAfterOverdentureWorkflow && jaw.OverdentureWorkflowTriggeredByUser == true && jaw.AllPartsOfTypes((ToothPartTypeCollection)ToothPartType.PartialFramework).Count > 0 && jaw.Teeth.Where(t => t[ToothPartType.PartialFramework] != null).All(t => t[ToothPartType.Provisional] != null)))
+                            { //do not jump to next step if a merged provisional is already present
+                                // This suggestion is skipped when the user already started the
+                                // overdenture workflow and every tooth with a framework part also
+                                // holds a provisional.
+                                ret = NextStepOption.StartPartialFramework;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        btnPartialFrameworkStart.Visibility = Visibility.Collapsed;
+                    }
+                }
+                else
+                {
+                    btnPartialFrameworkStart.Visibility = Visibility.Collapsed;
+                }
+
+                //DesignOverdentureButton
+                if (ApplicationSettings.PartialFrameworkImportedTriggersVirtualWaxupShowInNextStep || ApplicationSettings.PartialFrameworkVirtualGingivaAlwaysAllowOverdenture)
+                {
+                    // Without a merged or importable part, the button shows only when the "always
+                    // allow" setting is on.
+                    if (mergedMergedPartDetected || importedMergedPartDetected || ApplicationSettings.PartialFrameworkVirtualGingivaAlwaysAllowOverdenture)
+                    {
+                        // The overdenture button needs either the full denture module or the
+                        // setting that waives it.
+                        if (ApplicationSettings.PartialFrameworkVirtualGingivaAllowOverdentureWorkflowWithoutFullDentureModule || DentalProcessorDLL.FullDentureAllowed)
+                        {
+                            bool overdentureGingivaDesinActive = false;
+                            bool overdentureWorkflowActive = false;
+                            // Probes three gingiva processors in fixed order: 0 is the wax-up
+                            // bottom, 1 the wax-up base, 2 the prosthetic base adaption for merged
+                            // teeth. The loop stops at the first one that reports merged gingiva,
+                            // so a later probe never clears flags set by an earlier one.
+                            for (int i = 0; i < 3; i++)
+                            {
+                                bool lastPartialFrameworkImportAutomaticallyAllowed = VirtualGingivaDesignHelper.PartialFrameworkImportAutomaticallyAllowed;
+                                // The helper flag is static, so it is switched to the import
+                                // setting only for these checks and restored in the finally block,
+                                // even when a processor throws; without the restore, later virtual
+                                // gingiva processors would run with this probe's value.
+                                VirtualGingivaDesignHelper.PartialFrameworkImportAutomaticallyAllowed = ApplicationSettings.PartialFrameworkImportAutomatically; //needed to trigger virtual gingiva processors with imported all
+                                try
+                                {
+                                    using (VirtualGingivaProcessor processorCheck = i == 0 ? (VirtualGingivaProcessor)new VirtualWaxUpBottomProcessor
+                                    {
+                                        // When the helper flag is on, forcing the import makes the
+                                        // bottom probe count importable parts even where its own
+                                        // automatic import is off; null leaves the processor's
+                                        // default behaviour.
+                                        PartialFrameworkImportAutomaticallyForce = VirtualGingivaDesignHelper.PartialFrameworkImportAutomaticallyAllowed ? (bool?)true : null, //trigger even with automatision off
+                                    }
+                                        : i == 1 ? (VirtualGingivaProcessor)new VirtualWaxUpBaseProcessor() :
+                                        i == 2 ? (VirtualGingivaProcessor)new AdaptProstheticBaseForMergedTeethProcessor() :
+                                        null)
+                                    {
+                                        processorCheck.Teeth = jaw.Teeth;
+                                        int virtualGingivaTeethMergedGingivaAvailable = 0;
+                                        // The ref counter is filled by the processor with the
+                                        // number of teeth whose merged gingiva is already
+                                        // available; it starts at 0 for every probe.
+                                        List<Tooth> teethVirtualGingiva = processorCheck.GetApplicableTeeth(processorCheck.Teeth, ref virtualGingivaTeethMergedGingivaAvailable); //returns matching virtual gingiva or base
+                                        
+
+                                        if (teethVirtualGingiva != null && teethVirtualGingiva.Count > 0)
+                                        {
+                                            // Merged gingiva exists, so no later probe can add
+                                            // anything and the loop ends here.
+                                            if (virtualGingivaTeethMergedGingivaAvailable > 0)
+                                            {
+                                                // With the "always allow overdenture" setting on and
+                                                // no merged or importable part, only the button is
+                                                // offered; the virtual gingiva step is not
+                                                // preselected.
+                                                if (!ApplicationSettings.PartialFrameworkVirtualGingivaAlwaysAllowOverdenture || mergedMergedPartDetected || importedMergedPartDetected)
+                                                {
+                                                    overdentureGingivaDesinActive = true;
+                                                    overdentureWorkflowActive = true;
+                                                }
+                                                else if (teethVirtualGingiva.Any(t => t.ReconstructionType == ReconstructionType.PartialFramework))
+                                                {
+                                                    overdentureWorkflowActive = true;
+                                                }
+
+                                                break;
+                                            }
+                                            else
+                                            {
+                                                // Only the first probe, the bottom wax-up, can act
+                                                // on an importable merged part that is not merged
+                                                // yet; that alone is enough to preselect the gingiva
+                                                // step.
+                                                if (i == 0 && !mergedMergedPartDetected)
+                                                {
+                                                    if (importedMergedPartDetected)
+                                                    {
+                                                        overdentureGingivaDesinActive = true;
+                                                        overdentureWorkflowActive = true;
+                                                        break;
+                                                    }
+                                                }
+
+                                                // Without merged gingiva the button is still
+                                                // offered, but the next step stays unchanged.
+                                                if (mergedMergedPartDetected || importedMergedPartDetected)
+                                                {
+                                                    overdentureWorkflowActive = true;
+                                                }
+                                                else if (teethVirtualGingiva.Any(t => t.ReconstructionType == ReconstructionType.PartialFramework))
+                                                {
+                                                    overdentureWorkflowActive = true;
+                                                }
+                                            }
+                                        }
+                                    }
+                                }
+                                catch (Exception ex)
+                                {
+                                    // A failing probe is reported and the loop moves on to the
+                                    // next processor, so one broken check does not hide the button
+                                    // for the others.
+                                    ErrorReporting.HandleException(ex);
+                                }
+                                finally
+                                {
+                                    VirtualGingivaDesignHelper.PartialFrameworkImportAutomaticallyAllowed = lastPartialFrameworkImportAutomaticallyAllowed;
+                                }
+                            }
+                            // The gingiva design flag implies the workflow flag, but both are
+                            // tested so that either one shows the button. Only the design flag
+                            // changes the suggested step.
+                            if (overdentureGingivaDesinActive || overdentureWorkflowActive)
+                            {
+                                btnDesignOverdentureNow.Visibility = Visibility.Visible;
+                                if (overdentureGingivaDesinActive)
+                                {
+                                    // This overrides a StartPartialFramework suggestion set above,
+                                    // so the gingiva step wins when both apply.
+                                    ret = NextStepOption.VirtualGingiva;
+                                }
+                            }
+                            else
+                            {
+                                btnDesignOverdentureNow.Visibility = Visibility.Collapsed;
+                            }
+                        }
+                        else
+                        {
+                            btnDesignOverdentureNow.Visibility = Visibility.Collapsed;
+                        }
+                    }
+                    else
+                    {
+                        btnDesignOverdentureNow.Visibility = Visibility.Collapsed;
+                    }
+                }
+                else
+                {
+                    btnDesignOverdentureNow.Visibility = Visibility.Collapsed;
+                }
+            }
+
+            return ret;
+        }
+
+#endif
         /// <summary>
         /// Starts the overdenture design. Returns false when there is no control or jaw, or when
         /// the user cancels a prompt, and true otherwise. Deletions are backed up for undo before a
