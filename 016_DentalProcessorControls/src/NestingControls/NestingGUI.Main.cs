@@ -256,43 +256,32 @@ namespace DentalProcessorControls.NestingControls
                 AutoShowNestingQueue(true, false);
         }
 
-        /// <summary>
-        /// Shows the library once it has loaded: while it loads the request is kept (1) and carried out when loading
-        /// finishes (MaterialBlockLibrary_RunWorkerCompleted).
-        /// </summary>
         private void AutoShowBlockLibrary(bool show, bool afterLoading)
-        {
-            if (!show || !UseBlockLibrary)
-            {
-                AutoShowBlockLibraryPending = -1;
-                return;
-            }
-            if (!afterLoading && (MaterialBlockLibrary == null || MaterialBlockLibrary.IsLoadingAsync))
-            {
-                AutoShowBlockLibraryPending = 1;
-                return;
-            }
-            AutoShowBlockLibraryPending = 0;
-            ShowMaterialBlockLibrary();
-        }
+            => AutoShowOnceLoaded(show && UseBlockLibrary, afterLoading, () => MaterialBlockLibrary == null || MaterialBlockLibrary.IsLoadingAsync,
+                ref AutoShowBlockLibraryPending, ShowMaterialBlockLibrary);
+
+        private void AutoShowNestingQueue(bool show, bool afterLoading)
+            => AutoShowOnceLoaded(show && UseNestingQueue, afterLoading, () => NestingQueue == null || NestingQueue.IsLoadingAsync,
+                ref AutoShowNestingQueuePending, ShowNestingQueue);
 
         /// <summary>
-        /// Shows the queue once it has loaded (as AutoShowBlockLibrary does for the library).
+        /// Shows a view once its content has loaded: while it loads the request is kept (pending 1) and carried out when
+        /// loading finishes (NestingGUI.3.xaml.cs); a request not to show, or for a view not in use, clears it (-1).
         /// </summary>
-        private void AutoShowNestingQueue(bool show, bool afterLoading)
+        private static void AutoShowOnceLoaded(bool show, bool afterLoading, Func<bool> stillLoading, ref int pending, Action showView)
         {
-            if (!show || !UseNestingQueue)
+            if (!show)
             {
-                AutoShowNestingQueuePending = -1;
+                pending = -1;
                 return;
             }
-            if (!afterLoading && (NestingQueue == null || NestingQueue.IsLoadingAsync))
+            if (!afterLoading && stillLoading())
             {
-                AutoShowNestingQueuePending = 1;
+                pending = 1;
                 return;
             }
-            AutoShowNestingQueuePending = 0;
-            ShowNestingQueue();
+            pending = 0;
+            showView();
         }
 
         public void HideNestingQueue()
