@@ -19,16 +19,22 @@ namespace DentalProcessorControls
             if (faultyConnectors.Count == 0)
                 return true;
             if (showErrors)
-            {
-                string message = ConfigBase.Translation["DentalProcessors.ConnectorProcessorControl.BridgeLengthConnectorSizeWarning.Text3"];
-                foreach (ToothPart part in faultyConnectors.Keys)
-                    message += Environment.NewLine + "-" + part.Name;
-                if (Config.ApplicationSettings.AutoRun)
-                    ErrorReporting.AddSessionEvent(message);
-                else
-                    SolverenMessageBox.Show(message, ConfigBase.Translation["DentalProcessors.ConnectorProcessorControl.BridgeLengthConnectorSizeWarning.Title"]);
-            }
+                ShowFaultyConnectors(faultyConnectors.Keys);
             return !isHardBlock;
+        }
+
+        /// <summary>
+        /// Names the connectors that break their size constraints to the user (in the session log in auto-run mode).
+        /// </summary>
+        private static void ShowFaultyConnectors(IEnumerable<ToothPart> faultyConnectors)
+        {
+            string message = ConfigBase.Translation["DentalProcessors.ConnectorProcessorControl.BridgeLengthConnectorSizeWarning.Text3"];
+            foreach (ToothPart part in faultyConnectors)
+                message += Environment.NewLine + "-" + part.Name;
+            if (Config.ApplicationSettings.AutoRun)
+                ErrorReporting.AddSessionEvent(message);
+            else
+                SolverenMessageBox.Show(message, ConfigBase.Translation["DentalProcessors.ConnectorProcessorControl.BridgeLengthConnectorSizeWarning.Title"]);
         }
     }
 }

@@ -430,13 +430,7 @@ namespace DentalProcessorControls
             if (!hardBlock && !Config.ApplicationSettings.BridgeConnectorEnforceSizeConstraints)
                 return 0;
 
-            string message = ConfigBase.Translation["DentalProcessors.ConnectorProcessorControl.BridgeLengthConnectorSizeWarning.Text3"];
-            foreach (ToothPart part in m_faultyconnectors.Keys)
-                message += Environment.NewLine + "-" + part.Name;
-            if (Config.ApplicationSettings.AutoRun)
-                ErrorReporting.AddSessionEvent(message);
-            else
-                SolverenMessageBox.Show(message, ConfigBase.Translation["DentalProcessors.ConnectorProcessorControl.BridgeLengthConnectorSizeWarning.Title"]);
+            ShowFaultyConnectors(m_faultyconnectors.Keys);
 
             return hardBlock && m_enforceFailed ? 2 : 1;
         }
