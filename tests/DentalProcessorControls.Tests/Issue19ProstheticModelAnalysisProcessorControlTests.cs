@@ -5,24 +5,10 @@ namespace DentalProcessorControls.Tests
 {
     public class Issue19ProstheticModelAnalysisProcessorControlTests
     {
-        static (Jaw jaw, ToothPart lower, ToothPart upper) JawWithScans()
-        {
-            var jaw = new Jaw();
-            var lowerTooth = new Tooth(36);
-            var upperTooth = new Tooth(26);
-            var lower = new ToothPart(ToothPartType.UpperJaw) { IsUpper = false, AxisOcclusal = new Vec3(0, 0, 1) };
-            var upper = new ToothPart(ToothPartType.UpperJaw) { IsUpper = true, AxisOcclusal = new Vec3(0, 0, -1) };
-            lowerTooth.Parts.Add(lower);
-            upperTooth.Parts.Add(upper);
-            jaw.Teeth.Add(lowerTooth);
-            jaw.Teeth.Add(upperTooth);
-            return (jaw, lower, upper);
-        }
-
         [Fact]
         public void AcceptedAnalysisIsWhatTheNextStepRestores()
         {
-            var (jaw, lower, _) = JawWithScans();
+            var (jaw, lower, _) = Issue19Tests.JawWithScans(ToothPartType.UpperJaw);
             var analysis = new ProstheticModelAnalysisData(null, jaw, true)
             {
                 OcclusalPlane = new CPlane(new Vec3(0, 0, 1), 2.0),
@@ -54,7 +40,7 @@ namespace DentalProcessorControls.Tests
         [Fact]
         public void DiscardingThePreviousAnalysisKeepsTheOtherMetaData()
         {
-            var (_, lower, upper) = JawWithScans();
+            var (_, lower, upper) = Issue19Tests.JawWithScans(ToothPartType.UpperJaw);
             lower.SetMeshData_Point("ModelAnalysis.LingualFrenulum", new Vec3(1, 2, 3));
             lower.SetMeshData_Int("ModelAnalysis.Mode", (int)ProstheticModelAnalysisData.ModelAnalyseType.SingleArch);
             lower.SetMeshData_Int("BitePlate.Height", 4);

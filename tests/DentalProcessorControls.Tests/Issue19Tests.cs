@@ -6,7 +6,7 @@ namespace DentalProcessorControls.Tests
 {
     public class Issue19Tests
     {
-        static (Jaw jaw, ToothPart lower, ToothPart upper) JawWithScans(ToothPartType type)
+        internal static (Jaw jaw, ToothPart lower, ToothPart upper) JawWithScans(ToothPartType type)
         {
             var jaw = new Jaw();
             var lowerTooth = new Tooth(36);
