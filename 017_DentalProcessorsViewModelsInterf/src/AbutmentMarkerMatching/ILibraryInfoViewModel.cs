@@ -6,7 +6,7 @@ namespace DentalProcessors.ViewModels.Interface.AbutmentMarkerMatching;
 /// Library details grouped by part: component, scanbody, lab analog and screw. Each group has its
 /// own Has...PartInfo flag.
 /// </summary>
-public interface ILibraryInfoViewModel : IViewModelWithModel
+public interface ILibraryInfoViewModel : IViewModelWithModel, ILibraryPreviewViewModel
 {
 
     /// <summary>
