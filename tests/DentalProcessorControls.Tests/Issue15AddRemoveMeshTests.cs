@@ -9,7 +9,7 @@ namespace DentalProcessorControls.Tests
     {
         // The full names of the types the DentalProcessorControls assembly declares, read from its metadata (the control
         // types themselves cannot be loaded without WPF).
-        private static HashSet<string> ControlAssemblyTypeNames()
+        internal static HashSet<string> ControlAssemblyTypeNames()
         {
             using var stream = File.OpenRead(typeof(NestingAddRemoveMeshProcessor).Assembly.Location);
             using var pe = new PEReader(stream);

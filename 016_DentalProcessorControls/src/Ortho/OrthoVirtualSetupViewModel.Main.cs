@@ -84,6 +84,7 @@ namespace DentalProcessorControls.Ortho
             FiposGenerator = new Lazy<OrthoFiposGenerator>(CreateOrthoFiposGenerator);
             PlacementInfoToolWindow = new ToggledToolWindow<ToothDisplacementViewControl>(cadWindow, new ToothDisplacementViewControlFactory());
             IntermediateStepDetailsViewModel = new IntermediateStepDetailsViewModel(GetJaw);
+            FiposEngineSelection = new FiposEngineSelectionViewModel(GetJaw());
             _visualizeSelectedDisabledBackup = GetScene()?.VisualizeSelectedDisabled ?? false;
         }
 

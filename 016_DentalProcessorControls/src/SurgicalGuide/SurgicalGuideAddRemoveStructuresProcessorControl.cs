@@ -42,6 +42,7 @@ namespace DentalProcessorControls.SurgicalGuide
 			useAttachmentAlsoForFixationGuide.Checked += UseAttachmentAlsoForFixationGuide_Changed;
 			useAttachmentAlsoForFixationGuide.Unchecked += UseAttachmentAlsoForFixationGuide_Changed;
 			undoRedoControl.OnUndoRedoAfter += (isUndo, result) => CheckAndShowInformationAboutUnavailableUndoRedoAction(result);
+			surgicalGuideLayerCreatorControl.ProcessorControl = this;
 		}
 
 		public override IProcessor Processor
@@ -206,10 +207,20 @@ namespace DentalProcessorControls.SurgicalGuide
 
 			structureTypeComboBox.SelectedIndex = 0;
 			AlignCameraViewOnTopPart();
+
+			surgicalGuideLayerCreatorControl.SelectedJawType = m_processor.CurrentWorkingJaw;
+			surgicalGuideLayerCreatorControl.Init();
+		}
+
+		public override void ReattachExistingProcessor(IProcessor processor)
+		{
+			base.ReattachExistingProcessor(processor);
+			surgicalGuideLayerCreatorControl.Activate();
 		}
 
 		public override bool Accept()
 		{
+			surgicalGuideLayerCreatorControl.Deactivate();
 			DeselectStructure(CurrentStructure);
 			DeleteStructureHandles();
 			DetachFromScene();
@@ -218,6 +229,7 @@ namespace DentalProcessorControls.SurgicalGuide
 
 		public override bool Reject()
 		{
+			surgicalGuideLayerCreatorControl.AddRemoveEvents(false);
 			DeleteStructureHandles();
 			DetachFromScene();
 			return true;

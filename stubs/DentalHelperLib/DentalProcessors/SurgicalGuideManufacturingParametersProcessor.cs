@@ -6,6 +6,8 @@ namespace DentalProcessors
 {
     public class SurgicalGuideManufacturingParametersProcessor : IProcessor
     {
+        public override string ControlTypeName => "DentalProcessorControls.SurgicalGuide.SurgicalGuideManufacturingParametersProcessorControl";
+
         // Highlights the parts the parameters act on; nothing is drawn here.
         public void HighlightActiveParts()
         {
