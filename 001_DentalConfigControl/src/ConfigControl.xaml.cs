@@ -461,7 +461,7 @@ namespace DentalConfigControl
         }
 
         /// <summary>
-        /// Registers the entry assembly as the handler. Example: for a location C:\App\Dent.exe,
+        /// Registers the running program as the handler. Example: for a program C:\App\Dent.exe,
         /// the command is "C:\App\Dent.exe" "%1" and the program group is Dent.
         /// </summary>
         public void ConfigureAndShowApplicationRegisterer(List<string> extensions)
@@ -471,9 +471,8 @@ namespace DentalConfigControl
             if (extensions.Count == 0)
                 throw new ArgumentException("extensions");
 
-            var curAssembly = System.Reflection.Assembly.GetEntryAssembly();
-            string executablePath = '\"' + curAssembly.Location + "\" \"%1\"";
-            string exeFileName = System.IO.Path.GetFileName(curAssembly.Location);
+            string executablePath = '\"' + Environment.ProcessPath + "\" \"%1\"";
+            string exeFileName = System.IO.Path.GetFileName(Environment.ProcessPath);
             string programGroupName = System.IO.Path.GetFileNameWithoutExtension(exeFileName);
 
             ConfigureAndShowApplicationRegisterer(extensions, executablePath, programGroupName);

@@ -1,12 +1,19 @@
-// Stand-in for the CAD host's editable setting (DentalConfigControl.Setting): one settings member, its editor control and edit state; values kept in XML user config files (<ClassName><SettingName>value</SettingName></ClassName>).
 using System.IO;
 using System.Reflection;
 using System.Windows;
+using System.Windows.Controls;
+using System.Xml;
 using System.Xml.Linq;
+using System.Xml.Serialization;
 using DentalConfig;
 
 namespace DentalConfigControl
 {
+    /// <summary>
+    /// One editable settings member: its editor control, its edit state, and the user settings files it is kept in
+    /// (&lt;ClassName&gt;&lt;SettingName&gt;value&lt;/SettingName&gt;&lt;/ClassName&gt;). Without files of its own it is kept in the
+    /// user settings file of ApplicationSettingsDefault, the file the program loads at its start.
+    /// </summary>
     public class Setting
     {
         private List<KeyValuePair<string, string>> _classAndPaths = new();
@@ -81,12 +88,18 @@ namespace DentalConfigControl
 
         public bool IgnoreUIEvents { get; set; }
 
+        // The files given to the setting, else the user settings file of ApplicationSettingsDefault.
+        private List<KeyValuePair<string, string>> ClassAndPaths => _classAndPaths.Count > 0 ? _classAndPaths : new()
+        {
+            new(ApplicationSettingsDefault.GetType().Name, Path.Join(ApplicationSettingsDefault.UserSettingsStorageDir, ApplicationSettingsDefault.UserSettingsFileName))
+        };
+
         /// <summary>The value the first of the setting's user settings files holds; null when none holds one.</summary>
         public object CurrentValueFromUserSettingsFile
         {
             get
             {
-                foreach (var (className, path) in _classAndPaths)
+                foreach (var (className, path) in ClassAndPaths)
                 {
                     var value = QueryUserConfigFile(path, className, ApplicationSettingName, typeof(string), out bool success);
                     if (success && value != null)
@@ -115,7 +128,7 @@ namespace DentalConfigControl
         }
 
         public static Setting FromBoolean(string applicationSettingName, List<KeyValuePair<string, string>> applicationSettingsProviderClassAndPath) =>
-            new() { ApplicationSettingName = applicationSettingName, CurrentValue = false, _classAndPaths = applicationSettingsProviderClassAndPath };
+            new(applicationSettingName, applicationSettingsProviderClassAndPath) { CurrentValue = false };
 
         /// <summary>success is false when the file is missing or not a settings file of that class; the value is null when the file lacks the setting.</summary>
         public static object QueryUserConfigFile(string path, string className, string settingName, Type settingType, out bool success)
@@ -145,36 +158,57 @@ namespace DentalConfigControl
             }
         }
 
-        /// <summary>Writes CurrentValue into each settings file of the setting.</summary>
+        /// <summary>Writes CurrentValue into each settings file of the setting; false when one cannot be written.</summary>
         public bool ApplySetting(out bool applied)
         {
-            applied = false;
             try
             {
-                foreach (var (className, path) in _classAndPaths)
-                {
-                    var doc = File.Exists(path) ? XDocument.Load(path) : new XDocument(new XElement(className));
-                    doc.Root.SetElementValue(ApplicationSettingName, Convert.ToString(CurrentValue, System.Globalization.CultureInfo.InvariantCulture));
-                    Directory.CreateDirectory(Path.GetDirectoryName(path));
-                    doc.Save(path);
-                }
-
+                WriteToSettingsFiles();
                 return applied = true;
             }
             catch (Exception)
             {
-                return false;
+                return applied = false;
+            }
+        }
+
+        /// <summary>
+        /// Writes CurrentValue as the settings loading reads it (XML serialization of the value), or removes the
+        /// setting from the files when it is marked for removal.
+        /// </summary>
+        private void WriteToSettingsFiles()
+        {
+            foreach (var (className, path) in ClassAndPaths)
+            {
+                var doc = File.Exists(path) ? XDocument.Load(path) : new XDocument(new XElement(className));
+                doc.Root.Element(ApplicationSettingName)?.Remove();
+                if (!MarkForRemovalFromUserSettings && CurrentValue != null)
+                {
+                    var value = new XDocument();
+                    using (var writer = value.CreateWriter())
+                        new XmlSerializer(CurrentValue.GetType(), new XmlRootAttribute(ApplicationSettingName))
+                            .Serialize(writer, CurrentValue, new XmlSerializerNamespaces(new[] { XmlQualifiedName.Empty }));
+                    doc.Root.Add(value.Root);
+                }
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
+                doc.Save(path);
             }
         }
 
         public event Action<Setting> OnValueChanged;
 
-        /// <summary>Writes each user-modified value into the member of the same name of ApplicationSettingsDefault.</summary>
+        /// <summary>
+        /// Writes each user-modified value into the member of the same name of ApplicationSettingsDefault and into
+        /// the setting's settings files, and drops the settings marked for removal from those files.
+        /// </summary>
         public static void ApplySettings(List<Setting> settings, out bool restartRequired)
         {
             restartRequired = false;
-            foreach (var s in settings.Where(s => s.WasModifiedByUser && ApplicationSettingsDefault != null))
+            foreach (var s in settings.Where(s => (s.WasModifiedByUser || s.MarkForRemovalFromUserSettings) && ApplicationSettingsDefault != null))
             {
+                s.WriteToSettingsFiles();
+                if (s.MarkForRemovalFromUserSettings)
+                    continue;
                 var member = ApplicationSettingsDefault.GetType().GetMember(s.ApplicationSettingName, BindingFlags.Public | BindingFlags.Instance).FirstOrDefault();
                 if (member is FieldInfo field)
                     field.SetValue(ApplicationSettingsDefault, s.CurrentValue);
@@ -194,9 +228,26 @@ namespace DentalConfigControl
             }
         }
 
+        /// <summary>
+        /// The language setting: a combo box of the language files the program has (LanguageFiles); the one chosen
+        /// becomes the LanguageFileFullName to apply, which the program loads at its next start.
+        /// </summary>
         public static Setting GenerateLanguageSettings()
         {
-            return new Setting { ApplicationSettingName = "Language", DisplayName = "Language", WpfControl = new System.Windows.Controls.ComboBox(), SettingNeedsRestartAfterChange = true };
+            var setting = new Setting(nameof(ApplicationSettingsProviderBase.LanguageFileFullName)) { DisplayName = "Language", SettingNeedsRestartAfterChange = true };
+            var comboBox = new ComboBox { DisplayMemberPath = "Key", SelectedValuePath = "Value", ItemsSource = LanguageFiles().ToDictionary(file => Path.GetFileNameWithoutExtension(file)) };
+            comboBox.SelectedValue = setting.CurrentValue = ApplicationSettingsDefault.LanguageFileFullName;
+            comboBox.SelectionChanged += (sender, e) =>
+            {
+                setting.WasModifiedByUser = true;
+                setting.CurrentValue = comboBox.SelectedValue;
+            };
+            setting.WpfControl = comboBox;
+            return setting;
         }
+
+        /// <summary>The language files of the program: the XML files in the folder of the current one (e.g. language/english.xml, language/german.xml).</summary>
+        public static List<string> LanguageFiles() =>
+            Directory.GetFiles(Path.GetDirectoryName(ApplicationSettingsDefault.LanguageFileFullName), "*.xml").Order().ToList();
     }
 }

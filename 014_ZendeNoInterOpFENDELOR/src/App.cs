@@ -73,6 +73,9 @@ namespace ZendeNo.InterOp._FENDELOR
                 System.Threading.Tasks.TaskScheduler.UnobservedTaskException += TaskScheduler_UnobservedTaskException;
             }
 
+            // Before the window lists the parts, which takes its mapping file and texts from these.
+            Config.LoadSettingsAndLanguage();
+
             DentalLCTSC.Init(6u);
 
             // Subscribed after the lock is set up, so the exit handler always has a lock to

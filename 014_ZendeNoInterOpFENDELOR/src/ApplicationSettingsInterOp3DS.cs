@@ -60,6 +60,8 @@ namespace ZendeNo.InterOp._FENDELOR
         public ApplicationSettingsInterOp3DS()
         {
             UserSettingsFileName = "Settings.User.xml";
+            // The user's file sits beside the shipped settings, as in the suite's other programs.
+            UserSettingsStorageDir = ConfigDir;
 
             OutputFormat = "STL";
             // No RegexOptions are given, so matching is case-sensitive. It matches, for example,
@@ -107,6 +109,14 @@ namespace ZendeNo.InterOp._FENDELOR
         }
 
         public string PrinterManufacturerId { get; set; }
+
+        /// <summary>
+        /// The project folder named on the command line, else the working folder. A trailing separator is dropped,
+        /// so "Case_1/" gives the folder Case_1 and the project id "Case_1".
+        /// </summary>
+        public string ProjectDir => Path.TrimEndingDirectorySeparator(Path.GetFullPath(CommandLineFiles.FirstOrDefault() ?? "."));
+
+        public string ProjectId => Path.GetFileName(ProjectDir);
 
         /// <summary>
         /// A flag that indicates whether all printer models should be used for the printer model selection.

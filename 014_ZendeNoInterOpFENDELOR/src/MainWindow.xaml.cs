@@ -26,9 +26,8 @@ namespace ZendeNo.InterOp._FENDELOR
         public MainWindow()
         {
             InitializeComponent();
-            var args = System.Environment.GetCommandLineArgs();
-            _projectDir = Path.GetFullPath(args.Length > 1 ? args[1] : ".");
-            _projectId = Path.GetFileName(_projectDir);
+            _projectDir = Config.ApplicationSettings.ProjectDir;
+            _projectId = Config.ApplicationSettings.ProjectId;
             var mappingFile = Config.ApplicationSettings.MaterialMappingFile;
             var settings = File.Exists(mappingFile) ? ZendeNoSettings.Load(mappingFile) : new ZendeNoSettings();
             _viewModel = new MainViewModel(LoadProducts(_projectDir, settings), _projectId, settings.PrinterModels);

@@ -4,7 +4,8 @@ using ZendeNo.InterOp._FENDELOR;
 using ZendeNo.InterOp._FENDELOR.Model;
 using ZendeNo.InterOp._FENDELOR.ViewModel;
 
-// Every test that reads Config.ApplicationSettings is in this class, so none runs alongside another.
+// Every test that reads Config.ApplicationSettings is in this collection, so none runs alongside another.
+[Collection(nameof(Config))]
 public class PrintPartViewModelTests
 {
     private readonly ApplicationSettingsInterOp3DS _appSettings = new ApplicationSettingsInterOp3DS();
