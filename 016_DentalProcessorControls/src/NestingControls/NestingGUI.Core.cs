@@ -52,19 +52,21 @@ namespace DentalProcessorControls.NestingControls
         }
 
         /// <summary>
-        /// The processor control asks whether the nesting screen may close with its work kept; nothing here holds it back.
+        /// The nesting screen closes (or the Save button asks) with its work kept: a nesting with a blank is saved to the
+        /// blank's file. False when it could not be saved, so the screen stays open.
         /// </summary>
         public bool Accept()
         {
-            return true;
+            return m_Nesting?.MaterialBlock == null || SaveNesting(true, true, true);
         }
 
         /// <summary>
-        /// The processor control asks whether the nesting screen may close without keeping its work; nothing here holds it back.
+        /// The nesting screen closes without the accept: with dontSaveData the work is left as it is, else an unsaved
+        /// nesting with a blank is saved first. False when that save failed, so the screen stays open.
         /// </summary>
         public bool Reject(bool dontSaveData)
         {
-            return true;
+            return dontSaveData || NestingWasWrittenOrEmpty || m_Nesting.MaterialBlock == null || SaveNesting(true, true, true);
         }
 
         /// <summary>

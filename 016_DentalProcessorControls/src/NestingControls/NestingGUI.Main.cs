@@ -178,7 +178,7 @@ namespace DentalProcessorControls.NestingControls
                     _NestingMaterialBlockLibraryView.NestingMaterialBlockLibraryViewOnLoadEvent += _NestingMaterialBlockLibraryView_NestingMaterialBlockLibraryViewOnLoadEvent;
                     _NestingMaterialBlockLibraryView.CurrentMachineDescriptor = cncMachineSelector?.SelectedMachine;
                     _NestingMaterialBlockLibraryView.FilterByMachine = checkBoxFilterByCurrentMachine.IsChecked == true;
-                    _NestingMaterialBlockLibraryView.RefreshFilter();
+                    _NestingMaterialBlockLibraryView.IgnoreVisualRefreshes = false;
                 }
                 _isMaterialLibraryVisible = value && _NestingMaterialBlockLibraryView != null;
                 expMaterialLibrary.Content = _isMaterialLibraryVisible ? _NestingMaterialBlockLibraryView : null;

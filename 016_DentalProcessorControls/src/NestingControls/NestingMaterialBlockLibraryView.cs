@@ -1,25 +1,42 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
+using DentalConfig;
 using DentalNesting;
 
 namespace DentalProcessorControls.NestingControls
 {
     /// <summary>
     /// The view of the material block library that NestingGUI shows (and the material block creator shows for its
-    /// prototypes): the library's blanks, filtered by machine, material and construction height, and the events by
-    /// which NestingGUI loads, marks, reverts and destroys them.
+    /// prototypes): the library's blanks, filtered by machine, material and construction height, and the buttons by
+    /// which the selected blank is loaded, marked as current, reverted or destroyed (each told to NestingGUI by its event;
+    /// without a listener, as in the creator's prototypes, the library is left as it is).
     /// </summary>
     public class NestingMaterialBlockLibraryView : UserControl
     {
-        private readonly ListBox _entries = new ListBox();
+        private readonly ListBox _entries = new ListBox { DisplayMemberPath = nameof(MaterialBlockLibraryEntry.DisplayBlockNameShort), ToolTip = ConfigBase.Translation["Nesting.DoubleClickToLoadBlank"] };
+        private readonly StackPanel _buttons = new StackPanel { Orientation = Orientation.Horizontal };
         private List<string> _reconstructionMaterials = new List<string>();
 
         public NestingMaterialBlockLibraryView(MaterialBlockLibrary library)
         {
             MaterialBlockLibrary = library;
-            Content = _entries;
+            if (library != null)
+                library.MaterialEntries.CollectionChanged += (s, e) => RefreshFilter();
+            _entries.SelectionChanged += (s, e) => UpdateButtons();
+            _entries.MouseDoubleClick += (s, e) => LoadSelected();
+            AddButton("Nesting.LoadMaterialBlock", LoadSelected);
+            AddButton("Nesting.MarkMaterialBlockAsCurrent", MarkSelectedAsCurrent);
+            AddButton("Nesting.RollBack", RevertSelected);
+            AddButton("Nesting.DestroyMaterialBlock", DestroySelected);
+            var panel = new DockPanel();
+            DockPanel.SetDock(_buttons, Dock.Bottom);
+            panel.Children.Add(_buttons);
+            panel.Children.Add(_entries);
+            Content = panel;
+            UpdateButtons();
         }
 
         public MaterialBlockLibrary MaterialBlockLibrary { get; }
@@ -51,7 +68,26 @@ namespace DentalProcessorControls.NestingControls
         /// </summary>
         public bool ActivateMaxConstructionHeightUsedInFilterOnReconstructionHeightChange { get; set; }
 
-        public bool IgnoreVisualRefreshes { get; set; } = true;
+        /// <summary>
+        /// While set, the list is not refreshed; clearing it filters and shows the library's blanks again.
+        /// </summary>
+        public bool IgnoreVisualRefreshes
+        {
+            get { return _ignoreVisualRefreshes; }
+            set
+            {
+                _ignoreVisualRefreshes = value;
+                if (!value)
+                    RefreshFilter();
+            }
+        }
+
+        private bool _ignoreVisualRefreshes = true;
+
+        /// <summary>
+        /// The blank selected in the list (null: none).
+        /// </summary>
+        public MaterialBlockLibraryEntry SelectedEntry => _entries.SelectedItem as MaterialBlockLibraryEntry;
 
         public IReadOnlyList<MaterialBlockLibraryEntry> FilteredEntries { get; private set; } = new List<MaterialBlockLibraryEntry>();
 
@@ -104,6 +140,85 @@ namespace DentalProcessorControls.NestingControls
                 return;
             MaterialBlockLibrary.AutoProcessProducedBlocks();
             RefreshFilter();
+        }
+
+        private void AddButton(string textKey, Action action)
+        {
+            var button = new Button { Content = ConfigBase.Translation[textKey], Margin = new Thickness(2) };
+            button.Click += (s, e) => action();
+            _buttons.Children.Add(button);
+        }
+
+        /// <summary>
+        /// The buttons act on the selected blank, so they are enabled only while one is selected.
+        /// </summary>
+        private void UpdateButtons()
+        {
+            foreach (UIElement button in _buttons.Children)
+                button.IsEnabled = SelectedEntry != null;
+        }
+
+        /// <summary>
+        /// The selected blank is loaded into the nesting. The view offers no machine choice, so no machine is passed and
+        /// the blank's own machine is taken.
+        /// </summary>
+        private void LoadSelected()
+        {
+            var entry = SelectedEntry;
+            if (entry == null)
+                return;
+            bool cancel = false;
+            NestingMaterialBlockLibraryViewOnLoadEvent?.Invoke(entry, null, ref cancel);
+        }
+
+        /// <summary>
+        /// The selected state of a blank becomes its current one, the latest of its blank ID. NestingGUI may refuse before;
+        /// after, it takes the blank's entries out of the queue and loads this state if the blank is loaded.
+        /// </summary>
+        private void MarkSelectedAsCurrent()
+        {
+            var entry = SelectedEntry;
+            if (entry == null || OnMarkAsCurrent == null)
+                return;
+            bool cancel = false;
+            OnMarkAsCurrent(entry, true, ref cancel);
+            if (cancel)
+                return;
+            entry.MaterialFileDateUTC = DateTime.UtcNow;
+            OnMarkAsCurrent(entry, false, ref cancel);
+        }
+
+        /// <summary>
+        /// The selected state of a blank is rolled back: it leaves the library, so the state before it is the latest.
+        /// NestingGUI asks first; after, it loads the latest state if the rolled back one was loaded.
+        /// </summary>
+        private void RevertSelected()
+        {
+            var entry = SelectedEntry;
+            if (entry == null || OnRevertHistory == null)
+                return;
+            bool cancel = false;
+            OnRevertHistory(entry, ref cancel, false);
+            if (cancel)
+                return;
+            MaterialBlockLibrary?.MaterialEntries.Remove(entry);
+            OnRevertHistory(entry, ref cancel, true);
+        }
+
+        /// <summary>
+        /// The selected blank leaves the library unless NestingGUI refuses (it asks when the blank is loaded and takes
+        /// the blank's queue entries along).
+        /// </summary>
+        private void DestroySelected()
+        {
+            var entry = SelectedEntry;
+            if (entry == null || OnDestroyButton == null)
+                return;
+            bool cancel = false;
+            OnDestroyButton(entry, false, ref cancel);
+            if (cancel)
+                return;
+            MaterialBlockLibrary?.MaterialEntries.Remove(entry);
         }
     }
 }

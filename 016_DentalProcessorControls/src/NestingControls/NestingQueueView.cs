@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using DentalConfig;
 using DentalNesting;
 
 namespace DentalProcessorControls.NestingControls
@@ -14,8 +15,9 @@ namespace DentalProcessorControls.NestingControls
     public delegate void NestingQueueViewEntryEventHandler(NestingQueueEntry entry);
 
     /// <summary>
-    /// The view of the nesting queue that NestingGUI shows: the queue's entries, and the events by which NestingGUI
-    /// loads, unloads, shows and produces them.
+    /// The view of the nesting queue that NestingGUI shows: the queue's entries, and the buttons (and events) by which
+    /// NestingGUI loads, unloads, shows and produces the selected ones, imports files into the queue and closes the view;
+    /// in the automatic queue mode the entries that can be nested by their imported placement are loaded by themselves.
     /// </summary>
     public class NestingQueueView : UserControl
     {
@@ -42,14 +44,31 @@ namespace DentalProcessorControls.NestingControls
         }
 
         private int _autoQueueLockCount;
-        private readonly ListBox _entries = new ListBox { SelectionMode = SelectionMode.Extended };
+        private readonly ListBox _entries = new ListBox { SelectionMode = SelectionMode.Extended, DisplayMemberPath = nameof(NestingQueueEntry.FileName) };
+        private readonly StackPanel _buttons = new StackPanel { Orientation = Orientation.Horizontal };
+        private readonly CheckBox _autoQueueMode = new CheckBox { Content = ConfigBase.Translation["Nesting.AutoNestingQueueMode"], Visibility = Visibility.Collapsed };
 
         public NestingQueueView(NestingQueue queue)
         {
             NestingQueue = queue;
             AllowDrop = true;
             Drop += (s, e) => NestingQueueDropEvent?.Invoke(this, e);
-            Content = _entries;
+            _entries.SelectionChanged += (s, e) => UpdateButtons();
+            AddButton("Nesting.LoadQueueEntries", true, () => RaiseForSelection(entries => OnLoadUnloadButton?.Invoke(entries, true)));
+            AddButton("Nesting.UnloadQueueEntries", true, () => RaiseForSelection(entries => OnLoadUnloadButton?.Invoke(entries, false)));
+            AddButton("Nesting.ShowNestingOfQueueEntry", true, () => RaiseForSelection(entries => OnShowNestingForNesting?.Invoke(entries[0])));
+            AddButton("Nesting.ProduceQueueEntry", true, () => RaiseForSelection(entries => OnProductionButton?.Invoke(entries[0])));
+            AddButton("Nesting.ImportConstructionButton", false, () => NestingQueueViewShowImportDialog?.Invoke(this, EventArgs.Empty));
+            AddButton("Close", false, () => OnCloseButton?.Invoke(this, EventArgs.Empty));
+            _autoQueueMode.Click += (s, e) => LoadByAutoNestingQueueIfPossible();
+            var panel = new DockPanel();
+            DockPanel.SetDock(_buttons, Dock.Bottom);
+            DockPanel.SetDock(_autoQueueMode, Dock.Top);
+            panel.Children.Add(_buttons);
+            panel.Children.Add(_autoQueueMode);
+            panel.Children.Add(_entries);
+            Content = panel;
+            UpdateButtons();
         }
 
         public NestingQueue NestingQueue { get; }
@@ -64,7 +83,7 @@ namespace DentalProcessorControls.NestingControls
             {
                 _projectFilter = value;
                 if (!IgnoreVisualRefreshes)
-                    _entries.ItemsSource = VisibleEntries(NestingQueue?.Entries, value);
+                    Refresh();
             }
         }
 
@@ -82,9 +101,23 @@ namespace DentalProcessorControls.NestingControls
 
         public bool CloseNestingButtonVisible { get; set; }
 
-        public bool NestingAutoQueueModeAllowed { get; set; }
+        /// <summary>
+        /// The automatic queue mode is on (its check box).
+        /// </summary>
+        public bool NestingAutoQueueModeAllowed
+        {
+            get { return _autoQueueMode.IsChecked == true; }
+            set { _autoQueueMode.IsChecked = value; }
+        }
 
-        public bool NestingAutoQueueModeAllowedAtAll { get; set; }
+        /// <summary>
+        /// The automatic queue mode is offered at all (its check box is shown).
+        /// </summary>
+        public bool NestingAutoQueueModeAllowedAtAll
+        {
+            get { return _autoQueueMode.Visibility == Visibility.Visible; }
+            set { _autoQueueMode.Visibility = value ? Visibility.Visible : Visibility.Collapsed; }
+        }
 
         /// <summary>
         /// The automatic queue mode may load now: it is allowed and no import holds it back.
@@ -101,7 +134,7 @@ namespace DentalProcessorControls.NestingControls
             {
                 _ignoreVisualRefreshes = value;
                 if (!value)
-                    _entries.ItemsSource = VisibleEntries(NestingQueue?.Entries, _projectFilter);
+                    Refresh();
             }
         }
 
@@ -122,6 +155,55 @@ namespace DentalProcessorControls.NestingControls
                     _entries.SelectedItems.Add(entry);
             }
             _entries.ScrollIntoView(entries[0]);
+        }
+
+        /// <summary>
+        /// Shows the project's entries again; in the automatic queue mode those that can be nested are loaded.
+        /// </summary>
+        private void Refresh()
+        {
+            _entries.ItemsSource = VisibleEntries(NestingQueue?.Entries, _projectFilter);
+            LoadByAutoNestingQueueIfPossible();
+        }
+
+        /// <summary>
+        /// The automatic queue mode loads the shown entries that their imported placement can nest and that are neither
+        /// in use nor nested yet.
+        /// </summary>
+        private void LoadByAutoNestingQueueIfPossible()
+        {
+            if (!IsAutoQueueLoadPossible)
+                return;
+            var entries = VisibleEntries(NestingQueue?.Entries, _projectFilter).Where(e => e.IsAutoNestingPossibleUsingExternalNestingInformation && !e.IsCurrentlyUsed
+                && (e.Status == NestingQueueEntryStatus.None || e.Status == NestingQueueEntryStatus.Scanned)).ToList();
+            if (entries.Count > 0)
+                OnLoadByAutoNestingQueue?.Invoke(entries);
+        }
+
+        private void AddButton(string textKey, bool needsSelection, Action action)
+        {
+            var button = new Button { Content = ConfigBase.Translation[textKey], Margin = new Thickness(2), Tag = needsSelection };
+            button.Click += (s, e) => action();
+            _buttons.Children.Add(button);
+        }
+
+        /// <summary>
+        /// The buttons for the selected entries are enabled only while entries are selected.
+        /// </summary>
+        private void UpdateButtons()
+        {
+            foreach (Button button in _buttons.Children)
+                button.IsEnabled = !(bool)button.Tag || _entries.SelectedItems.Count > 0;
+        }
+
+        /// <summary>
+        /// Tells the selected entries (in list order) to the action; nothing when none is selected.
+        /// </summary>
+        private void RaiseForSelection(Action<List<NestingQueueEntry>> raise)
+        {
+            var entries = _entries.Items.Cast<NestingQueueEntry>().Where(e => _entries.SelectedItems.Contains(e)).ToList();
+            if (entries.Count > 0)
+                raise(entries);
         }
 
         public event DragEventHandler NestingQueueDropEvent;
