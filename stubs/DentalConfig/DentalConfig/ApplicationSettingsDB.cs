@@ -36,7 +36,7 @@ namespace DentalConfig
         public int AIDesignIdleOperationWatchIntervalSeconds { get; set; } = 60;
         public bool AIDesignLogOriginalScansHash { get; set; }
         public int AIDesignMaxParallelCalculations { get; set; } = 4;
-        public string[] AIDesignNonEligibleReconstructionsDefault { get; set; } = [];
+        public string[] AIDesignNonEligibleReconstructionsDefault { get; set; } = ["HealthyTooth"];
         public string AIDesignNonEligibleReconstructionsOverride { get; set; } = "";
         public bool AIDesignNotificationsUseCaseIdTreatmentDateFormat { get; set; }
         public bool AIDesignNotifyOnOperationStarted { get; set; } = true;
