@@ -1,4 +1,4 @@
-// Stand-in for the AI cloud backend (REST and gRPC over HTTP/2): features, operation availability and cost, operation tokens, meshes, crown generation jobs (kept in memory; over gRPC also cancelled) and the throughput measurement of the monitoring service.
+// Stand-in for the AI cloud backend (REST and gRPC over HTTP/2): features, operation availability and cost, operation tokens, meshes, crown generation jobs (kept in memory; over gRPC also cancelled, found by case labels, and their scene exports) and the throughput measurement of the monitoring service.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Security.Cryptography;
@@ -27,10 +27,11 @@ namespace CloudBackend;
 /// </summary>
 public sealed class LoopbackCloudBackend : IDisposable
 {
-    // The client's numbers: job status Running 2, Completed 3; generation step OutputMesh 3; operation status Available 1.
-    private const int JobRunning = 2, JobCompleted = 3, StepOutputMesh = 3, OperationAvailable = 1, OperationUnavailable = 0;
+    // The client's numbers: job status Running 2, Completed 3; generation step OutputMesh 1; operation status Available 1.
+    private const int JobRunning = 2, JobCompleted = 3, StepOutputMesh = 1, OperationAvailable = 1, OperationUnavailable = 0;
 
     private readonly WebApplication _app;
+    private readonly Uri _url;
     private readonly ConcurrentDictionary<string, byte[]> _meshes = new ConcurrentDictionary<string, byte[]>();
     private readonly ConcurrentDictionary<string, Job> _jobs = new ConcurrentDictionary<string, Job>();
     private readonly ConcurrentDictionary<string, int> _operationTokens = new ConcurrentDictionary<string, int>();
@@ -46,7 +47,7 @@ public sealed class LoopbackCloudBackend : IDisposable
     /// <summary>Serves the base URL given, e.g. http://127.0.0.1:5390/.</summary>
     public LoopbackCloudBackend(string url)
     {
-        var uri = new Uri(url);
+        var uri = _url = new Uri(url);
         var builder = WebApplication.CreateSlimBuilder();
         builder.Logging.ClearProviders();
         builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(
@@ -256,7 +257,7 @@ public sealed class LoopbackCloudBackend : IDisposable
             throw new RpcException(new Status(StatusCode.Unauthenticated, "token required"));
     }
 
-    /// <summary>The crown generation service: jobs as over REST; a job's results are Crown steps with the tooth's jaw scan.</summary>
+    /// <summary>The crown generation service: jobs as over REST; a job's results are Crown steps with the tooth's jaw scan, each under a request id of its own.</summary>
     private sealed class CrownGeneration(LoopbackCloudBackend backend) : Rpc.CrownGenerationService.CrownGenerationServiceBase
     {
         public override Task<Rpc.CreateJobResponse> CreateJob(Rpc.CreateJobRequest request, ServerCallContext context)
@@ -279,6 +280,30 @@ public sealed class LoopbackCloudBackend : IDisposable
             if (wait > TimeSpan.Zero && !job.Cancelled)
                 await Task.Delay(wait < timeout ? wait : timeout, context.CancellationToken);
             return new Rpc.JobResponse { Job = ToRpc(job) };
+        }
+
+        /// <summary>The completed jobs created with the case labels asked for, each with its results.</summary>
+        public override Task<Rpc.FindCrownsResponse> FindCrowns(Rpc.FindCrownsRequest request, ServerCallContext context)
+        {
+            backend.Authorize(context);
+            var response = new Rpc.FindCrownsResponse();
+            response.Jobs.AddRange(backend._jobs.Values
+                .Where(job => job.RpcRequest?.CaseLabels != null && job.RpcRequest.CaseLabels.Equals(request.CaseLabels) && !job.Cancelled && DateTimeOffset.UtcNow >= job.DoneAt)
+                .Select(job => new Rpc.FindCrownsResponse.Types.CaseInfo { CaseId = job.Id, Results = { ToRpc(job).Results } }));
+            return Task.FromResult(response);
+        }
+
+        /// <summary>A result of a job asked to export its scene is exported as its output mesh, linked at the mesh's blob route; any other request id is unknown.</summary>
+        public override Task<Rpc.GetSceneExportStatusResponse> GetSceneExportStatus(Rpc.GetSceneExportStatusRequest request, ServerCallContext context)
+        {
+            backend.Authorize(context);
+            var exported = backend._jobs.Values
+                .Where(job => job.RpcRequest != null && job.RpcRequest.ExportBehavior != Rpc.CrownGenerationExportBehavior.Disabled)
+                .SelectMany(job => ToRpc(job).Results)
+                .FirstOrDefault(x => x.RequestId == request.RequestId && x.OutputMeshKey != null);
+            return Task.FromResult(exported == null
+                ? new Rpc.GetSceneExportStatusResponse { Status = Rpc.SceneExportStatus.Unknown }
+                : new Rpc.GetSceneExportStatusResponse { Status = Rpc.SceneExportStatus.Complete, PortalLink = new Uri(backend._url, $"api/meshes/v1/{exported.OutputMeshKey.Hash}/blob").ToString() });
         }
 
         public override Task<Rpc.CancelJobResponse> CancelJob(Rpc.CancelJobRequest request, ServerCallContext context)
@@ -306,13 +331,13 @@ public sealed class LoopbackCloudBackend : IDisposable
                 Request = job.RpcRequest,
             };
             if (done && !job.Cancelled)
-                rpcJob.Results.AddRange(job.RpcRequest.ToothConfigs.Where(x => x.Config != null).Select(x => new Rpc.MultiCrownGenerationResult
+                rpcJob.Results.AddRange(job.RpcRequest.ToothConfigs.Where(x => x.Config != null).Select((x, i) => new Rpc.MultiCrownGenerationResult
                 {
                     GenerationStep = Rpc.CrownGenerationStep.Crown,
                     MissingToothNo = x.MissingToothNo,
                     OutputMeshKey = x.MissingToothNo.Fdi / 10 is 1 or 2 ? job.RpcRequest.UpperJawMeshKey : job.RpcRequest.LowerJawMeshKey,
                     OutputInfoJson = "{}",
-                    RequestId = Guid.NewGuid().ToString("N"),
+                    RequestId = $"{job.Id}.{i}",
                     Config = x.Config,
                 }));
             return rpcJob;

@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using CloudBackend;
 using DentalConfig;
+using SylaNex.AIFeatures.Utilities;
 using SylaNex.Base.WorkParameters.Model;
 using SylaNex.DataAccess.DAO.Treatment;
 using SylaNex.DataAccess.Model.Treatment;
@@ -15,6 +16,7 @@ internal static class CloudFixture
 {
     public const string CrownGeneration = "CrownGeneration.GenerateCrown";
     private static long _lastRecordId = 1000;
+    private static readonly GenericLimiter Limiter = new(2, "Tests");
 
     public static LoopbackCloudBackend StartBackend(out WebPortalService portal, double credits, string token = "portal-token")
     {
@@ -41,8 +43,8 @@ internal static class CloudFixture
         CrownGeneration_MockMode_ExpectedDurationSeconds = 1,
     };
 
-    /// <summary>A stored treatment whose project folder holds an upper and a lower jaw scan, with a crown on 14.</summary>
-    public static Treatment Treatment()
+    /// <summary>A stored treatment whose project folder holds an upper and a lower jaw scan, with the teeth given (by default a crown on 14 and a healthy 15).</summary>
+    public static Treatment Treatment(params (string Tooth, string WorkType)[] teeth)
     {
         var id = Interlocked.Increment(ref _lastRecordId);
         var folder = Directory.CreateTempSubdirectory("aifeatures").FullName;
@@ -55,10 +57,20 @@ internal static class CloudFixture
             ProjectId = $"P{id}",
             ProjectFolder = folder,
             ProjectGUID = Guid.NewGuid(),
-            ToothList = { new ToothWork { ToothId = "14", WorkType = new WorkType { ShortName = "Crown" } }, new ToothWork { ToothId = "15", WorkType = new WorkType { ShortName = "HealthyTooth" } } },
         };
+        foreach (var (tooth, workType) in teeth.Length > 0 ? teeth : [("14", "Crown"), ("15", "HealthyTooth")])
+            treatment.ToothList.Add(new ToothWork { ToothId = tooth, WorkType = new WorkType { ShortName = workType } });
         new TreatmentDAOHibernate().SaveItem(treatment);
         return treatment;
+    }
+
+    /// <summary>The host's treatment list: gives the treatment its AI design status model and waits for its check (availability and cost).</summary>
+    public static async Task<AssignAIDesignStatusViewModelResult> AssignStatus(Treatment treatment)
+    {
+        var description = new TreatmentDescription { RecordId = treatment.RecordId, CaseId = treatment.CaseId, ProjectId = treatment.ProjectId, FullPath = treatment.ProjectFolder, ProjectGUID = treatment.ProjectGUID };
+        var assigned = AIDesignFacade.AssignAIDesignStatusViewModel([description], _ => false, Limiter, TimeSpan.Zero, null, CancellationToken.None);
+        await assigned.TreatmentAIDesignStatusViewModels[0].AIDesignModel.Initialize();
+        return assigned;
     }
 
     public static CloudOperationState State(Treatment treatment) => new CloudOperationStateDao().Get(treatment.RecordId, CrownGeneration, false);

@@ -1,4 +1,7 @@
+using System.Net;
+using DentalConfig;
 using SylaNex.AIFeatures.CloudOperations;
+using SylaNex.AIFeatures.ViewModels;
 using welnodor.Maintenance;
 
 namespace SylaNex.AIFeatures.Tests;
@@ -42,6 +45,51 @@ public class CrownDesignTests
         Assert.Equal(CloudOperationFaultCode.QuotaExceeded, (CloudOperationFaultCode)state.JobFaultCode);
         Assert.Equal(0, backend.JobsCreated);
         Assert.Empty(portal.Reservations);
+    }
+
+    [Fact]
+    public async Task ExactlyTheQuotedCredits_ReachTheCloudJob()
+    {
+        CloudFixture.Settings();
+        using var backend = CloudFixture.StartBackend(out var portal, credits: 0);
+        var treatment = CloudFixture.Treatment(("14", "Crown"), ("15", "Crown"), ("36", "Crown"), ("21", "HealthyTooth"));
+        AIDesignFacade.Init(new AIDesignFacade.StartupInfo(true, "Test", "1.0", new DefaultPreSubmitTreatmentsCheck()), new NoPresenter());
+        using (await CloudFixture.AssignStatus(treatment)) { }
+        portal.TotalCredits = CloudFixture.State(treatment).EstimatedCost!.Value;
+
+        await AIDesignFacade.SingleTreatmentAIDesignViewModel().RequestDesign(treatment);
+        var state = await CloudFixture.WaitForJobStatus(treatment, (int)CloudOperationStatus.Completed, (int)CloudOperationStatus.Failed);
+
+        Assert.Equal(3, portal.TotalCredits);
+        Assert.Equal(CloudOperationStatus.Completed, (CloudOperationStatus)state.JobStatus);
+        Assert.Equal(1, backend.JobsCreated);
+        Assert.Equal(3, Assert.Single(portal.Reservations).Value);
+    }
+
+    [Fact]
+    public async Task CompletedDesign_IsVerifiedBySearch_AndItsPreviewLinksTheExportedScene_OverGrpc()
+    {
+        var settings = CloudFixture.Settings();
+        settings.CrownGeneration_UseGrpc = settings.CrownGeneration_VerifyJobUsingSearchApi = true;
+        settings.AIDesign3DPreviewExportMode = AIDesign3DPreviewExportMode.OverwriteMeshes;
+        using var backend = CloudFixture.StartBackend(out _, credits: 10);
+        var treatment = CloudFixture.Treatment();
+        AIDesignFacade.Init(new AIDesignFacade.StartupInfo(true, "Test", "1.0", new DefaultPreSubmitTreatmentsCheck()), new NoPresenter());
+        await AIDesignFacade.SingleTreatmentAIDesignViewModel().RequestDesign(treatment);
+        var state = await CloudFixture.WaitForJobStatus(treatment, (int)CloudOperationStatus.Completed, (int)CloudOperationStatus.Failed);
+        Assert.Equal(CloudOperationStatus.Completed, (CloudOperationStatus)state.JobStatus);
+
+        // The completed operation, as the host's treatment list finds it, gives the previews to its panel.
+        using var assigned = await CloudFixture.AssignStatus(treatment);
+        using var previews = new AIDesignPreviewViewModel(((TreatmentAIDesignStatusViewModel)assigned.TreatmentAIDesignStatusViewModels[0].AIDesignModel).Operation, treatment, NotificationsFacility.Instance);
+        previews.LoadPreviews();
+        for (var i = 0; i < 100 && previews.Previews.Count == 0; i++)
+            await Task.Delay(100);
+
+        var preview = Assert.Single(previews.Previews);
+        using var http = new HttpClient { DefaultRequestVersion = HttpVersion.Version20, DefaultVersionPolicy = HttpVersionPolicy.RequestVersionExact };
+        http.DefaultRequestHeaders.Authorization = new("Bearer", "portal-token");
+        Assert.Equal(File.ReadAllText(Path.Combine(treatment.ProjectFolder, $"{treatment.ProjectId}-upperjaw.stl")), await http.GetStringAsync(preview.Url));
     }
 
     [Fact]
