@@ -199,10 +199,41 @@ namespace DentalProcessorControls
             UpdateEnabledModes();
         }
 
-        // No rule of the step limits the teeth for a target: none is filtered out and there is no message.
-        private string FilterValidTeeth(ref IEnumerable<Tooth> teeth, CPTargetType targetType, bool showMessage) => null;
+        // A copy is pasted onto teeth of a valid tooth number only (special teeth of a scan are not): the others are
+        // filtered out of teeth and the message names them for the target (null: all are valid).
+        private string FilterValidTeeth(ref IEnumerable<Tooth> teeth, CPTargetType targetType, bool showMessage)
+        {
+            List<Tooth> refused = teeth.Where(t => !ToothSorter.VALID_TOOTH_NUMBER(t.ToothNumber)).ToList();
+            if (refused.Count == 0)
+            {
+                return null;
+            }
+            teeth = teeth.Except(refused).ToList();
+            string message = ConfigBase.Translation.StringFormat("CopyAndPasteToothProcessor.TargetNotPossibleForTeeth", targetType.Name, string.Join(", ", refused.Select(t => t.ToothNumber)));
+            if (showMessage)
+            {
+                DentalGUIHelper.SolverenNotification.Show(message, "CopyAndPasteToothProcessor.TargetError", MessageBoxImage.Hand, true);
+            }
+            return message;
+        }
 
-        private bool ToothNumberAllowedForMode(List<Tooth> teeth, CPTargetType targetType, int modeType) => true;
+        // The copy's teeth must be valid for the target; a mirrored copy (mode 1) goes to the other side of the jaw, the
+        // opposed quadrant of the tooth it was cut from.
+        private bool ToothNumberAllowedForMode(List<Tooth> teeth, CPTargetType targetType, int modeType)
+        {
+            IEnumerable<Tooth> validTeeth = teeth;
+            if (!string.IsNullOrWhiteSpace(FilterValidTeeth(ref validTeeth, targetType, false)))
+            {
+                return false;
+            }
+            Tooth source = m_processor.SourceScandata?.Tooth;
+            if (modeType != 1 || source == null || !ToothSorter.VALID_TOOTH_NUMBER(source.ToothNumber))
+            {
+                return true;
+            }
+            int opposedQuadrant = source.Quadrant % 2 == 1 ? source.Quadrant + 1 : source.Quadrant - 1;
+            return teeth.All(t => t.Quadrant == opposedQuadrant);
+        }
 
         private bool IsPartToPrepareWithFullOpacity(ToothPart part) => m_processor.GetSourceInputParts().Contains(part.PartType);
 
@@ -220,8 +251,37 @@ namespace DentalProcessorControls
             _toothSelectionInitialized = true;
         }
 
-        // No pre-operative step is prepared automatically here.
-        private Task PrepareAutoPreopIfPossible() => Task.CompletedTask;
+        // In the wizard of the pre-operative planning the current tooth is copied at once: a click (errors silent) at the
+        // tooth's stored segmentation centre on the first source part holding one; the copy stays on that tooth.
+        private async Task PrepareAutoPreopIfPossible()
+        {
+            Tooth tooth = CurrentTooth;
+            if (!IsInsideWizard || !ApplicationSettings.PreoperativeRestorativeTreatmentPlanningMode || tooth == null || m_processor.SegmentedTooth != null)
+            {
+                return;
+            }
+            foreach (ToothPart part in GetJaw().AllPartsOfTypes(m_processor.GetSourceInputParts()))
+            {
+                Vec3? center = part.GetMeshData_Point("ToothSegmentationCenter_" + tooth.ToothNumber, true);
+                if (center == null)
+                {
+                    continue;
+                }
+                var click = new ViewerMouseEventArgs(new ObjectPartInfo(part, true, center.Value), new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, -1, -1, 0));
+                try
+                {
+                    if (await mouseUp(click, true) == MouseUpResult.CreatedNewCopy && MouseFollow)
+                    {
+                        DisableMouseFollow(false);
+                        SetToothNumber(tooth.ToothNumber);
+                    }
+                }
+                catch (UserBreakException)
+                {
+                }
+                return;
+            }
+        }
 
         // The segment of the last copy: the stored weights and the pasted tooth from the source scan.
         private bool CorrectSegmentation()
@@ -292,16 +352,32 @@ namespace DentalProcessorControls
             UpdateEnabledModes();
         }
 
+        // A double-click drops the copy that follows the mouse where it is, numbered by the tooth under the cursor.
         private void mouseDoubleClick(object sender, System.Windows.Forms.MouseEventArgs e)
         {
+            if (e.Button != System.Windows.Forms.MouseButtons.Left || !MouseFollow || PopupIsOpen)
+            {
+                return;
+            }
+            AdditionalClickMode = false;
+            DisableMouseFollow(false);
+            if (m_processor.SegmentedTooth.Tooth == null || !ToothSorter.VALID_TOOTH_NUMBER(m_processor.SegmentedTooth.Tooth.ToothNumber))
+            {
+                SetToothNumber(FindTargetToothNumber(null, GetScene().ObjectsUnderCursor));
+            }
         }
 
         private void OnMouseLeave(object sender, EventArgs e)
         {
         }
 
+        // Registered while Ctrl-clicks add teeth to the copy: releasing Ctrl ends that, and the copy follows the mouse.
         private void CopyAndPasteToothProcessorControl_OnViewerKeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
         {
+            if (AdditionalClickMode && e.KeyCode == System.Windows.Forms.Keys.ControlKey)
+            {
+                AdditionalClickMode = false;
+            }
         }
 
         private void LoadSingleToothmodelProcessorNewControl_OnTouchScreenInput(object sender, EventArgs e)

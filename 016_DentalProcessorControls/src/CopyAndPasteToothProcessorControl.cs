@@ -436,6 +436,11 @@ namespace DentalProcessorControls
                 return;
             }
 
+            // The button's item is the mode chosen; set only when it changes, as setting it checks the button again.
+            if (SelectedMode != ((RadioButton)sender).DataContext)
+            {
+                SelectedMode = (Mode)((RadioButton)sender).DataContext;
+            }
             await UpdateAfterSelectedModeChange();
         }
 
