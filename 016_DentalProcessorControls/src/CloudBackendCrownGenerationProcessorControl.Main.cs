@@ -515,6 +515,32 @@ namespace DentalProcessorControls
         }
 
         /// <summary>
+        /// Submit starts crown generation for the teeth selected, in the style of the submit box.
+        /// </summary>
+        private async void bSubmit_Click(object sender, RoutedEventArgs e)
+        {
+            _ = await startCrownGenForAll("CloudBackendCrownGenerationSubmitClick", false);
+        }
+
+        /// <summary>
+        /// Resubmit starts it again for the teeth of the result shown (one tooth or all), in the style of the resubmit box.
+        /// </summary>
+        private async void bResubmit_Click(object sender, RoutedEventArgs e)
+        {
+            CrownStyle submitStyle = SelectedStyleItem;
+            SelectedStyleItem = ResubmitStyleComboBox.SelectedItem as CrownStyle ?? submitStyle;
+            List<Tooth> teeth = CurrentResultTooth is CrownGenerationResultsForToothViewModel toothResult ? new List<Tooth> { toothResult.Tooth } : CrownGenerationResults.Select(r => r.Tooth).ToList();
+            try
+            {
+                _ = await StartCrownGeneration(teeth, StartCrownGenerationFlags.None, "CloudBackendCrownGenerationResubmitClick", false, false);
+            }
+            finally
+            {
+                SelectedStyleItem = submitStyle;
+            }
+        }
+
+        /// <summary>
         /// Whether earlier jobs are still looked for: only once per tooth number.
         /// </summary>
         private bool ShallFindExistingResults(Tooth tooth)
