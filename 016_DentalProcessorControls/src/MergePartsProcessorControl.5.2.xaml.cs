@@ -418,6 +418,12 @@ namespace DentalProcessorControls
                                 break;
                             return false;
                         }
+                    case NextStepOption.DesignOrthoRestorativeNow:
+                    case NextStepOption.SmileDesign:
+                    case NextStepOption.DesignVirtualPreparationsNow:
+                    case NextStepOption.BridgeSplit:
+                        NextProcessorOverride = ApplicableNextStepProcessor(GetJaw(), NextStep);
+                        break;
                 }
             }
 

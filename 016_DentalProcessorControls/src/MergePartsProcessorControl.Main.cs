@@ -41,6 +41,8 @@ namespace DentalProcessorControls
         internal ImageAndTextRadioButton btnDesignOrthoRestorativeNow;
         internal ImageAndTextRadioButton btnSmileCreator;
         internal ImageAndTextRadioButton btnDesignVirtualPreparationsNow;
+        internal ImageAndTextRadioButton btnDesignThimbleCrownNow;
+        internal ImageAndTextRadioButton btnBridgeSplit;
         internal CheckBox cbSaveScene;
         internal Label infoBoxTop;
         internal TabItem tiSavedFiles;
@@ -203,35 +205,37 @@ namespace DentalProcessorControls
                 case 5: btnFreeformMerge = (ImageAndTextRadioButton)target; btnFreeformMerge.Checked += NextStepButton_Checked; return;
                 case 6: btnModelBuilder = (ImageAndTextRadioButton)target; btnModelBuilder.Checked += NextStepButton_Checked; btnModelBuilder.Checked += cbModelBuilder_Checked; btnModelBuilder.Unchecked += cbModelBuilder_Unchecked; return;
                 case 7: btnPartialFrameworkStart = (ImageAndTextRadioButton)target; btnPartialFrameworkStart.Checked += NextStepButton_Checked; return;
-                case 8: btnPartialFrameworkStartForSplitBar = (ImageAndTextRadioButton)target; return;
+                case 8: btnPartialFrameworkStartForSplitBar = (ImageAndTextRadioButton)target; btnPartialFrameworkStartForSplitBar.Checked += NextStepButton_Checked; return;
                 case 9: btnDesignOverdentureNow = (ImageAndTextRadioButton)target; btnDesignOverdentureNow.Checked += NextStepButton_Checked; return;
-                case 10: btnDesignOrthoRestorativeNow = (ImageAndTextRadioButton)target; return;
-                case 11: btnSmileCreator = (ImageAndTextRadioButton)target; return;
-                case 12: btnDesignVirtualPreparationsNow = (ImageAndTextRadioButton)target; return;
-                case 13: cbSaveScene = (CheckBox)target; return;
-                case 14: infoBoxTop = (Label)target; return;
-                case 15: tiSavedFiles = (TabItem)target; return;
-                case 16: buttonStart = (Button)target; buttonStart.Click += buttonStart_clicked; return;
-                case 17: buttonCancel = (Button)target; buttonCancel.Click += buttonCancel_Click; return;
-                case 18: buttonClearExisting = (Button)target; buttonClearExisting.Click += buttonClearExisting_Click; return;
-                case 19: buttonResaveExistingMergedPartsToFile = (Button)target; buttonResaveExistingMergedPartsToFile.Click += buttonResaveExistingMergedPartsToFile_Click; return;
-                case 20: checkBoxForSLM = (CheckBox)target; checkBoxForSLM.Checked += checkBoxForSLM_changed; checkBoxForSLM.Unchecked += checkBoxForSLM_changed; return;
-                case 21: chkUndercuts = (CheckBox)target; chkUndercuts.Checked += chkUndercuts_Checked; chkUndercuts.Unchecked += chkUndercuts_Checked; return;
-                case 22: progressBar1 = (ExostyleProgressBar)target; return;
-                case 23: progressBar2 = (ExostyleProgressBar)target; return;
-                case 24: SLMProblemsWarningPanel = (Grid)target; return;
-                case 25: ((Button)target).Click += SLMProblemIndicateButton_Click; return;
-                case 26: expAdvancedSettings = (Expander)target; return;
-                case 27: panelSaveAdditionalEnlargedPart = (StackPanel)target; return;
-                case 28: sliderSaveAdditionalEnlargedPartUpscalePrecentage = (ValueSlider)target; sliderSaveAdditionalEnlargedPartUpscalePrecentage.ValueChanged += sliderSaveAdditionalEnlargedPart_ValueChanged; return;
-                case 29: sliderSaveAdditionalEnlargedPartAdditionalBoundaryLength = (ValueSlider)target; sliderSaveAdditionalEnlargedPartAdditionalBoundaryLength.ValueChanged += sliderSaveAdditionalEnlargedPart_ValueChanged; return;
-                case 30: panelBiteSplintToothTrimming = (StackPanel)target; return;
-                case 31: cbBiteSplintToothTrimming = (CheckBox)target; return;
-                case 32: slideBiteSplintToothTrimmingOffset = (ValueSlider)target; return;
-                case 33: checkboxAbutmentCutScrewChannelAlsoThroughSuperstructure = (CheckBox)target; return;
-                case 34: partsToMergeInFixationGuideSelectionControl = (PartsToMergeInFixationGuideSelectionControl)target; return;
-                case 35: FileListGroupBox = (GroupBox)target; return;
-                case 36: dragFileList = (DragableFileList)target; return;
+                case 10: btnDesignOrthoRestorativeNow = (ImageAndTextRadioButton)target; btnDesignOrthoRestorativeNow.Checked += NextStepButton_Checked; return;
+                case 11: btnSmileCreator = (ImageAndTextRadioButton)target; btnSmileCreator.Checked += NextStepButton_Checked; return;
+                case 12: btnDesignVirtualPreparationsNow = (ImageAndTextRadioButton)target; btnDesignVirtualPreparationsNow.Checked += NextStepButton_Checked; return;
+                case 13: btnDesignThimbleCrownNow = (ImageAndTextRadioButton)target; btnDesignThimbleCrownNow.Checked += NextStepButton_Checked; return;
+                case 14: btnBridgeSplit = (ImageAndTextRadioButton)target; btnBridgeSplit.Checked += NextStepButton_Checked; return;
+                case 15: cbSaveScene = (CheckBox)target; return;
+                case 16: infoBoxTop = (Label)target; return;
+                case 17: tiSavedFiles = (TabItem)target; return;
+                case 18: buttonStart = (Button)target; buttonStart.Click += buttonStart_clicked; return;
+                case 19: buttonCancel = (Button)target; buttonCancel.Click += buttonCancel_Click; return;
+                case 20: buttonClearExisting = (Button)target; buttonClearExisting.Click += buttonClearExisting_Click; return;
+                case 21: buttonResaveExistingMergedPartsToFile = (Button)target; buttonResaveExistingMergedPartsToFile.Click += buttonResaveExistingMergedPartsToFile_Click; return;
+                case 22: checkBoxForSLM = (CheckBox)target; checkBoxForSLM.Checked += checkBoxForSLM_changed; checkBoxForSLM.Unchecked += checkBoxForSLM_changed; return;
+                case 23: chkUndercuts = (CheckBox)target; chkUndercuts.Checked += chkUndercuts_Checked; chkUndercuts.Unchecked += chkUndercuts_Checked; return;
+                case 24: progressBar1 = (ExostyleProgressBar)target; return;
+                case 25: progressBar2 = (ExostyleProgressBar)target; return;
+                case 26: SLMProblemsWarningPanel = (Grid)target; return;
+                case 27: ((Button)target).Click += SLMProblemIndicateButton_Click; return;
+                case 28: expAdvancedSettings = (Expander)target; return;
+                case 29: panelSaveAdditionalEnlargedPart = (StackPanel)target; return;
+                case 30: sliderSaveAdditionalEnlargedPartUpscalePrecentage = (ValueSlider)target; sliderSaveAdditionalEnlargedPartUpscalePrecentage.ValueChanged += sliderSaveAdditionalEnlargedPart_ValueChanged; return;
+                case 31: sliderSaveAdditionalEnlargedPartAdditionalBoundaryLength = (ValueSlider)target; sliderSaveAdditionalEnlargedPartAdditionalBoundaryLength.ValueChanged += sliderSaveAdditionalEnlargedPart_ValueChanged; return;
+                case 32: panelBiteSplintToothTrimming = (StackPanel)target; return;
+                case 33: cbBiteSplintToothTrimming = (CheckBox)target; return;
+                case 34: slideBiteSplintToothTrimmingOffset = (ValueSlider)target; return;
+                case 35: checkboxAbutmentCutScrewChannelAlsoThroughSuperstructure = (CheckBox)target; return;
+                case 36: partsToMergeInFixationGuideSelectionControl = (PartsToMergeInFixationGuideSelectionControl)target; return;
+                case 37: FileListGroupBox = (GroupBox)target; return;
+                case 38: dragFileList = (DragableFileList)target; return;
             }
             _contentLoaded = true;
         }
@@ -612,30 +616,68 @@ namespace DentalProcessorControls
             btnModelBuilder.Visibility = DentalProcessorDLL.ModelCreatorAllowed ? Visibility.Visible : Visibility.Collapsed;
         }
 
-        // The thimble crown step is chosen through the next step (ExecuteThimbleCrownScriptOption); this control has no
-        // button of its own for it.
+        // The thimble crown button: shown while thimble crowns of the jaw are still to be designed.
         private void UpdateThimbleCrownButton()
         {
+            btnDesignThimbleCrownNow.Visibility = ThimbleCrownSelectNextStepProcessorControl.ThimbleCrownTeethToDesign(GetJaw()).Count > 0 ? Visibility.Visible : Visibility.Collapsed;
         }
 
-        // Bridges are split in the connector step; this control's layout has no button for it.
-        private void UpdateBridgeSplitButton()
-        {
-        }
+        private void UpdateBridgeSplitButton() => UpdateNextStepButton(this, btnBridgeSplit);
 
-        // The ortho, smile creator and virtual preparation steps are offered by their own controls; here their buttons
-        // stay hidden.
-        private static void UpdateOrthoRestorativeNowButton(IProcessorControl ctrl, ImageAndTextRadioButton button) => button.Visibility = Visibility.Collapsed;
-        private static void UpdateSmileCreatorButton(IProcessorControl ctrl, ImageAndTextRadioButton button) => button.Visibility = Visibility.Collapsed;
-        private static void UpdateVirtualPreparationsNowButton(IProcessorControl ctrl, ImageAndTextRadioButton button) => button.Visibility = Visibility.Collapsed;
+        private static void UpdateOrthoRestorativeNowButton(IProcessorControl ctrl, ImageAndTextRadioButton button) => UpdateNextStepButton(ctrl, button);
+        private static void UpdateSmileCreatorButton(IProcessorControl ctrl, ImageAndTextRadioButton button) => UpdateNextStepButton(ctrl, button);
+        private static void UpdateVirtualPreparationsNowButton(IProcessorControl ctrl, ImageAndTextRadioButton button) => UpdateNextStepButton(ctrl, button);
 
         /// <summary>
-        /// The split bar button: shown while a partial framework tooth waits for its bar; no next step is suggested.
+        /// The processors the next steps of these buttons start, in the order they are tried: the first with applicable teeth
+        /// in the jaw follows this step.
+        /// </summary>
+        private static readonly Dictionary<NextStepOption, Type[]> NextStepProcessors = new Dictionary<NextStepOption, Type[]>
+        {
+            [NextStepOption.DesignOrthoRestorativeNow] = new[] { typeof(OrthoRestorativesCorrectPlacementProcessor) },
+            [NextStepOption.SmileDesign] = new[] { typeof(StartSmileDesignProcessor) },
+            [NextStepOption.DesignVirtualPreparationsNow] = new[] { typeof(VirtualPreparationForCrownProcessor), typeof(VirtualPreparationForVeneerProcessor) },
+            [NextStepOption.BridgeSplit] = new[] { typeof(DentalProcessors.Models.BridgeSplitProcessor) },
+        };
+
+        /// <summary>
+        /// The processor of the next step that has applicable teeth in the jaw; null when none has.
+        /// </summary>
+        private static Type ApplicableNextStepProcessor(Jaw jaw, NextStepOption nextStep)
+        {
+            foreach (Type type in NextStepProcessors[nextStep])
+            {
+                using (var probe = (IProcessor)Activator.CreateInstance(type))
+                {
+                    probe.Teeth = jaw.Teeth;
+                    if (probe.GetApplicableTeeth(probe.Teeth)?.Count > 0)
+                        return type;
+                }
+            }
+            return null;
+        }
+
+        // A next step button is shown when a processor of its step (its Tag) has applicable teeth in the jaw.
+        private static void UpdateNextStepButton(IProcessorControl ctrl, ImageAndTextRadioButton button)
+        {
+            var jaw = ctrl.GetJaw();
+            button.Visibility = jaw != null && ApplicableNextStepProcessor(jaw, (NextStepOption)button.Tag) != null ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// The split bar button: shown, when the partial framework software is installed, while a partial framework tooth
+        /// can take a split bar curve. Its start is suggested while no partial framework is there for those teeth and the
+        /// software was not started for this jaw yet.
         /// </summary>
         private static NextStepOption? UpdatePartialFrameworkForSplitBarButton(IProcessorControl ctrl, ImageAndTextRadioButton button)
         {
-            button.Visibility = Visibility.Collapsed;
-            return null;
+            var jaw = ctrl.GetJaw();
+            var teeth = jaw.Teeth.Where(t => t.ReconstructionType == ReconstructionType.PartialFramework && BarDesignHelper.SplitBarDesignCurveDrawingCouldBePossibleWithCurrentParts(t)).ToList();
+            bool show = DentalData.Config.ApplicationSettings.PartialFrameworkExePathExists && teeth.Count > 0;
+            button.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
+            if (!show || teeth.Any(t => t[ToothPartType.PartialFramework] != null) || (_RunPartialCADSoftwareLastJawRef != null && _RunPartialCADSoftwareLastJawRef.Target == jaw))
+                return null;
+            return NextStepOption.RunPartialCADSoftware;
         }
 
         private void checkboxAbutmentCutScrewChannelAlsoThroughSuperstructure_UpdateStatusAndVisibilityFromTeeth(bool negateMergedState)

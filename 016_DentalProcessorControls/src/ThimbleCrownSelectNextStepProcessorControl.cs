@@ -1,8 +1,10 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using DentalBaseDotNet;
 using DentalConfig;
 using DentalData;
+using DentalGUIHelper;
 using DentalHelperLib;
 using DentalProcessors;
 
@@ -39,9 +41,32 @@ namespace DentalProcessorControls
             }
         }
 
+        private static readonly ReconstructionType[] ThimbleCrownTypes =
+        {
+            ReconstructionType.ThimbleCrown, ReconstructionType.ThimbleCrownForAbutmentTi, ReconstructionType.ThimbleCrownForAbutmentZirkon,
+            ReconstructionType.ThimbleCrownForAbutmentTiCutback, ReconstructionType.ThimbleCrownForAbutmentZirkonCutback,
+            ReconstructionType.ThimbleCrownForAbutmentTiBase, ReconstructionType.ThimbleCrownForAbutmentZirkonBase,
+        };
+
         /// <summary>
-        /// Accepting with the thimble crowns to be designed now: the wizard goes on (true).
+        /// The thimble crown teeth of the jaw whose thimble crown is still to be designed (none is loaded for them yet).
         /// </summary>
-        public static bool HandleAcceptWithDesignThimbleNowCase(IProcessorControl ctrl) => true;
+        public static List<Tooth> ThimbleCrownTeethToDesign(Jaw jaw)
+            => jaw == null ? new List<Tooth>() : jaw.Teeth.Where(t => ThimbleCrownTypes.Contains(t.ReconstructionType) && LoadToothmodelProcessor.GetPrereducedThimbleCrownIfLoaded(t) == null).ToList();
+
+        /// <summary>
+        /// Accepting with the thimble crowns to be designed now: their design step, loading the thimble crown models, follows
+        /// (true); with no thimble crown left to design the control stays open (false).
+        /// </summary>
+        public static bool HandleAcceptWithDesignThimbleNowCase(IProcessorControl ctrl)
+        {
+            if (ThimbleCrownTeethToDesign(ctrl.GetJaw()).Count == 0)
+            {
+                SolverenNotification.Show(ConfigBase.Translation["PleaseSelectAnOptionToContinue"], ctrl.Title, MessageBoxImage.Asterisk, true);
+                return false;
+            }
+            ctrl.NextProcessorOverride = typeof(LoadToothmodelProcessor);
+            return true;
+        }
     }
 }

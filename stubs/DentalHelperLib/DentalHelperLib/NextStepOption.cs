@@ -25,5 +25,8 @@ namespace DentalHelperLib
         NextStepForAfterPartialFrameworkToPartialGingivaLiveself,
         RunPartialCADSoftware,
         SuprastructureSelection,
+        DesignOrthoRestorativeNow,
+        DesignVirtualPreparationsNow,
+        BridgeSplit,
     }
 }

@@ -1,9 +1,9 @@
-// Stand-in for the CAD host's DentalProcessors.LoadToothmodelProcessor: here only whether a tooth is a pontic.
+// Stand-in for the CAD host's DentalProcessors.LoadToothmodelProcessor: the step that loads tooth models (thimble crowns among them); no library is loaded here.
 using DentalData;
 
 namespace DentalProcessors
 {
-    public class LoadToothmodelProcessor
+    public class LoadToothmodelProcessor : DentalHelperLib.IProcessor
     {
         // Fitting a premanufactured tooth to its library tooth (and back) is the host's geometry work; the stand-in leaves the tooth as it is.
         public static void UpdatePreManufacturedToothFromLibraryTooth(Tooth tooth, bool force) { }
