@@ -348,9 +348,26 @@ namespace DentalProcessorControls
                 _ = AcceptAsync();
         }
 
-        // Loading a scan file is the host's import; the control then uses the part the processor selected.
+        /// <summary>
+        /// Lets the user choose a jaw scan file, loads it into the scene as a jaw scan of the jaw and makes it the registration
+        /// object; nothing changes when no file is chosen.
+        /// </summary>
         private void LoadRegistrationObjectManually()
         {
+            Jaw jaw = GetJaw();
+            Scene scene = GetScene();
+            if (jaw == null || scene == null)
+                return;
+            string title = ConfigBase.Translation.StringFormat("AddRemoveMeshLoadMesh", ConfigBase.Translation[ToothPartType.JawScan.ToString()]);
+            var fileNames = Scene.GetMeshFilenamesFromDialog(title, false, true, jaw.ProjectDir, null);
+            if (fileNames == null || fileNames.Count == 0)
+                return;
+            ToothPart jawScan = scene.LoadToothPartsByFileNamesAsync(title, ToothPartType.JawScan, fileNames.ToArray(), false, null).GetAwaiter().GetResult().FirstOrDefault();
+            if (jawScan == null)
+                return;
+            jaw.AddParts(new[] { jawScan });
+            m_processor.SelectedRegistrationToothPart = jawScan;
+            m_processor.SelectedRegistrationObject = new RegisterDicomProcessorBase.RegistrationObject { RegistrationObjectInPrimaryView = jawScan, RegistrationObjectInPrimaryViewOriginalPartType = jawScan.PartType };
         }
 
         private void ResetDicomRegistrationMesh()

@@ -6,6 +6,9 @@ namespace DentalProcessors
         // Whether a fixation guide is made (held).
         public bool IsFixationGuideCase { get; set; }
 
+        // The parts merged into the fixation guide (held).
+        public List<DentalData.ToothPart> PartsToMergeInFixationGuide { get; set; }
+
         // Whether the case has two scans (held).
         public bool IsDualScanCase { get; set; }
 
