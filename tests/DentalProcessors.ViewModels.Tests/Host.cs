@@ -3,15 +3,19 @@ using System.Reflection;
 using DentalConfig.Ioc;
 using DentalConfig.Services;
 using DentalConfig.Services.FileSystem;
+using DentalHelperLib;
+using DentalProcessors.Models.Interface.Nesting.Services;
+using DentalProcessors.Models.Interface.Services;
 using Microsoft.Extensions.DependencyInjection;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace DentalProcessors.ViewModels.Tests;
 
-/// <summary>The container as the host builds it: the models' and the view models' bootstraps and the host's file,
-/// XML and object factory services. Every other interface a registered class takes, or a view model asks the
-/// DependencyLocator for, gets a double that does nothing.</summary>
+/// <summary>The container as the host builds it: the parts' bootstraps (models, view models, processor controls) and the
+/// host's file, XML, object factory, nesting queue, processor info and licence services. Every other host interface a
+/// registered class takes, or a view model asks the DependencyLocator for, gets a double that does nothing; the parts' own
+/// interfaces (assemblies DentalProcessors.*) get none.</summary>
 internal static class Host
 {
     public class ServiceDouble : DispatchProxy
@@ -35,6 +39,7 @@ internal static class Host
     }
 
     private static bool IsDoubled(Type type) => type.IsInterface && !type.ContainsGenericParameters
+        && !type.Assembly.GetName().Name.StartsWith("DentalProcessors.")
         && !(type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>));
 
     // No double can be made for an interface whose members name WPF types (they cannot load here): null then.
@@ -55,6 +60,10 @@ internal static class Host
         var services = new ServiceCollection();
         new DentalProcessors.Models.Bootstrap.BootstrapModule().Bootstrap(services);
         new DentalProcessors.ViewModels.Bootstrap.BootstrapModule().Bootstrap(services);
+        new DentalProcessorControls.Bootstrap.BootstrapModule().Bootstrap(services);
+        services.AddSingleton<INestingEnqueueService, NestingEnqueueService>();
+        services.AddSingleton<ISetProcessorInfoService, SetProcessorInfoService>();
+        services.AddSingleton<ICheckLicenseService, CheckLicenseService>();
         services.AddSingleton<IFileSystemService, FileSystemService>();
         services.AddSingleton<IXmlSerializerService, XmlSerializerService>();
         services.AddSingleton<IObjectFactoryService>(provider => new ObjectFactory(provider));

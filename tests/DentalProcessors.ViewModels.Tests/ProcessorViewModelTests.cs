@@ -2,7 +2,9 @@ using DentalHelperLib;
 using DentalProcessors.Models;
 using DentalProcessors.Models.BridgeSplit.Service;
 using DentalProcessors.Models.Interface.BridgeSplit.Services;
+using DentalProcessors.ViewModels.Interface.Articulator;
 using DentalProcessors.ViewModels.Interface.BridgeSplit;
+using DentalProcessors.ViewModels.Interface.ToothPlacement;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace DentalProcessors.ViewModels.Tests;
@@ -68,5 +70,23 @@ public class ProcessorViewModelTests
         Assert.Equal(new[] { BridgeSplitterMovementMode.Move, BridgeSplitterMovementMode.Rotate },
             provider.GetServices<IBridgeSplitterMovementModeViewModel>().Select(mode => mode.MovementType));
         Assert.NotNull(provider.GetService<Selection.FilterOptionViewModel<bool>>());
+    }
+
+    // No double stands in for an own interface (Host): the morphing, imprint and min thickness services are the parts' own.
+    // (The morphing helper, the host's freeforming engine, names Windows Forms key events and cannot load here.)
+    [Fact]
+    public void ToothMorphingAndTheAutoArticulatorResolveFromThePartsBootstraps()
+    {
+        var provider = Host.Start();
+
+        var morphing = provider.GetRequiredService<IInstantAnatomicToothMorphingViewModel>();
+        var crownMorphing = provider.GetRequiredService<DentalProcessors.ViewModels.IInstantAnatomicToothMorphingViewModelInAICrown>();
+        var articulator = provider.GetRequiredService<IAutoArticulatorViewModel>();
+
+        Assert.Equal("InstantAnatomicToothMorphingSingleToothViewModel", morphing.GetType().Name);
+        Assert.Equal("InstantAnatomicToothMorphingAICrownViewModel", crownMorphing.GetType().Name);
+        Assert.Equal("AutoArticulatorViewModel", articulator.GetType().Name);
+        Assert.Equal("MinThicknessSpecialHandlingViewModel", morphing.MinThicknessSpecialHandlingViewModel.GetType().Name);
+        Assert.Equal("AutoArticulatorViewModel", morphing.AutoArticulatorViewModel.GetType().Name);
     }
 }

@@ -12,6 +12,8 @@ using DentalProcessors.ViewModels.Interface.Articulator;
 using DentalProcessors.ViewModels.Articulator;
 using DentalProcessors.ViewModels.Interface.AbutmentMarkerMatching;
 using DentalProcessors.ViewModels.Interface.ToothPlacement;
+using DentalProcessors.ViewModels.Interface.MinThickness;
+using DentalProcessors.ViewModels.MinThickness;
 
 namespace DentalProcessors.ViewModels.Bootstrap
 {
@@ -67,6 +69,7 @@ namespace DentalProcessors.ViewModels.Bootstrap
         .AddSingleton<InstantAnatomicToothMorphingViewModelInAICrownConfigService>()
         .AddSingleton<InstantAnatomicToothMorphingViewModelInSingleToothPlacementConfigService>()
 
+        .AddTransient<IMinThicknessSpecialHandlingViewModel, MinThicknessSpecialHandlingViewModel>()
         .AddTransient<IAutoArticulatorViewModel,AutoArticulatorViewModel>();
     }
   }

@@ -35,6 +35,8 @@ using DentalProcessors.Models.Interface.ModelBuilder.Services;
 using DentalProcessors.Models.Interface.ToothPlacement;
 using DentalProcessors.Models.Interface.AbutmentMarkerMatching.Models;
 using DentalProcessors.Models.BarSplitDenture;
+using DentalProcessors.Models.Interface.ToothPlacement.Services;
+using DentalProcessors.Models.ToothPlacement.Services;
 
 namespace DentalProcessors.Models.Bootstrap;
 
@@ -131,8 +133,11 @@ public class BootstrapModule : IBootstrapModule
         serviceRegistry.AddSingleton<IArtiRegisterMetaDataService, ArtiRegisterMetaDataService>();
         serviceRegistry.AddSingleton<IArticulatorAutoRegistrationService, ArticulatorAutoRegistrationService>();
         serviceRegistry.AddSingleton<IArticulatorAutoRegistrationConfigService, ArticulatorAutoRegistrationConfigService>();
+        serviceRegistry.AddSingleton<IArticulatorImprintGenerationService, ArticulatorImprintGenerationService>();
 
         serviceRegistry.AddSingleton<IToothBowVisualizationService, ToothBowVisualizationService>();
+        serviceRegistry.AddSingleton<IInstantAnatomicToothMorphingService, InstantAnatomicToothMorphingService>();
+        serviceRegistry.AddSingleton<IIInstantAnatomicToothMorphingHelperFactoryService, InstantAnatomicToothMorphingHelperFactoryService>();
 
         serviceRegistry.AddSingleton<IBridgeModelFactoryService, BridgeModelFactoryService>();
 

@@ -8,7 +8,7 @@ using JawModeling;
 
 namespace HelperOnTheFlyFreeforming;
 
-public class HelperOnTheFlyFreeforming : IDisposable
+public class HelperOnTheFlyFreeforming : IDisposable, IInstantAnatomicToothMorphingHelper
 {
     public HelperOnTheFlyFreeforming(Scene scene)
     {
@@ -129,6 +129,31 @@ public class HelperOnTheFlyFreeforming : IDisposable
 
     // Stores one backup step of every part.
     public void OnTheFly_StoreData_And_Synchronize_Backups() => ViewerObject.Backup_StoreData_And_Synchronize(Parts);
+
+    // The morphing settings the tooth morphing view model sets and reads back.
+    public bool OnTheFly_FeatureDeformation_Actuated { get; set; }
+    public OnTheFlyMode_ToothFeatureFreeform OnTheFly_ToothFeatureFreeform_Mode { get; set; }
+    public double OnTheFly_ToothFeatureFreeform_ROI_Size { get; set; }
+    public OnTheFlyMode_Scaling SpecialScaling { get; set; }
+
+    // The parts' intermediate thickness parameter, as the adjusting occlusions step reads the distance to the antagonist.
+    public double OnTheFly_AverageConstructionParamStaticDistanceToAntagonist
+        => Parts.Count == 0 ? 0 : Parts.Average(p => p.Tooth.GetConstructionParam(ConstructionParam.IntermediateMinThicknessCrownFoilArea));
+
+    public bool AnyTeethWithActive_DeformWithAntagonist2(JawType jaw) => AnyTeethWithActive_DeformWithAntagonist(jaw);
+
+    // The options, antagonists, abrasion, deformation and freeforming of the meshes are the engine's geometry work.
+    public void SetOptions(JawType jaw, bool deformWithAntagonist, bool cutWithAntagonist, bool deformWithMinThickness, bool abrasionFacets) { }
+    public void TPIs_ResetAntagonistToType(JawType antagonistJaw, OnTheFlyAntagonistInfoType type) { }
+    public void OnTheFlyHelperToolsTabSelected(bool selected) { }
+    public void UpdateAbrasion_AllTeeth(double ratioChange, bool frontOrPremolar, bool timed) { }
+    public void AbrasionFacets_OffsetAntagonist_Static(double offset) { }
+    public void AbrasionFacets_OffsetAntagonist_Dynamic(double offset) { }
+    public void UpdateDeformation_AllTPs() { }
+    public void FreeformTP(ViewerObject viewerObject, ref Matrix4 relativeMatrix) { }
+    public bool Reinit_Dynamic_Antagonists(OnTheFlyMode_DynamicAntagonistType type, bool cutToBoundingBox, bool showImprint, bool showImprintInViewer) => false;
+    public void OnViewerKeyDown(object sender, System.Windows.Forms.KeyEventArgs e) { }
+    public void OnViewerKeyUp(object sender, System.Windows.Forms.KeyEventArgs e) { }
 
     public void Dispose()
     {
