@@ -67,6 +67,7 @@ namespace DentalProcessorControls
         public CloudBackendCrownGenerationProcessorControl()
         {
             MyResultForAllTeeth = new CrownGenerationResultsForAllTooth(this);
+            InstantAnatomicToothMorphingViewModel = DentalConfig.Ioc.DependencyLocator.GetDependency<DentalProcessors.ViewModels.IInstantAnatomicToothMorphingViewModelInAICrown>();
             InitializeComponent();
             DataContext = this;
         }

@@ -199,6 +199,10 @@ namespace DentalProcessorControls
             {
                 UpdatePartVisibilities();
             }
+            if (e.PropertyName == nameof(InstantAnatomicToothMorphingViewModel.IsLoaded))
+            {
+                RaisePropertyChanged(nameof(InstantAnatomicToothMorphingLoaded));
+            }
         }
         #endregion
         private void LoadExistingGeneratedCrowns()
