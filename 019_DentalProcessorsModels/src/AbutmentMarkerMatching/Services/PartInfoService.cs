@@ -17,9 +17,12 @@ public class PartInfoService : IPartInfoService
 
     public void RefreshCache(IEnumerable<ImplantConfig> configs, ToothPartTypeCollection partTypes)
     {
+        // The infos of the given types are read again; those of the other types stay cached.
         foreach (var config in configs)
         {
-            cache[config] = config.PartInfos.Where(p => partTypes.Contains(p.Key)).ToDictionary(p => p.Key, p => p.Value);
+            cache.AddOrUpdate(config, c => new Dictionary<ToothPartType, PartInfo>(c.PartInfos),
+                (c, cached) => cached.Where(p => !partTypes.Contains(p.Key)).Concat(c.PartInfos.Where(p => partTypes.Contains(p.Key)))
+                    .ToDictionary(p => p.Key, p => p.Value));
         }
     }
 
