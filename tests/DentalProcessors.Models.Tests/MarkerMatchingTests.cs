@@ -31,4 +31,21 @@ public class MarkerMatchingTests
         Assert.Same(t36, model.MarkerMatchingModelForCurrentTooth.Tooth);
         Assert.True(model.ImplantPartsSelectionForCurrentTooth.ProstheticSelectionModel.IsSelectionOngoing);
     }
+
+    // The main model refreshes only the abutment and cylinder types; the library info still needs the screw and the others.
+    [Fact]
+    public void ARefreshOfSomePartTypesKeepsTheCachedInfosOfTheOthers()
+    {
+        var config = new ImplantConfig();
+        config.PartInfos[ToothPartType.ImplantAbutment] = new() { PartNumber = "A-1" };
+        config.PartInfos[ToothPartType.Screw] = new() { PartNumber = "S-1" };
+        var partInfos = Host.Get<IPartInfoService>();
+        partInfos.GetPartInfos(config);
+        config.PartInfos[ToothPartType.ImplantAbutment] = new() { PartNumber = "A-2" };
+
+        partInfos.RefreshCache(new[] { config }, new ToothPartTypeCollection(ToothPartType.ImplantAbutment));
+
+        Assert.Equal(new[] { "A-2", "S-1" }, partInfos.GetAllCachedPartNumbersFor(config,
+            new ToothPartTypeCollection(ToothPartType.ImplantAbutment, ToothPartType.Screw)).Order());
+    }
 }

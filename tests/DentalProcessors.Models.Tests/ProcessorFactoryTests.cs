@@ -19,4 +19,16 @@ public class ProcessorFactoryTests
         Assert.IsType<MVVMProcessor>(processor);
         Assert.Equal("DentalProcessors.ViewModels.MVVMProcessorViewModel, DentalProcessors.ViewModels", processor.ControlTypeName);
     }
+
+    // The host's processors are looked up by assembly-qualified name in its DentalProcessors assembly.
+    [Fact]
+    public void FindsTheHostsAutoArticulatorProcessorAndItsApplicableTeeth()
+    {
+        var factory = Host.Get<IDentalProcessorFactoryService>();
+        var tooth = new Tooth(36);
+
+        Assert.Equal(typeof(DentalProcessors.AutoArticulatorProcessor), factory.GetConcreteTypeOfProcessor<IAutoArticulatorProcessor>());
+        Assert.Same(typeof(DentalProcessors.AutoArticulatorProcessor), Type.GetType("DentalProcessors.AutoArticulatorProcessor,DentalProcessors"));
+        Assert.True(Host.Get<IProcessorApplicableCheckerService>().IsApplicableProcessor<IAutoArticulatorProcessor>(new[] { tooth }));
+    }
 }
