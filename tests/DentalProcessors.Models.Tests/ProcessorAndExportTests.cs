@@ -1,5 +1,6 @@
 using DentalConfig;
 using DentalProcessors.Models.Interface;
+using DentalProcessors.Models.Interface.Articulator;
 using DentalProcessors.Models.Interface.Services;
 
 namespace DentalProcessors.Models.Tests;
@@ -39,5 +40,23 @@ public class ProcessorAndExportTests
         Assert.Equal(new[] { crown.SaveFileName }, File.ReadAllLines(Path.Combine(project, "ConstructionInfo.txt")));
         Assert.Throws<UserBreakException>(() => service.SaveModifiedParts("Test", ToothPartTypeCollection.Reconstructions, new[] { crown }, new AsyncOperationWatchDog { CancellationPending = true }));
         Assert.False(service.SaveModifiedParts("Test", ToothPartTypeCollection.Reconstructions, new[] { unnamed }, new AsyncOperationWatchDog()));
+    }
+
+    // The auto articulator's imprint for a lower tooth comes from the upper jaw's movements, all paths in one result.
+    [Fact]
+    public void TheCombinedImprintJoinsTheJawsMovementPathsForTheWantedSideAndKeepsItOnTheJaw()
+    {
+        var jaw = new Jaw();
+        jaw.SetArticulatorResult(ArticulatorMovementType.Protrusion, new ArticulatorResult { MovementTransformations = [Matrix4.Identity] });
+        jaw.SetArticulatorResult(ArticulatorMovementType.Retrusion, new ArticulatorResult { MovementTransformations = [Matrix4.Identity, Matrix4.Identity] });
+        var imprints = Host.Get<IArticulatorImprintGenerationService>();
+
+        var combined = imprints.GenerateArticulatorCombinedResultsFromExistingArticulatorPathes(jaw, true, true, true, false, null, false);
+
+        Assert.Equal(3, combined.MovementTransformations.Count);
+        Assert.True(combined.IsDynamicImprintRangeImageOfUpperJaw);
+        Assert.Same(combined, jaw.ArticulatorResults[ArticulatorMovementType.AllChewingMovements]);
+        Assert.Same(combined, imprints.GenerateArticulatorCombinedResultsFromExistingArticulatorPathes(jaw, true, true, true, false, null, false));
+        Assert.NotSame(combined, imprints.GenerateArticulatorCombinedResultsFromExistingArticulatorPathes(jaw, false, false, true, false, null, false));
     }
 }

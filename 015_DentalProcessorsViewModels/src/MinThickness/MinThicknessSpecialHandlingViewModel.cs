@@ -25,7 +25,7 @@ namespace DentalProcessors.ViewModels.MinThickness
             _options = Enum.GetValues<MinThicknessSpecialHandling>().Select(value => new MinThicknessOptionModel
             {
                 Value = value,
-                Translation = Translation?[$"MinThicknessSpecialHandling.{value}"],
+                Translation = Translation[$"MinThicknessSpecialHandling.{value}"],
                 OptionChangesMinThickness = value != MinThicknessSpecialHandling.None,
             }).ToList();
             _selectedOption = _appliedOption = _options.First();
@@ -105,7 +105,7 @@ namespace DentalProcessors.ViewModels.MinThickness
             if (!StrongIntersectionsFound)
                 return (true, optionChanged);
             var answer = _uiMessaging.ShowMessageBox(_translation["MinThicknessSpecialHandling.IntersectionsRemain"],
-                _translation["MinThicknessSpecialHandling.Title"], PromptOption.Cancel, PromptImage.Warning);
+                _translation["MinThicknessSpecialHandling.Title"], PromptOption.OKCancel, PromptImage.Warning);
             return (answer != PromptOption.Cancel, optionChanged);
         }
 
@@ -117,7 +117,7 @@ namespace DentalProcessors.ViewModels.MinThickness
             if (!SelectedOption.OptionChangesMinThickness || oldSelection == SelectedOption.Value)
                 return true;
             return _uiMessaging.ShowMessageBox(_translation["MinThicknessSpecialHandling.ChangeWarning"],
-                _translation["MinThicknessSpecialHandling.Title"], PromptOption.Cancel, PromptImage.Warning) != PromptOption.Cancel;
+                _translation["MinThicknessSpecialHandling.Title"], PromptOption.OKCancel, PromptImage.Warning) != PromptOption.Cancel;
         }
 
         /// <summary>

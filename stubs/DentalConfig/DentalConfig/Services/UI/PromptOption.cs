@@ -6,4 +6,6 @@ public enum PromptOption
     OK,
     Ok,
     Cancel,
+    // The OK and Cancel buttons of a question.
+    OKCancel,
 }
