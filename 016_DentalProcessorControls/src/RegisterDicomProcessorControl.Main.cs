@@ -352,7 +352,7 @@ namespace DentalProcessorControls
         /// Lets the user choose a jaw scan file, loads it into the scene as a jaw scan of the jaw and makes it the registration
         /// object; nothing changes when no file is chosen.
         /// </summary>
-        private void LoadRegistrationObjectManually()
+        private async Task LoadRegistrationObjectManually()
         {
             Jaw jaw = GetJaw();
             Scene scene = GetScene();
@@ -362,7 +362,7 @@ namespace DentalProcessorControls
             var fileNames = Scene.GetMeshFilenamesFromDialog(title, false, true, jaw.ProjectDir, null);
             if (fileNames == null || fileNames.Count == 0)
                 return;
-            ToothPart jawScan = scene.LoadToothPartsByFileNamesAsync(title, ToothPartType.JawScan, fileNames.ToArray(), false, null).GetAwaiter().GetResult().FirstOrDefault();
+            ToothPart jawScan = (await scene.LoadToothPartsByFileNamesAsync(title, ToothPartType.JawScan, fileNames.ToArray(), false, null)).FirstOrDefault();
             if (jawScan == null)
                 return;
             jaw.AddParts(new[] { jawScan });

@@ -531,13 +531,13 @@ namespace DentalProcessorControls
             PauseAsyncOperation = askForObjects;
         }
 
-        private void LoadJawScanButton_Click(object sender, RoutedEventArgs e)
+        private async void LoadJawScanButton_Click(object sender, RoutedEventArgs e)
         {
             if (m_processor == null)
                 return;
 
             // Load the Jaw only
-            LoadRegistrationObjectManually();
+            await LoadRegistrationObjectManually();
 
             // Check if jawscan could be loaded...
             if (HasAnyRegistrationObjects)
