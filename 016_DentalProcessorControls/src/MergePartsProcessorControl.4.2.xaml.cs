@@ -357,10 +357,7 @@ namespace DentalProcessorControls
             }
 
             //Check for thimble crowns without virtual gingiva
-            var teethVoidVirtualGingiva = m_processor.ApplicableTeeth.Where(t => t.ReconstructionType == ReconstructionType.ThimbleCrown ||
-                t.ReconstructionType == ReconstructionType.ThimbleCrownForAbutmentTi || t.ReconstructionType == ReconstructionType.ThimbleCrownForAbutmentZirkon ||
-                t.ReconstructionType == ReconstructionType.ThimbleCrownForAbutmentTiCutback || t.ReconstructionType == ReconstructionType.ThimbleCrownForAbutmentZirkonCutback ||
-                t.ReconstructionType == ReconstructionType.ThimbleCrownForAbutmentTiBase || t.ReconstructionType == ReconstructionType.ThimbleCrownForAbutmentZirkonBase).ToList();
+            var teethVoidVirtualGingiva = m_processor.ApplicableTeeth.Where(t => ThimbleCrownSelectNextStepProcessorControl.ThimbleCrownTypes.Contains(t.ReconstructionType)).ToList();
             // Thimble crowns need virtual gingiva, except in the abutment-like-substructures-only
             // mode.
             if (teethVoidVirtualGingiva.Count > 0 && m_processor.MergeSubstructuresLikeAbutmentsOnlyCase != true)

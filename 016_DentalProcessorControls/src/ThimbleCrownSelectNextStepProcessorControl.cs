@@ -41,7 +41,10 @@ namespace DentalProcessorControls
             }
         }
 
-        private static readonly ReconstructionType[] ThimbleCrownTypes =
+        /// <summary>
+        /// The reconstruction types of a thimble crown.
+        /// </summary>
+        internal static readonly ReconstructionType[] ThimbleCrownTypes =
         {
             ReconstructionType.ThimbleCrown, ReconstructionType.ThimbleCrownForAbutmentTi, ReconstructionType.ThimbleCrownForAbutmentZirkon,
             ReconstructionType.ThimbleCrownForAbutmentTiCutback, ReconstructionType.ThimbleCrownForAbutmentZirkonCutback,
