@@ -257,6 +257,8 @@ namespace DentalConfigControl
                         return;
                     for (int i = 0;i < presetColors.Count;i++)
                     {
+                        if (presetColors[i].Equals(string.Empty))
+                            continue;
                         if (ColorConverter.ConvertFromString(presetColors[i]).Equals(color))
                             return;
                     }
@@ -317,6 +319,9 @@ namespace DentalConfigControl
             // Clearing the items drops the selection, so callers set SelectedIndex again
             // afterwards.
             presetComboBox.Items.Clear();
+
+            // Blank entries have no row, so they are dropped to keep preset i at combo index i+1.
+            presetColors.RemoveAll(c => c == string.Empty);
 
             // Add Default Item
             presetComboBox.Items.Add(defaultItem);
