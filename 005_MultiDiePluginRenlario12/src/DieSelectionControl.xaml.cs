@@ -117,7 +117,20 @@ namespace MultiDiePlugin.Renlario_12
 
     private void UpdateDieLayout()
     {
+      var others = dieContainer.Children.Cast<UIElement>().Where(c => !(c is DieControl)).ToList();
       dieContainer.Children.Clear();
+      foreach (UIElement other in others)
+      {
+        dieContainer.Children.Add(other);
+      }
+      for (int i = 1; i <= DieCount; i++)
+      {
+        DieControl die = GetDieById(i);
+        if (die != null)
+        {
+          dieContainer.Children.Add(die);
+        }
+      }
     }
 
 
