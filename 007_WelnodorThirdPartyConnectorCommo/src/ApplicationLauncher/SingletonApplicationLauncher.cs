@@ -122,12 +122,12 @@ public class SingletonApplicationLauncher {
         try {
             var processes = Process.GetProcessesByName(_processName);
 
-            // Processes whose main module file name is null or empty are skipped. Any exception
-            // discards the whole result and yields an empty list, which
-            // EnsureServiceProcessIsRunningCore reads as nothing running.
-            return processes.Where(p => !string.IsNullOrEmpty(p.MainModule?.FileName))
+            // Processes whose main module cannot be read, or whose file name is null or empty,
+            // are skipped. Any other exception discards the whole result and yields an empty list,
+            // which EnsureServiceProcessIsRunningCore reads as nothing running.
+            return processes.Where(p => !string.IsNullOrEmpty(TryGetMainModuleFileName(p)))
                             .Select(p => new RunningInstance {
-                                Path = p.MainModule.FileName,
+                                Path = TryGetMainModuleFileName(p),
                                 Process = p,
                                 ProcessId = p.Id,
                             })
@@ -164,6 +164,14 @@ public class SingletonApplicationLauncher {
     #endregion Public Methods and Operators
 
     #region Methods
+
+    private static string TryGetMainModuleFileName(Process p) {
+        try {
+            return p.MainModule?.FileName;
+        } catch (Exception) {
+            return null;
+        }
+    }
 
     /// <summary>
     /// Returns the instances believed to be running after the call. If the mutex is busy, waits 100
@@ -249,6 +257,7 @@ public class SingletonApplicationLauncher {
             if (process == null) continue;
             try {
                 process.Kill();
+                process.WaitForExit();
             } catch (Exception ex) {
                 _logger.LogError("{traceId}Failed to close Process {processName} {processId} {processFileName}\n{exception}", _traceStr, process.ProcessName, process.Id, process.MainModule?.FileName, ex);
                 success = false;
