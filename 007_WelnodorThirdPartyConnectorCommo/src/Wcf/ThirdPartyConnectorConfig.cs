@@ -120,7 +120,7 @@ public class ThirdPartyConnectorConfig
         return CreateServiceAddress(
             endpointName,
             uriScheme,
-            config?.NetTcpPort ?? info?.ServicePort);
+            config?.NetTcpPort > 0 ? config.NetTcpPort : info?.ServicePort);
     }
 
     private static WcfBindingType GetEffectiveBindingType(
