@@ -51,7 +51,7 @@ namespace DentalProcessors.Views.AbutmentMarkerMatching
 
         /// <summary>
         /// Held for the control's whole lifetime so the preview never shows context menus; released
-        /// only in the finalizer.
+        /// when the window closes, or on the UI thread after finalization.
         /// </summary>
         private readonly Viewer.ContextMenusDisabledLock _contextMenusDisabledLock;
         private readonly Scene _scene = new();
@@ -71,12 +71,15 @@ namespace DentalProcessors.Views.AbutmentMarkerMatching
 
         ~LibraryPartPreviewView()
         {
-            _scene.SizeChanged -= Scene_SizeChanged;
-            _scene.Invalidated -= Scene_Invalidated;
+            Dispatcher.InvokeAsync(() =>
+            {
+                _scene.SizeChanged -= Scene_SizeChanged;
+                _scene.Invalidated -= Scene_Invalidated;
 
-            _contextMenusDisabledLock.Dispose();
+                _contextMenusDisabledLock.Dispose();
 
-            _scene.Dispose();
+                _scene.Dispose();
+            });
         }
 
         public Vec3 RightAxis
@@ -168,7 +171,11 @@ namespace DentalProcessors.Views.AbutmentMarkerMatching
             {
                 window.Closing -= Window_Closing; // unregister for the case that the user decides the cancel the closing afterwards
             }
+            _scene.SizeChanged -= Scene_SizeChanged;
+            _scene.Invalidated -= Scene_Invalidated;
+            _contextMenusDisabledLock.Dispose();
             _scene?.Dispose();
+            GC.SuppressFinalize(this);
         }
 
         private void LibraryPartsPreviewControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -245,7 +252,7 @@ namespace DentalProcessors.Views.AbutmentMarkerMatching
             _scene.SetViewAxes(RightAxis, UpAxis, ViewDirection);
             // Zooming to fit comes after the axes are set so the fit uses the new view direction;
             // the pivot is set afterwards to the scene center.
-            _scene.ZoomToFullScene(keepViewAxes: false);
+            _scene.ZoomToFullScene(keepViewAxes: true);
             _scene.ViewRotationPivotSetToSceneCenter();
         }
 
