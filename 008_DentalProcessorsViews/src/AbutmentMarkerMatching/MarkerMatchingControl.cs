@@ -129,7 +129,7 @@ namespace DentalProcessors.Views.AbutmentMarkerMatching
             partInfo = partInfoMayBeNull;
             var model = new MarkerClickModel(partInfo.LocationGlobal, partInfo.NormalGlobal, partInfo.ViewerObject!);
             // A refused model or a non-left release ends the drag without matching.
-            if (!RoughMatchingCommand.CanExecute(model) || argsMayBeNull is not { Button: System.Windows.Forms.MouseButtons.Left })
+            if (RoughMatchingCommand?.CanExecute(model) != true || argsMayBeNull is not { Button: System.Windows.Forms.MouseButtons.Left })
             {
                 _isDraggingScanbody = false;
                 return;
@@ -174,7 +174,7 @@ namespace DentalProcessors.Views.AbutmentMarkerMatching
             partInfo = partInfoMayBeNull;
             var model = new MarkerClickModel(partInfo.LocationGlobal, partInfo.NormalGlobal, partInfo.ViewerObject!);
             // Unlike a refused release, a refused move keeps the drag going.
-            if (!RoughMatchingCommand.CanExecute(model))
+            if (RoughMatchingCommand?.CanExecute(model) != true)
             {
                 return;
             }
