@@ -32,6 +32,7 @@ public sealed class AssignAIDesignStatusViewModelResult : IDisposable
 	/// </summary>
 	private int _emitLogAndStatisticsStarted;
 	private int _assignmentNeverFinishedReported;
+	private int _allInitializedRaised;
 	private bool _assignmentFinished;
 	/// <summary>
 	/// Stays 0 until FinishAssignment, so Count reads 0 before that.
@@ -78,9 +79,15 @@ public sealed class AssignAIDesignStatusViewModelResult : IDisposable
 	public void FinishAssignment()
 	{
 		_assignmentFinished = true;
-		// Models that settle before this call never trigger OnAllInitialized: while Count is 0 no
-		// settled value equals it, and afterwards those values are already past.
-		_expectedCount = _treatmentAIDesignStatusViewModels.Count;
+		// Models that settle before this call cannot trigger OnAllInitialized while Count is 0,
+		// so the settled counter is checked here once Count is set.
+		Interlocked.Exchange(ref _expectedCount, _treatmentAIDesignStatusViewModels.Count);
+		if (_expectedCount > 0 && Volatile.Read(ref _initializeCallsSettled) == _expectedCount
+			&& Interlocked.CompareExchange(ref _allInitializedRaised, 1, 0) == 0)
+		{
+			EmitLogAndStatistics();
+			this.OnAllInitialized?.Invoke(this, EventArgs.Empty);
+		}
 	}
 
 	public event EventHandler<AssignAIDesignStatusViewModelResult, EventArgs> OnAllInitialized;
@@ -123,7 +130,8 @@ public sealed class AssignAIDesignStatusViewModelResult : IDisposable
 
 		// Interlocked.Increment returns a distinct value per call, so exactly one call sees the
 		// final count and raises the event.
-		bool finalCountOfInitialized = Interlocked.Increment(ref _initializeCallsSettled) == this.Count;
+		bool finalCountOfInitialized = Interlocked.Increment(ref _initializeCallsSettled) == this.Count
+			&& Interlocked.CompareExchange(ref _allInitializedRaised, 1, 0) == 0;
 		if (finalCountOfInitialized)
 		{
 			EmitLogAndStatistics();
