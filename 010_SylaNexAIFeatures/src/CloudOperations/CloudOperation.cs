@@ -499,6 +499,9 @@ abstract class CloudOperation<TJob> : ICloudOperation where TJob : IJobId
         // Runs outside the state lock. A false result means the stored status no longer equals
         // originalStatus.
         var success = await _operationStateDao.UpdateAsync(_operationState, (int)originalStatus, cancellationToken).ConfigureAwait(false);
+        // On a conflict the in-memory state is replaced with the stored state of the winner.
+        if (!success)
+            await _operationStateDao.ReloadAsync(_operationState, cancellationToken).ConfigureAwait(false);
 
         lock (_stateLocker)
         {
