@@ -478,7 +478,14 @@ public async Task<int> Add(IEnumerable<(Treatment treatment, ICloudOperation ope
       // released.
       _stoppingTokenSource.Cancel();
       await _monitorCore.ConfigureAwait(false);
-      await Task.WhenAll(_executingItems.Values.Select(x => x.ExecuteTask)).ConfigureAwait(false);
+      try
+      {
+        await Task.WhenAll(_executingItems.Values.Select(x => x.ExecuteTask)).ConfigureAwait(false);
+      }
+      catch (Exception)
+      {
+        // Cancelled or faulted outcomes are reported per item by ObserveExecution.
+      }
       _calculationLimiter.Dispose();
     }
 
