@@ -162,7 +162,7 @@ internal static class GrpcRestConversions
             result.OutputInfoJson,
             result.ErrorInformation is not null ? new Result.CrownProposalErrorInformation(result.ErrorInformation.ErrorType.ToCrownErrorType(), result.ErrorInformation.ErrorMessage) : null,
             result.RequestId,
-            result.Config.ToCrownGenerationConfig());
+            result.Config is not null ? result.Config.ToCrownGenerationConfig() : null);
     }
 
     private static Result.CrownGenerationStep ToCrownGenerationStep(this Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationStep step)
