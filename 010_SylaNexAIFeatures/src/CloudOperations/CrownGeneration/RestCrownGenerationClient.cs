@@ -1,4 +1,5 @@
 using SylaNex.AIFeatures.CloudOperations.Availability;
+using System.Globalization;
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
@@ -51,7 +52,7 @@ class RestCrownGenerationClient(HttpClient httpClient, JsonSerializerOptions jso
         // Non-success statuses throw HttpRequestException here and are not translated. The timeout
         // is sent as milliseconds with no decimal places.
         var job = await httpClient.GetFromJsonAsync<Response.CrownGenerationJob>(
-                $"/api/crowns/v2/jobs/{id}?timeoutMs={timeout.TotalMilliseconds:N0}",
+                $"/api/crowns/v2/jobs/{id}?timeoutMs={timeout.TotalMilliseconds.ToString("F0", CultureInfo.InvariantCulture)}",
                 jsonOptions,
                 cancellationToken)
             .ConfigureAwait(false);
