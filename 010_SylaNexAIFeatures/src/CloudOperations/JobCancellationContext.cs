@@ -54,6 +54,7 @@ class JobCancellationContext(
 				"JobCancellationContext: {Operation} {UseCaseId} is timed out - cancelled, but wasn't registered for cancellation explicitely",
 				operation.Id, operation.UseCaseId);
 
+			_operations.TryAdd(operation, true);
 			CancelOperationJobs([operation], CancellationToken.None)
 				.Forget("JobCancellationContext.CancellingTimedOutOperationsJob");
 		}
