@@ -78,8 +78,9 @@ internal class GrpcMeshClient : IGrpcClient<GrpcMeshClient>, IMeshClient
         }
         catch
         {
-            // After a failed write, wait for the call's own result so it is not left pending. Its
-            // error is dropped, so the write error is what propagates.
+            // After a failed write, cancel the call and wait for its own result so it is not left
+            // pending. Its error is dropped, so the write error is what propagates.
+            rpc.Dispose();
             try
             {
                 await rpc.ResponseAsync;
