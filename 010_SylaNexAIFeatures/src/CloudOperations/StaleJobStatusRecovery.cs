@@ -124,6 +124,8 @@ class StaleJobStatusRecovery(
             // second failure returns false.
             if (allowRetry)
             {
+                // The retry starts from the stored state, not from the reset made above.
+                await operationStateDao.ReloadAsync(operationState, cancellationToken).ConfigureAwait(false);
                 return await RecoverAsync(
 						operationState: operationState,
 						allowRetry: false,
