@@ -111,10 +111,11 @@ public class BatchAggregator<TRequest, TResponse> : IAsyncDisposable
             using var cts = new CancellationTokenSource();
 
             // Link cancellation tokens
-            List<CancellationToken> tokens = [.. batch.Select( b => b.CancellationToken ).Where( ct => ct.CanBeCanceled ).Distinct()];
+            List<CancellationToken> tokens = [.. batch.Select( b => b.CancellationToken ).Where( ct => ct.CanBeCanceled && batch.All( b => b.CancellationToken.CanBeCanceled ) ).Distinct()];
             // The work is cancelled only after every distinct cancellable token fires. For
             // example, two requests on token A and one on B cancel only once both A and B fire.
-            // With no cancellable tokens, it never cancels.
+            // With no cancellable tokens, or if any request's token cannot be cancelled, it never
+            // cancels.
             int remainingActive = tokens.Count;
 
             List<CancellationTokenRegistration> registrations = tokens.ConvertAll( token =>
