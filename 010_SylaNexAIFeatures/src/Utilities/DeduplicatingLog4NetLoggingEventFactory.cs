@@ -27,8 +27,10 @@ internal class DeduplicatingLog4NetLoggingEventFactory : Log4NetLoggingEventFact
             {
                 // Only string-to-string dictionary scopes are deduplicated. Other scopes pass
                 // through unchanged.
-                if( scope is IDictionary<string, string> dictScope )
+                if( scope is IDictionary<string, string> sharedScope )
                 {
+                    var dictScope = new Dictionary<string, string>( sharedScope );
+                    scope = dictScope;
                     // Keys are copied because entries are removed inside the loop.
                     foreach( var key in dictScope.Keys.ToArray() )
                     {
@@ -42,7 +44,7 @@ internal class DeduplicatingLog4NetLoggingEventFactory : Log4NetLoggingEventFact
                         // second, while {Case=2} is kept.
                         if( exisingHashSet.Contains( dictScope[key] ) )
                         {
-                            // This changes the dictionary handed over by the provider.
+                            // This changes only the local copy of the dictionary handed over by the provider.
                             dictScope.Remove( key ); // an identical label is already attached. Remove duplicate.
                         }
                         else
