@@ -27,6 +27,8 @@ public sealed class GenericLimiter: IDisposable
 
     private int _isDisposing = 0;
 
+    private readonly CancellationTokenSource _disposeCts = new CancellationTokenSource();
+
     public int ThrottleLimit => _throttleLimit;
 
     public int ConcurrentCount
@@ -120,7 +122,9 @@ public sealed class GenericLimiter: IDisposable
         {
             Interlocked.Increment(ref _concurrencyWaitingCount);
 
-            await _throttle.WaitAsync(cancellationToken).ConfigureAwait(false);
+            using var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _disposeCts.Token);
+
+            await _throttle.WaitAsync(linkedCts.Token).ConfigureAwait(false);
         }
         catch (Exception ex)
         {
@@ -216,6 +220,8 @@ public sealed class GenericLimiter: IDisposable
                 }
                 catch { }
             }
+
+            _disposeCts.Cancel();
 
             _throttle.Dispose();
 
