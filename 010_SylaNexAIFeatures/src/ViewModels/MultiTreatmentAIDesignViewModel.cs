@@ -100,6 +100,8 @@ internal class MultiTreatmentAIDesignViewModel : ViewModelBase, IMultiTreatmentA
 
     private bool _isBusy;
 
+    private int _busyCount;
+
     private int _disposeState;
 
     public bool RestartCompleted
@@ -238,7 +240,7 @@ internal class MultiTreatmentAIDesignViewModel : ViewModelBase, IMultiTreatmentA
 
     private async Task SubmitTreatments()
     {
-        IsBusy = true;
+        IsBusy = ++_busyCount > 0;
         try
         {
             if (IsDisposed)
@@ -334,7 +336,7 @@ internal class MultiTreatmentAIDesignViewModel : ViewModelBase, IMultiTreatmentA
         }
         finally
         {
-            IsBusy = false;
+            IsBusy = --_busyCount > 0;
         }
     }
 
@@ -347,7 +349,7 @@ internal class MultiTreatmentAIDesignViewModel : ViewModelBase, IMultiTreatmentA
 
     private async Task CancelTreatments()
     {
-        IsBusy = true;
+        IsBusy = ++_busyCount > 0;
         try
         {
             using (_operationWatcherManager?.PauseFurtherTasksHolder())
@@ -372,7 +374,7 @@ internal class MultiTreatmentAIDesignViewModel : ViewModelBase, IMultiTreatmentA
         }
         finally
         {
-            IsBusy = false;
+            IsBusy = --_busyCount > 0;
         }
     }
 
@@ -380,7 +382,7 @@ internal class MultiTreatmentAIDesignViewModel : ViewModelBase, IMultiTreatmentA
     {
         // Initialization keeps IsBusy set, which disables both submit and cancel until every
         // status has loaded.
-        IsBusy = true;
+        IsBusy = ++_busyCount > 0;
         try
         {
             if (IsDisposed)
@@ -438,7 +440,7 @@ internal class MultiTreatmentAIDesignViewModel : ViewModelBase, IMultiTreatmentA
         }
         finally
         {
-            IsBusy = false;
+            IsBusy = --_busyCount > 0;
         }
     }
 
