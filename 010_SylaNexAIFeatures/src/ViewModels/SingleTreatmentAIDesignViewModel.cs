@@ -595,6 +595,9 @@ internal class SingleTreatmentAIDesignViewModel : AIDesignControllerViewModel, I
     {
         lock (_checkingLocker)
         {
+            if (_currentOperationInfo?.Operation != null)
+                _currentOperationInfo.Operation.StatusChanged -= OnCurrentOperationStatusChanged;
+
             _checkingCancellation?.Cancel();
             _checkingCancellation?.Dispose();
             _checkingCancellation = null;
