@@ -104,7 +104,7 @@ internal class StartCloudOperationViewModel : CloudOperationViewModel, IActivate
                 .SubmitAsync(Treatment, Operation,
                     promptForConfirmation: (_, _) =>
                         NotificationsFacility.Instance.PromptForConfirmationOnInsufficientFunds() is System.Windows.MessageBoxResult.Yes)
-                .ConfigureAwait(false);
+                .ConfigureAwait(true);
         }
         catch (Exception ex)
         {
