@@ -699,6 +699,10 @@ namespace SylaNex.AIFeatures.ViewModels
                         SolverenAppInfo.StatisticsLogUsage("AIDesign.SubmitTreatment_Discarded");
                     }
                 }
+                catch (Exception ex)
+                {
+                    ErrorReporting.HandleException(ex, false);
+                }
                 finally
                 {
                     IsBusy = false;
