@@ -29,11 +29,12 @@ namespace SylaNex.AIFeatures.Views
         {
             if (DataContext is AIFeaturesStatusViewModel vm)
             {
+                BackgroundHourGlassHolder ah = null;
                 try
                 {
                     // The hour glass stays until the check task ends, whether it succeeds or
                     // faults. A null task from the view model completes at once.
-                    var ah = new BackgroundHourGlassHolder();
+                    ah = new BackgroundHourGlassHolder();
                     (vm.RequestCloudConnectivityCheck(false) ?? System.Threading.Tasks.Task.CompletedTask).ContinueWith((t) =>
                     {
                         if (t.IsFaulted)
@@ -45,6 +46,7 @@ namespace SylaNex.AIFeatures.Views
                 }
                 catch
                 {
+                    ah?.Dispose();
                 }
             }
         }
