@@ -5,6 +5,7 @@ namespace SylaNex.DSCore.Model.Api;
 /// <summary>
 /// Every part of the address may be absent, so all members are nullable.
 /// </summary>
+[DataContract]
 public class DSCoreAddress
 {
     [DataMember(Name = "firstLine")]
