@@ -186,7 +186,10 @@ namespace briviNor.Pechkin.Sdk.Internal.Jwt.Net
             httpRequest.RequestUri = new Uri(httpRequestUrl);
             httpRequest.Method = HttpMethod.Post;
             httpRequest.Headers!.Accept!.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-            httpRequest.Headers!.UserAgent.Add(new ProductInfoHeaderValue(_sdkName ?? string.Empty, _sdkVersion ?? string.Empty));
+            if (!string.IsNullOrEmpty(_sdkName))
+            {
+                httpRequest.Headers!.UserAgent.Add(new ProductInfoHeaderValue(_sdkName, _sdkVersion ?? string.Empty));
+            }
             // A null JWT sends the request with no Authorization header.
             httpRequest.Headers!.SetJwt(jwt);
 
