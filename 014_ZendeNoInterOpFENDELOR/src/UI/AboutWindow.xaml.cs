@@ -21,9 +21,7 @@ namespace ZendeNo.InterOp._FENDELOR.UI
 
             WPFToothSelectionControlv2.Dongle dongle = WPFToothSelectionControlv2.ToothSelectionControl.GetDongle();
 
-            // The first argument is the format string itself; without placeholders in it the three
-            // product values are not shown.
-            tbProductName.Text = string.Format("ProductFormattedName",
+            tbProductName.Text = string.Format("{0} {1} {2}",
                 Config.ApplicationSettings.VendorProductName,
                 Config.ApplicationSettings.VendorProductVersion,
                 Config.ApplicationSettings.VendorProductVersionAboutBoxExtended);
