@@ -395,9 +395,9 @@ namespace ZendeNo.InterOp._FENDELOR.ViewModel
 
 		void UnselectNotMatching(PrintPartViewModel template)
 		{
-			// A part is removed only when both its material and its shade differ. A part that
-			// shares just one of them stays selected.
-			List<PrintPartViewModel> partsDeselectedBecauseOfMaterialChange = SelectedParts.Where(p => !Object.Equals(p.Material, template.Material) && !Object.Equals(p.Shade, template.Shade)).ToList();
+			// A part is removed when its material or, if shades are shown, its shade differs.
+			// Only parts sharing both stay selected.
+			List<PrintPartViewModel> partsDeselectedBecauseOfMaterialChange = SelectedParts.Where(p => !Object.Equals(p.Material, template.Material) || (template.ShowShades && !Object.Equals(p.Shade, template.Shade))).ToList();
 			int deselectedPartsCount = partsDeselectedBecauseOfMaterialChange.Count;
 			partsDeselectedBecauseOfMaterialChange.ForEach(p => p.IsSelected = false);
 			if (deselectedPartsCount > 0)
