@@ -61,7 +61,7 @@ namespace DentalProcessors.ViewModels.AbutmentMarkerMatching
             _selectedConnectionSupplierChipViewModel.Unload();
             _fullTextConnectionFilterChipViewModel.Unload();
 
-            ModelInternal.FullTextConnectionFilter.UnRegisterPropertyChanged(_fullTextConnectionFilterChipViewModel);
+            ModelInternal.FullTextConnectionFilter.UnRegisterPropertyChanged(this);
             ModelInternal.UnRegisterPropertyChanged(this);
         }
 
