@@ -71,6 +71,25 @@ public class SelectionTests
         Assert.Empty(chips.ActiveChips);
         Assert.Equal(2, viewModel.FilteredProductViewModels.Count());
     }
+
+    [Fact]
+    public void TheProstheticFilterChipsTakeTheFilteringModelOfTheNextTooth()
+    {
+        var provider = Host.Start();
+        var filters = provider.GetRequiredService<IImplantConfigFiltersFactoryService>();
+        FilteringModel NewFilteringModel() => new(filters.CreateConnectionGeometryTypeFilter(), filters.CreateFullTextFilter(),
+            filters.CreatePartAngulationFilterModel(), filters.CreateProstheticComponentTypeFilter(), filters.CreateScrewChannelAngulationFilterModel(),
+            filters.CreateConnectionIDFilterModel(), new FullTextConnectionFilterModel(), null);
+        var firstTooth = NewFilteringModel();
+        firstTooth.FullTextFilter.AppliedSearchString = "abc";
+        firstTooth.ActiveConfigFilters.Add(firstTooth.FullTextFilter);
+        var chips = provider.GetRequiredService<IViewModelWithModelFactoryService>().CreateViewModel<ProstheticFilterChipsViewModel>(firstTooth);
+        Assert.Equal(new[] { "\"abc\"" }, chips.ActiveChips.Select(chip => chip.DisplayInformation));
+
+        chips.Load(NewFilteringModel());
+
+        Assert.Empty(chips.ActiveChips);
+    }
 }
 
 public class ToothSelectionTests

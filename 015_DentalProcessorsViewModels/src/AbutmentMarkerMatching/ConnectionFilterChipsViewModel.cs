@@ -63,6 +63,7 @@ namespace DentalProcessors.ViewModels.AbutmentMarkerMatching
 
             ModelInternal.FullTextConnectionFilter.UnRegisterPropertyChanged(this);
             ModelInternal.UnRegisterPropertyChanged(this);
+            base.OnModelUnloaded(oldModel);
         }
 
         #endregion

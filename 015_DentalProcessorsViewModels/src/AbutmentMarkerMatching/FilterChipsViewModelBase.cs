@@ -265,12 +265,15 @@ public abstract class FilterChipsViewModelBase : ViewModelWithModel<FilteringMod
 	protected override void OnModelUnloaded(FilteringModel oldModel)
 	{
 		// Undoes every subscription made in OnModelLoaded.
+		ActiveChips.Clear();
 		ActiveChips.CollectionChanged -= ActiveChips_CollectionChanged;
 		ModelInternal.ActiveConfigFilters.CollectionChanged -= ActiveConfigFilters_CollectionChanged;
 		foreach (IImplantConfigFilterModel filterModel in _chipsToConfigFilters.Values)
 		{
 			filterModel.UnRegisterPropertyChanged(this);
 		}
+		ConfigFiltersToChip.Clear();
+		_chipsToConfigFilters.Clear();
 	}
 
 	protected void UpdateSelectionChip(IChipViewModel filterChipsViewModel, bool addElseRemove)

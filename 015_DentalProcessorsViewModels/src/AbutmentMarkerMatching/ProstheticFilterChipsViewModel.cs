@@ -57,6 +57,7 @@ public class ProstheticFilterChipsViewModel : FilterChipsViewModelBase
         SelectedConnectionChipViewModel.Unload();
 
         ModelInternal.UnRegisterPropertyChanged(this);
+        base.OnModelUnloaded(oldModel);
     }
 
     protected override void DeleteAndResetSelectionFilter(ISelectionChipViewModel chipViewModel)
