@@ -679,8 +679,8 @@ namespace DentalProcessors.ViewModels.AbutmentMarkerMatching
 
         /// <summary>
         /// The regulatory check comes before the installation check. Each shows its message and
-        /// returns false without matching. The timer is disposed after matching, so no pending run
-        /// remains.
+        /// returns false without matching. The timer is disposed after matching unless a newer one
+        /// was scheduled meanwhile.
         /// </summary>
         private async Task<bool> PerformMatchingIfInputWasChanged(bool doesUserRequireDistancesDisplayed)
         {
@@ -711,8 +711,12 @@ namespace DentalProcessors.ViewModels.AbutmentMarkerMatching
                 return false;
             }
 
+            var timerAtStart = _matchingTimer;
             var passed = await PerformMatchingAsyncIfNothingAlreadyRunning(doesUserRequireDistancesDisplayed);
-            _matchingTimer?.Dispose();
+            if (ReferenceEquals(_matchingTimer, timerAtStart))
+            {
+                _matchingTimer?.Dispose();
+            }
 
             return passed;
         }
