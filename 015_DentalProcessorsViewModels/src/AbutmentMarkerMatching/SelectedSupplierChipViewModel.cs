@@ -12,10 +12,10 @@ namespace DentalProcessors.ViewModels.AbutmentMarkerMatching
   public class SelectedSupplierChipViewModel : ViewModelWithModel<FilteringModel>, ISelectionChipViewModel
   {
     /// <summary>
-    /// A null anywhere in the chain gives an empty string. An empty ChildConfigs makes First()
-    /// throw instead.
+    /// A null anywhere in the chain gives an empty string. An empty ChildConfigs also gives
+    /// an empty string.
     /// </summary>
-    public string DisplayInformation => this.ModelInternal.SelectedSupplier?.ChildConfigs?.First()?.SelectedLibraryEntry?.Supplier ?? string.Empty;
+    public string DisplayInformation => this.ModelInternal.SelectedSupplier?.ChildConfigs?.FirstOrDefault()?.SelectedLibraryEntry?.Supplier ?? string.Empty;
 
     public bool CanBeDisabled => true;
 
