@@ -68,7 +68,7 @@ namespace DentalProcessors.ViewModels.AbutmentMarkerMatching
       {
         model.UnRegisterPropertyChanged(this);
         model.ProstheticSelectionModel.UnRegisterPropertyChanged(this);
-        model.ImplantConnectionSelectionModel.UnRegisterPropertyChanged(this);
+        model.ImplantConnectionSelectionModel?.UnRegisterPropertyChanged(this);
       }
       this.ComponentsForTeeth.ForEach(component => component.Unload());
     }
