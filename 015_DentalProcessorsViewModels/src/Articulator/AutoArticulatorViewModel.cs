@@ -986,10 +986,11 @@ namespace DentalProcessors.ViewModels.Articulator
             // Ignored after Unload or Finalize. In that case the handler stays subscribed.
             if (!_isLoaded || _isFinalized)
                 return;
+            _asyncAwaitHelper.OnIsRunningChanged -= PendingOnTheFlyUpdateAfter_AsyncAwaitHelper_OnIsRunningChanged;
             // We need refresh right now
             DynamicOcclusionCurrentlyPossible = true;
+            _articulatorImpintChanged = false;
             ArticulatorImprintChanged = true;
-            _asyncAwaitHelper.OnIsRunningChanged -= PendingOnTheFlyUpdateAfter_AsyncAwaitHelper_OnIsRunningChanged;
         }
     }
 }
