@@ -259,6 +259,10 @@ namespace DentalProcessorControls.Abutment
 				name += copySuffix;
 			}
 			
+			if (ViewModel == null)
+			{
+				return;
+			}
 			AbutmentDesign abutmentDesign = ViewModel.GetAbutmentDesignInstanceWithCurrentValues();
 			abutmentDesign.DisplayName = name;
 			abutmentDesign.IsCustomDesign = true;
