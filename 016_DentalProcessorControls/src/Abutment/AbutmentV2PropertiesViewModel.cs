@@ -961,6 +961,7 @@ namespace DentalProcessorControls.Abutment
             SetParameter(ref a, "ShowFissureLine", ShowFissureLine, 0, 1, 0);
             SetParameter(ref a, "MaintainTopMarginSize", MaintainTopMarginSize, 0, 1, 0);
             SetParameter(ref a, "MinThicknessConstraint", MinThicknessConstraint, 0, 1, 0);
+            SetParameter(ref a, "MinAnatomyConstraint", MinAnatomyConstraint, 0, 1, 0);
 
             return a;
         }
