@@ -130,9 +130,9 @@ namespace DentalProcessorControls
                         }, task_cst);
                         _ApplyPendingToothChangesGoingOnRightNow = task;
                         await task;
-                        // Backups are synchronized only for parts that still report a fast-built
+                        // Backups are synchronized only for parts that no longer report a fast-built
                         // mesh after the rebuild.
-                        ToothPart.Backup_StoreData_And_Synchronize_With_New_Backup_For_All_If_Required(aisToUpdate.ToList().Where(ai => ai.CurrentMeshWasCreatedFastForInteractivity).ToList<ToothPart>());
+                        ToothPart.Backup_StoreData_And_Synchronize_With_New_Backup_For_All_If_Required(aisToUpdate.ToList().Where(ai => !ai.CurrentMeshWasCreatedFastForInteractivity).ToList<ToothPart>());
                     }
                     catch (UserBreakException) { return; }
                 }
