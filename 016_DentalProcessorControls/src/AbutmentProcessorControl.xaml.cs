@@ -103,7 +103,7 @@ namespace DentalProcessorControls
 
             // Loading runs apart from default selection. A default that resolved by name may still
             // fail to load here.
-            if (instance != null)
+            if (instance?.DesignNames != null)
             {
                 foreach (var name in instance.DesignNames)
                 {
