@@ -299,7 +299,7 @@ namespace DentalProcessorControls
 													if (piFile.ZRotationMatrixSpecified)
 														pMatrix = piFile.ZRotationMatrix;
 						                        }
-						                        var p2p1            = piXML.MatrixImplantGeometry.Value * (pMatrix * Vec3.Zero); 
+						                        var p2p1            = pMatrix * (piXML.MatrixImplantGeometry.Value * Vec3.Zero); 
 						                        var p2d1            = pMatrix.MultDirMatrix(piXML.AxisImplant);
 						                        var p2d2            = pMatrix.MultDirMatrix(piXML.AxisImplantAsymetric);
 
@@ -347,8 +347,8 @@ namespace DentalProcessorControls
 											if (!double.IsNaN(rd) && rd < 1000)
 											{
 												var strCalculated = "";
-												// Indexing teethTargetAxis by the tooth index
-												// assumes axisWeight > 0, so the axis list has one
+												// teethTargetAxis is indexed by the tooth index only
+												// when axisWeight > 0, so the axis list has one
 												// entry per matched tooth.
 												for (int teethIdx = 0; teethIdx < matchesBuild.Count; teethIdx++)
 												{
@@ -363,7 +363,7 @@ namespace DentalProcessorControls
 													// decimals) and the axis angle in degrees (2
 													// decimals) after applying m. An angle of π/6 rad
 													// shows as 30°.
-													strCalculated += $"{ConfigBase.Translation.StringFormat("AddRemoveMeshImportedFromConstructionInfoHintFromImplantErrorInformation", teethIdx + 1, t.ToothNumberForDisplay, UserInputFloat.ToString((m * teethTargetOriginIncludingAbutmentAxis[teethIdx].Key).distanceTo(teethTargetOriginIncludingAbutmentAxis[teethIdx].Value), 3, false) + "mm", UserInputFloat.ToString(m.MultDirMatrix(teethTargetAxis[teethIdx].Key).CalculateInnerAngle(teethTargetAxis[teethIdx].Value) * 180 / Math.PI, 2, false) + "°", cad)}{Environment.NewLine}";
+													strCalculated += $"{ConfigBase.Translation.StringFormat("AddRemoveMeshImportedFromConstructionInfoHintFromImplantErrorInformation", teethIdx + 1, t.ToothNumberForDisplay, UserInputFloat.ToString((m * teethTargetOriginIncludingAbutmentAxis[teethIdx].Key).distanceTo(teethTargetOriginIncludingAbutmentAxis[teethIdx].Value), 3, false) + "mm", teethIdx < teethTargetAxis.Count ? UserInputFloat.ToString(m.MultDirMatrix(teethTargetAxis[teethIdx].Key).CalculateInnerAngle(teethTargetAxis[teethIdx].Value) * 180 / Math.PI, 2, false) + "°" : "-", cad)}{Environment.NewLine}";
 													
 												}
 
