@@ -407,8 +407,12 @@ public partial class AddRemoveMeshProcessorControl : IProcessorControl, ICanDrop
 
     private void buttonGenericVisualizationColorSelector_Click(object sender, RoutedEventArgs e)
     {
-        // The picker starts from the colour currently shown on the button.
-        ColorPickerWindow cpw = new ColorPickerWindow { Color = (Color)(buttonSelectGenericVisualizationColor.Background as SolidColorBrush)!.Color };
+        // The picker starts from the colour currently shown on the button, if it shows one.
+        ColorPickerWindow cpw = new ColorPickerWindow();
+        if (buttonSelectGenericVisualizationColor.Background is SolidColorBrush currentBrush)
+        {
+            cpw.Color = currentBrush.Color;
+        }
         cpw.OnColorChanged += ColorPicker_OnColorChanged;
         cpw.ShowDialog();
         if (Keyboard.FocusedElement == buttonSelectGenericVisualizationColor)
