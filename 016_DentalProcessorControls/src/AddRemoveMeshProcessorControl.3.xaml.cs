@@ -35,12 +35,17 @@ namespace DentalProcessorControls
                         "@" + ConfigBase.Translation["PleaseWaitInfoLoadingScene"], false,
                         true);
 
-                    sceneFileLoaded = await AsyncAwaitHelper.callFuncAsync(() => 
-                    SceneFile.Deserialize(filename));
-                    
-                    // This is not reached if Deserialize throws, so the hourglass stays visible on
-                    // that path.
-                    AsyncAwaitHelper.HideHourGlass();
+                    try
+                    {
+                        sceneFileLoaded = await AsyncAwaitHelper.callFuncAsync(() => 
+                        SceneFile.Deserialize(filename));
+                    }
+                    finally
+                    {
+                        // This runs even if Deserialize throws, so the hourglass is hidden on
+                        // every path.
+                        AsyncAwaitHelper.HideHourGlass();
+                    }
                 }
                 else
                 {
