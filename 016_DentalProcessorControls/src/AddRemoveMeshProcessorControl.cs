@@ -63,7 +63,7 @@ namespace DentalProcessorControls
 	                // Imported colours only fill keywords that are missing. Existing entries
 	                // always win. With the only-if-none setting on, nothing is imported once any
 	                // colour exists.
-	                if (ApplicationSettings.LoadTreatmentImages_LoadSmileDesignColorDefinition && (ti.ToothColorSmileDesignSpecified))
+	                if (thejaw != null && ApplicationSettings.LoadTreatmentImages_LoadSmileDesignColorDefinition && (ti.ToothColorSmileDesignSpecified))
 	                {
 		                var userSolverenDesignLib = ti.ToothColorSmileDesign.SmileDesignColors;
 		                if (userSolverenDesignLib != null && userSolverenDesignLib.Count > 0)
@@ -111,7 +111,7 @@ namespace DentalProcessorControls
 			                }
 		                }
 	                }
-	                if (ApplicationSettings.LoadTreatmentImages_LoadSmileDesignFOVParameters)
+	                if (thejaw != null && ApplicationSettings.LoadTreatmentImages_LoadSmileDesignFOVParameters)
 	                {
 		                if (ti.FovReferenceValue.HasValue
 		                    || ti.DistanceToCamera.HasValue
@@ -133,7 +133,7 @@ namespace DentalProcessorControls
 		                }
 	                }
 
-	                if (ApplicationSettings.LoadTreatmentImages_LoadMouthShadingSettings)
+	                if (thejaw != null && ApplicationSettings.LoadTreatmentImages_LoadMouthShadingSettings)
 	                {
 		                if (thejaw.smileDesignSettings == null)
 		                {
