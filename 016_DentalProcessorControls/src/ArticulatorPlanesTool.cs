@@ -68,7 +68,9 @@ namespace DentalProcessorControls
         /// </summary>
         static List<string>
             Marker_ArticulatorPlanesData = new List<string>
-            { ArtiType, ExtraArtiPlaneAngle, ExtraArtiPlaneHeight,        
+            { ArtiType, ExtraArtiPlaneAngle, ExtraArtiPlaneHeight,
+            ExtraArtiPlaneFor2DImageBasedAlignmentSagittalAngle, ExtraArtiPlaneFor2DImageBasedAlignmentFrontalAngle, ExtraArtiPlaneFor2DImageBasedAlignmentHeight,
+            ExtraArtiPlaneFor2DImageBasedAlignmentMatrixToWorld, ExtraArtiPlaneFor2DImageBasedAlignmentInitialMatrixToWorld,
             CondylarTriangleVertices_p1, CondylarTriangleVertices_p2, CondylarTriangleVertices_p3, BonwillTriangleVertices_p1, BonwillTriangleVertices_p2, BonwillTriangleVertices_p3 };
         #endregion
 

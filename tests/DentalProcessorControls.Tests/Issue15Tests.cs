@@ -76,6 +76,17 @@ namespace DentalProcessorControls.Tests
         }
 
         [Fact]
+        public void ClearingTheDataAlsoRemovesThe2DImageBasedAlignmentPlane()
+        {
+            var jaw = JawWithParts(out var parts);
+            ToolFromArticulation(Matrix4.Translation(new Vec3(1, 2, 3))).SavePlanesData(parts);
+
+            ArticulatorPlanesTool.ClearMeshData(parts);
+
+            Assert.False(new ArticulatorPlanesTool(jaw, null).GeLastArticulationExtraPlaneFor2DImageBasedAlignmentParams(out _, out _, out _, out _));
+        }
+
+        [Fact]
         public void PlaneVisibilityAndOpacityAreStoredAndRestoredButNotFromDisposedPlanes()
         {
             var jaw = JawWithParts(out var parts);
