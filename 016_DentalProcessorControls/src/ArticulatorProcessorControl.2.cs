@@ -28,13 +28,21 @@ namespace DentalProcessorControls
         this.m_Timer.Stop();
       }
 
-      // The control stays disabled while the tool window is open and is re-enabled only by the
-      // Closing handler.
+      // The control stays disabled while the tool window is open and is re-enabled by the
+      // Closing handler, or at once if the selection update is aborted.
       this.IsEnabled = false;
 
       if (ReferenceEquals(sender, this.CorrectJawsButton))
       {
-        await this.UpdateArticulatorFromSelection(this.CorrectJawsButton);
+        try
+        {
+          await this.UpdateArticulatorFromSelection(this.CorrectJawsButton);
+        }
+        catch (UserBreakException)
+        {
+          this.IsEnabled = true;
+          throw;
+        }
       }
 
       // Null means the false-color bar was not checked beforehand, so the Closing handler leaves
