@@ -162,6 +162,7 @@ namespace DentalProcessorControls
                             ApplicationSettings.ArticulatorIgnoreWaxupScans = false;
                             ApplicationSettings.ArticulatorUseModelPartsAsScanData = true;
                             (Application.Current.MainWindow as DentalCADWindow).CurrentJaw.ArticulatorUseModelPartsAsScanData = ApplicationSettings.ArticulatorUseModelPartsAsScanData;
+                            s.RespectWaxupSituOrModelBuilderResult = true;
                             await RunToCreateTexturesAndToCheckForCorrectness(s);
 
                             // The second run applies only to scenes that have such parts. It
