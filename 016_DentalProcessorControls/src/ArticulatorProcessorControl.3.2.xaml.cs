@@ -92,7 +92,7 @@ namespace DentalProcessorControls
                             && m_processor.IsArticulatorLoaded)
                         {
                             /* There should always be one since articulator starts automatically */
-                            loadedArtiname = (string)((ComboBoxItem)comboBoxArtiModel.SelectedItem).Content;
+                            loadedArtiname = m_InitializedArticulatorName;
                             if (!string.IsNullOrEmpty(loadedArtiname))
                             {
                                 SaveSettings2exoAS(loadedArtiname);
