@@ -100,6 +100,8 @@ public partial class ArticulatorProcessorControl : IProcessorControl, ISelfTest,
                         // has to be applied again.
                         await UpdateArticulatorFromSelection(CorrectJawsButton);
 
+                        _delayOrIgnoreVerifyArtiSettingsFromJawMotionHasChanged = false;
+
                         return;
                     }
                 }
@@ -491,34 +493,39 @@ public partial class ArticulatorProcessorControl : IProcessorControl, ISelfTest,
                 }
             }
 
-            if (m_processor.Initialize())
+            try
             {
-                using (new AsyncOperationWatchDog.TemporarySetLabel(AsyncAwaitHelper.WatchDog, ConfigBase.Translation["Articulator.StatuslabelRetrusionExe"]))
+                if (m_processor.Initialize())
                 {
-                    m_processor.Run(ArticulatorMovementType.Retrusion, (float)retrusionSteps.Value);
-                    movementTypes.Add(ArticulatorMovementType.Retrusion);
-
-                    if (executeRetrusionWithZeroBennettAngle && !collapseBennettAngle)
+                    using (new AsyncOperationWatchDog.TemporarySetLabel(AsyncAwaitHelper.WatchDog, ConfigBase.Translation["Articulator.StatuslabelRetrusionExe"]))
                     {
-                        // Both backups are assigned together, so reading both values is valid when
-                        // either is set.
-                        if (bennetLeftSliderBackup.HasValue || bennetRightSliderBackup.HasValue)
+                        m_processor.Run(ArticulatorMovementType.Retrusion, (float)retrusionSteps.Value);
+                        movementTypes.Add(ArticulatorMovementType.Retrusion);
+                    }
+                }
+            }
+            finally
+            {
+                if (executeRetrusionWithZeroBennettAngle && !collapseBennettAngle)
+                {
+                    // Both backups are assigned together, so reading both values is valid when
+                    // either is set.
+                    if (bennetLeftSliderBackup.HasValue || bennetRightSliderBackup.HasValue)
+                    {
+                        bool parameterChanged = m_processor.isParameterChanged();
+
+                        Dispatcher.Invoke(new Action(() =>
                         {
-                            bool parameterChanged = m_processor.isParameterChanged();
+                            BennettLeftSlider.Value = bennetLeftSliderBackup.Value;
+                            BennettRightSlider.Value = bennetRightSliderBackup.Value;
+                        }));
 
-                            Dispatcher.Invoke(new Action(() =>
-                            {
-                                BennettLeftSlider.Value = bennetLeftSliderBackup.Value;
-                                BennettRightSlider.Value = bennetRightSliderBackup.Value;
-                            }));
-
-                            m_processor.setBennettAngleLeft(bennetLeftSliderBackup.Value);
-                            m_processor.setBennettAngleRight(bennetRightSliderBackup.Value);
-                            // The changed flag is read before the Bennett angles are restored, so
-                            // that putting back the user's own values does not leave the
-                            // parameters marked as changed.
-                            m_processor.setParameterChanged(parameterChanged);
-                        }
+                        m_processor.setBennettAngleLeft(bennetLeftSliderBackup.Value);
+                        m_processor.setBennettAngleRight(bennetRightSliderBackup.Value);
+                        // The changed flag is read before the Bennett angles are restored, so
+                        // that putting back the user's own values does not leave the
+                        // parameters marked as changed.
+                        m_processor.setParameterChanged(parameterChanged);
                     }
                 }
             }
