@@ -104,12 +104,12 @@ namespace DentalProcessorControls
 				}
 
 				// get tooth part required for registration, if necessary
-				var toothParts = jaw.AllPartsOfTypes( ToothPartType.PreparedTooth | ToothPartType.PreparationModel | ToothPartType.PreparationModelAntagonist );
+				var toothParts = jaw?.AllPartsOfTypes( ToothPartType.PreparedTooth | ToothPartType.PreparationModel | ToothPartType.PreparationModelAntagonist );
 				ToothPart registrationToothPart = null;
 				if( jawDataZebris.RequiresRegistration )
 				{
-					// jaw is dereferenced just above without a null check, although the dialog
-					// setup allows for a null jaw. When registration is required, an empty or null
+					// When no jaw is available the part list above is null as well, since the
+					// dialog setup allows for a null jaw. When registration is required, an empty or null
 					// part list aborts before ResetJawMotionData, so earlier jaw motion state
 					// stays as it was.
 					if( toothParts == null || toothParts.Count == 0 )
