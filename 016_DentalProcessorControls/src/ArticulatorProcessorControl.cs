@@ -351,9 +351,9 @@ namespace DentalProcessorControls
                     }
                 }
 
-                // While this flag is set, jaw motion verification is held back. It is cleared only
-                // after the new model has been applied; if an exception escapes before then, it
-                // stays set.
+                // While this flag is set, jaw motion verification is held back. It is cleared
+                // after the new model has been applied or the switch is cancelled; if an exception
+                // escapes before then, it stays set.
                 _delayOrIgnoreVerifyArtiSettingsFromJawMotionHasChanged = true;
                 // This applies only when jaw motion articulation is active and can still be
                 // undone. The jaws are then rearticulated for the new model.
@@ -381,6 +381,7 @@ namespace DentalProcessorControls
                             comboBoxArtiModel.SelectedItem = itmOldArti;
                             comboBoxArtiModel.SelectionChanged += comboBoxArtiModel_SelectionChanged;
                             await UpdateArticulatorFromSelection(CorrectJawsButton);
+                            _delayOrIgnoreVerifyArtiSettingsFromJawMotionHasChanged = false;
                             return;
                         }
                     }
