@@ -184,13 +184,22 @@ namespace DentalProcessorControls
                 m_controlFinishedEditingCancellationTokenSource = new CancellationTokenSource();
                 var cancellationToken = m_controlFinishedEditingCancellationTokenSource.Token;
 
-                await Task.Delay(200, cancellationToken);
+                try
+                {
+                    await Task.Delay(200, cancellationToken);
+                }
+                catch (OperationCanceledException)
+                {
+                    return;
+                }
 
-                cancellationToken.ThrowIfCancellationRequested();
+                if (cancellationToken.IsCancellationRequested)
+                    return;
 
 
 
-                cancellationToken.ThrowIfCancellationRequested();
+                if (cancellationToken.IsCancellationRequested)
+                    return;
 
                 BarProcessor.ForcePrepareEditPoints();
 
