@@ -620,7 +620,7 @@ namespace DentalProcessorControls
 
         void attachmentUpdateLast_Checked(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (m_processor == null)
+            if (m_processor == null || m_processor.GetScene() == null)
                 return;
             UpdateCurrentLibraryAttachment();
             m_processor.GetScene().EnforceDrawNow();
