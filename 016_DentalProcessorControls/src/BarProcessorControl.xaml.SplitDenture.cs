@@ -319,7 +319,7 @@ namespace DentalProcessorControls
                                 {
                                     if (value != null)
                                     {
-                                        if (_BarSplitDentureDesignModels.Any(x => x.SplineCurve != null))
+                                        if (_BarSplitDentureDesignModels != null && _BarSplitDentureDesignModels.Any(x => x.SplineCurve != null))
                                         {
                                             BarSplitDenturesSetBarPartVisibilityBasedOnBarSplitDentureGeometryMode();
 
@@ -721,7 +721,7 @@ namespace DentalProcessorControls
                             {
                                 if (valMinCurrent > minMinThickness)
                                 {
-                                    Tooth.SetConstructionParamMinimum(ConstructionParam.BarSplitDentureUpperMinThickness, valMinCurrent);
+                                    Tooth.SetConstructionParamMinimum(ConstructionParam.BarSplitDentureUpperMinThickness, minMinThickness);
                                 }
                             }
 
