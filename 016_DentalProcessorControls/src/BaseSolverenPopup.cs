@@ -165,9 +165,9 @@ namespace DentalProcessorControls
 
             if (appearsLeft)
             {
-                // Capped by the target's screen X so the popup is not pushed past the left screen
-                // edge.
-                var targetPosX = Math.Min(popupSize.Width, targetElementUpperLeft.X);
+                // Capped by the target's distance to the working area's left edge so the popup is
+                // not pushed past the left screen edge.
+                var targetPosX = Math.Min(popupSize.Width, targetElementUpperLeft.X - screen.WorkingArea.Left);
 
                 result.Add(new CustomPopupPlacement(
                     new Point(-targetPosX, targetPosY),
