@@ -192,7 +192,7 @@ namespace DentalProcessorControls.BiteOpening.ViewModels
         /// <summary>
         /// fetching the upper jaws out of all jaws currently in the process
         /// </summary>
-        private List<ToothPart> UpperJaws => ModifiedToothParts.FindAll(p => (p.PartType == ToothPartType.LowerJaw || p.PartType == ToothPartType.JawRelationScan) && p.IsUpper == true);
+        private List<ToothPart> UpperJaws => ModifiedToothParts.FindAll(p => (p.PartType == ToothPartType.UpperJaw || p.PartType == ToothPartType.JawRelationScan) && p.IsUpper == true);
 
         /// <summary>
         /// gets the color profile used for the added bite elevations
@@ -249,17 +249,23 @@ namespace DentalProcessorControls.BiteOpening.ViewModels
 
         /// <summary>
         /// The handlers are detached before disposing, so a late edit event cannot reach this view
-        /// model. Both interfaces are dereferenced, so this relies on OnLoad having created them.
+        /// model. An interface that was never created is skipped.
         /// </summary>
         protected override void OnUnload()
         {
             //remove the custom made helper objects for distance measurement
-            SpheresEditInterfaceUpper!.EditActionFinishedEvent -= OnSphereEdit;
-            SpheresEditInterfaceUpper.DeleteActionEvent -= OnSphereWasDeleted;
-            SpheresEditInterfaceUpper.EditActionStartEvent -= OnSphereEdit;
-            SpheresEditInterfaceLower!.EditActionFinishedEvent -= OnSphereEdit;
-            SpheresEditInterfaceLower.DeleteActionEvent -= OnSphereWasDeleted;
-            SpheresEditInterfaceLower.EditActionStartEvent -= OnSphereEdit;
+            if (SpheresEditInterfaceUpper != null)
+            {
+                SpheresEditInterfaceUpper.EditActionFinishedEvent -= OnSphereEdit;
+                SpheresEditInterfaceUpper.DeleteActionEvent -= OnSphereWasDeleted;
+                SpheresEditInterfaceUpper.EditActionStartEvent -= OnSphereEdit;
+            }
+            if (SpheresEditInterfaceLower != null)
+            {
+                SpheresEditInterfaceLower.EditActionFinishedEvent -= OnSphereEdit;
+                SpheresEditInterfaceLower.DeleteActionEvent -= OnSphereWasDeleted;
+                SpheresEditInterfaceLower.EditActionStartEvent -= OnSphereEdit;
+            }
             ShowDistancesService.RemoveVisualHelpersInScene(_model!.Jaw.SceneOfFirstPart);
             SpheresEditInterfaceUpper?.Dispose();
             SpheresEditInterfaceLower?.Dispose();
