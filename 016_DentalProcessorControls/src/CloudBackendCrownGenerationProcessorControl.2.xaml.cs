@@ -192,6 +192,7 @@ public partial class CloudBackendCrownGenerationProcessorControl : IProcessorCon
 					// because this group already equals every tooth's current selection.
 					_currentStyleGroupIndex = i;
 					RaisePropertyChanged(nameof(CurrentStyleGroupIndex));
+					RaisePropertyChanged(nameof(CurrentStyleGroup));
 					return;
 				}
 			}
