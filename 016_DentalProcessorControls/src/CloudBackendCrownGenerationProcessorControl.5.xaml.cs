@@ -273,7 +273,7 @@ public partial class CloudBackendCrownGenerationProcessorControl : IProcessorCon
             // One or zero applicable teeth select single-tooth mode, which uses the Submit header
             // instead of the tooth-selection tab.
             SingleToothNumberMode = true;
-            ToothNumberText = Translation.StringFormat("ToothNumberHint", m_processor.ApplicableTeeth[0].ToothNumberForDisplay);
+            ToothNumberText = Translation.StringFormat("ToothNumberHint", m_processor.ApplicableTeeth.FirstOrDefault()?.ToothNumberForDisplay);
             TabSubmitHeader = Translation["CloudBackendCrownGenerationProcessor.TabSubmit"];
         }
         else
