@@ -287,11 +287,14 @@ namespace DentalProcessorControls
             {
                 _instantAnatomicToothMorphingBackupIdsInitial.Remove(myResultToothPart);
             }
-            myResultToothPart.ApplyTransformationToMeshUsingJawMatrix();
-            CorrectPlacementProcessor.UpdateAxisForTooth(myResultToothPart.Tooth, myResultToothPart);
+            if (myResultToothPart != null)
+            {
+                myResultToothPart.ApplyTransformationToMeshUsingJawMatrix();
+                CorrectPlacementProcessor.UpdateAxisForTooth(myResultToothPart.Tooth, myResultToothPart);
+            }
             // When a part gets different info, the old mapping is removed first. A part that
             // arrives without info is dropped from the map.
-            if (toothPartInfo != null)
+            if (myResultToothPart != null && toothPartInfo != null)
             {
                 //store info
                 if (CrownGenerationFinishedToothPartInformationToParts.ContainsKey(myResultToothPart))
@@ -307,7 +310,7 @@ namespace DentalProcessorControls
                     CrownGenerationFinishedToothPartInformationToParts[myResultToothPart] = toothPartInfo;
                 }
             }
-            else
+            else if (myResultToothPart != null)
             {
                 CrownGenerationFinishedToothPartInformationToPartsRemovePart(myResultToothPart);
             }
