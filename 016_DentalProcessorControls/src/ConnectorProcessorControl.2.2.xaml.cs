@@ -24,8 +24,9 @@ namespace DentalProcessorControls
         /// <param name="processor"></param>
         public async Task PrepareControl(IProcessor processor)
         {
-            // The method only works on the processor already held in m_processor; the parameter is
-            // never read, so nothing is prepared until that field is set.
+            // The method works on the processor passed in, or else on the one already held in
+            // m_processor; nothing is prepared when neither is available.
+            m_processor = processor as ConnectorProcessor ?? m_processor;
             if (m_processor == null)
             {
                 return;
