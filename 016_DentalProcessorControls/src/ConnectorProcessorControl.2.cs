@@ -56,8 +56,8 @@ namespace DentalProcessorControls
             bool upcomingChangesSucceeded = false;
             bool vizCreatedAndSuccess = false;
             // Remembers the pending auto-apply request and clears it while this run blocks
-            // triggers. The error path and a non-superseded break put it back, so no request is
-            // lost.
+            // triggers. The error path, a cancel and a non-superseded break put it back, so no
+            // request is lost.
             bool? wasAutoApplyRequiredAlready = m_AutoApplyDispatcherTimerToDo;
             if (m_AutoApplyDispatcherTimerToDo != null)
             {
@@ -239,6 +239,16 @@ namespace DentalProcessorControls
                                 MessageBoxResult result = SolverenMessageBox.Show(ConfigBase.Translation["ConnectorApplySettingsToUserModified"], ConfigBase.Translation["ConnectorProfiles"], MessageBoxButton.YesNoCancel);
                                 if (result == MessageBoxResult.Cancel)
                                 {
+                                    if (wasAutoApplyRequiredAlready != null)
+                                    {
+                                        m_AutoApplyDispatcherTimerToDo = wasAutoApplyRequiredAlready;
+                                    }
+                                    AutoApplyDispatcherTimerStopIfNotRequiredAnyMore(true);
+                                    if (null != _connectorViews)
+                                    {
+                                        _connectorViews.IsEnabled = true;
+                                        _connectorViews.RedrawDisabled = false;
+                                    }
                                     return;
                                 }
                                 else if (result == MessageBoxResult.Yes)
@@ -637,7 +647,7 @@ namespace DentalProcessorControls
 
                     // The active connector is reselected only after a successful run that was not
                     // a break. If the connector was disposed meanwhile, the view stays disabled
-                    // instead. Redraw is re-enabled only in this branch.
+                    // instead. Apart from a cancel, redraw is re-enabled only in this branch.
                     if (null != _connectorViews && !upcomingChangesSucceeded && vizCreatedAndSuccess && !lingeringAwaitFinalization && null != autoEditConnectorOnFinish)
                     {
                         if (autoEditConnectorOnFinish.IsDisposedViewerObject)
