@@ -255,7 +255,7 @@ namespace DentalProcessorControls
 
 					// With the hard-block setting the rendering objects are disposed and false is
 					// returned whatever button the user chose.
-					if (MultiMessageBoxMoveable.Show(title, message, buttons) == 1 || Config.ApplicationSettings.BridgeConnectorSizeAndArcLengthIsHardBlock)
+					if (MultiMessageBoxMoveable.Show(title, message, buttons) == buttons.Count - 1 || Config.ApplicationSettings.BridgeConnectorSizeAndArcLengthIsHardBlock)
 					{
 						//clean up irrelevant rendering objects
 						if (BridgeLengthSplineObjects != null && BridgeLenghtViewerObjects != null)
