@@ -339,9 +339,9 @@ namespace DentalProcessorControls
 					IEnumerable<ConnectorPart> sortedCons;
 					try
 					{
-						sortedCons = updateCons.OrderBy(cp => ToothSorter.TOOTH_NUMBER_TO_EXTENDED(cp.Tooth1.ToothNumber));
+						sortedCons = updateCons.OrderBy(cp => ToothSorter.TOOTH_NUMBER_TO_EXTENDED(cp.Tooth1.ToothNumber)).ToList();
 					}
-					catch (ArgumentNullException)
+					catch (Exception sortExc) when (sortExc is ArgumentNullException || sortExc is NullReferenceException)
 					{
 						sortedCons = updateCons;
 					}
