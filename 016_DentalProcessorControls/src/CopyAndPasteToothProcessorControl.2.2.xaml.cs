@@ -192,10 +192,10 @@ namespace DentalProcessorControls
 								}
 
 								int targetToothNumber;
-								// -1 means no number was chosen. It stays -1 when the segment
-								// already holds a valid tooth number, and in that case the
-								// condition below triggers an undo unless a popup is open.
-								targetToothNumber = -1;
+								// -1 means no number was chosen. It stays -2 when the segment
+								// already holds a valid tooth number, so neither SetToothNumber
+								// nor the undo below runs in that case.
+								targetToothNumber = -2;
 								if ((m_processor.SegmentedTooth.Tooth?.ToothNumber is null) || !ToothSorter.VALID_TOOTH_NUMBER(m_processor.SegmentedTooth.Tooth.ToothNumber))
 								{
 									targetToothNumber = FindTargetToothNumber(argsMayBeNull.ViewerObject as ToothPart, m_processor.ObjectsUnderMouseOnClick);
