@@ -282,7 +282,7 @@ namespace DentalProcessorControls
 			else
 			{
 				double? influenceDistance = IProcessor.GetCommonParameterForTeeth(base.GetJaw().Teeth, ConstructionParam.MARGIN_LINE_POINTBASED_INFLUENCE_DISTANCE);
-				this.chkCopyReconstruction.IsChecked = new bool?(influenceDistance.Value > 0.0);
+				this.chkCopyReconstruction.IsChecked = new bool?(influenceDistance.GetValueOrDefault() > 0.0);
 			}
 			this.chkCopyReconstruction.Visibility = ((ApplicationSettings.CopyAndPasteToothCanCopyReconstructions == 0) ? Visibility.Visible : Visibility.Collapsed);
 			this.ConfigureValueSliderFromParam(this.m_processor.ApplicableTeeth, ConstructionParam.VIS3D_MESHTFORM_SURFACE_AVERAGE_NUM_ITERATIONS, this.brushSizeSlider, false);
