@@ -106,9 +106,9 @@ namespace DentalProcessorControls
             }
             else
             {
-                // Extraction mode is on but the segment lacks a source scan or segmented tooth, so
-                // no extraction can run here.
-                if (segment.ExtractionModeActive && (segment.IsExtracted == false))
+                // When extraction mode is off but the tooth is still extracted, the extraction is
+                // undone here.
+                if (!segment.ExtractionModeActive && segment.IsExtracted)
                     segment.UndoExtraction();
             }
 
