@@ -1258,11 +1258,9 @@ namespace DentalProcessorControls
             this.keepRelativeScaleAccordingOpposedTooth = false;
             this.keepExactIncisalDistancesByMirroring = false;
 
-            // The compound AND keeps only the OnTheFlyScaling_EntireRange bit and clears every
-            // other active functionality. The scaling bit itself survives only if it was already
-            // set. With Scaling and FeatureMorphing both active, only Scaling remains. With only
-            // FeatureMorphing active, the mask becomes zero.
-            this.onTheFlyDataControl.activeOnTheFlyFunctionalities &= IHelpOnTheFlyControl.onTheFlyFunctionalities.OnTheFlyScaling_EntireRange; // bitwise AND operator just must be here
+            // The compound OR sets the OnTheFlyScaling_EntireRange bit and leaves every other
+            // active functionality as it was.
+            this.onTheFlyDataControl.activeOnTheFlyFunctionalities |= IHelpOnTheFlyControl.onTheFlyFunctionalities.OnTheFlyScaling_EntireRange; // bitwise OR operator sets the scaling bit
 
             // The coordinate system panel is enabled only for tooth-axis scaling; free-axis
             // scaling disables it.
@@ -1280,7 +1278,7 @@ namespace DentalProcessorControls
             this.keepExactIncisalDistancesByMirroring = false;
 
             // The OR adds the scaling bit and leaves every other active functionality as it was,
-            // unlike the tooth-axis handler, which masks them away.
+            // like the tooth-axis handler.
             this.onTheFlyDataControl.activeOnTheFlyFunctionalities |= IHelpOnTheFlyControl.onTheFlyFunctionalities.OnTheFlyScaling_EntireRange;
 
             PanelCoordinateSys.IsEnabled = false;
@@ -1388,10 +1386,10 @@ namespace DentalProcessorControls
 
         private void toggleButtonOnTheFlyDeformationWithMinThicknessLJ_Unchecked(object sender, RoutedEventArgs e)
         {
-            // The UJ and LJ toggles share the single OnTheFlyFeatureMorphing_MinThickness bit.
-            // With both toggles checked the bit is set once, and unchecking either one flips it
-            // off for both jaws while the other toggle still shows checked.
-            this.onTheFlyDataControl.activeOnTheFlyFunctionalities ^= IHelpOnTheFlyControl.onTheFlyFunctionalities.OnTheFlyFeatureMorphing_MinThickness;
+            // The UJ and LJ toggles share the single OnTheFlyFeatureMorphing_MinThickness bit,
+            // so it is cleared only when the other toggle is unchecked too.
+            if (toggleButtonOnTheFlyDeformationWithMinThicknessUJ.IsChecked != true)
+                this.onTheFlyDataControl.activeOnTheFlyFunctionalities &= ~IHelpOnTheFlyControl.onTheFlyFunctionalities.OnTheFlyFeatureMorphing_MinThickness;
         }
 
         private void toggleButtonOnTheFlyDeformationWithAntagonistLJ_Checked(object sender, RoutedEventArgs e)
@@ -1436,7 +1434,8 @@ namespace DentalProcessorControls
 
         private void toggleButtonOnTheFlyDeformationWithMinThicknessUJ_Unchecked(object sender, RoutedEventArgs e)
         {
-            this.onTheFlyDataControl.activeOnTheFlyFunctionalities ^= IHelpOnTheFlyControl.onTheFlyFunctionalities.OnTheFlyFeatureMorphing_MinThickness;
+            if (toggleButtonOnTheFlyDeformationWithMinThicknessLJ.IsChecked != true)
+                this.onTheFlyDataControl.activeOnTheFlyFunctionalities &= ~IHelpOnTheFlyControl.onTheFlyFunctionalities.OnTheFlyFeatureMorphing_MinThickness;
         }
 
         private void toggleButtonOnTheFlyDeformationWithAntagonistUJ_Checked(object sender, RoutedEventArgs e)
