@@ -177,15 +177,15 @@ namespace DentalProcessorControls
 
             m_processor.SetCommonParameterForApplicableTeeth(ConstructionParam.MaxUndercut, DiameterSlider.Value);
             // This test is true whenever the checkbox is not in its indeterminate state. The loop
-            // keeps the auto-adapted-radius mode as it is and turns any other nonzero value into
-            // 1.
+            // keeps the auto-adapted-radius mode as it is and sets every other tooth to the
+            // checkbox state.
             if (checkBoxAnticipateMilling.IsChecked.HasValue)
             {
                 foreach (var applicableTooth in m_processor.ApplicableTeeth)
                 {
                     if (m_processor.GetConstructionParam(applicableTooth, ConstructionParam.AnticipateMilling) != (int)AnticipateMilling.UnderAutoAdaptedRadiusOptimization)
                     {
-                        m_processor.SetConstructionParam(applicableTooth, ConstructionParam.AnticipateMilling, m_processor.GetConstructionParam(applicableTooth, ConstructionParam.AnticipateMilling) == 0 ? 0 : 1);
+                        m_processor.SetConstructionParam(applicableTooth, ConstructionParam.AnticipateMilling, checkBoxAnticipateMilling.IsChecked.Value ? 1 : 0);
                     }
                 }
             }
