@@ -528,12 +528,15 @@ namespace DentalProcessorControls
             // InsertionDirections
             if (Config.ApplicationSettings.CrownBottomEditInsertionDirection)
             {
-                // Subscribes on every applicable tooth without a null check on the crown bottom,
-                // unlike the loops above.
+                // Subscribes on every applicable tooth that has a crown bottom, like the loops
+                // above.
                 foreach (Tooth tooth in this.m_processor.ApplicableTeeth)
                 {
                     ToothPart crownBottom = this.m_processor.GetCrownBottom(tooth);
-                    crownBottom.OnMouseDownObject += this.ToothPart_OnMouseDownObject;
+                    if (crownBottom != null)
+                    {
+                        crownBottom.OnMouseDownObject += this.ToothPart_OnMouseDownObject;
+                    }
                 }
 
                 this.GetScene().OnMouseDownObject += this.Scene_OnMouseDownObject;
