@@ -151,8 +151,9 @@ namespace DentalProcessorControls
                 ImplantPlanningHelper.RecalculateSmallChangeForSlider(DensityThresholdSlider);
             }
 
-            // This dereferences DicomObject without a null check, unlike the block above.
-            FocusDicomObjectAndSetItsClipPlanes();
+            // Like the block above, focusing is only done when a DICOM object is loaded.
+            if (DicomObject != null)
+                FocusDicomObjectAndSetItsClipPlanes();
 
 
             // set slider value from processor
