@@ -609,7 +609,7 @@ namespace DentalProcessorControls
 			{
 				DicomObject.IsMouseCollider = MouseColliderState.MeshObserver;
 				InitEditMeshProcessorControl();
-				_meshEditProcessorControl.ActivateCurrentSelectedMeshEditingTool();
+				_meshEditProcessorControl?.ActivateCurrentSelectedMeshEditingTool();
 				// Collision detection reruns on sinus mesh edits only while the freeform tab is
 				// active.
 				ActivateMeshChangedEventHandling(true);
