@@ -492,7 +492,7 @@ namespace DentalProcessorControls
                 foreach (DicomPatient patient in di.Patients)
                 {
                     TreeViewItem treePatientItem = new TreeViewItem();
-                    TextBlock patientNameTextBlock = new TextBlock { Text = ParsePatientName(patient.PatientName) };
+                    TextBlock patientNameTextBlock = new TextBlock { Text = string.IsNullOrEmpty(patient.PatientName) ? "N/A" : ParsePatientName(patient.PatientName) };
                     patientNameTextBlock.SetValue(IncognitoBlur.ActiveProperty, IsIncognitoModeActive);
                     _treeTextBlocksToHideInIncognitoMode.Add(patientNameTextBlock);
                     treePatientItem.Header = patientNameTextBlock;
