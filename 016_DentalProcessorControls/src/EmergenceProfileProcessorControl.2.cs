@@ -198,7 +198,7 @@ namespace DentalProcessorControls
 
             // The checkbox starts checked only when the jaw has an antagonist. Setting it fires
             // the handler, so the auto-detect tab is enabled or disabled to match.
-            if (GetJaw().AntagonistType != AntagonistType.None)
+            if (GetJaw() != null && GetJaw().AntagonistType != AntagonistType.None)
                 preconditionedGingivaCheckBox.IsChecked = true;
             else
                 preconditionedGingivaCheckBox.IsChecked = false;
