@@ -211,7 +211,7 @@ namespace DentalProcessorControls
             preconditionedGingivaCheckBox.Unchecked -= preconditionedGingivaCheckBox_Checked;
             preconditionedGingivaCheckBox.Unchecked += preconditionedGingivaCheckBox_Checked;
 
-            if (GetJaw().AntagonistType != AntagonistType.TemporaryCrown)
+            if (GetJaw()?.AntagonistType != AntagonistType.TemporaryCrown)
             {
                 // Preconditioned gingiva is the default unless the antagonist is a temporary
                 // crown.
