@@ -33,7 +33,7 @@ public class ExplodedGroup : INotifyPropertyChanged, IDisposable
 
     private bool _isDisposed;
     private double spacing = 2.5;
-    private Vec3 _currentOffset;
+    private Vec3 _currentOffset = new Vec3(0, 0, 0);
 
     public Vec3 GroupCenter { get; set; }
 
@@ -300,7 +300,7 @@ public class ExplodedGroup : INotifyPropertyChanged, IDisposable
     private double SetDistance()
     {
         // Largest z extent among the part meshes, or 0 with no parts.
-        return Parts.Any() ? Parts.Max(a => a.SharedMesh.BoundingBox.Extends.z) : 0;
+        return Parts.Any(a => a.SharedMesh != null) ? Parts.Where(a => a.SharedMesh != null).Max(a => a.SharedMesh.BoundingBox.Extends.z) : 0;
     }
 
     /// <summary>
@@ -392,6 +392,8 @@ public class ExplodedGroup : INotifyPropertyChanged, IDisposable
     {
         foreach (var part in Parts)
         {
+            if (part.SharedMesh == null)
+                continue;
             part.SharedMesh.Move(-part.CurrentTranslation, false);
 
             if (part.Offset != 0)
@@ -433,14 +435,14 @@ public class ExplodedGroup : INotifyPropertyChanged, IDisposable
 
     public void SetJawPosition(Vec3 translation)
     {
+        var previousOffset = _currentOffset;
         foreach (ExplodedToothPart theExplodedToothPart in Parts)
         {
-            _currentOffset = new Vec3(0, 0, 0);
-            theExplodedToothPart.SharedMesh.Move(-_currentOffset, false);
+            theExplodedToothPart.SharedMesh?.Move(-previousOffset, false);
 
-            _currentOffset = translation;
-            theExplodedToothPart.SharedMesh.Move(_currentOffset, false);
+            theExplodedToothPart.SharedMesh?.Move(translation, false);
         }
+        _currentOffset = translation;
     }
 
     public override string ToString()
@@ -589,7 +591,7 @@ public class ExplodedToothPart : IDisposable, INotifyPropertyChanged
         {
             if (!_disposed)
             {
-                SharedMesh.Dispose();
+                SharedMesh?.Dispose();
             }
         }
         _disposed = true;
