@@ -141,7 +141,7 @@ namespace DentalProcessorControls
 						{
 							_adjustingOcclusionsProcessor.NoScandataAdaptationForTheseTeeth = new List<Tooth>();
 						}
-						_adjustingOcclusionsProcessor.NoScandataAdaptationForTheseTeeth.AddRange(((IProcessor)_adjustingOcclusionsProcessor).ApplicableTeeth.Where((Tooth t) => t.ReconstructionType == ReconstructionType.InMouth || t.ReconstructionType == ReconstructionType.InArticulator));
+						_adjustingOcclusionsProcessor.NoScandataAdaptationForTheseTeeth = _adjustingOcclusionsProcessor.NoScandataAdaptationForTheseTeeth.Concat(((IProcessor)_adjustingOcclusionsProcessor).ApplicableTeeth.Where((Tooth t) => t.ReconstructionType == ReconstructionType.InMouth || t.ReconstructionType == ReconstructionType.InArticulator)).ToList();
 						await AutoAdjustApproximal();
 						ret.AutoAdjustApproximal = true;
 					}
@@ -158,9 +158,9 @@ namespace DentalProcessorControls
 								ret.AutoAdjustOcclusal = true;
 							}
 							// Cutting is skipped only when shape-preserving adaptation is used and
-							// the setting to cut after it is on; otherwise intersections are
+							// the setting to cut after it is off; otherwise intersections are
 							// always cut.
-							if (!DentalData.Config.ApplicationSettings.ChairsideAutoAdjustUseAnatomicDeformation || !DentalData.Config.ApplicationSettings.CutIntersectionsAfterShapePreservingAdaptation)
+							if (!DentalData.Config.ApplicationSettings.ChairsideAutoAdjustUseAnatomicDeformation || DentalData.Config.ApplicationSettings.CutIntersectionsAfterShapePreservingAdaptation)
 							{
 								await CutOcclusions();
 								ret.CutOcclusions = true;
@@ -194,7 +194,7 @@ namespace DentalProcessorControls
 						{
 							_adjustingOcclusionsProcessor.NoScandataAdaptationForTheseTeeth = new List<Tooth>();
 						}
-						_adjustingOcclusionsProcessor.NoScandataAdaptationForTheseTeeth.AddRange(((IProcessor)_adjustingOcclusionsProcessor).ApplicableTeeth.Where((Tooth t) => t.ReconstructionType == ReconstructionType.InMouth || t.ReconstructionType == ReconstructionType.InArticulator));
+						_adjustingOcclusionsProcessor.NoScandataAdaptationForTheseTeeth = _adjustingOcclusionsProcessor.NoScandataAdaptationForTheseTeeth.Concat(((IProcessor)_adjustingOcclusionsProcessor).ApplicableTeeth.Where((Tooth t) => t.ReconstructionType == ReconstructionType.InMouth || t.ReconstructionType == ReconstructionType.InArticulator)).ToList();
 						await CutApproximal();
 						if (AdaptToDiskCheckBox.IsChecked == true)
 						{
