@@ -125,6 +125,8 @@ namespace DentalProcessorControls
                         m_processor.BackupOriginalOrNewSavedToothPartPropertiesAgainstChangesThroughProcessor
                             (BackupOrRestoreDirection.BackupOriginals);
 
+                        int collidingCountBeforeWarping = m_processor.InvasivePartsAffectingInvasiveArea.Count;
+
                         // Each pass re-queries the colliding parts through CollisionsExist and
                         // warps again, so the loop stops only when no collisions remain or the
                         // operation is canceled; there is no upper bound on passes.
@@ -135,7 +137,7 @@ namespace DentalProcessorControls
                             return false;
 
                         // if the results are better, ask the user if he/she wants to take them
-                        if (m_processor.InvasivePartsAffectingInvasiveArea.Count < collidingToothParts.Count)
+                        if (m_processor.InvasivePartsAffectingInvasiveArea.Count < collidingCountBeforeWarping)
                         {
                             // Any answer other than Yes counts as No, so closing the box restores
                             // the backup.
@@ -170,11 +172,15 @@ namespace DentalProcessorControls
             AsyncAwaitHelper.TimeStatisticsManager.StartOtherOperations();
 
             if (!performIterativeWarping())
+            {
+                hourGlassHolder.Dispose();
                 return false;
+            }
 
             DentalData.MeshDecimationParams.Reset();
             MiscellaneousControl.WaitForCompletionOfAsyncAwaitThreads = true;
 
+            hourGlassHolder.Dispose();
             return true;
         }
 
