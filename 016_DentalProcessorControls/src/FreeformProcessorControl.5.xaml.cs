@@ -54,11 +54,12 @@ namespace DentalProcessorControls
                 }
 
                 // The tooth part collision check runs only when the guides don't hit the designed
-                // bottom. In both cases the method goes on to save the parts afterwards.
+                // bottom. When they do, the method returns false without saving the parts.
                 if (await Task.Run(() => proc.HasIntersectionWithDesignedBottom()))
                 {
                     Notify(INotificationOverViewerViewModelBar.NotificationOverViewerSeverity.Info, "StackedGuidesHitBottomNotification", TextLogic.Text(TextIDs.eIntersectingStackedGuidesDesignErrorOccured));
                     designSelectAJawOrSpacebased();
+                    return false;
                 }
                 else
                 {
@@ -118,10 +119,10 @@ namespace DentalProcessorControls
                                 }
                                 catch (Exception)
                                 {
-                                    // Undo runs only when Backup_FindBackupID() is below zero. The
+                                    // Undo runs only when Backup_FindBackupID() is not below zero. The
                                     // exception is then rethrown, so cancellation reaches the
                                     // outer catch as a user break.
-                                    if (p.Backup_FindBackupID() < 0)
+                                    if (p.Backup_FindBackupID() >= 0)
                                         p.Backup_Undo();
                                     throw;
                                 }
