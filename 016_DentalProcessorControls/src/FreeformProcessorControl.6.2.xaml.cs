@@ -257,7 +257,7 @@ namespace DentalProcessorControls
 
 				// The processor's exception state is reset after showing every reason, so the next
 				// operation starts clean.
-				m_processor.ProcessorExceptionReset();
+				_adjustingOcclusionsProcessor.ProcessorExceptionReset();
 			}
 		}
 
