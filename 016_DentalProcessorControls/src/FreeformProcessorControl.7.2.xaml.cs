@@ -208,11 +208,10 @@ namespace DentalProcessorControls
                 }
                 watchDog.CancelAsync();
                 mainTabControl.IsEnabled = false;
-                // RunSynchronously blocks the UI thread until the attachment thread exits, so the
-                // await only observes an already finished task. The tab control stays disabled
-                // meanwhile.
+                // The wait for the attachment thread to exit runs on the thread pool, and the UI
+                // thread awaits it. The tab control stays disabled meanwhile.
                 var waitTask = new Task(waitForAttachmentThreadExit);
-                waitTask.RunSynchronously();
+                waitTask.Start(TaskScheduler.Default);
                 await waitTask;
             } finally {
                 // Queued attachments that were never placed are removed from the scene and
