@@ -80,7 +80,7 @@ namespace DentalProcessorControls.GothicArchTracer
         {
             get
             {
-                if (base.Processor is GothicArchTracerRegistrationProcessor)
+                if (m_processor is GothicArchTracerRegistrationProcessor)
                 {
                      if (this.GetJaw()?.Teeth != null && ProstheticBiteTemplateChecks.GetGothicArchTracerID(GetJaw().Teeth).Equals(ApplicationSettings.GothicArchTracerIDIV))
                     {
