@@ -135,6 +135,8 @@ public class PointSelection : IDisposable
         set
         {
             m_description = value;
+            if (m_sphereObject != null)
+                CreateSphereObject(m_sphereObject.Location);
             Scene.EnforceDrawNow();
         }
     }
