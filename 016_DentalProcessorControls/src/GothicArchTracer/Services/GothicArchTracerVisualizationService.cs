@@ -148,6 +148,7 @@ public partial class GothicArchTracerVisualizationService : IGothicArchTracerVis
                     PromptImage.Warning,
                     disableCancel: true);
                 ErrorReportingService.HandleException(new Exception($"Invalid ToothPartType while loading GothicArchTracer: {modelpart.ToothPartType} "));
+                continue;
             }
 
             // The scene is passed as the concrete Scene type.
