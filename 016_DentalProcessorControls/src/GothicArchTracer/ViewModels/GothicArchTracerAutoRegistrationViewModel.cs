@@ -187,18 +187,24 @@ namespace DentalProcessorControls.GothicArchTracer.ViewModels
                 using (new BackupUpcomingChangesSynchronizer(_partsForBackupSync))
                 using (new HourGlassHolder())
                 {
-                    GothicArchTracerRegistrationService.PerformInitialRegistration(_model);
-                    if(await _asyncAwaitHelper.callFuncAsync(() =>
+                    try
                     {
-                        return GothicArchTracerRegistrationService.PerformAutoRegistration(_model, _asyncAwaitHelper.WatchDog);
-                    }))
-                    {
-                        _model.Processor.Registered = true;
-                        ReferencePointSelectionMode = GothicArchTracerRegistrationSelectionMode.Correction;
-                        ShowRelevantRegistrationParts(true);
+                        GothicArchTracerRegistrationService.PerformInitialRegistration(_model);
+                        if(await _asyncAwaitHelper.callFuncAsync(() =>
+                        {
+                            return GothicArchTracerRegistrationService.PerformAutoRegistration(_model, _asyncAwaitHelper.WatchDog);
+                        }))
+                        {
+                            _model.Processor.Registered = true;
+                            ReferencePointSelectionMode = GothicArchTracerRegistrationSelectionMode.Correction;
+                            ShowRelevantRegistrationParts(true);
 
-                        this.RaisePropertyChanged("AllCorrespondencesSet");
-                        this.RaisePropertyChanged("WasRegistrationDone");
+                            this.RaisePropertyChanged("AllCorrespondencesSet");
+                            this.RaisePropertyChanged("WasRegistrationDone");
+                        }
+                    }
+                    catch(UserBreakException)
+                    {
                     }
                 }
             }
