@@ -122,13 +122,13 @@ namespace DentalProcessorControls
                 }
             }
 
-            // From here menuTeeth is dereferenced without a null check, unlike the loop above.
-            // Callers must therefore pass a non-null list.
-            var str2 = menuTeeth.Count == 1 ? ConfigBase.Translation["Tooth"] : ConfigBase.Translation["Teeth"];
-            var header2 = menuTeeth.Count + " " + str2;
+            // A null menuTeeth is counted as zero teeth for the header.
+            var menuTeethCount = menuTeeth == null ? 0 : menuTeeth.Count;
+            var str2 = menuTeethCount == 1 ? ConfigBase.Translation["Tooth"] : ConfigBase.Translation["Teeth"];
+            var header2 = menuTeethCount + " " + str2;
             // The part count is added only when it differs from the tooth count and more than one
             // part is selected. For example, 2 teeth with 5 parts gives "2 Teeth (5 ToothParts )".
-            if (parts.Count != menuTeeth.Count && parts.Count != 1)
+            if (parts.Count != menuTeethCount && parts.Count != 1)
                 header2 += " (" + parts.Count + " " + ConfigBase.Translation["ToothParts"] + " )";
 
             var menuHeader2 = new ToolStripLabel(header2);
