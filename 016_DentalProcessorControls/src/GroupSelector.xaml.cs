@@ -345,6 +345,7 @@ namespace DentalProcessorControls
                 {
                     foreach (var p in Scene.ViewerObjects)
                     {
+                        old_DentalData_ToothChangedReason = (DentalData.ToothChangedReason)(0);
                         if (!m_PendingViewerObjectIDUpdateList.ContainsKey(p.ViewerObjectID) ||
                                     (((old_DentalData_ToothChangedReason = m_PendingViewerObjectIDUpdateList[p.ViewerObjectID].Value)
                                              & DentalData.ToothChangedReason.VisibilityGroupNameChanged) == 0))
