@@ -53,11 +53,11 @@ namespace DentalProcessorControls.ImplantPlanning.LibraryViewPopup
 
         public event EventHandler OnFirstNavigationButton;
 
-        private void FirstNavigationButton_Click(object sender, RoutedEventArgs e) => OnFirstNavigationButton.Invoke(sender, e);
+        private void FirstNavigationButton_Click(object sender, RoutedEventArgs e) => OnFirstNavigationButton?.Invoke(sender, e);
 
         public event EventHandler OnSecondNavigationButton;
 
-        private void SecondNavigationButton_Click(object sender, RoutedEventArgs e) => OnSecondNavigationButton.Invoke(sender, e);
+        private void SecondNavigationButton_Click(object sender, RoutedEventArgs e) => OnSecondNavigationButton?.Invoke(sender, e);
 
 
         protected void RaisePropertyChanged(string propertyName)
