@@ -131,7 +131,7 @@ namespace DentalProcessorControls.ImplantPlanning.LibraryViewPopup
             {
                 // Suppliers are compared by name only, so a changed icon under the same name does
                 // not replace the item or raise notifications.
-                if (FirstSupplier?.SupplierName != fs?.SupplierName)
+                if (FirstSupplier?.SupplierName != fs?.SupplierName || SecondSupplier != null)
                 {
                     FirstSupplier = fs;
                     SecondSupplier = null;
