@@ -55,14 +55,14 @@ namespace DentalProcessorControls.Tests
         private class Implant : IImplantInformation { }
 
         [Fact]
-        public void AngleRowKeepsAListOfAnglesAndDropsOtherSequences()
+        public void AngleRowKeepsAListOfAnglesAndCopiesOtherSequences()
         {
             var implant = new Implant();
             var angles = new List<AngleItem>();
             var row = new AngleRow(implant, angles);
             Assert.Same(implant, row.Implant);
             Assert.Same(angles, row.Angles);
-            Assert.Null(new AngleRow(implant, new AngleItem[0]).Angles);
+            Assert.Single(new AngleRow(implant, new AngleItem[1]).Angles);
         }
 
         [Fact]

@@ -12,9 +12,9 @@ namespace DentalProcessorControls.ImplantPlanning.UtilityTools
         public AngleRow(IImplantInformation implant, IEnumerable<AngleItem> angles)
         {
             this.Implant = implant;
-            // Any sequence that is not a List becomes null here, for example an array or a LINQ
+            // Any sequence that is not a List is copied into a new List here, for example an array or a LINQ
             // query.
-            this.Angles = angles as List<AngleItem>;
+            this.Angles = angles as List<AngleItem> ?? (angles != null ? new List<AngleItem>(angles) : null);
         }
 
         #region INotifyPropertyChanged Members
