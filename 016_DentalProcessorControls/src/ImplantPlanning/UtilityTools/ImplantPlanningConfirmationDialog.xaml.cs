@@ -190,7 +190,7 @@ namespace DentalProcessorControls.ImplantPlanning.UtilityTools
 
         public void ShowDialog()
         {
-            DentalToolWindowBase toolWindowBase = new DentalGUIHelper.DentalToolWindowBase(Window.GetWindow(CallingProcessorControl), this, Title, this.GetType().ToString());
+            DentalToolWindowBase toolWindowBase = new DentalGUIHelper.DentalToolWindowBase(CallingProcessorControl != null ? Window.GetWindow(CallingProcessorControl) : null, this, Title, this.GetType().ToString());
             if (toolWindowBase != null)
             {
                 // ShowTitleBar and StartupLocationOrNullForDefault are copied once here; later
