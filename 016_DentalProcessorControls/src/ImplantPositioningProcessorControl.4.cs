@@ -478,8 +478,8 @@ namespace DentalProcessorControls
 
                 if (ImplantLibraryManager.Instance.ObjectsToDisposeManually.Count > 0)
                 {
-                    // The list is only cleared here. Accept disposes its entries after this method
-                    // has returned, and by then the list has already been emptied here.
+                    // The list is only cleared here. Accept copies its entries before calling this
+                    // method and disposes them after it has returned.
                     ImplantLibraryManager.Instance.ObjectsToDisposeManually.Clear();
                 }
 
@@ -564,12 +564,14 @@ namespace DentalProcessorControls
                 // control is still intact.
                 m_processor.FinalizeAction();
 
+                var objectsToDisposeManually = ImplantLibraryManager.Instance.ObjectsToDisposeManually.ToList();
+
                 ShutDownImplantProcessorControl();
                 GetJaw().RaiseOnToothChanged(null, null, ToothChangedReason.ToothPositionChanged);
 
-                if (ImplantLibraryManager.Instance.ObjectsToDisposeManually.Count > 0)
+                if (objectsToDisposeManually.Count > 0)
                 {
-                    foreach (var manualdisposeobject in ImplantLibraryManager.Instance.ObjectsToDisposeManually)
+                    foreach (var manualdisposeobject in objectsToDisposeManually)
                     {
                         manualdisposeobject.Dispose();
                     }
