@@ -18,7 +18,7 @@ namespace DentalProcessorControls
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value.ToString() == string.Empty)
+            if (value == null || value.ToString() == string.Empty)
             {
                 return Visibility.Collapsed;
             }
