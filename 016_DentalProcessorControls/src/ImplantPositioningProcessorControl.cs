@@ -351,9 +351,9 @@ namespace DentalProcessorControls
 
             // While a rotation or a prosthetic translation is ongoing, the rotation and
             // translation widgets are not moved here.
-            if (!RotationWidgetHelper.RotationOngoing && !ProstheticTranslationWidgetHelper.prostheticWidgetMovementOngoing)
+            if (RotationWidgetHelper?.RotationOngoing != true && !ProstheticTranslationWidgetHelper.prostheticWidgetMovementOngoing)
             {
-                RotationWidgetHelper.MoveWidgets(transformation);
+                RotationWidgetHelper?.MoveWidgets(transformation);
 
                 if (ProstheticTranslationWidgetHelper.m_prostheticTranslationWidgets != null)
                     ProstheticTranslationWidgetHelper.m_prostheticTranslationWidgets.ForEach(pair => pair.Value.MatrixToWorld *= transformation);
