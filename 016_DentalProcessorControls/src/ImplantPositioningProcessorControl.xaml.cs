@@ -489,6 +489,7 @@ namespace DentalProcessorControls
             }
             catch (SurgicalGuide.UnsignedLibraryException)
             {
+                _lockSecondaryViews = false;
                 if (Viewer.CustomerID == 0 && Debugger.IsAttached)
                 {
                     Debugger.Break();
@@ -496,6 +497,7 @@ namespace DentalProcessorControls
             }
             catch (Exception)
             {
+                _lockSecondaryViews = false;
                 if (Viewer.CustomerID == 0 && Debugger.IsAttached)
                 {
                     Debugger.Break();
