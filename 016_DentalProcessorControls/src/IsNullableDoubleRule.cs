@@ -19,7 +19,7 @@ namespace DentalProcessorControls
 
             System.Type inputType = value.GetType();
 
-            if (inputType == typeof(double?))
+            if (inputType == typeof(double))
             {
                 return ValidationResult.ValidResult;
             }
@@ -38,7 +38,7 @@ namespace DentalProcessorControls
                 return ValidationResult.ValidResult;
             }
 
-            // Any type other than string fails here, including a boxed double.
+            // Any type other than string or double fails here.
             return new ValidationResult(false, ConfigBase.Translation["ProstheticToothModelEditor.ValidationError.InvalidType"]);
         }
     }
