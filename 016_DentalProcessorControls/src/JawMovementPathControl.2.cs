@@ -720,7 +720,7 @@ namespace DentalProcessorControls
                         // the file dialog opens. Any other value cancels.
                         if (selection.Result == 0)
                         {
-                            jMData = LoadJawMotionFile(selection.SelectedOption.Name);
+                            jMData = LoadJawMotionFile(selection.SelectedOption.FullName);
                         }
                         else if (selection.Result == 1)
                         {
@@ -1853,11 +1853,12 @@ namespace DentalProcessorControls
                         allowedExtensions.AddRange(DentalData.Config.ApplicationSettings.PlanmecaFileExtensionFilter.Split(new char[] { ';' }));
                     }
                     // loadableFiles must be a List<FileInfo>, and RemoveAll changes the caller's
-                    // list in place. Extensions are compared exactly to the ';'-separated filter
-                    // entries, so an entry only matches when written the way FileInfo.Extension
-                    // returns it, such as ".xml" in lowercase.
+                    // list in place. Each lowercased file name is matched against the ';'-separated
+                    // filter entries as wildcard patterns, and an extension equal to an entry,
+                    // such as ".xml", also matches.
                     var list = (loadableFiles as List<System.IO.FileInfo>);
-                    list.RemoveAll(fi => !allowedExtensions.Contains(fi.Extension.ToLowerInvariant()));
+                    list.RemoveAll(fi => !allowedExtensions.Contains(fi.Extension.ToLowerInvariant()) &&
+                        !allowedExtensions.Any(ext => FileUtil.IsFilenameMatchesWildcard(fi.Name.ToLowerInvariant(), ext)));
                 }
             }
             else
