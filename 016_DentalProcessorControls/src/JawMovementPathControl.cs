@@ -378,6 +378,9 @@ namespace DentalProcessorControls {
                                             Vec3 from = pointOnRotationAxis - rotationAxis * DentalData.Config.ApplicationSettings.JawMovementVisualizeEstimatedRotationAxisLength;
                                             Vec3 to = pointOnRotationAxis + rotationAxis * DentalData.Config.ApplicationSettings.JawMovementVisualizeEstimatedRotationAxisLength;
                                             ViewerObject viewerObjectToAdd = Scene.AddArrowMarker(from, to, DentalBaseNatives.FalseColor(i, 0, _CurrentPath.Steps.Count));
+                                            if (trackedPointsMarker == null) {
+                                                trackedPointsMarker = new List<ViewerObject>();
+                                            }
                                             trackedPointsMarker.Add(viewerObjectToAdd);
                                         }
                                     }
