@@ -289,6 +289,7 @@ namespace DentalProcessorControls {
             // After the first real selection, cancelling the file dialog no longer closes the
             // window.
             closeWhenCancelCkicked = false;
+            ResetAxisSolverRotationToZero();
             ClearMarker();
             CurrentPath = comJawMoPat.path;
             if (IsShowRotationAxisAllowed) {
@@ -1348,6 +1349,7 @@ namespace DentalProcessorControls {
         /// drawing its axes again.
         /// </summary>
         private void useBoundingBox_or_secondAxis_Checked(object sender, RoutedEventArgs e) {
+            ResetAxisSolverRotationToZero();
             ClearSolverAxisMarker();
             ClearSolverStepMarkers();
             initializeAxisSolver();
