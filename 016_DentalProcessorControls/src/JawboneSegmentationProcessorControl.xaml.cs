@@ -847,6 +847,11 @@ namespace DentalProcessorControls
 
 		private void CleanupMeshEditProcessor()
 		{
+			if (_meshEditProcessorControl != null)
+			{
+				editMeshGroup.Children.Remove(_meshEditProcessorControl);
+			}
+
 			_meshEditProcessorControl?.Dispose();
 			_meshEditProcessorControl = null;
 
