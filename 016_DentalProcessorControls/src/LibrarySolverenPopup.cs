@@ -50,28 +50,24 @@ namespace DentalProcessorControls
 
                 var layer = AdornerLayer.GetAdornerLayer(child);
 
-                if (layer == null)
+                if (layer != null)
                 {
-                    return;
-                }
+                    // Only bridge adorners are removed; any other adorners on the child stay.
+                    var adorners = layer.GetAdorners(child);
 
-                // Only bridge adorners are removed; any other adorners on the child stay.
-                var adorners = layer.GetAdorners(child);
-
-                if (adorners == null)
-                {
-                    return;
-                }
-
-                foreach (var adorner in adorners)
-                {
-                    if (adorner is BridgeAdornerPopup)
+                    if (adorners != null)
                     {
-                        layer.Remove(adorner);
-
-                        if (this.adorner != null && this.adorner.PopupPlacementTarget != null)
+                        foreach (var adorner in adorners)
                         {
-                            this.adorner.PopupPlacementTarget.SizeChanged -= PlacementTarget_SizeChanged;
+                            if (adorner is BridgeAdornerPopup)
+                            {
+                                layer.Remove(adorner);
+
+                                if (this.adorner != null && this.adorner.PopupPlacementTarget != null)
+                                {
+                                    this.adorner.PopupPlacementTarget.SizeChanged -= PlacementTarget_SizeChanged;
+                                }
+                            }
                         }
                     }
                 }
