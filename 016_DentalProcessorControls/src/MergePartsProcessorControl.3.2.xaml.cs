@@ -68,6 +68,8 @@ namespace DentalProcessorControls
 			JawMovementLock jawMovementLock = null;
 			// The merge and the replay/shrink branch run concurrently, and both wait for the
 			// pending prepare action first; the method continues only after both finish.
+			try
+			{
 			await Task.WhenAll(
 				((Func<Task>)async delegate
 				{
@@ -107,12 +109,16 @@ namespace DentalProcessorControls
 					await shrinkTask;
 					distanceLock = new DistanceToAntagonistVisualizationLock(m_main.m_teeth3DVM);
 				})());
-			base.IsFunctionRunning = false;
-			this.LogEnd?.Invoke();
-			// Both locks are released only after both branches end; either may still be null when
-			// its branch returned early or threw.
-			distanceLock?.Dispose();
-			jawMovementLock?.Dispose();
+			}
+			finally
+			{
+				base.IsFunctionRunning = false;
+				this.LogEnd?.Invoke();
+				// Both locks are released only after both branches end; either may still be null when
+				// its branch returned early or threw.
+				distanceLock?.Dispose();
+				jawMovementLock?.Dispose();
+			}
 			// Both jaws are refreshed after the locks are released, and the undo state is saved
 			// last so it captures the refreshed models.
 			await UpdateModelResult(isGettingUpperTeeth: true);
