@@ -81,14 +81,15 @@ namespace DentalProcessorControls
                 // Copied to a local so the completion callback tags the files with the run that
                 // raised this event, even if a new Run has stored another id by then.
                 var myMergeRunId = this.myMergeRunId;
+                var exportWatchDog = watchDogForCancellation;
 
                 AsyncAwaitHelper.callFuncAsync(() => {
 
-                    var result = ConstructionInfoFileWriter.ExportConstructionInfoFiles(jaw, m_processor.GetModifiedParts(), partsToSave, Title, watchDogForCancellation);
+                    var result = ConstructionInfoFileWriter.ExportConstructionInfoFiles(jaw, m_processor.GetModifiedParts(), partsToSave, Title, exportWatchDog);
                     List<Task<RetVal>> tasks = new();
                     foreach (var part in partsToSave)
                     {
-                        tasks.Add(Task.Run(() => { return part.SaveToFileForProduction(part.SaveFileName, watchDogForCancellation);  }));
+                        tasks.Add(Task.Run(() => { return part.SaveToFileForProduction(part.SaveFileName, exportWatchDog);  }));
                     }
                     // The export result is returned only after every production file has been
                     // written, so the callback never sees a run whose saves are still in progress.
@@ -104,7 +105,7 @@ namespace DentalProcessorControls
                         this.ParameterTableExportTasks?.Remove(a);
 
                         // Construction info files are added only when the run was not cancelled.
-                        if (watchDogForCancellation == null || watchDogForCancellation.IsCanceled == false)
+                        if (exportWatchDog == null || exportWatchDog.IsCanceled == false)
                         {
                                if (a.ReturnValue != null)
                                {
