@@ -142,8 +142,8 @@ namespace DentalProcessorControls
           filenameWithDescriptionList.Add(
             new FilenameWithDescription(
               ConfigBase.Translation["ErrorSavingFile"],
-              this.m_processor.ProcessorException.ToString()));
-          if (this.m_processor.ProcessorException.Reasons != null) {
+              this.m_processor.ProcessorException?.ToString() ?? string.Empty));
+          if (this.m_processor.ProcessorException?.Reasons != null) {
             foreach (var str in this.m_processor.ProcessorException.Reasons) {
               filenameWithDescriptionList.Add(new FilenameWithDescription(null, ConfigBase.Translation[str]));
             }
@@ -151,7 +151,7 @@ namespace DentalProcessorControls
 
           this.dragFileList.SetFileList(filenameWithDescriptionList);
           this.UpdateFileListGroupBoxVisibility(filenameWithDescriptionList != null && filenameWithDescriptionList.Count > 0);
-          this.m_processor.ProcessorException.ShowToothProcessorErrorToUser(
+          this.m_processor.ProcessorException?.ShowToothProcessorErrorToUser(
             false,
             ConfigBase.Translation["MergePartsProcessorErrorOccured"],
             this.Title,
@@ -223,7 +223,7 @@ namespace DentalProcessorControls
                 // after. A success appends the part to currentResults; a failure records the
                 // return code and file name as an error, and the part is not appended.
                 var retVal = await asyncAwaitHelper.callFuncAsync(() => ConstructionInfoWriterProgress.ResaveToothPart(p));
-                if (processor == null) {
+                if (this.m_processor == null) {
                   return;
                 }
 
