@@ -29,8 +29,8 @@ namespace DentalProcessorControls
             m_processor = processor as MergePartsProcessor;
             // Reset before PrepareControlActionAsync, so values left by an earlier run do not leak
             // into this attach.
-            m_processor.ResetModelBuildingRequiredBeforeStart();
-			m_ProcessorWasReattached = m_processor.DoNotMergeAgainWhenProcessorIsReattached != null;
+            m_processor?.ResetModelBuildingRequiredBeforeStart();
+			m_ProcessorWasReattached = m_processor?.DoNotMergeAgainWhenProcessorIsReattached != null;
 
 			await PrepareControlActionAsync();
 
