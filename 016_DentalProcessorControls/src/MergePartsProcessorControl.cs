@@ -69,7 +69,7 @@ namespace DentalProcessorControls
              
                 // Restarts only when the requested mode differs from the processor's current one,
                 // or when results were just cleared and have to be rebuilt.
-                if (this.m_processor.MergeMeshesForMilling != setState || teethWasCleared)
+                if (this.m_processor != null && (this.m_processor.MergeMeshesForMilling != setState || teethWasCleared))
                 {
                     // Clearing was refused, so the checkbox is set back to the processor's current
                     // mode.
