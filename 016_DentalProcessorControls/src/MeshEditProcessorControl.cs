@@ -244,7 +244,7 @@ namespace DentalProcessorControls
 										{
 											welnodor.Maintenance.SolverenAppInfo.StatisticsLogUsage("ScanDataEditorRemoveIntersectionsFromJaws.NoAutoRemoveDueToUserAnsweredNo");
 										}
-										if (model5ToModel5K5DistanceBetweenAffectedMarkerRemovalAnswer == 2 & flag2)
+										if (model5ToModel5K5DistanceBetweenAffectedMarkerRemovalAnswer == 1 & flag2)
 										{
 											GetJaw().AutoArticulatorRerunRequired = false;
 										}
@@ -291,7 +291,7 @@ namespace DentalProcessorControls
 												_editOptionsExpander.IsExpanded = false;
 											}
 										}
-										removalResult = await ((ProcessorViewBase)this).AsyncAwaitHelper.callFuncAsync<RemoveIntersectionsBetweenJawScanData_Result>(() => CreateRemoveIntersectionsBetweenJawScanData_Result(lowerParts, upperParts, false, simulationOnlyNow));
+										removalResult = await ((ProcessorViewBase)this).AsyncAwaitHelper.callFuncAsync<RemoveIntersectionsBetweenJawScanData_Result>(() => CreateRemoveIntersectionsBetweenJawScanData_Result(lowerParts, upperParts, upsideDown, simulationOnlyNow));
 										// A null result or a remaining depth of 0 or less means
 										// nothing is left to show. Both results are then dropped.
 										if (removalResult == null || !(removalResult.IntersectionMaxDeformation.GetValueOrDefault(0.0) > 0.0))
