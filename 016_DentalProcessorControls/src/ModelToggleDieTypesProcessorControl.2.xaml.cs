@@ -270,13 +270,12 @@ namespace DentalProcessorControls
                     // elsewhere.
                     t.ReconstructionType = ReconstructionType.stump;
                     // With exactly one scan on this jaw it is attached without asking. With zero
-                    // scans the else branch runs and the dialog gets an empty list, so
-                    // selected_index must still be a valid index into candidates.
+                    // scans no dialog is shown and the tooth gets no scan.
                     if (scanPartsByJaw[i].Count == 1)
                     {
                         t.AddPart(scanPartsByJaw[i][0]);
                     }
-                    else
+                    else if (scanPartsByJaw[i].Count > 1)
                     {
                         ToothPart scanCandidate = GuessScanForTooth(t);
                         var candidates = scanPartsByJaw[i];
