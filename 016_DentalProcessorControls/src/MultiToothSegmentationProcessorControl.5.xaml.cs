@@ -250,13 +250,13 @@ namespace DentalProcessorControls
               // each extraction and ends the loop with UserBreakException.
               foreach (var t in segmentedTeeth.Except(_teethUnplausible))
               {
-                if (wd.CancellationPending)
+                if (watchDog?.CancellationPending == true)
                   throw new UserBreakException();
                 ChangeToothAndSwitchCurrentLabelsIfRequired(t, true);
                 if (await BeginExtractSegmentedTooth(t, true, false, false) != null)
                 {
 
-                  if (wd.CancellationPending)
+                  if (watchDog?.CancellationPending == true)
                     throw new UserBreakException();
 
                   // remove any current mark. This should normally not be required, but can be if the mark for the tooth sepration was not really executed
@@ -266,7 +266,7 @@ namespace DentalProcessorControls
                 }
                 else
                 {
-                  if (wd.CancellationPending)
+                  if (watchDog?.CancellationPending == true)
                     throw new UserBreakException();
 
                   toothList2.Add(t);
