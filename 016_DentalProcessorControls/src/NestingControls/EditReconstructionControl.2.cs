@@ -169,9 +169,9 @@ namespace DentalProcessorControls.NestingControls
               {
                 e.Cancel = true;
               }
-              // Reject still runs after the confirmation prompt. The close goes ahead only when
-              // the reject succeeds.
-              bool rejectOk = this.Reject();
+              // Reject runs only when the confirmation prompt was not cancelled. The close goes
+              // ahead only when the reject succeeds.
+              bool rejectOk = !e.Cancel && this.Reject();
               if (rejectOk==false)
               {
                 e.Cancel=true;
