@@ -365,7 +365,7 @@ namespace DentalProcessorControls.NestingControls {
 										e.Cancel = true;
 									}
 								}
-								if (Reject() == false) {
+								if (e.Cancel || Reject() == false) {
 									// User canceled
 									e.Cancel = true;
 								} else {
