@@ -563,7 +563,7 @@ namespace DentalProcessorControls.NestingControls
 				// the bare enum name.
 				if ((!global::DentalConfig.ConfigBase.Translation.TryTranslate(translation + ".ReconstructionType", out translation)))
 				{
-					translation = global::DentalConfig.ConfigBase.Translation[translation];
+					translation = global::DentalConfig.ConfigBase.Translation[rt.ToString()];
 				}
 
 				result = translation;
