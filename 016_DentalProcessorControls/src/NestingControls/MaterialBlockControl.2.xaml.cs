@@ -328,6 +328,8 @@ namespace DentalProcessorControls.NestingControls {
 				if (NestingShowMachineShowHolder == true) { //show material holder
 					this.labelBlockMaterialBlockSlotHolder.Visibility = Visibility.Visible;
 					this.labelBlockMaterialBlockSlotHolder.Text = MaterialDescriptorInstance.HolderConfigurationNameForDisplay;
+				} else {
+					this.labelBlockMaterialBlockSlotHolder.Visibility = Visibility.Collapsed;
 				}
 			} else {
 				this.labelBlockMaterialBlockSlotHolder.Visibility = Visibility.Collapsed;
