@@ -340,6 +340,12 @@ namespace DentalProcessorControls.NestingControls
                 labelBlockLabelSN.Visibility = Visibility.Visible;
                 header_labelBlockLabelSN.Visibility = Visibility.Visible;
             }
+            else
+            {
+                labelBlockLabelSN.Text = "";
+                labelBlockLabelSN.Visibility = Visibility.Collapsed;
+                header_labelBlockLabelSN.Visibility = Visibility.Collapsed;
+            }
 
             if (!string.IsNullOrWhiteSpace(MaterialBlock.MaterialBlockCustomUserInformation)
                 && ApplicationSettings.NestingMaterialBlockCreatorAllowMaterialFreeTextField && ApplicationSettings.NestingMaterialBlockCreatorAllowMaterialFreeTextFieldShowInMaterialControl)
@@ -392,6 +398,12 @@ namespace DentalProcessorControls.NestingControls
                 header_labelCNCFile.Visibility = Visibility.Visible;
                 labelCNCFile.Visibility = Visibility.Visible;
                 labelCNCFile.Text = MaterialBlock.CNCFileNameIfExists;
+            }
+            else
+            {
+                header_labelCNCFile.Visibility = Visibility.Collapsed;
+                labelCNCFile.Visibility = Visibility.Collapsed;
+                labelCNCFile.Text = "";
             }
 
             // Without a descriptor the scale row is still filled. Nesting.HideScaleFactors can
@@ -542,6 +554,10 @@ namespace DentalProcessorControls.NestingControls
                 {
                     labelBlockMaterialBlockSlotHolder.Visibility = Visibility.Visible;
                     labelBlockMaterialBlockSlotHolder.Text = MaterialDescriptor.HolderConfigurationNameForDisplay;
+                }
+                else
+                {
+                    labelBlockMaterialBlockSlotHolder.Visibility = Visibility.Collapsed;
                 }
             }
             else
