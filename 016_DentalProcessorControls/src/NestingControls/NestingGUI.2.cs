@@ -680,7 +680,7 @@ namespace DentalProcessorControls.NestingControls
                                                         {
                                                             foundMaterialColor = mb.FindColorByColorName(materialColor);
                                                         }
-                                                        if (foundMaterialColor == null && DentalData.Config.ApplicationSettings.NestingAlwaysPreselectAColorIfMaterialColorListIsPresent && mb.MaterialColorList.Count > 0)
+                                                        if (foundMaterialColor == null && DentalData.Config.ApplicationSettings.NestingAlwaysPreselectAColorIfMaterialColorListIsPresent && mb.MaterialColorList != null && mb.MaterialColorList.Count > 0)
                                                         {
                                                             foundMaterialColor = mb.MaterialColorTypeMain;
                                                         }
