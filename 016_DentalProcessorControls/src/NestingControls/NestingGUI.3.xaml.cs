@@ -430,6 +430,8 @@ namespace DentalProcessorControls.NestingControls
         Nesting.TemporaryDisableSceneMouseDownMoveAndUpEvents = false;
 
       UnregisterToolWindow(dtw.Content.GetType());
+      if (dtw.Content is ControlHostDialog && (dtw.Content as ControlHostDialog).Control != null)
+        UnregisterToolWindow((dtw.Content as ControlHostDialog).Control.GetType());
 
       // A hosted processor that was closed without being accepted is rejected, so its changes are
       // undone.
