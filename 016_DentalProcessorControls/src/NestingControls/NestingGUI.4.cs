@@ -163,13 +163,20 @@ namespace DentalProcessorControls.NestingControls
             DependencyPropertyDescriptor scrollBarVisibilityDescriptor = DependencyPropertyDescriptor.FromProperty(ScrollViewer.ComputedVerticalScrollBarVisibilityProperty, typeof(ScrollViewer));
             // The scroll viewer is made invisible while its vertical scroll bar is shown and
             // opaque otherwise, so Opacity tracks the computed scroll bar state.
-            scrollBarVisibilityDescriptor.AddValueChanged(imageScrollViewer, (s, e) =>
+            EventHandler scrollBarVisibilityChanged = (s, e) =>
             {
                 if (imageScrollViewer.ComputedVerticalScrollBarVisibility == Visibility.Visible)
                     imageScrollViewer.Opacity = 0;
                 else
                     imageScrollViewer.Opacity = 1;
-            });
+            };
+            scrollBarVisibilityDescriptor.AddValueChanged(imageScrollViewer, scrollBarVisibilityChanged);
+            this.Loaded += (s, e) =>
+            {
+                scrollBarVisibilityDescriptor.RemoveValueChanged(imageScrollViewer, scrollBarVisibilityChanged);
+                scrollBarVisibilityDescriptor.AddValueChanged(imageScrollViewer, scrollBarVisibilityChanged);
+            };
+            this.Unloaded += (s, e) => scrollBarVisibilityDescriptor.RemoveValueChanged(imageScrollViewer, scrollBarVisibilityChanged);
 
             // Everything below reads application settings or run-time state and is skipped in the
             // designer.
