@@ -730,6 +730,8 @@ namespace DentalProcessorControls.NestingControls
             NestingPreviewViewer npw;
             if (PresavedImage != null)
                 npw = new NestingPreviewViewer(this.NestingItem, this.PresavedImage, this.CreationDate, true, false);
+            else if (this.ReconstructionItem != null)
+                npw = new NestingPreviewViewer(this.ReconstructionItem, true, false);
             else
                 npw = new NestingPreviewViewer(this.NestingItem, true, false);
             try
