@@ -123,7 +123,8 @@ namespace DentalProcessorControls.NestingControls
             }
             // Detaches any thumbnail already shown for recNew's ID, so the swap below cannot leave
             // two pictures of the same piece in the panel.
-            RemoveReconstruction(recNew);
+            if (recNew.ViewerObjectID != recOld.ViewerObjectID)
+                RemoveReconstruction(recNew);
 
             Entry entry = null;
             if (_ReconstructionsByViewerObjectID.TryGetValue(recOld.ViewerObjectID, out entry) && entry != null)
@@ -163,10 +164,9 @@ namespace DentalProcessorControls.NestingControls
             if (_ReconstructionsByViewerObjectID.TryGetValue(rec.ViewerObjectID, out entry) && entry != null && entry.control != null)
             {
                 System.Diagnostics.Debug.WriteLine("NestingView: Remove Reconstruction {0} {1}", rec.ViewerObjectID, rec.Name);
-                // Only the control is removed. The dictionary entry stays, so IsEmpty and
-                // Reconstructions still count this piece until ClearReconstructions or
-                // ChangeReconstructionInstance drops the key. AddReconstruction for the same ID
-                // overwrites it.
+                // Both the control and the dictionary entry are removed, so IsEmpty and
+                // Reconstructions no longer count this piece.
+                _ReconstructionsByViewerObjectID.Remove(rec.ViewerObjectID);
                 panelRecos.Children.Remove(entry.control);
             }
         }
