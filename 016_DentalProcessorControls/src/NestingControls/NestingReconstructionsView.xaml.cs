@@ -131,7 +131,8 @@ namespace DentalProcessorControls.NestingControls
                 return true;
             }
 
-            RemoveReconstruction(recNew);       // remove previous entry for the new reconstruction, if it exists
+            if (recNew.ViewerObjectID != recOld.ViewerObjectID)
+                RemoveReconstruction(recNew);       // remove previous entry for the new reconstruction, if it exists
 
             Entry entryOfOld = null;
             if (_ReconstructionsByViewerObjectID.TryGetValue(recOld.ViewerObjectID, out entryOfOld) && entryOfOld != null)
@@ -169,6 +170,7 @@ namespace DentalProcessorControls.NestingControls
             {
                 panelRecos.Children.Remove(entry.control);
             }
+            _ReconstructionsByViewerObjectID.Remove(rec.ViewerObjectID);
         }
 
         private ContentControl CreateImageForReconstruction(Reconstruction rec)
