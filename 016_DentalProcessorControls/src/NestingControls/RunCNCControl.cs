@@ -33,11 +33,11 @@ namespace DentalProcessorControls.NestingControls
                 // exceptions.
                 TryChangeFileNameIsRunning = true;
                 DateTimeOfTryChangeFileName = System.DateTime.Now;
-                // An empty name changes no state. It reports true only when no file is loaded
-                // either.
-                if (string.IsNullOrEmpty(fname))
+                // An empty name changes no state and reports true when no file is loaded either.
+                // With a file loaded, an empty name resets the control.
+                if (string.IsNullOrEmpty(fname) && string.IsNullOrEmpty(FileName))
                 {
-                    return string.IsNullOrEmpty(FileName) == true;
+                    return true;
                 }
                 // Same name and same last-write time means there is nothing to do. A file
                 // rewritten on disk under the same name gets a new timestamp and is reloaded.
@@ -79,6 +79,8 @@ namespace DentalProcessorControls.NestingControls
                 else
                 {
                     this.NestingOfBlockIfExists = null;
+                    MaterialBlockMetaData = null;
+                    MaterialBlock = null;
                 }
 
                 // A passed nesting is kept only when its block was loaded from the same path as
