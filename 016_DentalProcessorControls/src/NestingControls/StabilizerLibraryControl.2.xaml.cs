@@ -260,7 +260,7 @@ namespace DentalProcessorControls.NestingControls
 
 
                     if (stabilizerPedestalPoint.isNaN_Or_Infinity) stabilizerPedestalPoint = ReconstructionInSecondaryView.Location;
-                    if (stabilizerAxisY.isNaN_Or_Infinity) stabilizerAxisY = Vec3.AxisY;
+                    if (stabilizerAxisY.isNaN_Or_Infinity || stabilizerAxisY.isZeroVector) stabilizerAxisY = Vec3.AxisY;
 
                     // Turns the mesh's local Y onto stabilizerAxisY, then shifts it so the bottom
                     // centre lands on the pedestal point.
