@@ -283,7 +283,7 @@ namespace DentalProcessorControls.NestingControls
                     {
                         stabilizerPedestalPoint = ReconstructionInSecondaryView.Location;
                     }
-                    if (stabilizerAxisY.isNaN_Or_Infinity)
+                    if (stabilizerAxisY.isNaN_Or_Infinity || stabilizerAxisY.isZeroVector)
                     {
                         stabilizerAxisY = Vec3.AxisY;
                     }
@@ -320,6 +320,11 @@ namespace DentalProcessorControls.NestingControls
                 }
                 catch (Exception)
                 {
+                    if (NewStabilizer != null)
+                    {
+                        NewStabilizer.Dispose();
+                        NewStabilizer = null;
+                    }
                     SolverenMessageBox.Show(ConfigBase.Translation.StringFormat("Nesting.ErrorLoadingStabilizer", filename));
                 }
             }
