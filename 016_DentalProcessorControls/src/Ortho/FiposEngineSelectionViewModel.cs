@@ -72,12 +72,15 @@ namespace DentalProcessorControls.Ortho
                 _selectedFiposEngine = value;
 
                 // Every tooth gets the same engine, so teeth and form stay in agreement.
-                foreach (var tooth in _jaw.Teeth)
+                if (_jaw != null)
                 {
-                    tooth.SetConstructionParamAsEnum(ConstructionParam.PathPlanningEngine, value);
-                }
+                    foreach (var tooth in _jaw.Teeth)
+                    {
+                        tooth.SetConstructionParamAsEnum(ConstructionParam.PathPlanningEngine, value);
+                    }
 
-                _jaw.RxFormDataModel.RxForm.SolverenArtRx.General.AlignmentEngine = value;
+                    _jaw.RxFormDataModel.RxForm.SolverenArtRx.General.AlignmentEngine = value;
+                }
                 NotifyPropertyChanged(nameof(SelectedFiposEngine));
                 
                 // Raised last, so subscribers see the teeth and form already updated.
