@@ -45,7 +45,7 @@ public class IntermediateStepDetailsViewModel : NotifyProperty, IDisposable {
 
     public string DaliVersionDisplayText => ConfigBase.Translation.StringFormat("Ortho.IntermediateStepDetails.DaliVersion", [_currentlyLoadedStep?.DaliVersion]);
 
-    public string MinStageCountDisplayText => ConfigBase.Translation.StringFormat("Ortho.IntermediateStepDetails.MinStageCount. DisplayText", [_currentlyLoadedStep?.MinStageCount]);
+    public string MinStageCountDisplayText => ConfigBase.Translation.StringFormat("Ortho.IntermediateStepDetails.MinStageCount.DisplayText", [_currentlyLoadedStep?.MinStageCount]);
 
     public bool HasConstraints => _currentlyLoadedStep?.Constraints?.Count > 0;
 
