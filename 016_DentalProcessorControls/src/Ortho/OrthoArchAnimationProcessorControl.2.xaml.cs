@@ -253,8 +253,9 @@ namespace DentalProcessorControls.Ortho
         private void ShowOrthoModelWithTeeth(bool trueIfUpper, bool trueIfShow)
         {
             GetSegmentedTeethInJaw(trueIfUpper).ToList().ForEach(tp => tp.Visible = trueIfShow);
-            // This throws if the jaw has no model mesh, because GetModel then returns null.
-            GetModel(trueIfUpper).Visible = trueIfShow;
+            // A jaw with no model mesh has only its teeth shown or hidden.
+            ToothPart model = GetModel(trueIfUpper);
+            if (model != null) model.Visible = trueIfShow;
         }
 
         private double currValueUpper = 0;
