@@ -259,8 +259,8 @@ namespace DentalProcessorControls.Ortho
                     var ratio = vsUpper.MaxSlider / vsLower.MaxSlider;
                     if (ratio > 1)
                     {
-                        _lowerStep = step;
-                        _upperStep = step / ratio;
+                        _upperStep = step;
+                        _lowerStep = step / ratio;
                     }
                     else
                     {
@@ -308,7 +308,7 @@ namespace DentalProcessorControls.Ortho
 
             if (AnimateUpperJaw)
             {
-                var val = currValueUpper + step;
+                var val = currValueUpper + _upperStep;
                 // The value wraps to 0 on reaching the maximum, so playback loops and the last
                 // step is never reached exactly.
                 if (val >= vsUpper.MaxSlider)
@@ -323,7 +323,7 @@ namespace DentalProcessorControls.Ortho
             }
             if (AnimateLowerJaw)
             {
-                var val = currValueLower + step;
+                var val = currValueLower + _lowerStep;
                 if (val >= vsLower.MaxSlider)
                 {
                     currValueLower = (0);
