@@ -410,6 +410,7 @@ namespace DentalProcessorControls.Ortho
             {
                 scene.OnMouseDownObject -= OnSceneMouseDownObject;
                 scene.VisualizeSelectedIsUsingFreeformAllowedColor = false;
+                scene.VisualizeSelectedDisabled = _visualizeSelectedDisabledBackup;
             }
 
             foreach (var op in _selectedObjects)
@@ -423,8 +424,6 @@ namespace DentalProcessorControls.Ortho
                 if (tp != null)
                     tp.OnMeshChanged -= p_OnMeshChanged;
             }
-
-            GetScene().VisualizeSelectedDisabled = _visualizeSelectedDisabledBackup;
 
             _cleanedUp = true;
 
