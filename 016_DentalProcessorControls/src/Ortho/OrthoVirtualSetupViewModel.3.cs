@@ -290,7 +290,7 @@ namespace DentalProcessorControls.Ortho
                     }
                     else
                     {
-                        var displacement = OrthoVirtualSetupProcessor.GetToothDisplacement(td.Tooth);
+                        var displacement = OrthoVirtualSetupProcessor.GetToothDisplacement(_selectedObjects.First().Tooth);
                         PlacementInfoToolWindow.Content.ToothDisplacementInfo = displacement;
                     }
                 }
@@ -743,12 +743,12 @@ namespace DentalProcessorControls.Ortho
             );
 
         /// <summary>
-        /// The initial setup can never be removed. Removal needs a Yes, and afterwards the first
-        /// remaining step becomes current.
+        /// The initial setup and the only remaining step can never be removed. Removal needs a Yes,
+        /// and afterwards the first remaining step becomes current.
         /// </summary>
         private void RemoveStep()
         {
-            if (!IsRemoveCurrentStepEnabled)
+            if (!IsRemoveCurrentStepEnabled || IntermediateSteps.Count < 2)
                 return;
 
             string toothInfo = "Name: " + CurrentStep.NameForDisplay + " \nCreated: " + CurrentStep.CreationTime;
