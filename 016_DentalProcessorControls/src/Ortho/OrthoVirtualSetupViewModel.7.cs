@@ -240,19 +240,23 @@ namespace DentalProcessorControls.Ortho
                           throw new UserBreakException();
                       }
                       var result = toothPart.PossibleRegisterMoveTargetMatrix(objsToMoveWithTargets[toothPart]);
-                      registrationResultErrors[toothPart] = result;
+                      lock (registrationResultErrors)
+                      {
+                          registrationResultErrors[toothPart] = result;
+                      }
                   };
                 await this.AsyncAwaitHelper.callFuncAsync( () =>
                     {
                         // Parallel execution is used only for more than two parts. For one or two,
                         // the overhead is not worth it.
-                        if (movableTeethToRegister.Count > 2)
+                        var partsWithTargets = objsToMoveWithTargets.Keys.ToList();
+                        if (partsWithTargets.Count > 2)
                         {
-                            System.Threading.Tasks.Parallel.ForEach(movableTeethToRegister, registrationAction);
+                            System.Threading.Tasks.Parallel.ForEach(partsWithTargets, registrationAction);
                         }
                         else
                         {
-                            foreach (var part in movableTeethToRegister)
+                            foreach (var part in partsWithTargets)
                             {
                                 registrationAction(part);
                             }
