@@ -402,6 +402,7 @@ namespace DentalProcessorControls.Ortho.RxForm
                 NotifyPropertyChanged(nameof(IsAllowedToChangeToAttachment));
                 NotifyPropertyChanged(nameof(IsAllowedToChangeToCrown));
                 NotifyPropertyChanged(nameof(IsAllowedToChangeToVeneer));
+                NotifyPropertyChanged(nameof(IsGap));
             }
         }
 
