@@ -168,11 +168,17 @@ namespace DentalProcessorControls.Ortho
             // The group box stays disabled across both awaits, so the list cannot be edited while
             // a send is in progress.
             EnableChangeToothNumberGroupBox = false;
-            // Removals are awaited before renumbering starts.
-            await _generator.RemoveTeeth(changeInstructionsWithDeletionMark.ToHashSet(), default, new ServiceRequestReason("Remove Teeth Request"));
-            await _generator.ChangeToothNumbersAsync(changeInstructionsWithoutDeletionMark, default, new ServiceRequestReason("Tooth Number Change Request"));
-            ToothNumberChangeInstructions.Clear();
-            EnableChangeToothNumberGroupBox = true;
+            try
+            {
+                // Removals are awaited before renumbering starts.
+                await _generator.RemoveTeeth(changeInstructionsWithDeletionMark.ToHashSet(), default, new ServiceRequestReason("Remove Teeth Request"));
+                await _generator.ChangeToothNumbersAsync(changeInstructionsWithoutDeletionMark, default, new ServiceRequestReason("Tooth Number Change Request"));
+                ToothNumberChangeInstructions.Clear();
+            }
+            finally
+            {
+                EnableChangeToothNumberGroupBox = true;
+            }
             EnableSendSwitchToothNumberInstructionButton = false;
         }
 
