@@ -450,7 +450,7 @@ public partial class ToothReductionPlanToolbarControl : UserControl
 		// Check if the tooltip is a string to make sure we create the tooltip ourselves.
 		if (!string.IsNullOrEmpty(button.ToolTip as string))
 		{
-			keywordTextBlock.FontFamily = FontFamily = TryFindResource("BoldFontFamily") as FontFamily;
+			keywordTextBlock.FontFamily = TryFindResource("BoldFontFamily") as FontFamily;
 
 			toolTip = new StackPanel
 			{
@@ -541,10 +541,9 @@ public partial class ToothReductionPlanToolbarControl : UserControl
 			_columnHeaders[columnIndex].Visibility = columnHasAnyVisibleItems ? Visibility.Visible : Visibility.Collapsed;
 		}
 
-		// A button in a row-independent panel reads grid row 1, so it rechecks the first content
-		// row.
+		// A button in a row-independent panel reads grid row 1, so it is skipped here.
 		int rowIndex = Grid.GetRow(parent) - 1; // ignore the column header row
-		if (rowIndex >= 0)
+		if (rowIndex >= 0 && !_rowIndependentContentCellPanels.Contains(parent))
 		{
 			bool rowHasAnyVisibleItems = false;
 
@@ -619,7 +618,7 @@ public partial class ToothReductionPlanToolbarControl : UserControl
 		bool allButtonsInvisible = true;
 
 		// The break ends only the inner loop, so later columns are still scanned and recounted.
-		// Row-independent panels are not scanned.
+		// Row-independent panels are scanned afterwards.
 		for (int i = 0; i < _contentCellPanels.Count; i++)
 		{
 			foreach (var panel in _contentCellPanels[i])
@@ -630,6 +629,14 @@ public partial class ToothReductionPlanToolbarControl : UserControl
 
 					break;
 				}
+			}
+		}
+
+		foreach (var panel in _rowIndependentContentCellPanels)
+		{
+			if (UpdateVisibleChildrenCountAndGetIfAnyAreVisible(panel))
+			{
+				allButtonsInvisible = false;
 			}
 		}
 
