@@ -45,7 +45,7 @@ public partial class PreparationMarginProcessorControl
                         $"PreparationMargin.{ToothList.ToothNumbersForFileNames([aTooth], false)}.{this.dtj.CurrentScene.SceneIdentifier.ToString()}";
 
                     // If margin is partial goes out of surface, there is no need for milling
-                    if (vector.Last() != vector.First())
+                    if (vector.Last() == vector.First())
                     {
                         // Each tooth is awaited before the next, so exports run one tooth at a
                         // time under the wait cursor.
