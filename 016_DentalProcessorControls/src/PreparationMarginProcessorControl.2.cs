@@ -713,7 +713,7 @@ namespace DentalProcessorControls
                         Pair<TriangleMesh, TriangleMesh> newprepspace = null;
                         Pair<TriangleMesh, TriangleMesh> newprepspaceshrink = null;
 
-                        if (!(prepspacePart is AnimatedPart) || (prepspacePart as AnimatedPart).MeshRaw != (prepspacePart as AnimatedPart).MeshAnimated)
+                        if (prepspacePart is AnimatedPart && (prepspacePart as AnimatedPart).MeshRaw != (prepspacePart as AnimatedPart).MeshAnimated)
                         {
                             prepspacePart.ApplyTransformationToMeshUsingObjectMatrix();
                             int ftl = (prepspacePart as AnimatedPart).MeshRaw.TriangleCount;
