@@ -257,7 +257,10 @@ namespace DentalProcessorControls
 
             // The undo runs after all editing state is torn down. dtj is cleared only after this
             // control is disposed.
-            dtj.UndoAction();
+            if (dtj != null)
+            {
+                dtj.UndoAction();
+            }
 
             this.Dispose();
             dtj = null;
