@@ -159,7 +159,8 @@ public partial class PreparationMarginProcessorControl :
                 }
                 if (PreparationMargin != null)
                     PreparationMargin.IsMouseCollider = MouseColliderState.DisableCompletely;
-                dtj.m_TimeWhenRepairObjectLastAdoptedChanges = DrawInterfaceFreeClosed.Backup_GetTimeOfCurrentStep();
+                if (DrawInterfaceFreeClosed != null)
+                    dtj.m_TimeWhenRepairObjectLastAdoptedChanges = DrawInterfaceFreeClosed.Backup_GetTimeOfCurrentStep();
                 buttonFreedrawByFeatureLine.IsChecked = false;
                 if (DrawInterfaceFreeClosed != null && DrawInterfaceFreeClosed.PointCount > 2)
                     buttonFreeDrawClosed.IsChecked = true;
