@@ -266,6 +266,10 @@ namespace DentalProcessorControls
                     this.btnDetect.IsChecked = true;
                 }
                 this.Part.Visible = true;
+                if (this.m_TriangleBackfaceCullingOld == null)
+                {
+                    this.m_TriangleBackfaceCullingOld = new bool?(this.Part.TriangleBackfaceCulling);
+                }
                 if (Config.ApplicationSettings.PreparationMarginHideBackfaces && this.BackfaceCullingAllowed)
                 {
                     this.Part.TriangleBackfaceCulling = true;
