@@ -81,9 +81,16 @@ namespace DentalProcessorControls
                     }
 
                     // Blocks the caller until every collected task ends, outside the lock so the
-                    // dictionary stays usable meanwhile. A faulted or canceled task makes WaitAll
-                    // throw, and the entries are then not removed below.
-                    Task.WaitAll(waitTasks.ToArray());
+                    // dictionary stays usable meanwhile. Cancellations are absorbed; a faulted task
+                    // makes WaitAll throw, and the entries are then not removed below.
+                    try
+                    {
+                        Task.WaitAll(waitTasks.ToArray());
+                    }
+                    catch (AggregateException ae)
+                    {
+                        ae.Flatten().Handle(e => e is OperationCanceledException);
+                    }
                 }
 
                 lock (_createSupportTasksRunning)
