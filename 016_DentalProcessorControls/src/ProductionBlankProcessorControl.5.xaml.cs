@@ -164,8 +164,15 @@ namespace DentalProcessorControls
                     if (ApplicationSettings.ProductionBlankCreateSupportAsyncDebug)
                         DentalBaseDotNet.Viewer.LogPrintf("ProductionBlankWaitForTasks: " + tasks.Count + " cancel=" + cancel);
                     // If a waited task faults or is canceled, WaitAll throws an
-                    // AggregateException. The removal step below is then not reached.
-                    Task.WaitAll(tasks.ToArray());
+                    // AggregateException. It is logged and the removal step below still runs.
+                    try
+                        {
+                        Task.WaitAll(tasks.ToArray());
+                        }
+                    catch (AggregateException ex)
+                        {
+                        DentalBaseDotNet.Viewer.LogPrintf("ProductionBlankWaitForTasks: " + ex.Message);
+                        }
                     }
 
                 // Entries are removed only after their tasks have ended. Until then the dictionary
