@@ -196,7 +196,7 @@ namespace DentalProcessorControls
                     sceneFromViewer.GetContextMenuStripContent -= Viewer_GetContextMenuStripContent;
                     sceneFromViewer.MouseUp -= scene_MouseUp;
                 }
-                if (oldViewerTransparencyMode != null)
+                if (oldViewerTransparencyMode != null && sceneFromViewer != null)
                     sceneFromViewer.TransparencyMode = oldViewerTransparencyMode.Value;
 
                 foreach (ToothPart blank in Processor.GetAllPartsToModify(false))
@@ -234,13 +234,16 @@ namespace DentalProcessorControls
                         }
                     }
                 }
-                sceneFromViewer.DragEnter -= scene_DragOver;
-                sceneFromViewer.DragOver -= scene_DragOver;
-                sceneFromViewer.DragDrop -= scene_DragDrop;
-                // AllowDrop is restored only if a previous value was captured. Otherwise the scene
-                // keeps its current setting.
-                if (sceneAllowDrop != null)
-                    sceneFromViewer.AllowDrop = sceneAllowDrop.Value;
+                if (sceneFromViewer != null)
+                {
+                    sceneFromViewer.DragEnter -= scene_DragOver;
+                    sceneFromViewer.DragOver -= scene_DragOver;
+                    sceneFromViewer.DragDrop -= scene_DragDrop;
+                    // AllowDrop is restored only if a previous value was captured. Otherwise the scene
+                    // keeps its current setting.
+                    if (sceneAllowDrop != null)
+                        sceneFromViewer.AllowDrop = sceneAllowDrop.Value;
+                }
 
                 // Nulled after all cleanup that uses them. RemoveBlankVisualizer checks
                 // MyRenderEffectParts for null because of this.
