@@ -1621,6 +1621,7 @@ namespace DentalProcessorControls
             this.RaisePropertyChanged("DragFileListNotEmpty");
             UpdateFileListGroupBoxVisibility(m_processor != null && m_processor.currentResults != null && m_processor.currentResults.Count > 0);
 
+            if (m_processor == null || m_processor.currentResults == null) return;
             foreach (DentalData.ToothPart p in m_processor.currentResults)
             {
                 // A file is remembered once, under either name. Only files that were actually
