@@ -1102,7 +1102,7 @@ namespace DentalProcessorControls
                 this.tabLingualFrenulumDescription.Content = ConfigBase.Translation["ProstheticModelAnalysis.tabLingualFrenulum.Description.SingleArch"];
                 m_AnalysisStepPerTab[this.tabMolarPointsSingleArch].UpdateImageName(isLower ? "ProstheticModelAnalysis_MolarPointsSingleArchLower" : "ProstheticModelAnalysis_MolarPointsSingleArchUpper");
                 ProstheticModelAnalysis_MolarPointsSingleArch_Preview.Name = isLower ? "ProstheticModelAnalysis_MolarPointsSingleArchLower_Preview" : "ProstheticModelAnalysis_MolarPointsSingleArchUpper_Preview";
-                this.tabMolarPointsSingleArchDescription.Content = isLower ? ConfigBase.Translation["ProstheticModelAnalysis.tabMolarPointsSingleArch_Upper.Description"] : ConfigBase.Translation["ProstheticModelAnalysis.tabMolarPointsSingleArch_Lower.Description"];
+                this.tabMolarPointsSingleArchDescription.Content = isLower ? ConfigBase.Translation["ProstheticModelAnalysis.tabMolarPointsSingleArch_Lower.Description"] : ConfigBase.Translation["ProstheticModelAnalysis.tabMolarPointsSingleArch_Upper.Description"];
                 this.m_AnalysisStepPerTab[this.tabRapheMedianPlaneLowerJaw].UpdateImageName("ProstheticModelAnalysis_RapheMedianPlaneLowerJaw_SingleArch");
                 ProstheticModelAnalysis_RapheMedianPlaneLowerJaw_Preview.Name = "ProstheticModelAnalysis_RapheMedianPlaneLowerJaw_SingleArch_Preview";
                 this.m_AnalysisStepPerTab[this.tabRapheMedianPlaneUpperJaw].UpdateImageName("ProstheticModelAnalysis_RapheMedianPlaneUpperJaw_SingleArch");
