@@ -2038,10 +2038,19 @@ namespace DentalProcessorControls
                     gatBiteRimSupport, 
                     occlusalRim,
                     thicknessForGothicArchTracer,
-                    out m_GothicArchTracerPlacementIssueVisualizer, 
+                    out ViewerObject visualizerForJaw, 
                     out bool minThicknessDiscrepancyDetectedForJaw,
                     out bool pinOccurenceDiscrepancyDetectedForJaw, 
                     AsyncAwaitHelper.WatchDog);
+
+                if (issueDetectedForJaw && m_GothicArchTracerPlacementIssueVisualizer == null)
+                {
+                    m_GothicArchTracerPlacementIssueVisualizer = visualizerForJaw;
+                }
+                else
+                {
+                    visualizerForJaw?.Dispose();
+                }
 
                 if (issueDetectedForJaw)
                 {
