@@ -26,7 +26,8 @@ namespace DentalProcessorControls.ProstheticPlaneRegistrationDevice.ProstheticPl
         /// <inheritdoc />
         public int GetHashCode([DisallowNull] Vec3 vec)
         {
-            return vec.GetHashCode();
+            // Tolerance-based equality cannot be bucketed reliably, so all vectors share one hash.
+            return 0;
         }
     }
 }
