@@ -375,8 +375,8 @@ namespace DentalProcessorControls
                                 RetVal processorReturnValue = m_processor.SaveToothModelToFile(part, part.FileName);
                                 if (processorReturnValue == RetVal.OK)
                                 {
-                                    // Only successful saves are reported. A part whose save fails
-                                    // gets no message but still has its hash refreshed below.
+                                    // Only successful saves are listed here. A part whose save
+                                    // fails is reported separately and keeps its old hash.
                                     savedMessage += part.Name + ": " + part.FileName;
 
                                     if (Config.ApplicationSettings.TotalProsthesisToothModelEditorResavePrereducedLibrariesForThisAnatomicPartAfterToothModelInitialMatrixSinceLastEditorChange)
@@ -403,6 +403,13 @@ namespace DentalProcessorControls
                                     }
 
                                     savedMessage += Environment.NewLine;
+                                }
+                                else
+                                {
+                                    savedParts.Remove(part);
+                                    SolverenMessageBox.Show(part.Name + ": " + part.FileName + " (" + processorReturnValue + ")",
+                                        ConfigBase.Translation["SaveTheseChangesToTheToothLibrary"],
+                                        MessageBoxButton.OK, MessageBoxImage.Error);
                                 }
                             }
                         }
@@ -503,7 +510,17 @@ namespace DentalProcessorControls
             float p8 = Config.ApplicationSettings.SmoothToothModelFinalPassSelfIntersectionTest_StrictnessMeshTopologicalAlteration;
             float p9 = Config.ApplicationSettings.SmoothToothModelFinalPassSelfIntersectionTest_StrictnessMeshSymmetricalTopologyPreservation;
             float p10 = Config.ApplicationSettings.SmoothToothModelFinalPassSelfIntersectionTest_StrictnessMinimumEdgeLengthRatio;
-            await AsyncAwaitHelper.callFuncAsync(() => ProstheticToothModelEditor.OptimizeToothModels(partsToOptimize, AsyncAwaitHelper.WatchDog, p1, p2, p3, p4, p5, p6, p7, p8, p9, p10));
+            try
+            {
+                await AsyncAwaitHelper.callFuncAsync(() => ProstheticToothModelEditor.OptimizeToothModels(partsToOptimize, AsyncAwaitHelper.WatchDog, p1, p2, p3, p4, p5, p6, p7, p8, p9, p10));
+            }
+            catch (UserBreakException)
+            {
+            }
+            catch (Exception ex)
+            {
+                SolverenMessageBox.Show(ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
     }
 }
