@@ -468,8 +468,6 @@ namespace DentalProcessorControls
                                 }
                                 else
                                 {
-                                    doRemoveExistingLibraryMeshes_files = true;
-
                                     usedLibraryMeshFileNames.Add(meshFile);
                                 }
                             }
