@@ -147,9 +147,9 @@ public class SingletonApplicationLauncher {
         try {
             var processes = Process.GetProcessesByName(_processName);
             return processes
-                   .Where(p => !string.IsNullOrEmpty(p.MainModule?.FileName) && !p.MainModule.FileName.Equals(_applicationPath, StringComparison.OrdinalIgnoreCase))
+                   .Where(p => !string.IsNullOrEmpty(TryGetMainModuleFileName(p)) && !TryGetMainModuleFileName(p).Equals(_applicationPath, StringComparison.OrdinalIgnoreCase))
                    .Select(p => new RunningInstance {
-                        Path = p.MainModule.FileName,
+                        Path = TryGetMainModuleFileName(p),
                         Process = p,
                         ProcessId = p.Id,
                     })
