@@ -5,6 +5,7 @@ namespace SylaNex.DSCore.Model.Api
     /// <summary>
     /// Identifies an external source by partner, system and value.
     /// </summary>
+    [DataContract]
     public class DSCoreExternalSourceId
     {
         [DataMember(Name = "partner")]
