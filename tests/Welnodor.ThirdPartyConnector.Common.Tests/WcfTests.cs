@@ -25,6 +25,8 @@ public class WcfTests
 
         var remote = ThirdPartyConnectorConfig.CreateRemoteAddress(Naming.EndpointName, info: new ThirdPartyConnectorInfo { BindingType = WcfBindingType.NetTcp, ServicePort = 9000 });
         Assert.Equal((new Uri("net.tcp://localhost:9000/Connector/Transfer"), "localhost"), (remote.Uri, remote.Identity.IdentityClaim.Resource));
+        // A config left at its default port 0 takes the running connector's port.
+        Assert.Equal(new Uri("net.tcp://localhost:9000/Connector/Transfer"), ThirdPartyConnectorConfig.CreateServiceAddress(Naming.EndpointName, new ThirdPartyConnectorConfig(), new ThirdPartyConnectorInfo { BindingType = WcfBindingType.NetTcp, ServicePort = 9000 }));
         Assert.Equal(TimeSpan.FromSeconds(90), ThirdPartyConnectorConfig.CreateBinding(Naming, new ThirdPartyConnectorConfig { DesiredBindingType = WcfBindingType.NetTcp }).SendTimeout);
         Assert.Equal(WcfBindingType.NetTcp, new ThirdPartyConnectorConfig().EffectiveBindingType);
         Assert.Throws<ArgumentNullException>(() => ThirdPartyConnectorConfig.CreateBinding(null));
