@@ -105,4 +105,30 @@ public class CloudServicesTests
         Assert.Equal(CloudOperationStatus.None, (CloudOperationStatus)dao.Get(recent.TreatmentRecordId, recent.OperationId)!.JobStatus);
         Assert.Equal(CloudOperationStatus.Starting, (CloudOperationStatus)dao.Get(recentKept.TreatmentRecordId, recentKept.OperationId)!.JobStatus);
     }
+
+    [Fact]
+    public async Task StaleStartingState_RunByAnotherInstanceMeanwhile_IsTakenAsStored()
+    {
+        var settings = CloudFixture.Settings();
+        settings.AIDesignOperationStartingTimeoutSeconds = 60;
+        var dao = new BackgroundCloudOperationStateDao(new CloudOperationStateDao());
+        var recovery = new StaleJobStatusRecovery(settings, dao, NullLogger.Instance);
+        var state = new CloudOperationState
+        {
+            OperationId = CloudFixture.CrownGeneration,
+            TreatmentRecordId = CloudFixture.Treatment().RecordId,
+            JobStatus = (int)CloudOperationStatus.Starting,
+            JobStatusTime = DateTime.UtcNow - TimeSpan.FromMinutes(5),
+        };
+        await dao.Create(state, CancellationToken.None);
+        var running = dao.Get(state.TreatmentRecordId, state.OperationId)!;
+        running.JobStatus = (int)CloudOperationStatus.Running;
+        running.JobStatusTime = DateTime.UtcNow;
+        Assert.True(await dao.UpdateAsync(running, (int)CloudOperationStatus.Starting, CancellationToken.None));
+
+        Assert.True(await recovery.RecoverAsync(state, false, CancellationToken.None));
+
+        Assert.Equal(CloudOperationStatus.Running, (CloudOperationStatus)state.JobStatus);
+        Assert.Equal(CloudOperationStatus.Running, (CloudOperationStatus)dao.Get(state.TreatmentRecordId, state.OperationId)!.JobStatus);
+    }
 }
