@@ -1,6 +1,8 @@
 using System.Net;
 using DentalConfig;
 using SylaNex.AIFeatures.CloudOperations;
+using SylaNex.AIFeatures.CloudOperations.Authentication;
+using SylaNex.AIFeatures.CloudOperations.Meshes;
 using SylaNex.AIFeatures.ViewModels;
 using welnodor.Maintenance;
 
@@ -129,6 +131,18 @@ public class CrownDesignTests
         Assert.Equal(CloudOperationFaultCode.Cancelled, (CloudOperationFaultCode)state.JobFaultCode);
         Assert.Equal(1, backend.JobsCancelled);
         Assert.False(AIDesignFacade.HasExecutingDesignForTreatment(treatment, out _));
+    }
+
+    [Fact]
+    public async Task ScanOfUnknownFormat_FailsItsUpload_OverGrpc()
+    {
+        CloudFixture.Settings();
+        using var backend = CloudFixture.StartBackend(out var portal, credits: 10);
+        var scan = Path.Combine(Directory.CreateTempSubdirectory("aifeatures").FullName, "P1-upperjaw.xyz");
+        File.WriteAllText(scan, "solid upper\nendsolid\n");
+        using var meshClient = AuthenticationContext.WebPortalJwtRelay(new Uri(portal.CloudUrl), RequestMetadata.Default).CreateGrpcClient<GrpcMeshClient>();
+
+        await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => meshClient.PushMesh(scan, new Progress<int>(), CancellationToken.None).WaitAsync(TimeSpan.FromSeconds(10)));
     }
 
     [Fact]
