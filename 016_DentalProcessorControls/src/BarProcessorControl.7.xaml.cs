@@ -2559,7 +2559,7 @@ namespace DentalProcessorControls
 
 		private void attachmentUpdateLast_Checked(object sender, RoutedEventArgs e)
 		{
-			if (m_processor == null)
+			if (m_processor == null || m_processor.GetScene() == null)
 				return;
 			{
 				UpdateCurrentLibraryAttachment();
