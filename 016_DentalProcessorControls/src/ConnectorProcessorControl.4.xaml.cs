@@ -36,7 +36,7 @@ namespace DentalProcessorControls
 			bool abortedMidExecution = false;
 			bool applySucceeded = false;
 			// Snapshot of the pending auto-apply request, cleared for the run. It is restored
-			// after an error, or after an abort that is not outdated.
+			// after an error, a cancel, or an abort that is not outdated.
 			var settingAutoApplyDialogEnabledDuringApplyCausedCalled = m_AutoApplyDispatcherTimerToDo;
 			if (m_AutoApplyDispatcherTimerToDo is not null)
 				m_AutoApplyDispatcherTimerToDo = false;
@@ -67,7 +67,7 @@ namespace DentalProcessorControls
 					AutoApplyDispatcherTimerStopIfNotRequiredAnyMore(true);
 
 					// Views stay disabled with redraw off until the finally block; only a
-					// successful run with an active connector turns redraw back on.
+					// successful run with an active connector, or a cancel, turns redraw back on.
 					if (_connectorViews != null)
 					{
 						_connectorViews.RedrawDisabled = true;
@@ -184,7 +184,17 @@ namespace DentalProcessorControls
 							{
 								MessageBoxResult result = SolverenMessageBox.Show(ConfigBase.Translation["ConnectorApplySettingsToUserModified"], ConfigBase.Translation["ConnectorProfiles"], MessageBoxButton.YesNoCancel);
 								if (result == MessageBoxResult.Cancel)
+								{
+									if (settingAutoApplyDialogEnabledDuringApplyCausedCalled != null)
+										m_AutoApplyDispatcherTimerToDo = settingAutoApplyDialogEnabledDuringApplyCausedCalled;
+									AutoApplyDispatcherTimerStopIfNotRequiredAnyMore(true);
+									if (_connectorViews != null)
+									{
+										_connectorViews.IsEnabled = true;
+										_connectorViews.RedrawDisabled = false;
+									}
 									return;
+								}
 								if (result == MessageBoxResult.Yes)
 									modifiedFileExistsOverwrite = true;
 								break;
