@@ -190,8 +190,8 @@ namespace DentalProcessorControls
 								// -1 means no target number was found, -2 means an existing copy
 								// was replaced, and 0 or more is the tooth number to assign. The
 								// number is only searched for when the segmented tooth has no
-								// valid number.
-								int targetToothNumber = -1;
+								// valid number; otherwise it stays -3 and the copy is kept.
+								int targetToothNumber = -3;
 								if (this.m_processor.SegmentedTooth.Tooth == null || !ToothSorter.VALID_TOOTH_NUMBER(this.m_processor.SegmentedTooth.Tooth.ToothNumber))
 								{
 									targetToothNumber = this.FindTargetToothNumber(argsMayBeNull.ViewerObject as ToothPart, this.m_processor.ObjectsUnderMouseOnClick);
