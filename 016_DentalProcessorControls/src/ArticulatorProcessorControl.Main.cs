@@ -607,7 +607,7 @@ namespace DentalProcessorControls
         {
             if (dentalMeasurement.RequiresRegistration)
             {
-                ToothPart registrationPart = GetJaw().AllPartsOfType(ToothPartType.PreparedTooth | ToothPartType.PreparationModel | ToothPartType.PreparationModelAntagonist, true).FirstOrDefault();
+                ToothPart registrationPart = GetJaw()?.AllPartsOfType(ToothPartType.PreparedTooth | ToothPartType.PreparationModel | ToothPartType.PreparationModelAntagonist, true).FirstOrDefault();
                 if (registrationPart == null)
                 {
                     SolverenMessageBox.Show(ConfigBase.Translation["Articulator.Facebow.BiteRegisterRequired"], ConfigBase.Translation["Articulator.Facebow.BiteRegisterRequired.Title"], MessageBoxButton.OK, MessageBoxImage.Error);
