@@ -225,6 +225,29 @@ namespace DentalProcessorControls.Tests
         }
 
         [Fact]
+        public void TracerPartOfANotAllowedTypeIsReportedAndNotAddedToTheJaw()
+        {
+            var folder = LibFolder("gothicarchtracer", "maker_parts");
+            foreach (var mesh in new[] { "tracer.stl", "crown.stl" })
+                File.WriteAllText(Path.Combine(folder, mesh), "");
+            var jaw = JawWith(t => t.GothicArchTracerID = "maker_parts");
+            var model = new GothicArchTracerModel
+            {
+                GothicArchTracerModelParts = new()
+                {
+                    new() { Filename = "tracer.stl", ToothPartTypeInXml = nameof(ToothPartType.ProstheticGothicArchTracerParts), UpperElseLowerJawInXML = "true" },
+                    new() { Filename = "crown.stl", ToothPartTypeInXml = nameof(ToothPartType.Crown), UpperElseLowerJawInXML = "true" },
+                }
+            };
+            var messages = new Messages();
+
+            new GothicArchTracerVisualizationService(uIService: messages).AddModelToViewer(model, new Scene(), jaw);
+
+            Assert.Equal(PromptImage.Warning, Assert.Single(messages.Shown));
+            Assert.Equal(ToothPartType.ProstheticGothicArchTracerParts, Assert.Single(jaw.AllParts).PartType);
+        }
+
+        [Fact]
         public void TracerMetaDataRoundTripsAndKeepsAnUnsetLimitUnset()
         {
             var service = new GothicArchTracerMetaDataService();
