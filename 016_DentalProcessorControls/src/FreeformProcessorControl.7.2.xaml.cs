@@ -267,10 +267,10 @@ namespace DentalProcessorControls
                                 x.SetMeshData_Int("AdaptGingivaToAllowInsertionOfPossibleThimbleCrownPartsDone", 1);
                                 x.Backup_StoreData(true);
                             } catch (Exception) {
-                                // Undo is attempted only when no backup ID is found. The
+                                // Undo is attempted only when a backup ID is found. The
                                 // exception, including a user break, is always rethrown to the
                                 // caller.
-                                if (x.Backup_FindBackupID() < 0) {
+                                if (x.Backup_FindBackupID() >= 0) {
                                     x.Backup_Undo();
                                 }
                                 throw;
