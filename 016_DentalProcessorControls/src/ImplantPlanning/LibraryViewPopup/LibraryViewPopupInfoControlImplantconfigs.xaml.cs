@@ -214,15 +214,11 @@ namespace DentalProcessorControls.ImplantPlanning.LibraryViewPopup
 
         public event EventHandler OnFirstNavigationButton;
 
-        /// <summary>
-        /// Invoke is called without a null check, so a handler must be subscribed before the button
-        /// can be clicked, or a NullReferenceException is thrown.
-        /// </summary>
-        private void FirstNavigationButton_Click(object sender, RoutedEventArgs e) => OnFirstNavigationButton.Invoke(sender, e);
+        private void FirstNavigationButton_Click(object sender, RoutedEventArgs e) => OnFirstNavigationButton?.Invoke(sender, e);
 
         public event EventHandler OnSecondNavigationButton;
 
-        private void SecondNavigationButton_Click(object sender, RoutedEventArgs e) => OnSecondNavigationButton.Invoke(sender, e);
+        private void SecondNavigationButton_Click(object sender, RoutedEventArgs e) => OnSecondNavigationButton?.Invoke(sender, e);
 
         public event PropertyChangedEventHandler PropertyChanged;
 
