@@ -258,13 +258,15 @@ public partial class ImplantPositioningProcessorControl : ImplantPlanningProcess
 		GetJaw().ImplantPlanningData.InvasivePartsOutsideOfDicomScanAcceptedByUser = invasivePartsOutsideOfDicomScans.Any();
 		m_processor.FinalizeAction();
 
+		var objectsToDisposeManually = ImplantLibraryManager.Instance.ObjectsToDisposeManually.ToList();
+
 		ShutDownImplantProcessorControl();
 		GetJaw().RaiseOnToothChanged(null, null, ToothChangedReason.ShowTeeth);
 
 		// Objects kept for manual disposal are disposed only after the control has been shut down.
-		if (ImplantLibraryManager.Instance.ObjectsToDisposeManually.Count > 0)
+		if (objectsToDisposeManually.Count > 0)
 		{
-			foreach (var implant in ImplantLibraryManager.Instance.ObjectsToDisposeManually)
+			foreach (var implant in objectsToDisposeManually)
 			{
 				implant.Dispose();
 			}
