@@ -79,9 +79,9 @@ namespace DentalProcessorControls
             // The freeform delta is not applied to the widgets while a rotation or a
             // prosthetic-widget drag is in progress. Otherwise the dragged widget would also be
             // shifted by the movement it is itself producing.
-            if (!RotationWidgetHelper.RotationOngoing && !ProstheticTranslationWidgetHelper.prostheticWidgetMovementOngoing)
+            if (RotationWidgetHelper?.RotationOngoing != true && !ProstheticTranslationWidgetHelper.prostheticWidgetMovementOngoing)
             {
-                RotationWidgetHelper.MoveWidgets(transformationMatrixToPrimaryViewer);
+                RotationWidgetHelper?.MoveWidgets(transformationMatrixToPrimaryViewer);
 
                 if (ProstheticTranslationWidgetHelper.m_prostheticTranslationWidget != null)
                 {
