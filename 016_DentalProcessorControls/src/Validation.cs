@@ -20,9 +20,8 @@ namespace DentalProcessorControls
 
 			if (value == null)
 				return ValidationResult.ValidResult;
-			// A boxed Nullable<double> arrives as either null or a boxed double, so this
-			// comparison does not match a boxed value.
-			if (value.GetType() == typeof(Nullable<double>))
+			// A boxed Nullable<double> arrives as either null or a boxed double.
+			if (value.GetType() == typeof(double))
 				return ValidationResult.ValidResult;
 			else if (value.GetType() == typeof(string))
 			{
