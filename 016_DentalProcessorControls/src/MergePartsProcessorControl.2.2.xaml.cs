@@ -258,15 +258,15 @@ namespace DentalProcessorControls
                             {
                                 m_errorOccured = true;
                                 List<FilenameWithDescription> errorList = new List<FilenameWithDescription>();
-                                errorList.Add(new FilenameWithDescription(ConfigBase.Translation["ErrorSavingFile"], ((IProcessor)m_processor).ProcessorException.ToString()));
-                                if (((IProcessor)m_processor).ProcessorException.Reasons != null)
+                                errorList.Add(new FilenameWithDescription(ConfigBase.Translation["ErrorSavingFile"], ((IProcessor)m_processor).ProcessorException?.ToString() ?? string.Empty));
+                                if (((IProcessor)m_processor).ProcessorException?.Reasons != null)
                                     foreach (string errorReason in ((IProcessor)m_processor).ProcessorException.Reasons)
                                         errorList.Add(new FilenameWithDescription(null, ConfigBase.Translation[errorReason]));
                                 dragFileList.SetFileList(errorList);
 
                                 UpdateFileListGroupBoxVisibility(errorList != null && errorList.Count > 0);
 
-                                ((IProcessor)m_processor).ProcessorException.ShowToothProcessorErrorToUser(false, ConfigBase.Translation["MergePartsProcessorErrorOccured"], Title, ApplicationSettings.MergePartsShowErrorMessageAsNotification);
+                                ((IProcessor)m_processor).ProcessorException?.ShowToothProcessorErrorToUser(false, ConfigBase.Translation["MergePartsProcessorErrorOccured"], Title, ApplicationSettings.MergePartsShowErrorMessageAsNotification);
                                 #region Select DONE page in Wizard when AutoFlow is enabled and an error occured.
                                 if (m_errorOccured.GetValueOrDefault(false) && IsInsideWizard && tiNextStep != null && tiNextStep.IsSelected)
                                 {
