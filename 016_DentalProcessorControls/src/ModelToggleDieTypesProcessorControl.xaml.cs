@@ -284,9 +284,12 @@ namespace DentalProcessorControls
 
                     t.ReconstructionType = ReconstructionType.None;
 
-                    // A single scan for the jaw is assigned without asking; otherwise the user
-                    // picks from the jaw's scans.
+                    // A single scan for the jaw is assigned without asking, none leaves the tooth
+                    // without a scan; otherwise the user picks from the jaw's scans.
                     switch(scanPartsByJaw[i].Count) {
+                        case 0:
+                            break;
+
                         case 1:
                             t.AddPart(scanPartsByJaw[i][0]);
                             break;
