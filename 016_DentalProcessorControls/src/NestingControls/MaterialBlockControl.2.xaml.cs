@@ -229,12 +229,14 @@ namespace DentalProcessorControls.NestingControls {
 			this.labelBlockMaterialColor.Visibility = (mb.MaterialColor != null && mb.MaterialColor != "" ? Visibility.Visible : Visibility.Collapsed);
 			this.header_labelBlockMaterialColor.Visibility = this.labelBlockMaterialColor.Visibility;
 			// These rows start collapsed in the XAML and are only made visible here.
-			if (this.IsExport && DentalData.Config.ApplicationSettings.Nesting3DExportShowCNCFilePath) {
-				if (!string.IsNullOrEmpty(mb.CNCFileNameIfExists)) {
-					this.header_labelCNCFile.Visibility = Visibility.Visible;
-					this.labelCNCFile.Visibility = Visibility.Visible;
-					this.labelCNCFile.Text = mb.CNCFileNameIfExists;
-				}
+			if (this.IsExport && DentalData.Config.ApplicationSettings.Nesting3DExportShowCNCFilePath && !string.IsNullOrEmpty(mb.CNCFileNameIfExists)) {
+				this.header_labelCNCFile.Visibility = Visibility.Visible;
+				this.labelCNCFile.Visibility = Visibility.Visible;
+				this.labelCNCFile.Text = mb.CNCFileNameIfExists;
+			} else {
+				this.header_labelCNCFile.Visibility = Visibility.Collapsed;
+				this.labelCNCFile.Visibility = Visibility.Collapsed;
+				this.labelCNCFile.Text = "";
 			}
 			// A missing descriptor is treated as one with a scale factor.
 			if (MaterialDescriptorInstance == null || MaterialDescriptorInstance.HasScaleFactor) {
