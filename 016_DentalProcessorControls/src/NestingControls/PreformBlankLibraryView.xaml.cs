@@ -359,7 +359,7 @@ namespace DentalProcessorControls.NestingControls {
                                        newMBCT = mbtd.FindColorByColorName (blankMaterialColorName2);
                                     if (newMBCT == null && ApplicationSettings.NestingAlwaysPreselectAColorIfMaterialColorListIsPresent) {
                                        // preselect colorliste hat Vorrang bzw wir wählen den ersten
-                                       if (mbtd.MaterialColorList.Count > 0) {
+                                       if (mbtd.MaterialColorList != null && mbtd.MaterialColorList.Count > 0) {
                                           newMBCT = mbtd.MaterialColorTypeMain;
                                        }
                                     }
