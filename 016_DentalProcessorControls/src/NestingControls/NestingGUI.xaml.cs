@@ -199,6 +199,10 @@ namespace DentalProcessorControls.NestingControls
                 Nesting.TemporaryDisableSceneMouseDownMoveAndUpEvents = false;
             }
             UnregisterToolWindow(dtw.Content.GetType());
+            if (dtw.Content is ControlHostDialog && (dtw.Content as ControlHostDialog).Control != null)
+            {
+                UnregisterToolWindow((dtw.Content as ControlHostDialog).Control.GetType());
+            }
             if (dtw.Control is ControlHostDialog)
             {
                 var cntrl1 = (dtw.Control as ControlHostDialog).HostedControl;
