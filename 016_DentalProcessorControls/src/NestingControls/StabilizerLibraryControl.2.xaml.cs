@@ -295,6 +295,11 @@ namespace DentalProcessorControls.NestingControls
                 }
                 catch (Exception)
                 {
+                    if (NewStabilizer != null)
+                    {
+                        NewStabilizer.Dispose();
+                        NewStabilizer = null;
+                    }
                     SolverenMessageBox.Show(ConfigBase.Translation["ErrorLoadingFile"] + ":" + filename);
                 }
             }
