@@ -216,14 +216,14 @@ namespace DentalProcessorControls.Ortho
             {
                 // When both jaws play, the step sizes are scaled by the ratio of the two slider
                 // ranges. With an upper max of 10 and a lower max of 5, f is 2, so the upper step
-                // becomes 0.005 and the lower step stays 0.01. A lower max of 0 makes f infinite
+                // stays 0.01 and the lower step becomes 0.005. A lower max of 0 makes f infinite
                 // or NaN.
                 double f = vsUpper.MaxSlider / vsLower.MaxSlider;
 
                 if (f > 1)
                 {
-                    _lowerStep = step;
-                    _upperStep = step / f;
+                    _upperStep = step;
+                    _lowerStep = step / f;
                 }
                 else
                 {
@@ -270,10 +270,7 @@ namespace DentalProcessorControls.Ortho
             //imitate a slide event
             if (AnimateUpperJaw == true)
             {
-                // The tick advances by the constant step, not by _upperStep or _lowerStep, so the
-                // per-jaw step sizes computed when playback starts do not affect how fast each
-                // slider moves.
-                double value = currValueUpper + step;
+                double value = currValueUpper + _upperStep;
 
                 // The slider wraps to 0 instead of stopping at the end, so playback loops. At 20
                 // ms per tick and 0.01 per tick, one stage takes 2 seconds, and a slider max of 0
@@ -286,7 +283,7 @@ namespace DentalProcessorControls.Ortho
 
             if (AnimateLowerJaw == true)
             {
-                double value = currValueLower + step;
+                double value = currValueLower + _lowerStep;
 
                 if (value >= vsLower.MaxSlider) currValueLower = 0;
                 else currValueLower = value;
