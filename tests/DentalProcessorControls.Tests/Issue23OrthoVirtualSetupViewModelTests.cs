@@ -64,5 +64,18 @@ namespace DentalProcessorControls.Tests
             Assert.Equal(ToothAlignmentEngine.COMPREHENSIVE, jaw.RxFormDataModel.RxForm.SolverenArtRx.General.AlignmentEngine);
             Assert.Equal(new[] { ToothAlignmentEngine.COMPREHENSIVE }, raised);
         }
+
+        [Fact]
+        public void FiposEngineSelection_WithoutJawTheChosenEngineIsKeptAndRaised()
+        {
+            var viewModel = new FiposEngineSelectionViewModel(null);
+            var raised = new List<ToothAlignmentEngine>();
+            viewModel.OnFiposEngineChanged += raised.Add;
+
+            viewModel.SelectedFiposEngine = ToothAlignmentEngine.GO;
+
+            Assert.Equal(ToothAlignmentEngine.GO, viewModel.SelectedFiposEngine);
+            Assert.Equal(new[] { ToothAlignmentEngine.GO }, raised);
+        }
     }
 }
