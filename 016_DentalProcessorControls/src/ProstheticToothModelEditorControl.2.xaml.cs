@@ -319,10 +319,7 @@ namespace DentalProcessorControls
                         }
                         else
                         {
-                            neededToothPartsNotPresent = true;
-                            // Both branches above also set the flag, so reaching this point with a
-                            // library model still leads to the discard prompt; the translated path
-                            // is kept in this list.
+                            // The translated path of a valid library model is kept in this list.
                             dontDeleteMeshFilesInTheseLibraryDirectoryNames.Add(shouldbelibdir);
                         }
                     }
