@@ -82,11 +82,9 @@ public sealed class AssignAIDesignStatusViewModelResult : IDisposable
 		// Models that settle before this call cannot trigger OnAllInitialized while Count is 0,
 		// so the settled counter is checked here once Count is set.
 		Interlocked.Exchange(ref _expectedCount, _treatmentAIDesignStatusViewModels.Count);
-		if (_expectedCount > 0 && Volatile.Read(ref _initializeCallsSettled) == _expectedCount
-			&& Interlocked.CompareExchange(ref _allInitializedRaised, 1, 0) == 0)
+		if (_expectedCount > 0 && Volatile.Read(ref _initializeCallsSettled) == _expectedCount)
 		{
-			EmitLogAndStatistics();
-			this.OnAllInitialized?.Invoke(this, EventArgs.Empty);
+			RaiseOnAllInitializedOnce();
 		}
 	}
 
@@ -129,14 +127,26 @@ public sealed class AssignAIDesignStatusViewModelResult : IDisposable
 		}
 
 		// Interlocked.Increment returns a distinct value per call, so exactly one call sees the
-		// final count and raises the event.
-		bool finalCountOfInitialized = Interlocked.Increment(ref _initializeCallsSettled) == this.Count
-			&& Interlocked.CompareExchange(ref _allInitializedRaised, 1, 0) == 0;
+		// final count and raises the event, unless FinishAssignment already did.
+		bool finalCountOfInitialized = Interlocked.Increment(ref _initializeCallsSettled) == this.Count;
 		if (finalCountOfInitialized)
 		{
-			EmitLogAndStatistics();
-			this.OnAllInitialized?.Invoke(this, EventArgs.Empty);
+			RaiseOnAllInitializedOnce();
 		}
+	}
+
+	/// <summary>
+	/// The last model settling and FinishAssignment can both see the final count; the statistics
+	/// and OnAllInitialized go out only for the first of them.
+	/// </summary>
+	private void RaiseOnAllInitializedOnce()
+	{
+		if (Interlocked.CompareExchange(ref _allInitializedRaised, 1, 0) != 0)
+		{
+			return;
+		}
+		EmitLogAndStatistics();
+		this.OnAllInitialized?.Invoke(this, EventArgs.Empty);
 	}
 
 	/// <summary>

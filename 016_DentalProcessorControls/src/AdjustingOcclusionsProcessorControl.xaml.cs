@@ -364,7 +364,7 @@ namespace DentalProcessorControls
                 // Teeth without a part to modify are not counted. Auto adjust stays
                 // enabled if at least one applicable tooth is neither an implant superstructure
                 // nor gum.
-                buttonAutoAdjust.IsEnabled = m_processor.ApplicableTeeth.Count(t => m_processor.GetPartToModify(t) != null && m_processor.GetPartToModify(t).PartType != ToothPartType.ImplantSuperstructure && m_processor.GetPartToModify(t).PartType != ToothPartType.Gum) > 0; //autoadjust is not active for implant superstructure and gum
+                buttonAutoAdjust.IsEnabled = m_processor.ApplicableTeeth.Count(t => m_processor.GetPartToModify(t) is ToothPart part && part.PartType != ToothPartType.ImplantSuperstructure && part.PartType != ToothPartType.Gum) > 0; //autoadjust is not active for implant superstructure and gum
 
                 // The automatic run is queued at Input priority, so it starts after the control
                 // has finished preparing and is shown. Accept stays disabled until

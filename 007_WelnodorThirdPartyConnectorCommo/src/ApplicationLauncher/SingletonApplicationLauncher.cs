@@ -125,12 +125,12 @@ public class SingletonApplicationLauncher {
             // Processes whose main module cannot be read, or whose file name is null or empty,
             // are skipped. Any other exception discards the whole result and yields an empty list,
             // which EnsureServiceProcessIsRunningCore reads as nothing running.
-            return processes.Where(p => !string.IsNullOrEmpty(TryGetMainModuleFileName(p)))
-                            .Select(p => new RunningInstance {
+            return processes.Select(p => new RunningInstance {
                                 Path = TryGetMainModuleFileName(p),
                                 Process = p,
                                 ProcessId = p.Id,
                             })
+                            .Where(i => !string.IsNullOrEmpty(i.Path))
                             .ToList();
         } catch (Exception ex) {
             ErrorReporting.HandleException(ex);
@@ -147,12 +147,12 @@ public class SingletonApplicationLauncher {
         try {
             var processes = Process.GetProcessesByName(_processName);
             return processes
-                   .Where(p => !string.IsNullOrEmpty(TryGetMainModuleFileName(p)) && !TryGetMainModuleFileName(p).Equals(_applicationPath, StringComparison.OrdinalIgnoreCase))
                    .Select(p => new RunningInstance {
                         Path = TryGetMainModuleFileName(p),
                         Process = p,
                         ProcessId = p.Id,
                     })
+                   .Where(i => !string.IsNullOrEmpty(i.Path) && !i.Path.Equals(_applicationPath, StringComparison.OrdinalIgnoreCase))
                    .ToList();
         } catch (Exception ex) {
             ErrorReporting.HandleException(ex);

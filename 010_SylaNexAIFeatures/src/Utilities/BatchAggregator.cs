@@ -111,7 +111,7 @@ public class BatchAggregator<TRequest, TResponse> : IAsyncDisposable
             using var cts = new CancellationTokenSource();
 
             // Link cancellation tokens
-            List<CancellationToken> tokens = [.. batch.Select( b => b.CancellationToken ).Where( ct => ct.CanBeCanceled && batch.All( b => b.CancellationToken.CanBeCanceled ) ).Distinct()];
+            List<CancellationToken> tokens = batch.All( b => b.CancellationToken.CanBeCanceled ) ? [.. batch.Select( b => b.CancellationToken ).Distinct()] : [];
             // The work is cancelled only after every distinct cancellable token fires. For
             // example, two requests on token A and one on B cancel only once both A and B fire.
             // With no cancellable tokens, or if any request's token cannot be cancelled, it never
