@@ -65,9 +65,9 @@ namespace DentalProcessorControls
         }
 
         /// <summary>
-        /// ShowSaveChangesDialog: Returns true only after a Yes answer and the accept. For No, and
-        /// also when there is nothing to save, it already calls base.Reject itself and returns
-        /// false, so the caller must not reject a second time.
+        /// ShowSaveChangesDialog: Returns true after a Yes answer and the accept, after No, and
+        /// also when there is nothing to save. The caller then does the reject itself. False is
+        /// returned only when the user cancels.
         /// </summary>
         private async System.Threading.Tasks.Task<bool> ShowSaveChangesDialog()
         {
@@ -83,16 +83,14 @@ namespace DentalProcessorControls
                         await OnAccept(new DentalHelperLib.OnDeactivatingEventArgs());
                         return true;
                     case MessageBoxResult.No:
-                        base.Reject();
-                        return false;
+                        return true;
                     // Cancel or closing the box keeps the editor open. Nothing is rejected and
                     // false is returned.
                     default:
                         return false;
                 }
             }
-            base.Reject();
-            return false;
+            return true;
         }
 
         /// <summary>
