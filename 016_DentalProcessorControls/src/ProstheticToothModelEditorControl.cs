@@ -87,6 +87,8 @@ namespace DentalProcessorControls
                        m_CurrentSet.UniqueIdentifier != UniqueIdentifier ||
                        m_CurrentSet.CompatibleWith.Except(CompatibleWith)
                            .ToList().Count > 0 ||
+                       CompatibleWith.Except(m_CurrentSet.CompatibleWith)
+                           .ToList().Count > 0 ||
                        m_CurrentSet.Teeth != Teeth ||
                        m_CurrentSet.Version != Version ||
                        (m_CurrentSet.TeethRequireMachining ?? false) !=
