@@ -189,6 +189,7 @@ namespace DentalProcessorControls
                         || ArePlanesEqualOrBothInvalid(m_CurrentSet.OcclusalPlane, OcclusalPlane) == false
                         || m_CurrentSet.UniqueIdentifier != UniqueIdentifier
                         || m_CurrentSet.CompatibleWith.Except(CompatibleWith).ToList().Count > 0
+                        || CompatibleWith.Except(m_CurrentSet.CompatibleWith).ToList().Count > 0
                         || m_CurrentSet.Teeth != Teeth
                         || m_CurrentSet.Version != Version
                         || m_CurrentSet.TeethRequireMachining.GetValueOrDefault(false) != TeethRequireMachining.GetValueOrDefault(false))
@@ -203,8 +204,8 @@ namespace DentalProcessorControls
 
                         // Two NaN distances still compare unequal with !=, so the IsNaN comparison
                         // keeps a pair of unset distances from counting as a change.
-                        if (posteriorSet.Distance3436 != Distance3436 && double.IsNaN(posteriorSet.Distance3436) != double.IsNaN(Distance3436) ||
-                            posteriorSet.Distance4446 != Distance4446 && double.IsNaN(posteriorSet.Distance4446) != double.IsNaN(Distance4446) ||
+                        if (posteriorSet.Distance3436 != Distance3436 && !(double.IsNaN(posteriorSet.Distance3436) && double.IsNaN(Distance3436)) ||
+                            posteriorSet.Distance4446 != Distance4446 && !(double.IsNaN(posteriorSet.Distance4446) && double.IsNaN(Distance4446)) ||
                             ArePlanesEqualOrBothInvalid(posteriorSet.FinalSetupPlaneLeft, FinalSetupPlaneLeft) == false ||
                             ArePlanesEqualOrBothInvalid(posteriorSet.FinalSetupPlaneRight, FinalSetupPlaneRight) == false)
                         {
@@ -218,7 +219,7 @@ namespace DentalProcessorControls
 
                         // Same NaN handling as for the posterior distances: two unset values do
                         // not count as a change.
-                        if (anteriorUpperSet.Distance1323 != Distance1323 && double.IsNaN(anteriorUpperSet.Distance1323) != double.IsNaN(Distance1323))
+                        if (anteriorUpperSet.Distance1323 != Distance1323 && !(double.IsNaN(anteriorUpperSet.Distance1323) && double.IsNaN(Distance1323)))
                         {
                             // If a property specific to this type of set changed we can skip further tests because the set is modified already.
                             return true;
