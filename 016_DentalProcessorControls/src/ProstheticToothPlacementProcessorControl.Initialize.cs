@@ -450,7 +450,7 @@ namespace DentalProcessorControls
                             posteriorLeft = _posteriorOptLeft;
 
                         if (posteriorRight == null)
-                            posteriorRight = _posteriorOptLeft;
+                            posteriorRight = _posteriorOptRight;
                     }
                 }
 
