@@ -547,9 +547,16 @@ namespace DentalProcessorControls
 
         #region Apply Butto
 
-        private void BoneReductionProfileDrawManuallyApplyButton_OnClick(object sender, RoutedEventArgs e)
+        private async void BoneReductionProfileDrawManuallyApplyButton_OnClick(object sender, RoutedEventArgs e)
         {
-            RunReduction();
+            try
+            {
+                await RunReduction();
+            }
+            finally
+            {
+                IsUiLocked = false;
+            }
         }
 
         private void BoneReductionProfileDiscardAllButton_OnClick(object sender, RoutedEventArgs e)
@@ -839,7 +846,7 @@ namespace DentalProcessorControls
 
         private void ShowMoreToggledOff(object sender, RoutedEventArgs e)
         {
-            ShowMorePopup!.Close();
+            ShowMorePopup?.Close();
         }
         
         /// <summary>
