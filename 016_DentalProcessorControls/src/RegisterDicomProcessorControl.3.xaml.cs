@@ -113,7 +113,6 @@ namespace DentalProcessorControls
          }
          catch (UserBreakException ube)
          {
-            throw ube;
          }
       }
 
