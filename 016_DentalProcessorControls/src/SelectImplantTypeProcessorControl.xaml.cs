@@ -117,6 +117,7 @@ namespace DentalProcessorControls
             ImplantTypeSelectionComboBox.SelectedItem = lastTakenAgainstSafetyCriticalAbutment != null ? (ImplantType)lastTakenAgainstSafetyCriticalAbutment : CurrentTooth.ImplantType;
 
 
+            bool? usePonticChoiceBefore = m_processor.m_UsePonticForImplantTypeNone;
             m_processor.m_UsePonticForImplantTypeNoneDetectedOnLastStart = null;
             cbNoneIsPonticType.IsChecked = null;
             // The order matters: a Custom tooth with a pontic key counts as no pontic, unless it
@@ -155,8 +156,8 @@ namespace DentalProcessorControls
             }
             // A choice already stored in the processor, for example from an earlier visit, wins
             // over the detection above.
-            if (m_processor.m_UsePonticForImplantTypeNone != null)
-                cbNoneIsPonticType.IsChecked = m_processor.m_UsePonticForImplantTypeNone;
+            if (usePonticChoiceBefore != null)
+                cbNoneIsPonticType.IsChecked = usePonticChoiceBefore;
 
 
             UpdateControlState();  // taken many times above, but needed for visibility of warning message. Automatically used 1x on GoBack etc., but that's outside the AcceptButtonCommand handler...
@@ -416,7 +417,8 @@ namespace DentalProcessorControls
                 return;
             // Setting IsChecked to true or false in code also raises this handler. The assignments
             // in PrepareControlAction therefore overwrite the processor's choice whenever the box
-            // is visible. Setting it to null raises Indeterminate, which is not handled.
+            // is visible, so that method keeps the earlier choice and sets it again at its end.
+            // Setting it to null raises Indeterminate, which is not handled.
             if (cbNoneIsPonticType.Visibility == Visibility.Visible)
                 m_processor.m_UsePonticForImplantTypeNone = cbNoneIsPonticType.IsChecked;
             UpdateControlState();  // taken many times above, but needed for visibility of warning message. Automatically used 1x on GoBack etc., but that's outside the AcceptButtonCommand handler...
