@@ -226,7 +226,7 @@ namespace DentalProcessorControls
         }
 
         /// <summary>
-        /// Runs only in timer mode. It re-runs marking mode 1, the same mode as the lingual button,
+        /// Runs only in timer mode. It re-runs marking mode 0, the same mode as the thickness button,
         /// and re-enables the accept buttons that drag start disabled. Without timer mode, slider
         /// changes do not re-mark.
         /// </summary>
@@ -234,7 +234,7 @@ namespace DentalProcessorControls
         {
             if (Config.ApplicationSettings.ShrinkProcessorPartialShrinkSelectIsValueChangedRaisedByTimerToAvoidInputLag)
             {
-                AutoApplyNonShrinkLabels(1);
+                AutoApplyNonShrinkLabels(0);
                 if (this.SelectionChanged != null) { this.SelectionChanged(); }
                 
                 ExecuteEnableOrDisableAcceptButtonsOfParentControlCommand(true);
