@@ -351,6 +351,7 @@ namespace DentalProcessorControls.SmileDesign
             ReferencePointNames = new List<string>();
             _active = true;
             _stepIndex = 0;
+            conditions.Clear();
             _ui.HelperButtonsPanel.Visibility = Visibility.Hidden;
             _ui.BackNextHelper.Visibility = Visibility.Hidden;
             _ui.HelperPlacementSchemeStepPanel.Visibility = Visibility.Visible;
@@ -369,8 +370,8 @@ namespace DentalProcessorControls.SmileDesign
         public void Next()
         {
             // Skips every step whose Condition has not been fulfilled; a step with an empty
-            // Condition always runs. Conditions are only ever added, so one fulfilled in an
-            // earlier run still holds when Start is called again.
+            // Condition always runs. Start clears the conditions, so each run begins with none
+            // fulfilled.
             while (_stepIndex < Steps.Count &&
                    !string.IsNullOrEmpty(Steps[_stepIndex].Condition) &&
                    !IsConditionFulfilled(Steps[_stepIndex].Condition))
@@ -437,6 +438,7 @@ namespace DentalProcessorControls.SmileDesign
             if (Steps != null && _stepIndex < Steps.Count)
                 Steps[_stepIndex].Cancel();
             _ui.HelperPlacementSchemeStepPanel.Visibility = Visibility.Hidden;
+            _ui.HelperButtonsPanel.Visibility = Visibility.Visible;
             _ui.BackNextHelper.Visibility = Visibility.Visible;
             _ui.HelperTabExpander.Visibility = Visibility.Visible;
             if (ReferencePoints != null)
