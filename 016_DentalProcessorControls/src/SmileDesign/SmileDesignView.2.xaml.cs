@@ -84,6 +84,7 @@ namespace DentalProcessorControls.SmileDesign
                         try
                         {
                             transform = DetectionContext.GetAlignmentMatrix();
+                            break;
                         }
                         catch (ImageFeatureException)
                         {
@@ -630,7 +631,7 @@ namespace DentalProcessorControls.SmileDesign
             var transform = VisualTreeHelper.GetDpi(Application.Current.MainWindow);
             // The secondary pane takes this control's width plus half of what remains in the main
             // window, e.g. 1000 of 1600 gives 1000 + 300 = 1300, a ratio of about 0.81.
-            var secondaryMargin = window.ActualWidth * transform.DpiScaleX;
+            var secondaryMargin = this.ActualWidth * transform.DpiScaleX;
             var mainWindowActual = _mainwindow.ActualWidth * transform.DpiScaleX;
             var secondaryWidth = mainWindowActual - secondaryMargin;
             secondaryWidth /= 2;
