@@ -350,12 +350,12 @@ namespace DentalProcessorControls.SmileDesign
                 if (axisOcclusal.isNaN_Or_Infinity || axisOcclusal.isZeroVector) continue;
                 var opartOfInterest = parent.GetSecondary(item);
                 if (null == opartOfInterest) continue;
-                var direction2 = tp.AxisOcclusal;
+                var direction2 = axisOcclusal;
                 // A part is hidden when its occlusal axis points within roughly 37 degrees of the
                 // view direction (dot product of at least 0.8 against the unit view direction), so
-                // parts facing the camera that way stop blocking the view. This uses
-                // tp.AxisOcclusal directly, not the fallback axis computed above, so the dot
-                // product carries the part's own axis length.
+                // parts facing the camera that way stop blocking the view. This uses the axis
+                // computed above, which falls back to the teeth when the part's own axis is
+                // unusable.
                 opartOfInterest.Visible = direction2.Dot(direction1) < 0.8;
             }
         }
