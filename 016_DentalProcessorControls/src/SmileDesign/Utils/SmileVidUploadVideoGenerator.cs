@@ -165,17 +165,20 @@ internal class SmileVidUploadVideoGenerator : ISmileVidUploadVideoGenerator, IDi
             if (!TryGetDataToUpload(uploadAndGenerateParams.ToothSetupParameter, out uploadData) || uploadData is null)
             {
                 ErrorReporting.AddSessionEventForDentalCADRPC($"SmileVid.UploadAndGenerateAsync.TryGetDataToUploadFailed(PatientIdForBackend=\"{PatientIdForBackend}\")", requestReason: requestReason?.ToSessionEventString());
+                UploadAndGenerateFailed?.Invoke(this, EventArgs.Empty);
                 return;
             }
         }
         catch (UserBreakException e)
         {
             ErrorReporting.AddSessionEvent($"SmileVidUploadVideoGeneratorCopySceneAndJawCancelled(exceptionMessage={e.Message})");
+            UploadAndGenerateFailed?.Invoke(this, EventArgs.Empty);
             return;
         }
         catch (Exception e)
         {
             ErrorReporting.HandleException(e);
+            UploadAndGenerateFailed?.Invoke(this, EventArgs.Empty);
             return;
         }
 
@@ -207,7 +210,21 @@ internal class SmileVidUploadVideoGenerator : ISmileVidUploadVideoGenerator, IDi
         // The generator is pointed at the copies, so later edits to the live jaw do not change
         // what is uploaded.
         SmileVidGenerator.Instance.Configure(_jawDuplicate, _sceneDuplicate, SmileVidGenerator.GetOrGenerateBackendPatientIdForJaw(_jawDuplicate as Jaw));
-        bool uploadToothSetupResult = await StartUploadAsync(authContext, requestReason);
+        bool uploadToothSetupResult;
+        try
+        {
+            uploadToothSetupResult = await StartUploadAsync(authContext, requestReason);
+        }
+        catch (OperationCanceledException e)
+        {
+            ErrorReporting.AddSessionEvent($"SmileVidUploadVideoGeneratorUploadCancelled(exceptionMessage={e.Message})");
+            uploadToothSetupResult = false;
+        }
+        catch (Exception e)
+        {
+            ErrorReporting.HandleException(e);
+            uploadToothSetupResult = false;
+        }
         if (!uploadToothSetupResult)
         {
             ErrorReporting.AddSessionEventForDentalCADRPC($"SmileVid.UploadAndGenerateAsync.FailedAfterStartUploadAsync({sessionPrefixString})", requestReason: requestReason?.ToSessionEventString());
