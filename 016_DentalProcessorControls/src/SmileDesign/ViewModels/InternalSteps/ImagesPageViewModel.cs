@@ -1021,6 +1021,10 @@ public class ImagesPageViewModel : WizardStepBase
 	public static void ScaleImages(Vec3 eyeLeftLocation, Vec3 eyeRightLocation, Image2DPart smile, Image2DPart retracted)
 	{
 		double length = (eyeLeftLocation - eyeRightLocation).Length;
+		if (double.IsNaN(length))
+		{
+			return;
+		}
 		// The factor maps the measured eye distance onto 65. Example: eyes 130 units apart give
 		// 0.5, eyes 32.5 apart give 2.0.
 		double num = 65.0 / length;
