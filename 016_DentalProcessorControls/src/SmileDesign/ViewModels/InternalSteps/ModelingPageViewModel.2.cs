@@ -92,7 +92,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             backupLockViewOrientation = LockViewOrientation;
             if (Scene != null && Scene.Camera.GetViewMode() == ViewerCamera.ViewMode.Free)
             {
-                this.LockViewOrientation = false; // free camera movements are confusing during critical steps
+                this.LockViewOrientation = true; // free camera movements are confusing during critical steps
             }
         }
         
