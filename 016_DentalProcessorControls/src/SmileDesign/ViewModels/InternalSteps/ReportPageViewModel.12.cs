@@ -295,7 +295,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             {
                 // Every exception is logged as a session event and none is rethrown.
                 ErrorReporting.AddSessionEvent("SmileCreator.ReportPageViewModel.SubmitObjectsToCloudBackend.Error(Exception=" + ex.Message + ")");
-                if (ExceptionHelper.IsOperationCancelledExceptionOrSimilarCause(ex, false))
+                if (!ExceptionHelper.IsOperationCancelledExceptionOrSimilarCause(ex, false))
                 {
                     ErrorReporting.HandleException(new Exception("SmileCreator.ReportPageViewModel.SubmitObjectsToCloudBackend.Error", ex));
                 }
