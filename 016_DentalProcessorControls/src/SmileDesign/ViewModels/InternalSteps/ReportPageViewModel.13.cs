@@ -141,7 +141,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 			catch (Exception ex)
 			{
 				ErrorReporting.AddSessionEvent("SmileCreator.ReportPageViewModel.SubmitObjectsToCloudBackend.Error(Exception=" + ex.Message + ")");
-				if (ExceptionHelper.IsOperationCancelledExceptionOrSimilarCause(ex, false))
+				if (!ExceptionHelper.IsOperationCancelledExceptionOrSimilarCause(ex, false))
 				{
 					ErrorReporting.HandleException(new Exception("SmileCreator.ReportPageViewModel.SubmitObjectsToCloudBackend.Error", ex));
 				}
