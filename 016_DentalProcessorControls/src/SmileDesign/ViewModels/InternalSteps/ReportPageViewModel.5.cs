@@ -214,7 +214,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                     OutlineWithRetracted = _contentGenerator.GetImageSource([ReportResourceType.OutlineWithRetracted]),
                     Orientation = SelectedOrientation,
                     MouthRetractedWithOutline = _contentGenerator.GetImageSource([ReportResourceType.MouthRetractedWithOutline, ReportResourceType.MouthPreview]),
-                    MouthPreview = _model.RetractedImage != null && _model.SmileImage != null ? _contentGenerator.GetImageSource([ReportResourceType.MouthPreview]) : null,
+                    MouthPreview = includeCloseUp && includeSmile ? _contentGenerator.GetImageSource([ReportResourceType.MouthPreview]) : null,
                     ShowCloseUp = includeClosUpAndSmile,
                     ShowMeasurementsTable = resto_available,
                 };
