@@ -381,7 +381,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 
                 if (ShowOcclusalColorMapDoctorReport)
                 {
-                    using var control = GetDistanceToAntagonistsControl(IDistanceToAntagonistVisualizationMode.FractionToAntagonistAreaStatistics);
+                    var control = GetDistanceToAntagonistsControl(IDistanceToAntagonistVisualizationMode.FractionToAntagonistAreaStatistics);
                     ocTable.Cells.Add(new TableContentViewModel.Cell(0, 5, control, 6, 1, alignment: HorizontalAlignment.Center));
                 }
 
