@@ -829,6 +829,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             set
             {
                 SetReportPages(ref _smileDesignPages, value);
+                RaisePropertyChanged(nameof(SmileDesignPages));
             }
         }
 
@@ -838,6 +839,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             set
             {
                 SetReportPages(ref _patientReportPages, value);
+                RaisePropertyChanged(nameof(PatientReportPages));
             }
         }
 
@@ -847,6 +849,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             set
             {
                 SetReportPages(ref _doctorReportPages, value);
+                RaisePropertyChanged(nameof(DoctorReportPages));
             }
         }
 
