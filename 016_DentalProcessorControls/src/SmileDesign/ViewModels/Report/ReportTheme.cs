@@ -26,7 +26,7 @@ public class ReportTheme
             Foreground = Colors.Black,
             PrimaryColor = Color.FromRgb(71, 58, 109),
             SecondaryColor = Color.FromRgb(238, 137, 95),
-            Logo = fileExists ? new BitmapImage(new System.Uri(logoPath)) : new BitmapImage(),
+            Logo = fileExists ? new BitmapImage(new System.Uri(Path.GetFullPath(logoPath))) : new BitmapImage(),
         };
     }
 
@@ -39,7 +39,7 @@ public class ReportTheme
             Foreground = Color.FromRgb(239, 239, 239),
             SecondaryColor = Color.FromRgb(71, 58, 109),
             PrimaryColor = Color.FromRgb(238, 137, 95),
-            Logo = fileExists ? new BitmapImage(new System.Uri(logoPath)) : new BitmapImage(),
+            Logo = fileExists ? new BitmapImage(new System.Uri(Path.GetFullPath(logoPath))) : new BitmapImage(),
         };
     }
 }
