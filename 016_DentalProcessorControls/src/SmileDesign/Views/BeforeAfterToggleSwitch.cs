@@ -40,7 +40,12 @@ namespace DentalProcessorControls.SmileDesign.Views
                typeof(bool),
                typeof(BeforeAfterToggleSwitch),
                new FrameworkPropertyMetadata(false,
-                   FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                   FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnIsCheckedChanged));
+
+        private static void OnIsCheckedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((BeforeAfterToggleSwitch)d).IsToggleButtonChecked = (bool)e.NewValue;
+        }
 
         public bool IsChecked
         {
