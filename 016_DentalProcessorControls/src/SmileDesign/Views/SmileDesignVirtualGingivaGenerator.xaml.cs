@@ -259,6 +259,12 @@ public partial class SmileDesignVirtualGingivaGenerator : UserControl, INotifyPr
     public void Activate()
     {
         _IsActive = true;
+        if (GenerateGingivaTimer == null)
+        {
+            GenerateGingivaTimer = new DispatcherTimerWithStopEvent();
+            GenerateGingivaTimer.Tick += GingivaGenerationTimerTick;
+            GenerateGingivaTimer.OnStop += GingivaGenerationTimerOnStop;
+        }
         // Resets the field without raising PropertyChanged. Only the switch to Lower below
         // notifies.
         _generationMode = GingivaGenerationMode.Upper;
@@ -622,6 +628,8 @@ public partial class SmileDesignVirtualGingivaGenerator : UserControl, INotifyPr
         Vec3 axisUp = model.DefaultViewMatrix.GetColumn3(1);
         Vec3 axisZ = model.DefaultViewMatrix.GetColumn3(2);
         ToothPart waxupBottom = GenerateWaxupBottom(isUpper, false, toothParts, axisRight, axisUp, axisZ);
+        if (waxupBottom == null)
+            return;
 
         if (VirtualWaxUpBaseProcessor == null)
         {
