@@ -47,7 +47,7 @@ public partial class SmileVidPostprocessingSettingsView: UserControl
             // Checks the whole box text with the new input added at its end, whatever the caret
             // position. A digit must come first, e.g. "3.5" passes under a culture whose separator
             // is "." while ".5" does not.
-            e.Handled = !new Regex(@"\A[0-9]+" + CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + @"?[0-9]*\Z").IsMatch(tb.Text + e.Text);
+            e.Handled = !new Regex(@"\A[0-9]+" + Regex.Escape(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator) + @"?[0-9]*\Z").IsMatch(tb.Text + e.Text);
         }
     }
 
@@ -56,7 +56,7 @@ public partial class SmileVidPostprocessingSettingsView: UserControl
         if (e.DataObject.GetDataPresent(typeof(string)))
         {
             string text = (string)e.DataObject.GetData(typeof(string));
-            if (!string.IsNullOrWhiteSpace(text) && !new Regex(@"\A[0-9]+" + CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + @"?[0-9]*\Z").IsMatch(text))
+            if (!string.IsNullOrWhiteSpace(text) && !new Regex(@"\A[0-9]+" + Regex.Escape(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator) + @"?[0-9]*\Z").IsMatch(text))
             {
                 e.CancelCommand();
                 return;
