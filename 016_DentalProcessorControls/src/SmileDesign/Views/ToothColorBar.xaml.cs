@@ -645,8 +645,9 @@ namespace DentalProcessorControls.SmileDesign.Views
             // This can take some time to load first time.
             var baseImage = RenderColorPickerImage();
             using (var outStream = new MemoryStream(ImageHelper.ToByteArray(baseImage)))
+            using (var streamImage = new Bitmap(outStream))
             {
-                _colorPickerImage = new Bitmap(outStream);
+                _colorPickerImage = new Bitmap(streamImage);
             }
             // The same rendered image serves as the canvas background and the lookup bitmap, so
             // the colour under a pin is the colour that was matched.
