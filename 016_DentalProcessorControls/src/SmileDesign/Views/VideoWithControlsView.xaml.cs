@@ -30,6 +30,11 @@ public partial class VideoWithControlsView : UserControl, IDisposable, IVideoWit
     /// </summary>
     private bool _isDraggingVideoSlider;
 
+    /// <summary>
+    /// While true, the slider value is being set from the playback position and must not seek.
+    /// </summary>
+    private bool _isUpdatingSliderFromPlayback;
+
     public VideoWithControlsView()
     {
         InitializeComponent();
@@ -203,7 +208,9 @@ public partial class VideoWithControlsView : UserControl, IDisposable, IVideoWit
         }
         else
         {
+            _isUpdatingSliderFromPlayback = true;
             VideoPositionSlider.Value = VideoElement.Position.TotalMilliseconds;
+            _isUpdatingSliderFromPlayback = false;
         }
     }
 
@@ -293,8 +300,8 @@ public partial class VideoWithControlsView : UserControl, IDisposable, IVideoWit
         var timeSpan = TimeSpan.FromMilliseconds(e.NewValue);
         VideoPositionText.Text = timeSpan.ToString(@"m\:ss");
 
-        // While dragging, the timer does the seeking.
-        if (_isDraggingVideoSlider)
+        // While dragging, the timer does the seeking. Values set from playback need no seek.
+        if (_isDraggingVideoSlider || _isUpdatingSliderFromPlayback)
         {
             return;
         }
