@@ -509,6 +509,9 @@ namespace DentalProcessorControls.SmileDesign.VisualSetups
             SDDrawMode = SDDrawMode,
             REDrawMode = REDrawMode,
             ForceUpdateOfValueSettingsRenderEffects = ForceUpdateOfValueSettingsRenderEffects,
+            AreCustomViewButtonsEnabled = AreCustomViewButtonsEnabled,
+            AreDefaultViewButtonsEnabled = AreDefaultViewButtonsEnabled,
+            DrawToImageEnforceClearColorAlphaToZero = DrawToImageEnforceClearColorAlphaToZero,
         };
 
         #region IDisposable
