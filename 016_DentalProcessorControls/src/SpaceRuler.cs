@@ -186,7 +186,7 @@ namespace DentalProcessorControls
             IMeasurableSecondarySceneView msv = MeasurableSceneViews().FirstOrDefault((IMeasurableSecondarySceneView v) =>
             {
                 ImplantPlanningViewControl ipvc = v as ImplantPlanningViewControl;
-                return ipvc != null && ImplantPlanningViewTypeCollection.Panoramics.Contains(ipvc.ImplantPlanningView.ImplantPlanningViewType);
+                return ipvc != null && ipvc.ImplantPlanningView != null && ImplantPlanningViewTypeCollection.Panoramics.Contains(ipvc.ImplantPlanningView.ImplantPlanningViewType);
             }
             );
 
