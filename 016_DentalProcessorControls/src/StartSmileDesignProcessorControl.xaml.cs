@@ -92,8 +92,11 @@ namespace DentalProcessorControls
                 // The group box that holds the start button is collapsed above, so its content is
                 // moved into the single-row grid; left in place, the start button would be hidden
                 // along with the group box.
-                StartSmileDesignGrid.Children.Remove(StartSmileDesignContent);
-                SDUniformGrid.Children.Add(StartSmileDesignContent);
+                if (StartSmileDesignContent.Parent != SDUniformGrid)
+                {
+                    StartSmileDesignGrid.Children.Remove(StartSmileDesignContent);
+                    SDUniformGrid.Children.Add(StartSmileDesignContent);
+                }
             }
             else
             {
@@ -268,7 +271,10 @@ namespace DentalProcessorControls
             _toolWindow = await dentalCADWindow.ShowSmileDesign(false, initialState);
 
             if (_toolWindow == null)
+            {
+                SDStack.Visibility = Visibility.Visible;
                 return;
+            }
 
             triedToStartSmileCreatorFromHere = true;
             SolverenAppInfo.StatisticsLogUsage("SmileCreator.FromMainWizard");
@@ -507,11 +513,12 @@ namespace DentalProcessorControls
             return SmileDesignUtils.ContainsDropableData(loadableFiles);
         }
 
-        public void DropFiles<T>(IList<T> loadableFiles)
+        public async void DropFiles<T>(IList<T> loadableFiles)
         {
             // Smile design is opened first so that the view can take the dropped files.
-            StartSmileDesign_Click(null, null);
-            _control.DropFiles(loadableFiles);
+            await StartSmileDesign();
+            if (_control != null)
+                _control.DropFiles(loadableFiles);
         }
 
         /// <summary>
