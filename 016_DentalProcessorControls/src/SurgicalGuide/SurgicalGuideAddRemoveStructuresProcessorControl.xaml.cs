@@ -256,7 +256,8 @@ namespace DentalProcessorControls.SurgicalGuide
 			{
 				var requestedStructureLength = structureLengthSlider.Value.GetValueOrDefault();
 				double computedContactSize = requestedStructureLength;
-				mountConnector = m_processor.GenerateMountConnector(0.0, computedContactSize, null, ref computedContactSize);
+				double requestedThickness = structureThicknessSlider != null ? structureThicknessSlider.Value.GetValueOrDefault() : 0.0;
+				mountConnector = m_processor.GenerateMountConnector(requestedThickness, computedContactSize, null, ref computedContactSize);
 				// The processor may need a larger contact size than the user asked for. In that
 				// case the slider is raised to match, and its maximum becomes 1.5 times that size;
 				// for example, a computed 12 gives a maximum of 18.
