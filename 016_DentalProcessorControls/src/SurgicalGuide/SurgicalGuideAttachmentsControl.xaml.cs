@@ -927,6 +927,7 @@ namespace DentalProcessorControls.SurgicalGuide
             this.PrinterPresetViewModel?.Load();
 
             DentalHelperLib.PrinterPresetLibrary.SingleInstance.InitializePrinterPresetControl(this.Processor, this.PrinterPresetsCanBeApplied);
+            DentalHelperLib.PrinterPresetLibrary.SingleInstance.ConstructionParamSettingChanged -= this.PrinterPresetConstructionParametersChanged;
             DentalHelperLib.PrinterPresetLibrary.SingleInstance.ConstructionParamSettingChanged += this.PrinterPresetConstructionParametersChanged;
         }
 
@@ -1260,6 +1261,10 @@ namespace DentalProcessorControls.SurgicalGuide
 
             // exclude maxillo shell and guide layer
             ov.RemoveAll(x => x.ViewerObject is DentalData.ToothPart part && DentalData.ToothPartTypeCollection.SurgicalGuideAddRemoveStructuresProcessorToothPartsForCollisionDetection.Contains(part.PartType));
+            if (ov.Count == 0)
+            {
+                return;
+            }
 
             var objectsUnderCursor = ov.FindAll(partInfo => this.Processor.FindModelAttachmentByViewerObject(partInfo.obj) != null);
             if (objectsUnderCursor.Count > 0)
@@ -1501,6 +1506,11 @@ namespace DentalProcessorControls.SurgicalGuide
 
             DentalGUIHelper.ValueSlider vs = sender as DentalGUIHelper.ValueSlider;
             DentalData.ModelAttachmentLibraryEntry.Parameter param = vs.Tag as DentalData.ModelAttachmentLibraryEntry.Parameter;
+            if (vs.Value.HasValue == false)
+            {
+                return;
+            }
+
             double paramValue = vs.Value.Value;
             bool radialOffsetSocketSliderChanged = false;
 
