@@ -101,16 +101,16 @@ namespace DentalProcessorControls.Testing
                 return;
             }
             
-            // Number, names and type id are overwritten before copying. Every saved file therefore
+            // Number, names and type id are replaced in the saved copy only. Every saved file therefore
             // carries Number 0, the file name as both names, and a null TypeId. For example,
             // "C:\views\front.json" saves both names as "front.json".
             ViewDefinition viewDefinition = _mScene.ViewDefinition;
 
-            //Reset view-definition data so the loaded definition doesn't conflict with the current scene
-            viewDefinition.Number = 0;
-            viewDefinition.Name = Path.GetFileName(filePath);
-            viewDefinition.NameBeforeTranslation = Path.GetFileName(filePath);
-            viewDefinition.TypeId = null;
+            //Reset saved view-definition data so the loaded definition doesn't conflict with the current scene
+            int savedNumber = 0;
+            string savedName = Path.GetFileName(filePath);
+            string savedNameBeforeTranslation = Path.GetFileName(filePath);
+            int? savedTypeId = null;
 
             // Serialize the view definition data to JSON
             SerializableViewDefinition sdata = new SerializableViewDefinition
@@ -120,10 +120,10 @@ namespace DentalProcessorControls.Testing
                 ViewWidth = viewDefinition.ViewWidth,
                 ViewHeight = viewDefinition.ViewHeight,
                 ZoomFactor = viewDefinition.ZoomFactor,
-                Name = viewDefinition.Name,
-                NameBeforeTranslation = viewDefinition.NameBeforeTranslation,
-                Number = viewDefinition.Number,
-                TypeId = viewDefinition.TypeId,
+                Name = savedName,
+                NameBeforeTranslation = savedNameBeforeTranslation,
+                Number = savedNumber,
+                TypeId = savedTypeId,
 
                 PerspectiveSettings = viewDefinition.PerspectiveSettings == null ? null :
                     new SerializablePerspectiveProjectionSettings
