@@ -299,10 +299,10 @@ namespace DentalProcessorControls
                     continue;
                 }
 
-                // With IsUpper null the fallback !isOnUpperJaw never equals isOnUpperJaw, so parts
+                // With IsUpper null the fallback isOnUpperJaw always equals isOnUpperJaw, so parts
                 // of unknown side are treated as the working jaw. Only parts of the opposite side
                 // are hidden and dimmed.
-                if (isOnUpperJaw != (part.IsUpper ?? !isOnUpperJaw)) // set all other jaws to a transparent state
+                if (isOnUpperJaw != (part.IsUpper ?? isOnUpperJaw)) // set all other jaws to a transparent state
                 {
                     part.Visible = false;
                     // Math.Min never raises opacity, so a part already more transparent than
