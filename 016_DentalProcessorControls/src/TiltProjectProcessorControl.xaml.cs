@@ -70,7 +70,8 @@ namespace DentalProcessorControls
             SaveVisibilityFlags();
             ABox3 sceneBox = new ABox3();
             sceneBox.MakeEmpty();
-            RenderMaterialBackup = new List<KeyValuePair<WeakReferenceT<ToothPart>, double>>();
+            if (RenderMaterialBackup == null)
+                RenderMaterialBackup = new List<KeyValuePair<WeakReferenceT<ToothPart>, double>>();
             
 
             foreach (var p in m_processor.ApplicableTeeth[0].Jaw.AllParts)
@@ -112,7 +113,8 @@ namespace DentalProcessorControls
                     var mat = p.RenderMaterial;
                     // The old scaling is kept behind a weak reference, so Dispose restores it only
                     // on parts that are still alive and not disposed.
-                    RenderMaterialBackup.Add(new KeyValuePair<WeakReferenceT<ToothPart>, double>(new WeakReferenceT<ToothPart>(p), mat.BackSideColorScaling));
+                    if (!RenderMaterialBackup.Any(kv => kv.Key.Target == p))
+                        RenderMaterialBackup.Add(new KeyValuePair<WeakReferenceT<ToothPart>, double>(new WeakReferenceT<ToothPart>(p), mat.BackSideColorScaling));
                     mat.BackSideColorScaling = -1;
                     p.RenderMaterial = mat;
                     // These handlers set the scaling back to -1 when a part's texture or
