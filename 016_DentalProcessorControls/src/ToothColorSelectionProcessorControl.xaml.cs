@@ -38,6 +38,8 @@ namespace DentalProcessorControls
 
         private bool m_Initialized;
         private bool SollaDorWasEnabledBefore;
+        private bool _legendAdded;
+        private Dictionary<int, string> _toothColorSelectionBackupByTooth;
 
         public ToothColorSelectionProcessorControl()
         {
@@ -70,6 +72,24 @@ namespace DentalProcessorControls
 
         public override void ReattachExistingProcessor(IProcessor processor)
         {
+            if (m_Initialized)
+            {
+                if (m_processor != null && GetScene() != null)
+                {
+                    RemoveEventHandlers();
+                }
+
+                if (_colorPalette != null)
+                {
+                    foreach (ToggleButton tb in _colorPalette)
+                    {
+                        buttonGrid.Children.Remove(tb);
+                    }
+                }
+
+                m_Initialized = false;
+            }
+
             Processor = (ToothColorSelectionProcessor)processor;
             PrepareControlAction();
         }
@@ -86,6 +106,7 @@ namespace DentalProcessorControls
             _colorsList = new Dictionary<string, System.Drawing.Color>();
             _applicableTeethDictionary = new Dictionary<int, ToothPart>();
             _toothColorRenderEffectNameBackup = new Dictionary<int, string>();
+            _toothColorSelectionBackupByTooth = new Dictionary<int, string>();
 
             //Prepare all parts
             _teethToBeRendered = m_processor.GetAllPartsToModify(true);
@@ -340,7 +361,10 @@ namespace DentalProcessorControls
                         GetJaw()?.RaiseToothColorsChanged(_applicableTeethDictionary[ToothNumber].Tooth);
                     }
 
-                    _applicableTeethDictionary[ToothNumber].ToothColorSelection = _toothColorSelectionBackup;
+                    if (_toothColorSelectionBackupByTooth != null && _toothColorSelectionBackupByTooth.ContainsKey(ToothNumber))
+                    {
+                        _applicableTeethDictionary[ToothNumber].ToothColorSelection = _toothColorSelectionBackupByTooth[ToothNumber];
+                    }
                 }
             
 
@@ -611,9 +635,13 @@ namespace DentalProcessorControls
         private void InitializeToothSelectionControl()
         {
             toothSelectionControl.HideAllConnectors(true);
-            foreach (var colorname in _colorsList.Keys)
+            if (!_legendAdded)
             {
-                toothSelectionControl.AddLegend(colorname, _colorsList[colorname].ToWPFColor());
+                foreach (var colorname in _colorsList.Keys)
+                {
+                    toothSelectionControl.AddLegend(colorname, _colorsList[colorname].ToWPFColor());
+                }
+                _legendAdded = true;
             }
 
             foreach (ToothPart tp in m_processor.GetAllPartsToModify(true))
@@ -628,6 +656,7 @@ namespace DentalProcessorControls
                     tc.ColorKey = ColorKey(tp);
                     _applicableTeethDictionary[tp.Teeth[0].ToothNumber] = tp;
                     _toothColorRenderEffectNameBackup[tp.Teeth[0].ToothNumber] = tp.ToothColorRenderEffectName;
+                    _toothColorSelectionBackupByTooth[tp.Teeth[0].ToothNumber] = tp.ToothColorSelection;
                 }
             }
         }
