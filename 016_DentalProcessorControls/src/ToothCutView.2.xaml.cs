@@ -49,8 +49,8 @@ namespace DentalProcessorControls {
                 if (_clippedMeshDrawingEnabled) {
                     clippedObj.SetTextureConfigurationFrom(vobj, false);
                 }
-                // Intersection lines get no textures in the four slots. The flags below are then
-                // taken from the primary object, because they are copied after this step.
+                // Intersection lines get no textures in the four slots. The flags below are
+                // not taken from the primary object while intersection lines are drawn.
                 if (_intersectionLineDrawingEnabled) {
                     for (int i = 0; i < 4; i++) {
                         if (clippedObj.IsTextureEnabled(i)) {
@@ -63,10 +63,10 @@ namespace DentalProcessorControls {
                 if (!clippedObj.LightingOverrideLightColorSettingsMaterial.Equals(vobj.LightingOverrideLightColorSettingsMaterial)) {
                     clippedObj.LightingOverrideLightColorSettingsMaterial = vobj.LightingOverrideLightColorSettingsMaterial;
                 }
-                if (clippedObj.LightingOverrideLightColorSettingsMaterialEnabled != vobj.LightingOverrideLightColorSettingsMaterialEnabled) {
+                if (!_intersectionLineDrawingEnabled && clippedObj.LightingOverrideLightColorSettingsMaterialEnabled != vobj.LightingOverrideLightColorSettingsMaterialEnabled) {
                     clippedObj.LightingOverrideLightColorSettingsMaterialEnabled = vobj.LightingOverrideLightColorSettingsMaterialEnabled;
                 }
-                if (clippedObj.UseVertexColoring != vobj.UseVertexColoring) {
+                if (!_intersectionLineDrawingEnabled && clippedObj.UseVertexColoring != vobj.UseVertexColoring) {
                     clippedObj.UseVertexColoring = vobj.UseVertexColoring;
                 }
                 // rmClipped starts as the primary's render material and becomes its freeform
