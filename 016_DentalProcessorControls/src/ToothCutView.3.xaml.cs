@@ -292,13 +292,16 @@ namespace DentalProcessorControls
             UpdateSliderValue(location);
 
             if (_alignmentEditInterface != null)
+            {
                 _alignmentEditInterface.Location = location;
-            _alignmentEditInterface.UpdateRotationCenter();
+                _alignmentEditInterface.UpdateRotationCenter();
+            }
 
             UpdateClipPlanes();
             UpdateViews(true);
 
-            OnAlignmentEditInterfaceChanged?.Invoke(this, _alignmentEditInterface.MatrixToWorld);
+            if (_alignmentEditInterface != null)
+                OnAlignmentEditInterfaceChanged?.Invoke(this, _alignmentEditInterface.MatrixToWorld);
         }
 
         public void SetCutsFromPositionFromOutside(Vec3 location)
