@@ -70,11 +70,11 @@ namespace DentalProcessorControls
                 }
             }
             List<Tooth> axisTeeth = teethToUse;
-            // Non-empty restrictions take precedence, even over teeth that are not in the selected
+            // Non-empty restrictions limit the axes to the restricted teeth within the selected
             // parts. With no restrictions, all teeth of the parts are used.
             if (toothRestrictions.Count > 0)
             {
-                axisTeeth = toothRestrictions;
+                axisTeeth = teethToUse;
             }
             if (axisTeeth.Count == 0)
                 axisTeeth = new List<Tooth>(teethInPart);
