@@ -337,9 +337,9 @@ namespace DentalProcessorControls
 				_cutCornerMarkerColor = Config.ColorParams.GetColor("ToothCutViewCornerMarkerColor");
 
 				_cutColorBackside = Config.ColorParams.GetColor("ToothCutViewWindowBorderBackside", _cutColor);
-				_cutCornerMarkerColorBackside = Config.ColorParams.GetColor("ToothCutViewWindowBorderBackside", _cutBorderColor);
-				_cutBorderColorBackside = Config.ColorParams.GetColor("ToothCutViewRectangleBorderHighlightBackside", _cutBorderHighlightColor);
-				_cutBorderHighlightColorBackside = Config.ColorParams.GetColor("ToothCutViewCornerMarkerColorBackside", _cutCornerMarkerColor);
+				_cutCornerMarkerColorBackside = Config.ColorParams.GetColor("ToothCutViewCornerMarkerColorBackside", _cutCornerMarkerColor);
+				_cutBorderColorBackside = Config.ColorParams.GetColor("ToothCutViewRectangleBorderBackside", _cutBorderColor);
+				_cutBorderHighlightColorBackside = Config.ColorParams.GetColor("ToothCutViewRectangleBorderHighlightBackside", _cutBorderHighlightColor);
 
 				DisableToothSelection = false;
 				UpdateToothBow();
