@@ -18,7 +18,8 @@ namespace DentalProcessorControls.Utility.ScreenshotImageEditor
     public partial class ScreenshotImageWithActionButtons : UserControl, INotifyPropertyChanged
     {
         // Dependency properties
-        public static readonly DependencyProperty ScreenshotProperty = DependencyProperty.Register("Screenshot", typeof(ScreenshotItemInformation), typeof(ScreenshotImageWithActionButtons));
+        public static readonly DependencyProperty ScreenshotProperty = DependencyProperty.Register("Screenshot", typeof(ScreenshotItemInformation), typeof(ScreenshotImageWithActionButtons),
+            new PropertyMetadata(null, (d, e) => ((ScreenshotImageWithActionButtons)d).RaisePropertyChanged("ScreenshotData")));
         /// <summary>
         /// One ScreenshotActionButtons object is shared with the full-screen copy of this control.
         /// </summary>
@@ -34,8 +35,8 @@ namespace DentalProcessorControls.Utility.ScreenshotImageEditor
             set
             {
                 SetValue(ScreenshotProperty, value);
-                // Bindings write the dependency property directly and skip this setter. For that
-                // reason ScreenshotData is also raised again on Loaded and in SyncImage.
+                // Bindings write the dependency property directly and skip this setter; for them
+                // the property's change callback raises ScreenshotData.
                 RaisePropertyChanged("Screenshot");
                 RaisePropertyChanged("ScreenshotData");
             }
