@@ -83,7 +83,7 @@ namespace DentalProcessorControls.Utility
             webBrowserPanel.Visibility = System.Windows.Visibility.Collapsed;
             if (!string.IsNullOrWhiteSpace(SoftwareUpdateAvailableHTML))
             {
-                if (DentalData.Config.ApplicationSettings.MaintenanceSoftwareUpdateAllowHTMLBrowser || DentalData.Config.ApplicationSettings.MaintenanceSoftwareUpdateAllowRemoteBrowser)
+                if (SoftwareUpdateAvailableHTML.ToLowerInvariant().StartsWith("http://") || SoftwareUpdateAvailableHTML.ToLowerInvariant().StartsWith("https://") ? DentalData.Config.ApplicationSettings.MaintenanceSoftwareUpdateAllowRemoteBrowser : DentalData.Config.ApplicationSettings.MaintenanceSoftwareUpdateAllowHTMLBrowser)
                 {
                     // Remove existing web urls to stop them from working
                     if(_webBrowser != null && _webBrowserHost != null)
@@ -309,7 +309,7 @@ namespace DentalProcessorControls.Utility
             }
             // A target that is itself a Window is used directly. Otherwise the window containing
             // the target is used.
-            var window = (placementTarget as Window) ?? Window.GetWindow(placementTarget);
+            var window = placementTarget == null ? null : (placementTarget as Window) ?? Window.GetWindow(placementTarget);
             var pop = new DentalGUIHelper.DentalToolWindowBase(window, c, "");
 
             // nice pop up
