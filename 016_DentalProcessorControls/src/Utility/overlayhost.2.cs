@@ -42,7 +42,7 @@ namespace DentalProcessorControls.Utility
 				return;
 
 			// DependencyPropertyDescriptor value-changed hooks hold a strong reference to this
-			// control, so the subscription keeps it alive as long as the descriptor does.
+			// control, so Unloaded removes the subscription and Loaded adds it again.
 			var dpd = DependencyPropertyDescriptor.FromProperty(ContentProperty, typeof(ContentControl));
 			dpd.AddValueChanged(this, ContentPropertyChanged);
 
@@ -50,6 +50,7 @@ namespace DentalProcessorControls.Utility
 			// Once loaded, the window is looked up and hooked into, so that
 			// the Host Window is properly closed
 			this.Loaded += new RoutedEventHandler(OverlayHost_Loaded);
+			this.Unloaded += new RoutedEventHandler(OverlayHost_Unloaded);
 
 			if (m_autoSetFromContent)
 				SetWindowContent();
@@ -78,9 +79,17 @@ namespace DentalProcessorControls.Utility
 
 		void OverlayHost_Loaded(object sender, RoutedEventArgs e)
 		{
+			var dpd = DependencyPropertyDescriptor.FromProperty(ContentProperty, typeof(ContentControl));
+			dpd.RemoveValueChanged(this, ContentPropertyChanged);
+			dpd.AddValueChanged(this, ContentPropertyChanged);
 			Window window = Window.GetWindow(this);
 			if (window != null)
 				window.Closing += window_Closing;
+		}
+
+		void OverlayHost_Unloaded(object sender, RoutedEventArgs e)
+		{
+			DependencyPropertyDescriptor.FromProperty(ContentProperty, typeof(ContentControl)).RemoveValueChanged(this, ContentPropertyChanged);
 		}
 		/// <summary>
 		/// The popup has its own top-level window, so it would stay open after the owner closes
