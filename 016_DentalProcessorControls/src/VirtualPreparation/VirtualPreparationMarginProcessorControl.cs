@@ -331,6 +331,7 @@ namespace DentalProcessorControls.VirtualPreparation
         public override async Task PrepareControlActionAsync()
         {
             await base.PrepareControlActionAsync();
+            _isPrepared = true;
         }
 
         public override bool Reject()
