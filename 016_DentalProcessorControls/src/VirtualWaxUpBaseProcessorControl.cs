@@ -286,7 +286,7 @@ namespace DentalProcessorControls
                                 //if another bridge is considered
                                 foreach (var tOther in remainingPartialFrameworks.ToList())
                                 {
-                                    var t = bridgeTeeth2.OrderBy(x => Tooth.TOOTH_NUMBER_TO_EXTENDED(x.ToothNumber) - Tooth.TOOTH_NUMBER_TO_EXTENDED(tOther.ToothNumber)).FirstOrDefault();
+                                    var t = bridgeTeeth2.OrderBy(x => Math.Abs(Tooth.TOOTH_NUMBER_TO_EXTENDED(x.ToothNumber) - Tooth.TOOTH_NUMBER_TO_EXTENDED(tOther.ToothNumber))).FirstOrDefault();
                                     // Width counts as unset when it is null or NaN. If neither
                                     // tooth requests a connection width, the candidate stays in
                                     // the list unchanged.
