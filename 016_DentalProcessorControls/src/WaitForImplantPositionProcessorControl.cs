@@ -12,6 +12,9 @@ namespace DentalProcessorControls
     {
         private WaitForImplantPositionProcessor m_processor;
         private DentalHelperLib.DentalToolWindow listenerWindow = null;
+        private bool m_gotAll = false;
+        private object m_topHeader;
+        private object m_bottomContent;
 
         protected override void Dispose(bool disposing)
         {
@@ -143,9 +146,25 @@ namespace DentalProcessorControls
             // Accept is enabled only when every applicable tooth has an implant position.
             if (count == Processor.ApplicableTeeth.Count)
             {
+                if (!m_gotAll)
+                {
+                    m_topHeader = topLabel.Header;
+                    m_bottomContent = bottomLabel.Content;
+                    m_gotAll = true;
+                }
                 AcceptEnabled = true;
                 topLabel.Header = ConfigBase.Translation["GotAllImplantPositions"];
                 bottomLabel.Content = ConfigBase.Translation["ClickNextToContinue"];
+            }
+            else
+            {
+                AcceptEnabled = false;
+                if (m_gotAll)
+                {
+                    topLabel.Header = m_topHeader;
+                    bottomLabel.Content = m_bottomContent;
+                    m_gotAll = false;
+                }
             }
         }
 
