@@ -19,6 +19,9 @@ namespace DentalProcessorControls
 	{
 		private WaitForImplantPositionProcessor m_processor;
 		private DentalToolWindow  listenerWindow = null;
+		private bool m_showingAllReceived = false;
+		private object m_savedTopHeader = null;
+		private object m_savedBottomContent = null;
 		public WaitForImplantPositionProcessorControl()
 		{
 			InitializeComponent();
@@ -32,12 +35,24 @@ namespace DentalProcessorControls
 					count++;
 			}
 			countLabel.Content = ConfigBase.Translation["Got"] + " " + count.ToString() + " " + ConfigBase.Translation["Of"] + " " + Processor.ApplicableTeeth.Count.ToString();
-			// AcceptEnabled is only ever set true here, never back to false; PrepareControlAction
-			// resets it. With zero applicable teeth, 0 == 0 enables continuing at once.
+			// AcceptEnabled follows the count here, and the labels return to their earlier text
+			// when an axis is removed. With zero applicable teeth, 0 == 0 enables continuing at once.
 			if (count == Processor.ApplicableTeeth.Count){
 				this.AcceptEnabled = true;
+				if (!m_showingAllReceived){
+					m_savedTopHeader = topLabel.Header;
+					m_savedBottomContent = bottomLabel.Content;
+					m_showingAllReceived = true;
+				}
 				topLabel.Header = ConfigBase.Translation["GotAllImplantPositions"];
 				bottomLabel.Content = ConfigBase.Translation["ClickNextToContinue"];
+			} else {
+				this.AcceptEnabled = false;
+				if (m_showingAllReceived){
+					topLabel.Header = m_savedTopHeader;
+					bottomLabel.Content = m_savedBottomContent;
+					m_showingAllReceived = false;
+				}
 			}
 		}
 
