@@ -101,7 +101,7 @@ namespace DentalProcessorControls
         return;
       }
 
-      _imgToDisplayLast = imgToDisplayNew;
+      Interlocked.Exchange(ref _imgToDisplayLast, imgToDisplayNew)?.Dispose();
 
       // While a render is still pending, no second one is queued. The pending render reads
       // _imgToDisplayLast when it runs, so it always shows the newest frame.
@@ -116,7 +116,7 @@ namespace DentalProcessorControls
         try
         {
           BitmapSource? frameholderSource = null;
-          Bitmap? imgToDisplay = _imgToDisplayLast;
+          Bitmap? imgToDisplay = Interlocked.Exchange(ref _imgToDisplayLast, null);
 
           if (imgToDisplay == null || imgToDisplay.Size.IsEmpty) return;
 
