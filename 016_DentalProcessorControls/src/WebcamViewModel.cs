@@ -96,6 +96,7 @@ namespace DentalProcessorControls
         // We break here to see why the frame is empty and to check if the camera unplugged
         if (Debugger.IsAttached)
           Debugger.Break();
+        return;
       }
 
       _isProcessing = true;
@@ -136,9 +137,11 @@ namespace DentalProcessorControls
     {
       //only if the camera is running
       if (!IsRunning) return;
+      var task = Interlocked.Exchange(ref _snapshotTask, null);
+      if (task == null) return;
       _snapshot = (Bitmap)eventArgs.Frame.Clone();
       // Starting the task completes the await in TakeImage with the _snapshot set just above.
-      _snapshotTask.Start();
+      task.Start();
     }
 
     public void Start()
@@ -190,9 +193,10 @@ namespace DentalProcessorControls
         && _cameraDevice.SnapshotCapabilities.Any()
         && ApplicationSettings.WebcamUseAlternativeImageRetrievalMethod)
       {
+        var task = new Task<Bitmap>(() => _snapshot);
+        _snapshotTask = task;
         _cameraDevice.SimulateTrigger();
-        _snapshotTask = new Task<Bitmap>(() => _snapshot);
-        return await _snapshotTask;
+        return await task;
       }
       // return current frame
       try
