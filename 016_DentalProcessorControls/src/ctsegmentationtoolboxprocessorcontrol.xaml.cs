@@ -751,11 +751,11 @@ namespace DentalProcessorControls
         }
 
         
-        private void CloseHolesButton_OnClick(object sender, RoutedEventArgs e)
+        private async void CloseHolesButton_OnClick(object sender, RoutedEventArgs e)
         {
-            // The task is discarded; its exceptions are caught and traced inside
+            // The task is awaited; its exceptions are caught and traced inside
             // RunMorphologicalClosing.
-            _ = RunMorphologicalClosing();
+            await RunMorphologicalClosing();
             UpdateAfterMaskChange();   
         }
 
