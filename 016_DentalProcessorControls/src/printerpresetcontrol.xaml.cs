@@ -221,13 +221,17 @@ namespace DentalProcessorControls
 
         private void SavePresetAs(object sender, RoutedEventArgs e)
         {
-            // Throws if no preset is selected, since Name is read without a null check.
-            string filename = printerPresetLibrary.SelectedPrinterPreset.Name;
+            // With no preset selected the dialog starts without a suggested name.
+            PrinterPreset selectedPreset = printerPresetLibrary.SelectedPrinterPreset;
+            string filename = selectedPreset != null ? selectedPreset.Name : null;
             RetVal val = GetFileNameFromSaveFileDialog(ref filename);
             if (val != RetVal.OK)
                 return;
 
-            printerPresetLibrary.SaveAsNewPreset(filename);
+            if (selectedPreset == null)
+                printerPresetLibrary.SaveAsNewPresetFromScratch(filename);
+            else
+                printerPresetLibrary.SaveAsNewPreset(filename);
         }
 
         public void UpdatePresetsClick(object sender, RoutedEventArgs e)
