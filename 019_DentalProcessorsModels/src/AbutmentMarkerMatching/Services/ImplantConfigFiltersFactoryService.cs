@@ -104,7 +104,7 @@ public class ImplantConfigFiltersFactoryService(IAbutmentMarkerMatchingConfigSer
     {
         string? implantKeyword = config.SelectedLibraryEntry?.Keyword;
         // Entries without a keyword always pass.
-        return string.IsNullOrWhiteSpace(implantKeyword) || libraryRestrictionRegex.IsMatch(implantKeyword);
+        return string.IsNullOrWhiteSpace(implantKeyword) || libraryRestrictionRegex is null || libraryRestrictionRegex.IsMatch(implantKeyword);
     }
 
     private bool MatchesConnectionGeometryType(ImplantConfig config, ConnectionGeometryType connectionGeometryType)
