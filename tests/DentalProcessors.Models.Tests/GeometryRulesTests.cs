@@ -29,7 +29,7 @@ public class GeometryRulesTests
 
         var (center, axis) = axes.CenterLocationAndAxisBetweenTeeth(t14, t24).Value;
         Assert.Equal(new Vec3(1, 0, 0), center);
-        Assert.True(axis.Value.isEqual(-(Vec3.AxisX + Vec3.AxisY).GetNormalized(), 1e-9));
+        Assert.True(axis.Value.isEqual((Vec3.AxisY - Vec3.AxisX).GetNormalized(), 1e-9));
         Assert.Equal(Vec3.AxisY, axes.CenterLocationAndAxisAtTooth(t24).Value.axis);
         Assert.Null(axes.CenterLocationAndAxisAtTooth(Tooth(11, Vec3.Zero, Vec3.Zero)).Value.axis);
         Assert.Null(axes.CenterLocationAndAxisAtAnyTooth(new[] { new Tooth(12) }));

@@ -84,8 +84,10 @@ internal class BridgeSplitAxisService: IBridgeSplitAxisService
         {
             return (cS, null);
         }
-        // The two mesial axes are summed and normalized, which gives the average direction.
-        var ab = tooth1.AxisMesial + tooth2.AxisMesial;
+        // The second mesial axis is first given the first tooth's quadrant sense; the two are then
+        // summed and normalized, which gives the average direction.
+        var a2 = InvertAxisIfToothInQuadrant1Or4(tooth1, InvertAxisIfToothInQuadrant1Or4(tooth2, tooth2.AxisMesial));
+        var ab = tooth1.AxisMesial + a2;
         ab = ab.GetNormalized();
 
         // Only the first tooth's quadrant decides whether the axis is flipped.
