@@ -47,10 +47,10 @@ namespace DentalProcessors.Models.BridgeSplit.Services
         public IEnumerable<ToothPart> FindExistingSplittersForBridge(ToothPart bridge)
         {
             // A splitter matches when it shares a tooth with the bridge and its tooth equals the
-            // bridge's stored tooth B but not tooth A. Null when the bridge or its jaw is null.
+            // bridge's stored tooth A or tooth B. Null when the bridge or its jaw is null.
             return bridge?.Jaw?.AllPartsOfType(ToothPartType.BridgeSplitter).Where(tp => tp.Teeth.TeethSharedWith(bridge.Teeth).Count() > 0
-                                                        && (bridge.GetMeshData_Int("BridgeSplitAppliedForToothA") != tp.Tooth.ToothNumber
-                                                            && bridge.GetMeshData_Int("BridgeSplitAppliedForToothB") == tp.Tooth.ToothNumber));
+                                                        && (bridge.GetMeshData_Int("BridgeSplitAppliedForToothA") == tp.Tooth.ToothNumber
+                                                            || bridge.GetMeshData_Int("BridgeSplitAppliedForToothB") == tp.Tooth.ToothNumber));
         }
 
         public string SplitterNamesWithToothNumberForBridgeIfMultipleExisting(ToothPart bridge)
