@@ -49,7 +49,7 @@ namespace DentalProcessors.Models
             // tooth already removed can still be visited here and remove others.
             foreach (var existingTooth in new List<Tooth>(applicableTeeth))
             {
-                if (existingTooth != null && existingTooth.GetConstructionParam(ConstructionParam.PartCantBeSplit, false) != 1.0)
+                if (existingTooth != null && existingTooth.GetConstructionParam(ConstructionParam.PartCantBeSplit, false) == 1.0)
                 {
                     foreach (var part in existingTooth.GetAllPartsByTypeOrderedByTypeList(GetInputParts()))
                     {
