@@ -21,7 +21,7 @@ namespace DentalProcessors.Models.Services
 
         public List<ToothPart> FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(IJaw jaw, ConstructionInfoType infoType, IEnumerable<ToothPart> excludeTheseCurrentlyModifiedParts, bool includeAlreadySavedButNowMissingFiles)
         {
-            return ConstructionInfoFileWriter.FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(jaw as Jaw, infoType, excludeTheseCurrentlyModifiedParts.ToList(), false);
+            return ConstructionInfoFileWriter.FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(jaw as Jaw, infoType, excludeTheseCurrentlyModifiedParts.ToList(), includeAlreadySavedButNowMissingFiles);
         }
 
         public bool SetCurrentDirectoryToCheckWriteAccess(IJaw jaw, bool showMessage)

@@ -33,10 +33,10 @@ public static class ConstructionInfoFileWriter
     public static List<ToothPart> FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(Jaw jaw, InfoType infoType, List<ToothPart> exclude, bool includeSavedButMissing)
         => FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(jaw, ConstructionInfoType.Construction, exclude ?? new List<ToothPart>(), includeSavedButMissing);
 
-    /// <summary>With includeSavedButMissing: the production parts (those with a save file name) whose file is gone.</summary>
+    /// <summary>With includeSavedButMissing: the production parts (those with a save file name, "uninitialized_string" being none) whose file is gone.</summary>
     public static List<ToothPart> FindPartsThatNeedToBeResavedBeforeConstructionInfoExportIsPossible(Jaw jaw, ConstructionInfoType infoType, List<ToothPart> exclude, bool includeSavedButMissing)
         => !includeSavedButMissing || infoType == ConstructionInfoType.Disabled || jaw is null ? new()
-         : jaw.AllParts.Where(p => !exclude.Contains(p) && p.SaveFileName != null && !File.Exists(p.SaveFileName)).ToList();
+         : jaw.AllParts.Where(p => !exclude.Contains(p) && p.SaveFileName is not (null or "uninitialized_string") && !File.Exists(p.SaveFileName)).ToList();
 
     // How a construction info file is looked for beside a loaded file.
     public enum InfoType
