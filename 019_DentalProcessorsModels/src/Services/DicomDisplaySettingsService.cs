@@ -86,7 +86,7 @@ namespace DentalProcessors.Models.Services
             // The unit box means the full extent, so nothing is clipped.
             model.SetUserDefinedBounds(new ABox3(Vec3.Zero, new Vec3(1, 1, 1)));
 
-            for(int clipPlaneIndex = model.MinClipPlaneIndexForUserDefinedAxes; clipPlaneIndex < model.MaxClipPlaneIndexForUserDefinedAxes; clipPlaneIndex++)
+            for(int clipPlaneIndex = model.MinClipPlaneIndexForUserDefinedAxes; clipPlaneIndex <= model.MaxClipPlaneIndexForUserDefinedAxes; clipPlaneIndex++)
             {
                 scan.ResetClipPlane(clipPlaneIndex);
             }
