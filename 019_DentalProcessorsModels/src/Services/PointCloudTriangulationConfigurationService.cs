@@ -4,13 +4,6 @@ using DentalProcessors.Models.Interface.Services;
 
 namespace DentalProcessors.Models.Services
 {
-    public interface IPointCloudTriangulationConfigurationService
-    {
-        bool BackgroundTaskCreationPossible { get; }
-        string DefaultSaveExtension { get; }
-        double PointCloudReduction { get; }
-    }
-
     internal class PointCloudTriangulationConfigurationService : IPointCloudTriangulationConfigurationService
     {                
         /// <summary>
