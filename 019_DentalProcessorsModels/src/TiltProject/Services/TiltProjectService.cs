@@ -74,7 +74,7 @@ internal class TiltProjectService : ITiltProjectService
             {
                 if (!keepTransformationsThatHappenedAfterPreviewTilt)
                 {
-                    toothPart.MatrixToWorld = oldTransform.Inverse() * newTransform;
+                    toothPart.MatrixToWorld = oldTransform.Inverse();
                 }
                 else
                 {
