@@ -116,6 +116,7 @@ namespace DentalProcessorControls
             // m_SelectedImplantType and calls UpdateControlState.
             ImplantTypeSelectionComboBox.SelectedItem = Recommendation.HasValue ? Recommendation.Value : CurrentTooth.ImplantType;
 
+            bool? usePonticChoiceBefore = m_processor.m_UsePonticForImplantTypeNone;
             // Works out the starting pontic state for ImplantType.None, checked in this order: a
             // Pontic part without a pontic waxup gives false; any pontic part or a pontic waxup
             // gives true; anatomic or reduced parts give false; anything else is left to
@@ -154,9 +155,9 @@ namespace DentalProcessorControls
             // A pontic choice already made on the processor overrides the detected state in the
             // checkbox. The detected value stays as it was, so SomethingChanged can still see the
             // difference.
-            if (m_processor.m_UsePonticForImplantTypeNone != null)
+            if (usePonticChoiceBefore != null)
             {
-                cbNoneIsPonticType.IsChecked = m_processor.m_UsePonticForImplantTypeNone.Value;
+                cbNoneIsPonticType.IsChecked = usePonticChoiceBefore.Value;
             }
 
 
