@@ -253,7 +253,7 @@ namespace DentalProcessorControls {
 
 		/// <summary>
 		/// This only runs with the timer setting on, where ValueChanged arrives after the slider
-		/// settles. It then does the work of a drag completion (mode 1, as the lingual button) and
+		/// settles. It then does the work of a drag completion (mode 0, as the thickness button) and
 		/// re-enables the accept buttons that were disabled at drag start. With the setting off,
 		/// nothing is applied here.
 		/// </summary>
@@ -264,7 +264,7 @@ namespace DentalProcessorControls {
 		private void AutoApplyNonShrinkLabelsOnDrag() {
 			if (Config.ApplicationSettings.ShrinkProcessorPartialShrinkSelectIsValueChangedRaisedByTimerToAvoidInputLag) {
 				// same like in mouse up/drag completed:
-				AutoApplyNonShrinkLabels(1);
+				AutoApplyNonShrinkLabels(0);
 				SelectionChanged?.Invoke();
 
 				// reenable shrink toos
