@@ -6,6 +6,7 @@ using DentalData.SmileDesign;
 using DentalData.SmileDesign.FeatureDetection;
 using DentalProcessorControls.SmileDesign;
 using DentalProcessorControls.SmileDesign.Utils;
+using DentalProcessorControls.SmileDesign.ViewModels.InternalSteps;
 using InputVector = DentalProcessorControls.SmileDesign.HelperPlacement.InputSet.InputVector;
 
 namespace DentalProcessorControls.Tests
@@ -111,6 +112,16 @@ namespace DentalProcessorControls.Tests
 
             Assert.Throws<ImageFeatureException>(() => context.GetAlignmentMatrix());
             Assert.Throws<ImageFeatureException>(() => context.GetLeftEye());
+        }
+
+        [Fact]
+        public void ScaleImages_WithoutDetectedEyes_LeavesTheImagesInPlace()
+        {
+            var smile = new Image2DPart();
+
+            ImagesPageViewModel.ScaleImages(Vec3.NaN, Vec3.NaN, smile, null);
+
+            Assert.Equal(Matrix4.Identity, smile.MatrixToWorld);
         }
     }
 }
