@@ -217,7 +217,7 @@ public partial class ReportPageViewModel : WizardStepBase
 			// flag.
 			if (ShowOcclusalColorMapPatientReport)
 			{
-				using DistanceToAntagonists control = GetDistanceToAntagonistsControl(IDistanceToAntagonistVisualizationMode.Scale);
+				DistanceToAntagonists control = GetDistanceToAntagonistsControl(IDistanceToAntagonistVisualizationMode.Scale);
 				tableContentViewModel3.Cells.Add(new TableContentViewModel.Cell(0, 5, control, 6, 1, null, HorizontalAlignment.Center));
 			}
 			PageViewModelOrthoOcclusions.Content = tableContentViewModel3;
@@ -263,10 +263,8 @@ public partial class ReportPageViewModel : WizardStepBase
 			tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(2, 1, ConfigBase.Translation["SmileDesign.OrthoReport.VirtualPreparationCutAwayPartForOrtho.View"], 2, 1));
 			tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapTopOrthoRestoVeneers), 2, 1, null, HorizontalAlignment.Center));
 			tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(2, 3, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapFrontOrthoRestoVeneers), 2, 1, null, HorizontalAlignment.Center));
-			using (DistanceToAntagonists control2 = GetDistanceToAntagonistsControl(IDistanceToAntagonistVisualizationMode.Veneers))
-			{
-				tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(0, 4, control2, 4, 1, null, HorizontalAlignment.Center));
-			}
+			DistanceToAntagonists control2 = GetDistanceToAntagonistsControl(IDistanceToAntagonistVisualizationMode.Veneers);
+			tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(0, 4, control2, 4, 1, null, HorizontalAlignment.Center));
 			// Statistics need both the setting and at least one veneer. Otherwise rows 5–7 get no
 			// cells.
 			if (ShowTMLStatisticsPatientVeneers && toothReductionInformation.HasVeneers)
@@ -327,10 +325,8 @@ public partial class ReportPageViewModel : WizardStepBase
 			tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(2, 1, ConfigBase.Translation["SmileDesign.OrthoReport.VirtualPreparationCutAwayPartForOrtho.View"], 2, 1));
 			tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapTopOrthoRestoCrowns), 2, 1, null, HorizontalAlignment.Center));
 			tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(2, 3, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapFrontOrthoRestoCrowns), 2, 1, null, HorizontalAlignment.Center));
-			using (DistanceToAntagonists control3 = GetDistanceToAntagonistsControl(IDistanceToAntagonistVisualizationMode.Veneers))
-			{
-				tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(0, 4, control3, 4, 1, null, HorizontalAlignment.Center));
-			}
+			DistanceToAntagonists control3 = GetDistanceToAntagonistsControl(IDistanceToAntagonistVisualizationMode.Veneers);
+			tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(0, 4, control3, 4, 1, null, HorizontalAlignment.Center));
 			// Statistics need both the setting and at least one crown. Otherwise rows 5–7 get no
 			// cells.
 			if (ShowTMLStatisticsPatientCrowns && toothReductionInformation2.HasCrowns)
