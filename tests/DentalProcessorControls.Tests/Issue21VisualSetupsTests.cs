@@ -35,5 +35,17 @@ namespace DentalProcessorControls.Tests
             Assert.False(merged.IsVisibileInSetup(new ToothPart(ToothPartType.UpperJaw)));
             Assert.True(merged.IsVisibileInSetup(new ToothPart(ToothPartType.LowerJaw)));
         }
+
+        [Fact]
+        public void Clone_KeepsTheViewButtonAndDrawToImageSettings()
+        {
+            var setup = new VisualSetup { AreCustomViewButtonsEnabled = false, AreDefaultViewButtonsEnabled = true, DrawToImageEnforceClearColorAlphaToZero = false };
+
+            VisualSetup clone = setup.Clone();
+
+            Assert.False(clone.AreCustomViewButtonsEnabled);
+            Assert.True(clone.AreDefaultViewButtonsEnabled);
+            Assert.False(clone.DrawToImageEnforceClearColorAlphaToZero);
+        }
     }
 }
