@@ -101,9 +101,9 @@ namespace DentalProcessorControls
                     continue;
                 }
 
-                // A part with unknown IsUpper is treated as the opposing jaw, so it is hidden and
-                // its opacity is capped at opacityAntagonists.
-                if (onUpperJaw != (p.IsUpper ?? !onUpperJaw))
+                // A part with unknown IsUpper is treated as the working jaw. Only parts of the
+                // opposite side are hidden and their opacity is capped at opacityAntagonists.
+                if (onUpperJaw != (p.IsUpper ?? onUpperJaw))
                 {
                     p.Visible = false;
                     p.Opacity = Math.Min(p.Opacity, opacityAntagonists);
