@@ -264,7 +264,8 @@ namespace DentalProcessorControls
             ABox3 sceneAngularBox = new ABox3();
             sceneAngularBox.MakeEmpty();
 
-            RenderMaterialBackup = new List<KeyValuePair<WeakReferenceT<ToothPart>, double>>();
+            if (RenderMaterialBackup == null)
+                RenderMaterialBackup = new List<KeyValuePair<WeakReferenceT<ToothPart>, double>>();
 
             foreach ( ToothPart part in Processor.ApplicableTeeth[ 0 ].Jaw.AllParts)
             {
@@ -314,7 +315,8 @@ namespace DentalProcessorControls
                     RenderMaterial mat = part.RenderMaterial;
 
                     // remember the setting for the backface color scaling
-                    RenderMaterialBackup.Add(new KeyValuePair<WeakReferenceT<ToothPart>, double>(new WeakReferenceT<ToothPart>( part), mat.BackSideColorScaling));
+                    if (!RenderMaterialBackup.Any(kvp => kvp.Key.Target == part))
+                        RenderMaterialBackup.Add(new KeyValuePair<WeakReferenceT<ToothPart>, double>(new WeakReferenceT<ToothPart>( part), mat.BackSideColorScaling));
 
                     // A negative back side scaling is set here and re-applied by the texture and
                     // vertex colouring handlers, since those changes replace the render material.
