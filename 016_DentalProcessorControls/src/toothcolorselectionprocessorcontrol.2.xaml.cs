@@ -31,6 +31,8 @@ namespace DentalProcessorControls
         private bool m_Initialized;
         private bool SollaDorWasEnabledBefore;
         private ToggleButton _SelectedToggleButton;
+        private bool _legendAdded;
+        private Dictionary<int, string> _toothColorSelectionBackupByTooth;
 
         public override IProcessor Processor
         {
@@ -60,6 +62,15 @@ namespace DentalProcessorControls
 
         public override void ReattachExistingProcessor(IProcessor processor)
         {
+            if (m_Initialized)
+            {
+                if (this.m_processor != null && GetScene() != null)
+                    RemoveEventHandlers();
+                if (_colorPalette != null)
+                    foreach (ToggleButton tb in _colorPalette)
+                        this.buttonGrid.Children.Remove(tb);
+                m_Initialized = false;
+            }
             this.Processor = (ToothColorSelectionProcessor)processor;
             this.PrepareControlAction();
         }
@@ -73,6 +84,7 @@ namespace DentalProcessorControls
             _colorsList = new Dictionary<String, Color>();
             _applicableTeethDictionary = new Dictionary<int, ToothPart>();
             _toothColorRenderEffectNameBackup = new Dictionary<int, string>();
+            _toothColorSelectionBackupByTooth = new Dictionary<int, string>();
             // Every part in scope starts in the recolor set; chart clicks later remove or add
             // parts.
             _teethToBeRendered = this.m_processor.GetAllPartsToModify(true);
@@ -282,9 +294,8 @@ namespace DentalProcessorControls
                         if (GetJaw() != null)
                             GetJaw().RaiseToothColorsChanged(_applicableTeethDictionary[toothNumber].Tooth);
                     }
-                    // Every chart tooth gets the same saved selection value, including teeth that
-                    // had no saved render effect.
-                    _applicableTeethDictionary[toothNumber].ToothColorSelection = _toothColorSelectionBackup; // make sure to reset to undefined for predefinitions
+                    if (_toothColorSelectionBackupByTooth != null && _toothColorSelectionBackupByTooth.ContainsKey(toothNumber))
+                        _applicableTeethDictionary[toothNumber].ToothColorSelection = _toothColorSelectionBackupByTooth[toothNumber]; // make sure to reset to undefined for predefinitions
                 }
             }
 
@@ -522,9 +533,13 @@ namespace DentalProcessorControls
         private void InitializeToothSelectionControl()
         {
             this.toothSelectionControl.HideAllConnectors(true);
-            foreach (string colorName in _colorsList.Keys)
+            if (!_legendAdded)
             {
-                this.toothSelectionControl.AddLegend(colorName, ColorUtil.ToWPFColor(_colorsList[colorName]));
+                foreach (string colorName in _colorsList.Keys)
+                {
+                    this.toothSelectionControl.AddLegend(colorName, ColorUtil.ToWPFColor(_colorsList[colorName]));
+                }
+                _legendAdded = true;
             }
             // Only single-tooth parts go on the chart; parts spanning several teeth are still
             // recolored but cannot be excluded per tooth.
@@ -540,6 +555,7 @@ namespace DentalProcessorControls
                     // The render effect name is saved per tooth before any button is applied, so
                     // Reject can restore it.
                     _toothColorRenderEffectNameBackup[tp.Teeth[0].ToothNumber] = tp.ToothColorRenderEffectName;
+                    _toothColorSelectionBackupByTooth[tp.Teeth[0].ToothNumber] = tp.ToothColorSelection;
                 }
             }
         }
