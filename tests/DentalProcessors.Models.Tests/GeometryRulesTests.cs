@@ -1,5 +1,6 @@
 using DentalProcessors.Models.Interface.BridgeSplit.Models;
 using DentalProcessors.Models.Interface.BridgeSplit.Services;
+using DentalProcessors.Models.Interface.Services;
 using DentalProcessors.Models.Interface.TiltProject.Services;
 
 namespace DentalProcessors.Models.Tests;
@@ -71,5 +72,22 @@ public class GeometryRulesTests
         var tooth = new Tooth(36) { AxisInsertionDefined = true, AxisInsertion = -Vec3.AxisY };
         Assert.True(checker.VerifyScanOrientation(lower, new List<Tooth> { tooth }).Item1);
         Assert.Equal((false, default(Matrix4)), checker.VerifyScanOrientation(lower, new List<Tooth> { new Tooth(36) }).ToValueTuple());
+    }
+
+    [Fact]
+    public void UndoingAPreviewTiltPutsThePartBackWhereItWas()
+    {
+        var tilt = Host.Get<ITiltProjectService>();
+        var placement = Matrix4.Translation(new Vec3(1, 2, 3));
+        var scan = new ToothPart(ToothPartType.JawScan) { Scene = new Scene(), MatrixToWorld = placement };
+        var tooth = new Tooth(36);
+        tooth.AddPart(scan);
+        var jaw = new Jaw();
+        jaw.AddTooth(tooth);
+
+        tilt.PreviewTiltProject(jaw, false, Matrix4.Rotation(Vec3.AxisX, 0.3), false);
+        tilt.UndoPreviewTiltProject(jaw);
+
+        Assert.True(scan.MatrixToWorld.isAlmostEqual(placement));
     }
 }
