@@ -595,11 +595,8 @@ namespace DentalProcessorControls
             if (this._alignmentEditInterface != null)
             {
                 this._alignmentEditInterface.Location = location;
+                this._alignmentEditInterface.UpdateRotationCenter();
             }
-
-            // This call runs even when the edit interface is null, unlike the Location assignment
-            // above it.
-            this._alignmentEditInterface.UpdateRotationCenter();
 
             this.UpdateClipPlanes();
             this.UpdateViews(triggerRedrawSoon: true);
