@@ -279,11 +279,11 @@ namespace DentalProcessorControls
 				}
 			}
 
-			// In effect, the restriction list is used as it is when it is non-empty. Otherwise
-			// every tooth of the given parts is used.
+			// Non-empty restrictions limit the axes to the restricted teeth within the given
+			// parts. Otherwise every tooth of the given parts is used.
 			var analyzedTeeth = allToothRestricted;
 			if (toothRestrictions.Count > 0)
-				analyzedTeeth = toothRestrictions;
+				analyzedTeeth = allToothRestricted;
 
 			if (analyzedTeeth.Count == 0)
 				analyzedTeeth = new List<Tooth>(allTooth);
