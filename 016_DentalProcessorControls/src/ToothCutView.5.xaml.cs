@@ -372,9 +372,9 @@ namespace DentalProcessorControls
 
                     // The backside colours pass the matching front colour as the second argument.
                     _cutColorBackside = DentalData.Config.ColorParams.GetColor("ToothCutViewWindowBorderBackside", _cutColor);
-                    _cutCornerMarkerColorBackside = DentalData.Config.ColorParams.GetColor("ToothCutViewWindowBorderBackside", _cutBorderColor);
-                    _cutBorderColorBackside = DentalData.Config.ColorParams.GetColor("ToothCutViewRectangleBorderHighlightBackside", _cutBorderHighlightColor);
-                    _cutBorderHighlightColorBackside = DentalData.Config.ColorParams.GetColor("ToothCutViewCornerMarkerColorBackside", _cutCornerMarkerColor);
+                    _cutCornerMarkerColorBackside = DentalData.Config.ColorParams.GetColor("ToothCutViewCornerMarkerColorBackside", _cutCornerMarkerColor);
+                    _cutBorderColorBackside = DentalData.Config.ColorParams.GetColor("ToothCutViewRectangleBorderBackside", _cutBorderColor);
+                    _cutBorderHighlightColorBackside = DentalData.Config.ColorParams.GetColor("ToothCutViewRectangleBorderHighlightBackside", _cutBorderHighlightColor);
 
                     this.DisableToothSelection = false;
                     UpdateToothBow();
