@@ -97,9 +97,9 @@ namespace DentalProcessorControls.Utility
 			webBrowserPanel.Visibility = Visibility.Collapsed;
 			if (!String.IsNullOrWhiteSpace(SoftwareUpdateAvailableHTML))
 			{
-				// With neither setting enabled, the HTML argument is ignored and the panel stays
-				// collapsed.
-				if (Config.ApplicationSettings.MaintenanceSoftwareUpdateAllowHTMLBrowser || Config.ApplicationSettings.MaintenanceSoftwareUpdateAllowRemoteBrowser)
+				// Without the setting for its kind (remote URL or HTML), the HTML argument is
+				// ignored and the panel stays collapsed.
+				if (SoftwareUpdateAvailableHTML.ToLowerInvariant().StartsWith("http://") || SoftwareUpdateAvailableHTML.ToLowerInvariant().StartsWith("https://") ? Config.ApplicationSettings.MaintenanceSoftwareUpdateAllowRemoteBrowser : Config.ApplicationSettings.MaintenanceSoftwareUpdateAllowHTMLBrowser)
 				{
 					// On a repeated call to the same control, the previous browser is detached
 					// from its host before a new one replaces it.
@@ -282,7 +282,7 @@ namespace DentalProcessorControls.Utility
 			{
 				placementTarget = Application.Current.MainWindow;
 			}
-			DentalToolWindowBase pop = new DentalToolWindowBase(placementTarget is Window ? placementTarget as Window : Window.GetWindow(placementTarget), us, "");
+			DentalToolWindowBase pop = new DentalToolWindowBase(placementTarget == null ? null : placementTarget is Window ? placementTarget as Window : Window.GetWindow(placementTarget), us, "");
 
 			LastShowUpdateAvailableInformationPopUpWindow = pop;
 			pop.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
