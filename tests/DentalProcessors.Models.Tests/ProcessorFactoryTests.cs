@@ -31,4 +31,24 @@ public class ProcessorFactoryTests
         Assert.Same(typeof(DentalProcessors.AutoArticulatorProcessor), Type.GetType("DentalProcessors.AutoArticulatorProcessor,DentalProcessors"));
         Assert.True(Host.Get<IProcessorApplicableCheckerService>().IsApplicableProcessor<IAutoArticulatorProcessor>(new[] { tooth }));
     }
+
+    // A bridge's teeth are offered for splitting unless a tooth says its part can't be split.
+    [Fact]
+    public void BridgeSplitLeavesOutOnlyTheTeethWhosePartCantBeSplit()
+    {
+        var splittable = new Tooth(14);
+        splittable.AddPart(new ToothPart(ToothPartType.ABUTMENTBAR));
+        var locked = new Tooth(24);
+        locked.AddPart(new ToothPart(ToothPartType.ABUTMENTBAR));
+        locked.SetConstructionParam(ConstructionParam.PartCantBeSplit, 1.0);
+        DentalConfig.Ioc.DependencyLocator.ServiceProvider = new ServiceCollection().AddSingleton(new ApplicationSettingsProviderCAD()).BuildServiceProvider();
+        try
+        {
+            Assert.Equal(new[] { splittable }, new BridgeSplitProcessor().GetApplicableTeeth(new List<Tooth> { splittable, locked }));
+        }
+        finally
+        {
+            DentalConfig.Ioc.DependencyLocator.ServiceProvider = null;
+        }
+    }
 }
