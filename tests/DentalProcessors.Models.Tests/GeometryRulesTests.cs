@@ -36,6 +36,25 @@ public class GeometryRulesTests
         Assert.Null(axes.CenterLocationAndAxisAtAnyTooth(new[] { new Tooth(12) }));
     }
 
+    // After a first split a bridge part carries tooth A only; the splitter on that tooth is found and cleared.
+    [Fact]
+    public void TheSplitterOnTheBridgesStoredToothAIsCleared()
+    {
+        var jaw = new Jaw();
+        var t14 = new Tooth(14) { Jaw = jaw };
+        var t15 = new Tooth(15) { Jaw = jaw };
+        jaw.Teeth.AddRange(new[] { t14, t15 });
+        var bridge = new ToothPart(ToothPartType.Waxup);
+        t14.AddPart(bridge);
+        t15.AddPart(bridge);
+        bridge.SetMeshData_Int("BridgeSplitAppliedForToothA", 15);
+        t15.AddPart(new ToothPart(ToothPartType.BridgeSplitter));
+
+        Host.Get<IBridgeSplitterInBridgeService>().ClearExistingSplittersForBridge(bridge);
+
+        Assert.Empty(jaw.AllPartsOfType(ToothPartType.BridgeSplitter));
+    }
+
     [Fact]
     public void NearestStumpGivesTheAxisAndBridgeSharedPreparationsDoNotCount()
     {
