@@ -42,6 +42,23 @@ public class ProcessorAndExportTests
         Assert.False(service.SaveModifiedParts("Test", ToothPartTypeCollection.Reconstructions, new[] { unnamed }, new AsyncOperationWatchDog()));
     }
 
+    // A part saved earlier whose file has gone is saved again with the modified parts and listed in the construction info.
+    [Fact]
+    public void SavingModifiedPartsResavesAPartWhoseSavedFileIsMissing()
+    {
+        var project = Host.TempDir();
+        var jaw = new Jaw { ProjectDir = project };
+        var tooth = new Tooth(11) { Jaw = jaw };
+        jaw.Teeth.Add(tooth);
+        var crown = new ToothPart(ToothPartType.Waxup) { VertexCount = 3, SaveFileName = Path.Combine(project, "crown.stl") };
+        var support = new ToothPart(ToothPartType.Support) { VertexCount = 3, SaveFileName = Path.Combine(project, "support.stl") };
+        tooth.AddPart(crown);
+        tooth.AddPart(support);
+
+        Assert.True(Host.Get<ISaveModifiedPartsForConstructionService>().SaveModifiedParts("Test", ToothPartTypeCollection.Reconstructions, new[] { crown }, new AsyncOperationWatchDog()));
+        Assert.Equal(new[] { crown.SaveFileName, support.SaveFileName }, File.ReadAllLines(Path.Combine(project, "ConstructionInfo.txt")));
+    }
+
     // The auto articulator's imprint for a lower tooth comes from the upper jaw's movements, all paths in one result.
     [Fact]
     public void TheCombinedImprintJoinsTheJawsMovementPathsForTheWantedSideAndKeepsItOnTheJaw()
