@@ -282,8 +282,6 @@ namespace DentalProcessorControls
 			// Non-empty restrictions limit the axes to the restricted teeth within the given
 			// parts. Otherwise every tooth of the given parts is used.
 			var analyzedTeeth = allToothRestricted;
-			if (toothRestrictions.Count > 0)
-				analyzedTeeth = allToothRestricted;
 
 			if (analyzedTeeth.Count == 0)
 				analyzedTeeth = new List<Tooth>(allTooth);

@@ -72,10 +72,6 @@ namespace DentalProcessorControls
             List<Tooth> axisTeeth = teethToUse;
             // Non-empty restrictions limit the axes to the restricted teeth within the selected
             // parts. With no restrictions, all teeth of the parts are used.
-            if (toothRestrictions.Count > 0)
-            {
-                axisTeeth = teethToUse;
-            }
             if (axisTeeth.Count == 0)
                 axisTeeth = new List<Tooth>(teethInPart);
             Vec3 occlAxis = Vec3.Zero, facialAxis = Vec3.Zero, insertionAxis = Vec3.Zero, mesialAxis = Vec3.Zero;

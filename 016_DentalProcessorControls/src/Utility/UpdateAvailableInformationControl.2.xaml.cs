@@ -83,7 +83,8 @@ namespace DentalProcessorControls.Utility
             webBrowserPanel.Visibility = System.Windows.Visibility.Collapsed;
             if (!string.IsNullOrWhiteSpace(SoftwareUpdateAvailableHTML))
             {
-                if (SoftwareUpdateAvailableHTML.ToLowerInvariant().StartsWith("http://") || SoftwareUpdateAvailableHTML.ToLowerInvariant().StartsWith("https://") ? DentalData.Config.ApplicationSettings.MaintenanceSoftwareUpdateAllowRemoteBrowser : DentalData.Config.ApplicationSettings.MaintenanceSoftwareUpdateAllowHTMLBrowser)
+                bool isRemoteUrl = SoftwareUpdateAvailableHTML.ToLowerInvariant().StartsWith("http://") || SoftwareUpdateAvailableHTML.ToLowerInvariant().StartsWith("https://");
+                if (isRemoteUrl ? DentalData.Config.ApplicationSettings.MaintenanceSoftwareUpdateAllowRemoteBrowser : DentalData.Config.ApplicationSettings.MaintenanceSoftwareUpdateAllowHTMLBrowser)
                 {
                     // Remove existing web urls to stop them from working
                     if(_webBrowser != null && _webBrowserHost != null)
@@ -108,7 +109,7 @@ namespace DentalProcessorControls.Utility
 
                         // Navigating does not work on the WebBrowser control. Therefore we need _webBrowser_Navigating
                         _webBrowser.Navigating += _webBrowser_Navigating;
-                        if (SoftwareUpdateAvailableHTML.ToLowerInvariant().StartsWith("http://") || SoftwareUpdateAvailableHTML.ToLowerInvariant().StartsWith("https://"))
+                        if (isRemoteUrl)
                         {
                             if (DentalData.Config.ApplicationSettings.MaintenanceSoftwareUpdateAllowRemoteBrowser)
                             {

@@ -97,9 +97,10 @@ namespace DentalProcessorControls.Utility
 			webBrowserPanel.Visibility = Visibility.Collapsed;
 			if (!String.IsNullOrWhiteSpace(SoftwareUpdateAvailableHTML))
 			{
+				bool isRemoteUrl = SoftwareUpdateAvailableHTML.ToLowerInvariant().StartsWith("http://") || SoftwareUpdateAvailableHTML.ToLowerInvariant().StartsWith("https://");
 				// Without the setting for its kind (remote URL or HTML), the HTML argument is
 				// ignored and the panel stays collapsed.
-				if (SoftwareUpdateAvailableHTML.ToLowerInvariant().StartsWith("http://") || SoftwareUpdateAvailableHTML.ToLowerInvariant().StartsWith("https://") ? Config.ApplicationSettings.MaintenanceSoftwareUpdateAllowRemoteBrowser : Config.ApplicationSettings.MaintenanceSoftwareUpdateAllowHTMLBrowser)
+				if (isRemoteUrl ? Config.ApplicationSettings.MaintenanceSoftwareUpdateAllowRemoteBrowser : Config.ApplicationSettings.MaintenanceSoftwareUpdateAllowHTMLBrowser)
 				{
 					// On a repeated call to the same control, the previous browser is detached
 					// from its host before a new one replaces it.
@@ -121,7 +122,7 @@ namespace DentalProcessorControls.Utility
 						_webBrowser.MaxHeight = Config.ApplicationSettings.MaintenanceSoftwareUpdateBrowserMaxHeight;
 
 						_webBrowser.Navigating += _webBrowser_Navigating;
-						if (SoftwareUpdateAvailableHTML.ToLowerInvariant().StartsWith("http://") || SoftwareUpdateAvailableHTML.ToLowerInvariant().StartsWith("https://"))
+						if (isRemoteUrl)
 						{
 							if (Config.ApplicationSettings.MaintenanceSoftwareUpdateAllowRemoteBrowser)
 							{

@@ -84,14 +84,10 @@ internal class BridgeSplitAxisService: IBridgeSplitAxisService
         {
             return (cS, null);
         }
-        // The second mesial axis is first given the first tooth's quadrant sense; the two are then
-        // summed and normalized, which gives the average direction.
-        var a2 = InvertAxisIfToothInQuadrant1Or4(tooth1, InvertAxisIfToothInQuadrant1Or4(tooth2, tooth2.AxisMesial));
-        var ab = tooth1.AxisMesial + a2;
+        // Each mesial axis is flipped by its own tooth's quadrant, as for a single tooth; the two
+        // are then summed and normalized, which gives the average direction.
+        var ab = InvertAxisIfToothInQuadrant1Or4(tooth1, tooth1.AxisMesial) + InvertAxisIfToothInQuadrant1Or4(tooth2, tooth2.AxisMesial);
         ab = ab.GetNormalized();
-
-        // Only the first tooth's quadrant decides whether the axis is flipped.
-        ab = InvertAxisIfToothInQuadrant1Or4(tooth1, ab);
 
         return (cS, ab);
     }

@@ -813,9 +813,9 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
         /// The check and the button update only happen when a different collection instance is
         /// assigned. Changing items inside an existing collection does not update ShowHideButton.
         /// </summary>
-        private void SetReportPages(ref ObservableCollection<Page> field, ObservableCollection<Page> value)
+        private void SetReportPages(ref ObservableCollection<Page> field, ObservableCollection<Page> value, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
-            if (SetValue(ref field, value, nameof(SetReportPages)))
+            if (SetValue(ref field, value, propertyName))
             {
                 // Pages is rebuilt from all three report collections here, so the hide button
                 // appears as soon as any one of them has a page.
@@ -829,7 +829,6 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             set
             {
                 SetReportPages(ref _smileDesignPages, value);
-                RaisePropertyChanged(nameof(SmileDesignPages));
             }
         }
 
@@ -839,7 +838,6 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             set
             {
                 SetReportPages(ref _patientReportPages, value);
-                RaisePropertyChanged(nameof(PatientReportPages));
             }
         }
 
@@ -849,7 +847,6 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             set
             {
                 SetReportPages(ref _doctorReportPages, value);
-                RaisePropertyChanged(nameof(DoctorReportPages));
             }
         }
 
