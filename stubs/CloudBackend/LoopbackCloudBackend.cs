@@ -27,8 +27,8 @@ namespace CloudBackend;
 /// </summary>
 public sealed class LoopbackCloudBackend : IDisposable
 {
-    // The client's numbers: job status Running 2, Completed 3; generation step OutputMesh 1; operation status Available 1.
-    private const int JobRunning = 2, JobCompleted = 3, StepOutputMesh = 1, OperationAvailable = 1, OperationUnavailable = 0;
+    // The client's numbers: job status Running 2, Completed 3; generation step OutputMesh 3; operation status Available 1.
+    private const int JobRunning = 2, JobCompleted = 3, StepOutputMesh = 3, OperationAvailable = 1, OperationUnavailable = 0;
 
     private readonly WebApplication _app;
     private readonly Uri _url;

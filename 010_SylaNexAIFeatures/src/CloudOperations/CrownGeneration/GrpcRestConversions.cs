@@ -170,7 +170,8 @@ internal static class GrpcRestConversions
         return step switch
         {
             Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationStep.FeatureLine => Result.CrownGenerationStep.FeatureLine,
-            Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationStep.Crown => Result.CrownGenerationStep.Crown,
+            // The crown step's result is the output mesh: gRPC sends it as Crown.
+            Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationStep.Crown => Result.CrownGenerationStep.OutputMesh,
             Solveren.Rpc.Ai.Crowngeneration.V2.CrownGenerationStep.Error => Result.CrownGenerationStep.Error,
             _ => step.UnknownEnumValue(Result.CrownGenerationStep.Unknown)
         };
