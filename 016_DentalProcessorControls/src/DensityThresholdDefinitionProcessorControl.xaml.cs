@@ -149,11 +149,9 @@ namespace DentalProcessorControls
 
                 // initialize the smallchange according to level(s), because the configuration above would induce a too big smallchange
                 ImplantPlanningHelper.RecalculateSmallChangeForSlider(DensityThresholdSlider);
-            }
 
-            // Like the block above, focusing is only done when a DICOM object is loaded.
-            if (DicomObject != null)
                 FocusDicomObjectAndSetItsClipPlanes();
+            }
 
 
             // set slider value from processor

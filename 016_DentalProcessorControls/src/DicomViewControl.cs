@@ -492,7 +492,7 @@ namespace DentalProcessorControls
                 foreach (DicomPatient patient in di.Patients)
                 {
                     TreeViewItem treePatientItem = new TreeViewItem();
-                    TextBlock patientNameTextBlock = new TextBlock { Text = string.IsNullOrEmpty(patient.PatientName) ? "N/A" : ParsePatientName(patient.PatientName) };
+                    TextBlock patientNameTextBlock = new TextBlock { Text = ParsePatientName(patient.PatientName) };
                     patientNameTextBlock.SetValue(IncognitoBlur.ActiveProperty, IsIncognitoModeActive);
                     _treeTextBlocksToHideInIncognitoMode.Add(patientNameTextBlock);
                     treePatientItem.Header = patientNameTextBlock;
@@ -556,7 +556,7 @@ namespace DentalProcessorControls
             }
             else
             {
-                string name = string.IsNullOrEmpty(patient.PatientName) ? "N/A" : ParsePatientName(patient.PatientName);
+                string name = ParsePatientName(patient.PatientName);
                 // Name and birth date are blurred in incognito mode; missing fields show "N/A".
                 DicomInformation.Add(new DicomInformationItem(ConfigBase.Translation["DicomInformation.Patient.Name"], name) { IncognitoBlurActive = IsIncognitoModeActive });
                 string id = string.IsNullOrEmpty(patient.ID) ? "N/A" : patient.ID;
@@ -630,6 +630,8 @@ namespace DentalProcessorControls
 
         public static String ParsePatientName(string name)
         {
+            if (string.IsNullOrEmpty(name))
+                return "N/A";
             // first case: name is in DICOM format
             Regex regEx = new Regex(Regex.Escape("^"));
             // DICOM person names separate their components with '^'. The first separator becomes

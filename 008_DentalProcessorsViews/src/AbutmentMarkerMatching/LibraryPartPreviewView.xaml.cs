@@ -71,15 +71,17 @@ namespace DentalProcessors.Views.AbutmentMarkerMatching
 
         ~LibraryPartPreviewView()
         {
-            Dispatcher.InvokeAsync(() =>
-            {
-                _scene.SizeChanged -= Scene_SizeChanged;
-                _scene.Invalidated -= Scene_Invalidated;
+            Dispatcher.InvokeAsync(ReleaseScene);
+        }
 
-                _contextMenusDisabledLock.Dispose();
+        private void ReleaseScene()
+        {
+            _scene.SizeChanged -= Scene_SizeChanged;
+            _scene.Invalidated -= Scene_Invalidated;
 
-                _scene.Dispose();
-            });
+            _contextMenusDisabledLock.Dispose();
+
+            _scene.Dispose();
         }
 
         public Vec3 RightAxis
@@ -171,10 +173,7 @@ namespace DentalProcessors.Views.AbutmentMarkerMatching
             {
                 window.Closing -= Window_Closing; // unregister for the case that the user decides the cancel the closing afterwards
             }
-            _scene.SizeChanged -= Scene_SizeChanged;
-            _scene.Invalidated -= Scene_Invalidated;
-            _contextMenusDisabledLock.Dispose();
-            _scene?.Dispose();
+            ReleaseScene();
             GC.SuppressFinalize(this);
         }
 

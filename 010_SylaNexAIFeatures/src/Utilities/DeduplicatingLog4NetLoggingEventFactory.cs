@@ -31,8 +31,8 @@ internal class DeduplicatingLog4NetLoggingEventFactory : Log4NetLoggingEventFact
                 {
                     var dictScope = new Dictionary<string, string>( sharedScope );
                     scope = dictScope;
-                    // Keys are copied because entries are removed inside the loop.
-                    foreach( var key in dictScope.Keys.ToArray() )
+                    // The keys are read from the shared dictionary, so entries can be removed from the copy inside the loop.
+                    foreach( var key in sharedScope.Keys )
                     {
                         if( !enriched.TryGetValue( key, out HashSet<string>? exisingHashSet ) )
                         {

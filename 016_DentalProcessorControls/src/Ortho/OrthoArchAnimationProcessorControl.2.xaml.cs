@@ -220,16 +220,8 @@ namespace DentalProcessorControls.Ortho
                 // or NaN.
                 double f = vsUpper.MaxSlider / vsLower.MaxSlider;
 
-                if (f > 1)
-                {
-                    _upperStep = step;
-                    _lowerStep = step / f;
-                }
-                else
-                {
-                    _upperStep = step;
-                    _lowerStep = step / f;
-                }
+                _upperStep = step;
+                _lowerStep = step / f;
             }
             else _lowerStep = _upperStep = step;
 

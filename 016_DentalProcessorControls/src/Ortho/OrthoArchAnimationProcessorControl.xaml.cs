@@ -257,16 +257,8 @@ namespace DentalProcessorControls.Ortho
                 if (AnimateUpperJaw && AnimateLowerJaw)
                 {
                     var ratio = vsUpper.MaxSlider / vsLower.MaxSlider;
-                    if (ratio > 1)
-                    {
-                        _upperStep = step;
-                        _lowerStep = step / ratio;
-                    }
-                    else
-                    {
-                        _upperStep = step;
-                        _lowerStep = step / ratio;
-                    }
+                    _upperStep = step;
+                    _lowerStep = step / ratio;
                 }
                 else
                 {

@@ -137,7 +137,8 @@ public class PointSelection : IDisposable
             m_description = value;
             if (m_sphereObject != null)
                 CreateSphereObject(m_sphereObject.Location);
-            Scene.EnforceDrawNow();
+            else
+                Scene.EnforceDrawNow();
         }
     }
 
