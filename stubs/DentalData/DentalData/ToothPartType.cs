@@ -456,7 +456,7 @@ namespace DentalData
         ImplantPlanningGeneralReferencePlane = -4204,
         ImplantShiftCenter = -4205,
         PlanningImplant = -4206,
-        // The ortho virtual setup's parts (issue 23); Split, IndividuallySegmented and Restoration are combined with '|'.
+        // The ortho virtual setup's parts; Split, IndividuallySegmented and Restoration are combined with '|'.
         Split = 1L << 50,
         IndividuallySegmented = 1L << 51,
         Restoration = 1L << 52,
