@@ -28,7 +28,7 @@ namespace DentalProcessorControls
                 {
                     // Without an adorner layer above the child, no bridge is drawn and no resize
                     // handler is attached.
-                    var layer = AdornerLayer.GetAdornerLayer(Child as Visual);
+                    var layer = AdornerLayer.GetAdornerLayer(Child);
 
                     if (layer != null)
                     {

@@ -60,7 +60,7 @@ namespace DentalProcessorControls {
         /// Removes the popup placement target adorners.
         /// </summary>
         private void RemovePopupPlacementTargetAdorners() {
-            var ui = PlacementTarget as UIElement;
+            var ui = PlacementTarget;
             if (ui != null) {
                 var aal = AdornerLayer.GetAdornerLayer(ui);
                 if (aal != null) {
@@ -83,7 +83,7 @@ namespace DentalProcessorControls {
         /// Removes the popup adorners.
         /// </summary>
         private void RemovePopupAdorners() {
-            var ui = Child as UIElement;
+            var ui = Child;
             var aal = AdornerLayer.GetAdornerLayer(ui);
             if (aal == null) {
                 return;
