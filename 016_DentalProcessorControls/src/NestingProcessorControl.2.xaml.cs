@@ -414,7 +414,7 @@ namespace DentalProcessorControls
 					}
 					#endregion
 
-					Scene scen = nestingGUI.Scene as Scene;
+					Scene scen = nestingGUI.Scene;
 					AcceptEnabled = false;
 
 					nestingGUI.NestingProcessorControl = this;

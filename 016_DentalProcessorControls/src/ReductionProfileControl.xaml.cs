@@ -739,7 +739,7 @@ namespace DentalProcessorControls
 
             var rmc = (sender as Button)?.DataContext as ReductionMaskCube;
             DeleteBoneReductionMask(rmc);
-            ((CollectionView)maskListBox.Items).Refresh();
+            maskListBox.Items.Refresh();
         }
 
         private void RemoveBoneReductionMasksButton_OnClick(object sender, RoutedEventArgs e)

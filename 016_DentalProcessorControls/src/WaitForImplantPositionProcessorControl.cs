@@ -85,7 +85,7 @@ namespace DentalProcessorControls
             bool itemExists = false;
             foreach (Window win in Application.Current.MainWindow.OwnedWindows)
             {
-                if (win is DentalHelperLib.DentalToolWindow && ((System.Windows.Controls.ContentControl)win).Content is ConnectionManagerControl)
+                if (win is DentalHelperLib.DentalToolWindow && win.Content is ConnectionManagerControl)
                 {
                     itemExists = true;
                     break;

@@ -313,7 +313,7 @@ namespace DentalProcessorControls
                 XmlSerializer serializer = ConfigBase.GetXmlSerializer(typeof(PrinterPreset));
                 // File names are appended directly to the directory name, so that name must
                 // already end with a path separator.
-                using (FileStream modelFile = (FileStream)Alphaleonis.Win32.Filesystem.File.Create(PrinterPresetLibrary.LibraryFullDirectoryName + "Manufacturer01.xml"))
+                using (FileStream modelFile = Alphaleonis.Win32.Filesystem.File.Create(PrinterPresetLibrary.LibraryFullDirectoryName + "Manufacturer01.xml"))
                 {
                     serializer.Serialize(modelFile, printerPreset0);
                 }
@@ -336,7 +336,7 @@ namespace DentalProcessorControls
                     );
                 {
                     XmlSerializer serializer1 = ConfigBase.GetXmlSerializer(typeof(PrinterPreset));
-                    using (FileStream modelFile = (FileStream)Alphaleonis.Win32.Filesystem.File.Create(PrinterPresetLibrary.LibraryFullDirectoryName + "Manufacturer02.xml"))
+                    using (FileStream modelFile = Alphaleonis.Win32.Filesystem.File.Create(PrinterPresetLibrary.LibraryFullDirectoryName + "Manufacturer02.xml"))
                     {
                         serializer1.Serialize(modelFile, printerPreset1);
                     }    
