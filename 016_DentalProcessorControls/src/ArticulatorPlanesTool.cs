@@ -930,7 +930,7 @@ namespace DentalProcessorControls
         {
             // Only the two triangles are required; the extra-plane params and the type may be
             // missing.
-            return GetBonwillTriangleVertices(out Vec3 cp1, out Vec3 cp2, out Vec3 cp3) && GetCondylarTriangleVertices(out Vec3 bp1, out Vec3 bp2, out Vec3 bp3);
+            return GetBonwillTriangleVertices(out Vec3 bp1, out Vec3 bp2, out Vec3 bp3) && GetCondylarTriangleVertices(out Vec3 cp1, out Vec3 cp2, out Vec3 cp3);
         }
 
         public bool IsCreatedFromMeshData
