@@ -1953,7 +1953,7 @@ namespace DentalProcessorControls
 			this.attachmentComboBox2.Items.Clear();
 			if (attachmentComboBox1.SelectedItem == null)
 				return;
-			string s1 = null;
+			string s1;
 			// Looks up the element last picked in this library; the file list preselects it by
 			// exact name.
 			_SelectedAttachmentSubtypeForLibrary.TryGetValue(((ComboBoxItem)this.attachmentComboBox1.SelectedItem).Content.ToString(), out s1);

@@ -79,8 +79,8 @@ namespace DentalProcessorControls
 
             var window = Window.GetWindow(targetElement);
 
-            var rtwXDPI = 96d;
-            var rtwYDPI = 96d;
+            double rtwXDPI;
+            double rtwYDPI;
 
             SolverenSystemHelper.GetDPISettingsForFrameworkElement(out rtwXDPI, out rtwYDPI, window);
 
@@ -96,7 +96,7 @@ namespace DentalProcessorControls
 
             var targetElementUpperLeft = targetElement.PointToScreen(new Point(0, 0));
 
-            bool appearsLeft = false;
+            bool appearsLeft;
 
             bool? restrictToThisWindowIsOnSameScreen = null;
 

@@ -313,7 +313,7 @@ namespace DentalProcessorControls
 
         public void SetDicomVisualizationType(VoxelationObject.VisualizationMode newVisMode)
         {
-            RadioButton changedButton = null;
+            RadioButton changedButton;
             // Only these six modes can be set from outside; any other mode, including ISO_OUTER,
             // throws.
             switch (newVisMode)

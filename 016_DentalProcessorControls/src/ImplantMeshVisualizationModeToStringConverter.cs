@@ -18,7 +18,7 @@ namespace DentalProcessorControls
             {
                 var mode = (ImplantMeshVisualizationMode)value;
 
-                string result = null;
+                string result;
 
                 switch (mode)
                 {

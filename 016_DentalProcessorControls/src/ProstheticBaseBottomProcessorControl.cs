@@ -506,7 +506,7 @@ namespace DentalProcessorControls
             // rounding in the slider does not ask for a new Apply.
             const double eps = 1E-3;
 
-            double? bGlob = null;
+            double? bGlob;
             if (!checkBoxCompensateMillingHeadLockedForUser)
             {
                 if (checkBoxCompensateMillingHead.IsChecked ?? true)
@@ -893,8 +893,8 @@ namespace DentalProcessorControls
                 return;
             FreeformSettings freeformSettings = viewer.FreeformSettings;
 
-            double brushStrength = 0d;
-            double fallOfRadius = 0d;
+            double brushStrength;
+            double fallOfRadius;
             {
                 double? i = StrengthSlider.Value;
                 // An empty slider counts as 0, which gives a brush with no strength or radius.

@@ -1096,7 +1096,7 @@ namespace DentalProcessorControls
 
         private void ShowButtonsWindow()
         {
-            DentalToolWindowBase window = null;
+            DentalToolWindowBase window;
             if (IsSolverenViewer3DMode)
             {
                 window = (Application.Current.MainWindow as IDentalWindow).IsToolWindowOpen(typeof(SelectLoadedFilesFromSceneControl), true, int.MaxValue) as DentalToolWindowBase;
