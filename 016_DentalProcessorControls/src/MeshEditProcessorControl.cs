@@ -187,18 +187,18 @@ namespace DentalProcessorControls
 								else if (res.IntersectionMaxDeformation.Value >= DentalData.Config.ApplicationSettings.ScanDataEditorRemoveIntersectionsFromJawsIgnoreTooHighValue)
 								{
 									welnodor.Maintenance.SolverenAppInfo.StatisticsLogUsage("ScanDataEditorRemoveIntersectionsFromJaws.NoAutoRemoveDueToTooHighValue");
-									bool flag = DentalData.Config.ApplicationSettings.ArticulatorAutoRun && base.IsInsideWizard;
-									string text = ConfigBase.Translation["JawIntrusionDistanceRemovalNotPossibleBecauseTooDeep.ExitMeshEditor.Description"];
-									if (flag)
+									bool exitSkipsArticulator = DentalData.Config.ApplicationSettings.ArticulatorAutoRun && base.IsInsideWizard;
+									string exitDescription = ConfigBase.Translation["JawIntrusionDistanceRemovalNotPossibleBecauseTooDeep.ExitMeshEditor.Description"];
+									if (exitSkipsArticulator)
 									{
-										text = text + "\n" + ConfigBase.Translation["AutoArticulatorProcessor.SkipArticulator.Description"];
+										exitDescription = exitDescription + "\n" + ConfigBase.Translation["AutoArticulatorProcessor.SkipArticulator.Description"];
 									}
 									// Option 0 (stay in the editor) maps to answer 2. The exit
 									// option maps to 1.
 									if (MultiMessageBox.Show(ConfigBase.Translation.StringFormat("JawIntrusionDistanceRemovalNotPossibleBecauseTooDeep", new object[1] { Math.Round(res.IntersectionMaxDeformation.Value, 3) }), new List<MultiMessageBoxItemData>
 									{
 										new MultiMessageBoxItemData(ConfigBase.Translation["JawIntrusionDistanceRemovalNotPossibleBecauseTooDeep.StayInMeshEditor"], ConfigBase.Translation["JawIntrusionDistanceRemovalNotPossibleBecauseTooDeep.StayInMeshEditor.Description"], (ImageSource)ConfigBase.Icon["DentalProcessors.ScanDataEditProcessorWhite"]),
-										new MultiMessageBoxItemData(ConfigBase.Translation["JawIntrusionDistanceRemovalNotPossibleBecauseTooDeep.ExitMeshEditor"], text, (ImageSource)(flag ? ConfigBase.Icon["NoArticulator.Icon"] : ConfigBase.Icon["SkipIcon"]))
+										new MultiMessageBoxItemData(ConfigBase.Translation["JawIntrusionDistanceRemovalNotPossibleBecauseTooDeep.ExitMeshEditor"], exitDescription, (ImageSource)(exitSkipsArticulator ? ConfigBase.Icon["NoArticulator.Icon"] : ConfigBase.Icon["SkipIcon"]))
 									}) == 0)
 									{
 										model5ToModel5K5DistanceBetweenAffectedMarkerRemovalAnswer = 2;
@@ -208,7 +208,7 @@ namespace DentalProcessorControls
 										model5ToModel5K5DistanceBetweenAffectedMarkerRemovalAnswer = 1;
 										// In a wizard with articulator auto-run, exiting also
 										// clears the pending articulator rerun.
-										if (flag)
+										if (exitSkipsArticulator)
 										{
 											GetJaw().AutoArticulatorRerunRequired = false;
 										}
@@ -221,11 +221,11 @@ namespace DentalProcessorControls
 									// ones ask the user.
 									if (!(res.IntersectionMaxDeformation.Value <= DentalData.Config.ApplicationSettings.ScanDataEditorRemoveIntersectionsFromJawsAutoRemoveThresholdDistanceBetweenJaws))
 									{
-										string text2 = ConfigBase.Translation["DontRemoveJawIntrusion.Description"];
-										bool flag2 = DentalData.Config.ApplicationSettings.ArticulatorAutoRun && base.IsInsideWizard && res.IntersectionMaxDeformation.Value >= DentalData.Config.ApplicationSettings.ArticulatorRemoveIntersectionsFromJawsCancelBecauseTooHighValue;
-										if (flag2)
+										string keepDescription = ConfigBase.Translation["DontRemoveJawIntrusion.Description"];
+										bool keepSkipsArticulator = DentalData.Config.ApplicationSettings.ArticulatorAutoRun && base.IsInsideWizard && res.IntersectionMaxDeformation.Value >= DentalData.Config.ApplicationSettings.ArticulatorRemoveIntersectionsFromJawsCancelBecauseTooHighValue;
+										if (keepSkipsArticulator)
 										{
-											text2 = text2 + "\n" + ConfigBase.Translation["DontRemoveJawIntrusionShowOtherOptions.Description"] + "\n" + ConfigBase.Translation["AutoArticulatorProcessor.SkipArticulator.Description"];
+											keepDescription = keepDescription + "\n" + ConfigBase.Translation["DontRemoveJawIntrusionShowOtherOptions.Description"] + "\n" + ConfigBase.Translation["AutoArticulatorProcessor.SkipArticulator.Description"];
 										}
 										// The answer is the index of the chosen option: 0 removes,
 										// 1 leaves the intrusion, 2 stays in the editor and makes
@@ -233,7 +233,7 @@ namespace DentalProcessorControls
 										model5ToModel5K5DistanceBetweenAffectedMarkerRemovalAnswer = MultiMessageBox.Show(ConfigBase.Translation.StringFormat("JawIntrusionDistanceRemovalWarningQuestion.InMeshEditor", new object[1] { Math.Round(res.IntersectionMaxDeformation.Value, 3) }), new List<MultiMessageBoxItemData>
 										{
 											new MultiMessageBoxItemData(ConfigBase.Translation["RemoveJawIntrusion"], ConfigBase.Translation["RemoveJawIntrusion.Description"], (ImageSource)ConfigBase.Icon["CorrectAutomatically.Icon"]),
-											new MultiMessageBoxItemData(ConfigBase.Translation["DontRemoveJawIntrusion"], text2, (ImageSource)(flag2 ? ConfigBase.Icon["NoArticulator.Icon"] : ConfigBase.Icon["SkipIcon"])),
+											new MultiMessageBoxItemData(ConfigBase.Translation["DontRemoveJawIntrusion"], keepDescription, (ImageSource)(keepSkipsArticulator ? ConfigBase.Icon["NoArticulator.Icon"] : ConfigBase.Icon["SkipIcon"])),
 											new MultiMessageBoxItemData(ConfigBase.Translation["JawIntrusionDistanceRemoval.StayInMeshEditor"], ConfigBase.Translation["JawIntrusionDistanceRemoval.StayInMeshEditor.Description"], (ImageSource)ConfigBase.Icon["DentalProcessors.ScanDataEditProcessorWhite"])
 										});
 										if (model5ToModel5K5DistanceBetweenAffectedMarkerRemovalAnswer == 0)
@@ -244,7 +244,7 @@ namespace DentalProcessorControls
 										{
 											welnodor.Maintenance.SolverenAppInfo.StatisticsLogUsage("ScanDataEditorRemoveIntersectionsFromJaws.NoAutoRemoveDueToUserAnsweredNo");
 										}
-										if (model5ToModel5K5DistanceBetweenAffectedMarkerRemovalAnswer == 1 & flag2)
+										if (model5ToModel5K5DistanceBetweenAffectedMarkerRemovalAnswer == 1 & keepSkipsArticulator)
 										{
 											GetJaw().AutoArticulatorRerunRequired = false;
 										}
@@ -275,9 +275,9 @@ namespace DentalProcessorControls
 									{
 										if (!simulationOnlyNow)
 										{
-											foreach (ToothPart item2 in jawScanDatasWhereIntersectionsMayHaveBeenChanged)
+											foreach (ToothPart scanPart in jawScanDatasWhereIntersectionsMayHaveBeenChanged)
 											{
-												m_processor.m_UndoRedoControlInformation.AddPart(item2, false);
+												m_processor.m_UndoRedoControlInformation.AddPart(scanPart, false);
 											}
 											ToothPart.Backup_StoreData_And_Synchronize(jawScanDatasWhereIntersectionsMayHaveBeenChanged);
 										}
@@ -363,22 +363,22 @@ namespace DentalProcessorControls
 										// away and keeps the result for display.
 										if (askToDoIt)
 										{
-											bool flag3 = DentalData.Config.ApplicationSettings.ArticulatorAutoRun && base.IsInsideWizard && res.IntersectionMaxDeformation.Value >= DentalData.Config.ApplicationSettings.ArticulatorRemoveIntersectionsFromJawsCancelBecauseTooHighValue;
-											string text3 = ConfigBase.Translation["JawIntrusionDistanceRemovalTriedButRemainingTooHigh.ExitMeshEditor.Description"];
-											if (flag3)
+											bool exitSkipsArticulator = DentalData.Config.ApplicationSettings.ArticulatorAutoRun && base.IsInsideWizard && res.IntersectionMaxDeformation.Value >= DentalData.Config.ApplicationSettings.ArticulatorRemoveIntersectionsFromJawsCancelBecauseTooHighValue;
+											string exitDescription = ConfigBase.Translation["JawIntrusionDistanceRemovalTriedButRemainingTooHigh.ExitMeshEditor.Description"];
+											if (exitSkipsArticulator)
 											{
-												text3 = ConfigBase.Translation["AutoArticulatorProcessor.SkipArticulator.Description"] + "\n" + text3;
+												exitDescription = ConfigBase.Translation["AutoArticulatorProcessor.SkipArticulator.Description"] + "\n" + exitDescription;
 											}
 											if (MultiMessageBox.Show(ConfigBase.Translation.StringFormat("JawIntrusionDistanceRemovalTriedButRemainingTooHigh", new object[1] { Math.Round(res.IntersectionMaxDeformation.Value, 3) }), new List<MultiMessageBoxItemData>
 											{
 												new MultiMessageBoxItemData(ConfigBase.Translation["JawIntrusionDistanceRemoval.StayInMeshEditor"], ConfigBase.Translation["JawIntrusionDistanceRemoval.StayInMeshEditor.Description"], (ImageSource)ConfigBase.Icon["DentalProcessors.ScanDataEditProcessorWhite"]),
-												new MultiMessageBoxItemData(ConfigBase.Translation["JawIntrusionDistanceRemovalTriedButRemainingTooHigh.ExitMeshEditor"], text3, (ImageSource)(flag3 ? ConfigBase.Icon["NoArticulator.Icon"] : ConfigBase.Icon["SkipIcon"]))
+												new MultiMessageBoxItemData(ConfigBase.Translation["JawIntrusionDistanceRemovalTriedButRemainingTooHigh.ExitMeshEditor"], exitDescription, (ImageSource)(exitSkipsArticulator ? ConfigBase.Icon["NoArticulator.Icon"] : ConfigBase.Icon["SkipIcon"]))
 											}) == 0)
 											{
 												model5ToModel5K5DistanceBetweenAffectedMarkerRemovalAnswer = 2;
 												return false;
 											}
-											if (flag3)
+											if (exitSkipsArticulator)
 											{
 												GetJaw().AutoArticulatorRerunRequired = false;
 											}
@@ -438,9 +438,9 @@ namespace DentalProcessorControls
 				}
 				throw;
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				ErrorReporting.HandleException(new Exception("ArticulatorRemoveIntersections crash", ex2), false);
+				ErrorReporting.HandleException(new Exception("ArticulatorRemoveIntersections crash", ex), false);
 				PanelAnatomicDistanceFalseColorBarVisibility = Visibility.Collapsed;
 			}
 			finally

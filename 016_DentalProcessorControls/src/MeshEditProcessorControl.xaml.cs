@@ -32,12 +32,12 @@ namespace DentalProcessorControls
 				CancellationTokenSource cs = new CancellationTokenSource();
 				await DetectionContext.SetSmile(_registrationImage, cs.Token, "MeshEditProcessorControl.DetectLipCurve");
 				Task<DetectionContext.Mouth> task = DetectionContext.GetMouth(cs.Token, "MeshEditProcessorControl.DetectLipCurve");
-				DetectionContext.Mouth mouth2 = await AsyncAwaitHelper.AddExternalTaskAndAwait(task, endIndicator: true, tokenSource: cs);
-				List<Vec3> points = new List<Vec3>(mouth2.Vertices);
+				DetectionContext.Mouth mouth = await AsyncAwaitHelper.AddExternalTaskAndAwait(task, endIndicator: true, tokenSource: cs);
+				List<Vec3> points = new List<Vec3>(mouth.Vertices);
 				// Inserts a point a quarter of the way from the left mouth corner toward the
 				// original second vertex. With 8 mouth vertices, the list grows to 9 and the old
 				// points[1] moves to index 2.
-				points.Insert(1, mouth2.LeftMouthCorner.Lerp(points[1], 0.25));
+				points.Insert(1, mouth.LeftMouthCorner.Lerp(points[1], 0.25));
 				// The indices here already include the insertion above, so points[4] and points[5]
 				// are original vertices 3 and 4. The new point sits a quarter of the way back from
 				// 4 toward 3. Fewer than 5 mouth vertices makes points[5] throw, and that is
@@ -229,10 +229,10 @@ namespace DentalProcessorControls
 				{
 					if (IsWaxupSituScanEditProcessor)
 					{
-						foreach (ViewerObject current2 in CurrentlyAffectedWaxupScansIncludingInvisible)
+						foreach (ViewerObject waxupScan in CurrentlyAffectedWaxupScansIncludingInvisible)
 						{
-							SaveTransparencyAndMouseColliderFlag(current2 as ToothPart);
-							current2.OpacitySignedWithVisibility = 1.0;
+							SaveTransparencyAndMouseColliderFlag(waxupScan as ToothPart);
+							waxupScan.OpacitySignedWithVisibility = 1.0;
 						}
 						foreach (ViewerObject wsData in CurrentlyAffectedScanDataOfJawIncludingInvisible)
 						{
@@ -275,9 +275,9 @@ namespace DentalProcessorControls
 				// Baseline hashes of geometry and matrix, taken after preparation. Only ToothPart
 				// objects get an entry.
 				m_MeshGeometryChangeHashes = new Dictionary<ViewerObject, MeshGeometryHashWithMatrix>();
-				foreach (ViewerObject object2 in CurrentlyAffectedPartsIncludingInvisible)
+				foreach (ViewerObject affectedObject in CurrentlyAffectedPartsIncludingInvisible)
 				{
-					if (object2 is ToothPart toothPart)
+					if (affectedObject is ToothPart toothPart)
 					{
 						m_MeshGeometryChangeHashes[toothPart] = toothPart.GetMeshGeometryHashWithMatrix(false);
 					}
