@@ -1953,10 +1953,10 @@ namespace DentalProcessorControls
 			this.attachmentComboBox2.Items.Clear();
 			if (attachmentComboBox1.SelectedItem == null)
 				return;
-			string s1;
+			string lastPickedFileName;
 			// Looks up the element last picked in this library; the file list preselects it by
 			// exact name.
-			_SelectedAttachmentSubtypeForLibrary.TryGetValue(((ComboBoxItem)this.attachmentComboBox1.SelectedItem).Content.ToString(), out s1);
+			_SelectedAttachmentSubtypeForLibrary.TryGetValue(((ComboBoxItem)this.attachmentComboBox1.SelectedItem).Content.ToString(), out lastPickedFileName);
 			try
 			{
 				DirectoryInfo di = new DirectoryInfo(LibraryDir + @"\" + (String)((System.Windows.Controls.ComboBoxItem)this.attachmentComboBox1.SelectedItem).Content);
@@ -1969,9 +1969,9 @@ namespace DentalProcessorControls
 					{
 						item.Content = file.Name;
 						attachmentComboBox2.Items.Add(item);
-						if (s1 != null)
+						if (lastPickedFileName != null)
 						{
-							if (file.Name.Equals(s1))
+							if (file.Name.Equals(lastPickedFileName))
 							{
 								attachmentComboBox2.SelectedItem = item;
 							}

@@ -508,18 +508,18 @@ namespace DentalProcessorControls
 
 			foreach (var item in list)
 			{
-				ControlHostDialog chd1 = item as ControlHostDialog;
-				if (chd1 != null && chd1.Control != null && chd1.Visibility == Visibility.Visible && chd1.Control.Processor != null)
+				ControlHostDialog dialog = item as ControlHostDialog;
+				if (dialog != null && dialog.Control != null && dialog.Visibility == Visibility.Visible && dialog.Control.Processor != null)
 				{
-					var processorType = chd1.Control.Processor.GetType();
-					var jaw = chd1.Control.Processor.GetJaw();
+					var processorType = dialog.Control.Processor.GetType();
+					var jaw = dialog.Control.Processor.GetJaw();
 					// A processor without a jaw is checked against an empty tooth list.
 					List<Tooth> jaw_teeth = ((jaw != null) ? jaw.Teeth : new List<Tooth>());
 
 					// With no requested type this stays null, so only the rule definitions for the
 					// open processor decide.
 					bool? checkAgainstThisProcessorTypeIsForbiddenHere = checkAgainstThisProcessorType == null ? null :
-						chd1.Control.Processor.IsThisNewProcessorForbiddenToLaunchInParallel(new ProcessorArgs(checkAgainstThisProcessorType, jaw_teeth), true);
+						dialog.Control.Processor.IsThisNewProcessorForbiddenToLaunchInParallel(new ProcessorArgs(checkAgainstThisProcessorType, jaw_teeth), true);
 
 					if (ProcessorIsCompatibleWithTheseOtherProcessors.IsDefinedForProcessor(processorType) ||
 						ProcessorMustNotRunParallelToThisProcessor.IsDefinedForProcessor(processorType) ||
@@ -527,10 +527,10 @@ namespace DentalProcessorControls
 					{
 						// Accept only when the caller asked for it and the dialog allows it;
 						// otherwise reject, so the dialog always closes.
-						if (acceptOrReject && chd1.Control.AcceptEnabled)
-							return await chd1.Accept(true, runSynchronously);
+						if (acceptOrReject && dialog.Control.AcceptEnabled)
+							return await dialog.Accept(true, runSynchronously);
 						else 
-							return await chd1.Reject(true, runSynchronously);
+							return await dialog.Reject(true, runSynchronously);
 					}
 				}
 			}

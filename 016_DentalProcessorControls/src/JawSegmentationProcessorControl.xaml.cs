@@ -160,20 +160,20 @@ namespace DentalProcessorControls
             {
                 if(restrictToThisToothNumber == 0 || number == restrictToThisToothNumber)
                 {
-                    var control2 = libraryToothControl[number.ToString()];
-                    if (control2 != null)
+                    var toothControl = libraryToothControl[number.ToString()];
+                    if (toothControl != null)
                     {
-                        control2.TooltipText = "";
+                        toothControl.TooltipText = "";
                         // Black marks an empty position, and it matches the undefined legend entry
                         // added below. GetToothColor never hands out black, so a restoration type
                         // can never look empty.
-                        control2.HighlightColor = System.Windows.Media.Colors.Black;
+                        toothControl.HighlightColor = System.Windows.Media.Colors.Black;
                         try
                         {
                             // Each legend entry is removed before it is added, so drawing many
                             // teeth of one type leaves only one entry for that type.
                             libraryToothControl.RemoveLegend(ConfigBase.Translation["UndefinedTooth"]);
-                            libraryToothControl.AddLegend(ConfigBase.Translation["UndefinedTooth"], control2.HighlightColor);
+                            libraryToothControl.AddLegend(ConfigBase.Translation["UndefinedTooth"], toothControl.HighlightColor);
                         }
                         catch (Exception ex)
                         {

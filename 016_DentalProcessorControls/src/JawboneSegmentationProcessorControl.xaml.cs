@@ -552,14 +552,14 @@ namespace DentalProcessorControls
 				// the prompt above. Result 1 keeps the step open.
 				if (IsSegmentationMeshForLowerJawDefined()||IsSegmentationMeshForUpperJawDefined())
 				{
-					var buttons2 = new List<MultiMessageBoxItemData>
+					var approvalButtons = new List<MultiMessageBoxItemData>
 					{
 						new(ConfigBase.Translation["DentalProcessors.JawboneSegmentationProcessor.Approval.OkTitle"], ConfigBase.Translation["DentalProcessors.JawboneSegmentationProcessor.Approval.OkDescription"], (ImageSource)ConfigBase.Icon["Ok.Icon"]),
 						new(ConfigBase.Translation["DentalProcessors.JawboneSegmentationProcessor.Approval.CancelTitle"], ConfigBase.Translation["DentalProcessors.JawboneSegmentationProcessor.Approval.CancelDescription"], (ImageSource)ConfigBase.Icon["Cancel.Icon"])
 					};
-					string title2 = Translation["DentalProcessors.JawboneSegmentationProcessor.Approval.Title"];
-					string  text2= Translation["DentalProcessors.JawboneSegmentationProcessor.Approval.Text"];
-					int result = MultiMessageBoxMoveable.Show(title2, text2, buttons2, MessageBoxImage.Exclamation);
+					string approvalTitle = Translation["DentalProcessors.JawboneSegmentationProcessor.Approval.Title"];
+					string  approvalText= Translation["DentalProcessors.JawboneSegmentationProcessor.Approval.Text"];
+					int result = MultiMessageBoxMoveable.Show(approvalTitle, approvalText, approvalButtons, MessageBoxImage.Exclamation);
 
 					if (result == 0)
 					{
@@ -837,10 +837,10 @@ namespace DentalProcessorControls
 				JawModes.ForEach(m => m.IsEnabled = m.JawModeType is JawToWorkOn.Upper && parts.Any(p => p.IsUpper.GetValueOrDefault(false)) ||
 				                                    m.JawModeType is JawToWorkOn.Lower && parts.Any(p => p.IsLower.GetValueOrDefault(false)));
 
-				JawMode m2 = JawModes.FirstOrDefault(m => m.IsEnabled);
-				if (m2 != null)
+				JawMode enabledMode = JawModes.FirstOrDefault(m => m.IsEnabled);
+				if (enabledMode != null)
 				{
-					m2.IsActive = true;
+					enabledMode.IsActive = true;
 				}
 			}
 		}
