@@ -116,11 +116,11 @@ namespace DentalProcessorControls
                         ipvToUpdate.UpdateImplantFocus();
                     });
 
-            foreach (var obj in m_processor.Helping3DObjects)
+            foreach (var helperObject in m_processor.Helping3DObjects)
             {
                 // Helper objects follow the implant by the same relative matrix, so their offset
                 // from it stays constant during the drag.
-                obj.MatrixToWorld *= transformationMatrixToPrimaryViewer;
+                helperObject.MatrixToWorld *= transformationMatrixToPrimaryViewer;
             }
 
             m_processor.UpdatePanoramaMappedImplantAndSuperstructureMeshes(implant);
@@ -180,14 +180,14 @@ namespace DentalProcessorControls
             if (_currentProcessorState != ImplantPositioningProcessorState.PositionImplant)
                 return;
 
-            var obj = argsMayBeNull.ViewerObject as PlanningImplant;
-            if (!ImplantPlanningHelper.IsImplant(obj)) return;
+            var implant = argsMayBeNull.ViewerObject as PlanningImplant;
+            if (!ImplantPlanningHelper.IsImplant(implant)) return;
 
             // The sign of the dot product between the click offset from the implant center and its
             // up axis tells which end was grabbed. A click above the center gives -1, a click
             // below gives +1, so rotation pivots about the opposite end.
             _rotationPointDirectionFactor =
-                (argsMayBeNull.ObjectPartInfo.LocationGlobal - obj.GetCenter()).Dot(obj.AxisUp) > 0
+                (argsMayBeNull.ObjectPartInfo.LocationGlobal - implant.GetCenter()).Dot(implant.AxisUp) > 0
                     ? -1.0
                     : 1.0;
 
@@ -212,8 +212,8 @@ namespace DentalProcessorControls
             if (_currentProcessorState != ImplantPositioningProcessorState.PositionImplant)
                 return;
 
-            PlanningImplant obj = argsMayBeNull.ViewerObject as PlanningImplant;
-            if (!ImplantPlanningHelper.IsImplant(obj)) return;
+            PlanningImplant implant = argsMayBeNull.ViewerObject as PlanningImplant;
+            if (!ImplantPlanningHelper.IsImplant(implant)) return;
 
             // No end change while a widget rotation runs, so the pivot stays fixed mid-rotation.
             if (RotationWidgetHelper.RotationOngoing)
@@ -225,7 +225,7 @@ namespace DentalProcessorControls
             // Check which implant end is near the cursor.
             if (_freeformingInProgress == false)
                 _rotationPointDirectionFactor =
-                    (argsMayBeNull.ObjectPartInfo.LocationGlobal - obj.GetCenter()).Dot(obj.AxisUp) > 0
+                    (argsMayBeNull.ObjectPartInfo.LocationGlobal - implant.GetCenter()).Dot(implant.AxisUp) > 0
                         ? -1.0
                         : 1.0;
 
@@ -521,11 +521,11 @@ namespace DentalProcessorControls
                 if (_activeImplantPreviews != null)
                 {
                     // Remove all implant previews.
-                    var obj = _activeImplantPreviews[e.ipv.SceneSecondary];
+                    var preview = _activeImplantPreviews[e.ipv.SceneSecondary];
                     // The indexer throws if the scene has no preview entry. A null entry is
                     // skipped but still removed.
-                    if (obj != null)
-                        obj.Dispose();
+                    if (preview != null)
+                        preview.Dispose();
 
                     _activeImplantPreviews.Remove(e.ipv.SceneSecondary);
                 }
@@ -545,10 +545,10 @@ namespace DentalProcessorControls
                 // freeformed.
                 if (viewer == null || CurrentTooth == null || viewer.FreeformObjectsCurrentlyActive.Count != 1) return;
 
-                var obj = viewer.FreeformObjectsCurrentlyActive[0] as PlanningImplant;
-                if (obj == null) return;
+                var implant = viewer.FreeformObjectsCurrentlyActive[0] as PlanningImplant;
+                if (implant == null) return;
 
-                UpdateFreeformSettingsOfViewer(ImplantPlanningHelper.GetImplantPlanningViewOfSecondaryViewerObject(obj));
+                UpdateFreeformSettingsOfViewer(ImplantPlanningHelper.GetImplantPlanningViewOfSecondaryViewerObject(implant));
             }
         }
 
