@@ -275,9 +275,9 @@ namespace DentalProcessorControls
 			var ch = this.ControlHost;
 			if (ch != null && ch.Children != null)
 			{
-				foreach (var obj in ch.Children)
+				foreach (var child in ch.Children)
 				{
-					if (obj is IHotkeyHandler handler)
+					if (child is IHotkeyHandler handler)
 					{
 						if (handler.HandleHotkey(this, key))
 							return true;

@@ -730,9 +730,9 @@ namespace DentalProcessorControls
 				// We don't have to remove any collision objects, because they are just the same
 				// object but different data. No copying occured.
 
-				foreach (ViewerObject obj in part.ChildObjectsRecursiveInAnyViewer)
+				foreach (ViewerObject childObject in part.ChildObjectsRecursiveInAnyViewer)
 				{
-					GetJaw().RemovePart(obj as ToothPart);
+					GetJaw().RemovePart(childObject as ToothPart);
 				}
 
 				ImplantPlanningHelper.RemoveObjectFromViews(part, ImplantPlanningViewTypeCollection.CurrentlyOpen);

@@ -129,8 +129,8 @@ namespace DentalProcessorControls
                 _viewer.FreeformButtons = ViewerMouseButtons.None;
                 // All objects are locked first, then only the part to modify of each applicable
                 // tooth is unlocked, so nothing else can be dragged.
-                foreach (ViewerObject obj in _viewer.ViewerObjects)
-                    obj.FreeformingAllowed = false;
+                foreach (ViewerObject viewerObject in _viewer.ViewerObjects)
+                    viewerObject.FreeformingAllowed = false;
 
                 foreach (var t in _processor.ApplicableTeeth)
                 {
@@ -374,11 +374,11 @@ namespace DentalProcessorControls
                     undoRedoControl.UndoRedoControlInformation = null;
 
                 _viewer.FreeformButtons = ViewerMouseButtons.None;
-                var val = _viewer.FreeformSettings;
-                val.DirectionType = FreeformDirectionType.Any;
+                var freeformSettings = _viewer.FreeformSettings;
+                freeformSettings.DirectionType = FreeformDirectionType.Any;
                 // Resets MoveRotateScaleAll so the next tool does not inherit it.
-                val.MoveRotateScaleAll = false;  // if it was still enabled
-                _viewer.FreeformSettings = val;
+                freeformSettings.MoveRotateScaleAll = false;  // if it was still enabled
+                _viewer.FreeformSettings = freeformSettings;
 
                 this.DisableFreeformGrayOut();
 

@@ -1684,9 +1684,9 @@ namespace DentalProcessorControls
 
                     m_ToothPartsSetToInvisible = new List<DentalData.ToothPart>();
                     bool foundPartToMakeVisible = false;
-                    foreach (ViewerObject obj in scene.ViewerObjects)
+                    foreach (ViewerObject viewerObject in scene.ViewerObjects)
                     {
-                        DentalData.ToothPart tp = obj as DentalData.ToothPart;
+                        DentalData.ToothPart tp = viewerObject as DentalData.ToothPart;
                         if (tp != null && !tp.IsDisposedViewerObject)
                         {
 

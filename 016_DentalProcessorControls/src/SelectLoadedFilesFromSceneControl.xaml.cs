@@ -591,11 +591,11 @@ namespace DentalProcessorControls
                 return;
             }
 
-            foreach (ViewerObject obj in originalCopyDic.Keys)
+            foreach (ViewerObject original in originalCopyDic.Keys)
             {
-                if (obj.ChildObjects.Count > 0)
+                if (original.ChildObjects.Count > 0)
                 {
-                    CreateParentChildObjectDepandencyIfNecessary(obj, originalCopyDic);
+                    CreateParentChildObjectDepandencyIfNecessary(original, originalCopyDic);
                 }
             }
         }
