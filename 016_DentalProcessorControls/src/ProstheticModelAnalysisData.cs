@@ -604,8 +604,8 @@ namespace DentalProcessorControls
 				var tp = ToothPartForStorage;
 				if (tp != null)
 				{
-					var val = tp.GetMeshData_Int("ModelAnalysis.Mode");
-					return (ModelAnalyseType)(val ?? (int)ModelAnalyseType.Undefined);
+					var storedMode = tp.GetMeshData_Int("ModelAnalysis.Mode");
+					return (ModelAnalyseType)(storedMode ?? (int)ModelAnalyseType.Undefined);
 				}
 
 				return ModelAnalyseType.Undefined;

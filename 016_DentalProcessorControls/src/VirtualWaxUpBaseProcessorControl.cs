@@ -706,18 +706,18 @@ namespace DentalProcessorControls
                 if (tooth[DentalData.ToothPartType.SoftwareCreatedVirtualGingivaPart] != null)
                 {
                     var hThi = tooth.GetConstructionParam(ConstructionParam.VirtualGingivaThicknessApex, false);
-                    var val = tooth.GetConstructionParam(ConstructionParam.VirtualGingivaThickness, false);
+                    var thickness = tooth.GetConstructionParam(ConstructionParam.VirtualGingivaThickness, false);
                     // If the thickness is below the apex thickness, the apex thickness is lowered
                     // to it but not below the apex minimum. For example, apex 3, thickness 2 and
                     // minimum 2.5 give 2.5; with no minimum the result is 2.
-                    if (val > 0 && val < hThi && !double.IsNaN(hThi) && !double.IsNaN(val))
+                    if (thickness > 0 && thickness < hThi && !double.IsNaN(hThi) && !double.IsNaN(thickness))
                     {
                         //better this way...
                         var mininn = tooth.GetConstructionParamMinimum(ConstructionParam.VirtualGingivaThicknessApex);
                         if (double.IsNaN(mininn) || mininn <= 0)
-                            mininn = val;
-                        val = Math.Max(mininn, val);
-                        tooth.SetConstructionParam(ConstructionParam.VirtualGingivaThicknessApex, val);
+                            mininn = thickness;
+                        thickness = Math.Max(mininn, thickness);
+                        tooth.SetConstructionParam(ConstructionParam.VirtualGingivaThicknessApex, thickness);
                     }
                 }
             }
@@ -1269,14 +1269,14 @@ namespace DentalProcessorControls
 
         private void thicknessSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double?> e)
         {
-            var val = CervicalThicknessSlider.Value;
+            var cervicalThickness = CervicalThicknessSlider.Value;
             // The cervical thickness can never exceed the thickness, and an empty thickness gives
             // a maximum of 0. The current value is assigned again only if it lies below the new
             // maximum; for example, with a maximum of 2 a value of 1.5 is kept.
             CervicalThicknessSlider.MaxSlider = ThicknessSlider.Value ?? 0;
-            if (val != null && val < CervicalThicknessSlider.MaxSlider)
+            if (cervicalThickness != null && cervicalThickness < CervicalThicknessSlider.MaxSlider)
             {
-                CervicalThicknessSlider.Value = val;
+                CervicalThicknessSlider.Value = cervicalThickness;
             }
         }
         
@@ -1292,8 +1292,8 @@ namespace DentalProcessorControls
                     // A stored 0 means the cervical thickness is off, so re-checking the box sets
                     // the slider to the default. A missing common value counts as 1 and keeps the
                     // slider as it is.
-                    var val = m_processor.GetCommonParameterForApplicableTeeth(ConstructionParam.VirtualGingivaThicknessCervical) ?? 1;
-                    if (val == 0)
+                    var storedCervicalThickness = m_processor.GetCommonParameterForApplicableTeeth(ConstructionParam.VirtualGingivaThicknessCervical) ?? 1;
+                    if (storedCervicalThickness == 0)
                     {
                         CervicalThicknessSlider.Value = Config.ConstructionParamDefaults.DefaultParameters[ConstructionParam.VirtualGingivaThicknessCervical];
                     }

@@ -116,8 +116,8 @@ namespace DentalProcessorControls
             {
                 // open a dialog where you can write things in
                 string filename = null;
-                RetVal val = GetFileNameFromSaveFileDialog(ref filename);
-                if (val != RetVal.OK)
+                RetVal dialogResult = GetFileNameFromSaveFileDialog(ref filename);
+                if (dialogResult != RetVal.OK)
                     return;
 
 
@@ -224,8 +224,8 @@ namespace DentalProcessorControls
             // With no preset selected the dialog starts without a suggested name.
             PrinterPreset selectedPreset = printerPresetLibrary.SelectedPrinterPreset;
             string filename = selectedPreset != null ? selectedPreset.Name : null;
-            RetVal val = GetFileNameFromSaveFileDialog(ref filename);
-            if (val != RetVal.OK)
+            RetVal dialogResult = GetFileNameFromSaveFileDialog(ref filename);
+            if (dialogResult != RetVal.OK)
                 return;
 
             if (selectedPreset == null)
