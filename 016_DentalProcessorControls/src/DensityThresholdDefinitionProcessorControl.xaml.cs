@@ -48,8 +48,7 @@ namespace DentalProcessorControls
 
                 if (currentWindow != null)
                 {
-                    var dicomViewControl = currentWindow.ShowDicomViewer(this);
-                    return dicomViewControl;
+                    return currentWindow.ShowDicomViewer(this);
                 }
                 else
                 {

@@ -469,8 +469,7 @@ namespace DentalProcessorControls {
             get {
                 double[] args = axisSolverInfoArgs;
                 if(args != null && args.Length >= 3) {
-                    string info = ConfigBase.Translation.StringFormat("ShowRotationAxisRMSMinMaxAngle", args[0], args[1], args[2]);
-                    return info;
+                    return ConfigBase.Translation.StringFormat("ShowRotationAxisRMSMinMaxAngle", args[0], args[1], args[2]);
                 }
                 return "";
             }
