@@ -777,8 +777,8 @@ public class ImagesPageViewModel : WizardStepBase
 		if (IsActive)
 		{
 			SmileDesignModel model = _model;
-			Image2DPart obj = _model.SmileImage ?? _model.RetractedImage;
-			model.IsOrientationLocked = obj != null && obj.PartType == ToothPartType.ImportedImage;
+			Image2DPart markedImage = _model.SmileImage ?? _model.RetractedImage;
+			model.IsOrientationLocked = markedImage != null && markedImage.PartType == ToothPartType.ImportedImage;
 		}
 		CommandManager.InvalidateRequerySuggested();
 	}
@@ -1027,8 +1027,8 @@ public class ImagesPageViewModel : WizardStepBase
 		}
 		// The factor maps the measured eye distance onto 65. Example: eyes 130 units apart give
 		// 0.5, eyes 32.5 apart give 2.0.
-		double num = 65.0 / length;
-		Matrix4 matrix = Matrix4.Scaling(new Vec3(num, num, 1.0));
+		double scaleFactor = 65.0 / length;
+		Matrix4 matrix = Matrix4.Scaling(new Vec3(scaleFactor, scaleFactor, 1.0));
 		// The scaling is wrapped between MatrixFromWorld and MatrixToWorld so it acts in each
 		// image's own frame, and Z stays at 1 so only the picture plane is resized.
 		smile?.Transform(smile.MatrixFromWorld * matrix * smile.MatrixToWorld);
@@ -1171,23 +1171,23 @@ public class ImagesPageViewModel : WizardStepBase
 		{
 			return;
 		}
-		bool flag = model.ActiveFacePart.PartType == ToothPartType.ImportedImage;
-		bool flag2 = model.ActiveFacePart.PartType == ToothPartType.FaceScan;
-		bool flag3 = model.Jaw.AllPartsOfType(ToothPartType.UpperJawPart).Count > 0;
-		bool flag4 = model.ActiveFacePart == model.SmileImage;
-		bool flag5 = Keyboard.Modifiers.HasFlag(ModifierKeys.Control);
+		bool activeIsImage = model.ActiveFacePart.PartType == ToothPartType.ImportedImage;
+		bool activeIsFaceScan = model.ActiveFacePart.PartType == ToothPartType.FaceScan;
+		bool hasUpperJawPart = model.Jaw.AllPartsOfType(ToothPartType.UpperJawPart).Count > 0;
+		bool smileImageIsActive = model.ActiveFacePart == model.SmileImage;
+		bool controlKeyPressed = Keyboard.Modifiers.HasFlag(ModifierKeys.Control);
 		// True when the active part is an image and the other one of the smile/retracted pair is
 		// already registered, so the active one can be aligned to it rather than to the jaw.
-		bool flag6 = flag && ((flag4 && model.RetractedImage != null && IsImageRegistered(model.RetractedImage)) || (!flag4 && model.SmileImage != null && IsImageRegistered(model.SmileImage)));
+		bool otherImageRegistered = activeIsImage && ((smileImageIsActive && model.RetractedImage != null && IsImageRegistered(model.RetractedImage)) || (!smileImageIsActive && model.SmileImage != null && IsImageRegistered(model.SmileImage)));
 		// Continue to the helper page only when no queued files are left, and the other image is
 		// registered, the part is not an image, or the caller forces it.
-		bool flag7 = !(_enqueuedToothParts?.Any() ?? false) && ((flag6 || !flag) | forceContinueWithHelpers);
+		bool continueWithHelpers = !(_enqueuedToothParts?.Any() ?? false) && ((otherImageRegistered || !activeIsImage) | forceContinueWithHelpers);
 		List<Type> steps = new List<Type>();
 		Type afterCompletionContinueWith = null;
 		Type afterCancellationContinueWith = null;
 		// With no upper jaw part and no registered partner image, the jaw cannot be aligned to.
 		// Images are placed from eye positions and only the lip curve is drawn.
-		if (flag && !flag3 && !flag6)
+		if (activeIsImage && !hasUpperJawPart && !otherImageRegistered)
 		{
 			try
 			{
@@ -1205,9 +1205,9 @@ public class ImagesPageViewModel : WizardStepBase
 			ScaleImages(model.EyeLeftLocation, model.EyeRightLocation, model.SmileImage, model.RetractedImage);
 			steps.Add(typeof(ImageDrawLipCurveViewModel));
 		}
-		else if (flag && flag6 && !flag5)
+		else if (activeIsImage && otherImageRegistered && !controlKeyPressed)
 		{
-			if (flag4)
+			if (smileImageIsActive)
 			{
 				if (model.SmileImage != null && model.RetractedImage != null && !IsImageRegistered(model.SmileImage))
 				{
@@ -1219,12 +1219,12 @@ public class ImagesPageViewModel : WizardStepBase
 			{
 				steps.Add(typeof(ImageAlignWithImageViewModel));
 			}
-			if (flag7)
+			if (continueWithHelpers)
 			{
 				afterCompletionContinueWith = typeof(HelperPageViewModel);
 			}
 		}
-		else if (flag)
+		else if (activeIsImage)
 		{
 			// Null images count as unregistered, so with neither image registered the active one
 			// is aligned with the jaw scan first.
@@ -1236,7 +1236,7 @@ public class ImagesPageViewModel : WizardStepBase
 			{
 				steps.Add(typeof(ImageAlignWithImageViewModel));
 			}
-			if (flag4)
+			if (smileImageIsActive)
 			{
 				steps.Add(typeof(ImageDrawLipCurveViewModel));
 				// After the smile lip curve, an unregistered retracted image is aligned to the
@@ -1256,18 +1256,18 @@ public class ImagesPageViewModel : WizardStepBase
 				}
 				steps.Add(typeof(ImageAlignWithImageViewModel));
 			}
-			if (flag7)
+			if (continueWithHelpers)
 			{
 				afterCompletionContinueWith = typeof(HelperPageViewModel);
 			}
 		}
-		else if (flag2)
+		else if (activeIsFaceScan)
 		{
 			// With an upper jaw part, the face scan is aligned to it and then its XY axis is set.
 			// Without one, only a scale can be defined.
 			if (registerFaceScan)
 			{
-				if (flag3)
+				if (hasUpperJawPart)
 				{
 					steps.Add(typeof(FaceScanAlignWithJawScanViewModel));
 					steps.Add(typeof(FaceScanAlignXYAxisViewModel));
@@ -1283,7 +1283,7 @@ public class ImagesPageViewModel : WizardStepBase
 				steps.Add(typeof(FaceScanDefineDefaultViewModel));
 			}
 			steps.Add(typeof(FaceScanDrawLipCurveViewModel));
-			if (flag7)
+			if (continueWithHelpers)
 			{
 				afterCompletionContinueWith = typeof(HelperPageViewModel);
 			}
@@ -1306,30 +1306,30 @@ public class ImagesPageViewModel : WizardStepBase
 		{
 			return;
 		}
-		List<Type> list = new List<Type>();
+		List<Type> steps = new List<Type>();
 		if (isSmileActive)
 		{
 			// A smile image is aligned to a registered retracted image, otherwise to the jaw, and
 			// its lip curve is always redrawn.
 			if (IsImageRegistered(instance.RetractedImage))
 			{
-				list.Add(typeof(ImageAlignWithImageViewModel));
+				steps.Add(typeof(ImageAlignWithImageViewModel));
 			}
 			else
 			{
-				list.Add(typeof(ImageAlignWithJawScanViewModel));
+				steps.Add(typeof(ImageAlignWithJawScanViewModel));
 			}
-			list.Add(typeof(ImageDrawLipCurveViewModel));
+			steps.Add(typeof(ImageDrawLipCurveViewModel));
 		}
 		else if (!IsImageRegistered(instance.RetractedImage) && IsImageRegistered(instance.SmileImage))
 		{
-			list.Add(typeof(ImageAlignWithImageViewModel));
+			steps.Add(typeof(ImageAlignWithImageViewModel));
 		}
 		else
 		{
-			list.Add(typeof(ImageAlignWithJawScanViewModel));
+			steps.Add(typeof(ImageAlignWithJawScanViewModel));
 		}
-		Messenger.Default.Send(new EnterSubwizardMessage(list, null, null));
+		Messenger.Default.Send(new EnterSubwizardMessage(steps, null, null));
 	}
 
 	public static void EditLipCurve()
@@ -1338,14 +1338,14 @@ public class ImagesPageViewModel : WizardStepBase
 		if (instance != null && instance.SmileImage != null)
 		{
 			instance.MarkAsActivePart(instance.SmileImage);
-			List<Type> list = new List<Type>();
+			List<Type> steps = new List<Type>();
 			// Nothing is sent unless the smile image is an imported image.
 			if (instance.ActiveFacePart.PartType != ToothPartType.ImportedImage)
 			{
 				return;
 			}
-			list.Add(typeof(ImageDrawLipCurveViewModel));
-			Messenger.Default.Send(new EnterSubwizardMessage(list, null, null));
+			steps.Add(typeof(ImageDrawLipCurveViewModel));
+			Messenger.Default.Send(new EnterSubwizardMessage(steps, null, null));
 		}
 	}
 
@@ -1401,28 +1401,28 @@ public class ImagesPageViewModel : WizardStepBase
 			return;
 		}
 		Tuple<ToothPart, EnqueuedFile> tuple = _enqueuedToothParts.Dequeue();
-		ToothPart item = tuple.Item1;
-		EnqueuedFile item2 = tuple.Item2;
-		bool flag = item.PartType == ToothPartType.ImportedImage;
-		bool flag2 = item.PartType == ToothPartType.FaceScan;
+		ToothPart toothPart = tuple.Item1;
+		EnqueuedFile enqueuedFile = tuple.Item2;
+		bool isImportedImage = toothPart.PartType == ToothPartType.ImportedImage;
+		bool isFaceScan = toothPart.PartType == ToothPartType.FaceScan;
 		// A smile or retracted request is honoured only for an imported image. A face scan is set
 		// whatever type was asked for.
-		if (item2.LoadAsImageType == EnqueuedFile.ImageType.Smile && flag)
+		if (enqueuedFile.LoadAsImageType == EnqueuedFile.ImageType.Smile && isImportedImage)
 		{
-			await SetSmileImage(item as Image2DPart, cts);
+			await SetSmileImage(toothPart as Image2DPart, cts);
 		}
-		else if (item2.LoadAsImageType == EnqueuedFile.ImageType.Retracted && flag)
+		else if (enqueuedFile.LoadAsImageType == EnqueuedFile.ImageType.Retracted && isImportedImage)
 		{
-			await SetRetractedImage(item as Image2DPart, cts);
+			await SetRetractedImage(toothPart as Image2DPart, cts);
 		}
-		else if (flag2)
+		else if (isFaceScan)
 		{
-			await SetFaceScan(item, cts.Token);
+			await SetFaceScan(toothPart, cts.Token);
 		}
 		else
 		{
-			item.NameOverrideForDisplay = Path.GetFileName(item2.FileInfo.Name);
-			model.AddFacePart(item);
+			toothPart.NameOverrideForDisplay = Path.GetFileName(enqueuedFile.FileInfo.Name);
+			model.AddFacePart(toothPart);
 			await DequeueFirstToothPartIfAny(cts);
 		}
 	}
