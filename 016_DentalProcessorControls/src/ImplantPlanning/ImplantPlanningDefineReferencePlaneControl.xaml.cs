@@ -216,7 +216,7 @@ namespace DentalProcessorControls.ImplantPlanning
       public static ImplantPlanningGeneralReferencePlane CreateGeneralReferencePlane(Vec3 x,
          Vec3 y, Vec3 z, Vec3 center, double scaling)
       {
-         ImplantPlanningGeneralReferencePlane newPlane = null;
+         ImplantPlanningGeneralReferencePlane newPlane;
 
          // A 256 by 256 patch. Scaling, the x/y/z basis and the translation to centre are
          // multiplied on in this order.

@@ -223,7 +223,7 @@ namespace DentalProcessorControls.ImplantPlanning
         {
             get
             {
-                string result = "";
+                string result;
                 if (SleeveWasSelectedBeforeKit)
                 {
                     // Entries 0 to 2 of KeywordAndDisplayInformations are read. The

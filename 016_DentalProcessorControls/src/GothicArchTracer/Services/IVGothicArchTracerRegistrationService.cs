@@ -32,7 +32,7 @@ internal class IVGothicArchTracerRegistrationService : IGothicArchTracerRegistra
         ArgumentNullException.ThrowIfNull(model?.GothicArchTracerModel?.RegistrationPoints?.LeftUserSelected?.Position);
         ArgumentNullException.ThrowIfNull(model?.GothicArchTracerModel?.RegistrationPoints?.RightUserSelected?.Position);
 
-        var middleUserPos = Vec3.Zero;
+        Vec3 middleUserPos;
         // With the approximation setting on, a user-picked middle point is ignored even if one
         // exists.
         if (GothicArchTracerRegistrationConfigServiceInstance.GothicArchTracerRegistrationApproximateAdditionalReferencePointByDefault)
