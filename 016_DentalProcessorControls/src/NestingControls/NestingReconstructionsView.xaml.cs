@@ -134,7 +134,7 @@ namespace DentalProcessorControls.NestingControls
             if (recNew.ViewerObjectID != recOld.ViewerObjectID)
                 RemoveReconstruction(recNew);       // remove previous entry for the new reconstruction, if it exists
 
-            Entry entryOfOld = null;
+            Entry entryOfOld;
             if (_ReconstructionsByViewerObjectID.TryGetValue(recOld.ViewerObjectID, out entryOfOld) && entryOfOld != null)
             {
                 _ReconstructionsByViewerObjectID.Remove(recOld.ViewerObjectID);
@@ -165,7 +165,7 @@ namespace DentalProcessorControls.NestingControls
         {
             if (rec == null)
                 return;
-            Entry entry = null;
+            Entry entry;
             if (_ReconstructionsByViewerObjectID.TryGetValue(rec.ViewerObjectID, out entry) && entry != null && entry.control != null)
             {
                 panelRecos.Children.Remove(entry.control);

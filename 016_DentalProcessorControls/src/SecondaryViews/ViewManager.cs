@@ -134,7 +134,6 @@ namespace DentalProcessorControls.SecondaryViews
             if (existing != null)
             {
                 RemoveSharedObjectFromSecondaryViewer(secondaryView, existing);
-                existing = null;
             }
 
             if (tp.PartType == ToothPartType.Image2DPart)

@@ -37,7 +37,7 @@ namespace ToothSelectionControlExtensionMethods
 
 		public static int GetToothNumber(this ToothControl tc)
 		{
-			int ToothNumber = 0;
+			int ToothNumber;
 			// A ToothId that is not a whole number gives 0.
 			int.TryParse(tc.ToothId, out ToothNumber);
 			return ToothNumber;

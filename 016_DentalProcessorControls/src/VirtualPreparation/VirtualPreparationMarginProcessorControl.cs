@@ -362,7 +362,7 @@ namespace DentalProcessorControls.VirtualPreparation
                     ToothPart tp = dtj.GetPartToModify(t);
                     if (tp != null)
                     {
-                        IProcessor nextP = null;
+                        IProcessor nextP;
                         // The ortho check must come first, because ortho part types can also
                         // contain veneer types; swapping the order would send ortho veneers to the
                         // plain veneer step.
