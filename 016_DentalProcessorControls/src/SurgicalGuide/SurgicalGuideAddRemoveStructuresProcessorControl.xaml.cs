@@ -503,7 +503,7 @@ namespace DentalProcessorControls.SurgicalGuide
 			// top part. The forward hit is preferred.
 			if (ppF != null || ppB != null)
 			{
-				Vec3 entry = Vec3.Zero;
+				Vec3 entry;
 				if (ppF != null)
 					entry = ppF.LocationGlobal;
 				else

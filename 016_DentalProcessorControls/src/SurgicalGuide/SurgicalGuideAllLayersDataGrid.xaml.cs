@@ -364,7 +364,7 @@ namespace DentalProcessorControls.SurgicalGuide
 
             foreach (var item in LayersItemsSource)
             {
-                string layerName = string.Empty;
+                string layerName;
                 // Names are read through TypeDescriptor, so any item type with a Name property
                 // works without a shared interface.
                 var properties = System.ComponentModel.TypeDescriptor.GetProperties(item.GetType());

@@ -1153,7 +1153,7 @@ namespace DentalProcessorControls.SurgicalGuide
         /// <param name="viewerObjectOfAttachment"></param>
         public void ActivateAttachment(DentalBaseDotNet.ViewerObject viewerObjectOfAttachment)
         {
-            DentalBaseDotNet.ViewerObject voInner = null;
+            DentalBaseDotNet.ViewerObject voInner;
             if (viewerObjectOfAttachment is null == false && viewerObjectOfAttachment is DentalBaseDotNet.ViewerObject viewerObject)
             {
                 voInner = viewerObject;

@@ -473,7 +473,7 @@ namespace DentalProcessorControls.SmileDesign.Models
                             return (segmentationAvailable, false);
                         }
 
-                        string body = null, title = null;
+                        string body, title;
 
                         // Missing molars take precedence over other missing teeth in the message.
                         if (missingMolarToothNumbers.Any())
