@@ -294,7 +294,7 @@ namespace DentalProcessorControls.Abutment
 		private static void SetParameter(ref AbutmentDesign abutmentDesign, string name, bool? value, double min,
 			double max, int decimals)
 		{
-			SetParameter(ref abutmentDesign, name, value.HasValue ? (value.Value ? 1.0 : 0.0) : (double?)null, min, max, decimals);
+			SetParameter(ref abutmentDesign, name, value.HasValue ? (value.Value ? 1.0 : 0.0) : null, min, max, decimals);
 		}
 
 		/// <summary>

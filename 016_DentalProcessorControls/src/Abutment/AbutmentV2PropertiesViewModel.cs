@@ -972,7 +972,7 @@ namespace DentalProcessorControls.Abutment
         /// </summary>
         private static void SetParameter(ref AbutmentDesign abutmentDesign, string name, bool? value, double min, double max, int decimals)
         {
-            double? convertedValue = value.HasValue ? (value.Value ? 1 : 0) : (double?) null;
+            double? convertedValue = value.HasValue ? (value.Value ? 1 : 0) : null;
             SetParameter(ref abutmentDesign, name, convertedValue, min, max, decimals);
         }
 
