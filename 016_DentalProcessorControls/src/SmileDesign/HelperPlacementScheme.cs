@@ -334,7 +334,7 @@ namespace DentalProcessorControls.SmileDesign
         public bool OrientationLocked
         {
             // An unchecked or indeterminate checkbox reads as unlocked.
-            get { return (bool) (_ui.orientationLocked.IsChecked ?? false); }
+            get { return _ui.orientationLocked.IsChecked ?? false; }
             set { _ui.orientationLocked.IsChecked = value; }
         }
 
@@ -390,11 +390,11 @@ namespace DentalProcessorControls.SmileDesign
 
             if (!string.IsNullOrEmpty(Steps[_stepIndex].NextButtonText))
             {
-                ((ContentAndTextButton)_ui.HelperPlacementSchemeStepSkip).Text = Steps[_stepIndex].NextButtonText;
+                _ui.HelperPlacementSchemeStepSkip.Text = Steps[_stepIndex].NextButtonText;
             }
             else
             {
-                ((ContentAndTextButton)_ui.HelperPlacementSchemeStepSkip).Text = "Skip";
+                _ui.HelperPlacementSchemeStepSkip.Text = "Skip";
             }
 
             ImageSource imgSrc = ConfigBase.Icon[Steps[_stepIndex].Hint];

@@ -1462,7 +1462,7 @@ namespace DentalProcessorControls.SmileDesign.Utils
 
             // Ortho is left out of the reason when the jaw has no treatment plan options. A
             // missing ortho setting counts as false.
-            serviceRequestReasonOrNull = ServiceRequestReasonGetExtendedByImageAndHashInformation(serviceRequestReasonOrNull, imageDescriptor, currentHashStringThatDescribesPhotoSceneStatus, jaw?.TreatmentPlanOptions == null ? (bool?)null : jaw.TreatmentPlanOptions.InteractiveSessionIncludeOrthoPlans ?? false);
+            serviceRequestReasonOrNull = ServiceRequestReasonGetExtendedByImageAndHashInformation(serviceRequestReasonOrNull, imageDescriptor, currentHashStringThatDescribesPhotoSceneStatus, jaw?.TreatmentPlanOptions == null ? null : jaw.TreatmentPlanOptions.InteractiveSessionIncludeOrthoPlans ?? false);
 
             SolverenAppInfo.StatisticsLogUsage("SmileCreator.PhotoIntegrationTasks.GenerateRealisticPreviewImage.Starting");
             ErrorReporting.AddSessionEventForDentalCADRPC(nameof(SmileDesignSmilePhotoService) + "." + nameof(GenerateRealisticPreviewImage) + ".Starting", includeStackTrace: false, serviceRequestReason: serviceRequestReasonOrNull?.ToSessionEventString());
@@ -1471,7 +1471,7 @@ namespace DentalProcessorControls.SmileDesign.Utils
             var segmentedParts = jaw.AllPartsOfTypes(ToothPartTypeCollection.SegmentedToothPartTypes);
 
             // Hide-lower is passed as true or null, never false.
-            var checkedParts = SmileDesignUtils.GetToothShapeForImageRenderingConsideringTreatmentPlanningOptions(jaw, to, isHideLower: isHideLower ? (bool?)true : (bool?)null);
+            var checkedParts = SmileDesignUtils.GetToothShapeForImageRenderingConsideringTreatmentPlanningOptions(jaw, to, isHideLower: isHideLower ? true : null);
 
             var segmentedToothModels = segmentedParts.Count > 0 ? SmileDesignUtils.GetPartMeshesMappedByToothNumber(segmentedParts) : null;
 
@@ -2253,7 +2253,7 @@ namespace DentalProcessorControls.SmileDesign.Utils
 
             // isHideLower false is passed as null rather than false; only true restricts the
             // selection.
-            var toothShapes = SmileDesignUtils.GetToothShapesAndGingivasForImageRenderingConsideringTreatmentPlanningOptions(jaw, (bool?)(isHideLower ? true : null), to);
+            var toothShapes = SmileDesignUtils.GetToothShapesAndGingivasForImageRenderingConsideringTreatmentPlanningOptions(jaw, isHideLower ? true : null, to);
 
             using BenchmarkToken tracker = new BenchmarkToken($"SmileDesignPhotoService.{nameof(GenerateHashStr)}(Reason={reason}, IsHideLower={isHideLower}, Parts={ToothPart.GenerateSessionInfoConsolidatedStringForListOfToothParts(toothShapes)})");
 

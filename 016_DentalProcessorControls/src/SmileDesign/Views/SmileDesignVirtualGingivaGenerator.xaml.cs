@@ -682,8 +682,8 @@ public partial class SmileDesignVirtualGingivaGenerator : UserControl, INotifyPr
         waxupBottom.Dispose();
 
         // _model re-reads the singleton. If it was replaced while the base was computed, stop
-        // before touching the new model's parts. The object casts force a reference comparison.
-        if ((object)model != (object)_model || model == null)
+        // before touching the new model's parts.
+        if (model != _model || model == null)
             return;
 
         foreach (ToothPart gingiva in model.Jaw.AllPartsOfType(ToothPartType.Gingiva))
@@ -691,7 +691,7 @@ public partial class SmileDesignVirtualGingivaGenerator : UserControl, INotifyPr
             gingiva.Opacity = 1;
         }
 
-        if ((object)model == (object)_model)
+        if (model == _model)
         {
             SetFreeformGingivaButtonState();
         }

@@ -27,7 +27,7 @@ public class LayoutEngine : LayoutEngineBase
         {
             if (page is not null)
             {
-                var fp = new DocumentPage(page as Visual, PaperSettings.GetOrientedSize(), PaperSettings.GetBleedBox(), PaperSettings.GetBleedBox());
+                var fp = new DocumentPage(page, PaperSettings.GetOrientedSize(), PaperSettings.GetBleedBox(), PaperSettings.GetBleedBox());
                 pages.Add(fp);
             }
         }
