@@ -445,26 +445,22 @@ namespace DentalProcessorControls.ImplantPlanning
                   // Handles 4 to 7 belong to corners 0 to 3. nDir is that corner's own diagonal,
                   // so each handle sits 2 * nDir beyond its corner.
                   Vec3 nDir = -perpendicularToAllCardinalAxi + axisMesial;
-                  var vec = axisMesial;
-                  Vec3 nDir2 = -(vec + axisMesial.Cross(CurrentPlaneObject.AxisOcclusal.GetNormalized()));
+                  Vec3 nDir2 = -(axisMesial + axisMesial.Cross(CurrentPlaneObject.AxisOcclusal.GetNormalized()));
                   if (i == 5)
                   {
-                     var vec1 = axisMesial;
-                     nDir2 = -(vec1 + axisMesial.Cross(-CurrentPlaneObject.AxisOcclusal.GetNormalized()));
+                     nDir2 = -(axisMesial + axisMesial.Cross(-CurrentPlaneObject.AxisOcclusal.GetNormalized()));
                      nDir = -perpendicularToAllCardinalAxi - axisMesial;
                   }
 
                   if (i == 6)
                   {
-                     var vec2 = axisMesial;
-                     nDir2 = vec2 + axisMesial.Cross(CurrentPlaneObject.AxisOcclusal.GetNormalized());
+                     nDir2 = axisMesial + axisMesial.Cross(CurrentPlaneObject.AxisOcclusal.GetNormalized());
                      nDir = perpendicularToAllCardinalAxi - axisMesial;
                   }
 
                   if (i == 7)
                   {
-                     var vec3 = axisMesial;
-                     nDir2 = vec3 + axisMesial.Cross(-CurrentPlaneObject.AxisOcclusal.GetNormalized());
+                     nDir2 = axisMesial + axisMesial.Cross(-CurrentPlaneObject.AxisOcclusal.GetNormalized());
                      nDir = perpendicularToAllCardinalAxi + axisMesial;
                   }
 

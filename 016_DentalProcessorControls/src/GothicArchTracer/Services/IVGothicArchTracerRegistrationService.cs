@@ -71,9 +71,7 @@ internal class IVGothicArchTracerRegistrationService : IGothicArchTracerRegistra
         var opposingJaw = model.Jaw.AllPartsOfType(ToothPartTypeCollection.LOWERALLPTREE, true).FirstOrDefault();
 
         var registration3DSetting = this.Registration3DSettingsFactoryService.CreateRegistration3DSettings(GothicArchTracerRegistrationConfigServiceInstance.Registration3DSettingsConfiguration);
-        var val = Registration3DService.BestFitRegistration(lowerJaw, opposingJaw, ref registerMatrix, registration3DSetting, watchDog);
-
-        return val;
+        return Registration3DService.BestFitRegistration(lowerJaw, opposingJaw, ref registerMatrix, registration3DSetting, watchDog);
     }
 
     public void PerformInitialRegistration(GothicArchTracerAutoRegistrationModel model)

@@ -776,9 +776,8 @@ public class ImagesPageViewModel : WizardStepBase
 		// imported image.
 		if (IsActive)
 		{
-			SmileDesignModel model = _model;
 			Image2DPart markedImage = _model.SmileImage ?? _model.RetractedImage;
-			model.IsOrientationLocked = markedImage != null && markedImage.PartType == ToothPartType.ImportedImage;
+			_model.IsOrientationLocked = markedImage != null && markedImage.PartType == ToothPartType.ImportedImage;
 		}
 		CommandManager.InvalidateRequerySuggested();
 	}
