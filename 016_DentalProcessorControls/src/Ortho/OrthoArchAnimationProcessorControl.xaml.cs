@@ -300,29 +300,29 @@ namespace DentalProcessorControls.Ortho
 
             if (AnimateUpperJaw)
             {
-                var val = currValueUpper + _upperStep;
+                var nextValue = currValueUpper + _upperStep;
                 // The value wraps to 0 on reaching the maximum, so playback loops and the last
                 // step is never reached exactly.
-                if (val >= vsUpper.MaxSlider)
+                if (nextValue >= vsUpper.MaxSlider)
                 {
                     currValueUpper = (0);
                 }
                 else
                 {
-                    currValueUpper = val;
+                    currValueUpper = nextValue;
                 }
                 vsUpper.Value = currValueUpper;
             }
             if (AnimateLowerJaw)
             {
-                var val = currValueLower + _lowerStep;
-                if (val >= vsLower.MaxSlider)
+                var nextValue = currValueLower + _lowerStep;
+                if (nextValue >= vsLower.MaxSlider)
                 {
                     currValueLower = (0);
                 }
                 else
                 {
-                    currValueLower = val;
+                    currValueLower = nextValue;
                 }
                 vsLower.Value = currValueLower;
             }
@@ -374,7 +374,7 @@ namespace DentalProcessorControls.Ortho
                             }
 
                             //round to two decimals
-                            double val = Math.Round(((isUpper ? vsUpper : vsLower).Value.GetValueOrDefault(0)), 2);
+                            double stepValue = Math.Round(((isUpper ? vsUpper : vsLower).Value.GetValueOrDefault(0)), 2);
                             string fileName = modelU.SaveFileName;
 
                             bool isOptimizedForSLM = false;
@@ -390,7 +390,7 @@ namespace DentalProcessorControls.Ortho
                             // The new name sits in the same folder as the model and keeps its
                             // extension. For example, upper.stl at step 2.5 with SLM checked
                             // becomes upper_orthoanim2.5_slm_cad.stl.
-                            fileName = Path.Combine(Path.GetDirectoryName(fileName), Path.GetFileNameWithoutExtension(fileName)) + suffix + val.ToString() + suffixSLM + Path.GetExtension(fileName);
+                            fileName = Path.Combine(Path.GetDirectoryName(fileName), Path.GetFileNameWithoutExtension(fileName)) + suffix + stepValue.ToString() + suffixSLM + Path.GetExtension(fileName);
 
                             // While the mesh is built, parts not being saved are dimmed to at most
                             // 0.1 opacity and saved parts to at most 0.5. The original values are

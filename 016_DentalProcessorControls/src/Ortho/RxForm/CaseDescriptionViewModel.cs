@@ -422,7 +422,7 @@ namespace DentalProcessorControls.Ortho.RxForm
         {
             int sortFactor = shouldBeSortedAscending ? 1 : -1;
 
-            var list = teeth?.Select(tooth =>
+            var toothWrappers = teeth?.Select(tooth =>
             {
                 var toothNumber = tooth.Key;
                 // Despite the name, the current tooth stays in the list unless it is itself
@@ -443,9 +443,9 @@ namespace DentalProcessorControls.Ortho.RxForm
             }).ToList();
             // The comparer never returns 0; dictionary keys are unique, so no two rows compare
             // equal.
-            list?.Sort((tooth1, tooth2) => Tooth.TOOTH_NUMBER_TO_EXTENDED(tooth1.ToothNumber) < Tooth.TOOTH_NUMBER_TO_EXTENDED(tooth2.ToothNumber) ? -1 * sortFactor : 1 * sortFactor);
+            toothWrappers?.Sort((tooth1, tooth2) => Tooth.TOOTH_NUMBER_TO_EXTENDED(tooth1.ToothNumber) < Tooth.TOOTH_NUMBER_TO_EXTENDED(tooth2.ToothNumber) ? -1 * sortFactor : 1 * sortFactor);
 
-            return list;
+            return toothWrappers;
         }
 
         public List<ToothIntegrity> ToothIntegrityTypes => new()
