@@ -559,19 +559,19 @@ namespace DentalProcessorControls.SmileDesign.Models
             // The declined flag lives in the mesh data of the first present part: smile image,
             // then retracted image, then face scan. With none of them, reading gives false and
             // writing does nothing.
-            var obj = m.SmileImage ?? m.RetractedImage as ToothPart ?? m.FaceScan as ToothPart;
-            if (obj == null) return false;
+            var facePart = m.SmileImage ?? m.RetractedImage as ToothPart ?? m.FaceScan as ToothPart;
+            if (facePart == null) return false;
 
             // Stored as 1 for declined and 0 otherwise.
-            return obj.GetMeshData_Int(DataKeySegmentationDeclined) == 1;
+            return facePart.GetMeshData_Int(DataKeySegmentationDeclined) == 1;
         }
 
         public static void SetSegmentationDeclined(this SmileDesignModel m, bool declined)
         {
-            var obj = m.SmileImage ?? m.RetractedImage as ToothPart ?? m.FaceScan as ToothPart;
-            if (obj == null) return;
+            var facePart = m.SmileImage ?? m.RetractedImage as ToothPart ?? m.FaceScan as ToothPart;
+            if (facePart == null) return;
 
-            obj.SetMeshData_Int(DataKeySegmentationDeclined, declined ? 1 : 0);
+            facePart.SetMeshData_Int(DataKeySegmentationDeclined, declined ? 1 : 0);
         }
 
         public static bool CheckWishToGenerateRealisticPreviewImageWithDialog(this SmileDesignModel m)
