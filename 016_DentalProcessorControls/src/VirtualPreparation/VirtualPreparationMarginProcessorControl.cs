@@ -198,8 +198,7 @@ namespace DentalProcessorControls.VirtualPreparation
 
         protected override bool ShowToothNumbers(OBox3 box, bool unknownCenter)
         {
-            bool b = base.ShowToothNumbers(box, unknownCenter);
-            return b;
+            return base.ShowToothNumbers(box, unknownCenter);
         }
 
         protected override bool IsPreparationMarginAcceptable(MeshCurveObjectDotNet itf, bool showErrorMessage)
@@ -337,8 +336,7 @@ namespace DentalProcessorControls.VirtualPreparation
         public override bool Reject()
         {
             System.Diagnostics.Trace.Assert(!ImplementsRejectAsync, "Develper must change WaxupBottomMarginProcessorControl.Reject to RejectAsync when its implemented in the base class");
-            bool b = base.Reject();
-            return b;
+            return base.Reject();
         }
 
         public override void OnAcceptBeforeDispose()
