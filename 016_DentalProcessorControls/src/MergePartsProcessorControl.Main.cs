@@ -184,7 +184,7 @@ namespace DentalProcessorControls
 
         /// <summary>
         /// The signature check's MergePartsHelper12 (MergePartsProcessorControl.xaml.cs) beside the part info one of the
-        /// same name (MergePartsProcessorControl.3.xaml.cs).
+        /// same name (MergePartsProcessorControl.PrepareAndInitUI.cs).
         /// </summary>
         private interface IMergePartsHelper12
         {
