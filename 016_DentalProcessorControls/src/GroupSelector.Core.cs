@@ -158,7 +158,7 @@ namespace DentalProcessorControls
         private bool? IncludeGroupPartFilterFunctionOpposit(Tooth tooth, ToothPart tp)
         {
             var include = IncludeGroupPartFilterFunction(tooth, tp);
-            return include.HasValue ? !include.Value : (bool?)null;
+            return include.HasValue ? !include.Value : null;
         }
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace DentalProcessorControls
         private bool? IncludeGroupPartFilterFunctionForTreatmentPlanOptionIncludesThisPartOpposit(Tooth tooth, ToothPart tp)
         {
             var include = IncludeGroupPartFilterFunctionForTreatmentPlanOptionIncludesThisPart(tooth, tp);
-            return include.HasValue ? !include.Value : (bool?)null;
+            return include.HasValue ? !include.Value : null;
         }
 
         /// <summary>

@@ -351,7 +351,7 @@ namespace DentalProcessorControls
                     // The separator divides implant targets from the object submenu. It is added
                     // only when at least one object exists.
                     contextItem.DropDownItems.Add(new System.Windows.Forms.ToolStripSeparator());
-                    ((System.Windows.Forms.ToolStripDropDownItem)contextItem).DropDownItems.Add(mitem5a);
+                    contextItem.DropDownItems.Add(mitem5a);
 
                     foreach (ImplantPlanning.ToothPartForAlignment tp in toothPartsOtherImports)
                     {
@@ -370,7 +370,7 @@ namespace DentalProcessorControls
 
                 // The prosthetic and angulated menus are attached only when non-empty.
                 // contextItem, by contrast, is added without a count check.
-                if (((System.Windows.Forms.ToolStripDropDownItem)contextItemPros).DropDownItems.Count > 0)
+                if (contextItemPros.DropDownItems.Count > 0)
                 {
                     implantalignmenumenu.DropDownItems.Add(contextItemPros);
 
@@ -380,7 +380,7 @@ namespace DentalProcessorControls
                         var mitem5aa = new System.Windows.Forms.ToolStripMenuItem("ContextMenu.ImplantForImplantPlanning.ParallelizationMenu.ParallelizeThisToObjectMenu", mitem2, null, "ContextMenu.ImplantForImplantPlanning.ParallelizationMenu.ParallelizeThisToObjectMenu");
 
                         contextItemPros.DropDownItems.Add(new System.Windows.Forms.ToolStripSeparator());
-                        ((System.Windows.Forms.ToolStripDropDownItem)contextItemPros).DropDownItems.Add(mitem5aa);
+                        contextItemPros.DropDownItems.Add(mitem5aa);
 
                         foreach (ImplantPlanning.ToothPartForAlignment tp in toothPartsOtherImports)
                         {
@@ -397,7 +397,7 @@ namespace DentalProcessorControls
                     }
                 }
 
-                if (((System.Windows.Forms.ToolStripDropDownItem)contextItemPros2).DropDownItems.Count > 0)
+                if (contextItemPros2.DropDownItems.Count > 0)
                 {
                     implantalignmenumenu.DropDownItems.Add(contextItemPros2);
 
@@ -407,7 +407,7 @@ namespace DentalProcessorControls
                         var mitem5aa = new System.Windows.Forms.ToolStripMenuItem("ContextMenu.ImplantForImplantPlanning.ParallelizationMenu.ParallelizeThisToObjectMenu", mitem2, null, "ContextMenu.ImplantForImplantPlanning.ParallelizationMenu.ParallelizeThisToObjectMenu");
 
                         contextItemPros2.DropDownItems.Add(new System.Windows.Forms.ToolStripSeparator());
-                        ((System.Windows.Forms.ToolStripDropDownItem)contextItemPros2).DropDownItems.Add(mitem5aa);
+                        contextItemPros2.DropDownItems.Add(mitem5aa);
 
                         foreach (ImplantPlanning.ToothPartForAlignment tp in toothPartsOtherImports)
                         {
@@ -496,7 +496,7 @@ namespace DentalProcessorControls
 
                 // The align-top menu is added only if at least one view, implant or plane target
                 // was found.
-                if (((System.Windows.Forms.ToolStripDropDownItem)contextAlignTop).DropDownItems.Count > 0)
+                if (contextAlignTop.DropDownItems.Count > 0)
                 {
                     implantalignmenumenu.DropDownItems.Add(contextAlignTop);
                 }

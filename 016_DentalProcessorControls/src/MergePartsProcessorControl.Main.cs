@@ -727,7 +727,7 @@ namespace DentalProcessorControls
 
         private void Processor_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            Dispatcher.BeginInvoke((Action)updateButtonState);
+            Dispatcher.BeginInvoke(updateButtonState);
         }
 
         private void ShowNoApplicableToothErrorMessage()

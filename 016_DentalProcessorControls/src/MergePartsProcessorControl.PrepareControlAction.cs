@@ -684,7 +684,7 @@ namespace DentalProcessorControls
                     // false; an optional one passes null. Only a true result switches the
                     // processor to printing. Otherwise the checkbox is set back to unchecked
                     // below.
-                    if (ClearExisting(SLMRequired ? false : (bool?)null, true))
+                    if (ClearExisting(SLMRequired ? false : null, true))
                     {
                         // ClearExisting can leave this control without a processor, so m_processor
                         // is checked again before it is used.

@@ -915,7 +915,7 @@ namespace DentalProcessorControls
                     // Pass false when SLM is required; otherwise pass null and let ClearExisting
                     // decide. While this call waits, a stop request can set m_processor to null,
                     // which the branches below check before touching it again.
-                    if (ClearExisting(SLMRequired ? false : (bool?)null, showHourglass: true))
+                    if (ClearExisting(SLMRequired ? false : null, showHourglass: true))
                     {
                         // a "stop in prepare action" was requested in between
                         if (m_processor == null)

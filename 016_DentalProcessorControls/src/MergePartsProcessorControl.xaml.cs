@@ -345,10 +345,10 @@ namespace DentalProcessorControls
 			if (!AcceptEnabled || (AsyncAwaitHelper != null && AsyncAwaitHelper.IsRunningGUIState))
 			{
 				// retry this later when computation of info panel is done
-				this.Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() =>
+				this.Dispatcher.BeginInvoke(DispatcherPriority.Background, () =>
 				{
 					this.InvokeAutoAcceptOnControl();
-				}));
+				});
 
 				
 				Trace.WriteLine("MergePartsProcessorControl.InvokeAutoAcceptOnControl retrying until auto-accept can continue");

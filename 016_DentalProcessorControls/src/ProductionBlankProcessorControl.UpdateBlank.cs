@@ -523,7 +523,7 @@ public partial class ProductionBlankProcessorControl : IProcessorControl, ICompo
                                         // The blank data is written again.
                                         forceResave = true; //only used if existing blank is selected.
 
-                                        var forceMatView = forceUseThisMaterialBlankView as MaterialBlockLibraryEntryView;
+                                        var forceMatView = forceUseThisMaterialBlankView;
                                         if (forceMatView != null)
                                         {
                                             if (forceMatView.SelectedColor is not null)
