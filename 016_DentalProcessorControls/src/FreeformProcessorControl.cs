@@ -546,15 +546,15 @@ public partial class FreeformProcessorControl : IProcessorControl, IFreeformProc
             {
                 // The settings are edited on a copy and assigned back, so the viewer receives them
                 // as one change.
-                var tmp = m_Viewer.FreeformSettings;
-                tmp.type = FreeformType.None_Default;
-                tmp.DirectionType = FreeformDirectionType.FreeSpace_Default;
-                tmp.PassiveDeformationEnabled = 0;
-                tmp.DoNotMoveTheseFeatureLabels = 0;
-                tmp.DoNotMoveTheseFeatureLabelsActivlyButAllowToMoveThemIndirectlyOrPostProcessThem = 0;
-                tmp.EdgeLengthMinimum = null;
-                tmp.EdgeLengthMaximum = null;
-                m_Viewer.FreeformSettings = tmp;
+                var freeformSettings = m_Viewer.FreeformSettings;
+                freeformSettings.type = FreeformType.None_Default;
+                freeformSettings.DirectionType = FreeformDirectionType.FreeSpace_Default;
+                freeformSettings.PassiveDeformationEnabled = 0;
+                freeformSettings.DoNotMoveTheseFeatureLabels = 0;
+                freeformSettings.DoNotMoveTheseFeatureLabelsActivlyButAllowToMoveThemIndirectlyOrPostProcessThem = 0;
+                freeformSettings.EdgeLengthMinimum = null;
+                freeformSettings.EdgeLengthMaximum = null;
+                m_Viewer.FreeformSettings = freeformSettings;
                 m_Viewer.FreeformButtons = ViewerMouseButtons.None;
 
                 m_Viewer.MouseUp -= m_Viewer_MouseUp;

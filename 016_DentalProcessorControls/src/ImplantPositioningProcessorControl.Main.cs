@@ -1050,9 +1050,9 @@ namespace DentalProcessorControls
 
         private void ImplantPositioning_OnMouseEnterObject(ViewerMouseEventArgs args)
         {
-            var obj = args?.ViewerObject;
-            var ipv = ImplantPlanningHelper.GetImplantPlanningViewOfSecondaryViewerObject(obj);
-            MouseOverImplant = (ipv != null ? ipv.GetPrimary(obj) : obj) as PlanningImplant;
+            var viewerObject = args?.ViewerObject;
+            var ipv = ImplantPlanningHelper.GetImplantPlanningViewOfSecondaryViewerObject(viewerObject);
+            MouseOverImplant = (ipv != null ? ipv.GetPrimary(viewerObject) : viewerObject) as PlanningImplant;
             ImplantToothPartUpdateFreeformSettings_OnMouseEnterObject(args);
         }
 

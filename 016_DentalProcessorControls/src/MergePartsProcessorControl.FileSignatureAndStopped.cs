@@ -405,14 +405,14 @@ namespace DentalProcessorControls
 
                             if (DentalData.Config.ApplicationSettings.MergePartsShowEnqueueMessageBoxForLocalProductionExternal && queuedfiles.Count > 0)
                             {
-                                string text2 = DentalConfig.ConfigBase.Translation["EnqueuedForLocalProduction"];
+                                string message = DentalConfig.ConfigBase.Translation["EnqueuedForLocalProduction"];
                                 foreach (string @fn in queuedfiles)
                                 {
-                                    text2 = text2 + "\n" + System.IO.Path.GetFileName(fn);
+                                    message = message + "\n" + System.IO.Path.GetFileName(fn);
                                 }
 
 
-                                DentalConfig.SolverenMessageBox.Show(text2);
+                                DentalConfig.SolverenMessageBox.Show(message);
 
 
                             }

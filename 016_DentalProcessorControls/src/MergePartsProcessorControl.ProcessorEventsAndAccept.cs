@@ -379,8 +379,8 @@ namespace DentalProcessorControls
                                 break;
                             }
 
-                            var result2 = await Start();
-                            if (result2 == RetVal.CANCEL)
+                            var startResult = await Start();
+                            if (startResult == RetVal.CANCEL)
                                 return false;
                         }
                         break;

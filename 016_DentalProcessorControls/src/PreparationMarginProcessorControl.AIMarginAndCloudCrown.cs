@@ -56,8 +56,8 @@ public partial class PreparationMarginProcessorControl :
             return null;
         // Both flags must be captured before the reset below, because it sets MarkerPart to null
         // and resets the repair state.
-        bool flag = dtj.m_RepairEditObject != null;
-        bool flag2 = MarkerPart != null;
+        bool hadRepairEditObject = dtj.m_RepairEditObject != null;
+        bool hadMarkerPart = MarkerPart != null;
         using (_ImportedMarginFromAIHandlerRunning.Increment())
         {
             // Null and false both fall through to these checks, so only an explicit true skips
@@ -87,14 +87,14 @@ public partial class PreparationMarginProcessorControl :
             {
                 margin.Visible = true;
                 SolverenAppInfo.StatisticsLogUsage("PreparationMargin.ImportedMarginFromAI.AskUser");
-                int num = MultiMessageBoxMoveable.Show(base.Title, "PreparationMarginAskImportedMarginFromAIAskUser", DentalCADWindow, MessageBoxImage.Question, new string[2]
+                int chosenButton = MultiMessageBoxMoveable.Show(base.Title, "PreparationMarginAskImportedMarginFromAIAskUser", DentalCADWindow, MessageBoxImage.Question, new string[2]
                 {
                     "PreparationMarginAskImportedMarginFromAIAskUser.Yes",
                     "PreparationMarginAskImportedMarginFromAIAskUser.No"
                 });
                 // Only index 0 (Yes) accepts. A negative result from closing the dialog, or any
                 // other button, counts as No.
-                if (num < 0 || num >= 1)
+                if (chosenButton < 0 || chosenButton >= 1)
                 {
                     SolverenAppInfo.StatisticsLogUsage("PreparationMargin.ImportedMarginFromAI.AskUserNo");
                     Button_Status();
@@ -102,7 +102,7 @@ public partial class PreparationMarginProcessorControl :
                 }
                 // An active repair edit needs its own confirmation. Declining it keeps the current
                 // margin.
-                if (flag && !change_from_repair_dialogue())
+                if (hadRepairEditObject && !change_from_repair_dialogue())
                 {
                     SolverenAppInfo.StatisticsLogUsage("PreparationMargin.ImportedMarginFromAI.AskUserNoBecauseOfRepairMargin");
                     Button_Status();
@@ -166,7 +166,7 @@ public partial class PreparationMarginProcessorControl :
                     buttonFreeDrawClosed.IsChecked = true;
                 if (switchToDetect)
                     btnDetect.IsChecked = true;
-                if (flag)
+                if (hadRepairEditObject)
                     ResetRepairButtonImplementation();
                 // Handlers are called with null arguments to make the UI match the toggle states
                 // set above.
@@ -174,7 +174,7 @@ public partial class PreparationMarginProcessorControl :
                 PreparationMarginDrawMode_Changed(null, null);
                 // A marker is recreated only if one existed before the reset. A failure is
                 // reported without undoing the accepted margin.
-                if (ApplicationSettings.PreparationMarginSegmentAndHideNeighbors && flag2)
+                if (ApplicationSettings.PreparationMarginSegmentAndHideNeighbors && hadMarkerPart)
                 {
                     try
                     {

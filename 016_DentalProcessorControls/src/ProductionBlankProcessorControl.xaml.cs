@@ -375,20 +375,20 @@ namespace DentalProcessorControls
 
                     foreach (var item in objsUnderCursor)
                     {
-                        ToothPart obj = item.ViewerObject as ToothPart;
+                        ToothPart toothPart = item.ViewerObject as ToothPart;
                         // Parts below 0.1 opacity or hidden are ignored, so nearly transparent
                         // geometry cannot be picked through.
-                        if (obj != null && obj.Tooth != null && obj.Visible && obj.Opacity >= 0.1)
+                        if (toothPart != null && toothPart.Tooth != null && toothPart.Visible && toothPart.Opacity >= 0.1)
                         {
-                            if (ToothPartTypeCollection.ProductionBlankTypes.Contains(obj.PartType))
+                            if (ToothPartTypeCollection.ProductionBlankTypes.Contains(toothPart.PartType))
                             {
                                 // Blanks not belonging to a current production unit are skipped,
                                 // and only the first current blank hit is remembered.
-                                if (!CurrentBlanks.Contains(obj))
+                                if (!CurrentBlanks.Contains(toothPart))
                                     continue;
 
                                 if (ToothPartCandidateBlank == null)
-                                    ToothPartCandidateBlank = obj;
+                                    ToothPartCandidateBlank = toothPart;
                             }
                             else
                             {
@@ -396,9 +396,9 @@ namespace DentalProcessorControls
                                 {
                                     // A source part of a current blank wins over a blank hit and
                                     // ends the search at once.
-                                    if (blank.MergedPartSourceToothParts.Contains(obj))
+                                    if (blank.MergedPartSourceToothParts.Contains(toothPart))
                                     {
-                                        ToothPartCandidateAfterBlank = obj;
+                                        ToothPartCandidateAfterBlank = toothPart;
                                         break;
                                     }
                                 }
