@@ -103,13 +103,13 @@ public partial class PreparationMarginProcessorControl : IProcessorControl
             {
                 if (_LastClickedLocation2D == e.Location)
                 {
-                    RetVal ret = RetVal.NoError;
+                    RetVal ret;
                     if (detector != null)
                     {
                         if (btnDetect.IsChecked ?? false)
                         {
-                            double maxError = 0;
-                            double refInnenwinkelDeg = 0;
+                            double maxError;
+                            double refInnenwinkelDeg;
                             GetMarginDetectorMouseClickGuessParameters(out maxError, out refInnenwinkelDeg);
                             Vertex vertex = new Vertex();
                             // The hover handler passes true as the last argument and only draws a
@@ -500,8 +500,8 @@ public partial class PreparationMarginProcessorControl : IProcessorControl
                     }
                     else
                     {
-                        double maxError = 0;
-                        double refInnenwinkelDeg = 0;
+                        double maxError;
+                        double refInnenwinkelDeg;
                         GetMarginDetectorMouseClickGuessParameters(out maxError, out refInnenwinkelDeg);
                         Vertex vertex = new Vertex();
                         if (detector.AddPointByUser(objPart.LocationGlobal, maxError, refInnenwinkelDeg, true, ref vertex, true) == RetVal.NoError)
