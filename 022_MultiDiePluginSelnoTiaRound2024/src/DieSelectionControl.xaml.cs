@@ -396,7 +396,7 @@ namespace MultiDiePlugin.SelnoTiaRound2024
                     var die = this.GetDieById(i);
                     if (die != null && die is DieControl)
                     {
-                        ((DieControl)die).UseLabelForDescription = value;
+                        die.UseLabelForDescription = value;
                     }
                 }
 

@@ -243,7 +243,7 @@ namespace ZendeNo.InterOp._FENDELOR.ViewModel
                 {
                     // Null when the part has no tooth numbers; true if any tooth number is below
                     // 30, e.g. teeth 11 and 46 give true.
-                    return _source.ToothNumbers?.Count > 0 ? _source.ToothNumbers.Any(t => t < 30) : (bool?)null;
+                    return _source.ToothNumbers?.Count > 0 ? _source.ToothNumbers.Any(t => t < 30) : null;
                 }
                 else if (_sourcePartial != null)
                 {

@@ -54,7 +54,7 @@ public class FilteringViewModel : ViewModelWithModel<FilteringModel>, IFiltering
             }
 
             return _prostheticComponentTypesWithoutAny =
-                CreateFilterOptionViewModelsFrom((IImplantConfigFilterModel<ProstheticComponentModelType>)base.ModelInternal.ProstheticComponentTypeFilter);
+                CreateFilterOptionViewModelsFrom(base.ModelInternal.ProstheticComponentTypeFilter);
         }
     }
 
@@ -101,7 +101,7 @@ public class FilteringViewModel : ViewModelWithModel<FilteringModel>, IFiltering
             }
 
             return _connectionGeometryTypesWithoutAny =
-                CreateFilterOptionViewModelsFrom((IImplantConfigFilterModel<ConnectionGeometryType>)base.ModelInternal.ConnectionGeometryTypeFilter);
+                CreateFilterOptionViewModelsFrom(base.ModelInternal.ConnectionGeometryTypeFilter);
         }
     }
 
@@ -143,7 +143,7 @@ public class FilteringViewModel : ViewModelWithModel<FilteringModel>, IFiltering
             }
 
             return _screwChannelAngulationsWithoutAny =
-                CreateFilterOptionViewModelsFrom((IImplantConfigFilterModel<ScrewChannelAngulationType>)base.ModelInternal.ScrewChannelAngulationFilter);
+                CreateFilterOptionViewModelsFrom(base.ModelInternal.ScrewChannelAngulationFilter);
         }
     }
 
@@ -185,7 +185,7 @@ public class FilteringViewModel : ViewModelWithModel<FilteringModel>, IFiltering
             }
 
             return _partAngulationsWithoutAny =
-                CreateFilterOptionViewModelsFrom((IImplantConfigFilterModel<bool>)base.ModelInternal.PartAngulationFilter);
+                CreateFilterOptionViewModelsFrom(base.ModelInternal.PartAngulationFilter);
         }
     }
 
@@ -277,7 +277,7 @@ public class FilteringViewModel : ViewModelWithModel<FilteringModel>, IFiltering
         // A filter that is not in ActiveConfigFilters shows as "any" whatever its SelectedOption
         // holds. Only active filters are matched against the option list, and First throws if
         // their SelectedOption equals none of the cached option view models.
-        if (!base.ModelInternal.ActiveConfigFilters.Contains((IImplantConfigFilterModel)filterModel))
+        if (!base.ModelInternal.ActiveConfigFilters.Contains(filterModel))
         {
             return _any;
         }
@@ -293,7 +293,7 @@ public class FilteringViewModel : ViewModelWithModel<FilteringModel>, IFiltering
         // Choosing "any" only deactivates the filter and leaves its SelectedOption as it was.
         if (viewModel == _any)
         {
-            base.ModelInternal.ActiveConfigFilters.Remove((IImplantConfigFilterModel)filterModel);
+            base.ModelInternal.ActiveConfigFilters.Remove(filterModel);
             return;
         }
 
@@ -302,9 +302,9 @@ public class FilteringViewModel : ViewModelWithModel<FilteringModel>, IFiltering
         filterModel.Set((IImplantConfigFilterModel<TFilterOption> model) => model.SelectedOption, viewModel.As<FilterOptionViewModel<TFilterOption>>().SelectedOption);
         // The Contains check keeps the filter from being listed twice when a different option is
         // picked while it is already active.
-        if (!base.ModelInternal.ActiveConfigFilters.Contains((IImplantConfigFilterModel)filterModel))
+        if (!base.ModelInternal.ActiveConfigFilters.Contains(filterModel))
         {
-            base.ModelInternal.ActiveConfigFilters.Add((IImplantConfigFilterModel)filterModel);
+            base.ModelInternal.ActiveConfigFilters.Add(filterModel);
         }
     }
 

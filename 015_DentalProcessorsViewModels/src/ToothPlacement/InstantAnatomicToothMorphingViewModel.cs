@@ -847,7 +847,7 @@ namespace DentalProcessors.ViewModels.ToothPlacement
                                              UpdateAbrasionAfterRatioChangeNow,
                                              frontOrPremolar ? nameof(ToothAbrasionRatioFront) : nameof(ToothAbrasionRatioPosterior),
                                              200,
-                                             onlyFinalizeManually ? null : (int?)1000))
+                                             onlyFinalizeManually ? null : 1000))
             {
                 return;
             }
@@ -896,7 +896,7 @@ namespace DentalProcessors.ViewModels.ToothPlacement
                                          UpdateAbrasionFacetsNow,
                                          nameof(AbrasionFacetsStaticOffset),
                                          200,
-                                         onlyFinalizeManually ? null : (int?)1000);
+                                         onlyFinalizeManually ? null : 1000);
 
             OnPropertyChanged(nameof(AbrasionFacetsStaticOffset));
         }

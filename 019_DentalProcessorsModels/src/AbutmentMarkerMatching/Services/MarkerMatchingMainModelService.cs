@@ -75,7 +75,7 @@ namespace DentalProcessors.Models.AbutmentMarkerMatching.Services
             AllSuppliersAndComponentSystems suppliersAndComponentSystems = prostheticSelectablesFactoryService.CreateSuppliersAndComponentSystems(prostheticConfigs);
             // Without connection selection every tooth gets an empty supplier list instead of one
             // built from the configs.
-            IReadOnlyCollection<ImplantSupplierModel> implantConnectionSuppliers = (!withConnectionSelection) ? ((IReadOnlyCollection<ImplantSupplierModel>)Array.Empty<ImplantSupplierModel>()) : implantConnectionSelectionModelFactory.CreateSuppliersModel(prostheticConfigs);
+            IReadOnlyCollection<ImplantSupplierModel> implantConnectionSuppliers = (!withConnectionSelection) ? Array.Empty<ImplantSupplierModel>() : implantConnectionSelectionModelFactory.CreateSuppliersModel(prostheticConfigs);
             // Computed once, so that the library filter and the restore of earlier selections
             // check against the same clearances.
             string marketClearancesRequiredBySoftware = ImplantLibraryRegulatoryClearance.DetermineMarketClearancesRequiredBySoftware(true);

@@ -39,7 +39,7 @@ namespace briviNor.Pechkin.Sdk.Internal.Api.Requests
         /// </summary>
         public TimeSpan? GetTimeoutAsTimeSpan()
         {
-            return Timeout.HasValue ? TimeSpan.FromSeconds(Timeout.Value) : (TimeSpan?) null;
+            return Timeout.HasValue ? TimeSpan.FromSeconds(Timeout.Value) : null;
         }
     }
 }
