@@ -3,5 +3,5 @@ namespace DentalData;
 
 public enum EntityType : long
 {
-    LOWER = (long)ToothPartType.LOWER,
+    LOWER = ToothPartType.LOWER,
 }

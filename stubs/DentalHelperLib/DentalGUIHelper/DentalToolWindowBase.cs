@@ -43,7 +43,7 @@ namespace DentalGUIHelper
         // Where the window opens; null for the default place.
         public System.Windows.Point? StartupLocationOrNullForDefault
         {
-            get { return WindowStartupLocation == WindowStartupLocation.Manual ? new System.Windows.Point(Left, Top) : (System.Windows.Point?)null; }
+            get { return WindowStartupLocation == WindowStartupLocation.Manual ? new System.Windows.Point(Left, Top) : null; }
             set
             {
                 if (value == null)

@@ -25,7 +25,7 @@ namespace DentalHelperLib
             NameBeforeTranslation = viewerObject?.Name;
         }
 
-        public ToothPartVisibilityView(ToothPart part, bool showPartName) : this((ViewerObject)part)
+        public ToothPartVisibilityView(ToothPart part, bool showPartName) : this(part)
         {
             Part = part;
             if (showPartName && part != null) NameBeforeTranslation = part.Name ?? part.PartType.ToString();
