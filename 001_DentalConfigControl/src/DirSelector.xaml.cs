@@ -58,7 +58,7 @@ namespace DentalConfigControl {
     }
 
     void bSelectNewPath_Click(object sender, RoutedEventArgs e) {
-      string selDir = null;
+      string selDir;
       if( UseVistaStyleDialogInsteadOfKinkyWinformsOne ) {
         selDir = SelectFolderUsingVistaStyleDialog(CurrentDirectory, Description);
       } else {

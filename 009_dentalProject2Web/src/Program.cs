@@ -77,7 +77,7 @@ namespace dentalProject2Web
 
         public static void Run()
         {
-            string PDB = null;
+            string PDB;
             // Only the first command-line file is used. Any unmet condition falls through to the
             // usage instructions.
             if (!string.IsNullOrEmpty(Config.ApplicationSettings.UrlTemplate) && Config.ApplicationSettings.CommandLineFiles.Count > 0)

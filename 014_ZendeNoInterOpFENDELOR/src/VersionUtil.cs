@@ -39,7 +39,7 @@ namespace ZendeNo.InterOp._FENDELOR
         {
             get
             {                
-                String cleanProductVersion = "";
+                String cleanProductVersion;
 
                 // The full version already ends with its own space, so the pieces joined below
                 // stay single-spaced.

@@ -511,7 +511,7 @@ public async Task<int> Add(IEnumerable<(Treatment treatment, ICloudOperation ope
     SolverenAppInfo.StatisticsLogUsage("AIDesign.ExecuteOperation");
     SolverenAppInfo.StatisticsLogUsage($"AIDesign.ExecuteOperationId_{operation.Id}");
 
-    IDisposable? limiterLease = null;
+    IDisposable? limiterLease;
     // An operation already running is not started again. It only takes a limiter slot before
     // tracking.
     var startPending = operation.Status != CloudOperationStatus.Running;

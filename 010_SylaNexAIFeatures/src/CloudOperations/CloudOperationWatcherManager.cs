@@ -720,7 +720,7 @@ namespace SylaNex.AIFeatures.CloudOperations
     /// </remarks>
     private async Task<bool> WaitForTickCapacityAsync(CancellationToken cancellationToken)
     {
-      var overMeanwhileCompleted = false;
+      bool overMeanwhileCompleted;
       while (true)
       {
         PruneCompletedTicks();

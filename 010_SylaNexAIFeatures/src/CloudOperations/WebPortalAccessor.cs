@@ -264,7 +264,7 @@ internal class WebPortalAccessor
             throw new InvalidOperationException("WebPortalService is not available. Check '/PortalClientEnabled' startup argument");
         }
 
-        AuthenticationException? exception = null;
+        AuthenticationException? exception;
         try
         {
             var result = await webPortal.CloudOperations.CreateOperationAsync(operationId, unitCount, "CloudRPC", useCaseId, "", cancellationToken);

@@ -12,7 +12,7 @@ public class AIStatusBarDataTemplateSelector : DataTemplateSelector {
     /// </summary>
     public override DataTemplate SelectTemplate(object item, DependencyObject container) {
         if (container is FrameworkElement element) {
-            DataTemplate template = null;
+            DataTemplate template;
 
             switch (item) {
                 case StartCloudOperationViewModel startOperation:

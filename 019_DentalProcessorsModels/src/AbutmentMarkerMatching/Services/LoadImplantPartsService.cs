@@ -56,7 +56,7 @@ namespace DentalProcessors.Models.AbutmentMarkerMatching.Services
 
             // Null means keep and reload the library part, true means use anyway, and false means
             // do not use.
-            Boolean? dialogReplyOverridingUseAnywayForThisTime = null;
+            Boolean? dialogReplyOverridingUseAnywayForThisTime;
 
             try
             {
