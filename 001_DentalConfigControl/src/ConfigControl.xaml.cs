@@ -218,9 +218,9 @@ namespace DentalConfigControl
                         Grid.SetRow(controlTobeInserted, rowInSettingsGrid);
                         Grid.SetColumnSpan(controlTobeInserted, 2);
 
-                        RowDefinition rowDefinition5 = new RowDefinition();
-                        rowDefinition5.Height = GridLength.Auto;
-                        settingsGrid.RowDefinitions.Add(rowDefinition5);
+                        RowDefinition rowDefinition = new RowDefinition();
+                        rowDefinition.Height = GridLength.Auto;
+                        settingsGrid.RowDefinitions.Add(rowDefinition);
                     }
 
                     // Settings in the outer grid use the running counter, which may point into the
@@ -239,9 +239,9 @@ namespace DentalConfigControl
                         Grid.SetRow(textBlock, rowInWokingGrid);
                         Grid.SetColumnSpan(textBlock, 2);
                         
-                        RowDefinition rowDefinition5 = new RowDefinition();
-                        rowDefinition5.Height = GridLength.Auto;
-                        workingGrid.RowDefinitions.Add(rowDefinition5);
+                        RowDefinition rowDefinition = new RowDefinition();
+                        rowDefinition.Height = GridLength.Auto;
+                        workingGrid.RowDefinitions.Add(rowDefinition);
                         rowInWokingGrid++;
                     }
 
@@ -281,12 +281,12 @@ namespace DentalConfigControl
                                 if (dependentSetting.WpfControl is CheckBox)
                                 {
                                     CheckBox cb = (CheckBox)dependentSetting.WpfControl;
-                                    dependentSetting.OnValueChanged += s2 =>
+                                    dependentSetting.OnValueChanged += changedSetting =>
                                     {
                                         // The handler fires for any setting's change, so it acts
                                         // only when the sender is the setting this label depends
                                         // on.
-                                        if (ReferenceEquals(dependentSetting, s2))
+                                        if (ReferenceEquals(dependentSetting, changedSetting))
                                             l.Visibility = cb.IsChecked.GetValueOrDefault(true) ? Visibility.Visible : Visibility.Collapsed;
                                     };
                                 }
@@ -337,9 +337,9 @@ namespace DentalConfigControl
                     // replacement would add an empty Auto row at the bottom.
                     if (!insertAtRow.HasValue || insertAtRow.Value != rowInSettingsGrid || !ReferenceEquals(workingGrid, settingsGrid))
                     {
-                        RowDefinition rowDefinition5 = new RowDefinition();
-                        rowDefinition5.Height = GridLength.Auto;
-                        workingGrid.RowDefinitions.Add(rowDefinition5);
+                        RowDefinition rowDefinition = new RowDefinition();
+                        rowDefinition.Height = GridLength.Auto;
+                        workingGrid.RowDefinitions.Add(rowDefinition);
                     }
 
                     // The row counter advances when the setting took a fresh row in the outer grid
