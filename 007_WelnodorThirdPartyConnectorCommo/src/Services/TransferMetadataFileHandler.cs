@@ -44,7 +44,7 @@ public class TransferMetadataFileHandler<TMetadata> : ITransferMetadataHandler<T
             return OpResult.FromSuccess(new List<TMetadata>());
         }
 
-        List<TMetadata> list = new();
+        List<TMetadata> loadedMetadata = new();
         try
         {
             // Only files ending in the configured extension are read. Files that fail to load are
@@ -55,7 +55,7 @@ public class TransferMetadataFileHandler<TMetadata> : ITransferMetadataHandler<T
                 var transferMetadata = LoadTransferMetadataFromFile(currentFile);
                 if (transferMetadata != null)
                 {
-                    list.Add(transferMetadata);
+                    loadedMetadata.Add(transferMetadata);
                 }
             }
         }
@@ -74,7 +74,7 @@ public class TransferMetadataFileHandler<TMetadata> : ITransferMetadataHandler<T
 
         // CreationDateUtc comes from each file name, so callers get the metadata in file-name date
         // order.
-        return OpResult.FromSuccess(list.OrderBy(m => m.CreationDateUtc).ToList());
+        return OpResult.FromSuccess(loadedMetadata.OrderBy(m => m.CreationDateUtc).ToList());
     }
 
     /// <inheritdoc />

@@ -654,9 +654,9 @@ internal class SingleTreatmentAIDesignViewModel : AIDesignControllerViewModel, I
     /// </summary>
     private static readonly Lazy<IReadOnlyCollection<string>> _meshExtensions = new(() =>
     {
-        var list = new List<string>();
-        list.AddRange(ExtensionManager.GetExtensionsForScanMeshes());
-        return list.AsReadOnly();
+        var extensions = new List<string>();
+        extensions.AddRange(ExtensionManager.GetExtensionsForScanMeshes());
+        return extensions.AsReadOnly();
     });
 
     private readonly IAIDesignProvider _designProvider;

@@ -34,13 +34,13 @@ public class DSCoreRestorationCollection : IDSCoreTreatmentInfo
 	public List<int> GetToothNumbers()
 
 	{
-		var list = new List<int>();
-		if (Restorations.IsNullOrEmpty()) return list;
+		var toothNumbers = new List<int>();
+		if (Restorations.IsNullOrEmpty()) return toothNumbers;
 
 		foreach (var restoration in Restorations!)
 			if (restoration?.ToothPositionsFdi != null)
-				list.AddRange(restoration.ToothPositionsFdi);
+				toothNumbers.AddRange(restoration.ToothPositionsFdi);
 
-		return list;
+		return toothNumbers;
 	}
 }
