@@ -58,18 +58,18 @@ namespace ZendeNo.InterOp._FENDELOR.ViewModel
         /// </summary>
         public override bool Equals(object obj)
         {
-            var model2 = obj as MaterialViewModel;
-            if (model2 == null)
+            var other = obj as MaterialViewModel;
+            if (other == null)
             {
                 return false;
             }
 
-            if (ReferenceEquals(this, model2))
+            if (ReferenceEquals(this, other))
             {
                 return true;
             }
 
-            return string.Equals(Name, model2.Name);
+            return string.Equals(Name, other.Name);
         }
 
         public override int GetHashCode()
@@ -116,18 +116,18 @@ namespace ZendeNo.InterOp._FENDELOR.ViewModel
 
         public override bool Equals(object obj)
         {
-            var model2 = obj as MaterialShadeViewModel;
-            if (model2 == null)
+            var other = obj as MaterialShadeViewModel;
+            if (other == null)
             {
                 return false;
             }
 
-            if (ReferenceEquals(this, model2))
+            if (ReferenceEquals(this, other))
             {
                 return true;
             }
 
-            return string.Equals(Name, model2.Name);
+            return string.Equals(Name, other.Name);
         }
 
         public override int GetHashCode()
