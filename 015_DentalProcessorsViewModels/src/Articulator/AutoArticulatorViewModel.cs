@@ -924,8 +924,8 @@ namespace DentalProcessors.ViewModels.Articulator
                         }
 
                         SolverenAppInfo.StatisticsLogUsage("SingleToothPlacementAutoArticulatorRunAndGenerate");
-                        Stopwatch watch2 = new Stopwatch();
-                        watch2.Start();
+                        Stopwatch articulatorRunWatch = new Stopwatch();
+                        articulatorRunWatch.Start();
 
                         await _articulatorProcessorControl.Run();
                         if (!_isLoaded)
@@ -933,7 +933,7 @@ namespace DentalProcessors.ViewModels.Articulator
                             return false;
                         }
 
-                        Trace.WriteLine("articulator run took" + watch2.ElapsedMilliseconds + "ms");
+                        Trace.WriteLine("articulator run took" + articulatorRunWatch.ElapsedMilliseconds + "ms");
 
                         // Checked before generating, so no combined result is built when the shown
                         // imprint fits the current pose better.

@@ -863,19 +863,19 @@ namespace DentalProcessors.ViewModels.ToothPlacement
         {
             using (new DentalBaseDotNet.HourGlassHolder())
             {
-                double difference = ToothAbrasionRatioFront - (_appliedFrontValue ?? 0);
+                double frontDifference = ToothAbrasionRatioFront - (_appliedFrontValue ?? 0);
                 // When a change of 0.001 or less is skipped, the applied value is left as it was.
                 // Small steps therefore add up until together they exceed the threshold.
-                if (Math.Abs(difference) > 0.001) // Some Weird Double Behaviour prevents actual zero difference!
+                if (Math.Abs(frontDifference) > 0.001) // Some Weird Double Behaviour prevents actual zero difference!
                 {
-                    OnTheFlyHelper.UpdateAbrasion_AllTeeth(difference, true, true);
+                    OnTheFlyHelper.UpdateAbrasion_AllTeeth(frontDifference, true, true);
                     _appliedFrontValue = ToothAbrasionRatioFront;
                 }
 
-                double difference2 = ToothAbrasionRatioPosterior - (_appliedPosteriorValue ?? 0);
-                if (Math.Abs(difference2) > 0.001) // Some Weird Double Behaviour prevents actual zero difference!
+                double posteriorDifference = ToothAbrasionRatioPosterior - (_appliedPosteriorValue ?? 0);
+                if (Math.Abs(posteriorDifference) > 0.001) // Some Weird Double Behaviour prevents actual zero difference!
                 {
-                    OnTheFlyHelper.UpdateAbrasion_AllTeeth(difference2, false, true);
+                    OnTheFlyHelper.UpdateAbrasion_AllTeeth(posteriorDifference, false, true);
                     _appliedPosteriorValue = ToothAbrasionRatioPosterior;
                 }
 
