@@ -174,11 +174,11 @@ public class AttachmentMetaDataService : IAttachmentMetaDataService
     public void UpdateSubObjectToothNumbers(ToothPart part)
     {
         List<int> toRemove = new List<int>();
-        int num = part.GetMeshData_Int("SubObject_Count") ?? 0;
-        if (num <= 0)
+        int subObjectCount = part.GetMeshData_Int("SubObject_Count") ?? 0;
+        if (subObjectCount <= 0)
             return;
 
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < subObjectCount; i++)
         {
             string metaDataKey = $"{"SubObject_ToothNumber"}_{i}";
             int toothNumber = part.GetMeshData_Int(metaDataKey) ?? 0;
@@ -221,15 +221,15 @@ public class AttachmentMetaDataService : IAttachmentMetaDataService
     public void StoreEngineBuildIntoSubObjectMetaData(ToothPart part, string context)
     {
         string engineBuild = ErrorReportingService.GetMetaData("EngineBuildString");
-        int num = part.GetMeshData_Int("SubObject_Count") ?? 0;
+        int subObjectCount = part.GetMeshData_Int("SubObject_Count") ?? 0;
         // With no sub-objects, a single key without an index is written.
-        if (num <= 0)
+        if (subObjectCount <= 0)
         {
             part.SetMeshData_String("SubObject_" + context + "EngineBuild", engineBuild);
             return;
         }
 
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < subObjectCount; i++)
         {
             part.SetMeshData_String($"{"SubObject"}_{"SubObject"}_{context}{"EngineBuild"}_{i}", engineBuild);
         }

@@ -117,7 +117,7 @@ namespace DentalProcessors.Models.AbutmentMarkerMatching.Services
             {
                 // The filter runs on the built model's ConnectionID, so models are created for
                 // every platform size before filtering.
-                ImplantConnectionPlatformSizeModel[] array = implantConnection.PlatformSizes.Select(CreateImplantConnectionPlatformSizeModel(implantSupplier, implantConnection)).Where(
+                ImplantConnectionPlatformSizeModel[] platformSizeModels = implantConnection.PlatformSizes.Select(CreateImplantConnectionPlatformSizeModel(implantSupplier, implantConnection)).Where(
                     (ImplantConnectionPlatformSizeModel platformSizeModel) => connectionIDsFromProstheticConfigs.Contains(platformSizeModel.ConnectionID)).ToArray();
                 // The preview falls back to the first platform size that has one. This looks at
                 // all sizes, including those the filter above removed.
@@ -129,7 +129,7 @@ namespace DentalProcessors.Models.AbutmentMarkerMatching.Services
                     implantConnection.DisplayName,
                     GetFullPathOrNull(connectionPreviewFileName),
                     implantSupplier.Keyword + "_" + implantConnection.Keyword,
-                    array);
+                    platformSizeModels);
             };
         }
 

@@ -197,18 +197,18 @@ namespace DentalProcessors.Models.AbutmentMarkerMatching.Services
             }
             // Selections are finished across all teeth before any other tooth's matching is
             // raised.
-            ImplantPartsSelectionForToothModel implantPartsSelectionForToothModel2 = mainModel.ImplantPartsSelectionForTeeth.FirstOrDefault(IsSelectionUnfinished);
-            if (implantPartsSelectionForToothModel2 != null)
+            ImplantPartsSelectionForToothModel unfinishedSelectionModel = mainModel.ImplantPartsSelectionForTeeth.FirstOrDefault(IsSelectionUnfinished);
+            if (unfinishedSelectionModel != null)
             {
-                SetSubModelsForCurrentToothTo(implantPartsSelectionForToothModel2.Tooth, mainModel);
-                implantPartsSelectionForToothModel2.Set((ImplantPartsSelectionForToothModel model) => model.IsNotificationForCompletionPending, true);
+                SetSubModelsForCurrentToothTo(unfinishedSelectionModel.Tooth, mainModel);
+                unfinishedSelectionModel.Set((ImplantPartsSelectionForToothModel model) => model.IsNotificationForCompletionPending, true);
                 return;
             }
-            MarkerMatchingForToothModel markerMatchingForToothModel2 = mainModel.MarkerMatchingModelsForTeeth.FirstOrDefault(IsMatchingUnfinished);
-            if (markerMatchingForToothModel2 != null)
+            MarkerMatchingForToothModel unfinishedMatchingModel = mainModel.MarkerMatchingModelsForTeeth.FirstOrDefault(IsMatchingUnfinished);
+            if (unfinishedMatchingModel != null)
             {
-                SetSubModelsForCurrentToothTo(markerMatchingForToothModel2.Tooth, mainModel);
-                markerMatchingForToothModel2.Set((MarkerMatchingForToothModel model) => model.IsNotificationForCompletionPending, true);
+                SetSubModelsForCurrentToothTo(unfinishedMatchingModel.Tooth, mainModel);
+                unfinishedMatchingModel.Set((MarkerMatchingForToothModel model) => model.IsNotificationForCompletionPending, true);
             }
         }
 
