@@ -179,17 +179,17 @@ internal class UndoRedoSyncedMetadataService : IUndoRedoSyncedMetadataService
         return SetSyncedValueWithoutSynchronizer<Vec3>(syncModel, value, tag, propertyName, GetVec3MetadataOrDefault, SetValueVec3, Vec3Equals);
     }
 
-    public bool SetSyncedValueWithTimer(IUndoRedoSyncMetadataModel syncModel, bool value, Action applyAction, [CallerMemberName] string tag = null!, int executeAfter = 200, int? finalizeAfter = 1000, string propertyName = null!)
+    public bool SetSyncedValueWithTimer(IUndoRedoSyncMetadataModel syncModel, bool value, Action applyAction, [CallerMemberName] string tag = null!, int executeAfter = IUndoRedoSyncedMetadataService.DefaultTimerApplyAfterMiliseconds, int? finalizeAfter = IUndoRedoSyncedMetadataService.DefaultTimerFinalizeAfterMiliseconds, string propertyName = null!)
     {
         return SetSyncedValueWithTimer<bool>(syncModel, value, tag, propertyName, applyAction, executeAfter, finalizeAfter, GetBoolMetadataOrDefault, SetValueBool, BoolEquals);
     }
 
-    public bool SetSyncedValueWithTimer(IUndoRedoSyncMetadataModel syncModel, int value, Action applyAction, [CallerMemberName] string tag = null!, int executeAfter = 200, int? finalizeAfter = 1000, string propertyName = null!)
+    public bool SetSyncedValueWithTimer(IUndoRedoSyncMetadataModel syncModel, int value, Action applyAction, [CallerMemberName] string tag = null!, int executeAfter = IUndoRedoSyncedMetadataService.DefaultTimerApplyAfterMiliseconds, int? finalizeAfter = IUndoRedoSyncedMetadataService.DefaultTimerFinalizeAfterMiliseconds, string propertyName = null!)
     {
         return SetSyncedValueWithTimer<int>(syncModel, value, tag, propertyName, applyAction, executeAfter, finalizeAfter, GetIntMetadataOrDefault, SetValueInt, IntEquals);
     }
 
-    public bool SetSyncedValueWithTimer(IUndoRedoSyncMetadataModel syncModel, double value, Action applyAction, [CallerMemberName] string tag = null!, int executeAfter = 200, int? finalizeAfter = 1000, string propertyName = null!)
+    public bool SetSyncedValueWithTimer(IUndoRedoSyncMetadataModel syncModel, double value, Action applyAction, [CallerMemberName] string tag = null!, int executeAfter = IUndoRedoSyncedMetadataService.DefaultTimerApplyAfterMiliseconds, int? finalizeAfter = IUndoRedoSyncedMetadataService.DefaultTimerFinalizeAfterMiliseconds, string propertyName = null!)
     {
         return SetSyncedValueWithTimer<double>(syncModel, value, tag, propertyName, applyAction, executeAfter, finalizeAfter, GetDoubleMetadataOrDefault, SetValueDouble, DoubleEquals);
     }
@@ -198,12 +198,12 @@ internal class UndoRedoSyncedMetadataService : IUndoRedoSyncedMetadataService
     /// Unlike the other overloads, executeAfter and finalizeAfter come before tag here, so
     /// positional arguments bind differently.
     /// </summary>
-    public bool SetSyncedValueWithTimer(IUndoRedoSyncMetadataModel syncModel, Matrix4 value, Action applyAction, int executeAfter = 200, int? finalizeAfter = 1000, [CallerMemberName] string tag = null!, string propertyName = null!)
+    public bool SetSyncedValueWithTimer(IUndoRedoSyncMetadataModel syncModel, Matrix4 value, Action applyAction, int executeAfter = IUndoRedoSyncedMetadataService.DefaultTimerApplyAfterMiliseconds, int? finalizeAfter = IUndoRedoSyncedMetadataService.DefaultTimerFinalizeAfterMiliseconds, [CallerMemberName] string tag = null!, string propertyName = null!)
     {
         return SetSyncedValueWithTimer<Matrix4>(syncModel, value, tag, propertyName, applyAction, executeAfter, finalizeAfter, GetMatrix4MetadataOrDefault, SetValueMatrix4, Matrix4Equals);
     }
 
-    public bool SetSyncedValueWithTimer(IUndoRedoSyncMetadataModel syncModel, Vec3 value, Action applyAction, [CallerMemberName] string tag = null!, int executeAfter = 200, int? finalizeAfter = 1000, string propertyName = null!)
+    public bool SetSyncedValueWithTimer(IUndoRedoSyncMetadataModel syncModel, Vec3 value, Action applyAction, [CallerMemberName] string tag = null!, int executeAfter = IUndoRedoSyncedMetadataService.DefaultTimerApplyAfterMiliseconds, int? finalizeAfter = IUndoRedoSyncedMetadataService.DefaultTimerFinalizeAfterMiliseconds, string propertyName = null!)
     {
         return SetSyncedValueWithTimer<Vec3>(syncModel, value, tag, propertyName, applyAction, executeAfter, finalizeAfter, GetVec3MetadataOrDefault, SetValueVec3, Vec3Equals);
     }
