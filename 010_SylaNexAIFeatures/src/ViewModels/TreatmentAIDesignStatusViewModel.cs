@@ -432,7 +432,7 @@ namespace SylaNex.AIFeatures.ViewModels
             {
                 // Only the first caller moves the state from not disposed to disposing. Every
                 // later call, sync or async, returns here.
-                alreadyDisposed = Interlocked.CompareExchange(ref _disposeState, state_disposing, state_notDisposed) != 0;
+                alreadyDisposed = Interlocked.CompareExchange(ref _disposeState, state_disposing, state_notDisposed) != state_notDisposed;
             }
             if (alreadyDisposed) return;
 
@@ -455,7 +455,7 @@ namespace SylaNex.AIFeatures.ViewModels
             bool alreadyDisposed;
             lock (_initializeLock)
             {
-                alreadyDisposed = Interlocked.CompareExchange(ref _disposeState, state_disposing, state_notDisposed) != 0;
+                alreadyDisposed = Interlocked.CompareExchange(ref _disposeState, state_disposing, state_notDisposed) != state_notDisposed;
             }
             if (alreadyDisposed) return;
 
