@@ -3,7 +3,7 @@ using DentalProcessorControls.SmileDesign.VisualSetups;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue21VisualSetupsTests
+    public class VisualSetupsTests
     {
         private static PartSetup Setup(bool visible, double? opacity, ToothPartType target)
             => new PartSetup { IsVisible = visible, Opacity = opacity, Targets = new[] { new SmileDesignObjectIdentifier(target) } };

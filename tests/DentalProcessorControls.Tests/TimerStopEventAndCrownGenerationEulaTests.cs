@@ -8,7 +8,7 @@ namespace DentalProcessorControls.Tests;
 
 // DispatcherTimer's members are reached dynamically: at compile time WindowsBase is only the framework's facade,
 // at run time it is the stand-in (stubs/WindowsBase).
-public class Issue16Tests
+public class TimerStopEventAndCrownGenerationEulaTests
 {
     [Fact]
     public void TimerStopRaisesOnStopOnceAfterStoppingAndNotForRemovedHandlers()

@@ -4,7 +4,7 @@ using DentalProcessors;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue15ArticulatorProcessorControlTests
+    public class ArticulatorProcessorControlTests
     {
         // A jaw with an upper and a lower tooth, one part each.
         private static (Jaw jaw, ToothPart upper, ToothPart lower) TwoJaws()

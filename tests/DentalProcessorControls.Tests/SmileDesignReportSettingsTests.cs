@@ -4,19 +4,19 @@ using DentalProcessorControls.SmileDesign.Models;
 namespace DentalProcessorControls.Tests
 {
     // The user settings folder is a global setting other tests set too: these tests run alone.
-    [CollectionDefinition(nameof(Issue21ReportTests), DisableParallelization = true)]
-    public class Issue21ReportTestsCollection
+    [CollectionDefinition(nameof(SmileDesignReportSettingsTests), DisableParallelization = true)]
+    public class SmileDesignReportSettingsTestsCollection
     {
     }
 
-    [Collection(nameof(Issue21ReportTests))]
-    public class Issue21ReportTests
+    [Collection(nameof(SmileDesignReportSettingsTests))]
+    public class SmileDesignReportSettingsTests
     {
         [Fact]
         public void ReportSettings_AreReadBackByTheNextReport_AndAMissingValueReadsAsUnset()
         {
             string previousDir = ApplicationSettings.UserSettingsStorageDir;
-            ApplicationSettings.UserSettingsStorageDir = Path.Combine(Path.GetTempPath(), "Issue21ReportTests-" + Guid.NewGuid());
+            ApplicationSettings.UserSettingsStorageDir = Path.Combine(Path.GetTempPath(), "SmileDesignReportSettingsTests-" + Guid.NewGuid());
             try
             {
                 var saved = new SmileDesignUserSettingsContext("usersettings-smiledesign-report");

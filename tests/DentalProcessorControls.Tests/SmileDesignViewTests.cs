@@ -11,7 +11,7 @@ using InputVector = DentalProcessorControls.SmileDesign.HelperPlacement.InputSet
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue21SmileDesignViewTests
+    public class SmileDesignViewTests
     {
         private const string SchemeXml = @"<?xml version=""1.0""?>
 <HelperPlacementScheme xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"">

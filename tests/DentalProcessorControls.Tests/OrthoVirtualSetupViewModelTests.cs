@@ -7,7 +7,7 @@ using DentalServices;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue23OrthoVirtualSetupViewModelTests
+    public class OrthoVirtualSetupViewModelTests
     {
         [Fact]
         public void AlfFileNames_DefaultNamesAndCounters()

@@ -4,7 +4,7 @@ using DentalProcessorControls.SmileDesign.Utils;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue21SmileDesignSmilePhotoServiceTests
+    public class SmileDesignSmilePhotoServiceTests
     {
         [Fact]
         public void CloudFeatures_AreEnabledGlobally_OrPerCaseOnlyWhereTheSettingAllowsIt()

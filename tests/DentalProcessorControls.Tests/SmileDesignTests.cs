@@ -19,7 +19,7 @@ using Solveren.Rpc.Smilevid.V1;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue21Tests
+    public class SmileDesignTests
     {
         [Fact]
         public void CriticalMode_LastsUntilEveryEnterIsLeft()
@@ -236,9 +236,9 @@ namespace DentalProcessorControls.Tests
         {
             var dir = LanguageFolders("german");
             ConfigBase.ApplicationSettings.LanguageDir = dir;
-            ApplicationSettingsProviderBase.AssemblyForVersionBase = typeof(Issue21Tests).Assembly;
+            ApplicationSettingsProviderBase.AssemblyForVersionBase = typeof(SmileDesignTests).Assembly;
             new XDocument(new XElement("Texts", new XElement("Text", new XAttribute("Key", "Disclaimer"), "Hinweis")))
-                .Save(Path.Combine(dir, "german", typeof(Issue21Tests).Assembly.GetName().Name + "-german.xml"));
+                .Save(Path.Combine(dir, "german", typeof(SmileDesignTests).Assembly.GetName().Name + "-german.xml"));
 
             Assert.Equal("Hinweis", new Language("german").GetTranslation("Disclaimer"));
             Assert.Equal("de-DE", new Language("german").CultureName);

@@ -3,7 +3,7 @@ using DentalProcessors;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue38Tests
+    public class ThimbleCrownSelectNextStepProcessorControlTests
     {
         [Fact]
         public void ThimbleCrownDesignIsOfferedForThimbleCrownTeethWhoseCrownIsNotLoaded()

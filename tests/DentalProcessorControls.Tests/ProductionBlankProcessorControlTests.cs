@@ -2,7 +2,7 @@ using DentalData;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue19ProductionBlankProcessorControlTests
+    public class ProductionBlankProcessorControlTests
     {
         static ToothPart Part(ToothPartType type, params Tooth[] teeth)
         {

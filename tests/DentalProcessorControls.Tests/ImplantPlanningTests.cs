@@ -7,7 +7,7 @@ using DentalProcessorControls.ImplantPlanning.UtilityTools;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue24Tests
+    public class ImplantPlanningTests
     {
         public enum GenerationState { Idle, Preparing, Writing, Done }
 

@@ -4,7 +4,7 @@ using DentalProcessors;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue19Tests
+    public class ProstheticModelAnalysisDataTests
     {
         internal static (Jaw jaw, ToothPart lower, ToothPart upper) JawWithScans(ToothPartType type)
         {

@@ -4,7 +4,7 @@ using DentalProcessorControls.ProvisionalCrownBottom;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue20Tests
+    public class ToothPartSelectionAndPointAssociationTests
     {
         [Fact]
         public void CheckingAPartForRemovalReportsItUnlessTriggeringIsSuspended()

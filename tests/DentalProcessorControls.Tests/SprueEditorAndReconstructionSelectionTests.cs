@@ -8,7 +8,7 @@ using DentalProcessorControls.NestingControls.ViewModel;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue22Tests
+    public class SprueEditorAndReconstructionSelectionTests
     {
         private class Unit : IProductionUnit
         {

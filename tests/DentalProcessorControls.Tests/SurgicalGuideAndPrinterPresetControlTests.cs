@@ -5,14 +5,14 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue39Tests
+    public class SurgicalGuideAndPrinterPresetControlTests
     {
         [Fact]
         public void TheHostCreatesTheSurgicalGuideManufacturingParametersControlOfThePart()
         {
             string name = new SurgicalGuideManufacturingParametersProcessor().ControlTypeName;
             Assert.Equal("DentalProcessorControls.SurgicalGuide.SurgicalGuideManufacturingParametersProcessorControl", name);
-            Assert.Contains(name, Issue15AddRemoveMeshTests.ControlAssemblyTypeNames());
+            Assert.Contains(name, ProcessorControlTypeNameTests.ControlAssemblyTypeNames());
         }
 
         [Fact]

@@ -2,7 +2,7 @@ using DentalBaseDotNet;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue20SpaceRulerTests
+    public class SpaceRulerTests
     {
         private static SpaceRulerMeasurement Measure(Vec3 start, Vec3 end, Vec3? center = null) => new SpaceRulerMeasurement
         {

@@ -4,7 +4,7 @@ using DentalProcessors.Models;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue25AbutmentMarkerHidePartsServiceTests
+    public class AbutmentMarkerHidePartsServiceTests
     {
         // A processor that finds the jaw's teeth applicable and counts each as an abutment.
         public class ProcessorWithAbutments : AbutmentMarkerProcessor

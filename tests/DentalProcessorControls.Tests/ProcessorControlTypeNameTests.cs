@@ -5,7 +5,7 @@ using DentalProcessors;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue15AddRemoveMeshTests
+    public class ProcessorControlTypeNameTests
     {
         // The full names of the types the DentalProcessorControls assembly declares, read from its metadata (the control
         // types themselves cannot be loaded without WPF).

@@ -3,7 +3,7 @@ using DentalData;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue17Tests
+    public class JawMovementPathProjectionTests
     {
         [Fact]
         public void PathOverviewTracksTheLowerJawPointsAndFitsThemCentered()

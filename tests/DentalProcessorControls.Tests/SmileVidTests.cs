@@ -13,13 +13,13 @@ using Solveren.Rpc.Smilevid.V1;
 using Entities = Solveren.Rpc.Restoplan;
 using TreatmentPlan = DentalProcessorControls.SmileDesign.ViewModels.SmileVidToothSetupParameter.TreatmentPlanType;
 
-using Messages = DentalProcessorControls.Tests.Issue21Tests.Messages;
-using Videos = DentalProcessorControls.Tests.Issue21Tests.Videos;
-using Generator = DentalProcessorControls.Tests.Issue21Tests.Generator;
+using Messages = DentalProcessorControls.Tests.SmileDesignTests.Messages;
+using Videos = DentalProcessorControls.Tests.SmileDesignTests.Videos;
+using Generator = DentalProcessorControls.Tests.SmileDesignTests.Generator;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue21SmileVidTests
+    public class SmileVidTests
     {
         private static Tooth ToothWith(int number, params ToothPartType[] types)
         {

@@ -3,12 +3,12 @@ using DentalData;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue19ProstheticModelAnalysisProcessorControlTests
+    public class ProstheticModelAnalysisProcessorControlTests
     {
         [Fact]
         public void AcceptedAnalysisIsWhatTheNextStepRestores()
         {
-            var (jaw, lower, _) = Issue19Tests.JawWithScans(ToothPartType.UpperJaw);
+            var (jaw, lower, _) = ProstheticModelAnalysisDataTests.JawWithScans(ToothPartType.UpperJaw);
             var analysis = new ProstheticModelAnalysisData(null, jaw, true)
             {
                 OcclusalPlane = new CPlane(new Vec3(0, 0, 1), 2.0),
@@ -40,7 +40,7 @@ namespace DentalProcessorControls.Tests
         [Fact]
         public void DiscardingThePreviousAnalysisKeepsTheOtherMetaData()
         {
-            var (_, lower, upper) = Issue19Tests.JawWithScans(ToothPartType.UpperJaw);
+            var (_, lower, upper) = ProstheticModelAnalysisDataTests.JawWithScans(ToothPartType.UpperJaw);
             lower.SetMeshData_Point("ModelAnalysis.LingualFrenulum", new Vec3(1, 2, 3));
             lower.SetMeshData_Int("ModelAnalysis.Mode", (int)ProstheticModelAnalysisData.ModelAnalyseType.SingleArch);
             lower.SetMeshData_Int("BitePlate.Height", 4);

@@ -3,7 +3,7 @@ using DentalProcessorControls.ImplantPlanning.LibraryViewPopup;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue17ImplantPositioningProcessorControlTests
+    public class ImplantPositioningProcessorControlTests
     {
         [Fact]
         public void APopupImplantCanBePlacedOnlyWithATypeAndASubtypeChosen()

@@ -3,7 +3,7 @@ using DentalProcessorControls.NestingControls;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue22StabilizerLibraryTests
+    public class StabilizerLibraryTests
     {
         [Fact]
         public void LibraryEntryLoadsTheMeshItsPreviewImageShows()

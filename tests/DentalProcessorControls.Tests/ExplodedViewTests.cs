@@ -4,7 +4,7 @@ using DentalProcessorControls.ExplodedView;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue25ExplodedViewTests
+    public class ExplodedViewTests
     {
         static ToothPart Part(Viewer viewer, ToothPartType type, double height, params Tooth[] teeth)
         {

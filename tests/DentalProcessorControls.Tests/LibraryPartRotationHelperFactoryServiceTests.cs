@@ -5,7 +5,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue25LibraryPartRotationHelperFactoryServiceTests
+    public class LibraryPartRotationHelperFactoryServiceTests
     {
         [Fact]
         public void TheHostContainerGivesTheMarkerMatchingANewRotationHelperOnEveryCall()

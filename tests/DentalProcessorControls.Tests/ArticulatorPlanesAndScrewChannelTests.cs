@@ -7,7 +7,7 @@ using DentalProcessors;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue15Tests
+    public class ArticulatorPlanesAndScrewChannelTests
     {
         private static Jaw JawWithParts(out List<ToothPart> parts)
         {

@@ -13,7 +13,7 @@ using System.Globalization;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue23Tests
+    public class OrthoAndUtilityTests
     {
         [Fact]
         public void NonMovableTeethByEngine_BlocksMolarsPerEngine()

@@ -5,7 +5,7 @@ using DentalProcessorControls.BiteOpening.Services;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue25Tests
+    public class BiteOpeningTests
     {
         static Vec3 Origin(ToothPart p) => p.MatrixToWorld * new Vec3(0, 0, 0);
 
@@ -64,7 +64,7 @@ namespace DentalProcessorControls.Tests
     using DentalProcessorControls.ProstheticPlaneRegistrationDevice;
     using DentalProcessorControls.ProstheticPlaneRegistrationDevice.ProstheticPlaneRegistrationDevice;
 
-    public class Issue25DeviceTests
+    public class RegistrationDeviceModelTests
     {
         static ProstheticPlaneRegistrationDeviceModel Device() => new()
         {
@@ -118,7 +118,7 @@ namespace DentalProcessorControls.Tests
     using Mode = DentalProcessorControls.ProstheticPlaneRegistrationDevice.Services.IProstheticPlaneRegistrationDeviceService.ProstheticPlaneRegistrationDeviceMode;
 
     // Both tests read their model files from the library folder of the application settings.
-    public class Issue25LibraryTests
+    public class DeviceAndTracerLibraryTests
     {
         class Messages : IUIMessagingService
         {
@@ -277,7 +277,7 @@ namespace DentalProcessorControls.Tests
     using DentalData.Services;
     using DentalProcessorControls.BiteOpening.Services;
 
-    public class Issue25BiteOpeningMetaDataTests
+    public class BiteOpeningMetaDataTests
     {
         static BiteOpeningMetaData Data(JawSelectionMode mode, double lower, double upper) => new(mode, lower, upper, 1, 1,
             new DenturePlacementCoordinatesMetaData(new Vec3(0, 0, 1), new Vec3(0, 0, 1), new Vec3(1, 0, 0), "arti"),
@@ -312,7 +312,7 @@ namespace DentalProcessorControls.Tests
 {
     using DentalProcessorControls.ProstheticPlaneRegistrationDevice.Services;
 
-    public class Issue25AverageHeightTests
+    public class AverageHeightTests
     {
         static readonly DefineOcclusalPlaneToolAverageHeightService Service = DefineOcclusalPlaneToolAverageHeightService.DefaultInstance;
         static readonly CPlane Plane = new(new Vec3(0, 0, 1), new Vec3(0, 0, 0));
@@ -392,7 +392,7 @@ namespace DentalProcessorControls.Tests
     using DentalProcessorControls.GothicArchTracer.Models;
     using DentalProcessorControls.GothicArchTracer.Services;
 
-    public class Issue25GothicArchTracerRegistrationTests
+    public class GothicArchTracerRegistrationTests
     {
         [Fact]
         public void InitialRegistrationMovesTheUserPicksOntoTheTemplatePoints()
@@ -423,7 +423,7 @@ namespace DentalProcessorControls.Tests
 {
     using DentalProcessorControls.ProstheticPlaneRegistrationDevice.ProstheticPlaneRegistrationDevice;
 
-    public class Issue25OcclusalPlaneVisualizationTests
+    public class OcclusalPlaneVisualizationTests
     {
         [Fact]
         public void OcclusalPlaneObjectsAreHiddenAndRemovedByNameOnly()
@@ -449,7 +449,7 @@ namespace DentalProcessorControls.Tests
 {
     using DentalProcessorControls.MidasProcessorControl.Services;
 
-    public class Issue25SanitizationTests
+    public class SanitizationTests
     {
         static ToothPart Part(ToothPartType type, Vec3 center) => new(type)
         {

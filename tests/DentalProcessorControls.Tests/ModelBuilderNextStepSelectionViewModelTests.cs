@@ -2,7 +2,7 @@ using DentalData;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue18Tests
+    public class ModelBuilderNextStepSelectionViewModelTests
     {
         [Fact]
         public void ModelBuilderNextStepShowsTheQuickLabelOnlyForQuick()

@@ -7,7 +7,7 @@ using DentalProcessorControls.SmileDesign.Utils;
 
 namespace DentalProcessorControls.Tests
 {
-    public class Issue18MeshEditTests
+    public class LipCurveDetectionTests
     {
         private const uint Skin = 0xFFDCAA8C;
         private const uint Lip = 0xFFB43C46;
