@@ -132,7 +132,7 @@ namespace DentalProcessorControls.Tests
 
         static string LibFolder(string root, string id)
         {
-            var lib = Path.Combine(Path.GetTempPath(), "issue25-" + Guid.NewGuid());
+            var lib = Path.Combine(Path.GetTempPath(), "library-" + Guid.NewGuid());
             var folder = Path.Combine(new[] { lib, root }.Concat(id.Split('_')).ToArray());
             Directory.CreateDirectory(folder);
             DentalData.Config.ApplicationSettings.LibDir = lib;
