@@ -361,7 +361,7 @@ namespace DentalProcessorControls.Tests
             Assert.False(Abutment.AbutmentUtils.ParamValueToBool(0));
             Assert.True(Abutment.AbutmentUtils.ParamValueToBool(0.5));
             Assert.Null(Abutment.AbutmentUtils.ParamValueToNullableBool(double.NaN));
-            Assert.Null(Abutment.AbutmentUtils.ParamValueToNullableBool((double?)null));
+            Assert.Null(Abutment.AbutmentUtils.ParamValueToNullableBool(null));
             Assert.False(Abutment.AbutmentUtils.ParamValueToNullableBool(-1));
             Assert.True(double.IsNaN(Abutment.AbutmentUtils.NullableBoolParamToDouble(null)));
             Assert.Equal(1, Abutment.AbutmentUtils.NullableBoolParamToDouble(true));
