@@ -165,7 +165,7 @@ namespace DentalProcessorControls
                                     // Read before the clip is added to ClippedParts, so display
                                     // numbers continue after existing clips. Example: with 2
                                     // earlier clips, this one is named "...: Clipping 3".
-                                    var num = image2D.ClippedParts.Count;
+                                    var existingClipCount = image2D.ClippedParts.Count;
                                     var clippedImage = new Image2DPart(image2D.PartType, image2D.Scene);
                                     clippedImage.MatrixToWorld = image2D.MatrixToWorld;
                                     clippedImage.SerializationDisabled = false;
@@ -197,7 +197,7 @@ namespace DentalProcessorControls
                                     Image2DManager.SetImageAppearance(clippedImage);
                                     clippedImage.Opacity = 1;
 
-                                    clippedImage.NameOverrideForDisplay = image2D.GetPartDescription() + ": " + ConfigBase.Translation["Clipping"] + " " + (num + 1).ToString();
+                                    clippedImage.NameOverrideForDisplay = image2D.GetPartDescription() + ": " + ConfigBase.Translation["Clipping"] + " " + (existingClipCount + 1).ToString();
                                     // Example: a parent named "Photo1" gives the clip
                                     // "ImageEditCut_Photo1" with root "Photo1".
                                     var referenceName = image2D.GetMeshData_String("ImageEditingReferenceName");
@@ -776,9 +776,9 @@ namespace DentalProcessorControls
         /// </summary>
         private void AddSituOrGingiva(ToothPart part, JawType jawType, bool removeOldParts = true, bool placePartPerTooth = false, bool detectWelnodorSTLFeatures = true)
         {
-            var tmp = LoadMultipleMeshes.AskBeforeLoadingOfEverySingleMesh;
-            string tmp2 = string.Empty;
-            AddSituOrGingiva(ref tmp, ref tmp2, part, jawType, removeOldParts, placePartPerTooth, true);
+            var loadMultipleMeshesOption = LoadMultipleMeshes.AskBeforeLoadingOfEverySingleMesh;
+            string retMessage = string.Empty;
+            AddSituOrGingiva(ref loadMultipleMeshesOption, ref retMessage, part, jawType, removeOldParts, placePartPerTooth, true);
         }
     }
 }

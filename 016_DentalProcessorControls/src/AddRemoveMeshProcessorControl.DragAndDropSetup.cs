@@ -41,8 +41,8 @@ namespace DentalProcessorControls
         var selectedPartType = SelectedPartType;
 
         // For ViewerObject every item must be a ToothPart, or the cast throws.
-        var list = loadableFiles.Cast<ToothPart>().ToList();
-        foreach (var loadablePart in list)
+        var loadableParts = loadableFiles.Cast<ToothPart>().ToList();
+        foreach (var loadablePart in loadableParts)
         {
           // Each scene part is copied into a new part of the selected type.
           ToothPart createdPart = new ToothPart(selectedPartType, GetScene());

@@ -111,27 +111,27 @@ namespace DentalProcessorControls
             foreach (DentalData.ToothPart tp in movers)
             {
                 var ivs = tp.GetMeshComponents(false);
-                var num = ivs.Count;
+                var componentCount = ivs.Count;
                 // A single component gives nothing to spread, so the part is left untouched.
-                if (num > 1)
+                if (componentCount > 1)
                 {
                     // Lays the components out in a square-ish grid whose side is the rounded-up
                     // square root of the count, e.g. 5 components give edge_len 3, so rows of 3
                     // then 2.
-                    var edge_len = (int)Math.Ceiling(Math.Sqrt(num));
+                    var edge_len = (int)Math.Ceiling(Math.Sqrt(componentCount));
                     var counter = edge_len;
-                    var counter2 = true;
+                    var rowGoesForward = true;
                     DentalBaseDotNet.ViewerObject last = ivs[0];
-                    double oldlength = 0;
+                    double largestExtent = 0;
                     //first determine length                  
                     for (var i = 0; i < ivs.Count; i++)
                     {
                         for (var j = 0; j <= 1; j++)
                         {
                             var l = ivs[i].BoundingBox.GetAxis(j).Length;
-                            if (l > oldlength)
+                            if (l > largestExtent)
                             {
-                                oldlength = l;
+                                largestExtent = l;
                             }
                         }
                     }
@@ -147,11 +147,11 @@ namespace DentalProcessorControls
                         var vec_last = last.BoundingBox.GetAxis(counter == 0 ? 1 : 0);
                         // The row direction flips every row, so rows alternate forward and back
                         // rather than jumping back to the row start.
-                        var vec_last_dir = counter2 ? vec_last.GetNormalized() : -vec_last.GetNormalized();
+                        var vec_last_dir = rowGoesForward ? vec_last.GetNormalized() : -vec_last.GetNormalized();
 
                         // Centres are spaced three times the largest extent apart, e.g. an extent
                         // of 2 gives a spacing of 6.
-                        var new_center = last.BoundingBox.Center + ((counter == 0 ? vec_last.GetNormalized() : vec_last_dir) * oldlength * 3);
+                        var new_center = last.BoundingBox.Center + ((counter == 0 ? vec_last.GetNormalized() : vec_last_dir) * largestExtent * 3);
                         var trans = DentalBaseDotNet.Matrix4.Translation(new_center - ivs[i].BoundingBox.Center);
 
                         ivs[i].MatrixToWorld = trans;
@@ -161,7 +161,7 @@ namespace DentalProcessorControls
                         if (counter == 0)
                         {
                             counter = edge_len;
-                            counter2 = !counter2;
+                            rowGoesForward = !rowGoesForward;
                         }
                     }
                     // The mesh is rebuilt from the moved components, which are disposed once their

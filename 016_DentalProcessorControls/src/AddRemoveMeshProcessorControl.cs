@@ -42,18 +42,18 @@ namespace DentalProcessorControls
 				welnodor.Maintenance.SolverenAppInfo.StatisticsLogUsage("ImportTreatmentImages");
 				tifilename = Path.GetFullPath(tifilename);
                 string dir = Path.GetDirectoryName(tifilename);
-                XmlSerializer s1 = ConfigBase.GetXmlSerializer(typeof(ProjectFileXML.TreatmentImages));
+                XmlSerializer treatmentImagesSerializer = ConfigBase.GetXmlSerializer(typeof(ProjectFileXML.TreatmentImages));
                 using (FileStream fs = new FileStream(tifilename, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
 
-	                ProjectFileXML.TreatmentImages ti = (ProjectFileXML.TreatmentImages)s1.Deserialize(fs);
+	                ProjectFileXML.TreatmentImages ti = (ProjectFileXML.TreatmentImages)treatmentImagesSerializer.Deserialize(fs);
 
 	                Matrix4 worldTransformationMatrixCurrent = Matrix4.Identity;
 	                // The tilt matrix is used only when it is finite and not identity. Otherwise
 	                // every coordinate from the file is used as stored.
-	                if (jaw != null && jaw.TiltProjectMatrix is { isNaN_Or_Infinity: false, isIdentity: false } woot)
+	                if (jaw != null && jaw.TiltProjectMatrix is { isNaN_Or_Infinity: false, isIdentity: false } tiltProjectMatrix)
 	                {
-		                worldTransformationMatrixCurrent = woot;
+		                worldTransformationMatrixCurrent = tiltProjectMatrix;
 	                }
 
 	                double yHint = ApplicationSettings.Image2DTopLeftDefault.y;

@@ -237,12 +237,12 @@ public partial class CloudBackendCrownGenerationProcessorControl : IProcessorCon
         {
             foreach (Tooth applicableTooth in m_processor.ApplicableTeeth)
             {
-                foreach (ToothPart obj in applicableTooth.GetAllPartsByType(HidePartTypesOnStart))
+                foreach (ToothPart partToHide in applicableTooth.GetAllPartsByType(HidePartTypesOnStart))
                 {
-                    if (obj.Visible && !HiddenPartTypesOnStart.Contains(obj))
+                    if (partToHide.Visible && !HiddenPartTypesOnStart.Contains(partToHide))
                     {
-                        HiddenPartTypesOnStart.Add(obj);
-                        obj.Visible = false;
+                        HiddenPartTypesOnStart.Add(partToHide);
+                        partToHide.Visible = false;
                     }
                 }
             }

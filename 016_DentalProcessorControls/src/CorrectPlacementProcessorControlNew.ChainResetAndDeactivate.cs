@@ -244,19 +244,19 @@ public partial class CorrectPlacementProcessorControlNew : IProcessorControl, IU
 				ErrorReporting.AddSessionEvent("SolverenOrthoCorrectPlacementButtonCreateOrthoRestorativePlan");
 				SolverenAppInfo.StatisticsLogUsage("SolverenOrthoCorrectPlacementButtonCreateOrthoRestorativePlan");
 				List<ToothPart> partsToModifyBefore = m_processor.GetAllPartsToModify(true);
-				bool flag = m_processor is OrthoRestorativesCorrectPlacementProcessor;
+				bool isRestorativesPlacementProcessor = m_processor is OrthoRestorativesCorrectPlacementProcessor;
 				// Initial mode is true only for the initial-placement processor type, and never
 				// when the processor is also the general placement type.
-				bool isInitialMode = m_processor is OrthoRestorativesCorrectInitialToothPlacementProcessor && !flag;
+				bool isInitialMode = m_processor is OrthoRestorativesCorrectInitialToothPlacementProcessor && !isRestorativesPlacementProcessor;
 				// The window is taken here, before the background call.
 				Window window = Window.GetWindow(this);
 				Dictionary<ToothPart, ToothPart> result = await AsyncAwaitHelper.callFuncAsync(() => CreateOrthoRestorativeToothModels(window, isInitialMode));
 				if (result?.Count > 0)
 				{
-					List<ToothPart> list = result.Values.Where((ToothPart x) => x != null && x.Tooth != null).ToList();
-					if (list.Count > 0)
+					List<ToothPart> createdToothParts = result.Values.Where((ToothPart x) => x != null && x.Tooth != null).ToList();
+					if (createdToothParts.Count > 0)
 					{
-						SolverenNotification.Show(ConfigBase.Translation.StringFormat("Ortho.GenerateOrthoRestorativeToothModelResultInfo", ToothPart.GenerateUserConsolidatedReadableStringForListOfToothParts(list, "\n", null, true, false)), "Ortho.GenerateOrthoRestorativeToothModelResultInfo.Title", MessageBoxImage.Information, true);
+						SolverenNotification.Show(ConfigBase.Translation.StringFormat("Ortho.GenerateOrthoRestorativeToothModelResultInfo", ToothPart.GenerateUserConsolidatedReadableStringForListOfToothParts(createdToothParts, "\n", null, true, false)), "Ortho.GenerateOrthoRestorativeToothModelResultInfo.Title", MessageBoxImage.Information, true);
 						List<ToothPart> allPartsToModify = m_processor.GetAllPartsToModify(true);
 						partsToModifyBefore.SequenceEqual(allPartsToModify);
 						foreach (ToothPart key in result.Keys)
@@ -268,16 +268,16 @@ public partial class CorrectPlacementProcessorControlNew : IProcessorControl, IU
 							{
 								continue;
 							}
-							bool flag2 = false;
+							bool cachesUpdated = false;
 							// Caches are refreshed for every tooth when the setting is on.
 							// Otherwise they are refreshed only for teeth whose part to modify is
 							// missing from the current list.
 							if (ApplicationSettings.OrthoRestorativeCreateOrthoModelsShowButtonInCorrectPlacementUpdatesModifiedParts || !allPartsToModify.Contains(m_processor.GetPartToModify(key.Tooth)))
 							{
-								flag2 = true;
+								cachesUpdated = true;
 								m_processor.TreatmentPlanOptionInteractiveSessionForceCacheUpdateForTooth(key.Tooth);
 							}
-							if (flag2)
+							if (cachesUpdated)
 							{
 								t_OnChanged(this, new ChangedEventArgs(true, key, ToothChangedReason.Visibility, new List<Tooth> { key.Tooth }));
 								t_OnChanged(this, new ChangedEventArgs(true, toothPart, ToothChangedReason.Geometry, new List<Tooth> { toothPart.Tooth }));
