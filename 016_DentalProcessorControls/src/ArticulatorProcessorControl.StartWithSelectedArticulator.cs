@@ -116,10 +116,10 @@ public partial class ArticulatorProcessorControl :
                             ErrorReporting.HandleException(new Exception("Error Loading Articulator: " + SelectedArtiFolderName,
                                     ex),
                                 true);
-                            Dispatcher.BeginInvoke((Action)(() =>
+                            Dispatcher.BeginInvoke(() =>
                             {
                                 tryToSelectPreviouslyStartedArticulator();
-                            }));
+                            });
                             return;
                         }
 

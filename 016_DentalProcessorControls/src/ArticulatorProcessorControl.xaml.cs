@@ -546,7 +546,7 @@ namespace DentalProcessorControls
         /// </summary>
         public static List<string> GetPreferredArticulatorNamesInOrder(ArticulatorSettingsXML aSettings, Jaw Jaw)
         {
-            return GetPreferredArticulatorNamesInOrder(aSettings, Jaw, (AsyncAwaitHelper)null, false).Result;
+            return GetPreferredArticulatorNamesInOrder(aSettings, Jaw, null, false).Result;
         }
     }
 }

@@ -232,13 +232,13 @@ namespace DentalProcessorControls
             RaisePropertyChanged("IsCrownGenerationCalculating");
             // Queued at Input priority, which is below rendering, so pending redraws run before
             // the result is processed.
-            Dispatcher.BeginInvoke(DispatcherPriority.Input, (Action)(() =>
+            Dispatcher.BeginInvoke(DispatcherPriority.Input, () =>
             {
                 Interlocked.Decrement(ref _CrownGeneration_Events_Pending);
                 RaisePropertyChanged("IsCrownGenerationCalculating");
                 ResultReceived(taskInformation, finishedWithThisResult);
                 RaisePropertyChanged("IsCrownGenerationCalculating");
-            }));
+            });
         }
 
         /// <summary>
@@ -250,13 +250,13 @@ namespace DentalProcessorControls
             if (m_processor == null) { return; }
             Interlocked.Increment(ref _CrownGeneration_Events_Pending);
             RaisePropertyChanged("IsCrownGenerationCalculating");
-            Dispatcher.BeginInvoke(DispatcherPriority.Input, (Action)(() =>
+            Dispatcher.BeginInvoke(DispatcherPriority.Input, () =>
             {
                 Interlocked.Decrement(ref _CrownGeneration_Events_Pending);
                 RaisePropertyChanged("IsCrownGenerationCalculating");
                 UpdateUIBasedOnCrownGenerationStatusOrJaw();
                 RaisePropertyChanged("IsCrownGenerationCalculating");
-            }));
+            });
         }
 
         private void CrownGeneration_OnCalculationProgressEvent(RunningTaskInformation taskInformation, int percentage, CrownGenerationProgress progressName, DateTime? estimatedTimeOfArrival)

@@ -233,7 +233,7 @@ namespace DentalProcessorControls
         private void SetMillingModeAndBlockoutMode(List<Tooth> teeth)
         {
             List<bool> milling = teeth.Select(t => this.m_processor.GetConstructionParam(t, ConstructionParam.AnticipateMilling) != 0).Distinct().ToList();
-            this.checkBoxAnticipateMilling.IsChecked = milling.Count == 1 ? milling[0] : (bool?)null;
+            this.checkBoxAnticipateMilling.IsChecked = milling.Count == 1 ? milling[0] : null;
             this.DiameterSlider.IsEnabled = this.checkBoxAnticipateMilling.IsChecked != false && !this.m_processor.BlockoutAndMillingDisabledAtAllAndCannotBeEnabled;
         }
 
