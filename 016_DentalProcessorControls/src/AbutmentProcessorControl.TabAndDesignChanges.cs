@@ -73,7 +73,7 @@ namespace DentalProcessorControls
                 if (tabAbutmentBottoms.IsSelected)
                 {
                     //Create new subtypes if needed and required
-                    bool? isFreeformMaterialOfRightSubtype = null;
+                    bool? isFreeformMaterialOfRightSubtype;
                     // The out value is assigned by the call before the right operand is read. If
                     // the call returns true, the out value is not tested.
                     if (CheckForFreeformedEmergenceProfiles(false, out isFreeformMaterialOfRightSubtype) || isFreeformMaterialOfRightSubtype.GetValueOrDefault(false))

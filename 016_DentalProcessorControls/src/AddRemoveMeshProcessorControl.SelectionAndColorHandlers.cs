@@ -48,7 +48,7 @@ public partial class AddRemoveMeshProcessorControl : IProcessorControl, ICanDrop
         // branches compare against this value.
         ToothPartType previousPartType = SelectedPartType;
         bool allTeethExceptAntagonistInSameJaw = AllTeethExceptAntagonistInSameJaw();
-        JawType selectedJawType = null;
+        JawType selectedJawType;
 
         jawSelectionContainer.IsEnabled = true;
         buttonLoad.IsEnabled = true;

@@ -69,7 +69,6 @@ namespace DentalProcessorControls
 			if( openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK )
 			{
 				// read file
-				jawData = null;
 				// Any exception from parsing is shown to the user with its message, and the
 				// handler returns, so a broken file never reaches the reset of previous jaw motion
 				// data.

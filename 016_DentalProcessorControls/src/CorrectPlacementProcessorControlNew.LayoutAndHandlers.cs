@@ -1054,8 +1054,8 @@ namespace DentalProcessorControls
                 // list, but oldPosition keeps reading from this copy.
                 ToothMFC[] currentSearchInformation = ServiceControl.ServiceControlModel.referencedModel.ChainMode.currentSearchResults.ToArray();
                 List<int> basicFocusSet = ServiceControl.ServiceControlModel.referencedModel.ChainMode.getBasicFocusSet();
-                List<ToothMFC> chainTeeth = null;
-                Chain chain = null;
+                List<ToothMFC> chainTeeth;
+                Chain chain;
                 if (ServiceControl.ServiceControlModel.referencedModel.ChainMode.ActiveFeatures.Contains("MD"))
                 {
                     // basicFocusSet must hold at least one entry whenever "MD" is active, since
