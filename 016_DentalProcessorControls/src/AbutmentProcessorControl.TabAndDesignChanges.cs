@@ -143,17 +143,17 @@ namespace DentalProcessorControls
                         if (emergenceProfileEditInterface.DistanceVisualizationEnabled)
                             useAbutmentDistanceVisualization = true;
 
-                        //#2556 use gingiva color in freeform mode
+                        //use gingiva color in freeform mode
                         if (emergenceProfileEditInterface.IsFreeformEnabled)
                             ((ViewerObject)emergenceProfileEditInterface).RenderMaterial = Config.ColorParams.GetFreeformRenderMaterial(ToothPartType.FreeformEmergence);
-                        else //#2556 continue to make sure this is reseted in next sessions
+                        else //continue to make sure this is reseted in next sessions
                             ((ViewerObject)emergenceProfileEditInterface).RenderMaterial = Config.ColorParams.GetRenderMaterial(ToothPartType.FreeformEmergence);
                     }
 
-                    //#2160 - hide axis when not in abutment mode
+                    //hide axis when not in abutment mode
                     if (!advancedWasSelected)
                     {
-                        //#2047 - no axis when we don't do abutment advanced modifications
+                        //no axis when we don't do abutment advanced modifications
                         const AxisVisualizationType showAxisUI = AxisVisualizationType.ForUIMenu;
                         // Only the ForUIMenu bit is cleared; the other axis visualization flags
                         // stay as they are.
@@ -168,7 +168,7 @@ namespace DentalProcessorControls
                 else
                     TemporaryDisableDistanceToAntagonist(false);
 
-                //#424 Angle edit it turn off automatically if another teeth is selected
+                //Angle edit it turn off automatically if another teeth is selected
                 if (Config.ApplicationSettings.AbutmentEditScrewChannelsWithArrows && this.m_angulatedScrewChannelEditor != null)
                     m_angulatedScrewChannelEditor.FinishAngleEditSession(this.m_processor.ApplicableTeeth);
 
@@ -217,7 +217,7 @@ namespace DentalProcessorControls
                 {
                     //during mouse usage
                     previewModeForInteraction = true;
-                }//else undefined - dont know (#1612)
+                }//else undefined - dont know
             }
 
             // An undo step is recorded only for interactive (preview) changes or when it is
@@ -288,7 +288,6 @@ namespace DentalProcessorControls
             //repaint unless visual updates are suppressed
             if (!dontUpdateVisualsNow)
             {
-                //#1990
                 (GetScene() as Viewer).EnforceDrawNow();
             }
         }

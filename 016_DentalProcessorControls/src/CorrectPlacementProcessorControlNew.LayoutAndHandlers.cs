@@ -1040,7 +1040,7 @@ namespace DentalProcessorControls
             ChainModeSingleInteraction_80x80.Opacity = 0.3;
             for (int i = 0; i < ServiceControl.ServiceControlModel.referencedModel.ChainMode.getBasicFocusSet().Count; i++)
             {
-                //NO.13 call UpdateView to refresh jaw(scaling_displaying)
+                //call UpdateView to refresh jaw(scaling_displaying)
                 ServiceControl.ServiceControlModel.referencedModel.CanvasOn3DView.UpdateView(ServiceControl.ServiceControlModel.referencedModel.ChainMode.getBasicFocusSet()[i]);
             }
         }
@@ -1065,7 +1065,7 @@ namespace DentalProcessorControls
                 }
                 for (int countBasicFocusSet = 0; countBasicFocusSet < basicFocusSet.Count; countBasicFocusSet++)
                 {
-                    //NO.5 stepLoop = 3, if I call visualizeAdjustmentChain
+                    //stepLoop = 3, if I call visualizeAdjustmentChain
                     modifiedTooth = ServiceControl.ServiceControlModel.referencedModel.ChainMode.getToothFromArch(basicFocusSet[countBasicFocusSet], currentlyModifiedTooth);
                     if (modifiedTooth == null)
                         continue;
@@ -1131,8 +1131,8 @@ namespace DentalProcessorControls
                         {
                             ServiceControl.ServiceControlModel.referencedModel.ChainMode.currentlyBridgeVec[i].counter++;
                         }
-                        //NO.6 only if bridging: set currentSearchResults with changeTeethSize, decreaseTeethAgainstEachOther, setDisplayMatrixAndVisualizeMF
-                        //NO.6 only if bridging: first iteration old and new position are identical
+                        //only if bridging: set currentSearchResults with changeTeethSize, decreaseTeethAgainstEachOther, setDisplayMatrixAndVisualizeMF
+                        //only if bridging: first iteration old and new position are identical
                         ServiceControl.ServiceControlModel.referencedModel.ChainMode.currentSearchResults.Clear();
                         List<ToothMFC> teeth = ServiceControl.ServiceControlModel.referencedModel.ChainMode.getTeethForCurrentModification_Bridge(basicFocusSet[i]);
 
@@ -1154,7 +1154,7 @@ namespace DentalProcessorControls
                         ServiceControl.ServiceControlModel.referencedModel.ChainMode.setDisplayMatrixAndVisualizeMF(basicFocusSet[i]);
                     }
 
-                    //NO.13 call UpdateView to refresh jaw(scaling_displaying)
+                    //call UpdateView to refresh jaw(scaling_displaying)
                     ServiceControl.ServiceControlModel.referencedModel.CanvasOn3DView.UpdateView(ServiceControl.ServiceControlModel.referencedModel.ChainMode.getBasicFocusSet()[i]);
                     // This runs after UpdateView, so the cleared bridge data affects only later
                     // calls.
