@@ -52,7 +52,7 @@ namespace DentalProcessorControls.NestingControls
         }
 
         /// <summary>
-        /// The members of the margin tool that its rest (EditReconstructionControl.2.cs) calls and that no rest declares:
+        /// The members of the margin tool that its rest (EditReconstructionControl.MarginToolHandlers.cs) calls and that no rest declares:
         /// the drawn line goes to the processor's result handler (the editor) instead of cutting a tooth of the jaw.
         /// </summary>
         public partial class NestingPreparationMarginProcessorControl
