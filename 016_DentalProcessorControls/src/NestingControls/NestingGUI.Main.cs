@@ -11,7 +11,7 @@ namespace DentalProcessorControls.NestingControls
 {
     /// <summary>
     /// The rest of NestingGUI that none of its files holds: the XAML-generated fields and InitializeComponent (its Connect
-    /// is in NestingGUI.2.xaml.cs), and the members its other rests call.
+    /// is in NestingGUI.Connect.cs), and the members its other rests call.
     /// </summary>
     public partial class NestingGUI
     {
@@ -266,7 +266,7 @@ namespace DentalProcessorControls.NestingControls
 
         /// <summary>
         /// Shows a view once its content has loaded: while it loads the request is kept (pending 1) and carried out when
-        /// loading finishes (NestingGUI.3.xaml.cs); a request not to show, or for a view not in use, clears it (-1).
+        /// loading finishes (NestingGUI.ToolWindows.cs); a request not to show, or for a view not in use, clears it (-1).
         /// </summary>
         private static void AutoShowOnceLoaded(bool show, bool afterLoading, Func<bool> stillLoading, ref int pending, Action showView)
         {
