@@ -148,7 +148,7 @@ namespace DentalProcessorControls.Ortho
 
         private IEnumerable<ToothPart> GetSegmentedTeethInJaw() => GetSegmentedTeethInJaw(null);
 
-        // The restorative upload under the name the commands call it by (AddStepFromFiposGenerator of .7.cs sends the
+        // The restorative upload under the name the commands call it by (AddStepFromFiposGenerator of .RegisterToMeshAndAddStep.cs sends the
         // restorative parts; automatic marks the automatic submit).
         private Task<bool> SubmitRestoratives(bool isAutomaticallyTriggered) => AddStepFromFiposGenerator(isAutomaticallyTriggered);
 
