@@ -42,7 +42,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             Dark
         }
 
-        // Repeat of UpdateSelectedPreviewsAsync: the copy built is ReportPageViewModel.4.cs's, which also builds the content
+        // Repeat of UpdateSelectedPreviewsAsync: the copy built is ReportPageViewModel.PdfAndPreviewUpdates.cs's, which also builds the content
         // generator on first use.
 #if false
         /// <summary>
