@@ -313,7 +313,7 @@ namespace DentalProcessorControls.NestingControls
 
         async private System.Threading.Tasks.Task StartToolAddPreparationMargin_Next_Status(EditReconstructionControl.EditMargin em)
         {
-            await ShowEditMarginTool(em, (DentalBaseDotNet.SurfaceType?)null, (EditReconstructionControl.EditMargin)null);
+            await ShowEditMarginTool(em, null, null);
         }
 
         async private void StartToolAddNextPendingMargin()

@@ -279,7 +279,7 @@ namespace DentalProcessorControls.NestingControls
         private void cbRecoSelector_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             RunCNCConstruction rcc = RunCNCConstructionCurrentlySelected;
-            cbRecoEnabled.IsChecked = rcc != null && rcc != RunCNCConstructionAll ? rcc.IgnoreDuringCalculation == false : (bool?)null;
+            cbRecoEnabled.IsChecked = rcc != null && rcc != RunCNCConstructionAll ? rcc.IgnoreDuringCalculation == false : null;
             cbRecoEnabled.IsEnabled = rcc != null && rcc != RunCNCConstructionAll;
             UpdateImageMarkers(false);
             PopulateStrategies();

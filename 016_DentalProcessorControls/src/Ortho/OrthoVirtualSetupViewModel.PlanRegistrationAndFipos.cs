@@ -458,7 +458,7 @@ namespace DentalProcessorControls.Ortho
 				if (!moveList.ContainsKey(toothNubmer)) {
 					continue;
 				}
-				var mtx = (Matrix4)moveList[toothNubmer];
+				var mtx = moveList[toothNubmer];
 				if (mtx.isNaN_Or_Infinity || mtx.isZero) {
 					continue;
 				}

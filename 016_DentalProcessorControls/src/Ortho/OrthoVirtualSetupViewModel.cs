@@ -525,8 +525,8 @@ namespace DentalProcessorControls.Ortho {
             var generator = FiposGenerator.Value;
             var patientIdForSolverenOrthoBackend = DentalData.PatientId.GetOrGenerate(jaw, PatientIdPurpose.SolverenOrthoBackend).Value;
 
-            ((OrthoFiposGenerator)generator).PropertyChanged -= UpdateDownloadButton;
-            ((OrthoFiposGenerator)generator).PropertyChanged += UpdateDownloadButton;
+            generator.PropertyChanged -= UpdateDownloadButton;
+            generator.PropertyChanged += UpdateDownloadButton;
 
             // Updating the backend state raises BackendState changes, which refresh the download
             // combo box through UpdateDownloadButton.

@@ -598,7 +598,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                 // page whose DataContext is not a PageViewModel throws here.
                 foreach (var page in smileDesignPages)
                 {
-                    var pageViewModel = ((FrameworkElement)page).DataContext as PageViewModel;
+                    var pageViewModel = page.DataContext as PageViewModel;
                     pageViewModel.TotalPageNumber = smileDesignPages.Count;
                 }
             }
@@ -609,7 +609,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 
                 foreach (var page in patientReportPages)
                 {
-                    var pageViewModel = ((FrameworkElement)page).DataContext as PageViewModel;
+                    var pageViewModel = page.DataContext as PageViewModel;
                     pageViewModel.TotalPageNumber = patientReportPages.Count;
                 }
             }
@@ -620,7 +620,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 
                 foreach (var page in doctorReportPages)
                 {
-                    var pageViewModel = ((FrameworkElement)page).DataContext as PageViewModel;
+                    var pageViewModel = page.DataContext as PageViewModel;
                     pageViewModel.TotalPageNumber = doctorReportPages.Count;
                 }
             }

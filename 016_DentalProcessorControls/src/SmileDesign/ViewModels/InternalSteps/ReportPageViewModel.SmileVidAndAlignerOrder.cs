@@ -42,7 +42,7 @@ public partial class ReportPageViewModel : WizardStepBase
   {
     // Keeps only screenshots whose ExportTargets has the bit with value 8 set. Other flag bits may
     // be set as well.
-    return ((IEnumerable<ScreenshotItemInformation>)this._model.Jaw.ScreenshotsData.Screenshots).Where<ScreenshotItemInformation>((Func<ScreenshotItemInformation, bool>)(info => (8 & (int)info.ExportTargets) == 8)).ToList<ScreenshotItemInformation>();
+    return ((IEnumerable<ScreenshotItemInformation>)this._model.Jaw.ScreenshotsData.Screenshots).Where<ScreenshotItemInformation>(info => (8 & (int)info.ExportTargets) == 8).ToList<ScreenshotItemInformation>();
   }
 
   public void StartSmileVidWizard()
@@ -61,7 +61,7 @@ public partial class ReportPageViewModel : WizardStepBase
       // The window is copied to a local so the lambda keeps using this window even if
       // _model.MainWindow is later replaced.
       DentalCADWindow mainWindow = this._model.MainWindow;
-      this._model.MainWindow.OpenToolWindow(new DentalToolWindowParameters((UserControl) new SmileVidUploadView(this._model.Jaw, this._model.Scene, (Func<List<FrameworkElement>>) (() => mainWindow?.AsyncAwaitHelperInMainWindowDisableTheseControlsWhileRunning), "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs"), DentalConfig.ConfigBase.Translation["SmileDesign.SmileVid.SmileVidWindowTitle"]));
+      this._model.MainWindow.OpenToolWindow(new DentalToolWindowParameters((UserControl) new SmileVidUploadView(this._model.Jaw, this._model.Scene, () => mainWindow?.AsyncAwaitHelperInMainWindowDisableTheseControlsWhileRunning, "T:\\J\\ws\\elivery_release3.3_2\\DentalCADDevelopment\\DentalCAD\\DentalProcessorControls\\SmileDesign\\ViewModels\\InternalSteps\\ReportPageViewModel.cs"), DentalConfig.ConfigBase.Translation["SmileDesign.SmileVid.SmileVidWindowTitle"]));
     }
   }
 
@@ -78,7 +78,7 @@ public partial class ReportPageViewModel : WizardStepBase
     bool segmentationAvailable = firstAvailable & secondAvailable;
     // At least one part must have a smile line distance and be a movable front tooth. An empty
     // part list gives false.
-    return this._model.Jaw.AllParts.Any<ToothPart>((Func<ToothPart, bool>) (part => HasSmileLineDistance(part) && IsMovableFrontTooth(part))) && segmentationAvailable;
+    return this._model.Jaw.AllParts.Any<ToothPart>(part => HasSmileLineDistance(part) && IsMovableFrontTooth(part)) && segmentationAvailable;
   }
 
   private async Task PlaceAlignerOrder()
@@ -138,7 +138,7 @@ public partial class ReportPageViewModel : WizardStepBase
     DistanceToAntagonists control = new DistanceToAntagonists(this._model.Jaw);
     (new DentalToolWindowParameters((UserControl) control, "").Control as DistanceToAntagonists).CreateDistanceToAntagonist(false);
     control.Mode = visualizationMode;
-    ((Control) control).Background = (Brush) new SolidColorBrush(this.SelectedTheme == Theme.Light ? ReportTheme.LightTheme(this.LightLogoPath).Background : ReportTheme.DarkTheme(this.DarkLogoPath).Background);
+    control.Background = new SolidColorBrush(this.SelectedTheme == Theme.Light ? ReportTheme.LightTheme(this.LightLogoPath).Background : ReportTheme.DarkTheme(this.DarkLogoPath).Background);
     control.falseColors.ChangeTextBrushColor(this.SelectedTheme == Theme.Light ? ReportTheme.LightTheme(this.LightLogoPath).Foreground : ReportTheme.DarkTheme(this.DarkLogoPath).Foreground);
     control.HideElementsForReportScreenshot();
     return control;
