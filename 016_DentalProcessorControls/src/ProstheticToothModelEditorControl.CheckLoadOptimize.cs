@@ -454,7 +454,7 @@ namespace DentalProcessorControls
             }
 
             System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
-            string libDirToCheck = null;
+            string libDirToCheck;
 
             if (IsProstheticLibraryToothEditorMode)
             {

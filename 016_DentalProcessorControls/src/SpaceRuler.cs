@@ -550,9 +550,9 @@ namespace DentalProcessorControls
             // unknown.
             _constructionHeight = double.NaN;
 
-            Vec3 axis1 = Vec3.NaN;
-            Vec3 axis2 = Vec3.NaN;
-            Vec3 axis3 = Vec3.NaN;
+            Vec3 axis1;
+            Vec3 axis2;
+            Vec3 axis3;
 
             double h1 = double.NaN;
             double h2 = double.NaN;

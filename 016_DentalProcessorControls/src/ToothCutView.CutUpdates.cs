@@ -314,7 +314,7 @@ namespace DentalProcessorControls
             // The move is applied as a delta from the last bow parameter to the new one,
             // translating the cut centre and rotating the old curve normal onto the new one, so
             // any user rotation of the cut relative to the curve is kept.
-            Vec3 upStart = Vec3.Zero;
+            Vec3 upStart;
             Vec3 rectCenterStart = this._toothBow.RenderPointByParameterBetween0And1(u: this._lastBowParam, skipDoublePoints: true, normal: out upStart);
             // A zero normal cannot be normalized or rotated from, so the update is skipped and the
             // last bow parameter stays unchanged.
@@ -708,7 +708,7 @@ namespace DentalProcessorControls
                 return true;
             }
 
-            ViewerObject cutMesh = null;
+            ViewerObject cutMesh;
 
             this._mainViewIntersectionCurveObjects.TryGetValue(key: vobjInMainScene, value: out cutMesh);
             // An existing entry for the same object is removed first so that only one intersection

@@ -563,7 +563,7 @@ namespace DentalProcessorControls.NestingControls {
 		/// the bare enum name.
 		/// </summary>
 		public static string GetReconstructionTypeString(DentalData.ReconstructionType rt) {
-			string? ret = null;
+			string? ret;
 			if (rt == DentalData.ReconstructionType.Undefined) {
 				ret = DentalConfig.ConfigBase.Translation["Nesting.UndefinedReconstructionType"];
 			} else {

@@ -680,12 +680,12 @@ namespace DentalProcessorControls.NestingControls
         {
             if (rcs == null || _image_markers == null) return;
 
-            RunCNCConstructionMarker marker = null;
+            RunCNCConstructionMarker marker;
             if (_image_markers.TryGetValue(rcs, out marker) == false) return;
             if (marker == null) return;
             if (cncSourceImage == null) return;
 
-            System.Windows.Media.Color fillColor = System.Windows.Media.Colors.Green;
+            System.Windows.Media.Color fillColor;
             RunCNCConstruction rccCurrentlySelected = RunCNCConstructionCurrentlySelected;
 
             // In the overview, red means excluded and green means included.

@@ -658,7 +658,7 @@ namespace DentalProcessorControls.SmileDesign
             staticPoint02 = Vec3.NaN;
             staticPointType01 = "";
             staticPointType02 = "";
-            bool pointsInMeshDataAvailable = true;
+            bool pointsInMeshDataAvailable;
             int bridgeToothModelCounter = 0;
             
 

@@ -539,8 +539,6 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                     return;
                 }
 
-                string previewFileName = string.Empty;
-
                 if (IsCreateOrthoScreenshots())
                 {
                     bool success = await CreateScreenShotsForReports();
