@@ -24,11 +24,11 @@ namespace DentalProcessorControls
                 {
                     // Starts false so any path that does not complete successfully, including
                     // exceptions, leads the finally block to discard the partial mesh.
-                    bool flag = false;
+                    bool isMeshExtracted = false;
                     try
                     {
-                        flag = await ExtractDicomRegistrationMeshAsync(((RegisterDicomProcessorBase)m_processor).SelectedRegistrationToothPart, DicomObject, RegInfo);
-                        if (flag)
+                        isMeshExtracted = await ExtractDicomRegistrationMeshAsync(((RegisterDicomProcessorBase)m_processor).SelectedRegistrationToothPart, DicomObject, RegInfo);
+                        if (isMeshExtracted)
                         {
                             UpdateViewerObjectVisibilitiesInPrimaryScene();
                             UpdateControlContent(((RegisterDicomProcessorBase)m_processor).CurrentProcessorState);
@@ -40,12 +40,12 @@ namespace DentalProcessorControls
                     }
                     catch (UserBreakException)
                     {
-                        flag = false;
+                        isMeshExtracted = false;
                         return;
                     }
                     catch (Exception)
                     {
-                        flag = false;
+                        isMeshExtracted = false;
                         return;
                     }
                     finally
@@ -56,7 +56,7 @@ namespace DentalProcessorControls
                         {
                             ((IProcessorControl)this).AsyncAwaitHelper.IsRunning = false;
                         }
-                        if (!flag)
+                        if (!isMeshExtracted)
                         {
                             ResetDicomRegistrationMesh();
                         }

@@ -156,10 +156,10 @@ namespace DentalProcessorControls
             }
             // Third pass refines the end point against the refined start and keeps the earlier
             // point if this search finds nothing.
-            var tmp = StartInfo.ViewerObject.findNearestPoint(EndInfo.ViewerObject, newStart);
-            if (tmp != null)
+            var nearestEnd = StartInfo.ViewerObject.findNearestPoint(EndInfo.ViewerObject, newStart);
+            if (nearestEnd != null)
             {
-                newEnd = tmp;
+                newEnd = nearestEnd;
             }
 
             // The search run from the start object's side becomes the new start, and the other

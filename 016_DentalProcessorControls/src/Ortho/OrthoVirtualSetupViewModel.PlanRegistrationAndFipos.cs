@@ -367,9 +367,9 @@ namespace DentalProcessorControls.Ortho
 				
 				foreach (var tpMove in registrationResultErrors.Keys)
 				{
-					var tmp = registrationResultErrors[tpMove];
-					double err = tmp.Key;
-					var m4 = tmp.Value;
+					var registrationResult = registrationResultErrors[tpMove];
+					double err = registrationResult.Key;
+					var m4 = registrationResult.Value;
 					var tooth = tpMove.Tooth;
 					if (double.IsNaN(err) || m4.isZero)
 					{
@@ -454,11 +454,11 @@ namespace DentalProcessorControls.Ortho
 		private List<ToothPart> ApplyFiposResults(IReadOnlyDictionary<int, Matrix4> moveList) {
 			var resultList = new List<ToothPart>();
 			foreach (var tooth in m_processor.Teeth) {
-				var toothNubmer = tooth.ToothNumber;
-				if (!moveList.ContainsKey(toothNubmer)) {
+				var toothNumber = tooth.ToothNumber;
+				if (!moveList.ContainsKey(toothNumber)) {
 					continue;
 				}
-				var mtx = moveList[toothNubmer];
+				var mtx = moveList[toothNumber];
 				if (mtx.isNaN_Or_Infinity || mtx.isZero) {
 					continue;
 				}

@@ -48,65 +48,65 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             };
             // The boolean results of these lookups are ignored, so the brushes are used whatever
             // the lookup returned.
-            ConfigBase.ColorParams.TryGetBrushFromXamlOrConfig("SmileDesign.Report.NotAvailableToothSelectionColor", out var result);
-            ConfigBase.ColorParams.TryGetBrushFromXamlOrConfig("SmileDesign.Report.NotMovableInvisalignToothSelectionColor", out var result2);
-            ConfigBase.ColorParams.TryGetBrushFromXamlOrConfig("SmileDesign.Report.NotMovablePatientToothSelectionColor", out var result3);
-            ConfigBase.ColorParams.TryGetBrushFromXamlOrConfig("SmileDesign.Report.MovedTeethToothSelectionColor", out var result4);
-            toothSelectionControlCompact.SetAllTeethRecolorBrush(result);
+            ConfigBase.ColorParams.TryGetBrushFromXamlOrConfig("SmileDesign.Report.NotAvailableToothSelectionColor", out var notAvailableBrush);
+            ConfigBase.ColorParams.TryGetBrushFromXamlOrConfig("SmileDesign.Report.NotMovableInvisalignToothSelectionColor", out var notMovableInvisalignBrush);
+            ConfigBase.ColorParams.TryGetBrushFromXamlOrConfig("SmileDesign.Report.NotMovablePatientToothSelectionColor", out var notMovablePatientBrush);
+            ConfigBase.ColorParams.TryGetBrushFromXamlOrConfig("SmileDesign.Report.MovedTeethToothSelectionColor", out var movedTeethBrush);
+            toothSelectionControlCompact.SetAllTeethRecolorBrush(notAvailableBrush);
             // All legend swatches are 15-unit circles at half opacity, so they look the same size
             // and intensity.
-            int num = 15;
-            double num2 = 0.5;
+            int legendSwatchSize = 15;
+            double legendSwatchOpacity = 0.5;
             Ellipse obj = new Ellipse
             {
-                Width = num,
-                Height = num
+                Width = legendSwatchSize,
+                Height = legendSwatchSize
             };
-            obj.Fill = result4;
-            obj.Opacity = num2;
+            obj.Fill = movedTeethBrush;
+            obj.Opacity = legendSwatchOpacity;
             Ellipse ellipse = obj;
             Ellipse ellipse2 = new Ellipse
             {
-                Width = num,
-                Height = num
+                Width = legendSwatchSize,
+                Height = legendSwatchSize
             };
             ellipse2.Fill = null;
-            ellipse2.Stroke = result;
-            ellipse2.Opacity = num2;
+            ellipse2.Stroke = notAvailableBrush;
+            ellipse2.Opacity = legendSwatchOpacity;
             Ellipse ellipse3 = ellipse2;
             Ellipse ellipse4 = new Ellipse
             {
-                Width = num,
-                Height = num
+                Width = legendSwatchSize,
+                Height = legendSwatchSize
             };
-            ellipse4.Fill = result2;
-            ellipse4.Opacity = num2;
+            ellipse4.Fill = notMovableInvisalignBrush;
+            ellipse4.Opacity = legendSwatchOpacity;
             Ellipse ellipse5 = ellipse4;
             Ellipse ellipse6 = new Ellipse
             {
-                Width = num,
-                Height = num
+                Width = legendSwatchSize,
+                Height = legendSwatchSize
             };
-            ellipse6.Fill = result3;
-            ellipse6.Opacity = num2;
+            ellipse6.Fill = notMovablePatientBrush;
+            ellipse6.Opacity = legendSwatchOpacity;
             Ellipse ellipse7 = ellipse6;
             Ellipse ellipse8 = new Ellipse
             {
-                Width = num,
-                Height = num
+                Width = legendSwatchSize,
+                Height = legendSwatchSize
             };
-            ellipse8.Fill = result;
-            ellipse8.Opacity = num2;
+            ellipse8.Fill = notAvailableBrush;
+            ellipse8.Opacity = legendSwatchOpacity;
             Ellipse ellipse9 = ellipse8;
-            bool flag = false;
-            bool flag2 = false;
-            bool flag3 = false;
-            bool flag4 = false;
-            bool flag5 = false;
-            bool flag6 = false;
+            bool hasCrownLegend = false;
+            bool hasVeneerLegend = false;
+            bool hasNotMovableInvisalignLegend = false;
+            bool hasNotMovablePatientLegend = false;
+            bool hasMovedTeethLegend = false;
+            bool hasNotMovedLegend = false;
             foreach (Tooth tooth in _model.Jaw.Teeth)
             {
-                string text = string.Empty;
+                string toothLabel = string.Empty;
                 // Each legend flag records whether at least one tooth uses that category, so only
                 // the categories that occur get a legend row.
                 if (tooth.ContainsPartTypes(new ToothPartTypeCollection(new ToothPartType[2]
@@ -115,8 +115,8 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                     ToothPartType.TOOTH_PART_TYPE_ORTHO_CROWN_TOOTH_FINISH_LINE
                 })))
                 {
-                    text = "C";
-                    flag = true;
+                    toothLabel = "C";
+                    hasCrownLegend = true;
                 }
 
                 if (tooth.ContainsPartTypes(new ToothPartTypeCollection(new ToothPartType[2]
@@ -126,36 +126,36 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                 })))
                 {
                     // A tooth with both crown and veneer finish lines is labelled "C/V".
-                    text = ((text != string.Empty) ? (text + "/V") : "V");
-                    flag2 = true;
+                    toothLabel = ((toothLabel != string.Empty) ? (toothLabel + "/V") : "V");
+                    hasVeneerLegend = true;
                 }
 
-                if (text != string.Empty)
+                if (toothLabel != string.Empty)
                 {
-                    toothSelectionControlCompact.SetToothLabelContent(tooth.ToothNumber, text);
+                    toothSelectionControlCompact.SetToothLabelContent(tooth.ToothNumber, toothLabel);
                 }
 
                 OrthoMoveableToothMode orthoMoveableToothModeFromToothParameters = DataManager.GetCurrentOrthoMoveableToothModeFromToothParameters(tooth);
                 // A null answer counts as not moved.
-                bool valueOrDefault = DataManager.HasOrthoToothBeenMoved(tooth) ?? false;
+                bool hasBeenMoved = DataManager.HasOrthoToothBeenMoved(tooth) ?? false;
                 // Moved takes priority over overlay mode. Only overlay teeth that have not moved
                 // get the not-movable patient colour.
-                if (orthoMoveableToothModeFromToothParameters == OrthoMoveableToothMode.OVERLAY_MODE && !valueOrDefault)
+                if (orthoMoveableToothModeFromToothParameters == OrthoMoveableToothMode.OVERLAY_MODE && !hasBeenMoved)
                 {
-                    toothSelectionControlCompact.SetToothRecolorBrush(tooth.ToothNumber, result3);
-                    flag4 = true;
+                    toothSelectionControlCompact.SetToothRecolorBrush(tooth.ToothNumber, notMovablePatientBrush);
+                    hasNotMovablePatientLegend = true;
                 }
-                else if (valueOrDefault)
+                else if (hasBeenMoved)
                 {
-                    toothSelectionControlCompact.SetToothRecolorBrush(tooth.ToothNumber, result4);
-                    flag5 = true;
+                    toothSelectionControlCompact.SetToothRecolorBrush(tooth.ToothNumber, movedTeethBrush);
+                    hasMovedTeethLegend = true;
                 }
                 else
                 {
                     // A cleared tooth is drawn without recolouring. Its legend entry is the
                     // outline-only circle (ellipse3), stroked in the not-available colour.
                     toothSelectionControlCompact.ClearToothRecolorBrush(tooth.ToothNumber);
-                    flag6 = true;
+                    hasNotMovedLegend = true;
                 }
             }
 
@@ -192,37 +192,37 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             });
             // Legend rows 1–7 have fixed positions, so a category that does not occur leaves its
             // row empty rather than moving the later rows up.
-            if (flag)
+            if (hasCrownLegend)
             {
                 content.Cells.Add(new TableContentViewModel.Cell(8, 1, ConfigBase.Translation["SmileDesign.OrthoReport.CrownLegend"], 1, 1, typeof(H3), HorizontalAlignment.Right, VerticalAlignment.Center));
                 content.Cells.Add(new TableContentViewModel.Cell(9, 1, ConfigBase.Translation["SmileDesign.OrthoReport.CrownLegendDefinition"], 3, 1, typeof(H3), HorizontalAlignment.Left, VerticalAlignment.Center));
             }
 
-            if (flag2)
+            if (hasVeneerLegend)
             {
                 content.Cells.Add(new TableContentViewModel.Cell(8, 2, ConfigBase.Translation["SmileDesign.OrthoReport.VeneerLegend"], 1, 1, typeof(H3), HorizontalAlignment.Right, VerticalAlignment.Center));
                 content.Cells.Add(new TableContentViewModel.Cell(9, 2, ConfigBase.Translation["SmileDesign.OrthoReport.VeneerLegendDefinition"], 3, 1, typeof(H3), HorizontalAlignment.Left, VerticalAlignment.Center));
             }
 
-            if (flag3)
+            if (hasNotMovableInvisalignLegend)
             {
                 content.Cells.Add(new TableContentViewModel.Cell(8, 3, ellipse5, 1, 1, null, HorizontalAlignment.Right, VerticalAlignment.Center));
                 content.Cells.Add(new TableContentViewModel.Cell(9, 3, ConfigBase.Translation["SmileDesign.OrthoReport.NotMovableInvisalign"], 3, 1, typeof(H3), HorizontalAlignment.Left, VerticalAlignment.Center));
             }
 
-            if (flag4)
+            if (hasNotMovablePatientLegend)
             {
                 content.Cells.Add(new TableContentViewModel.Cell(8, 4, ellipse7, 1, 1, null, HorizontalAlignment.Right, VerticalAlignment.Center));
                 content.Cells.Add(new TableContentViewModel.Cell(9, 4, ConfigBase.Translation["SmileDesign.OrthoReport.NotMovablePatient"], 3, 1, typeof(H3), HorizontalAlignment.Left, VerticalAlignment.Center));
             }
 
-            if (flag5)
+            if (hasMovedTeethLegend)
             {
                 content.Cells.Add(new TableContentViewModel.Cell(8, 5, ellipse, 1, 1, null, HorizontalAlignment.Right, VerticalAlignment.Center));
                 content.Cells.Add(new TableContentViewModel.Cell(9, 5, ConfigBase.Translation["SmileDesign.OrthoReport.MovedTeeth"], 3, 1, typeof(H3), HorizontalAlignment.Left, VerticalAlignment.Center));
             }
 
-            if (flag6)
+            if (hasNotMovedLegend)
             {
                 content.Cells.Add(new TableContentViewModel.Cell(8, 6, ellipse3, 1, 1, null, HorizontalAlignment.Right, VerticalAlignment.Center));
                 content.Cells.Add(new TableContentViewModel.Cell(9, 6, ConfigBase.Translation["SmileDesign.OrthoReport.NotMoved"], 3, 1, typeof(H3), HorizontalAlignment.Left, VerticalAlignment.Center));
@@ -249,21 +249,21 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             ToothPart segmentedToothPart = DataManager.GetSegmentedToothPart(tooth);
             // A part that is missing or is not a ViewerObject counts as volume 0. The volumes are
             // signed STL volumes.
-            double num = ((segmentedToothPart != null && segmentedToothPart is ViewerObject) ? ((ViewerObject)segmentedToothPart).CalculateVolume(useSTLVolumeSigned: true) : 0.0);
-            double num2 = ((tooth[orthoReconstructionType] != null && tooth[orthoReconstructionType] is ViewerObject) ? ((ViewerObject)tooth[orthoReconstructionType]).CalculateVolume(useSTLVolumeSigned: true) : 0.0);
-            double num3 = ((tooth[reconstructionType] != null && tooth[reconstructionType] is ViewerObject) ? ((ViewerObject)tooth[reconstructionType]).CalculateVolume(useSTLVolumeSigned: true) : 0.0);
+            double initialVolume = ((segmentedToothPart != null && segmentedToothPart is ViewerObject) ? ((ViewerObject)segmentedToothPart).CalculateVolume(useSTLVolumeSigned: true) : 0.0);
+            double orthoVolume = ((tooth[orthoReconstructionType] != null && tooth[orthoReconstructionType] is ViewerObject) ? ((ViewerObject)tooth[orthoReconstructionType]).CalculateVolume(useSTLVolumeSigned: true) : 0.0);
+            double restorativeVolume = ((tooth[reconstructionType] != null && tooth[reconstructionType] is ViewerObject) ? ((ViewerObject)tooth[reconstructionType]).CalculateVolume(useSTLVolumeSigned: true) : 0.0);
             // "F0" rounds to whole numbers using the current culture.
-            string text = num.ToString("F0");
-            string text2 = num2.ToString("F0");
-            string text3 = num3.ToString("F0");
+            string initialVolumeText = initialVolume.ToString("F0");
+            string orthoVolumeText = orthoVolume.ToString("F0");
+            string restorativeVolumeText = restorativeVolume.ToString("F0");
             // Percentages are taken against the segmented initial volume. For example, an initial
             // volume of 200 with an ortho volume of 30 shows 15, and a restorative volume of 60
             // shows 30. A non-positive initial volume shows "0" and avoids a division by zero.
-            string content = ((!(num > 0.0)) ? "0" : (num2 / num * 100.0).ToString("F0"));
-            string content2 = ((!(num > 0.0)) ? "0" : (num3 / num * 100.0).ToString("F0"));
+            string orthoShareText = ((!(initialVolume > 0.0)) ? "0" : (orthoVolume / initialVolume * 100.0).ToString("F0"));
+            string restorativeShareText = ((!(initialVolume > 0.0)) ? "0" : (restorativeVolume / initialVolume * 100.0).ToString("F0"));
             // The ratio is restorative loss over ortho loss, so 60 / 30 shows 2.00. It shows "0"
             // when the ortho volume is not positive.
-            string content3 = ((!(num2 > 0.0)) ? "0" : (num3 / num2).ToString("F2"));
+            string massLossRatioText = ((!(orthoVolume > 0.0)) ? "0" : (restorativeVolume / orthoVolume).ToString("F2"));
             // The tooth page always uses the dark theme's background, regardless of the selected
             // report theme.
             Color background = ReportTheme.DarkTheme(DarkLogoPath).Background;
@@ -273,10 +273,10 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             toothPageContentViewModel.ToothCutViewImagesOrtho = new ObservableCollection<ToothCutViewImageSource>();
             toothPageContentViewModel.ToothCutViewImagesRestorative = new ObservableCollection<ToothCutViewImageSource>();
             toothPageContentViewModel.Title = ConfigBase.Translation["SmileDesignView.Report.Tooth"] + " " + tooth.ToothNumberForDisplay + " - " + reconstruction + ": " + ConfigBase.Translation["SmileDesign.OrthoReport.ToothMassLossInspector.Header"];
-            toothPageContentViewModel.InitialToothVolume = text + ConfigBase.Translation["SmileDesignView.Report.VolumeInmm"];
-            toothPageContentViewModel.TmlOrtho = text2 + ConfigBase.Translation["SmileDesignView.Report.VolumeInmm"] + " (" + content + ConfigBase.Translation["SmileDesignView.Report.MassOfInitialTooth"] + ")";
-            toothPageContentViewModel.TmlResto = text3 + ConfigBase.Translation["SmileDesignView.Report.VolumeInmm"] + " (" + content2 + ConfigBase.Translation["SmileDesignView.Report.MassOfInitialTooth"] + ")";
-            toothPageContentViewModel.TmlRatio = content3 + " - (" + ConfigBase.Translation["SmileDesignView.Report.TMLRatioIdeal"] + " < " + ApplicationSettings.SmileDesignRestoOrthoIdealToothMassLossRatio.ToString("F2") + ")";
+            toothPageContentViewModel.InitialToothVolume = initialVolumeText + ConfigBase.Translation["SmileDesignView.Report.VolumeInmm"];
+            toothPageContentViewModel.TmlOrtho = orthoVolumeText + ConfigBase.Translation["SmileDesignView.Report.VolumeInmm"] + " (" + orthoShareText + ConfigBase.Translation["SmileDesignView.Report.MassOfInitialTooth"] + ")";
+            toothPageContentViewModel.TmlResto = restorativeVolumeText + ConfigBase.Translation["SmileDesignView.Report.VolumeInmm"] + " (" + restorativeShareText + ConfigBase.Translation["SmileDesignView.Report.MassOfInitialTooth"] + ")";
+            toothPageContentViewModel.TmlRatio = massLossRatioText + " - (" + ConfigBase.Translation["SmileDesignView.Report.TMLRatioIdeal"] + " < " + ApplicationSettings.SmileDesignRestoOrthoIdealToothMassLossRatio.ToString("F2") + ")";
             toothPageContentViewModel.TextBlockDarkBackground = new SolidColorBrush(Color.FromArgb(background.A, background.R, background.G, background.B));
             toothPageContentViewModel.TextBlockDarkForeground = new SolidColorBrush(Color.FromArgb(background.A, background.R, background.G, background.B));
             toothPageContentViewModel.ActivePartColor = new SolidColorBrush(Color.FromArgb(byte.MaxValue, byte.MaxValue, 233, 77));
