@@ -356,8 +356,7 @@ namespace DentalProcessorControls.Ortho
 					using (new HourGlassHolder())
 					{
 						// The keys are copied into a list before the actions run on them.
-						var list = objsToMoveWithTargets.Keys.ToList();
-						IProcessor.RunActionOnObjects(list, registrationAction);
+						IProcessor.RunActionOnObjects(objsToMoveWithTargets.Keys.ToList(), registrationAction);
 					}
 				});
 

@@ -57,47 +57,42 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             // and intensity.
             int legendSwatchSize = 15;
             double legendSwatchOpacity = 0.5;
-            Ellipse obj = new Ellipse
+            Ellipse movedTeethSwatch = new Ellipse
             {
                 Width = legendSwatchSize,
                 Height = legendSwatchSize
             };
-            obj.Fill = movedTeethBrush;
-            obj.Opacity = legendSwatchOpacity;
-            Ellipse ellipse = obj;
-            Ellipse ellipse2 = new Ellipse
+            movedTeethSwatch.Fill = movedTeethBrush;
+            movedTeethSwatch.Opacity = legendSwatchOpacity;
+            Ellipse notMovedSwatch = new Ellipse
             {
                 Width = legendSwatchSize,
                 Height = legendSwatchSize
             };
-            ellipse2.Fill = null;
-            ellipse2.Stroke = notAvailableBrush;
-            ellipse2.Opacity = legendSwatchOpacity;
-            Ellipse ellipse3 = ellipse2;
-            Ellipse ellipse4 = new Ellipse
+            notMovedSwatch.Fill = null;
+            notMovedSwatch.Stroke = notAvailableBrush;
+            notMovedSwatch.Opacity = legendSwatchOpacity;
+            Ellipse notMovableInvisalignSwatch = new Ellipse
             {
                 Width = legendSwatchSize,
                 Height = legendSwatchSize
             };
-            ellipse4.Fill = notMovableInvisalignBrush;
-            ellipse4.Opacity = legendSwatchOpacity;
-            Ellipse ellipse5 = ellipse4;
-            Ellipse ellipse6 = new Ellipse
+            notMovableInvisalignSwatch.Fill = notMovableInvisalignBrush;
+            notMovableInvisalignSwatch.Opacity = legendSwatchOpacity;
+            Ellipse notMovablePatientSwatch = new Ellipse
             {
                 Width = legendSwatchSize,
                 Height = legendSwatchSize
             };
-            ellipse6.Fill = notMovablePatientBrush;
-            ellipse6.Opacity = legendSwatchOpacity;
-            Ellipse ellipse7 = ellipse6;
-            Ellipse ellipse8 = new Ellipse
+            notMovablePatientSwatch.Fill = notMovablePatientBrush;
+            notMovablePatientSwatch.Opacity = legendSwatchOpacity;
+            Ellipse notAvailableSwatch = new Ellipse
             {
                 Width = legendSwatchSize,
                 Height = legendSwatchSize
             };
-            ellipse8.Fill = notAvailableBrush;
-            ellipse8.Opacity = legendSwatchOpacity;
-            Ellipse ellipse9 = ellipse8;
+            notAvailableSwatch.Fill = notAvailableBrush;
+            notAvailableSwatch.Opacity = legendSwatchOpacity;
             bool hasCrownLegend = false;
             bool hasVeneerLegend = false;
             bool hasNotMovableInvisalignLegend = false;
@@ -153,7 +148,7 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                 else
                 {
                     // A cleared tooth is drawn without recolouring. Its legend entry is the
-                    // outline-only circle (ellipse3), stroked in the not-available colour.
+                    // outline-only circle (notMovedSwatch), stroked in the not-available colour.
                     toothSelectionControlCompact.ClearToothRecolorBrush(tooth.ToothNumber);
                     hasNotMovedLegend = true;
                 }
@@ -206,29 +201,29 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 
             if (hasNotMovableInvisalignLegend)
             {
-                content.Cells.Add(new TableContentViewModel.Cell(8, 3, ellipse5, 1, 1, null, HorizontalAlignment.Right, VerticalAlignment.Center));
+                content.Cells.Add(new TableContentViewModel.Cell(8, 3, notMovableInvisalignSwatch, 1, 1, null, HorizontalAlignment.Right, VerticalAlignment.Center));
                 content.Cells.Add(new TableContentViewModel.Cell(9, 3, ConfigBase.Translation["SmileDesign.OrthoReport.NotMovableInvisalign"], 3, 1, typeof(H3), HorizontalAlignment.Left, VerticalAlignment.Center));
             }
 
             if (hasNotMovablePatientLegend)
             {
-                content.Cells.Add(new TableContentViewModel.Cell(8, 4, ellipse7, 1, 1, null, HorizontalAlignment.Right, VerticalAlignment.Center));
+                content.Cells.Add(new TableContentViewModel.Cell(8, 4, notMovablePatientSwatch, 1, 1, null, HorizontalAlignment.Right, VerticalAlignment.Center));
                 content.Cells.Add(new TableContentViewModel.Cell(9, 4, ConfigBase.Translation["SmileDesign.OrthoReport.NotMovablePatient"], 3, 1, typeof(H3), HorizontalAlignment.Left, VerticalAlignment.Center));
             }
 
             if (hasMovedTeethLegend)
             {
-                content.Cells.Add(new TableContentViewModel.Cell(8, 5, ellipse, 1, 1, null, HorizontalAlignment.Right, VerticalAlignment.Center));
+                content.Cells.Add(new TableContentViewModel.Cell(8, 5, movedTeethSwatch, 1, 1, null, HorizontalAlignment.Right, VerticalAlignment.Center));
                 content.Cells.Add(new TableContentViewModel.Cell(9, 5, ConfigBase.Translation["SmileDesign.OrthoReport.MovedTeeth"], 3, 1, typeof(H3), HorizontalAlignment.Left, VerticalAlignment.Center));
             }
 
             if (hasNotMovedLegend)
             {
-                content.Cells.Add(new TableContentViewModel.Cell(8, 6, ellipse3, 1, 1, null, HorizontalAlignment.Right, VerticalAlignment.Center));
+                content.Cells.Add(new TableContentViewModel.Cell(8, 6, notMovedSwatch, 1, 1, null, HorizontalAlignment.Right, VerticalAlignment.Center));
                 content.Cells.Add(new TableContentViewModel.Cell(9, 6, ConfigBase.Translation["SmileDesign.OrthoReport.NotMoved"], 3, 1, typeof(H3), HorizontalAlignment.Left, VerticalAlignment.Center));
             }
 
-            content.Cells.Add(new TableContentViewModel.Cell(8, 7, ellipse9, 1, 1, null, HorizontalAlignment.Right, VerticalAlignment.Center));
+            content.Cells.Add(new TableContentViewModel.Cell(8, 7, notAvailableSwatch, 1, 1, null, HorizontalAlignment.Right, VerticalAlignment.Center));
             content.Cells.Add(new TableContentViewModel.Cell(9, 7, ConfigBase.Translation["SmileDesign.OrthoReport.NotAvailable"], 3, 1, typeof(H3), HorizontalAlignment.Left, VerticalAlignment.Center));
             // The chart spans 8 columns and 8 rows starting at row 1, overlapping the legend rows
             // while sitting to their left.
@@ -283,23 +278,22 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             toothPageContentViewModel.InactivePartColor = new SolidColorBrush(Color.FromArgb(byte.MaxValue, 110, 103, 56));
             toothPageContentViewModel.InitialPartColor = new SolidColorBrush(Color.FromArgb(byte.MaxValue, 94, 102, 126));
             toothPageContentViewModel.AlignmentPartColor = new SolidColorBrush(Color.FromArgb(byte.MaxValue, byte.MaxValue, 241, 227));
-            ToothPageContentViewModel toothPageContentViewModel2 = toothPageContentViewModel;
             // reconstruction is matched against the literal strings "Veneer" and "Crown". Any
             // other value adds no cut views, so both availability flags below end up false.
             if (reconstruction == "Veneer")
             {
                 if (tooth.Parts.Any((ToothPart tp) => tp.PartType == ToothPartType.TOOTH_PART_TYPE_ORTHO_VENEER_TOOTH_FINISH_LINE))
                 {
-                    toothPageContentViewModel2.ToothCutViewImagesOrtho.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.BuccalLingual"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewVeneerOrthoBuccalLingual, tooth.ToothNumber)));
-                    toothPageContentViewModel2.ToothCutViewImagesOrtho.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.MesialDistal"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewVeneerOrthoMesialDistal, tooth.ToothNumber)));
-                    toothPageContentViewModel2.ToothCutViewImagesOrtho.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.IntrusionExtrusion"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewVeneerOrthoIntrusionExtrusion, tooth.ToothNumber)));
+                    toothPageContentViewModel.ToothCutViewImagesOrtho.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.BuccalLingual"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewVeneerOrthoBuccalLingual, tooth.ToothNumber)));
+                    toothPageContentViewModel.ToothCutViewImagesOrtho.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.MesialDistal"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewVeneerOrthoMesialDistal, tooth.ToothNumber)));
+                    toothPageContentViewModel.ToothCutViewImagesOrtho.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.IntrusionExtrusion"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewVeneerOrthoIntrusionExtrusion, tooth.ToothNumber)));
                 }
 
                 if (tooth.Parts.Any((ToothPart tp) => tp.PartType == ToothPartType.TOOTH_PART_TYPE_VENEER_TOOTH_FINISH_LINE))
                 {
-                    toothPageContentViewModel2.ToothCutViewImagesRestorative.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.BuccalLingual"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewVeneerRestorativeBuccalLingual, tooth.ToothNumber)));
-                    toothPageContentViewModel2.ToothCutViewImagesRestorative.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.MesialDistal"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewVeneerRestorativeMesialDistal, tooth.ToothNumber)));
-                    toothPageContentViewModel2.ToothCutViewImagesRestorative.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.IntrusionExtrusion"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewVeneerRestorativeIntrusionExtrusion, tooth.ToothNumber)));
+                    toothPageContentViewModel.ToothCutViewImagesRestorative.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.BuccalLingual"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewVeneerRestorativeBuccalLingual, tooth.ToothNumber)));
+                    toothPageContentViewModel.ToothCutViewImagesRestorative.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.MesialDistal"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewVeneerRestorativeMesialDistal, tooth.ToothNumber)));
+                    toothPageContentViewModel.ToothCutViewImagesRestorative.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.IntrusionExtrusion"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewVeneerRestorativeIntrusionExtrusion, tooth.ToothNumber)));
                 }
             }
             else if (reconstruction == "Crown")
@@ -308,24 +302,24 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                 // veneers they depend on the ortho finish line part.
                 if (tooth.Parts.Any((ToothPart tp) => tp.PartType == ToothPartType.TOOTH_PART_TYPE_ORTHO_CROWN_PLANNED))
                 {
-                    toothPageContentViewModel2.ToothCutViewImagesOrtho.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.BuccalLingual"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewCrownOrthoBuccalLingual, tooth.ToothNumber)));
-                    toothPageContentViewModel2.ToothCutViewImagesOrtho.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.MesialDistal"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewCrownOrthoMesialDistal, tooth.ToothNumber)));
-                    toothPageContentViewModel2.ToothCutViewImagesOrtho.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.IntrusionExtrusion"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewCrownOrthoIntrusionExtrusion, tooth.ToothNumber)));
+                    toothPageContentViewModel.ToothCutViewImagesOrtho.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.BuccalLingual"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewCrownOrthoBuccalLingual, tooth.ToothNumber)));
+                    toothPageContentViewModel.ToothCutViewImagesOrtho.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.MesialDistal"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewCrownOrthoMesialDistal, tooth.ToothNumber)));
+                    toothPageContentViewModel.ToothCutViewImagesOrtho.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.IntrusionExtrusion"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewCrownOrthoIntrusionExtrusion, tooth.ToothNumber)));
                 }
 
                 if (tooth.Parts.Any((ToothPart tp) => tp.PartType == ToothPartType.TOOTH_PART_TYPE_CROWN_TOOTH_FINISH_LINE))
                 {
-                    toothPageContentViewModel2.ToothCutViewImagesRestorative.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.BuccalLingual"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewCrownRestorativeBuccalLingual, tooth.ToothNumber)));
-                    toothPageContentViewModel2.ToothCutViewImagesRestorative.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.MesialDistal"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewCrownRestorativeMesialDistal, tooth.ToothNumber)));
-                    toothPageContentViewModel2.ToothCutViewImagesRestorative.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.IntrusionExtrusion"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewCrownRestorativeIntrusionExtrusion, tooth.ToothNumber)));
+                    toothPageContentViewModel.ToothCutViewImagesRestorative.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.BuccalLingual"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewCrownRestorativeBuccalLingual, tooth.ToothNumber)));
+                    toothPageContentViewModel.ToothCutViewImagesRestorative.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.MesialDistal"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewCrownRestorativeMesialDistal, tooth.ToothNumber)));
+                    toothPageContentViewModel.ToothCutViewImagesRestorative.Add(new ToothCutViewImageSource(ConfigBase.Translation["SmileDesignView.Report.IntrusionExtrusion"], _contentGenerator.GetImageSourceFromMap(ReportResourceType.ToothCutViewCrownRestorativeIntrusionExtrusion, tooth.ToothNumber)));
                 }
             }
 
             // These flags are read from the collection counts, so they must be set after all cut
             // views have been added.
-            toothPageContentViewModel2.RestorativeCutPartsAvailable = toothPageContentViewModel2.ToothCutViewImagesRestorative.Count > 0;
-            toothPageContentViewModel2.OrthoRestoCutPartsAvailable = toothPageContentViewModel2.ToothCutViewImagesOrtho.Count > 0;
-            pageViewModel.Content = toothPageContentViewModel2;
+            toothPageContentViewModel.RestorativeCutPartsAvailable = toothPageContentViewModel.ToothCutViewImagesRestorative.Count > 0;
+            toothPageContentViewModel.OrthoRestoCutPartsAvailable = toothPageContentViewModel.ToothCutViewImagesOrtho.Count > 0;
+            pageViewModel.Content = toothPageContentViewModel;
             return pageViewModel;
         }
 
