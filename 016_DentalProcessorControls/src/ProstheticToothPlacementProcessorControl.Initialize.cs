@@ -142,7 +142,7 @@ namespace DentalProcessorControls
             #region To Be Removed Mitigation
             foreach (Tooth tooth in m_processor.ApplicableTeeth)
             {
-                // PDXC-9174 - Remove all To Be Removed parts @60% opacity.  Only show To Be Removed part when art brush is enabled.
+                // Remove all To Be Removed parts @60% opacity.  Only show To Be Removed part when art brush is enabled.
                 ToothPart? ttbr = tooth[ToothPartType.ToBeRemovedEditMode];
                 if (ttbr != null)
                     ttbr.Visible = false;
@@ -165,7 +165,7 @@ namespace DentalProcessorControls
                         nv = tooth[ToothPartType.NewVestibulum];
                         if (nv != null)
                         {
-                            // PDXC-9627: If the ProstheticTooth was changed by processors, don't hide the original library model
+                            // If the ProstheticTooth was changed by processors, don't hide the original library model
                             if (!(ProstheticToothPlacementProcessor.WasProstheticToothPossiblyChangedByProcessors(tbr, false) ?? false))
                                 nv.Visible = false;
                         }
