@@ -44,7 +44,7 @@ public partial class ReportPageViewModel : WizardStepBase
 		if (ContentListOrthoPatientReport.Any((PopupElement item) => item.Name == "SmileDesignOrthoReport.OverviewWithImages" && item.IsChecked))
 		{
 			// Only the first overview page asks for the full intro. All later pages pass false.
-			PageViewModel PageViewModelOrthoOverview27 = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: true);
+			PageViewModel overviewPage = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: true);
 			// Chooses between the image overview and a table built from the models. Both branches
 			// give the page content and use the same page number.
 			if (ShowImagesOnOverview)
@@ -52,7 +52,7 @@ public partial class ReportPageViewModel : WizardStepBase
 				// ColumnSpan, LastColumnPosition and RestorativesVisibility are set as a group
 				// from isRestorativesAvailable: 2 and 4 with the restorative column shown, 3 and 3
 				// with it collapsed. Keep the three in step.
-				PageViewModelOrthoOverview27.Content = new PatientReportOverviewPageContentViewModel
+				overviewPage.Content = new PatientReportOverviewPageContentViewModel
 				{
 					Header = (isRestorativesAvailable ? ConfigBase.Translation["SmileDesign.OrthoReport.OverviewWithImages.Header"] : ConfigBase.Translation["SmileDesign.OrthoReport.NoRestorations.OverviewWithImages.Header"]),
 					AlignmentHeader = (isRestorativesAvailable ? ConfigBase.Translation["SmileDesign.OrthoReport.OrthoResto.View"] : ConfigBase.Translation["SmileDesign.OrthoReport.Ortho.NoRestorations.View"]),
@@ -67,29 +67,29 @@ public partial class ReportPageViewModel : WizardStepBase
 			}
 			else
 			{
-				TableContentViewModel tableContentViewModel = new TableContentViewModel
+				TableContentViewModel overviewTable = new TableContentViewModel
 				{
 					Orientation = Orientation.Horizontal
 				};
 				// A SelectedTheme of zero gives the light theme with the light logo. Any other
 				// value gives the dark theme with the dark logo.
 				ReportTheme reportTheme = ((SelectedTheme != 0) ? ReportTheme.DarkTheme(DarkLogoPath) : ReportTheme.LightTheme(LightLogoPath));
-				GetModelsOverviewPage(tableContentViewModel, reportTheme);
-				PageViewModelOrthoOverview27.Content = tableContentViewModel;
+				GetModelsOverviewPage(overviewTable, reportTheme);
+				overviewPage.Content = overviewTable;
 			}
 			pages.Add(new Page
 			{
-				DataContext = PageViewModelOrthoOverview27
+				DataContext = overviewPage
 			});
 		}
 		#endregion
 		#region OVERVIEW WITH IMAGES CLOSE UPS (ortho version)
 		if (ContentListOrthoPatientReport.Any((PopupElement item) => item.Name == "SmileDesignOrthoReport.OverviewWithImagesCloseUps" && item.IsChecked))
 		{
-			PageViewModel PageViewModelOrthoOverviewCloseUps27 = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
+			PageViewModel closeUpsPage = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
 			// Uses the same restorative-dependent span, last-column and visibility trio as the
 			// overview page, and it must stay consistent in the same way.
-			PageViewModelOrthoOverviewCloseUps27.Content = new PatientReportOverviewCloseUpsPageContentViewModel
+			closeUpsPage.Content = new PatientReportOverviewCloseUpsPageContentViewModel
 			{
 				Header = (isRestorativesAvailable ? ConfigBase.Translation["SmileDesign.OrthoReport.OverviewWithImagesCloseUps.Header"] : ConfigBase.Translation["SmileDesign.OrthoReport.NoRestorations.OverviewWithImagesCloseUps.Header"]),
 				AlignmentHeader = (isRestorativesAvailable ? ConfigBase.Translation["SmileDesign.OrthoReport.OrthoResto.View"] : ConfigBase.Translation["SmileDesign.OrthoReport.Ortho.NoRestorations.View"]),
@@ -106,7 +106,7 @@ public partial class ReportPageViewModel : WizardStepBase
 			};
 			pages.Add(new Page
 			{
-				DataContext = PageViewModelOrthoOverviewCloseUps27
+				DataContext = closeUpsPage
 			});
 		}
 		#endregion
@@ -116,47 +116,47 @@ public partial class ReportPageViewModel : WizardStepBase
 			// Row is passed by reference so the numbering done inside GetDesignPageViewModel
 			// carries into the pages that follow. Every later section reads row after this call,
 			// so the helper has to leave row at the number of the design page it built.
-			PageViewModel pageViewModelDesignSO = GetDesignPageViewModel(ref row, _reportType3);
+			PageViewModel designPage = GetDesignPageViewModel(ref row, _reportType3);
 			pages.Add(new Page
 			{
-				DataContext = pageViewModelDesignSO
+				DataContext = designPage
 			});
 		}
 		#endregion
 		#region FACIAL FEATURES (ORTHO)
 		if (ContentListOrthoPatientReport.Any((PopupElement item) => item.Name == "SmileDesignOrthoReport.FacialFeatures" && item.IsChecked))
 		{
-			PageViewModel PageViewModelOrthoOverviewFacial = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
-			TableContentViewModel tableContentViewModel2 = new TableContentViewModel
+			PageViewModel facialFeaturesPage = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
+			TableContentViewModel facialFeaturesTable = new TableContentViewModel
 			{
 				Orientation = Orientation.Horizontal
 			};
-			tableContentViewModel2.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel2.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel2.AddRow();
-			tableContentViewModel2.AddRow();
-			tableContentViewModel2.AddRow(1.0, GridUnitType.Star);
+			facialFeaturesTable.AddColumn(1.0, GridUnitType.Star);
+			facialFeaturesTable.AddColumn(1.0, GridUnitType.Star);
+			facialFeaturesTable.AddRow();
+			facialFeaturesTable.AddRow();
+			facialFeaturesTable.AddRow(1.0, GridUnitType.Star);
 			// Cell arguments are column, row, content, column span and row span, optionally
 			// followed by a text style and alignment. The header spans both columns of row 0.
 			// Labels go in row 1, and images go in the star row 2, which takes the remaining
 			// height.
-			tableContentViewModel2.Cells.Add(new TableContentViewModel.Cell(0, 0, isRestorativesAvailable ? ConfigBase.Translation["SmileDesign.Report.AlignedFacialFeatures.Header"] : ConfigBase.Translation["SmileDesign.Report.NoRestorations.AlignedFacialFeatures.Header"], 2, 1, typeof(H1)));
-			tableContentViewModel2.Cells.Add(new TableContentViewModel.Cell(0, 1, isRestorativesAvailable ? ConfigBase.Translation["SmileDesign.Report.OutlineWithMeasurement.InitialPlan"] : ConfigBase.Translation["SmileDesign.OrthoReport.InitialOnly.View"], 1, 1));
-			tableContentViewModel2.Cells.Add(new TableContentViewModel.Cell(1, 1, isRestorativesAvailable ? ConfigBase.Translation["SmileDesign.Report.OutlineWithMeasurement.AlignmentPlan"] : ConfigBase.Translation["SmileDesign.OrthoReport.OrthoOnly.View"], 1, 1));
-			tableContentViewModel2.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.FacialFeaturesInitial), 1, 1, null, HorizontalAlignment.Center));
-			tableContentViewModel2.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.FacialFeaturesAligned), 1, 1, null, HorizontalAlignment.Center));
-			PageViewModelOrthoOverviewFacial.Content = tableContentViewModel2;
+			facialFeaturesTable.Cells.Add(new TableContentViewModel.Cell(0, 0, isRestorativesAvailable ? ConfigBase.Translation["SmileDesign.Report.AlignedFacialFeatures.Header"] : ConfigBase.Translation["SmileDesign.Report.NoRestorations.AlignedFacialFeatures.Header"], 2, 1, typeof(H1)));
+			facialFeaturesTable.Cells.Add(new TableContentViewModel.Cell(0, 1, isRestorativesAvailable ? ConfigBase.Translation["SmileDesign.Report.OutlineWithMeasurement.InitialPlan"] : ConfigBase.Translation["SmileDesign.OrthoReport.InitialOnly.View"], 1, 1));
+			facialFeaturesTable.Cells.Add(new TableContentViewModel.Cell(1, 1, isRestorativesAvailable ? ConfigBase.Translation["SmileDesign.Report.OutlineWithMeasurement.AlignmentPlan"] : ConfigBase.Translation["SmileDesign.OrthoReport.OrthoOnly.View"], 1, 1));
+			facialFeaturesTable.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.FacialFeaturesInitial), 1, 1, null, HorizontalAlignment.Center));
+			facialFeaturesTable.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.FacialFeaturesAligned), 1, 1, null, HorizontalAlignment.Center));
+			facialFeaturesPage.Content = facialFeaturesTable;
 			pages.Add(new Page
 			{
-				DataContext = PageViewModelOrthoOverviewFacial
+				DataContext = facialFeaturesPage
 			});
 		}
 		#endregion
 		#region OVERVIEW WITH OCCLUSIONS (ORTHO VERSION)
 		if (ContentListOrthoPatientReport.Any((PopupElement item) => item.Name == "SmileDesignOrthoReport.OverviewWithOcclusions" && item.IsChecked))
 		{
-			PageViewModel PageViewModelOrthoOcclusions = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
-			TableContentViewModel tableContentViewModel3 = new TableContentViewModel
+			PageViewModel occlusionsPage = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
+			TableContentViewModel occlusionsTable = new TableContentViewModel
 			{
 				Orientation = Orientation.Horizontal
 			};
@@ -164,66 +164,66 @@ public partial class ReportPageViewModel : WizardStepBase
 			// Six equal columns let the same grid hold either three views, each spanning 2 columns
 			// (with restoratives), or two views, each spanning 3 columns (without). Spans and
 			// start columns must come in matching pairs: 0/2/4 with span 2, or 0/3 with span 3.
-			tableContentViewModel3.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel3.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel3.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel3.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel3.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel3.AddColumn(1.0, GridUnitType.Star);
+			occlusionsTable.AddColumn(1.0, GridUnitType.Star);
+			occlusionsTable.AddColumn(1.0, GridUnitType.Star);
+			occlusionsTable.AddColumn(1.0, GridUnitType.Star);
+			occlusionsTable.AddColumn(1.0, GridUnitType.Star);
+			occlusionsTable.AddColumn(1.0, GridUnitType.Star);
+			occlusionsTable.AddColumn(1.0, GridUnitType.Star);
 			// Rows are: 0 header, 1 view labels, 2 top occlusion (star), 3 empty spacer, 4 bottom
 			// occlusion (star). Row 5 is added only for the colour-map legend.
-			tableContentViewModel3.AddRow();
-			tableContentViewModel3.AddRow();
-			tableContentViewModel3.AddRow(1.0, GridUnitType.Star);
-			tableContentViewModel3.AddRow();
-			tableContentViewModel3.AddRow(1.0, GridUnitType.Star);
+			occlusionsTable.AddRow();
+			occlusionsTable.AddRow();
+			occlusionsTable.AddRow(1.0, GridUnitType.Star);
+			occlusionsTable.AddRow();
+			occlusionsTable.AddRow(1.0, GridUnitType.Star);
 			// This row, the heat-map image choice below and the legend cell all depend on
 			// ShowOcclusalColorMapPatientReport. Change them together, or the legend cell will
 			// point at a row that does not exist.
 			if (ShowOcclusalColorMapPatientReport)
 			{
-				tableContentViewModel3.AddRow();
+				occlusionsTable.AddRow();
 			}
-			tableContentViewModel3.Cells.Add(new TableContentViewModel.Cell(0, 0, ConfigBase.Translation["SmileDesign.OrthoReport.OverviewWithOcclusions.Header"], 6, 1, typeof(H1)));
+			occlusionsTable.Cells.Add(new TableContentViewModel.Cell(0, 0, ConfigBase.Translation["SmileDesign.OrthoReport.OverviewWithOcclusions.Header"], 6, 1, typeof(H1)));
 			#region OCCLUSIONS (ORTHO VERSION)
 			// With restoratives there are three views (before, restorative-only, ortho with
 			// restorations) at columns 0, 2 and 4. Each picks the heat-map image when the colour
 			// map is on.
 			if (isRestorativesAvailable)
 			{
-				tableContentViewModel3.Cells.Add(new TableContentViewModel.Cell(0, 1, ConfigBase.Translation["SmileDesign.Report.Before.View"], 2, 1));
-				tableContentViewModel3.Cells.Add(new TableContentViewModel.Cell(0, 2, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopInitialWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopInitial), 2, 1, null, HorizontalAlignment.Center));
-				tableContentViewModel3.Cells.Add(new TableContentViewModel.Cell(0, 4, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomInitialWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomInitial), 2, 1, null, HorizontalAlignment.Center));
-				tableContentViewModel3.Cells.Add(new TableContentViewModel.Cell(2, 1, ConfigBase.Translation["SmileDesign.OrthoReport.RestoOnlyTreatment"], 2, 1));
-				tableContentViewModel3.Cells.Add(new TableContentViewModel.Cell(2, 2, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopRestorationsOnlyWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopRestorationsOnly), 2, 1, null, HorizontalAlignment.Center));
-				tableContentViewModel3.Cells.Add(new TableContentViewModel.Cell(2, 4, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomRestorationsOnlyWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomRestorationsOnly), 2, 1, null, HorizontalAlignment.Center));
-				tableContentViewModel3.Cells.Add(new TableContentViewModel.Cell(4, 1, ConfigBase.Translation["SmileDesign.OrthoReport.OrthoResto.View"], 2, 1));
-				tableContentViewModel3.Cells.Add(new TableContentViewModel.Cell(4, 2, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopOrthoRestoWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopOrthoResto), 2, 1, null, HorizontalAlignment.Center));
-				tableContentViewModel3.Cells.Add(new TableContentViewModel.Cell(4, 4, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomOrthoRestoWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomOrthoResto), 2, 1, null, HorizontalAlignment.Center));
+				occlusionsTable.Cells.Add(new TableContentViewModel.Cell(0, 1, ConfigBase.Translation["SmileDesign.Report.Before.View"], 2, 1));
+				occlusionsTable.Cells.Add(new TableContentViewModel.Cell(0, 2, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopInitialWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopInitial), 2, 1, null, HorizontalAlignment.Center));
+				occlusionsTable.Cells.Add(new TableContentViewModel.Cell(0, 4, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomInitialWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomInitial), 2, 1, null, HorizontalAlignment.Center));
+				occlusionsTable.Cells.Add(new TableContentViewModel.Cell(2, 1, ConfigBase.Translation["SmileDesign.OrthoReport.RestoOnlyTreatment"], 2, 1));
+				occlusionsTable.Cells.Add(new TableContentViewModel.Cell(2, 2, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopRestorationsOnlyWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopRestorationsOnly), 2, 1, null, HorizontalAlignment.Center));
+				occlusionsTable.Cells.Add(new TableContentViewModel.Cell(2, 4, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomRestorationsOnlyWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomRestorationsOnly), 2, 1, null, HorizontalAlignment.Center));
+				occlusionsTable.Cells.Add(new TableContentViewModel.Cell(4, 1, ConfigBase.Translation["SmileDesign.OrthoReport.OrthoResto.View"], 2, 1));
+				occlusionsTable.Cells.Add(new TableContentViewModel.Cell(4, 2, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopOrthoRestoWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopOrthoResto), 2, 1, null, HorizontalAlignment.Center));
+				occlusionsTable.Cells.Add(new TableContentViewModel.Cell(4, 4, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomOrthoRestoWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomOrthoResto), 2, 1, null, HorizontalAlignment.Center));
 			}
 			else
 			{
 				// Without restoratives the restorative-only view is left out. Before and ortho
 				// each span 3 columns, at columns 0 and 3.
-				tableContentViewModel3.Cells.Add(new TableContentViewModel.Cell(0, 1, ConfigBase.Translation["SmileDesign.Report.Before.View"], 3, 1));
-				tableContentViewModel3.Cells.Add(new TableContentViewModel.Cell(0, 2, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopInitialWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopInitial), 3, 1, null, HorizontalAlignment.Center));
-				tableContentViewModel3.Cells.Add(new TableContentViewModel.Cell(0, 4, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomInitialWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomInitial), 3, 1, null, HorizontalAlignment.Center));
-				tableContentViewModel3.Cells.Add(new TableContentViewModel.Cell(3, 1, ConfigBase.Translation["SmileDesign.OrthoReport.Ortho.NoRestorations.View"], 3, 1));
-				tableContentViewModel3.Cells.Add(new TableContentViewModel.Cell(3, 2, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopOrthoRestoWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopOrthoResto), 3, 1, null, HorizontalAlignment.Center));
-				tableContentViewModel3.Cells.Add(new TableContentViewModel.Cell(3, 4, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomOrthoRestoWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomOrthoResto), 3, 1, null, HorizontalAlignment.Center));
+				occlusionsTable.Cells.Add(new TableContentViewModel.Cell(0, 1, ConfigBase.Translation["SmileDesign.Report.Before.View"], 3, 1));
+				occlusionsTable.Cells.Add(new TableContentViewModel.Cell(0, 2, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopInitialWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopInitial), 3, 1, null, HorizontalAlignment.Center));
+				occlusionsTable.Cells.Add(new TableContentViewModel.Cell(0, 4, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomInitialWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomInitial), 3, 1, null, HorizontalAlignment.Center));
+				occlusionsTable.Cells.Add(new TableContentViewModel.Cell(3, 1, ConfigBase.Translation["SmileDesign.OrthoReport.Ortho.NoRestorations.View"], 3, 1));
+				occlusionsTable.Cells.Add(new TableContentViewModel.Cell(3, 2, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopOrthoRestoWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsTopOrthoResto), 3, 1, null, HorizontalAlignment.Center));
+				occlusionsTable.Cells.Add(new TableContentViewModel.Cell(3, 4, ShowOcclusalColorMapPatientReport ? _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomOrthoRestoWithHeatMap) : _contentGenerator.GetImageSource(ReportResourceType.OcclusionsBottomOrthoResto), 3, 1, null, HorizontalAlignment.Center));
 			}
 			#endregion
 			// The legend spans all six columns in row 5. That row exists only under this same
 			// flag.
 			if (ShowOcclusalColorMapPatientReport)
 			{
-				DistanceToAntagonists control = GetDistanceToAntagonistsControl(IDistanceToAntagonistVisualizationMode.Scale);
-				tableContentViewModel3.Cells.Add(new TableContentViewModel.Cell(0, 5, control, 6, 1, null, HorizontalAlignment.Center));
+				DistanceToAntagonists occlusionsLegend = GetDistanceToAntagonistsControl(IDistanceToAntagonistVisualizationMode.Scale);
+				occlusionsTable.Cells.Add(new TableContentViewModel.Cell(0, 5, occlusionsLegend, 6, 1, null, HorizontalAlignment.Center));
 			}
-			PageViewModelOrthoOcclusions.Content = tableContentViewModel3;
+			occlusionsPage.Content = occlusionsTable;
 			pages.Add(new Page
 			{
-				DataContext = PageViewModelOrthoOcclusions
+				DataContext = occlusionsPage
 			});
 		}
 		#endregion
@@ -232,63 +232,63 @@ public partial class ReportPageViewModel : WizardStepBase
 		// added and no page number is used.
 		if (ContentListOrthoPatientReport.Any((PopupElement item) => item.Name == "SmileDesignOrthoReport.ToothMassLossMapVeneers" && item.IsChecked) && isRestorativesAvailable)
 		{
-			PageViewModel pageViewModel = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
+			PageViewModel veneersMassLossPage = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
 			// Starts from the struct's default and is filled by reference. Each tooth-mass-loss
 			// page fetches its own copy, so the veneers and crowns pages do not share values.
-			ToothReductionInformation toothReductionInformation = default(ToothReductionInformation);
-			GetToothReductionInformation(ref toothReductionInformation);
-			TableContentViewModel tableContentViewModel4 = new TableContentViewModel
+			ToothReductionInformation veneersReduction = default(ToothReductionInformation);
+			GetToothReductionInformation(ref veneersReduction);
+			TableContentViewModel veneersMassLossTable = new TableContentViewModel
 			{
 				Orientation = Orientation.Horizontal
 			};
 			// Columns 0–1 hold the restorative-only views and columns 2–3 the ortho views. Rows
 			// are: 0 header, 1 labels, 2 top map and 3 front map (each star 4), 4 legend, 5
 			// statistics title, 6 initial volume, 7 the two loss values.
-			tableContentViewModel4.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel4.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel4.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel4.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel4.AddRow();
-			tableContentViewModel4.AddRow();
-			tableContentViewModel4.AddRow(4.0, GridUnitType.Star);
-			tableContentViewModel4.AddRow(4.0, GridUnitType.Star);
-			tableContentViewModel4.AddRow();
-			tableContentViewModel4.AddRow();
-			tableContentViewModel4.AddRow();
-			tableContentViewModel4.AddRow();
-			tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(0, 0, ConfigBase.Translation["SmileDesign.OrthoReport.VirtualPreparationCutAwayPartForVeneerMap.Header"], 4, 1, typeof(H1)));
-			tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(0, 1, ConfigBase.Translation["SmileDesign.OrthoReport.VirtualPreparationCutAwayPartForResto.View"], 2, 1));
-			tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapTopInitialVeneers), 2, 1, null, HorizontalAlignment.Center));
-			tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(0, 3, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapFrontInitialVeneers), 2, 1, null, HorizontalAlignment.Center));
-			tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(2, 1, ConfigBase.Translation["SmileDesign.OrthoReport.VirtualPreparationCutAwayPartForOrtho.View"], 2, 1));
-			tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapTopOrthoRestoVeneers), 2, 1, null, HorizontalAlignment.Center));
-			tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(2, 3, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapFrontOrthoRestoVeneers), 2, 1, null, HorizontalAlignment.Center));
-			DistanceToAntagonists control2 = GetDistanceToAntagonistsControl(IDistanceToAntagonistVisualizationMode.Veneers);
-			tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(0, 4, control2, 4, 1, null, HorizontalAlignment.Center));
+			veneersMassLossTable.AddColumn(1.0, GridUnitType.Star);
+			veneersMassLossTable.AddColumn(1.0, GridUnitType.Star);
+			veneersMassLossTable.AddColumn(1.0, GridUnitType.Star);
+			veneersMassLossTable.AddColumn(1.0, GridUnitType.Star);
+			veneersMassLossTable.AddRow();
+			veneersMassLossTable.AddRow();
+			veneersMassLossTable.AddRow(4.0, GridUnitType.Star);
+			veneersMassLossTable.AddRow(4.0, GridUnitType.Star);
+			veneersMassLossTable.AddRow();
+			veneersMassLossTable.AddRow();
+			veneersMassLossTable.AddRow();
+			veneersMassLossTable.AddRow();
+			veneersMassLossTable.Cells.Add(new TableContentViewModel.Cell(0, 0, ConfigBase.Translation["SmileDesign.OrthoReport.VirtualPreparationCutAwayPartForVeneerMap.Header"], 4, 1, typeof(H1)));
+			veneersMassLossTable.Cells.Add(new TableContentViewModel.Cell(0, 1, ConfigBase.Translation["SmileDesign.OrthoReport.VirtualPreparationCutAwayPartForResto.View"], 2, 1));
+			veneersMassLossTable.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapTopInitialVeneers), 2, 1, null, HorizontalAlignment.Center));
+			veneersMassLossTable.Cells.Add(new TableContentViewModel.Cell(0, 3, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapFrontInitialVeneers), 2, 1, null, HorizontalAlignment.Center));
+			veneersMassLossTable.Cells.Add(new TableContentViewModel.Cell(2, 1, ConfigBase.Translation["SmileDesign.OrthoReport.VirtualPreparationCutAwayPartForOrtho.View"], 2, 1));
+			veneersMassLossTable.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapTopOrthoRestoVeneers), 2, 1, null, HorizontalAlignment.Center));
+			veneersMassLossTable.Cells.Add(new TableContentViewModel.Cell(2, 3, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapFrontOrthoRestoVeneers), 2, 1, null, HorizontalAlignment.Center));
+			DistanceToAntagonists veneersLegend = GetDistanceToAntagonistsControl(IDistanceToAntagonistVisualizationMode.Veneers);
+			veneersMassLossTable.Cells.Add(new TableContentViewModel.Cell(0, 4, veneersLegend, 4, 1, null, HorizontalAlignment.Center));
 			// Statistics need both the setting and at least one veneer. Otherwise rows 5–7 get no
 			// cells.
-			if (ShowTMLStatisticsPatientVeneers && toothReductionInformation.HasVeneers)
+			if (ShowTMLStatisticsPatientVeneers && veneersReduction.HasVeneers)
 			{
-				tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(0, 5, ConfigBase.Translation["SmileDesignView.Report.TMLTable.Header"], 4, 1));
-				tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(0, 6, ConfigBase.Translation["SmileDesignView.Report.InitialToothVolume"], 1, 1, typeof(TableHeaderText)));
-				tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(1, 6, toothReductionInformation.TotalInitialToothVolume.ToString("F0") + ConfigBase.Translation["SmileDesignView.Report.VolumeInmm"], 1, 1, typeof(TableDescriptionText)));
+				veneersMassLossTable.Cells.Add(new TableContentViewModel.Cell(0, 5, ConfigBase.Translation["SmileDesignView.Report.TMLTable.Header"], 4, 1));
+				veneersMassLossTable.Cells.Add(new TableContentViewModel.Cell(0, 6, ConfigBase.Translation["SmileDesignView.Report.InitialToothVolume"], 1, 1, typeof(TableHeaderText)));
+				veneersMassLossTable.Cells.Add(new TableContentViewModel.Cell(1, 6, veneersReduction.TotalInitialToothVolume.ToString("F0") + ConfigBase.Translation["SmileDesignView.Report.VolumeInmm"], 1, 1, typeof(TableDescriptionText)));
 				// Tooth-mass loss as a whole-number percentage of the initial tooth volume. For
 				// example, 50 mm³ removed from 600 mm³ gives 8.33, which prints as "8". When the
 				// initial volume is zero or negative the text is "0", which avoids dividing by
-				// zero. Note that arg11 holds the ortho value and arg21 the restorative one.
-				string arg11 = ((toothReductionInformation.TotalInitialToothVolume > 0.0) ? (toothReductionInformation.TotalTmlOrthoVeneers / toothReductionInformation.TotalInitialToothVolume * 100.0).ToString("F0") : "0");
-				string arg21 = ((toothReductionInformation.TotalInitialToothVolume > 0.0) ? (toothReductionInformation.TotalTmlRestoVeneers / toothReductionInformation.TotalInitialToothVolume * 100.0).ToString("F0") : "0");
+				// zero. Note that orthoVeneersLossPercent holds the ortho value and restoVeneersLossPercent the restorative one.
+				string orthoVeneersLossPercent = ((veneersReduction.TotalInitialToothVolume > 0.0) ? (veneersReduction.TotalTmlOrthoVeneers / veneersReduction.TotalInitialToothVolume * 100.0).ToString("F0") : "0");
+				string restoVeneersLossPercent = ((veneersReduction.TotalInitialToothVolume > 0.0) ? (veneersReduction.TotalTmlRestoVeneers / veneersReduction.TotalInitialToothVolume * 100.0).ToString("F0") : "0");
 				// Label and value pairs sit side by side in row 7: restorative-only in columns
 				// 0/1, ortho in columns 2/3.
-				tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(0, 7, ConfigBase.Translation["SmileDesignView.Report.RestorativeOnlyVeneers"], 1, 1, typeof(TableHeaderText)));
-				tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(1, 7, toothReductionInformation.TotalTmlRestoVeneers.ToString("F0") + ConfigBase.Translation["SmileDesignView.Report.VolumeInmm"] + " (" + arg21 + ConfigBase.Translation["SmileDesignView.Report.MassOfInitialTooth"] + ")", 1, 1, typeof(TableDescriptionText)));
-				tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(2, 7, ConfigBase.Translation["SmileDesignView.Report.TMLAfterOrthoVeneers"], 1, 1, typeof(TableHeaderText)));
-				tableContentViewModel4.Cells.Add(new TableContentViewModel.Cell(3, 7, toothReductionInformation.TotalTmlOrthoVeneers.ToString("F0") + ConfigBase.Translation["SmileDesignView.Report.VolumeInmm"] + " (" + arg11 + ConfigBase.Translation["SmileDesignView.Report.MassOfInitialTooth"] + ")", 1, 1, typeof(TableDescriptionText)));
+				veneersMassLossTable.Cells.Add(new TableContentViewModel.Cell(0, 7, ConfigBase.Translation["SmileDesignView.Report.RestorativeOnlyVeneers"], 1, 1, typeof(TableHeaderText)));
+				veneersMassLossTable.Cells.Add(new TableContentViewModel.Cell(1, 7, veneersReduction.TotalTmlRestoVeneers.ToString("F0") + ConfigBase.Translation["SmileDesignView.Report.VolumeInmm"] + " (" + restoVeneersLossPercent + ConfigBase.Translation["SmileDesignView.Report.MassOfInitialTooth"] + ")", 1, 1, typeof(TableDescriptionText)));
+				veneersMassLossTable.Cells.Add(new TableContentViewModel.Cell(2, 7, ConfigBase.Translation["SmileDesignView.Report.TMLAfterOrthoVeneers"], 1, 1, typeof(TableHeaderText)));
+				veneersMassLossTable.Cells.Add(new TableContentViewModel.Cell(3, 7, veneersReduction.TotalTmlOrthoVeneers.ToString("F0") + ConfigBase.Translation["SmileDesignView.Report.VolumeInmm"] + " (" + orthoVeneersLossPercent + ConfigBase.Translation["SmileDesignView.Report.MassOfInitialTooth"] + ")", 1, 1, typeof(TableDescriptionText)));
 			}
-			pageViewModel.Content = tableContentViewModel4;
+			veneersMassLossPage.Content = veneersMassLossTable;
 			pages.Add(new Page
 			{
-				DataContext = pageViewModel
+				DataContext = veneersMassLossPage
 			});
 		}
 		#endregion
@@ -297,146 +297,146 @@ public partial class ReportPageViewModel : WizardStepBase
 		// use a page number.
 		if (ContentListOrthoPatientReport.Any((PopupElement item) => item.Name == "SmileDesignOrthoReport.ToothMassLossMapCrowns" && item.IsChecked) && isRestorativesAvailable)
 		{
-			PageViewModel pageViewModel2 = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
-			ToothReductionInformation toothReductionInformation2 = default(ToothReductionInformation);
-			GetToothReductionInformation(ref toothReductionInformation2);
-			TableContentViewModel tableContentViewModel5 = new TableContentViewModel
+			PageViewModel crownsMassLossPage = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
+			ToothReductionInformation crownsReduction = default(ToothReductionInformation);
+			GetToothReductionInformation(ref crownsReduction);
+			TableContentViewModel crownsMassLossTable = new TableContentViewModel
 			{
 				Orientation = Orientation.Horizontal
 			};
 			// Same 4×8 layout as the veneers page: restorative-only in columns 0–1, ortho in 2–3,
 			// maps in rows 2–3, legend in row 4, statistics in rows 5–7.
-			tableContentViewModel5.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel5.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel5.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel5.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel5.AddRow();
-			tableContentViewModel5.AddRow();
-			tableContentViewModel5.AddRow(4.0, GridUnitType.Star);
-			tableContentViewModel5.AddRow(4.0, GridUnitType.Star);
-			tableContentViewModel5.AddRow();
-			tableContentViewModel5.AddRow();
-			tableContentViewModel5.AddRow();
-			tableContentViewModel5.AddRow();
-			tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(0, 0, ConfigBase.Translation["SmileDesign.OrthoReport.VirtualPreparationCutAwayPartForCrownMap.Header"], 4, 1, typeof(H1)));
-			tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(0, 1, ConfigBase.Translation["SmileDesign.OrthoReport.VirtualPreparationCutAwayPartForResto.View"], 2, 1));
-			tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapTopInitialCrowns), 2, 1, null, HorizontalAlignment.Center));
-			tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(0, 3, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapFrontInitialCrowns), 2, 1, null, HorizontalAlignment.Center));
-			tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(2, 1, ConfigBase.Translation["SmileDesign.OrthoReport.VirtualPreparationCutAwayPartForOrtho.View"], 2, 1));
-			tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapTopOrthoRestoCrowns), 2, 1, null, HorizontalAlignment.Center));
-			tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(2, 3, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapFrontOrthoRestoCrowns), 2, 1, null, HorizontalAlignment.Center));
-			DistanceToAntagonists control3 = GetDistanceToAntagonistsControl(IDistanceToAntagonistVisualizationMode.Veneers);
-			tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(0, 4, control3, 4, 1, null, HorizontalAlignment.Center));
+			crownsMassLossTable.AddColumn(1.0, GridUnitType.Star);
+			crownsMassLossTable.AddColumn(1.0, GridUnitType.Star);
+			crownsMassLossTable.AddColumn(1.0, GridUnitType.Star);
+			crownsMassLossTable.AddColumn(1.0, GridUnitType.Star);
+			crownsMassLossTable.AddRow();
+			crownsMassLossTable.AddRow();
+			crownsMassLossTable.AddRow(4.0, GridUnitType.Star);
+			crownsMassLossTable.AddRow(4.0, GridUnitType.Star);
+			crownsMassLossTable.AddRow();
+			crownsMassLossTable.AddRow();
+			crownsMassLossTable.AddRow();
+			crownsMassLossTable.AddRow();
+			crownsMassLossTable.Cells.Add(new TableContentViewModel.Cell(0, 0, ConfigBase.Translation["SmileDesign.OrthoReport.VirtualPreparationCutAwayPartForCrownMap.Header"], 4, 1, typeof(H1)));
+			crownsMassLossTable.Cells.Add(new TableContentViewModel.Cell(0, 1, ConfigBase.Translation["SmileDesign.OrthoReport.VirtualPreparationCutAwayPartForResto.View"], 2, 1));
+			crownsMassLossTable.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapTopInitialCrowns), 2, 1, null, HorizontalAlignment.Center));
+			crownsMassLossTable.Cells.Add(new TableContentViewModel.Cell(0, 3, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapFrontInitialCrowns), 2, 1, null, HorizontalAlignment.Center));
+			crownsMassLossTable.Cells.Add(new TableContentViewModel.Cell(2, 1, ConfigBase.Translation["SmileDesign.OrthoReport.VirtualPreparationCutAwayPartForOrtho.View"], 2, 1));
+			crownsMassLossTable.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapTopOrthoRestoCrowns), 2, 1, null, HorizontalAlignment.Center));
+			crownsMassLossTable.Cells.Add(new TableContentViewModel.Cell(2, 3, _contentGenerator.GetImageSource(ReportResourceType.TMLHeatMapFrontOrthoRestoCrowns), 2, 1, null, HorizontalAlignment.Center));
+			DistanceToAntagonists crownsPageLegend = GetDistanceToAntagonistsControl(IDistanceToAntagonistVisualizationMode.Veneers);
+			crownsMassLossTable.Cells.Add(new TableContentViewModel.Cell(0, 4, crownsPageLegend, 4, 1, null, HorizontalAlignment.Center));
 			// Statistics need both the setting and at least one crown. Otherwise rows 5–7 get no
 			// cells.
-			if (ShowTMLStatisticsPatientCrowns && toothReductionInformation2.HasCrowns)
+			if (ShowTMLStatisticsPatientCrowns && crownsReduction.HasCrowns)
 			{
-				tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(0, 5, ConfigBase.Translation["SmileDesignView.Report.TMLTable.Header"], 4, 1));
-				tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(0, 6, ConfigBase.Translation["SmileDesignView.Report.InitialToothVolume"], 1, 1, typeof(TableHeaderText)));
-				tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(1, 6, toothReductionInformation2.TotalInitialToothVolume.ToString("F0") + ConfigBase.Translation["SmileDesignView.Report.VolumeInmm"], 1, 1, typeof(TableDescriptionText)));
+				crownsMassLossTable.Cells.Add(new TableContentViewModel.Cell(0, 5, ConfigBase.Translation["SmileDesignView.Report.TMLTable.Header"], 4, 1));
+				crownsMassLossTable.Cells.Add(new TableContentViewModel.Cell(0, 6, ConfigBase.Translation["SmileDesignView.Report.InitialToothVolume"], 1, 1, typeof(TableHeaderText)));
+				crownsMassLossTable.Cells.Add(new TableContentViewModel.Cell(1, 6, crownsReduction.TotalInitialToothVolume.ToString("F0") + ConfigBase.Translation["SmileDesignView.Report.VolumeInmm"], 1, 1, typeof(TableDescriptionText)));
 				// Same percentage rule as on the veneers page: 50 of 600 prints as "8", and a
-				// non-positive initial volume gives "0". Here arg is the ortho value and arg2 the
+				// non-positive initial volume gives "0". Here orthoCrownsLossPercent is the ortho value and restoCrownsLossPercent the
 				// restorative one.
-				string arg = ((toothReductionInformation2.TotalInitialToothVolume > 0.0) ? (toothReductionInformation2.TotalTmlOrthoCrowns / toothReductionInformation2.TotalInitialToothVolume * 100.0).ToString("F0") : "0");
-				string arg2 = ((toothReductionInformation2.TotalInitialToothVolume > 0.0) ? (toothReductionInformation2.TotalTmlRestoCrowns / toothReductionInformation2.TotalInitialToothVolume * 100.0).ToString("F0") : "0");
-				tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(0, 7, ConfigBase.Translation["SmileDesignView.Report.RestorativeOnlyCrowns"], 1, 1, typeof(TableHeaderText)));
-				tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(1, 7, toothReductionInformation2.TotalTmlRestoCrowns.ToString("F0") + ConfigBase.Translation["SmileDesignView.Report.VolumeInmm"] + " (" + arg2 + ConfigBase.Translation["SmileDesignView.Report.MassOfInitialTooth"] + ")", 1, 1, typeof(TableDescriptionText)));
-				tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(2, 7, ConfigBase.Translation["SmileDesignView.Report.TMLAfterOrthoCrowns"], 1, 1, typeof(TableHeaderText)));
-				tableContentViewModel5.Cells.Add(new TableContentViewModel.Cell(3, 7, toothReductionInformation2.TotalTmlOrthoCrowns.ToString("F0") + ConfigBase.Translation["SmileDesignView.Report.VolumeInmm"] + " (" + arg + ConfigBase.Translation["SmileDesignView.Report.MassOfInitialTooth"] + ")", 1, 1, typeof(TableDescriptionText)));
+				string orthoCrownsLossPercent = ((crownsReduction.TotalInitialToothVolume > 0.0) ? (crownsReduction.TotalTmlOrthoCrowns / crownsReduction.TotalInitialToothVolume * 100.0).ToString("F0") : "0");
+				string restoCrownsLossPercent = ((crownsReduction.TotalInitialToothVolume > 0.0) ? (crownsReduction.TotalTmlRestoCrowns / crownsReduction.TotalInitialToothVolume * 100.0).ToString("F0") : "0");
+				crownsMassLossTable.Cells.Add(new TableContentViewModel.Cell(0, 7, ConfigBase.Translation["SmileDesignView.Report.RestorativeOnlyCrowns"], 1, 1, typeof(TableHeaderText)));
+				crownsMassLossTable.Cells.Add(new TableContentViewModel.Cell(1, 7, crownsReduction.TotalTmlRestoCrowns.ToString("F0") + ConfigBase.Translation["SmileDesignView.Report.VolumeInmm"] + " (" + restoCrownsLossPercent + ConfigBase.Translation["SmileDesignView.Report.MassOfInitialTooth"] + ")", 1, 1, typeof(TableDescriptionText)));
+				crownsMassLossTable.Cells.Add(new TableContentViewModel.Cell(2, 7, ConfigBase.Translation["SmileDesignView.Report.TMLAfterOrthoCrowns"], 1, 1, typeof(TableHeaderText)));
+				crownsMassLossTable.Cells.Add(new TableContentViewModel.Cell(3, 7, crownsReduction.TotalTmlOrthoCrowns.ToString("F0") + ConfigBase.Translation["SmileDesignView.Report.VolumeInmm"] + " (" + orthoCrownsLossPercent + ConfigBase.Translation["SmileDesignView.Report.MassOfInitialTooth"] + ")", 1, 1, typeof(TableDescriptionText)));
 			}
-			pageViewModel2.Content = tableContentViewModel5;
+			crownsMassLossPage.Content = crownsMassLossTable;
 			pages.Add(new Page
 			{
-				DataContext = pageViewModel2
+				DataContext = crownsMassLossPage
 			});
 		}
 		#endregion
 		#region ACTUAL SITUATION SCAN (ORTHO TREATMENT)
 		if (ContentListOrthoPatientReport.Any((PopupElement item) => item.Name == "SmileDesignOrthoReport.ActualSituationScan" && item.IsChecked))
 		{
-			PageViewModel pageViewModel3 = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
-			TableContentViewModel tableContentViewModel6 = new TableContentViewModel
+			PageViewModel actualSituationScanPage = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
+			TableContentViewModel actualSituationScanTable = new TableContentViewModel
 			{
 				Orientation = Orientation.Horizontal
 			};
 			// Three equal columns and two star rows under an auto header give a 3×2 grid of
 			// jaw-scan views.
-			tableContentViewModel6.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel6.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel6.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel6.AddRow();
-			tableContentViewModel6.AddRow(1.0, GridUnitType.Star);
-			tableContentViewModel6.AddRow(1.0, GridUnitType.Star);
-			tableContentViewModel6.Cells.Add(new TableContentViewModel.Cell(0, 0, ConfigBase.Translation["SmileDesign.Report.ActualSituationScan.Header"], 3, 1, typeof(H1)));
-			tableContentViewModel6.Cells.Add(new TableContentViewModel.Cell(0, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanLeft), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
-			tableContentViewModel6.Cells.Add(new TableContentViewModel.Cell(1, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanFront), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
-			tableContentViewModel6.Cells.Add(new TableContentViewModel.Cell(2, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanRight), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
-			tableContentViewModel6.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanFrontTop), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
-			tableContentViewModel6.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanFrontBottom), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
-			tableContentViewModel6.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.UpperJaw), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
-			pageViewModel3.Content = tableContentViewModel6;
+			actualSituationScanTable.AddColumn(1.0, GridUnitType.Star);
+			actualSituationScanTable.AddColumn(1.0, GridUnitType.Star);
+			actualSituationScanTable.AddColumn(1.0, GridUnitType.Star);
+			actualSituationScanTable.AddRow();
+			actualSituationScanTable.AddRow(1.0, GridUnitType.Star);
+			actualSituationScanTable.AddRow(1.0, GridUnitType.Star);
+			actualSituationScanTable.Cells.Add(new TableContentViewModel.Cell(0, 0, ConfigBase.Translation["SmileDesign.Report.ActualSituationScan.Header"], 3, 1, typeof(H1)));
+			actualSituationScanTable.Cells.Add(new TableContentViewModel.Cell(0, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanLeft), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
+			actualSituationScanTable.Cells.Add(new TableContentViewModel.Cell(1, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanFront), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
+			actualSituationScanTable.Cells.Add(new TableContentViewModel.Cell(2, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanRight), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
+			actualSituationScanTable.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanFrontTop), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
+			actualSituationScanTable.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanFrontBottom), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
+			actualSituationScanTable.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.UpperJaw), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
+			actualSituationScanPage.Content = actualSituationScanTable;
 			pages.Add(new Page
 			{
-				DataContext = pageViewModel3
+				DataContext = actualSituationScanPage
 			});
 		}
 		#endregion
 		#region AFTER TREATMENT SCAN (ORTHO TREATMENT)
 		if (ContentListOrthoPatientReport.Any((PopupElement item) => item.Name == "SmileDesignOrthoReport.AfterTreatmentScan" && item.IsChecked))
 		{
-			PageViewModel pageViewModel4 = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
-			TableContentViewModel tableContentViewModel7 = new TableContentViewModel
+			PageViewModel afterTreatmentScanPage = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
+			TableContentViewModel afterTreatmentScanTable = new TableContentViewModel
 			{
 				Orientation = Orientation.Horizontal
 			};
 			// Same 3×2 grid as the actual-situation scan, with each view drawn together with the
 			// initial model.
-			tableContentViewModel7.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel7.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel7.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel7.AddRow();
-			tableContentViewModel7.AddRow(1.0, GridUnitType.Star);
-			tableContentViewModel7.AddRow(1.0, GridUnitType.Star);
-			tableContentViewModel7.Cells.Add(new TableContentViewModel.Cell(0, 0, isRestorativesAvailable ? ConfigBase.Translation["SmileDesign.Report.AfterTreatmentScan.Header"] : ConfigBase.Translation["SmileDesign.Report.NoRestorations.AfterTreatmentScan.Header"], 3, 1, typeof(H1)));
-			tableContentViewModel7.Cells.Add(new TableContentViewModel.Cell(0, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelLeft), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
-			tableContentViewModel7.Cells.Add(new TableContentViewModel.Cell(1, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelFront), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
-			tableContentViewModel7.Cells.Add(new TableContentViewModel.Cell(2, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelRight), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
-			tableContentViewModel7.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelFrontTop), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
-			tableContentViewModel7.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelFrontBottom), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
-			tableContentViewModel7.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.UpperJawWithInitialModel), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
-			pageViewModel4.Content = tableContentViewModel7;
+			afterTreatmentScanTable.AddColumn(1.0, GridUnitType.Star);
+			afterTreatmentScanTable.AddColumn(1.0, GridUnitType.Star);
+			afterTreatmentScanTable.AddColumn(1.0, GridUnitType.Star);
+			afterTreatmentScanTable.AddRow();
+			afterTreatmentScanTable.AddRow(1.0, GridUnitType.Star);
+			afterTreatmentScanTable.AddRow(1.0, GridUnitType.Star);
+			afterTreatmentScanTable.Cells.Add(new TableContentViewModel.Cell(0, 0, isRestorativesAvailable ? ConfigBase.Translation["SmileDesign.Report.AfterTreatmentScan.Header"] : ConfigBase.Translation["SmileDesign.Report.NoRestorations.AfterTreatmentScan.Header"], 3, 1, typeof(H1)));
+			afterTreatmentScanTable.Cells.Add(new TableContentViewModel.Cell(0, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelLeft), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
+			afterTreatmentScanTable.Cells.Add(new TableContentViewModel.Cell(1, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelFront), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
+			afterTreatmentScanTable.Cells.Add(new TableContentViewModel.Cell(2, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelRight), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
+			afterTreatmentScanTable.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelFrontTop), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
+			afterTreatmentScanTable.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithInitialModelFrontBottom), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
+			afterTreatmentScanTable.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.UpperJawWithInitialModel), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
+			afterTreatmentScanPage.Content = afterTreatmentScanTable;
 			pages.Add(new Page
 			{
-				DataContext = pageViewModel4
+				DataContext = afterTreatmentScanPage
 			});
 		}
 		#endregion
 		#region AFTER ALIGNMENT TREATMENT SCAN (ORTHO TREATMENT)
 		if (ContentListOrthoPatientReport.Any((PopupElement item) => item.Name == "SmileDesignOrthoReport.AfterAlignmentTreatmentScan" && item.IsChecked))
 		{
-			PageViewModel pageViewModel5 = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
-			TableContentViewModel tableContentViewModel8 = new TableContentViewModel
+			PageViewModel afterAlignmentScanPage = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
+			TableContentViewModel afterAlignmentScanTable = new TableContentViewModel
 			{
 				Orientation = Orientation.Horizontal
 			};
 			// Same 3×2 grid, with each view drawn together with the aligned model.
-			tableContentViewModel8.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel8.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel8.AddColumn(1.0, GridUnitType.Star);
-			tableContentViewModel8.AddRow();
-			tableContentViewModel8.AddRow(1.0, GridUnitType.Star);
-			tableContentViewModel8.AddRow(1.0, GridUnitType.Star);
-			tableContentViewModel8.Cells.Add(new TableContentViewModel.Cell(0, 0, isRestorativesAvailable ? ConfigBase.Translation["SmileDesign.Report.AlignedRestorationsVariousViews.Header"] : ConfigBase.Translation["SmileDesign.Report.NoRestorations.AlignedRestorationsVariousViews.Header"], 3, 1, typeof(H1)));
-			tableContentViewModel8.Cells.Add(new TableContentViewModel.Cell(0, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelLeft), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
-			tableContentViewModel8.Cells.Add(new TableContentViewModel.Cell(1, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelFront), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
-			tableContentViewModel8.Cells.Add(new TableContentViewModel.Cell(2, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelRight), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
-			tableContentViewModel8.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelFrontTop), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
-			tableContentViewModel8.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelFrontBottom), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
-			tableContentViewModel8.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.UpperJawWithAlignedModel), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
-			pageViewModel5.Content = tableContentViewModel8;
+			afterAlignmentScanTable.AddColumn(1.0, GridUnitType.Star);
+			afterAlignmentScanTable.AddColumn(1.0, GridUnitType.Star);
+			afterAlignmentScanTable.AddColumn(1.0, GridUnitType.Star);
+			afterAlignmentScanTable.AddRow();
+			afterAlignmentScanTable.AddRow(1.0, GridUnitType.Star);
+			afterAlignmentScanTable.AddRow(1.0, GridUnitType.Star);
+			afterAlignmentScanTable.Cells.Add(new TableContentViewModel.Cell(0, 0, isRestorativesAvailable ? ConfigBase.Translation["SmileDesign.Report.AlignedRestorationsVariousViews.Header"] : ConfigBase.Translation["SmileDesign.Report.NoRestorations.AlignedRestorationsVariousViews.Header"], 3, 1, typeof(H1)));
+			afterAlignmentScanTable.Cells.Add(new TableContentViewModel.Cell(0, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelLeft), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
+			afterAlignmentScanTable.Cells.Add(new TableContentViewModel.Cell(1, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelFront), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
+			afterAlignmentScanTable.Cells.Add(new TableContentViewModel.Cell(2, 1, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelRight), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
+			afterAlignmentScanTable.Cells.Add(new TableContentViewModel.Cell(0, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelFrontTop), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
+			afterAlignmentScanTable.Cells.Add(new TableContentViewModel.Cell(1, 2, _contentGenerator.GetImageSource(ReportResourceType.JawScanWithAlignedModelFrontBottom), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
+			afterAlignmentScanTable.Cells.Add(new TableContentViewModel.Cell(2, 2, _contentGenerator.GetImageSource(ReportResourceType.UpperJawWithAlignedModel), 0, 0, null, HorizontalAlignment.Center, VerticalAlignment.Center));
+			afterAlignmentScanPage.Content = afterAlignmentScanTable;
 			pages.Add(new Page
 			{
-				DataContext = pageViewModel5
+				DataContext = afterAlignmentScanPage
 			});
 		}
 		#endregion
@@ -444,8 +444,8 @@ public partial class ReportPageViewModel : WizardStepBase
 
 		if (ContentListOrthoPatientReport.Any(item => item.Name == "SmileDesignOrthoReport.BeforeAndAfterWithModel" && item.IsChecked))
 		{
-			PageViewModel pageViewModel6 = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
-			pageViewModel6.Content = new BeforeAfterWithModelContentViewModel
+			PageViewModel beforeAfterPage = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
+			beforeAfterPage.Content = new BeforeAfterWithModelContentViewModel
 			{
 				HeaderText = (isRestorativesAvailable ? ConfigBase.Translation["SmileDesign.Report.BeforeAndAfterWithAlignedModel.Header"] : ConfigBase.Translation["SmileDesign.Report.NoRestorations.BeforeAndAfterWithAlignedModel.Header"]),
 				After = _contentGenerator.GetImageSource(ReportResourceType.Preview),
@@ -460,7 +460,7 @@ public partial class ReportPageViewModel : WizardStepBase
 			};
 			pages.Add(new Page
 			{
-				DataContext = pageViewModel6
+				DataContext = beforeAfterPage
 			});
 		}
 		#endregion
@@ -472,24 +472,24 @@ public partial class ReportPageViewModel : WizardStepBase
 			// screenshots, a ticked box still adds no page.
 			foreach (ScreenshotItemInformation screenshotItem in GetSmileCreatorScreenshotsForExport())
 			{
-				PageViewModel pageViewModel7 = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
-				TableContentViewModel tableContentViewModel9 = new TableContentViewModel
+				PageViewModel screenshotPage = CreatePageViewModel(++row, _reportType3, needsFullExaggerationIntro: false);
+				TableContentViewModel screenshotTable = new TableContentViewModel
 				{
 					Orientation = Orientation.Horizontal
 				};
 				// One column; row 0 is the header, row 1 the user caption, and the star row 2 the
 				// image.
-				tableContentViewModel9.AddColumn(1.0, GridUnitType.Star);
-				tableContentViewModel9.AddRow();
-				tableContentViewModel9.AddRow();
-				tableContentViewModel9.AddRow(1.0, GridUnitType.Star);
-				tableContentViewModel9.Cells.Add(new TableContentViewModel.Cell(0, 0, ConfigBase.Translation["SmileDesign.Report.Screenshots.Header"], 0, 0, typeof(H1)));
-				tableContentViewModel9.Cells.Add(new TableContentViewModel.Cell(0, 1, screenshotItem.UserDefinedCommentForCaption, 1, 1));
-				tableContentViewModel9.Cells.Add(new TableContentViewModel.Cell(0, 2, ImageHelper.ConvertToWpfImage(screenshotItem.ScreenshotData), 0, 0, null, HorizontalAlignment.Center));
-				pageViewModel7.Content = tableContentViewModel9;
+				screenshotTable.AddColumn(1.0, GridUnitType.Star);
+				screenshotTable.AddRow();
+				screenshotTable.AddRow();
+				screenshotTable.AddRow(1.0, GridUnitType.Star);
+				screenshotTable.Cells.Add(new TableContentViewModel.Cell(0, 0, ConfigBase.Translation["SmileDesign.Report.Screenshots.Header"], 0, 0, typeof(H1)));
+				screenshotTable.Cells.Add(new TableContentViewModel.Cell(0, 1, screenshotItem.UserDefinedCommentForCaption, 1, 1));
+				screenshotTable.Cells.Add(new TableContentViewModel.Cell(0, 2, ImageHelper.ConvertToWpfImage(screenshotItem.ScreenshotData), 0, 0, null, HorizontalAlignment.Center));
+				screenshotPage.Content = screenshotTable;
 				pages.Add(new Page
 				{
-					DataContext = pageViewModel7
+					DataContext = screenshotPage
 				});
 			}
 		}
