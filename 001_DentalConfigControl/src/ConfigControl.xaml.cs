@@ -243,6 +243,8 @@ namespace DentalConfigControl
                         rowDefinition.Height = GridLength.Auto;
                         workingGrid.RowDefinitions.Add(rowDefinition);
                         rowInWokingGrid++;
+                        if (ReferenceEquals(workingGrid, settingsGrid))
+                            rowInSettingsGrid++;
                     }
 
 
