@@ -32,6 +32,8 @@ namespace ZendeNo.InterOp._FENDELOR
 
         static App()
         {
+            DebuggerIsPresent = (Debugger.IsAttached || IsDebuggerPresent())
+                                && !Environment.CommandLine.Contains("-errorReportDebug");
             // "-noErrorReport" always wins, even when "-errorReportDebug" is also on the command
             // line.
             ErrorReportingExceptionHandlingActive = (!DebuggerIsPresent
@@ -41,8 +43,6 @@ namespace ZendeNo.InterOp._FENDELOR
             ErrorReportingThrowTraceAsException = (!DebuggerIsPresent || Environment.CommandLine.Contains("-errorReportDebug"))
                                                   && !Environment.CommandLine.Contains("-noErrorReport")
                                                   && !Environment.CommandLine.Contains("-noTraceAsDebugException");
-            DebuggerIsPresent = (Debugger.IsAttached || IsDebuggerPresent())
-                                && !Environment.CommandLine.Contains("-errorReportDebug");
         }
 
         /// <summary>
