@@ -48,6 +48,7 @@ public class WcfTests
         Assert.Equal(("TcpName", CoreWCF.SecurityMode.None, 4 * 1024 * 1024), (binding.Name, binding.Security.Mode, binding.MaxBufferSize));
         Assert.Equal((typeof(ITestContract), new Uri("net.tcp://localhost:8123/Connector/Transfer")), (endpoint.Contract, endpoint.Address));
         Assert.Contains(new Uri("http://localhost:8124/Connector/Transfer"), Assert.Single(builder.Hosts).BaseAddresses);
+        Assert.False(builder.Services[typeof(TestService)].DebugBehavior.IncludeExceptionDetailInFaults);
         Assert.Equal((8123, Environment.ProcessId, WcfBindingType.NetTcp), (storage.Info.ServicePort, storage.Info.ProcessId, storage.Info.BindingType));
 
         var pipeBuilder = new ServiceBuilder();

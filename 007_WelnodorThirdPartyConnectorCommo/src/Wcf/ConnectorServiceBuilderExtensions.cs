@@ -22,8 +22,8 @@ public static class ConnectorServiceBuilderExtensions
         var metaDataPort = GetMetaDataHttpPort(config);
         serviceBuilder.AddService<TService>(options =>
         {
-            // Enable diagnostics metadata to be transported in faults. This will add details for thrown exceptions.
-            options.DebugBehavior.IncludeExceptionDetailInFaults = true;
+            // Transport diagnostics metadata in faults only while a debugger is attached. This adds details for thrown exceptions.
+            options.DebugBehavior.IncludeExceptionDetailInFaults = Debugger.IsAttached;
             options.BaseAddresses.Add(
                 ThirdPartyConnectorConfig.CreateServiceAddress(
                     wcfServiceNamingConfiguration.EndpointName,

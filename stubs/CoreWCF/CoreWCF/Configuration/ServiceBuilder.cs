@@ -10,6 +10,8 @@ namespace CoreWCF.Configuration
 
         public List<ServiceHostBase> Hosts { get; } = new();
 
+        public IReadOnlyDictionary<Type, ServiceOptions> Services => _services;
+
         public IServiceBuilder AddService<TService>(Action<ServiceOptions> configure) where TService : class
         {
             var options = new ServiceOptions();
