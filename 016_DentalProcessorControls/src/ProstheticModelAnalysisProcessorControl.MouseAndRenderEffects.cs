@@ -549,10 +549,9 @@ namespace DentalProcessorControls
 							plane => Math.Abs(cMouseRay.Direction.Dot(plane.Normal))).First();
 					}
 
-					// The old ray is the one stored on mouse down and is not refreshed while
-					// moving. The change is therefore measured from where the drag started, not
-					// from the previous move. If either ray misses the base plane, the limit stays
-					// unchanged for this move.
+					// The old ray is the one stored on mouse down or on the last move that
+					// shifted the limit, so each move shifts the limit by the change since then.
+					// If either ray misses the base plane, the limit stays unchanged for this move.
 					if (m_MouseRayOnLastUpdate.Value.Intersect(cBasePlane, ref v3MouseRayIntersectionOldPoint)
 						&& cMouseRay.Intersect(cBasePlane, ref v3MouseRayIntersectionNewPoint)
 						)
@@ -561,15 +560,16 @@ namespace DentalProcessorControls
 							- cLabialSurfaceLimitPlaneWithoutAlignment.distanceTo(v3MouseRayIntersectionOldPoint);
 
 						Vec3 newLabialSurfaceLimitPlaneOffset = cLabialSurfaceLimitPlaneWithoutAlignment.Normal * dAngle;
+						m_MouseRayOnLastUpdate = cMouseRay;
 
 						if (tabLabialSurfacesLimitUpperJaw.IsSelected)
 						{
-							m_Data.LabialSurfacesLimitUpperJaw = new CPlane(cLabialSurfaceLimit.AxisDirection, dAngle);
+							m_Data.LabialSurfacesLimitUpperJaw = new CPlane(cLabialSurfaceLimit.AxisDirection, cLabialSurfaceLimit.Location + newLabialSurfaceLimitPlaneOffset);
 							this.m_Visualization.CreateOrUpdateLabialSurfaceLimitWhileModelAnalysisIsActive(true);
 						}
 						else if (tabLabialSurfacesLimitLowerJaw.IsSelected)
 						{
-							m_Data.LabialSurfacesLimitLowerJaw = new CPlane(cLabialSurfaceLimit.AxisDirection, dAngle);
+							m_Data.LabialSurfacesLimitLowerJaw = new CPlane(cLabialSurfaceLimit.AxisDirection, cLabialSurfaceLimit.Location + newLabialSurfaceLimitPlaneOffset);
 							this.m_Visualization.CreateOrUpdateLabialSurfaceLimitWhileModelAnalysisIsActive(false);
 						}
 					}
