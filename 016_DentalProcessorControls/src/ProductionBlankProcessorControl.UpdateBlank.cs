@@ -590,20 +590,21 @@ public partial class ProductionBlankProcessorControl : IProcessorControl, ICompo
 
                                         // A requested slot is kept only if the resolved descriptor
                                         // contains it, by reference or by ID. Otherwise the slot
-                                        // is looked up again in this order: the old blank's
-                                        // "BlankSlotId" in the descriptor's own slots, then the
+                                        // is looked up again in this order: the requested slot's ID
+                                        // (the old blank's "BlankSlotId" unless reloading from the
+                                        // library view) in the descriptor's own slots, then the
                                         // same ID in other holder configurations, then the default
                                         // slot of the first configuration that has a support
                                         // connector (named or with a positive size), has slots,
                                         // and is not a premill abutment.
                                         if (forcedSlot == null || (!materialBlockTypeDescriptor.Slots.Contains(forcedSlot) && !materialBlockTypeDescriptor.Slots.Any(s => s.ID == forcedSlot.ID)))
                                         {
-                                            forcedSlot = null;
                                             oldSlotId = forcedSlot?.ID;
                                             if (forcedSlot != null)
                                             {
                                                 oldSlotName = forcedSlot.ID;
                                             }
+                                            forcedSlot = null;
                                             if (existingBlank != null && !reloadCurrentColorAndSlotFromLibraryView)
                                             {
                                                 oldSlotId = existingBlank.GetMeshData_String("BlankSlotId");
