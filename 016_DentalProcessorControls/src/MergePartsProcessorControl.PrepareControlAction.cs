@@ -357,7 +357,7 @@ namespace DentalProcessorControls
             }
 
             //Check for thimble crowns without virtual gingiva
-            var teethVoidVirtualGingiva = m_processor.ApplicableTeeth.Where(t => ThimbleCrownSelectNextStepProcessorControl.ThimbleCrownTypes.Contains(t.ReconstructionType)).ToList();
+            var teethVoidVirtualGingiva = m_processor.ApplicableTeeth.Where(t => ThimbleCrownSelectNextStepProcessorControl.ThimbleCrownTypes.Contains(t.ReconstructionType) && t[ToothPartType.VirtualGingiva] == null).ToList();
             // Thimble crowns need virtual gingiva, except in the abutment-like-substructures-only
             // mode.
             if (teethVoidVirtualGingiva.Count > 0 && m_processor.MergeSubstructuresLikeAbutmentsOnlyCase != true)
