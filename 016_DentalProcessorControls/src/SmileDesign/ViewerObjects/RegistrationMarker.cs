@@ -200,11 +200,11 @@ namespace DentalProcessorControls.SmileDesign.ViewerObjects
             {
                 if (ReferenceEquals(vo, speStripeMarker.MarkerObject))
                 {
-                    return false;
+                    return true;
                 }
             }
 
-            return true;
+            return false;
         }
 
         internal bool CheckMarkersCount(int count)

@@ -1,0 +1,22 @@
+using DentalBaseDotNet;
+using DentalData;
+using DentalData.SmileDesign;
+using DentalProcessorControls.SmileDesign.ViewerObjects;
+
+namespace DentalProcessorControls.Tests
+{
+    public class RegistrationMarkerTests
+    {
+        [Fact]
+        public void IsMarkerExists_IsTrueOnlyForTheObjectOfAMarker()
+        {
+            var scene = new Scene();
+            var markers = new RegistrationMarker();
+            var marker = new SphereMarker(scene, new Vec3(0, 0, 0), System.Drawing.Color.Red);
+            markers.AddMarker(marker);
+
+            Assert.True(markers.IsMarkerExists(marker.MarkerObject));
+            Assert.False(markers.IsMarkerExists(new ViewerObject()));
+        }
+    }
+}
