@@ -190,8 +190,8 @@ namespace DentalProcessorControls
 					}
 				}
 			}
-			// This step, too, runs only in Max mode.
-			if (tabTuberculumAlveolareMandibulae.IsSelected && Mode == ProstheticModelAnalysisData.ModelAnalyseType.Max)
+			// This step runs only in Mand mode.
+			if (tabTuberculumAlveolareMandibulae.IsSelected && Mode == ProstheticModelAnalysisData.ModelAnalyseType.Mand)
 			{
 				if (!m_IsMouseDownOn)
 				{
