@@ -69,7 +69,7 @@ namespace DentalProcessorControls
          return closing;
       }
 
-      private async void UndoManualRegistrationOfSelectedRegistrationObject(Jaw jaw, Scene scene, DicomRegistrationInformation regInfo, DicomScan dicomObject)
+      private async Task UndoManualRegistrationOfSelectedRegistrationObject(Jaw jaw, Scene scene, DicomRegistrationInformation regInfo, DicomScan dicomObject)
       {
          if (m_processor == null || jaw == null || scene == null || regInfo == null || m_processor.SelectedRegistrationToothPart == null || dicomObject == null) return;
 
@@ -258,9 +258,8 @@ namespace DentalProcessorControls
                   return;
                }
 
-               // This async void call is not awaited, so it runs alongside the restore below; it
-               // may still be waiting on the pause loop when the restore starts.
-               UndoManualRegistrationOfSelectedRegistrationObject(((IProcessorControl)this).GetJaw(), GetScene(), RegInfo, DicomObject);
+               // Awaited, so the manual step is undone (after any pause) before the restore below.
+               await UndoManualRegistrationOfSelectedRegistrationObject(((IProcessorControl)this).GetJaw(), GetScene(), RegInfo, DicomObject);
             }
 
             // The inverse is taken before the restore, since the restore may change the best-fit
