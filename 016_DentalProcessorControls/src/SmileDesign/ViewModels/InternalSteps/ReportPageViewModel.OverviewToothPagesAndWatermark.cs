@@ -133,12 +133,18 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
                 OrthoMoveableToothMode orthoMoveableToothModeFromToothParameters = DataManager.GetCurrentOrthoMoveableToothModeFromToothParameters(tooth);
                 // A null answer counts as not moved.
                 bool hasBeenMoved = DataManager.HasOrthoToothBeenMoved(tooth) ?? false;
-                // Moved takes priority over overlay mode. Only overlay teeth that have not moved
-                // get the not-movable patient colour.
+                // Moved takes priority over overlay and not-movable mode. Only overlay teeth that
+                // have not moved get the not-movable patient colour, and only not-movable ones
+                // that have not moved get the not-movable aligner colour.
                 if (orthoMoveableToothModeFromToothParameters == OrthoMoveableToothMode.OVERLAY_MODE && !hasBeenMoved)
                 {
                     toothSelectionControlCompact.SetToothRecolorBrush(tooth.ToothNumber, notMovablePatientBrush);
                     hasNotMovablePatientLegend = true;
+                }
+                else if (orthoMoveableToothModeFromToothParameters == OrthoMoveableToothMode.NotMoveable && !hasBeenMoved)
+                {
+                    toothSelectionControlCompact.SetToothRecolorBrush(tooth.ToothNumber, notMovableInvisalignBrush);
+                    hasNotMovableInvisalignLegend = true;
                 }
                 else if (hasBeenMoved)
                 {
