@@ -336,12 +336,12 @@ namespace DentalProcessorControls.SurgicalGuide
                     FinishEditLayerNameFromTheList_Click(GuidesDataGrid, null);
                     break;
                 case System.Windows.Input.Key.Escape:
+                    // Cancelling moves focus away, which fires LostFocus; this flag, set first,
+                    // makes that one call skip the duplicate check.
+                    _isCommitted = false;
                     // The binding updates only on LostFocus, so the typed text has not reached the
                     // layer yet, and cancelling drops it.
                     GuidesDataGrid.CancelEdit();
-                    // Cancelling moves focus away, which fires LostFocus; this flag makes that one
-                    // call skip the duplicate check.
-                    _isCommitted = false;
                     break;
                 default:
                     break;
