@@ -426,8 +426,8 @@ namespace DentalProcessorControls
                 lock (_threadSyncObject)
                 {
                     _current.Dispose();
+                    _current = null;
                 }
-                _current = null;
             }
             Bitmap imgToDisplay = null;
 
