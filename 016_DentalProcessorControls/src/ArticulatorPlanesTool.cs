@@ -773,10 +773,11 @@ namespace DentalProcessorControls
                 {
                     // The saved plane matrix is combined with the inverse of the tooth part's
                     // MatrixToWorld recorded at save time under
-                    // ExtraArtiPlaneFor2DImageBasedAlignmentInitialMatrixToWorld; matInv is
+                    // ExtraArtiPlaneFor2DImageBasedAlignmentInitialMatrixToWorld and with the
+                    // part's current MatrixToWorld, so the plane follows the part; matInv is
                     // inverted here. A zero value in either key skips the part, since a zero
                     // matrix cannot be inverted.
-                    extraArtiPlaneFor2DImageBasedAlignmentMatrixToWorld = mat * matInv.Inverse();
+                    extraArtiPlaneFor2DImageBasedAlignmentMatrixToWorld = mat * matInv.Inverse() * tp.MatrixToWorld;
 
                     return true;
                 }
