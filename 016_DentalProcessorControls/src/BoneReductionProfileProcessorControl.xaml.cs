@@ -264,9 +264,9 @@ namespace DentalProcessorControls
                     ShowEmbeddedNextStepControl = true;
                     ClearMasksFromImplantPlanningData();
                     UpdateToothPartVisibilities();
+                    m_processor.UserDecidedToDoBoneReduction = false;
                 }
 
-                m_processor.UserDecidedToDoBoneReduction = false;
                 return false;
             }
             else
