@@ -316,22 +316,28 @@ namespace DentalProcessorControls
                         if (SelectionBrushCheck)
                         {
                             // The brush-selected feature labels are placed in a static field for
-                            // the length of the merged run and reset to 0 afterwards. If the
-                            // awaited call throws, the reset is skipped and the labels remain set.
+                            // the length of the merged run and reset to 0 afterwards, also when
+                            // the awaited call throws.
                             AdaptToGingiva.m_IgnoredFeatureLabels = OcclusionsSelectionWithBrush.GetBrushSelectionFeatureLabelMarker();
                         }
 
-                        await this.AsyncAwaitHelper.callFuncAsync(delegate
+                        try
                         {
-                            IProcessor.RunOnObjects<ToothPart>(mergedParts, o => LaunchAdaptToGingivaForMerged(o as ToothPart));
-                        });
+                            await this.AsyncAwaitHelper.callFuncAsync(delegate
+                            {
+                                IProcessor.RunOnObjects<ToothPart>(mergedParts, o => LaunchAdaptToGingivaForMerged(o as ToothPart));
+                            });
 
-                        success = true;
-                        if (SelectionBrushCheck)
-                        {
-                            _SelectionWithBrush.Revisualize(ToothPartsToBrush());
+                            success = true;
+                            if (SelectionBrushCheck)
+                            {
+                                _SelectionWithBrush.Revisualize(ToothPartsToBrush());
+                            }
                         }
-                        AdaptToGingiva.m_IgnoredFeatureLabels = 0;
+                        finally
+                        {
+                            AdaptToGingiva.m_IgnoredFeatureLabels = 0;
+                        }
                     }
                 }
                 else
