@@ -267,10 +267,10 @@ namespace DentalProcessorControls
                                 x.SetMeshData_Int("AdaptGingivaToAllowInsertionOfPossibleThimbleCrownPartsDone", 1);
                                 x.Backup_StoreData(true);
                             } catch (Exception) {
-                                // Undo is attempted only when a backup ID is found. The
-                                // exception, including a user break, is always rethrown to the
-                                // caller.
-                                if (x.Backup_FindBackupID() >= 0) {
+                                // Undo runs when the part's state is no longer a stored backup,
+                                // that is, when the adaptation changed it. The exception,
+                                // including a user break, is always rethrown to the caller.
+                                if (x.Backup_FindBackupID() < 0) {
                                     x.Backup_Undo();
                                 }
                                 throw;

@@ -685,13 +685,23 @@ namespace DentalProcessorControls
 				if (x.PartType != ToothPartType.GingivaPartLower && x.PartType != ToothPartType.GumPartUpper)
 					continue;
 				x.Backup_StoreData(true);
-				RetVal res = FreeformVirtualWaxUpBaseProcessor.AdaptGingivaToAllowInsertionOfPossibleThimbleCrownParts(x, aw.WatchDog);
-				if (aw.WatchDog.CancellationPending)
-					throw new UserBreakException();
-				if (res != RetVal.Unchanged || x.Backup_FindBackupID() < 0)
-					alreadyUpdated.Add(x);
-				x.SetMeshData_Int("AdaptGingivaToAllowInsertionOfPossibleThimbleCrownPartsDone", 1);
-				x.Backup_StoreData(true);
+				try
+				{
+					RetVal res = FreeformVirtualWaxUpBaseProcessor.AdaptGingivaToAllowInsertionOfPossibleThimbleCrownParts(x, aw.WatchDog);
+					if (aw.WatchDog.CancellationPending)
+						throw new UserBreakException();
+					if (res != RetVal.Unchanged || x.Backup_FindBackupID() < 0)
+						alreadyUpdated.Add(x);
+					x.SetMeshData_Int("AdaptGingivaToAllowInsertionOfPossibleThimbleCrownPartsDone", 1);
+					x.Backup_StoreData(true);
+				}
+				catch (Exception)
+				{
+					// A part the failed or cancelled adaptation changed goes back to its backup.
+					if (x.Backup_FindBackupID() < 0)
+						x.Backup_Undo();
+					throw;
+				}
 			}
 			return alreadyUpdated;
 		}

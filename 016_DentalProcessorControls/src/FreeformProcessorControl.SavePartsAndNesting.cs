@@ -119,10 +119,11 @@ namespace DentalProcessorControls
                                 }
                                 catch (Exception)
                                 {
-                                    // Undo runs only when Backup_FindBackupID() is not below zero. The
+                                    // Undo runs when Backup_FindBackupID() is below zero, that is,
+                                    // when the adaptation changed the part since its backup. The
                                     // exception is then rethrown, so cancellation reaches the
                                     // outer catch as a user break.
-                                    if (p.Backup_FindBackupID() >= 0)
+                                    if (p.Backup_FindBackupID() < 0)
                                         p.Backup_Undo();
                                     throw;
                                 }
