@@ -375,9 +375,9 @@ namespace DentalProcessorControls.ImplantPlanning
          if (CurrentPlaneObject != null && !SetByPoints && customRotationWidget.Count > 0)
          {
             CurrentPlaneObject.AxisMesial =
-               (CurrentPlaneObject.GetCenter() - customRotationWidget[0].GetCenter()).GetNormalized();
-            CurrentPlaneObject.AxisOcclusal = (CurrentPlaneObject.GetCenter() - customRotationWidget[0].GetCenter())
-               .Cross(CurrentPlaneObject.GetCenter() - customRotationWidget[2].GetCenter()).GetNormalized();
+               (CurrentPlaneObject.GetCenter() - customRotationWidget[2].GetCenter()).GetNormalized();
+            CurrentPlaneObject.AxisOcclusal = (CurrentPlaneObject.GetCenter() - customRotationWidget[2].GetCenter())
+               .Cross(CurrentPlaneObject.GetCenter() - customRotationWidget[0].GetCenter()).GetNormalized();
          }
 
          if (OcclusalTranslationWidgetHelper != null)
