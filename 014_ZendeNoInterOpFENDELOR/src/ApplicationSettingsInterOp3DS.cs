@@ -141,9 +141,9 @@ namespace ZendeNo.InterOp._FENDELOR
                 if (IsBuildWithoutBuildSystem)
                     return "_(PROTOTYPE_VERSION_BUILD)_";
                 if (IsBuildFromReleaseBranch)
-                    return "welnodor_REVIEW_VERSION!_(build)_";
-                if (IsBuildFromTestBranch)
                     return "_(RELEASED_VERSION_BUILD)_";
+                if (IsBuildFromTestBranch)
+                    return "welnodor_REVIEW_VERSION!_(build)_";
                 return "_(BRANCH_VERSION_BUILD_requires_clean_run_after_build!)_";
             }
         }

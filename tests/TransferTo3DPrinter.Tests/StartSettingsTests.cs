@@ -67,6 +67,23 @@ public sealed class StartSettingsTests : IDisposable
         Assert.Equal("Krone", Config.Translation["Crown_part_type_name"]);
     }
 
+    [Fact]
+    public void VersionTag_MarksReleaseBranchBuildsReleasedAndTestBranchBuildsReview()
+    {
+        var settings = new ApplicationSettingsInterOp3DS();
+        try
+        {
+            BuildInfo.BuildSystemString = "Type: welnodor-AB12v3m2-rel";
+            Assert.Equal("_(RELEASED_VERSION_BUILD)_", settings.InternalOrPrototypeVersionTagDefault);
+            BuildInfo.BuildSystemString = "Type: generic-rev_12";
+            Assert.Equal("welnodor_REVIEW_VERSION!_(build)_", settings.InternalOrPrototypeVersionTagDefault);
+        }
+        finally
+        {
+            BuildInfo.BuildSystemString = null;
+        }
+    }
+
     public void Dispose()
     {
         Config.Translation = _translation;
