@@ -199,6 +199,12 @@ namespace DentalConfigControl
                             workingGrid = expander.Content as Grid;
                         }
                     }
+                    // Each further setting of a replacement takes a row below the replaced one, so
+                    // the rows after it move down by one.
+                    if (insertAtRow.HasValue && insertAtRow.Value != rowInSettingsGrid && (ReferenceEquals(workingGrid, settingsGrid) || controlTobeInserted != null))
+                        foreach (UIElement child in settingsGrid.Children)
+                            if (Grid.GetRow(child) >= rowInSettingsGrid)
+                                Grid.SetRow(child, Grid.GetRow(child) + 1);
                     if (controlTobeInserted != null)
                     {
                         Grid grid = new Grid();
@@ -334,9 +340,9 @@ namespace DentalConfigControl
                     }
 
                     l.MouseRightButtonDown += new MouseButtonEventHandler(l_MouseRightButtonDown);
-                    // A replacement at its original row reuses that row definition, so only
-                    // appended rows or rows inside a box get a new definition; otherwise every
-                    // replacement would add an empty Auto row at the bottom.
+                    // A replacement at its original row reuses that row definition, and every
+                    // other row gets a new one; otherwise every replacement would add an empty
+                    // Auto row at the bottom.
                     if (!insertAtRow.HasValue || insertAtRow.Value != rowInSettingsGrid || !ReferenceEquals(workingGrid, settingsGrid))
                     {
                         RowDefinition rowDefinition = new RowDefinition();
@@ -344,11 +350,10 @@ namespace DentalConfigControl
                         workingGrid.RowDefinitions.Add(rowDefinition);
                     }
 
-                    // The row counter advances when the setting took a fresh row in the outer grid
-                    // or opened a new box; a replacement at its own row or a setting placed inside
-                    // an existing box leaves it unchanged. With insertAtRow 3 and a replacement
-                    // placed in row 3, the counter stays 3.
-                    if ((((insertAtRow.HasValue && insertAtRow.Value != rowInSettingsGrid) || !insertAtRow.HasValue) && ReferenceEquals(workingGrid, settingsGrid)) || controlTobeInserted != null)
+                    // The row counter advances when the setting took a row in the outer grid or
+                    // opened a new box; a setting placed inside an existing box leaves it unchanged.
+                    // With insertAtRow 3 and a replacement placed in row 3, the next one goes to row 4.
+                    if (ReferenceEquals(workingGrid, settingsGrid) || controlTobeInserted != null)
                         rowInSettingsGrid++;
                 }
             }
