@@ -247,8 +247,6 @@ namespace DentalProcessors.Models
                     return new List<Tooth>();
             }
 
-            // Any incoming priority is discarded; from here only the checks below set it.
-            priority = 0;
             // Every tooth of the jaw must be applicable.
             if (appli.Count == 0 || appli[0].Jaw == null || appli[0].Jaw.Teeth.Count != appli.Count)
             {
