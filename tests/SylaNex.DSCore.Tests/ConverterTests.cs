@@ -1,3 +1,4 @@
+using SylaNex.Base.WorkParameters.Model.Materials;
 using SylaNex.DataAccess.Model;
 using SylaNex.DataAccess.Model.Treatment;
 using SylaNex.DSCore.FormatConversion;
@@ -111,6 +112,28 @@ public class ConverterRuleTests
         lab.Converter.QueueForPracticeDelegate = (_, _, _) => known;
         lab.Convert(OrderWith(crown, """{ "uri": "accounts/43", "displayName": "Smile Clinic" }"""));
         Assert.Equal(["42", "43"], known.AllowedImportedIds);
+    }
+
+    [Fact]
+    public void Convert_CustomAbutmentOnWorkTypeWithoutImplantTypeAndAbutmentMaterialWithColour_AddsRemarkOnThatTooth()
+    {
+        var lab = new Lab();
+        lab.WorkParams.WorkTypes.Single(w => w.ShortName == "AnatomicCrown").UsedMaterials.Single(d => d.Material.ShortName == "ZR").TextualParams.Clear();
+        lab.WorkParams.Materials.Single(m => m.ShortName == "TI").MaterialParameters.Add(new MaterialParameter
+        {
+            ShortName = "Color",
+            Values = [new TextualMaterialParameterValue { ShortName = "---" }]
+        });
+
+        var treatment = lab.Convert("""
+            { "name": "A20/x", "readableId": "A20", "account": { "uri": "accounts/42", "displayName": "Smile Clinic" },
+              "items": [ { "type": "RESTORATION", "detail": { "customAbutment": { "restorations": [
+                { "toothPositionFdi": 36, "abutment": { "material": "TITANIUM", "retentionType": "SCREW_RETAINED" },
+                  "crown": { "material": "ZIRCONIA", "shade": "A3" } } ] } } } ] }
+            """);
+
+        Assert.Equal("AnatomicCrown", treatment.ToothList.Single(t => t.ToothId == "36").WorkTypeString);
+        Assert.Contains("Tooth 36:" + Environment.NewLine + "ScanImport06.CaseImport.CaseCouldNotSetParametersOnTooth", treatment.Notes);
     }
 
     [Fact]

@@ -1560,8 +1560,8 @@ namespace SylaNex.DSCore.FormatConversion
         /// <summary>
         /// Colour fallback chain: the given colour, then the parameter's default, then '---' if
         /// listed, then the first listed value. A material without a 'Color' parameter gets no
-        /// colour entry, and a missing material is only logged. The entry is appended without
-        /// checking for an existing one.
+        /// colour entry, a missing material is only logged, and a tooth without 'ImplantType' only
+        /// gets a remark. The entry is appended without checking for an existing one.
         /// </summary>
         private void SetAbutmentColor(ToothWork toothWork, string abutmentMaterialName, string abutmentMaterialColor)
         {
@@ -1603,6 +1603,11 @@ namespace SylaNex.DSCore.FormatConversion
                 }
 
                 var implantTypeTextParameter = toothWork.GetTextualParameter("ImplantType");
+                if (implantTypeTextParameter == null)
+                {
+                    this._conversionRemarks.AddRemarkToSingleTooth(this._translations["ScanImport06.CaseImport.CaseCouldNotSetParametersOnTooth"], int.Parse(toothWork.ToothId));
+                    return;
+                }
                 var materialParamForColor = new TextualDependentToothWorkParameter(implantTypeTextParameter, "MaterialAbutment.ColorAbutment", abutmentMaterialColor, DependentParameterKind.Textual);
                 implantTypeTextParameter.DependentParameterList.Add(materialParamForColor);
             }
