@@ -632,19 +632,25 @@ namespace DentalProcessorControls.ImplantPlanning
 
       private void UserControl_Loaded(object sender, RoutedEventArgs e)
       {
-         ImplantPlanningHelper.OpenImplantPlanningViewEvent += ImplantPlanningHelper_OpenImplantPlanningViewEvent;
-         ImplantPlanningHelper.ScenePrimary.OnMouseMoveOverObject += ScenePrimary_OnMouseMoveOverObject;
          // Removing before adding keeps these handlers attached once, even if Loaded fires more
          // than once.
+         ImplantPlanningHelper.OpenImplantPlanningViewEvent -= ImplantPlanningHelper_OpenImplantPlanningViewEvent;
+         ImplantPlanningHelper.OpenImplantPlanningViewEvent += ImplantPlanningHelper_OpenImplantPlanningViewEvent;
+         ImplantPlanningHelper.ScenePrimary.OnMouseMoveOverObject -= ScenePrimary_OnMouseMoveOverObject;
+         ImplantPlanningHelper.ScenePrimary.OnMouseMoveOverObject += ScenePrimary_OnMouseMoveOverObject;
          ImplantPlanningHelper.ScenePrimary.OnMouseDownObject -= new OnMouseDownObjectEvent(ScenePrimary_OnMouseDownObject);
          ImplantPlanningHelper.ScenePrimary.OnMouseDownObject += new OnMouseDownObjectEvent(ScenePrimary_OnMouseDownObject);
+         ImplantPlanningHelper.ScenePrimary.MouseUp -= ScenePrimary_MouseUp;
          ImplantPlanningHelper.ScenePrimary.MouseUp += ScenePrimary_MouseUp;
+         ImplantPlanningHelper.ScenePrimary.OnViewerFreeformMovement -= ScenePrimary_OnViewerFreeformMovement;
          ImplantPlanningHelper.ScenePrimary.OnViewerFreeformMovement += ScenePrimary_OnViewerFreeformMovement;
+         ImplantPlanningHelper.ScenePrimary.MouseWheel -= ScenePrimary_MouseWheel;
          ImplantPlanningHelper.ScenePrimary.MouseWheel += ScenePrimary_MouseWheel;
          foreach (var view in ImplantPlanningHelper.OpenedImplantPlanningViews)
          {
             view.SceneSecondary.OnMouseDownObject -= new OnMouseDownObjectEvent(ScenePrimary_OnMouseDownObject);
             view.SceneSecondary.OnMouseDownObject += new OnMouseDownObjectEvent(ScenePrimary_OnMouseDownObject);
+            view.SceneSecondary.OnMouseMoveOverObject -= ScenePrimary_OnMouseMoveOverObject;
             view.SceneSecondary.OnMouseMoveOverObject += ScenePrimary_OnMouseMoveOverObject;
          }
 
@@ -663,7 +669,10 @@ namespace DentalProcessorControls.ImplantPlanning
                part.OnMouseDownObject += new OnMouseDownObjectEvent(Vobj2_OnMouseDownObject);
                part.OnVisibilityChanged -= TP_OnVisibilityChanged;
                part.OnVisibilityChanged += TP_OnVisibilityChanged;
-               PlaneObjects.Add(part as ImplantPlanningGeneralReferencePlane);
+               if (!PlaneObjects.Contains(part as ImplantPlanningGeneralReferencePlane))
+               {
+                  PlaneObjects.Add(part as ImplantPlanningGeneralReferencePlane);
+               }
             }
          }
 
@@ -722,7 +731,9 @@ namespace DentalProcessorControls.ImplantPlanning
       {
          foreach (var view in ImplantPlanningHelper.OpenedImplantPlanningViews)
          {
+            view.SceneSecondary.OnMouseDownObject -= new OnMouseDownObjectEvent(ScenePrimary_OnMouseDownObject);
             view.SceneSecondary.OnMouseDownObject += new OnMouseDownObjectEvent(ScenePrimary_OnMouseDownObject);
+            view.SceneSecondary.OnMouseMoveOverObject -= ScenePrimary_OnMouseMoveOverObject;
             view.SceneSecondary.OnMouseMoveOverObject += ScenePrimary_OnMouseMoveOverObject;
          }
       }
@@ -755,6 +766,7 @@ namespace DentalProcessorControls.ImplantPlanning
          ImplantPlanningHelper.ScenePrimary.OnMouseMoveOverObject -= ScenePrimary_OnMouseMoveOverObject;
          ImplantPlanningHelper.ScenePrimary.OnMouseDownObject -= ScenePrimary_OnMouseDownObject;
          ImplantPlanningHelper.ScenePrimary.MouseUp -= ScenePrimary_MouseUp;
+         ImplantPlanningHelper.ScenePrimary.OnViewerFreeformMovement -= ScenePrimary_OnViewerFreeformMovement;
          ImplantPlanningHelper.ScenePrimary.MouseWheel -= ScenePrimary_MouseWheel;
          foreach (var view in ImplantPlanningHelper.OpenedImplantPlanningViews)
          {
@@ -859,8 +871,9 @@ namespace DentalProcessorControls.ImplantPlanning
 
             var newPlane = CreateGeneralReferencePlane(cp.BasisVector0, cp.BasisVector1, cp.Normal,
                cp.projectPoint(position), ScaleSlider.Value ?? 40);
-            PlaneObjectsListBox.SelectedItem = newPlane;
+            CurrentPlaneObject = newPlane;
             AddReferencePlaneWidgets(newPlane);
+            PlaneObjectsListBox.SelectedItem = newPlane;
             planePoints.ForEach(pp => { pp.Dispose(); });
             planePoints.Clear();
             planePoints = null;
