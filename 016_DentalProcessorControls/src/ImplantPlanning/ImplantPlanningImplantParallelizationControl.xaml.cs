@@ -691,10 +691,10 @@ namespace DentalProcessorControls.ImplantPlanning
             ActiveTargetTypesList.Add(new TargetTypes(DentalProcessors.ImplantAlignmentType.AngulatedImplantAxis, implTest.IsAngulatedImplant));
             ActiveTargetTypesList.Add(new TargetTypes(DentalProcessors.ImplantAlignmentType.Prosthetic, implTest.hasAngulatedProsthetic));
             ActiveTargetTypes = ActiveTargetTypesList;
-            // An existing target-type choice is kept across reference changes; only the first
-            // choice defaults to the first entry.
-            if (SelectedTargetType == null)
-                SelectedTargetType = ActiveTargetTypes.FirstOrDefault();
+            // An existing target-type choice is kept across reference changes while the new
+            // reference offers it; otherwise the choice defaults to the first entry.
+            SelectedTargetType = ActiveTargetTypes.FirstOrDefault(t => t.IsEnabled && t.iat == SelectedTargetType?.iat)
+                ?? ActiveTargetTypes.FirstOrDefault();
 
             HighlightImplantsToBeTransformed();
             btnApplyToAll.IsEnabled = true;
