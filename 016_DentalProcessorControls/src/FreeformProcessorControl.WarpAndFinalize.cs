@@ -193,10 +193,10 @@ namespace DentalProcessorControls
 
             try
             {
-                List<ToothPart> modifiedSavedParts = new System.Collections.Generic.List<ToothPart>();
+                List<ToothPart> modifiedSavedParts = m_processor.BackupFindNewOrChangedPartsSinceProcessor(m_processor.GetAllPartsToModify(true));
 
-                // modifiedSavedParts is still empty when this filter runs, so the final Contains
-                // test excludes every tooth and this list always comes out empty here; later
+                // modifiedSavedParts starts with the parts changed since the processor ran, so
+                // this list holds the teeth whose merged bridge or waxup was changed; later
                 // additions to modifiedSavedParts do not refill it.
                 List<Tooth> TeethWithMergedPartsForTotalProsthesisToothPocketConsiderConnectors =
                     m_processor.CalibratedToothList.Where(t => t[ToothPartType.ModifiedBridge] != null &&
