@@ -80,6 +80,7 @@ namespace DentalProcessorControls
 				{
 					await base.IsPrepareActionRunWithoutThreadTask;
 					jawMovementLock = new JawMovementLock(m_fileInfo, isWithRepaint: false, isWithZoomSetToFit: false);
+					distanceLock = new DistanceToAntagonistVisualizationLock(m_main.m_teeth3DVM);
 					Stream stream = m_main.menu.UndoStream;
 					// The replay is shown only when an undo stream exists.
 					if (stream != null)
@@ -107,7 +108,6 @@ namespace DentalProcessorControls
 						}
 					});
 					await shrinkTask;
-					distanceLock = new DistanceToAntagonistVisualizationLock(m_main.m_teeth3DVM);
 				})());
 			}
 			finally
