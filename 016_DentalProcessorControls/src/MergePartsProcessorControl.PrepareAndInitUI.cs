@@ -301,9 +301,9 @@ namespace DentalProcessorControls
         {
             // Checks if the current selection consists of empty teeth only, i.e. if there is no constructioninfo of the selected teeth for the merge parts processor
             var selectedTeethWithEmptyConstructionInfo = GetJaw().Teeth.Where(t => ((DentalProcessors.DentalCaseDataContext)m_processor.Scene.DataContext).SelectedPoints.Contains(t.ToothNumber));
-            // Any jaw tooth whose number is among the selected points ends this step after an info
+            // When every selected jaw tooth is without reconstruction, this step ends after an info
             // notice. The gap check below is then skipped.
-            if (selectedTeethWithEmptyConstructionInfo.Count() > 0)
+            if (selectedTeethWithEmptyConstructionInfo.Count() > 0 && selectedTeethWithEmptyConstructionInfo.All(t => DentalData.ReconstructionTypeCollection.TeethWithoutReconstruction.Contains(t.ReconstructionType)))
             {
                 if (!UseNextStepOption)
                 {
