@@ -315,17 +315,14 @@ namespace DentalProcessorControls
                             if (fileSaveList != null && fileSaveList.Count > 0)
                             {
                                 #region processor.currentResults
-                                if (processor.currentResults == null) processor.currentResults = fileSaveList;
-                                else
+                                if (processor.currentResults == null) processor.currentResults = new List<ToothPart>();
+                                foreach (ToothPart filetoSave in fileSaveList)
                                 {
-                                    foreach (ToothPart filetoSave in fileSaveList)
-                                    {
-                                        RetVal ret = filetoSave.SaveToFileForProduction(filetoSave.SaveFileName);
-                                        if (ret != RetVal.OK)
-                                            ((IProcessor)processor).ProcessorException.AddError(ConfigBase.Translation["ErrorSavingFile"] + " (" + ret + ") : " + filetoSave.SaveFileName, filetoSave.Tooth);
-                                        else
-                                            processor.currentResults.Add(filetoSave);
-                                    }
+                                    RetVal ret = filetoSave.SaveToFileForProduction(filetoSave.SaveFileName);
+                                    if (ret != RetVal.OK)
+                                        ((IProcessor)processor).ProcessorException.AddError(ConfigBase.Translation["ErrorSavingFile"] + " (" + ret + ") : " + filetoSave.SaveFileName, filetoSave.Tooth);
+                                    else
+                                        processor.currentResults.Add(filetoSave);
                                 }
                                 #endregion
                             }

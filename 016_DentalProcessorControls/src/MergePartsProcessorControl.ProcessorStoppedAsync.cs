@@ -211,39 +211,37 @@ namespace DentalProcessorControls
           if (partsToSave != null && partsToSave.Count > 0) {
             if (processor.currentResults == null) {
               // Should never happen
-              processor.currentResults = partsToSave;
+              processor.currentResults = new List<ToothPart>();
             }
-            else {
-              foreach (var p in partsToSave) {
-                if (watchDogForCancellation.CancellationPending) {
+            foreach (var p in partsToSave) {
+              if (watchDogForCancellation.CancellationPending) {
+                throw new UserBreakException();
+              }
+
+              // Each resave runs through the helper and is checked for cancellation before and
+              // after. A success appends the part to currentResults; a failure records the
+              // return code and file name as an error, and the part is not appended.
+              var retVal = await asyncAwaitHelper.callFuncAsync(() => ConstructionInfoWriterProgress.ResaveToothPart(p));
+              if (this.m_processor == null) {
+                return;
+              }
+
+              if (watchDogForCancellation.CancellationPending) {
+                throw new UserBreakException();
+              }
+
+              if (retVal != RetVal.Success) {
+                processor.ProcessorException.AddError(
+                  ConfigBase.Translation["ErrorSavingFile"]
+                    + " (" + retVal + ") : " + p.SaveFileName,
+                  p.Tooth);
+              }
+              else {
+                if (processor.currentResults == null) {
                   throw new UserBreakException();
                 }
 
-                // Each resave runs through the helper and is checked for cancellation before and
-                // after. A success appends the part to currentResults; a failure records the
-                // return code and file name as an error, and the part is not appended.
-                var retVal = await asyncAwaitHelper.callFuncAsync(() => ConstructionInfoWriterProgress.ResaveToothPart(p));
-                if (this.m_processor == null) {
-                  return;
-                }
-
-                if (watchDogForCancellation.CancellationPending) {
-                  throw new UserBreakException();
-                }
-
-                if (retVal != RetVal.Success) {
-                  processor.ProcessorException.AddError(
-                    ConfigBase.Translation["ErrorSavingFile"]
-                      + " (" + retVal + ") : " + p.SaveFileName,
-                    p.Tooth);
-                }
-                else {
-                  if (processor.currentResults == null) {
-                    throw new UserBreakException();
-                  }
-
-                  processor.currentResults.Add(p);
-                }
+                processor.currentResults.Add(p);
               }
             }
           }
