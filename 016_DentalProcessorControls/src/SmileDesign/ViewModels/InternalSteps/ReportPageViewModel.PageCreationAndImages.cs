@@ -484,7 +484,7 @@ public partial class ReportPageViewModel : WizardStepBase
                         else if (item.Value.IntersectsWithLowerJaw || item.Value.Gingiva ||
                                  !item.Value.IncludeGingiva) // 2 outer left
                         {
-                            item.Value.ScreenshotItemInformation.ImageNumber = "3";
+                            item.Value.ScreenshotItemInformation.ImageNumber = "2";
                             item.Value.SetMeshData_String("OrthoReportCreation", "3x2_2_3");
                         }
                     }
