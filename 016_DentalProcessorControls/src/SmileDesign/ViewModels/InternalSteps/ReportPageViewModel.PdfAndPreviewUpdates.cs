@@ -328,10 +328,9 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
 
         public async Task UpdateSelectedPreviewsAsync(bool updateVisualSetupIfSuccessful = true)
         {
-            // Each call takes a new id and snapshots the dirty counter, which it marks as handled. After
-            // every await, a call whose id is no longer current stops, so only the newest update
-            // publishes pages.
-            int currentEventId = ++_updateEventId;
+            // Each call snapshots the dirty counter, which it marks as handled, and a call that
+            // goes on takes a new id. After every await, a call whose id is no longer current
+            // stops, so only the newest update publishes pages.
             int reportUpdateDirtyNumber = _reportUpdateDirtyNumber;
             _reportUpdateDirtyNumberDone = reportUpdateDirtyNumber;
 
@@ -339,6 +338,8 @@ namespace DentalProcessorControls.SmileDesign.ViewModels.InternalSteps
             {
                 return;
             }
+
+            int currentEventId = ++_updateEventId;
 
             // Each setup step has its own handler, so a failure is shown and the update still
             // continues.
