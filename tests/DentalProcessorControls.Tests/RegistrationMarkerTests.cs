@@ -18,5 +18,17 @@ namespace DentalProcessorControls.Tests
             Assert.True(markers.IsMarkerExists(marker.MarkerObject));
             Assert.False(markers.IsMarkerExists(new ViewerObject()));
         }
+
+        [Fact]
+        public void BeginAdjustImage_SetsTheGivenDepthOffsetOnTheMarkerObjects()
+        {
+            var markers = new RegistrationMarker();
+            var marker = new SphereMarker(new Scene(), new Vec3(0, 0, 0), System.Drawing.Color.Red);
+            markers.AddMarker(marker);
+
+            markers.BeginAdjustImage(null, null, 25);
+
+            Assert.Equal(25, marker.MarkerObject.MouseColliderDepthOffset);
+        }
     }
 }

@@ -239,7 +239,7 @@ namespace DentalProcessorControls.SmileDesign.ViewerObjects
                 marker.MarkerObject.IsMouseCollider = MouseColliderState.Enabled;
                 marker.SetMarkerMoved(adjustImageMarkerMoved);
                 marker.SetMarkerHover(highlightAdjustMarker);
-                marker.MarkerObject.MouseColliderDepthOffset = double.MaxValue;
+                marker.MarkerObject.MouseColliderDepthOffset = registrationImageDepthOffset;
             }
         }
     }
