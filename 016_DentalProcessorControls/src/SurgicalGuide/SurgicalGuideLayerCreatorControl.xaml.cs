@@ -2234,11 +2234,11 @@ namespace DentalProcessorControls.SurgicalGuide
                         }
                         else if (bestMasterGuideLayerCandidate != null && !bestMasterGuideLayerCandidate.MasterGuideWasUnsetAsBaseLayer)
                         {
-                            bestMasterGuideLayerCandidate.IsBaseLayer = true;
                             bestMasterGuideLayerCandidate.MasterGuideWasInitiallySetAsBaseLayerIfRequested = true;
                             SelectedLayerViewModel = bestMasterGuideLayerCandidate;
 
                             surgicalGuideStackingAndAttachmentControl.SetAsBaseToggleButton.IsChecked = true;
+                            bestMasterGuideLayerCandidate.IsBaseLayer = true;
                         }
                     }
 
